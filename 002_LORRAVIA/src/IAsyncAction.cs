@@ -1,0 +1,14 @@
+namespace LORRAVIA
+{
+    /// <summary>
+    /// The worker is settable so the runner can attach one before work starts.
+    /// </summary>
+    public interface IAsyncAction
+    {
+        LORRAVIABackgroundWorker Worker
+        {
+            get;
+            set;
+        }
+    }
+}

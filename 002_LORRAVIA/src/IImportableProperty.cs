@@ -1,0 +1,15 @@
+using System;
+using StageDictionaryTree;
+using System.Windows;
+
+namespace LORRAVIA
+{
+    /// <summary>
+    /// Supplies only a display name for the type; it carries no import operations.
+    /// </summary>
+    public interface IImportableProperty
+    {
+        //Information Display
+        String DisplayNameOfType { get; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows.Threading;
+using System;
+using System.ComponentModel;
+
+namespace LORRAVIA
+{
+    public interface ILongActionHandler{
+        /// <summary>
+        /// on_cancel defaults to null, so a cancellable action can be set up without a cancel
+        /// handler.
+        /// </summary>
+        void SetupLongAction(String action_title, bool is_finite, bool can_cancel, CancelEventHandler on_cancel = null);        
+        /// <summary>
+        /// Returns the work's result as an object; the modeless form returns bool and reports
+        /// through OnComplete.
+        /// </summary>
+        object DoLongAction(DoWorkEventHandler DoWork, object arg);
+        bool DoLongActionModeless(DoWorkEventHandler DoWork, object arg, EventHandler<RunWorkerCompletedEventArgs> OnComplete);
+        bool ExecOnGUI(System.Delegate fn);
+        Dispatcher GuiDispatcher {get;set;}
+        void KeepAlive(long refresh_internval = 1000);
+    }
+}

@@ -1,0 +1,12 @@
+namespace LORRAVIA
+{
+    /// <summary>
+    /// Has no members beyond an empty constructor.
+    /// </summary>
+    class MessageBox
+    {
+        public MessageBox()
+        {
+        }
+    }
+}

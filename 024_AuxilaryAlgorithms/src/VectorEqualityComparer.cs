@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using devDept.Geometry;
+
+namespace AuxilaryAlgorithms
+{
+    /// <summary>
+    /// Equality is decided by hash alone, so vectors whose components round to the same six
+    /// decimals always match, and distinct vectors can match when their hashes collide.
+    /// </summary>
+    public sealed class VectorEqualityComparer : IEqualityComparer<Vector3D>
+    {
+        private double tolerance_;
+        public VectorEqualityComparer(double tolerance = 1E-4)
+        {
+            tolerance_ = tolerance;
+        }
+
+        public bool Equals(Vector3D x, Vector3D y)
+        {
+            return GetHashCode(x) == GetHashCode(y);
+        }
+
+        public int GetHashCode(Vector3D pt)
+        {
+            double tolerance = tolerance_;
+
+            int hash = 23;
+            // The hash multiplications overflow silently in the default unchecked context; equal
+            // rounded components still always give equal hashes.
+            hash = hash * 128 + Math.Round(pt.X + 1E3, 6).GetHashCode();
+            hash = hash * 64 + Math.Round(pt.Y + 4E3, 6).GetHashCode();
+            hash = hash * 32 + Math.Round(pt.Z + 8E3, 6).GetHashCode();
+
+            return hash;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+namespace LORRAVIA
+{
+    public class CAD2DGeometryNode : CADNode, ICopyAssignable, IRFCProperty
+    {
+        public LORRAVIAGenericEventHandler NodeGeometryChanged;
+
+        [LORRAVIAJson.SerializableAttribute]
+        private bool _isSelectable = true;
+        public bool IsSelectable
+        {
+            get { return _isSelectable; }
+            set
+            {
+                // Raises the change event only when the value actually changes.
+                if(_isSelectable!=value)
+                {
+                    _isSelectable = value;
+                    this.RaisePropertyChanged(nameof(IsSelectable));
+                }
+            }
+        }
+
+        protected CAD2DGeometryNode()
+        {}
+        public CAD2DGeometryNode(string name, IStagedProject stagedProject) : base(name, stagedProject)
+        {}
+        public CAD2DGeometryNode(string uid, string name, IStagedProject stagedProject) : base(uid, name, stagedProject)
+        {}
+
+        public override void CopyAssign(object from)
+        {
+            base.CopyAssign(from);
+            CAD2DGeometryNode CADfrom = (CAD2DGeometryNode)from;
+            _isSelectable = CADfrom._isSelectable;
+        }
+
+        public void ForceVisualizationUpdate()
+        {
+            NodeGeometryChanged?.Invoke();
+        }
+
+        public virtual LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        {
+            LORRAVIAPropertyTree tree = new LORRAVIAPropertyTree(this);
+            tree.AddNodeToRoot("Name", eLORRAVIAPropertyTreeFilters.None);
+            return tree;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using EntityOperators.Map;
+using EntityOperators.MeshUtility;
+
+namespace CM2Util
+{
+  /// <summary>
+  /// Plain counters for a processed mesh; nothing here fills them.
+  /// </summary>
+  public class Stats
+  {
+    public int TriangleCount;
+    public int VertexCount;
+    public int DisjointGroups;
+  }
+}

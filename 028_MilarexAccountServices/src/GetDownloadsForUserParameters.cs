@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace Milarex.AccountServices
+{
+    /// <summary>
+    /// Parameters for GetDownloadsForUser.
+    /// </summary>
+    [DataContract]
+    public class GetDownloadsForUserParameters
+    {
+        /// <summary>
+        /// Denotes whether the request comes from a user interaction or an automated request.
+        /// </summary>
+        [DataMember]
+        public RequestInitiator RequestInitiator { get; set; } = RequestInitiator.Automated;
+    }
+}

@@ -1,0 +1,404 @@
+using devDept.Geometry;
+
+using LORRAVIA;
+
+using System;
+using System.Collections.Generic;
+using System.Windows.Media;
+
+namespace Slide3
+{
+    /// <summary>
+    /// Class to hold data about a bolt property in the project
+    /// </summary>
+    public class SlideBoltData : BoltDataLE
+    {
+        /// <summary>
+        /// Type name used by every instance, set by initialize.
+        /// </summary>
+        public static string PropertyTypeString = "Anchor";
+
+        /// <summary>
+        /// Important construcotr - Use this in the Add Bolt Dialog
+        /// </summary>
+        /// <param name="project"></param>
+        /// <param name="name"></param>
+        /// <param name="colour"></param>
+        public SlideBoltData(IStagedProject project, string name, Color colour) : base(project, name, colour)
+        {
+            // Every constructor calls initialize so that PropertyType is always "Anchor", whatever
+            // the base constructor sets.
+            initialize();
+        }
+        /// <summary>
+        /// Copy Constructor and clone
+        /// </summary>
+        /// <param name="other"></param>
+        /// <param name="project"></param>
+        public SlideBoltData(SlideBoltData other, IStagedProject project) : base(other, project)
+        {
+            // PropertyType is set before copyProperties, so values copied from other win over the
+            // defaults.
+            initialize();
+            copyProperties(other);
+        }
+        /// <summary>
+        /// Deserializeation constructor
+        /// </summary>
+        /// <param name="project"></param>
+        public SlideBoltData(IStagedProject project) : base(project)
+        {
+            initialize();
+        }
+        private void initialize()
+        {
+            PropertyType = PropertyTypeString;
+        }
+
+        public override object Clone()
+        {
+            return new SlideBoltData(this, StagedProject);
+        }
+
+        /// <summary>
+        /// Create a new instance of this property, but populate it with the defaults from another property
+        /// </summary>
+        /// <param name="other"></param>
+        /// <returns></returns>
+        public static PropertyData addBoltHandler(PropertyData other)
+        {
+
+            // default(Color) is transparent black, which leaves the colour to the defaults or to
+            // the dialog.
+            SlideBoltData ground = new SlideBoltData(other?.StagedProject, "Default Bolt", default(Color));
+            ground.restoreDefaults(other?.StagedProject?.GetUnits());
+            return ground;
+        }
+
+        [DisplayProperty("Design factors applied to this support", "DesignFactorApplied")]
+        public string DesignFactorApplied
+        {
+            get
+            {
+                // For a geotextile, a common type other than none, or custom manufacturer factors,
+                // takes priority over the design standard.
+                if (BoltType == BoltType.GeoTextile)
+                {
+                    // Throws if the geotextile bolt cannot be retrieved, because GetGeoTextile can
+                    // return null.
+                    if ((!(string.IsNullOrWhiteSpace(GetGeoTextile.CommonType) || GetGeoTextile.CommonType == "None")) 
+                        || GetGeoTextile.DefineCustomManufacturerFactors) 
+                    {
+                        return $"Manufacturer Factors";
+                    }
+                }
+
+                // Assumes the project is a SlideProject; any other project gives a null cast and
+                // throws here.
+                if ((StagedProject as SlideProject).DesignStandardSetting.DesignStandardInUse)
+                {
+                    return $"{(StagedProject as SlideProject).DesignStandardSetting.SelectedDesignStandard.Name}";
+                }
+                return "None";
+            }
+        }
+
+        [DisplayProperty("Force Application", "ActiveApplication"),
+            ComboProperty(typeof(BoltDataLE.eActiveApplicationType)),
+            ResettingProperty]
+        public override bool ActiveApplication
+        {
+            get { return _activeApplication; }
+            set
+            {
+                if (_activeApplication != value)
+                {
+                    bool before = _activeApplication;
+                    _activeApplication = value;
+                    // For a geotextile, active application uses the allowable strength as the
+                    // maximum tensile strength and passive uses the long-term strength. Flipping
+                    // the flag overwrites any value entered directly.
+                    if (BoltType == BoltType.GeoTextile)
+                    {
+                        GeoTextile g = GetBoltByType(BoltType) as GeoTextile;
+                        g.TensileStrengthMax = _activeApplication == true ? g.AllowableStrength : g.LongTermStrength;
+
+                    }
+
+                    // The old value is sent along with the new one so listeners can tell the
+                    // direction of the change.
+                    RaisePropertyChanged("ActiveApplication", before, value);
+                }
+            }
+        }
+        public override List<BoltType> DefaultBoltTypes()
+        {
+            return new List<BoltType> { BoltType.EndAnchored, BoltType.GeoTextile, BoltType.GroutedTieback, BoltType.GroutedTiebackWithFriction, BoltType.MicroPile, BoltType.SoilNail, BoltType.RSPile, BoltType.LaunchedSoilNail, BoltType.HelicalAnchor, BoltType.UserDefined};
+        }
+        /// <summary>
+        /// Slide-specific bolt classes are built here; every other type falls back to the base
+        /// class.
+        /// </summary>
+        public override Bolt GetBolt(BoltType type)
+        {
+            Bolt bolt = null;
+            switch (type)
+            {
+                case BoltType.GeoTextile:
+                    bolt = new GeoTextile();
+                    break;
+                case BoltType.RSPile:
+                    bolt = new RSPileBolt();
+                    break;
+                case BoltType.LaunchedSoilNail:
+                    bolt = new LaunchedSoilNailBolt();
+                    break;
+                case BoltType.HelicalAnchor:
+                    bolt = new HelicalAnchorBolt();
+                    break;
+                case BoltType.UserDefined:
+                    bolt = new SlideUserDefinedBolt();
+                    break;
+                default:
+                    bolt = base.GetBolt(type);
+                    break;
+            }
+            return bolt;
+        }
+
+        /// <summary>
+        /// Method to get the Geotextile bolt.
+        /// </summary>
+        /// <returns>
+        /// Will return null if geotyextile bolt cannot be retreived.
+        /// </returns>
+        public GeoTextile GetGeoTextile
+        {
+            get
+            {
+                var bolt = GetBoltByType(BoltType.GeoTextile);
+                if (bolt == null || !(bolt is GeoTextile))
+                    return null;
+                return bolt as GeoTextile;
+            }
+        }
+        /// <summary>
+        /// Method to get the RS Pile bolt.
+        /// </summary>
+        /// <returns>
+        /// Will return null if the RS Pile bolt cannot be retreived.
+        /// </returns>
+        public RSPileBolt GetRSPileBolt
+        {
+            get
+            {
+                var bolt = GetBoltByType(BoltType.RSPile);
+                if (bolt == null || !(bolt is RSPileBolt))
+                    return null;
+                return bolt as RSPileBolt;
+            }
+        }
+        /// <summary>
+        /// Method to get the LaunchedSoilNailBolt bolt.
+        /// </summary>
+        /// <returns>
+        /// Will return null if the launched soil nail bolt cannot be retreived.
+        /// </returns>
+        public LaunchedSoilNailBolt GetLaunchedSoilNailBolt
+        {
+            get
+            {
+                var bolt = GetBoltByType(BoltType.LaunchedSoilNail);
+                if (bolt == null || !(bolt is LaunchedSoilNailBolt))
+                    return null;
+                return bolt as LaunchedSoilNailBolt;
+            }
+        }
+        /// <summary>
+        /// Method to get the Helical Anchor bolt.
+        /// </summary>
+        /// <returns>
+        /// Will return null if the helical anchor bolt cannot be retreived.
+        /// </returns>
+        public HelicalAnchorBolt GetHelicalAnchorBolt
+        {
+            get
+            {
+                var bolt = GetBoltByType(BoltType.HelicalAnchor);
+                if (bolt == null || !(bolt is HelicalAnchorBolt))
+                    return null;
+                return bolt as HelicalAnchorBolt;
+            }
+        }
+        /// <summary>
+        /// Method to get the user defined bolt.
+        /// </summary>
+        /// <returns>
+        /// Will return null if the user defined bolt cannot be retreived.
+        /// </returns>
+        public SlideUserDefinedBolt GetSlideUserDefinedBolt
+        {
+            get
+            {
+                var bolt = GetBoltByType(BoltType.UserDefined);
+                if (bolt == null || !(bolt is SlideUserDefinedBolt))
+                    return null;
+                return bolt as SlideUserDefinedBolt;
+            }
+        }
+
+        protected override void fromXMLRSPileBolt(int si, Bolt rspileBolt)
+        {
+            // The index is checked against the list length. A bolt that is not an RSPileBolt is
+            // skipped without error.
+            if (_boltTypeList.Length > si)
+                (_boltTypeList[si] as RSPileBolt)?.VerifyAndSetFileName((StagedProject as Project).Location);
+        }
+
+        public override bool IsMaterialDependentPulloutStrength(bool bond_strengths)
+        {
+            bool result = false;
+            var bolt = GetBoltByType(this.BoltType);
+
+            if (bolt != null && bolt is IMaterialDependent)
+            {
+                // Pull-out strength depends on the material for geotextile, grouted tieback with
+                // friction and helical anchor. Bond strength depends on it for soil nail and
+                // grouted tieback. Every other pairing gives false.
+                if ((bond_strengths == false && (BoltType == BoltType.GeoTextile || BoltType == BoltType.GroutedTiebackWithFriction || BoltType == BoltType.HelicalAnchor))
+                    || (bond_strengths && (BoltType == BoltType.SoilNail || BoltType == BoltType.GroutedTieback)))
+                {
+                    result = (bolt as IMaterialDependent).MaterialDependent;
+                }
+            }
+
+            return result;
+        }
+
+        public override bool ShowAdhesionOrFrictionAngle()
+        {
+            switch (BoltType)
+            {
+                // Throws if the geotextile bolt cannot be retrieved, because GetGeoTextile can
+                // return null here.
+                case BoltType.GeoTextile: return GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.TangentOfInterfaceFrictionAngle;
+                case BoltType.HelicalAnchor: return true;
+                default: return base.ShowAdhesionOrFrictionAngle();
+            }
+        }
+
+        public bool ShowFrictionFactor()
+        {
+            return BoltType == BoltType.GeoTextile && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.InterfaceFrictionFactor;
+        }
+
+        public bool ShowCoefficientOfInteraction()
+        {
+            return BoltType == BoltType.GeoTextile && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.CoefficientOfInteraction;
+        }
+
+        public override RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.Diagnostic);
+            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.Display, eRFCPropertyTreeFilters.Diagnostic));
+            tree.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.Display);
+            tree.AddNodeToRoot("ActiveApplication", eRFCPropertyTreeFilters.Always);
+
+            var bolt = GetBoltByType(BoltType);
+            // Throws if no bolt exists for the current type. Each optional group is added only
+            // when the bolt implements the matching interface.
+            tree.AddSubTreeToRoot(bolt.buildGeneralTree(proj, ActiveApplication));
+            if(bolt is IPulloutStripping)
+                tree.AddSubTreeToRoot((bolt as IPulloutStripping).GetPulloutStrippingTree());
+            if (bolt is IShear)
+                tree.AddSubTreeToRoot((bolt as IShear).GetShearTree());
+            if (bolt is IResistance)
+                tree.AddSubTreeToRoot((bolt as IResistance).GetResistanceTree());
+            if(bolt is IDesignFactors)
+                tree.AddSubTreeToRoot(buildDesignFactorTree(proj));
+
+            return tree;
+        }
+
+        public override RFCPropertyTree buildGeneralTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            int node = -1;
+            var bolt = GetBoltByType(BoltType);
+            // RS Pile bolts get a "Force Application" heading without orientation; every other
+            // type gets the combined heading.
+            if (bolt is RSPileBolt)
+                node = tree.AddNodeToRoot("Force Application", eRFCPropertyTreeFilters.Always);
+            else
+                node = tree.AddNodeToRoot("Force Application and Orientation", eRFCPropertyTreeFilters.Always);
+            tree.AddNodeAsChild(node, "ActiveApplication", eRFCPropertyTreeFilters.Always);
+            tree.AddSubTreeToRoot(bolt.buildGeneralTree(proj, ActiveApplication));
+
+
+
+            return tree;
+        }
+
+        public RFCPropertyTree buildDesignFactorTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            var bolt = GetBoltByType(BoltType);
+            if (bolt is IDesignFactors sleeve)
+            {
+                tree.AddNodeToRoot("DesignFactorApplied");
+                tree.AddSubTreeToRoot(sleeve.GetDesignFactorTree());
+            }
+
+            return tree;
+        }
+
+        public RFCPropertyTree buildResistanceTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            var bolt = GetBoltByType(BoltType);
+            if (bolt is IResistance ud)
+            {
+                tree.AddSubTreeToRoot(ud.GetResistanceTree());
+            }
+            return tree;
+        }
+        public RFCPropertyTree buildUDTree(IStagedProject proj, eFailureType failureType)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            var bolt = GetBoltByType(BoltType);
+            if (bolt is SlideUserDefinedBolt ud)
+            {
+                tree.AddSubTreeToRoot(ud.buildFailureTypeTree(proj, failureType));
+            }
+            return tree;
+        }
+
+        /// <summary>
+        /// The user-defined type maps to the base UserDefinedBolt, while GetBolt builds a
+        /// SlideUserDefinedBolt.
+        /// </summary>
+        static private Dictionary<BoltType, Type> BoltTypeToType = new Dictionary<BoltType, Type>
+        {
+            {BoltType.EndAnchored, typeof(EndAnchoredBolt)},
+            {BoltType.GeoTextile, typeof(GeoTextile)},
+            {BoltType.SoilNail, typeof(SoilNail)},
+            {BoltType.GroutedTieback, typeof(GroutedTieback)},
+            {BoltType.GroutedTiebackWithFriction, typeof(GroutedTiebackWithFriction)},
+            {BoltType.RSPile, typeof(RSPileBolt)},
+            {BoltType.MicroPile, typeof(MicroPile)},
+            {BoltType.UserDefined, typeof(UserDefinedBolt)},
+            {BoltType.LaunchedSoilNail, typeof(LaunchedSoilNailBolt)},
+            {BoltType.HelicalAnchor,typeof(HelicalAnchorBolt)}
+        };
+        /// <summary>
+        /// Returns null for a type with no entry, instead of throwing.
+        /// </summary>
+        public static Type GetTypeFromSlideBoltType(BoltType boltType)
+        {
+            if (!BoltTypeToType.ContainsKey(boltType))
+                return null;
+            return BoltTypeToType[boltType];
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using LORRAVIA;
+
+namespace Slide3
+{
+	/// <summary>
+	/// How stress history is specified. The file labels are the persisted text, so keep them
+	/// unchanged for saved files to load.
+	/// </summary>
+	public enum StressHistoryTypeMethod
+    {
+        [DescriptionWithFileLabel(
+            description:"Constant", 
+            file_label:"Constant" )]
+        CONSTANT,
+        [DescriptionWithFileLabel(
+            description: "Depth",
+            file_label: "Depth" )]
+        DEPTH,
+        [DescriptionWithFileLabel(
+            description: "Elevation",
+            file_label: "Elevation" )]
+        ELEVATION
+    }
+}

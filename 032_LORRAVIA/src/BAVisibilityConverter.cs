@@ -1,0 +1,45 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace LORRAVIA
+{
+    // Replaces BooleanToVisibilityConverter.
+    [ValueConversion(typeof(bool), typeof(Visibility))]
+    public sealed class BAVisibilityConverter : IValueConverter
+    {
+
+        public BAVisibilityConverter()
+        {
+        }
+
+        /// <summary>
+        /// Returns a bool when the first generic option is NewLoadViewOptions and a Visibility
+        /// otherwise, so the binding target must accept both types.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value is ViewOptionsHelper && (value as ViewOptionsHelper).generic_view_options != null && (value as ViewOptionsHelper).generic_view_options.Count > 0 
+                && (value as ViewOptionsHelper).generic_view_options[0] is NewLoadViewOptions)
+            {
+                return ((value as ViewOptionsHelper).generic_view_options[0] as NewLoadViewOptions).HasInterpolatedView;
+            }
+            else
+            {
+                return Visibility.Collapsed;
+            }
+            
+        }
+
+        public object ConvertBack(object value, Type targetType,
+                                  object parameter, System.Globalization.CultureInfo culture)
+        {
+            return null; // Not needed here.
+        }
+
+
+
+
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace LORRAVIA
+{
+    /// <summary>
+    /// Gives access to the active document, project and property and selection views.
+    /// </summary>
+    public interface ICAD3DWorkspace
+    {
+        CADDocumentViewModel ActiveCADDocumentViewModel { get; }
+        ICAD3DProject ActiveCADProject { get; }
+        LORRAVIA.ViewModel.PropertiesViewModel EntityPropertiesView { get; }
+        LORRAVIA.ViewModel.SelectViewModel SelectView { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using BlockModel;
+using devDept.Eyeshot.Entities;
+using devDept.Graphics;
+using System.Collections.Generic;
+using static LORRAVIA.BlockModel.BlockModelMaterialUtilities;
+namespace LORRAVIA
+{
+    internal interface IEntityBuilder
+    {
+        Entity BuildEntityByProeprtyData((PropertyData Prop, List<MaterialBlock> blocks) mat_and_blocks, BlockModelParameters parameters);
+    }
+}

@@ -1,0 +1,321 @@
+using LORRAVIA.UserInterface;
+using System.Windows.Input;
+using devDept.Eyeshot;
+
+namespace LORRAVIA
+{
+    /// <summary>
+    /// Toolbar view-model that maps selection-mode checkboxes onto the bit flags of the active
+    /// project's entity-level selection filter.
+    /// </summary>
+    public class SelectViewModel : ToolViewModel
+    {
+        public SelectViewModel(ICAD3DWorkspace ws) : base("Selection Modes")
+        {
+            // Listens to the workspace so a switch of active project can move the filter
+            // subscription to the new project.
+            _workspace = ws;
+            (_workspace as Workspace).PersistentPropertyChangedExtended += this.OnActiveProjectChanged;
+
+            // The first project is stored without hooking its filter event; only a later
+            // ActiveProject change adds that handler.
+            _project = _workspace.ActiveCADProject;
+        }
+
+        #region event handlers
+        //needed because the active project in this work space can be changed.
+        protected void OnActiveProjectChanged(object sender, PropertyChangedExtendedEventArgs e)
+        {
+            if (e.PropertyName == "ActiveProject")
+            {
+                // The handler comes off the old project before the swap, so the old project can no
+                // longer raise refreshes here.
+                if (_project != null)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.PropertyChangedExtended -= this.OnEntityLevelSelectionFilterChanged;
+                }
+                _project = _workspace.ActiveCADProject;
+                if (_project != null)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.PropertyChangedExtended += this.OnEntityLevelSelectionFilterChanged;
+                }
+
+                // Every bound checkbox is refreshed because all of them read from the project that
+                // just changed.
+                RaisePropertyChanged("ValidProject");
+                RaisePropertyChanged("SelectEntity");
+                RaisePropertyChanged("SelectFace");
+                RaisePropertyChanged("SelectEdge");
+                RaisePropertyChanged("SelectVertex");
+                RaisePropertyChanged("SelectAny");
+                RaisePropertyChanged("SelectNone");
+                RaisePropertyChanged("CanSelectAutoEdge");
+                RaisePropertyChanged("SelectAutoEdge");
+                RaisePropertyChanged("CanSelectAutoVertex");
+                RaisePropertyChanged("SelectAutoVertex");
+            }
+        }
+
+        /// <summary>
+        /// The filter can also be changed elsewhere, so all checkboxes are re-read whenever it
+        /// changes.
+        /// </summary>
+        protected void OnEntityLevelSelectionFilterChanged(object sender, PropertyChangedExtendedEventArgs args)
+        {
+            if (args.PropertyName == "EntityLevelSelectionFilter")
+            {
+                RaisePropertyChanged("SelectEntity");
+                RaisePropertyChanged("SelectFace");
+                RaisePropertyChanged("SelectEdge");
+                RaisePropertyChanged("SelectVertex");
+                RaisePropertyChanged("SelectAny");
+                RaisePropertyChanged("SelectNone");
+                RaisePropertyChanged("CanSelectAutoEdge");
+                RaisePropertyChanged("SelectAutoEdge");
+                RaisePropertyChanged("CanSelectAutoVertex");
+                RaisePropertyChanged("SelectAutoVertex");
+            }
+        }
+        #endregion
+
+
+        /// <summary>
+        /// The getters give false with no project, but the setters assume a project exists and
+        /// throw on null.
+        /// </summary>
+        public bool SelectEntity
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Entity);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Entity);
+                if (value != current_value)
+                {
+                    // XOR flips only this flag. The check above makes sure it is flipped only when
+                    // the wanted state differs, so the setter works like a set or clear.
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Entity;
+                }
+            }
+        }
+        public bool SelectFace
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Face);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Face);
+                if (value != current_value)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Face;
+                }
+            }
+        }
+        public bool SelectEdge
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Edge);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Edge);
+                if (value != current_value)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Edge;
+                }
+            }
+        }
+        public bool SelectVertex
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Vertex);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Vertex);
+                if (value != current_value)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Vertex;
+                }
+            }
+        }
+        public bool SelectAny
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.BestEntityOrFace);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.BestEntityOrFace);
+                if (value != current_value)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.BestEntityOrFace;
+                }
+            }
+        }
+        /// <summary>
+        /// HasFlag on a zero-valued flag is always true, so if EntityLevel.None is 0 this reads
+        /// true and the XOR changes nothing.
+        /// </summary>
+        public bool SelectNone
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.None);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.None);
+                if (value != current_value)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.None;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Always returns false; the flag read inside is never used.
+        /// </summary>
+        public bool CanSelectAutoEdge
+        {
+            get
+            {
+                if (_project != null)
+                {
+                    var selectFaceFilter = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Face);
+                }
+                return false;
+            }
+        }
+        public bool SelectAutoEdge
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticEdgeChainSelection);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticEdgeChainSelection);
+                if (value != current_value)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.AutomaticEdgeChainSelection;
+                }
+            }
+        }
+        /// <summary>
+        /// Always returns false whatever the filter holds.
+        /// </summary>
+        public bool CanSelectAutoVertex
+        {
+            get
+            {
+                if (_project != null)
+                {
+                    var selectEdgeFilter = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter;
+                }
+                return false;
+            }
+        }
+        public bool SelectAutoVertex
+        {
+            get
+            {
+                bool result = false;
+                if (_project != null)
+                {
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticVertexBasedOnParentSelection);
+                }
+                return result;
+            }
+            set
+            {
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticVertexBasedOnParentSelection);
+                if (value != current_value)
+                {
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.AutomaticVertexBasedOnParentSelection;
+                }
+            }
+        }
+        #region ClearSelection
+        public ICommand ClearSelectionCommand
+        {
+            get
+            {
+                if (_clearSelectionCommand == null)
+                    _clearSelectionCommand = new RelayCommand(param => this.OnClearSelection(param), param => this.CanClearSelection(param));
+
+                return _clearSelectionCommand;
+            }
+        }
+        /// <summary>
+        /// Clearing is offered only while a project is active and has at least one selected item.
+        /// </summary>
+        private bool CanClearSelection(object parameter)
+        {
+            bool result = false;
+            if (_project != null)
+            {
+                result = _project.GeomGraph.GeometryDisplayControl.SelectedGeometry.Count > 0;
+            }
+            return result;
+        }
+        private void OnClearSelection(object parameter)
+        {
+            // Passes this view-model as the sender of the selection clear.
+            _project.GeomGraph.GeometryDisplayControl.ClearSelection(this);
+        }
+
+        #endregion
+        public bool ValidProject
+        {
+            get => _project != null;
+        }
+        #region attributes
+        RelayCommand _clearSelectionCommand = null;
+        private ICAD3DWorkspace _workspace;
+        private ICAD3DProject _project;
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+using CADApplication.Annotation;
+using CADApplication.Plot;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Nodes;
+
+namespace LORRAVIA
+{
+    /// <summary>
+    /// A subclass draws one view's geometry for the given render mode and stage.
+    /// </summary>
+    public abstract class ViewMeshRenderer
+    {
+        public abstract void RenderViewGeometriesByMode(CADProjectViewContext viewContext, GeometryNodeView view, IRenderMode renderMode, Stage stage);
+    }
+}

@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using devDept.Eyeshot.Entities;
+
+namespace Eyeshot3DView
+{
+    /// <summary>
+    /// An entitiy that supports sub-Highlighting should define the sub-Highlighting-related methods of this interface.
+    /// </summary>
+    public interface IHighlightableEdges : ISubHighlightable
+    {
+        /// <summary>
+        /// 锁定边
+        /// </summary>
+        void HLEdge(int eid);
+
+        /// <summary>
+        /// The edge is given as a face index and edge index pair.
+        /// </summary>
+        void HLEdge((int fid, int eid) vv);
+    }
+
+    /// <summary>
+    /// An entitiy that supports sub-Selecting should define the sub-Selecting-related methods of this interface.
+    /// </summary>
+    public interface ISelectableEdges : ISubSelectable, ISubHighlightable, IHighlightableEdges
+    {
+        /// <summary>
+        /// 建立边选择树
+        /// </summary>
+        void EdgesForSearch();
+
+        /// <summary>
+        /// 选择边
+        /// </summary>
+        void SLEdges(IEnumerable<int> eids, bool clear = false);
+
+        /// <summary>
+        /// Removes the given edges from the selection.
+        /// </summary>
+        void DSLEdges(IEnumerable<int> eids);
+
+        void SLEdges(IEnumerable<(int fid, int eid)> vvs, bool clear = false);
+
+        void DSLEdges(IEnumerable<(int fid, int eid)> vvs);
+    }
+
+    /// <summary>
+    /// An entitiy that supports sub-Highlighting should define the sub-Highlighting-related methods of this interface.
+    /// </summary>
+    public interface IHighlightableFaces : ISubHighlightable
+    {
+        /// <summary>
+        /// 锁定面
+        /// </summary>
+        void HLFace(int fid);
+    }
+
+    /// <summary>
+    /// An entitiy that supports sub-Selecting should define the sub-Selecting-related methods of this interface.
+    /// </summary>
+    public interface ISelectableFaces : ISubSelectable, ISubHighlightable, IHighlightableFaces
+    {
+        /// <summary>
+        /// 建立面选择树
+        /// </summary>
+        void FacesForSearch();
+
+        /// <summary>
+        /// 选择面
+        /// </summary>
+        void SLFaces(IEnumerable<int> fids, bool clear = false);
+
+        /// <summary>
+        /// Removes the given faces from the selection.
+        /// </summary>
+        void DSLFaces(IEnumerable<int> fids);
+    }
+
+    /// <summary>
+    /// An entitiy that supports sub-Highlighting should define the sub-Highlighting-related methods of this interface.
+    /// </summary>
+    public interface IHighlightableVerts : ISubHighlightable
+    {
+        /// <summary>
+        /// 锁定点
+        /// </summary>
+        void HLVert(int vid);
+    }
+}

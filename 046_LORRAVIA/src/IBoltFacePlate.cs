@@ -1,0 +1,10 @@
+namespace LORRAVIA
+{
+    public interface IBoltFacePlate
+    {
+        /// <summary>
+        /// Whether face plates are attached.
+        /// </summary>
+        bool IsAttachedFacePlates { get; set; }
+    }
+}

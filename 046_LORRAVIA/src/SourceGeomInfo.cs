@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using RFCPersistence;
+using RFC.Graph;
+
+namespace LORRAVIA
+{
+    /// <summary>
+    /// Connects a divided piece to its source node, its base property and its per-stage material
+    /// list.
+    /// </summary>
+    public class SourceGeomInfo
+    {
+        public SourceGeomInfo(IGraphGeometryNode ign, PropertyData pd, IReadOnlyList<KeyValuePair<Stage, PropertyData>> s2m)
+        {
+            IGN = ign;
+            Prop = pd;
+            Materials = s2m;
+        }
+        public IGraphGeometryNode IGN { get; private set; }
+        public PropertyData Prop { get; private set; }
+        public IReadOnlyList<KeyValuePair<Stage, PropertyData>> Materials { get; private set; }
+    }
+}

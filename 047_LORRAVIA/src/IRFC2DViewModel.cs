@@ -1,0 +1,14 @@
+using System;
+
+namespace LORRAVIA
+{
+  /// <summary>
+  /// A view model that exposes viewed entities and notifies when the viewed geometry changes.
+  /// </summary>
+  public interface IRFC2DViewModel : IComparable
+  {
+    LORRAVIAObservableCollection<LORRAVIA2DEntity> ViewedEntities { get; }
+    void detach();
+    LORRAVIASenderEventHandler ViewedGeometryChanged { get; set; }
+  }
+}

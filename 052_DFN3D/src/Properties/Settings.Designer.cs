@@ -1,0 +1,20 @@
+namespace DFN3D.Properties
+{
+    [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
+    internal sealed class Settings : System.Configuration.ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = (Settings)System.Configuration.SettingsBase.Synchronized(new Settings());
+
+        public Settings()
+        {
+        }
+
+        public static Settings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Windows.Media.Media3D;
+
+using RFCCollections;
+using RFCPersistence;
+using trickCarz = RS2.RS2SupportedSolver;
+using CroppingMesh = RFC.EdgyMesh;
+
+
+using LORRAVIA;
+
+using RFC.GeometryInformation;
+using devDept.Geometry;
+
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+
+using RFC.DataModel;
+
+using RS3;
+
+using DefM = global::Tooler.DeformationMethods;
+
+using RS2Core = RS2;
+
+namespace RS3
+{
+    /// <summary>
+    /// A deformed copy of the mesh surface, with no behaviour beyond the base node.
+    /// </summary>
+    public class DeformationNode : DeformationRelatedNode, ICanHaveUnaddedEntity, INotExportableGeometryNode, ITaggable
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>        
+        public DeformationNode(string uid, string name, CAD3DGraph graph, DeformationOperationNode parent, int resultMaterial, bool initializeLater) :
+            this(uid, name, null, graph, parent, resultMaterial, initializeLater)
+        {
+        }
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public DeformationNode(string uid, string name, LabelModel label, CAD3DGraph graph, DeformationOperationNode parent, int resultMaterial, bool initializeLater) :
+            base(uid, name, label, graph, parent, resultMaterial, initializeLater)
+        {
+            FileLabel = "DeformationNode";
+        }
+    }
+}

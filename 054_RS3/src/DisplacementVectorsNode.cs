@@ -1,0 +1,55 @@
+using System.Windows.Media.Media3D;
+
+using RFCCollections;
+using RFCPersistence;
+using trickCarz = RS2.RS2SupportedSolver;
+using CroppingMesh = RFC.EdgyMesh;
+
+
+using LORRAVIA;
+
+using RFC.GeometryInformation;
+using devDept.Geometry;
+
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+
+using RFC.DataModel;
+
+using RS3;
+
+using DefM = global::Tooler.DeformationMethods;
+
+using RS2Core = RS2;
+
+namespace RS3
+{
+    /// <summary>
+    /// Displacement vectors are drawn at fixed data types, not the user-selected contour type.
+    /// </summary>
+    public class DisplacementVectorsNode : DeformationRelatedNode, INotExportableGeometryNode, ITaggable
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>        
+        public DisplacementVectorsNode(string uid, string name, CAD3DGraph graph, DisplacementVectorsOperationNode parent, int resultMaterial, bool initializeLater) :
+            this(uid, name, null, graph, parent, resultMaterial, initializeLater)
+        {
+        }
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public DisplacementVectorsNode(string uid, string name, LabelModel label, CAD3DGraph graph, DisplacementVectorsOperationNode parent, int resultMaterial, bool initializeLater) :
+            base(uid, name, label, graph, parent, resultMaterial, initializeLater)
+        {
+            FileLabel = "DisplacementVectorsNode";
+        }
+
+        public override bool getUsesVariableDataType()
+        {
+            return false;
+        }
+    }
+}
