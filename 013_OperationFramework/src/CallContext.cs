@@ -38,7 +38,7 @@ namespace OperationFramework
     public static class CallContextConversions
     {
 
-        static public Func<I1, CallContext, O1> Convert<I1, O1>(Func<I1, O1> inFunc)
+        static public Func<I1, CallContext, O1> Convert<I1, O1>(this Func<I1, O1> inFunc)
         {
 
             // The context argument is accepted only to match the shared signature and is ignored,
@@ -48,7 +48,7 @@ namespace OperationFramework
 
         }
 
-        static public Func<I1, CallContext, O1> Convert<I1, O1>(Func<I1, CancellationToken, O1> inFunc)
+        static public Func<I1, CallContext, O1> Convert<I1, O1>(this Func<I1, CancellationToken, O1> inFunc)
         {
 
             // Forwards the context's token, so cancelling it reaches the wrapped function; a null
@@ -58,7 +58,7 @@ namespace OperationFramework
 
         }
 
-        static public Func<I1, I2, CallContext, O1> Convert<I1, I2, O1>(Func<I1, I2, O1> inFunc)
+        static public Func<I1, I2, CallContext, O1> Convert<I1, I2, O1>(this Func<I1, I2, O1> inFunc)
         {
 
             return (i1, i2, context)
@@ -66,7 +66,7 @@ namespace OperationFramework
 
         }
 
-        static public Func<I1, I2, CallContext, O1> Convert<I1, I2, O1>(Func<I1, I2, CancellationToken, O1> inFunc)
+        static public Func<I1, I2, CallContext, O1> Convert<I1, I2, O1>(this Func<I1, I2, CancellationToken, O1> inFunc)
         {
 
             return (i1, i2, context)
@@ -74,7 +74,7 @@ namespace OperationFramework
 
         }
 
-        static public Func<I1, I2, I3, CallContext, O1> Convert<I1, I2, I3, O1>(Func<I1, I2, I3, O1> inFunc)
+        static public Func<I1, I2, I3, CallContext, O1> Convert<I1, I2, I3, O1>(this Func<I1, I2, I3, O1> inFunc)
         {
 
             return (i1, i2, i3, context)
@@ -82,7 +82,7 @@ namespace OperationFramework
 
         }
 
-        static public Func<I1, I2, I3, CallContext, O1> Convert<I1, I2, I3, O1>(Func<I1, I2, I3, CancellationToken, O1> inFunc)
+        static public Func<I1, I2, I3, CallContext, O1> Convert<I1, I2, I3, O1>(this Func<I1, I2, I3, CancellationToken, O1> inFunc)
         {
 
             return (i1, i2, i3, context)

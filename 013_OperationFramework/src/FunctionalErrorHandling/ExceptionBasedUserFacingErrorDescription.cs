@@ -64,7 +64,7 @@ namespace OperationFramework.FunctionalErrorHandling
             // Reading .Value is safe only because BuildErrorIfApplicable on this description
             // always returns a value. The Try overload decides which exception types reach the
             // handler.
-            return toRun.Try(ex => handler1.BuildErrorIfApplicable(ex).Value);
+            return toRun.Try((TException1 ex) => handler1.BuildErrorIfApplicable(ex).Value);
         }
 
         Result<object, UserFacingError> UserFacingErrorSetBase.GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun<object>(toRun);
@@ -99,7 +99,7 @@ namespace OperationFramework.FunctionalErrorHandling
         /// </summary>
         public Result<TOutput, UserFacingError> GetErrorsForRun<TOutput>(Func<Result<TOutput, UserFacingError>> toRun)
         {
-            return toRun.Try(ex => handler1.BuildErrorIfApplicable(ex).Value, ex => handler2.BuildErrorIfApplicable(ex).Value);
+            return toRun.Try((TException1 ex) => handler1.BuildErrorIfApplicable(ex).Value, (TException2 ex) => handler2.BuildErrorIfApplicable(ex).Value);
         }
 
         Result<object, UserFacingError> UserFacingErrorSetBase.GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun<object>(toRun);
@@ -138,7 +138,7 @@ namespace OperationFramework.FunctionalErrorHandling
         /// </summary>
         public Result<TOutput, UserFacingError> GetErrorsForRun<TOutput>(Func<Result<TOutput, UserFacingError>> toRun)
         {
-            return toRun.Try(ex => handler1.BuildErrorIfApplicable(ex).Value, ex => handler2.BuildErrorIfApplicable(ex).Value, ex => handler3.BuildErrorIfApplicable(ex).Value);
+            return toRun.Try((TException1 ex) => handler1.BuildErrorIfApplicable(ex).Value, (TException2 ex) => handler2.BuildErrorIfApplicable(ex).Value, (TException3 ex) => handler3.BuildErrorIfApplicable(ex).Value);
         }
 
         Result<object, UserFacingError> UserFacingErrorSetBase.GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun<object>(toRun);
@@ -181,7 +181,7 @@ namespace OperationFramework.FunctionalErrorHandling
 
         public Result<TOutput, UserFacingError> GetErrorsForRun<TOutput>(Func<Result<TOutput, UserFacingError>> toRun)
         {
-            return toRun.Try(ex => handler1.BuildErrorIfApplicable(ex).Value, ex => handler2.BuildErrorIfApplicable(ex).Value, ex => handler3.BuildErrorIfApplicable(ex).Value, ex => handler4.BuildErrorIfApplicable(ex).Value);
+            return toRun.Try((TException1 ex) => handler1.BuildErrorIfApplicable(ex).Value, (TException2 ex) => handler2.BuildErrorIfApplicable(ex).Value, (TException3 ex) => handler3.BuildErrorIfApplicable(ex).Value, (TException4 ex) => handler4.BuildErrorIfApplicable(ex).Value);
         }
 
         Result<object, UserFacingError> UserFacingErrorSetBase.GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun<object>(toRun);
@@ -224,7 +224,7 @@ namespace OperationFramework.FunctionalErrorHandling
 
         public Result<TOutput, UserFacingError> GetErrorsForRun<TOutput>(Func<Result<TOutput, UserFacingError>> toRun)
         {
-            return toRun.Try(ex => handler1.BuildErrorIfApplicable(ex).Value, ex => handler2.BuildErrorIfApplicable(ex).Value, ex => handler3.BuildErrorIfApplicable(ex).Value, ex => handler4.BuildErrorIfApplicable(ex).Value, ex => handler5.BuildErrorIfApplicable(ex).Value);
+            return toRun.Try((TException1 ex) => handler1.BuildErrorIfApplicable(ex).Value, (TException2 ex) => handler2.BuildErrorIfApplicable(ex).Value, (TException3 ex) => handler3.BuildErrorIfApplicable(ex).Value, (TException4 ex) => handler4.BuildErrorIfApplicable(ex).Value, (TException5 ex) => handler5.BuildErrorIfApplicable(ex).Value);
         }
 
         Result<object, UserFacingError> UserFacingErrorSetBase.GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun<object>(toRun);
@@ -272,7 +272,7 @@ namespace OperationFramework.FunctionalErrorHandling
 
         public Result<TOutput, UserFacingError> GetErrorsForRun<TOutput>(Func<Result<TOutput, UserFacingError>> toRun)
         {
-            return toRun.Try(ex => handler1.BuildErrorIfApplicable(ex).Value, ex => handler2.BuildErrorIfApplicable(ex).Value, ex => handler3.BuildErrorIfApplicable(ex).Value, ex => handler4.BuildErrorIfApplicable(ex).Value, ex => handler5.BuildErrorIfApplicable(ex).Value, ex => handler6.BuildErrorIfApplicable(ex).Value);
+            return toRun.Try((TException1 ex) => handler1.BuildErrorIfApplicable(ex).Value, (TException2 ex) => handler2.BuildErrorIfApplicable(ex).Value, (TException3 ex) => handler3.BuildErrorIfApplicable(ex).Value, (TException4 ex) => handler4.BuildErrorIfApplicable(ex).Value, (TException5 ex) => handler5.BuildErrorIfApplicable(ex).Value, (TException6 ex) => handler6.BuildErrorIfApplicable(ex).Value);
         }
 
         Result<object, UserFacingError> UserFacingErrorSetBase.GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun<object>(toRun);

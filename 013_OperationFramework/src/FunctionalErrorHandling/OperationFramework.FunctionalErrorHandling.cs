@@ -32,7 +32,7 @@ namespace OperationFramework.FunctionalErrorHandling
         /// The cast runs only on a success value; a stored value of the wrong type throws
         /// InvalidCastException instead of becoming an error result.
         /// </summary>
-        public static Result<T, UserFacingError> ConvertResultToGeneric<T>(Result<object, UserFacingError> nonGeneric)
+        public static Result<T, UserFacingError> ConvertResultToGeneric<T>(this Result<object, UserFacingError> nonGeneric)
         {
             return nonGeneric.Map(o => (T)o);
         }

@@ -8,8 +8,8 @@ using System.Threading.Tasks;
 using CSharpFunctionalExtensions;
 using OperationFramework.OperationDescriptors;
 using OperationFramework.OperationImplementations;
-using QuickGraph;
-using QuickGraph.Algorithms;
+using QuikGraph;
+using QuikGraph.Algorithms;
 
 
 namespace OperationFramework.OperationConstructors
@@ -451,7 +451,16 @@ namespace OperationFramework.OperationConstructors
 
             public OperationInOutDescriptor<T> Descriptor => descriptor;
 
-            public virtual Maybe<T> Value => _value;
+            public virtual Maybe<T> Value
+            {
+                get => _value;
+                set
+                {
+                    _value = value;
+                    ParameterChanged?.Invoke();
+                    PropegateValueChange();
+                }
+            }
 
             OperationInOutDescriptor OperationInOutImplementation.Descriptor => this.descriptor;
 

@@ -5,6 +5,7 @@ namespace OperationFrameworkWPF.ViewModel
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Input;
+    using LORRAVIA;
     using OperationFramework;
     using OperationFramework.OperationConstructors;
     using OperationFramework.OperationImplementations;

@@ -2,6 +2,7 @@ namespace OperationFrameworkWPF.ViewModel.EditorViewModels
 {
     using System.Linq;
     using System.Windows.Input;
+    using LORRAVIA;
     using Microsoft.Win32;
     using OperationFramework.MetaData;
     using OperationFramework.OperationImplementations;

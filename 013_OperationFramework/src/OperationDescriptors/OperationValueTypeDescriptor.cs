@@ -1,0 +1,9 @@
+namespace OperationFramework.OperationDescriptors
+{
+    /// <summary>
+    /// Typed form of OperationValueTypeDescriptor; covariant in T like OperationInOutDescriptor of T.
+    /// </summary>
+    public interface OperationValueTypeDescriptor<out T> : OperationValueTypeDescriptor
+    {
+    }
+}
