@@ -1,4 +1,4 @@
-using RFC.Globals;
+using LORRAVIA.Globals;
 using System.Diagnostics.CodeAnalysis;
 
 namespace LORRAVIA {

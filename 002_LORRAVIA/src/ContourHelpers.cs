@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media;
-using RFC.Extensions.Databinding;
+using LORRAVIA.Extensions.Databinding;
 
 namespace LORRAVIA
 {

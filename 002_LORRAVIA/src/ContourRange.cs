@@ -1,6 +1,6 @@
 using MMB.Event;
-using RFC.Filters;
-using RFC.Filters.SmoothingOps;
+using LORRAVIA.Filters;
+using LORRAVIA.Filters.SmoothingOps;
 using Scenes;
 using Serilog;
 using System;

@@ -5,7 +5,7 @@ namespace LORRAVIA
     /// </summary>
     public interface IAsyncAction
     {
-        LORRAVIABackgroundWorker Worker
+        RFCBackgroundWorker Worker
         {
             get;
             set;

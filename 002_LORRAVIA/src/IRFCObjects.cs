@@ -5,15 +5,15 @@ namespace LORRAVIA
         /// <summary>
         /// Builds the property tree against the given project.
         /// </summary>
-        LORRAVIAPropertyTree buildTree(IStagedProject proj);
+        RFCPropertyTree buildTree(IStagedProject proj);
     }
     public interface IRFCPropertyBuildTableSpecifically : IRFCProperty
     {
-        LORRAVIAPropertyTree buildTable(IStagedProject proj);
+        RFCPropertyTree buildTable(IStagedProject proj);
     }
 
     public interface IRFCPropertyTypeBuilder
     {
-        LORRAVIAPropertyTree getTreeForType(System.Type type);
+        RFCPropertyTree getTreeForType(System.Type type);
     }
 }

@@ -14,7 +14,7 @@ namespace LORRAVIA
       /// Raised with the vector itself after Normalize, SetLength and FlipVector; direct writes to
       /// X or Y do not raise it.
       /// </summary>
-      public LORRAVIASenderEventHandler     VectorGeometryChanged;
+      public RFCSenderEventHandler     VectorGeometryChanged;
       /// <summary>
       /// Default constructor.
       /// </summary>

@@ -9,9 +9,9 @@ namespace LORRAVIA
    /// <summary>
    /// The root is a placeholder that holds copied subtrees; it only groups them.
    /// </summary>
-   public class LORRAVIAMergedPropertyTree : LORRAVIAPropertyTree
+   public class LORRAVIAMergedPropertyTree : RFCPropertyTree
    {
-      public LORRAVIAMergedPropertyTree(LORRAVIAPropertyTree existingTree, IRFCProperty property, IList<MergeTreeHelper> properties) : base("DummyRootNode")
+      public LORRAVIAMergedPropertyTree(RFCPropertyTree existingTree, IRFCProperty property, IList<MergeTreeHelper> properties) : base("DummyRootNode")
       {
          // FilterMergedTree walks this tree, hides what is not shared and nulls what differs.
          SetFilter(eLORRAVIAPropertyTreeFilters.DIALOG);
@@ -19,9 +19,9 @@ namespace LORRAVIA
          FilterMergedTree(this, property, properties);
       }
 
-      public LORRAVIAMergedPropertyTree(IList<LORRAVIAPropertyTree> trees, IList<IRFCProperty> properties) : base("DummyRootNode")
+      public LORRAVIAMergedPropertyTree(IList<RFCPropertyTree> trees, IList<IRFCProperty> properties) : base("DummyRootNode")
       {
-         foreach (LORRAVIAPropertyTree tree in trees)
+         foreach (RFCPropertyTree tree in trees)
          {
             AddSubTreeToRoot(tree);
          }
@@ -62,9 +62,9 @@ namespace LORRAVIA
       /// Each item gets a tab tree when it supports tabs, otherwise its full tree. trees is built
       /// in the same order as items so that indexes match.
       /// </summary>
-      public static LORRAVIAPropertyTree MergeProperties(IEnumerable<IRFCProperty> items, IStagedProject proj, string tabHeader = "")
+      public static RFCPropertyTree MergeProperties(IEnumerable<IRFCProperty> items, IStagedProject proj, string tabHeader = "")
       {
-         List<LORRAVIAPropertyTree> trees = new List<LORRAVIAPropertyTree>();
+         List<RFCPropertyTree> trees = new List<RFCPropertyTree>();
          foreach (IRFCProperty prop in items)
          {
             if (prop is ITabbedProperty tabbedProp)
@@ -79,7 +79,7 @@ namespace LORRAVIA
          return MergeProperties(items, trees, proj);
       }
 
-      public static LORRAVIAPropertyTree MergeProperties(IEnumerable<IRFCProperty> items, IEnumerable<LORRAVIAPropertyTree> trees, IStagedProject proj)
+      public static RFCPropertyTree MergeProperties(IEnumerable<IRFCProperty> items, IEnumerable<RFCPropertyTree> trees, IStagedProject proj)
       {
          // A single tree is returned unmerged, with no filtering or write-back helpers.
          if (trees.Count() == 1)
@@ -89,14 +89,14 @@ namespace LORRAVIA
 
          List<MergeTreeHelper> newKeys = new List<MergeTreeHelper>();
          Dictionary<string, MergeTreeHelper> namePresent = new Dictionary<string, MergeTreeHelper>();
-         LORRAVIAPropertyTree tree = null;
+         RFCPropertyTree tree = null;
          IRFCProperty property = null;
 
          // items and trees are read by index, so both must have the same order and length. A null
          // tree is skipped, but its item still counts toward numNodes.
          for (int i = 0; i < items.Count(); i++)
          {
-            LORRAVIAPropertyTree curTree = trees.ElementAt(i);
+            RFCPropertyTree curTree = trees.ElementAt(i);
             IRFCProperty curProperty = items.ElementAt(i);
             if (curTree != null)
             {
@@ -137,18 +137,18 @@ namespace LORRAVIA
          }
       }
 
-      public static LORRAVIAMergedPropertyTree AppendTrees(IList<LORRAVIAPropertyTree> trees, IList<IRFCProperty> items)
+      public static LORRAVIAMergedPropertyTree AppendTrees(IList<RFCPropertyTree> trees, IList<IRFCProperty> items)
       {
          return new LORRAVIAMergedPropertyTree(trees, items);
       }
 
-      public static void FinalizeProperties(LORRAVIAPropertyTree propertyTree, IList<MergeTreeHelper> items, IRFCProperty new_property)
+      public static void FinalizeProperties(RFCPropertyTree propertyTree, IList<MergeTreeHelper> items, IRFCProperty new_property)
       {
          // Starts the walk with new_property as the object that holds the edited values.
          FinalizeProperties(propertyTree, new_property, items, new_property);
       }
 
-      private static void FinalizeProperties(LORRAVIAPropertyTree propertyTree, IRFCProperty property, IList<MergeTreeHelper> items, IRFCProperty new_property)
+      private static void FinalizeProperties(RFCPropertyTree propertyTree, IRFCProperty property, IList<MergeTreeHelper> items, IRFCProperty new_property)
       {
          Type type = property.GetType();
          // The walk depends on the tree cursor: branch nodes recurse into their children, and the
@@ -221,7 +221,7 @@ namespace LORRAVIA
       /// <summary>
       /// Returns true when no leaf below is shared, so the caller hides that whole branch.
       /// </summary>
-      protected static bool FilterMergedTree(LORRAVIAPropertyTree propertyTree, IRFCProperty property, IList<MergeTreeHelper> properties)
+      protected static bool FilterMergedTree(RFCPropertyTree propertyTree, IRFCProperty property, IList<MergeTreeHelper> properties)
       {
          bool output = true;
          Type type = property.GetType();
@@ -283,7 +283,7 @@ namespace LORRAVIA
       /// namePresent gathers entries from all items; each call adds this item's matches and flags
       /// values that differ from the first seen.
       /// </summary>
-      private static void DetermineSharedProps(LORRAVIAPropertyTree propertyTree, IRFCProperty property, IStagedProject proj, Dictionary<string, MergeTreeHelper> namePresent)
+      private static void DetermineSharedProps(RFCPropertyTree propertyTree, IRFCProperty property, IStagedProject proj, Dictionary<string, MergeTreeHelper> namePresent)
       {
 
          Type type = property.GetType();

@@ -1,6 +1,6 @@
-using RFC.Colours;
-using RFC.Exceptions;
-using RFC.Globals;
+using LORRAVIA.Colours;
+using LORRAVIA.Exceptions;
+using LORRAVIA.Globals;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Media;
 

@@ -1,4 +1,4 @@
-using RFC.Collections;
+using LORRAVIA.Collections;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -1,4 +1,4 @@
-using RFC.Utilities.MAuth;
+using LORRAVIA.Utilities.MAuth;
 using System;
 using System.Collections.Generic;
 using System.Linq;

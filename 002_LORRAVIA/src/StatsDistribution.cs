@@ -163,9 +163,9 @@ bool stdv3X = true)
         /// Lists only the fields that apply to the current effective type, so a distribution that
         /// is not in use shows just dist and mean.
         /// </summary>
-        public LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree retval = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree retval = new RFCPropertyTree(this);
             retval.AddNodeToRoot("dist");
             retval.AddNodeToRoot("mean");
 

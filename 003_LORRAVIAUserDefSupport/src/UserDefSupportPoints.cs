@@ -63,9 +63,9 @@ namespace LORRAVIA.UserDefSupport
         /// Node names must equal the property names, which are also the keys in the
         /// ImportExportProperty attributes and the XML.
         /// </summary>
-        public LORRAVIAPropertyTree buildTree()
+        public RFCPropertyTree buildTree()
         {
-            LORRAVIAPropertyTree root = new LORRAVIAPropertyTree("UserDefSupportPoints");
+            RFCPropertyTree root = new RFCPropertyTree("UserDefSupportPoints");
             root.AddNodeToRoot("Distance", eLORRAVIAPropertyTreeFilters.kNone);
             root.AddNodeToRoot("Capacity", eLORRAVIAPropertyTreeFilters.kNone);
 

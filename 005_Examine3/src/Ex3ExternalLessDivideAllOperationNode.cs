@@ -3,8 +3,8 @@ using System.Linq;
 using CM2Interop;
 using EntityOperators;
 using LORRAVIA;
-using RFC.Interval;
-using RFC.Interval.Collapse;
+using LORRAVIA.Interval;
+using LORRAVIA.Interval.Collapse;
 
 
 namespace Examine3

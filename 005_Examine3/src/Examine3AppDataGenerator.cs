@@ -2,7 +2,7 @@ using System;
 
 using LORRAVIA;
 using LORRAVIA.IO;
-using RFC.Units;
+using LORRAVIA.Units;
 
 namespace Examine3
 {

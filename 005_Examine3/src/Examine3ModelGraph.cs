@@ -15,7 +15,7 @@ using CM2Util;
 using static EntityOperators.MeshUtility.Volume;
 using System.Windows.Input;
 
-using GuidXtns = RFC.Geometer;
+using GuidXtns = LORRAVIA.Geometer;
 using System.Windows.Controls;
 
 namespace Examine3

@@ -246,7 +246,7 @@ namespace Examine3
             // The reader object is constructed but unused. The point list below reads straight
             // from the node object.
             LORRAVIA.EyeshotBinReader reader = new LORRAVIA.EyeshotBinReader(_shDoc, _shCurrentNodeObject);
-            LORRAVIA.RFCEntityFactoryReader.LoadPointList(verts, _shCurrentNodeObject, _shDoc);
+            LORRAVIA.LORRAVIAEntityFactoryReader.LoadPointList(verts, _shCurrentNodeObject, _shDoc);
             int resultMaterial = _shCurrentNodeObject.ReadInt32();
             LORRAVIA.PolylineQueryNode.SampleType sampleGenerationLocation = (LORRAVIA.PolylineQueryNode.SampleType)_shCurrentNodeObject.ReadInt32();
             int numSamples = _shCurrentNodeObject.ReadInt32();
@@ -273,7 +273,7 @@ namespace Examine3
             LoadCommonGeometryNodeData(out string UID, out string Name, out string Role, out parents, out children, out devDept.Eyeshot.Entities.Entity _, out devDept.Eyeshot.Entities.Entity cleanEntity, out LORRAVIA.LabelModel label, out bool isExternalDivided, out List<Tuple<string, string>> appliedProperties, out bool isSelected, out LORRAVIA.SubEntityList _);
             List<Point3D> verts = new List<Point3D>();
             LORRAVIA.EyeshotBinReader reader = new LORRAVIA.EyeshotBinReader(_shDoc, _shCurrentNodeObject);
-            LORRAVIA.RFCEntityFactoryReader.LoadPointList(verts, _shCurrentNodeObject, _shDoc);
+            LORRAVIA.LORRAVIAEntityFactoryReader.LoadPointList(verts, _shCurrentNodeObject, _shDoc);
             // This int sits in the shared polyline-query layout as the result material. The stress
             // ribbon has no use for it, but it must still be read.
             _shCurrentNodeObject.ReadInt32();
@@ -583,7 +583,7 @@ namespace Examine3
             LORRAVIA.EyeshotBinReader reader = new LORRAVIA.EyeshotBinReader(_shDoc, _shCurrentNodeObject);
             // The plane is read directly from the node object. The reader instance above is
             // unused.
-            plane = LORRAVIA.RFCEntityFactoryReader.LoadPlane(_shCurrentNodeObject);
+            plane = LORRAVIA.LORRAVIAEntityFactoryReader.LoadPlane(_shCurrentNodeObject);
             int resultMaterial = _shCurrentNodeObject.ReadInt32();
 
             LORRAVIA.PlaneQueryNode n = null;

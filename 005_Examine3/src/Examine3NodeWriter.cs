@@ -10,7 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using static LORRAVIA.BoundaryApplicationGeometryNode;
-using eExportType = RFC.RFCEntityFactoryWriter.eExportType;
+using eExportType = LORRAVIA.RFCEntityFactoryWriter.eExportType;
 
 namespace Examine3
 {

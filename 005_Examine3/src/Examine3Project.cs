@@ -12,12 +12,12 @@ using GeometryHelpers;
 using GeometryUtils;
 using IrregularGrid;
 using LORRAVIA;
-using RFC.Import;
-using RFC.RS3;
+using LORRAVIA.Import;
+using LORRAVIA.RS3;
 using RS3WrapperHelpers;
 using Stl;
 using TunnelProfiler;
-using Units = RFC.Units;
+using Units = LORRAVIA.Units;
 
 namespace Examine3
 {

@@ -16,7 +16,7 @@ using CM2Interop;
 using IGLUtil;
 using LORRAVIA;
 using LORRAVIA.IO;
-using RFC.Geolib;
+using LORRAVIA.Geolib;
 
 using EntityOperators;
 using EntityOperators.Map;

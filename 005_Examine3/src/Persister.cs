@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using EAlias = Alphaleonis.Win32.Filesystem;
-using RFC.CAD3D;
+using LORRAVIA.CAD3D;
 
 namespace Examine3
 {

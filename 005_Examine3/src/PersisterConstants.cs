@@ -12,7 +12,7 @@ namespace Examine3 {
     /// same names in its folder. Because these are const fields, other assemblies copy their values
     /// at build time and must be rebuilt when any value here changes.
     /// </summary>
-    public class PersisterConstants : RFCPersisterConstants {
+    public class PersisterConstants : LORRAVIAPersisterConstants {
 
         /// <summary>Increments with each new build.</summary>
         public const string EXAMINE3_ASSEMBLY_VERSION_LABEL = "EXAMINE3_ASSEMBLY_VERSION";

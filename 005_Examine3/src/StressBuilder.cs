@@ -6,7 +6,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using LORRAVIA;
-using RFC.RTree;
+using LORRAVIA.RTree;
 
 namespace Examine3
 {

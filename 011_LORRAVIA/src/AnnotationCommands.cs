@@ -865,7 +865,7 @@ namespace LORRAVIA
                 IEnumerable<CAD2DNodeViewModel> views = pvc.ViewModelContainer.GetNodeViews(node).Where((CAD2DNodeViewModel view) => { return (node == view.CAD2DNode); });
                 // The entities of every matching view are collected, so the parts of one
                 // annotation change layer together.
-                List <LORRAVIA2DEntity> ents = new List<LORRAVIA2DEntity>();
+                List <RFC2DEntity> ents = new List<RFC2DEntity>();
                 foreach (CAD2DNodeViewModel view in views)
                 {
                     ents.AddRange(view.ViewedEntities);
@@ -888,7 +888,7 @@ namespace LORRAVIA
             {
                 CAD2DGeometryNode node = selectedNodes.First();
                 IEnumerable<CAD2DNodeViewModel> views = pvc.ViewModelContainer.GetNodeViews(node).Where((CAD2DNodeViewModel view) => { return (node == view.CAD2DNode); });
-                List<LORRAVIA2DEntity> ents = new List<LORRAVIA2DEntity>();
+                List<RFC2DEntity> ents = new List<RFC2DEntity>();
                 foreach (CAD2DNodeViewModel view in views)
                 {
                     ents.AddRange(view.ViewedEntities);

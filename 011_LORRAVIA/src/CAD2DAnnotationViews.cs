@@ -186,7 +186,7 @@ namespace LORRAVIA
         }
 
 
-        static void AddColumnHeadingsFromSubtree(LORRAVIAPropertyTree propertyTree, IRFCProperty property, List<string> colHeaders, IStagedProject proj) {
+        static void AddColumnHeadingsFromSubtree(RFCPropertyTree propertyTree, IRFCProperty property, List<string> colHeaders, IStagedProject proj) {
             foreach (string s in GetColumnHeadings(propertyTree, property, proj)) {
                 // Headings are merged across all properties in first-seen order, and a repeated
                 // heading maps to one shared column.
@@ -195,7 +195,7 @@ namespace LORRAVIA
                 }
             }
         }
-        static List<string> GetColumnHeadings(LORRAVIAPropertyTree propertyTree, IRFCProperty property, IStagedProject proj) {
+        static List<string> GetColumnHeadings(RFCPropertyTree propertyTree, IRFCProperty property, IStagedProject proj) {
             List<string> colHeads = new List<string>();
             System.Type propertytype = property.GetType();
 
@@ -286,7 +286,7 @@ namespace LORRAVIA
             _infoGrid[row][col] = str;
         }
 
-        void AddDataToGrid(LORRAVIAPropertyTree propertyTree, IRFCProperty property, int row_index, List<string> columnHeaders) {
+        void AddDataToGrid(RFCPropertyTree propertyTree, IRFCProperty property, int row_index, List<string> columnHeaders) {
             for (LORRAVIATreeNode node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode()) {
                 if (propertyTree.IsCurrentNodeBranch()) {
                     LORRAVIAPropertyNode p = node as LORRAVIAPropertyNode;
@@ -328,7 +328,7 @@ namespace LORRAVIA
 
         void RebuildTable() {
             List<IRFCProperty> propertiesToDisplay = (Node as AnnotationPropertyTableNode)?.PropertiesToDisplay();
-            List<LORRAVIAPropertyTree> propertyTrees = (Node as AnnotationPropertyTableNode)?.PropertyTrees();
+            List<RFCPropertyTree> propertyTrees = (Node as AnnotationPropertyTableNode)?.PropertyTrees();
             if (propertyTrees == null || propertiesToDisplay == null) {
                 return;
             }

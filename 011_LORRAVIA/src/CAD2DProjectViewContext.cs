@@ -345,7 +345,7 @@ namespace LORRAVIA
         /// Picks a menu name by entity type. The order matters because the subclass checks come
         /// before the base-class checks. An empty string means no match.
         /// </summary>
-        public virtual string get_context_menu_for_entity(LORRAVIA2DEntity ent)
+        public virtual string get_context_menu_for_entity(RFC2DEntity ent)
         {
             string contextMenuName = "";
 

@@ -145,7 +145,7 @@ namespace LORRAVIA
         {
             foreach (var polyVM in layer.viewModels)
             {
-                foreach (LORRAVIA2DEntity ent in polyVM.ViewedEntities)
+                foreach (RFC2DEntity ent in polyVM.ViewedEntities)
                 {
                     ent.isExplicitlySelected = select;
                 }

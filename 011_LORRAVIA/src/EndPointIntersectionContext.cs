@@ -10,7 +10,7 @@ namespace LORRAVIA
 		/// </summary>
 		public bool IsFirstPoint { get; private set; }
 
-		public EndPointIntersectionContext(LORRAVIA2DEntity entity, bool isFirstPoint)
+		public EndPointIntersectionContext(RFC2DEntity entity, bool isFirstPoint)
 			: base(entity)
 		{
 			IsFirstPoint = isFirstPoint;

@@ -12,7 +12,7 @@ namespace LORRAVIA
     public class LayerMoveUpDownAction : CAD2DNonDatabaseAction
     {
         private readonly CAD2DProjectViewContext _context;
-        private readonly IList<LORRAVIA2DEntity> _entities;
+        private readonly IList<RFC2DEntity> _entities;
         private readonly bool _moveUp;
 
         public override string Name
@@ -20,7 +20,7 @@ namespace LORRAVIA
             get { return "Move Entity " + (_moveUp ? "Forward" : "Backward"); }
         }
 
-        public LayerMoveUpDownAction(CAD2DProjectViewContext context, IList<LORRAVIA2DEntity> entities, bool moveUp)
+        public LayerMoveUpDownAction(CAD2DProjectViewContext context, IList<RFC2DEntity> entities, bool moveUp)
         {
             _context = context;
             _entities = entities;
@@ -29,7 +29,7 @@ namespace LORRAVIA
 
         public override bool Do()
         {
-            foreach (LORRAVIA2DEntity e in _entities)
+            foreach (RFC2DEntity e in _entities)
             {
                 // With no viewport, this step is skipped silently but still reported as a success.
                 _context.Viewport?.MoveEntityUpDownInLayer(e, _moveUp);
@@ -40,7 +40,7 @@ namespace LORRAVIA
 
         public override bool Undo()
         {
-            foreach (LORRAVIA2DEntity e in _entities)
+            foreach (RFC2DEntity e in _entities)
             {
                 // This only reverses cleanly if Do actually moved each entity; a move that was
                 // blocked at a layer edge is still reversed here.
@@ -58,7 +58,7 @@ namespace LORRAVIA
     public class LayerSetLayerAction : CAD2DNonDatabaseAction
     {
         private readonly CAD2DProjectViewContext _context;
-        private readonly IList<Tuple<LORRAVIA2DEntity, int, int>> _entities;
+        private readonly IList<Tuple<RFC2DEntity, int, int>> _entities;
         private readonly int _layer;
 
         public override string Name
@@ -66,19 +66,19 @@ namespace LORRAVIA
             get { return "Set Entity Layer"; }
         }
 
-        public LayerSetLayerAction(CAD2DProjectViewContext context, IList<LORRAVIA2DEntity> entities, int layer)
+        public LayerSetLayerAction(CAD2DProjectViewContext context, IList<RFC2DEntity> entities, int layer)
         {
             _context = context;
-            _entities = new List<Tuple<LORRAVIA2DEntity, int, int>>(entities.Count);
+            _entities = new List<Tuple<RFC2DEntity, int, int>>(entities.Count);
             // The position is one variable passed by ref to every GetEntityLayer call, so each
             // call starts from the value the previous call left.
             int currentPosition = 0;
-            foreach (LORRAVIA2DEntity e in entities)
+            foreach (RFC2DEntity e in entities)
             {
                 // This uses Viewport without a null check, unlike Do and Undo, so the viewport
                 // must exist when the action is built.
                 int currentLayer = context.Viewport.GetEntityLayer(e, ref currentPosition);
-                _entities.Add(new Tuple<LORRAVIA2DEntity, int, int>(e, currentLayer, currentPosition));
+                _entities.Add(new Tuple<RFC2DEntity, int, int>(e, currentLayer, currentPosition));
             }
 
             _layer = layer;
@@ -86,7 +86,7 @@ namespace LORRAVIA
 
         public override bool Do()
         {
-            foreach (Tuple<LORRAVIA2DEntity, int, int> e in _entities)
+            foreach (Tuple<RFC2DEntity, int, int> e in _entities)
             {
                 _context.Viewport?.SetEntityLayer(e.Item1, _layer);
             }
@@ -96,7 +96,7 @@ namespace LORRAVIA
 
         public override bool Undo()
         {
-            foreach (Tuple<LORRAVIA2DEntity, int, int> e in _entities)
+            foreach (Tuple<RFC2DEntity, int, int> e in _entities)
             {
                 // Undo uses the three-argument overload so the entity also returns to its old
                 // position within the layer.

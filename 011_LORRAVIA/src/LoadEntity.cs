@@ -10,7 +10,7 @@ namespace LORRAVIA
     /// Shared base for boundary application entities: subclasses supply the brush, and this class
     /// provides extents and the construction crosses drawn while the boundary is still being built.
     /// </summary>
-    public abstract class BoundaryApplicationEntity : LORRAVIA2DEntity
+    public abstract class BoundaryApplicationEntity : RFC2DEntity
     {
         protected Pen _crossPen;
         protected Pen _linePen;

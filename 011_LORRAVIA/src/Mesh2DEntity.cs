@@ -10,7 +10,7 @@ namespace LORRAVIA
     /// Draws a mesh as one filled triangle per entry, coloured by the material each triangle has at
     /// the current stage.
     /// </summary>
-    public class Mesh2DEntity : LORRAVIA2DEntity
+    public class Mesh2DEntity : RFC2DEntity
     {
         protected Dictionary<string, Brush> idToBrushDictionary;
         protected Dictionary<string, Pen> idToPenDictionary;

@@ -162,7 +162,7 @@ namespace LORRAVIA
 		}
 
 
-        private RFC2DPropertyGenerator propertyGenerator { get; set; } = null;
+        private LORRAVIA2DPropertyGenerator propertyGenerator { get; set; } = null;
 		private RFCPropertyTree propertyTree { get; set; } = null;
 		private IRFCProperty propToUse { get; set; } = null;
 		private Type typeToUse { get; set; } = null;
@@ -307,7 +307,7 @@ namespace LORRAVIA
 			// the grid can rebuild it.
 			if (propertyTree != null && propToUse != null)
 			{
-                propertyGenerator = new RFC2DPropertyGenerator(propToUse, ((ICAD2DProject)_proj)?.Units, RegeneratePropertyGrid, proj: _proj);
+                propertyGenerator = new LORRAVIA2DPropertyGenerator(propToUse, ((ICAD2DProject)_proj)?.Units, RegeneratePropertyGrid, proj: _proj);
                 GridItemsSource = propertyGenerator.GenerateDataGrid(propertyTree);
             }
 

@@ -1,5 +1,5 @@
 using LORRAVIA.PropertyDefinitions;
-using RFC.AnalysisTypes;
+using LORRAVIA.AnalysisTypes;
 using System.Collections;
 using System.Collections.Generic;
 using utility;

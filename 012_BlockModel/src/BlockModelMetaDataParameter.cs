@@ -3,7 +3,7 @@ using System.Linq;
 using System;
 
 using LORRAVIA.PropertyDefinitions;
-using RFC.AnalysisTypes;
+using LORRAVIA.AnalysisTypes;
 using LORRAVIA.Serialization;
 
 namespace BlockModel

@@ -1,6 +1,6 @@
 using System;
 using LORRAVIA;
-using RFC.AnalysisTypes;
+using LORRAVIA.AnalysisTypes;
 using LORRAVIA.Serialization;
 using LORRAVIA.PropertyDefinitions;
 

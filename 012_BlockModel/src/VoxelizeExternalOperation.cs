@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 
-using Rocscience;
+using Dallatix;
 using EntityOperators;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;

@@ -1,6 +1,6 @@
 using Rocfall3;
 using LORRAVIA;
-using RFC.FileReaders;
+using LORRAVIA.FileReaders;
 using System;
 using System.Collections.Generic;
 using System.Linq;

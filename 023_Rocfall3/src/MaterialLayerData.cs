@@ -128,7 +128,7 @@ namespace Rocfall3
         /// Grows rect to cover every point of every polygon in every region; a layer with no
         /// regions leaves rect unchanged.
         /// </summary>
-        public void GetExtents(RFC2DRect rect)
+        public void GetExtents(LORRAVIA2DRect rect)
         {
             for(int i = 0; i < regionList.Count; i++)
             {

@@ -106,7 +106,7 @@ namespace Rocfall3
         /// <summary>
         /// Grows rect to contain every point of every polygon; an empty region leaves it unchanged.
         /// </summary>
-        public void GetExtents(RFC2DRect rect)
+        public void GetExtents(LORRAVIA2DRect rect)
         {
             for (int i = 0; i < polyList.Count; i++)
             {

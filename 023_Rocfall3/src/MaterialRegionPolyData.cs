@@ -115,7 +115,7 @@ namespace Rocfall3
         #endregion
 
         #region Functional
-        public void GetExtents(RFC2DRect rect)
+        public void GetExtents(LORRAVIA2DRect rect)
         {
             for (int i = 0; i < points.Count; i++)
             {

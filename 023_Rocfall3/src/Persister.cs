@@ -337,7 +337,7 @@ namespace Rocfall3
 
     }
 
-    public class PersisterConstants : RFCPersisterConstants
+    public class PersisterConstants : LORRAVIAPersisterConstants
     {
         public const string ROCFALL3_ASSEMBLY_VERSION_LABEL = "ROCFALL3_ASSEMBLY_VERSION";
         /// <summary>

@@ -288,7 +288,7 @@ namespace Rocfall3
       // The reads below must follow the written order: point list, result material, sample type,
       // then sample count.
       var binReader = new LORRAVIA.EyeshotBinReader(_shDoc, _shCurrentNodeObject);
-      LORRAVIA.RFCEntityFactoryReader.LoadPointList(verts, _shCurrentNodeObject, _shDoc);
+      LORRAVIA.LORRAVIAEntityFactoryReader.LoadPointList(verts, _shCurrentNodeObject, _shDoc);
       int resultMaterial = _shCurrentNodeObject.ReadInt32();
       // The stored integer is cast straight to the enum, so a value outside the enum is kept as a
       // number.

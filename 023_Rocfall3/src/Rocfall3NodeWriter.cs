@@ -1,11 +1,11 @@
 using LORRAVIA;
-using RFC.FileReaders;
-using RFC.FileTypeReaders;
+using LORRAVIA.FileReaders;
+using LORRAVIA.FileTypeReaders;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using static LORRAVIA.RFCEntityFactoryReader;
+using static LORRAVIA.LORRAVIAEntityFactoryReader;
 
 namespace Rocfall3
 {

@@ -7,8 +7,8 @@ using System.Drawing;
 using Point = devDept.Geometry.Point3D;
 using Vector = devDept.Geometry.Vector3D;
 
-using IRFCProperty = RFC.IRFCProperty;
-using UnitSystem = RFC.Units.UnitSystem;
+using IRFCProperty = LORRAVIA.IRFCProperty;
+using UnitSystem = LORRAVIA.Units.UnitSystem;
 using RocSphere = RF3Engine.RFEngineSphere;
 
 using RF3Engine;

@@ -2,7 +2,7 @@ using devDept.Eyeshot.Entities;
 using LORRAVIA;
 using System;
 using System.Windows;
-using RFC.DataModel;
+using LORRAVIA.DataModel;
 
 namespace Rocfall3
 {

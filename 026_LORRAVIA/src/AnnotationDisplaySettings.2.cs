@@ -146,9 +146,9 @@ namespace LORRAVIA
         /// The root nodes appear in the order added; the names must match the properties' nameof
         /// values for the tree to bind them.
         /// </summary>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject a)
+        public override RFCPropertyTree buildTree(IStagedProject a)
         {
-            var propTree = new LORRAVIAPropertyTree(this);
+            var propTree = new RFCPropertyTree(this);
 
             propTree.AddNodeToRoot(nameof(TextBoxFont));
             propTree.AddNodeToRoot(nameof(TextBoxFontSize));
@@ -350,9 +350,9 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject a)
+        public override RFCPropertyTree buildTree(IStagedProject a)
         {
-            var propTree = new LORRAVIAPropertyTree(this);
+            var propTree = new RFCPropertyTree(this);
 
             propTree.AddNodeToRoot(nameof(PropertyTableFont));
             propTree.AddNodeToRoot(nameof(PropertyTableFontSize));
@@ -473,7 +473,7 @@ namespace LORRAVIA
         /// The blend percentage node is added only while AlphaBlend is true, so the tree must be
         /// rebuilt when AlphaBlend changes.
         /// </summary>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var propTree = base.buildTree(proj);
             propTree.AddNodeToRoot("AlphaBlend");

@@ -280,7 +280,7 @@ namespace LORRAVIA
         /// tree can be null, so the null-conditional calls skip adding nodes rather than throwing.
         /// The order of the nodes here decides the order shown in the editor.
         /// </summary>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = base.buildTree(proj);
             tree?.AddNodeToRoot("lineThickness");
@@ -354,7 +354,7 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = base.buildTree(proj);
             tree?.AddNodeToRoot("FillBackground");
@@ -466,7 +466,7 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = base.buildTree(proj);
             tree?.AddNodeToRoot("ArrowAtHead");
@@ -592,7 +592,7 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = base.buildTree(proj);
             tree?.AddNodeToRoot("ShowUnits");
@@ -787,7 +787,7 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = base.buildTree(proj);
             tree?.AddNodeToRoot("ObjectLines");
@@ -919,7 +919,7 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = base.buildTree(proj);
             tree?.AddNodeToRoot("ExtensionLines");
@@ -956,12 +956,12 @@ namespace LORRAVIA
             return res;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             // This builds a new tree instead of calling base.buildTree. The editor shows only the
             // nodes listed here, so the arrow switches never appear for ratio dimensions, even
             // though they are still copied and saved.
-            var tree = new LORRAVIAPropertyTree(this);
+            var tree = new RFCPropertyTree(this);
 
             tree?.AddNodeToRoot("lineThickness");
             tree?.AddNodeToRoot("lineColor");
@@ -1064,7 +1064,7 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = base.buildTree(proj);
             tree?.AddNodeToRoot("AxesFont");

@@ -187,7 +187,7 @@ namespace LORRAVIA
         private bool _rebuiltTable;
         private List<PropertyData> _propertyList;
         private readonly Type propertyTableType;
-        private List<LORRAVIAPropertyTree> _propertyTrees = new List<LORRAVIAPropertyTree>();
+        private List<RFCPropertyTree> _propertyTrees = new List<RFCPropertyTree>();
 
         public AnnotationPropertyTableNode(Type propertyTableType_, bool autoScale_, Polyline2D polyline, eAnnotationType type, IStagedProject stagedProject, AnnotationDisplaySettings dispSettings) : base(polyline, type, stagedProject, dispSettings)
         {
@@ -246,7 +246,7 @@ namespace LORRAVIA
         /// <summary>
         /// This returns the live list, which RecreatePropertiesList clears and refills in place.
         /// </summary>
-        public List<LORRAVIAPropertyTree> PropertyTrees()
+        public List<RFCPropertyTree> PropertyTrees()
         {
             return _propertyTrees;
         }
@@ -262,7 +262,7 @@ namespace LORRAVIA
             _propertyTrees.Clear();
             foreach (var p in _propertyList ?? new List<PropertyData>())
             {
-                LORRAVIAPropertyTree tree = (p as IRFCProperty).buildTree(cad2DProj as IStagedProject);
+                RFCPropertyTree tree = (p as IRFCProperty).buildTree(cad2DProj as IStagedProject);
                 tree.SetFilter(eLORRAVIAPropertyTreeFilters.TESTINGONLY);
                 _propertyTrees.Add(tree);
             }

@@ -39,9 +39,9 @@ namespace LORRAVIA
             NodeGeometryChanged?.Invoke();
         }
 
-        public virtual LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public virtual RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree tree = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree tree = new RFCPropertyTree(this);
             tree.AddNodeToRoot("Name", eLORRAVIAPropertyTreeFilters.None);
             return tree;
         }

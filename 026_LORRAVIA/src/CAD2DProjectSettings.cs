@@ -33,7 +33,7 @@ public abstract class CAD2DProjectSettings : PropertyChangedRaiser, IXMLConverti
 	
 	public virtual void fromXML( XObjectElement xElement, XDocumentWithMetadata xDoc ) { }
 	public virtual XObjectElement toXML( XObjectElement xElement, XDocumentWithMetadata xDoc ) { return xElement; }
-	public virtual LORRAVIAPropertyTree buildTree( IStagedProject a ) { return new LORRAVIAPropertyTree( this ); }
+	public virtual RFCPropertyTree buildTree( IStagedProject a ) { return new RFCPropertyTree( this ); }
 	
 	public virtual void copyFrom( CAD2DProjectSettings  source ) {
 		units.copyFrom( source.units );

@@ -35,7 +35,7 @@ namespace LORRAVIA
         /// _suppressNotification is set. Zoom, pan and view-extent changes that write fields
         /// directly do not raise it.
         /// </summary>
-        public LORRAVIASenderEventHandler NotifyTransformChanged; 
+        public RFCSenderEventHandler NotifyTransformChanged; 
         /* These variables define the world point and extent of the device coordinates
          * Defaults to the initial extents defined by the constructor
          * However, will update with all set functions (such as set windows functions)

@@ -50,9 +50,9 @@ namespace LORRAVIA
             return xElement;
         }
 
-        public virtual LORRAVIAPropertyTree buildTree(IStagedProject a)
+        public virtual RFCPropertyTree buildTree(IStagedProject a)
         {
-            var treeRoot = new LORRAVIAPropertyTree(this);
+            var treeRoot = new RFCPropertyTree(this);
             return treeRoot;
         }
     }
@@ -154,7 +154,7 @@ namespace LORRAVIA
         /// Only thickness and colour are added to the property tree; showVertexLabels is not added
         /// here.
         /// </summary>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var treeRoot = base.buildTree(proj);
             treeRoot?.AddNodeToRoot("lineThickness");

@@ -53,8 +53,8 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	/// The iteration fields are listed only for the Transient and Iterative methods, and the
 	/// PWP-by-stage option only for Transient.
 	/// </summary>
-	public LORRAVIAPropertyTree buildTree( IStagedProject proj ) {
-		var node = new LORRAVIAPropertyTree( this );
+	public RFCPropertyTree buildTree( IStagedProject proj ) {
+		var node = new RFCPropertyTree( this );
 		node.AddNodeToRoot( "Method", eLORRAVIAPropertyTreeFilters.None );
 		node.AddNodeToRoot( "PoreFluidWeight", eLORRAVIAPropertyTreeFilters.None );
 

@@ -64,23 +64,23 @@ namespace LORRAVIA {
         /// Math.Cos and Math.Sin, so it is in radians. Every other orientation returns fixed axis
         /// vectors, and unknown values fall back to (0, 1).
         /// </summary>
-        public RFC2DVector GetLoadVector()
+        public LORRAVIA2DVector GetLoadVector()
         {
             switch (_orientation)
             {
                 case eLoadOrientation.NormalToBoundary:
-                    return new RFC2DVector(0, 1);
+                    return new LORRAVIA2DVector(0, 1);
                 case eLoadOrientation.Vertical:
-                    return new RFC2DVector(0, 1);
+                    return new LORRAVIA2DVector(0, 1);
                 case eLoadOrientation.Horizontal:
-                    return new RFC2DVector(-1, 0);
+                    return new LORRAVIA2DVector(-1, 0);
                 case eLoadOrientation.AngleToHorizontal:
-                    return new RFC2DVector(System.Math.Cos(_angle), 
+                    return new LORRAVIA2DVector(System.Math.Cos(_angle), 
                         System.Math.Sin(_angle));
                 case eLoadOrientation.AngleToBoundary:
-                    return new RFC2DVector(0, 1);
+                    return new LORRAVIA2DVector(0, 1);
             }
-            return new RFC2DVector(0, 1);
+            return new LORRAVIA2DVector(0, 1);
         }
     }
 }

@@ -155,9 +155,9 @@ namespace LORRAVIA
             }
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree tree = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree tree = new RFCPropertyTree(this);
             tree.AddNodeToRoot("Length");
             // Area shows in the tree only for polygons, matching the Area getter.
             if (Polyline.IsPolygon)

@@ -10,12 +10,12 @@ using RFCLib;
 using EvviVik;
 using RFCGeometry.StainableSurfaces;
 using RFCCommandInvoker.CommandHistory.CommandListener;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System.Runtime;
 using SGOM.Graphs;
 using RFCGeometry;
 using System.Windows.Input;
-using RFC.Projects.Elastic_Settlement_Analysis;
+using LORRAVIA.Projects.Elastic_Settlement_Analysis;
 using DesignStandards;
 
 namespace Slide3

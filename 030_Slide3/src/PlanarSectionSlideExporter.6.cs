@@ -1,12 +1,12 @@
 using CAD_Model;
-using RFCCAD = RFC.Output.CAD;
+using RFCCAD = LORRAVIA.Output.CAD;
 using LORRAVIA;
-using RFC.Geometry;
-using RFC.Math;
-using RFC.Output;
-using RFC.Output.CAD.Topography;
+using LORRAVIA.Geometry;
+using LORRAVIA.Math;
+using LORRAVIA.Output;
+using LORRAVIA.Output.CAD.Topography;
 using LORRAVIA.UserDefSupport;
-using RFC.Utilities;
+using LORRAVIA.Utilities;
 using Slide2_Interface;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using Slide3BlockModel;
 
 namespace Slide3
 {
-    public class PersisterConstants : RFCPersisterConstants
+    public class PersisterConstants : LORRAVIAPersisterConstants
     {
         public const string SLIDE_SURFACE_OPTION_VERSION_LABEL = "SLIDE_SURFACE_OPTION_VERSION";
         public const double SLIDE_SURFACE_OPTION_VERSION = 1.002;

@@ -17,10 +17,10 @@ using RFCPersistence;
 using RFCCollections;
 using devDept.Geometry.Algorithms;
 using System.Windows.Interop;
-using RFC.UI.Colors;
+using LORRAVIA.UI.Colors;
 using SliceIO;
 using NativeBinaryArtifacts;
-using Range = RFC.Range;
+using Range = LORRAVIA.Range;
 
 namespace Slide3
 {

@@ -6,7 +6,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace Slide3
 {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using CollectionExtensions = RFC.CollectionExtensions;
+using CollectionExtensions = LORRAVIA.CollectionExtensions;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using Point = System.Drawing.Point;
 using Solid = devDept.Eyeshot.Entities.Solid;

@@ -1,5 +1,5 @@
 using LORRAVIA;
-using RFC.Misc;
+using LORRAVIA.Misc;
 using LORRAVIA.UserInterface;
 using Scenes;
 using System.ComponentModel;

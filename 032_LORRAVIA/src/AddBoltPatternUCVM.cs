@@ -1840,7 +1840,7 @@ namespace LORRAVIA
 			}
 		}
 
-		public LORRAVIASenderEventHandler ShowPropertiesLauncher { get; set; }
+		public RFCSenderEventHandler ShowPropertiesLauncher { get; set; }
 		public void OnShowPropertiesCommand()
 		{
 			if (ShowPropertiesLauncher != null)

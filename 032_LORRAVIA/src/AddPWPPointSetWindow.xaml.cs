@@ -36,7 +36,7 @@ namespace LORRAVIA
         /// <summary>
         /// Viewport layout passed in by the caller and kept for the window's lifetime.
         /// </summary>
-        private RFCViewportLayout vl__;
+        private LORRAVIAViewportLayout vl__;
         /// <summary>
         /// Index into gwListDisplayed of the point set being edited. The constructor sets it to 0,
         /// so the list must never be empty when headers and the grid view model are built.
@@ -52,7 +52,7 @@ namespace LORRAVIA
         /// <param name="propsLibrary"></param>
         /// <param name="units"></param>
         /// <param name="vl_"></param>
-        public AddPWPPointSetWindow(Window parent, ICollectionView propsLibrary, Units units, RFCViewportLayout vl_)
+        public AddPWPPointSetWindow(Window parent, ICollectionView propsLibrary, Units units, LORRAVIAViewportLayout vl_)
             : base(parent, true)
         {
             // Stored before any other setup so later handlers can reach the viewport.

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RFC.CSVControls;
-using RFC.Geometry;
-using RFC.GeomUtil;
+using LORRAVIA.CSVControls;
+using LORRAVIA.Geometry;
+using LORRAVIA.GeomUtil;
 using devDept.Eyeshot.Control;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
 using Alphaleonis.Win32.Filesystem;
-using RFC.Collections.Helpers;
-using RFC.CSVModel;
+using LORRAVIA.Collections.Helpers;
+using LORRAVIA.CSVModel;
 using System.Windows;
 using devDept.Graphics;
 

@@ -3,8 +3,8 @@ using System.Linq;
 using System.Text;
 using LORRAVIA.UserInterface;
 using System.Windows;
-using RFC.MaterialModel;
-using RFC.CmdOp;
+using LORRAVIA.MaterialModel;
+using LORRAVIA.CmdOp;
 
 namespace LORRAVIA
 {

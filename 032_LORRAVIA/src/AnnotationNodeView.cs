@@ -261,7 +261,7 @@ namespace LORRAVIA
         /// When zoom_invariant is set, the cone is wrapped so it keeps its screen size and is
         /// anchored at its tip.
         /// </summary>
-        public static Mesh CreateArrowHead(bool zoom_invariant, RFCViewportLayout viewportLayout, Point3D arrowHeadPt, Point3D arrowBasePt, System.Drawing.Color color)
+        public static Mesh CreateArrowHead(bool zoom_invariant, LORRAVIAViewportLayout viewportLayout, Point3D arrowHeadPt, Point3D arrowBasePt, System.Drawing.Color color)
         {
             double radius = 0.1;
             int stacks = 4;
@@ -287,7 +287,7 @@ namespace LORRAVIA
         /// on which unit axis the drawing plane normal lies along; a normal along none of the axes
         /// leaves zero height.
         /// </summary>
-        public static Mesh createControlPoint(bool zoom_invariant, RFCViewportLayout viewportLayout, Entity poly, System.Drawing.Color color, int vertex, Plane drawingPlane)
+        public static Mesh createControlPoint(bool zoom_invariant, LORRAVIAViewportLayout viewportLayout, Entity poly, System.Drawing.Color color, int vertex, Plane drawingPlane)
         {
 
             double radius = 0.125;

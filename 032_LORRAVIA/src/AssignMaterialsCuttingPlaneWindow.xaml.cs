@@ -13,7 +13,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Windows.Controls;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System.Windows.Forms;
 using LORRAVIA.ViewModel;
 using LORRAVIA.UserInterface;

@@ -3,7 +3,7 @@ using CADModel.GeometryView;
 using CADModel.MathUtility;
 using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;
 using devDept.Geometry;

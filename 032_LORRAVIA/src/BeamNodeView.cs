@@ -6,7 +6,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using BricsNet.GeometryOperators.Entities;
 using EntityOperators;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System.Collections.Generic;
 using Region = devDept.Eyeshot.Entities.Region;
 

@@ -3,7 +3,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EyeshotExtensions;
-using RFC.BlockModel;
+using LORRAVIA.BlockModel;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using System;
 using System.Collections.Generic;

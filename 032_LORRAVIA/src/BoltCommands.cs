@@ -6,7 +6,7 @@ using LORRAVIA.View.SnapToFeatures;
 using LORRAVIA.ViewModel.ImportBoltsFromCSVFile;
 using devDept.Geometry;
 using LORRAVIA.ViewModel.BoltUtilities;
-using RFC.SnapToFeatures;
+using LORRAVIA.SnapToFeatures;
 using System.IO;
 using System.Collections.Generic;
 using System.Windows;

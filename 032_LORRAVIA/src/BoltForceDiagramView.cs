@@ -6,7 +6,7 @@ using BricsNet.GeometryOperators.Entities;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace LORRAVIA
 {

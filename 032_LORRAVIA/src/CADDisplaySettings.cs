@@ -104,10 +104,10 @@ namespace LORRAVIA {
 
         private bool _isHardwareAccelerationEnabled = true;
 
-        public virtual LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public virtual RFCPropertyTree buildTree(IStagedProject proj)
         {
 
-            LORRAVIAPropertyTree propertyTree = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree propertyTree = new RFCPropertyTree(this);
             return propertyTree;
 
         }
@@ -700,10 +700,10 @@ namespace LORRAVIA {
 
         #endregion grid settings
 
-        protected virtual LORRAVIAPropertyTree buildAnnotationTree(IStagedProject proj)
+        protected virtual RFCPropertyTree buildAnnotationTree(IStagedProject proj)
         {
 
-            LORRAVIAPropertyTree propertyTree = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree propertyTree = new RFCPropertyTree(this);
             return propertyTree;
 
         }

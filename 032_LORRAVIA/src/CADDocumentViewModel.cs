@@ -10,9 +10,9 @@ using System.Windows.Input;
 using DevExpress.Xpf.Bars;
 using Eyeshot3DView;
 using LORRAVIA;
-using RFC.Render;
+using LORRAVIA.Render;
 using LORRAVIA.UserInterface;
-using RFC.Usg3D;
+using LORRAVIA.Usg3D;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
@@ -390,7 +390,7 @@ namespace LORRAVIA
             }
         }
 
-        private void update_piece_under_cursor(RFCViewportLayout vl, Point location)
+        private void update_piece_under_cursor(LORRAVIAViewportLayout vl, Point location)
         {
             // Hit testing is skipped while label-level selection is active and while the view is
             // being moved, since hit tests during a move cost frames.
@@ -412,7 +412,7 @@ namespace LORRAVIA
             
         }
 
-        protected virtual void GetGeometryNodeAndHitEntity(RFCViewportLayout vl, Point mouseLocation)
+        protected virtual void GetGeometryNodeAndHitEntity(LORRAVIAViewportLayout vl, Point mouseLocation)
         {
 
         }
@@ -589,7 +589,7 @@ namespace LORRAVIA
 
         private void OnEyeshotViewportMouseUp(object sender, System.Windows.Forms.MouseEventArgs args)
         {
-            var eyeshot_viewport_control = (sender as RFCViewportLayout);
+            var eyeshot_viewport_control = (sender as LORRAVIAViewportLayout);
 
             if (args.Button == System.Windows.Forms.MouseButtons.Left)
             {
@@ -614,15 +614,15 @@ namespace LORRAVIA
 
         protected virtual void OnEyeshotViewportMouseWheel(object sender, System.Windows.Forms.MouseEventArgs args)
         {
-            var vl = sender as RFCViewportLayout;
+            var vl = sender as LORRAVIAViewportLayout;
             if (useMouseTimer)
                 vl.restartMouseTimer(MOUSE_WHEEL_TIMER_INTERVAL);
         }
 
         protected virtual void OnEyeshotViewportMouseMoved(object sender, System.Windows.Forms.MouseEventArgs args)
         {
-            var vl = sender as RFCViewportLayout;
-            var vp = (sender as RFCViewportLayout).Viewports[(sender as RFCViewportLayout).ActiveViewportIndex];
+            var vl = sender as LORRAVIAViewportLayout;
+            var vp = (sender as LORRAVIAViewportLayout).Viewports[(sender as LORRAVIAViewportLayout).ActiveViewportIndex];
 
             // point objects in here are screen coordinates
             Point previousMouseOnScreen = new Point(vl.PreviousMouseMoveLocation.X, vl.PreviousMouseMoveLocation.Y);
@@ -790,12 +790,12 @@ namespace LORRAVIA
         }
 
         #region Labels
-        private Dictionary<RFCViewportLayout, Dictionary<string, Label>> _viewport_to_label_dictionary = new Dictionary<RFCViewportLayout, Dictionary<string, Label>>();
+        private Dictionary<LORRAVIAViewportLayout, Dictionary<string, Label>> _viewport_to_label_dictionary = new Dictionary<LORRAVIAViewportLayout, Dictionary<string, Label>>();
         /// <summary>
         /// A label is stored once per layout and id; a second add with the same id is ignored and
         /// the first label stays, so a changed model needs remove_label before it is added again.
         /// </summary>
-        private void add_label(RFCViewportLayout vl, string id, Label label)
+        private void add_label(LORRAVIAViewportLayout vl, string id, Label label)
         {
             if ((vl != null) && (id != null) && (label != null) && (_viewport_to_label_dictionary != null))
             {
@@ -819,7 +819,7 @@ namespace LORRAVIA
             }
         }
 
-        private Label get_label(RFCViewportLayout vl, string id)
+        private Label get_label(LORRAVIAViewportLayout vl, string id)
         {
             Label label = null;
 
@@ -836,7 +836,7 @@ namespace LORRAVIA
             return label;
         }
 
-        private void remove_label(RFCViewportLayout vl, string id)
+        private void remove_label(LORRAVIAViewportLayout vl, string id)
         {
             if ((vl != null) && (_viewport_to_label_dictionary != null))
             {
@@ -884,7 +884,7 @@ namespace LORRAVIA
             return label;
         }
 
-        public void updateLabelImage(LabelModel model, RFCViewportLayout vl, Bitmap image)
+        public void updateLabelImage(LabelModel model, LORRAVIAViewportLayout vl, Bitmap image)
         {
             if (model != null)
             {
@@ -899,7 +899,7 @@ namespace LORRAVIA
             }
         }
 
-        public void updateLabelText(LabelModel model, RFCViewportLayout vl, string text, bool is_nodal)
+        public void updateLabelText(LabelModel model, LORRAVIAViewportLayout vl, string text, bool is_nodal)
         {
             if (model != null)
             {
@@ -916,7 +916,7 @@ namespace LORRAVIA
         /// <summary>
         /// Color is applied only when the model sets NeedColorUpdate.
         /// </summary>
-        public void updateLabelColor(LabelModel model, RFCViewportLayout vl, Color color)
+        public void updateLabelColor(LabelModel model, LORRAVIAViewportLayout vl, Color color)
         {
             if ((model != null) && (model.NeedColorUpdate))
             {
@@ -929,7 +929,7 @@ namespace LORRAVIA
             }
         }
 
-        public void updateLabelOffset(LabelModel model, RFCViewportLayout vl, devDept.Geometry.Vector3D offset)
+        public void updateLabelOffset(LabelModel model, LORRAVIAViewportLayout vl, devDept.Geometry.Vector3D offset)
         {
             if (model != null)
             {
@@ -942,7 +942,7 @@ namespace LORRAVIA
             }
         }
 
-        public void setLabelVisibility(bool visible, LabelModel model, RFCViewportLayout vl)
+        public void setLabelVisibility(bool visible, LabelModel model, LORRAVIAViewportLayout vl)
         {
             if (model != null)
             {
@@ -960,7 +960,7 @@ namespace LORRAVIA
             addLabelToViewportLayout(model, cadContext, stageContext);
         }
 
-        public List<LabelModel> getMatchingLabels(RFCViewportLayout vl, Func<LabelModel, bool> doesLabelMatch)
+        public List<LabelModel> getMatchingLabels(LORRAVIAViewportLayout vl, Func<LabelModel, bool> doesLabelMatch)
         {
             var result = new List<LabelModel>();
 
@@ -1013,7 +1013,7 @@ namespace LORRAVIA
             }
         }
 
-        public void removeLabelFromViewportLayout(LabelModel model, RFCViewportLayout vl)
+        public void removeLabelFromViewportLayout(LabelModel model, LORRAVIAViewportLayout vl)
         {
             if ((model == null) || (vl == null))
             {

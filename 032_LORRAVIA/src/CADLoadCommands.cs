@@ -1,7 +1,7 @@
 using devDept.Eyeshot.Entities;
 
 using CADModel;
-using RFC.SnapToFeatures;
+using LORRAVIA.SnapToFeatures;
 
 using System.Collections.Generic;
 using System.Linq;

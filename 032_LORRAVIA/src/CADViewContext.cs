@@ -1,4 +1,4 @@
-using RFC.CADInterface;
+using LORRAVIA.CADInterface;
 using Geometry.Numeric;
 using Eyeshot3DView;
 using LORRAVIA.Contour;
@@ -17,11 +17,11 @@ using Image = System.Windows.Media.Imaging.BitmapSource;
 using Scenes;
 using Rocks.Extensions;
 using Rocks.Collections;
-using RFC.CADDisplaySettings;
+using LORRAVIA.CADDisplaySettings;
 using Rocks.CAD;
 using System.Drawing;
 using Rocks.Misc.Delegates;
-using RFC.CADQueryParameters;
+using LORRAVIA.CADQueryParameters;
 
 namespace LORRAVIA
 {
@@ -32,12 +32,12 @@ namespace LORRAVIA
     /// </summary>
     public class CADViewContext : PropertyChangedRaiser, IHasSceneSettings
     {
-        Eyeshot3DView.RFCViewportLayout _viewportLayout;
+        Eyeshot3DView.LORRAVIAViewportLayout _viewportLayout;
 
         /// <summary>
         /// A reference to the viewport layout.
         /// </summary>
-        public Eyeshot3DView.RFCViewportLayout ViewportLayout {
+        public Eyeshot3DView.LORRAVIAViewportLayout ViewportLayout {
             get { return _viewportLayout; }
             set
             {

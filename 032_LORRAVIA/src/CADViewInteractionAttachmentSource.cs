@@ -1,4 +1,4 @@
-using RFC.CADInterface;
+using LORRAVIA.CADInterface;
 using System.Windows;
 using CADSelection = Geometry.Meshing.Selection.CADSelection;
 

@@ -1,4 +1,4 @@
-using RFC.CADInterface;
+using LORRAVIA.CADInterface;
 using System;
 using System.Windows;
 using System.Windows.Forms;

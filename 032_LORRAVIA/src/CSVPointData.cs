@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 using LORRAVIA.IO.CSV;
-using RFC.Utils;
+using LORRAVIA.Utils;
 
 namespace LORRAVIA
 {    

@@ -1,7 +1,7 @@
 using CADModel.GeometryView;
 using devDept.Geometry;
 using devDept.Eyeshot.Translators;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System.Collections.Generic;
 using System;
 using devDept.Eyeshot;

@@ -50,7 +50,7 @@ namespace LORRAVIA
             // always returns to idle.
             EventHandler<RunWorkerCompletedEventArgs> on_complete = (object bw, RunWorkerCompletedEventArgs unused) =>
             {
-                var result = (bw as LORRAVIABackgroundWorker)?.Result as AsyncActionArg;
+                var result = (bw as RFCBackgroundWorker)?.Result as AsyncActionArg;
                 if (result != null && !result.Success)
                 {
                     MessageBox.Show(result.Interpret("Error collapsing material boundaries"));

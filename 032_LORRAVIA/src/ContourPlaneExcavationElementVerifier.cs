@@ -24,13 +24,13 @@ namespace LORRAVIA
         /// <see cref="LORRAVIACancellationToken"/> instance which is used for checking
         /// whether the compute has been cancelled
         /// </summary>
-        private readonly LORRAVIACancellationToken _token;
+        private readonly RFCCancellationToken _token;
 
         /// <summary>
         /// Both collections are kept by reference, not copied, so later changes to the set or the
         /// array show up in every check.
         /// </summary>
-        public ContourPlaneExcavationElementVerifier(HashSet<string> excavatedUIDs, string[] triangleToUIDs, LORRAVIACancellationToken token)
+        public ContourPlaneExcavationElementVerifier(HashSet<string> excavatedUIDs, string[] triangleToUIDs, RFCCancellationToken token)
         {
             if (excavatedUIDs == null || triangleToUIDs == null)
             {

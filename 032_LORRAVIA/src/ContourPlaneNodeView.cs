@@ -97,7 +97,7 @@ namespace LORRAVIA
         /// type, when imprinting fails, or when the interpolator is null. A given view's cached
         /// mesh is reused when all three caches exist.
         /// </summary>
-        public static RFCContourMesh ConstructContourPlane(ContourPlaneNodeData data,
+        public static LORRAVIAContourMesh ConstructContourPlane(ContourPlaneNodeData data,
                                                            CADProjectViewContext viewContext,
                                                            IContourPlaneGraph contourPlaneGraph,
                                                            StressGridBoxInterpolator interpolator,
@@ -259,7 +259,7 @@ namespace LORRAVIA
                 // Mean of the mesh points; an empty list makes Aggregate throw.
                 var mesh_centroid = mesh_points.Aggregate((total, next) => total + next) / mesh_points.Count;
 
-                RFCContourMesh ret = null;
+                LORRAVIAContourMesh ret = null;
                 try
                 {
                     ret = ProcessContourMeshByRange(range, viewContext, excavated_UIDs, triangle_uids,
@@ -279,7 +279,7 @@ namespace LORRAVIA
             return null;
         }
 
-        protected static RFCContourMesh ProcessContourMeshByRange(ContourRange range, CADProjectViewContext view_context,
+        protected static LORRAVIAContourMesh ProcessContourMeshByRange(ContourRange range, CADProjectViewContext view_context,
           HashSet<string> excavated_UIDs, string[] triangle_index_UIDs, RFCCancellationToken token,
           StressGridBoxInterpolator interpolator, StressGridBoxFieldPointNode stress_grid_box, CAD3DProject proj,
           List<IndexTriangle> triangles, List<Point3D> points, Point3D mesh_centroid)

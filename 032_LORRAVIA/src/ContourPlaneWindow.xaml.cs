@@ -350,8 +350,8 @@ namespace LORRAVIA
             List<StressGridBoxFieldPointNode> stressGridBoxList,
             Dictionary<string, StressGridBoxInterpolator> stressGridInterpolators,
             ulong dataType,
-            Action<RFCContourMesh, bool> setContourMeshPreview,
-            Action<RFCContourMesh> setHighResContourMeshPreview,
+            Action<LORRAVIAContourMesh, bool> setContourMeshPreview,
+            Action<LORRAVIAContourMesh> setHighResContourMeshPreview,
             Vector3D offset,
             bool hasBoundingBox,
             string previewPlaneUID,
@@ -915,7 +915,7 @@ namespace LORRAVIA
                     // whichever token is current.
                     this._highResCancellationToken = new RFCCancellationToken();
                     string uid = this._stressGridBoxList[this._selectedStressGridBoxIndex].UID;
-                    RFCContourMesh highResCM = ContourPlaneNodeView.ConstructContourPlane(
+                    LORRAVIAContourMesh highResCM = ContourPlaneNodeView.ConstructContourPlane(
                         new ContourPlaneNodeData(this._fixedPlaneDefinition, this._currentSliderValue, uid),
                         this._viewContext, this._contourPlaneGraph, this._stressGridInterpolators[this._stressGridBoxList[this._selectedStressGridBoxIndex].UID],
                         null, this._dataType, this._stressGridBoxList[this._selectedStressGridBoxIndex].getTransformationMatrix(),
@@ -1100,7 +1100,7 @@ namespace LORRAVIA
                 // The centroid is the plain average of the transformed sample points. It is passed
                 // on to the contour processing along with the mesh.
                 var meanCenter = coords.Aggregate((total, next) => total = total + next) / coords.Count;
-                RFCContourMesh contourToPreview = this.ProcessContourMeshByRange(this._rangeForResults, stressGridInterpolator, stressGridBox, proj, triangles, coords, meanCenter);
+                LORRAVIAContourMesh contourToPreview = this.ProcessContourMeshByRange(this._rangeForResults, stressGridInterpolator, stressGridBox, proj, triangles, coords, meanCenter);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     // The up-to-date flag tells the receiver whether this mesh still matches the
@@ -1163,10 +1163,10 @@ namespace LORRAVIA
         private string _tempName;
         private PropertyData _tempMat;
 
-        private Action<RFCContourMesh, bool> _setContourMeshPreview;
-        private Action<RFCContourMesh> _setHighResContourMeshPreview;
+        private Action<LORRAVIAContourMesh, bool> _setContourMeshPreview;
+        private Action<LORRAVIAContourMesh> _setHighResContourMeshPreview;
 
-        private RFCContourMesh ProcessContourMeshByRange(ContourRange range, StressGridBoxInterpolator interpolator, StressGridBoxFieldPointNode stress_grid_box, CAD3DProject proj, List<IndexTriangle> triangles, List<Point3D> points, Point3D mesh_centroid)
+        private LORRAVIAContourMesh ProcessContourMeshByRange(ContourRange range, StressGridBoxInterpolator interpolator, StressGridBoxFieldPointNode stress_grid_box, CAD3DProject proj, List<IndexTriangle> triangles, List<Point3D> points, Point3D mesh_centroid)
         {
             // Results are processed against both the reference stage and the current stage of the
             // view.

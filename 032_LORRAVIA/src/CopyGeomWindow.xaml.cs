@@ -11,14 +11,14 @@ using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Eyeshot.SceneManager;
 using devDept.Geometry;
-using RFC.MenuTreeNode;
+using LORRAVIA.MenuTreeNode;
 using CSVControls;
 using CSVControls.Util;
 using LORRAVIA.UserInterface;
-using Rocscience.TerrainGeneration;
-using RFC.Utilities;
+using Dallatix.TerrainGeneration;
+using LORRAVIA.Utilities;
 using devDept.Eyeshot;
-using RFC.Custom_Controls;
+using LORRAVIA.Custom_Controls;
 using LORRAVIA.View.GeometryCreationWindows;
 
 namespace LORRAVIA

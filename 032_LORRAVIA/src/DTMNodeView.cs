@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
 namespace LORRAVIA
 {
@@ -100,9 +100,9 @@ namespace LORRAVIA
             }
         }
 
-        private LORRAVIAFastPointCloud _colouredPointCloud;
+        private RFCFastPointCloud _colouredPointCloud;
 
-        public LORRAVIAFastPointCloud ColouredPointCloud
+        public RFCFastPointCloud ColouredPointCloud
         {
             get
             {
@@ -276,7 +276,7 @@ namespace LORRAVIA
         /// </summary>
         private void viewGeometries(object sender, DoWorkEventArgs e)
         {
-            var bw = sender as LORRAVIABackgroundWorker;
+            var bw = sender as RFCBackgroundWorker;
             int progress = 50;
 
             if (this.ExternalSet)
@@ -576,7 +576,7 @@ namespace LORRAVIA
         {
             GetPointArranyAndColourArray(ColouredVertices, out var vertexPos, out var colourArray);
 
-            var pointCloud = new LORRAVIAFastPointCloud(vertexPos, colourArray)
+            var pointCloud = new RFCFastPointCloud(vertexPos, colourArray)
             {
                 ColorArray =  colourArray,
                 LineWeight = ViewOptions.LineWeight,

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using devDept.Geometry;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 using System.ComponentModel;
 using System.Linq;
 using Microsoft.Win32;
 using Alphaleonis.Win32.Filesystem;
 using System.Windows;
-using Rocscience;
+using Dallatix;
 using LORRAVIA.GenericViewModel;
 using DevExpress.Xpf.Docking;
 using System.CodeDom.Compiler;

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using LORRAVIA.UserInterface;
 using LORRAVIA;
-using RFC.Utils;
+using LORRAVIA.Utils;
 
 namespace LORRAVIA
 {

@@ -8,7 +8,7 @@ using GeneralLib;
 
 using IGLUtil;
 
-using RFC.EventArg;
+using LORRAVIA.EventArg;
 using LORRAVIA.UserInterface;
 using LORRAVIA.WebUtility;
 

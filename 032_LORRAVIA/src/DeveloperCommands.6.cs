@@ -335,7 +335,7 @@ namespace LORRAVIA {
                 {
                     //Create Fast Point Cloud for points to display
                     DTMNodeView.GetPointArranyAndColourArray(ptsRGB, out var pVertices, out var ColorsArray);
-                    LORRAVIAFastPointCloud pointCloud = new LORRAVIAFastPointCloud(pVertices, ColorsArray)
+                    RFCFastPointCloud pointCloud = new RFCFastPointCloud(pVertices, ColorsArray)
                     {
                         ColorArray = ColorsArray,
                         LineWeight = 5f,

@@ -10,9 +10,9 @@ using LORRAVIA.UserInterface;
 
 using Microsoft.Win32;
 
-using RFC.Collections;
+using LORRAVIA.Collections;
 
-using RFC.Persistence;
+using LORRAVIA.Persistence;
 
 using CSVControls;
 
@@ -24,11 +24,11 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 
-using RFC.Persistence.Repository;
+using LORRAVIA.Persistence.Repository;
 
-using RFC.Collections.DictionaryTree;
-using RFC.GMA;
-using RFC.EntityOperators;
+using LORRAVIA.Collections.DictionaryTree;
+using LORRAVIA.GMA;
+using LORRAVIA.EntityOperators;
 
 using CADApplication.Entities;
 using System.Drawing;

@@ -107,7 +107,7 @@ namespace LORRAVIA
             /// If <paramref name="pc"/> is null, this will directly generate vertices and colours for a new <see cref="LORRAVIAFastPointCloud"/> object and return it. Otherwise, this will set the vertices and colours on
             /// the given <paramref name="pc"/> and return the ref to the updated object.
             /// </summary>
-            public LORRAVIAFastPointCloud Build(LORRAVIAFastPointCloud pc, DiscreteFunctionStrengthFunction func, IList<double> point_values, bool update_positions = false)
+            public RFCFastPointCloud Build(RFCFastPointCloud pc, DiscreteFunctionStrengthFunction func, IList<double> point_values, bool update_positions = false)
             {
                 if (func == null || point_values == null)
                 {
@@ -129,7 +129,7 @@ namespace LORRAVIA
                 // of update to do.
                 if (pc == null)
                 {
-                    pc = new LORRAVIAFastPointCloud(points_position_array, colour_array)
+                    pc = new RFCFastPointCloud(points_position_array, colour_array)
                     {
                         ColorArray = colour_array
                     };
@@ -524,7 +524,7 @@ namespace LORRAVIA
                 // At this point we should have a new/generator contour range to either "build again" or update the existing points in the entity.
                 PointCloudEntityBuilder builder = new PointCloudEntityBuilder(CRange, CADContext.CADProject.GeomGraph.BoxMin, CADContext.CADProject.GeomGraph.GlobalOffset, dfsf.PointColor, ViewOptions.DrawColourPoints);
                 // Build the points - this time create a new entity or update on the existing one
-                setViewedGeometryEntity(builder.Build(ViewedGeometry?.Entity as LORRAVIAFastPointCloud, dfsf, point_values, true));
+                setViewedGeometryEntity(builder.Build(ViewedGeometry?.Entity as RFCFastPointCloud, dfsf, point_values, true));
             }
             catch (Exception e)
             {
@@ -570,7 +570,7 @@ namespace LORRAVIA
                     PointCloudEntityBuilder builder = new PointCloudEntityBuilder(CRange, CADContext.CADProject.GeomGraph.BoxMin, CADContext.CADProject.GeomGraph.GlobalOffset, dfsf.PointColor, ViewOptions.DrawColourPoints);
                     // update_positions is left false, so only colours change; the positions from
                     // the last full build stay in place.
-                    setViewedGeometryEntity(builder.Build(ViewedGeometry?.Entity as LORRAVIAFastPointCloud, dfsf, point_values));
+                    setViewedGeometryEntity(builder.Build(ViewedGeometry?.Entity as RFCFastPointCloud, dfsf, point_values));
 
                     // Save new colour
                     CRange.PropertyChangedExtended += ListenContourRangePropertyChanged;
@@ -579,7 +579,7 @@ namespace LORRAVIA
                 {
                     // We don't need to create a new contour range, simply save new colour on the points, given a new ContourRange mapping value to colour (or if the user wants default point colour vs contoured values while maintaining the same.)
                     PointCloudEntityBuilder builder = new PointCloudEntityBuilder(CRange, CADContext.CADProject.GeomGraph.BoxMin, CADContext.CADProject.GeomGraph.GlobalOffset, dfsf.PointColor, ViewOptions.DrawColourPoints);
-                    setViewedGeometryEntity(builder.Build(ViewedGeometry?.Entity as LORRAVIAFastPointCloud, dfsf, point_values, true));
+                    setViewedGeometryEntity(builder.Build(ViewedGeometry?.Entity as RFCFastPointCloud, dfsf, point_values, true));
                 }
                 RefreshViewport();
             }

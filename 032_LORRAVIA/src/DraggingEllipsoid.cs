@@ -1,4 +1,4 @@
-using RFC.Render;
+using LORRAVIA.Render;
 
 using System;
 

@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Collections.ObjectModel;
 using LORRAVIA.UserInterface;
 using LORRAVIA;
-using RFC.Utils;
+using LORRAVIA.Utils;
 
 namespace LORRAVIA
 {

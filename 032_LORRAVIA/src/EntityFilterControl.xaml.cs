@@ -19,7 +19,7 @@ using Environment = devDept.Eyeshot.Environment;
 using DevExpress.Xpf.Editors;
 using System.Windows.Input;
 using DevExpress.Mvvm;
-using RFC.Converters;
+using LORRAVIA.Converters;
 using CADApplication.Transformation;
 using CADApplication.Views;
 

@@ -15,7 +15,7 @@ using IGLUtil.Delaunay;
 using MathNet.Numerics.LinearAlgebra.Double;
 using LORRAVIA.UserInterface.XPF;
 using Render;
-using RFC.Controls;
+using LORRAVIA.Controls;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
-using Rocscience;
-using RFC.Persistence;
+using Dallatix;
+using LORRAVIA.Persistence;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections;
@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Color = System.Windows.Media.Color;
-using Message = Rocscience.Message;
+using Message = Dallatix.Message;
 
 namespace LORRAVIA
 {

@@ -456,7 +456,7 @@ namespace LORRAVIA
                     // Set up the OnCompleted handler for the thread where the partitioning is occurring.
                     EventHandler<System.ComponentModel.RunWorkerCompletedEventArgs> workerCompleted = (bw, unused) =>
                     {
-                        if ((bw as LORRAVIABackgroundWorker)?.Result is AsyncActionArg actionResult)
+                        if ((bw as RFCBackgroundWorker)?.Result is AsyncActionArg actionResult)
                         {
                             if (actionResult.Success)
                             {

@@ -132,7 +132,7 @@ namespace LORRAVIA
                     // the message boxes and selection changes run there.
                     EventHandler<RunWorkerCompletedEventArgs> diffGeomActionCompleted = (bw, unused) =>
                     {
-                        AsyncActionArg args = (bw as LORRAVIABackgroundWorker)?.Result as AsyncActionArg;
+                        AsyncActionArg args = (bw as RFCBackgroundWorker)?.Result as AsyncActionArg;
                         // A null result skips all messages, but the operation is still returned to
                         // "Idle" below.
                         if (args != null)
@@ -295,7 +295,7 @@ namespace LORRAVIA
                     EventHandler<RunWorkerCompletedEventArgs> intGeomActionCompleted =
                         (bw, unused) =>
                         {
-                            AsyncActionArg args = (bw as LORRAVIABackgroundWorker)?.Result as AsyncActionArg;
+                            AsyncActionArg args = (bw as RFCBackgroundWorker)?.Result as AsyncActionArg;
                             // if the action was not cancelled/aborted then we can complete the action
                             if (args != null)
                             {
@@ -461,7 +461,7 @@ namespace LORRAVIA
                     EventHandler<RunWorkerCompletedEventArgs> splitGeomActionCompleted =
                     (bw, unused) =>
                     {
-                        AsyncActionArg args = (bw as LORRAVIABackgroundWorker)?.Result as AsyncActionArg;
+                        AsyncActionArg args = (bw as RFCBackgroundWorker)?.Result as AsyncActionArg;
                         // if the action was not cancelled/aborted then we can complete the action
                         if (args != null)
                         {

@@ -450,7 +450,7 @@ namespace LORRAVIA
                 UndoableAction action = new GeometryRemeshAndRepairAllAsyncAction(e.GeomSettings, graph, e.TodoList);
                 EventHandler<RunWorkerCompletedEventArgs> remeshRepairActionComplete = (completeSender, completeArgs) =>
                 {
-                    bool? re_result = ((LORRAVIABackgroundWorker)completeSender).Result as bool?;
+                    bool? re_result = ((RFCBackgroundWorker)completeSender).Result as bool?;
                     // A null result is not reported as an error; only an explicit false shows the
                     // message.
                     if (re_result.HasValue && re_result.Value == false)
@@ -471,7 +471,7 @@ namespace LORRAVIA
                 {
                     // This cast and .Value throw if the worker result is null or not a bool,
                     // unlike the remesh handler above.
-                    bool? r_result = (bool?)((LORRAVIABackgroundWorker)completeSender).Result;
+                    bool? r_result = (bool?)((RFCBackgroundWorker)completeSender).Result;
                     if (!r_result.Value)
                         MessageBox.Show("Error repairing geometry.\n\n" + action.Log);
                     e.OnComplete(completeSender, completeArgs);

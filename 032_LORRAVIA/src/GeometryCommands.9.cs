@@ -13,7 +13,7 @@ using System.Linq;
 using System.Xaml;
 using System.Threading;
 using CSVModel;
-using Rocscience.Scripting;
+using Dallatix.Scripting;
 using EntityOperators;
 
 

@@ -3,8 +3,8 @@ using DevExpress.Xpf.Core;
 using EyeshotExtension;
 using GeomCoreMath;
 using Microsoft.Win32;
-using RFC.BlockAssembler;
-using RFC.Rendering;
+using LORRAVIA.BlockAssembler;
+using LORRAVIA.Rendering;
 using LORRAVIA.UserInterface;
 using LORRAVIA.ViewModel;
 using devDept.Eyeshot.Entities;
@@ -20,9 +20,9 @@ using System.Windows;
 using System.Windows.Input;
 using VectorExtensions;
 using MathNet.Numerics;
-using RFC.SSR;
+using LORRAVIA.SSR;
 using devDept.Eyeshot;
-using RFC.DocumentDataModelBase.DataModels;
+using LORRAVIA.DocumentDataModelBase.DataModels;
 using System.Xml.Linq;
 #pragma warning disable
 namespace LORRAVIA

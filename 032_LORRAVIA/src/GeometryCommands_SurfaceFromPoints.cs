@@ -190,7 +190,7 @@ namespace LORRAVIA {
                     // window settings, plus the preview mesh, which may be null.
                     UndoableAction act = new SurfaceFromPointsAction( nodes, ps, mesh, win.InterpolateOn, win.Extrapolate, win.InterpolationMethod, win.InterpolationResolution, win.SimplificationParameters, geom_graph );
                     EventHandler<RunWorkerCompletedEventArgs> complete_handler = delegate ( object completeSender, RunWorkerCompletedEventArgs completeArgs ) {
-                        bool? final_state = ((LORRAVIABackgroundWorker)completeSender).Result as bool?;
+                        bool? final_state = ((RFCBackgroundWorker)completeSender).Result as bool?;
                         // A null or non-bool result shows no message; only an explicit false
                         // reports failure.
                         if (final_state != null && !(bool)final_state) {

@@ -72,7 +72,7 @@ namespace LORRAVIA {
                     act.RemoveProps = graph.DetachPropertyApplicatorNodeOnGeomOperation;
                     act.GeomArgs.EnableInterrupt( true );
                     EventHandler<System.ComponentModel.RunWorkerCompletedEventArgs> work_done_handler = ( object bw, System.ComponentModel.RunWorkerCompletedEventArgs unused ) => {
-                        var worker = bw as LORRAVIABackgroundWorker;
+                        var worker = bw as RFCBackgroundWorker;
                         if (worker != null) {
                             AsyncActionArg res = worker.Result as AsyncActionArg;
                             if (res != null) {

@@ -741,8 +741,8 @@ namespace LORRAVIA
 
         private void updatePreviewAndViewport(object sender, DoWorkEventArgs e)
         {
-            (sender as LORRAVIABackgroundWorker).ReportProgress(25);
-            LORRAVIABackgroundWorker w = sender as LORRAVIABackgroundWorker;
+            (sender as RFCBackgroundWorker).ReportProgress(25);
+            RFCBackgroundWorker w = sender as RFCBackgroundWorker;
 
             // Short pauses keep the progress display visible before and after the rebuild on the
             // UI thread.
@@ -858,7 +858,7 @@ namespace LORRAVIA
 
         private void LoadIntoCurrentSet(object sender, DoWorkEventArgs e)
         {
-            LORRAVIABackgroundWorker w = sender as LORRAVIABackgroundWorker;
+            RFCBackgroundWorker w = sender as RFCBackgroundWorker;
 
             // The points are copied into both the grid and unfilteredPoints; later filtering
             // always starts again from unfilteredPoints.

@@ -867,10 +867,10 @@ namespace LORRAVIA
 
         private void updatePreviewAndViewport(object sender, DoWorkEventArgs e) //comes from the viewport updating for the first time
         {
-            (sender as LORRAVIABackgroundWorker).ReportProgress(25);
+            (sender as RFCBackgroundWorker).ReportProgress(25);
             // The worker thread sleeps briefly around the UI-thread preview update so progress
             // updates get a chance to show.
-            LORRAVIABackgroundWorker w = sender as LORRAVIABackgroundWorker;
+            RFCBackgroundWorker w = sender as RFCBackgroundWorker;
 
             Thread.Sleep(100);
             this.Dispatcher.Invoke(() =>
@@ -969,7 +969,7 @@ namespace LORRAVIA
 
         private void LoadIntoCurrentSet(object sender, DoWorkEventArgs e)
         {
-            LORRAVIABackgroundWorker w = sender as LORRAVIABackgroundWorker;
+            RFCBackgroundWorker w = sender as RFCBackgroundWorker;
 
             if (importedPoints.Count > 0)
             {

@@ -2261,7 +2261,7 @@ namespace LORRAVIA
         /// stages. An empty result or missing layers return empty collections. A cancel can return
         /// with partly built output, which the caller throws away.
         /// </summary>
-        public void ImportGeometryOrCancel(string filePath, LORRAVIABackgroundWorker bw, out List<Entity> entities,
+        public void ImportGeometryOrCancel(string filePath, RFCBackgroundWorker bw, out List<Entity> entities,
             out LayerKeyedCollection layers)
         {
             List<Entity> raw_entities = new List<Entity>();
@@ -2299,7 +2299,7 @@ namespace LORRAVIA
 
         public void SlowFileReader(object sender, DoWorkEventArgs e)
         {
-            LORRAVIABackgroundWorker worker = sender as LORRAVIABackgroundWorker;
+            RFCBackgroundWorker worker = sender as RFCBackgroundWorker;
             // The worker gets a DoWorkEventArgs wrapped inside another one. The real arguments and
             // the result sit on the inner object.
             SlowFileReaderArguments args = ((e.Argument as DoWorkEventArgs).Argument) as SlowFileReaderArguments;
@@ -2335,7 +2335,7 @@ namespace LORRAVIA
         /// </summary>
         private static void SlowImport(object sender, DoWorkEventArgs e)
         {
-            LORRAVIABackgroundWorker worker = sender as LORRAVIABackgroundWorker;
+            RFCBackgroundWorker worker = sender as RFCBackgroundWorker;
             ImportSlowArguments args = ((e.Argument as DoWorkEventArgs).Argument) as ImportSlowArguments;
             ImportSlowResult result = ((e.Argument as DoWorkEventArgs).Result) as ImportSlowResult;
 

@@ -13,7 +13,7 @@ namespace LORRAVIA
         /// <summary>
         /// Layout of the graphic viewports.
         /// </summary>
-        RFCViewportLayout ViewportLayout {get;}
+        LORRAVIAViewportLayout ViewportLayout {get;}
 
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="data">Context data offered by EyeShot for initialization.</param>
         /// <param name="draw_data">For passing out the draw data.</param>
-        void Compile(CompileParams data,ref EntityGraphicsData draw_data, RFCContourMesh mesh,
+        void Compile(CompileParams data,ref EntityGraphicsData draw_data, LORRAVIAContourMesh mesh,
             bool shaded, bool draw_contour_lines, bool allow_values_greater_than_max,
             bool allow_values_less_than_min,bool compile_base_function=false);
 
@@ -29,7 +29,7 @@ namespace LORRAVIA
         /// <summary>
         /// Sorted surface drawing
         /// </summary>
-        void Render(RenderParams data,DrawWorks draw_works,RFCContourMesh mesh,
+        void Render(RenderParams data,DrawWorks draw_works,LORRAVIAContourMesh mesh,
             CADMaterialShadingSettings settings);
         /// <summary>
         /// Cached surface drawing
@@ -53,7 +53,7 @@ namespace LORRAVIA
         /// <summary>
         /// Draws only the outline of the contour mesh, using the given shading settings.
         /// </summary>
-        void DrawContourOutline(DrawParams data,CADMaterialShadingSettings settings,RFCContourMesh mesh);
+        void DrawContourOutline(DrawParams data,CADMaterialShadingSettings settings,LORRAVIAContourMesh mesh);
 
         /// <summary>
         /// Lets callers find GPU resources that are no longer valid, for example before drawing

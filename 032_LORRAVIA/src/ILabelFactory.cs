@@ -20,15 +20,15 @@ namespace LORRAVIA
         /// Each update method takes a single layout, so a label shown in several layouts needs one
         /// call per layout.
         /// </summary>
-        void updateLabelImage(LabelModel model, RFCViewportLayout vl, Bitmap image);
-        void updateLabelText(LabelModel model, RFCViewportLayout vl, string text, bool is_nodal);
-        void updateLabelColor(LabelModel model, RFCViewportLayout vl, Color color);
-        void updateLabelOffset(LabelModel model, RFCViewportLayout vl, Vector3D offset);
-        void setLabelVisibility(bool visible, LabelModel model, RFCViewportLayout vl);
+        void updateLabelImage(LabelModel model, LORRAVIAViewportLayout vl, Bitmap image);
+        void updateLabelText(LabelModel model, LORRAVIAViewportLayout vl, string text, bool is_nodal);
+        void updateLabelColor(LabelModel model, LORRAVIAViewportLayout vl, Color color);
+        void updateLabelOffset(LabelModel model, LORRAVIAViewportLayout vl, Vector3D offset);
+        void setLabelVisibility(bool visible, LabelModel model, LORRAVIAViewportLayout vl);
         void UpdateLabels(LabelModel model, CADProjectViewContext cadContext, StagedProjectViewContext stageContext);
         /// <summary>
         /// Needs only the layout, not the contexts, so removal works once the contexts are gone.
         /// </summary>
-        void removeLabelFromViewportLayout(LabelModel model, RFCViewportLayout vl);
+        void removeLabelFromViewportLayout(LabelModel model, LORRAVIAViewportLayout vl);
     }
 }

@@ -8,6 +8,6 @@ namespace LORRAVIA
         /// <summary>
         /// Returns the labels in one layout for which the predicate returns true.
         /// </summary>
-        List<LabelModel> getMatchingLabels(Eyeshot3DView.RFCViewportLayout vl, Func<LabelModel, bool> doesLabelMatch);
+        List<LabelModel> getMatchingLabels(Eyeshot3DView.LORRAVIAViewportLayout vl, Func<LabelModel, bool> doesLabelMatch);
     }
 }

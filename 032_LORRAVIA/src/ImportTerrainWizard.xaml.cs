@@ -395,7 +395,7 @@ namespace LORRAVIA
             {
                 DoWorkEventHandler preview_work = delegate (object workSender, DoWorkEventArgs workArgs)
                 {
-                    LORRAVIABackgroundWorker worker = (LORRAVIABackgroundWorker)workSender;
+                    RFCBackgroundWorker worker = (RFCBackgroundWorker)workSender;
 
                     bool previewResult = GeometrySimplify.simplify(simplifyArgs.GeomSettings, simplifyArgs.TodoList, worker);
                     worker.Result = previewResult;
@@ -436,7 +436,7 @@ namespace LORRAVIA
 
                         DoWorkEventHandler simplify_work = delegate (object workSender, DoWorkEventArgs workArgs)
                         {
-                            LORRAVIABackgroundWorker worker = (LORRAVIABackgroundWorker)workSender;
+                            RFCBackgroundWorker worker = (RFCBackgroundWorker)workSender;
 
                             bool result = GeometrySimplify.simplify(geomSettings, entitiesToSimplify, worker);
                             worker.Result = result;
@@ -444,7 +444,7 @@ namespace LORRAVIA
 
                         EventHandler<RunWorkerCompletedEventArgs> simplify_complete = delegate (object completeSender, RunWorkerCompletedEventArgs completeArgs)
                         {
-                            LORRAVIABackgroundWorker worker = completeSender as LORRAVIABackgroundWorker;
+                            RFCBackgroundWorker worker = completeSender as RFCBackgroundWorker;
                             bool? result = worker?.Result as bool?;
                             if (result.HasValue && result.Value)
                             {
@@ -601,7 +601,7 @@ namespace LORRAVIA
             {
                 DoWorkEventHandler advRepair_work = delegate (object workSender, DoWorkEventArgs workArgs)
                 {
-                    LORRAVIABackgroundWorker worker = (LORRAVIABackgroundWorker)workSender;
+                    RFCBackgroundWorker worker = (RFCBackgroundWorker)workSender;
 
                     bool result = GeometryRepair.remeshAndIterativeRepair(e.GeomSettings, e.TodoList, worker);
                     worker.Result = result;
@@ -623,7 +623,7 @@ namespace LORRAVIA
 
                 DoWorkEventHandler advrepair_work = delegate (object workSender, DoWorkEventArgs workArgs)
                 {
-                    LORRAVIABackgroundWorker worker = (LORRAVIABackgroundWorker)workSender;
+                    RFCBackgroundWorker worker = (RFCBackgroundWorker)workSender;
 
                     bool result = GeometryRepair.repair(e.GeomSettings, e.TodoList, worker);
                     worker.Result = result;

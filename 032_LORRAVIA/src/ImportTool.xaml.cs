@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using devDept.Eyeshot.Entities;
 using LORRAVIA.UserInterface;
-using RFC.TaskManager;
+using LORRAVIA.TaskManager;
 using LORRAVIA;
 using devDept.Geometry;
 using UnitParsingConverter;

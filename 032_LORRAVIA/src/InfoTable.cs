@@ -91,7 +91,7 @@ namespace LORRAVIA
         /// <param name="propertyTree">LORRAVIAPropertyTree that defines how to access the property information in the property object</param>
         /// <param name="header">The string that has been translated by GetStringForNode, a utility function for turning a class property into a named string</param>
         /// <returns></returns>
-        public static string GetCellValue(IRFCProperty property, LORRAVIAPropertyTree propertyTree, string header, IStagedProject project)
+        public static string GetCellValue(IRFCProperty property, RFCPropertyTree propertyTree, string header, IStagedProject project)
         {
             IRFCProperty parentProperty = null;
 
@@ -305,7 +305,7 @@ namespace LORRAVIA
         /// <param name="row_index"></param>
         /// <param name="draw_param"></param>
         /// <param name="columnHeaders"></param>
-        protected void AddDataToGrid(LORRAVIAPropertyTree propertyTree, IRFCProperty property, int row_index, InfoTableCellDrawParam draw_param, List<string> columnHeaders)
+        protected void AddDataToGrid(RFCPropertyTree propertyTree, IRFCProperty property, int row_index, InfoTableCellDrawParam draw_param, List<string> columnHeaders)
         {
             LORRAVIATreeNode node;
             for (node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode())
@@ -365,7 +365,7 @@ namespace LORRAVIA
         /// <param name="property"></param>
         /// <param name="colHeaders"></param>
         /// <param name="proj"></param>
-        protected static void AddColumnHeadingsFromSubtree(LORRAVIAPropertyTree propertyTree, IRFCProperty property, List<string> colHeaders, IStagedProject proj)
+        protected static void AddColumnHeadingsFromSubtree(RFCPropertyTree propertyTree, IRFCProperty property, List<string> colHeaders, IStagedProject proj)
         {
             // Headers repeated across properties are kept once, at their first position, so all
             // rows share one column per header.
@@ -389,7 +389,7 @@ namespace LORRAVIA
         /// <param name="property"></param>
         /// <param name="proj"></param>
         /// <returns></returns>
-        private static List<string> GetColumnHeadings(LORRAVIAPropertyTree propertyTree, IRFCProperty property, IStagedProject proj)
+        private static List<string> GetColumnHeadings(RFCPropertyTree propertyTree, IRFCProperty property, IStagedProject proj)
         {
             var headers = new List<string>();
             Type propertyType = property.GetType();
@@ -507,15 +507,15 @@ namespace LORRAVIA
                 return returnHeaders;
             }
 
-            LORRAVIAPropertyTree propertyTree = BuildLORRAVIAPropertyTree(project, property);
+            RFCPropertyTree propertyTree = BuildLORRAVIAPropertyTree(project, property);
             propertyTree.SetFilter(filter);
             AddColumnHeadingsFromSubtree(propertyTree, property, returnHeaders, project);
             return returnHeaders;
         }
 
-        private static LORRAVIAPropertyTree BuildLORRAVIAPropertyTree(IStagedProject project, IRFCProperty property)
+        private static RFCPropertyTree BuildLORRAVIAPropertyTree(IStagedProject project, IRFCProperty property)
         {
-            LORRAVIAPropertyTree propertyTree;
+            RFCPropertyTree propertyTree;
             if (property is IRFCPropertyBuildTableSpecifically tableSpecific)
             {
                 propertyTree = tableSpecific.buildTable(project);
@@ -535,7 +535,7 @@ namespace LORRAVIA
         /// <param name="property"></param>
         /// <param name="header"></param>
         /// <returns></returns>
-        private static PropertyInfo getPropertyInfo(LORRAVIAPropertyTree propertyTree, IRFCProperty property, string header, IStagedProject project, ref IRFCProperty parentProperty)
+        private static PropertyInfo getPropertyInfo(RFCPropertyTree propertyTree, IRFCProperty property, string header, IStagedProject project, ref IRFCProperty parentProperty)
         {
             LORRAVIATreeNode node;
             for (node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode())
@@ -599,7 +599,7 @@ namespace LORRAVIA
 
         public void RebuildTable()
         {
-            var propertyTrees = new List<LORRAVIAPropertyTree>();//all property trees
+            var propertyTrees = new List<RFCPropertyTree>();//all property trees
             List<Property> usedProps = new List<Property>();//all used properties
 
             // If only a specific property (e.g. one particular material or load value as opposed to all material and load properties)

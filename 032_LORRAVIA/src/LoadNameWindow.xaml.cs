@@ -1,5 +1,5 @@
-using RFC.Core;
-using RFC.RFCPersistence.IO.Graph.Serialization;
+using LORRAVIA.Core;
+using LORRAVIA.RFCPersistence.IO.Graph.Serialization;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;

@@ -3,7 +3,7 @@ using devDept.Eyeshot;
 using System.Collections.Generic;
 using devDept.Geometry;
 using System.Linq;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace LORRAVIA
 {

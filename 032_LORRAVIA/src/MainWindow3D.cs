@@ -1,7 +1,7 @@
 using System;
 using LORRAVIA.UserInterface;
-using RFC.RFCPersistence.Editors;
-using RFC.RFCPersistence.Roles;
+using LORRAVIA.RFCPersistence.Editors;
+using LORRAVIA.RFCPersistence.Roles;
 using System.Text;
 using System.Linq;
 using System.Windows.Input;
@@ -14,13 +14,13 @@ using DevExpress.Xpf.Grid;
 using System.Windows.Ink;
 using System.Windows.Threading;
 using DevExpress.Xpf.Docking.Base;
-using RFC.RFCPersistence;
+using LORRAVIA.RFCPersistence;
 using DevExpress.Xpf.Docking.DragDrop;
-using Console = RFC.RFCPersistence.Editors.Console;
-using RFC.RFCPersistence.CommandOperations;
+using Console = LORRAVIA.RFCPersistence.Editors.Console;
+using LORRAVIA.RFCPersistence.CommandOperations;
 using Data;
 using DevExpress.Data.Filtering;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
 namespace LORRAVIA
 {

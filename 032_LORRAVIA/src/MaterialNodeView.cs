@@ -11,13 +11,13 @@ using devDept.Geometry;
 using devDept.Eyeshot.Triangulation;
 using System.Collections;
 using System.Windows.Controls;
-using RFC.Log;
+using LORRAVIA.Log;
 using RFCollections;
 using devDept.Graphics.Shaders;
-using RFC.StageFactors;
-using RFC.Caching;
-using RFC.Mesh;
-using RFC.Extensions;
+using LORRAVIA.StageFactors;
+using LORRAVIA.Caching;
+using LORRAVIA.Mesh;
+using LORRAVIA.Extensions;
 
 namespace LORRAVIA
 {

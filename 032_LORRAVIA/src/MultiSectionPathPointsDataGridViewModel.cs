@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using devDept.Geometry;
 using LORRAVIA;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 
 namespace LORRAVIA
 {

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
 using System.Xml.Linq;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 using LORRAVIA;
 
 namespace LORRAVIA

@@ -3,7 +3,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using Region = devDept.Eyeshot.Entities.Region;
-using RFC.UI;
+using LORRAVIA.UI;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
 using System.Windows.Forms;

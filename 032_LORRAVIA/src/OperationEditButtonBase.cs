@@ -592,7 +592,7 @@ namespace LORRAVIA
 						var complete = new EventHandler<System.ComponentModel.RunWorkerCompletedEventArgs>((bw, unused) =>
 						{ 
 							// Check working, not cancelled
-							var resultArg = (bw as LORRAVIABackgroundWorker)?.Result as AsyncActionArg;
+							var resultArg = (bw as RFCBackgroundWorker)?.Result as AsyncActionArg;
 
 							// A null result means the worker gave back no AsyncActionArg, so no
 							// message is shown but the project is still set back to idle.

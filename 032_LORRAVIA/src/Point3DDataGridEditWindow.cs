@@ -2,7 +2,7 @@ using CADApplication;
 using CSVControls;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.UserInterface;
 using System;

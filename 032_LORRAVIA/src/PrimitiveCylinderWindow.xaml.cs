@@ -16,10 +16,10 @@ using devDept.Eyeshot.Translators;
 using devDept.Graphics;
 
 using LORRAVIA.UserInterface;
-using RFC.Settings;
-using RFC.Conversion;
-using RFC.EventArgs;
-using RFC.Units;
+using LORRAVIA.Settings;
+using LORRAVIA.Conversion;
+using LORRAVIA.EventArgs;
+using LORRAVIA.Units;
 
 namespace LORRAVIA {
 	/// <summary>

@@ -22,7 +22,7 @@ namespace LORRAVIA
         /// <param name="material">The material.</param>
         /// <exception cref="System.ArgumentException">Material name cannot be null or empty.</exception>
         /// <exception cref="System.ArgumentNullException">Viewport layout cannot be null.</exception>
-        public static bool GetMaterialFromViewportLayoutByName(RFCViewportLayout viewportLayout, string materialName, out Material material)
+        public static bool GetMaterialFromViewportLayoutByName(LORRAVIAViewportLayout viewportLayout, string materialName, out Material material)
         {
             // Unlike the renderer's private lookup, this throws on empty input instead of
             // returning null.

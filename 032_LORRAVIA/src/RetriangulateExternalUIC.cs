@@ -56,7 +56,7 @@ namespace LORRAVIA
                 action.GeomArgs.EnableInterrupt();
                 EventHandler<RunWorkerCompletedEventArgs> on_complete = delegate (object bw, RunWorkerCompletedEventArgs unused)
                 {
-                    var result = (bw as LORRAVIABackgroundWorker)?.Result as AsyncActionArg;
+                    var result = (bw as RFCBackgroundWorker)?.Result as AsyncActionArg;
                     if (result != null)
                     {
                         if (result.Success)

@@ -1,6 +1,6 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
-using RFC.Persistence;
+using LORRAVIA.Persistence;
 using System.Collections.Generic;
 using System.Windows.Input;
 

@@ -290,7 +290,7 @@ namespace LORRAVIA
 
 		private void _load_preview_entities_to_viewport()
 		{
-			Eyeshot3DView.RFCViewportLayout view_port = project_view_context.ViewportLayout;
+			Eyeshot3DView.LORRAVIAViewportLayout view_port = project_view_context.ViewportLayout;
 			MaterialKeyedCollection materials = view_port?.Materials;
 
 			if (materials is null)

@@ -19,7 +19,7 @@ using devDept.Geometry;
 using System.Windows.Forms;
 using DevExpress.Xpf.Core.DataProcessing;
 using System.Diagnostics.Eventing.Reader;
-using RFC.project;
+using LORRAVIA.project;
 
 namespace LORRAVIA
 {
@@ -37,7 +37,7 @@ namespace LORRAVIA
 		private Render.Viewport3D _section_viewport;
         private List<GeometryNodeView> _lstGeomNodeViews;
 
-        RFCViewportLayout _vl;
+        LORRAVIAViewportLayout _vl;
         ObjectManipulator _objectManipulator;
         private Point3D _modelCenter;
         private Point3D _modelMin;
@@ -109,7 +109,7 @@ namespace LORRAVIA
 
         }
 
-		public SectionViewerWindow(Window parent, Vector3D offset, Point3D modelMin, Point3D modelMax, List<GeometryNodeView> lstGeomNodeViews, CADProjectViewContext viewContext, RFCViewportLayout viewportLayout, 
+		public SectionViewerWindow(Window parent, Vector3D offset, Point3D modelMin, Point3D modelMax, List<GeometryNodeView> lstGeomNodeViews, CADProjectViewContext viewContext, LORRAVIAViewportLayout viewportLayout, 
             Stage currentStage, bool isExportEnabled, SectionCutNode editNode = null) : 
             this(parent, offset)
         {
@@ -871,7 +871,7 @@ namespace LORRAVIA
         {
             var context = sender as CADProjectViewContext;
             ICAD3DProject project = context.CADProject;
-            RFCViewportLayout View = context.ViewportLayout;
+            LORRAVIAViewportLayout View = context.ViewportLayout;
 
             if (e.Button == System.Windows.Forms.MouseButtons.Left)
             {
@@ -886,7 +886,7 @@ namespace LORRAVIA
         public void OnMouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             var context = sender as CADProjectViewContext;
-            RFCViewportLayout View = context.ViewportLayout;
+            LORRAVIAViewportLayout View = context.ViewportLayout;
 
             if (View.ActiveViewportIndex == 0){
                 UpdateLinePreview();

@@ -1,4 +1,4 @@
-using RFC.Rocktopple;
+using LORRAVIA.Rocktopple;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows;

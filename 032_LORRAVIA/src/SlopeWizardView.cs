@@ -1,6 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RFC.Legacy;
+using LORRAVIA.Legacy;
 using System.Collections.Generic;
 using System;
 using devDept.Eyeshot;

@@ -1,4 +1,4 @@
-using RFC.Controls;
+using LORRAVIA.Controls;
 using LORRAVIA;
 using System;
 using devDept.Eyeshot;

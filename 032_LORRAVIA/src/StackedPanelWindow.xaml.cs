@@ -1,4 +1,4 @@
-using Rocscience;
+using Dallatix;
 using System;
 using System.Linq;
 using System.Security.Policy;

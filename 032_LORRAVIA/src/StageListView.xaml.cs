@@ -1,4 +1,4 @@
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Serialization;
-using RFC.Analysis.Colours;
+using LORRAVIA.Analysis.Colours;
 using RFCApplication;
 using RFCApplication.Geometry.Node;
 using RFCCore.Messaging;
@@ -231,7 +231,7 @@ namespace LORRAVIA
     /// <summary>
     /// The mesh object to use for stress ribbons
     /// </summary>
-    public class StressRibbonEntity : RFCContourMesh
+    public class StressRibbonEntity : LORRAVIAContourMesh
     {
         public const float LINE_WIDTH = 5f,
             LINE_WIDTH_SELECTED = 5f;

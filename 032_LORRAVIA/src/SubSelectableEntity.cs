@@ -4,7 +4,7 @@ namespace LORRAVIA
 {
     public class SubSelectableEntity
     {
-        public static Entity Create(Eyeshot3DView.RFCViewportLayout vl, GeometryNodeView gnv, Entity orig)
+        public static Entity Create(Eyeshot3DView.LORRAVIAViewportLayout vl, GeometryNodeView gnv, Entity orig)
         {
             Entity item = Create(vl, gnv);
             if (item != null)
@@ -15,7 +15,7 @@ namespace LORRAVIA
         /// Returns a sub-selectable wrapper for meshes (IFace) and linear paths, or null for any
         /// other entity or a missing node.
         /// </summary>
-        public static Entity Create(Eyeshot3DView.RFCViewportLayout vl, GeometryNodeView gnv)
+        public static Entity Create(Eyeshot3DView.LORRAVIAViewportLayout vl, GeometryNodeView gnv)
         {
             GeometryNode g = gnv?.GeometryNode;
             if (g == null)

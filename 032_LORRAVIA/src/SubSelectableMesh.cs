@@ -69,7 +69,7 @@ namespace LORRAVIA {
 
         public GeometryNode GeometryNode => _gnv?.GeometryNode;
 
-        private Eyeshot3DView.RFCViewportLayout _vl => _gnv.CADContext.ViewportLayout;
+        private Eyeshot3DView.LORRAVIAViewportLayout _vl => _gnv.CADContext.ViewportLayout;
 
         private RenderContextBase RC => _vl?.renderContext;
 

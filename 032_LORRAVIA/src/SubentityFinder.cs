@@ -39,7 +39,7 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="ves">The Devdept Eyeshot Entities to check and possibly modify.</param>
         /// <param name="vl">The viewport of the CAD.</param>
-        private static void update_selectable(List<Entity> ves, RFCViewportLayout vl)
+        private static void update_selectable(List<Entity> ves, LORRAVIAViewportLayout vl)
         {
             // Accumulates across all entities so the viewport's visible selection is refreshed at
             // most once per call, not once per entity.
@@ -128,7 +128,7 @@ namespace LORRAVIA
         /// <param name="vl">The viewport layout.</param>
         /// <param name="roles">The CAD role types that are acceptable.</param>
         /// <returns>When the entity under the cursor is a single entity piece such as a Surface or Polyline, the <c>SelectableEntityModel</c> is returned.</returns>
-        public static ISelectableEntityModel GetCleanEntityPiece(List<Entity> ves, Point pt, RFCViewportLayout vl, List<string> roles)
+        public static ISelectableEntityModel GetCleanEntityPiece(List<Entity> ves, Point pt, LORRAVIAViewportLayout vl, List<string> roles)
         {
             if(ves == null)
             {

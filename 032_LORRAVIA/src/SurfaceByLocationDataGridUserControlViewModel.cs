@@ -1,9 +1,9 @@
 using Alphaleonis.Win32.Filesystem;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 using devDept.Geometry;
 using Microsoft.Win32;
-using RFC.Assets.CustomXmlElements;
-using RFC.Assets.Surfaces;
+using LORRAVIA.Assets.CustomXmlElements;
+using LORRAVIA.Assets.Surfaces;
 using LORRAVIA.IO.CSV;
 using LORRAVIA.ViewModel;
 using System;

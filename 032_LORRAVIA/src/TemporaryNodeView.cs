@@ -2,7 +2,7 @@ using Color = System.Drawing.Color;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using RFC.Utilities.Eyeshot;
+using LORRAVIA.Utilities.Eyeshot;
 
 namespace LORRAVIA
 {

@@ -14,7 +14,7 @@ using System.Windows.Controls;
 using CSVModel;
 using CSVControls;
 using DevExpress.Xpf.Grid.LookUp;
-using RFC.CAD.ScenePresentor;
+using LORRAVIA.CAD.ScenePresentor;
 using DevExpress.Utils;
 using RFCApplication.CAD.Supports;
 using RFCApplication.CAD.Scene;

@@ -133,7 +133,7 @@ namespace LORRAVIA
             point_cloud_ent.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byLayer;
 
             // The following part should run in GUI thread
-            if (sender is LORRAVIABackgroundWorker bw)
+            if (sender is RFCBackgroundWorker bw)
                 bw.LongActionHandler.ExecOnGUI(new Action(() =>
                 {
                     // Adding entities to model

@@ -1,6 +1,6 @@
 using System;
 using devDept.Geometry;
-using RFC.DataStructures.Tree_DS;
+using LORRAVIA.DataStructures.Tree_DS;
 
 namespace LORRAVIA
 {

@@ -30,7 +30,7 @@ namespace LORRAVIA
         /// The ViewportLayoutBuilder is a bit of a hack as the ViewportLayout subcontrol is used across multiple modules.
         ///  We cannot create a View model that wraps the ViewportLayout as the ViewportLayout thinks it's a global singleton.
         /// </summary>
-        public RFCViewportLayout LocalViewportLayout
+        public LORRAVIAViewportLayout LocalViewportLayout
         {
             // Reads through on every access, so it reflects whatever layout the context holds at
             // the time.

@@ -19,14 +19,14 @@ namespace LORRAVIA
         /// <summary>
         /// The flag is assigned through its property, which subscribes to the events when enabled.
         /// </summary>
-        public ViewportMouseInteraction(RFCViewportLayout vl_, ViewportMouseEventHandler eventHandler, bool isInteractionEnabled_, bool isExpectingOneClick_)
+        public ViewportMouseInteraction(LORRAVIAViewportLayout vl_, ViewportMouseEventHandler eventHandler, bool isInteractionEnabled_, bool isExpectingOneClick_)
         {
             vl = vl_;
             isExpectingOneClick = isExpectingOneClick_;
             clickHandler = eventHandler;
             isInteractionEnabled = isInteractionEnabled_;
         }
-        public RFCViewportLayout vl;
+        public LORRAVIAViewportLayout vl;
         bool isInteractionEnabled_;
         public bool isInteractionEnabled
         {
@@ -58,7 +58,7 @@ namespace LORRAVIA
         public event EventHandler StopOperation;
 
         public Point3D PointLocation { get; set; }
-        private Point3D getHitPoint(RFCViewportLayout _vl, System.Windows.Forms.MouseEventArgs e)
+        private Point3D getHitPoint(LORRAVIAViewportLayout _vl, System.Windows.Forms.MouseEventArgs e)
         {
             // The index is range-checked before use; only faces and curves produce a point.
             int entityIndex = _vl.GetEntityUnderMouseCursor(e.Location, true);
@@ -97,7 +97,7 @@ namespace LORRAVIA
             }
             if (isInteractionEnabled)
             {
-                if (sender is RFCViewportLayout vl)
+                if (sender is LORRAVIAViewportLayout vl)
                 {
                     var point = getHitPoint(vl, e);
                     // A miss keeps the last point, so a click off geometry reports the previous

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
-using RFC.Persistence;
+using LORRAVIA.Persistence;
 using DevExpress.Xpf.Core;
 
 namespace LORRAVIA

@@ -3,7 +3,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
-using Rocscience;
+using Dallatix;
 
 namespace LORRAVIA
 {

@@ -261,7 +261,7 @@ namespace LORRAVIA {
 			point_cloud_ent.LineWeightMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
 			point_cloud_ent.LineWeight = 3;
 
-			if (sender is LORRAVIABackgroundWorker backgroundWorker) {
+			if (sender is RFCBackgroundWorker backgroundWorker) {
 				// The entity is built on the worker, but it is added to the model through
 				// ExecOnGUI on the UI thread.
 				backgroundWorker.LongActionHandler.ExecOnGUI(new Action(() => {

@@ -29,7 +29,7 @@ using Dallatix.CADImport;
 using Dallatix.Extensions;
 using Dallatix.Templates;
 
-using RFC.Persistence;
+using LORRAVIA.Persistence;
 using LORRAVIA;
 using System.ComponentModel;
 using DevExpress.Xpf.Editors;
@@ -37,9 +37,9 @@ using LORRAVIA.UserInterface;
 
 using Alphaleonis.Win32.Filesystem;
 using System.Diagnostics;
-using RFC.Appliers;
+using LORRAVIA.Appliers;
 
-using RFC.Render;
+using LORRAVIA.Render;
 
 namespace LORRAVIA
 {

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using System.Windows;
 using System.IO;
 using System.Windows.Media.Animation;
-using RFC.Helpers;
+using LORRAVIA.Helpers;
 using Serilog;
 
 namespace LORRAVIA

@@ -2,7 +2,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using GeometryAlgorithms;
 using LORRAVIA;
-using RFC.StagedProject;
+using LORRAVIA.StagedProject;
 using System;
 using System.Collections.Generic;
 using System.Linq;

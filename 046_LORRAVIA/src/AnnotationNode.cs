@@ -1,7 +1,7 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EyeshotExtension.Entities;
-using RFC.DGNodes;
+using LORRAVIA.DGNodes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

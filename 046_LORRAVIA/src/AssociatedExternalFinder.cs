@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using Point3D = devDept.Geometry.Point3D;
 using IndexTriangle = devDept.Geometry.IndexTriangle;
@@ -141,9 +141,9 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="pt"></param>
         /// <returns></returns>
-        private static Rocscience.RTree.Rectangle GetRectangleAroundTarget(Point3D pt)
+        private static Dallatix.RTree.Rectangle GetRectangleAroundTarget(Point3D pt)
         {
-            return new Rocscience.RTree.Rectangle(pt.X - RECTANGLE_RANGE, pt.Y - RECTANGLE_RANGE, pt.X + RECTANGLE_RANGE,
+            return new Dallatix.RTree.Rectangle(pt.X - RECTANGLE_RANGE, pt.Y - RECTANGLE_RANGE, pt.X + RECTANGLE_RANGE,
                 pt.Y + RECTANGLE_RANGE, pt.Z - RECTANGLE_RANGE, pt.Z + RECTANGLE_RANGE);
         }
 

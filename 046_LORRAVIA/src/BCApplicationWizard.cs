@@ -9,7 +9,7 @@ using devDept.Geometry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Color = devDept.Graphics.Color;
-using RFC.Exceptions;
+using LORRAVIA.Exceptions;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
 

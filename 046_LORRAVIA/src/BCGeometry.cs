@@ -1,8 +1,8 @@
-using cs = RFC.CubeSelector;
+using cs = LORRAVIA.CubeSelector;
 using CM2Util;
-using SA = RFC.SamplingAlgorithm;
+using SA = LORRAVIA.SamplingAlgorithm;
 using EntityOperators;
-using RegenState = RFC.CommandManager.RegenState;
+using RegenState = LORRAVIA.CommandManager.RegenState;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;

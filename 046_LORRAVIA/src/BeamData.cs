@@ -3,8 +3,8 @@
 using CADApplicationCommonTypes.Units;
 using CADApplicationCommonTypes.Utilities.Scripting.StageFactors;
 using CADApplicationCommonTypes.Utilities.Undo;
-using RFC.PropertiesUnits;
-using RFC.StageFactors;
+using LORRAVIA.PropertiesUnits;
+using LORRAVIA.StageFactors;
 using RFC_Scripting.StageFactors;
 using RFCPersistence;
 using System;
@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows.Media;
 
-using Units = RFC.PropertiesUnits.Units;
+using Units = LORRAVIA.PropertiesUnits.Units;
 using UnitType = LORRAVIA.Unit.UnitType;
 
 #endregion

@@ -4,7 +4,7 @@ using System.Dynamic;
 using System.Linq;
 using Utils;
 using EntityOperators;
-using RFC.JsonSchemas;
+using LORRAVIA.JsonSchemas;
 using Deswik;
 using Newtonsoft.Json;
 

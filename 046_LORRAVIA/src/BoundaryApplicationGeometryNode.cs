@@ -5,7 +5,7 @@ using EntityOperators.Map;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using IGLUtil;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,4 @@
-using RFC.GeometryEngine;
+using LORRAVIA.GeometryEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,10 @@
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using RFC.GraphNodes;
-using RFC.Interop;
+using LORRAVIA.GraphNodes;
+using LORRAVIA.Interop;
 using LORRAVIA.IO;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;
 using System.Linq;

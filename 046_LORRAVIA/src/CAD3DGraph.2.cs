@@ -3,21 +3,21 @@ using devDept.Geometry;
 using GeneralLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RFC.CAD;
-using RFC.Analysis.Utility;
+using LORRAVIA.CAD;
+using LORRAVIA.Analysis.Utility;
 using LORRAVIA.IO;
-using RFC.Preview.GMinsight;
-using RFC.Services.InterpolationInterop;
-using RFC.Services.TopologyInterop;
-using RFC.Utility;
-using RFC.Utility.CylindricalCoordinates;
-using RFC.Utility.UnitParsingConverter;
-using RFC.Utility.WPF.Excel;
-using RFC.Utility.WPF.ItemsControlExtensions;
-using RFC.Utility.IGL_Interop.Entities;
-using RFC.Utility.IGL_Interop.IGLExtensionMethods;
-using RFC.Utility.DeswikEntities;
-using RFC.CAD.Regions;
+using LORRAVIA.Preview.GMinsight;
+using LORRAVIA.Services.InterpolationInterop;
+using LORRAVIA.Services.TopologyInterop;
+using LORRAVIA.Utility;
+using LORRAVIA.Utility.CylindricalCoordinates;
+using LORRAVIA.Utility.UnitParsingConverter;
+using LORRAVIA.Utility.WPF.Excel;
+using LORRAVIA.Utility.WPF.ItemsControlExtensions;
+using LORRAVIA.Utility.IGL_Interop.Entities;
+using LORRAVIA.Utility.IGL_Interop.IGLExtensionMethods;
+using LORRAVIA.Utility.DeswikEntities;
+using LORRAVIA.CAD.Regions;
 
 using System;
 using System.Collections;
@@ -30,15 +30,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using RFC.Utility.DomainModel;
-using RFC.Utility.Css3Syntax;
-using RFC.CAD.Backup;
+using LORRAVIA.Utility.DomainModel;
+using LORRAVIA.Utility.Css3Syntax;
+using LORRAVIA.CAD.Backup;
 
 using Deswik.DataStructures;
-using RFC.Utility.SoilIntactRock;
-using RFC.Utility.CustomProperties;
-using RFC.Utility.Legend;
-using RFC.Utility.Stress;
+using LORRAVIA.Utility.SoilIntactRock;
+using LORRAVIA.Utility.CustomProperties;
+using LORRAVIA.Utility.Legend;
+using LORRAVIA.Utility.Stress;
 
 namespace LORRAVIA
 {

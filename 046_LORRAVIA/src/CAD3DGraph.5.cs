@@ -14,7 +14,7 @@ using devDept.Graphics;
 using EntityOperators.Map;
 
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using Dallatix.RTree;
 
 namespace LORRAVIA

@@ -5,7 +5,7 @@ using devDept.Graphics;
 using EyeshotExtension;
 using IGLUtil;
 using Mesh3DInterop;
-using RFC.Managed.IO;
+using LORRAVIA.Managed.IO;
 using Dallatix.RFCScripting;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using devDept.Geometry;
 using CM2Util;
 using EntityOperators;
 using EntityOperators.Map;
-using RFC.DataModel;
+using LORRAVIA.DataModel;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 
 namespace LORRAVIA

@@ -9,7 +9,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using LORRAVIA.IO;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using static LORRAVIA.CAD3DGraph;
 
 namespace LORRAVIA

@@ -61,7 +61,7 @@ namespace LORRAVIA {
 
         // Meshing
 
-        public override bool Mesh(out string errmsg, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null) {
+        public override bool Mesh(out string errmsg, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null) {
             var cb = GeomProcArgs.ProgressUpdateCallBack(bw);
 
             try {
@@ -93,14 +93,14 @@ namespace LORRAVIA {
             return !Abort(cb, 100, null);
         }
 
-        protected override bool PreMesh(out string errmsg, LORRAVIABackgroundWorker bw = null) =>
+        protected override bool PreMesh(out string errmsg, RFCBackgroundWorker bw = null) =>
             base.PreMesh(out errmsg, bw) && validateNormalOfExternal(out errmsg, bw) && approximateVolume(bw);
 
         /// <summary>
         /// This method approximates the volume of extruded, primitive or zero- or NaN-volume solids
         /// before meshing. It returns false only when there are no nodes or the run is cancelled.
         /// </summary>
-        protected bool approximateVolume(LORRAVIABackgroundWorker bw = null) {
+        protected bool approximateVolume(RFCBackgroundWorker bw = null) {
             if (_geometry_nodes == null)
                 return false;
 
@@ -137,7 +137,7 @@ namespace LORRAVIA {
         /// This method checks that the first external node's triangle mesh faces outwards, fixing
         /// orientation in place.
         /// </summary>
-        protected bool validateNormalOfExternal(out string errmsg, LORRAVIABackgroundWorker bw = null) {
+        protected bool validateNormalOfExternal(out string errmsg, RFCBackgroundWorker bw = null) {
             errmsg = "";
 
             if (_cad_graph == null || _geometry_nodes == null || !_geometry_nodes.Any()) {
@@ -147,7 +147,7 @@ namespace LORRAVIA {
 
             // When the external is already divided, the normal check is skipped. The property is
             // read on the GUI thread when possible.
-            if (LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => _cad_graph.IsExternalDivided), bw))
+            if (RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => _cad_graph.IsExternalDivided), bw))
                 return true;
 
             var gn = _geometry_nodes.First();
@@ -176,7 +176,7 @@ namespace LORRAVIA {
             return true;
         }
 
-        protected override bool DoMesh(out string errmsg, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null) {
+        protected override bool DoMesh(out string errmsg, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null) {
             errmsg = "";
 
             var mpa = gpa as MeshProcArgs;

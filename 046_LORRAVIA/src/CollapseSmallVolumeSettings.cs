@@ -7,7 +7,7 @@ using CM2Util;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Meshing;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
 namespace LORRAVIA
 {

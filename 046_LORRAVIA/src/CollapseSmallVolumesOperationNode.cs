@@ -6,7 +6,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System.Linq;
 
 namespace LORRAVIA

@@ -1,6 +1,6 @@
 using devDept.Geometry;
 using Newtonsoft.Json.Linq;
-using RFC.Report.CMDData;
+using LORRAVIA.Report.CMDData;
 using System;
 
 namespace LORRAVIA

@@ -9,7 +9,7 @@ namespace LORRAVIA
     /// </summary>
     public class ConditionExternalOperation : DivideAllOperationNode
     {
-        public ConditionExternalOperation(string uid, string name, CAD3DGraph g, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null) : base(uid, name, null, null, g, gpa, bw) { }
+        public ConditionExternalOperation(string uid, string name, CAD3DGraph g, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null) : base(uid, name, null, null, g, gpa, bw) { }
         protected override bool getSpls(out IEnumerable<IGraphGeometryNode> igns)
         {
             igns = Enumerable.Empty<IGraphGeometryNode>();

@@ -17,7 +17,7 @@ namespace LORRAVIA
         /// pending cancellation between stages, so callers must treat null as cancelled; with no
         /// mesher the result is an empty mesh.
         /// </summary>
-        public static Mesh RunContourLinesProjectedToXYMesher(List<ICurve> lines_, IV1BCMesher bc_mesher, bool addBrim, double meshingDensity, double filterMinDist, LORRAVIABackgroundWorker bw)
+        public static Mesh RunContourLinesProjectedToXYMesher(List<ICurve> lines_, IV1BCMesher bc_mesher, bool addBrim, double meshingDensity, double filterMinDist, RFCBackgroundWorker bw)
         {
             // These two distances are fractions of a unit-sized extent; they are divided by the
             // scale below so they track the data's XY size (extent 200 gives edge_dist 4 and

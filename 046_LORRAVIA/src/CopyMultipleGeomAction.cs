@@ -1,5 +1,5 @@
 using devDept.Geometry;
-using RFC.Geometries.CSG;
+using LORRAVIA.Geometries.CSG;
 using System.Collections.Generic;
 using System.Linq;
 

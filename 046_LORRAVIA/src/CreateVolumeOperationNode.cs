@@ -14,7 +14,7 @@ using CM2Util.VolumeSkin;
 
 
 using LORRAVIA;
-using RFC.Control;
+using LORRAVIA.Control;
 
 using EntityOperators;
 using EntityOperators.Map;

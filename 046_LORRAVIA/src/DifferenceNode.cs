@@ -9,7 +9,7 @@ namespace LORRAVIA
     {
 
         public DifferenceNode(string uid, string name, GeometryNode volume,
-            GeometryNode removed, bool reverseRemovedNormals, CAD3DGraph graph, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null)
+            GeometryNode removed, bool reverseRemovedNormals, CAD3DGraph graph, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
             : base(uid, name, graph)
         {
             this.NodeType += "Difference";
@@ -42,7 +42,7 @@ namespace LORRAVIA
 
             // The graph is changed on the GUI thread when possible, since child nodes are created
             // and connected there.
-            return LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() =>
+            return RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() =>
             {
                 // Remove old stuff first
                 this.clearChildren();
@@ -74,6 +74,6 @@ namespace LORRAVIA
         public IList<GeometryNode> Subtracted => Children?.OfType<GeometryNode>()?.ToArray();
 
         private GeomProcArgs _gpa;
-        private LORRAVIABackgroundWorker _bw;
+        private RFCBackgroundWorker _bw;
     }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 
 using devDept.Geometry;
 
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace LORRAVIA
 {

@@ -18,7 +18,7 @@ namespace LORRAVIA
         protected IEnumerable<IGraphGeometryNode> _inactiveExps;
         protected IEnumerable<IGraphGeometryNode> _inactiveSpls;
         public DivideAllOperationNode(string uid, string name, IEnumerable<IGraphGeometryNode> inactv_exps, IEnumerable<IGraphGeometryNode> inactv_spls,
-            CAD3DGraph g, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null) : base(uid, name, g, gpa, bw)
+            CAD3DGraph g, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null) : base(uid, name, g, gpa, bw)
         {
             NodeType = nameof(DivideAllOperationNode);
             this.FileLabel = NodeType;
@@ -33,7 +33,7 @@ namespace LORRAVIA
             
             // Geometry is collected on the GUI thread when possible. Failing to find outer volumes
             // or splitters stops the operation before any processing.
-            if (!LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => { return this.getGeoms(out exps, out spls); }), _bw))
+            if (!RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => { return this.getGeoms(out exps, out spls); }), _bw))
             {
                 setState(ExitState.FailedToInitialize);
                 return false;
@@ -62,7 +62,7 @@ namespace LORRAVIA
                 return false;
             }
 
-            return LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => 
+            return RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => 
             {
                 bool res = false;
                 List<GeometryNode> newns;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using Point3D = devDept.Geometry.Point3D;
 using IndexTriangle = devDept.Geometry.IndexTriangle;

@@ -1,8 +1,8 @@
 using devDept.Eyeshot.Entities;
 using EyeshotExtensions;
-using RFC.DataModel;
-using RFC.Properties;
-using RFC.StageFactors;
+using LORRAVIA.DataModel;
+using LORRAVIA.Properties;
+using LORRAVIA.StageFactors;
 using StageDictionaryTree;
 using System.Collections.Generic;
 

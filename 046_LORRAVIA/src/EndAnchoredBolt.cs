@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using devDept.Geometry;
 
-using RFC.Support;
+using LORRAVIA.Support;
 using LORRAVIA.Unit;
 
 namespace LORRAVIA

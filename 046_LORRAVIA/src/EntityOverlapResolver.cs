@@ -1,5 +1,5 @@
 using devDept.Geometry;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System.Collections.Generic;
 
 namespace LORRAVIA

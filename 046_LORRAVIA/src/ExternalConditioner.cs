@@ -13,7 +13,7 @@ namespace LORRAVIA
     /// </summary>
     public class ExternalConditioner : GeometryDivider
     {
-        public ExternalConditioner(GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null) : base(gpa, bw) { }
+        public ExternalConditioner(GeomProcArgs gpa = null, RFCBackgroundWorker bw = null) : base(gpa, bw) { }
         protected override bool getColouredBoundaryMap(IEnumerable<IGraphGeometryNode> esns, IEnumerable<IGraphGeometryNode> spls)
         {
             ColouredBoundaryMap = FaceColouredBoundaryMap.Create(esns.WhereInstanced());

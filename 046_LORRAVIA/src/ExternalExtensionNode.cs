@@ -11,17 +11,17 @@ namespace LORRAVIA
     {
         public GeometryNode _extension;
         private GeomProcArgs _gpa;
-        private LORRAVIABackgroundWorker _bw;
+        private RFCBackgroundWorker _bw;
 
         /// <summary>
         /// The trim flag is set after the chained constructor runs, so it overrides the field's
         /// default of true.
         /// </summary>
-        public ExternalExtensionNode(string uid, string name, GeometryNode extension, bool trim, CAD3DGraph graph, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null)
+        public ExternalExtensionNode(string uid, string name, GeometryNode extension, bool trim, CAD3DGraph graph, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
         : this (uid, name, extension, graph, gpa, bw) { CanTrimExtension = trim; }
         public readonly bool CanTrimExtension = true;
 
-        public ExternalExtensionNode(string uid, string name, GeometryNode extension, CAD3DGraph graph, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null) : base(uid, name, graph)
+        public ExternalExtensionNode(string uid, string name, GeometryNode extension, CAD3DGraph graph, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null) : base(uid, name, graph)
         {
             NodeType += nameof(ExternalExtensionNode);
             Extension = extension;
@@ -52,7 +52,7 @@ namespace LORRAVIA
             IList<GeometryNode> lgns = null;
             // The graph is read on the GUI thread where possible, and the operation stops when
             // there are no external leaves to divide.
-            if (!LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Func<bool>(
+            if (!RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(
                 () =>
                 {
                     nlm = new IDNodeLightMap(GeomGraph);
@@ -69,7 +69,7 @@ namespace LORRAVIA
             double mv = Extension.Volume * 0.1;
             if (!gd.Run(lgns, nesn.GetEnumerable(), find_source_geometry, null, new Tuple<VolumeCollapsingMethods.GetPivotDelegate, object>(VolumeCollapsingMethods.PivotsByVolumeThreshold, mv < 1 ? mv : 1))) { return false; }
 
-            return LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => 
+            return RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => 
             {
                 var rois = CM2Util.Boundary.X.ConformalMeshComponents(gd.Pivot2Mesh);
                 if (rois == null) { return false; }

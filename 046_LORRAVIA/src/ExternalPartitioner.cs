@@ -1,6 +1,6 @@
 using devDept.Eyeshot.Entities;
 using EntityOperators;
-using RFC.Backend;
+using LORRAVIA.Backend;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -44,14 +44,14 @@ namespace LORRAVIA
             else
             {
                 // Re-adding changes the graph, so it runs on the GUI thread when one is available.
-                success = LORRAVIABackgroundWorker.RunOnGUIIfPossible(() => _op != null && graph.addExistingNode(_op), Worker);
+                success = RFCBackgroundWorker.RunOnGUIIfPossible(() => _op != null && graph.addExistingNode(_op), Worker);
             }
 
             Log = "";
 
             if(success)
             {
-                LORRAVIABackgroundWorker.RunOnGUIIfPossible(() =>
+                RFCBackgroundWorker.RunOnGUIIfPossible(() =>
                 {
                     // Inputs are hidden because the processed pieces replace them in the view.
                     if (_op.Parents == null) return;

@@ -1,4 +1,4 @@
-using RFC.Backwards.SerialHierarchical;
+using LORRAVIA.Backwards.SerialHierarchical;
 using System.Collections.Generic;
 
 namespace LORRAVIA
@@ -34,7 +34,7 @@ namespace LORRAVIA
         protected virtual void SetupFactories()
         {
             //  Add default factories
-            RFCEntityFactoryReader rfcFactory = new RFCEntityFactoryReader();
+            LORRAVIAEntityFactoryReader rfcFactory = new LORRAVIAEntityFactoryReader();
 
             // Every label maps to the same loader instance, which decides by label how to rebuild
             // the shape; labels must be unique or Add throws.

@@ -7,7 +7,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using RFC.DataModel;
+using LORRAVIA.DataModel;
 
 namespace LORRAVIA
 {

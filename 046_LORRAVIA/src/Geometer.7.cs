@@ -7,7 +7,7 @@ using EntityOperators;
 using EntityOperators.Comparers;
 using EntityOperators.Map;
 using IGLUtil;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -620,7 +620,7 @@ namespace LORRAVIA
                         return false;
 
 
-                    if (RFCIntersection.triangle_and_triangle(triangle, mergedMesh.Vertices, thisTriangle, thisPoint,
+                    if (LORRAVIAIntersection.triangle_and_triangle(triangle, mergedMesh.Vertices, thisTriangle, thisPoint,
                         out var intersections, out var infinite_collinear))
                     {
                         // The merged-mesh triangle is recorded so that only triangles actually
@@ -765,7 +765,7 @@ namespace LORRAVIA
                     if (thisTriangle == null || thisPoint.NotValidIndex(thisTriangle.V1, thisTriangle.V2, thisTriangle.V3))
                         return false;
 
-                    if (RFCIntersection.triangle_and_triangle(triangle, vol.Vertices, thisTriangle, thisPoint,
+                    if (LORRAVIAIntersection.triangle_and_triangle(triangle, vol.Vertices, thisTriangle, thisPoint,
                         out var intersections, out var infinite_collinear))
                     {
                         // Records which volume triangles the surface crosses, so the split works

@@ -3,7 +3,7 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
-using RFC.Graph;
+using LORRAVIA.Graph;
 using CM2Util;
 
 namespace LORRAVIA

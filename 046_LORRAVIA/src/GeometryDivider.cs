@@ -12,7 +12,7 @@ using RFCPersistence;
 using EntityOperators;
 using EntityOperators.Map;
 using CM2Util;
-using RFC.Graph;
+using LORRAVIA.Graph;
 using Tuple = System.Tuple;
 
 namespace LORRAVIA

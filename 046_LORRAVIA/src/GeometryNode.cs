@@ -6,7 +6,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System.Collections.Specialized;
 using EyeshotExtensions;
 

@@ -11,11 +11,11 @@ namespace LORRAVIA
     public abstract class GeometryProcessor
     {
         protected readonly GeomProcArgs _gpa;
-        protected readonly LORRAVIABackgroundWorker _bw;
+        protected readonly RFCBackgroundWorker _bw;
         
         public bool EnforceConformity = true;
 
-        protected GeometryProcessor(GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null)
+        protected GeometryProcessor(GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
         {
             _gpa = gpa;
             _bw = bw;

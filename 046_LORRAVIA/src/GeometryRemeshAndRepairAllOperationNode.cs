@@ -4,7 +4,7 @@ namespace LORRAVIA {
   public class GeometryRemeshAndRepairAllOperationNode : GeometryRepairOperationNodeBase {
     public GeometryRemeshAndRepairAllOperationNode(string uid, string name,
         GeometrySettings geomSettings, IList<EntityToFix> toFix, bool addParents,
-        CAD3DGraph graph, LORRAVIABackgroundWorker bw) : base(uid, name, geomSettings, toFix,
+        CAD3DGraph graph, RFCBackgroundWorker bw) : base(uid, name, geomSettings, toFix,
           addParents, graph, bw) {
       // NodeType and FileLabel identify this node kind in the graph and in saved files.
       NodeType = "GeometryRemeshAndRepairAllOperation";

@@ -12,7 +12,7 @@ namespace LORRAVIA
     {
         public GeometryRepairOperationNodeBase(string uid, string name,
             GeometrySettings geomSettings, IList<EntityToFix> toFix, bool addParents,
-            CAD3DGraph graph, LORRAVIABackgroundWorker bw) : base(uid, name, graph)
+            CAD3DGraph graph, RFCBackgroundWorker bw) : base(uid, name, graph)
         {
             GeomSettings = geomSettings;
             _bw = bw;
@@ -37,14 +37,14 @@ namespace LORRAVIA
 
         #endregion
 
-        protected LORRAVIABackgroundWorker _bw;
+        protected RFCBackgroundWorker _bw;
 
         #region OperationNode implementation
 
         public override bool perform()
         {
             // Old results are cleared before fixing, so a failed fix leaves no stale children.
-            LORRAVIABackgroundWorker.RunOnGUIIfPossible(() =>
+            RFCBackgroundWorker.RunOnGUIIfPossible(() =>
             {
                 // removing existing children
                 clearChildren();
@@ -55,7 +55,7 @@ namespace LORRAVIA
             if (_bw != null)
                 _bw.Result = fixSuccess;
 
-            LORRAVIABackgroundWorker.RunOnGUIIfPossible(() =>
+            RFCBackgroundWorker.RunOnGUIIfPossible(() =>
             {
                 // ToFix is dereferenced here without a null check, so perform assumes it was set.
                 foreach (var rep in ToFix)

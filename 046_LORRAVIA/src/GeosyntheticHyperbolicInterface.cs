@@ -375,9 +375,9 @@ namespace LORRAVIA
         /// Builds the editor tree in display order; the children under the Stiffness group are
         /// attached to the index that AddNodeToRoot returns.
         /// </summary>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree prop = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree prop = new RFCPropertyTree(this);
             prop.AddNodeToRoot("PeakAdhesion");
             prop.AddNodeToRoot("PeakFrictionAngle");
             prop.AddNodeToRoot("ResidualAdhesion");

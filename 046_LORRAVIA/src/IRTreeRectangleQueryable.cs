@@ -1,4 +1,4 @@
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System.Collections.Generic;
 
 namespace LORRAVIA

@@ -2,7 +2,7 @@ using LORRAVIA.Bolts;
 using RFCGeometryNode;
 using RFCGraph;
 using RFCCollections;
-using RFC.Units.BoltUnits;
+using LORRAVIA.Units.BoltUnits;
 using RFCGraph.OperationAdder.Bolts;
 using Serialization.Project.ModelContext.Bolts;
 using Serialization.Import;

@@ -1,6 +1,6 @@
 using System;
 using LORRAVIA.Unit;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace LORRAVIA
 {

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Windows.Media;
 using System.ComponentModel;
 using LORRAVIA.Unit;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using RFC_Scripting.StageFactors;
-using RFC.Reports;
+using LORRAVIA.Reports;
 using RFC_Scripting;
 
 namespace LORRAVIA

@@ -1,7 +1,7 @@
 using Deswik.Serialization;
 using Dallatix.SerializationService;
 using smath.math;
-using RFC.settings.options;
+using LORRAVIA.settings.options;
 using RFCApp.HDF5DataStorage;
 
 namespace LORRAVIA

@@ -13,7 +13,7 @@ using Deswik.IO;
 using Mesh3DInterop;
 
 using LORRAVIA;
-using RFC.ModuleShare;
+using LORRAVIA.ModuleShare;
 
 using UnitParsingConverter;
 

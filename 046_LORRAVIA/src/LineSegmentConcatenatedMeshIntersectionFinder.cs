@@ -232,7 +232,7 @@ namespace LORRAVIA
             Vector3 pt = default;
 
             // (1) Regular interior test.
-            if (RFCIntersection.ray_triangle(origin, dir, v0, v1, v2, ref pt, SegmentParamEpsilon))
+            if (LORRAVIAIntersection.ray_triangle(origin, dir, v0, v1, v2, ref pt, SegmentParamEpsilon))
             {
                 // The ray runs forward without bound, so a hit beyond the end must be rejected
                 // here. For example, length 5 with a hit at n = 7 is dropped.
@@ -254,14 +254,14 @@ namespace LORRAVIA
             // This tests only the start point against the plane. Because ray_triangle has already
             // failed, the segment is taken as parallel, so start on the plane means the whole line
             // lies in it.
-            if (!RFCIntersection.point_plane(origin, normal, v0, SegmentParamEpsilon))
+            if (!LORRAVIAIntersection.point_plane(origin, normal, v0, SegmentParamEpsilon))
             {
                 // Segment is not coplanar with the target.
                 return false;
             }
 
             // (3a) Segment starts inside the triangle.
-            if (RFCIntersection.point_triangle_assume_coplanar(origin, v0, v1, v2, SegmentParamEpsilon))
+            if (LORRAVIAIntersection.point_triangle_assume_coplanar(origin, v0, v1, v2, SegmentParamEpsilon))
             {
                 // The reported hit is the segment's own start point.
                 intersection = start;
@@ -271,7 +271,7 @@ namespace LORRAVIA
             }
 
             // (3b) Fallback: assume-collinear.
-            if (RFCIntersection.ray_triangle_assume_collinear(origin, dir, v0, v1, v2, ref pt, SegmentParamEpsilon)
+            if (LORRAVIAIntersection.ray_triangle_assume_collinear(origin, dir, v0, v1, v2, ref pt, SegmentParamEpsilon)
                 && SegmentParameterInRange(origin, dir, segmentLength, pt))
             {
                 intersection = pt.to_point3d();

@@ -1,4 +1,4 @@
-using RFC.EntityOperators;
+using LORRAVIA.EntityOperators;
 using System;
 using System.Collections.Generic;
 using ColorConverter = System.Windows.Media.ColorConverter;

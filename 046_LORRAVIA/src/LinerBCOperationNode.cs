@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using RFC.EntityOperators;
+using LORRAVIA.EntityOperators;
 
 namespace LORRAVIA
 {

@@ -1,5 +1,5 @@
 using devDept.Geometry;
-using RFC.Report;
+using LORRAVIA.Report;
 using SharpMap.Converters.WellKnownText;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Media;
 using System.Collections.Specialized;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace LORRAVIA
 {

@@ -1,5 +1,5 @@
-using RFC.BoundaryApplication;
-using RFC.StageFactors;
+using LORRAVIA.BoundaryApplication;
+using LORRAVIA.StageFactors;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -210,9 +210,9 @@ namespace LORRAVIA
             ShearStiffness = Units.SpecialConversions(_shearStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, (int)LORRAVIA.Unit.UnitType.PRESSURE);
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree prop = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree prop = new RFCPropertyTree(this);
             prop.AddNodeToRoot("InterfaceCoefficient");
 
             int stiffness = prop.AddNodeToRoot("Stiffness");

@@ -1,4 +1,4 @@
-using RFC.UnitConversion.BaseUnits;
+using LORRAVIA.UnitConversion.BaseUnits;
 using RFCCollections;
 using CM2Interop;
 using CM2Util;

@@ -9,14 +9,14 @@ using System.Collections.ObjectModel;
 using AttributeExtension;
 using EntityOperators.Extended;
 using EntityOperators.Map;
-using RFC.Attributes;
+using LORRAVIA.Attributes;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA.IO;
 using LORRAVIA.Serialization;
-using RFC.Structures;
-using RFC.UI;
-using Rocscience.RTree;
+using LORRAVIA.Structures;
+using LORRAVIA.UI;
+using Dallatix.RTree;
 
 namespace LORRAVIA {
     /// <summary>

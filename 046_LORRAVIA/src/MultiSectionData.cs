@@ -4,7 +4,7 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using Rocscience.History;
+using Dallatix.History;
 
 using Newtonsoft.Json;
 using devDept.Geometry;

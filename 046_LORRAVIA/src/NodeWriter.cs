@@ -12,15 +12,15 @@ using System.Linq;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using MimiclibWrapper;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System.Diagnostics;
-using RFC.Exports.IdAssignees;
+using LORRAVIA.Exports.IdAssignees;
 using System.Runtime.CompilerServices;
 using LORRAVIA.IO;
 using LORRAVIA.Bolts;
 using LORRAVIA.Bolts.IO;
-using RFC.Shotcrete;
-using RFC.Shotcrete.IO;
+using LORRAVIA.Shotcrete;
+using LORRAVIA.Shotcrete.IO;
 
 namespace LORRAVIA
 {
@@ -515,7 +515,7 @@ namespace LORRAVIA
 
             // The Eyeshot version is recorded so that readers can tell which entity serializer
             // produced the embedded geometry.
-            string eyeshotLiteralVersionLabel = RFCPersisterConstants.GetEyeshotVersion();
+            string eyeshotLiteralVersionLabel = LORRAVIAPersisterConstants.GetEyeshotVersion();
 
             //Create the CADModel Serial Header Document
             _shDoc = new SerialHierarchicalDocumentWithMetadata();

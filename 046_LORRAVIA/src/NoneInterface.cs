@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 #nullable disable
 namespace LORRAVIA
 {

@@ -1,6 +1,6 @@
 using devDept.Geometry;
-using RFC.StageFactors;
-using RFC.Undo;
+using LORRAVIA.StageFactors;
+using LORRAVIA.Undo;
 using LORRAVIA.Unit;
 using RFC_Scripting.StageFactors;
 using System;

@@ -91,9 +91,9 @@ namespace LORRAVIA
             return "InterpolationPoints";
         }
 
-        public LORRAVIAPropertyTree buildTree()
+        public RFCPropertyTree buildTree()
         {
-            var tree = new LORRAVIAPropertyTree("InterpolationPoint");
+            var tree = new RFCPropertyTree("InterpolationPoint");
             tree.AddNodeToRoot("X");
             tree.AddNodeToRoot("Y");
             tree.AddNodeToRoot("Z");

@@ -1,6 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +18,7 @@ using EntityOperators;
 using EntityOperators.Map;
 using Geometry_Backend_Interop;
 using GeodesicSearchInterop;
-using RFC.Operations.FileValidation;
+using LORRAVIA.Operations.FileValidation;
 
 namespace LORRAVIA
 {

@@ -61,14 +61,14 @@ namespace LORRAVIA
             }
             else
             {
-                success = LORRAVIABackgroundWorker.RunOnGUIIfPossible(() => _op != null  && graph.addExistingNode(_op), Worker);
+                success = RFCBackgroundWorker.RunOnGUIIfPossible(() => _op != null  && graph.addExistingNode(_op), Worker);
             }
 
             Log = "";
 
             if (success)
             {
-                LORRAVIABackgroundWorker.RunOnGUIIfPossible(() =>
+                RFCBackgroundWorker.RunOnGUIIfPossible(() =>
                 {
                     if (_op.Parents == null) return;
 

@@ -1,5 +1,5 @@
 using EntityOperators;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Deswik.Serialization;
 using EntityOperators;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -306,9 +306,9 @@ namespace LORRAVIA
 			RaisePropertyChanged("normalized_text");
 		}
 
-		public LORRAVIAPropertyTree buildTree(IStagedProject proj)
+		public RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree root = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree root = new RFCPropertyTree(this);
             if (proj != null)
             {
                 root.AddNodeToRoot("DirectionType", eLORRAVIAPropertyTreeFilters.filtersNone);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using RFC.EntityOperators;
+using LORRAVIA.EntityOperators;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 
 namespace LORRAVIA

@@ -1,4 +1,4 @@
-using RFC.DataModel;
+using LORRAVIA.DataModel;
 using System.Drawing;
 
 namespace LORRAVIA

@@ -2,7 +2,7 @@ using CM2Util;
 using EntityOperators;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

@@ -1080,9 +1080,9 @@ namespace LORRAVIA
         /// A property tree is built for editing. Which nodes appear depends on the current flags,
         /// so the tree should be rebuilt after any flag changes.
         /// </summary>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree tree = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree tree = new RFCPropertyTree(this);
             tree.AddNodeToRoot("IsPlastic", eLORRAVIAPropertyTreeFilters.Any);
             tree.AddNodeToRoot("Is_analysis_include_weight", eLORRAVIAPropertyTreeFilters.Any);
 

@@ -1,5 +1,5 @@
 using CM2Util.VolumeSkin;
-using RFC.Dallatix.Cad.Journal;
+using LORRAVIA.Dallatix.Cad.Journal;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;

@@ -9,7 +9,7 @@ namespace LORRAVIA
     public class RetriangulateExternalOperationNode : ExternalCleanUpOperationNode
     {
         public const string LABEL = nameof(RetriangulateExternalOperationNode);
-        public RetriangulateExternalOperationNode(string uid, string name, IEnumerable<GeometryNode> roi, CAD3DGraph graph, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null)
+        public RetriangulateExternalOperationNode(string uid, string name, IEnumerable<GeometryNode> roi, CAD3DGraph graph, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
         : base(uid, name, roi, graph, gpa, bw)
         {
             NodeType += LABEL;
@@ -34,7 +34,7 @@ namespace LORRAVIA
                 return false;
             }
 
-            return LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() =>
+            return RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() =>
             {
                 UIDToSourceGeometry = new Dictionary<string, SourceGeomInfo>();
 

@@ -82,8 +82,8 @@ namespace LORRAVIA
         /// <summary>
         /// Builds a flat tree with one root node for each exported field.
         /// </summary>
-        public LORRAVIAPropertyTree buildTree() {
-            LORRAVIAPropertyTree ret = new LORRAVIAPropertyTree("SHANSEPPoints");
+        public RFCPropertyTree buildTree() {
+            RFCPropertyTree ret = new RFCPropertyTree("SHANSEPPoints");
             ret.AddNodeToRoot("Depth");
             ret.AddNodeToRoot("Elevation");
             ret.AddNodeToRoot("OverconsolidationRatio");

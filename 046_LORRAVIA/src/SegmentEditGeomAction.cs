@@ -1,4 +1,4 @@
-using RFC.Geometries.CSG;
+using LORRAVIA.Geometries.CSG;
 using System.Collections.Generic;
 
 

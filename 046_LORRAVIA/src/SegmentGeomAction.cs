@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using RFC.Geometries.CSG;
+using LORRAVIA.Geometries.CSG;
 
 namespace LORRAVIA
 {

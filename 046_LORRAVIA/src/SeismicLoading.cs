@@ -1,5 +1,5 @@
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
-using RFC.Report.CMDData;
+using LORRAVIA.Report.CMDData;
 using DisplayNameAttribute = System.ComponentModel.DisplayNameAttribute;
 
 namespace LORRAVIA

@@ -4,7 +4,7 @@ using System.Linq;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
 namespace LORRAVIA
 {

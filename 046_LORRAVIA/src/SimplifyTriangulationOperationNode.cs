@@ -9,7 +9,7 @@ namespace LORRAVIA {
     /// </summary>
     public class SimplifyTriangulationOperationNode : GeometryRepairOperationNodeBase {
 
-        public SimplifyTriangulationOperationNode(string uid, string name, GeometrySettings geomSettings, IList<EntityToFix> toFix, bool addParents, CAD3DGraph graph, LORRAVIABackgroundWorker bw) 
+        public SimplifyTriangulationOperationNode(string uid, string name, GeometrySettings geomSettings, IList<EntityToFix> toFix, bool addParents, CAD3DGraph graph, RFCBackgroundWorker bw) 
             : base(uid, name, geomSettings, toFix, addParents, graph, bw) {
             NodeType = "SimplifyTriangulationOperation";
             FileLabel = "SimplifyTriangulationOperationNode";

@@ -3,7 +3,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using RFCPersistence;
-using RFC.Graph;
+using LORRAVIA.Graph;
 
 namespace LORRAVIA
 {

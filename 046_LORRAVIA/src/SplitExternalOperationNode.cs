@@ -3,8 +3,8 @@ namespace LORRAVIA
     public class SplitExternalOperationNode : OperationNode
     {
         private GeomProcArgs _gpa;
-        private LORRAVIABackgroundWorker _bw;
-        public SplitExternalOperationNode(string uid, string name, GeometryNode volume, GeometryNode splitter, CAD3DGraph graph, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null) : base(uid, name, graph)
+        private RFCBackgroundWorker _bw;
+        public SplitExternalOperationNode(string uid, string name, GeometryNode volume, GeometryNode splitter, CAD3DGraph graph, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null) : base(uid, name, graph)
         {
             NodeType += "SplitAnExternal";
             FileLabel = "SplitAnExternalNode";

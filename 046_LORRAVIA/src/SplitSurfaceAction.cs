@@ -1,4 +1,4 @@
-using RFC.Dallatix.Cad.Journal;
+using LORRAVIA.Dallatix.Cad.Journal;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;

@@ -12,10 +12,10 @@ using CM2Interop.Entity;
 using CM2Interop.Geometry;
 using CM2Model.Editor;
 
-using RFC.Exceptions;
-using RFC.General;
+using LORRAVIA.Exceptions;
+using LORRAVIA.General;
 
-using RFC.Control;
+using LORRAVIA.Control;
 
 using EntityOperators.Map;
 using CM2Util.VolumeSkin;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using EntityOperators;
 using EntityOperators.Map;
 using Deswik.Serialization;

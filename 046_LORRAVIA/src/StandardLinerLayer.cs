@@ -1125,11 +1125,11 @@ namespace LORRAVIA
         /// users.
         /// </summary>
         /// <param name="proj">Project this Liner is in</param>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             // The tree lists only the editors that apply to the current modes. It has to be
             // rebuilt after IsPlastic or Is_geometry_thickness changes.
-            LORRAVIAPropertyTree root = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree root = new RFCPropertyTree(this);
             root.AddNodeToRoot("Elastic_youngs_modulus", eLORRAVIAPropertyTreeFilters.ALL);
             root.AddNodeToRoot("Elastic_poissons_ratio", eLORRAVIAPropertyTreeFilters.ALL);
             root.AddNodeToRoot("IsPlastic", eLORRAVIAPropertyTreeFilters.ALL);

@@ -14,7 +14,7 @@ namespace LORRAVIA
     public class SurfaceFromContoursOperationNode : OperationNode
     {
         private readonly IV1BCMesher mesher;
-        private readonly LORRAVIABackgroundWorker bw;
+        private readonly RFCBackgroundWorker bw;
 
         private readonly List<GeometryNode> originals;
 
@@ -22,7 +22,7 @@ namespace LORRAVIA
 
         public SurfaceFromContoursOperationNode(string uid, string name, List<GeometryNode> originalNodes,
             Entity newGeom, bool addEdge, double minFilterDist, double maxFilterDist,
-            LORRAVIABackgroundWorker bw, IV1BCMesher mesher, CAD3DGraph graph)
+            RFCBackgroundWorker bw, IV1BCMesher mesher, CAD3DGraph graph)
             : base(uid, name, graph)
         {
             FileLabel = @"SurfaceFromContoursOperationNode";
@@ -78,13 +78,13 @@ namespace LORRAVIA
                 }
             // Old children are cleared only once a new surface exists, so a failed run leaves the
             // previous result in place.
-            LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Action(() =>
+            RFCBackgroundWorker.RunOnGUIIfPossible(new Action(() =>
             {
                 if (cleanedGeometry != null)
                     clearChildren();
             }), bw);
 
-            LORRAVIABackgroundWorker.RunOnGUIIfPossible(new Action(() =>
+            RFCBackgroundWorker.RunOnGUIIfPossible(new Action(() =>
             {
                 if (cleanedGeometry != null)
                 {

@@ -72,7 +72,7 @@ namespace LORRAVIA
         }
 
         [Obsolete("TetGenMesher is deprecated, please use CM2IGLMesher instead.")]
-        protected override bool DoMesh(out string errmsg, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null)
+        protected override bool DoMesh(out string errmsg, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
         {
             string notes = "Notes: Deprecated." + Environment.NewLine
                             + "If necessary (e.g. for legacy reasons), it needs to be updated to consider current geometry assumptions ..." + Environment.NewLine
@@ -406,7 +406,7 @@ namespace LORRAVIA
         }
 
         [Obsolete("TetGenMesher is deprecated, please use CM2IGLMesher instead.")]
-        public override bool Mesh(out string errmsg, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null)
+        public override bool Mesh(out string errmsg, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
         {
             Misc.UpdateProgressCallBack update_progress = GeomProcArgs.ProgressUpdateCallBack(bw);
 

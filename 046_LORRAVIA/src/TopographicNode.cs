@@ -1,5 +1,5 @@
 using LORRAVIA;
-using RFC.DataModel;
+using LORRAVIA.DataModel;
 using System;
 
 namespace LORRAVIA

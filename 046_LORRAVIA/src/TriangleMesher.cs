@@ -5,9 +5,9 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Mesh3DInterop;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
-using Rocscience.RFC;
+using Dallatix.RFC;
 
 namespace LORRAVIA {
 
@@ -1143,14 +1143,14 @@ namespace LORRAVIA {
                     foreach (var p in _vertices) {
 
                         if (!_vTree.hasItem(p)) {
-                            var rct = new Rocscience.RTree.Rectangle(p.X - s_tol, p.Y - s_tol, p.X + s_tol, p.Y + s_tol, p.Z - s_tol, p.Z + s_tol);
+                            var rct = new Dallatix.RTree.Rectangle(p.X - s_tol, p.Y - s_tol, p.X + s_tol, p.Y + s_tol, p.Z - s_tol, p.Z + s_tol);
                             _vTree.Add(rct, (p.Clone() as Point3D));
                         }
                     }
                 }
 
                 var two_tol = 2.0 * s_tol;
-                var tmp = new Rocscience.RTree.Point(pt.X, pt.Y, pt.Z);
+                var tmp = new Dallatix.RTree.Point(pt.X, pt.Y, pt.Z);
 
                 var near = _vTree.Nearest(tmp, 2.0 * two_tol);
 
@@ -1222,7 +1222,7 @@ namespace LORRAVIA {
                 q = null;
                 var s_tol = _shortest_edge_len / 1e3;
                 var two_tol = 2.0 * s_tol;
-                var tmp = new Rocscience.RTree.Point(pt.X, pt.Y, pt.Z);
+                var tmp = new Dallatix.RTree.Point(pt.X, pt.Y, pt.Z);
 
                 var near = _vTree.Nearest(tmp, 2.0 * two_tol);
                 var d_min = double.MaxValue;
@@ -1271,7 +1271,7 @@ namespace LORRAVIA {
                             var vv1 = v1 - s_tol * v;
                             var vv2 = v2 + s_tol * v;
 
-                            var rct = new Rocscience.RTree.Rectangle(vv1.X, vv1.Y, vv2.X, vv2.Y, vv1.Z, vv2.Z);
+                            var rct = new Dallatix.RTree.Rectangle(vv1.X, vv1.Y, vv2.X, vv2.Y, vv1.Z, vv2.Z);
                             _eTree.Add(rct, e);
                         }
                     }
@@ -1284,7 +1284,7 @@ namespace LORRAVIA {
                 // pre-select entities by running search
                 // then run detailed segment analysis to determine whether the segments
                 // come close enough to be relevant
-                var tmp = new Rocscience.RTree.Point(mid.X, mid.Y, mid.Z);
+                var tmp = new Dallatix.RTree.Point(mid.X, mid.Y, mid.Z);
                 var near = _eTree.Nearest(tmp, d);
 
                 // for each near edge, look for exact intersection points
@@ -1369,7 +1369,7 @@ namespace LORRAVIA {
 
                             var d_min = double.MaxValue;
                             var search_dist = Math.Sqrt(s_tol);
-                            var tmp = new Rocscience.RTree.Point(pt.X, pt.Y, pt.Z);
+                            var tmp = new Dallatix.RTree.Point(pt.X, pt.Y, pt.Z);
 
                             // don't allow a vertex to be snapped to itself
                             var nei = _vTree.Nearest(tmp, 2.0 * search_dist);
@@ -1392,7 +1392,7 @@ namespace LORRAVIA {
                             }
                             else {
                                 if (!_vTree.hasItem(pt)) {
-                                    var rct = new Rocscience.RTree.Rectangle(pt.X - s_tol, pt.Y - s_tol, pt.X + s_tol, pt.Y + s_tol, pt.Z - s_tol, pt.Z + s_tol);
+                                    var rct = new Dallatix.RTree.Rectangle(pt.X - s_tol, pt.Y - s_tol, pt.X + s_tol, pt.Y + s_tol, pt.Z - s_tol, pt.Z + s_tol);
                                     _vTree.Add(rct, (pt.Clone() as Point3D));
                                 }
                             }

@@ -64,9 +64,9 @@ namespace LORRAVIA
             return "user_defined_support_function_file";
         }
 
-        public LORRAVIAPropertyTree buildTree()
+        public RFCPropertyTree buildTree()
         {
-            LORRAVIAPropertyTree tree = new LORRAVIAPropertyTree("UserDefSupportPoints");
+            RFCPropertyTree tree = new RFCPropertyTree("UserDefSupportPoints");
             tree.AddNodeToRoot("Distance");
             tree.AddNodeToRoot("Capacity");
             return tree;

@@ -26,7 +26,7 @@ namespace LORRAVIA
 
         public const double DefaultVirtualExtentScalar = 5;
 
-        public VirtualExternalDivider(CAD3DGraph g, GeomProcArgs gpa = null, LORRAVIABackgroundWorker bw = null)
+        public VirtualExternalDivider(CAD3DGraph g, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
             : base(gpa, bw)
         {
             _g = g;

@@ -1,8 +1,8 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RosUtils;
-using RFC.StageFactors;
-using RFC.Exceptions;
+using LORRAVIA.StageFactors;
+using LORRAVIA.Exceptions;
 
 
 namespace LORRAVIA

@@ -7,7 +7,7 @@ using CM2Util;
 using EntityOperators;
 using EntityOperators.Map;
 
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 
 namespace LORRAVIA

@@ -488,9 +488,9 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="type">The type.</param>
         /// <returns>LORRAVIAPropertyTree.</returns>
-        public LORRAVIAPropertyTree getTreeForType(Type type)
+        public RFCPropertyTree getTreeForType(Type type)
         {
-            LORRAVIAPropertyTree tree = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree tree = new RFCPropertyTree(this);
             // A null type gives a tree with only its root.
             if (type == null)
                 return tree;
@@ -1206,9 +1206,9 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="proj">The proj.</param>
         /// <returns>LORRAVIAPropertyTree.</returns>
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree tree = base.buildTree(proj);
+            RFCPropertyTree tree = base.buildTree(proj);
             return tree;
         }
         /// <summary>
@@ -1216,15 +1216,15 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="proj">The proj.</param>
         /// <returns>LORRAVIAPropertyTree.</returns>
-        protected LORRAVIAPropertyTree buildAnnotationTree(IStagedProject proj)
+        protected RFCPropertyTree buildAnnotationTree(IStagedProject proj)
         {
-            LORRAVIAPropertyTree tree = new LORRAVIAPropertyTree(this);
+            RFCPropertyTree tree = new RFCPropertyTree(this);
             foreach (var kvp in this.annotationDSLookup)
             {
                 // Each annotation type becomes a root node named by the description of its enum
                 // value, with the type's own settings tree added below it.
                 int root = tree.AddNodeToRoot(EnumViewConverter.GetEnumDescription(kvp.Key));
-                LORRAVIAPropertyTree subTree = kvp.Value.buildTree(proj);
+                RFCPropertyTree subTree = kvp.Value.buildTree(proj);
                 if (subTree.GetRootNode() is LORRAVIAPropertyNode pnr)
                 {
                     // The root of each subtree is bound to the property that exposes its settings,

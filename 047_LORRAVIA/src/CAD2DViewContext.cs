@@ -177,7 +177,7 @@ namespace LORRAVIA
         /// </summary>
         private void UpdateSelectedExtents()
         {
-            var totalExtent = new RFC2DRect(true);
+            var totalExtent = new LORRAVIA2DRect(true);
             foreach (CAD2DGeometryNode node in Selection.GetSelectedNodes())
             {
                 foreach (CAD2DNodeViewModel vm in ViewModelContainer.GetNodeViews(node))
@@ -205,7 +205,7 @@ namespace LORRAVIA
         /// Box select keeps each element kind apart: whole nodes only when the mode selects nothing
         /// but nodes, then vertices and segments each from the same hit list.
         /// </summary>
-        public void BoxSelect(RFC2DRect box)
+        public void BoxSelect(LORRAVIA2DRect box)
         {
             DeselectAllIfNecessary();
 

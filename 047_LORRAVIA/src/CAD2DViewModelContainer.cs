@@ -232,7 +232,7 @@ public class CAD2DNodeViewModelContainer : CAD2DViewModelContainer
             {
                 foreach (CAD2DNodeViewModel nodeViewModel in nodeToViews.Value)
                 {
-                    foreach (LORRAVIA2DEntity viewedEntity in nodeViewModel.ViewedEntities)
+                    foreach (RFC2DEntity viewedEntity in nodeViewModel.ViewedEntities)
                     {
                         if (viewedEntity is LORRAVIA2DPolylineEntity polylineEntity)
                         {

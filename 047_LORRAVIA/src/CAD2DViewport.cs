@@ -173,29 +173,29 @@ namespace LORRAVIA
         /// Each surface keeps its own layer map for the entity, so a change of layer is sent to all
         /// of them; reads use the main control only.
         /// </summary>
-        public void SetEntityLayer(LORRAVIA2DEntity entity, int newLayer)
+        public void SetEntityLayer(RFC2DEntity entity, int newLayer)
         {
             foreach (var control_layer in _control_layers )
             {
                 control_layer.control.SetEntityLayer(entity, newLayer);
             }
         }
-        public void SetEntityLayer(LORRAVIA2DEntity entity, int newLayer, int newSubPriority)
+        public void SetEntityLayer(RFC2DEntity entity, int newLayer, int newSubPriority)
         {
             foreach (var control_layer in _control_layers)
             {
                 control_layer.control.SetEntityLayer(entity, newLayer, newSubPriority);
             }
         }
-        public int GetEntityLayer(LORRAVIA2DEntity entity)
+        public int GetEntityLayer(RFC2DEntity entity)
         {
             return _mainControl.GetEntityLayer(entity);
         }
-        public int GetEntityLayer(LORRAVIA2DEntity entity, out int subPriority)
+        public int GetEntityLayer(RFC2DEntity entity, out int subPriority)
         {
             return _mainControl.GetEntityLayer(entity, out subPriority);
         }
-        public void MoveEntityUpDownInLayer(LORRAVIA2DEntity entity, bool moveUp)
+        public void MoveEntityUpDownInLayer(RFC2DEntity entity, bool moveUp)
         {
             foreach (var control_layer in _control_layers)
             {
@@ -293,7 +293,7 @@ namespace LORRAVIA
         }
         public Dictionary<string,WpfControlLayerOrder> controlNameToOrder { get; set;} = new Dictionary<string, WpfControlLayerOrder>();
         
-        public LORRAVIAObservableCollection<LORRAVIA2DEntity> Entities { get; } = new LORRAVIAObservableCollection<LORRAVIA2DEntity>();
+        public LORRAVIAObservableCollection<RFC2DEntity> Entities { get; } = new LORRAVIAObservableCollection<RFC2DEntity>();
 
         public CAD2DViewport()
         {
@@ -330,11 +330,11 @@ namespace LORRAVIA
             viewModelContainer.ViewModelsCollectionChangedCondensed -= OnViewModelCollectionChanged;
         }
 
-        public virtual void AddEntity(LORRAVIA2DEntity newEntity)
+        public virtual void AddEntity(RFC2DEntity newEntity)
         {
             Entities.Add(newEntity);
         }
-        public virtual void RemoveEntity(LORRAVIA2DEntity newEntity)
+        public virtual void RemoveEntity(RFC2DEntity newEntity)
         {
             Entities.Remove(newEntity);
         }
@@ -345,7 +345,7 @@ namespace LORRAVIA
 
         private void OnEntitiesCollectionChanged(object sender, CondensedCollectionChangedEventArgs args)
         {
-            foreach (var entity in args.AddedItems.OfType<LORRAVIA2DEntity>())
+            foreach (var entity in args.AddedItems.OfType<RFC2DEntity>())
             {
                 // Each added entity is subscribed once and unsubscribed on removal, so redraws
                 // follow only entities that are still in the collection.
@@ -357,7 +357,7 @@ namespace LORRAVIA
                 }
             }
 
-            foreach (var entity in args.RemovedItems.OfType<LORRAVIA2DEntity>())
+            foreach (var entity in args.RemovedItems.OfType<RFC2DEntity>())
             {
                 entity.EntityVisualizationChanged -= OnEntityVisualizationChanged;
                 foreach (var control_layer in _control_layers)
@@ -371,7 +371,7 @@ namespace LORRAVIA
         {
             foreach (var control_layer in _control_layers)
             {
-                control_layer.control?.RedrawEntity((LORRAVIA2DEntity)sender);
+                control_layer.control?.RedrawEntity((RFC2DEntity)sender);
             }
         }
 
@@ -385,8 +385,8 @@ namespace LORRAVIA
 
         private void OnViewedGeometryCollectionChanged(object sender, CondensedCollectionChangedEventArgs args)
         {
-            Entities.AddRange(args.AddedItems.OfType<LORRAVIA2DEntity>());
-            Entities.RemoveRange(args.RemovedItems.OfType<LORRAVIA2DEntity>());
+            Entities.AddRange(args.AddedItems.OfType<RFC2DEntity>());
+            Entities.RemoveRange(args.RemovedItems.OfType<RFC2DEntity>());
         }
         private void LinkNewViewModel(IRFC2DViewModel viewModel)
         {
@@ -671,15 +671,15 @@ namespace LORRAVIA
             this.Invalidate();
         }
 
-        public virtual void SortEntities(ref List<LORRAVIA2DEntity> foundEntities)
+        public virtual void SortEntities(ref List<RFC2DEntity> foundEntities)
         {
             // The order comes from the main control's layer comparison, so the first item is the
             // one GetEntityAtPoint returns.
             foundEntities?.Sort((x, y) => _mainControl.EntityLayerCompare(x, y));
         }
-        public LORRAVIA2DEntity GetEntityAtPoint(Point pt) => GetEntitiesAtPoint(pt).FirstOrDefault();
+        public RFC2DEntity GetEntityAtPoint(Point pt) => GetEntitiesAtPoint(pt).FirstOrDefault();
 
-        public List<LORRAVIA2DEntity> GetEntitiesAtPoint(Point pt)
+        public List<RFC2DEntity> GetEntitiesAtPoint(Point pt)
         {
             // The point becomes a world pick box, and entities that only touch it are counted
             // because insideOnly is false.
@@ -687,9 +687,9 @@ namespace LORRAVIA
             SortEntities(ref result);
             return result;
         }
-        public List<LORRAVIA2DEntity> GetEntitiesInsideRect(LORRAVIA2DRect searchRect, bool insideOnly, bool includeInvisible = false, bool sort = true)
+        public List<RFC2DEntity> GetEntitiesInsideRect(LORRAVIA2DRect searchRect, bool insideOnly, bool includeInvisible = false, bool sort = true)
         {
-            var results = new List<LORRAVIA2DEntity>();
+            var results = new List<RFC2DEntity>();
             foreach (var entity in Entities)
             {
                 if (includeInvisible || entity.IsVisible)
@@ -707,8 +707,8 @@ namespace LORRAVIA
 
         
         public List<EntityIntersectionContext> FindIntersections(Point pointToSearch) => FindIntersections(Entities.ToList(), pointToSearch);
-        public List<EntityIntersectionContext> FindIntersections(List<LORRAVIA2DEntity> entitiesToSearch, Point pointToSearch) => FindIntersections(entitiesToSearch, Transform.GetWorldPickBoxFromWorldPoint(pointToSearch), false);
-        public static List<EntityIntersectionContext> FindIntersections(List<LORRAVIA2DEntity> entitiesToSearch, LORRAVIA2DRect searchRect, bool insideOnly, bool includeInvisible = false)
+        public List<EntityIntersectionContext> FindIntersections(List<RFC2DEntity> entitiesToSearch, Point pointToSearch) => FindIntersections(entitiesToSearch, Transform.GetWorldPickBoxFromWorldPoint(pointToSearch), false);
+        public static List<EntityIntersectionContext> FindIntersections(List<RFC2DEntity> entitiesToSearch, LORRAVIA2DRect searchRect, bool insideOnly, bool includeInvisible = false)
         {
             var results = new List<EntityIntersectionContext>();
             foreach (var entity in entitiesToSearch)

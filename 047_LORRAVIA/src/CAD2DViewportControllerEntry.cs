@@ -16,8 +16,8 @@ namespace LORRAVIA
         public object Context;
         public CAD2DViewportController Controller;
         public IUIEventContainer UIEventContainer;
-        public List<LORRAVIA2DEntity> UnnamedEntities { get; private set; } = new List<LORRAVIA2DEntity>();
-        public Dictionary<string, LORRAVIA2DEntity> NamedEntities { get; private set; } = new Dictionary<string, LORRAVIA2DEntity>(); 
+        public List<RFC2DEntity> UnnamedEntities { get; private set; } = new List<RFC2DEntity>();
+        public Dictionary<string, RFC2DEntity> NamedEntities { get; private set; } = new Dictionary<string, RFC2DEntity>(); 
         #endregion
 
         #region Constructors
@@ -42,7 +42,7 @@ namespace LORRAVIA
         public bool AnyEntitiesVisible()
         {
             bool visible = false;
-            foreach(LORRAVIA2DEntity e in NamedEntities.Values)
+            foreach(RFC2DEntity e in NamedEntities.Values)
             {
                 if (e == null) continue;
                 visible |= e.IsVisible;
@@ -50,7 +50,7 @@ namespace LORRAVIA
             bool unnamedVis = false;
             for (int i = 0; i < UnnamedEntities.Count; ++i)
             {
-                LORRAVIA2DEntity e = UnnamedEntities[i];
+                RFC2DEntity e = UnnamedEntities[i];
                 if (e == null) continue;
                 unnamedVis |= e.IsVisible;
             }

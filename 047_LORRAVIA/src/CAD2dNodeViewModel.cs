@@ -18,7 +18,7 @@ namespace LORRAVIA
         public CAD2DViewContext CAD2DViewContext => _CAD2DViewContext;
 
         //Entities this node is viewing.
-        public LORRAVIAObservableCollection<LORRAVIA2DEntity> ViewedEntities { get; } = new LORRAVIAObservableCollection<LORRAVIA2DEntity>();
+        public LORRAVIAObservableCollection<RFC2DEntity> ViewedEntities { get; } = new LORRAVIAObservableCollection<RFC2DEntity>();
         private EntityDisplaySettings _entDisplaySettings;
         public EntityDisplaySettings entDisplaySettings
         {
@@ -40,9 +40,9 @@ namespace LORRAVIA
 
 
         #region IRFC2DViewModel Interface
-        public LORRAVIASenderEventHandler ViewedGeometryChanged { get; set; }
+        public RFCSenderEventHandler ViewedGeometryChanged { get; set; }
 
-        public LORRAVIASenderEventHandler NodeViewSelectionChanged { get; set; }
+        public RFCSenderEventHandler NodeViewSelectionChanged { get; set; }
 
         public bool IsVisible
         {
@@ -81,7 +81,7 @@ namespace LORRAVIA
         {
             if (args.PropertyName == "VisualizeByGroups")
             {
-                foreach (LORRAVIA2DEntity ent in ViewedEntities)
+                foreach (RFC2DEntity ent in ViewedEntities)
                 {
                     // Turning grouping off clears each entity's group colour. Turning it on
                     // applies the colour for the current stage, which is skipped when there is no
@@ -112,7 +112,7 @@ namespace LORRAVIA
                     //selected stage. 
                     //Better would be to update only the affected geometry, however it's more difficult to do so because
                     //the geometry might be grouped into multiple nodes at different levels of the tree.
-                    foreach (LORRAVIA2DEntity ent in ViewedEntities)
+                    foreach (RFC2DEntity ent in ViewedEntities)
                     {
                         Color? grpColor = Node.NodeGrouping[StageContext.CurrentStage]?.GroupColour;
                         if (grpColor != null)
@@ -167,14 +167,14 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="entityInfo">Geometry currently being selected, and in what manner.</param>
         /// <returns>True if all geometry contained fully within this node. False otherwise.</returns>
-        public bool IsFullyContained(Dictionary<LORRAVIA2DEntity, List<EntityIntersectionContext>> entityInfo)
+        public bool IsFullyContained(Dictionary<RFC2DEntity, List<EntityIntersectionContext>> entityInfo)
         {
             bool containsAtleastOneGeometry = false;
             foreach (var geom in ViewedEntities)
             {
                 // Entities that cannot be hit are ignored for containment, so they neither pass
                 // nor fail the test.
-                if (geom is LORRAVIA2DNonIntersectableEntity)
+                if (geom is RFC2DNonIntersectableEntity)
                     continue;
 
                 // Every hittable entity must appear in the hit info and be fully contained. One
@@ -188,7 +188,7 @@ namespace LORRAVIA
             return containsAtleastOneGeometry;
         }
 
-        public override LORRAVIAPropertyTree buildTree(IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             return this.CAD2DNode?.buildTree(proj);
         }

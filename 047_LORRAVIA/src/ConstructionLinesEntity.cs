@@ -25,18 +25,18 @@ namespace LORRAVIA
             /// <summary>
             /// origin of the vector line
             /// </summary>
-            public RFC2DValuePoint Origin;
+            public LORRAVIA2DValuePoint Origin;
             /// <summary>
             /// direction of the vector line
             /// </summary>
-            public RFC2DValueVector Dir;
+            public LORRAVIA2DValueVector Dir;
 
             /// <summary>
             /// creates an instance based on a pt and a direction
             /// </summary>
             /// <param name="pt"></param>
             /// <param name="dir"></param>
-            public VectorLine2D(RFC2DValuePoint pt, RFC2DValueVector dir)
+            public VectorLine2D(LORRAVIA2DValuePoint pt, LORRAVIA2DValueVector dir)
             {
                 this.Origin = pt;
                 this.Dir = dir;
@@ -68,7 +68,7 @@ namespace LORRAVIA
             /// </summary>
             /// <param name="point"></param>
             /// <returns></returns>
-            private bool LiesOnThisLine(RFC2DValuePoint point)
+            private bool LiesOnThisLine(LORRAVIA2DValuePoint point)
             {
                 return (Origin.X - point.X).IsEqualTo(Dir.X) && (Origin.Y - point.Y).IsEqualTo(Dir.Y);
             }
@@ -105,7 +105,7 @@ namespace LORRAVIA
 
         private List<VectorLine2D> _wlines;
         private HashSet<VectorLine2D> _wlinesHashed; // faster lookup
-        private List<RFC2DValuePoint> _wintersections; // cached for quick drawing 
+        private List<LORRAVIA2DValuePoint> _wintersections; // cached for quick drawing 
 
         /// <summary>
         /// constructor
@@ -115,7 +115,7 @@ namespace LORRAVIA
             _lineStyle = eConstructionLineStyle.DASHES;
             _wlines = new List<VectorLine2D>();
             _wlinesHashed = new HashSet<VectorLine2D>();
-            _wintersections = new List<RFC2DValuePoint>();
+            _wintersections = new List<LORRAVIA2DValuePoint>();
         }
 
         public void ForceRedraw()
@@ -140,11 +140,11 @@ namespace LORRAVIA
         /// <param name="pt"></param>
         /// <param name="transform"></param>
         /// <returns></returns>
-        private RFC2DValuePoint GetDPoint(RFC2DValuePoint pt, DBTransform transform)
+        private LORRAVIA2DValuePoint GetDPoint(LORRAVIA2DValuePoint pt, DBTransform transform)
         {
             double x, y;
             transform.to_device_point(pt.X, pt.Y, out x, out y, false);
-            return new RFC2DValuePoint(x, y);
+            return new LORRAVIA2DValuePoint(x, y);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace LORRAVIA
         /// <param name="pt"></param>
         /// <param name="transform"></param>
         /// <returns></returns>
-        private Point GetDDrawPoint(RFC2DValuePoint pt, DBTransform transform)
+        private Point GetDDrawPoint(LORRAVIA2DValuePoint pt, DBTransform transform)
         {
             double x, y;
             transform.to_device_point(pt.X, pt.Y, out x, out y, false);
@@ -172,12 +172,12 @@ namespace LORRAVIA
         /// <returns></returns>
         private Tuple<Point, Point> GetScreenLine(VectorLine2D wvLine, DBTransform transform, Point vextents, Point wextents, Point windorigin)
         {
-            RFC2DValueVector dir = wvLine.Dir;
-            RFC2DValuePoint pt = wvLine.Origin;
+            LORRAVIA2DValueVector dir = wvLine.Dir;
+            LORRAVIA2DValuePoint pt = wvLine.Origin;
 
 
             //get the origin point of the line as dev xy
-            RFC2DValuePoint ddpt = GetDPoint(pt, transform);
+            LORRAVIA2DValuePoint ddpt = GetDPoint(pt, transform);
             double x1, y1, x2, y2;
 
 
@@ -225,7 +225,7 @@ namespace LORRAVIA
         /// <param name="vLine1"></param>
         /// <param name="vLine2"></param>
         /// <returns></returns>
-        private RFC2DValuePoint IntersectVectorLines(VectorLine2D vLine1, VectorLine2D vLine2)
+        private LORRAVIA2DValuePoint IntersectVectorLines(VectorLine2D vLine1, VectorLine2D vLine2)
         {
             // This is the 2D cross product of the two directions; zero means the lines are
             // parallel or the same line, so no single crossing exists.
@@ -233,13 +233,13 @@ namespace LORRAVIA
             // Parallel pairs return NaNPoint, which GetIntersections filters out by checking X for
             // NaN.
             if (dot.IsEqualTo(0.0))//parallel
-                return RFC2DValuePoint.NaNPoint;
+                return LORRAVIA2DValuePoint.NaNPoint;
 
             // Solves Origin1 + Dir1*t1 = Origin2 + Dir2*t2 for t1 by Cramer's rule. Example:
             // origin (0,0) dir (1,0) against origin (2,-1) dir (0,1) gives dot 1 and t1 2, so the
             // crossing is (2,0).
             double t1 = (vLine2.Dir.Y * (vLine1.Origin.X - vLine2.Origin.X) + vLine2.Dir.X * (vLine2.Origin.Y - vLine1.Origin.Y)) / dot;
-            return new RFC2DValuePoint(
+            return new LORRAVIA2DValuePoint(
                 vLine1.Origin.X + vLine1.Dir.X * t1,
                 vLine1.Origin.Y + vLine1.Dir.Y * t1);
         }
@@ -252,12 +252,12 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="vLine"></param>
         /// <returns></returns>
-        private List<RFC2DValuePoint> GetIntersections(VectorLine2D vLine)
+        private List<LORRAVIA2DValuePoint> GetIntersections(VectorLine2D vLine)
         {
-            List<RFC2DValuePoint> newIntersectionPoints = new List<RFC2DValuePoint>();
+            List<LORRAVIA2DValuePoint> newIntersectionPoints = new List<LORRAVIA2DValuePoint>();
             for (int i = 0; i < _wlines.Count; i++)
             {
-                RFC2DValuePoint pt = IntersectVectorLines(vLine, _wlines[i]);
+                LORRAVIA2DValuePoint pt = IntersectVectorLines(vLine, _wlines[i]);
                 if (!pt.X.IsNaN())
                     newIntersectionPoints.Add(pt);
             }
@@ -275,7 +275,7 @@ namespace LORRAVIA
         /// <param name="dir"></param>
         /// <param name="transform"></param>
         /// <param name="triggerRedraw">include this property so that if this call is part of a sequence, we avoid the weird flashing when it redrawn after each iteration</param>
-        public void AddLine(RFC2DValuePoint origin, RFC2DValueVector dir, DBTransform transform, bool triggerRedraw = false)
+        public void AddLine(LORRAVIA2DValuePoint origin, LORRAVIA2DValueVector dir, DBTransform transform, bool triggerRedraw = false)
         {
 
             VectorLine2D vLine = new VectorLine2D(origin, dir);
@@ -391,9 +391,9 @@ namespace LORRAVIA
                 case eSnapType.OSNAP_NEAREST:
                     {
                         IntersectedOrthoSnap2DParams orthoParams = oSnapParams.OrthoParams;
-                        RFC2DValuePoint worldpt = oSnapParams.WorldPt.GetValuePoint();
+                        LORRAVIA2DValuePoint worldpt = oSnapParams.WorldPt.GetValuePoint();
                         double mindist = Double.MaxValue;
-                        RFC2DValuePoint minpt = RFC2DValuePoint.NaNPoint;
+                        LORRAVIA2DValuePoint minpt = LORRAVIA2DValuePoint.NaNPoint;
                         VectorLine2D vMinLine = default(VectorLine2D);
 
                         //project all points onto all lines and take the minimum of all
@@ -401,7 +401,7 @@ namespace LORRAVIA
                         {
                             VectorLine2D vLine = this._wlines[i];
 
-                            RFC2DValuePoint projectedPt = RFC2DValuePoint.NaNPoint;
+                            LORRAVIA2DValuePoint projectedPt = LORRAVIA2DValuePoint.NaNPoint;
                             double d = 0.0;
                             BCGeometry.ProjectionToLine(worldpt, vLine.Origin, vLine.Dir, ref projectedPt, ref d);
 
@@ -426,7 +426,7 @@ namespace LORRAVIA
                             //find the ortho projection of this point of the line and compare to the given ortho line origin
                             //get the orthogonal direction opposite of the allowed direction and compare pt and ortholine origin
                             RFC2DPoint orthoSnapProjection = null;
-                            RFC2DVector snapLine = orthoParams.SnapLine;
+                            LORRAVIA2DVector snapLine = orthoParams.SnapLine;
                             RFC2DPoint snapLOrigin = orthoParams.SnapLineOrigin;
 
 
@@ -495,7 +495,7 @@ namespace LORRAVIA
 
                         // Endpoints here are the cached intersection points, not the ends of the
                         // lines.
-                        RFC2DValuePoint flinepoint = EntitySnap2D.GetOSnapEndpoint<RFC2DValuePoint>(oSnapParams, this._wintersections, -1);
+                        LORRAVIA2DValuePoint flinepoint = EntitySnap2D.GetOSnapEndpoint<LORRAVIA2DValuePoint>(oSnapParams, this._wintersections, -1);
                         return new RFC2DPoint(flinepoint.X, flinepoint.Y);
 
                     }

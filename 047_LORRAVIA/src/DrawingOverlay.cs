@@ -61,9 +61,9 @@ namespace LORRAVIA
 
 
             //start and end points for the screen drawing of the arc
-            RFC2DVector pt1Direction = new RFC2DVector(point2, point1); // reversed since we want vectors starting from the vertex 
+            LORRAVIA2DVector pt1Direction = new LORRAVIA2DVector(point2, point1); // reversed since we want vectors starting from the vertex 
             pt1Direction.Normalize(); //unit vector
-            RFC2DVector pt2Direction = new RFC2DVector(point2, point3); //vector from the vertex to point 3
+            LORRAVIA2DVector pt2Direction = new LORRAVIA2DVector(point2, point3); //vector from the vertex to point 3
             pt2Direction.Normalize(); //unit vector
 
             //crappy way to compare distance between lines pt1-pt2 and pt2-pt3, compare length of segment only in x and y dirs
@@ -104,7 +104,7 @@ namespace LORRAVIA
                 Point screenpt2 = new Point(viewpt2.X + pt1Direction.X * scale1, viewpt2.Y - pt1Direction.Y * scale1);
                 //mid point of  the arc
                 Point midpt = new Point((screenpt2.X + screenpt1.X) / 2.0, (screenpt2.Y + screenpt1.Y) / 2.0);
-                RFC2DVector labelDirection = new RFC2DVector(viewpt2, midpt);
+                LORRAVIA2DVector labelDirection = new LORRAVIA2DVector(viewpt2, midpt);
                 labelDirection.Normalize();
                 // Pushes the label past the arc along the bisector, with a larger offset in y than
                 // in x.
@@ -142,7 +142,7 @@ namespace LORRAVIA
                     transform.GetDPI()
                 );
 
-                RFC2DVector labelDirToText = new RFC2DVector(midpt, composedPt);
+                LORRAVIA2DVector labelDirToText = new LORRAVIA2DVector(midpt, composedPt);
                 labelDirToText.Normalize();
                 text.TextAlignment = labelDirToText.X > 0.0 ? TextAlignment.Left : TextAlignment.Right;
 
@@ -186,7 +186,7 @@ namespace LORRAVIA
             {
 
                 //text direction will be away from the current segment 
-                RFC2DVector labelDirection = BCGeometry.GetNormalVector(currSegBeginPt, ptLast);
+                LORRAVIA2DVector labelDirection = BCGeometry.GetNormalVector(currSegBeginPt, ptLast);
 
                 double deg = BCGeometry.GetPositiveAngleBetween2Points(currSegBeginPt, ptLast, true);
                 TextAlignment txtAlignment = TextAlignment.Left;

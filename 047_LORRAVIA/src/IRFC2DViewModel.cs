@@ -7,8 +7,8 @@ namespace LORRAVIA
   /// </summary>
   public interface IRFC2DViewModel : IComparable
   {
-    LORRAVIAObservableCollection<LORRAVIA2DEntity> ViewedEntities { get; }
+    LORRAVIAObservableCollection<RFC2DEntity> ViewedEntities { get; }
     void detach();
-    LORRAVIASenderEventHandler ViewedGeometryChanged { get; set; }
+    RFCSenderEventHandler ViewedGeometryChanged { get; set; }
   }
 }

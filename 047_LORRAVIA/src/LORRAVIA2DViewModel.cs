@@ -7,7 +7,7 @@ namespace LORRAVIA
 {
     public class LORRAVIA2DViewModel : LORRAVIAViewModel, IRFC2DViewModel, IComparable
     {
-        public LORRAVIAObservableCollection<LORRAVIA2DEntity> ViewedEntities { get; } = new LORRAVIAObservableCollection<LORRAVIA2DEntity>();
+        public LORRAVIAObservableCollection<RFC2DEntity> ViewedEntities { get; } = new LORRAVIAObservableCollection<RFC2DEntity>();
         /// <summary>
         /// Each view keeps its own context, so it is not shared between view models.
         /// </summary>
@@ -27,7 +27,7 @@ namespace LORRAVIA
             set { _viewContext = value; }
         }
 
-        public LORRAVIASenderEventHandler ViewedGeometryChanged { get; set; }
+        public RFCSenderEventHandler ViewedGeometryChanged { get; set; }
 
         private EntityDisplaySettings _entDisplaySettings;
         public EntityDisplaySettings entDisplaySettings

@@ -49,7 +49,7 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="ent">The arbitrary ent.</param>
         /// <returns></returns>
-        public static int GetPriority(LORRAVIA2DEntity ent)
+        public static int GetPriority(RFC2DEntity ent)
         {
             // An entity with a Node is ranked by the node's type rather than its own, so each kind
             // of node can set its own draw order.

@@ -112,7 +112,7 @@ namespace LORRAVIA
         /// determines the world extending rectangle for this entity
         /// </summary>
         /// <returns></returns>
-        public abstract RFC2DRect Extents();
+        public abstract LORRAVIA2DRect Extents();
 
         /// <summary>
         /// given a rectangle, this function will determine there is an intersection or contain context of this 2d entity and the rectangle.
@@ -121,11 +121,11 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="rect"></param>
         /// <returns></returns>
-        public virtual List<EntityIntersectionContext> Crosses(RFC2DRect rect, bool insideOnly)
+        public virtual List<EntityIntersectionContext> Crosses(LORRAVIA2DRect rect, bool insideOnly)
         {
             List<EntityIntersectionContext> intersectionContexts = new List<EntityIntersectionContext>();
 
-            RFC2DRect thisRect = this.Extents();
+            LORRAVIA2DRect thisRect = this.Extents();
 
             // Only full containment is reported; partial overlap gives an empty list.
             if (rect.DoesRectCompletelyContain(thisRect))
@@ -212,7 +212,7 @@ namespace LORRAVIA
         /// all nonintersectable entities do not have an extent
         /// </summary>
         /// <returns></returns>
-        public override RFC2DRect Extents()
+        public override LORRAVIA2DRect Extents()
         {
             // Callers must handle a null extent and a null result from Crosses on these entities.
             return null;
@@ -224,7 +224,7 @@ namespace LORRAVIA
         /// <param name="rect"></param>
         /// <param name="insideOnly"></param>
         /// <returns></returns>
-        public override List<EntityIntersectionContext> Crosses(RFC2DRect rect, bool insideOnly)
+        public override List<EntityIntersectionContext> Crosses(LORRAVIA2DRect rect, bool insideOnly)
         {
             return null;
         }

@@ -460,7 +460,7 @@ namespace LORRAVIA
             return null;
         }
 
-        public Pen GetHighlightPenForVertex(LORRAVIA2DEntity ent, int vertexIndex)
+        public Pen GetHighlightPenForVertex(RFC2DEntity ent, int vertexIndex)
         {
             var stepLimit = Math.Min(_numSelectionSteps, events.Count);
             for (int i = 0; i < stepLimit; ++i)
@@ -478,7 +478,7 @@ namespace LORRAVIA
             return null;
         }
 
-        public Pen GetHighlightPenForSegment(LORRAVIA2DEntity ent, int segmentIndex)
+        public Pen GetHighlightPenForSegment(RFC2DEntity ent, int segmentIndex)
         {
             var stepLimit = Math.Min(_numSelectionSteps, events.Count);
             for (int i = 0; i < stepLimit; ++i)

@@ -272,7 +272,7 @@ namespace LORRAVIA
         /// <param name="ent">The entity the vertex is a part of.</param>
         /// <param name="vertexIndex">The index of the vertex to query.</param>
         /// <returns>True if the vertex is selected. False otherwise.</returns>
-        public bool IsVertexSelected(LORRAVIA2DEntity ent, int vertexIndex) =>
+        public bool IsVertexSelected(RFC2DEntity ent, int vertexIndex) =>
             _selection.SelectedVertices.TryGetValue(ent.Node, out var vs) && vs.Contains(vertexIndex);
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace LORRAVIA
         /// <param name="ent">The entity the segment is a part of.</param>
         /// <param name="segmentIndex">The index of the segment to query.</param>
         /// <returns>True if the segment is selected. False otherwise.</returns>
-        public bool IsSegmentSelected(LORRAVIA2DEntity ent, int segmentIndex) =>
+        public bool IsSegmentSelected(RFC2DEntity ent, int segmentIndex) =>
             _selection.SelectedSegments.TryGetValue(ent.Node, out var vs) && vs.Contains(segmentIndex);
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace LORRAVIA
             /// SnapEntities by the index found in SnapPoints, so every add must go to both lists in
             /// step.
             /// </summary>
-            public static void AddSnap(eSnapType type, LORRAVIA2DPoint point, LORRAVIA2DEntity ent, bool orthoIntersected)
+            public static void AddSnap(eSnapType type, LORRAVIA2DPoint point, RFC2DEntity ent, bool orthoIntersected)
             {
                 SnapPoints.Add(Tuple.Create(point, type));
                 SnapEntities.Add(Tuple.Create(ent, type));
@@ -60,7 +60,7 @@ namespace LORRAVIA
 
             public static List<Tuple<LORRAVIA2DPoint, eSnapType>> SnapPoints = new List<Tuple<LORRAVIA2DPoint, eSnapType>>();
 
-            public static List<Tuple<LORRAVIA2DEntity, eSnapType>> SnapEntities = new List<Tuple<LORRAVIA2DEntity, eSnapType>>();
+            public static List<Tuple<RFC2DEntity, eSnapType>> SnapEntities = new List<Tuple<RFC2DEntity, eSnapType>>();
 
             public static List<Tuple<bool, eSnapType>> OrthosIntersected = new List<Tuple<bool, eSnapType>>();
 
@@ -96,12 +96,12 @@ namespace LORRAVIA
 
             public static List<LORRAVIA2DPoint> ClosestPoints = new List<LORRAVIA2DPoint>(_numOSnapFlags).InitializeUpToCapacity();
 
-            public static List<LORRAVIA2DEntity> ClosestEntities = new List<LORRAVIA2DEntity>(_numOSnapFlags).InitializeUpToCapacity();
+            public static List<RFC2DEntity> ClosestEntities = new List<RFC2DEntity>(_numOSnapFlags).InitializeUpToCapacity();
 
             public static List<bool> ClosestOrthosIntersected = new List<bool>(_numOSnapFlags).InitializeUpToCapacity();
 
             // The LORRAVIA2DEntity is actually an IOSnap2DEntity.
-            public static Dictionary<LORRAVIA2DEntity, OSnapTracking2DParams> PersistentTrackingParams = new Dictionary<LORRAVIA2DEntity, OSnapTracking2DParams>();
+            public static Dictionary<RFC2DEntity, OSnapTracking2DParams> PersistentTrackingParams = new Dictionary<RFC2DEntity, OSnapTracking2DParams>();
 
             // Zero out all the closest tracking pt/entity/distances at the beginning of every mouse move.
             public static void ResetOSnap()
@@ -110,7 +110,7 @@ namespace LORRAVIA
                 // value.
                 ClosestDistances.SetElementsUpToCount(double.MaxValue);
                 ClosestPoints.SetElementsUpToCount((LORRAVIA2DPoint)null);
-                ClosestEntities.SetElementsUpToCount((LORRAVIA2DEntity)null);
+                ClosestEntities.SetElementsUpToCount((RFC2DEntity)null);
                 ClosestOrthosIntersected.SetElementsUpToCount(false);
 
                 TrackingMinDist = double.MaxValue;
@@ -121,7 +121,7 @@ namespace LORRAVIA
 
             // Record the tracking lines for an entity and keep the tracking entry
             // closest to the mouse.
-            public static void SetClosestTrackingEntry(LORRAVIA2DEntity ent, OSnapTracking2DParams trackingParams)
+            public static void SetClosestTrackingEntry(RFC2DEntity ent, OSnapTracking2DParams trackingParams)
             {
                 // Overwrites the stored params for the entity, then keeps the entry whose origin
                 // is nearest the mouse, comparing squared distances, across all entities this
@@ -149,7 +149,7 @@ namespace LORRAVIA
 
 
             // Record the properties associated with an OSnap.
-            public static void SetClosestElement(int index, double dist, LORRAVIA2DPoint point, LORRAVIA2DEntity ent, bool orthoIntersected)
+            public static void SetClosestElement(int index, double dist, LORRAVIA2DPoint point, RFC2DEntity ent, bool orthoIntersected)
             {
                 ClosestDistances[index] = dist;
                 ClosestPoints[index] = point;
@@ -160,7 +160,7 @@ namespace LORRAVIA
             }
 
             // Get properties associated with OSnap
-            public static bool GetClosestElement(int index, out double dist, out LORRAVIA2DPoint point, out LORRAVIA2DEntity ent, out bool orthoIntersected)
+            public static bool GetClosestElement(int index, out double dist, out LORRAVIA2DPoint point, out RFC2DEntity ent, out bool orthoIntersected)
             {
                 dist = ClosestDistances[index];
                 point = ClosestPoints[index];
@@ -195,7 +195,7 @@ namespace LORRAVIA
                 if (gridPt != null)
                 {
                     Snap2DViewController.Snap.SnapPoints.Add(new Tuple<LORRAVIA2DPoint, eSnapType>(gridPt, eSnapType.GRID));
-                    Snap2DViewController.Snap.SnapEntities.Add(new Tuple<LORRAVIA2DEntity, eSnapType>(null, eSnapType.GRID));
+                    Snap2DViewController.Snap.SnapEntities.Add(new Tuple<RFC2DEntity, eSnapType>(null, eSnapType.GRID));
                 }
             }
 
@@ -215,7 +215,7 @@ namespace LORRAVIA
                 if (orthoResult != null)
                 {
                     Snap2DViewController.Snap.SnapPoints.Add(new Tuple<LORRAVIA2DPoint, eSnapType>(orthoResult, eSnapType.ORTHO));
-                    Snap2DViewController.Snap.SnapEntities.Add(new Tuple<LORRAVIA2DEntity, eSnapType>(null, eSnapType.ORTHO));
+                    Snap2DViewController.Snap.SnapEntities.Add(new Tuple<RFC2DEntity, eSnapType>(null, eSnapType.ORTHO));
                 }
 
                 orthoPt = orthoResult;
@@ -247,7 +247,7 @@ namespace LORRAVIA
 
             // Priority is the numeric enum value, so a higher flag bit wins over everything added
             // earlier.
-            Tuple<LORRAVIA2DPoint, LORRAVIA2DEntity, eSnapType> highestSnap = GetHighestPrioritySnap();
+            Tuple<LORRAVIA2DPoint, RFC2DEntity, eSnapType> highestSnap = GetHighestPrioritySnap();
             // Find tracking lines to draw with the highest priority OSnap point.
             TrackingLinesEntry trackingEntry;
 
@@ -267,7 +267,7 @@ namespace LORRAVIA
             }
 
             // Deconstruct tuple containing highest priority point, entity, and type.
-            highestSnap.Deconstruct(out LORRAVIA2DPoint rtPt, out LORRAVIA2DEntity entity, out eSnapType rtType);
+            highestSnap.Deconstruct(out LORRAVIA2DPoint rtPt, out RFC2DEntity entity, out eSnapType rtType);
 
             // Construct point,type tuple to return, then check for special case.
             var result = Tuple.Create(rtPt, rtType);
@@ -389,7 +389,7 @@ namespace LORRAVIA
                 if (shouldAddOSnapTracking)
                 {
                     // Make sure we have permanent records of previously calculated tracking lines.
-                    Snap2DViewController.OSnap.PersistentTrackingParams.TryGetValue((LORRAVIA2DEntity)ent, out trackingParams);
+                    Snap2DViewController.OSnap.PersistentTrackingParams.TryGetValue((RFC2DEntity)ent, out trackingParams);
                 }
 
 
@@ -428,7 +428,7 @@ namespace LORRAVIA
                         if (dist < closestDistances[index])
                         {
                             var ortho = (orthoParams != null) && orthoParams.OrthoWasIntersected;
-                            Snap2DViewController.OSnap.SetClosestElement(index, dist, pt, (LORRAVIA2DEntity)ent, ortho);
+                            Snap2DViewController.OSnap.SetClosestElement(index, dist, pt, (RFC2DEntity)ent, ortho);
                         }
                     }
                 }
@@ -436,7 +436,7 @@ namespace LORRAVIA
                 // Remember to update the persistent tracking entry with the newly calculated entity if it is minimum.
                 if (trackingParams != null && trackingParams.TrackedTypes != eSnapType.NONE)
                 {
-                    Snap2DViewController.OSnap.SetClosestTrackingEntry((LORRAVIA2DEntity)ent, trackingParams);
+                    Snap2DViewController.OSnap.SetClosestTrackingEntry((RFC2DEntity)ent, trackingParams);
                 }
             }
 
@@ -461,14 +461,14 @@ namespace LORRAVIA
             }
         }
 
-        private Tuple<LORRAVIA2DPoint, LORRAVIA2DEntity, eSnapType> GetHighestPrioritySnap()
+        private Tuple<LORRAVIA2DPoint, RFC2DEntity, eSnapType> GetHighestPrioritySnap()
         {
             var snapPoints = Snap2DViewController.Snap.SnapPoints;
             var snapEntities = Snap2DViewController.Snap.SnapEntities;
 
             int rtSnapPoint = -1;
             LORRAVIA2DPoint pt = null;
-            LORRAVIA2DEntity ent = null;
+            RFC2DEntity ent = null;
             var type = eSnapType.NONE;
 
             for (int i = 0; i < snapPoints.Count; i++)
@@ -493,10 +493,10 @@ namespace LORRAVIA
             return Tuple.Create(pt, ent, type);
         }
 
-        private bool GetOSnapTrackingLines(Tuple<LORRAVIA2DPoint, LORRAVIA2DEntity, eSnapType> hSnap, Snap2DControllerContext context, out TrackingLinesEntry linesEntry)
+        private bool GetOSnapTrackingLines(Tuple<LORRAVIA2DPoint, RFC2DEntity, eSnapType> hSnap, Snap2DControllerContext context, out TrackingLinesEntry linesEntry)
         {
             var mousePoint = context.TrackPoint;
-            hSnap.Deconstruct(out LORRAVIA2DPoint hSnappedPt, out LORRAVIA2DEntity hEnt, out eSnapType hType);
+            hSnap.Deconstruct(out LORRAVIA2DPoint hSnappedPt, out RFC2DEntity hEnt, out eSnapType hType);
 
             // Default to no lines at all.
             linesEntry = default;
@@ -533,9 +533,9 @@ namespace LORRAVIA
             return false;
         }
 
-        private bool DidSnapIntersectOrtho(Tuple<LORRAVIA2DPoint, LORRAVIA2DEntity, eSnapType> snap, LORRAVIA2DPoint orthoPoint)
+        private bool DidSnapIntersectOrtho(Tuple<LORRAVIA2DPoint, RFC2DEntity, eSnapType> snap, LORRAVIA2DPoint orthoPoint)
         {
-            snap.Deconstruct(out LORRAVIA2DPoint pt, out LORRAVIA2DEntity ent, out eSnapType type);
+            snap.Deconstruct(out LORRAVIA2DPoint pt, out RFC2DEntity ent, out eSnapType type);
 
             // The flag is looked up by type only, not by the exact point that was chosen.
             for (int i = 0; i < Snap2DViewController.Snap.OrthosIntersected.Count; i++)

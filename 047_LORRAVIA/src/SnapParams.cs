@@ -12,7 +12,7 @@ namespace LORRAVIA
         public LORRAVIA2DPoint TrackPoint;
         public DBTransform Transform;
         public double SnapTolerance;
-        public List<LORRAVIA2DEntity> ExcludedEntities;
+        public List<RFC2DEntity> ExcludedEntities;
         public LORRAVIA2DDimensions GridSpacing;
 
         // Used by orthosnaps.
@@ -32,7 +32,7 @@ namespace LORRAVIA
         /// </summary>
         private void Set(eSnapType activeTypesBitField,
                 LORRAVIA2DPoint trackPoint, LORRAVIA2DPoint orthoOrigin,
-                double snapTolerance, List<LORRAVIA2DEntity> excludedEntities,
+                double snapTolerance, List<RFC2DEntity> excludedEntities,
                 LORRAVIA2DDimensions gridSpacing, DBTransform transform)
         {
             TrackPoint = trackPoint;
@@ -74,7 +74,7 @@ namespace LORRAVIA
 
         public Snap2DControllerContext(eSnapType activeTypesBitField,
                 LORRAVIA2DPoint trackPoint, LORRAVIA2DPoint orthoOrigin,
-                double snapTolerance, List<LORRAVIA2DEntity> excludedEntities,
+                double snapTolerance, List<RFC2DEntity> excludedEntities,
                 LORRAVIA2DDimensions gridSpacing, DBTransform transform)
         {
             Set(activeTypesBitField, trackPoint, orthoOrigin,

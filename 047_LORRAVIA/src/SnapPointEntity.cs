@@ -8,7 +8,7 @@ namespace LORRAVIA
     /// This entity represents the transient, always-there snap-marker reflecting where
     /// the current cursor location is.
     /// </summary>
-    public class SnapPointEntity : LORRAVIA2DNonIntersectableEntity
+    public class SnapPointEntity : RFC2DNonIntersectableEntity
     {
         
         /// <summary>

@@ -16,7 +16,7 @@ namespace LORRAVIA
     /// min_auto_grid_spacing: The shortest _grid_space_ allowed.
     /// local_min_auto_grid_spac: The shortest min_grid_space for the current _grid_space_. min(min_grid_spac,grid_space)
     /// </summary>
-    public class ViewportGridEntity : LORRAVIA2DNonIntersectableEntity
+    public class ViewportGridEntity : RFC2DNonIntersectableEntity
     {
         /// <summary>
         /// Auto mode keeps the grid between 10 and 60 device units apart. Growing by 4 and

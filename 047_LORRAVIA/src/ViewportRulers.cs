@@ -10,7 +10,7 @@ namespace LORRAVIA
 	/// <summary>
 	/// This class provides static functions to help in _origin/axes calculation.
 	/// </summary>
-	public abstract class AxesEntity : LORRAVIA2DNonIntersectableEntity
+	public abstract class AxesEntity : RFC2DNonIntersectableEntity
 
     {
         protected AxesEntity(CAD2DViewContext viewContext)

@@ -100,7 +100,7 @@ namespace LORRAVIA
     private readonly VisualCollection m_children;
 
     // Note: multiple strong references to WpfLayerInfo may exist here
-    private Dictionary<LORRAVIA2DEntity, WpfLayerInfo> _entityToLayer = new Dictionary<LORRAVIA2DEntity, WpfLayerInfo>();
+    private Dictionary<RFC2DEntity, WpfLayerInfo> _entityToLayer = new Dictionary<RFC2DEntity, WpfLayerInfo>();
     /// <summary>
     /// Keyed by Priority, so one setting covers every layer that shares that priority.
     /// </summary>
@@ -246,7 +246,7 @@ namespace LORRAVIA
         return drawLayerDefault;
     }
 
-    public void AddLayerForEntity(LORRAVIA2DEntity entity)
+    public void AddLayerForEntity(RFC2DEntity entity)
     {
       int layerID = LayerLookup.GetPriority(entity);
       WpfLayerInfo layer = AddLayer(layerID, entity.Draw);
@@ -254,7 +254,7 @@ namespace LORRAVIA
       RedrawEntity(entity);
     }
 
-    public void RemoveLayerForEntity(LORRAVIA2DEntity entity)
+    public void RemoveLayerForEntity(RFC2DEntity entity)
     {
       WpfLayerInfo layer;
       if (_entityToLayer.TryGetValue(entity, out layer))
@@ -269,7 +269,7 @@ namespace LORRAVIA
     /// Sorts in descending order, higher Priority and SubPriority first. Equal keys still return
     /// -1, and entities without a layer compare as 0.
     /// </summary>
-    public int EntityLayerCompare(LORRAVIA2DEntity x, LORRAVIA2DEntity y)
+    public int EntityLayerCompare(RFC2DEntity x, RFC2DEntity y)
     {
       WpfLayerInfo xLayer;
       WpfLayerInfo yLayer;
@@ -295,7 +295,7 @@ namespace LORRAVIA
     /// At ANNOTATION_LOWEST the entity goes to SubPriority 0 and the layers already there move up
     /// by one; on any other layer it goes above the current maximum.
     /// </summary>
-    public void SetEntityLayer(LORRAVIA2DEntity entity, int newLayer)
+    public void SetEntityLayer(RFC2DEntity entity, int newLayer)
     {
       WpfLayerInfo layer;
       if (_entityToLayer.TryGetValue(entity, out layer))
@@ -316,7 +316,7 @@ namespace LORRAVIA
     /// <summary>
     /// SortLayers runs even when the entity has no layer.
     /// </summary>
-    public void SetEntityLayer(LORRAVIA2DEntity entity, int newLayer, int subPriority)
+    public void SetEntityLayer(RFC2DEntity entity, int newLayer, int subPriority)
     {
       WpfLayerInfo layer;
       if (_entityToLayer.TryGetValue(entity, out layer))
@@ -326,7 +326,7 @@ namespace LORRAVIA
       SortLayers();
     }
 
-    public int GetEntityLayer(LORRAVIA2DEntity entity)
+    public int GetEntityLayer(RFC2DEntity entity)
     {
       WpfLayerInfo layer;
       if (_entityToLayer.TryGetValue(entity, out layer))
@@ -337,7 +337,7 @@ namespace LORRAVIA
       return WpfLayerInfo.ANNOTATION_LOWEST;
     }
 
-    public int GetEntityLayer(LORRAVIA2DEntity entity, out int subPriority)
+    public int GetEntityLayer(RFC2DEntity entity, out int subPriority)
     {
       subPriority = 0;
       WpfLayerInfo layer;
@@ -355,7 +355,7 @@ namespace LORRAVIA
     /// Swaps SubPriority with the nearest neighbour above or below at the same Priority, and does
     /// nothing at either end.
     /// </summary>
-    public void MoveEntityUpDownInLayer(LORRAVIA2DEntity entity, bool moveUp)
+    public void MoveEntityUpDownInLayer(RFC2DEntity entity, bool moveUp)
     {
       WpfLayerInfo layer;
       if (_entityToLayer.TryGetValue(entity, out layer))
@@ -669,7 +669,7 @@ namespace LORRAVIA
       context.Close();
     }
 
-    public void RedrawEntity(LORRAVIA2DEntity entityToDraw)
+    public void RedrawEntity(RFC2DEntity entityToDraw)
     {
       WpfLayerInfo layer;
       if (_entityToLayer.TryGetValue(entityToDraw, out layer))
@@ -688,9 +688,9 @@ namespace LORRAVIA
       }
     }
 
-    public void RedrawEntities(IEnumerable<LORRAVIA2DEntity> entitiesToDraw)
+    public void RedrawEntities(IEnumerable<RFC2DEntity> entitiesToDraw)
     {
-      foreach (LORRAVIA2DEntity entity in entitiesToDraw)
+      foreach (RFC2DEntity entity in entitiesToDraw)
       {
         RedrawEntity(entity);
       }

@@ -17,7 +17,7 @@ using DevExpress.Data.Extensions;
 using DevExpress.Xpf.Core;
 
 using LORRAVIA;
-using RFC.ImportExport.GeoJSONData;
+using LORRAVIA.ImportExport.GeoJSONData;
 
 using Tooler;
 using Tooler.RFCAuxilliary;

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using CroppingMesh = RFC.EdgyMesh;
+using CroppingMesh = LORRAVIA.EdgyMesh;
 
 namespace RS3
 {

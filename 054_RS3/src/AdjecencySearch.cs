@@ -1,4 +1,4 @@
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
@@ -13,7 +13,7 @@ namespace RS3 {
   public class AdjecencySearch {
     public IEnumerable<GeometryNode> GetAdjacentNodes(CAD3DGraph graph, GeometryNode host, GeometryNode applicator) {
       IList<GeometryNode> pvs = graph.getExternalVolumeLeaves();
-      Rocscience.RTree.RTree<GeometryNode> tree = new Rocscience.RTree.RTree<GeometryNode>();
+      Dallatix.RTree.RTree<GeometryNode> tree = new Dallatix.RTree.RTree<GeometryNode>();
       foreach(GeometryNode pv in pvs) {
         // The host is left out so it never reports itself as its own neighbour; nodes without a
         // clean entity have no box to index.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using BlockModel;
-using Rocscience;
+using Dallatix;
 using LORRAVIA;
 using Serilog;
 

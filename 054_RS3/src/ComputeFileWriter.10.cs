@@ -6,7 +6,7 @@ using LORRAVIA;
 using RFCScripting;
 using Tooler;
 using RFCPersistence;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using Xceed.Wpf.Toolkit.Zoombox;
 
 namespace RS3

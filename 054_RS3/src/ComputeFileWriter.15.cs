@@ -2,7 +2,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using DevExpress.Internal;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -272,7 +272,7 @@ namespace RS3
                     List<Point3D> pl = new List<Point3D>() { sp, ep, hp };
                     LORRAVIA.Geometer.ComputeBoundingBoxMinSize(pl, mesh_grid_size, ref min_pt, ref max_pt);
                     //need a small tolerance in three dimensions as well
-                    var min = new Rocscience.RTree.Rectangle(min_pt.X, min_pt.Y, max_pt.X, max_pt.Y, min_pt.Z, max_pt.Z);
+                    var min = new Dallatix.RTree.Rectangle(min_pt.X, min_pt.Y, max_pt.X, max_pt.Y, min_pt.Z, max_pt.Z);
                     triangles.Add(min, pl);
                 }
                 anisotropicSurfaceIDToCtr[node.UID] = ctrs;
@@ -289,7 +289,7 @@ namespace RS3
                                         select Point3D.DistanceSquared(p, ePt)).Min();
             closest_node_dist = Math.Sqrt(closest_node_dist);
             closest_node_dist *= 1.1;
-            Rocscience.RTree.Point tree_point = new Rocscience.RTree.Point(ePt.X, ePt.Y, ePt.Z);
+            Dallatix.RTree.Point tree_point = new Dallatix.RTree.Point(ePt.X, ePt.Y, ePt.Z);
             var planar_polygons = tri_ctrs.Nearest(tree_point, closest_node_dist);
             List<Point3D> intersected_planar_polygon = FindNearestPlanarPolyon(ePt, planar_polygons);
 

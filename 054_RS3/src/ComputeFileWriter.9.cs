@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA;
-using RFC.UnitsAndMeasurements;
+using LORRAVIA.UnitsAndMeasurements;
 using RS3.StagedLoadProcessor;
 using Serilog;
 

@@ -3,7 +3,7 @@ using devDept.Eyeshot.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Rocscience;
+using Dallatix;
 using devDept.Geometry;
 
 namespace RS3

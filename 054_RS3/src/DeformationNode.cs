@@ -3,19 +3,19 @@ using System.Windows.Media.Media3D;
 using RFCCollections;
 using RFCPersistence;
 using trickCarz = RS2.RS2SupportedSolver;
-using CroppingMesh = RFC.EdgyMesh;
+using CroppingMesh = LORRAVIA.EdgyMesh;
 
 
 using LORRAVIA;
 
-using RFC.GeometryInformation;
+using LORRAVIA.GeometryInformation;
 using devDept.Geometry;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 
-using RFC.DataModel;
+using LORRAVIA.DataModel;
 
 using RS3;
 

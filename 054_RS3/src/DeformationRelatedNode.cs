@@ -5,7 +5,7 @@ using System.Linq;
 using RFCCollections;
 using RFCPersistence;
 using trickCarz = RS2.RS2SupportedSolver;
-using CroppingMesh = RFC.EdgyMesh;
+using CroppingMesh = LORRAVIA.EdgyMesh;
 
 using System.Diagnostics;
 
@@ -17,7 +17,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 
-using RFC.DataModel;
+using LORRAVIA.DataModel;
 
 using RS3;
 

@@ -1,7 +1,7 @@
 using RF5_4_CAD_Physics;
 using LORRAVIA;
 using System.ComponentModel;
-using XPathUtilities = RFC.XPathUtilities;
+using XPathUtilities = LORRAVIA.XPathUtilities;
 
 namespace RS3
 {

@@ -5,8 +5,8 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
-using RFC.Mesh3D_Results;
-using RFC.DataModel;
+using LORRAVIA.Mesh3D_Results;
+using LORRAVIA.DataModel;
 
 namespace RS3
 {

@@ -1,6 +1,6 @@
 using LORRAVIA;
 using LORRAVIA.Unit;
-using RFC.Utilities;
+using LORRAVIA.Utilities;
 using System;
 
 namespace RS3

@@ -1,6 +1,6 @@
 using LORRAVIA;
 using LORRAVIA.Unit;
-using RFC.Utilities;
+using LORRAVIA.Utilities;
 
 namespace RS3
 {

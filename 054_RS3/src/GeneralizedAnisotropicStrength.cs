@@ -1,5 +1,5 @@
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using RFCCollections.RFCPoints;
 using System.Collections.Generic;
 using System.Linq;

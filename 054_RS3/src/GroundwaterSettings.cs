@@ -6,7 +6,7 @@ using System.ComponentModel;
 using devDept.Geometry;
 
 using RCIO;
-using RFC.Units;
+using LORRAVIA.Units;
 using ConverterUnitsUtility;
 using Serilog;
 

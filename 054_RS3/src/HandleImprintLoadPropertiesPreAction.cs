@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {

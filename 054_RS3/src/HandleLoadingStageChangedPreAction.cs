@@ -1,5 +1,5 @@
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {

@@ -1,12 +1,12 @@
 using System;
 using Newtonsoft.Json;
 using LORRAVIA;
-using RFC.DF;
+using LORRAVIA.DF;
 using LORRAVIA.IO.CSV;
-using RFC.PW;
-using RFC.RS3;
-using RFC.RS3.UI.Diagnostics;
-using RFC.RS3.stages;
+using LORRAVIA.PW;
+using LORRAVIA.RS3;
+using LORRAVIA.RS3.UI.Diagnostics;
+using LORRAVIA.RS3.stages;
 namespace RS3
 {
     /// <summary>

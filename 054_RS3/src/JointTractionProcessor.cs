@@ -4,7 +4,7 @@ using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using LORRAVIA;
 using System.Collections.Generic;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using EntityOperators;
 
 namespace RS3
@@ -169,7 +169,7 @@ namespace RS3
                         var t = topo.Mesh.Triangles[mtid];
                         // A vertical ray is cast from the node. If several triangles are hit, the
                         // last one checked sets z.
-                        if (RFCIntersection.ray_triangle(p.to_vector3() , Vector3.Z,
+                        if (LORRAVIAIntersection.ray_triangle(p.to_vector3() , Vector3.Z,
                             topo.Mesh.Vertices[t.V1].to_vector3(), topo.Mesh.Vertices[t.V2].to_vector3(), topo.Mesh.Vertices[t.V3].to_vector3(), ref uvt, 1e-09))
                             z = uvt.z;
                     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using BlockModel;
 namespace RS3 {
     /// <summary>

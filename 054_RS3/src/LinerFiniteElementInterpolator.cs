@@ -4,7 +4,7 @@ using System.Linq;
 using LORRAVIA;
 
 using devDept.Geometry;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using DataContainerManaged;
 using BlockModelSerializerManaged;
 

@@ -6,7 +6,7 @@ using System.Linq;
 using devDept.Geometry;
 
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {

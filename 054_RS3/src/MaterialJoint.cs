@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Media;
 using LORRAVIA;
 using RFC_Scripting;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using RFC_Scripting.StageFactors;
 
 namespace RS3

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {

@@ -1,10 +1,10 @@
 using System.ComponentModel;
 using Newtonsoft.Json;
 using LORRAVIA;
-using RFC.DF;
+using LORRAVIA.DF;
 using LORRAVIA.IO.CSV;
-using RFC.RS3;
-using RFC.RS3.UI.Diagnostics;
+using LORRAVIA.RS3;
+using LORRAVIA.RS3.UI.Diagnostics;
 namespace RS3
 {
     /// <summary>

@@ -5,7 +5,7 @@ using LORRAVIA;
 
 namespace RS3
 {
-    public class PersisterConstants : RFCPersisterConstants
+    public class PersisterConstants : LORRAVIAPersisterConstants
     {
         /*------------------------ RS3 General Variables ------------------------------*/
         public const string RS3_ASSEMBLY_VERSION_LABEL = "RS3_ASSEMBLY_VERSION";

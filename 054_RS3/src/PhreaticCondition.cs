@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using LORRAVIA;
-using RFC.RS3.TunnelTools;
+using LORRAVIA.RS3.TunnelTools;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using System.Windows.Media;

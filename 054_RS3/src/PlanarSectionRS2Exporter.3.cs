@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using LORRAVIA;
 
-using Rocscience;
+using Dallatix;
 
 namespace RS3
 {
@@ -123,7 +123,7 @@ namespace RS3
 		}
 		private void WriteManzariDafalias(MaterialData mat_prop)
 		{
-			ManzariAndDafaliasStrength strength = mat_prop.Strengths[MaterialStrengthType.MANZARI_AND_DAFALIAS] as Rocscience.ManzariAndDafaliasStrength;
+			ManzariAndDafaliasStrength strength = mat_prop.Strengths[MaterialStrengthType.MANZARI_AND_DAFALIAS] as Dallatix.ManzariAndDafaliasStrength;
 
 			_fw.Item("m_cs_m", strength.CriticalStateM);
 			_fw.Item("m_cs_c", strength.c);
@@ -144,7 +144,7 @@ namespace RS3
 		}
 		private void WriteBoundingSurfacePlasticity(MaterialData mat_prop)
 		{
-			BoundingSurfacePlasticityStrength strength = mat_prop.Strengths[MaterialStrengthType.BOUNDING_SURFACE_PLASTICITY] as Rocscience.BoundingSurfacePlasticityStrength;
+			BoundingSurfacePlasticityStrength strength = mat_prop.Strengths[MaterialStrengthType.BOUNDING_SURFACE_PLASTICITY] as Dallatix.BoundingSurfacePlasticityStrength;
 
 			_fw.Item("m_critical_friction_angle", strength.CriticalFrictionAngle);
 			_fw.Item("m_unloading_to_loading_modulus_ratio", strength.UnloadLoadPlasticModRatio);
@@ -189,7 +189,7 @@ namespace RS3
 		}
 		private void WriteSofteningHardeningModel(MaterialData mat_prop)
 		{
-			SofteningHardeningStrength strength = mat_prop.Strengths[MaterialStrengthType.SOFTENING_HARDENING_MODEL] as Rocscience.SofteningHardeningStrength;
+			SofteningHardeningStrength strength = mat_prop.Strengths[MaterialStrengthType.SOFTENING_HARDENING_MODEL] as Dallatix.SofteningHardeningStrength;
 
 			_fw.Item("m_soft_hard_cap_type", (int)strength.Cap);
 			// The flag is inverted: exponential caps write 0, tabular caps write 1. The same
@@ -292,10 +292,10 @@ namespace RS3
 			// All four stiffness entries are looked up, whatever type is active, because the
 			// non-linear formulas are read before the switch; each must be present or a cast gives
 			// null.
-			IsotropicStiffness isotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ISOTROPIC] as Rocscience.IsotropicStiffness;
-			TransverselyIsotropicStiffness transverslyIso = mat_prop.Stiffnesses[MaterialStiffnessType.TRANSVERSELY_ISOTROPIC] as Rocscience.TransverselyIsotropicStiffness;
-			OrthotropicStiffness orthotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ORTHOTROPIC] as Rocscience.OrthotropicStiffness;
-			NonLinearStiffness nonLinearIsotropic = mat_prop.Stiffnesses[MaterialStiffnessType.NON_LINEAR_ISOTROPIC] as Rocscience.NonLinearStiffness;
+			IsotropicStiffness isotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ISOTROPIC] as Dallatix.IsotropicStiffness;
+			TransverselyIsotropicStiffness transverslyIso = mat_prop.Stiffnesses[MaterialStiffnessType.TRANSVERSELY_ISOTROPIC] as Dallatix.TransverselyIsotropicStiffness;
+			OrthotropicStiffness orthotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ORTHOTROPIC] as Dallatix.OrthotropicStiffness;
+			NonLinearStiffness nonLinearIsotropic = mat_prop.Stiffnesses[MaterialStiffnessType.NON_LINEAR_ISOTROPIC] as Dallatix.NonLinearStiffness;
 
 			StiffnessFormula1 f1 = nonLinearIsotropic.UnloadingData.Formulas[0] as StiffnessFormula1;
 			StiffnessFormula2 f2 = nonLinearIsotropic.UnloadingData.Formulas[1] as StiffnessFormula2;
@@ -478,7 +478,7 @@ namespace RS3
 		}
 		private void WriteBartonBandis(MaterialData mat_prop)
 		{
-			BartonBandisStrength strength = mat_prop.Strengths[MaterialStrengthType.BARTON_BANDIS] as Rocscience.BartonBandisStrength;
+			BartonBandisStrength strength = mat_prop.Strengths[MaterialStrengthType.BARTON_BANDIS] as Dallatix.BartonBandisStrength;
 
 			_fw.Item("m_phi_r", strength.PhiR);
 			_fw.Item("m_jrc", strength.JRC);
@@ -488,7 +488,7 @@ namespace RS3
 			// otherwise the Barton-Bandis dilation angle is written under the same key.
 			if (mat_prop.StrengthType == MaterialStrengthType.HYPERBOLIC)
 			{
-				HyperbolicStrength hyperbolic = mat_prop.Strengths[MaterialStrengthType.HYPERBOLIC] as Rocscience.HyperbolicStrength;
+				HyperbolicStrength hyperbolic = mat_prop.Strengths[MaterialStrengthType.HYPERBOLIC] as Dallatix.HyperbolicStrength;
 				_fw.Item("m_dilation_ratio", hyperbolic.DilationRatio);
 			}
 			else
@@ -500,7 +500,7 @@ namespace RS3
 		}
 		private void WritePowerCurve(MaterialData mat_prop)
 		{
-			PowerCurveStrength strength = mat_prop.Strengths[MaterialStrengthType.POWER_CURVE] as Rocscience.PowerCurveStrength;
+			PowerCurveStrength strength = mat_prop.Strengths[MaterialStrengthType.POWER_CURVE] as Dallatix.PowerCurveStrength;
 
 			_fw.Item("m_pc_a", strength.AParameter);
 			_fw.Item("m_pc_b", strength.BParameter);

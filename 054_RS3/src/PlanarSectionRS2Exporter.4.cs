@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using LORRAVIA;
-using RFC.Geometry;
+using LORRAVIA.Geometry;
 
 namespace RS3
 {

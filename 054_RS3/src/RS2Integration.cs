@@ -1,6 +1,6 @@
 using BlockModel;
 using LORRAVIA;
-using Rocscience;
+using Dallatix;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -21,7 +21,7 @@ namespace RS3
   /// </summary>
   public partial class ApplyDFNAction : UndoableAction, IAsyncAction
   {
-    LORRAVIABackgroundWorker _bw;
+    RFCBackgroundWorker _bw;
     RS3Project _proj;
     DFNApplicationSettings _dfn_settings;
     IReadOnlyList<DFNData> _dfn_data;
@@ -43,7 +43,7 @@ namespace RS3
       if (_DFNSubTree == null)
       {
         // Add dfn operation establishes spatial reference through UI, so it runs on the GUI thread if possible
-        LORRAVIABackgroundWorker.RunOnGUIIfPossible((Action)(() =>
+        RFCBackgroundWorker.RunOnGUIIfPossible((Action)(() =>
         { _DFNSubTree = _proj.RS3ModelGraph.addDFN(_dfn_settings, _dfn_data); }), _bw);
         ok = _DFNSubTree != null;
       }
@@ -85,7 +85,7 @@ namespace RS3
       return ok;
     }
 
-    public LORRAVIABackgroundWorker Worker
+    public RFCBackgroundWorker Worker
     {
       get
       {

@@ -9,7 +9,7 @@ using Tooler.OperationsManager;
 using devDept.Geometry;
 using Geom = devDept.Geometry;
 using BlockModelClass;
-using Rocscience.Scripting;
+using Dallatix.Scripting;
 
 namespace RS3
 {

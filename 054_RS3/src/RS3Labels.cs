@@ -6,7 +6,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
 using LORRAVIA;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
 namespace RS3;
 

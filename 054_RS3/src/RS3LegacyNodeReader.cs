@@ -13,7 +13,7 @@ using Alphaleonis.Win32.Filesystem;
 using EntityOperators.Map;
 using LORRAVIA;
 using System.Drawing;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {

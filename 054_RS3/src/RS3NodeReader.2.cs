@@ -117,7 +117,7 @@ namespace RS3
             // The reader is constructed but the plane is read directly from the node object below.
             EyeshotBinReader read_manager = new EyeshotBinReader(this._shDoc, this._shCurrentNodeObject);
 
-            plane = RFCEntityFactoryReader.LoadPlane(this._shCurrentNodeObject);
+            plane = LORRAVIAEntityFactoryReader.LoadPlane(this._shCurrentNodeObject);
             int resultMaterial = this._shCurrentNodeObject.ReadInt32();
 
             PlaneQueryNode node = null;
@@ -176,7 +176,7 @@ namespace RS3
         private void LoadCommonPolylineQueryNodeData(out List<Point3D> verts, out int resultMaterial, out PolylineQueryNode.SampleType sampleGenerationLocation, out int numSamples, out PolylineParameters polylineParams)
         {
             verts = new List<Point3D>();
-            RFCEntityFactoryReader.LoadPointList(verts, this._shCurrentNodeObject, this._shDoc);
+            LORRAVIAEntityFactoryReader.LoadPointList(verts, this._shCurrentNodeObject, this._shDoc);
 
             resultMaterial = this._shCurrentNodeObject.ReadInt32();
             sampleGenerationLocation = (PolylineQueryNode.SampleType)this._shCurrentNodeObject.ReadInt32();
@@ -210,7 +210,7 @@ namespace RS3
                 LoadCommonNodeData(out string UID, out string Name, out string Role, out parents, out children);
 
                 List<Point3D> verts = new List<Point3D>();
-                RFCEntityFactoryReader.LoadPointList(verts, this._shCurrentNodeObject, this._shDoc);
+                LORRAVIAEntityFactoryReader.LoadPointList(verts, this._shCurrentNodeObject, this._shDoc);
                 // The sample type is read with ReadEnum here, while the other query loaders read
                 // an int and cast it; both must match how the value was written.
                 PolylineQueryNode.SampleType sampleGenerationLocation = this._shCurrentNodeObject.ReadEnum<PolylineQueryNode.SampleType>();
@@ -245,7 +245,7 @@ namespace RS3
                                            out List<Tuple<string, string>> appliedProperties, out bool isSelected, out SubEntityList storedSubEntityMatrix);
 
                 List<Point3D> verts = new List<Point3D>();
-                RFCEntityFactoryReader.LoadPointList(verts, this._shCurrentNodeObject, this._shDoc);
+                LORRAVIAEntityFactoryReader.LoadPointList(verts, this._shCurrentNodeObject, this._shDoc);
                 int resultMaterial = this._shCurrentNodeObject.ReadInt32();
                 PolylineQueryNode.SampleType sampleGenerationLocation = (PolylineQueryNode.SampleType)this._shCurrentNodeObject.ReadInt32();
                 int numSamples = this._shCurrentNodeObject.ReadInt32();

@@ -20,7 +20,7 @@ using CursorLocation = Tooler.CursorLocation;
 using Polygon = devDept.Geometry.Polygon;
 using Vector3D = devDept.Geometry.Vector3D;
 using Point = System.Drawing.Point;
-using PrimitiveBoxParameters = RFC.PrimitiveBoxParameters;
+using PrimitiveBoxParameters = LORRAVIA.PrimitiveBoxParameters;
 using AuxiliaryGlue = EntityOperators.AuxiliaryGlue;
 
 namespace RS3

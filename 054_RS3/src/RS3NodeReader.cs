@@ -7,7 +7,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Rendering;
 using devDept.Geometry;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using Tooler;
 using Tooler.Geometry;
 using System.Reflection;

@@ -17,8 +17,8 @@ using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 
 using LORRAVIA;
-using RFC.SolidData;
-using RFC.StageFactors;
+using LORRAVIA.SolidData;
+using LORRAVIA.StageFactors;
 using CM2Interop;
 using RS3_StressTransformRS2_Interop_x64;
 using BlockModel;
@@ -26,7 +26,7 @@ using BlockModel;
 using Tooler;
 using TunnelDesigner;
 using DFN3DModel;
-using RFC.LocalEvaluation;
+using LORRAVIA.LocalEvaluation;
 using static LORRAVIA.Grid3D.GridUtil;
 using System.Runtime.CompilerServices;
 

@@ -9,7 +9,7 @@ using RS2InterOp;
 using Tooler;
 using CM2Interop;
 using Point = System.Drawing.Point;
-using RS2 = RFC.RS2;
+using RS2 = LORRAVIA.RS2;
 
 namespace RS3
 {

@@ -1,6 +1,6 @@
 using System.Collections.Specialized;
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using RS3;
 
 namespace RS3

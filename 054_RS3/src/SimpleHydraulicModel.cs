@@ -1,10 +1,10 @@
 using System.ComponentModel;
 using Newtonsoft.Json;
 using LORRAVIA;
-using RFC.DF;
-using RFC.RS3;
-using RFC.RS3.UI.Diagnostics;
-using RFC.RS3.stages;
+using LORRAVIA.DF;
+using LORRAVIA.RS3;
+using LORRAVIA.RS3.UI.Diagnostics;
+using LORRAVIA.RS3.stages;
 namespace RS3
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using LORRAVIA;
 using devDept.Geometry;
 using StageDictionaryTree;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 using DataContainerManaged;
 using BlockModelSerializerManaged;
 

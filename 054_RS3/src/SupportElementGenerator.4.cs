@@ -1,6 +1,6 @@
 using devDept.Geometry;
 using LORRAVIA;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;

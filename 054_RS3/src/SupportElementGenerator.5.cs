@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Rocscience.RTree;
+using Dallatix.RTree;
 namespace RS3
 {
     public partial class SupportElementGenerator : LORRAVIA.ISerialHierarchicalConvertible

@@ -26,7 +26,7 @@ namespace RS3
         /// <param name="faces">All loaded faces</param>
         /// <param name="fTree">R-tree of all loaded faces</param>
         /// <returns>Modified head connectivity</returns>
-        private List<int> CorrectFaceAttachment(Point3D lpt, List<List<int>> faces, Rocscience.RTree.RTree<int> fTree)
+        private List<int> CorrectFaceAttachment(Point3D lpt, List<List<int>> faces, Dallatix.RTree.RTree<int> fTree)
         {
             var ptL = lpt.Clone() as Point3D;
             if (!faces.Any())
@@ -58,7 +58,7 @@ namespace RS3
                 var eps = i * totalLength / number_of_iter;
                 var minP = ptL - new Point3D(eps, eps, eps);
                 var maxP = ptL + new Point3D(eps, eps, eps);
-                var rect = new Rocscience.RTree.Rectangle(minP.X, minP.Y, maxP.X, maxP.Y, minP.Z, maxP.Z);
+                var rect = new Dallatix.RTree.Rectangle(minP.X, minP.Y, maxP.X, maxP.Y, minP.Z, maxP.Z);
                 var intSect = fTree.Intersects(rect);
                 if (!intSect.Any()) continue;
                 foreach (var iface in intSect)
@@ -185,7 +185,7 @@ namespace RS3
         /// Otherwise, perhaps the solid  does not have a face where the user designated.
         /// </summary>
         private bool GetPointOnBoundaryFace(IReadOnlyList<HitTriangle> tri, Point3D startpt, Vector3D v,
-            double eps_len, List<List<int>> faces, Rocscience.RTree.RTree<int> faceRTree,
+            double eps_len, List<List<int>> faces, Dallatix.RTree.RTree<int> faceRTree,
             out Dictionary<int, List<int>> corrected_head_cnx, out IList<HitTriangle> corrected_tri)
         {
             var mesh = _facet_mesh;

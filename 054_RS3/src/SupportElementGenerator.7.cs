@@ -4,9 +4,9 @@ using System.Linq;
 using devDept.Geometry;
 using devDept.Graphics;
 using System.ComponentModel;
-using RclStringCounter = RFC.UniqueStringCounter; // alias for backwards compatibility (where fields were of this type when serialized)
+using RclStringCounter = LORRAVIA.UniqueStringCounter; // alias for backwards compatibility (where fields were of this type when serialized)
 using LORRAVIA;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using Serilog;
 
 namespace RS3

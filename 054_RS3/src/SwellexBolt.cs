@@ -1,8 +1,8 @@
 using LORRAVIA;
-using RFC.Commands;
-using RFC.Commands.Command;
-using RFC.Extensions;
-using RFC.ViewModels;
+using LORRAVIA.Commands;
+using LORRAVIA.Commands.Command;
+using LORRAVIA.Extensions;
+using LORRAVIA.ViewModels;
 
 namespace RS3
 {

@@ -1,7 +1,7 @@
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using LORRAVIA;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {

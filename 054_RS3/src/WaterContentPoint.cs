@@ -2,8 +2,8 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using LORRAVIA;
 using LORRAVIA.IO.CSV;
-using RFC.RS3;
-using RFC.RS3.UI.Diagnostics;
+using LORRAVIA.RS3;
+using LORRAVIA.RS3.UI.Diagnostics;
 namespace RS3
 {
     /// <summary>

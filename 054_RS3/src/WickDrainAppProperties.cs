@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using RFC.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {

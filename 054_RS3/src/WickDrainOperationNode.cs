@@ -145,7 +145,7 @@ namespace RS3
         {
             // An empty tree is kept when no face pieces exist, so every point then finds no
             // triangles and is removed.
-            var rtree = new Rocscience.RTree.RTree<int>();
+            var rtree = new Dallatix.RTree.RTree<int>();
             var faceSubEntityPieces = new List<EntityPiece>();
             foreach (var piece in subEntityPieces)
             {
@@ -183,7 +183,7 @@ namespace RS3
                 upper.Y = Math.Max(upper.Y, pt.Y);
                 upper.Z = Math.Max(upper.Z, pt.Z);
                 Mesh mesh = combinedMesh;
-                var triIndices = rtree.Intersects(new Rocscience.RTree.Rectangle(lower.X, lower.Y, upper.X, upper.Y, lower.Z, upper.Z));
+                var triIndices = rtree.Intersects(new Dallatix.RTree.Rectangle(lower.X, lower.Y, upper.X, upper.Y, lower.Z, upper.Z));
                 if(triIndices.Count != 0)
                 {
                     Vector3D direction = new Vector3D(0, 0, -1.0);

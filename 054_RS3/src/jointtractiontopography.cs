@@ -1,6 +1,6 @@
 using System.Linq;
 using devDept.Geometry;
-using Rocscience.RTree;
+using Dallatix.RTree;
 
 namespace RS3
 {

@@ -6,7 +6,7 @@ using EntityOperators.Map;
 using EntityOperators.Partition;
 using EntityOperators.Search;
 using LORRAVIA;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using Serilog;
 using System;
 using System.Collections.Concurrent;
@@ -619,7 +619,7 @@ namespace RS3
                 var tri = mesh.Triangles[mt];
 
                 Vector3 vec = default(Vector3);
-                if (RFCIntersection.ray_triangle(start_vec, negative_gravity.to_vector3(), mesh.Vertices[tri.V1].to_vector3(), mesh.Vertices[tri.V2].to_vector3(), mesh.Vertices[tri.V3].to_vector3(), ref vec))
+                if (LORRAVIAIntersection.ray_triangle(start_vec, negative_gravity.to_vector3(), mesh.Vertices[tri.V1].to_vector3(), mesh.Vertices[tri.V2].to_vector3(), mesh.Vertices[tri.V3].to_vector3(), ref vec))
                 {
                     var dist = vec.distance(start_vec);
                     if (dist < min_distance)

@@ -6,8 +6,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using devDept.Geometry;
-using RFC.Models;
-using RFC.Utils;
+using LORRAVIA.Models;
+using LORRAVIA.Utils;
 using LORRAVIA;
 using Tooler;
 

@@ -49,7 +49,7 @@ using UnitParsingConverter;
 using DevExpress.Xpf.Charts;
 using devDept.Eyeshot.Heal;
 using lib3dm.Rhino.FileIO;
-using RFC.AuxData;
+using LORRAVIA.AuxData;
 using Tooler.Common;
 using SpaceTransformType = devDept.Eyeshot.Entities.SpaceTransformType;
 

@@ -18,7 +18,7 @@ using TunnelModel;
 using Tooler.Utils;
 
 using Path = System.IO.Path;
-using RFC.CADProject.Infrastructure;
+using LORRAVIA.CADProject.Infrastructure;
 
 namespace TunnelDesigner
 {

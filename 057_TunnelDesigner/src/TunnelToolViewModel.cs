@@ -5,7 +5,7 @@ using System.Linq;
 using devDept.Geometry;
 
 using LORRAVIA;
-using RFC.UIUtil;
+using LORRAVIA.UIUtil;
 
 using TunnelModel;
 using TunnelProfilerModel;

@@ -9,7 +9,7 @@ using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 
 using LORRAVIA;
-using RFC.Utilities;
+using LORRAVIA.Utilities;
 using TunnelDesigner.Model;
 using LayerType = TDModelSpace2D.LayerType;
 

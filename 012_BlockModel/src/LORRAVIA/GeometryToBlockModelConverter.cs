@@ -5,11 +5,11 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using CM2Util.Boolean;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using IGLUtil;
 using BlockModel;
 using IGL_Interop;
-using Rocscience;
+using Dallatix;
 
 namespace LORRAVIA
 {

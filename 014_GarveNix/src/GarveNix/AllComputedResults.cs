@@ -1,4 +1,4 @@
-using RFC.GraphicsControl;
+using LORRAVIA.GraphicsControl;
 
 namespace GarveNix {
     /// <summary>

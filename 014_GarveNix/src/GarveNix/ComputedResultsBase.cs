@@ -10,12 +10,12 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using LORRAVIA;
-using RFC.Misc;
+using LORRAVIA.Misc;
 
 using JointBlock_Model;
 using JointBlock_Model.Model;
 using JointBlock_Model.Model.Results;
-using UnitValue = RFC.BaseDataTypes.UnitValue<LORRAVIA.BaseDataTypes.Units.DimensionDatabase.Dimension>;
+using UnitValue = LORRAVIA.BaseDataTypes.UnitValue<LORRAVIA.BaseDataTypes.Units.DimensionDatabase.Dimension>;
 
 using KinematicEngine;
 using BlockGenerator;

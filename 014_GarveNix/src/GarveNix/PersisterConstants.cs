@@ -2,7 +2,7 @@ using LORRAVIA;
 
 namespace GarveNix
 {
-    public class PersisterConstants : RFCPersisterConstants
+    public class PersisterConstants : LORRAVIAPersisterConstants
     {
         public const string GARVENIX_ASSEMBLY_VERSION_LABEL = "GARVENIX_ASSEMBLY_VERSION";
         /// <summary>

@@ -1,6 +1,6 @@
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using RFC.Functions;
+using LORRAVIA.Functions;
 using System;
 using System.Collections.Generic;
 using System.IO;

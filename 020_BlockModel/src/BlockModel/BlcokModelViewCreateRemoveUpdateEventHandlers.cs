@@ -1,6 +1,6 @@
 using BlockModel;
 using LORRAVIA;
-using RFC.Utility;
+using LORRAVIA.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using static BlockModel.BlockModelFunctionParameterEditorInquirer;

@@ -5,7 +5,7 @@ using devDept.Geometry;
 using EntityOperators;
 using EyeshotExtensions;
 using LORRAVIA;
-using RFC.Utility;
+using LORRAVIA.Utility;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

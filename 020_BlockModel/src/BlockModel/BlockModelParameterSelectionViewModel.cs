@@ -7,9 +7,9 @@ namespace BlockModel
     using System.Reflection;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
-    using RFC.CSVControls;
+    using LORRAVIA.CSVControls;
     using LORRAVIA.GenericViewModel;
-    using RFC.NumericExtensions;
+    using LORRAVIA.NumericExtensions;
     using LORRAVIA.UserInterface;
     using devDept.Geometry;
 

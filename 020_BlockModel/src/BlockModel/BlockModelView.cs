@@ -504,7 +504,7 @@ namespace BlockModel
         {
             foreach (var geometryComponentViewModel in this.ViewedGeometryList)
             {
-                if ((geometryComponentViewModel?.Entity as LORRAVIAFastPointCloud) is LORRAVIAFastPointCloud pc)
+                if ((geometryComponentViewModel?.Entity as RFCFastPointCloud) is RFCFastPointCloud pc)
                 {
                     pc.LineWeight = this.ViewOptions.PointSize;
                 }

@@ -122,7 +122,7 @@ namespace LORRAVIA.Bolts
                 var intersType = ray_triangle_and_collinear_intersection_type(newStartPt.to_vector3(), boltVec_vector3, v1.to_vector3(), v2.to_vector3(), v3.to_vector3(),
                     out poi, 1e-9);
 
-                if (intersType != RFCIntersection.RayTriangleIntersectionType.MISS)
+                if (intersType != LORRAVIAIntersection.RayTriangleIntersectionType.MISS)
                 {
                     var faceNormal = ComputeTriangleNormal(v1, v2, v3);
 
@@ -172,35 +172,35 @@ namespace LORRAVIA.Bolts
         /// First tries a normal hit; if the ray lies in the triangle plane, it reports whether the
         /// origin is inside the triangle or the ray crosses it within that plane.
         /// </summary>
-        public static RFCIntersection.RayTriangleIntersectionType ray_triangle_and_collinear_intersection_type(Vector3 origin, Vector3 direction_normalized, Vector3 v0, Vector3 v1, Vector3 v2,
+        public static LORRAVIAIntersection.RayTriangleIntersectionType ray_triangle_and_collinear_intersection_type(Vector3 origin, Vector3 direction_normalized, Vector3 v0, Vector3 v1, Vector3 v2,
             out Vector3 point_of_intersection, double epsilon = 1e-9)
         {
             point_of_intersection = default(Vector3);
-            if (RFCIntersection.ray_triangle(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon))
+            if (LORRAVIAIntersection.ray_triangle(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon))
             {
-                return RFCIntersection.RayTriangleIntersectionType.INTERSECT;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.INTERSECT;
             }
 
             var edge1 = v1 - v0;
             var edge2 = v2 - v0;
-            if (!RFCIntersection.point_plane(origin, edge1.cross(edge2), v0, epsilon))
+            if (!LORRAVIAIntersection.point_plane(origin, edge1.cross(edge2), v0, epsilon))
             {
-                return RFCIntersection.RayTriangleIntersectionType.MISS;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.MISS;
             }
 
-            if (RFCIntersection.point_triangle_assume_coplanar(origin, v0, v1, v2, epsilon))
+            if (LORRAVIAIntersection.point_triangle_assume_coplanar(origin, v0, v1, v2, epsilon))
             {
                 // An origin inside a coplanar triangle is itself the hit point.
                 point_of_intersection = origin;
-                return RFCIntersection.RayTriangleIntersectionType.ORIGIN_IN_TRIANGLE;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.ORIGIN_IN_TRIANGLE;
             }
 
-            if (!RFCIntersection.ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon))
+            if (!LORRAVIAIntersection.ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon))
             {
-                return RFCIntersection.RayTriangleIntersectionType.MISS;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.MISS;
             }
 
-            return RFCIntersection.RayTriangleIntersectionType.COLLINEAR;
+            return LORRAVIAIntersection.RayTriangleIntersectionType.COLLINEAR;
         }
 
     }

@@ -1,7 +1,7 @@
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using RFC.GeometryCreation;
+using LORRAVIA.GeometryCreation;
 using System;
 using System.ComponentModel;
 using System.Drawing;

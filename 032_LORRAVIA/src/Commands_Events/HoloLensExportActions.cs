@@ -8,7 +8,7 @@ using devDept.Geometry;
 using devDept.Graphics;
 using EntityOperators;
 using Newtonsoft.Json;
-using RFC.Main_Functions;
+using LORRAVIA.Main_Functions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

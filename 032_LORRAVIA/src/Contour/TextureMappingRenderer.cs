@@ -1,7 +1,7 @@
 using devDept.Eyeshot;
 using devDept.Graphics;
 using EntityOperators;
-using RFC.Properties;
+using LORRAVIA.Properties;
 using System;
 using System.Text;
 
@@ -89,7 +89,7 @@ namespace LORRAVIA.Contour
         /// Not used by this renderer.
         /// </param>
         /// <exception cref="InvalidOperationException">Thrown when shader compilation fails.</exception>
-        public void Compile(CompileParams data, ref EntityGraphicsData draw_data, RFCContourMesh mesh, bool shaded,
+        public void Compile(CompileParams data, ref EntityGraphicsData draw_data, LORRAVIAContourMesh mesh, bool shaded,
             bool draw_contour_lines, bool allow_values_greater_than_max, bool allow_values_less_than_min, bool compile_base_function = false)
         {
             // The shader is compiled once. Later calls with different flags keep the first shader
@@ -154,11 +154,11 @@ namespace LORRAVIA.Contour
             data.RenderContext.SetShader(data.RenderContext.CurrentShader, data.ShaderParams);
         }
 
-        public void DrawContourOutline(DrawParams data, CADMaterialShadingSettings settings, RFCContourMesh mesh)
+        public void DrawContourOutline(DrawParams data, CADMaterialShadingSettings settings, LORRAVIAContourMesh mesh)
         {
         }
 
-        public void Render(RenderParams data, DrawWorks draw_works, RFCContourMesh mesh, CADMaterialShadingSettings settings)
+        public void Render(RenderParams data, DrawWorks draw_works, LORRAVIAContourMesh mesh, CADMaterialShadingSettings settings)
         {
             // Nothing is drawn before compilation or after Dispose.
             if (_shader == null || _texture == null)

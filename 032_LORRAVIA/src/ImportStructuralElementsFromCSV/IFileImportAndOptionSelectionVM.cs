@@ -1,10 +1,10 @@
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
-using RFC.CSVTemplate;
+using LORRAVIA.CSVTemplate;
 using LORRAVIA.ViewModel.ImportStructuralElementsFromCSV;
 using System.Runtime.CompilerServices;
-using RFC.CollectionExtensions;
+using LORRAVIA.CollectionExtensions;
 using DevExpress.Data.Async.Helpers;
 using LORRAVIA.ImportStructuralElementsFromCSV;
 using static LORRAVIA.ImportStructuralElementsFromCSV.PreviewedLineSegmentsCollectionEntity;

@@ -1,4 +1,4 @@
-using RFC.CSVTemplate;
+using LORRAVIA.CSVTemplate;
 using System.Collections.Generic;
 
 namespace LORRAVIA.ImportStructuralElementsFromCSV

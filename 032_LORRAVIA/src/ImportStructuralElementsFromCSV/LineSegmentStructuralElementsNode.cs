@@ -7,7 +7,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using devDept.Graphics;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 
 namespace LORRAVIA.ImportStructuralElementsFromCSV
 {

@@ -1,5 +1,5 @@
-using RFC.ActionList;
-using RFC.Render;
+using LORRAVIA.ActionList;
+using LORRAVIA.Render;
 using System;
 using System.Linq;
 using System.Windows.Forms;

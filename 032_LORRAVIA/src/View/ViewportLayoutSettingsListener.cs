@@ -1,6 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Graphics;
-using RFC.Render;
+using LORRAVIA.Render;
 using System;
 
 namespace LORRAVIA.View

@@ -127,7 +127,7 @@ namespace LORRAVIA.ViewModel
         {
             CADDocumentViewModel doc = Workspace.This.ActiveDocumentView as CADDocumentViewModel;
             Project proj = doc.Proj;
-            RFCViewportLayout vp = doc.CADProjectViewContext.ViewportLayout;
+            LORRAVIAViewportLayout vp = doc.CADProjectViewContext.ViewportLayout;
             BoxDraggingControl boxCtrl = doc.BoxDraggingCtrl;
             CAD3DGraph graph = (proj as ICAD3DProject).GeomGraph;
 
@@ -581,7 +581,7 @@ namespace LORRAVIA.ViewModel
             if (doc != null)
             {
                 Project proj = doc.Proj;
-                RFCViewportLayout vp = doc.CADProjectViewContext.ViewportLayout;
+                LORRAVIAViewportLayout vp = doc.CADProjectViewContext.ViewportLayout;
                 BoxDraggingControl boxCtrl = doc.BoxDraggingCtrl;
                 devDept.Eyeshot.ObjectManipulator manip = vp.ObjectManipulator;
                 CAD3DGraph graph = (proj as ICAD3DProject).GeomGraph;
@@ -718,7 +718,7 @@ namespace LORRAVIA.ViewModel
         {
             CADDocumentViewModel doc = Workspace.This.ActiveDocumentView as CADDocumentViewModel;
             CAD3DGraph graph = doc.CADProj.GeomGraph;
-            RFCViewportLayout vp = doc.CADProjectViewContext.ViewportLayout;
+            LORRAVIAViewportLayout vp = doc.CADProjectViewContext.ViewportLayout;
             devDept.Eyeshot.ObjectManipulator manip = vp.ObjectManipulator;
             BoxDraggingControl boxCtrl = doc.BoxDraggingCtrl;
             Transformation temp = rotation?.Clone() as Transformation;

@@ -10,9 +10,9 @@ using devDept.Geometry;
 using EntityOperators;
 using Eyeshot3DView;
 using LORRAVIA.Model.Modifiers;
-using RFC.ModellingModel;
-using RFC.ModellingModel.Geom;
-using RFC.Preview;
+using LORRAVIA.ModellingModel;
+using LORRAVIA.ModellingModel.Geom;
+using LORRAVIA.Preview;
 using RFCApplication;
 using RFCCore.Drawing;
 

@@ -8,9 +8,9 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 using LORRAVIA.GenericViewModel;
-using RFC.Project;
+using LORRAVIA.Project;
 using LORRAVIA.ViewModel.ImportBoltsFromCSVFile;
 
 namespace LORRAVIA.ViewModel

@@ -1,6 +1,6 @@
 using OpenGL;
-using RFC.Persistence;
-using RFC.Data;
+using LORRAVIA.Persistence;
+using LORRAVIA.Data;
 using LORRAVIA.UserInterface;
 using System.Windows.Forms;
 using devDept.Geometry;

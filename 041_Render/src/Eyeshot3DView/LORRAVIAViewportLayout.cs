@@ -52,7 +52,7 @@ namespace Eyeshot3DView
 		public const int PerspectiveViewportIndex = 1;
 		public static viewType DEFAULT_PERSPECTIVE_VIEW = viewType.Trimetric;
 
-		private LORRAVIAViewportLayoutVM _applier;
+		private RFCViewportLayoutVM _applier;
 
 		private Cursor line_crossing;
 		private bool isLineCrossing;
@@ -119,7 +119,7 @@ namespace Eyeshot3DView
 			_invalidationTimer.Tick += InvalidationTimerTick;
 
 			WaitCursorMode = waitCursorType.Acis; // Eyeshot uses the waitCursorType.Acis to enable the wait cursor
-			_applier = new LORRAVIAViewportLayoutVM(this);
+			_applier = new RFCViewportLayoutVM(this);
 		}
 		#endregion
 

@@ -18,7 +18,7 @@ namespace Eyeshot3DView
 
         public enum ViewportCorner { UpperLeft, UpperRight, LowerLeft, LowerRight }
 
-        private RFCViewportLayout _vl;
+        private LORRAVIAViewportLayout _vl;
         private const float HIGHLIGHT_WIDTH = 1.5f;
 
         private bool _visible = false;
@@ -38,7 +38,7 @@ namespace Eyeshot3DView
         private double _min_step = 2.0;
         private GridStyleEnum _grid_style = GridStyleEnum.POINT;
 
-        public OverlayGridDisplay(RFCViewportLayout vl)
+        public OverlayGridDisplay(LORRAVIAViewportLayout vl)
         {
             _vl = vl;
 

@@ -13,9 +13,9 @@ namespace Eyeshot3DView
     /// </summary>
     public class RFCViewportLayoutVM : ISceneSettingsApplier
     {
-        private RFCViewportLayout wrappedViewportLayout;
+        private LORRAVIAViewportLayout wrappedViewportLayout;
 
-        public RFCViewportLayoutVM(RFCViewportLayout rfcViewportLayout)
+        public RFCViewportLayoutVM(LORRAVIAViewportLayout rfcViewportLayout)
         {
             wrappedViewportLayout = rfcViewportLayout;
         }
@@ -83,7 +83,7 @@ namespace Eyeshot3DView
         {
             // Settings saved for any other layout type are ignored. The comparison uses the full
             // type name, which matches what GetSceneSettings stores.
-            if(!sceneSettings.objectTypeName.Equals(typeof(RFCViewportLayout).ToString()))
+            if(!sceneSettings.objectTypeName.Equals(typeof(LORRAVIAViewportLayout).ToString()))
             {
                 return;
             }

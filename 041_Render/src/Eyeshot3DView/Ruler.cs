@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RFC.Persistence;
-using RFC.Data;
+using LORRAVIA.Persistence;
+using LORRAVIA.Data;
 using LORRAVIA.UserInterface;
 using System.Drawing;
 using System.Windows.Forms;
 using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Graphics;
-using RFC.EyeshotExtension;
+using LORRAVIA.EyeshotExtension;
 
 namespace Eyeshot3DView
 {
@@ -123,7 +123,7 @@ namespace Eyeshot3DView
 
         protected abstract double GetPosition(Viewport viewport, int view_layout_height);
 
-        public void Draw(Viewport viewport, RFCViewportLayout vl, Tuple<double, double> cross_pos)
+        public void Draw(Viewport viewport, LORRAVIAViewportLayout vl, Tuple<double, double> cross_pos)
         {
             if (_locations == null || !_locations.Any())
                 return;
@@ -141,7 +141,7 @@ namespace Eyeshot3DView
             }
         }
 
-        protected abstract void DrawAxis(Viewport viewport, RFCViewportLayout vl, double pos, double alignment, bool draw_text, bool is_cross_line);
+        protected abstract void DrawAxis(Viewport viewport, LORRAVIAViewportLayout vl, double pos, double alignment, bool draw_text, bool is_cross_line);
         protected abstract void DrawBox(double pos);
 
         protected bool IsLocationInsideBoundary(double location)
@@ -207,7 +207,7 @@ namespace Eyeshot3DView
             vl.draw_text(pos.Item1, pos.Item2, string.Format(RulerSettings.NUMBER_FORMAT, value), font, Color.Gray, Color.Transparent, ContentAlignment.TopLeft, _flip_type);
         }
 
-        public void DrawTexts(RFCViewportLayout vl, viewType type, Vector3D global_offset, Font RulerFont)
+        public void DrawTexts(LORRAVIAViewportLayout vl, viewType type, Vector3D global_offset, Font RulerFont)
         {
             double offset = GetTextOffset();
 
@@ -217,7 +217,7 @@ namespace Eyeshot3DView
 
         protected abstract double GetTextOffset();
 
-        protected void DrawArrow(Viewport vp, RFCViewportLayout vl, double pos)
+        protected void DrawArrow(Viewport vp, LORRAVIAViewportLayout vl, double pos)
         {
             if (vp == null)
                 return;
@@ -320,7 +320,7 @@ namespace Eyeshot3DView
             return viewport.Location.X + RulerSettings.Size;
         }
 
-        protected override void DrawAxis(Viewport viewport, RFCViewportLayout vl, double pos, double alignment, bool draw_text, bool is_cross_line)
+        protected override void DrawAxis(Viewport viewport, LORRAVIAViewportLayout vl, double pos, double alignment, bool draw_text, bool is_cross_line)
         {
             double start = pos;
             double end1 = _yLower + RulerSettings.Size;

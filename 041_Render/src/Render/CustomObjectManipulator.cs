@@ -54,7 +54,7 @@ namespace Render
             viewType _type = layout.Viewports[viewport_index].InitialView;
             // The full 3D handle is used for the default perspective view, or for any viewport
             // whose rotation is enabled, even when that view is axis-aligned.
-            if (_type == RFCViewportLayout.DEFAULT_PERSPECTIVE_VIEW || layout.Viewports[viewport_index].Rotate.Enabled)
+            if (_type == LORRAVIAViewportLayout.DEFAULT_PERSPECTIVE_VIEW || layout.Viewports[viewport_index].Rotate.Enabled)
             {
                 //3D
                 _manipulator.Transformation = Rotation.Clone() as Transformation;

@@ -4,7 +4,7 @@ using Deswik.Entities.Cad.MathGeometry;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using IGLUtil;
-using Rocscience.RTree;
+using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;

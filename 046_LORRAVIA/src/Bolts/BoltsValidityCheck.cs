@@ -113,10 +113,10 @@ namespace LORRAVIA.Bolts
             return _queryMesh.GetRTreeHitsBox(rect).Any();
         }
 
-        private static Rocscience.RTree.Rectangle GetRectangleAroundTarget(Point3D pt)
+        private static Dallatix.RTree.Rectangle GetRectangleAroundTarget(Point3D pt)
         {
             // Argument order is X min, Y min, X max, Y max, Z min, Z max.
-            return new Rocscience.RTree.Rectangle(
+            return new Dallatix.RTree.Rectangle(
                 pt.X - RECTANGLE_RANGE, pt.Y - RECTANGLE_RANGE, pt.X + RECTANGLE_RANGE,
                 pt.Y + RECTANGLE_RANGE, pt.Z - RECTANGLE_RANGE, pt.Z + RECTANGLE_RANGE
             );

@@ -5,7 +5,7 @@ using devDept.Geometry;
 using LORRAVIA;
 using RFCInterpolationInterop;
 using System.Collections.Concurrent;
-using RFC.BlockModel.View;
+using LORRAVIA.BlockModel.View;
 using EntityOperators;
 using Deswik.Entities.Cad;
 

@@ -86,7 +86,7 @@ namespace LORRAVIA.IO
             // The document carries writer and Eyeshot version metadata, presumably for the entity
             // deserializer to use.
             shdoc.addVersionMetadata("EYESHOT_FILE_WRITER_VERSION_LABEL", 1.005, "F3");
-            shdoc.Metadata.Add("EYESHOT_VERSION_LABEL", LORRAVIA.RFCPersisterConstants.GetEyeshotVersion());
+            shdoc.Metadata.Add("EYESHOT_VERSION_LABEL", LORRAVIA.LORRAVIAPersisterConstants.GetEyeshotVersion());
 
             // Both lists are materialized before any work starts, so the later filter in the
             // completion step sees the same node set even after entities have been assigned.

@@ -387,7 +387,7 @@ namespace RS3.IO
                     Enumerable.Empty<VersionTableEntry>()
                     .Append(new VersionTableEntry() { label = "RS3_FILE_VERSION", number = 4 })
                     .Append(new VersionTableEntry() { label = "RS3_GEOMETRY_NODE_VERSION_LABEL", number = 1.006 })
-                    .Append(new VersionTableEntry() { label = "EYESHOT_VERSION_LABEL", number = RFCPersisterConstants.eyeshot_version_major_and_minor })
+                    .Append(new VersionTableEntry() { label = "EYESHOT_VERSION_LABEL", number = LORRAVIAPersisterConstants.eyeshot_version_major_and_minor })
                     .Append(new VersionTableEntry() { label = "RFC_CAD_MODEL_VERSION_LABEL", number = 3 })
                     .Append(new VersionTableEntry() { label = "RFC_SUBENTITY_VERSION_LABEL", number = 1.006 })
                     .Append(new VersionTableEntry() { label = "RFC_LOAD_VERSION_LABEL", number = 1.002 })

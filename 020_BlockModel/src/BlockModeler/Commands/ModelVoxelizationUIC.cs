@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 using devDept.Eyeshot.Entities;
 using LORRAVIA;
 using LORRAVIA.GenericViewModel;
-using RFC.UICommandList;
+using LORRAVIA.UICommandList;
 using devDept.Geometry;
 using BlockModel;
 using BlockModeler.ViewModel;

@@ -7,13 +7,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GUIHelper;
 using LORRAVIA.Bolts;
-using RFC.CSVControls;
+using LORRAVIA.CSVControls;
 using LORRAVIA.GenericViewModel;
-using RFC.Mediator;
+using LORRAVIA.Mediator;
 using LORRAVIA.ViewModel.BoltUtilities;
-using RFC.DraftTools.IGLParser;
+using LORRAVIA.DraftTools.IGLParser;
 using LORRAVIA.UserInterface;
-using RFC.GeomEntities;
+using LORRAVIA.GeomEntities;
 
 
 namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile

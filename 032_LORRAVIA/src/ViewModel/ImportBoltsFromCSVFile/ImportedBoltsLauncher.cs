@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using devDept.Geometry;
 using LORRAVIA.Bolts;
-using RFC.Documents;
+using LORRAVIA.Documents;
 using LORRAVIA.UserInterface;
 using LORRAVIA.View.ImportBoltsFromCSVFile;
 using LORRAVIA.ViewModel.ImportBoltsFromCSVFile;

@@ -6,7 +6,7 @@ using devDept.Eyeshot.Entities;
 using EntityOperators;
 using LORRAVIA.Bolts;
 using RFCCore;
-using RFC.BoltProperties;
+using LORRAVIA.BoltProperties;
 using LORRAVIA.GenericViewModel;
 
 namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
