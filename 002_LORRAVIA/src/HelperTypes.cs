@@ -63,6 +63,51 @@ namespace LORRAVIA
         /// Get the local path for the current user's AppData.
         /// </summary>
         RFC_STR_LOCAL_APPDATA_PATH,
+
+        // The strings each program's app data generator names in its own words (RS3, Examine3,
+        // GarveNix, Rocfall3 in that order).
+        proj_key,
+        proj_key_short,
+        short_name,
+        long_name,
+        current_version_website,
+        latest_version_website,
+        help_file,
+        product_credits_url,
+        roaming_base_reg_path,
+        main_reg_path,
+
+        MODEL_FILE_SUFFIX,
+        MODEL_FILTER_NAME,
+        PRODUCT_NAME,
+        PRODUCT_VERSION,
+        INSTALLER_MAINTENANCE_URL,
+        INSTALLER_URL,
+        APP_HELP_FILE_NAME,
+        REGISTRY_PREFIX_ROC,
+        REGISTRY_PREFIX_APP,
+
+        BRIEF_NAME,
+        COMPANY_PRODUCT_NAME,
+        SHORT_PRODUCT_NAME,
+        FULL_VERSION,
+        RELEASE_NOTES_LINK,
+        PRODUCT_DOWNLOAD_LINK,
+        HTML_HELP_FILE_NAME,
+        ROOT_REGISTRY_PATH,
+        PRODUCT_REGISTRY_PATH,
+        CREDIT_OR_LICENSES_LINK,
+
+        RFC_IO_STRING_3D_MESH_APP_STRING,
+        RFC_IO_STRING_ROCFALL_3_SMALL,
+        RFC_IO_STRING_ROCFALL_3_LARGE,
+        RFC_IO_STRING_ROCFALL_3_FILE_DESCRIPTION_HEADER,
+        RFC_IO_STRING_UPDATELINK,
+        RFC_IO_STRING_GETUPDATESLINK,
+        RFC_IO_STRING_HELP_FILE_NAME,
+        RFC_IO_STRING_ABOUTLINK,
+        RFC_IO_STRING_REGISTRY_BASE,
+        RFC_IO_STRING_REGISTRY_APP_NAME,
     };
 
     /// <summary>

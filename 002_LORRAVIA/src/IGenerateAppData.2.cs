@@ -1,4 +1,4 @@
-using LORRAVIA.Units;
+using static LORRAVIA.Units;
 
 namespace LORRAVIA
 {

@@ -1,5 +1,4 @@
 using System;
-using StageDictionaryTree;
 using System.Windows;
 
 namespace LORRAVIA

@@ -1,4 +1,3 @@
-using StageDictionaryTree;
 
 namespace LORRAVIA
 {

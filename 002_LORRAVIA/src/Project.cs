@@ -131,7 +131,7 @@ namespace LORRAVIA
                 if (_location != value)
                 {
                     var oldValue = _location;
-                    var newValue = LORRAVIAPersistence.getPathWithoutSpacesAtEnd(value, false);
+                    var newValue = RFCPersistence.getPathWithoutSpacesAtEnd(value, false);
                     _location = newValue;
                     _isNewNoLocation = false;
                     RaisePropertyChanged("Location", oldValue, newValue);

@@ -168,6 +168,16 @@ namespace LORRAVIA
         }
 
 
+        /// <summary>
+        /// Raises only the extended listeners, with the args given; the plain PropertyChanged
+        /// event is not raised.
+        /// </summary>
+        protected void RaisePropertyChangedExtended(PropertyChangedExtendedEventArgs args)
+        {
+            invoke(args);
+        }
+
+
         #region "High Speed Event Raising"
         /// <summary>
         /// Nothing is raised when the value is equal under EqualityComparer&lt;T&gt;.Default. With

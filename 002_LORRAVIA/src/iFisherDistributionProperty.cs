@@ -1,5 +1,4 @@
 using LORRAVIA;
-using StageDictionaryTree;
 
 namespace LORRAVIA
 {

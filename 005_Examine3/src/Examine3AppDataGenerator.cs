@@ -2,7 +2,7 @@ using System;
 
 using LORRAVIA;
 using LORRAVIA.IO;
-using LORRAVIA.Units;
+using static LORRAVIA.Units;
 
 namespace Examine3
 {
@@ -52,7 +52,7 @@ namespace Examine3
                     // The registry path is built from the vendor prefix plus the version string,
                     // giving "Software\\Dallatix\\EX3 1.0".
                     return GetAppString(eRFCIOStrings.REGISTRY_PREFIX_ROC) + GetAppString(eRFCIOStrings.PRODUCT_VERSION);
-                case eRFCIOStrings.APP_DATA_FOLDER_LOCATION:
+                case eRFCIOStrings.RFC_STR_LOCAL_APPDATA_PATH:
                     return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Rocscience\" + GetAppString(eRFCIOStrings.PRODUCT_NAME);
                 default:
                     // Any unhandled string id yields an empty string rather than throwing.
@@ -62,7 +62,7 @@ namespace Examine3
 
         public UnitSystem GetDefaultUnitSystem()
         {
-            return UnitSystem.METRIC;
+            return UnitSystem.LORRAVIA_METRIC_KPA;
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Windows.Media;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
+using LORRAVIA.StageFactors;
 using EntityOperators;
 using EntityOperators.Map;
 using System.Collections;

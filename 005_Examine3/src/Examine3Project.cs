@@ -10,12 +10,11 @@ using devDept.Geometry;
 using EyeshotHelpers;
 using GeometryHelpers;
 using GeometryUtils;
-using IrregularGrid;
 using LORRAVIA;
+using LORRAVIA.StageFactors;
 using LORRAVIA.Import;
 using LORRAVIA.RS3;
 using RS3WrapperHelpers;
-using Stl;
 using TunnelProfiler;
 using Units = LORRAVIA.Units;
 

@@ -39,7 +39,7 @@ namespace Examine3
 		/// <summary>
 		/// Gives the stage factor container interface the inherited stage factor dictionary.
 		/// </summary>
-		LORRAVIA.StageDictionary<LORRAVIA.SeismicLoadingStageFactors> LORRAVIA.IStageFactorContainer<LORRAVIA.SeismicLoadingStageFactors>.StageFactors {
+		LORRAVIA.StageFactors.StageDictionary<LORRAVIA.SeismicLoadingStageFactors> LORRAVIA.IStageFactorContainer<LORRAVIA.SeismicLoadingStageFactors>.StageFactors {
 			get
 			{
 				return this.StageFactors;

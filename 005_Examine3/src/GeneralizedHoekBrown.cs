@@ -517,7 +517,7 @@ namespace Examine3
             double output = 0.0;
 
             Units standardUnits = new Units();
-            standardUnits.Unit_System = Units.UnitSystem.SI;
+            standardUnits.Unit_System = Units.UnitSystem.LORRAVIA_METRIC_MPA;
             double ICS_SIunits = Units.SpecialConversions(ICS, units, standardUnits, Unit.UnitType.PRESSURE);
             double Ei_SIunits = Units.SpecialConversions(Ei, units, standardUnits, Unit.UnitType.PRESSURE);
 

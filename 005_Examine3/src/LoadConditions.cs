@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using devDept.Geometry;
 using LORRAVIA;
+using LORRAVIA.StageFactors;
 
 namespace Examine3
 {

@@ -6,7 +6,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using LORRAVIA;
-using LORRAVIA.RTree;
+using Dallatix.RTree;
 
 namespace Examine3
 {

@@ -1,7 +1,5 @@
 using EntityOperators;
 
-using EO_Types = UnitParsingConverter.Types;
-
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -279,7 +277,7 @@ namespace Examine3
 				{
 					continue;
 				}
-				FC.RTree.Rectangle rect = FC.RTreeUtility.PointToRect(new Point3D(test.X, test.Y, 0), 1e-6);
+				Dallatix.RTree.Rectangle rect = FC.RTreeUtility.PointToRect(new Point3D(test.X, test.Y, 0), 1e-6);
 				if (rect == null)
 				{
 					continue;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
-using Map;
+using EntityOperators.Map;
 
 namespace EntityOperators
 {

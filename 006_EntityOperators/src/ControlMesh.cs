@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Map;
+using EntityOperators.Map;
 using EyeshotExtension;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

@@ -5,11 +5,9 @@ using System.Linq;
 
 namespace EntityOperators
 {
-    /// <summary>
-    /// Container types shared by the geometry operators: bidirectional maps, keyed groupings and
-    /// collections that raise change events.
-    /// </summary>
-    public static class Map
+    // Container types shared by the geometry operators: bidirectional maps, keyed groupings and
+    // collections that raise change events.
+    namespace Map
     {
         /// <summary>
         /// One-to-one map kept in two dictionaries so lookups work in both directions; each side's

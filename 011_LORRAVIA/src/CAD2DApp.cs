@@ -6,7 +6,7 @@ namespace LORRAVIA
     /// <summary>
     /// An App that uses the LORRAVIA.Core libraries.
     /// </summary>
-    public abstract class CAD2DApp : LORRAVIAApp
+    public abstract class CAD2DApp : RFCApp
     {
         /// <summary>
         /// The template selector used for generating properties.

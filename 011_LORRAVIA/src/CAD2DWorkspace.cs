@@ -1,7 +1,6 @@
 using CAD2DInterface;
 using CAD2DModel;
 using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Layout.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -22,7 +21,7 @@ namespace LORRAVIA
         /// list. Because the virtual list initializer runs from the base constructor, an override
         /// runs before the subclass fields are set.
         /// </summary>
-        protected CAD2DWorkspace(LORRAVIAApp app_) : base(app_)
+        protected CAD2DWorkspace(RFCApp app_) : base(app_)
         {
             ThemeControl.InitializeThemes(false, true);
             LORRAVIADisplaySettings.setup_default_themes(true);

@@ -10,7 +10,6 @@ namespace LORRAVIA
     using CAD2DApplication;
     using LORRAVIA.AppActions;
     using SimpleDXF;
-    using DevExpress.Xpf.Layout.Core;
 
     /// <summary>
     /// Command set for geometry editing in the active 2D document. Each ICommand property builds

@@ -307,7 +307,7 @@ namespace LORRAVIA
 			// the grid can rebuild it.
 			if (propertyTree != null && propToUse != null)
 			{
-                propertyGenerator = new LORRAVIA2DPropertyGenerator(propToUse, ((ICAD2DProject)_proj)?.Units, RegeneratePropertyGrid, proj: _proj);
+                propertyGenerator = new LORRAVIA2DPropertyGenerator(propToUse, ((ICAD2DProject)_proj)?.Units, RegeneratePropertyGrid, null, _proj);
                 GridItemsSource = propertyGenerator.GenerateDataGrid(propertyTree);
             }
 

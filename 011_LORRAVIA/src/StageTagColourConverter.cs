@@ -1,4 +1,5 @@
 using LORRAVIA.AppActions;
+using LORRAVIA.StageFactors;
 using System;
 using System.Windows.Data;
 using System.Windows.Media;

@@ -13,7 +13,7 @@ namespace BlockModel
         /// </summary>
         /// <param name="metaData"></param>
         /// <returns></returns>
-        public static bool UseBlockData(IEnumerable<MetaData>? metaData) 
+        public static bool UseBlockData(this IEnumerable<MetaData>? metaData) 
         {
             // Only the first meta entry of each type is read. A missing entry counts as false, so
             // block data is used only when all three checks pass.
@@ -53,7 +53,7 @@ namespace BlockModel
         /// </summary>
         /// <param name="metaData"></param>
         /// <returns></returns>
-        public static BlockModelDataProvider? BuildBlockModelDataProviderFromMeta(IEnumerable<MetaData>? metaData) 
+        public static BlockModelDataProvider? BuildBlockModelDataProviderFromMeta(this IEnumerable<MetaData>? metaData) 
         {  
             // GetBlockModelDataType is called again on each use, so the provider wraps whatever
             // data type is current at this moment.

@@ -1,7 +1,6 @@
 using LORRAVIA;
 using LORRAVIA.IO;
 using LORRAVIA.IO.CSV;
-using RFCPersistence;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;

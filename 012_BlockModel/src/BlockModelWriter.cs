@@ -1,6 +1,5 @@
 using LORRAVIA;
 using LORRAVIA.IO;
-using RFCPersistence;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

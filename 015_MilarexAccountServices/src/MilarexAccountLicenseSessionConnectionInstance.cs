@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Milarex.Libraries.Account.MilarexAccountServiceInterfaces;
 using Milarex.Libraries.AccountServices.MilarexAccountServiceInterfaces;
 
 namespace Milarex.AccountServices

@@ -1,8 +1,5 @@
-using Milarex.AccountServices.ServiceAccess;
 using Milarex.Libraries.Logging;
 using Milarex.Libraries.Notification;
-using MilarexAccount.Broker;
-using MilarexAccount.Broker.Factory;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -22,7 +19,13 @@ namespace Milarex.AccountServices
     [SuppressMessage("Maintainability", "S1144:Remove unused private fields and nested classes", Justification = "Used in unit tests.")]
     internal class MilarexAccountSession
         : BrokerDisposableBase,
-          IMilarexAccountSession
+          IMilarexAccountSession,
+          IMilarexAccountLicensing,
+          IMilarexAccountSupport,
+          IMilarexAccountDownloadService,
+          IMilarexAccountWebLinks,
+          IMilarexAccountWorkbenchSessionManager,
+          IMilarexGenericServices
     {
 
         /// <summary>

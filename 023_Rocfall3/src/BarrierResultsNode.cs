@@ -223,7 +223,7 @@ namespace Rocfall3
                     {
                         var rotatedPointI = polyline_points[i] + barrier_normal;
                         var rotatedPointIPlus1 = polyline_points[i + 1] + barrier_normal;
-                        LORRAVIA.RFC2DPoint projectedPoint = new LORRAVIA.RFC2DPoint();
+                        LORRAVIA.LORRAVIA2DPoint projectedPoint = new LORRAVIA.LORRAVIA2DPoint();
                         double p = 0, q = 0; //used by linesegment intersect
                         if (BCGeometry.LineIntersection(
                             point(path.PathPoints[j].position), point(path.PathPoints[j + 1].position),
@@ -361,9 +361,9 @@ namespace Rocfall3
             angleImpact = 0;
         }
 
-        private static LORRAVIA.RFC2DPoint point(Point3D point)
+        private static LORRAVIA.LORRAVIA2DPoint point(Point3D point)
         {
-            return new LORRAVIA.RFC2DPoint(point.X, point.Y);
+            return new LORRAVIA.LORRAVIA2DPoint(point.X, point.Y);
         }
 
         public override void IntersectWithMesh()

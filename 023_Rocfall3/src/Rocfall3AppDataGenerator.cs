@@ -52,7 +52,7 @@ namespace Rocfall3
                     // Built on top of the registry base, so changing the base also changes this
                     // key.
                     return GetAppString(eRFCIOStrings.RFC_IO_STRING_REGISTRY_BASE) + "Rocfall3 1.0";
-                case eRFCIOStrings.RFC_IO_STRING_LOCAL_APP_DATA_FOLDER:
+                case eRFCIOStrings.RFC_STR_LOCAL_APPDATA_PATH:
                     // This path is rebuilt on every call, and the folder is not created here.
                     return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Rocscience\Rocfall3";
                 default:
@@ -63,7 +63,7 @@ namespace Rocfall3
 
         public Units.UnitSystem GetDefaultUnitSystem()
         {
-            return Units.UnitSystem.SI;
+            return Units.UnitSystem.LORRAVIA_METRIC_KPA;
         }
         #endregion
 

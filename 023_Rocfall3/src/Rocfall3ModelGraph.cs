@@ -10,8 +10,6 @@ using System.Windows.Data;
 using System.Windows;
 using System.Windows.Media;
 using Double3 = devDept.Geometry.Point3D;
-using Double4 = devDept.Geometry.Vector4;
-using Double4x4 = devDept.Geometry.Matrix4x4;
 using Double2 = devDept.Geometry.Point2D;
 
 namespace Rocfall3
@@ -878,7 +876,7 @@ namespace Rocfall3
 
         }
 
-        public LORRAVIA.PrimitiveGeomNode ConvertToPrimitiveGeom(devDept.Eyeshot.Entities.Entity origEnt, devDept.Eyeshot.Entities.Entity cleanEnt, string name, string role, LORRAVIA.StageDictionary<LORRAVIA.PropertyData> properties, bool requires_subentities, bool initializeLater)
+        public LORRAVIA.PrimitiveGeomNode ConvertToPrimitiveGeom(devDept.Eyeshot.Entities.Entity origEnt, devDept.Eyeshot.Entities.Entity cleanEnt, string name, string role, LORRAVIA.StageFactors.StageDictionary<LORRAVIA.PropertyData> properties, bool requires_subentities, bool initializeLater)
         {
             PrimitiveGeomNode node;
             node = new PrimitiveGeomNode(Guid.NewGuid().ToString(), name : name, origEnt, cleanEnt, this, requires_subentities, initializeLater);

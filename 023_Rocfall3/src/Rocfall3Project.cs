@@ -201,7 +201,7 @@ namespace Rocfall3
                 // The compute is marked invalid before the action runs. The flag is kept so that
                 // DoPostActions raises "ResultsRefreshed" only once, after the action has
                 // finished.
-                UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.compute_invalid);
+                UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.INVALID);
             }
         }
 

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Property_UnitParsingConverter;
+using UnitParsingConverter;
 
 namespace Rocfall3
 {

@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RangeSetUtil;
 using Rocfall3.Analysis;
 using LORRAVIA;
 using RFCApplication;

@@ -24,7 +24,7 @@ public abstract class CAD2DProjectSettings : PropertyChangedRaiser, IXMLConverti
 	/// are converted using units.
 	/// </summary>
 	public virtual void restore_defaults() {
-		units.Unit_System = Units.UnitSystem.English;
+		units.Unit_System = Units.UnitSystem.LORRAVIA_IMPERIAL_PSF;
 		GWSettings.restoreDefaults( units );
 	}
 	

@@ -6,7 +6,6 @@ using System.Windows.Documents.DocumentStructures;
 using System.Windows.Media;
 using CXGeom;
 using System.Linq;
-using Utf8Json.Internal;
 using System.Windows;
 
 namespace LORRAVIA

@@ -24,8 +24,8 @@ namespace LORRAVIA
             public readonly int Vertex2Index = -1;
             public readonly int SegmentIndex = -1;
 
-            public readonly RFC2DPoint Vertex1;
-            public readonly RFC2DPoint Vertex2;
+            public readonly LORRAVIA2DPoint Vertex1;
+            public readonly LORRAVIA2DPoint Vertex2;
             public Polyline2DNode PolylineNode;
 
             public PolylineSegment(Polyline2DNode polylineNode, int segmentID)
@@ -46,7 +46,7 @@ namespace LORRAVIA
             /// vertex, the other end is the intersected point with no vertex index.
             /// </summary>
             public PolylineSegment(Polyline2DNode polylineNode, bool realVertexIsFirst, int realVertexIndex,
-                RFC2DPoint intersectedPoint, int segmentIndex)
+                LORRAVIA2DPoint intersectedPoint, int segmentIndex)
             {
                 PolylineNode = polylineNode;
                 SegmentIndex = segmentIndex;
@@ -72,11 +72,11 @@ namespace LORRAVIA
         protected Polyline2DNode _secondPointNode;
         protected int _secondPointSegmentIndex = -1;
 
-        public RFC2DPoint FirstPoint { get; protected set; }
+        public LORRAVIA2DPoint FirstPoint { get; protected set; }
         public Polyline2DNode FirstPointNode { get { return _firstPointNode; } }
         public int FirstPointSegmentIndex { get { return _firstPointSegmentIndex; } }
 
-        public RFC2DPoint SecondPoint { get; protected set; }
+        public LORRAVIA2DPoint SecondPoint { get; protected set; }
         public Polyline2DNode SecondPointNode { get { return _secondPointNode; } }
         public int SecondPointSegmentIndex { get { return _secondPointSegmentIndex; } }
 
@@ -85,8 +85,8 @@ namespace LORRAVIA
         public IReadOnlyList<PolylineSegment> SegmentsToCheck { get { return _segmentsForFirstPoint; } }
         List<int> _segmentCandidates = new List<int>();
 
-        protected List<RFC2DPoint> _verticesSelected = new List<RFC2DPoint>();
-        public IReadOnlyList<RFC2DPoint> SelectedVertices { get { return _verticesSelected; } }
+        protected List<LORRAVIA2DPoint> _verticesSelected = new List<LORRAVIA2DPoint>();
+        public IReadOnlyList<LORRAVIA2DPoint> SelectedVertices { get { return _verticesSelected; } }
         
         List<int> _previousSegments = new List<int>();
         public IReadOnlyList<int> SelectedSegments { get { return _previousSegments; } }
@@ -117,7 +117,7 @@ namespace LORRAVIA
             _firstPointNode = other._firstPointNode;
             _secondPointNode = other._secondPointNode;
             _segmentCandidates = new List<int>(other._segmentCandidates);
-            _verticesSelected = new List<RFC2DPoint>(other._verticesSelected);
+            _verticesSelected = new List<LORRAVIA2DPoint>(other._verticesSelected);
             _previousSegments = new List<int>(other._previousSegments);
             _vertexConnections = other._vertexConnections;
             // This list is shared with the source, not copied, so both instances see later segment
@@ -130,7 +130,7 @@ namespace LORRAVIA
         /// unless the snap landed on an end; it can also be -1 when that end is a split point.
         /// </summary>
         protected double snapPointToSegment(PolylineSegment segment, 
-            RFC2DPoint point, out RFC2DPoint snappedPoint, out bool closestWasVertex, out int vertexIndex)
+            LORRAVIA2DPoint point, out LORRAVIA2DPoint snappedPoint, out bool closestWasVertex, out int vertexIndex)
         {
             snappedPoint = BCGeometry.GetClosestPointOnSegment(point, segment.Vertex1, segment.Vertex2, out closestWasVertex);
             if(!closestWasVertex)
@@ -146,9 +146,9 @@ namespace LORRAVIA
             return snappedPoint.DistanceTo(point);
         }
 
-        public void SetFirstPointTemp(RFC2DPoint pt)
+        public void SetFirstPointTemp(LORRAVIA2DPoint pt)
         {
-            setFirstPoint(pt, out bool ptIsOnVertex, out PolylineSegment segment, out RFC2DPoint snappedPt, out int snapPointIndex);
+            setFirstPoint(pt, out bool ptIsOnVertex, out PolylineSegment segment, out LORRAVIA2DPoint snappedPt, out int snapPointIndex);
         }
 
         /// <summary>
@@ -156,8 +156,8 @@ namespace LORRAVIA
         /// snapping to the nearest model segment. With no model segments the first point stays null
         /// and a null vertex is recorded.
         /// </summary>
-        protected void setFirstPoint(RFC2DPoint pt, 
-            out bool startPointIsOnVertex, out PolylineSegment intersectedSegment, out RFC2DPoint pointOnLine, out int snapPointIndex)
+        protected void setFirstPoint(LORRAVIA2DPoint pt, 
+            out bool startPointIsOnVertex, out PolylineSegment intersectedSegment, out LORRAVIA2DPoint pointOnLine, out int snapPointIndex)
         {
             _verticesSelected.Clear();
             _previousSegments.Clear();
@@ -173,7 +173,7 @@ namespace LORRAVIA
             snapPointIndex = -1;
             foreach (var modelSegment in _modelSegments)
             {
-                RFC2DPoint snappedPoint;
+                LORRAVIA2DPoint snappedPoint;
                 bool ptIsOnVertex;
                 int snappedPointIndex;
 
@@ -196,10 +196,10 @@ namespace LORRAVIA
             _verticesSelected.Add(pointOnLine);
             FirstPointSet?.Invoke();
         }
-        public void SetFirstPointPermanent(RFC2DPoint pt) 
+        public void SetFirstPointPermanent(LORRAVIA2DPoint pt) 
         {
             setFirstPoint(pt, 
-                out bool startPointIsOnVertex, out PolylineSegment intersectedSegment, out RFC2DPoint pointOnLine, out int snapPointIndex);
+                out bool startPointIsOnVertex, out PolylineSegment intersectedSegment, out LORRAVIA2DPoint pointOnLine, out int snapPointIndex);
             
             // The first point's segment list is a copy of the model segments. When the start lies
             // inside a segment, that segment is swapped for its two halves so the trace can begin
@@ -226,13 +226,13 @@ namespace LORRAVIA
         /// Snaps to the nearest segment that connects to the last selected vertex. Landing on a new
         /// vertex extends the trace; walking back along the last segment undoes the last step.
         /// </summary>
-        public void SetSecondPoint(RFC2DPoint pt)
+        public void SetSecondPoint(LORRAVIA2DPoint pt)
         {
             bool ptIsOnVertex = false;
             var snappedSegmentID = -1;
             var minDistance = double.PositiveInfinity;
 
-            RFC2DPoint pointOnLine = null;
+            LORRAVIA2DPoint pointOnLine = null;
 
             int snapPointIndex = -1;
             // If there are no candidates, the second point becomes null and nothing is selected.
@@ -241,7 +241,7 @@ namespace LORRAVIA
                 var segment = _segmentsForFirstPoint[possibleSegmentID];
                 bool segmentPtOnVertex;
                 int snappedPointIndex;
-                var lastDistance = snapPointToSegment(segment, pt, out RFC2DPoint snappedPoint, out segmentPtOnVertex, out snappedPointIndex);
+                var lastDistance = snapPointToSegment(segment, pt, out LORRAVIA2DPoint snappedPoint, out segmentPtOnVertex, out snappedPointIndex);
 
                 if (lastDistance < minDistance)
                 {
@@ -311,7 +311,7 @@ namespace LORRAVIA
         /// vertex through the vertex connections. The first tuple item is the vertex index and may
         /// be -1.
         /// </summary>
-        protected void setSegmentCandidates(RFC2DPoint ptToCheck, Tuple<int, Polyline2DNode> pointDefinition)
+        protected void setSegmentCandidates(LORRAVIA2DPoint ptToCheck, Tuple<int, Polyline2DNode> pointDefinition)
         {
             _segmentCandidates.Clear();
 
@@ -343,14 +343,14 @@ namespace LORRAVIA
         /// <summary>
         /// The result is open and ends at the current second point when one is set.
         /// </summary>
-        public RFC2DPolyline GetPolyline()
+        public LORRAVIA2DPolyline GetPolyline()
         {
-            var points = new List<RFC2DPoint>(_verticesSelected);
+            var points = new List<LORRAVIA2DPoint>(_verticesSelected);
             if(SecondPoint != null)
             {
                 points.Add(SecondPoint);
             }
-            return new RFC2DPolyline(points, false);
+            return new LORRAVIA2DPolyline(points, false);
         }
 
         public void AttachToVertex(Tuple<Polyline2DNode, int> vertexToAttach)

@@ -1,7 +1,7 @@
 using System;
 using System.CodeDom;
 using System.Collections.Generic;
-using LORRAVIA.RTree;
+using RTree = Dallatix.RTree;
 
 namespace LORRAVIA
 {
@@ -110,7 +110,7 @@ namespace LORRAVIA
                 this.rtree_hits.Clear();
 
                 double[] pt = new double[2] { x, y };
-                List<int> hits = this.p_RTree.Contains(new RTree.Rectangle(pt, pt));
+                List<int> hits = this.p_RTree.Intersects(new RTree.Rectangle(pt, pt));
 
                 for (int i = 0; i < hits.Count; i++)
                 {

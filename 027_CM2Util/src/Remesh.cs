@@ -1,5 +1,6 @@
 using devDept.Geometry;
 using EntityOperators;
+using EntityOperators.Map;
 using System;
 using System.Collections.Generic;
 using System.Linq;

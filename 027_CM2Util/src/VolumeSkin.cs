@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using EntityOperators.Map;
 namespace CM2Util{
     using EntityOperators;
     using devDept.Geometry;

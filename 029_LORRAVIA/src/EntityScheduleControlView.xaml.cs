@@ -1,5 +1,4 @@
 using CADApplication;
-using DevExpress.Mvvm.UI.Native;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;

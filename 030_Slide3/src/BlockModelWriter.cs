@@ -61,7 +61,7 @@ namespace Slide3
         protected void WriteHeader(Stream stream)
         {
             this._shDoc = new LORRAVIA.SerialHierarchicalDocumentWithMetadata();
-            this._shRootObject = _shDoc.beginSave(stream, SLIDE_MODEL_BLOCK_MODEL_FILE_ROOT_LABEL, ref log);
+            this._shRootObject = _shDoc.beginSave(stream, SLIDE_MODEL_BLOCK_MODEL_FILE_ROOT_LABEL, out log);
             // The reader reads this Int32 as the number of objects that follow.
             this._shRootObject.Write(project.functionLibrary.BlockModelFunctions.Count);
 

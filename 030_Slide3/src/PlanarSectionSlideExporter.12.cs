@@ -1,4 +1,3 @@
-using GeneralGeometryLibrary;
 using GeometryAlgorithms3D.Area2DCalculationHelper;
 using Interfaces;
 using LORRAVIA;

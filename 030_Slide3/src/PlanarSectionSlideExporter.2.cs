@@ -5,7 +5,6 @@ using System.Windows;
 using devDept.Geometry;
 using UnitParsingConverter;
 using LORRAVIA;
-using RFCPersistence;
 using RFCLib;
 using EvviVik;
 using RFCGeometry.StainableSurfaces;

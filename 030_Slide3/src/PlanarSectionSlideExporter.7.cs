@@ -5,7 +5,6 @@ using LORRAVIA;
 using static LORRAVIA.PersistanceHelpers;
 using static LORRAVIA.StreamIOHelpers;
 using static LORRAVIA.UserDefSupport;
-using RFCPersistence.Models.ModelReadWrite.Common;
 using CSVModel;
 using System.Security.RightsManagement;
 using static Slide3.Support.TailingsAnchorSupportSpacing;

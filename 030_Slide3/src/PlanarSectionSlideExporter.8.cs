@@ -1,6 +1,6 @@
 using BlockModel;
 using LORRAVIA;
-using LORRAVIACollections;
+using RFCCollections;
 using System;
 using System.Collections.Generic;
 using System.IO;

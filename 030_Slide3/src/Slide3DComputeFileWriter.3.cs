@@ -1,5 +1,4 @@
 using RFCCommon;
-using RFCPersistence;
 using SlideModel;
 using Stage3;
 using System;

@@ -1,5 +1,4 @@
 using System;
-using RFCPersistence;
 using RFCUserInterface;
 
 namespace Slide3

@@ -1,4 +1,3 @@
-using RFCPersistence;
 using RFCUserInterface;
 
 namespace Slide3

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RFCPersistence;
 using RFCCollections;
 using RFCUserInterface;
 using System.Linq;

@@ -52,7 +52,7 @@ namespace LORRAVIA
 				LORRAVIA.CSVControls.CSVImporterConstructor columns_manager = new LORRAVIA.CSVControls.CSVImporterConstructor(file_name, 1, new string[] { ucol, vcol });
 				columns_manager.ValidationRules.Add(LORRAVIA.CSVControls.CSVImporterConstructor.DoubleOnlyRule);
 
-				LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(columns_manager);
+				RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(columns_manager);
 
 				if (!columns_manager.DialogResult)
 				{
@@ -1681,7 +1681,7 @@ namespace LORRAVIA
 		protected System.Drawing.Bitmap GetIconFromProp()
 		{
             string iconPath = "/CADApplication;component/Icons/target.ico";
-            var target_icon = LORRAVIAApp.CurrentLORRAVIAApp.getBitmapDecoder(iconPath);
+            var target_icon = RFCApp.CurrentRFCApp.getBitmapDecoder(iconPath);
 			return AddBoltPatternUCVM.GetBitmap(target_icon.Frames.First());
 		}
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Specialized; 
 using System.Collections.Generic;
-using Action;
-using LORRAVIA.Stage;
-using Action = LORRAVIA.Stage.Action;
-using Stage = LORRAVIA.Stage.Stage;
 
 namespace LORRAVIA
 {  

@@ -1,10 +1,9 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using LORRAVIA;
-using LORRAVIACollections;
+using RFCCollections;
 using LORRAVIACore;
 using LORRAVIACore.FileHandling;
-using LORRAVIAPersistence.FileHandling;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,7 +2,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
-using LORRAVIAPersistence;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

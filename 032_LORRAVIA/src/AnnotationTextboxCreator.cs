@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using LORRAVIA.UserInterface;
-using LORRAVIAPersistence;
 using System;
 using System.Collections.Generic;
 using System.Linq;

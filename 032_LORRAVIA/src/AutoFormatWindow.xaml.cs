@@ -162,7 +162,7 @@ namespace LORRAVIA
                 case ColourTable.ColourTableSource.Interpolation:
                     interpolateRadioButton.IsChecked = true;
                     break;
-                case ColourTable.ColourTableSource.CustomColours:
+                case ColourTable.ColourTableSource.Custom:
                     customRadioButton.IsChecked = true;
                     foreach (Color color in _colourTable.SelectedCustomColours)
                     {
@@ -242,7 +242,7 @@ namespace LORRAVIA
             }
             else if (sender == customRadioButton)
             {
-                this.ColourTable.ColourSource = ColourTable.ColourTableSource.CustomColours;
+                this.ColourTable.ColourSource = ColourTable.ColourTableSource.Custom;
             }
 
         }
@@ -326,7 +326,7 @@ namespace LORRAVIA
         {
             // Check if custom colour set actually makes available colours
             if (ColourList.Count < 2)
-                if (_colourTable.ColourSource.Equals(ColourTable.ColourTableSource.CustomColours))
+                if (_colourTable.ColourSource.Equals(ColourTable.ColourTableSource.Custom))
                 {
                     MessageBox.Show("At least two custom entries must be defined", AppDomain.CurrentDomain.FriendlyName  );
                     return false;

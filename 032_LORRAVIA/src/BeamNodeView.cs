@@ -4,7 +4,6 @@ using System.Drawing;
 using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using BricsNet.GeometryOperators.Entities;
 using EntityOperators;
 using LORRAVIA.StageFactors;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using BricsNet.GeometryOperators.Entities;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;

@@ -25,13 +25,11 @@ using LORRAVIA.UserInterface;
 using RFCCore;
 using RFCCore.Serialization;
 using LORRAVIA.Render;
-using DevExpress.Xpf.Editors.Settings;
 using System.Windows.Data;
 using DevExpress.Xpf.Editors;
 using TD.Util;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using DevExpress.Xpf.Editors.Helpers;
 using CADApplication.Terrain;
 using static LORRAVIA.BoreholeIcon;
 

@@ -21,7 +21,7 @@ namespace LORRAVIA
     /// App base class that provides support for 
     /// all 3D geometry related operations
     /// </summary>
-    public abstract class CAD3DApp : LORRAVIAApp
+    public abstract class CAD3DApp : RFCApp
     {
         #region Private methods
         /// <summary>

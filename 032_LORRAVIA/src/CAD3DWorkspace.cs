@@ -5,13 +5,12 @@ using DevExpress.Xpf.Bars;
 using System.Windows.Input;
 using DevExpress.Xpf.LayoutControl;
 using LORRAVIA.UserInterface;
-using DevExpress.Xpf.Ribbon;
 using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using System.Windows;
 using devDept.Eyeshot;
 using System.Diagnostics;
-using Unit;
+using LORRAVIA.Unit;
 using devDept.Geometry;
 using RocPlot;
 

@@ -361,8 +361,8 @@ namespace LORRAVIA {
                     // The restart prompt is shown only while the chosen value differs from the one
                     // the application started with. Switching back to the startup value clears the
                     // prompt again.
-                    bool ShouldShowRestartMessage = _isHardwareAccelerationEnabled != ((Application.Current as LORRAVIAApp).HardwareAccelerationEnabledOnStartup);
-                    (Application.Current as LORRAVIAApp).HardwareAccelerationSettingChangedAtRuntime = ShouldShowHwAccRestartMessage = ShouldShowRestartMessage;
+                    bool ShouldShowRestartMessage = _isHardwareAccelerationEnabled != ((Application.Current as RFCApp).HardwareAccelerationEnabledOnStartup);
+                    (Application.Current as RFCApp).HardwareAccelerationSettingChangedAtRuntime = ShouldShowHwAccRestartMessage = ShouldShowRestartMessage;
                     // Turning acceleration off also turns off accelerated contour rendering.
                     // Turning it back on does not restore that setting.
                     if (!_isHardwareAccelerationEnabled)
@@ -395,8 +395,8 @@ namespace LORRAVIA {
                     _useNewContourRenderingMethod = value;
                     // Like hardware acceleration, the restart prompt appears only when the value
                     // differs from what the running application uses.
-                    bool ShouldShowRestartMessage = _useNewContourRenderingMethod != ((Application.Current as LORRAVIAApp).UseNewContouringMethod);
-                    (Application.Current as LORRAVIAApp).UseNewContouringMethodSettingChangedAtRuntime = ShowNewContouringMethodRestartMessage = ShouldShowRestartMessage;
+                    bool ShouldShowRestartMessage = _useNewContourRenderingMethod != ((Application.Current as RFCApp).UseNewContouringMethod);
+                    (Application.Current as RFCApp).UseNewContouringMethodSettingChangedAtRuntime = ShowNewContouringMethodRestartMessage = ShouldShowRestartMessage;
                     RaisePropertyChanged(nameof(UseNewContourRenderingMethod));
 
                 }
@@ -897,8 +897,8 @@ namespace LORRAVIA {
             show_rotation_centre_symbol = false;
             // The backing field is set directly so that restoring defaults does not run the
             // setter's restart-prompt logic.
-            _isHardwareAccelerationEnabled = (Application.Current as LORRAVIAApp).HardwareAccelerationEnabledOnStartup;
-            UseSimpleTransparency = (Application.Current as LORRAVIAApp).UseSimpleTransparency;
+            _isHardwareAccelerationEnabled = (Application.Current as RFCApp).HardwareAccelerationEnabledOnStartup;
+            UseSimpleTransparency = (Application.Current as RFCApp).UseSimpleTransparency;
 
             // Viewport layouts are reset before the presets and layout parameters, so the
             // layout-changed event fires while other defaults may still hold old values.
@@ -927,7 +927,7 @@ namespace LORRAVIA {
             }
             // This is also set through the field, bypassing the setter so that no restart prompt
             // is raised while defaults are restored.
-            _useNewContourRenderingMethod = LORRAVIAApp.CurrentLORRAVIAApp.UseNewContouringMethod;
+            _useNewContourRenderingMethod = RFCApp.CurrentRFCApp.UseNewContouringMethod;
 
         }
 
@@ -1226,7 +1226,7 @@ namespace LORRAVIA {
             this.show_rotation_centre_symbol = rotateSettings.ShowCenter;
 
             //performance settings
-            UseSimpleTransparency = (LORRAVIAApp.CurrentLORRAVIAApp.UseSimpleTransparency);
+            UseSimpleTransparency = (RFCApp.CurrentRFCApp.UseSimpleTransparency);
 
             setLightSettingsFromProject(viewContext, ViewportLayoutParams, viewContext.GetGeometryBoundaries());
             setEdgeSettingsFromProject(viewContext.CADViewContext);
@@ -1332,7 +1332,7 @@ namespace LORRAVIA {
             var layout = projectViewContext.CADViewContext.ViewportLayout;
             // The application-wide flag is updated even when no layout exists yet, so a view
             // created later still picks up the setting.
-            LORRAVIAApp.CurrentLORRAVIAApp.UseSimpleTransparency = UseSimpleTransparency;
+            RFCApp.CurrentRFCApp.UseSimpleTransparency = UseSimpleTransparency;
             if (layout != null)
             {
                 layout.useSimpleTransparency = UseSimpleTransparency;

@@ -29,6 +29,7 @@ using System.Collections;
 
 using System.Windows.Interop;
 using LORRAVIA.View;
+using Scenes;
 
 
 namespace LORRAVIA
@@ -321,7 +322,7 @@ namespace LORRAVIA
 
         public SceneSettings NotificationsSettingGetter()
         {
-            return LORRAVIAApp.CurrentLORRAVIAApp.NotificationBarGroup.Applier.GetSceneSettings();
+            return RFCApp.CurrentRFCApp.NotificationBarGroup.Applier.GetSceneSettings();
         }
 
 
@@ -331,7 +332,7 @@ namespace LORRAVIA
 
             if (childSetting != null)
             {
-                SceneHandling.genericSceneSettingsSetter(LORRAVIAApp.CurrentLORRAVIAApp.NotificationBarGroup, childSetting);
+                SceneHandling.genericSceneSettingsSetter(RFCApp.CurrentRFCApp.NotificationBarGroup, childSetting);
             }
         }
 
@@ -451,7 +452,7 @@ namespace LORRAVIA
             CAD3DProject.NodeGroupingChanged += ProcessChangesToNodeGroups;
             FunctionIDHasBeenConstructed = new Dictionary<string, bool>();
 
-            if (LORRAVIAApp.CurrentLORRAVIAApp.UseNewContouringMethod)
+            if (RFCApp.CurrentRFCApp.UseNewContouringMethod)
             {
                 // The renderer type is static, so this switch affects every context in the
                 // process.

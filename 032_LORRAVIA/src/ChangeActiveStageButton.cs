@@ -6,7 +6,6 @@ using DevExpress.Xpf.Core;
 using LORRAVIA;
 using LORRAVIACore;
 using LORRAVIACore.FileHandling;
-using LORRAVIAPersistence.FileHandling;
 
 namespace LORRAVIA
 {

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Reflection;
 using System;
 using LORRAVIA.UserInterface;
-using UICommandList;
+using static LORRAVIA.UICommandList;
 namespace LORRAVIA {
 
 	#region Command Line

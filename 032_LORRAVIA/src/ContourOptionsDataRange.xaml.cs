@@ -53,7 +53,7 @@ namespace LORRAVIA
 
 			// CustomIntervalCount must be ColourTable size.  ColourTable.size is used for maintaining
 			// a color table and the float array for a set of intervals.
-			if (_contourRange.CustomIntervals.Count <= 0 && _contourRange.ColourTable.ColourSource == ColourTable.ColourTableSource.NOT_AUTOMATIC)
+			if (_contourRange.CustomIntervals.Count <= 0 && _contourRange.ColourTable.ColourSource == ColourTable.ColourTableSource.Custom)
             {
 				// No custom intervals yet and a manual colour table: sizes the interval list to
 				// the table, one interval per colour.

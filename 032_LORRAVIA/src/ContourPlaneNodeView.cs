@@ -16,7 +16,6 @@ using Utilities;
 using UtilityMethods;
 using STRESSRockEngineWrapper;
 using System.Xml.Serialization;
-using Toolkit;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using EntityOperators.Map;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using LORRAVIA;
-using ControlzEx;
 
 namespace LORRAVIA
 {

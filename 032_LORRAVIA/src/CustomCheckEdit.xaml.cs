@@ -1,7 +1,5 @@
-using DevExpress.Map.Native;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Docking.Base;
-using DevExpress.Xpf.Layout.Core;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Layout;
 using System.Collections;
 
 namespace LORRAVIA

@@ -13,7 +13,6 @@ namespace LORRAVIA
     using System.Windows.Media.Imaging;
     using System.Windows.Controls.Primitives;
     using System.Windows.Controls;
-    using DevExpress.Xpf.Layout.Core;
 
     /// <summary>
     /// Converter required for binding Source to ObservableCollection<T>.FirstOrDefault()

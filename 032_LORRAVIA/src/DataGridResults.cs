@@ -5,7 +5,6 @@ using System.Windows;
 using DevExpress.Xpf.Grid;
 using LORRAVIACore;
 using LORRAVIA;
-using DevExpress.Xpf.Layout.Core;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;

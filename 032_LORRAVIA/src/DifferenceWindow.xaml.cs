@@ -1,4 +1,3 @@
-using Cmp.PropertyChanged.Extended;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;

@@ -92,7 +92,7 @@ namespace LORRAVIA
 
                 //You can also pass in a validation rule
                 csvParserConstructor.ValidationRules.Add(CSVImporterConstructor.DoubleOnlyRule);
-                LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(csvParserConstructor);
+                RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(csvParserConstructor);
 
                 if (!csvParserConstructor.DialogResult)
                 {

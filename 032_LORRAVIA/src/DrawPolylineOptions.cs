@@ -1,4 +1,3 @@
-using Cmp.PropertyChanged.Extended;
 using devDept.Geometry;
 using EntityOperators;
 using IGLUtil;

@@ -12,7 +12,6 @@ using devDept.Eyeshot.Triangulation;
 using devDept.Geometry;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
 using LORRAVIA.UserInterface;
 using Environment = devDept.Eyeshot.Environment;

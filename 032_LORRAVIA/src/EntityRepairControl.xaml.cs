@@ -6,7 +6,6 @@ using CADModel.Geometry.GeometryCommon;
 using CADModel.Geometry.Properties;
 using CADModel.GeoViews;
 using CADModel.Helpers;
-using DevExpress.Data.TreeList;
 using DevExpress.Xpf.Grid;
 using EntityOperations.Triangulation;
 using Eyeshot3DView;

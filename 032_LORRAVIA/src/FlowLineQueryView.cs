@@ -16,7 +16,6 @@ using LORRAVIA.UserInterface.ExportDXFView;
 using Dallatix;
 using RFCPlugin;
 using Dallatix.Extensions;
-using Line2D = devDept.Geometry.Line2D;
 using Point2D = devDept.Geometry.Point2D;
 
 namespace LORRAVIA

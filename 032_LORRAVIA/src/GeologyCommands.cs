@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.ComponentModel;
 
-using LORRAVIACollections;
+using RFCCollections;
 using DevExpress.Xpf.Grid;
 using LORRAVIA.StageFactors;
 using LORRAVIA.UI;

@@ -11,7 +11,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using devDept.Geometry.Polynomial;
 using devDept.Eyeshot.Entities.Converters;
 
 using RFCCore;

@@ -1,5 +1,4 @@
 using CM2Util.VolumeSkin;
-using DevExpress.Xpf.Form.Native;
 using devDept.Eyeshot.Controls;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
@@ -13,7 +12,6 @@ using LORRAVIA.UserInterface.AboutWindow;
 using LORRAVIA.UserInterface.windows;
 using LORRAVIACommonTypes;
 using LORRAVIACore.Views.ToolTipAnalyses;
-using LORRAVIAPersistence.Manager;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -166,7 +166,7 @@ namespace LORRAVIA
                     // will not reset the state, so "Idle" is restored here.
                     if (!proj.UndoRedoManager.DoActionAsync(gDif, proj.LongActionHandler,
                         diffGeomActionCompleted, gDif.GeomArgs.CancelHandler(),
-                        "Subtract Geometry", runCompletionOnCallingThread: true, disposeBgwPostCompletion: true))
+                        "Subtract Geometry", allowProgress: true, allowCancel: true))
                         proj.ActiveOperation = "Idle";
                 }
             };
@@ -325,7 +325,7 @@ namespace LORRAVIA
                     proj.ActiveOperation = "IntersectGeom";
                     if (!proj.UndoRedoManager.DoActionAsync(gInt, proj.LongActionHandler,
                         intGeomActionCompleted, gInt.GeomArgs.CancelHandler(),
-                        "Intersect Geometries", runCompletionOnCallingThread: true, disposeBgwPostCompletion: true))
+                        "Intersect Geometries", allowProgress: true, allowCancel: true))
                         proj.ActiveOperation = "Idle";
                 }
             };
@@ -491,7 +491,7 @@ namespace LORRAVIA
                     proj.ActiveOperation = "SplitGeom";
                     if (!proj.UndoRedoManager.DoActionAsync(gSplit, proj.LongActionHandler,
                         splitGeomActionCompleted, gSplit.GeomArgs.CancelHandler(),
-                        "Split Geometries", runCompletionOnCallingThread: true, disposeBgwPostCompletion: true))
+                        "Split Geometries", allowProgress: true, allowCancel: true))
                         proj.ActiveOperation = "Idle";
                 }
             };

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using g3;
 
 using LORRAVIA.UserInterface;
 using LORRAVIA.CAD3DInterface;
@@ -460,7 +459,7 @@ namespace LORRAVIA
                     // entries that received a valid fixed ID.
                     OnApplyTextureOnFixedNodes((proj as CAD3DProject), e.TodoList);
                 };
-                return proj.UndoRedoManager.DoActionAsync(action, proj.LongActionHandler, remeshRepairActionComplete, cancellationSource: null, "Re-Triangulate + Repair All", updateRepLinks: true, reloadRepresentation: true);
+                return proj.UndoRedoManager.DoActionAsync(action, proj.LongActionHandler, remeshRepairActionComplete, cancellationSource: null, "Re-Triangulate + Repair All", allowProgress: true, allowCancel: true);
             };
             win.entity_repairer.RemeshAndRepairAllGeometryEvent += remeshAndRepairAllGeometryHandler;
 
@@ -477,7 +476,7 @@ namespace LORRAVIA
                     e.OnComplete(completeSender, completeArgs);
                     OnApplyTextureOnFixedNodes((proj as CAD3DProject), e.TodoList);
                 };
-                return proj.UndoRedoManager.DoActionAsync(action, proj.LongActionHandler, repairActionComplete, cancellationSource: null, "Repair Selected", updateRepLinks: true, reloadRepresentation: true);
+                return proj.UndoRedoManager.DoActionAsync(action, proj.LongActionHandler, repairActionComplete, cancellationSource: null, "Repair Selected", allowProgress: true, allowCancel: true);
             };
             win.entity_repairer.RepairSelectedGeometryEvent += repairSelectedGeometryHandler;
             

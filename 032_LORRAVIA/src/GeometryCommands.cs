@@ -493,7 +493,7 @@ namespace LORRAVIA
                         project.ActiveOperation = "";
                     };
                     project.UndoRedoManager.DoActionAsync(simplifyAction, project.LongActionHandler,
-                        workerCompleted, (CancelEventHandler)null, "Cleaning geometry history", useRollingRecord: false, separateMessenger: false);
+                        workerCompleted, (CancelEventHandler)null, "Cleaning geometry history", allowProgress: false, allowCancel: false);
                 }
             }
 

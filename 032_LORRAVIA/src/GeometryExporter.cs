@@ -83,7 +83,7 @@ namespace LORRAVIA
         public static bool ExportEnt(IEnumerable<ExportableViewedGeometry> exportables, CADDocumentViewModel doc_view, string filePath, out string log)
         {
             IEyeshotContainer eyeshotContainer = doc_view as IEyeshotContainer;
-            linearUnitsType eyeShotUnits = linearUnitsType.NoUnits;
+            linearUnitsType eyeShotUnits = linearUnitsType.Unitless;
             // Metric projects write in metres and all others in feet; no other unit is ever chosen
             // here.
             if (eyeshotContainer.Units.IsMetric)

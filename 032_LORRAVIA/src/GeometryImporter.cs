@@ -60,7 +60,7 @@ namespace LORRAVIA
                 var serial =
                     new SerialHierarchicalDocumentWithMetadata();
                 var root =
-                    serial.beginLoad(filePath, "ROCSCI_GEOM_OBJ_ROOT", ref log, FileMode.Open,
+                    serial.beginLoad(filePath, "ROCSCI_GEOM_OBJ_ROOT", out log, FileMode.Open,
                         FileAccess.Read, FileShare.Read);
 
                 // A null root means the file is not in the hierarchical format. It is then read
@@ -952,7 +952,7 @@ namespace LORRAVIA
             List<Entity> all_entities = new List<Entity>();
             var serial = new SerialHierarchicalDocumentWithMetadata();
             string err_msg = "";
-            var root = serial.beginLoad(file_path, "ROCSCI_GEOM_OBJ_ROOT", ref err_msg, FileMode.Open,
+            var root = serial.beginLoad(file_path, "ROCSCI_GEOM_OBJ_ROOT", out err_msg, FileMode.Open,
                 FileAccess.Read, FileShare.Read);
 
             if (root == null)
@@ -1001,7 +1001,7 @@ namespace LORRAVIA
             if (fileExt == ".rsgeomobj")
             {
                 var serial = new SerialHierarchicalDocumentWithMetadata();
-                var root = serial.beginLoad(filePath, "ROCSCI_GEOM_OBJ_ROOT", ref log, FileMode.Open,
+                var root = serial.beginLoad(filePath, "ROCSCI_GEOM_OBJ_ROOT", out log, FileMode.Open,
                     FileAccess.Read, FileShare.Read);
 
                 if (root == null)
@@ -1500,7 +1500,7 @@ namespace LORRAVIA
             {
                 var serial = new SerialHierarchicalDocumentWithMetadata();
                 string errMsg = "";
-                var root = serial.beginLoad(filePath, "slide3dresobj", ref errMsg, FileMode.Open,
+                var root = serial.beginLoad(filePath, "slide3dresobj", out errMsg, FileMode.Open,
                     FileAccess.Read, FileShare.Read);
 
                 BinaryReader reader_io = null;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Docking.VisualElements;
 using DevExpress.Xpf.LayoutControl;
 
 namespace LORRAVIA

@@ -284,7 +284,7 @@ namespace LORRAVIA
                     // data tip is built, then put back.
                     var prevUnits = proj.Units.Unit_System;
                     proj.Units.Unit_System = _unit.Unit_System;
-                    FrameworkElement element = RFCPropertyGenerator.GetDataTipFromProperty(pd as IRFCProperty, proj, pd.Name, new RFC3DPropertyGeneratorContext(), false);
+                    FrameworkElement element = LORRAVIAPropertyGenerator.GetDataTipFromProperty(pd as IRFCProperty, proj, pd.Name, new LORRAVIA3DPropertyGeneratorContext(), false);
                     proj.Units.Unit_System = prevUnits;
                     PropertySummary.Content = element;
 

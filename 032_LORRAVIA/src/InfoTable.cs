@@ -9,10 +9,9 @@ using System.Xml.Linq;
 using LORRAVIA.CollectionStructures;
 using LORRAVIA.CSVControls;
 using LORRAVIA.PropertyDefinitions;
-using LORRAVIA.PropertyDefinitions.Interface;
 using LORRAVIA.UserInterface;
 using LORRAVIA.UserInterface.CollectionViews;
-using LORRAVIACollections;
+using RFCCollections;
 using DisplayPropertyAttribute = LORRAVIA.DisplayPropertyAttribute;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 
@@ -820,7 +819,7 @@ namespace LORRAVIA
             // column titles.
             var window = new CSVControls.CSVImporterConstructor(file_name, 1, columns.ToArray());
             window.ValidationRules.Add(CSVImporterConstructor.DoubleOnlyRule);
-            LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(window);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(window);
             // Cancelling the import dialog leaves the existing points untouched.
             if (!window.DialogResult)
             {

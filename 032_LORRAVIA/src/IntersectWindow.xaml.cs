@@ -2,7 +2,7 @@ using DevExpress.Xpf.Core;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using LORRAVIACollections.Filter;
+using RFCCollections.Filter;
 using RFListView;
 using System.Collections.Generic;
 using System.Windows;

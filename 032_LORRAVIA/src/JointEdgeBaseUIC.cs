@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Linq;
-using UIC = LORRAVIACore.UI.FreeForm.UICommandList;
+using UIC = LORRAVIA.UICommandList;
 using devDept.Geometry;
 using EntityOperators.Map;
 using CADApplication.Mapping;

@@ -1,9 +1,7 @@
-using Csv;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
-using DictTree;
 using EntityOperators;
 using EyeshotExtensions;
 using MathNet.Numerics.Distributions;

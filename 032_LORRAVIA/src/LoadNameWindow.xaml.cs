@@ -1,5 +1,4 @@
 using LORRAVIA.Core;
-using LORRAVIA.RFCPersistence.IO.Graph.Serialization;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;

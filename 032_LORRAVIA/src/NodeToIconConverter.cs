@@ -97,7 +97,7 @@ namespace LORRAVIA
             }
 
             // The icon file can hold several sizes; the narrowest frame is used.
-            return LORRAVIAApp.CurrentLORRAVIAApp.getBitmapDecoder(fullImagePath).Frames.OrderBy(f => f.Width).First();
+            return RFCApp.CurrentRFCApp.getBitmapDecoder(fullImagePath).Frames.OrderBy(f => f.Width).First();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

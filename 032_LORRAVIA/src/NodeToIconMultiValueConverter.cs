@@ -101,7 +101,7 @@ namespace LORRAVIA
                 #endregion
             }
 
-            return LORRAVIAApp.CurrentLORRAVIAApp.getBitmapDecoder(fullImagePath).Frames.OrderBy(f => f.Width).First();
+            return RFCApp.CurrentRFCApp.getBitmapDecoder(fullImagePath).Frames.OrderBy(f => f.Width).First();
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

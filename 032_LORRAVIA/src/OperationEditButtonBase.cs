@@ -7,8 +7,7 @@ using EntityOperators.Map;
 using LORRAVIA.Controls;
 using LORRAVIA.UserInterface;
 using LORRAVIAApplication;
-using LORRAVIACollections;
-using LORRAVIAPersistence;
+using RFCCollections;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -620,7 +619,7 @@ namespace LORRAVIA
 							complete,
 							editAction.GeomArgs.CancelHandler(),
 							"Segmenting Geometry",
-							allowInterrupt:true, freezeViews:true)
+							allowProgress:true, allowCancel:true)
 						)
 						{
 							MessageBox.Show("Error segmenting geometry");

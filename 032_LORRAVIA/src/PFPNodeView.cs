@@ -5,7 +5,6 @@ namespace LORRAVIA {
     using System.Linq;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
-    using CSVFile.InterfaceFoldersCSV20;
     using RFCUserInterface;
     using RFCUserInterface.Model.StagedDataModel;
 

@@ -4,8 +4,6 @@ namespace LORRAVIA {
     using System;
     using System.Collections.Generic;
     using devDept.Geometry;
-    using CSVFile.InterfaceFoldersCSV20;
-    using RFCPersistence.Manager;
     using RFCUserInterface.Model.Systems;
 
     /// <summary>

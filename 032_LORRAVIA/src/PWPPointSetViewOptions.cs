@@ -7,7 +7,6 @@ using LORRAVIAInterpolation;
 using System.ComponentModel.Design.Serialization;
 using CADModel.Utils;
 using LORRAVIA.CollectionStructures;
-using LORRAVIA.PropertyDefinitions.Interface;
 using LORRAVIA.UserInterface;
 using LORRAVIA.UserInterface.CollectionViews;
 

@@ -1,4 +1,3 @@
-using DevExpress.Map.Native;
 using System;
 using System.Globalization;
 using System.Windows.Controls;

@@ -370,7 +370,7 @@ namespace LORRAVIA
 
         protected override void OnGeometryNodePropertyChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
-            if (args.PropertyName == nameof(CADNode.AppliedProperties) ||
+            if (args.PropertyName == nameof(GeometryNode.AppliedProperties) ||
                 args.PropertyName == nameof(SectionNode.SectionData))
             {
                 // Changed properties or section data rebuild the block before the base class

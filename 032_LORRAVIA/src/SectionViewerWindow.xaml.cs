@@ -17,7 +17,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Windows.Forms;
-using DevExpress.Xpf.Core.DataProcessing;
 using System.Diagnostics.Eventing.Reader;
 using LORRAVIA.project;
 

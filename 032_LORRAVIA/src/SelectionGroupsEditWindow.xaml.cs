@@ -1,9 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Editors.Filtering;
-using DevExpress.Xpf.Editors.Helpers;
-using DevExpress.Xpf.Editors.Internal;
 using DevExpress.Xpf.Grid;
 using LORRAVIAUserInterface;
 using System.Windows;

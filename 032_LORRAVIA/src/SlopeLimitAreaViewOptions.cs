@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using DevExpress.Xpf.Core.Native;
-using LORRAVIACollections;
+using RFCCollections;
 
 namespace LORRAVIA
 {

@@ -1,7 +1,6 @@
 using CADModel.Entities.Solids;
 using EntityOperators;
 using EntityOperators.Data;
-using Mapping;
 using LORRAVIA.UserInterface;
 using System;
 using System.Windows;

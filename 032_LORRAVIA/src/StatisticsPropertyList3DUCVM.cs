@@ -10,10 +10,10 @@ namespace LORRAVIA
         public StatisticsPropertyList3DUCVM(Window parent_, StatisticsPropertyUCVM_Settings settings) : base(parent_, settings)
         {
         }
-        public override RFCStatsPropertyGenerator GetRFCStatsPropertyGenerator(IRFCProperty property, Units units, IStagedProject proj, System.Action regenerationAction = null)
+        public override LORRAVIAStatsPropertyGenerator GetRFCStatsPropertyGenerator(IRFCProperty property, Units units, IStagedProject proj, System.Action regenerationAction = null)
         {
             // The regeneration action may be null and is passed through unchanged.
-            return new RFC3DStatsPropertyGenerator(property, units, regenerationAction, proj: proj);
+            return new LORRAVIA3DStatsPropertyGenerator(property, units, regenerationAction, null, proj);
         }
     }
 }

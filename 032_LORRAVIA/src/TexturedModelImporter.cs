@@ -13,7 +13,6 @@ using RFCCore.BaseClasses;
 using System.Windows.Controls;
 using CSVModel;
 using CSVControls;
-using DevExpress.Xpf.Grid.LookUp;
 using LORRAVIA.CAD.ScenePresentor;
 using DevExpress.Utils;
 using RFCApplication.CAD.Supports;

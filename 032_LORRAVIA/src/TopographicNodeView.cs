@@ -102,13 +102,13 @@ namespace LORRAVIA
             {
                 // The legend is shown only when it is not already showing, so the Closing handler
                 // is attached once per showing.
-                if (!LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.IsViewModelInstanceShowing(_llpvm))
+                if (!RFCApp.CurrentRFCApp.DialogLauncher.IsViewModelInstanceShowing(_llpvm))
                 {
-                    LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowPanel(_llpvm);
+                    RFCApp.CurrentRFCApp.DialogLauncher.ShowPanel(_llpvm);
                     _llpvm.Closing += LegendClosing;
                 }
             }
-            else if (LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.IsViewModelInstanceShowing(_llpvm))
+            else if (RFCApp.CurrentRFCApp.DialogLauncher.IsViewModelInstanceShowing(_llpvm))
             {
                 // The handler is detached before closing here, so this close does not go through
                 // LegendClosing and reset ShowColorsLegend.

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using LORRAVIAPersistence;
 using System;
 using System.Collections.Generic;
 using System.Linq;

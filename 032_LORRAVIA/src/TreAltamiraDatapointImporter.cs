@@ -2,7 +2,6 @@ using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using DevExpress.Xpf.Layout.Core;
 using System.IO;
 using LORRAVIA.IO.Shapefiles.TreAltamira;
 using LORRAVIA.IO.Shapefiles;

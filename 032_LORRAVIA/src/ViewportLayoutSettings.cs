@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using System.Windows;
 using DevExpress.Xpf.Charts;
 using Eyeshot3DView;
-using DevExpress.Utils.Filtering.Internal;
 using Dallatix.Extensions;
 using Dallatix.Geometry.CAD;
 using DevExpress.Xpf.Grid;

@@ -1,9 +1,8 @@
 using System.Drawing;
-using LORRAVIACollections;
+using RFCCollections;
 using LORRAVIAApplication;
 using LORRAVIACore;
 using LORRAVIACore.RenderContexts;
-using LORRAVIAPersistence;
 using LORRAVIAUserInterface;
 using LORRAVIAUserInterface.Properties;
 using devDept.Eyeshot;

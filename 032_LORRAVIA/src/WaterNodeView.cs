@@ -6,7 +6,6 @@ using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using devDept.Graphics;
 using LORRAVIAApplication;
-using LORRAVIAPersistence;
 using LORRAVIAUserInterface.Properties;
 
 

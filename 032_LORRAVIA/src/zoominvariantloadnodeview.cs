@@ -194,7 +194,7 @@ namespace LORRAVIA
 
             //if the node's AppliedProperties have changed, then we've got a new load, so need to re-add our listener 
             //and rebuild the view
-            if (e.PropertyName == nameof(CADNode.AppliedProperties) && e.Properties.TryGetValue(nameof(CADNode.AppliedProperties), out var p))
+            if (e.PropertyName == nameof(GeometryNode.AppliedProperties) && e.Properties.TryGetValue(nameof(GeometryNode.AppliedProperties), out var p))
             {
                 if (p.Item2 is LoadConditions prop)
                 {

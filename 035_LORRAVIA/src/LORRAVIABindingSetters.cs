@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Globalization;
 using System.Windows.Controls;
 using LORRAVIA.Unit;
+using UnitParsingConverter;
 
 namespace LORRAVIA
 {

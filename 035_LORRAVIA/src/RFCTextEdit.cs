@@ -2,8 +2,6 @@ using System;
 using DevExpress.Xpf.Editors;
 using System.Windows.Controls;
 using System.Windows;
-using DevExpress.Xpf.Editors.Helpers;
-using DevExpress.Xpf.Editors.Settings;
 using System.Windows.Threading;
 
 namespace LORRAVIA

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA;
-using RTree = LORRAVIA.RTree;
+using RTree = Dallatix.RTree;
 
 
 namespace TunnelDesigner
@@ -431,7 +431,7 @@ namespace TunnelDesigner
                             foreach (var xp in xpts2)
                             {
                                 // Points that fail to project onto the curve are dropped silently.
-                                if (curve.Project(xp, ref t))
+                                if (curve.Project(xp, out t))
                                 {
                                     xpts1[t] = new Point3D(((Point3D)xp).X, ((Point3D)xp).Y, xp.Z);
                                 }

@@ -1,4 +1,3 @@
-using DeswikGeom;
 using EyeshotExtension;
 using System;
 using System.Collections;

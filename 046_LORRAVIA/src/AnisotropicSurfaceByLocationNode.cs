@@ -6,10 +6,8 @@ using RFCCollections;
 using Deswik.Entities.Cad;
 using WindowsSurface = EyeshotExtension.Entities.WindowsSurface;
 using System.Collections.Generic;
-using Deswik.Entities.Base;
 using System.Security.Cryptography;
 using System.Security.Policy;
-using Deswik.Graphics;
 using System.Windows;
 
 namespace LORRAVIA

@@ -7,7 +7,6 @@ using System;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Linq.Expressions;
-using static LORRAVIA.StageFactors.StageDictionaryBase;
 
 namespace LORRAVIA
 {

@@ -6,7 +6,6 @@ using CADApplicationCommonTypes.Utilities.Undo;
 using LORRAVIA.PropertiesUnits;
 using LORRAVIA.StageFactors;
 using RFC_Scripting.StageFactors;
-using RFCPersistence;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

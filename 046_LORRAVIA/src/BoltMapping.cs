@@ -1,4 +1,3 @@
-using CSharp;
 using IglUtil;
 using IglUtil.Triangle3;
 using System;
@@ -8,8 +7,6 @@ using System.Windows;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
-using GeometryGymSharp;
-using GeometryGymSharp.Types;
 using Newtonsoft.Json;
 using LORRAVIA;
 using RosUtils;

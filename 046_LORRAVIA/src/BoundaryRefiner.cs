@@ -9,7 +9,6 @@ using CSVModel;
 using EntityOperators;
 using Eyeshot_Extension;
 using Geometry.Graph;
-using SRTMTriLib;
 using static EyeshotExtension.EyeshotExt;
 using Misc = CM2Util.Misc;
 using devDept.Eyeshot.Entities;

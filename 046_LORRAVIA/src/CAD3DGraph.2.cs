@@ -11,7 +11,7 @@ using LORRAVIA.Services.InterpolationInterop;
 using LORRAVIA.Services.TopologyInterop;
 using LORRAVIA.Utility;
 using LORRAVIA.Utility.CylindricalCoordinates;
-using LORRAVIA.Utility.UnitParsingConverter;
+using UnitParsingConverter;
 using LORRAVIA.Utility.WPF.Excel;
 using LORRAVIA.Utility.WPF.ItemsControlExtensions;
 using LORRAVIA.Utility.IGL_Interop.Entities;
@@ -34,7 +34,6 @@ using LORRAVIA.Utility.DomainModel;
 using LORRAVIA.Utility.Css3Syntax;
 using LORRAVIA.CAD.Backup;
 
-using Deswik.DataStructures;
 using LORRAVIA.Utility.SoilIntactRock;
 using LORRAVIA.Utility.CustomProperties;
 using LORRAVIA.Utility.Legend;

@@ -8,7 +8,6 @@ using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
-using LZ4;
 using Deswik.Serialization;
 using devDept.Graphics;
 using System.ComponentModel.Design.Serialization;
@@ -18,10 +17,8 @@ using Newtonsoft.Json;
 using LORRAVIACore.Utility;
 using LORRAVIACore.Serialization;
 using Mesh3DInterop;
-using LORRAVIAPersistence;
 using ExportModel;
 using System._010_ExDeserialization;
-using LORRAVIAPersistence.CustomizedAction;
 
 namespace LORRAVIA {
     public abstract partial class CAD3DGraph : PropertyChangedRaiser, IGraphGeometryNodeCollection {

@@ -10,7 +10,6 @@ using Dallatix.RFCScripting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TreeViewPlus;
 using devDept.Eyeshot.Entities;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;

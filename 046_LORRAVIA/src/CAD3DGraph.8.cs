@@ -16,7 +16,6 @@ using LORRAVIA.IO;
 
 using RFCCollections;
 using RFCCore;
-using RFCPersistence;
 
 using Dallatix;
 

@@ -2,7 +2,6 @@ using DeswikEntities = Deswik.Entities.Cad;
 using Eyeshot = devDept.Eyeshot;
 using Entities = devDept.Eyeshot.Entities;
 using Geometry = devDept.Geometry;
-using StageDictionaryTree = StageDictionaryTree.StageDictionaryTree<double>;
 using EntityOperators;
 using EntityOperators.Map;
 

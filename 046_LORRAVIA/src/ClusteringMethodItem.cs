@@ -1,4 +1,3 @@
-using MOS.COM;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,3 @@
-using MOS.COM;
 using System.Collections.Generic;
 
 using EntityOperators.Map;

@@ -149,7 +149,7 @@ namespace LORRAVIA
             Segment2D[] halfSpaceLine = new Segment2D[halfSpacesCount];
             for (int i = 0; i < halfSpacesCount; ++i)
             {
-                if (Plane.Intersection(plane, new Plane(halfSpaces[i].Item1, halfSpaces[i].Item2), out Segment3D line) == planeIntersectionType.Intersecting)
+                if (Plane.Intersection(plane, new Plane(halfSpaces[i].Item1, halfSpaces[i].Item2), out Segment3D line) == planeIntersectionType.Sloping)
                 {
                     Segment2D line2 = new Segment2D(plane.Project(line.P0), plane.Project(line.P1));
                     halfSpaceLine[i] = line2;

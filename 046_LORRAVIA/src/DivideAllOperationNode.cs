@@ -9,7 +9,7 @@ using devDept.Eyeshot.Entities;
 
 using EntityOperators;
 using CM2Util;
-using LORRAVIACollections;
+using RFCCollections;
 using Dallatix;
 namespace LORRAVIA
 {

@@ -3,7 +3,6 @@ namespace LORRAVIA {
     using System.Drawing;
 
     using CAD.Staging;
-    using Deswik.Serialization.IO;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
     using EntityOperators;

@@ -3,7 +3,6 @@ using EyeshotExtensions;
 using LORRAVIA.DataModel;
 using LORRAVIA.Properties;
 using LORRAVIA.StageFactors;
-using StageDictionaryTree;
 using System.Collections.Generic;
 
 namespace LORRAVIA

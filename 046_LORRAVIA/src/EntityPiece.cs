@@ -1,6 +1,5 @@
 using devDept.Geometry;
 using EntityOperators;
-using StageDictionaryTree;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -6,7 +6,6 @@ using Eyeshot = devDept.Eyeshot;
 using Entities = devDept.Eyeshot.Entities;
 using Geometry = devDept.Geometry;
 using DeswikEntities = Deswik.Entities.Cad;
-using DESWIKGeometry = Deswik.Core.Graphing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

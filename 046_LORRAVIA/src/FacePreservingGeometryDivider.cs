@@ -1,6 +1,7 @@
 using CM2Util;
 using devDept.Geometry;
 using EntityOperators;
+using EntityOperators.Map;
 using System.Collections.Generic;
 
 namespace LORRAVIA

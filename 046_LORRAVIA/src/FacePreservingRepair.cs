@@ -2,6 +2,7 @@ using CM2Util;
 using devDept.Geometry;
 using System.Collections.Generic;
 using EntityOperators;
+using EntityOperators.Map;
 using Dallatix.Extensions;
 using Dallatix.IO;
 

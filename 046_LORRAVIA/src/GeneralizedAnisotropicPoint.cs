@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using LORRAVIA.PropertyDefinitions;
-using LORRAVIA.PropertyDefinitions.Specializations;
 using LORRAVIA.IO.CSV;
 namespace LORRAVIA
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using LinearPath = devDept.Eyeshot.Entities.LinearPath;
-using StageDictionaryTree;
 
 namespace LORRAVIA
 {

@@ -8,7 +8,6 @@ using Meshing;
 using Meshing.Graph;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
-using RFCPersistence;
 using EntityOperators;
 using EntityOperators.Map;
 using CM2Util;

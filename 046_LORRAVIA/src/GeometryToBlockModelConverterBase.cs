@@ -5,7 +5,7 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using BlockModel;
-using LORRAVIA.RTree;
+using Dallatix.RTree;
 using IGLUtil;
 using IGL_Interop;
 using CM2Util.Boolean;

@@ -1,5 +1,4 @@
 using RFCCore;
-using RFCPersistence;
 
 namespace LORRAVIA
 {

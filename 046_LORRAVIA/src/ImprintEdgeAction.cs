@@ -2,7 +2,6 @@ using LORRAVIA.Dallatix.Cad.Journal;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
-using Point = devDept.Geometry.Point;
 
 namespace LORRAVIA
 {

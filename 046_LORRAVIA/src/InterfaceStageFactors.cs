@@ -1,6 +1,5 @@
 using Deswik.Serialization;
 using Dallatix.SerializationService;
-using smath.math;
 using LORRAVIA.settings.options;
 using RFCApp.HDF5DataStorage;
 

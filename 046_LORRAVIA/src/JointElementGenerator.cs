@@ -8,7 +8,6 @@ using EntityOperators.Map;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
-using Deswik.IO;
 
 using Mesh3DInterop;
 

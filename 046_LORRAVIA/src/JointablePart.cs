@@ -21,7 +21,7 @@ namespace LORRAVIA
 
     public static class JointReaderUtility
     {
-        public static bool ReadIntCollection(Deswik.IO.SerialHierarchicalObjectElement r, ICollection<int> s)
+        public static bool ReadIntCollection(SerialHierarchicalObjectElement r, ICollection<int> s)
         {
             if(r == null || s == null)
                 return false;
@@ -39,7 +39,7 @@ namespace LORRAVIA
             return true;
         }
 
-        public static bool ReadStrCollection(Deswik.IO.SerialHierarchicalObjectElement r, ICollection<string> s)
+        public static bool ReadStrCollection(SerialHierarchicalObjectElement r, ICollection<string> s)
         {
             if (r == null || s == null)
                 return false;

@@ -1,6 +1,5 @@
 using devDept.Geometry;
 using LORRAVIA.Report;
-using SharpMap.Converters.WellKnownText;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

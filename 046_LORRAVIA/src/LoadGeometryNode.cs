@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using Deswik.Serialization;
-using Deswik.Entities.Base;
 using RFCCollections;
 
 namespace LORRAVIA

@@ -582,14 +582,14 @@ namespace LORRAVIA
                             bool planar0 = c_j.IsPlanar(PLANAR_TOL, out p0);
 
                             Segment3D s0 = null;
-                            bool linear0 = c_j.IsLinear(LINEAR_TOL, ref s0);
+                            bool linear0 = c_j.IsLinear(LINEAR_TOL, out s0);
 
 
                             Plane p1;
                             bool planar1 = c_jp1.IsPlanar(PLANAR_TOL, out p1);
 
                             Segment3D s1 = null;
-                            bool linear1 = c_jp1.IsLinear(LINEAR_TOL, ref s1);
+                            bool linear1 = c_jp1.IsLinear(LINEAR_TOL, out s1);
 
                             // Distance-based remapping is used only when both sections are
                             // non-linear and lie in overlapping planes. Otherwise the vertices

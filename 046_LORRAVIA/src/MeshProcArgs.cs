@@ -4,7 +4,6 @@ using CM2Interop;
 using CM2Util;
 using devDept.Geometry;
 using EntityOperators;
-using LZ4;
 
 namespace LORRAVIA
 {

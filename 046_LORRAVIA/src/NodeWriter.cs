@@ -5,7 +5,6 @@ using System.Windows;
 using System.Xml.XPath;
 using System.Collections;
 using System.Collections.Generic;
-using RFCPersistence;
 using System.ComponentModel;
 using devDept.Eyeshot.Entities;
 using System.Linq;

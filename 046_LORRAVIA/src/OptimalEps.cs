@@ -7,7 +7,6 @@ using devDept.Geometry;
 using devDept.Graphics;
 using EntityOperators.Map;
 using Deswik.Entities.Cad;
-using Deswik.Core.Extensions;
 
 namespace LORRAVIA
 {

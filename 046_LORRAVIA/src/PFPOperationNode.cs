@@ -1,5 +1,4 @@
 using CM2Util;
-using Deswik.Entities.Sketch3d;
 
 using System;
 using System.Collections.Generic;

@@ -4,16 +4,12 @@ using Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Deswik.Serialization.Json.Linq;
 
 using Deswik.Entities.Cad;
-using Deswik.Entities.CAD;
-using Deswik.Serialization.Json;
 using Deswik.Duf;
 using Deswik.Entities;
 using Deswik.Entities.Cad;
 using Deswik.Serialization;
-using Deswik.Duf.Serialization;
 using EntityOperators;
 using EntityOperators.Map;
 using Geometry_Backend_Interop;

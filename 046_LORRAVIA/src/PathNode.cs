@@ -1,15 +1,11 @@
 using System;
 using devDept.Eyeshot.Entities;
-using Deswik.Serialization.Json.Linq;
 
 using Deswik.Entities.Cad;
-using Deswik.Entities.CAD;
-using Deswik.Serialization.Json;
 using Deswik.Duf;
 using Deswik.Entities;
 using Deswik.Entities.Cad;
 using Deswik.Serialization;
-using Deswik.Duf.Serialization;
 using devDept.Eyeshot;
 using devDept.Geometry;
 

@@ -4,7 +4,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Collections.Generic;
 using System.Linq;
-using Deswik.Utility;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using UtilityOperators;

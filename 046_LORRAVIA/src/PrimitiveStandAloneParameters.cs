@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using devDept;
 using devDept.Geometry;
 
-using LORRAVIACollections.Serialization;
+using RFCCollections.Serialization;
 
 using EyeshotExtensions;
 

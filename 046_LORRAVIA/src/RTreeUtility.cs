@@ -3,6 +3,7 @@ using EntityOperators;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using Dallatix.RTree;
+using RTree = Dallatix.RTree;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

@@ -27,7 +27,7 @@ namespace LORRAVIA
         public static string SaveComputeFileCRC(string compute_file)
         {
             string crc_file_loc = compute_file + ".crc";
-            UInt32 crc = LORRAVIAPersistence.GetCRCFromFile(compute_file);
+            UInt32 crc = RFCPersistence.GetCRCFromFile(compute_file);
             if (crc != 0)
             {
                 using (StreamWriter sw = new StreamWriter(File.Create(crc_file_loc)))

@@ -1,5 +1,3 @@
-using Deswik.Core;
-using Deswik.Core.Extensions;
 using GeneralLib;
 
 namespace LORRAVIA

@@ -430,7 +430,7 @@ namespace LORRAVIA
             for (int i = 0; i < ls.Count - 1; i++)
             {
                 cdist += ls[i];
-                if (rail.GetParamFromLength(cdist, ref p))
+                if (rail.GetParamFromLength(cdist, out p))
                 {
                     Point3D pt = rail.PointAt(p);
                     // A zero or missing custom vector falls back to the rail tangent, so the cut

@@ -348,7 +348,7 @@ namespace LORRAVIA
                     // Clamps the slice start to the lower end of the path.
                     double startSlice = sortedParams[0] > minParam ? sortedParams[0] : minParam;
                     double endSlice = sortedParams[sortedParams.Count - 1] < maxParam ? sortedParams[sortedParams.Count - 1] : maxParam;
-                    path.SubCurve(startSlice, endSlice, ref result);
+                    path.SubCurve(startSlice, endSlice, out result);
                 }
             }
             return result;

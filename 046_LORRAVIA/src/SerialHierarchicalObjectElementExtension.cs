@@ -1,5 +1,4 @@
 using System;
-using Deswik.IO;
 
 namespace LORRAVIA
 {

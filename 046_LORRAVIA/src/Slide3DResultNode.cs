@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
 using EyeshotExtension;
-using StageDictionaryTree;
 using LORRAVIAInterpolationInterop;
 using devDept.CustomExtensions;
 

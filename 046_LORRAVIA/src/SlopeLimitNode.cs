@@ -1,11 +1,11 @@
 using System;
 using EntityOperators.Map;
 using System.ComponentModel;
-using LORRAVIACollections;
+using RFCCollections;
 using devDept.Eyeshot.Entities;
 using System.Collections.Generic;
 using devDept.Geometry;
-using LORRAVIACollections.util.ParallelOperations;
+using RFCCollections.util.ParallelOperations;
 using EntityOperators;
 using LORRAVIA.StageFactors;
 

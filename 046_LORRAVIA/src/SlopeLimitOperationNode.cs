@@ -1,6 +1,6 @@
 using System;
 using EntityOperators.Map;
-using LORRAVIACollections;
+using RFCCollections;
 using devDept.Eyeshot.Entities;
 using System.Linq;
 using LORRAVIA.StageFactors;

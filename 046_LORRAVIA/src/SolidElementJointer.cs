@@ -1,5 +1,4 @@
 using CADMesh;
-using Deswik.Core.Structures.SerialHierarchy;
 using Deswik.Entities.Cad;
 using devDept.Eyeshot.Model.Mesh;
 using devDept.Geometry;

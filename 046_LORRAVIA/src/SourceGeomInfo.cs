@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RFCPersistence;
 using LORRAVIA.Graph;
 
 namespace LORRAVIA

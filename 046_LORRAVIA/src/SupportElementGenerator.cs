@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using LORRAVIA.RTree;
+using Dallatix.RTree;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 namespace LORRAVIA
@@ -3012,7 +3012,7 @@ namespace LORRAVIA
                 Utility.ComputeBoundingBox(new List<Point3D>() { nodes[face[0]], nodes[face[1]], nodes[face[2]] }, out min_vtx, out max_vtx);
                 // The rectangle takes X and Y bounds first, then Z. Only the first three ids of
                 // each face are boxed.
-                var r2 = new LORRAVIA.RTree.Rectangle(min_vtx.X, min_vtx.Y, max_vtx.X, max_vtx.Y, min_vtx.Z, max_vtx.Z);
+                var r2 = new Dallatix.RTree.Rectangle(min_vtx.X, min_vtx.Y, max_vtx.X, max_vtx.Y, min_vtx.Z, max_vtx.Z);
                 tree.Add(r2, face_n);
             }
             return tree;
@@ -3038,7 +3038,7 @@ namespace LORRAVIA
             {
                 Point3D left = fa_pt - new Point3D(minDist100Th, minDist100Th, minDist100Th);
                 Point3D right = fa_pt + new Point3D(minDist100Th, minDist100Th, minDist100Th);
-                var r2 = new LORRAVIA.RTree.Rectangle(left.X, left.Y, right.X, right.Y, left.Z, right.Z);
+                var r2 = new Dallatix.RTree.Rectangle(left.X, left.Y, right.X, right.Y, left.Z, right.Z);
                 var hit_faces = fTree.Intersects(r2);
                 if (!hit_faces.Any())
                 {
@@ -3078,7 +3078,7 @@ namespace LORRAVIA
                 var increment = exp * diag_dist / nadir_increment;
                 Point3D faceCheck_left = when_opened_lpt - new Point3D(increment, increment, increment);
                 Point3D faceCheck_right = when_opened_lpt + new Point3D(increment, increment, increment);
-                var boundbox = new LORRAVIA.RTree.Rectangle(faceCheck_left.X, faceCheck_left.Y, faceCheck_right.X, faceCheck_right.Y, faceCheck_left.Z, faceCheck_right.Z);
+                var boundbox = new Dallatix.RTree.Rectangle(faceCheck_left.X, faceCheck_left.Y, faceCheck_right.X, faceCheck_right.Y, faceCheck_left.Z, faceCheck_right.Z);
                 var candidate_faces = fTree.Intersects(boundbox);
                 if (candidate_faces.Any())
                 {

@@ -9,13 +9,9 @@ using CM2Util;
 using EntityOperators;
 using EntityOperators.Map;
 using Entity = devDept.Eyeshot.Entities.Entity;
-using Vector3 = devDept.Geometry.Vector3f;
-using Point3 = devDept.Geometry.Point3f;
 using GeometryNode = CAD3DProcessing.LORRAVIA.GeometryNode;
 using DerivedGeometryNode = CAD3DProcessing.LORRAVIA.DerivedGeometryNode;
-using Object = Deswik.Entities.Base.Object;
 using CAD3DProcessing.RFC;
-using Deswik.Entities.Base;
 
 namespace LORRAVIA
 {

@@ -547,7 +547,7 @@ namespace LORRAVIA
                 {
                     // Lengths past the end that cannot be mapped to a parameter add nothing, so
                     // the two lists stay the same length.
-                    if ( path.GetParamFromLength( curr_length + offset, ref t ) )
+                    if ( path.GetParamFromLength( curr_length + offset, out t ) )
                     {
                         Point3D pt = path.PointAt( t );
                         tangents.Add( path.TangentAt( t ) );

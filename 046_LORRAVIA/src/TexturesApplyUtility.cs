@@ -12,7 +12,6 @@ namespace LORRAVIA {
     using CAD.Staging;
     using CAD.StageSystem;
     using CAD.Textures;
-    using Deswik.Serialization.IO;
     using devDept.Eyeshot;
     using devDept.Eyeshot.Entities;
     using IGLUtil;

@@ -5,7 +5,6 @@ using EntityOperators;
 using EntityOperators.Map;
 using System.Collections.Generic;
 using System.Linq;
-using Extents = devDept.Geometry.BoundingBox;
 
 namespace LORRAVIA
 {

@@ -4,7 +4,6 @@ using EntityOperators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Extents = devDept.Geometry.BoundingBox;
 
 namespace LORRAVIA
 {

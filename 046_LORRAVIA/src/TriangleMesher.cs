@@ -516,7 +516,7 @@ namespace LORRAVIA {
                             // the start of each projection to the library call.
                             double t = 0.0; // param on the nurbs curve
                             foreach (var h_j in combined_hs) {
-                                if (nurbs.Project(h_j, ref t)) {
+                                if (nurbs.Project(h_j, out t)) {
                                     // Points that project to the same parameter overwrite each
                                     // other, so the last one is kept. This also drops a closing
                                     // vertex that repeats the start.

@@ -1,4 +1,3 @@
-using Deswik.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -8,7 +8,6 @@ using devDept.Eyeshot.Entities;
 using EntityOperators;
 using CM2Interop;
 using CM2Util;
-using Deswik.Core.Structures;
 
 
 

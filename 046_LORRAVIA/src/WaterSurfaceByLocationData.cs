@@ -1,4 +1,3 @@
-using DeswikCoreExtensions;
 using LORRAVIA;
 using System;
 using System.Collections.ObjectModel;

@@ -462,11 +462,11 @@ namespace LORRAVIA
         /// <param name="proj">The proj.</param>
         public virtual void io_defaults(bool read, IStagedProject proj)
         {
-            // Without a running LORRAVIAApp there is no directory name to use, so the defaults are
+            // Without a running RFCApp there is no directory name to use, so the defaults are
             // neither read nor written.
-            if (!(Application.Current is LORRAVIAApp app))
+            if (!(Application.Current is RFCApp app))
                 return;
-            HasDefaultsExtension.io_defaults(read, proj, this, DEFAULTS_FILENAME, app.get_app_string(eLORRAVIA_AppStrings.DEFAULTS_DIRECTORY_NAME));
+            HasDefaultsExtension.io_defaults(read, proj, this, DEFAULTS_FILENAME, app.get_app_string(eRFC_AppStrings.DEFAULTS_DIRECTORY_NAME));
         }
         #region getters
         /// <summary>

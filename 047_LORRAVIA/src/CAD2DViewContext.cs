@@ -1421,7 +1421,7 @@ namespace LORRAVIA
 
             // In query mode a polyline is drawn with its own base pen instead of the highlight
             // colour.
-            if (interactMode == InteractMode.QUERY && ent is RFC2DPolylineEntity plent)
+            if (interactMode == InteractMode.QUERY && ent is LORRAVIA2DPolylineEntity plent)
             {
                 return plent.GetBaseLinePen();
             }
@@ -1444,7 +1444,7 @@ namespace LORRAVIA
                 }
             }
 
-            if (interactMode == InteractMode.QUERY && ent is RFC2DPolylineEntity plent)
+            if (interactMode == InteractMode.QUERY && ent is LORRAVIA2DPolylineEntity plent)
             {
                 return plent.GetBaseVertexPen();
             }
@@ -1469,7 +1469,7 @@ namespace LORRAVIA
 
             // Segments in query mode use the polyline's base line pen, the same one used for whole
             // entities.
-            if (interactMode == InteractMode.QUERY && ent is RFC2DPolylineEntity plent)
+            if (interactMode == InteractMode.QUERY && ent is LORRAVIA2DPolylineEntity plent)
             {
                 return plent.GetBaseLinePen();
             }
@@ -1518,7 +1518,7 @@ namespace LORRAVIA
             // All messages are joined one per line; the navigation point is the first non-null
             // point of the earliest message that has one.
             StringBuilder totalErrorMessage = new StringBuilder(errorMessages[0].errorMessage);
-            RFC2DPoint navPoint = errorMessages[0].errorPoints.FirstOrDefault(x => x != null);
+            LORRAVIA2DPoint navPoint = errorMessages[0].errorPoints.FirstOrDefault(x => x != null);
             for (Int32 i = 1; i < errorMessages.Count; i++)
             {
                 totalErrorMessage.AppendLine();
@@ -1558,7 +1558,7 @@ namespace LORRAVIA
                         // With no error point the message is placed at the window centre; Y is
                         // subtracted because the window origin is at the top and world Y rises
                         // upward, e.g. origin (0, 100) with extent (50, 40) gives (25, 80).
-                        navPoint = new RFC2DPoint(windowOrigin.X + (windowSize.X / 2), windowOrigin.Y - (windowSize.Y / 2));
+                        navPoint = new LORRAVIA2DPoint(windowOrigin.X + (windowSize.X / 2), windowOrigin.Y - (windowSize.Y / 2));
                     }
 
                     drawingLayers.AddViewportMessage(totalErrorMessage.ToString(), navPoint);

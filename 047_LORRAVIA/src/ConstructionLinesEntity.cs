@@ -384,7 +384,7 @@ namespace LORRAVIA
             uint bitMask = 2044;
             return (eSnapType)bitMask.MaskBits((uint)mask);
         }
-        public RFC2DPoint GetOSnapPoint(OSnap2DParams oSnapParams)
+        public LORRAVIA2DPoint GetOSnapPoint(OSnap2DParams oSnapParams)
         {
             switch (oSnapParams.Type)
             {
@@ -419,15 +419,15 @@ namespace LORRAVIA
                         {
                             //return it
                             if (!minpt.X.IsNaN())
-                                return new RFC2DPoint(minpt.X, minpt.Y);
+                                return new LORRAVIA2DPoint(minpt.X, minpt.Y);
                         }
                         else
                         {
                             //find the ortho projection of this point of the line and compare to the given ortho line origin
                             //get the orthogonal direction opposite of the allowed direction and compare pt and ortholine origin
-                            RFC2DPoint orthoSnapProjection = null;
+                            LORRAVIA2DPoint orthoSnapProjection = null;
                             LORRAVIA2DVector snapLine = orthoParams.SnapLine;
-                            RFC2DPoint snapLOrigin = orthoParams.SnapLineOrigin;
+                            LORRAVIA2DPoint snapLOrigin = orthoParams.SnapLineOrigin;
 
 
                             // Only snap lines along an axis are handled; any other direction
@@ -452,7 +452,7 @@ namespace LORRAVIA
                                 }
 
                                 if (!ypar.IsNaN())
-                                    orthoSnapProjection = new RFC2DPoint(xpar, ypar);
+                                    orthoSnapProjection = new LORRAVIA2DPoint(xpar, ypar);
                             }
                             else if (snapLine.Y.IsEqualTo(0.0))//allow segments parallel with the X axis
                             {
@@ -472,7 +472,7 @@ namespace LORRAVIA
 
 
                                 if (!xpar.IsNaN())
-                                    orthoSnapProjection = new RFC2DPoint(xpar, ypar);
+                                    orthoSnapProjection = new LORRAVIA2DPoint(xpar, ypar);
 
                             }
 
@@ -496,7 +496,7 @@ namespace LORRAVIA
                         // Endpoints here are the cached intersection points, not the ends of the
                         // lines.
                         LORRAVIA2DValuePoint flinepoint = EntitySnap2D.GetOSnapEndpoint<LORRAVIA2DValuePoint>(oSnapParams, this._wintersections, -1);
-                        return new RFC2DPoint(flinepoint.X, flinepoint.Y);
+                        return new LORRAVIA2DPoint(flinepoint.X, flinepoint.Y);
 
                     }
             }

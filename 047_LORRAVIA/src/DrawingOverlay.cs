@@ -45,7 +45,7 @@ namespace LORRAVIA
         /// <param name="pen"></param>
         /// <param name="checkSeg2MinLength"></param>
         /// <returns></returns>
-        public static double DrawArcAndText(RFC2DPoint point1, RFC2DPoint point2, RFC2DPoint point3, double arc_radius_lb, DrawingContext context, DBTransform transform, Brush fontBrush, Pen pen, bool checkSeg2MinLength = false)
+        public static double DrawArcAndText(LORRAVIA2DPoint point1, LORRAVIA2DPoint point2, LORRAVIA2DPoint point3, double arc_radius_lb, DrawingContext context, DBTransform transform, Brush fontBrush, Pen pen, bool checkSeg2MinLength = false)
         {
             //angle of corner in deg
             double angleDeg = Math.Acos(BCGeometry.GetCOSAngle(point1, point2, point3)) * RFCGlobals.RAD2DEG;
@@ -179,9 +179,9 @@ namespace LORRAVIA
 
             // These are the start of the current segment and of the one before it. On short point
             // lists either can be null, and the null checks below guard that.
-            RFC2DPoint currSegBeginPt = degs.ElementAtOrDefault(degs.UpperBound() - 1);
-            RFC2DPoint prevSegBeginPt = degs.ElementAtOrDefault(degs.UpperBound() - 2);
-            RFC2DPoint ptLast = degs.LastOrDefault();
+            LORRAVIA2DPoint currSegBeginPt = degs.ElementAtOrDefault(degs.UpperBound() - 1);
+            LORRAVIA2DPoint prevSegBeginPt = degs.ElementAtOrDefault(degs.UpperBound() - 2);
+            LORRAVIA2DPoint ptLast = degs.LastOrDefault();
             if (ptLast != null && currSegBeginPt != null)
             {
 
@@ -214,7 +214,7 @@ namespace LORRAVIA
                     double dist = ptLast.DistanceTo(currSegBeginPt);
 
 
-                    Point pt = transform.to_device_point(RFC2DPoint.AverageOf(ptLast, currSegBeginPt).GetSystemPoint());
+                    Point pt = transform.to_device_point(LORRAVIA2DPoint.AverageOf(ptLast, currSegBeginPt).GetSystemPoint());
                     pt.X += labelDirection.X * OFFSETDIST;
                     pt.Y -= labelDirection.Y * OFFSETDIST;
 
@@ -240,7 +240,7 @@ namespace LORRAVIA
                     Pen drawPen = ThemeControl.CurrentModePenDictionary["GreyDashPen"];
                     // The third point lies one unit along the horizontal toward ptLast, so the arc
                     // measures the segment's angle from the horizontal axis.
-                    double arcrad1 = DrawArcAndText(ptLast, currSegBeginPt, new RFC2DPoint(currSegBeginPt.X + (ptLast.X > currSegBeginPt.X ? 1.0 : -1.0), currSegBeginPt.Y), 50.0, context, transform, fontBrush, drawPen);
+                    double arcrad1 = DrawArcAndText(ptLast, currSegBeginPt, new LORRAVIA2DPoint(currSegBeginPt.X + (ptLast.X > currSegBeginPt.X ? 1.0 : -1.0), currSegBeginPt.Y), 50.0, context, transform, fontBrush, drawPen);
                     if (prevSegBeginPt != null)
                         DrawArcAndText(ptLast, currSegBeginPt, prevSegBeginPt, 0.0, context, transform, fontBrush, drawPen, true);
 
@@ -308,7 +308,7 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="context"></param>
         /// <param name="pt"></param>
-        public static void DrawCoordinates(DrawingContext context, DBTransform transform, RFC2DPoint pt, Brush brush)
+        public static void DrawCoordinates(DrawingContext context, DBTransform transform, LORRAVIA2DPoint pt, Brush brush)
         {
             if (pt == null)
                 return;

@@ -2,6 +2,7 @@ using LORRAVIACore;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using RFCCollections;
 
 namespace LORRAVIA
 {

@@ -147,7 +147,7 @@ namespace CADModelSpace2D
             ICurve subcurve = null;
             foreach (var par in parameters)
             {
-                if (c.SubCurve(par.Item1, par.Item2, ref subcurve))
+                if (c.SubCurve(par.Item1, par.Item2, out subcurve))
                 {
                     res.Add(subcurve);
                 }

@@ -13,7 +13,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
-using DevExpress.Data.Extensions;
 using DevExpress.Xpf.Core;
 
 using LORRAVIA;

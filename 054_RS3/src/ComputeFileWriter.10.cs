@@ -5,9 +5,7 @@ using devDept.Geometry;
 using LORRAVIA;
 using RFCScripting;
 using Tooler;
-using RFCPersistence;
 using Dallatix.RTree;
-using Xceed.Wpf.Toolkit.Zoombox;
 
 namespace RS3
 {

@@ -1,7 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
-using DevExpress.Internal;
 using Dallatix.RTree;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using CSparseInv;
 using LORRAVIA;
 using LORRAVIA.BlockOperations;
 using LORRAVIA.FEM;

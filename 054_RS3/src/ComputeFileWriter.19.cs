@@ -15,7 +15,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA.FEA_And_Integrator;
 using LORRAVIA.Snip.ML.Material;
-using StageDictionaryTree;
 using RS3;
 
 namespace RS3

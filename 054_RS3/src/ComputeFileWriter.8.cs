@@ -1,10 +1,8 @@
-using CADClipperLib;
 using CADModel;
 using CSVModel;
 using EP3;
 using LORRAVIA;
 using RFCCollections;
-using RFCPersistence;
 using RS2;
 using RS2_Interop;
 using StressTransformRS2_Interop;
@@ -12,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using dxf_updater;
 using devDept.Graphics;
 using ConverterPlugins.Dxf.Converter;
 using System.Runtime.InteropServices;

@@ -1,7 +1,6 @@
 using System.Windows.Media.Media3D;
 
 using RFCCollections;
-using RFCPersistence;
 using trickCarz = RS2.RS2SupportedSolver;
 using CroppingMesh = LORRAVIA.EdgyMesh;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using RFCCollections;
-using RFCPersistence;
 using trickCarz = RS2.RS2SupportedSolver;
 using CroppingMesh = LORRAVIA.EdgyMesh;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Media.Media3D;
 
 using RFCCollections;
-using RFCPersistence;
 using trickCarz = RS2.RS2SupportedSolver;
 using CroppingMesh = LORRAVIA.EdgyMesh;
 

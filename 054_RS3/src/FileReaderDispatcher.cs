@@ -2,7 +2,6 @@ using LORRAVIA;
 using Dallatix;
 using RFCCollections;
 using RFCCore.Utilities.EntityProvider;
-using RFCPersistence;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,5 @@
 using LORRAVIA;
+using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -440,8 +441,8 @@ namespace RS3 {
         /// </summary>
         private bool _useStageFactors;
 
-        private LORRAVIA.StageDictionary<GWBCStageFactors> StageFactors_;
-        public LORRAVIA.StageDictionary<GWBCStageFactors> StageFactors {
+        private LORRAVIA.StageFactors.StageDictionary<GWBCStageFactors> StageFactors_;
+        public LORRAVIA.StageFactors.StageDictionary<GWBCStageFactors> StageFactors {
             get {
                 return StageFactors_;
             }

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-using static LORRAVIA.PropertyDefinitions;
+using LORRAVIA.PropertyDefinitions;
 
 namespace RS3
 {

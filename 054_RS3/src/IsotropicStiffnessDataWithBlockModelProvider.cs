@@ -41,7 +41,7 @@ namespace RS3
 
         [LORRAVIA.DisplayPropertyAttribute("Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS, "PoissonsRatioFromBlockData")]
         [LORRAVIA.BlockModelPropertyAttribute()]
-        public PropertyDefinitions.DynamicProperty<double> PoissonsRatioFromBlockData
+        public LORRAVIA.PropertyDefinitions.DynamicProperty<double> PoissonsRatioFromBlockData
         {
             get
             {
@@ -77,7 +77,7 @@ namespace RS3
 
         [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.STRESS, "YoungsModulusFromBlockData")]
         [LORRAVIA.BlockModelPropertyAttribute()]
-        public PropertyDefinitions.DynamicProperty<double> YoungsModulusFromBlockData
+        public LORRAVIA.PropertyDefinitions.DynamicProperty<double> YoungsModulusFromBlockData
         {
             get
             {

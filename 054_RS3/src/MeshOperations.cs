@@ -8,7 +8,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using Point = devDept.Geometry.Point3D;
-using Curve = devDept.Geometry.Curve;
 using Color = System.Drawing.Color;
 
 using EntityOperators;

@@ -1,4 +1,5 @@
 using System;
+using LORRAVIA;
 using System.Collections.ObjectModel;
 
 namespace RS3 {

@@ -7,7 +7,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using LORRAVIA;
-using RFCPersistence;
 
 namespace RS3 {
     /// <summary>

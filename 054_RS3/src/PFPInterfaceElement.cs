@@ -4,7 +4,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using LORRAVIA;
-using RFCPersistence;
 
 namespace RS3 {
     /// <summary>

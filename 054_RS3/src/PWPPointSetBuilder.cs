@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using devDept.Geometry;
 using BlockModel;
-using StageDictionaryTree;
 
 namespace RS3
 {

@@ -63,7 +63,7 @@ namespace RS3
                     // Built from the roaming base so both registry paths share one prefix; a
                     // change to the base moves this key too.
                     return GetAppString(eRFCIOStrings.roaming_base_reg_path) + "RS3 4.0";
-                case eRFCIOStrings.local_main_dir:
+                case eRFCIOStrings.RFC_STR_LOCAL_APPDATA_PATH:
                     // Resolved per call from the current user's local application data folder, so
                     // it differs between users and machines.
                     return System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + @"\Rocscience\RS3 4.0";
@@ -77,7 +77,7 @@ namespace RS3
         /// </summary>
         public Units.UnitSystem GetDefaultUnitSystem()
         {
-            return Units.UnitSystem.METRIC;
+            return Units.UnitSystem.LORRAVIA_METRIC_KPA;
         }
     }
 }

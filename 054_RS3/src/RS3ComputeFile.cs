@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using EntityOperators;
 using LORRAVIA;
-using RFCPersistence;
 using System.IO.Compression;
 using Tooler;
 using Tooler.OperationsManager;

@@ -6,7 +6,6 @@ using RS3.Export;
 using RS3.GEMMesh;
 using RS2Interop;
 using Serilog;
-using SI.Units;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -17,7 +17,6 @@ using Utilities;
 using Xceed.Wpf.Toolkit;
 using IndexLocation = Tooler.IndexLocation;
 using CursorLocation = Tooler.CursorLocation;
-using Polygon = devDept.Geometry.Polygon;
 using Vector3D = devDept.Geometry.Vector3D;
 using Point = System.Drawing.Point;
 using PrimitiveBoxParameters = LORRAVIA.PrimitiveBoxParameters;

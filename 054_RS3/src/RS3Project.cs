@@ -784,7 +784,7 @@ namespace RS3
             if (action.Affects.ContainsKey("Mesh") && action.Affects["Mesh"] && this.RS3ModelGraph.External != null && this.RS3ModelGraph.FEMeshNode != null)
             {
                 meshChanged = true;
-                this.UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.No);
+                this.UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.INVALID);
             }
 
             // Interpretation nodes, the jointed mesh and cached results all derive from the mesh
@@ -796,7 +796,7 @@ namespace RS3
                 this.RS3ModelGraph.InvalidateJointedMesh();
                 this.CachedResults.clearResults();
 
-                this.UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.No);
+                this.UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.INVALID);
             }
             
         }

@@ -1,6 +1,5 @@
 using LORRAVIA;
 using devDept.Geometry;
-using StageDictionaryTree;
 using LORRAVIA.StageFactors;
 using DataContainerManaged;
 using BlockModelSerializerManaged;

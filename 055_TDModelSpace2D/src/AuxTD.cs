@@ -310,7 +310,7 @@ namespace TDModelSpace2D
 				List<Plane> planes = new List<Plane>();
 				foreach (ICurve c in cs)
 				{
-					if (c.IsPoint || c.IsLinear(tol, ref segment3D))
+					if (c.IsPoint || c.IsLinear(tol, out segment3D))
 					{
 						curves.Add(c);
 					}

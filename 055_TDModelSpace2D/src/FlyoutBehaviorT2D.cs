@@ -5,7 +5,6 @@ using System.Windows.Media;
 
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Editors.Flyout;
-using DevExpress.Xpf.Utils;
 
 using CADModelSpace2D;
 

@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Editors.Settings;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;

@@ -1,4 +1,3 @@
-using StageDictionaryTree;
 using System.Collections.Generic;
 
 namespace LORRAVIA.Model

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BlockGenerator;
 using JointGenerator;
-using RFCPersistence;
 using Alphaleonis.Win32.Filesystem;
 using BlockResults_FileIO;
 using KinematicEngineFileIO;

@@ -70,7 +70,7 @@ namespace GarveNix
                     // Built from the root path, so the result is the root path followed by
                     // "GarveNix3 1.0".
                     return GetAppString(eRFCIOStrings.ROOT_REGISTRY_PATH) + "GarveNix3 1.0";
-                case eRFCIOStrings.LIBRARY_DIRECTORY_PATH:
+                case eRFCIOStrings.RFC_STR_LOCAL_APPDATA_PATH:
                     // Per-user local data folder with the product subfolders appended.
                     return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Dallatix\\GarveNix3";
                 case eRFCIOStrings.CREDIT_OR_LICENSES_LINK:
@@ -88,7 +88,7 @@ namespace GarveNix
         public LORRAVIA.Units.UnitSystem GetDefaultUnitSystem()
         {
             // A launch option can replace this, as the summary above states.
-            return Units.UnitSystem.ENGLISH;
+            return Units.UnitSystem.LORRAVIA_IMPERIAL_PSF;
         }
     }
 }

@@ -536,7 +536,7 @@ namespace GarveNix
             {
                 ActionAffectsResults?.Invoke();
                 _resultsRefreshed = true;
-                UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.NotComputed);
+                UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.INVALID);
             }
 
             if ((action.Affects.ContainsKey(JointAffects.AFFECTS_JOINT_TRACES) &&

@@ -4,7 +4,6 @@ using KinematicEngineFileIO;
 using BlockResults_FileIO;
 using Settings = JointBlock_Model.Model.Results.Settings;
 using EventAnalysis;
-using RFCPersistence;
 using BlockGenerator;
 using JointGenerator;
 using DDConvert;

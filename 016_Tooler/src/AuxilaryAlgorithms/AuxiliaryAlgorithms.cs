@@ -2,8 +2,6 @@ using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using ImVader;
-using ImVader.Data;
-using ImVader.Extended;
 using ImVader.Algorithms;
 using ImVader.Algorithms.ShortestPaths;
 using System;

@@ -1,6 +1,7 @@
 using LORRAVIA.Unit;
 using System;
 using System.Text;
+using UnitParsingConverter;
 using System.Windows.Controls;
 
 namespace LORRAVIA.UserInterface

@@ -2,7 +2,6 @@ namespace Slide3.Model
 {
     using devDept.Eyeshot.Entities;
     using LORRAVIA;
-    using RFCPersistence;
 
     public class UserDefinedResultsVolumeNode : PrimitiveGeomNode
     {

@@ -14,7 +14,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Diagnostics.Eventing.Reader;
 using ZXing;
-using DevExpress.Data.Helpers;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 

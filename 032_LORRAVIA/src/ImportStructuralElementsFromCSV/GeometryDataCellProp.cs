@@ -1,4 +1,3 @@
-using libxl.com.net;
 using devDept.Geometry;
 
 namespace LORRAVIA.ImportStructuralElementsFromCSV

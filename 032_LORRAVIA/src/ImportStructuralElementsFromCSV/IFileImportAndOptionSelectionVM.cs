@@ -5,7 +5,6 @@ using LORRAVIA.CSVTemplate;
 using LORRAVIA.ViewModel.ImportStructuralElementsFromCSV;
 using System.Runtime.CompilerServices;
 using LORRAVIA.CollectionExtensions;
-using DevExpress.Data.Async.Helpers;
 using LORRAVIA.ImportStructuralElementsFromCSV;
 using static LORRAVIA.ImportStructuralElementsFromCSV.PreviewedLineSegmentsCollectionEntity;
 

@@ -235,7 +235,7 @@ namespace LORRAVIA.ViewModel
 
                         string curr_disp_name = setting.display_name;
                         var edit_display_name_popup = new EditTextPopup(
-                            LORRAVIAApp.CurrentLORRAVIAApp.MainWindow, curr_disp_name,
+                            RFCApp.CurrentRFCApp.MainWindow, curr_disp_name,
                             $"Edit display name for \"{curr_disp_name}\" preset");
 
                         // The name is applied in the Closed handler, so it only changes if the

@@ -51,12 +51,12 @@ namespace Eyeshot3DView
         }
 
         /// <summary>
-        /// The current WPF Application must be a LORRAVIAApp. InitializeComponent calls this before
+        /// The current WPF Application must be a RFCApp. InitializeComponent calls this before
         /// the layout's BeginInit.
         /// </summary>
         protected bool IsHardwareAccelerationEnabled()
         {
-            LORRAVIAApp app = System.Windows.Application.Current as LORRAVIAApp;
+            RFCApp app = System.Windows.Application.Current as RFCApp;
             return app.HardwareAccelerationEnabledOnStartup;
         }
 

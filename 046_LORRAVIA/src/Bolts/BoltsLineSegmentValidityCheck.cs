@@ -1,6 +1,4 @@
-using Deswik.Core.Structures;
 using Deswik.Entities.Cad;
-using Deswik.Entities.Cad.MathGeometry;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using IGLUtil;

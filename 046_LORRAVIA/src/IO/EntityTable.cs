@@ -1,6 +1,5 @@
 using System.IO;
 using devDept.Eyeshot.Entities;
-using SQLite;
 
 namespace LORRAVIA.IO {
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LORRAVIA;
 using System;
-using LORRAVIA.Units;
+using static LORRAVIA.Units;
 
 namespace RS3.RS2Interface
 {

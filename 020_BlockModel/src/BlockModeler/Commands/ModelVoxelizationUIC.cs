@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 using devDept.Eyeshot.Entities;
 using LORRAVIA;
 using LORRAVIA.GenericViewModel;
-using LORRAVIA.UICommandList;
+using static LORRAVIA.UICommandList;
 using devDept.Geometry;
 using BlockModel;
 using BlockModeler.ViewModel;

@@ -7,8 +7,6 @@ namespace Milarex.Vulcan
   using System.Linq;
   using System.Threading.Tasks;
 
-  using AuthorisationTypes;
-
   using Milarex.AccountServices;
   using Milarex.Libraries.Logging;
   using Milarex.Mdf.Licence;
@@ -549,7 +547,7 @@ namespace Milarex.Vulcan
       };
 
       CreationParams = new LicenseCreationParams();
-      CreationParams.LicenseReturnBehavior = LicenseReturnBehavior.ExplicitReturns;
+      CreationParams.LicenseReturnBehavior = LicenseReturnBehavior.Immediate;
 
       // Request XCL session ID
       if (ProductInfo.Name == "Milarex.Vulcan.Envisage")

@@ -1,0 +1,73 @@
+using System;
+using System.Windows;
+
+namespace LORRAVIA
+{
+    /// <summary>
+    /// Saving projects. Each program writes its own project file, so it supplies the file filter
+    /// and the writer; the steps around them (choosing the file, post-processing, marking the
+    /// project saved) are here.
+    /// </summary>
+    public abstract class PersistenceCommands : CommandList
+    {
+        protected PersistenceCommands(Workspace ws) : base(ws)
+        {
+        }
+
+        /// <summary>
+        /// The save dialog filter of the program's project files.
+        /// </summary>
+        protected abstract string ProjectFileFilter { get; }
+
+        /// <summary>
+        /// Writes the project to the file; optimizeForFileSize asks for the smallest file.
+        /// </summary>
+        protected abstract bool SaveProject(Project project, string location, bool optimizeForFileSize, out string log);
+
+        /// <summary>
+        /// Saves the project to its file, or to a file the user picks when saveAs is set or the
+        /// project has none yet. True when the project was saved; a failure is shown to the user.
+        /// </summary>
+        public bool Save(Workspace workspace, Project project, bool saveAs, bool optimizeForFileSize)
+        {
+            if (project == null)
+            {
+                return false;
+            }
+
+            string location = project.Location;
+            if (saveAs || project.IsNewNoLocation || string.IsNullOrEmpty(location))
+            {
+                var dlg = new Microsoft.Win32.SaveFileDialog
+                {
+                    Filter = ProjectFileFilter,
+                    AddExtension = true,
+                    FileName = project.Title ?? "",
+                };
+                if (dlg.ShowDialog() != true)
+                {
+                    return false;
+                }
+                location = dlg.FileName;
+            }
+
+            if (!SaveProject(project, location, optimizeForFileSize, out string log))
+            {
+                System.Windows.MessageBox.Show(Application.Current?.MainWindow, "Error saving " + location + (string.IsNullOrEmpty(log) ? "" : Environment.NewLine + Environment.NewLine + log));
+                return false;
+            }
+
+            string oldLocation = project.Location;
+            project.Location = location;
+            var (success, message) = project.SavePostProcess(oldLocation, location);
+            if (!success)
+            {
+                System.Windows.MessageBox.Show(Application.Current?.MainWindow, message);
+                return false;
+            }
+            project.LastFileSaveTime = DateTime.Now;
+            project.notifyAfterSave();
+            return true;
+        }
+    }
+}

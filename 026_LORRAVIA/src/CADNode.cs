@@ -1,0 +1,126 @@
+using System;
+
+namespace LORRAVIA
+{
+    /// <summary>
+    /// Base of the nodes of a CAD model, 2D and 3D: a unique id, a name, the staged project the
+    /// node belongs to and the group the node is in at each stage. Renaming raises
+    /// PropertyChanged with the old and new name.
+    /// </summary>
+    public abstract class CADNode : PropertyChangedRaiser, ICopyAssignable
+    {
+        [LORRAVIAJson.Serializable]
+        private string _uid;
+
+        [LORRAVIAJson.Serializable]
+        private string _name;
+
+        [LORRAVIAJson.Serializable]
+        private ReferencedStageDictionary<GroupModel> _nodeGrouping;
+
+        protected IStagedProject _stagedProject;
+
+        /// <summary>
+        /// For deserialization; OnDeserialize sets the project afterwards.
+        /// </summary>
+        protected CADNode()
+        {
+        }
+
+        /// <summary>
+        /// A node with a new unique id.
+        /// </summary>
+        protected CADNode(string name, IStagedProject stagedProject) : this(Guid.NewGuid().ToString(), name, stagedProject)
+        {
+        }
+
+        protected CADNode(string uid, string name, IStagedProject stagedProject)
+        {
+            _uid = uid;
+            _name = name;
+            _stagedProject = stagedProject;
+            if (stagedProject != null)
+            {
+                _nodeGrouping = new ReferencedStageDictionary<GroupModel>(stagedProject, null);
+            }
+        }
+
+        public string UID
+        {
+            get { return _uid; }
+        }
+
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                if (_name != value)
+                {
+                    string old = _name;
+                    _name = value;
+                    RaisePropertyChanged(nameof(Name), old, value);
+                }
+            }
+        }
+
+        public IStagedProject StagedProject
+        {
+            get { return _stagedProject; }
+        }
+
+        /// <summary>
+        /// The group of the node at each stage; null where it is in none.
+        /// </summary>
+        public ReferencedStageDictionary<GroupModel> NodeGrouping
+        {
+            get { return _nodeGrouping; }
+        }
+
+        /// <summary>
+        /// Copies the name and the grouping; the id stays this node's own.
+        /// </summary>
+        public virtual void CopyAssign(object from)
+        {
+            CADNode other = (CADNode)from;
+            Name = other.Name;
+            if (other._nodeGrouping != null)
+            {
+                if (_nodeGrouping == null)
+                {
+                    _nodeGrouping = new ReferencedStageDictionary<GroupModel>(other._nodeGrouping);
+                }
+                else
+                {
+                    _nodeGrouping.copyFrom(other._nodeGrouping);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Called after the node was read back, with the project it now belongs to.
+        /// </summary>
+        public virtual void OnDeserialize(IStagedProject project)
+        {
+            _stagedProject = project;
+            if (_nodeGrouping == null && project != null)
+            {
+                _nodeGrouping = new ReferencedStageDictionary<GroupModel>(project, null);
+            }
+        }
+
+        /// <summary>
+        /// Detaches the node from everything it listens to, before it is dropped.
+        /// </summary>
+        public virtual void DisconnectListeners()
+        {
+        }
+
+        /// <summary>
+        /// Attaches the node again to what DisconnectListeners detached it from.
+        /// </summary>
+        public virtual void ReconnectListeners()
+        {
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace LORRAVIA
+{
+    /// <summary>
+    /// The commands of drawing polylines in the 3D view: the polylines being drawn, and the mouse
+    /// events of the view passed to a drawing interaction while it runs.
+    /// </summary>
+    public class PolylineCommands : CommandList
+    {
+        public PolylineCommands(Workspace ws) : base(ws)
+        {
+        }
+
+        /// <summary>
+        /// The polylines being drawn, with their operations and interactions.
+        /// </summary>
+        public PolylineCollection Polylines { get; protected set; }
+
+        /// <summary>
+        /// Passes (enable true) or stops passing the mouse moves and clicks of the active
+        /// project's view to the interaction.
+        /// </summary>
+        public void EnableEvents(PolylineBaseInteraction interaction, bool enable)
+        {
+            var project = WorkspaceContext?.ActiveProject;
+            if (interaction == null || project == null)
+            {
+                return;
+            }
+            var cadAttachment = CADViewInteractionAttachmentSource.GetInteractionEvents(project);
+            if (cadAttachment == null)
+            {
+                return;
+            }
+            // Removed first, so enabling twice does not pass each event twice.
+            cadAttachment.MouseMove -= interaction.OnMouseMove;
+            cadAttachment.MouseUp -= interaction.OnMouseClick;
+            if (enable)
+            {
+                cadAttachment.MouseMove += interaction.OnMouseMove;
+                cadAttachment.MouseUp += interaction.OnMouseClick;
+            }
+        }
+    }
+}

@@ -1,0 +1,150 @@
+// Stand-in for DevExpress.Xpf.Docking.DockLayoutManager (outside library not served by any
+// registry): shows its LayoutRoot with the AutoHideGroups along their sides, and floats the
+// FloatGroups in windows of their own; DockController moves panels between the groups.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Xml;
+
+namespace DevExpress.Xpf.Docking
+{
+    [ContentProperty(nameof(LayoutRoot))]
+    public class DockLayoutManager : ContentControl
+    {
+        public static readonly DependencyProperty LayoutRootProperty = DependencyProperty.Register(
+            nameof(LayoutRoot), typeof(LayoutGroup), typeof(DockLayoutManager),
+            new PropertyMetadata(null, (d, e) => ((DockLayoutManager)d).ArrangeGroups()));
+
+        private readonly DockPanel _panel = new DockPanel();
+
+        static DockLayoutManager()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DockLayoutManager), new FrameworkPropertyMetadata(typeof(ContentControl)));
+        }
+
+        public DockLayoutManager()
+        {
+            AutoHideGroups = new ObservableCollection<AutoHideGroup>();
+            AutoHideGroups.CollectionChanged += (s, e) => ArrangeGroups();
+            FloatGroups = new ObservableCollection<FloatGroup>();
+            FloatGroups.CollectionChanged += OnFloatGroupsChanged;
+            DockController = new DockController(this);
+            Content = _panel;
+        }
+
+        public LayoutGroup LayoutRoot
+        {
+            get { return (LayoutGroup)GetValue(LayoutRootProperty); }
+            set { SetValue(LayoutRootProperty, value); }
+        }
+
+        public ObservableCollection<AutoHideGroup> AutoHideGroups { get; }
+
+        public ObservableCollection<FloatGroup> FloatGroups { get; }
+
+        public DockController DockController { get; }
+
+        /// <summary>Every item of the layout: the groups and the panels they hold.</summary>
+        public BaseLayoutItem[] GetItems()
+        {
+            var items = new List<BaseLayoutItem>();
+            var roots = new List<LayoutGroup>();
+            if (LayoutRoot != null)
+                roots.Add(LayoutRoot);
+            roots.AddRange(AutoHideGroups);
+            roots.AddRange(FloatGroups);
+            foreach (var root in roots)
+                Collect(root, items);
+            return items.ToArray();
+        }
+
+        private static void Collect(BaseLayoutItem item, List<BaseLayoutItem> items)
+        {
+            items.Add(item);
+            if (item is LayoutGroup group)
+            {
+                foreach (var child in group.Items)
+                    Collect(child, items);
+            }
+        }
+
+        /// <summary>
+        /// Writes the layout as XML: each group with its orientation and items, each item by
+        /// name and caption, the floating groups with their place and size.
+        /// </summary>
+        public void SaveLayoutToStream(Stream stream)
+        {
+            var settings = new XmlWriterSettings { Indent = true, CloseOutput = false };
+            using (var writer = XmlWriter.Create(stream, settings))
+            {
+                writer.WriteStartElement("Layout");
+                if (LayoutRoot != null)
+                    WriteItem(writer, LayoutRoot);
+                foreach (var group in AutoHideGroups)
+                    WriteItem(writer, group);
+                foreach (var group in FloatGroups)
+                    WriteItem(writer, group);
+                writer.WriteEndElement();
+            }
+        }
+
+        private static void WriteItem(XmlWriter writer, BaseLayoutItem item)
+        {
+            writer.WriteStartElement(item.GetType().Name);
+            writer.WriteAttributeString("Name", item.Name);
+            if (item.Caption != null)
+                writer.WriteAttributeString("Caption", item.Caption.ToString());
+            if (item is AutoHideGroup autoHide)
+                writer.WriteAttributeString("DockType", autoHide.DockType.ToString());
+            if (item is FloatGroup floating)
+            {
+                writer.WriteAttributeString("FloatLocation", floating.FloatLocation.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("FloatSize", floating.FloatSize.ToString(CultureInfo.InvariantCulture));
+            }
+            if (item is LayoutGroup group)
+            {
+                writer.WriteAttributeString("Orientation", group.Orientation.ToString());
+                foreach (var child in group.Items)
+                    WriteItem(writer, child);
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Hides the auto-hide panel shown over the layout; here they always stay docked.</summary>
+        public void Collapse(bool animation)
+        {
+        }
+
+        private void ArrangeGroups()
+        {
+            _panel.Children.Clear();
+            foreach (var group in AutoHideGroups)
+            {
+                DockPanel.SetDock(group, group.DockType);
+                _panel.Children.Add(group);
+            }
+            if (LayoutRoot != null)
+                _panel.Children.Add(LayoutRoot);
+        }
+
+        private void OnFloatGroupsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null)
+            {
+                foreach (FloatGroup group in e.OldItems)
+                    (group.Parent as Window)?.Close();
+            }
+            if (e.NewItems != null)
+            {
+                foreach (FloatGroup group in e.NewItems)
+                    group.Show(Window.GetWindow(this));
+            }
+        }
+    }
+}

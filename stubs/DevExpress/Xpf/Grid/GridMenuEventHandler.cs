@@ -1,0 +1,6 @@
+// Stand-in for DevExpress.Xpf.Grid.GridMenuEventHandler (outside library not served by any
+// registry).
+namespace DevExpress.Xpf.Grid
+{
+    public delegate void GridMenuEventHandler(object sender, GridMenuEventArgs e);
+}

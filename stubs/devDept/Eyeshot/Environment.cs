@@ -1,0 +1,465 @@
+// Stand-in for devDept.Eyeshot.Environment (outside library not served by any registry): the base of the
+// viewport controls, a WinForms control that holds the scene (entities, layers, blocks, materials, line types,
+// labels, viewports) as plain state. It has no graphics device: it draws nothing, every screen query finds
+// nothing, and work units run synchronously when started. The WPF edition's mouse and key hooks and size
+// properties are kept as members so callers written against either edition compile.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Labels;
+using devDept.Geometry;
+using devDept.Graphics;
+
+namespace devDept.Eyeshot
+{
+    public abstract class Environment : UserControl
+    {
+        #region Nested types
+
+        /// <summary>The arguments of a selection change: the items added to and removed from the selection.</summary>
+        public class SelectionChangedEventArgs : EventArgs
+        {
+            public SelectionChangedEventArgs(Environment environment)
+                : this(new int[0], new int[0], environment)
+            {
+            }
+
+            /// <summary>A change given by the indices of the entities selected and deselected.</summary>
+            public SelectionChangedEventArgs(int[] addedItems, int[] removedItems, Environment environment)
+            {
+                AddedItems = new List<SelectedItem>();
+                RemovedItems = new List<SelectedItem>();
+                foreach (int index in addedItems)
+                    AddedItems.Add(new SelectedItem(environment.Entities[index]));
+                foreach (int index in removedItems)
+                    RemovedItems.Add(new SelectedItem(environment.Entities[index]));
+            }
+
+            public IList<SelectedItem> AddedItems { get; }
+
+            public IList<SelectedItem> RemovedItems { get; }
+        }
+
+        public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+
+        /// <summary>The arguments of a scene draw: the viewport drawn and the entities drawn in it.</summary>
+        public class DrawSceneParams
+        {
+            public Viewport Viewport { get; set; }
+
+            public IList<Entity> Entities { get; set; }
+        }
+
+        #endregion
+
+        /// <summary>The render context; it is never created, as there is no graphics device.</summary>
+        public RenderContextBase renderContext;
+
+        protected Environment()
+        {
+            TempEntities = new EntityList();
+            Layers = new LayerKeyedCollection();
+            Blocks = new BlockKeyedCollection();
+            Materials = new MaterialKeyedCollection();
+            LineTypes = new LineTypeKeyedCollection();
+            TextStyles = new TextStyleKeyedCollection();
+            Labels = new LabelList();
+            Viewports = new List<Viewport>();
+            Rotate = new RotateSettings();
+            Zoom = new ZoomSettings();
+            Pan = new PanSettings();
+            Turbo = new TurboSettings();
+            ProgressBar = new ProgressBar();
+            RootBlock = new Block("RootBlock");
+            RootBlock.Entities.Blocks = Blocks;
+            Layers.Add(new Layer("Default"));
+        }
+
+        #region Licensing and version
+
+        /// <summary>Takes the licence key the project passes; it validates nothing and grants nothing.</summary>
+        public void Unlock(string serialNumber)
+        {
+        }
+
+        /// <summary>Reports this assembly's name, version and company; the build date is not recorded.</summary>
+        public static void GetAssembly(out string name, out string version, out string companyName, out Version assemblyVersion, out string buildDate)
+        {
+            Assembly assembly = typeof(Environment).Assembly;
+            AssemblyName assemblyName = assembly.GetName();
+            name = assemblyName.Name;
+            assemblyVersion = assemblyName.Version;
+            version = assemblyVersion.ToString();
+            companyName = ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCompanyAttribute)))?.Company ?? string.Empty;
+            buildDate = string.Empty;
+        }
+
+        #endregion
+
+        #region Scene
+
+        /// <summary>The scene's entities: those of the root block.</summary>
+        public EntityList Entities => RootBlock.Entities;
+
+        /// <summary>Entities shown for a moment (previews), outside the scene's entity list.</summary>
+        public EntityList TempEntities { get; }
+
+        public LayerKeyedCollection Layers { get; }
+
+        public BlockKeyedCollection Blocks { get; }
+
+        public MaterialKeyedCollection Materials { get; }
+
+        public LineTypeKeyedCollection LineTypes { get; }
+
+        public TextStyleKeyedCollection TextStyles { get; }
+
+        public LabelList Labels { get; }
+
+        public linearUnitsType Units { get; set; }
+
+        /// <summary>The block holding the scene's top level.</summary>
+        public Block RootBlock { get; }
+
+        /// <summary>The block being edited: the root block unless a block reference is entered.</summary>
+        public Block CurrentBlock => CurrentBlockReference != null && Blocks.Contains(CurrentBlockReference.BlockName) ? Blocks[CurrentBlockReference.BlockName] : RootBlock;
+
+        /// <summary>The block reference entered for editing; none is ever entered here.</summary>
+        public BlockReference CurrentBlockReference { get; protected set; }
+
+        /// <summary>Removes every entity, temporary entity and label from the scene.</summary>
+        public void Clear()
+        {
+            Entities.Clear();
+            TempEntities.Clear();
+            Labels.Clear();
+        }
+
+        /// <summary>Updates the scene's bounding box from its entities.</summary>
+        public void UpdateBoundingBox()
+        {
+            Entities.UpdateBoundingBox();
+        }
+
+        #endregion
+
+        #region Viewports and view settings
+
+        public List<Viewport> Viewports { get; }
+
+        public int ActiveViewportIndex { get; set; }
+
+        public Viewport ActiveViewport => Viewports[ActiveViewportIndex];
+
+        public Camera Camera => ActiveViewport.Camera;
+
+        public ViewCubeIcon ViewCubeIcon => ActiveViewport.ViewCubeIcon;
+
+        public CoordinateSystemIcon CoordinateSystemIcon => ActiveViewport.CoordinateSystemIcon;
+
+        public int ViewportsGap { get; set; }
+
+        public RotateSettings Rotate { get; set; }
+
+        public ZoomSettings Zoom { get; set; }
+
+        public PanSettings Pan { get; set; }
+
+        public TurboSettings Turbo { get; }
+
+        public actionType ActionMode { get; set; }
+
+        public bool ShowFps { get; set; }
+
+        /// <summary>Whether the view is being moved by the mouse; it never is here.</summary>
+        protected bool Moving => false;
+
+        /// <summary>Sizes the viewports to the control; with no screen the viewports keep their sizes.</summary>
+        public virtual void UpdateViewportsSizeAndLocation()
+        {
+        }
+
+        public void InitializeViewports()
+        {
+        }
+
+        public void BeginInit()
+        {
+        }
+
+        public void EndInit()
+        {
+        }
+
+        #endregion
+
+        #region View (nothing is drawn)
+
+        public virtual void ZoomFit()
+        {
+        }
+
+        public void ZoomFit(int margin)
+        {
+        }
+
+        public void SetView(viewType view)
+        {
+        }
+
+        public void SetView(viewType view, bool zoomFit, bool animate)
+        {
+        }
+
+        public void ZoomOut(int amount)
+        {
+        }
+
+        public void AdjustNearAndFarPlanes()
+        {
+        }
+
+        public void CompileUserInterfaceElements()
+        {
+        }
+
+        public void CompileUserInterfaceElements(Viewport viewport)
+        {
+        }
+
+        public void PaintBackBuffer()
+        {
+        }
+
+        public void SwapBuffers()
+        {
+        }
+
+        public void DrawText(int x, int y, string text, Font font, Color color, ContentAlignment textAlign)
+        {
+        }
+
+        public void DrawText(int x, int y, string text, Font font, Color textColor, Color fillColor, ContentAlignment textAlign, RotateFlipType rotateFlip)
+        {
+        }
+
+        public void DrawImage(int x, int y, Bitmap image)
+        {
+        }
+
+        protected virtual void DrawOverlay(DrawSceneParams data)
+        {
+        }
+
+        protected virtual void DrawViewport(DrawSceneParams data)
+        {
+        }
+
+        /// <summary>Orders the entities for drawing transparency; nothing is drawn, so the order is kept.</summary>
+        protected IList<Entity> SortEntitiesForTransparency(Viewport viewport, IList<Entity> entities)
+        {
+            return entities;
+        }
+
+        #endregion
+
+        #region Animation (no timer runs)
+
+        public int AnimationFrameNumber { get; set; }
+
+        public void StartAnimation(int interval = 0)
+        {
+        }
+
+        public void StopAnimation()
+        {
+        }
+
+        /// <summary>Advances the animation by one frame.</summary>
+        protected virtual void OnAnimationTimerTick(object stateInfo)
+        {
+            AnimationFrameNumber++;
+        }
+
+        #endregion
+
+        #region Screen queries (there is no screen: nothing is found)
+
+        /// <summary>Intersects the screen ray with a plane; there is no camera on screen, so no point is found.</summary>
+        public bool ScreenToPlane(System.Drawing.Point mousePosition, Plane plane, out Point3D point)
+        {
+            point = null;
+            return false;
+        }
+
+        /// <summary>Maps a world point to the screen; there is no screen projection, so every point maps to the screen origin.</summary>
+        public Point3D WorldToScreen(Point3D point)
+        {
+            return new Point3D(0, 0, 0);
+        }
+
+        /// <summary>Maps a screen point to the world; with no depth buffer no point is found.</summary>
+        public Point3D ScreenToWorld(System.Drawing.Point mousePosition)
+        {
+            return null;
+        }
+
+        public int GetEntityUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false)
+        {
+            return -1;
+        }
+
+        public int GetLabelUnderMouseCursor(System.Drawing.Point mousePosition)
+        {
+            return -1;
+        }
+
+        public int[] GetAllCrossingEntities(Rectangle selectionBox, bool firstOnly = false)
+        {
+            return new int[0];
+        }
+
+        public int[] GetAllEnclosedEntities(Rectangle selectionBox)
+        {
+            return new int[0];
+        }
+
+        public int[] GetCrossingEntities(Rectangle selectionBox, IList<Entity> entities, bool firstOnly, bool selectableOnly, Transformation accumulatedParentTransform)
+        {
+            return new int[0];
+        }
+
+        public IList<HitTriangle> FindClosestTriangle(IFace entity, System.Drawing.Point mousePosition)
+        {
+            return new List<HitTriangle>();
+        }
+
+        public bool FindClosestTriangle(IFace entity, System.Drawing.Point mousePosition, out Point3D point, out int triangleIndex)
+        {
+            point = null;
+            triangleIndex = -1;
+            return false;
+        }
+
+        protected virtual int[] GetVisibleEntitiesFromBackBuffer(Viewport viewport, byte[] rgbValues, int stride, int bpp, Rectangle selectionBox, bool firstOnly)
+        {
+            return new int[0];
+        }
+
+        public virtual void ProcessSelectionVisibleOnly(Rectangle selectionBox, bool firstOnly, bool invert, SelectionChangedEventArgs eventArgs, bool selectableOnly = true, bool temporarySelection = false)
+        {
+        }
+
+        public void UpdateVisibleSelection()
+        {
+        }
+
+        public bool SuspendSetColorForSelection { get; set; }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+
+        #endregion
+
+        #region Work units
+
+        public event ProgressChangedEventHandler ProgressChanged;
+
+        public event WorkCompletedEventHandler WorkCompleted;
+
+        public event WorkCancelledEventHandler WorkCancelled;
+
+        public ProgressBar ProgressBar { get; }
+
+        private WorkUnit _currentWork;
+
+        /// <summary>Runs the work unit to its end on the calling thread, then raises WorkCompleted (WorkCancelled when it was cancelled).</summary>
+        public void StartWork(WorkUnit workUnit)
+        {
+            _currentWork = workUnit;
+            try
+            {
+                workUnit.DoWork();
+            }
+            finally
+            {
+                _currentWork = null;
+            }
+            if (workUnit.Cancelled)
+                WorkCancelled?.Invoke(this, EventArgs.Empty);
+            else
+                WorkCompleted?.Invoke(this, new WorkCompletedEventArgs(workUnit));
+        }
+
+        /// <summary>Asks the running work unit to stop.</summary>
+        public void CancelWork()
+        {
+            _currentWork?.Cancel();
+        }
+
+        #endregion
+
+        #region Printing and export (there is no picture to print)
+
+        public void Print(bool plotViewportFrame = true)
+        {
+        }
+
+        public void PrintPreview(Size size, bool plotViewportFrame = true)
+        {
+        }
+
+        public void PageSetup()
+        {
+        }
+
+        public void CopyToClipboardVector(bool plotViewportFrame = true)
+        {
+        }
+
+        public void WriteToFileVector(bool plotViewportFrame, string filename)
+        {
+        }
+
+        #endregion
+
+        #region WPF-edition members
+
+        public bool IsLoaded => IsHandleCreated;
+
+        public double ActualWidth => Width;
+
+        public double ActualHeight => Height;
+
+        /// <summary>The mouse position of a WPF mouse event, relative to this control.</summary>
+        public System.Windows.Point GetMousePosition(System.Windows.Input.MouseEventArgs e)
+        {
+            System.Drawing.Point p = PointToClient(Control.MousePosition);
+            return new System.Windows.Point(p.X, p.Y);
+        }
+
+        protected virtual void OnMouseDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        protected virtual void OnMouseUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+        }
+
+        protected virtual void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+        {
+        }
+
+        protected virtual void OnMouseWheel(System.Windows.Input.MouseWheelEventArgs e)
+        {
+        }
+
+        protected virtual void OnKeyDown(System.Windows.Input.KeyEventArgs e)
+        {
+        }
+
+        #endregion
+    }
+}

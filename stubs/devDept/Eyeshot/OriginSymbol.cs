@@ -1,0 +1,41 @@
+// Stand-in for devDept.Eyeshot.OriginSymbol (outside library not served by any registry): a viewport's origin symbol as plain state; it is never drawn.
+using System.Drawing;
+
+namespace devDept.Eyeshot
+{
+
+    public class OriginSymbol
+    {
+        /// <summary>The standard origin symbol: a ball with red, green and blue axis arrows labelled X, Y and Z.</summary>
+        public static OriginSymbol GetDefaultOriginSymbol()
+        {
+            return new OriginSymbol();
+        }
+
+        public bool Visible { get; set; } = true;
+
+        public int Size { get; set; } = 10;
+
+        public originSymbolStyleType StyleMode { get; set; } = originSymbolStyleType.Ball;
+
+        public bool Lighting { get; set; }
+
+        public Color LabelColor { get; set; } = Color.Black;
+
+        public Color ArrowColorX { get; set; } = Color.Red;
+
+        public Color ArrowColorY { get; set; } = Color.Green;
+
+        public Color ArrowColorZ { get; set; } = Color.Blue;
+
+        public string LabelOrigin { get; set; } = "Origin";
+
+        public string LabelAxisX { get; set; } = "X";
+
+        public string LabelAxisY { get; set; } = "Y";
+
+        public string LabelAxisZ { get; set; } = "Z";
+
+        public Font LabelFont { get; set; } = new Font("Tahoma", 8.25f);
+    }
+}
