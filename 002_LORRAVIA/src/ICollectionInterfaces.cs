@@ -31,16 +31,8 @@ namespace LORRAVIA
         bool ShouldFireReplaceChange();
     }
 
-    public interface IObservableNonIndexedCollection<T> : ICollection<T>
-    {
-        /// <summary>
-        /// Items are addressed by iterator, not index; Move takes the new location first, then the
-        /// old.
-        /// </summary>
-        void Move(INonIndexedCollectionIteratorProvider newLocation, INonIndexedCollectionIteratorProvider oldLocation);
-        void Set(INonIndexedCollectionIteratorProvider iterator, T value);
-        T Get(INonIndexedCollectionIteratorProvider iterator);
-    }
+    // IObservableNonIndexedCollection<T> is declared once, with its change events, in
+    // ObservableNonIndexedCollection.cs.
 
     public interface IReadOnlyObservableKeyedCollection<TKey, TValue> : INotifyCollectionChanged, IReadOnlyCollection<TValue>
     {

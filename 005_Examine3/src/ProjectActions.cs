@@ -1,4 +1,3 @@
- using devDept.Eyeshot.Control;
 using devDept.Geometry;
 using LORRAVIA;
 using System;

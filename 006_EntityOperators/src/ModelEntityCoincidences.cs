@@ -1,6 +1,5 @@
 using devDept.Geometry;
 using devDept.Eyeshot;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 
 namespace EntityOperators

@@ -16,7 +16,7 @@ namespace EntityOperators
         /// Returns null for null input. Otherwise it makes a new instance, so later edits to the
         /// result do not reach the input.
         /// </summary>
-        public static ObjectManipulatorPartProperties CreateProperty(ObjectManipulatorPartProperties input)
+        public static ObjectManipulatorPartProperties CreateProperty(this ObjectManipulatorPartProperties input)
         {
             ObjectManipulatorPartProperties property = null;
 
@@ -46,7 +46,7 @@ namespace EntityOperators
         /// <summary>
         /// Here enable sets both Visible and Selectable, and only the colour comes from src.
         /// </summary>
-        public static void SetProperty(ObjectManipulatorPartProperties dst,
+        public static void SetProperty(this ObjectManipulatorPartProperties dst,
             ObjectManipulatorPartProperties src,
             bool enable)
         {

@@ -1,4 +1,3 @@
-using LORRAVIA.UndoActions;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;

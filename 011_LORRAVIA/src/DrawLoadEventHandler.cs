@@ -1,4 +1,3 @@
-using LORRAVIA.UndoActions;
 
 namespace LORRAVIA
 {

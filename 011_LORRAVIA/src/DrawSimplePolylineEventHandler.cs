@@ -1,4 +1,3 @@
-using LORRAVIA.UndoActions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

@@ -81,7 +81,7 @@ namespace LORRAVIA
         /// A null stage returns the value of the first entry in the dictionary, or null when it is
         /// empty.
         /// </summary>
-        public PropertyData getPropertyAt(Stage stage)
+        public PropertyData getPropertyAt(Stage stage = null)
         {
             if(stage == null)
             {

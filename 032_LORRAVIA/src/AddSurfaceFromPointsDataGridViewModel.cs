@@ -4,7 +4,6 @@ using System.Linq;
 using LORRAVIA.CSVControls;
 using LORRAVIA.Geometry;
 using LORRAVIA.GeomUtil;
-using devDept.Eyeshot.Control;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
 using Alphaleonis.Win32.Filesystem;

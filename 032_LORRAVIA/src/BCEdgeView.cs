@@ -1,7 +1,6 @@
 using CADModel.Geometry;
 using CADModel.GeometryView;
 using CADModel.MathUtility;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using LORRAVIA.StageFactors;
 using System;

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Nodes;
 using DevExpress.Mvvm.Native;
 using Color = System.Windows.Media.Color;
 

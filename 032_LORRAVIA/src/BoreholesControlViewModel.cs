@@ -15,7 +15,6 @@ using IGLUtil;
 using System.Windows.Media;
 using LORRAVIA.PersistenceFramework;
 using System.Linq;
-using devDept.Eyeshot.Control;
 using LORRAVIA.UserInterface;
 using LORRAVIA.ViewModelFramework;
 

@@ -9,7 +9,6 @@ using CADModel.CAD3DProject;
 using CADModel.GeometryView;
 using CADModel.MathUtility;
 using CADModel;
-using devDept.Eyeshot.Control;
 using cmiDatabase;
 using devDept.Geometry;
 using Utilities;

@@ -9,7 +9,6 @@ using System.Windows.Media.Converters;
 using System.Windows.Media.Effects;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
-using devDept.Eyeshot.SceneManager;
 using devDept.Geometry;
 using LORRAVIA.MenuTreeNode;
 using CSVControls;

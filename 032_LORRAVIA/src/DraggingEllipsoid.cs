@@ -6,7 +6,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using EntityOperators;
-using wall_vertex = devDept.Graphics.VertexPositionNormalColoredTextured;
 
 namespace LORRAVIA
 {

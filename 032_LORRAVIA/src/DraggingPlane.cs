@@ -3,7 +3,7 @@ using devDept.Eyeshot.Entities;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
-using devDept.Eyeshot.ObjectManipulator;
+using static devDept.Eyeshot.ObjectManipulator;
 using Render;
 using CADApplication;
 

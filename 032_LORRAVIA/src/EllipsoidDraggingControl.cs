@@ -2,7 +2,7 @@ using LORRAVIA.Render;
 
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.ObjectManipulator;
+using static devDept.Eyeshot.ObjectManipulator;
 
 namespace LORRAVIA
 {

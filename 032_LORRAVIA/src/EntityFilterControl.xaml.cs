@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Triangulation;
 using devDept.Geometry;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;

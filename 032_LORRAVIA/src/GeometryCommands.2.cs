@@ -1,5 +1,4 @@
 using CM2Util.VolumeSkin;
-using devDept.Eyeshot.Controls;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;

@@ -1,6 +1,5 @@
 using CADModel.Model;
 using devDept.Eyeshot.Entities;
-using devDept.GraphicsExtended.SceneManagement;
 using LORRAVIA.UserInterface;
 using RFC3DView;
 using System;

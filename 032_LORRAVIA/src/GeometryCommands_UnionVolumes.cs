@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using LORRAVIA.Persistence;
 

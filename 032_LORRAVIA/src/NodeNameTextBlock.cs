@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics.Contracts;
-using LORRAVIA.CustomUndoRedo;
 using System.Windows.Input;
 
 namespace LORRAVIA

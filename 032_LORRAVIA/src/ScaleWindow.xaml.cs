@@ -9,7 +9,6 @@ using devDept.Eyeshot.Translators;
 using System.Windows.Forms;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using devDept.Eyeshot.Control;
 using System.Windows.Controls;
 using System.Runtime.CompilerServices;
 

@@ -3,7 +3,7 @@ using LORRAVIA;
 using System;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.ObjectManipulator;
+using static devDept.Eyeshot.ObjectManipulator;
 using System.Windows;
 using EntityOperators;
 using static devDept.Eyeshot.Entities.Cloud;

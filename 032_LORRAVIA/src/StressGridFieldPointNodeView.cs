@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Eyeshot = devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.ToolObjects;
 
 namespace LORRAVIA
 {

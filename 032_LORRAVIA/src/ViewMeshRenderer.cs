@@ -2,7 +2,6 @@ using CADApplication.Annotation;
 using CADApplication.Plot;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Nodes;
 
 namespace LORRAVIA
 {

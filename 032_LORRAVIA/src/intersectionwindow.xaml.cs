@@ -1,4 +1,3 @@
-using devDept.Eyeshot.Translators.CM2;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;

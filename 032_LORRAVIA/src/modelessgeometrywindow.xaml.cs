@@ -1,5 +1,4 @@
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translators.CM2;
 using LORRAVIA.UserInterface;
 using System;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using devDept.Graphics;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;

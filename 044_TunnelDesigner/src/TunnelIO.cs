@@ -6,6 +6,7 @@ using TunnelDesigner;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Serialization;
+using Translators = devDept.Eyeshot.Translators;
 using System.IO;
 using Alphaleonis.Win32.Filesystem;
 

@@ -8,7 +8,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Color = devDept.Graphics.Color;
 using LORRAVIA.Exceptions;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;

@@ -4,7 +4,6 @@ using System.Linq;
 using System._1060_EyeshotExtension.Math;
 using Deswik.Entities.Cad;
 using Eyeshot = devDept.Eyeshot;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;

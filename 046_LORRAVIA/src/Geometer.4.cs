@@ -2,7 +2,6 @@ using System;
 using Vector;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Graphics;
 using devDept.Geometry;
 using System.Collections.Generic;
 using System.Linq;

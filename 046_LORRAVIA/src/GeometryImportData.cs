@@ -5,7 +5,6 @@ using rfc_idt_csharp_wrapper;
 using devDept.Geometry;
 using Point2 = System.Windows.Point;
 using System.Linq;
-using Face = devDept.Graphics.Face;
 using System.Collections.Specialized;
 
 namespace LORRAVIA

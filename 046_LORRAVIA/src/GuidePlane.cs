@@ -4,7 +4,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
 
-using CM = devDept.Eyeshot.Control;
 using EntityOperators.Converter;
 using EntityOperators;
 

@@ -4,7 +4,6 @@ using System.Linq;
 
 using devDept.Geometry;
 using devDept.Graphics;
-using CM = devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 
 using EntityOperators;

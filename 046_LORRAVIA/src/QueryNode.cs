@@ -6,7 +6,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using devDept.Graphics;
-using devDept.Graphics.Cgs;
 
 
 namespace LORRAVIA

@@ -4,7 +4,6 @@ using devDept.Geometry;
 using EntityOperators.Map;
 using EyeshotExtension;
 using LORRAVIAInterpolationInterop;
-using devDept.CustomExtensions;
 
 namespace LORRAVIA {
 	//--Beginning of Slide3DResultNode class

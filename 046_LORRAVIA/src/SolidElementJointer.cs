@@ -1,6 +1,5 @@
 using CADMesh;
 using Deswik.Entities.Cad;
-using devDept.Eyeshot.Model.Mesh;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;

@@ -9,7 +9,7 @@ using devDept.Eyeshot;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Environment;
+using static devDept.Eyeshot.Environment;
 
 using CADModelSpace;
 using RFCCore.Extensions;

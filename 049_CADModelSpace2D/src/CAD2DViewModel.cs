@@ -14,7 +14,6 @@ using devDept.Geometry;
 using LORRAVIA;
 using Tooler.Utils;
 using System.ComponentModel;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Translators;
 using CADModelSpace;
 using DevExpress.Xpf.Core;

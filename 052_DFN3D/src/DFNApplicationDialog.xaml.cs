@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using CADModelSpace3D;
 using devDept.Eyeshot;
-using devDept.Eyeshot.Environment;
+using static devDept.Eyeshot.Environment;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using DFN3DModel;

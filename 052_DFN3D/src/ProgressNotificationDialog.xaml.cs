@@ -5,7 +5,7 @@ using CADModelSpace3D;
 using DFN3DModel;
 using devDept.Eyeshot;
 using Tooler;
-using devDept.Eyeshot.Environment;
+using static devDept.Eyeshot.Environment;
 
 namespace DFN3D
 {

@@ -1,4 +1,3 @@
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;

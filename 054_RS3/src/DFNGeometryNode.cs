@@ -1,7 +1,6 @@
 using System.Security.AccessControl;
 using DFN3DModel;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Control;
 using devDept.Graphics;
 using LORRAVIA;
 using EntityOperators;

@@ -4,7 +4,6 @@ using System.Security.AccessControl;
 using EntityOperators;
 using DFN3DModel;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Control;
 using devDept.Graphics;
 using LORRAVIA;
 

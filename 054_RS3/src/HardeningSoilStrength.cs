@@ -1,7 +1,5 @@
 using LORRAVIA;
 using RS3;
-using devDept.Eyeshot.Translate;
-using EyeshotDisplay = devDept.Eyeshot.Display;
 using System.Windows;
 using BlockModel;
 

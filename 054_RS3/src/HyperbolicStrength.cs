@@ -1,8 +1,6 @@
 using LORRAVIA;
 using RS3;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Translate;
-using EyeshotDisplay = devDept.Eyeshot.Display;
 using System.Windows;
 using BlockModel;
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Eyeshot.Translators.ModelToFEM;
 
 using LORRAVIA;
 using RSPrj = RS3.RS3Project;

@@ -59,7 +59,7 @@ namespace RS3
             // Yielded elements are drawn in a fixed red. byEntity makes the entity's own colour
             // win over its layer colour.
             n.Color = System.Drawing.Color.Red;
-            n.ColorMethod = devDept.Graphics.colorMethodType.byEntity;
+            n.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
 
             CAD3DGraph.SetIsExternalDivided(n, isExternalDivided);
             n.Role = Role;

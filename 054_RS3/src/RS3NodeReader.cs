@@ -5,7 +5,6 @@ using LORRAVIA;
 using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Rendering;
 using devDept.Geometry;
 using LORRAVIA.StageFactors;
 using Tooler;

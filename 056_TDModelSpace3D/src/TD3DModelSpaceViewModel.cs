@@ -2,8 +2,6 @@ using System.Collections.ObjectModel;
 using CADModelSpace;
 using Tooler.Utils;
 using devDept.Eyeshot;
-using devDept.Eyeshot.ControlUtility;
-using devDept.Eyeshot.Controls;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using System.Windows;

@@ -9,7 +9,6 @@ using System.Text;
 using System.IO;
 using System.Data.Common;
 using Microsoft.Data.Sqlite;
-using LORRAVIA.misc;
 using Alphaleonis.Win32.Filesystem;
 using File = Alphaleonis.Win32.Filesystem.File;
 

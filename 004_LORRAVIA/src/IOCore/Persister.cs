@@ -14,7 +14,7 @@ namespace LORRAVIA.IOCore
         public static string SaveComputeFileCRC(string compute_file)
         {
             var crc_file = compute_file + ".crc";
-            var crc = ZendaTor.GetCRCFromFile(compute_file);
+            var crc = RFCPersistence.GetCRCFromFile(compute_file);
 
             if (crc != 0)
             {

@@ -4,8 +4,7 @@ using System.Linq;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.ObjectManipulator;
-using devDept.Eyeshot.Rendering;
+using static devDept.Eyeshot.ObjectManipulator;
 using devDept.Geometry;
 using EntityOperators;
 using Eyeshot3DView;

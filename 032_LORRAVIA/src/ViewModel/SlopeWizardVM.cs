@@ -12,7 +12,7 @@ using System.Windows.Data;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
-using devDept.Eyeshot.ObjectManipulator;
+using static devDept.Eyeshot.ObjectManipulator;
 using devDept.Geometry;
 
 namespace LORRAVIA.ViewModel

@@ -1,6 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.ObjectManipulator;
+using static devDept.Eyeshot.ObjectManipulator;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using LORRAVIA.GenericViewModel;

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows.Threading;
 using System.Windows.Forms;
 using ComponentModel = System.ComponentModel;
-using Render = devDept.Eyeshot.Rendering;
 using System.Diagnostics;
 using System.ComponentModel;
 using Scenes;

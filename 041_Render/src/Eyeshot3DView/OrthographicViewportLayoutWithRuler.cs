@@ -177,7 +177,7 @@ namespace Eyeshot3DView
                 }
 
                 // Prepare for rendering ruler lines
-                gl.Disable(Gl.DEPTH_TEST);
+                gl.Disable(gl.DEPTH_TEST);
                 // Ticks use the theme text colour at 20% alpha so the scene stays visible beneath
                 // them.
                 gl.Color4d(ThemeControl.GetViewportColor("ViewCubeRingText").R / 255.0, ThemeControl.GetViewportColor("ViewCubeRingText").G / 255.0, ThemeControl.GetViewportColor("ViewCubeRingText").B / 255.0, 0.2);
@@ -342,7 +342,7 @@ namespace Eyeshot3DView
         /// </summary>
         private void drawLine(double x1, double y1, double x2, double y2)
         {
-            gl.Begin(Gl.LINES);
+            gl.Begin(gl.LINES);
             gl.Vertex2d(x1, y1);
             gl.Vertex2d(x2, y2);
             gl.End();
@@ -373,7 +373,7 @@ namespace Eyeshot3DView
             // coordinates used for the strips.
             double y = Height - pt.Y;
             gl.Color4d(1, 0, 0, 0);
-            gl.Begin(Gl.LINES);
+            gl.Begin(gl.LINES);
             // A horizontal mark on the vertical ruler is drawn only when the cursor is outside the
             // horizontal strip.
             if (HorizontalRulerAtBottom && y > yTop || !HorizontalRulerAtBottom && y < yBot)

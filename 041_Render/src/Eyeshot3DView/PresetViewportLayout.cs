@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot;
-using devDept.Eyeshot.Environment;
+using static devDept.Eyeshot.Environment;
 
 // Supress naming convention warnings.
 #pragma warning disable IDE1006

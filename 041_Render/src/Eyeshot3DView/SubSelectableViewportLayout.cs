@@ -1,6 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Environment;
+using static devDept.Eyeshot.Environment;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;

@@ -1,7 +1,7 @@
 namespace Render
 {
     using devDept.Eyeshot;
-    using devDept.Eyeshot.Environment;
+    using static devDept.Eyeshot.Environment;
     using System;
     using System.Collections.Generic;
 

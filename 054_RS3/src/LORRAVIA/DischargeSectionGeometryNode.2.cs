@@ -5,7 +5,6 @@ using devDept.Eyeshot.Entities;
 
 using LORRAVIA;
 
-using EntityOperators.UndoActions;
 
 namespace LORRAVIA
 {

@@ -182,6 +182,113 @@ namespace devDept.Eyeshot.Entities
             return copy;
         }
 
+        /// <summary>The box along the vertices' principal directions, as of the last UpdateOrientedBoundingBox.</summary>
+        public OrientedBoundingBox OrientedBounding { get; protected set; }
+
+        /// <summary>
+        /// Fits the oriented box: its axes are the principal directions of the vertices (the eigenvectors of their
+        /// covariance), its sides span the vertices along them.
+        /// </summary>
+        public void UpdateOrientedBoundingBox(TraversalParams data)
+        {
+            Point3D[] points = Vertices;
+            if (points == null || points.Length == 0)
+            {
+                OrientedBounding = null;
+                return;
+            }
+            if (data?.Transformation != null)
+            {
+                points = CloneVertices(points);
+                foreach (Point3D p in points)
+                    p.TransformBy(data.Transformation);
+            }
+            double cx = 0, cy = 0, cz = 0;
+            foreach (Point3D p in points)
+            {
+                cx += p.X;
+                cy += p.Y;
+                cz += p.Z;
+            }
+            cx /= points.Length;
+            cy /= points.Length;
+            cz /= points.Length;
+            var c = new double[3, 3];
+            foreach (Point3D p in points)
+            {
+                double[] d = { p.X - cx, p.Y - cy, p.Z - cz };
+                for (int i = 0; i < 3; i++)
+                    for (int j = 0; j < 3; j++)
+                        c[i, j] += d[i] * d[j];
+            }
+            double[,] v = Eigenvectors(c);
+            var axes = new Vector3D[3];
+            for (int k = 0; k < 3; k++)
+                axes[k] = new Vector3D(v[0, k], v[1, k], v[2, k]);
+            var min = new[] { double.MaxValue, double.MaxValue, double.MaxValue };
+            var max = new[] { double.MinValue, double.MinValue, double.MinValue };
+            foreach (Point3D p in points)
+            {
+                for (int k = 0; k < 3; k++)
+                {
+                    double s = p.X * axes[k].X + p.Y * axes[k].Y + p.Z * axes[k].Z;
+                    min[k] = Math.Min(min[k], s);
+                    max[k] = Math.Max(max[k], s);
+                }
+            }
+            Point3D corner = new Point3D(0, 0, 0) + axes[0] * min[0] + axes[1] * min[1] + axes[2] * min[2];
+            OrientedBounding = new OrientedBoundingBox(corner, axes[0], axes[1], max[0] - min[0], max[1] - min[1], max[2] - min[2]);
+        }
+
+        /// <summary>The eigenvectors (columns, a right-handed frame) of a symmetric 3 x 3 matrix, by Jacobi rotations.</summary>
+        private static double[,] Eigenvectors(double[,] m)
+        {
+            var a = (double[,])m.Clone();
+            var v = new double[,] { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
+            for (int sweep = 0; sweep < 50; sweep++)
+            {
+                double off = Math.Abs(a[0, 1]) + Math.Abs(a[0, 2]) + Math.Abs(a[1, 2]);
+                if (off < 1e-15 * (Math.Abs(a[0, 0]) + Math.Abs(a[1, 1]) + Math.Abs(a[2, 2]) + 1e-300))
+                    break;
+                for (int p = 0; p < 2; p++)
+                {
+                    for (int q = p + 1; q < 3; q++)
+                    {
+                        if (a[p, q] == 0)
+                            continue;
+                        double theta = (a[q, q] - a[p, p]) / (2 * a[p, q]);
+                        double t = Math.Sign(theta) / (Math.Abs(theta) + Math.Sqrt(theta * theta + 1));
+                        if (theta == 0)
+                            t = 1;
+                        double cos = 1 / Math.Sqrt(t * t + 1), sin = t * cos;
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double akp = a[k, p], akq = a[k, q];
+                            a[k, p] = cos * akp - sin * akq;
+                            a[k, q] = sin * akp + cos * akq;
+                        }
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double apk = a[p, k], aqk = a[q, k];
+                            a[p, k] = cos * apk - sin * aqk;
+                            a[q, k] = sin * apk + cos * aqk;
+                        }
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double vkp = v[k, p], vkq = v[k, q];
+                            v[k, p] = cos * vkp - sin * vkq;
+                            v[k, q] = sin * vkp + cos * vkq;
+                        }
+                    }
+                }
+            }
+            // The third axis is made the cross product of the first two, so the frame is right-handed.
+            v[0, 2] = v[1, 0] * v[2, 1] - v[2, 0] * v[1, 1];
+            v[1, 2] = v[2, 0] * v[0, 1] - v[0, 0] * v[2, 1];
+            v[2, 2] = v[0, 0] * v[1, 1] - v[1, 0] * v[0, 1];
+            return v;
+        }
+
         #endregion
 
         #region Transformations

@@ -7,7 +7,7 @@ using devDept.Graphics;
 
 namespace devDept.Eyeshot
 {
-    public class Camera
+    public class Camera : ICloneable
     {
         public enum navigationType
         {
@@ -46,6 +46,11 @@ namespace devDept.Eyeshot
             Far = another.Far;
             Frame = another.Frame;
             FocalLength = another.FocalLength;
+        }
+
+        public object Clone()
+        {
+            return new Camera(this);
         }
 
         #region State

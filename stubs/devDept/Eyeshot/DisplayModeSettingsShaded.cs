@@ -7,5 +7,7 @@ namespace devDept.Eyeshot
         public bool ShowEdges { get; set; } = true;
 
         public bool ShowInternalWires { get; set; }
+
+    public devDept.Graphics.shadowType ShadowMode { get; set; }
     }
 }

@@ -4,12 +4,8 @@ using devDept.Graphics;
 
 namespace devDept.Eyeshot
 {
-    public class DrawParams
+    public class DrawParams : GfxEnvironmentParams
     {
-        public RenderContextBase RenderContext { get; set; }
-
-        public Viewport Viewport { get; set; }
-
         public ShaderParameters ShaderParams { get; set; }
 
         public Transformation Transformation { get; set; }

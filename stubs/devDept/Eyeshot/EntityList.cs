@@ -43,6 +43,13 @@ namespace devDept.Eyeshot
             Add(entity, color);
         }
 
+        /// <summary>Removes the given entities.</summary>
+        public void RemoveRange(IEnumerable<Entity> entities)
+        {
+            foreach (Entity entity in entities.ToList())
+                Remove(entity);
+        }
+
         /// <summary>Adds the entities on the named layer.</summary>
         public void AddRange(IEnumerable<Entity> entities, string layerName)
         {
@@ -56,6 +63,12 @@ namespace devDept.Eyeshot
 
         /// <summary>Regenerates the entities for display; nothing is displayed, so only the bounding box is updated.</summary>
         public void Regen()
+        {
+            UpdateBoundingBox();
+        }
+
+        /// <summary>Regenerates the entities for display with the given parameters; nothing is displayed, so only the bounding box is updated.</summary>
+        public void Regen(RegenParams data)
         {
             UpdateBoundingBox();
         }

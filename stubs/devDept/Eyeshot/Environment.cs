@@ -170,6 +170,8 @@ namespace devDept.Eyeshot
 
         public TurboSettings Turbo { get; }
 
+        public Mouse3DSettings Mouse3D { get; set; }
+
         public actionType ActionMode { get; set; }
 
         public bool ShowFps { get; set; }
@@ -257,6 +259,12 @@ namespace devDept.Eyeshot
         protected virtual void DrawViewport(DrawSceneParams data)
         {
         }
+
+        protected virtual void DrawVertexIndices(DrawSceneParams data)
+        {
+        }
+
+        public bool ShowVertexIndices { get; set; }
 
         /// <summary>Orders the entities for drawing transparency; nothing is drawn, so the order is kept.</summary>
         protected IList<Entity> SortEntitiesForTransparency(Viewport viewport, IList<Entity> entities)
@@ -350,6 +358,28 @@ namespace devDept.Eyeshot
         }
 
         public virtual void ProcessSelectionVisibleOnly(Rectangle selectionBox, bool firstOnly, bool invert, SelectionChangedEventArgs eventArgs, bool selectableOnly = true, bool temporarySelection = false)
+        {
+        }
+
+        /// <summary>Finds the curve point nearest the mouse; there is no screen, so none is found and the point and index are left as they are.</summary>
+        public void FindClosestCurve(ICurve curve, System.Drawing.Point mousePosition, out double distance, ref Point3D point, ref int index)
+        {
+            distance = double.MaxValue;
+        }
+
+        /// <summary>The index of the viewport whose rectangle holds the point, or -1.</summary>
+        public int GetViewportUnderMouse(System.Drawing.Point mousePosition)
+        {
+            for (int i = 0; i < Viewports.Count; i++)
+            {
+                if (Viewports[i].GetViewFrame().Contains(mousePosition))
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>Sets the colour that encodes an index when drawing for selection; nothing is drawn here.</summary>
+        public void SetColorDrawForSelection(int index)
         {
         }
 

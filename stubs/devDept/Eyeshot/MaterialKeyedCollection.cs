@@ -8,7 +8,16 @@ namespace devDept.Eyeshot
 
     public class MaterialKeyedCollection : KeyedCollection<string, Material>
     {
-        protected override string GetKeyForItem(Material item)
+        public MaterialKeyedCollection()
+    {
+    }
+
+    public MaterialKeyedCollection(IEnumerable<Material> items)
+    {
+        AddRange(items);
+    }
+
+    protected override string GetKeyForItem(Material item)
         {
             return item.Name;
         }
@@ -40,7 +49,13 @@ namespace devDept.Eyeshot
             return true;
         }
 
-        public void AddRange(IEnumerable<Material> items)
+        /// <summary>Removes the material; tells whether it was held.</summary>
+    public bool TryRemove(Material item)
+    {
+        return Remove(item);
+    }
+
+    public void AddRange(IEnumerable<Material> items)
         {
             foreach (Material item in items)
                 Add(item);

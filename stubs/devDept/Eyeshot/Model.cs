@@ -32,6 +32,14 @@ namespace devDept.Eyeshot
 
         public displayType DisplayMode { get; set; } = displayType.Rendered;
 
+        public DisplayModeSettingsFlat Flat { get; } = new DisplayModeSettingsFlat();
+
+        public DisplayModeSettingsHiddenLines HiddenLines { get; } = new DisplayModeSettingsHiddenLines();
+
+        public bool AskForHardwareAcceleration { get; set; }
+
+        public waitCursorType WaitCursorMode { get; set; }
+
         public DisplayModeSettingsRendered Rendered { get; set; }
 
         public DisplayModeSettingsShaded Shaded { get; set; }

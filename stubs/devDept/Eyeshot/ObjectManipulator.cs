@@ -70,7 +70,7 @@ namespace devDept.Eyeshot
         public bool Visible { get; set; }
 
         /// <summary>The manipulator's placement when it was enabled.</summary>
-        public Transformation InitialTransformation { get; private set; }
+        public Transformation InitialTransformation { get; set; }
 
         /// <summary>The transformation built since the manipulator was enabled.</summary>
         public Transformation Transformation { get; set; }

@@ -6,7 +6,29 @@ namespace devDept.Eyeshot
 
     public class OriginSymbol
     {
-        /// <summary>The standard origin symbol: a ball with red, green and blue axis arrows labelled X, Y and Z.</summary>
+        public OriginSymbol()
+    {
+    }
+
+    public OriginSymbol(int size, originSymbolStyleType styleMode, Color labelColor, Color arrowColorX, Color arrowColorY, Color arrowColorZ,
+        string labelOrigin, string labelAxisX, string labelAxisY, string labelAxisZ, bool lighting, Font labelFont, bool visible)
+    {
+        Size = size;
+        StyleMode = styleMode;
+        LabelColor = labelColor;
+        ArrowColorX = arrowColorX;
+        ArrowColorY = arrowColorY;
+        ArrowColorZ = arrowColorZ;
+        LabelOrigin = labelOrigin;
+        LabelAxisX = labelAxisX;
+        LabelAxisY = labelAxisY;
+        LabelAxisZ = labelAxisZ;
+        Lighting = lighting;
+        LabelFont = labelFont ?? LabelFont;
+        Visible = visible;
+    }
+
+    /// <summary>The standard origin symbol: a ball with red, green and blue axis arrows labelled X, Y and Z.</summary>
         public static OriginSymbol GetDefaultOriginSymbol()
         {
             return new OriginSymbol();

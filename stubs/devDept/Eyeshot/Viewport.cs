@@ -88,6 +88,17 @@ namespace devDept.Eyeshot
             return new Rectangle(Location, Size);
         }
 
+        /// <summary>Asks for a repaint; nothing is painted here.</summary>
+        public void Invalidate()
+        {
+        }
+
+        /// <summary>The viewport's picture at the given scale; nothing is drawn, so the picture is blank.</summary>
+        public Bitmap RenderToBitmap(double scale)
+        {
+            return new Bitmap(System.Math.Max(1, (int)(Size.Width * scale)), System.Math.Max(1, (int)(Size.Height * scale)));
+        }
+
         /// <summary>Fits the view to the scene; there is no screen, so the camera stays as it is.</summary>
         public void ZoomFit()
         {

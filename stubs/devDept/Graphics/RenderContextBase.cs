@@ -147,7 +147,9 @@ namespace devDept.Graphics
 
     public void CompileVBO(EntityGraphicsData data, CompileVBOCallback callback, object parameters, bool setState = false) { }
 
-        public void Draw(EntityGraphicsData data, primitiveType primitive) { }
+        public void UpdateVBO(EntityGraphicsData data, CompileVBOCallback callback, object parameters) { }
+
+    public void Draw(EntityGraphicsData data, primitiveType primitive) { }
 
         public void DrawLine(Point3D p1, Point3D p2) { }
 

@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.Xpf.Docking.DockLayoutManager (outside library not served by any
 // registry): shows its LayoutRoot with the AutoHideGroups along their sides, and floats the
 // FloatGroups in windows of their own; DockController moves panels between the groups.
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -11,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Xml;
+using System.Xml.Linq;
 
 namespace DevExpress.Xpf.Docking
 {
@@ -92,6 +94,69 @@ namespace DevExpress.Xpf.Docking
                     WriteItem(writer, group);
                 writer.WriteEndElement();
             }
+        }
+
+        /// <summary>
+        /// Puts the items back as SaveLayoutToStream wrote them: each named item goes into the
+        /// named group it was in, in the same order, groups take their orientation again, and
+        /// items that floated float again. Items the layout does not name stay where they are.
+        /// </summary>
+        public void RestoreLayoutFromStream(Stream stream)
+        {
+            var layout = XDocument.Load(stream).Root;
+            if (layout == null)
+                return;
+            var byName = GetItems().Where(i => !string.IsNullOrEmpty(i.Name)).GroupBy(i => i.Name).ToDictionary(g => g.Key, g => g.First());
+            foreach (var group in FloatGroups.ToList())
+            {
+                foreach (var item in group.Items.ToList())
+                    DockController.Dock(item, LayoutRoot, DockType.Fill);
+            }
+            foreach (var element in layout.Elements())
+            {
+                if (element.Name.LocalName == nameof(FloatGroup))
+                    RestoreFloatGroup(element, byName);
+                else
+                    RestoreGroup(element, byName);
+            }
+        }
+
+        private void RestoreGroup(XElement element, Dictionary<string, BaseLayoutItem> byName)
+        {
+            BaseLayoutItem found;
+            var group = byName.TryGetValue((string)element.Attribute("Name") ?? string.Empty, out found) ? found as LayoutGroup : null;
+            if (group != null && Enum.TryParse((string)element.Attribute("Orientation"), out Orientation orientation))
+                group.Orientation = orientation;
+            foreach (var child in element.Elements())
+            {
+                BaseLayoutItem item;
+                if (group != null && byName.TryGetValue((string)child.Attribute("Name") ?? string.Empty, out item) && item.Group != group)
+                    DockController.Dock(item, group, DockType.Fill);
+                RestoreGroup(child, byName);
+            }
+        }
+
+        private void RestoreFloatGroup(XElement element, Dictionary<string, BaseLayoutItem> byName)
+        {
+            FloatGroup group = null;
+            foreach (var child in element.Elements())
+            {
+                BaseLayoutItem item;
+                if (!byName.TryGetValue((string)child.Attribute("Name") ?? string.Empty, out item))
+                    continue;
+                if (group == null)
+                    group = DockController.Float(item);
+                else
+                    DockController.Dock(item, group, DockType.Fill);
+            }
+            if (group == null)
+                return;
+            var location = (string)element.Attribute("FloatLocation");
+            var size = (string)element.Attribute("FloatSize");
+            if (location != null)
+                group.FloatLocation = Point.Parse(location);
+            if (size != null)
+                group.FloatSize = Size.Parse(size);
         }
 
         private static void WriteItem(XmlWriter writer, BaseLayoutItem item)

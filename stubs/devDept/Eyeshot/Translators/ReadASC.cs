@@ -37,6 +37,7 @@ namespace devDept.Eyeshot.Translators
 
             Entities = points.ToArray();
             PutOnDefaultLayer();
+        Result = true;
             Log = "Read " + Entities.Length + " point(s) from " + FileName + (skipped > 0 ? "; skipped " + skipped + " line(s) without coordinates." : ".");
         }
     }

@@ -42,6 +42,9 @@ namespace devDept.Eyeshot.Translators
 
         public string Log { get; protected set; }
 
+    /// <summary>Whether the file was read.</summary>
+    public bool Result { get; protected set; }
+
         /// <summary>The stream to read: the one given, or the file opened for reading.</summary>
         protected Stream OpenStream()
         {

@@ -56,6 +56,7 @@ namespace devDept.Eyeshot.Translators
 
                 Entities = points.ToArray();
                 PutOnDefaultLayer();
+            Result = true;
                 Log = "Read " + Entities.Length + " point(s) from " + FileName + ".";
             }
         }

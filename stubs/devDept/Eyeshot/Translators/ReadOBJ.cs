@@ -81,6 +81,7 @@ namespace devDept.Eyeshot.Translators
 
             Entities = meshes.ToArray();
             PutOnDefaultLayer();
+        Result = true;
             Log = "Read " + Entities.Length + " mesh(es) and " + Materials.Count + " material(s)" + (FileName != null ? " from " + FileName : string.Empty) + ".";
         }
 

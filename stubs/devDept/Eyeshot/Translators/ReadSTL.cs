@@ -36,6 +36,7 @@ namespace devDept.Eyeshot.Translators
 
             Entities = meshes.ToArray();
             PutOnDefaultLayer();
+        Result = true;
             Log = "Read " + Entities.Length + " mesh(es) from " + FileName + ".";
         }
 
