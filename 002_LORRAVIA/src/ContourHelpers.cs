@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media;
-using LORRAVIA.Extensions.Databinding;
 
 namespace LORRAVIA
 {

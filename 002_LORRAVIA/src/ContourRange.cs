@@ -1,6 +1,3 @@
-using MMB.Event;
-using LORRAVIA.Filters;
-using LORRAVIA.Filters.SmoothingOps;
 using Scenes;
 using Serilog;
 using System;

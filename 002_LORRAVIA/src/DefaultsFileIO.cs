@@ -71,7 +71,7 @@ namespace LORRAVIA
             try
             {
                 var doc = new XDocument();
-                XObjectElement toFileXMLSettings = new XObjectElement(headerString);
+                XObjectElement toFileXMLSettings = new XObjectElement(headerString, settings.GetType());
 
                 // The settings are iterated over a snapshot taken by ToList.
                 foreach (var setting in settings.ToList())

@@ -70,6 +70,22 @@ namespace LORRAVIA
         }
 
         /// <summary>
+        /// Extension form of EnumViewConverter.GetEnumDescription.
+        /// </summary>
+        public static string GetEnumDescription(this Enum value)
+        {
+            return EnumViewConverter.GetEnumDescription(value);
+        }
+
+        /// <summary>
+        /// Extension form of EnumViewConverter.GetEnumFileLabel.
+        /// </summary>
+        public static string GetEnumFileLabel(this Enum value)
+        {
+            return EnumViewConverter.GetEnumFileLabel(value);
+        }
+
+        /// <summary>
         /// Registering the same enum type twice throws, because Dictionary.Add rejects duplicate
         /// keys.
         /// </summary>

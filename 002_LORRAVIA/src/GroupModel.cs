@@ -158,11 +158,11 @@ namespace LORRAVIA
         {
             // Each read falls back to the current value, so a missing item leaves the field
             // unchanged.
-            GUID = xElement.Item<string>("GUID", GUID);
-            _groupName = xElement.Item<string>("GroupName", _groupName);
-            _groupColour = xElement.Item<Color>("GroupColour", _groupColour);
-            _groupSetsTransparency = xElement.Item<bool>("GroupSetsTransparency", _groupSetsTransparency);
-            _groupTransparency = xElement.Item<double>("GroupTransparency", _groupTransparency);
+            GUID = xElement.Item("GUID", GUID);
+            _groupName = xElement.Item("GroupName", _groupName);
+            _groupColour = xElement.Item("GroupColour", _groupColour);
+            _groupSetsTransparency = xElement.Item("GroupSetsTransparency", _groupSetsTransparency);
+            _groupTransparency = xElement.Item("GroupTransparency", _groupTransparency);
         }
 
         public XObjectElement toXML(XObjectElement xElement, XDocumentWithMetadata xDoc)

@@ -49,7 +49,7 @@ namespace LORRAVIA {
 		public HatchedProperty HatchProp { get { return this; } }
 
 
-		[SearchableProperty(true, real_time_update: true)]
+		[SearchableProperty(true, isSearchableAsFinalProperty: true)]
 		[DisplayProperty("Hatch Colour", "HatchLineColour")]
 		public virtual Color HatchLineColour {
 			get { return _hatchLineColour; }

@@ -121,12 +121,18 @@ namespace LORRAVIA
         /// NONE is 0 and matches no bits; HasFlag(NONE) is always true.
         /// </summary>
         NONE = 0,
+        /// <summary>
+        /// Takes every property: like NONE it sets no bit, so a tree filtered by it hides nothing.
+        /// </summary>
+        All = NONE,
         DIALOG = 1,
         INFOVIEWER = 2,
         DATATIP = 4,
         DEFAULTS = 8,
         MERGED = 16,
         //PROPERTY_TABLE defines the property column display
-        PROPERTY_TABLE = 32
+        PROPERTY_TABLE = 32,
+        // No node carries this bit, so a tree filtered by it hides nothing.
+        TESTINGONLY = 64
     }
 }

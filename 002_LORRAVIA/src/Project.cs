@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using LORRAVIA.Scenes;
+using Scenes;
 
 namespace LORRAVIA
 {

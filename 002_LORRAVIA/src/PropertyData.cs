@@ -197,7 +197,7 @@ namespace LORRAVIA {
 			return false;
 		}
 
-		[SearchableProperty(true, real_time_update: true)]
+		[SearchableProperty(true, isSearchableAsFinalProperty: true)]
 		[DisplayProperty("Name", "Name")]
 		public string Name {
 			get { return this._name; }
@@ -213,7 +213,7 @@ namespace LORRAVIA {
 		public const int Sig_Digits = 4;
 		Color _colour;
 		int _viewOrder;
-		[SearchableProperty(true, real_time_update: true)]
+		[SearchableProperty(true, isSearchableAsFinalProperty: true)]
 		[DisplayProperty("Colour", "Colour")]
 		public virtual Color Colour {
 			get { return _colour; }
@@ -320,13 +320,13 @@ namespace LORRAVIA {
 						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.FORCE, unit);
 						break;
 					case ("%bondstrength"):
-						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.BONDSTRENGTH, unit);
+						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, unit);
 						break;
 					case ("%jointstiffness"):
-						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.JOINTSTIFFNESS, unit);
+						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, unit);
 						break;
 					case ("%inertia"):
-						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.INERTIA, unit);
+						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.MOMENT_OF_INERTIA, unit);
 						break;
 					case ("%permeability"):
 						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.PERMEABILITY, unit);

@@ -16,7 +16,7 @@ namespace LORRAVIA
         /// With no name given, the display string falls back to the calling member's name, and the
         /// range covers every value.
         /// </summary>
-        public DisplayPropertyAttribute(string propertyName = null, [CallerMemberNameAttribute]string propertyID = null) : this(propertyName, "(-inf,inf)", Unit.UnitType.none, propertyID) { }
+        public DisplayPropertyAttribute(string propertyName = null, [CallerMemberNameAttribute]string propertyID = null) : this(propertyName, "(-inf,inf)", Unit.UnitType.UNITLESS, propertyID) { }
         /// <summary>
         /// This overload leaves rangeString null rather than the open range default.
         /// </summary>

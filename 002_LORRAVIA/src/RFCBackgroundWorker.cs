@@ -1,4 +1,3 @@
-using LORRAVIA.Collections;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -1,4 +1,3 @@
-using LORRAVIA.Utilities.MAuth;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -188,7 +187,7 @@ namespace LORRAVIA
                     RFCIDNode idNode = currNode as RFCIDNode;
                     // Hidden nodes and nodes forced to null are not written, so a null placeholder
                     // is never copied onto the selected objects.
-                    if ((idNode.filter != eRFCPropertyTreeFilters.DIALOG) && (!idNode.forceNull))
+                    if ((idNode.filter != (byte)eRFCPropertyTreeFilters.DIALOG) && (!idNode.forceNull))
                     {
                         PropertyInfo propInfo = aType.GetProperty(idNode.nodeValue);
                         if (propInfo != null)
@@ -258,7 +257,7 @@ namespace LORRAVIA
                     // A branch is hidden only when all its children are; one visible leaf keeps
                     // the branch and its ancestors visible.
                     if (all_dialog_children_filtered)
-                        currNode.filter = eRFCPropertyTreeFilters.DIALOG;
+                        currNode.filter = (byte)eRFCPropertyTreeFilters.DIALOG;
 
                     // we filter each nodes children; then we check if all are filtered at the bottom of the tree
                     // we trickle the result "up" the stack; if all children are filtered, it gets filtered, else its not
@@ -279,7 +278,7 @@ namespace LORRAVIA
                             if (!properties.Any(x => x.propertyID == dAttribute.propertyID))
                             {
                                 // IDs not met in every object are hidden.
-                                currNode.filter = eRFCPropertyTreeFilters.DIALOG;
+                                currNode.filter = (byte)eRFCPropertyTreeFilters.DIALOG;
                             }
                             else  // the property was not filtered, make sure we set the value appropriately
                             {

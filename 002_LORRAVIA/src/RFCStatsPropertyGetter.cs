@@ -76,7 +76,7 @@ namespace LORRAVIA
                                 distr_class.unitType = prop.GetCustomAttribute<DisplayPropertyAttribute>().unitType;
                                 // The attribute is read without a null check, so a marked property
                                 // needs DisplayPropertyAttribute.
-                                RFCDoubleValidation prop_val = new RFCDoubleValidation(disp_attrib.rangeString, prop);
+                                LORRAVIADoubleValidation prop_val = new LORRAVIADoubleValidation(disp_attrib.rangeString, prop);
                                 distr_class.rangeMin = prop_val.getMinValue();
                                 distr_class.rangeMax = prop_val.getMaxValue();
 

@@ -199,6 +199,23 @@ namespace LORRAVIA
             }
 
             /// <summary>
+            /// Links every block to the next one in address order, the last one to null, and makes
+            /// the first block the free head, so all blocks are free again.
+            /// </summary>
+            unsafe private static void ResetFreeList(ref Heap heap)
+            {
+                for (long i = 0; i < heap.NumBlocks - 1; i++)
+                {
+                    *((void**)(heap._memory + i * heap.BlockSize)) = heap._memory + (i + 1) * heap.BlockSize;
+                }
+                if (heap.NumBlocks > 0)
+                {
+                    *((void**)(heap._memory + (heap.NumBlocks - 1) * heap.BlockSize)) = null;
+                    heap._free = heap._memory;
+                }
+            }
+
+            /// <summary>
             /// Rounds size up to whole blocks. For example, a block size of 0x20000 and a size of
             /// 0x20000 + 500 gives 2 blocks. The lock is released before any exception is thrown,
             /// so failures do not leave it held.
@@ -534,6 +551,16 @@ namespace LORRAVIA
                     this._goToTail();
                     *((void**)_cur) = other._head;
                     this._numBlocks += other._numBlocks;
+                }
+                /// <summary>
+                /// Ends the chain after its first numBlocks blocks: the link of block numBlocks - 1
+                /// becomes null, so the blocks after it are no longer part of this chain.
+                /// </summary>
+                unsafe internal void _allocate(long numBlocks)
+                {
+                    this._goTo(numBlocks - 1);
+                    *((void**)_cur) = null;
+                    this._numBlocks = numBlocks;
                 }
                 /// <summary>
                 /// Detaches and returns the head of the detached end.

@@ -32,7 +32,7 @@ namespace LORRAVIA
         private void initalize()
         {
             scores = new double[10];
-            unitType = Unit.UnitType.Probability;
+            unitType = Unit.UnitType.UNITLESS;
             Reset();
         }
         public enum StatsDistributionType

@@ -2128,71 +2128,71 @@ namespace LORRAVIA
             double p2 = 1;
             switch (c)
             {
-                case LORRAVIA.Unit.UnitType.UnitWeight:
+                case LORRAVIA.Unit.UnitType.UNIT_WEIGHT:
                     // The factors are rounded to twice the output precision, so their rounding
                     // stays below the final Math.Round. For an MPa system the helpers return the
                     // raw 1 with no rounding.
                     p1 = newUnit.convert_unit_weight(1, sig * 2);
                     p2 = oldUnit.convert_unit_weight(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Pressure:
+                case LORRAVIA.Unit.UnitType.PRESSURE:
                     p1 = newUnit.convert_pressure(1, sig * 2);
                     p2 = oldUnit.convert_pressure(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Length:
+                case LORRAVIA.Unit.UnitType.LENGTH:
                     p1 = newUnit.convert_length(1, sig * 2);
                     p2 = oldUnit.convert_length(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Force:
+                case LORRAVIA.Unit.UnitType.FORCE:
                     p1 = newUnit.convert_force(1, sig * 2);
                     p2 = oldUnit.convert_force(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Area:
+                case LORRAVIA.Unit.UnitType.AREA:
                     p1 = newUnit.convert_area(1, sig * 2);
                     p2 = oldUnit.convert_area(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.MomentOfInertia:
+                case LORRAVIA.Unit.UnitType.MOMENT_OF_INERTIA:
                     p1 = newUnit.convert_moment_of_inertia(1, sig * 2);
                     p2 = oldUnit.convert_moment_of_inertia(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.JointStiffness:
+                case LORRAVIA.Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH:
                     p1 = newUnit.convert_joint_stiffness(1, sig * 2);
                     p2 = oldUnit.convert_joint_stiffness(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Permeability:
+                case LORRAVIA.Unit.UnitType.PERMEABILITY:
                     p1 = newUnit.convert_permeability(1, sig * 2);
                     p2 = oldUnit.convert_permeability(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Stiffness:
+                case LORRAVIA.Unit.UnitType.STIFFNESS:
                     p1 = newUnit.convert_stiffness(1, sig * 2);
                     p2 = oldUnit.convert_stiffness(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.VerySmallLength:
+                case LORRAVIA.Unit.UnitType.VERY_SMALL_LENGTH:
                     p1 = newUnit.convert_very_small_length(1, sig * 2);
                     p2 = oldUnit.convert_very_small_length(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.VerySmallArea:
+                case LORRAVIA.Unit.UnitType.VERY_SMALL_AREA:
                     p1 = newUnit.convert_very_small_area(1, sig * 2);
                     p2 = oldUnit.convert_very_small_area(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.BondStrength:
+                case LORRAVIA.Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH:
                     p1 = newUnit.convert_bond_strength(1, sig * 2);
                     p2 = oldUnit.convert_bond_strength(1, sig * 2);
                     break;
                 // Mass per length goes through the weight (force) factors, not the mass factors.
-                case LORRAVIA.Unit.UnitType.MassPerLength:
+                case LORRAVIA.Unit.UnitType.WEIGHT:
                     p1 = newUnit.convert_weight(1, sig * 2);
                     p2 = oldUnit.convert_weight(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Energy:
+                case LORRAVIA.Unit.UnitType.ENERGY:
                     p1 = newUnit.convert_energy(1, sig * 2);
                     p2 = oldUnit.convert_energy(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Density:
+                case LORRAVIA.Unit.UnitType.DENSITY:
                     p1 = newUnit.convert_density(1, sig * 2);
                     p2 = oldUnit.convert_density(1, sig * 2);
                     break;
-                case LORRAVIA.Unit.UnitType.Mass:
+                case LORRAVIA.Unit.UnitType.MASS:
                     p1 = newUnit.convert_mass(1, sig * 2);
                     p2 = oldUnit.convert_mass(1, sig * 2);
                     break;
@@ -2541,94 +2541,94 @@ namespace LORRAVIA
             string changeStr = "<ERROR>";
             switch (TextUnitType)
             {
-                case LORRAVIA.Unit.UnitType.Area:
+                case LORRAVIA.Unit.UnitType.AREA:
                     changeStr = Unit.area();
                     break;
-                case LORRAVIA.Unit.UnitType.VerySmallArea:
+                case LORRAVIA.Unit.UnitType.VERY_SMALL_AREA:
                     changeStr = Unit.very_small_area();
                     break;
-                case LORRAVIA.Unit.UnitType.UnitWeight:
+                case LORRAVIA.Unit.UnitType.UNIT_WEIGHT:
                     changeStr = Unit.unit_weight();
                     break;
-                case LORRAVIA.Unit.UnitType.Pressure:
+                case LORRAVIA.Unit.UnitType.PRESSURE:
                     changeStr = Unit.pressure();
                     break;
-                case LORRAVIA.Unit.UnitType.Length:
+                case LORRAVIA.Unit.UnitType.LENGTH:
                     changeStr = Unit.length();
                     break;
-                case LORRAVIA.Unit.UnitType.VerySmallLength:
+                case LORRAVIA.Unit.UnitType.VERY_SMALL_LENGTH:
                     changeStr = Unit.very_small_length();
                     break;
-                case LORRAVIA.Unit.UnitType.Force:
+                case LORRAVIA.Unit.UnitType.FORCE:
                     changeStr = Unit.force();
                     break;
-                case LORRAVIA.Unit.UnitType.BondStrength:
+                case LORRAVIA.Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH:
                     changeStr = Unit.bond_strength();
                     break;
-                case LORRAVIA.Unit.UnitType.JointStiffness:
+                case LORRAVIA.Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH:
                     changeStr = Unit.joint_stiffness();
                     break;
-                case LORRAVIA.Unit.UnitType.MomentOfInertia:
+                case LORRAVIA.Unit.UnitType.MOMENT_OF_INERTIA:
                     changeStr = Unit.moment_of_inertia();
                     break;
-                case LORRAVIA.Unit.UnitType.LengthPerTime:
+                case LORRAVIA.Unit.UnitType.LENGTH_PER_TIME:
                     changeStr = Unit.length_per_time(style);
                     break;
-                case LORRAVIA.Unit.UnitType.VolumePerTime:
+                case LORRAVIA.Unit.UnitType.VOLUME_PER_TIME:
                     changeStr = Unit.volume_per_time(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Mass:
+                case LORRAVIA.Unit.UnitType.MASS:
                     changeStr = Unit.mass(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Empty:
+                case LORRAVIA.Unit.UnitType.UNITLESS:
                     changeStr = String.Empty;
                     break;
-                case LORRAVIA.Unit.UnitType.Permeability:
+                case LORRAVIA.Unit.UnitType.PERMEABILITY:
                     changeStr = Unit.permeability(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Stiffness:
+                case LORRAVIA.Unit.UnitType.STIFFNESS:
                     changeStr = Unit.stiffness(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Volume:
+                case LORRAVIA.Unit.UnitType.VOLUME:
                     changeStr = Unit.volume(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Angle:
+                case LORRAVIA.Unit.UnitType.ANGLE:
                     changeStr = Unit.angle(style);
                     break;
-                case LORRAVIA.Unit.UnitType.PressurePerLength:
+                case LORRAVIA.Unit.UnitType.PRESSURE_PER_LENGTH:
                     changeStr = Unit.pressure() + "/" + Unit.length();
                     break;
-                case LORRAVIA.Unit.UnitType.VolumePerVolume:
+                case LORRAVIA.Unit.UnitType.VOLUME_PER_VOLUME:
                     changeStr = Unit.volume() + "/" + Unit.volume();
                     break;
-                case LORRAVIA.Unit.UnitType.OneOverPressure:
+                case LORRAVIA.Unit.UnitType.INVERSE_PRESSURE:
                     changeStr = "1/" + Unit.pressure();
                     break;
-                case LORRAVIA.Unit.UnitType.MassPerLength:
+                case LORRAVIA.Unit.UnitType.WEIGHT:
                     changeStr = Unit.mass(style) + "/" + Unit.length();
                     break;
-                case LORRAVIA.Unit.UnitType.Time:
+                case LORRAVIA.Unit.UnitType.TIME:
                     changeStr = Unit.time(style);
                     break;
-                case LORRAVIA.Unit.UnitType.MassPerTime:
+                case LORRAVIA.Unit.UnitType.MASS_PER_TIME:
                     changeStr = Unit.mass(style) + "/" + Unit.time(style);
                     break;
-                case LORRAVIA.Unit.UnitType.AnglePerTime:
+                case LORRAVIA.Unit.UnitType.ANGLE_PER_TIME:
                     changeStr = Unit.angle(style) + "/" + Unit.time(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Energy:
+                case LORRAVIA.Unit.UnitType.ENERGY:
                     changeStr = Unit.energy(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Percent:
+                case LORRAVIA.Unit.UnitType.PERCENT:
                     changeStr = Unit.percent(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Nodal_Mass:
+                case LORRAVIA.Unit.UnitType.NODAL_MASS:
                     changeStr = Unit.nodal_mass(style);
                     break;
-                case LORRAVIA.Unit.UnitType.Density:
+                case LORRAVIA.Unit.UnitType.DENSITY:
                     changeStr = Unit.mass(style) + "/" + Unit.volume();
                     break;
-                case LORRAVIA.Unit.UnitType.Acceleration:
+                case LORRAVIA.Unit.UnitType.ACCELERATION:
                     changeStr = Unit.acceleration(style);
                     break;
             }

@@ -329,12 +329,12 @@ namespace LORRAVIA
                     double max = element.Item("max", d.max);
 
                     d.set_all_values(
-                        mean: element.Item("mean", d.mean),
-                        dist: element.Item("dist", d.dist),
-                        stdv: element.Item("stdv", d.stdv),
-                        min: min,
-                        max: max,
-                        is_in_use: element.Item("isInUse", d.isInUse)
+                        mean_: element.Item("mean", d.mean),
+                        distType_: element.Item("dist", d.dist),
+                        stdv_: element.Item("stdv", d.stdv),
+                        rel_min_: min,
+                        rel_max_: max,
+                        isInUse_: element.Item("isInUse", d.isInUse)
                     );
 
                     return d;

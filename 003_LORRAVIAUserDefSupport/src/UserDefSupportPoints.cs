@@ -1,7 +1,6 @@
 using System;
 using LORRAVIA.IO.CSV;
 using LORRAVIA.Unit;
-using xmlio;
 
 namespace LORRAVIA.UserDefSupport
 {
@@ -47,8 +46,8 @@ namespace LORRAVIA.UserDefSupport
         /// </summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            this.Distance = Units.SpecialConversions(this.Distance, oldUnit, newUnit, LORRAVIA.Unit.UnitType.kAngleType, 3);
-            this.Capacity = Units.SpecialConversions(this.Capacity, oldUnit, newUnit, LORRAVIA.Unit.UnitType.kStressType, 3);
+            this.Distance = Units.SpecialConversions(this.Distance, oldUnit, newUnit, LORRAVIA.Unit.UnitType.ANGLE, 3);
+            this.Capacity = Units.SpecialConversions(this.Capacity, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
         /// <summary>
@@ -66,8 +65,8 @@ namespace LORRAVIA.UserDefSupport
         public RFCPropertyTree buildTree()
         {
             RFCPropertyTree root = new RFCPropertyTree("UserDefSupportPoints");
-            root.AddNodeToRoot("Distance", eLORRAVIAPropertyTreeFilters.kNone);
-            root.AddNodeToRoot("Capacity", eLORRAVIAPropertyTreeFilters.kNone);
+            root.AddNodeToRoot("Distance", eRFCPropertyTreeFilters.NONE);
+            root.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.NONE);
 
             return root;
         }

@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Docking;
 using LORRAVIACommon;
+using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

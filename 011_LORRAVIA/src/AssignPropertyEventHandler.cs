@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using LORRAVIA.AppActions;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

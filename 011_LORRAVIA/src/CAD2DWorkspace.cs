@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

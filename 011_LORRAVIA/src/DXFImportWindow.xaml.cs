@@ -9,6 +9,7 @@ using System.Windows.Threading;
 using System.Collections.ObjectModel;
 
 using SimpleDXF;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

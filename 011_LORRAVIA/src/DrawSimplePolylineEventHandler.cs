@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using LORRAVIA.UserInterface;
 
 
 namespace LORRAVIA

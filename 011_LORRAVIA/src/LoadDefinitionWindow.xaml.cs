@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using LORRAVIA.AppActions;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {
@@ -47,7 +48,7 @@ namespace LORRAVIA
             }
         }
 
-        public LORRAVIAGenericEventHandler RefreshItemsPostProcess { get; set; } = null;
+        public RFCGenericEventHandler RefreshItemsPostProcess { get; set; } = null;
         /// <summary>
         /// Runs the post-process after the grid refresh so listeners see the rows as they now
         /// stand.

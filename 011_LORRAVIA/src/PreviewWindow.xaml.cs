@@ -15,6 +15,7 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using CAD2DInterface.APIInterface;
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -4,6 +4,7 @@ using CAD2DModel.Models;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

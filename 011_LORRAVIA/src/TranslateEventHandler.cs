@@ -1,4 +1,5 @@
 using LORRAVIA.AppActions;
+using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,5 @@
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 using System.Linq;
 using System.Windows;
 using System.Windows.Shapes;

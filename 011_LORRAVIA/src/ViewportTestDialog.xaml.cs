@@ -1,4 +1,5 @@
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 using System.Runtime.CompilerServices;
 using System.Windows;
 

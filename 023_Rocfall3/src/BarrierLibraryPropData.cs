@@ -1,5 +1,6 @@
 using RF3_Managed;
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

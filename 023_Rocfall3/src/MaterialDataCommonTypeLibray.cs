@@ -1,4 +1,5 @@
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,7 +55,7 @@ namespace Rocfall3
 
             if (attr != null)
             {
-                var validation = new RFCDoubleValidation(attr.rangeString, pInfo);
+                var validation = new LORRAVIADoubleValidation(attr.rangeString, pInfo);
                 stats.rangeMin = validation.getMinValue();
                 stats.rangeMax = validation.getMaxValue();
             }

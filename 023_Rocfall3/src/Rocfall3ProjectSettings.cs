@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 using System.Drawing;
 using Point = devDept.Geometry.Point3D;
 using Vector = devDept.Geometry.Vector3D;

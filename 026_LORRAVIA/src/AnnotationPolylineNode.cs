@@ -263,7 +263,7 @@ namespace LORRAVIA
             foreach (var p in _propertyList ?? new List<PropertyData>())
             {
                 RFCPropertyTree tree = (p as IRFCProperty).buildTree(cad2DProj as IStagedProject);
-                tree.SetFilter(eLORRAVIAPropertyTreeFilters.TESTINGONLY);
+                tree.SetFilter(eRFCPropertyTreeFilters.TESTINGONLY);
                 _propertyTrees.Add(tree);
             }
 

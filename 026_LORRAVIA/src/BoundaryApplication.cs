@@ -1,4 +1,4 @@
-using LORRAVIAJson;
+using RFCJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,15 +26,15 @@ namespace LORRAVIA
         /// </summary>
         readonly HashSet<Polyline2DNode> _attachedNodes = new HashSet<Polyline2DNode>();
 
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         protected List<BoundaryPointAttachment> _boundaryAttachments = new List<BoundaryPointAttachment>();
         public GluePoly BoundaryConstruction = null;
 
-        public LORRAVIAGenericEventHandler ApplicationGeometryChanged;
-        public LORRAVIAGenericEventHandler ApplicationMustBeDeleted;
+        public RFCGenericEventHandler ApplicationGeometryChanged;
+        public RFCGenericEventHandler ApplicationMustBeDeleted;
 
-        LORRAVIAGenericEventHandler _firstPointSetListener;
-        LORRAVIAGenericEventHandler _secondPointSetListener;
+        RFCGenericEventHandler _firstPointSetListener;
+        RFCGenericEventHandler _secondPointSetListener;
 
         protected ICAD2DStagedProject _project = null;
         public BoundaryApplication(ICAD2DStagedProject project) { _project = project; }
@@ -103,7 +103,7 @@ namespace LORRAVIA
             BoundaryConstruction = null;
         }
 
-        public void SetConstructionPointSetListeners(LORRAVIAGenericEventHandler firstPointSetListener, LORRAVIAGenericEventHandler secondPointSetListener)
+        public void SetConstructionPointSetListeners(RFCGenericEventHandler firstPointSetListener, RFCGenericEventHandler secondPointSetListener)
         {
             _firstPointSetListener = firstPointSetListener;
             _secondPointSetListener = secondPointSetListener;

@@ -1,5 +1,5 @@
 using System;
-using LORRAVIAJson;
+using RFCJson;
 
 
 namespace LORRAVIA {
@@ -8,7 +8,7 @@ namespace LORRAVIA {
 /// </summary>
 public abstract class BoundaryApplicationNode : CAD2DGeometryNode, ICloneable	{
 	#region Properties
-		[LORRAVIAJson.Serializable]
+		[RFCJson.Serializable]
 		private BoundaryApplication _applicationDefinition;
 		public BoundaryApplication ApplicationDefinition { get => _applicationDefinition; private set => _applicationDefinition = value; }
 

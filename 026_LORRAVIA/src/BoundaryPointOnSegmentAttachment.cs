@@ -1,4 +1,4 @@
-using LORRAVIAJson;
+using RFCJson;
 using System;
 
 namespace LORRAVIA
@@ -15,7 +15,7 @@ namespace LORRAVIA
         /// Saved as the node UID plus the segment index; loading only fills _segmentWriteable until
         /// RelinkProject resolves it.
         /// </summary>
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         protected Tuple<string, int> _segmentSaveable
         {
             get { return new Tuple<string, int>(_segment.Item1.UID, _segment.Item2); }
@@ -26,7 +26,7 @@ namespace LORRAVIA
         /// Fraction along the segment, where 0 is the start vertex and 1 is the end vertex; for
         /// example 0.25 on a segment from (0,0) to (8,0) is (2,0).
         /// </summary>
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         protected double _percentDistanceAlongSegment;
 
         internal Tuple<Polyline2DNode, int> Segment

@@ -1,4 +1,4 @@
-using LORRAVIAJson;
+using RFCJson;
 using System;
 
 namespace LORRAVIA
@@ -20,7 +20,7 @@ namespace LORRAVIA
         /// Saving writes the node UID rather than the node itself; loading only fills
         /// _vertexWriteable, so _vertex stays unset until RelinkProject runs.
         /// </summary>
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         protected Tuple<string, int> _vertexSaveable
         {
             get { return new Tuple<string, int>(_vertex.Item1.UID, _vertex.Item2); }

@@ -2,9 +2,9 @@ namespace LORRAVIA
 {
     public class CAD2DGeometryNode : CADNode, ICopyAssignable, IRFCProperty
     {
-        public LORRAVIAGenericEventHandler NodeGeometryChanged;
+        public RFCGenericEventHandler NodeGeometryChanged;
 
-        [LORRAVIAJson.SerializableAttribute]
+        [RFCJson.SerializableAttribute]
         private bool _isSelectable = true;
         public bool IsSelectable
         {
@@ -42,7 +42,7 @@ namespace LORRAVIA
         public virtual RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("Name", eLORRAVIAPropertyTreeFilters.None);
+            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.NONE);
             return tree;
         }
     }

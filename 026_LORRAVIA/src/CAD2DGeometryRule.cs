@@ -57,7 +57,7 @@ namespace LORRAVIA
         {
             var database = cadProject.Database;
             var primaryNodes = RetrievePrimaryNodes(database).OfType<Polyline2DNode>().ToList();
-            var intersector = new RFCPolylineIntersector();
+            var intersector = new LORRAVIAPolylineIntersector();
 
             var epsilon = CAD2DGeometryRule.GetEpsilon(primaryNodes);
             

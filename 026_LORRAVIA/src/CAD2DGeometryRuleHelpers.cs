@@ -21,7 +21,7 @@ namespace LORRAVIA
                 Intersecting2DPolyline intersectPoly = poly as Intersecting2DPolyline;
                 if (intersectPoly != null)
                 {
-                    intersectingPolylines.Add(new PolylineIntersectionPoints(intersectPoly));
+                    intersectingPolylines.Add(new PolylineIntersectionPoints(intersectPoly, null));
                 }
             }
 

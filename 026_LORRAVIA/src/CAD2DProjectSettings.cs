@@ -45,7 +45,7 @@ public abstract class CAD2DProjectSettings : PropertyChangedRaiser, IXMLConverti
 	}
 	
 	public Units units { get; set; }
-	public System.Collections.ObjectModel.ReadOnlyObservableCollection<Stage> Stages => _proj.Stages;
+	public IReadOnlyObservableCollection<Stage> Stages => _proj.Stages;
 	public GroundwaterSettings GWSettings		{get; set;}
 }
 }

@@ -9,13 +9,13 @@ namespace LORRAVIA
     /// </summary>
     public abstract class CADNode : PropertyChangedRaiser, ICopyAssignable
     {
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         private string _uid;
 
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         private string _name;
 
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         private ReferencedStageDictionary<GroupModel> _nodeGrouping;
 
         protected IStagedProject _stagedProject;
@@ -114,12 +114,45 @@ namespace LORRAVIA
         /// </summary>
         public virtual void DisconnectListeners()
         {
+            if (_stagedProject != null)
+            {
+                _stagedProject.PreviewStageCollectionChange -= OnPreviewStagesChange;
+                _stagedProject.Stages.CollectionChanged -= OnStagesChanged;
+            }
         }
 
         /// <summary>
         /// Attaches the node again to what DisconnectListeners detached it from.
         /// </summary>
         public virtual void ReconnectListeners()
+        {
+            connectListeners();
+        }
+
+        /// <summary>
+        /// Attaches the node to the stage changes of its project; DisconnectListeners must mirror
+        /// it.
+        /// </summary>
+        protected virtual void connectListeners()
+        {
+            if (_stagedProject != null)
+            {
+                _stagedProject.PreviewStageCollectionChange += OnPreviewStagesChange;
+                _stagedProject.Stages.CollectionChanged += OnStagesChanged;
+            }
+        }
+
+        /// <summary>
+        /// Called before a stage is added to or removed from the project.
+        /// </summary>
+        public virtual void OnPreviewStagesChange(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs args)
+        {
+        }
+
+        /// <summary>
+        /// Called after the project's stages changed.
+        /// </summary>
+        public virtual void OnStagesChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs args)
         {
         }
     }

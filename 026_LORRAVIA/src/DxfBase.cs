@@ -4,7 +4,6 @@ using System.IO;
 using AlphaFS = Alphaleonis.Win32.Filesystem;
 using System.Windows.Documents.DocumentStructures;
 using System.Windows.Media;
-using CXGeom;
 using System.Linq;
 using System.Windows;
 

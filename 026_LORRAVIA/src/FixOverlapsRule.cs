@@ -109,7 +109,7 @@ namespace LORRAVIA {
                             // The prioritized node, if present, is always the copy kept, whatever
                             // its type order.
                             if (pEntToPrioritize != null &&
-                                ObjectExtension.ReferenceEquals(pOverlap.arEnt[i], pEntToPrioritize)) {
+                                object.ReferenceEquals(pOverlap.arEnt[i], pEntToPrioritize)) {
                                 type_ind = i;
                                 break;
                             }

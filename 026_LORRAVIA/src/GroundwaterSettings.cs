@@ -55,20 +55,20 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	/// </summary>
 	public RFCPropertyTree buildTree( IStagedProject proj ) {
 		var node = new RFCPropertyTree( this );
-		node.AddNodeToRoot( "Method", eLORRAVIAPropertyTreeFilters.None );
-		node.AddNodeToRoot( "PoreFluidWeight", eLORRAVIAPropertyTreeFilters.None );
+		node.AddNodeToRoot( "Method", eRFCPropertyTreeFilters.NONE );
+		node.AddNodeToRoot( "PoreFluidWeight", eRFCPropertyTreeFilters.NONE );
 
 		if ( isTransient() ) {
-			node.AddNodeToRoot( "PWPMethodByStage", eLORRAVIAPropertyTreeFilters.None );
+			node.AddNodeToRoot( "PWPMethodByStage", eRFCPropertyTreeFilters.NONE );
 		}
 		if ( isTransient() || Method == GWMethod.Iterative ) {
-			node.AddNodeToRoot( "Tolerance", eLORRAVIAPropertyTreeFilters.None );
-			node.AddNodeToRoot( "TimeSteps", eLORRAVIAPropertyTreeFilters.None );
-			node.AddNodeToRoot( "is_auto_time", eLORRAVIAPropertyTreeFilters.None );
-			node.AddNodeToRoot( "max_num_iterations", eLORRAVIAPropertyTreeFilters.None );
-			node.AddNodeToRoot( "fluid_bulk_modulus", eLORRAVIAPropertyTreeFilters.None );
-			node.AddNodeToRoot( "is_add_fluid_body_force", eLORRAVIAPropertyTreeFilters.None );
-			node.AddNodeToRoot( "is_scale_tolerance", eLORRAVIAPropertyTreeFilters.None );
+			node.AddNodeToRoot( "Tolerance", eRFCPropertyTreeFilters.NONE );
+			node.AddNodeToRoot( "TimeSteps", eRFCPropertyTreeFilters.NONE );
+			node.AddNodeToRoot( "is_auto_time", eRFCPropertyTreeFilters.NONE );
+			node.AddNodeToRoot( "max_num_iterations", eRFCPropertyTreeFilters.NONE );
+			node.AddNodeToRoot( "fluid_bulk_modulus", eRFCPropertyTreeFilters.NONE );
+			node.AddNodeToRoot( "is_add_fluid_body_force", eRFCPropertyTreeFilters.NONE );
+			node.AddNodeToRoot( "is_scale_tolerance", eRFCPropertyTreeFilters.NONE );
 		}
 
 		return node;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using LORRAVIAJson;
+using RFCJson;
 
 namespace LORRAVIA
 {
@@ -13,10 +13,10 @@ namespace LORRAVIA
     {
         #region members
 
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         private List<LORRAVIA2DPoint> _baseGeometry;
 
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         private Dictionary<int, List<Tuple<double, LORRAVIA2DPoint>>> _intersectedPoints = new Dictionary<int, List<Tuple<double, LORRAVIA2DPoint>>>();
 
         /// <summary>

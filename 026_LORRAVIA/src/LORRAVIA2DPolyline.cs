@@ -9,7 +9,7 @@ namespace LORRAVIA
     /// </summary>
     public class LORRAVIA2DPolyline : Polyline2D
     {
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         private List<LORRAVIA2DPoint> _points = new List<LORRAVIA2DPoint>();
 
         protected LORRAVIA2DPolyline()

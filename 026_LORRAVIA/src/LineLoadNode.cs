@@ -1,6 +1,6 @@
 using System;
 
-using LORRAVIAJson;
+using RFCJson;
 
 
 namespace LORRAVIA

@@ -1,5 +1,5 @@
 using System;
-using LORRAVIAJson;
+using RFCJson;
 
 
 namespace LORRAVIA
@@ -11,7 +11,7 @@ namespace LORRAVIA
 	public abstract class LoadNode : BoundaryApplicationNode
 	{
 		#region Properties
-		[LORRAVIAJson.Serializable]
+		[RFCJson.Serializable]
 		private LoadDefinition _definition;
 		public LoadDefinition Definition { get => _definition; private set => _definition = value; }
 		#endregion

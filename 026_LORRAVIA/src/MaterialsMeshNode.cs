@@ -9,7 +9,7 @@ namespace LORRAVIA
     {
         ICAD2DStagedProject _proj;
 
-        public LORRAVIAGenericEventHandler MaterialAssignmentChanged;
+        public RFCGenericEventHandler MaterialAssignmentChanged;
 
         public LORRAVIA2DPoint EditingPoint { get; set; }
         public bool hasBeenMeshed { get { return Points.Count > 0; } }

@@ -20,7 +20,7 @@ namespace LORRAVIA
         {
         }
 
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         private LORRAVIA2DPoint _point;
 
         public LORRAVIA2DPoint Point

@@ -11,7 +11,7 @@ namespace LORRAVIA
     /// </summary>
     public abstract class Polyline2D : ICopyAssignable
     {
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         protected bool _isPolygon;
 
         /// <summary>

@@ -8,11 +8,11 @@ namespace LORRAVIA
     /// Polyline project node. Moving the whole shape uses a single preview clone kept in
     /// _clonedNodeForTranslation.
     /// </summary>
-    [LORRAVIAJson.RuntimeType]
+    [RFCJson.RuntimeType]
     public class Polyline2DNode : CAD2DGeometryNode, ITranslateable
     {
 
-        [LORRAVIAJson.Serializable]
+        [RFCJson.Serializable]
         protected Polyline2D _polyline;
 
         private Polyline2DNode _clonedNodeForTranslation;

@@ -10,8 +10,8 @@ namespace LORRAVIA
 	/// </summary>
 	public class RemoveUnattachedBoundaryApplicationsRule : CAD2DGeometryFixRule {
 		public RemoveUnattachedBoundaryApplicationsRule() {
-			AddPrimaryNodeType( typeof(BoundaryApplicationNode).GetTypeInfo(), requiredOnMatch: true );
-			AddSecondaryNodeType( typeof(Polyline2DNode).GetTypeInfo(), requiredOnMatch: true );
+			AddPrimaryNodeType( typeof(BoundaryApplicationNode).GetTypeInfo(), includeSubTypes: true );
+			AddSecondaryNodeType( typeof(Polyline2DNode).GetTypeInfo(), includeSubTypes: true );
 		}
 
 		public override void Execute( CAD2DProject cadProject ) {

@@ -1,4 +1,4 @@
-using LORRAVIAJson;
+using RFCJson;
 
 
 namespace LORRAVIA

@@ -1,4 +1,3 @@
-using CADApplication;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;

@@ -1,5 +1,3 @@
-using CADApplication;
-using CADModel;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Editors;
 using System;
@@ -157,7 +155,7 @@ namespace LORRAVIA
         {
             return GetStageMax(p) + 1;
         }
-        public ReadOnlyObservableCollection<Stage> Stages
+        public IReadOnlyObservableCollection<Stage> Stages
         {
             get
             {
@@ -1406,15 +1404,15 @@ namespace LORRAVIA
         {
             // With no context these display calls do nothing, so they are safe to call during a
             // context switch.
-            ActiveProjectViewContext?.CADProject.GeomGraph.GeometryDisplayControl.addNodeToSelection(node);
+            ActiveProjectViewContext?.CADProject.GeomGraph.GeometryDisplayControl.addNodeToSelection(node, this);
         }
         private void RemoveNodeFromGeomDisplaySelection(CAD3DNode node)
         {
-            ActiveProjectViewContext?.CADProject.GeomGraph.GeometryDisplayControl.removeNodeFromSelection(node);
+            ActiveProjectViewContext?.CADProject.GeomGraph.GeometryDisplayControl.removeNodeFromSelection(node, this);
         }
         private void ClearGeomDisplaySelection()
         {
-            ActiveProjectViewContext?.CADProject.GeomGraph.GeometryDisplayControl.ClearSelection();
+            ActiveProjectViewContext?.CADProject.GeomGraph.GeometryDisplayControl.ClearSelection(this);
         }
         /// <summary>
         /// Every selection command is disabled with no context, or while the display filter hides

@@ -1,4 +1,3 @@
-using LORRAVIA.CAD;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -47,8 +46,8 @@ namespace LORRAVIA
 
         public EntityScheduleVisibilityCheckbox()
         {
-            MouseEnter += new MouseEventHandler(OnMouseEnter);
-            MouseLeave += new MouseEventHandler(OnMouseLeave);
+            MouseEnter += new System.Windows.Input.MouseEventHandler(OnMouseEnter);
+            MouseLeave += new System.Windows.Input.MouseEventHandler(OnMouseLeave);
         }
 
         private void OnMouseEnter(object sender, MouseEventArgs e)

@@ -116,7 +116,7 @@ namespace LORRAVIA
 				RaisePropertyChanged("DisplayTextColour", oldVal, _displayTextColour);
 		}
 
-		EntityStageViewModelContiguityLocation _appliedPropertyContiguityLocation = EntityStageViewModelContiguityLocation.Isolated;
+		EntityStageViewModelContiguityLocation _appliedPropertyContiguityLocation = EntityStageViewModelContiguityLocation.StartAndEnd;
 		public EntityStageViewModelContiguityLocation AppliedPropertyContiguityLocation
 		{
 			get { return _appliedPropertyContiguityLocation; }

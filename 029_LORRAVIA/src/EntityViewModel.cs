@@ -1,5 +1,3 @@
-using CADApplication;
-using CADModel;
 using DevExpress.Mvvm;
 using System;
 using System.Collections.Generic;
@@ -8,8 +6,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media;
-using static CADApplication.ColourPickerControl;
-using static CADApplication.DescriptionPropertyNames;
 
 namespace LORRAVIA
 {

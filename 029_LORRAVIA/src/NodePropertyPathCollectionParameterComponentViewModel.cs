@@ -16,7 +16,7 @@ namespace LORRAVIA
                                                                     base(searchService,
                                                                          new Dictionary<Object, string>
                                                                          {
-                                                                             { BooleanCombininatorType.AND, "all" }, { BooleanCombininatorType.OR, "any" }
+                                                                             { BooleanCombininatorType.All, "all" }, { BooleanCombininatorType.Any, "any" }
                                                                          }
                                                                         )
         {

@@ -42,7 +42,7 @@ namespace LORRAVIA
             // different kinds. An empty selection gives the default SearchablePropertyKind value.
             SearchablePropertyKind kind = SelectedPossibleProperties.Select(p => _searchService.GetSearchablePropertyAttribute(p).Kind)
                                                                     .Distinct().SingleOrDefault();
-            if (kind == SearchablePropertyKind.NORMAL)
+            if (kind == SearchablePropertyKind.Selector)
             {
                 // Distinct merges repeated values. If there are no values, this step has no
                 // successor.
@@ -54,7 +54,7 @@ namespace LORRAVIA
                 }
                 return new NodePropertyPathSelectorParameterComponentViewModel(_searchService, possibleValues);
             }
-            if (kind == SearchablePropertyKind.COLLECTION)
+            if (kind == SearchablePropertyKind.Collection)
             {
                 // A collection property is always followed by the all/any choice, whatever its
                 // element type.

@@ -1,15 +1,13 @@
 using DevExpress.Mvvm;
-using EntityBackend.Dataflow.Serial;
 using GeneralLib;
 using LORRAVIA.Model;
-using LORRAVIADataType.Commands.CADCommands;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using TypeDecorator = LORRAVIA.Model.TypeDecorator;
+using TypeDecorator = LORRAVIA.TypeDecorator;
 
 namespace LORRAVIA
 {
@@ -352,7 +350,7 @@ namespace LORRAVIA
             var firstComponent = searchService.GetSearchableTypeDecorators().FirstOrElse(td => td.Name.StartsWith(componentStrs[0], StringComparison.InvariantCultureIgnoreCase),
                 TypeDecorator.EMPTY);
 
-            if(firstComponent.Kind == TypeDecoratorKind.StageProject)
+            if(firstComponent.Kind == TypeDecoratorKind.STAGED)
             {
                 vm = new NodeStagedPropertySearchTokenViewModel(searchEditor, searchService);
             }

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using CADApplication;
 using GeneralLib.Windows;
 using System;
 using System.Windows;

@@ -1,9 +1,5 @@
 using DevExpress.Mvvm;
-using EntityBackend.Dataflow.Serial;
-using EntityBackend.Dataflow.Serial.Filter;
 using LORRAVIA.Model;
-using LORRAVIADataType.Commands.CADCommands;
-using LORRAVIADataType.Serial.Model.Core;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -257,7 +253,7 @@ namespace LORRAVIA
             {
                 var vm = sender as NodePropertySearchTokenViewModelBase;
                     if (vm.PropertyPath == null) return;
-                if(vm.PropertyPath.TypeDecorator.Kind == TypeDecoratorKind.StageProject)
+                if(vm.PropertyPath.TypeDecorator.Kind == TypeDecoratorKind.STAGED)
                 {
                     if (!(vm is NodeStagedPropertySearchTokenViewModel))
                     {

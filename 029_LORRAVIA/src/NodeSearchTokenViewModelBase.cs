@@ -1,4 +1,3 @@
-using CADApplication;
 using DevExpress.Mvvm;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,9 +1,7 @@
-using CADApplication;
 using GeneralLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static CADApplication.DescriptionPropertyNames;
 using static LORRAVIA.INodeSearchTerm;
 
 namespace LORRAVIA
@@ -18,7 +16,7 @@ namespace LORRAVIA
 
         #region Staged parameter fields
 
-        private BooleanCombininatorType _stageSearchMode = BooleanCombininatorType.OR;
+        private BooleanCombininatorType _stageSearchMode = BooleanCombininatorType.Any;
         public BooleanCombininatorType StageSearchMode { get => _stageSearchMode; set { if (_stageSearchMode != value) { var oldValue = _stageSearchMode; _stageSearchMode = value; RaisePropertyChanged(nameof(StageSearchMode), oldValue, value); } } }
 
         private void OnStageSearchModeChanged(object sender, PropertyChangedExtendedEventArgs e)
@@ -135,7 +133,7 @@ namespace LORRAVIA
             }
         }
 
-        protected override List<object> GetUsedValues(SearchPath path, CADModel.ICAD3DProject cadProj)
+        protected override List<object> GetUsedValues(SearchPath path, ICAD3DProject cadProj)
         {
             // Candidate values come from the nodes' applied properties, not from the node
             // properties themselves.

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Xml;
 
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;

@@ -14,7 +14,7 @@ namespace LORRAVIA
         /// </summary>
         public bool spill { get; set; }
 
-        public BCGeometryApplicationAdvancedSettings(Window parent) : base(parent, modeless: true)
+        public BCGeometryApplicationAdvancedSettings(Window parent) : base(parent)
         {
             DataContext = this;
             InitializeComponent();

@@ -52,7 +52,7 @@ namespace LORRAVIA
         public BCGeometryApplicationDirection view { get; private set; }
 
 
-        public BCGeometryApplicationSelector(Window parent,Workspace workspace_, bool has_selected_surfaces) : base(parent, modeless: true)
+        public BCGeometryApplicationSelector(Window parent,Workspace workspace_, bool has_selected_surfaces) : base(parent)
         {
             DataContext = this;
             mode = BCGeometryApplicationMode.BOX;

@@ -12,7 +12,7 @@ namespace LORRAVIA
         /// </summary>
         public BCApplicationWizardParameters params_ { get; set; }
 
-        public BasepointWindow(Window parent, BCApplicationWizardParameters p) : base(parent, modeless: true)
+        public BasepointWindow(Window parent, BCApplicationWizardParameters p) : base(parent)
         {
             params_ = p;
             DataContext = this;

@@ -8,6 +8,7 @@ using System.Windows.Media;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using DevExpress.Mvvm.Native;
+using LORRAVIA.UserInterface;
 using Color = System.Windows.Media.Color;
 
 namespace LORRAVIA

@@ -25,7 +25,7 @@ namespace LORRAVIA
             }
         }
 
-        private RFCSpinEdit depth;
+        private LORRAVIASpinEdit depth;
         public int Depth
         {
             get
@@ -41,7 +41,7 @@ namespace LORRAVIA
         }
 
         // First corner of the box
-        private RFCSpinEdit cornerX0, cornerY0, cornerZ0;
+        private LORRAVIASpinEdit cornerX0, cornerY0, cornerZ0;
         public Point3D Corner0
         {
             get
@@ -60,7 +60,7 @@ namespace LORRAVIA
         }
 
         // Second corner of the box
-        private RFCSpinEdit cornerX1, cornerY1, cornerZ1;
+        private LORRAVIASpinEdit cornerX1, cornerY1, cornerZ1;
         public Point3D Corner1
         {
             get
@@ -174,19 +174,19 @@ namespace LORRAVIA
             internalGrid.Children.Add(corner1Label);
 
             // First Corner
-            cornerX0 = new RFCSpinEdit();
+            cornerX0 = new LORRAVIASpinEdit();
             cornerX0.IsTabStop = true;
             cornerX0.EditValueChanged += OnDoubleChanged;
             Grid.SetRow(cornerX0, 1);
             Grid.SetColumn(cornerX0, 1);
 
-            cornerY0 = new RFCSpinEdit();
+            cornerY0 = new LORRAVIASpinEdit();
             cornerY0.IsTabStop = true;
             cornerY0.EditValueChanged += OnDoubleChanged;
             Grid.SetRow(cornerY0, 1);
             Grid.SetColumn(cornerY0, 2);
 
-            cornerZ0 = new RFCSpinEdit();
+            cornerZ0 = new LORRAVIASpinEdit();
             cornerZ0.IsTabStop = true;
             cornerZ0.EditValueChanged += OnDoubleChanged;
             Grid.SetRow(cornerZ0, 1);
@@ -197,19 +197,19 @@ namespace LORRAVIA
             internalGrid.Children.Add(cornerZ0);
 
             // Seconde Corner
-            cornerX1 = new RFCSpinEdit();
+            cornerX1 = new LORRAVIASpinEdit();
             cornerX1.IsTabStop = true;
             cornerX1.EditValueChanged += OnDoubleChanged;
             Grid.SetRow(cornerX1, 2);
             Grid.SetColumn(cornerX1, 1);
 
-            cornerY1 = new RFCSpinEdit();
+            cornerY1 = new LORRAVIASpinEdit();
             cornerY1.IsTabStop = true;
             cornerY1.EditValueChanged += OnDoubleChanged;
             Grid.SetRow(cornerY1, 2);
             Grid.SetColumn(cornerY1, 2);
 
-            cornerZ1 = new RFCSpinEdit();
+            cornerZ1 = new LORRAVIASpinEdit();
             cornerZ1.IsTabStop = true;
             cornerZ1.EditValueChanged += OnDoubleChanged;
             Grid.SetRow(cornerZ1, 2);
@@ -219,7 +219,7 @@ namespace LORRAVIA
             internalGrid.Children.Add(cornerY1);
             internalGrid.Children.Add(cornerZ1);
 
-            depth = new RFCSpinEdit();
+            depth = new LORRAVIASpinEdit();
             // Depth stays a whole number to match the int Depth property.
             depth.IsFloatValue = false;
             depth.IsTabStop = true;

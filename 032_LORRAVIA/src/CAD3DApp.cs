@@ -321,7 +321,7 @@ namespace LORRAVIA
         /// <param name="filter">The types of properties to include in the tree</param>
         /// <param name="parent">The dialog's parent window</param>
         /// <returns></returns>
-        public override LORRAVIAPropertyGenerator GetPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, eLORRAVIAPropertyTreeFilters filter = eLORRAVIAPropertyTreeFilters.All, Window parent = null)
+        public override LORRAVIAPropertyGenerator GetPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, eRFCPropertyTreeFilters filter = eRFCPropertyTreeFilters.All, Window parent = null)
         {
             // This always returns the 3D generator. The literal true is passed on to it, and
             // filter is forwarded unchanged. The parent window is not passed to the generator.

@@ -12,7 +12,6 @@ using devDept.Eyeshot;
 using System.Diagnostics;
 using LORRAVIA.Unit;
 using devDept.Geometry;
-using RocPlot;
 
 namespace LORRAVIA
 {

@@ -11,7 +11,6 @@ using System.Reflection;
 using libxl;
 using System.IO;
 using Microsoft.Win32;
-using Dallatix.TerrainGeneration;
 using System.Windows.Input;
 using System.Linq.Expressions;
 using devDept.Eyeshot.Labels;
@@ -23,7 +22,6 @@ using System.Runtime.CompilerServices;
 using Size = System.Drawing.Size;
 using System.Windows.Threading;
 using LORRAVIA.StageFactors;
-using LORRAVIA.Scenes;
 
 using System.Collections;
 

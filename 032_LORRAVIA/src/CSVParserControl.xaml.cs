@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using DevExpress.Xpf.Editors;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {
@@ -69,7 +70,7 @@ namespace LORRAVIA
         /// Adds a label followed by a spin edit to the first panel that still has room. The lower
         /// bound is fixed at 1 because column indices here are one-based.
         /// </summary>
-        public RFCSpinEdit AddSpinEditControl(string name, int max_val, int value, EditValueChangedEventHandler XthIntBoxValueChanged)
+        public LORRAVIASpinEdit AddSpinEditControl(string name, int max_val, int value, EditValueChangedEventHandler XthIntBoxValueChanged)
         {
             int minValue = 1; // This is currently Hardcoded because the value is same in every use case we will need.
             // A simple edit option exists to change this value.
@@ -101,7 +102,7 @@ namespace LORRAVIA
             }
 
 
-            var XthIntBox = new RFCSpinEdit();
+            var XthIntBox = new LORRAVIASpinEdit();
             XthIntBox.MinWidth = 80;
             XthIntBox.MaxWidth = 80;
             XthIntBox.Width = 80;
@@ -138,27 +139,27 @@ namespace LORRAVIA
         {
             foreach (var child in ColumnDefinitionStackPanel.Children)
             {
-                if (child is RFCSpinEdit)
+                if (child is LORRAVIASpinEdit)
                 {
-                    (child as RFCSpinEdit).EditValueChanged -= XthIntBoxValueChanged;
+                    (child as LORRAVIASpinEdit).EditValueChanged -= XthIntBoxValueChanged;
                 }
             }
             ColumnDefinitionStackPanel.Children.Clear();
 
             foreach (var child in ColumnDefinitionStackPanel1.Children)
             {
-                if (child is RFCSpinEdit)
+                if (child is LORRAVIASpinEdit)
                 {
-                    (child as RFCSpinEdit).EditValueChanged -= XthIntBoxValueChanged;
+                    (child as LORRAVIASpinEdit).EditValueChanged -= XthIntBoxValueChanged;
                 }
             }
             ColumnDefinitionStackPanel1.Children.Clear();
 
             foreach (var child in ColumnDefinitionStackPanel2.Children)
             {
-                if (child is RFCSpinEdit)
+                if (child is LORRAVIASpinEdit)
                 {
-                    (child as RFCSpinEdit).EditValueChanged -= XthIntBoxValueChanged;
+                    (child as LORRAVIASpinEdit).EditValueChanged -= XthIntBoxValueChanged;
                 }
             }
             ColumnDefinitionStackPanel2.Children.Clear();
@@ -173,25 +174,25 @@ namespace LORRAVIA
         {
             foreach (var child in ColumnDefinitionStackPanel.Children)
             {
-                if (child is RFCSpinEdit)
+                if (child is LORRAVIASpinEdit)
                 {
-                    (child as RFCSpinEdit).EditValueChanged -= XthIntBoxValueChanged;
+                    (child as LORRAVIASpinEdit).EditValueChanged -= XthIntBoxValueChanged;
                 }
             }
 
             foreach (var child in ColumnDefinitionStackPanel1.Children)
             {
-                if (child is RFCSpinEdit)
+                if (child is LORRAVIASpinEdit)
                 {
-                    (child as RFCSpinEdit).EditValueChanged -= XthIntBoxValueChanged;
+                    (child as LORRAVIASpinEdit).EditValueChanged -= XthIntBoxValueChanged;
                 }
             }
 
             foreach (var child in ColumnDefinitionStackPanel2.Children)
             {
-                if (child is RFCSpinEdit)
+                if (child is LORRAVIASpinEdit)
                 {
-                    (child as RFCSpinEdit).EditValueChanged -= XthIntBoxValueChanged;
+                    (child as LORRAVIASpinEdit).EditValueChanged -= XthIntBoxValueChanged;
                 }
             }
 

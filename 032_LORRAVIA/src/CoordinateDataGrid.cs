@@ -120,7 +120,7 @@ namespace LORRAVIA
                     if (clipboardtext == null)
                         return;
                     // Only the first parsed row, data[0], is used below.
-                    List<string[]> data = RFCDataGrid.parseClipboardData(clipboardtext);
+                    List<string[]> data = LORRAVIADataGrid.parseClipboardData(clipboardtext);
                     // Pastes only when the selection count is not exactly one. A count of zero
                     // makes the loop run no times.
                     if ((data != null) && (data.Count > 0) && (this.SelectedCells.Count != 1))

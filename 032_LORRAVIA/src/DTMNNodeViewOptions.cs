@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using LORRAVIACore;
 using System;
 
 namespace LORRAVIA

@@ -3,12 +3,10 @@ using System.Reflection;
 using System.Windows.Controls;
 using System.Windows;
 using DevExpress.Xpf.Grid;
-using LORRAVIACore;
 using LORRAVIA;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
-using CADModel;
 
 namespace LORRAVIA
 {

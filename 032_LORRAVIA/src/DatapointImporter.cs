@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using devDept.Geometry;
-using LORRAVIA.CSVControls;
 using System.ComponentModel;
 using System.Linq;
 using Microsoft.Win32;

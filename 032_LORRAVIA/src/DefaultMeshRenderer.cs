@@ -5,7 +5,6 @@ using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
-using Render.SystemDefeinedTextures;
 
 namespace LORRAVIA
 {

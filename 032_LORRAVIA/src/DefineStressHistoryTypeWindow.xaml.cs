@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using LORRAVIA.UserInterface;
 using LORRAVIA;
-using LORRAVIA.Utils;
 
 namespace LORRAVIA
 {

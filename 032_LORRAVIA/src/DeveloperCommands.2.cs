@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using LORRAVIA.UserInterface;
-using LORRAVIA.UserInterface.UserPrompt;
 using System;
 using System.Collections.Generic;
 using System.IO;

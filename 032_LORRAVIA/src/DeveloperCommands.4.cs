@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA;
-using LORRAVIA.Geology;
-using LORRAVIA.Manager;
-using LORRAVIA.Manger;
 using LORRAVIA.UserInterface;
 using static LORRAVIA.GeometryCommands;
 using static LORRAVIA.UICommandList;
@@ -14,7 +11,6 @@ using System.Windows;
 using IGLUtil;
 using CM2Util;
 using EntityOperators;
-using SceneManager;
 
 namespace LORRAVIA
 { /// <summary>

@@ -8,7 +8,6 @@ using GeneralLib;
 
 using IGLUtil;
 
-using LORRAVIA.EventArg;
 using LORRAVIA.UserInterface;
 using LORRAVIA.WebUtility;
 

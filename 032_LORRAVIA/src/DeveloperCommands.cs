@@ -10,13 +10,9 @@ using LORRAVIA.UserInterface;
 
 using Microsoft.Win32;
 
-using LORRAVIA.Collections;
 
-using LORRAVIA.Persistence;
 
-using CSVControls;
 
-using Dallatix.Rpc.Provider;
 
 using devDept.Geometry;
 using devDept.Serialization;
@@ -24,13 +20,8 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 
-using LORRAVIA.Persistence.Repository;
 
-using LORRAVIA.Collections.DictionaryTree;
-using LORRAVIA.GMA;
-using LORRAVIA.EntityOperators;
 
-using CADApplication.Entities;
 using System.Drawing;
 
 

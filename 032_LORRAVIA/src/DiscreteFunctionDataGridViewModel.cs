@@ -1,4 +1,3 @@
-using CSVControls;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -6,9 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using LORRAVIA.UserInterface;
-using LORRAVIA.CSVControls;
-using CSVModel.FileParsing;
-using Dallatix.CSVFileParser;
 
 namespace LORRAVIA
 {

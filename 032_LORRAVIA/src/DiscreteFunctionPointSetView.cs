@@ -2,8 +2,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using LORRAVIAApplication.Color;
-using LORRAVIACore;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using LORRAVIA.Render;
 
 using System;
 

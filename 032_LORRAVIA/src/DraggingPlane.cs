@@ -5,7 +5,6 @@ using System.Linq;
 using devDept.Geometry;
 using static devDept.Eyeshot.ObjectManipulator;
 using Render;
-using CADApplication;
 
 namespace LORRAVIA
 {

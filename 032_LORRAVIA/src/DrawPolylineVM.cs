@@ -1,5 +1,3 @@
-using LORRAVIACore.Unit.Imperial;
-using LORRAVIACore.Unit.SI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

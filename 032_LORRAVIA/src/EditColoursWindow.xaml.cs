@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Collections.ObjectModel;
 using LORRAVIA.UserInterface;
 using LORRAVIA;
-using LORRAVIA.Utils;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,3 @@
-using LORRAVIA.Render;
 
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;

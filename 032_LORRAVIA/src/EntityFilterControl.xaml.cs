@@ -17,9 +17,6 @@ using Environment = devDept.Eyeshot.Environment;
 using DevExpress.Xpf.Editors;
 using System.Windows.Input;
 using DevExpress.Mvvm;
-using LORRAVIA.Converters;
-using CADApplication.Transformation;
-using CADApplication.Views;
 
 namespace LORRAVIA
 {

@@ -1,20 +1,8 @@
-using CADApplication;
-using CADModel;
-using CADModel.Geometry;
-using CADModel.Geometry.Cluster;
-using CADModel.Geometry.GeometryCommon;
-using CADModel.Geometry.Properties;
-using CADModel.GeoViews;
-using CADModel.Helpers;
 using DevExpress.Xpf.Grid;
-using EntityOperations.Triangulation;
 using Eyeshot3DView;
 using IGLUtil;
-using IGLUtil.Delaunay;
 using MathNet.Numerics.LinearAlgebra.Double;
-using LORRAVIA.UserInterface.XPF;
 using Render;
-using LORRAVIA.Controls;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections;
@@ -31,13 +19,6 @@ using System.Windows.Data;
 using Color = System.Drawing.Color;
 using DevExpress.Xpf.Bars;
 using System.Windows.Media;
-using Dallatix.GlobalNotifier;
-using Enums;
-using Rfc.Core.Options.Geometry;
-using Rfc.Core.Entities.Geometry;
-using Rfc.Core.Objects.Results.Advanced;
-using Services.Utils;
-using ValidationResults;
 using devDept.Eyeshot.Entities;
 
 namespace LORRAVIA

@@ -2,7 +2,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
-using ImportCommandLine.XMLViewModel;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;

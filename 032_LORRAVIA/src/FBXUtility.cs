@@ -6,7 +6,6 @@ using devDept.Geometry;
 using System.Drawing;
 using devDept.Eyeshot.Entities;
 using EntityOperators;
-using FBXExportDLLInterop;
 using EntityOperators.Map;
 using System.Windows.Media;
 using Dallatix.RTree;

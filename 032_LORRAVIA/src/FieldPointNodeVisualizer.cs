@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Windows.Media.Media3D;
 
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 
 using LORRAVIA.UserInterface;
-using Dallatix.Extensions;
 
 
 namespace LORRAVIA

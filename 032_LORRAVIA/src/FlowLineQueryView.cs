@@ -1,21 +1,12 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Dallatix.Settings;
-using LORRAVIA.Contours;
-using Dallatix.Numerical;
-using Dallatix.Numerical.Stage;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using LORRAVIA.Common;
-using LORRAVIA.Generic;
 using LORRAVIA.Geometer.Entities;
-using LORRAVIA.UserInterface.ExportDXFView;
 using Dallatix;
-using RFCPlugin;
-using Dallatix.Extensions;
 using Point2D = devDept.Geometry.Point2D;
 
 namespace LORRAVIA

@@ -1,5 +1,4 @@
 using Dallatix;
-using LORRAVIA.Persistence;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections;

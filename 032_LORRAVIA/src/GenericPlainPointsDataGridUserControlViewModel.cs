@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

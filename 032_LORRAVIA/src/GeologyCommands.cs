@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using LORRAVIABackgroundWorkerModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.ComponentModel;
@@ -10,7 +9,6 @@ using System.ComponentModel;
 using RFCCollections;
 using DevExpress.Xpf.Grid;
 using LORRAVIA.StageFactors;
-using LORRAVIA.UI;
 
 using devDept.Geometry;
 using Eyeshot3DView;

@@ -1,8 +1,5 @@
 using Alphaleonis.Win32.Filesystem;
 using devDept.Eyeshot.Translators;
-using RFCApplication;
-using RFCApplication.CAD.Scene;
-using RFCCore;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -11,28 +11,15 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using devDept.Eyeshot.Entities.Converters;
 
-using RFCCore;
 using MathNet.Numerics.LinearAlgebra;
 using RFCCollections;
-using RFCCollections.TreeClasses;
-using RFCGraphics;
-using RFCModel;
-using RFCModel.ModelCleaning;
-using RFCModel.TerrainModel;
-using RFCModel.VoronoiModel;
-using RFCModel.UndoableActions;
-using RFCModel.UndoableActions.PresentationArgs;
 using wf = System.Windows.Forms;
 using rsc = RFCModel.RSCPersistence;
-using UnitUtility;
-using PropertyData;
 
 using cm = CM2Util.Misc;
 
 
-using RFCUserInterface;
 
 namespace LORRAVIA
 {

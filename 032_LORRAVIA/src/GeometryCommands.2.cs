@@ -1,16 +1,8 @@
-using CM2Util.VolumeSkin;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using EntityOperators;
-using LORRAVIA.CADModel;
-using LORRAVIA.CADModel.GeomOperations;
-using LORRAVIA.CADModel.GeomOperations.Extrusion;
 using LORRAVIA.UserInterface;
-using LORRAVIA.UserInterface.AboutWindow;
-using LORRAVIA.UserInterface.windows;
-using LORRAVIACommonTypes;
-using LORRAVIACore.Views.ToolTipAnalyses;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

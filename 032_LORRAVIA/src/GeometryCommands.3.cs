@@ -9,23 +9,13 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using EntityOperators;
 using Dallatix;
-using Dallatix.Collections;
-using Dallatix.Collections.Trees;
 using LORRAVIA.UserInterface;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Serialization;
-using FBXExportDLLInterop;
-using IGLUtil.Main;
-using IGLUtil.Main.Cad;
-using IGLUtil.Main.Settings;
-using IGLUtil.Model.Cad;
-using LORRAVIA.UserInterface.CustomControls;
 using Graphics = devDept.Graphics;
-using VectorStyle = devDept.Eyeshot.Entities.VectorStyle;
 using Window = System.Windows.Window;
-using LORRAVIA.UserInterface.DocumentControlPanels;
 using EntityOperators.Map;
 
 

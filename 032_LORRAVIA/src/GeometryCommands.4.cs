@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows;
 using LORRAVIA.UserInterface;
 using System.Collections.Specialized;
-using LORRAVIACore;
 
 namespace LORRAVIA
 {

@@ -4,19 +4,11 @@ using System.Linq;
 using System.Windows;
 using LORRAVIA.UserInterface;
 using System.Windows.Input;
-using System.Windows.Serialization;
-using LORRAVIA.Persistence;
-using CM2Util.VolumeSkin;
-using LORRAVIA.HistoryPlot;
 using System.ComponentModel;
-using LORRAVIA.HistoryPlot.Filling;
 using System.Collections.ObjectModel;
 using devDept.Geometry;
-using HoleOpeningParamFilesInterface;
-using LORRAVIA.Collections;
 using System.Collections;
 using Entity = devDept.Eyeshot.Entities.Entity;
-using LORRAVIA.EditDataWindow;
 
 namespace LORRAVIA
 {

@@ -1,7 +1,5 @@
-using CADModel.Model;
 using devDept.Eyeshot.Entities;
 using LORRAVIA.UserInterface;
-using RFC3DView;
 using System;
 using System.Collections;
 using System.Collections.Generic;

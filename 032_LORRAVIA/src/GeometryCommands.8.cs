@@ -12,7 +12,6 @@ using devDept.Eyeshot;
 using devDept.Geometry;
 
 using LORRAVIA.UserInterface;
-using LORRAVIA.CAD3DInterface;
 
 namespace LORRAVIA
 {

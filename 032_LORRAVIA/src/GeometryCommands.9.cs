@@ -12,8 +12,6 @@ using devDept.Eyeshot;
 using System.Linq;
 using System.Xaml;
 using System.Threading;
-using CSVModel;
-using Dallatix.Scripting;
 using EntityOperators;
 
 

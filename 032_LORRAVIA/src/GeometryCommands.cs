@@ -1,10 +1,6 @@
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
-using EyeshotExtension;
-using GeomCoreMath;
 using Microsoft.Win32;
-using LORRAVIA.BlockAssembler;
-using LORRAVIA.Rendering;
 using LORRAVIA.UserInterface;
 using LORRAVIA.ViewModel;
 using devDept.Eyeshot.Entities;
@@ -18,11 +14,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
-using VectorExtensions;
 using MathNet.Numerics;
-using LORRAVIA.SSR;
 using devDept.Eyeshot;
-using LORRAVIA.DocumentDataModelBase.DataModels;
+using Environment = System.Environment;
 using System.Xml.Linq;
 #pragma warning disable
 namespace LORRAVIA

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using LORRAVIA.Persistence;
 using LORRAVIA.UserInterface;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using devDept.Eyeshot.Entities;
-using LORRAVIA.Persistence;
 
 namespace LORRAVIA {
     public abstract partial class GeometryCommands : UICommandList {

@@ -16,18 +16,13 @@ using static LORRAVIA.ColourManagement;
 using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using Dallatix.Editors.Colors;
 using Render;
 using Eyeshot3DView;
 using System.Xml.Linq;
-using PointCollectionExtension;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 using static LORRAVIA.FBXUtility;
-using PLYIOInterop;
 using CM2Util;
-using FBXExportDLLInterop;
 using EntityOperators;
-using RFCApplication.RPCClasses;
 using devDept.Eyeshot.Translators;
 
 namespace LORRAVIA

@@ -1,5 +1,3 @@
-using CADApplication;
-using CADModel.LogModels;
 using DevExpress.Xpf.Bars;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;

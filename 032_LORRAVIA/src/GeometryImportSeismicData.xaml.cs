@@ -1,4 +1,3 @@
-using CADApplication.ViewModel.GeometryViewModel;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Docking.Base;
 using System;
@@ -24,14 +23,11 @@ using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors;
 using System.Windows.Controls.Primitives;
 using System.Threading;
-using CADApplication.ViewModel.DeBugViewModel;
-using CADApplication.ViewModel.PointViewModel;
 using Eyeshot3DView;
 
 using LORRAVIA.UserInterface;
 using UnitParsingConverter;
 using MathNet.Numerics.LinearAlgebra.Solvers;
-using LORRAVIA.Backup;
 using DataGridTextColumn = System.Windows.Controls.DataGridTextColumn;
 using System.Xml.Linq;
 

@@ -3,6 +3,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using DevExpress.Xpf.Core;
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -101,7 +102,7 @@ namespace LORRAVIA
             /// <param name="original"></param>
             public GeometryImportSimplification(Window parent, Project proj_, Entity original)
                 :
-                base(parent, false, true, true)
+                base(parent, true)
             {
                 // Fields are set before InitializeComponent so bindings against this DataContext
                 // see them at creation.

@@ -1,4 +1,3 @@
-using LORRAVIACore.Collections;
 using System;
 using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ namespace LORRAVIA
     using System.Drawing;
     using System.Linq;
     using LORRAVIA.StageFactors;
-    using LORRAVIA.Scenes;
     using LORRAVIA.UserInterface;
     using devDept.Eyeshot;
     using devDept.Eyeshot.Entities;

@@ -2,20 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Collections;
-using CutPlane;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using EyeshotExtensions;
 using Eyeshot3DView;
-using Geom;
-using Model;
 using Scenes;
-using SharedDataDictionary;
 using Render;
-using User;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,3 @@
-using LORRAVIA.Persistence;
 using LORRAVIA.UserInterface;
 using System;
 using System.Windows;

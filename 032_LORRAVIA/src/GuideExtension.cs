@@ -4,7 +4,6 @@ using System.Drawing;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using CADApplication;
 
 namespace LORRAVIA
 {

@@ -5,7 +5,7 @@ namespace LORRAVIA
     /// <summary>
     /// Interaction logic for HoloLensConfigWindow.xaml
     /// </summary>
-    public partial class HoloLensConfigWindow : LORRAVIA.ModelessWindow
+    public partial class HoloLensConfigWindow : LORRAVIA.UserInterface.ModelessWindow
     {
         /// <summary>
         /// Passes the parent window and true to the ModelessWindow base constructor.

@@ -1,4 +1,3 @@
-using LORRAVIA.ViewModel.AssignWaterToMaterials;
 
 namespace LORRAVIA
 {

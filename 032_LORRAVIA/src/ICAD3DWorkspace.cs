@@ -7,7 +7,7 @@ namespace LORRAVIA
     {
         CADDocumentViewModel ActiveCADDocumentViewModel { get; }
         ICAD3DProject ActiveCADProject { get; }
-        LORRAVIA.ViewModel.PropertiesViewModel EntityPropertiesView { get; }
-        LORRAVIA.ViewModel.SelectViewModel SelectView { get; }
+        PropertiesViewModel EntityPropertiesView { get; }
+        SelectViewModel SelectView { get; }
     }
 }

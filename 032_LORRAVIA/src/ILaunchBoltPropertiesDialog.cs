@@ -1,4 +1,3 @@
-using Command;
 
 namespace LORRAVIA
 {

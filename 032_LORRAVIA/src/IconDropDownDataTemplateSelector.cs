@@ -1,4 +1,3 @@
-using Colors;
 using LORRAVIA;
 using System;
 using System.Windows;

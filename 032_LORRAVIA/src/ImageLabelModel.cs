@@ -1,7 +1,3 @@
-using CADModel;
-using CADModel.DataContexts.BoundaryApplication.EditCommands;
-using CADModel.Geometry;
-using CADModel.GeometryView;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using CM2Util;

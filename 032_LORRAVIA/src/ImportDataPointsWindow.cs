@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 using Alphaleonis.Win32.Filesystem;
-using LORRAVIA.FileIO;
 using LORRAVIA.UserInterface;
 using System.Collections.Generic;
 using File = Alphaleonis.Win32.Filesystem.File;

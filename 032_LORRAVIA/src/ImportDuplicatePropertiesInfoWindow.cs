@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using LORRAVIA.FileIO;
 using LORRAVIA.UserInterface;
 
 namespace LORRAVIA

@@ -2,10 +2,8 @@ using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LORRAVIA.CSVControls;
 using System.Windows;
 using System.IO;
-using DatapointImporter;
 using LORRAVIA.UserInterface;
 
 namespace LORRAVIA

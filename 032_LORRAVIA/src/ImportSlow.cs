@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
-using RFCApplication.CAD.Scene;
 using System.Collections.Generic;
 
 namespace LORRAVIA

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Dallatix.TerrainGeneration;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using devDept.Eyeshot.Entities;
 using LORRAVIA.UserInterface;
-using LORRAVIA.TaskManager;
 using LORRAVIA;
 using devDept.Geometry;
 using UnitParsingConverter;

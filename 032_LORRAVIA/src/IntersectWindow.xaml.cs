@@ -2,8 +2,6 @@ using DevExpress.Xpf.Core;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RFCCollections.Filter;
-using RFListView;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -24,13 +24,13 @@ namespace LORRAVIA
         protected LORRAVIAPropertySubDialogLauncher _propertyLauncher;
         protected IStagedProject _activeProject;
         protected bool _enableStats;
-        protected eLORRAVIAPropertyTreeFilters _filter;
+        protected eRFCPropertyTreeFilters _filter;
 
         #endregion
 
         #region Construction
 
-        protected LORRAVIAPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, bool enableStats, eLORRAVIAPropertyTreeFilters filter)
+        protected LORRAVIAPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, bool enableStats, eRFCPropertyTreeFilters filter)
         {
             _property = newProperty;
             _units = units;

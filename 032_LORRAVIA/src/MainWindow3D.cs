@@ -11,7 +11,6 @@ using DevExpress.Xpf.Grid;
 using System.Windows.Ink;
 using System.Windows.Threading;
 using DevExpress.Xpf.Docking.Base;
-using Data;
 using DevExpress.Data.Filtering;
 using Dallatix.RTree;
 

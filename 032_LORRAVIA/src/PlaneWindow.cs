@@ -466,7 +466,7 @@ namespace LORRAVIA
         /// insertion order from 0.
         /// </summary>
         private EntityOperators.Map.Oneto1<Button, int> set_ids;
-        private EntityOperators.Map.Oneto1<RFCSpinEdit,int> ui_ids;
+        private EntityOperators.Map.Oneto1<LORRAVIASpinEdit,int> ui_ids;
 
         private void initialize_set_ui_map()
         {
@@ -480,7 +480,7 @@ namespace LORRAVIA
 
         private void InitializeUIValueMap()
         {
-            ui_ids = new EntityOperators.Map.Oneto1<RFCSpinEdit, int>(0);
+            ui_ids = new EntityOperators.Map.Oneto1<LORRAVIASpinEdit, int>(0);
             ui_ids.Add(_planeControls.OriginXSpinEdit, 0);
             ui_ids.Add(_planeControls.OriginYSpinEdit, 1);
             ui_ids.Add(_planeControls.OriginZSpinEdit, 2);

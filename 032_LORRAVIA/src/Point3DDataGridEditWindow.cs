@@ -26,7 +26,7 @@ namespace LORRAVIA
     {
         public List<Point3D> Points { get; protected set; }
         public DelayedObservableCollection<ObservableVertex3DText> PointStrings { get; protected set; }
-        protected UserInterface.RFCDataGrid VertexTableDataGrid { get; set; }
+        protected UserInterface.LORRAVIADataGrid VertexTableDataGrid { get; set; }
 
         /// <summary>
         /// This is compared by reference in CellEditEnding, so the same brush instance must be
@@ -55,7 +55,7 @@ namespace LORRAVIA
             EnableUVMode = enableUVMode;
         }
 
-        protected void InitializeComponentInternal(UserInterface.RFCDataGrid dataGrid)
+        protected void InitializeComponentInternal(UserInterface.LORRAVIADataGrid dataGrid)
         {
             VertexTableDataGrid = dataGrid;
         }

@@ -11,6 +11,7 @@ using System.Data;
 using LORRAVIA.Render;
 using LORRAVIA.ViewModel;
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using DevExpress.Xpf.Docking;
 using LORRAVIA.FEModule;
 using EntityOperators;

@@ -309,7 +309,7 @@ namespace LORRAVIA
         {
             // Only spin-edit senders are handled. The centre change is applied as a relative
             // translation, so the mesh and spin values must start out in step.
-            if ((sender as UserInterface.RFCSpinEdit) == null)
+            if ((sender as UserInterface.LORRAVIASpinEdit) == null)
                 return;
 
             // The change is NewValue minus OldValue, both cast as decimal; a null old value would

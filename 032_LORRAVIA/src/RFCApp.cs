@@ -172,7 +172,7 @@ namespace LORRAVIA
         /// <summary>
         /// Gets a property generator for the given property.
         /// </summary>
-        public abstract LORRAVIAPropertyGenerator GetPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, eLORRAVIAPropertyTreeFilters filter = eLORRAVIAPropertyTreeFilters.All, Window parent = null);
+        public abstract LORRAVIAPropertyGenerator GetPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, eRFCPropertyTreeFilters filter = eRFCPropertyTreeFilters.All, Window parent = null);
 
         /// <summary>
         /// Gets a property stats generator for the given property.

@@ -428,14 +428,14 @@ namespace LORRAVIA
 
         private void SpinEdit_GotFocus(object sender, RoutedEventArgs e)
         {
-            var exp = BindingOperations.GetBindingExpression(sender as RFCSpinEdit, RFCSpinEdit.ValueProperty);
+            var exp = BindingOperations.GetBindingExpression(sender as LORRAVIASpinEdit, LORRAVIASpinEdit.ValueProperty);
             if (exp != null)
                 SegmentLengthsGrid.SelectedItem = exp.ResolvedSource as SegmentLength;
         }
 
         private void SpinEdit_ValueChanged(object sender, EventArgs e)
         {
-            var exp = BindingOperations.GetBindingExpression(sender as RFCSpinEdit, RFCSpinEdit.ValueProperty);
+            var exp = BindingOperations.GetBindingExpression(sender as LORRAVIASpinEdit, LORRAVIASpinEdit.ValueProperty);
             // Only edits to the selected row trigger a rebalance. This ignores value changes
             // raised while rows are being generated or refreshed.
             if (exp == null || SegmentLengthsGrid.SelectedItem != exp.ResolvedSource as SegmentLength)

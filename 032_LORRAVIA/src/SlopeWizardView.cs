@@ -14,7 +14,7 @@ namespace LORRAVIA
         /// the a2, a1 and a3 angles, and back down to the base. Returns null when an angle makes
         /// its segment length undefined.
         /// </summary>
-        public static devDept.Eyeshot.Entities.Polyline2 get_slope_polyline(SlopeWizardModel data)
+        public static Polyline2 get_slope_polyline(SlopeWizardModel data)
         {
             //Origin at 0,0
             Point3D pt0 = new Point3D(0, 0);

@@ -1,4 +1,5 @@
 using devDept.Eyeshot;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;

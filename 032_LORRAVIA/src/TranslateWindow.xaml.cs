@@ -34,9 +34,9 @@ namespace LORRAVIA
         /// Set by the Pick handlers to the from or to spin edits, so one click handler can fill
         /// either row.
         /// </summary>
-        private RFCSpinEdit targetX;
-        private RFCSpinEdit targetY;
-        private RFCSpinEdit targetZ;
+        private LORRAVIASpinEdit targetX;
+        private LORRAVIASpinEdit targetY;
+        private LORRAVIASpinEdit targetZ;
 
         public PropertyChangedExtendedEventHandler DataChanged;
 

@@ -11,6 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using DevExpress.Xpf.Charts;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -23,13 +23,7 @@ using devDept.Eyeshot.Entities;
 using Dallatix;
 
 
-using Dallatix.Settings;
-using Dallatix.Geometry;
-using Dallatix.CADImport;
-using Dallatix.Extensions;
-using Dallatix.Templates;
 
-using LORRAVIA.Persistence;
 using LORRAVIA;
 using System.ComponentModel;
 using DevExpress.Xpf.Editors;
@@ -37,9 +31,7 @@ using LORRAVIA.UserInterface;
 
 using Alphaleonis.Win32.Filesystem;
 using System.Diagnostics;
-using LORRAVIA.Appliers;
 
-using LORRAVIA.Render;
 
 namespace LORRAVIA
 {

@@ -43,8 +43,8 @@ namespace LORRAVIA
         /// </summary>
         public static List<string> CheckAndGetManufacturers()
         {
-            RFCCore.EnabledManufacturersCollection.InitializeLibrary();
-            RFCCore.EnabledManufacturersCollection col = new RFCCore.EnabledManufacturersCollection();
+            EnabledManufacturersCollection.InitializeLibrary();
+            EnabledManufacturersCollection col = new EnabledManufacturersCollection();
             return col.GetEnabledManufacturers();
         }
 

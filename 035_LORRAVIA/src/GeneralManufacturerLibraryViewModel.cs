@@ -1,5 +1,4 @@
 using LORRAVIA.GenericViewModel;
-using RFCCore;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

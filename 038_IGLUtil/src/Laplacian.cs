@@ -5,6 +5,7 @@ using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using EntityOperators;
 using IGL_Interop;
+using Map = EntityOperators.Map;
 
 namespace IGLUtil
 {

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static IGLUtil.WindingNumberBase;
+using Map = EntityOperators.Map;
 
 namespace IGLUtil
 {
@@ -34,7 +35,7 @@ namespace IGLUtil
         public static bool Convert<T>(this Mesh m, out WindingNumberBase wn, Topology t = Topology.Unknown) where T: WindingNumberBase, new() 
             => (wn = m != null ? new T() : default) != null && wn.Initialize(m.Triangles, m.Vertices, t);
 
-        public static bool UID2WN<T>(IEnumerable<Tuple<Mesh, string>> mesh_uids, out Map.KeyedList<string, WindingNumberBase> uid2wns, Topology t = Topology.Unknown) where T : WindingNumberBase, new()
+        public static bool UID2WN<T>(this IEnumerable<Tuple<Mesh, string>> mesh_uids, out Map.KeyedList<string, WindingNumberBase> uid2wns, Topology t = Topology.Unknown) where T : WindingNumberBase, new()
         {
             uid2wns = null;
             if (mesh_uids == null)
@@ -91,7 +92,7 @@ namespace IGLUtil
         /// <summary>
         /// Packs the points into the native query buffer; null or empty input returns false.
         /// </summary>
-        public static bool CreateQueryData(IList<Point3D> pts, out QueryDataInterop qd)
+        public static bool CreateQueryData(this IList<Point3D> pts, out QueryDataInterop qd)
         {
             qd = null;
             var _qpts = pts?.Serialize();

@@ -1,4 +1,3 @@
-using EyeshotExtension;
 using System;
 using System.Collections;
 using System.Collections.Generic;

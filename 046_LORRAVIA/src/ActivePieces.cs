@@ -10,7 +10,6 @@ using devDept.Eyeshot.Translators;
 using devDept.Serialization;
 using EntityOperators;
 using EntityOperators.Map;
-using Shared;
 namespace LORRAVIA
 {
     /// <summary>

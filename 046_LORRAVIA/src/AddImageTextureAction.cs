@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Serialization.Project;
-using RFCNode;
-using Serialization.Import.StagingModel;
-using RFCGeometryNode;
 
 namespace LORRAVIA
 {

@@ -1,17 +1,3 @@
-using RFCGeometryNode;
-using RFCGraph;
-using RFCNode;
-using RFCNode.Edges;
-using RFCNode.Edges.Operations;
-using RFCOperation;
-using RFCUtility;
-using Serialization.Import;
-using Serialization.Import.Condition;
-using Serialization.Import.StagingModel;
-using Serialization.Project.Analysis;
-using Serialization.Project.Geometry;
-using Serialization.Project.Graphical.Loads;
-using Serialization.Project.ModelContext;
 using System.Collections.Generic;
 
 namespace LORRAVIA

@@ -1,6 +1,6 @@
 using Deswik.Duf;
 using System.Linq;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using EntityOperators;
 
 namespace LORRAVIA

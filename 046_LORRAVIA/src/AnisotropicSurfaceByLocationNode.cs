@@ -4,7 +4,6 @@ using devDept.Geometry;
 using System;
 using RFCCollections;
 using Deswik.Entities.Cad;
-using WindowsSurface = EyeshotExtension.Entities.WindowsSurface;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security.Policy;

@@ -1,8 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using EyeshotExtension;
-using EyeshotExtension.Constants;
-using EyeshotExtension.Entities;
 using System;
 using System.Drawing.Drawing2D;
 using System.Linq;

@@ -1,12 +1,9 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using EyeshotExtension.Entities;
-using LORRAVIA.DGNodes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Media;
-using RFCCollections.Structures;
 using Point3D = devDept.Geometry.Point3D;
 
 namespace LORRAVIA

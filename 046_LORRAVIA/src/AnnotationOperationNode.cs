@@ -2,7 +2,6 @@ using devDept.Eyeshot.Entities;
 using RFCCollections;
 using System;
 using System.Collections.Generic;
-using RFCCollections.Structures;
 
 namespace LORRAVIA
 {

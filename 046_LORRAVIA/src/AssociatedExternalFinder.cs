@@ -89,11 +89,11 @@ namespace LORRAVIA
             {
                 // Points outside report face -1; unknown points get the caller's fallback id with
                 // face -1.
-                if (inOutUnknown[i] == IGLUtil.WindingNumberBase.Side.OUTSIDE)
+                if (inOutUnknown[i] == IGLUtil.WindingNumberBase.Side.Outside)
                 {
                     apply(i, _external.UID, -1);
                 }
-                else if (inOutUnknown[i] == IGLUtil.WindingNumberBase.Side.UNKNOWN)
+                else if (inOutUnknown[i] == IGLUtil.WindingNumberBase.Side.Unknown)
                 {
                     apply(i, unknownVolumeId, -1);
                 }

@@ -1,5 +1,3 @@
-using IglUtil.Triangle3;
-using RosUtils;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -8,7 +6,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using LORRAVIA.Exceptions;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
 

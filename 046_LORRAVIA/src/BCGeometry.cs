@@ -1,8 +1,5 @@
-using cs = LORRAVIA.CubeSelector;
 using CM2Util;
-using SA = LORRAVIA.SamplingAlgorithm;
 using EntityOperators;
-using RegenState = LORRAVIA.CommandManager.RegenState;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;

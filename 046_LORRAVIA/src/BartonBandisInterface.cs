@@ -56,7 +56,7 @@ namespace LORRAVIA
             return !this.IsStaged(s, StageFactors, is_stage_prop_on) ? this._jcs : this._jcs * StageFactors[s].BartonBandis_JCSFactor;
         }
 
-        [DisplayProperty("JCS", Unit.UnitType.STRENGTH, "JCS")]
+        [DisplayProperty("JCS", Unit.UnitType.PRESSURE, "JCS")]
         public double JCS
         {
             get

@@ -1,18 +1,14 @@
 #region
 
-using CADApplicationCommonTypes.Units;
-using CADApplicationCommonTypes.Utilities.Scripting.StageFactors;
-using CADApplicationCommonTypes.Utilities.Undo;
-using LORRAVIA.PropertiesUnits;
 using LORRAVIA.StageFactors;
-using RFC_Scripting.StageFactors;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows.Media;
 
-using Units = LORRAVIA.PropertiesUnits.Units;
 using UnitType = LORRAVIA.Unit.UnitType;
+using RFC_Scripting.StageFactors;
+using RFC_Scripting.StageFactors;
 
 #endregion
 
@@ -312,7 +308,7 @@ namespace LORRAVIA {
             return _modulus * this.StageFactors[s].Common_YoungsModulus;
         }
 
-        [DisplayProperty("Young's Modulus", "[0,inf)", UnitType.PRESSURE2, "Modulus")]
+        [DisplayProperty("Young's Modulus", "[0,inf)", UnitType.PRESSURE, "Modulus")]
         public double Modulus {
             get { return _modulus; }
             set {
@@ -372,7 +368,7 @@ namespace LORRAVIA {
         }
 
 
-        [DisplayProperty("Shear Strength", "[0,inf)", UnitType.PRESSURE2, "ShearStrength")]
+        [DisplayProperty("Shear Strength", "[0,inf)", UnitType.PRESSURE, "ShearStrength")]
         public double ShearStrength {
             get { return _shearStrength; }
             set {
@@ -391,7 +387,7 @@ namespace LORRAVIA {
         }
 
 
-        [DisplayProperty("Compressive Strength (peak)", "[0,inf)", UnitType.PRESSURE2, "PeakCompressiveStrength")]
+        [DisplayProperty("Compressive Strength (peak)", "[0,inf)", UnitType.PRESSURE, "PeakCompressiveStrength")]
         public double PeakCompressiveStrength {
             get { return _peakCompressiveStrength; }
             set {
@@ -410,7 +406,7 @@ namespace LORRAVIA {
         }
 
 
-        [DisplayProperty("Compressive Strength (residual)", "[0,inf)", UnitType.PRESSURE2, "ResidualCompressiveStrength")]
+        [DisplayProperty("Compressive Strength (residual)", "[0,inf)", UnitType.PRESSURE, "ResidualCompressiveStrength")]
         public double ResidualCompressiveStrength {
             get { return _residualCompressiveStrength; }
             set {
@@ -429,7 +425,7 @@ namespace LORRAVIA {
         }
 
 
-        [DisplayProperty("Tensile Strength (peak)", UnitType.PRESSURE2, "[0,inf)")]
+        [DisplayProperty("Tensile Strength (peak)", UnitType.PRESSURE, "[0,inf)")]
         public double PeakTensileStrength {
             get { return _peakTensileStrength; }
             set {
@@ -448,7 +444,7 @@ namespace LORRAVIA {
         }
 
 
-        [DisplayProperty("Tensile Strength (residual)", "[0,inf)", UnitType.PRESSURE2, "ResidualTensileStrength")]
+        [DisplayProperty("Tensile Strength (residual)", "[0,inf)", UnitType.PRESSURE, "ResidualTensileStrength")]
         public double ResidualTensileStrength {
             get { return _residualTensileStrength; }
             set {
@@ -494,7 +490,7 @@ namespace LORRAVIA {
             return _iMin * this.StageFactors[s].Standard_MomentInertiaY;
         }
 
-        [DisplayProperty("I-min", "[0,inf)", UnitType.AREAMOMENTINERTIA, "IMin")]
+        [DisplayProperty("I-min", "[0,inf)", UnitType.MOMENT_OF_INERTIA, "IMin")]
         public double IMin {
             get { return _iMin; }
             set {
@@ -517,7 +513,7 @@ namespace LORRAVIA {
         }
 
 
-        [DisplayProperty("I-max", "[0,inf)", UnitType.AREAMOMENTINERTIA, "IMax")]
+        [DisplayProperty("I-max", "[0,inf)", UnitType.MOMENT_OF_INERTIA, "IMax")]
         public double IMax {
             get { return _iMax; }
             set {
@@ -548,7 +544,7 @@ namespace LORRAVIA {
         }
 
 
-        [DisplayProperty("Unit Weight", "[0,inf)", UnitType.UNITWEIGHT, "UnitWeight")]
+        [DisplayProperty("Unit Weight", "[0,inf)", UnitType.UNIT_WEIGHT, "UnitWeight")]
         public double UnitWeight {
             get { return _unitWeight; }
             set {
@@ -877,20 +873,20 @@ namespace LORRAVIA {
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit) {
             // Material Properties
-            this.Modulus = Units.SpecialConversions(this._modulus, oldUnit, newUnit, UnitType.PRESSURE2, 3);
-            this.ShearStrength = Units.SpecialConversions(this._shearStrength, oldUnit, newUnit, UnitType.PRESSURE2, 3);
-            this.PeakCompressiveStrength = Units.SpecialConversions(this._peakCompressiveStrength, oldUnit, newUnit, UnitType.PRESSURE2, 3);
-            this.ResidualCompressiveStrength = Units.SpecialConversions(this._residualCompressiveStrength, oldUnit, newUnit, UnitType.PRESSURE2, 3);
-            this.PeakTensileStrength = Units.SpecialConversions(this._peakTensileStrength, oldUnit, newUnit, UnitType.PRESSURE2, 3);
-            this.ResidualTensileStrength = Units.SpecialConversions(this._residualTensileStrength, oldUnit, newUnit, UnitType.PRESSURE2, 3);
+            this.Modulus = Units.SpecialConversions(this._modulus, oldUnit, newUnit, UnitType.PRESSURE, 3);
+            this.ShearStrength = Units.SpecialConversions(this._shearStrength, oldUnit, newUnit, UnitType.PRESSURE, 3);
+            this.PeakCompressiveStrength = Units.SpecialConversions(this._peakCompressiveStrength, oldUnit, newUnit, UnitType.PRESSURE, 3);
+            this.ResidualCompressiveStrength = Units.SpecialConversions(this._residualCompressiveStrength, oldUnit, newUnit, UnitType.PRESSURE, 3);
+            this.PeakTensileStrength = Units.SpecialConversions(this._peakTensileStrength, oldUnit, newUnit, UnitType.PRESSURE, 3);
+            this.ResidualTensileStrength = Units.SpecialConversions(this._residualTensileStrength, oldUnit, newUnit, UnitType.PRESSURE, 3);
 
             // Section Properties
             this.Area = Units.SpecialConversions(this._area, oldUnit, newUnit, UnitType.AREA, 3);
             // The two inertia values are converted with a different last argument (7) from the
             // other quantities (3).
-            this.IMin = Units.SpecialConversions(this._iMin, oldUnit, newUnit, UnitType.AREAMOMENTINERTIA, 7);
-            this.IMax = Units.SpecialConversions(this._iMax, oldUnit, newUnit, UnitType.AREAMOMENTINERTIA, 7);
-            this.UnitWeight = Units.SpecialConversions(this._unitWeight, oldUnit, newUnit, UnitType.UNITWEIGHT, 3);
+            this.IMin = Units.SpecialConversions(this._iMin, oldUnit, newUnit, UnitType.MOMENT_OF_INERTIA, 7);
+            this.IMax = Units.SpecialConversions(this._iMax, oldUnit, newUnit, UnitType.MOMENT_OF_INERTIA, 7);
+            this.UnitWeight = Units.SpecialConversions(this._unitWeight, oldUnit, newUnit, UnitType.UNIT_WEIGHT, 3);
             this.PreTensioningForce = Units.SpecialConversions(this._preTensioningForce, oldUnit, newUnit, UnitType.FORCE, 3);
         }
 

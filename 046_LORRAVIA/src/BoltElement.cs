@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using devDept.Geometry;
 
-using EL = EntityOperators.EntityLocator;
 
 namespace LORRAVIA
 {

@@ -1,5 +1,3 @@
-using IglUtil;
-using IglUtil.Triangle3;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +7,6 @@ using devDept.Geometry;
 using EntityOperators.Map;
 using Newtonsoft.Json;
 using LORRAVIA;
-using RosUtils;
 
 namespace LORRAVIA
 {

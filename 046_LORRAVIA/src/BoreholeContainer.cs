@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
-using Utils;
 using EntityOperators;
-using LORRAVIA.JsonSchemas;
 using Deswik;
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using DxfViewModel.DXF2Vectors;
 using devDept.Geometry;
 using System.Windows.Media;
 using System.Xml.Linq;
@@ -306,7 +305,7 @@ public class BoreholeData : PropertyData, IRFCProperty
 
     [DisplayName("Water Elevation")]
     [SearchablePropertyAttribute(true, true)]
-    [DisplayProperty("Water Elevation", Unit.UnitType.longitudinal, "water_elevation")]
+    [DisplayProperty("Water Elevation", Unit.UnitType.LENGTH, "water_elevation")]
     public double water_elevation
     {
         get
@@ -562,7 +561,7 @@ public class BoreholeData : PropertyData, IRFCProperty
 
     #endregion
 
-    [DisplayProperty("Trend", UnitType.rotation, "DegTrend")]
+    [DisplayProperty("Trend", UnitType.ANGLE, "DegTrend")]
     public double DegTrend { get { return orientation.DegTrend; } }
 
     [DisplayProperty("Defined by", "DirectionType")]
@@ -571,7 +570,7 @@ public class BoreholeData : PropertyData, IRFCProperty
     [DisplayName("Defined by")]
     public LinearDirectionType DirectionType { get { return orientation.DirectionType; } }
 
-    [DisplayProperty("Plunge", UnitType.rotation, "DegPlunge")]
+    [DisplayProperty("Plunge", UnitType.ANGLE, "DegPlunge")]
     public double DegPlunge { get { return orientation.DegPlunge; } }
 
     [DisplayProperty("(X,Y,Z)", "OrientationVector")]

@@ -1,7 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using EyeshotExtension;
 using System.Collections.Specialized;
 using UnitParsingConverter;
 

@@ -1,4 +1,3 @@
-using LORRAVIA.GeometryEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,9 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CM2Util;
-using CSVModel;
 using EntityOperators;
-using EyeshotExtension;
 using Misc = CM2Util.Misc;
 using devDept.Geometry;
 

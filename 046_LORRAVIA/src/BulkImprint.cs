@@ -88,7 +88,7 @@ namespace LORRAVIA
             if (cutters.Count == 0)
                 return;
 
-            var mesh_imp = new io.MeshImprintingInterop();
+            var mesh_imp = new MeshImprintingInterop();
             
             var new_faces = new List<int>();
             var current_mapping = new List<int>();

@@ -1,8 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using LORRAVIA.GraphNodes;
-using LORRAVIA.Interop;
 using LORRAVIA.IO;
 using LORRAVIA.StageFactors;
 using System;

@@ -3,21 +3,8 @@ using devDept.Geometry;
 using GeneralLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using LORRAVIA.CAD;
-using LORRAVIA.Analysis.Utility;
 using LORRAVIA.IO;
-using LORRAVIA.Preview.GMinsight;
-using LORRAVIA.Services.InterpolationInterop;
-using LORRAVIA.Services.TopologyInterop;
-using LORRAVIA.Utility;
-using LORRAVIA.Utility.CylindricalCoordinates;
 using UnitParsingConverter;
-using LORRAVIA.Utility.WPF.Excel;
-using LORRAVIA.Utility.WPF.ItemsControlExtensions;
-using LORRAVIA.Utility.IGL_Interop.Entities;
-using LORRAVIA.Utility.IGL_Interop.IGLExtensionMethods;
-using LORRAVIA.Utility.DeswikEntities;
-using LORRAVIA.CAD.Regions;
 
 using System;
 using System.Collections;
@@ -30,14 +17,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using LORRAVIA.Utility.DomainModel;
-using LORRAVIA.Utility.Css3Syntax;
-using LORRAVIA.CAD.Backup;
 
-using LORRAVIA.Utility.SoilIntactRock;
-using LORRAVIA.Utility.CustomProperties;
-using LORRAVIA.Utility.Legend;
-using LORRAVIA.Utility.Stress;
 
 namespace LORRAVIA
 {

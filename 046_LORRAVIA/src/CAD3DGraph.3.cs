@@ -1,14 +1,10 @@
-using CADExtensions;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Geometer;
 using Newtonsoft.Json;
-using Dallatix.Recursion;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using LORRAVIACommon.Logging;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System._1060_EyeshotExtension.Math;
 using Deswik.Entities.Cad;
 using Eyeshot = devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -10,14 +9,8 @@ using LORRAVIA;
 using Deswik.Serialization;
 using devDept.Graphics;
 using System.ComponentModel.Design.Serialization;
-using CSVModel;
 using IGLUtil;
 using Newtonsoft.Json;
-using LORRAVIACore.Utility;
-using LORRAVIACore.Serialization;
-using Mesh3DInterop;
-using ExportModel;
-using System._010_ExDeserialization;
 
 namespace LORRAVIA {
     public abstract partial class CAD3DGraph : PropertyChangedRaiser, IGraphGeometryNodeCollection {

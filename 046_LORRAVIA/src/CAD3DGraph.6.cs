@@ -2,18 +2,13 @@ using CM2Interop;
 using CM2Util;
 using devDept.Geometry;
 using devDept.Graphics;
-using EyeshotExtension;
 using IGLUtil;
-using Mesh3DInterop;
-using LORRAVIA.Managed.IO;
-using Dallatix.RFCScripting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
-using ColorRefs = LORRAVIA.Terrain.Core.ColorRefs;
 namespace LORRAVIA
 {
     public abstract partial class CAD3DGraph : PropertyChangedRaiser, IGraphGeometryNodeCollection

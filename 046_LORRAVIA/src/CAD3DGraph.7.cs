@@ -9,8 +9,8 @@ using devDept.Geometry;
 using CM2Util;
 using EntityOperators;
 using EntityOperators.Map;
-using LORRAVIA.DataModel;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
+using LORRAVIA.DataModel;
 
 namespace LORRAVIA
 {

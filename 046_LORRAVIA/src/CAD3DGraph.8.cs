@@ -15,7 +15,6 @@ using LORRAVIA.Bolts;
 using LORRAVIA.IO;
 
 using RFCCollections;
-using RFCCore;
 
 using Dallatix;
 

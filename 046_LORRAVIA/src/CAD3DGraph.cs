@@ -1,5 +1,4 @@
 using EntityOperators.Map;
-using EntityOperators.MeshUtility;
 using LORRAVIA.Bolts;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

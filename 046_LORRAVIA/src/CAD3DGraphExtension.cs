@@ -11,7 +11,6 @@ using System.Collections.Generic;
 
 using Newtonsoft.Json;
 
-using CMUtil;
 
 namespace LORRAVIA
 {

@@ -501,6 +501,11 @@ namespace LORRAVIA
             }
         }
 
+        /// <summary>
+        /// The label that names this node kind in saved files (NodeWriter writes it as the node's object label).
+        /// </summary>
+        public string FileLabel { get; protected set; }
+
         public string getDescription()
         {
             return Role is null ? string.Empty : "Role:\t" + Role;

@@ -714,7 +714,7 @@ namespace LORRAVIA
         /// Texture files are copied alongside the project when it is saved to a new location; the
         /// returned flag and log come from that copy.
         /// </summary>
-        public override (bool success, string log_str) SavePostProcess(string oldLocation, string newLocation)
+        public override (bool success_flag, string error_message) SavePostProcess(string oldLocation, string newLocation)
         {
             var res = TexturesSaveLoad.SaveTextureFiles(this, oldLocation, newLocation,
                 out var log_str);

@@ -5,7 +5,6 @@ using System.Linq;
 using devDept.Geometry;
 
 using CM2Util;
-using MeshUtil = EntityOperators.MeshUtility;
 using EntityOperators;
 using EntityOperators.Map;
 using IGLUtil;

@@ -5,13 +5,10 @@ namespace LORRAVIA {
     using System.Threading.Tasks;
     using CM2Interop;
     using CM2Util;
-    using CM2Util.Boolean;
-    using CM2Util.IRangeSearchables;
-    using CollectionExtensions;
+    using static CM2Util.Boolean;
     using EntityOperators;
-    using EntityOperators.Extensions;
     using EntityOperators.Map;
-    using Mesher3D;
+    using static Mesher3D;
 
     using devDept.Geometry;
     using devDept.Eyeshot;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using CM2Util;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using EntityOperators.Meshing;
 using Dallatix.RTree;
 
 namespace LORRAVIA

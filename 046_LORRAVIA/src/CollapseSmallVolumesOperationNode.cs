@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using CM2Util;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;

@@ -1,6 +1,5 @@
 using devDept.Geometry;
 using Newtonsoft.Json.Linq;
-using LORRAVIA.Report.CMDData;
 using System;
 
 namespace LORRAVIA

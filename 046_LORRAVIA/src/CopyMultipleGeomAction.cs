@@ -1,5 +1,4 @@
 using devDept.Geometry;
-using LORRAVIA.Geometries.CSG;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,8 +2,6 @@ using CM2Util;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using EntityOperators.MeshUtility;
-using EntityOperators.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,13 +8,10 @@ using devDept.Geometry;
 using devDept.Eyeshot.Translators;
 
 using CM2Util;
-using CM2Interop.Entity;
-using CM2Interop.Geometry;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 
 
 using LORRAVIA;
-using LORRAVIA.Control;
 
 using EntityOperators;
 using EntityOperators.Map;

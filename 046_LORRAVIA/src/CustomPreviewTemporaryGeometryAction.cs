@@ -25,5 +25,13 @@ namespace LORRAVIA
         }
 
         public List<PrimitiveGeomNode> NodesPool { get; private set; }
+
+        /// <summary>
+        /// A preview has no independent Undo semantics: it is never placed on an undo stack.
+        /// </summary>
+        public override bool Undo()
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

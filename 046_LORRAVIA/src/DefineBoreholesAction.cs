@@ -3,11 +3,6 @@ namespace LORRAVIA {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using CAD;
-    using CAD.Objects;
-    using CAD.Operations;
-    using CAD.Staging;
-    using CAD.StageSystem;
     using devDept.Geometry;
     using devDept.Eyeshot.Entities;
 

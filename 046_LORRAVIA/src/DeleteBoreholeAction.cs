@@ -1,9 +1,5 @@
 namespace LORRAVIA {
     using System.Linq;
-    using CAD;
-    using CAD.Operations;
-    using CAD.Staging;
-    using CAD.StageSystem;
 
 	/// <summary>
     /// An action to delete a borehole. It will create boreholes using the existing

@@ -1,9 +1,3 @@
-using RFCGraph;
-using RFCNode;
-using RFCOperation;
-using Serialization.Import.Condition;
-using Serialization.Project.Geometry;
-using Serialization.Project.Graphical.Loads;
 using System.Collections.Generic;
 
 namespace LORRAVIA

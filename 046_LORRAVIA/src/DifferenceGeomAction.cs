@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Deswik.Duf;
 using System.Linq;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using EntityOperators;
 
 namespace LORRAVIA

@@ -3,7 +3,6 @@ using System.Linq;
 using RFCCollections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using RFCCollections.Collections;
 
 using System.Windows.Media;
 

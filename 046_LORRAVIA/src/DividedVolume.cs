@@ -4,9 +4,9 @@ using System.Linq;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using EntityOperators;
-using EntityOperators.Topology;
 using EntityOperators.Map;
 using IGLUtil;
+using IGL_Interop;
 using CM2Util;
 using Tetra = System.ValueTuple<int, int, int, int>;
 
@@ -137,7 +137,7 @@ namespace LORRAVIA
                     // A winding number that fails to run is skipped rather than failing the whole
                     // pass.
                     if (!wn.Run(qd) || 
-                        !wn.QueryPointsOf(WindingNumberBase.Side.INSIDE, out var pids))
+                        !wn.QueryPointsOf(WindingNumberBase.Side.Inside, out var pids))
                     {
                         continue;
                     }

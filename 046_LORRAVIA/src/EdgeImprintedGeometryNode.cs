@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.Tuple;
 
 namespace LORRAVIA
 {

@@ -3,10 +3,6 @@ namespace LORRAVIA {
     using System.Collections.Generic;
     using System.Linq;
 
-    using CAD;
-    using CAD.Operations;
-    using CAD.Staging;
-    using CAD.StageSystem;
     using LORRAVIA.Bolts;
 
     /// <summary>

@@ -2,7 +2,6 @@ namespace LORRAVIA {
     using System.Collections.Generic;
     using System.Drawing;
 
-    using CAD.Staging;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
     using EntityOperators;

@@ -1,11 +1,8 @@
-using CGAL_Interop;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using EntityInputs.CAD3D;
 using EntityOperators;
 using EntityOperators.Map;
-using LORRAVIA.DataModel;
 using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,8 @@
 using devDept.Eyeshot.Entities;
 using EyeshotExtensions;
-using LORRAVIA.DataModel;
-using LORRAVIA.Properties;
 using LORRAVIA.StageFactors;
 using System.Collections.Generic;
+using LORRAVIA.DataModel;
 
 namespace LORRAVIA
 {

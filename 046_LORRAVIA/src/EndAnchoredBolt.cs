@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using devDept.Geometry;
 
-using LORRAVIA.Support;
 using LORRAVIA.Unit;
 
 namespace LORRAVIA

@@ -402,6 +402,20 @@ namespace LORRAVIA
 		ANNOTATION_LEGEND,
 		[DescriptionWithFileLabelAttribute("Label", "AnnotationLabel")]
 		ANNOTATION_LABEL,
+		// The 2D annotations' members (from 026's copy of this enum), after the 3D ones so that
+		// their values stay as they are.
+		[DescriptionWithFileLabelAttribute("Dimension Ratio", "AnnotationLine")]
+		ANNOTATION_DIM_RATIO,
+		[DescriptionWithFileLabelAttribute("Line", "AnnotationLine")]
+		ANNOTATION_LINE,
+		[DescriptionWithFileLabelAttribute("Measure", "AnnotationMeasure")]
+		ANNOTATION_MEASURE,
+		[DescriptionWithFileLabelAttribute("Rectangle", "AnnotationRectangle")]
+		ANNOTATION_RECTANGLE,
+		[DescriptionWithFileLabelAttribute("Circle", "AnnotationCircle")]
+		ANNOTATION_CIRCLE,
+		[DescriptionWithFileLabelAttribute("Property Table", "AnnotationPropertyTable")]
+		ANNOTATION_PROPERTYTABLE,
 
 	}
 

@@ -1,7 +1,4 @@
-using CMUtil;
 using EntityOperators;
-using EntityOperators.MeshUtility;
-using IGL;
 using Eyeshot = devDept.Eyeshot;
 using Entities = devDept.Eyeshot.Entities;
 using Geometry = devDept.Geometry;

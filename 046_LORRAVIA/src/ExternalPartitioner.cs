@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using EntityOperators;
-using LORRAVIA.Backend;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,7 +59,7 @@ namespace LORRAVIA
                     if (!uidmap.TryGetValue(kv.Key, out var gn))
                         return null;
 
-                    if (!BlockUtility.ConstructMesh(kv.Value, bm.Parameters as BlockModel.BlockModelParameters, out var m, false))
+                    if (!BlockModel.BlockUtility.ConstructMesh(kv.Value, bm.Parameters as BlockModel.BlockModelParameters, out var m, false))
                         return null;
 
                     // The voxel mesh keeps the source's role and properties so it behaves like the

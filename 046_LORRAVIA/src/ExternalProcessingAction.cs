@@ -1,4 +1,4 @@
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using devDept.Geometry;
 using System.Linq;
 

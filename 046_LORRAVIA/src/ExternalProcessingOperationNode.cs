@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CM2Util;
-using CM2Util.Boundary;
+using static CM2Util.Boundary;
 
 namespace LORRAVIA
 {

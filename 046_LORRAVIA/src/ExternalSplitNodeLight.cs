@@ -1,7 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using EntityOperators.BasicOperations;
 using EntityOperators.Map;
 using System;
 using System.Collections.Generic;

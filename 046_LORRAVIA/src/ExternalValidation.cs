@@ -3,8 +3,6 @@ using System.Linq;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using CM2Util;
-using Mesh3DInterop;
-using EntityOperators.MeshUtility;
 
 namespace LORRAVIA
 {

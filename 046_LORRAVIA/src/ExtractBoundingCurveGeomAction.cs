@@ -1,5 +1,4 @@
 using CM2Util;
-using CM2Util.Action;
 using EntityOperators;
 using Newtonsoft.Json;
 using LORRAVIA;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
-using IGLUtil.Adaptive;
 using Entity = devDept.Eyeshot.Entities.Entity;
 using TriangleMap = System.Collections.Generic.Dictionary<int, int>;
 using LORRAVIA.Terrain;

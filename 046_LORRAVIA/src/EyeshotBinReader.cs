@@ -1,4 +1,3 @@
-using LORRAVIA.Backwards.SerialHierarchical;
 using System.Collections.Generic;
 
 namespace LORRAVIA

@@ -5,8 +5,6 @@ using CM2Util;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using Dallatix.Extensions;
-using Dallatix.IO;
 using T = System.ValueTuple<int, int, int>;
 using UID = System.ValueTuple<string, int>;
 

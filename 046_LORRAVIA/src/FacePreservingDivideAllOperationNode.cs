@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using Dallatix.Extensions;
 
-using Dallatix.IO;
 
 namespace LORRAVIA
 {

@@ -3,8 +3,6 @@ using devDept.Geometry;
 using System.Collections.Generic;
 using EntityOperators;
 using EntityOperators.Map;
-using Dallatix.Extensions;
-using Dallatix.IO;
 
 
 

@@ -4,7 +4,6 @@ using CM2Util;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using Dallatix.Extensions;
 
 
 namespace LORRAVIA

@@ -7,7 +7,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using LORRAVIA.DataModel;
 
 namespace LORRAVIA
 {

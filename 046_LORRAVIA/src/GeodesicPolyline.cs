@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using GeodesicSearchInterop;
 using EntityOperators;
 
 using Tri = System.Tuple<System.ValueTuple<int, int>, System.Collections.Generic.List<int>>;

@@ -5,7 +5,7 @@ using EntityOperators.Map;
 using CM2Util;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using CM2Util.Misc;
+using static CM2Util.Misc;
 using System.Linq;
 
 namespace LORRAVIA

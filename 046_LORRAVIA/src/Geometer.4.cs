@@ -1,5 +1,4 @@
 using System;
-using Vector;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

@@ -1,10 +1,9 @@
 using CM2Interop;
 using CM2Util;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using EntityOperators.Comparers;
 using EntityOperators.Map;
 using IGLUtil;
 using Dallatix.RTree;

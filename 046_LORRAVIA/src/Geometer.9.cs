@@ -9,26 +9,12 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using EntityOperators;
-using EntityOperators.Graph;
 using EntityOperators.Map;
-using Meshing;
-using Meshing.Graph;
 using CM2Util;
 using CM2Interop;
-using LORRAVIA.Graph;
 using UnitParsingConverter;
-using Dallatix.Common.Collections;
-using Scripting;
-using Scripting.Statements;
-using LORRAVIA.Unit_Handling;
 using System.Security.Cryptography;
-using Dallatix.Common.Parallelization;
-using Dallatix.Common.UI;
-using PQPoint = LORRAVIA.Director.PQPoint<int, double>;
-using Viewer2 = LORRAVIA.Viewer2;
 using Task = System.Threading.Tasks.Task;
-using HydrogeologyModel;
-using CM2Import;
 
 namespace LORRAVIA
 {

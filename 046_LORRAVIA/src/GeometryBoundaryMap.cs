@@ -3,7 +3,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
-using LORRAVIA.Graph;
 using CM2Util;
 
 namespace LORRAVIA

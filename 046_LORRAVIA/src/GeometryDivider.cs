@@ -1,17 +1,13 @@
-using EntityOperators.Graph;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using devDept.Geometry;
-using Meshing;
-using Meshing.Graph;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using EntityOperators;
 using EntityOperators.Map;
 using CM2Util;
-using LORRAVIA.Graph;
 using Tuple = System.Tuple;
 
 namespace LORRAVIA

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
 using devDept.Eyeshot.Entities;
-using rfc_idt_csharp_wrapper;
 using devDept.Geometry;
 using Point2 = System.Windows.Point;
 using System.Linq;

@@ -1,4 +1,5 @@
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;

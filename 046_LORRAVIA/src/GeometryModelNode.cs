@@ -22,6 +22,11 @@ namespace LORRAVIA
         /// tests must check it explicitly.
         /// </summary>
         ANY = 1 << 8,
+        /// <summary>
+        /// Set in a selection filter that hides model nodes; the entity schedule, whose rows are
+        /// model nodes, then offers no selection.
+        /// </summary>
+        HideModelNode = 1 << 10,
     }
     /// <summary>
     /// This delegate is used to allow external assemblies see the changes that are occuring within the graph.

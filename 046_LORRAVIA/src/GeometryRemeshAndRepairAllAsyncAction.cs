@@ -1,4 +1,3 @@
-using LORRAVIA.Dallatix.Cad.Journal;
 using System.Collections.Generic;
 using System.Linq;
 

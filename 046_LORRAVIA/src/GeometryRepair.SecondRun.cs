@@ -6,7 +6,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using CM2Util;
-using EntityFinder;
 using EntityOperators.Map;
 using System.Windows;
 

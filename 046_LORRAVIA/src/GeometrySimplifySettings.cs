@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using Curve = devDept.Eyeshot.Entities.Curve;
 using Point = devDept.Eyeshot.Entities.Point;
-using MeshUtility = EntityOperators.MeshUtility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

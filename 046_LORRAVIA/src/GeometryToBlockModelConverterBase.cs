@@ -8,7 +8,7 @@ using BlockModel;
 using Dallatix.RTree;
 using IGLUtil;
 using IGL_Interop;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using EntityOperators;
 using static LORRAVIA.AABBTriangleIntersection;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Utility;
 
 namespace LORRAVIA
 {
@@ -260,7 +259,7 @@ namespace LORRAVIA
             return tensile_modulus * (rSF[dstage]).Geosynthetic_TensileModulus;
         }
 
-        [DisplayProperty("Tensile Modulus", "[0,inf)", Unit.UnitType.Stiffness, "Tensile_modulus")]
+        [DisplayProperty("Tensile Modulus", "[0,inf)", Unit.UnitType.STIFFNESS, "Tensile_modulus")]
         public double Tensile_modulus
         {
             get { return tensile_modulus; }
@@ -329,7 +328,7 @@ namespace LORRAVIA
             return tensile_strength_peak * (rSF[dstage]).Geosynthetic_TensileStrength;
         }
 
-        [DisplayProperty("Tensile Strength (peak)", "[0,inf)", Unit.UnitType.Stiffness, "Tensile_strength_peak")]
+        [DisplayProperty("Tensile Strength (peak)", "[0,inf)", Unit.UnitType.STIFFNESS, "Tensile_strength_peak")]
         public double Tensile_strength_peak
         {
             // Peak strength only matters for a plastic layer, so an elastic layer reports 0 here
@@ -374,7 +373,7 @@ namespace LORRAVIA
             return tensile_strength_residual * (rSF[dstage]).Geosynthetic_TensileStrengthResidual;
         }
 
-        [DisplayProperty("Tensile Strength (residual)", "[0,inf)", Unit.UnitType.Stiffness, "Tensile_strength_residual")]
+        [DisplayProperty("Tensile Strength (residual)", "[0,inf)", Unit.UnitType.STIFFNESS, "Tensile_strength_residual")]
         public double Tensile_strength_residual
         {
             // As with the peak strength, an elastic layer reports 0 while the stored residual

@@ -2,7 +2,6 @@ using IGLUtil;
 using LORRAVIA;
 using System;
 using System.Windows.Media;
-using Geometer = EntityOperators.Geometer;
 
 namespace LORRAVIA
 {

@@ -268,7 +268,7 @@ namespace LORRAVIA {
         }
         /************************************************************************/
         [System.ComponentModel.DisplayName("Bond Strength")]
-        [DisplayProperty("Bond Strength", "[0,inf)", LORRAVIA.Unit.UnitType.FORCE_PER_LENGTH, "BondStrength")]
+        [DisplayProperty("Bond Strength", "[0,inf)", LORRAVIA.Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "BondStrength")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
         public double BondStrength {
@@ -316,7 +316,7 @@ namespace LORRAVIA {
         }
         /************************************************************************/
         [System.ComponentModel.DisplayName("Percent of Length")]
-        [DisplayProperty("Percent of Length", "[0.0,100]", LORRAVIA.Unit.UnitType.PERCENTAGE, "PercentOfLength")]
+        [DisplayProperty("Percent of Length", "[0.0,100]", LORRAVIA.Unit.UnitType.PERCENT, "PercentOfLength")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
         public double PercentOfLength {
@@ -485,7 +485,7 @@ namespace LORRAVIA {
             PlateCapacity = Units.SpecialConversions(_plateCapacity, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE);
             ShearCapacity = Units.SpecialConversions(_shearCapacity, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE);
             CompressionCapacity = Units.SpecialConversions(_compressionCapacity, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE);
-            BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE_PER_LENGTH);
+            BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, LORRAVIA.Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
             // BondLength is converted as a length. Bond strength is converted as force per length,
             // so a change of length unit affects it too.
             BondLength = Units.SpecialConversions(_bondLength, oldUnit, newUnit, LORRAVIA.Unit.UnitType.LENGTH);

@@ -1,10 +1,8 @@
-using entity_tools;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
 
-using EntityOperators.Converter;
 using EntityOperators;
 
 namespace LORRAVIA

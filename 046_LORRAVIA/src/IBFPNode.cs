@@ -2,22 +2,12 @@ using Deswik.Entities.Cad;
 using Deswik.Serialization;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Geometry_Backend_Interop_x64;
-using ParametricContourInterface;
-using LORRAVIA.Persistence;
 using RFCCollections;
-using RFCGeometry.GeodesicSearch;
-using RFCGeometry.MshUtils;
-using RFCGeometry.TriUtils;
-using RFCGeometry.Utils;
-using RFCUtility;
 using Dallatix.RTree;
 using System.Linq;
 using System.Collections.Generic;
-using EyeshotExtension;
-using LORRAVIA.IGL;
+using EyeshotExtensions;
 using SocialExplorer.IO.FastDBF;
-using static ParametricContourInterface.PFPApplicationProperties;
 using static LORRAVIA.PFPData;
 
 namespace LORRAVIA

@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using devDept.Geometry;
 using System.Threading;
-using LORRAVIA.Util.EnumUtil;
 
 namespace LORRAVIA
 {

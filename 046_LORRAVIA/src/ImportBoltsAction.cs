@@ -1,11 +1,5 @@
 using LORRAVIA.Bolts;
-using RFCGeometryNode;
-using RFCGraph;
 using RFCCollections;
-using LORRAVIA.Units.BoltUnits;
-using RFCGraph.OperationAdder.Bolts;
-using Serialization.Project.ModelContext.Bolts;
-using Serialization.Import;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -3,7 +3,6 @@ using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
 using GeodesicSearchInterop;
-using Dallatix.Graphing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

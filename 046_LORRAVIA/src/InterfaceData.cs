@@ -6,8 +6,6 @@ using System.ComponentModel;
 using LORRAVIA.Unit;
 using LORRAVIA.StageFactors;
 using RFC_Scripting.StageFactors;
-using LORRAVIA.Reports;
-using RFC_Scripting;
 
 namespace LORRAVIA
 {
@@ -664,9 +662,9 @@ namespace LORRAVIA
             
             //General
             int node = t.AddNodeToRoot("General");
-            t.AddNodeAsChild(node, "Name", eRFCPropertyTreeFilters.SCRIPTING);
-            t.AddNodeAsChild(node, "Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.REPORTING, 
-                eRFCPropertyTreeFilters.SCRIPTING));
+            t.AddNodeAsChild(node, "Name", eRFCPropertyTreeFilters.DIALOG);
+            t.AddNodeAsChild(node, "Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.INFOVIEWER, 
+                eRFCPropertyTreeFilters.DIALOG));
             t.AddNodeAsChild(node, nameof(InitialJointDeformation));
             t.AddNodeAsChild(node, nameof(ApplySSR));
             if (ShowPermeabilityProperty)

@@ -1,7 +1,4 @@
 using Deswik.Serialization;
-using Dallatix.SerializationService;
-using LORRAVIA.settings.options;
-using RFCApp.HDF5DataStorage;
 
 namespace LORRAVIA
 {

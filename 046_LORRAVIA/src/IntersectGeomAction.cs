@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using EntityOperators;
 
 namespace LORRAVIA

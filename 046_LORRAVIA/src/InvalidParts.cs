@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace LORRAVIA
 {
-    using UI.Console;
     /// <summary>
     /// Collects the defects found in one triangulated mesh, per category, and turns them into
     /// display boxes, display entities and repairable groups.

@@ -12,7 +12,6 @@ using devDept.Geometry;
 using Mesh3DInterop;
 
 using LORRAVIA;
-using LORRAVIA.ModuleShare;
 
 using UnitParsingConverter;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Fem;
 using devDept.Geometry;

@@ -5,7 +5,7 @@ using EntityOperators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using IGLUtil;
 
 namespace LORRAVIA {

@@ -1,5 +1,4 @@
 using devDept.Geometry;
-using LORRAVIA.PersistenceExtension;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -250,7 +249,7 @@ namespace LORRAVIA
 			}
 		}
 
-        [DisplayProperty("Trend", "(-inf,inf)", LORRAVIA.Unit.UnitType.Angle, "DegTrend")]
+        [DisplayProperty("Trend", "(-inf,inf)", LORRAVIA.Unit.UnitType.ANGLE, "DegTrend")]
 		public double DegTrend
 		{
 			get { return deg_trend; }
@@ -298,7 +297,7 @@ namespace LORRAVIA
 				DegPlunge = value - 90;
 			}
 		}
-		[DisplayProperty("Plunge", "(-inf,inf)",LORRAVIA.Unit.UnitType.Angle, "DegPlunge")]
+		[DisplayProperty("Plunge", "(-inf,inf)",LORRAVIA.Unit.UnitType.ANGLE, "DegPlunge")]
 		public double DegPlunge
 		{
 			get { return deg_plunge; }
@@ -508,17 +507,17 @@ namespace LORRAVIA
 			RFCPropertyTree root = new RFCPropertyTree(this);
 			if (proj != null)
 			{
-				root.AddNodeToRoot("DirectionType", eLORRAVIAPropertyTreeFilters.filtersNone);
+				root.AddNodeToRoot("DirectionType", eRFCPropertyTreeFilters.NONE);
 				// Only the fields for the active input mode are shown; any other type shows just
 				// the selector.
 				if (DirectionType == LinearDirectionType.LINEAR_DIRECTION_VECTOR)
 				{
-					root.AddNodeToRoot("Vector", eLORRAVIAPropertyTreeFilters.filtersNone);
+					root.AddNodeToRoot("Vector", eRFCPropertyTreeFilters.NONE);
 				}
 				else if (DirectionType == LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE)
 				{
-					root.AddNodeToRoot("DegTrend", eLORRAVIAPropertyTreeFilters.filtersNone);
-					root.AddNodeToRoot("DegPlunge", eLORRAVIAPropertyTreeFilters.filtersNone);
+					root.AddNodeToRoot("DegTrend", eRFCPropertyTreeFilters.NONE);
+					root.AddNodeToRoot("DegPlunge", eRFCPropertyTreeFilters.NONE);
 				}
 			}
 			return root;

@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using LORRAVIA_Scripting;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,3 @@
-using LORRAVIA.EntityOperators;
 using System;
 using System.Collections.Generic;
 using ColorConverter = System.Windows.Media.ColorConverter;

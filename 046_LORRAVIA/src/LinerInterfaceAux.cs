@@ -2,7 +2,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
 using Mesh3DInterop;
-using LORRAVIA.ModuleShare;
 using System.Collections.Generic;
 using System.Linq;
 using UnitParsingConverter;

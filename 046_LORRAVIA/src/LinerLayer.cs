@@ -387,8 +387,8 @@ namespace LORRAVIA
         public RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree t = new RFCPropertyTree(this);
-            t.AddNodeToRoot("Name", eRFCPropertyTreeFilters.IS_ATTRIBUTE);
-            t.AddNodeToRoot("Colour", new RFCPropertyFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.IS_PROPERTY, eRFCPropertyTreeFilters.IS_ATTRIBUTE }));
+            t.AddNodeToRoot("Name", eRFCPropertyTreeFilters.DIALOG);
+            t.AddNodeToRoot("Colour", new RFCPropertyFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.INFOVIEWER, eRFCPropertyTreeFilters.DIALOG }));
             // Only the active layer type contributes to the tree; the other two stay hidden from
             // selection.
             t.AddSubTreeToRoot(_layer_types[(int)LayerType].buildTree(proj));

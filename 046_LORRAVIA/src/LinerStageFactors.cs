@@ -587,7 +587,7 @@ namespace LORRAVIA
     /// Stage factors tied to a stage offset rather than to an absolute stage. _relative_stage is
     /// kept alongside the inherited absolute stage.
     /// </summary>
-    public class LinerRelativeStageFactors : LinerStageFactors, LORRAVIA_Scripting.StageFactors.IRelativeStageFactor
+    public class LinerRelativeStageFactors : LinerStageFactors, RFC_Scripting.StageFactors.IRelativeStageFactor
     {
         public LinerRelativeStageFactors()
         {

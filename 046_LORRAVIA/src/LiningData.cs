@@ -1,5 +1,4 @@
 using devDept.Geometry;
-using LORRAVIA.Report;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -449,8 +448,8 @@ namespace LORRAVIA
         public RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree lpt = new RFCPropertyTree(this);
-            lpt.AddNodeToRoot("Name", eRFCPropertyTreeFilters.DeclaredStage);
-            lpt.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.DeclaredType, eRFCPropertyTreeFilters.DeclaredStage));
+            lpt.AddNodeToRoot("Name", eRFCPropertyTreeFilters.DIALOG);
+            lpt.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.INFOVIEWER, eRFCPropertyTreeFilters.DIALOG));
 
             for (int i = 0; i < Composition.Count; i++)
             {

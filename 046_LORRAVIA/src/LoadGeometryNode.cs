@@ -1,4 +1,4 @@
-using LORRAVIA.BoundaryApplication;
+using static LORRAVIA.BoundaryApplication;
 using LORRAVIA.StageFactors;
 using System;
 using System.Collections;

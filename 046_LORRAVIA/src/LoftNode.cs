@@ -3,7 +3,7 @@ using Deswik.Serialization;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using EyeshotExtension;
+using EyeshotExtensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
-using LORRAVIA.Dallatix.Cad.Journal;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;

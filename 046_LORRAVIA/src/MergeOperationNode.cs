@@ -1,14 +1,12 @@
 using CM2Util;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using MesherInterop;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
-using Convert = oldConvert.Convert;
 
 namespace LORRAVIA
 {

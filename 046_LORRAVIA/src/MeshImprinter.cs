@@ -5,7 +5,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using RosUtils;
 
 namespace LORRAVIA
 {

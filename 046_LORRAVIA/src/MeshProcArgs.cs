@@ -1,4 +1,3 @@
-using LORRAVIA.UnitConversion.BaseUnits;
 using RFCCollections;
 using CM2Interop;
 using CM2Util;

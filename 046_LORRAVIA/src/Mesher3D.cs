@@ -6,16 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using AttributeExtension;
-using EntityOperators.Extended;
 using EntityOperators.Map;
-using LORRAVIA.Attributes;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA.IO;
 using LORRAVIA.Serialization;
-using LORRAVIA.Structures;
-using LORRAVIA.UI;
 using Dallatix.RTree;
 
 namespace LORRAVIA {

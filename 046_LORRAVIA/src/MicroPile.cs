@@ -1,4 +1,3 @@
-using RFCCore;
 
 namespace LORRAVIA
 {

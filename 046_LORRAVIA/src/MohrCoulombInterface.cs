@@ -63,7 +63,7 @@ namespace LORRAVIA
             return !this.IsStaged(s, StageFactors, is_stage_prop_on) ? this._tensileStrength : this._tensileStrength * StageFactors[s].MohrCoulomb_TensileStrengthFactor;
         }
 
-        [DisplayProperty("Tensile Strength", Unit.UnitType.STRENGTH, "TensileStrength")]
+        [DisplayProperty("Tensile Strength", Unit.UnitType.PRESSURE, "TensileStrength")]
         public double TensileStrength
         {
             get
@@ -88,7 +88,7 @@ namespace LORRAVIA
             return !this.IsStaged(s, StageFactors, is_stage_prop_on) ? this._peakCohesion : this._peakCohesion * StageFactors[s].MohrCoulomb_PeakCohesionFactor;
         }
 
-        [DisplayProperty("Peak Cohesion", Unit.UnitType.STRENGTH, "PeakCohesion")]
+        [DisplayProperty("Peak Cohesion", Unit.UnitType.PRESSURE, "PeakCohesion")]
         public double PeakCohesion
         {
             get
@@ -179,7 +179,7 @@ namespace LORRAVIA
             return !this.IsStaged(s, StageFactors, is_stage_prop_on) ? this._tensileStrengthResidual : this._tensileStrengthResidual * StageFactors[s].MohrCoulomb_ResidualTensileStrengthFactor;
         }
 
-        [DisplayProperty("Residual Tensile Strength", Unit.UnitType.STRENGTH, "TensileStrengthResidual")]
+        [DisplayProperty("Residual Tensile Strength", Unit.UnitType.PRESSURE, "TensileStrengthResidual")]
         public double TensileStrengthResidual
         {
             get
@@ -208,7 +208,7 @@ namespace LORRAVIA
         /// This property is labelled with the STRENGTH unit type, while PeakFrictionAngle uses
         /// ANGLE.
         /// </summary>
-        [DisplayProperty("Residual Friction Angle", Unit.UnitType.STRENGTH, "FrictionAngleResidual")]
+        [DisplayProperty("Residual Friction Angle", Unit.UnitType.PRESSURE, "FrictionAngleResidual")]
         public double FrictionAngleResidual
         {
             get
@@ -233,7 +233,7 @@ namespace LORRAVIA
             return !this.IsStaged(s, StageFactors, is_stage_prop_on) ? this._cohesionResidual : this._cohesionResidual * StageFactors[s].MohrCoulomb_ResidualCohesionFactor;
         }
 
-        [DisplayProperty("Residual Cohesion", Unit.UnitType.STRENGTH, "CohesionResidual")]
+        [DisplayProperty("Residual Cohesion", Unit.UnitType.PRESSURE, "CohesionResidual")]
         public double CohesionResidual
         {
             get
@@ -370,21 +370,21 @@ namespace LORRAVIA
             // A null slip stage is saved as the BEFORE_FIRST stage UID. fromXML therefore restores
             // it as BEFORE_FIRST rather than null.
             if (this._slipStage == (Stage)null)
-                xInterfaces.Item<string>("SlipStage", Stage.BEFORE_FIRST.UID);
+                xInterfaces.Item("SlipStage", Stage.BEFORE_FIRST.UID);
             else
-                xInterfaces.Item<string>("SlipStage", this._slipStage.UID);
-            xInterfaces.Item<double>("TensileStrength", this._tensileStrength);
-            xInterfaces.Item<double>("PeakCohesion", this._peakCohesion);
-            xInterfaces.Item<double>("PeakFrictionAngle", this._peakFrictionAngle);
-            xInterfaces.Item<double>("DilationAngle", this._dilationAngle);
-            xInterfaces.Item<bool>("HasResidualStrength", this._hasResidualStrength);
-            xInterfaces.Item<double>("TensileStrengthResidual", this._tensileStrengthResidual);
-            xInterfaces.Item<double>("FrictionAngleResidual", this._frictionAngleResidual);
-            xInterfaces.Item<double>("CohesionResidual", this._cohesionResidual);
-            xInterfaces.Item<bool>("IsDirectional", this._isDirectional);
-            xInterfaces.Item<double>("NormalStiffness", this._normalStiffness);
-            xInterfaces.Item<double>("ShearStiffness", this._shearStiffness);
-            xInterfaces.Item<bool>("ApplySSR", this.ApplySSR);
+                xInterfaces.Item("SlipStage", this._slipStage.UID);
+            xInterfaces.Item("TensileStrength", this._tensileStrength);
+            xInterfaces.Item("PeakCohesion", this._peakCohesion);
+            xInterfaces.Item("PeakFrictionAngle", this._peakFrictionAngle);
+            xInterfaces.Item("DilationAngle", this._dilationAngle);
+            xInterfaces.Item("HasResidualStrength", this._hasResidualStrength);
+            xInterfaces.Item("TensileStrengthResidual", this._tensileStrengthResidual);
+            xInterfaces.Item("FrictionAngleResidual", this._frictionAngleResidual);
+            xInterfaces.Item("CohesionResidual", this._cohesionResidual);
+            xInterfaces.Item("IsDirectional", this._isDirectional);
+            xInterfaces.Item("NormalStiffness", this._normalStiffness);
+            xInterfaces.Item("ShearStiffness", this._shearStiffness);
+            xInterfaces.Item("ApplySSR", this.ApplySSR);
             return xInterfaces;
         }
 
@@ -392,23 +392,23 @@ namespace LORRAVIA
         {
             // The UID is looked up among the stages registered in xDoc.ArbitraryData. If the UID
             // is missing or unknown, the slip stage falls back to BEFORE_FIRST.
-            string uid = xInterfaces.Item<string>("SlipStage", "");
+            string uid = xInterfaces.Item("SlipStage", "");
             this._slipStage = !xDoc.ArbitraryData.ContainsKey(uid) ? Stage.BEFORE_FIRST : xDoc.ArbitraryData[uid] as Stage;
             // Each element falls back to the current field value when it is absent, so the order
             // of loading has no effect on the result.
-            this._tensileStrength = xInterfaces.Item<double>("TensileStrength", this._tensileStrength);
-            this._peakCohesion = xInterfaces.Item<double>("PeakCohesion", this._peakCohesion);
-            this._peakFrictionAngle = xInterfaces.Item<double>("PeakFrictionAngle", this._peakFrictionAngle);
-            this._dilationAngle = xInterfaces.Item<double>("DilationAngle", this._dilationAngle);
-            this._hasResidualStrength = xInterfaces.Item<bool>("HasResidualStrength", this._hasResidualStrength);
-            this._tensileStrengthResidual = xInterfaces.Item<double>("TensileStrengthResidual", this._tensileStrengthResidual);
-            this._frictionAngleResidual = xInterfaces.Item<double>("FrictionAngleResidual", this._frictionAngleResidual);
-            this._cohesionResidual = xInterfaces.Item<double>("CohesionResidual", this._cohesionResidual);
-            this._isDirectional = xInterfaces.Item<bool>("IsDirectional", this._isDirectional);
-            this._normalStiffness = xInterfaces.Item<double>("NormalStiffness", this._normalStiffness);
-            this._shearStiffness = xInterfaces.Item<double>("ShearStiffness", this._shearStiffness);
+            this._tensileStrength = xInterfaces.Item("TensileStrength", this._tensileStrength);
+            this._peakCohesion = xInterfaces.Item("PeakCohesion", this._peakCohesion);
+            this._peakFrictionAngle = xInterfaces.Item("PeakFrictionAngle", this._peakFrictionAngle);
+            this._dilationAngle = xInterfaces.Item("DilationAngle", this._dilationAngle);
+            this._hasResidualStrength = xInterfaces.Item("HasResidualStrength", this._hasResidualStrength);
+            this._tensileStrengthResidual = xInterfaces.Item("TensileStrengthResidual", this._tensileStrengthResidual);
+            this._frictionAngleResidual = xInterfaces.Item("FrictionAngleResidual", this._frictionAngleResidual);
+            this._cohesionResidual = xInterfaces.Item("CohesionResidual", this._cohesionResidual);
+            this._isDirectional = xInterfaces.Item("IsDirectional", this._isDirectional);
+            this._normalStiffness = xInterfaces.Item("NormalStiffness", this._normalStiffness);
+            this._shearStiffness = xInterfaces.Item("ShearStiffness", this._shearStiffness);
             // ApplySSR is loaded through the property, unlike the fields above.
-            this.ApplySSR = xInterfaces.Item<bool>("ApplySSR", this.ApplySSR);
+            this.ApplySSR = xInterfaces.Item("ApplySSR", this.ApplySSR);
         }
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
@@ -428,24 +428,24 @@ namespace LORRAVIA
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree rfcPropertyTree = new RFCPropertyTree((IRFCProperty)this);
-            rfcPropertyTree.AddNodeToRoot("TensileStrength", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeToRoot("PeakCohesion", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeToRoot("PeakFrictionAngle", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeToRoot("DilationAngle", eRFCPropertyTreeFilters.None);
+            rfcPropertyTree.AddNodeToRoot("TensileStrength", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeToRoot("PeakCohesion", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeToRoot("PeakFrictionAngle", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeToRoot("DilationAngle", eRFCPropertyTreeFilters.NONE);
             // The residual fields appear in the editor only while HasResidualStrength is true.
             // Changing the flag does not rebuild the tree here.
             if (this.HasResidualStrength)
             {
-                rfcPropertyTree.AddNodeToRoot("TensileStrengthResidual", eRFCPropertyTreeFilters.None);
-                rfcPropertyTree.AddNodeToRoot("FrictionAngleResidual", eRFCPropertyTreeFilters.None);
-                rfcPropertyTree.AddNodeToRoot("CohesionResidual", eRFCPropertyTreeFilters.None);
+                rfcPropertyTree.AddNodeToRoot("TensileStrengthResidual", eRFCPropertyTreeFilters.NONE);
+                rfcPropertyTree.AddNodeToRoot("FrictionAngleResidual", eRFCPropertyTreeFilters.NONE);
+                rfcPropertyTree.AddNodeToRoot("CohesionResidual", eRFCPropertyTreeFilters.NONE);
             }
-            rfcPropertyTree.AddNodeToRoot("IsDirectional", eRFCPropertyTreeFilters.None);
+            rfcPropertyTree.AddNodeToRoot("IsDirectional", eRFCPropertyTreeFilters.NONE);
             // The stiffness values are grouped under a "Stiffness" parent node, matching the other
             // interface models.
-            int parentKey = rfcPropertyTree.AddNodeToRoot("Stiffness", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeAsChild(parentKey, "NormalStiffness", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeAsChild(parentKey, "ShearStiffness", eRFCPropertyTreeFilters.None);
+            int parentKey = rfcPropertyTree.AddNodeToRoot("Stiffness", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeAsChild(parentKey, "NormalStiffness", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeAsChild(parentKey, "ShearStiffness", eRFCPropertyTreeFilters.NONE);
             return rfcPropertyTree;
         }
     }

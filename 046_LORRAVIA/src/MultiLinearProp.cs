@@ -56,12 +56,12 @@ namespace LORRAVIA {
         /// Missing XML entries keep the current values, which are 0 on a new instance.
         /// </summary>
         public void fromXML(XObjectElement xMultiLinearProps, XDocumentWithMetadata xDoc) {
-            _distanceToTop = xMultiLinearProps.Item<double>("DistanceToTop", _distanceToTop);
-            _maxTraction = xMultiLinearProps.Item<double>("MaxTraction", _maxTraction);
+            _distanceToTop = xMultiLinearProps.Item("DistanceToTop", _distanceToTop);
+            _maxTraction = xMultiLinearProps.Item("MaxTraction", _maxTraction);
         }
         public XObjectElement toXML(XObjectElement xMultiLinearProps, XDocumentWithMetadata xDoc) {
-            xMultiLinearProps.Item<double>("DistanceToTop", _distanceToTop);
-            xMultiLinearProps.Item<double>("MaxTraction", _maxTraction);
+            xMultiLinearProps.Item("DistanceToTop", _distanceToTop);
+            xMultiLinearProps.Item("MaxTraction", _maxTraction);
 
             return xMultiLinearProps;
         }

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using Dallatix.History;
 
 using Newtonsoft.Json;
 using devDept.Geometry;
@@ -439,9 +438,9 @@ namespace LORRAVIA
             var xObjectPathPoints = xPropertyData.ObjectElement("MultiSectionPathPts");
             foreach (var point in xObjectPathPoints.ObjectElements())
             {
-                var x = point.Item<double>("X", 0);
-                var y = point.Item<double>("Y", 0);
-                var z = point.Item<double>("Z", 0);
+                var x = point.Item("X", 0);
+                var y = point.Item("Y", 0);
+                var z = point.Item("Z", 0);
                 Point3D p = new Point3D(x, y, z);
                 _multiSectionPathPts.Add(p);
             }

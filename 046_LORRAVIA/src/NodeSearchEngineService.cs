@@ -1,5 +1,4 @@
 using GeneralLib;
-using CMCommonInterfaces.Units;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -8,6 +8,7 @@ namespace LORRAVIA
 	{
 		Add = 1,
 		Remove = 2,
+		Clear = 3,
 		Reset = 4, //Remove and Re-Add
 		Refresh = 5
 	}

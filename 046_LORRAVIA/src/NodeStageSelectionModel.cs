@@ -54,14 +54,14 @@ namespace LORRAVIA
             if (IsSuppressModification)
                 return;
 
-            // Snapshots are taken before clearing so the Reset event can report what was selected;
+            // Snapshots are taken before clearing so the Clear event can report what was selected;
             // ToList is needed because the accessors read the dictionary that is about to be
             // emptied.
             var allNodes = GetFullySelectedNodes().ToList();
             var allNodeStages = GetAllSelectedNodeStages().ToList();
             _nodeStageSelection.Clear();
-            // Reset fires even when nothing was selected, with empty lists.
-            RaiseSelectionChanged(new NodeStageSelectionChangedEventArgs(NodeStageSelectionChangedAction.Reset, allNodes, allNodeStages));
+            // Clear fires even when nothing was selected, with empty lists.
+            RaiseSelectionChanged(new NodeStageSelectionChangedEventArgs(NodeStageSelectionChangedAction.Clear, allNodes, allNodeStages));
         }
         public void Refresh()
         {

@@ -10,16 +10,11 @@ using devDept.Eyeshot.Entities;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using MimiclibWrapper;
 using LORRAVIA.StageFactors;
 using System.Diagnostics;
-using LORRAVIA.Exports.IdAssignees;
 using System.Runtime.CompilerServices;
 using LORRAVIA.IO;
 using LORRAVIA.Bolts;
-using LORRAVIA.Bolts.IO;
-using LORRAVIA.Shotcrete;
-using LORRAVIA.Shotcrete.IO;
 
 namespace LORRAVIA
 {

@@ -117,8 +117,8 @@ namespace LORRAVIA
           XObjectElement xInterfaces,
           XDocumentWithMetadata xDoc)
         {
-            xInterfaces.Item<double>("NormalStiffness", this._normalStiffness);
-            xInterfaces.Item<double>("ShearStiffness", this._shearStiffness);
+            xInterfaces.Item("NormalStiffness", this._normalStiffness);
+            xInterfaces.Item("ShearStiffness", this._shearStiffness);
             return xInterfaces;
         }
 
@@ -126,8 +126,8 @@ namespace LORRAVIA
         {
             // The current field value is passed as the fallback, so a missing element leaves that
             // field unchanged.
-            this._normalStiffness = xInterfaces.Item<double>("NormalStiffness", this._normalStiffness);
-            this._shearStiffness = xInterfaces.Item<double>("ShearStiffness", this._shearStiffness);
+            this._normalStiffness = xInterfaces.Item("NormalStiffness", this._normalStiffness);
+            this._shearStiffness = xInterfaces.Item("ShearStiffness", this._shearStiffness);
         }
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
@@ -141,9 +141,9 @@ namespace LORRAVIA
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree rfcPropertyTree = new RFCPropertyTree((IRFCProperty)this);
-            int parentKey = rfcPropertyTree.AddNodeToRoot("Stiffness", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeAsChild(parentKey, "NormalStiffness", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeAsChild(parentKey, "ShearStiffness", eRFCPropertyTreeFilters.None);
+            int parentKey = rfcPropertyTree.AddNodeToRoot("Stiffness", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeAsChild(parentKey, "NormalStiffness", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeAsChild(parentKey, "ShearStiffness", eRFCPropertyTreeFilters.NONE);
             return rfcPropertyTree;
         }
     }

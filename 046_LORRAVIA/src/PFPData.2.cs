@@ -9,13 +9,10 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using LORRAVIA;
-using ExtensionMethods;
 using Mesh3DInterop;
 using Dallatix;
 using Dallatix.RTree;
-using SerializationUIElementProperties;
 using Newtonsoft.Json;
-using CAD3D_Graph;
 
 namespace LORRAVIA
 {

@@ -1,8 +1,6 @@
 using devDept.Geometry;
 using LORRAVIA.StageFactors;
-using LORRAVIA.Undo;
 using LORRAVIA.Unit;
-using RFC_Scripting.StageFactors;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,6 +8,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Media;
 using System.Xml.Serialization;
+using RFC_Scripting.StageFactors;
 
 namespace LORRAVIA
 {
@@ -269,7 +268,7 @@ namespace LORRAVIA
         [DisplayProperty("Using Pile Properties", "IsPile")]
         public bool IsPile { get { return _isPile; } set { if (_isPile != value) { bool old = _isPile; _isPile = value; RaisePropertyChanged("PileProperties", old, value); } } }
 
-        [DisplayProperty("Base Normal Stiffness", "[0,inf)", UnitType.FORCEPERLENGTH, "BaseNormalStiffness")]
+        [DisplayProperty("Base Normal Stiffness", "[0,inf)", UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "BaseNormalStiffness")]
         public double BaseNormalStiffness { get { return _baseNormalStiffness; } set { if (_baseNormalStiffness != value) { double old = _baseNormalStiffness; _baseNormalStiffness = value; RaisePropertyChanged("BaseNormalStiffness", old, value); } } }
         public double BaseNormalStiffnessAtStage(Stage s)
         {
@@ -301,14 +300,14 @@ namespace LORRAVIA
 
         #region linear
 
-        [DisplayProperty("Max Traction at Top", "[0,inf)", UnitType.FORCEPERLENGTH, "MaxTractionTop")]
+        [DisplayProperty("Max Traction at Top", "[0,inf)", UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "MaxTractionTop")]
         public double MaxTractionTop { get { return _maxTractionTop; } set { if (_maxTractionTop != value) { double old = _maxTractionTop; _maxTractionTop = value; RaisePropertyChanged("MaxTractionTop", old, value); } } }
         public double MaxTractionTopAtStage(Stage s)
         {
             return IsStagedOn(s) ? _maxTractionTop * StageFactors[s].Linear_MaxTractionTop : _maxTractionTop;
         }
 
-        [DisplayProperty("Max Traction at Bottom", "[0,inf)", UnitType.FORCEPERLENGTH, "MaxTractionBottom")]
+        [DisplayProperty("Max Traction at Bottom", "[0,inf)", UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "MaxTractionBottom")]
         public double MaxTractionBottom { get { return _maxTractionBottom; } set { if (_maxTractionBottom != value) { double old = _maxTractionBottom; _maxTractionBottom = value; RaisePropertyChanged("MaxTractionBottom", old, value); } } }
 
         public double MaxTractionBottomAtStage(Stage s)
@@ -318,14 +317,14 @@ namespace LORRAVIA
         #endregion
 
         #region c and phi
-        [DisplayProperty("Cohesion", "[0,inf)", UnitType.FORCEPERLENGTH, "Cohesion")]
+        [DisplayProperty("Cohesion", "[0,inf)", UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "Cohesion")]
         public double Cohesion { get { return _cohesion; } set { if (_cohesion != value) { double old = _cohesion; _cohesion = value; RaisePropertyChanged("Cohesion", old, value); } } }
         public double CohesionAtStage(Stage s)
         {
             return IsStagedOn(s) ? _cohesion * StageFactors[s].CAndPhi_Cohesion : _cohesion;
         }
 
-        [DisplayProperty("Residual Cohesion", "[0,inf)", UnitType.FORCEPERLENGTH, "ResidualCohesion")]
+        [DisplayProperty("Residual Cohesion", "[0,inf)", UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "ResidualCohesion")]
         public double ResidualCohesion { get { return _residualCohesion; } set { if (_residualCohesion != value) { double old = _residualCohesion; _residualCohesion = value; RaisePropertyChanged("ResidualCohesion", old, value); } } }
         public double ResidualCohesionAtStage(Stage s)
         {
@@ -349,7 +348,7 @@ namespace LORRAVIA
         [DisplayProperty("Has Shear Resistance Cutoff", "HasShearResistanceCutoff")]
         public bool HasShearResistanceCutoff { get { return _hasShearResistanceCutoff; } set { if (_hasShearResistanceCutoff != value) { bool old = _hasShearResistanceCutoff; _hasShearResistanceCutoff = value; RaisePropertyChanged("HasShearResistanceCutoff", old, value); } } }
 
-        [DisplayProperty("Shear Resistance Cutoff", "[0,inf)", UnitType.FORCEPERLENGTH, "ShearResistanceCutoff")]
+        [DisplayProperty("Shear Resistance Cutoff", "[0,inf)", UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "ShearResistanceCutoff")]
         public double ShearResistanceCutoff { get { return _shearResistanceCutoff; } set { if (_shearResistanceCutoff != value) { double old = _shearResistanceCutoff; _shearResistanceCutoff = value; RaisePropertyChanged("ShearResistanceCutoff", old, value); } } }
         public double ShearResistanceCutoffAtStage(Stage s)
         {
@@ -778,13 +777,13 @@ namespace LORRAVIA
             ShearStiffness = Units.SpecialConversions(_shearStiffness, oldUnit, newUnit, UnitType.STIFFNESS, 3);
             NormalStiffness = Units.SpecialConversions(_normalStiffness, oldUnit, newUnit, UnitType.STIFFNESS, 3);
             Perimeter = Units.SpecialConversions(_perimeter, oldUnit, newUnit, UnitType.LENGTH, 3);
-            BaseNormalStiffness = Units.SpecialConversions(_baseNormalStiffness, oldUnit, newUnit, UnitType.FORCEPERLENGTH, 3);
+            BaseNormalStiffness = Units.SpecialConversions(_baseNormalStiffness, oldUnit, newUnit, UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
             BaseForceResistance = Units.SpecialConversions(_baseForceResistance, oldUnit, newUnit, UnitType.FORCE, 7);
-            MaxTractionTop = Units.SpecialConversions(_maxTractionTop, oldUnit, newUnit, UnitType.FORCEPERLENGTH, 3);
-            MaxTractionBottom = Units.SpecialConversions(_maxTractionBottom, oldUnit, newUnit, UnitType.FORCEPERLENGTH, 3);
-            Cohesion = Units.SpecialConversions(_cohesion, oldUnit, newUnit, UnitType.FORCEPERLENGTH, 3);
-            ResidualCohesion = Units.SpecialConversions(_residualCohesion, oldUnit, newUnit, UnitType.FORCEPERLENGTH, 3);
-            ShearResistanceCutoff = Units.SpecialConversions(_shearResistanceCutoff, oldUnit, newUnit, UnitType.FORCEPERLENGTH, 3);
+            MaxTractionTop = Units.SpecialConversions(_maxTractionTop, oldUnit, newUnit, UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
+            MaxTractionBottom = Units.SpecialConversions(_maxTractionBottom, oldUnit, newUnit, UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
+            Cohesion = Units.SpecialConversions(_cohesion, oldUnit, newUnit, UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
+            ResidualCohesion = Units.SpecialConversions(_residualCohesion, oldUnit, newUnit, UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
+            ShearResistanceCutoff = Units.SpecialConversions(_shearResistanceCutoff, oldUnit, newUnit, UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
             ForceDisplacementValue = Units.SpecialConversions(_forceDisplacementValue, oldUnit, newUnit, UnitType.FORCE, 3);
         }
         #endregion
@@ -796,53 +795,53 @@ namespace LORRAVIA
         public RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.Remarks);
-            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.Ignored, eRFCPropertyTreeFilters.Remarks));
-            tree.AddNodeToRoot("Connection", eRFCPropertyTreeFilters.NoFilter);
-            tree.AddNodeToRoot("LiningConnection", eRFCPropertyTreeFilters.NoFilter);
-            tree.AddNodeToRoot("ShearStiffness", eRFCPropertyTreeFilters.NoFilter);
-            tree.AddNodeToRoot("NormalStiffness", eRFCPropertyTreeFilters.NoFilter);
-            tree.AddNodeToRoot("IsPile", eRFCPropertyTreeFilters.NoFilter);
+            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.DIALOG);
+            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.INFOVIEWER, eRFCPropertyTreeFilters.DIALOG));
+            tree.AddNodeToRoot("Connection", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("LiningConnection", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("ShearStiffness", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("NormalStiffness", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("IsPile", eRFCPropertyTreeFilters.NONE);
             if (IsPile)
             {
-                tree.AddNodeToRoot("BaseNormalStiffness", eRFCPropertyTreeFilters.NoFilter);
-                tree.AddNodeToRoot("BaseForceResistance", eRFCPropertyTreeFilters.NoFilter);
+                tree.AddNodeToRoot("BaseNormalStiffness", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("BaseForceResistance", eRFCPropertyTreeFilters.NONE);
             }
-            tree.AddNodeToRoot("StageProperties", eRFCPropertyTreeFilters.NoFilter);
-            tree.AddNodeToRoot("SkinResistance", eRFCPropertyTreeFilters.NoFilter);
+            tree.AddNodeToRoot("StageProperties", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("SkinResistance", eRFCPropertyTreeFilters.NONE);
             switch (SkinResistance)
             {
                 case SkinResistanceType.LINEAR:
-                    tree.AddNodeToRoot("MaxTractionTop", eRFCPropertyTreeFilters.NoFilter);
-                    tree.AddNodeToRoot("MaxTractionBottom", eRFCPropertyTreeFilters.NoFilter);
+                    tree.AddNodeToRoot("MaxTractionTop", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("MaxTractionBottom", eRFCPropertyTreeFilters.NONE);
                     break;
                 case SkinResistanceType.CANDPHI:
                     // Perimeter appears only under CAndPhi, the only branch whose factor scales
                     // it.
-                    tree.AddNodeToRoot("Perimeter", eRFCPropertyTreeFilters.NoFilter);
-                    tree.AddNodeToRoot("Cohesion", eRFCPropertyTreeFilters.NoFilter);
-                    tree.AddNodeToRoot("ResidualCohesion", eRFCPropertyTreeFilters.NoFilter);
-                    tree.AddNodeToRoot("FrictionAngle", eRFCPropertyTreeFilters.NoFilter);
-                    tree.AddNodeToRoot("ResidualFrictionAngle", eRFCPropertyTreeFilters.NoFilter);
-                    tree.AddNodeToRoot("HasShearResistanceCutoff", eRFCPropertyTreeFilters.NoFilter);
+                    tree.AddNodeToRoot("Perimeter", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("Cohesion", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("ResidualCohesion", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("FrictionAngle", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("ResidualFrictionAngle", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("HasShearResistanceCutoff", eRFCPropertyTreeFilters.NONE);
                     if (HasShearResistanceCutoff)
                     {
-                        tree.AddNodeToRoot("ShearResistanceCutoff", eRFCPropertyTreeFilters.NoFilter);
+                        tree.AddNodeToRoot("ShearResistanceCutoff", eRFCPropertyTreeFilters.NONE);
                     }
                     break;
                 // The multilinear table adds no nodes to this tree.
                 case SkinResistanceType.MULTILINEAR:
                     break;
             }
-            tree.AddNodeToRoot("HasForceDisplacement", eRFCPropertyTreeFilters.NoFilter);
+            tree.AddNodeToRoot("HasForceDisplacement", eRFCPropertyTreeFilters.NONE);
             if (HasForceDisplacement)
             {
-                tree.AddNodeToRoot("ForceDisplacementType", eRFCPropertyTreeFilters.NoFilter);
-                tree.AddNodeToRoot("ForceDisplacementPlacement", eRFCPropertyTreeFilters.NoFilter);
-                tree.AddNodeToRoot("ForceDisplacementValue", eRFCPropertyTreeFilters.NoFilter);
-                tree.AddNodeToRoot("ForceDisplacementVectorX", eRFCPropertyTreeFilters.NoFilter);
-                tree.AddNodeToRoot("ForceDisplacementVectorY", eRFCPropertyTreeFilters.NoFilter);
-                tree.AddNodeToRoot("ForceDisplacementVectorZ", eRFCPropertyTreeFilters.NoFilter);
+                tree.AddNodeToRoot("ForceDisplacementType", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ForceDisplacementPlacement", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ForceDisplacementValue", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ForceDisplacementVectorX", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ForceDisplacementVectorY", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ForceDisplacementVectorZ", eRFCPropertyTreeFilters.NONE);
             }
             return tree;
         }

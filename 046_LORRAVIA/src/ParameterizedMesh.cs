@@ -14,7 +14,6 @@ using EntityOperators;
 using EntityOperators.Map;
 using Geometry_Backend_Interop;
 using GeodesicSearchInterop;
-using LORRAVIA.Operations.FileValidation;
 
 namespace LORRAVIA
 {

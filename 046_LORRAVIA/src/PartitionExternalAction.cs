@@ -1,4 +1,4 @@
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using System;
 using System.Linq;
 using devDept.Geometry;

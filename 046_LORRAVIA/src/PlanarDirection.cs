@@ -1,5 +1,4 @@
 using devDept.Geometry;
-using LORRAVIA.PersistenceExtension;
 using System;
 using System.Runtime.CompilerServices;
 
@@ -311,15 +310,15 @@ namespace LORRAVIA
             RFCPropertyTree root = new RFCPropertyTree(this);
             if (proj != null)
             {
-                root.AddNodeToRoot("DirectionType", eLORRAVIAPropertyTreeFilters.filtersNone);
+                root.AddNodeToRoot("DirectionType", eRFCPropertyTreeFilters.NONE);
                 if (DirectionType == PlanarDirectionType.NORMAL_VECTOR)
                 {
-                    root.AddNodeToRoot("NormalDirection", eLORRAVIAPropertyTreeFilters.filtersNone);
+                    root.AddNodeToRoot("NormalDirection", eRFCPropertyTreeFilters.NONE);
                 }
                 else
                 {
-                    root.AddNodeToRoot("Dip", eLORRAVIAPropertyTreeFilters.filtersNone);
-                    root.AddNodeToRoot("DipDirection", eLORRAVIAPropertyTreeFilters.filtersNone);
+                    root.AddNodeToRoot("Dip", eRFCPropertyTreeFilters.NONE);
+                    root.AddNodeToRoot("DipDirection", eRFCPropertyTreeFilters.NONE);
                 }
             }
             return root;

@@ -9,8 +9,6 @@ using devDept.Graphics;
 
 using LORRAVIA;
 using Dallatix;
-using ExtensionMethods;
-using CAD3D_Graph;
 using Mesh3DInterop;
 
 namespace LORRAVIA

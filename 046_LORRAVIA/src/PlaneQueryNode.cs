@@ -3,7 +3,6 @@ namespace LORRAVIA
     using devDept.Eyeshot;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
-    using Dallatix.Collections.Geometry;
     using Dallatix.RTree;
     using System;
     using System.Collections.Generic;

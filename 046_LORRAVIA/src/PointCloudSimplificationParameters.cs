@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using LORRAVIACore;
 using LORRAVIA;
 using Deswik.Serialization;
 

@@ -1,4 +1,3 @@
-using CADGuideInterop;
 using EntityOperators;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -6,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using UtilityOperators;
 using System;
 
 namespace LORRAVIA

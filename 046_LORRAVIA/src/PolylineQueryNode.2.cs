@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using LORRAVIA.EntityOperators;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 
 namespace LORRAVIA

@@ -1,5 +1,5 @@
-using LORRAVIA.DataModel;
 using System.Drawing;
+using LORRAVIA.DataModel;
 
 namespace LORRAVIA
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using devDept;
 using devDept.Geometry;
 
-using RFCCollections.Serialization;
 
 using EyeshotExtensions;
 

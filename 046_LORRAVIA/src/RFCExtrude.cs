@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using EntityOperators.Map;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using Dallatix.Serialization;
 using EyeshotExtensions;
 
 namespace LORRAVIA

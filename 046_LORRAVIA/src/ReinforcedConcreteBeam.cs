@@ -387,22 +387,22 @@ namespace LORRAVIA {
         /// its old value. Poisson's ratios are dimensionless and are not converted.
         /// </summary>
         public void ConvertToUnit(Units oldUnit , Units newUnit) {
-            Spacing = Units.SpecialConversions(_spacing, oldUnit, newUnit, Unit.UnitType.Length, 3);
-            SectionDepth = Units.SpecialConversions(_sectionDepth, oldUnit, newUnit, Unit.UnitType.Length, 3);
-            Area = Units.SpecialConversions(_area, oldUnit, newUnit, Unit.UnitType.Area, 3);
-            MomentOfInertia = Units.SpecialConversions(_momentOfInertia, oldUnit, newUnit, Unit.UnitType.MomentOfInertia, 3);
-            ReinforcementYoungsModulus = Units.SpecialConversions(_reinforcementYoungsModulus, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            ReinforcementStrengthShear = Units.SpecialConversions(_reinforcementStrengthShear, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            ReinforcementStrengthCompressive = Units.SpecialConversions(_reinforcementStrengthCompressive, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            ReinforcementStrengthTensile = Units.SpecialConversions(_reinforcementStrengthTensile, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            ReinforcementUnitWeight = Units.SpecialConversions(_reinforcementUnitWeight, oldUnit, newUnit, Unit.UnitType.UnitWeight, 3);
+            Spacing = Units.SpecialConversions(_spacing, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
+            SectionDepth = Units.SpecialConversions(_sectionDepth, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
+            Area = Units.SpecialConversions(_area, oldUnit, newUnit, Unit.UnitType.AREA, 3);
+            MomentOfInertia = Units.SpecialConversions(_momentOfInertia, oldUnit, newUnit, Unit.UnitType.MOMENT_OF_INERTIA, 3);
+            ReinforcementYoungsModulus = Units.SpecialConversions(_reinforcementYoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            ReinforcementStrengthShear = Units.SpecialConversions(_reinforcementStrengthShear, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            ReinforcementStrengthCompressive = Units.SpecialConversions(_reinforcementStrengthCompressive, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            ReinforcementStrengthTensile = Units.SpecialConversions(_reinforcementStrengthTensile, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            ReinforcementUnitWeight = Units.SpecialConversions(_reinforcementUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
 
-            Thickness = Units.SpecialConversions(_thickness, oldUnit, newUnit, Unit.UnitType.Length, 3);
-            ConcreteYoungsModulus = Units.SpecialConversions(_concreteYoungsModulus, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            ConcreteStrengthShear = Units.SpecialConversions(_concreteStrengthShear, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            ConcreteStrengthCompressive = Units.SpecialConversions(_concreteStrengthCompressive, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            ConcreteStrengthTensile = Units.SpecialConversions(_concreteStrengthTensile, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            _concreteUnitWeight = Units.SpecialConversions(_concreteUnitWeight, oldUnit, newUnit, Unit.UnitType.UnitWeight, 3);
+            Thickness = Units.SpecialConversions(_thickness, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
+            ConcreteYoungsModulus = Units.SpecialConversions(_concreteYoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            ConcreteStrengthShear = Units.SpecialConversions(_concreteStrengthShear, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            ConcreteStrengthCompressive = Units.SpecialConversions(_concreteStrengthCompressive, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            ConcreteStrengthTensile = Units.SpecialConversions(_concreteStrengthTensile, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _concreteUnitWeight = Units.SpecialConversions(_concreteUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
         }
         #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LORRAVIA.StageFactors;
 using Dallatix;
-using Dallatix.Extensions;
 
 namespace LORRAVIA
 {
@@ -84,7 +83,7 @@ namespace LORRAVIA
                 RaisePropertyChanged("HasReinforcement");
             }
         }
-        [DisplayPropertyAttribute("Spacing", "[0,inf)", Unit.UnitType.LENGTH_LARGE, "Spacing")]
+        [DisplayPropertyAttribute("Spacing", "[0,inf)", Unit.UnitType.LENGTH, "Spacing")]
         public double Spacing
         {
             get { return _spacing; }
@@ -99,7 +98,7 @@ namespace LORRAVIA
                 }
             }
         }
-        [DisplayPropertyAttribute("Section Depth", "[0,inf)", Unit.UnitType.LENGTH_LARGE, "SectionDepth")]
+        [DisplayPropertyAttribute("Section Depth", "[0,inf)", Unit.UnitType.LENGTH, "SectionDepth")]
         public double SectionDepth
         {
             get { return _sectionDepth; }
@@ -214,7 +213,7 @@ namespace LORRAVIA
         }
         #endregion (unlock)
 
-        [DisplayPropertyAttribute("Unit Weight (reinforcement)", "[0,inf)", Unit.UnitType.STEELSET_WEIGHT_CONCRETE, "ReinforcementUnitWeight")]
+        [DisplayPropertyAttribute("Unit Weight (reinforcement)", "[0,inf)", Unit.UnitType.UNIT_WEIGHT, "ReinforcementUnitWeight")]
         public double ReinforcementUnitWeight
         {
             get { return _reinforcementUnitWeight; }
@@ -269,7 +268,7 @@ namespace LORRAVIA
                 return _thickness * rSF[dstage].ReinforcedConcrete_Thickness;
             }
         }
-        [DisplayPropertyAttribute("Thickness", "[0,inf)", Unit.UnitType.LENGTH_LARGE, "Thickness")]
+        [DisplayPropertyAttribute("Thickness", "[0,inf)", Unit.UnitType.LENGTH, "Thickness")]
         public double Thickness
         {
             get { return _thickness; }
@@ -470,7 +469,7 @@ namespace LORRAVIA
         }
         #endregion (unlock)
 
-        [DisplayPropertyAttribute("Unit Weight (concrete)", "[0,inf)", Unit.UnitType.STEELSET_WEIGHT_CONCRETE, "ConcreteUnitWeight")]
+        [DisplayPropertyAttribute("Unit Weight (concrete)", "[0,inf)", Unit.UnitType.UNIT_WEIGHT, "ConcreteUnitWeight")]
         public double ConcreteUnitWeight
         {
             get { return _concreteUnitWeight; }
@@ -692,8 +691,8 @@ namespace LORRAVIA
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             // reinforcement
-            _spacing = Units.SpecialConversions(_spacing, oldUnit, newUnit, Unit.UnitType.LENGTH_LARGE, 3);
-            _sectionDepth = Units.SpecialConversions(_sectionDepth, oldUnit, newUnit, Unit.UnitType.LENGTH_LARGE, 3);
+            _spacing = Units.SpecialConversions(_spacing, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
+            _sectionDepth = Units.SpecialConversions(_sectionDepth, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
             _area = Units.SpecialConversions(_area, oldUnit, newUnit, Unit.UnitType.AREA, 3);
             _momentOfInertia = Units.SpecialConversions(_momentOfInertia, oldUnit, newUnit, Unit.UnitType.MOMENT_OF_INERTIA, 3);
             _reinforcementYoungsModulus = Units.SpecialConversions(_reinforcementYoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
@@ -704,7 +703,7 @@ namespace LORRAVIA
             // attribute uses STEELSET_WEIGHT_CONCRETE.
             _reinforcementUnitWeight = Units.SpecialConversions(_reinforcementUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
             // Concrete/Shotcrete
-            _thickness = Units.SpecialConversions(_thickness, oldUnit, newUnit, Unit.UnitType.LENGTH_LARGE, 3);
+            _thickness = Units.SpecialConversions(_thickness, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
             _concreteYoungsModulus = Units.SpecialConversions(_concreteYoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             _concreteStrengthShear = Units.SpecialConversions(_concreteStrengthShear, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             _concreteStrengthCompressive = Units.SpecialConversions(_concreteStrengthCompressive, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
@@ -1083,42 +1082,42 @@ namespace LORRAVIA
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("IsPlastic", eLORRAVIAPropertyTreeFilters.Any);
-            tree.AddNodeToRoot("Is_analysis_include_weight", eLORRAVIAPropertyTreeFilters.Any);
+            tree.AddNodeToRoot("IsPlastic", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("Is_analysis_include_weight", eRFCPropertyTreeFilters.NONE);
 
-            tree.AddNodeToRoot("HasReinforcement", eLORRAVIAPropertyTreeFilters.Any);
+            tree.AddNodeToRoot("HasReinforcement", eRFCPropertyTreeFilters.NONE);
             // Reinforcement fields are shown only when reinforcement is on. Strengths are shown
             // only in plastic mode, and unit weight only when weight is included.
             if (HasReinforcement)
             {
-                tree.AddNodeToRoot("Spacing", eLORRAVIAPropertyTreeFilters.Any);
-                tree.AddNodeToRoot("SectionDepth", eLORRAVIAPropertyTreeFilters.Any);
-                tree.AddNodeToRoot("Area", eLORRAVIAPropertyTreeFilters.Any);
-                tree.AddNodeToRoot("MomentOfInertia", eLORRAVIAPropertyTreeFilters.Any);
-                tree.AddNodeToRoot("ReinforcementYoungsModulus", eLORRAVIAPropertyTreeFilters.Any);
-                tree.AddNodeToRoot("ReinforcementPoissonsRatio", eLORRAVIAPropertyTreeFilters.Any);
+                tree.AddNodeToRoot("Spacing", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("SectionDepth", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("Area", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("MomentOfInertia", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ReinforcementYoungsModulus", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ReinforcementPoissonsRatio", eRFCPropertyTreeFilters.NONE);
                 if (IsPlastic)
                 {
-                    tree.AddNodeToRoot("ReinforcementStrengthShear", eLORRAVIAPropertyTreeFilters.Any);
-                    tree.AddNodeToRoot("ReinforcementStrengthCompressive", eLORRAVIAPropertyTreeFilters.Any);
-                    tree.AddNodeToRoot("ReinforcementStrengthTensile", eLORRAVIAPropertyTreeFilters.Any);
+                    tree.AddNodeToRoot("ReinforcementStrengthShear", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("ReinforcementStrengthCompressive", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("ReinforcementStrengthTensile", eRFCPropertyTreeFilters.NONE);
                 }
-                if (Is_analysis_include_weight) tree.AddNodeToRoot("ReinforcementUnitWeight", eLORRAVIAPropertyTreeFilters.Any);
+                if (Is_analysis_include_weight) tree.AddNodeToRoot("ReinforcementUnitWeight", eRFCPropertyTreeFilters.NONE);
             }
 
-            tree.AddNodeToRoot("HasConcrete", eLORRAVIAPropertyTreeFilters.Any);
+            tree.AddNodeToRoot("HasConcrete", eRFCPropertyTreeFilters.NONE);
             if (HasConcrete)
             {
-                tree.AddNodeToRoot("Thickness", eLORRAVIAPropertyTreeFilters.Any);
-                tree.AddNodeToRoot("ConcreteYoungsModulus", eLORRAVIAPropertyTreeFilters.Any);
-                tree.AddNodeToRoot("ConcretePoissonsRatio", eLORRAVIAPropertyTreeFilters.Any);
+                tree.AddNodeToRoot("Thickness", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ConcreteYoungsModulus", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ConcretePoissonsRatio", eRFCPropertyTreeFilters.NONE);
                 if (IsPlastic)
                 {
-                    tree.AddNodeToRoot("ConcreteStrengthShear", eLORRAVIAPropertyTreeFilters.Any);
-                    tree.AddNodeToRoot("ConcreteStrengthCompressive", eLORRAVIAPropertyTreeFilters.Any);
-                    tree.AddNodeToRoot("ConcreteStrengthTensile", eLORRAVIAPropertyTreeFilters.Any);
+                    tree.AddNodeToRoot("ConcreteStrengthShear", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("ConcreteStrengthCompressive", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeToRoot("ConcreteStrengthTensile", eRFCPropertyTreeFilters.NONE);
                 }
-                if (Is_analysis_include_weight) tree.AddNodeToRoot("ConcreteUnitWeight", eLORRAVIAPropertyTreeFilters.Any);
+                if (Is_analysis_include_weight) tree.AddNodeToRoot("ConcreteUnitWeight", eRFCPropertyTreeFilters.NONE);
             }
 
             return tree;

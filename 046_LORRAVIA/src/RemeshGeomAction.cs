@@ -1,5 +1,4 @@
-using CM2Util.VolumeSkin;
-using LORRAVIA.Dallatix.Cad.Journal;
+using static CM2Util.VolumeSkin;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;

@@ -1,9 +1,5 @@
-using Serialization.Import.StagingModel;
-using Serialization.Project;
-using RFCNode;
 using System;
 using System.Linq;
-using RFCGeometryNode;
 
 namespace LORRAVIA
 {

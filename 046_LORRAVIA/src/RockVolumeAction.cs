@@ -1,12 +1,11 @@
 using CM2Util;
 using devDept.Eyeshot.Entities;
 using EntityOperators;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EntityOperators.Serialization.Entities;
 
 namespace LORRAVIA
 {

@@ -69,9 +69,9 @@ namespace LORRAVIA
         /// </summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            Depth = Units.SpecialConversions(Depth, oldUnit, newUnit, Unit.UnitType.UnitLength);
-            Elevation = Units.SpecialConversions(Elevation, oldUnit, newUnit, Unit.UnitType.UnitLength);
-            Pc = Units.SpecialConversions(Pc, oldUnit, newUnit, Unit.UnitType.UnitPressure);
+            Depth = Units.SpecialConversions(Depth, oldUnit, newUnit, Unit.UnitType.LENGTH);
+            Elevation = Units.SpecialConversions(Elevation, oldUnit, newUnit, Unit.UnitType.LENGTH);
+            Pc = Units.SpecialConversions(Pc, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
         // returns the file name to use on csv export.

@@ -1,4 +1,3 @@
-using LORRAVIA.Geometries.CSG;
 using System.Collections.Generic;
 
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using LORRAVIA.Geometries.CSG;
 
 namespace LORRAVIA
 {

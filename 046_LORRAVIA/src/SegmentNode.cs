@@ -1,12 +1,11 @@
 using CM2Util;
-using CM2Util.Boundary;
+using static CM2Util.Boundary;
 using EntityOperators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using static CM2Interop.CM2BooleanWrapper;
 using ICurve = devDept.Eyeshot.Entities.ICurve;
 using static CM2Util.VolumeSkin;
 

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
-using LORRAVIA.Report.CMDData;
 using DisplayNameAttribute = System.ComponentModel.DisplayNameAttribute;
 
 namespace LORRAVIA
@@ -117,7 +116,7 @@ namespace LORRAVIA
         }
 
         [StatisticalProperty]
-        [DisplayProperty("Coefficient", "(-inf,inf)", LORRAVIA.Unit.UnitType.Other, "SeismicCoefficient")]
+        [DisplayProperty("Coefficient", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "SeismicCoefficient")]
         public double SeismicCoefficient
         {
             get { return _seismicCoefficient; }

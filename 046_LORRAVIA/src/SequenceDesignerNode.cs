@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using devDept.Geometry;
 using LORRAVIA.Serialization;
-using IGSUtilities;
 
 namespace LORRAVIA
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using PropertyCollection = EntityOperators.Map.KeyedHashset<int, EntityOperators.PropertyData>;
+using PropertyCollection = EntityOperators.Map.KeyedHashset<int, LORRAVIA.PropertyData>;
 using devDept.Geometry;
 using devDept.Serialization;
 using EntityOperators;

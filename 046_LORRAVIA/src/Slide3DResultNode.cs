@@ -2,8 +2,7 @@ using System;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
-using EyeshotExtension;
-using LORRAVIAInterpolationInterop;
+using EyeshotExtensions;
 
 namespace LORRAVIA {
 	//--Beginning of Slide3DResultNode class

@@ -5,7 +5,6 @@ using RFCCollections;
 using devDept.Eyeshot.Entities;
 using System.Collections.Generic;
 using devDept.Geometry;
-using RFCCollections.util.ParallelOperations;
 using EntityOperators;
 using LORRAVIA.StageFactors;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using GARVATRO.Global;
 
 namespace LORRAVIA
 {

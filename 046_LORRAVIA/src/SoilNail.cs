@@ -464,7 +464,7 @@ namespace LORRAVIA
 
         #region PropertyTree
 
-        public override RFCPropertyTree buildTree(Protocol.StagedProject.IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = base.buildTree(proj);
             tree.AddNodeToRoot("ForceOrientation");
@@ -473,8 +473,8 @@ namespace LORRAVIA
             // EMPTY_COMMON_TYPE values are all left out.
             if(!string.IsNullOrWhiteSpace(this.ShortCommonType) && ShortCommonType != EMPTY_COMMON_TYPE)
             {
-                int ndx = tree.AddNodeToRoot("Selected Manufacturer", eRFCPropertyTreeFilters.PDF_NODE);
-                tree.AddNodeAsChild(ndx, "ShortCommonType", eRFCPropertyTreeFilters.PDF_NODE);
+                int ndx = tree.AddNodeToRoot("Selected Manufacturer", eRFCPropertyTreeFilters.INFOVIEWER);
+                tree.AddNodeAsChild(ndx, "ShortCommonType", eRFCPropertyTreeFilters.INFOVIEWER);
             }
 
             int cap = tree.AddNodeToRoot("Capacity");
@@ -482,10 +482,10 @@ namespace LORRAVIA
             tree.AddNodeAsChild(cap, "PlateCapacity");
             // The Use flags are hidden from the PDF node; the capacity they enable appears only
             // while the flag is on.
-            tree.AddNodeAsChild(cap, "UseShearCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PDF_NODE));
+            tree.AddNodeAsChild(cap, "UseShearCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             if (this.UseShearCapacity)
                 tree.AddNodeAsChild(cap, "ShearCapacity");
-            tree.AddNodeAsChild(cap, "UseCompressionCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PDF_NODE));
+            tree.AddNodeAsChild(cap, "UseCompressionCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             if (this.UseCompressionCapacity)
                 tree.AddNodeAsChild(cap, "CompressionCapacity");
             
@@ -496,21 +496,21 @@ namespace LORRAVIA
             return tree;
         }
 
-        public override RFCPropertyTree buildGeneralTree(Protocol.StagedProject.IStagedProject proj, bool active)
+        public override RFCPropertyTree buildGeneralTree(IStagedProject proj, bool active)
         {
             RFCPropertyTree tree = base.buildGeneralTree(proj, active);
             tree.AddNodeToRoot("ForceOrientation");
 
             if (!string.IsNullOrWhiteSpace(this.ShortCommonType) && this.ShortCommonType != EMPTY_COMMON_TYPE)
             {
-                tree.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.PDF_NODE);
+                tree.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.INFOVIEWER);
             }
 
             int cap = tree.AddNodeToRoot("Tensile");
             tree.AddNodeAsChild(cap, "TensileCapacity");
             // The group is shown normally when either capacity is in use; when both are off it is
             // hidden from the PDF node.
-            int shearcomp = tree.AddNodeToRoot("Shear and Compression", UseShearCapacity || UseCompressionCapacity ? (RFCFilter)new RFCPropertyFilter(eRFCPropertyTreeFilters.NODE) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PDF_NODE));
+            int shearcomp = tree.AddNodeToRoot("Shear and Compression", UseShearCapacity || UseCompressionCapacity ? (RFCFilter)new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             tree.AddNodeAsChild(shearcomp, "UseShearCapacity");
             if (this.UseShearCapacity)
                 tree.AddNodeAsChild(shearcomp, "ShearCapacity");

@@ -1,4 +1,3 @@
-using CADMesh;
 using Deswik.Entities.Cad;
 using devDept.Geometry;
 using EntityOperators;
@@ -2047,7 +2046,7 @@ namespace LORRAVIA
         /// connecting stages, and the sorted list copies give its earliest install and latest
         /// remove.
         /// </summary>
-        class JointNode : ISerialHierarchicalConvertible
+        public class JointNode : ISerialHierarchicalConvertible
         {
             public string uID
             {

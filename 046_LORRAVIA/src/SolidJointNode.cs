@@ -1,4 +1,3 @@
-using static EntityOperators.SerialHierarchicalObject;
 using llist = System.Collections.Generic.List<int>;
 using loc_t = devDept.Geometry.Point3D;
 using string_or_NULL = System.String;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 using devDept.Geometry;
-using EntityOperators.MeshUtility.Geometry;
-using EntityOperators.Map.Extension;
 
 namespace LORRAVIA
 {

@@ -5,7 +5,6 @@ using devDept.Geometry;
 using EntityOperators;
 using static EntityOperators.MeshUtility;
 using Dallatix;
-using Dallatix.RFCScripting;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Deswik.Duf;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using EntityOperators;
 
 namespace LORRAVIA

@@ -8,17 +8,11 @@ using devDept.Geometry;
 using devDept.Eyeshot.Translators;
 
 using CM2Util;
-using CM2Interop.Entity;
-using CM2Interop.Geometry;
-using CM2Model.Editor;
 
-using LORRAVIA.Exceptions;
-using LORRAVIA.General;
 
-using LORRAVIA.Control;
 
 using EntityOperators.Map;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using EntityOperators;
 
 namespace LORRAVIA

@@ -1,6 +1,5 @@
 #region Using Directives
 
-using CM2.Utility;
 
 using EntityOperators;
 using EntityOperators.Map;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Specialized;
 using System.Collections.Generic;
-using LORRAVIA.Utility;
 using LORRAVIA.Model;
 
 namespace LORRAVIA

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.Map.Extension;
-using EntityOperators.MeshUtility;
-using EntityOperators.MeshUtility.Geometry;
+using static EntityOperators.MeshUtility;
 using devDept.Geometry;
 
 namespace LORRAVIA

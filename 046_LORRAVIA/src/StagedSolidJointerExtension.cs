@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EntityOperators;
 using EntityOperators.Map;
+using JointNode = LORRAVIA.SolidElementJointer.JointNode;
 
 namespace LORRAVIA
 {

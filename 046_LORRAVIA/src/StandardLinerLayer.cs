@@ -917,7 +917,7 @@ namespace LORRAVIA
         /// <summary>
         /// Gets / Sets <see cref="unit_weight"/>.
         /// </summary>
-        [DisplayProperty("Unit Weight", "[0,inf)", Unit.UnitType.UNITWEIGHT, "Unit_weight")]
+        [DisplayProperty("Unit Weight", "[0,inf)", Unit.UnitType.UNIT_WEIGHT, "Unit_weight")]
         public double Unit_weight
         {
             get
@@ -1044,7 +1044,7 @@ namespace LORRAVIA
             this.geometry_area = Units.SpecialConversions(this.geometry_area, oldUnit, newUnit, Unit.UnitType.AREA, Roundings.pressure);
             this.unit_weight = Units.SpecialConversions(this.unit_weight, oldUnit, newUnit, Unit.UnitType.FORCE, Roundings.pressure);
             // Poisson's ratio is left out because it has no unit.
-            this.geometry_moment_of_inertia = Units.SpecialConversions(this.geometry_moment_of_inertia, oldUnit, newUnit, Unit.UnitType.MOMENTOFINERTIA, Roundings.pressure);
+            this.geometry_moment_of_inertia = Units.SpecialConversions(this.geometry_moment_of_inertia, oldUnit, newUnit, Unit.UnitType.MOMENT_OF_INERTIA, Roundings.pressure);
         }
         
         /// <summary>
@@ -1099,25 +1099,25 @@ namespace LORRAVIA
             // Each read falls back to the value the field already holds, so a missing element
             // keeps the current value. Restoring defaults before loading gives files that lack
             // newer elements sensible values.
-            this.elastic_youngs_modulus = xStiffness.Item<double>("elastic_youngs_modulus", this.elastic_youngs_modulus);
-            this.elastic_poissons_ratio = xStiffness.Item<double>("elastic_poissons_ratio", this.elastic_poissons_ratio);
+            this.elastic_youngs_modulus = xStiffness.Item("elastic_youngs_modulus", this.elastic_youngs_modulus);
+            this.elastic_poissons_ratio = xStiffness.Item("elastic_poissons_ratio", this.elastic_poissons_ratio);
 
             // Fields are assigned directly, so loading raises no property-change events.
-            this.isPlastic = xStiffness.Item<bool>("isPlastic", this.isPlastic);
-            this.strength_shear = xStiffness.Item<double>("strength_shear", this.strength_shear);
-            this.strength_compressive_peak = xStiffness.Item<double>("strength_compressive_peak", this.strength_compressive_peak);
-            this.strength_compressive_residual = xStiffness.Item<double>("strength_compressive_residual", this.strength_compressive_residual);
-            this.strength_tensile_peak = xStiffness.Item<double>("strength_tensile_peak", this.strength_tensile_peak);
-            this.strength_tensile_residual = xStiffness.Item<double>("strength_tensile_residual", this.strength_tensile_residual);
+            this.isPlastic = xStiffness.Item("isPlastic", this.isPlastic);
+            this.strength_shear = xStiffness.Item("strength_shear", this.strength_shear);
+            this.strength_compressive_peak = xStiffness.Item("strength_compressive_peak", this.strength_compressive_peak);
+            this.strength_compressive_residual = xStiffness.Item("strength_compressive_residual", this.strength_compressive_residual);
+            this.strength_tensile_peak = xStiffness.Item("strength_tensile_peak", this.strength_tensile_peak);
+            this.strength_tensile_residual = xStiffness.Item("strength_tensile_residual", this.strength_tensile_residual);
 
-            this.is_geometry_thickness = xStiffness.Item<bool>("is_geometry_thickness", this.is_geometry_thickness);
-            this.geometry_thickness = xStiffness.Item<double>("geometry_thickness", this.geometry_thickness);
-            this.geometry_area = xStiffness.Item<double>("geometry_area", this.geometry_area);
-            this.geometry_moment_of_inertia = xStiffness.Item<double>("geometry_moment_of_inertia", this.geometry_moment_of_inertia);
+            this.is_geometry_thickness = xStiffness.Item("is_geometry_thickness", this.is_geometry_thickness);
+            this.geometry_thickness = xStiffness.Item("geometry_thickness", this.geometry_thickness);
+            this.geometry_area = xStiffness.Item("geometry_area", this.geometry_area);
+            this.geometry_moment_of_inertia = xStiffness.Item("geometry_moment_of_inertia", this.geometry_moment_of_inertia);
 
-            this.is_analysis_include_weight = xStiffness.Item<bool>("is_analysis_include_weight", this.is_analysis_include_weight);
+            this.is_analysis_include_weight = xStiffness.Item("is_analysis_include_weight", this.is_analysis_include_weight);
             // Read from the "analysis_include_weight" name, matching the name toXML writes.
-            this.unit_weight = xStiffness.Item<Double>("analysis_include_weight", this.unit_weight);
+            this.unit_weight = xStiffness.Item("analysis_include_weight", this.unit_weight);
         }
 
         /// <summary>
@@ -1130,33 +1130,33 @@ namespace LORRAVIA
             // The tree lists only the editors that apply to the current modes. It has to be
             // rebuilt after IsPlastic or Is_geometry_thickness changes.
             RFCPropertyTree root = new RFCPropertyTree(this);
-            root.AddNodeToRoot("Elastic_youngs_modulus", eLORRAVIAPropertyTreeFilters.ALL);
-            root.AddNodeToRoot("Elastic_poissons_ratio", eLORRAVIAPropertyTreeFilters.ALL);
-            root.AddNodeToRoot("IsPlastic", eLORRAVIAPropertyTreeFilters.ALL);
+            root.AddNodeToRoot("Elastic_youngs_modulus", eRFCPropertyTreeFilters.NONE);
+            root.AddNodeToRoot("Elastic_poissons_ratio", eRFCPropertyTreeFilters.NONE);
+            root.AddNodeToRoot("IsPlastic", eRFCPropertyTreeFilters.NONE);
             // Strength editors appear only for plastic material, matching the getters that read 0
             // otherwise.
             if (this.IsPlastic)
             {
-                root.AddNodeToRoot("Strength_shear", eLORRAVIAPropertyTreeFilters.ALL);
-                root.AddNodeToRoot("Strength_compressive_peak", eLORRAVIAPropertyTreeFilters.ALL);
-                root.AddNodeToRoot("Strength_compressive_residual", eLORRAVIAPropertyTreeFilters.ALL);
-                root.AddNodeToRoot("Strength_tensile_peak", eLORRAVIAPropertyTreeFilters.ALL);
-                root.AddNodeToRoot("Strength_tensile_residual", eLORRAVIAPropertyTreeFilters.ALL);
+                root.AddNodeToRoot("Strength_shear", eRFCPropertyTreeFilters.NONE);
+                root.AddNodeToRoot("Strength_compressive_peak", eRFCPropertyTreeFilters.NONE);
+                root.AddNodeToRoot("Strength_compressive_residual", eRFCPropertyTreeFilters.NONE);
+                root.AddNodeToRoot("Strength_tensile_peak", eRFCPropertyTreeFilters.NONE);
+                root.AddNodeToRoot("Strength_tensile_residual", eRFCPropertyTreeFilters.NONE);
             }
             // Exactly one geometry input is shown, depending on whether the liner is defined by
             // thickness or by area.
             if (this.Is_geometry_thickness)
             {
-                root.AddNodeToRoot("Geometry_thickness", eLORRAVIAPropertyTreeFilters.ALL);
+                root.AddNodeToRoot("Geometry_thickness", eRFCPropertyTreeFilters.NONE);
             }
             else
             {
-                root.AddNodeToRoot("Geometry_area", eLORRAVIAPropertyTreeFilters.ALL);
+                root.AddNodeToRoot("Geometry_area", eRFCPropertyTreeFilters.NONE);
             }
-            root.AddNodeToRoot("Is_analysis_include_weight", eLORRAVIAPropertyTreeFilters.ALL);
+            root.AddNodeToRoot("Is_analysis_include_weight", eRFCPropertyTreeFilters.NONE);
             // Unit weight is listed even when weight is excluded, in which case its getter reads
             // 0.
-            root.AddNodeToRoot("Unit_weight", eLORRAVIAPropertyTreeFilters.ALL);
+            root.AddNodeToRoot("Unit_weight", eRFCPropertyTreeFilters.NONE);
             return root;
         }
     }

@@ -1,4 +1,3 @@
-using ZaldeTro.SolverIntegration.RFC8SolverProcessor;
 using System.Collections.Generic;
 
 namespace LORRAVIA

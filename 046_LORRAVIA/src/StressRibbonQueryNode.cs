@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using devDept.Geometry;
-using GeodesicSearch;
-using RFCCore;
 
 namespace LORRAVIA
 {

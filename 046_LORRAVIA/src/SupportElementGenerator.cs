@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Dallatix.RTree;
 using devDept.Eyeshot.Entities;
+using JointNode = LORRAVIA.SolidElementJointer.JointNode;
 using devDept.Geometry;
 namespace LORRAVIA
 {

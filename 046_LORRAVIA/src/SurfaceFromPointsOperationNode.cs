@@ -7,7 +7,6 @@ using Geom = devDept.Geometry;
 using Eyeshot = devDept.Eyeshot.Entities;
 using EntityOperators;
 using EntityOperators.Map;
-using CAD3D;
 
 
 namespace LORRAVIA

@@ -8,11 +8,9 @@ using Eyeshot = devDept.Eyeshot.Entities;
 using System.IO;
 using devDept.Eyeshot.Entities;
 using CM2Util;
-using StringHandling;
 using IGLUtil;
 using EntityOperators;
 using CM2Interop;
-using CAD3D;
 
 /// <summary>
 /// Collection of algorithms related to identifying surface geometry on a 3D mesh.

@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using MapTools;
 using UnitParsingConverter;
-using Dallatix.LORRAVIA.Scripting;
-using CAD3DProcessing;
 using devDept.Eyeshot.Entities;
 using CM2Util;
 using EntityOperators;
 using EntityOperators.Map;
 using Entity = devDept.Eyeshot.Entities.Entity;
-using GeometryNode = CAD3DProcessing.LORRAVIA.GeometryNode;
-using DerivedGeometryNode = CAD3DProcessing.LORRAVIA.DerivedGeometryNode;
-using CAD3DProcessing.RFC;
+using GeometryNode = LORRAVIA.GeometryNode;
+using DerivedGeometryNode = LORRAVIA.DerivedGeometryNode;
 
 namespace LORRAVIA
 {

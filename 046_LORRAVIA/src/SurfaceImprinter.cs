@@ -4,23 +4,18 @@ using System.Collections.Generic;
 using EntityOperators;
 using EntityOperators.Map;
 using CM2Util;
-using CM2Util.Boolean;
-using CAD3DProcessing;
-using CM2Util.Exceptions;
+using static CM2Util.Boolean;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using CM2Util.Misc;
-using EntityOperators.Exceptions;
-using GeometryNode = CAD3DProcessing.LORRAVIA.GeometryNode;
-using DerivedGeometryNode = CAD3DProcessing.LORRAVIA.DerivedGeometryNode;
+using static CM2Util.Misc;
+using GeometryNode = LORRAVIA.GeometryNode;
+using DerivedGeometryNode = LORRAVIA.DerivedGeometryNode;
 using IGLUtil;
 using ProjNet.CoordinateSystems;
 using IGL_Interop;
 using static IGLUtil.WindingNumberBase;
 using devDept.Eyeshot;
 using CM2Interop;
-using CM2Util.Boolean.Contexts;
-using static CM2Util.Boolean.Computation;
 
 namespace LORRAVIA
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using CGAL_Interop;
 
 namespace LORRAVIA
 {

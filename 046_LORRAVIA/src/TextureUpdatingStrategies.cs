@@ -1,11 +1,6 @@
 namespace LORRAVIA {
     using System.Collections.Generic;
     using System.Linq;
-    using CAD;
-    using CAD.Objects;
-    using CAD.PropertyData;
-    using CAD.StageSystem;
-    using CAD.Textures;
 
     /// <summary>
     /// Check if add the model to the container is valid and the model to be added is not current model exist in container.

@@ -4,14 +4,6 @@ namespace LORRAVIA {
     using System.Drawing;
     using System.Linq;
 
-    using CAD;
-    using CAD.Objects;
-    using CAD.Operations;
-    using CAD.PropertyData;
-    using CAD.SimpsProperties;
-    using CAD.Staging;
-    using CAD.StageSystem;
-    using CAD.Textures;
     using devDept.Eyeshot;
     using devDept.Eyeshot.Entities;
     using IGLUtil;

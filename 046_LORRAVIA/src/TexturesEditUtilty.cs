@@ -1,7 +1,3 @@
-using RFCGeometryNode;
-using Serialization.Project;
-using Serialization.Import.StagingModel;
-using RFCNode;
 using System.Linq;
 
 namespace LORRAVIA

@@ -1,6 +1,6 @@
 using LORRAVIA;
-using LORRAVIA.DataModel;
 using System;
+using LORRAVIA.DataModel;
 
 namespace LORRAVIA
 {

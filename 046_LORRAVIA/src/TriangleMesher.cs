@@ -7,7 +7,6 @@ using devDept.Geometry;
 using Mesh3DInterop;
 using Dallatix.RTree;
 
-using Dallatix.RFC;
 
 namespace LORRAVIA {
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using EntityOperators;
 using Deswik.Duf;
 using System.Linq;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 
 namespace LORRAVIA
 {

@@ -55,8 +55,8 @@ namespace LORRAVIA
 
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            Distance = Units.SpecialConversions(Distance, oldUnit, newUnit, Unit.UnitType.length);
-            Capacity = Units.SpecialConversions(Capacity, oldUnit, newUnit, Unit.UnitType.force);
+            Distance = Units.SpecialConversions(Distance, oldUnit, newUnit, Unit.UnitType.LENGTH);
+            Capacity = Units.SpecialConversions(Capacity, oldUnit, newUnit, Unit.UnitType.FORCE);
         }
 
         public string GetExportFileName()

@@ -152,14 +152,14 @@ namespace LORRAVIA
 
         #region PropertyTree
 
-        public override RFCPropertyTree buildTree(Protocol.StagedProject.IStagedProject proj)
+        public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = base.buildTree(proj);
             tree.AddNodeToRoot("ForceOrientation");
             return tree;
         }
 
-        public override RFCPropertyTree buildGeneralTree(Protocol.StagedProject.IStagedProject proj, bool active)
+        public override RFCPropertyTree buildGeneralTree(IStagedProject proj, bool active)
         {
             // Builds on base.buildTree, not base.buildGeneralTree, so the general tree gets the
             // same base nodes as the detailed tree.

@@ -1,7 +1,6 @@
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
-using EntityOperators.Tuple;
 
 namespace LORRAVIA
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using LORRAVIACore;
 
 namespace LORRAVIA
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using CM2Util.Domain;
+using static CM2Util.Domain;
 using devDept.Geometry;
 using EntityOperators;
 using static EntityOperators.MeshUtility;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Media;
 
 using devDept.Geometry;
-using LayerModel;
 
 namespace LORRAVIA
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RosUtils;
 
 namespace LORRAVIA
 {

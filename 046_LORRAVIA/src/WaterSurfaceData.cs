@@ -2,7 +2,6 @@ using LORRAVIA;
 using System.Windows.Media;
 
 using devDept.Geometry;
-using LayerModel;
 
 namespace LORRAVIA
 {

@@ -1,8 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RosUtils;
 using LORRAVIA.StageFactors;
-using LORRAVIA.Exceptions;
 
 
 namespace LORRAVIA

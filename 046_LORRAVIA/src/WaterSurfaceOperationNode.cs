@@ -1,5 +1,4 @@
 using devDept.Eyeshot.Entities;
-using LayerModel;
 using System;
 using System.Linq;
 

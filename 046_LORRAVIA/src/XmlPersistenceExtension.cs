@@ -24,9 +24,9 @@ namespace LORRAVIA
                     // Each missing coordinate falls back to the default's coordinate, or to 0 when
                     // the default is null. For example, with default (1,2,3) and only X=5 stored,
                     // the result is (5,2,3).
-                    result.X = instance2.Item<double>("X", default_val != null ? default_val.X : result.X);
-                    result.Y = instance2.Item<double>("Y", default_val != null ? default_val.Y : result.Y);
-                    result.Z = instance2.Item<double>("Z", default_val != null ? default_val.Z : result.Z);
+                    result.X = instance2.Item("X", default_val != null ? default_val.X : result.X);
+                    result.Y = instance2.Item("Y", default_val != null ? default_val.Y : result.Y);
+                    result.Z = instance2.Item("Z", default_val != null ? default_val.Z : result.Z);
                     return result;
                 }
                 else
@@ -41,9 +41,9 @@ namespace LORRAVIA
                 if (default_val != null)
                 {
                     XObjectElement vector = new XObjectElement(name, default_val.GetType());
-                    vector.Item<double>("X", default_val.X);
-                    vector.Item<double>("Y", default_val.Y);
-                    vector.Item<double>("Z", default_val.Z);
+                    vector.Item("X", default_val.X);
+                    vector.Item("Y", default_val.Y);
+                    vector.Item("Z", default_val.Z);
                     instance.Add(vector);
                 }
             }
@@ -61,9 +61,9 @@ namespace LORRAVIA
                 if (instance2.HasItem("X"))
                 {
                     Point3D result = new Point3D();
-                    result.X = instance2.Item<double>("X", default_val != null ? default_val.X : result.X);
-                    result.Y = instance2.Item<double>("Y", default_val != null ? default_val.Y : result.Y);
-                    result.Z = instance2.Item<double>("Z", default_val != null ? default_val.Z : result.Z);
+                    result.X = instance2.Item("X", default_val != null ? default_val.X : result.X);
+                    result.Y = instance2.Item("Y", default_val != null ? default_val.Y : result.Y);
+                    result.Z = instance2.Item("Z", default_val != null ? default_val.Z : result.Z);
                     return result;
                 }
                 else
@@ -76,9 +76,9 @@ namespace LORRAVIA
                 if (default_val != null)
                 {
                     XObjectElement vector = new XObjectElement(name, default_val.GetType());
-                    vector.Item<double>("X", default_val.X);
-                    vector.Item<double>("Y", default_val.Y);
-                    vector.Item<double>("Z", default_val.Z);
+                    vector.Item("X", default_val.X);
+                    vector.Item("Y", default_val.Y);
+                    vector.Item("Z", default_val.Z);
                     instance.Add(vector);
                 }
             }
@@ -95,8 +95,8 @@ namespace LORRAVIA
                 {
                     // Same rules as the 3D overloads, with only X and Y.
                     Point2D result = new Point2D();
-                    result.X = instance2.Item<double>("X", default_val != null ? default_val.X : result.X);
-                    result.Y = instance2.Item<double>("Y", default_val != null ? default_val.Y : result.Y);
+                    result.X = instance2.Item("X", default_val != null ? default_val.X : result.X);
+                    result.Y = instance2.Item("Y", default_val != null ? default_val.Y : result.Y);
                     return result;
                 }
                 else
@@ -109,8 +109,8 @@ namespace LORRAVIA
                 if (default_val != null)
                 {
                     XObjectElement vector = new XObjectElement(name, default_val.GetType());
-                    vector.Item<double>("X", default_val.X);
-                    vector.Item<double>("Y", default_val.Y);
+                    vector.Item("X", default_val.X);
+                    vector.Item("Y", default_val.Y);
                     instance.Add(vector);
                 }
             }

@@ -8,7 +8,7 @@ using EntityOperators;
 using EntityOperators.Map;
 
 using CM2Util;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 
 namespace LORRAVIA
 {

@@ -6,7 +6,7 @@ using devDept.Eyeshot.Entities;
 using EntityOperators;
 
 using CM2Util;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 
 
 namespace LORRAVIA

@@ -16,6 +16,7 @@ using System.Text;
 using System.Runtime.CompilerServices;
 using RFCCore.ErrorsAndFixes;
 using DevExpress.Xpf.Core;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,5 @@
 using LORRAVIA;
+using LORRAVIA.UserInterface;
 using System.Windows;
 using System.Windows.Media;
 

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Windows.Controls;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

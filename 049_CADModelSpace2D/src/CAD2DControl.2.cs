@@ -1,5 +1,6 @@
 using CADModelSpace;
 using devDept.Eyeshot;
+using MouseButton = System.Windows.Input.MouseButton;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Serialization;

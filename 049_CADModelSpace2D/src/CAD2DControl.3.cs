@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows;
 
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot.Entities;

@@ -14,6 +14,7 @@ using Tooler.Localization.Tools;
 using Tooler.Logging;
 using Tooler.Logging.Attributes;
 using devDept.Eyeshot;
+using MouseButton = System.Windows.Input.MouseButton;
 using devDept.Eyeshot.Entities;
 using static devDept.Eyeshot.Environment;
 using devDept.Eyeshot.Translators;

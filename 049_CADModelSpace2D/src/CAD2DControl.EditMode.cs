@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using devDept.Eyeshot;
+using MouseButton = System.Windows.Input.MouseButton;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot.Entities;

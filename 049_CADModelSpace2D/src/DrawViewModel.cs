@@ -1,6 +1,7 @@
 using CADModelSpace;
 using DevExpress.Xpf.Core;
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System;

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using CADModelSpace3D;
 using devDept.Eyeshot;
 using static devDept.Eyeshot.Environment;
+using SelectionChangedEventArgs = System.Windows.Controls.SelectionChangedEventArgs;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using DFN3DModel;

@@ -12,6 +12,7 @@ using DevExpress.Xpf.Core;
 
 using devDept.Geometry;
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using Tooler;
 using Tooler.Utils;

@@ -297,7 +297,7 @@ namespace RS3
             // Quotes the path so that spaces survive as one argument. The extra flag is passed
             // only to the Modeler, not to Compute or Interpret.
             string runthis = "\"" + filename + "\" " + "-RS3_to_RS2";
-            Process rs2_modeler = RocscienceProductLauncher.LaunchLatestRocscienceApplication(RocscienceProductLauncher.eApplications.RS2, out errMsg, runthis, true);
+            Process rs2_modeler = DallatixProductLauncher.LaunchLatestDallatixApplication(DallatixProductLauncher.eApplications.RS2Modeller, out errMsg, runthis, true);
             // A null process means the launch failed, and the launcher is left to fill errMsg.
             return rs2_modeler != null;
         }
@@ -305,7 +305,7 @@ namespace RS3
         public static bool OpenRS2ComputeWithFile(string filename, out string errMsg)
         {
             string runthis = "\"" + filename + "\"";
-            Process rs2_compute = RocscienceProductLauncher.LaunchLatestRocscienceApplication(RocscienceProductLauncher.eApplications.RS2Compute, out errMsg, runthis, true);
+            Process rs2_compute = DallatixProductLauncher.LaunchLatestDallatixApplication(DallatixProductLauncher.eApplications.RS2Engine, out errMsg, runthis, true);
             return rs2_compute != null;
         }
 
@@ -318,7 +318,7 @@ namespace RS3
             if (File.Exists(filename))
             {
                 string runthis = "\"" + filename + "\"";
-                Process rsinterpret = RocscienceProductLauncher.LaunchLatestRocscienceApplication(RocscienceProductLauncher.eApplications.RSInterpret, out errMsg, runthis, true);
+                Process rsinterpret = DallatixProductLauncher.LaunchLatestDallatixApplication(DallatixProductLauncher.eApplications.RS2Interpreter, out errMsg, runthis, true);
                 opened = rsinterpret != null;
             }
             return opened;

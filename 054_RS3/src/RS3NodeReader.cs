@@ -4,6 +4,7 @@ using System.Linq;
 using LORRAVIA;
 using devDept.Graphics;
 using devDept.Eyeshot;
+using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA.StageFactors;

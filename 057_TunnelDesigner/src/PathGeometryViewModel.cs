@@ -43,7 +43,6 @@ using UnitParsingConverter;
 using DevExpress.Xpf.Charts;
 using LORRAVIA.AuxData;
 using Tooler.Common;
-using SpaceTransformType = devDept.Eyeshot.Entities.SpaceTransformType;
 
 namespace TunnelDesigner
 {

@@ -47,6 +47,20 @@ namespace CM2Interop {
 			// Resets the high-water mark so the next run raises from its first positive value.
 			_curp = 0;
 		}
+		/// <summary>
+		/// With enable, the mesher's progress reaches UpdateProgressHandler, which raises
+		/// ProgressChanged and passes a Stop on to the run; without, the handler is released.
+		/// </summary>
+		public void EnableInterrupt([MarshalAs(UnmanagedType.U1)]bool enable) {
+			DeleteInterrupt();
+			_enable_interrupt = enable;
+			if (enable) {
+				_fpud = new NativeProgressUpdateDelegate(UpdateProgressHandler);
+				// Held by a handle so the delegate lives as long as the native side may call it;
+				// DeleteInterrupt frees the handle.
+				_fpud_h = GCHandle.Alloc(_fpud);
+			}
+		}
 		public unsafe void UpdateProgressHandler(double progress) {
 			// While cancelling, each progress report passes the stop to the native side; nothing
 			// happens when no native pointer is set.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using LORRAVIA.Collections;
 
 namespace LORRAVIA.AppActions
 {

@@ -19,7 +19,7 @@ namespace LORRAVIA
     /// against each mesh. Call Create once, then CreateBlockModel for each set of meshes, because
     /// the grid and its query data are built only once.
     /// </summary>
-    public class GeometryToBlockModelConverter
+    public class GeometryToBlockModelConverter : GeometryToBlockModelConverterBase
     {
         private QueryDataInterop? _winding_number_queries = null;
 
@@ -41,9 +41,15 @@ namespace LORRAVIA
             return geometryToBlockModelConverter;
         }
 
-        private GeometryToBlockModelConverter(BlockModelParameters param)
+        public GeometryToBlockModelConverter(BlockModelParameters param) : base(param)
         {
             _param = param;
+        }
+
+        protected override string idSelector(GeometryNode node)
+        {
+            // Blocks are grouped by node UID, null for a null node.
+            return node?.UID;
         }
 
         private void generate_grid_points()
@@ -67,7 +73,7 @@ namespace LORRAVIA
 
             // All the block centroids are packed once into query data so that every closed mesh
             // can test them in a single call.
-            if(!_grid_points.CreateQueryData(ref _winding_number_queries))
+            if(!_grid_points.CreateQueryData(out _winding_number_queries))
             {
                 throw new MeshToBlockModelConversionException("Error creating query data from blocks");
             }

@@ -13,6 +13,15 @@ namespace LORRAVIA.GenericViewModel
         }
 
         /// <summary>
+        /// CallerMemberName fills in the property name when this is called from a setter with no
+        /// argument.
+        /// </summary>
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            NotifyPropertyChanged(propertyName);
+        }
+
+        /// <summary>
         /// Skips the notification when the value is equal by the default comparer.
         /// </summary>
         protected void _set_field_and_notify_if_changed<T>(ref T field, T value, [CallerMemberName] string property = null)

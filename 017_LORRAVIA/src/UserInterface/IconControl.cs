@@ -1,4 +1,3 @@
-using LORRAVIA.ToolExports;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

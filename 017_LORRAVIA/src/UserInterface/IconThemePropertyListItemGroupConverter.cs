@@ -12,7 +12,7 @@ namespace LORRAVIA.UserInterface
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if (value == null) return null;
-            var item = value as LORRAVIA.UserInterface.PropertyListItemGroup;
+            var item = value as LORRAVIA.PropertyListItemGroup;
             return (ThemeControl.iconControl?.GetIconFromDictionary(item?.IconSource));
         }
 

@@ -1,7 +1,6 @@
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using LORRAVIA.GenericViewModel;
-using LORRAVIA.UserInterface.PrimaryInterface;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,7 +82,7 @@ namespace LORRAVIA.UserInterface
             PreviewKeyUp += new KeyEventHandler(on_preview_key_up);
 
             Closing += new System.ComponentModel.CancelEventHandler(on_closing);
-            this.MouseEnter += new MouseEventHandler(on_focus);
+            this.MouseEnter += new System.Windows.Input.MouseEventHandler(on_focus);
             this.ContentRendered += new EventHandler(on_content_rendered);
 
             // Read once now and again on render, mouse entry and Ctrl+C/Ctrl+X, so

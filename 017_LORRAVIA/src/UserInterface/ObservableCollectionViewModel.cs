@@ -271,7 +271,7 @@ namespace LORRAVIA.UserInterface
         /// </summary>
         private void populateFromModel()
         {
-            this.ClearAndAddRange(Model.Select(elementModel => ViewModelCreator(elementModel)), suppressChangeNotifications:true);
+            this.ClearAndAddRange(Model.Select(elementModel => ViewModelCreator(elementModel)), suppress: true);
         }
         #endregion //Private Functions
     }

@@ -16,31 +16,28 @@ namespace LORRAVIA.UserInterface
             // The unboxing cast throws if the value is null or not this enum type.
             switch ((StatsDistribution.StatsDistributionType)value)
             {
-                case StatsDistribution.StatsDistributionType.Beta:
+                case StatsDistribution.StatsDistributionType.STATISTICS_BETA:
                     output = "distBeta";
                     break;
-                case StatsDistribution.StatsDistributionType.Exponential:
+                case StatsDistribution.StatsDistributionType.STATISTICS_EXPONENTIAL:
                     output = "distExponential";
                     break;
-                case StatsDistribution.StatsDistributionType.FixedFail:
-                    output = "Null";
-                    break;
-                case StatsDistribution.StatsDistributionType.Gamma:
+                case StatsDistribution.StatsDistributionType.STATISTICS_GAMMA:
                     output = "distGamma";
                     break;
-                case StatsDistribution.StatsDistributionType.Uniform:
+                case StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM:
                     output = "distUniform";
                     break;
-                case StatsDistribution.StatsDistributionType.Triangular:
+                case StatsDistribution.StatsDistributionType.STATISTICS_TRIANGULAR:
                     output = "distTriangular";
                     break;
-                case StatsDistribution.StatsDistributionType.None:
+                case StatsDistribution.StatsDistributionType.STATISTICS_NONE:
                     output = "distNone";
                     break;
-                case StatsDistribution.StatsDistributionType.Normal:
+                case StatsDistribution.StatsDistributionType.STATISTICS_NORMAL:
                     output = "distNormal";
                     break;
-                case StatsDistribution.StatsDistributionType.Lognormal:
+                case StatsDistribution.StatsDistributionType.STATISTICS_LOGNORMAL:
                     output = "distLognormal";
                     break;
 

@@ -100,7 +100,7 @@ namespace LORRAVIA.UserInterface
         /// <summary>
         /// Defaults to the abbreviated label form.
         /// </summary>
-        public static readonly DependencyProperty LabelLengthTypeProperty = DependencyProperty.Register("LabelLengthType", typeof(Units.LabelLength), typeof(TextBlockWithUnit), new FrameworkPropertyMetadata(Units.LabelLength.Abbreviated));
+        public static readonly DependencyProperty LabelLengthTypeProperty = DependencyProperty.Register("LabelLengthType", typeof(Units.LabelLength), typeof(TextBlockWithUnit), new FrameworkPropertyMetadata(Units.LabelLength.SHORT));
 
         public Units.LabelLength LabelLengthType
         {

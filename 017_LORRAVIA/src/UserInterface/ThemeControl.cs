@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using LORRAVIA.Functions;
 using System;
 using System.Collections.Generic;
 using System.IO;

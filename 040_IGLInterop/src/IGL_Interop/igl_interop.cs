@@ -17,6 +17,16 @@ namespace IGL_Interop
         
         public int NumQueries;
         
+        /// <summary>
+        /// Packs the query points, x, y and z each, into the native query buffer; NumQueries is
+        /// the number of points.
+        /// </summary>
+        public unsafe QueryDataInterop(global::System.Collections.Generic.IList<double> points)
+        {
+            this.QueryData = global::IGL_Backend.QueryData.Create(points);
+            this.NumQueries = points.Count / 3;
+        }
+        
         private unsafe void DestroyNative()
         {
             if ((this.QueryData == null))
@@ -90,6 +100,19 @@ namespace IGL_Interop
             }
         }
         
+        /// <summary>
+        /// Hands the mesh to the native side: vertex coordinates x, y and z each, three vertex
+        /// indices a triangle.
+        /// </summary>
+        public virtual unsafe void setMesh(global::System.Collections.Generic.IList<double> vertices, global::System.Collections.Generic.IList<int> triangles)
+        {
+            global::IGL_Backend.FastWindingNumber * native = this.m_IglFastWindingNumber;
+            if ((native != null))
+            {
+                global::IGL_Backend.FastWindingNumber.SetMesh(native, vertices, triangles);
+            }
+        }
+        
         public virtual unsafe void setQueries(global::IGL_Interop.QueryDataInterop qdi)
         {
             // A null argument or a disposed instance makes this a silent no-op, and the caller
@@ -111,6 +134,18 @@ namespace IGL_Interop
             // Short-circuiting keeps the native call from running on a freed or never-created
             // object.
             return (native != null) && global::Module1.adu(native);
+        }
+        
+        /// <summary>
+        /// Copies the winding numbers of the last calculation, one a query point, into the array.
+        /// </summary>
+        public virtual unsafe void getWindingNumbers(double[] windingNumbers)
+        {
+            global::IGL_Backend.FastWindingNumber * native = this.m_IglFastWindingNumber;
+            if ((native != null))
+            {
+                global::IGL_Backend.FastWindingNumber.GetWindingNumbers(native, windingNumbers);
+            }
         }
         
         protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
@@ -167,6 +202,31 @@ namespace IGL_Interop
                 // Clearing the field after deletion makes a repeated Dispose harmless.
                 global::Module1.delete((void *)native, 8ul);
                 this.m_LaplacianSmoothing = null;
+            }
+        }
+        
+        /// <summary>
+        /// Hands the mesh to the native side: vertex coordinates x, y and z each, three vertex
+        /// indices a triangle.
+        /// </summary>
+        public virtual unsafe void SetMesh(global::System.Collections.Generic.IList<double> vertices, global::System.Collections.Generic.IList<int> triangles)
+        {
+            global::IGL_Backend.LaplacianSmoothing * native = this.m_LaplacianSmoothing;
+            if ((native != null))
+            {
+                global::IGL_Backend.LaplacianSmoothing.SetMesh(native, vertices, triangles);
+            }
+        }
+        
+        /// <summary>
+        /// Copies the (smoothed) vertex coordinates, x, y and z each, into the array.
+        /// </summary>
+        public virtual unsafe void GetVerts(double[] vertices)
+        {
+            global::IGL_Backend.LaplacianSmoothing * native = this.m_LaplacianSmoothing;
+            if ((native != null))
+            {
+                global::IGL_Backend.LaplacianSmoothing.GetVerts(native, vertices);
             }
         }
         

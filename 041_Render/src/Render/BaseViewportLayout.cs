@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 using devDept.Eyeshot;
+using ToolBarButton = devDept.Eyeshot.ToolBarButton;
 using devDept.Eyeshot.Entities;
 using static devDept.Eyeshot.Environment;
 using devDept.Geometry;

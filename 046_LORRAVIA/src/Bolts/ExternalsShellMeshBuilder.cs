@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CM2Util;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using devDept.Eyeshot.Entities;
 using EntityOperators;
 

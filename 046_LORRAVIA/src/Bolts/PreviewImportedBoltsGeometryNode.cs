@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using devDept.Eyeshot.Entities;
-using EntityOperators.DataStructure;
 
 namespace LORRAVIA.Bolts
 {

@@ -5,7 +5,6 @@ using devDept.Geometry;
 using LORRAVIA;
 using RFCInterpolationInterop;
 using System.Collections.Concurrent;
-using LORRAVIA.BlockModel.View;
 using EntityOperators;
 using Deswik.Entities.Cad;
 
@@ -38,28 +37,22 @@ namespace EvviVik
         private bool _is3D;
 
         /// <summary>
-        /// Maps the shared method enum onto the 2D native set. split_new becomes nearest neighbour
-        /// here, while the 3D mapping turns it into hybrid.
+        /// Maps the shared method enum onto the 2D native set. Hybrid becomes nearest neighbour
+        /// here, while the 3D mapping keeps it hybrid.
         /// </summary>
         private RFCInterpolationTypeCLI.InterpolationType2DManaged
             ConvertInterpolationType2D(RFCInterpolationType interpolationType)
         {
             switch (interpolationType)
             {
-                case RFCInterpolationType.split_new:
+                case RFCInterpolationType.HybridAuto:
                     return RFCInterpolationTypeCLI.InterpolationType2DManaged.nearest_neighbour;
-                case RFCInterpolationType.linear:
-                    return RFCInterpolationTypeCLI.InterpolationType2DManaged.linear;
-                case RFCInterpolationType.ordinary_kriging:
+                case RFCInterpolationType.Kriging:
                     return RFCInterpolationTypeCLI.InterpolationType2DManaged.kriging;
-                case RFCInterpolationType.universal_kriging:
-                    return RFCInterpolationTypeCLI.InterpolationType2DManaged.universal_kriging;
-                case RFCInterpolationType.power_law:
-                    return RFCInterpolationTypeCLI.InterpolationType2DManaged.power_law;
-                case (RFCInterpolationType.multiquadric):
+                case (RFCInterpolationType.HardysMultiQuadratic):
                     return RFCInterpolationTypeCLI.InterpolationType2DManaged.multiquadric;
-                // Any method without a 2D equivalent, such as polylin or natural_neighbour, falls
-                // back to nearest neighbour without notice.
+                // Any method without a 2D equivalent, such as inverse distance, falls back to
+                // nearest neighbour without notice.
                 default:
                     return RFCInterpolationTypeCLI.InterpolationType2DManaged.nearest_neighbour;
 
@@ -71,29 +64,14 @@ namespace EvviVik
         {
             switch (interpolation_type)
             {
-                case RFCInterpolationType.nearest_neighbour:
-                    return RFCInterpolationTypeCLI.InterpolationType3DManaged.nearest_neighbour;
-                case RFCInterpolationType.linear:
-                    return RFCInterpolationTypeCLI.InterpolationType3DManaged.linear;
-                case RFCInterpolationType.split_new:
+                case RFCInterpolationType.HybridAuto:
                     return RFCInterpolationTypeCLI.InterpolationType3DManaged.hybrid;
-                case RFCInterpolationType.ordinary_kriging:
+                case RFCInterpolationType.Kriging:
                     return RFCInterpolationTypeCLI.InterpolationType3DManaged.kriging;
-                case RFCInterpolationType.polylin:
-                    return RFCInterpolationTypeCLI.InterpolationType3DManaged.polynomial_linear;
-                case RFCInterpolationType.multiquadric:
+                case RFCInterpolationType.HardysMultiQuadratic:
                     return RFCInterpolationTypeCLI.InterpolationType3DManaged.multiquadric;
-                // split_old shares the kriging backend with ordinary_kriging.
-                case RFCInterpolationType.split_old:
-                    return RFCInterpolationTypeCLI.InterpolationType3DManaged.kriging;
-                case RFCInterpolationType.universal_kriging:
-                    return RFCInterpolationTypeCLI.InterpolationType3DManaged.universal_kriging;
-                case RFCInterpolationType.polyexp:
-                    return RFCInterpolationTypeCLI.InterpolationType3DManaged.polynomial_exponential;
-                case RFCInterpolationType.inverse_distance:
+                case RFCInterpolationType.InverseDistance:
                     return RFCInterpolationTypeCLI.InterpolationType3DManaged.inverse_distance;
-                case RFCInterpolationType.natural_neighbour:
-                    return RFCInterpolationTypeCLI.InterpolationType3DManaged.natural_neighbour;
                 // Any method not listed here falls back to hybrid.
                 default:
                     return RFCInterpolationTypeCLI.InterpolationType3DManaged.hybrid;
@@ -134,9 +112,9 @@ namespace EvviVik
                 // is reported through Issues when a dictionary is given.
                 if (maxPoint.X - minPoint.X <= 0 || maxPoint.Y - minPoint.Y <= 0 || maxPoint.Z - minPoint.Z <= 0)
                 {
-                    if (interpolationType == RFCInterpolationType.split_new)
+                    if (interpolationType == RFCInterpolationType.HybridAuto)
                     {
-                        interpolationType = RFCInterpolationType.ordinary_kriging;
+                        interpolationType = RFCInterpolationType.Kriging;
                         if (Issues != null)
                         {
                             Issues["Hybrid Incompatible"] =
@@ -153,23 +131,22 @@ namespace EvviVik
                 return;
             }
             
-            // The plane names do not match the axes used: XY reads X and Z, XZ reads X and Y, and
-            // YZ reads Y and Z. The same mapping must be kept in InitializeInterpolation and
-            // InterpolateAtPoint, or points are projected onto a different plane from the grid
-            // bounds.
-            _planeType = planeType ?? Plane2DType.XY;
+            // XZ_PLANE reads X and Z, YZ_PLANE reads Y and Z. The same mapping must be kept in
+            // InitializeInterpolation and InterpolateAtPoint, or points are projected onto a
+            // different plane from the grid bounds.
+            _planeType = planeType ?? Plane2DType.XZ_PLANE;
             switch (_planeType)
             {
-                case Plane2DType.XY:
+                case Plane2DType.XZ_PLANE:
                     _interpolator2D = new RFCInterpolation2DCLI(ConvertInterpolationType2D(interpolationType),
                         minPoint.X, maxPoint.X, minPoint.Z, maxPoint.Z);
                     break;
-                case Plane2DType.YZ:
+                case Plane2DType.YZ_PLANE:
                     _interpolator2D = new RFCInterpolation2DCLI(ConvertInterpolationType2D(interpolationType),
                         minPoint.Y, maxPoint.Y, minPoint.Z, maxPoint.Z);
                     break;
-                // Any plane type other than XY or YZ takes the X/Y axes.
-                default: // Plane2DType.XZ
+                // Any other plane type takes the X/Y axes.
+                default:
                     _interpolator2D = new RFCInterpolation2DCLI(ConvertInterpolationType2D(interpolationType),
                         minPoint.X, maxPoint.X, minPoint.Y, maxPoint.Y);
                     break;
@@ -201,13 +178,13 @@ namespace EvviVik
 
             switch (_planeType)
             {
-                case Plane2DType.XY:
+                case Plane2DType.XZ_PLANE:
                     return _interpolator2D.initialize_interpolation_2D(
                         points.Select(p => p.X).ToList(), points.Select(p => p.Z).ToList(), values);
-                case Plane2DType.YZ:
+                case Plane2DType.YZ_PLANE:
                     return _interpolator2D.initialize_interpolation_2D(
                         points.Select(p => p.Y).ToList(), points.Select(p => p.Z).ToList(), values);
-                default: // Plane2DType.XZ
+                default:
                     return _interpolator2D.initialize_interpolation_2D(
                         points.Select(p => p.X).ToList(), points.Select(p => p.Y).ToList(), values);
             }
@@ -267,9 +244,9 @@ namespace EvviVik
             // Uses the same axis pair per plane as the constructor and initialisation.
             switch (_planeType)
             {
-                case Plane2DType.XY:
+                case Plane2DType.XZ_PLANE:
                     return _interpolator2D.interpolate_at(point.X, point.Z);
-                case Plane2DType.YZ:
+                case Plane2DType.YZ_PLANE:
                     return _interpolator2D.interpolate_at(point.Y, point.Z);
                 default:
                     return _interpolator2D.interpolate_at(point.X, point.Y);

@@ -1,4 +1,3 @@
-using LORRAVIA.Collections;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -128,7 +128,7 @@ namespace LORRAVIA.Piles
                 bool startHasMeshHit = PointHasRTreeHit(segment.Start, _concatenatedMesh);
                 // An end counts as resolved if sidedness reports OUTSIDE or if its box touches the
                 // shell.
-                bool endInOrOnShell = sidedness[i] == IGLUtil.WindingNumberBase.Side.OUTSIDE || PointHasRTreeHit(segment.End, _shellQueryMesh);
+                bool endInOrOnShell = sidedness[i] == IGLUtil.WindingNumberBase.Side.Outside || PointHasRTreeHit(segment.End, _shellQueryMesh);
 
                 bool validity;
                 if (!startHasMeshHit)

@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using IGLUtil;
-using IGLUtil.Util;
 using System;
 using System.Linq;
 using System.Text;

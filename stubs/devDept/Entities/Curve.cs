@@ -9,7 +9,7 @@ using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public class Curve : Entity, ICurve
+    public class Curve : NurbsBase, ICurve
     {
         private int _degree;
         private double[] _knots;

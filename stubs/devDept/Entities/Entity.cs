@@ -458,6 +458,10 @@ namespace devDept.Eyeshot.Entities
         {
         }
 
+        protected virtual void DrawForSelectionWireframe(GfxDrawForSelectionParams data)
+        {
+        }
+
         protected virtual void DrawForShadow(RenderParams data)
         {
         }

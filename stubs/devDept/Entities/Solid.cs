@@ -317,19 +317,19 @@ namespace devDept.Eyeshot.Entities
 
         #region Stand-ins for solid modelling
 
-        /// <summary>Solid booleans are not part of this stand-in: no solid comes back.</summary>
+        /// <summary>Solid booleans are not part of this stand-in: the result is empty.</summary>
         public static Solid[] Union(IList<Solid> solids) => new Solid[0];
 
-        /// <summary>Solid booleans are not part of this stand-in: no solid comes back.</summary>
+        /// <summary>Solid booleans are not part of this stand-in: the result is empty.</summary>
         public static Solid[] Union(Solid first, Solid second, double tolerance = 0) => new Solid[0];
 
-        /// <summary>Solid booleans are not part of this stand-in: no solid comes back.</summary>
+        /// <summary>Solid booleans are not part of this stand-in: the result is empty.</summary>
         public static Solid[] Difference(Solid first, Solid second, double tolerance = 0) => new Solid[0];
 
-        /// <summary>Solid booleans are not part of this stand-in: no solid comes back.</summary>
+        /// <summary>Solid booleans are not part of this stand-in: the result is empty.</summary>
         public static Solid[] Intersection(Solid first, Solid second, double tolerance = 0) => new Solid[0];
 
-        /// <summary>Solid booleans are not part of this stand-in: no solid comes back.</summary>
+        /// <summary>Solid booleans are not part of this stand-in: the result is empty.</summary>
         public static Solid[] Intersection<T>(T first, T second, double tolerance = 0) where T : Solid => new Solid[0];
 
         /// <summary>Sweeping is not part of this stand-in: no solid comes back.</summary>

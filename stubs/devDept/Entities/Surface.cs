@@ -9,7 +9,7 @@ using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public class Surface : Entity, IFace
+    public class Surface : NurbsBase, IFace
     {
         /// <summary>A surface of the degrees on the knots and the control grid [u index, v index].</summary>
         public Surface(int degreeU, double[] knotVectorU, int degreeV, double[] knotVectorV, Point4D[,] controlPoints) : base(entityNatureType.Surface)

@@ -2,6 +2,7 @@
 using System;
 using System.Drawing;
 using devDept.Geometry;
+using devDept.Graphics;
 
 namespace devDept.Eyeshot.Labels
 {
@@ -41,5 +42,10 @@ namespace devDept.Eyeshot.Labels
         public bool Selected { get; set; }
 
         public abstract object Clone();
+
+    /// <summary>Draws the label; there is no graphics device, so nothing is drawn.</summary>
+    public virtual void Draw(RenderContextBase renderContext)
+    {
+    }
     }
 }
