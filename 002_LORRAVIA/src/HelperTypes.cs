@@ -125,6 +125,10 @@ namespace LORRAVIA
         /// Takes every property: like NONE it sets no bit, so a tree filtered by it hides nothing.
         /// </summary>
         All = NONE,
+        /// <summary>
+        /// Takes every public property; sets no bit either.
+        /// </summary>
+        AllPublic = NONE,
         DIALOG = 1,
         INFOVIEWER = 2,
         DATATIP = 4,

@@ -7,9 +7,10 @@ namespace LORRAVIA
     public interface ILongActionHandler{
         /// <summary>
         /// on_cancel defaults to null, so a cancellable action can be set up without a cancel
-        /// handler.
+        /// handler. Left out, is_finite and can_cancel are false: an action without progress
+        /// steps that cannot be cancelled.
         /// </summary>
-        void SetupLongAction(String action_title, bool is_finite, bool can_cancel, CancelEventHandler on_cancel = null);        
+        void SetupLongAction(String action_title, bool is_finite = false, bool can_cancel = false, CancelEventHandler on_cancel = null);        
         /// <summary>
         /// Returns the work's result as an object; the modeless form returns bool and reports
         /// through OnComplete.

@@ -138,6 +138,14 @@ namespace LORRAVIA
             }
         }
 
+        /// <summary>
+        /// The name GetUniqueName would give next, without counting it.
+        /// </summary>
+        public string PreviewUniqueName(string name)
+        {
+            return Exists(name) ? name + " " + (_name2count[name] + 1) : name;
+        }
+
         public void Add(string guid, string name)
         {
             // The first registration sets the count to 1. Re-adding a guid under another name

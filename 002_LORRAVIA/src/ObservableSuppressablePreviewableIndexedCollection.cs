@@ -220,6 +220,15 @@ namespace LORRAVIA
 
         public event NotifyCollectionChangedEventHandler PreviewCollectionChanged;
 
+        /// <summary>
+        /// The base's change event (protected there), open to listeners of the view.
+        /// </summary>
+        public new event NotifyCollectionChangedEventHandler CollectionChanged
+        {
+            add { base.CollectionChanged += value; }
+            remove { base.CollectionChanged -= value; }
+        }
+
         protected void OnPreviewCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (!SuppressNotification && PreviewCollectionChanged != null)

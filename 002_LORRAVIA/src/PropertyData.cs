@@ -97,7 +97,7 @@ namespace LORRAVIA {
 		/// Every new instance gets a fresh GUID ID. ViewOrder starts at int.MaxValue, so new items
 		/// sort last.
 		/// </summary>
-		public PropertyData(string name, Color colour, string propertyType, IStagedProject project) {
+		public PropertyData(string name, Color colour, string propertyType, IStagedProject project = null) {
 			PropertyType = propertyType;
 			this.ID = Guid.NewGuid().ToString();
 			Name = name;

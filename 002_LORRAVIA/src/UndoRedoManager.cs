@@ -184,11 +184,20 @@ namespace LORRAVIA
             bool workDone = false;
             DoWorkEventHandler work = (sender, e) =>
             {
+                var worker = sender as RFCBackgroundWorker;
+                // The worker holds the result while the action runs, so the action can set its
+                // exit state and message, and onComplete reads it from the worker.
+                var result = new AsyncActionArg(_container);
+                if (worker != null)
+                {
+                    worker.Result = result;
+                }
                 if (action is IAsyncAction asyncAction)
                 {
-                    asyncAction.Worker = sender as RFCBackgroundWorker;
+                    asyncAction.Worker = worker;
                 }
                 workDone = action.Do();
+                result.Success = workDone;
                 e.Result = workDone;
             };
             EventHandler<RunWorkerCompletedEventArgs> complete = (sender, e) =>

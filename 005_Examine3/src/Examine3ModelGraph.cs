@@ -13,7 +13,6 @@ using EntityOperators;
 using EntityOperators.Map;
 using System.Collections;
 using CM2Util;
-using static EntityOperators.MeshUtility.Volume;
 using System.Windows.Input;
 
 using GuidXtns = LORRAVIA.Geometer;

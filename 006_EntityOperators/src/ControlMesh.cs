@@ -2,14 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EntityOperators.Map;
-using EyeshotExtension;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-
-using MeshUtility = EyeshotExtension.MeshUtility;
-using IndexExtension = EyeshotExtension.IndexExtension;
-using IEnumerableExtension = EyeshotExtension.IEnumerableExtension;
-using MeshBuilder = EyeshotExtension.MeshBuilder;
 
 namespace EntityOperators
 {    
@@ -42,11 +36,20 @@ namespace EntityOperators
         /// Builds a fresh Mesh with copied points and triangles, so editing the result leaves Ts
         /// and Vs untouched.
         /// </summary>
-        public Mesh Input => Ts == null || Vs == null ? null : new Mesh(
-            Vs.Select((v) => new Point3D(v.X, v.Y, v.Z)).ToArray(),
-            Ts.Select((t) => new IndexTriangle(t.V1, t.V2, t.V3)).ToArray()
-        )
-        .Also((m) => m.UpdateBoundingBox(null));
+        public Mesh Input
+        {
+            get
+            {
+                if (Ts == null || Vs == null)
+                    return null;
+                var m = new Mesh(
+                    Vs.Select((v) => new Point3D(v.X, v.Y, v.Z)).ToArray(),
+                    Ts.Select((t) => new IndexTriangle(t.V1, t.V2, t.V3)).ToArray()
+                );
+                m.UpdateBoundingBox(null);
+                return m;
+            }
+        }
 
         public IList<IndexTriangle> Ts { get; private set; }
         public IList<Point3D> Vs { get; private set; }
@@ -79,7 +82,7 @@ namespace EntityOperators
             if (edges == null)
                 return null;
 
-            if (!MeshUtility.Tri.FindDisjoint(Ts, out var groups, edges: edges, min_tor: 2))
+            if (!MeshUtility.Tri.FindDisjoint(Ts.ToList(), out var groups, edges: edges, min_tor: 2))
                 return null;
 
             var meshes = new List<Mesh>();

@@ -16,7 +16,7 @@ namespace EntityOperators {
              *  \details This function attempts to estimate an entity's plane by using the first triangle. Only supports solids and meshes.
              *  \param input
             */
-        public static Plane GetPlane(Entity input) {
+        public static Plane GetPlane(this Entity input) {
             Plane retval = null;
             if (input is Solid) {
                 retval = GetPlane(input as Solid);
@@ -130,7 +130,7 @@ namespace EntityOperators {
         /// </summary>
         /// <param name="a">Point to update.</param>
         /// <param name="b">Point to copy from.</param>
-        public static void UpdateCoordinates(Point3D a, Point3D b) {
+        public static void UpdateCoordinates(this Point3D a, Point3D b) {
             if (a != null && b != null) {
                 a.X = b.X;
                 a.Y = b.Y;
@@ -250,7 +250,7 @@ namespace EntityOperators {
             return planarMesh;
         }
 
-        public static LinearPath RemoveColinearPolylineEdges(LinearPath input, double tol = 0.001) {
+        public static LinearPath RemoveColinearPolylineEdges(this LinearPath input, double tol = 0.001) {
             if (input?.Vertices == null) {
                 return null;
             }

@@ -12,7 +12,7 @@ namespace EntityOperators {
         /// <param name="b"></param>
         /// <returns></returns>
         /// 
-        public static double AbsDist(Point2D a, Point2D b) {
+        public static double AbsDist(this Point2D a, Point2D b) {
             if (a == null || b == null) {
                 return double.MaxValue;
             }
@@ -25,7 +25,7 @@ namespace EntityOperators {
         /// <param name="a"></param>
         /// <param name="b"></param>
         /// <returns></returns>
-        public static double AbsDist(Point3D a, Point3D b) {
+        public static double AbsDist(this Point3D a, Point3D b) {
             if (a == null || b == null) {
                 return double.MaxValue;
             }
@@ -39,7 +39,7 @@ namespace EntityOperators {
         /// <param name="b"></param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        public static bool AreTheSame(Point2D a, Point2D b, double tolerance = 0.000001) {
+        public static bool AreTheSame(this Point2D a, Point2D b, double tolerance = 0.000001) {
             // Strict less-than means points exactly one tolerance apart count as different; a null
             // point gives MaxValue distance and is never the same as anything.
             return CustomVector.AbsDist(a, b) < tolerance;
@@ -52,7 +52,7 @@ namespace EntityOperators {
         /// <param name="b"></param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        public static bool AreTheSame(Point3D a, Point3D b, double tolerance = 0.000001) {
+        public static bool AreTheSame(this Point3D a, Point3D b, double tolerance = 0.000001) {
             return CustomVector.AbsDist(a, b) < tolerance;
         }
 
@@ -103,7 +103,7 @@ namespace EntityOperators {
         /// <param name="b"></param>
         /// <param name="decimals"></param>
         /// <returns></returns>
-        public static bool AreTheSame(Point3D a, Point3D b, int decimals) {
+        public static bool AreTheSame(this Point3D a, Point3D b, int decimals) {
             // Reference equality first makes two nulls, or the same instance, equal; a negative
             // decimals count falls back to that reference result only.
             bool retval = a == b;
@@ -115,7 +115,7 @@ namespace EntityOperators {
             return retval;
         }
 
-        public static bool AreTheSame(Point2D a, Point2D b, int decimals) {
+        public static bool AreTheSame(this Point2D a, Point2D b, int decimals) {
             // Same rule as the 3D overload: identical references match even when decimals is
             // negative, and a single null never matches.
             bool retval = a == b;
@@ -167,7 +167,7 @@ namespace EntityOperators {
         /// <param name="pts"></param>
         /// <returns></returns>
 
-        public static Point3D Average(IEnumerable<Point3D> points) {
+        public static Point3D Average(this IEnumerable<Point3D> points) {
             if (points == null) {
                 return null;
             }

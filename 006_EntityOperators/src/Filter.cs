@@ -34,7 +34,7 @@ namespace EntityOperators
 		/// Keeps only vertices that some valid triangle uses and renumbers them densely in their
 		/// original order. v2v maps an old index to a new one, or -1 when the vertex is dropped.
 		/// </summary>
-		public static bool FilterOutUnusedVertices(IList<IndexTriangle> imts, IList<Point3D> ipts, out List<IndexTriangle> omts, out List<Point3D> opts, out int[] v2v)
+		public static bool FilterOutUnusedVertices(this IList<IndexTriangle> imts, IList<Point3D> ipts, out List<IndexTriangle> omts, out List<Point3D> opts, out int[] v2v)
 		{
 			omts = null;
 			opts = null;
@@ -128,7 +128,7 @@ namespace EntityOperators
 			return otets != null && otets.Count > 0 && opts != null && opts.Count >= 4 && v2v != null && v2v.Count == ipts.Count;
 		}
 
-		public static Point3D RoundedOffPoint3D(Point3D input, int decimals)
+		public static Point3D RoundedOffPoint3D(this Point3D input, int decimals)
 		{
 			Point3D output = null;
 			if (input != null)

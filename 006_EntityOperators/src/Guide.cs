@@ -10,13 +10,14 @@ namespace EntityOperators
     using devDept.Geometry;
     using System.Windows.Forms;
     using static CustomVector;
+    using Point = System.Drawing.Point;
 
     /// <summary>
     /// Cursor snapping helpers. Screen positions come in as WinForms coordinates (origin top-left)
     /// and are flipped with Height - Y before being compared with WorldToScreen output, whose
     /// origin is bottom-left.
     /// </summary>
-    public class Guide
+    public static class Guide
     {
         /// <summary>
         /// Absolute tolerance used for parallel checks and for deciding whether two lines actually
@@ -31,7 +32,7 @@ namespace EntityOperators
         {
             d = double.MaxValue;
             if (vl == null || pt3d == null || pt2d == null) return false;
-            d = AbsDist(vl.Viewports[vl.ActiveViewportIndex].WorldToScreen(pt3d), pt2d);
+            d = CustomVector.AbsDist(vl.Viewports[vl.ActiveViewportIndex].WorldToScreen(pt3d), pt2d);
             return d < tol;
         }
         /// <summary>
@@ -192,7 +193,7 @@ namespace EntityOperators
             // Flips Y so the cursor matches WorldToScreen's bottom-left origin.
             Point2D ptt = new Point2D(pt2d.X, viewport.Size.Height - pt2d.Y);
             Point3D vertex = viewport.Viewports[viewport.ActiveViewportIndex].WorldToScreen(selected.Point);
-            double dist = AbsDist(ptt, vertex);
+            double dist = CustomVector.AbsDist(ptt, vertex);
             if (dist < display_limit)
             {
                 found = selected.ID;
@@ -401,7 +402,7 @@ namespace EntityOperators
             }
             return pt_result;
         }
-        public static List<Point3D> ProjectedPoint3Ds(Plane plane, IList<Point3D> pts, bool two_dimensional = false)
+        public static List<Point3D> ProjectedPoint3Ds(this Plane plane, IList<Point3D> pts, bool two_dimensional = false)
         {
             List<Point3D> pts_result = null;
             if (plane != null && pts != null)
@@ -507,7 +508,7 @@ namespace EntityOperators
         /// and V always follow world axes. Otherwise the input is returned as it is, without a
         /// copy.
         /// </summary>
-        public static Plane PlaneAlign(Plane input)
+        public static Plane PlaneAlign(this Plane input)
         {
             Plane plane = input;
             if (input != null)
@@ -542,7 +543,7 @@ namespace EntityOperators
         /// also collapses to the positive axis, so the sign is lost. Otherwise it returns a
         /// normalized copy.
         /// </summary>
-        public static Vector3D DirectionAlign(Vector3D input)
+        public static Vector3D DirectionAlign(this Vector3D input)
         {
             Vector3D result = null;
             if (input != null)

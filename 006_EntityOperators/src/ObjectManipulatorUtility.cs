@@ -174,7 +174,7 @@ namespace EntityOperators
             return output;
         }
 
-        public static Vector3D GetTranslation(Transformation a, Transformation b)
+        public static Vector3D GetTranslation(this Transformation a, Transformation b)
         {
             if (a == null || b == null)
             {
@@ -265,7 +265,7 @@ namespace EntityOperators
             }
         }
 
-        public static void RemoveTranslation(Transformation t_in, out Transformation t_out)
+        public static void RemoveTranslation(this Transformation t_in, out Transformation t_out)
         {
             t_out = null;
             if (t_in != null)

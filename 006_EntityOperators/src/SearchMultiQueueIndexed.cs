@@ -6,6 +6,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
+using Point = System.Drawing.Point;
 
 namespace EntityOperators
 {
@@ -228,6 +229,64 @@ namespace EntityOperators
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The point of the path whose projection in the active viewport is closest to the mouse:
+        /// on each segment the closest point of its projection, taken back along the segment. A
+        /// point of NaN coordinates (see IsInvalid) when there is no viewport layout or segment.
+        /// </summary>
+        public static Point3D FindClosestPointOnLinearPathUnderMouse(Model v, Point pt, LinearPath lp)
+        {
+            Point3D[] vertices = lp?.Vertices;
+            if (v == null || vertices == null || vertices.Length < 2)
+                return new Point3D(Double.NaN, Double.NaN, Double.NaN);
+
+            Viewport viewport = v.Viewports[v.ActiveViewportIndex];
+            // Screen Y of WorldToScreen is measured from the bottom, mouse Y from the top.
+            Double mouseX = pt.X;
+            Double mouseY = v.Size.Height - pt.Y;
+            Point3D closest = null;
+            Double minDist = Double.MaxValue;
+            for (Int32 i = 0; i + 1 < vertices.Length; i++)
+            {
+                Point3D a = viewport.WorldToScreen(vertices[i]);
+                Point3D b = viewport.WorldToScreen(vertices[i + 1]);
+                Double dx = b.X - a.X, dy = b.Y - a.Y;
+                Double len2 = dx * dx + dy * dy;
+                Double t = len2 > 0 ? ((mouseX - a.X) * dx + (mouseY - a.Y) * dy) / len2 : 0;
+                t = Math.Max(0, Math.Min(1, t));
+                Double ex = a.X + t * dx - mouseX, ey = a.Y + t * dy - mouseY;
+                Double dist = ex * ex + ey * ey;
+                if (dist < minDist)
+                {
+                    minDist = dist;
+                    Point3D p0 = vertices[i], p1 = vertices[i + 1];
+                    closest = new Point3D(p0.X + t * (p1.X - p0.X), p0.Y + t * (p1.Y - p0.Y), p0.Z + t * (p1.Z - p0.Z));
+                }
+            }
+            return closest;
+        }
+
+        /// <summary>
+        /// The position of the point entity (a copy), the only point it has.
+        /// </summary>
+        public static Point3D FindClosestPointOnPointUnderMouse(Model v, Point pt, devDept.Eyeshot.Entities.Point point)
+        {
+            Point3D position = point?.Position;
+            return position == null ? new Point3D(Double.NaN, Double.NaN, Double.NaN) : new Point3D(position.X, position.Y, position.Z);
+        }
+
+        /// <summary>
+        /// The hit point of the face's triangle under the mouse that lies closest to the camera
+        /// (see FindClosestTriangleByScreenToWorldDistance); a point of NaN coordinates when no
+        /// triangle of the face is under the mouse.
+        /// </summary>
+        public static Point3D FindClosestPointOnFaceUnderMouse(Model v, Point pt, Entity face)
+        {
+            if (FindClosestTriangleByScreenToWorldDistance(v, face, pt, out Tuple<Int32, Int32, Point3D> nearest))
+                return nearest.Item3;
+            return new Point3D(Double.NaN, Double.NaN, Double.NaN);
         }
     }//Search
 

@@ -161,7 +161,7 @@ namespace EyeshotExtensions
             return nv;
         }
 
-        public static double GetPointsDistance(Point3D pt1, Point3D pt2)
+        public static double GetPointsDistance(this Point3D pt1, Point3D pt2)
         {
             if (pt1 == null || pt2 == null)
                 throw new ArgumentNullException("Point 3D objects are null.");

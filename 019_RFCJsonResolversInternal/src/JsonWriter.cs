@@ -14,14 +14,6 @@ namespace RFCJson
     private byte[] _buffer;
     private int _offset;
 
-    public JsonWriter(byte[] initialBuffer)
-    {
-      _buffer = initialBuffer;
-      _offset = 0;
-    }
-
-    public int CurrentOffset => _offset;
-
     /// <summary>
     /// The text written so far, as UTF-8 bytes.
     /// </summary>

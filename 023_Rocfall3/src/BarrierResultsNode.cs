@@ -227,7 +227,7 @@ namespace Rocfall3
                         double p = 0, q = 0; //used by linesegment intersect
                         if (BCGeometry.LineIntersection(
                             point(path.PathPoints[j].position), point(path.PathPoints[j + 1].position),
-                            point(rotatedPointI), point(rotatedPointIPlus1), ref projectedPoint, ref p, eps, ref q) == 1)
+                            point(rotatedPointI), point(rotatedPointIPlus1), out projectedPoint, out p, eps, out q) == 1)
                         {
                             // linear interpolate for intersect z value - 3d intersection
                             // this is done twice here to give us height of intersection and height of barrier

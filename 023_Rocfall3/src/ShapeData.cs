@@ -1,7 +1,7 @@
 using CM2Util;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 using LORRAVIA;
 using System;
 using System.Collections.Generic;

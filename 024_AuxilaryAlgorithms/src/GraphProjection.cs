@@ -192,8 +192,10 @@ namespace AuxilaryAlgorithms
             // that side, so the new edge goes to that point instead of the vertex.
             foreach (var aux_point in aux)
             {
-                // A point at the same parameter is the same vertex and gives no neighbour.
-                if (Math.Abs(aux_point.parametrized_location - projected_.parametrized_location) < 1E-9)
+                // A point at the same parameter is the same vertex and gives no neighbour; a point
+                // on another curve is on no span of this one.
+                if (Math.Abs(aux_point.parametrized_location - projected_.parametrized_location) < 1E-9 ||
+                    aux_point.polyline_indx != projected_.polyline_indx)
                 {
                     continue;
                 }
@@ -336,10 +338,11 @@ namespace AuxilaryAlgorithms
 
                 for (var j = 0; j < entities_point.Count; j++)
                 {
-                    // Assigning to an existing key keeps Count unchanged, so a repeated point gets
-                    // the next index while its old index is left without a point in the lookup.
+                    // A point already in the lookup (a vertex shared by two curves) keeps its
+                    // index, which joins the curves into one network; a new point gets the next.
                     var count = point_lookup.Count;
-                    point_lookup[entities_point[j]] = count;
+                    if (!point_lookup.ContainsKey(entities_point[j]))
+                        point_lookup[entities_point[j]] = count;
                 }
             }
 

@@ -375,7 +375,7 @@ namespace LORRAVIA
                     {
                         int nEdgeAdv = (e_idx < CollectionUtil.UpperBound(externalPoints)) ? e_idx + 1 : 0;
 
-                        if (BCGeometry.CanLinesIntersect(p1.X, p1.Y, p2.X, p2.Y, externalPoints[e_idx].X, externalPoints[e_idx].Y, externalPoints[nEdgeAdv].X, externalPoints[nEdgeAdv].Y, ref percent_p, ref percent_e))
+                        if (BCGeometry.CanLinesIntersect(p1.X, p1.Y, p2.X, p2.Y, externalPoints[e_idx].X, externalPoints[e_idx].Y, externalPoints[nEdgeAdv].X, externalPoints[nEdgeAdv].Y, out percent_p, out percent_e))
                         {
                             can_intersect = true;
                             // Only a crossing strictly inside poly's segment counts; touching at a

@@ -78,6 +78,20 @@ namespace LORRAVIA
         }
 
         /// <summary>
+        /// Puts the node into the group (null: none) from the stage on.
+        /// </summary>
+        public void UpdateNodeGrouping(Stage stage, GroupModel group)
+        {
+            if (_nodeGrouping == null)
+            {
+                return;
+            }
+            GroupModel old = _nodeGrouping[stage];
+            _nodeGrouping.Update(stage, group);
+            RaisePropertyChanged(nameof(NodeGrouping), old, group);
+        }
+
+        /// <summary>
         /// Copies the name and the grouping; the id stays this node's own.
         /// </summary>
         public virtual void CopyAssign(object from)

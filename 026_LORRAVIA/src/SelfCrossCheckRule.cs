@@ -42,7 +42,7 @@ namespace LORRAVIA {
                         break;
                     }
                     if (BCGeometry.CanLinesIntersect(vertices[v].X, vertices[v].Y, vertices[v + 1].X, vertices[v + 1].Y,
-                            vertices[v2].X, vertices[v2].Y, vertices[next_v2].X, vertices[next_v2].Y, ref param0, ref param1, double.NaN)) {
+                            vertices[v2].X, vertices[v2].Y, vertices[next_v2].X, vertices[next_v2].Y, out param0, out param1, double.NaN)) {
                         // At least one parameter must lie strictly between 0 and 1, so contact
                         // only at shared end points does not count as a crossing.
                         if ((param0 > 0 && param0 < 1) || (param1 > 0 && param1 < 1)) {

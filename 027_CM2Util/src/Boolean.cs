@@ -540,7 +540,7 @@ namespace CM2Util
 				// instance.
 				if (ci == 1) return new[] { ms.First().Clone() as Mesh }.ToList();
 				// Groups inputs into clusters that touch. Each cluster is unioned separately.
-				if (!Boundary.FindDisjoint(ms, out var id2m, out var pairs, true) || Abort(pcb, 20)) return null;
+				if (!Boundary.FindDisjoint(ms, out var id2m, out List<List<int>> pairs, true) || Abort(pcb, 20)) return null;
 
 				var merges = new List<Mesh>();
 				for (int i = 0; i < pairs.Count; i++)
@@ -583,7 +583,7 @@ namespace CM2Util
 				if (Abort(pcb, 0, "Unioning selected pieces...") || cms_in == null || !cms_in.Any()) return false;
 				if (cms_in.Count == 1)
 					return (cms_out = cms_in.WhereInstanced().Select(cm => ColouredMesh.Create(cm.Triangles, cm.Vertices, cm.Idx2Colr, cm.Volume)).Where(cm => cm != null).ToList()) != null && cms_out.Count == 1;
-				if (!Boundary.FindDisjoint(cms_in, out var id2m, out var pairs, true) || Abort(pcb, 20)) return false;
+				if (!Boundary.FindDisjoint(cms_in, out var id2m, out List<List<int>> pairs, true) || Abort(pcb, 20)) return false;
 
 				cms_out = new List<ColouredMesh>();
 				for (int i = 0; i < pairs.Count; i++)

@@ -7,7 +7,6 @@ using devDept.Eyeshot.Entities;
 
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.Mesh;
 
 namespace CM2Util
 {

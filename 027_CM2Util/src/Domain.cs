@@ -609,7 +609,7 @@ namespace CM2Util
                     return true;
                 }
 
-                if (!MeshUtility.Tri.FindDisjoint(imts, out var groups, null, null, 2))
+                if (!MeshUtility.Tri.FindDisjoint(imts, out List<List<int>> groups, null, null, 2))
                     return false;
 
                 Dictionary<int, int> mt2g = new Dictionary<int, int>();

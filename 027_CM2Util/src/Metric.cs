@@ -5,7 +5,6 @@ using System.Linq;
 using devDept.Geometry;
 using LORRAVIA;
 using EntityOperators;
-using EntityOperators.Graph;
 using EntityOperators.Map;
 
 namespace CM2Util

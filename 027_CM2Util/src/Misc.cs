@@ -4,8 +4,6 @@ using System.Linq;
 using LORRAVIA;
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.Distance;
-using EntityOperators.Graph;
 using CM2Interop;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
@@ -219,13 +217,13 @@ namespace CM2Util
 
     #region Aborting Computation
     // prog_call_back(progress,text): progress in percent, text: current doing field
-    public delegate Boolean UpdateProgressCallBack(int progress = -1, String txt = null);
+    public delegate bool UpdateProgressCallBack(int progress = -1, String txt = null);
 
     /// <summary>
     /// Returns the callback's answer, where true means stop; with no callback there is never an
     /// abort.
     /// </summary>
-    public static bool Abort(this UpdateProgressCallBack pcb, int progress = -1, String txt = null)
+    public static bool Abort(UpdateProgressCallBack pcb, int progress = -1, String txt = null)
     {
       if(pcb == null) return false;
 
@@ -324,7 +322,7 @@ namespace CM2Util
       return mts.Count > 0 && pts.Count > 0;
     }//CommonChecks
 
-    public static bool CommonChecks(CM2BaseCLI mesher, ICM2Settings settings)
+    public static bool CommonChecks(this CM2BaseCLI mesher, ICM2Settings settings)
     {
       if (mesher == null || settings == null) return false;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using EntityOperators;
 using devDept.Geometry;
 using EntityOperators.Map;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 using ntd = System.Double;
 
 // ReSharper disable SuggestBaseTypeForParameter

@@ -4,7 +4,7 @@ using System.Linq;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 using ntd = System.Double;
 
 

@@ -7,7 +7,6 @@ using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
 
-using Topology;
 
 namespace CM2Util
 {

@@ -1,5 +1,5 @@
 using EntityOperators.Map;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 
 namespace CM2Util
 {

@@ -4,7 +4,7 @@ using EntityOperators.Map;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VolumeSkin;
+using static CM2Util.VolumeSkin;
 using devDept.Geometry;
 using static EntityOperators.MeshUtility;
 

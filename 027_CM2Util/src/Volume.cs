@@ -4,7 +4,7 @@ using System.Linq;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 using ntd = System.Double;
 
 // ReSharper disable SuggestBaseTypeForParameter
@@ -102,7 +102,7 @@ namespace CM2Util
         return;
       // Copies the triangles so grouping and reorientation leave the input list as it is.
       Tri.FindDisjoint(imts.Select(
-        mt => new IndexTriangle(mt.V1, mt.V2, mt.V3)).ToArray(), out var dmtss, null, null, 2);
+        mt => new IndexTriangle(mt.V1, mt.V2, mt.V3)).ToList(), out var dmtss, null, null, 2);
       if (dmtss is null)
         return;
       foreach (var dmts in dmtss)

@@ -424,7 +424,7 @@ namespace CM2Util{
             //GET THE WN SUBSETS FOR EACH SHELL AND MERGE
 
             //make wns
-            if (!WindingNumberBaseExtension.UID2WN<global::Boolean.IsInsideVolumeCheck>(shell.Meshes.Select((m, index) => new Tuple<Mesh, string>(m, index.ToString())), out var uid2wn, WindingNumberBase.Topology.Identity)){
+            if (!WindingNumberBaseExtension.UID2WN<Boolean.IsInsideVolumeCheck>(shell.Meshes.Select((m, index) => new Tuple<Mesh, string>(m, index.ToString())), out var uid2wn, WindingNumberBase.Topology.Identity)){
                 msg?.Update("Error constructing uid to wn map");
                 return false;
             }

@@ -46,7 +46,7 @@ namespace LORRAVIA {
     #endregion
 
     #region Private Variables
-    private Model _ViewPortModel;
+    private devDept.Eyeshot.Model _ViewPortModel;
     private readonly DatesController _dates_controller;
     private readonly List<Point4D> _coordinate_points;
     private ReferencePoint _referencePos;
@@ -102,7 +102,7 @@ namespace LORRAVIA {
     }
 
     private void InitEyeshotView() {
-      _ViewPortModel = new Model();
+      _ViewPortModel = new devDept.Eyeshot.Model();
       _ViewPortModel.Unlock("EYESHOT-LICENSE-KEY-PLACEHOLDER");
 
       _ViewPortModel.Rendered = new DisplayModeSettingsRendered(

@@ -11,10 +11,8 @@ using devDept.Graphics;
 using devDept.Geometry;
 using devDept.Eyeshot.Labels;
 
-using LORRAVIACore;
 using LORRAVIA;
 using LORRAVIA.UserInterface;
-using CADModel;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,5 @@
 using System;
+using Eyeshot3DView;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -8,7 +9,6 @@ using LORRAVIA;
 using System.ComponentModel;
 
 using LORRAVIA.GenericViewModel;
-using Eyeshot3DView;
 using System.Windows.Input;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 namespace LORRAVIA {
-    public partial class AddBoltPatternWindow : LORRAVIA.UserInterface.ModelessGeometryWindow {
+    public partial class AddBoltPatternWindow : ModelessGeometryWindow {
 
         #region Fields
 

@@ -5,23 +5,18 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
-using LoadConditions;
-using Geom;
 using LORRAVIA.UserInterface;
-using Units;
 using LORRAVIA.StageFactors;
 using DisplayAttribute = System.ComponentModel.DataAnnotations.DisplayAttribute;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 using System.Windows.Media;
-using LORRAVIA.UserInterface.CADViewVM;
 using System.Drawing;
 using System.Windows.Controls;
 using devDept.Graphics;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Material;
 
 namespace LORRAVIA
 {

@@ -1,14 +1,13 @@
 using System;
+using Eyeshot3DView;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using Eyeshot3DView;
 using LORRAVIA.UserInterface;
 using System.ComponentModel;
-using static RFCInterpolation;
-using RFCCore;
+using LORRAVIAInterpolation;
 
 namespace LORRAVIA
 {
@@ -68,8 +67,8 @@ namespace LORRAVIA
             gw_list = new PropertyList();
 
             // The order of this list is the order shown in the combo box.
-            all3DMethods = EnumViewConverter.GetDisplayValues(typeof(RFCInterpolationType), new List<RFCInterpolationType>{RFCInterpolationType.RFC_NEAREST_NEIGH,RFCInterpolationType.RFC_INV_W_DIST, RFCInterpolationType.RFC_NAT_NEIGH, RFCInterpolationType.RFC_NAT_NATURAL, RFCInterpolationType.RFC_LINEAR_TRI });
-            all2DMethods = EnumViewConverter.GetDisplayValues(typeof(RFCInterpolationType), new List<RFCInterpolationType> { RFCInterpolationType.RFC_LINEAR_INTERP,RFCInterpolationType.RFC_NEAREST_NEIGH, RFCInterpolationType.RFC_INV_W_DIST,  RFCInterpolationType.RFC_NAT_NATURAL, RFCInterpolationType.RFC_LINEAR_TRI });
+            all3DMethods = EnumViewConverter.GetDisplayValues(typeof(LORRAVIAInterpolationType), new List<LORRAVIAInterpolationType>{LORRAVIAInterpolationType.RFC_NEAREST_NEIGH,LORRAVIAInterpolationType.RFC_INV_W_DIST, LORRAVIAInterpolationType.RFC_NAT_NEIGH, LORRAVIAInterpolationType.RFC_NAT_NATURAL, LORRAVIAInterpolationType.RFC_LINEAR_TRI });
+            all2DMethods = EnumViewConverter.GetDisplayValues(typeof(LORRAVIAInterpolationType), new List<LORRAVIAInterpolationType> { LORRAVIAInterpolationType.RFC_LINEAR_INTERP,LORRAVIAInterpolationType.RFC_NEAREST_NEIGH, LORRAVIAInterpolationType.RFC_INV_W_DIST,  LORRAVIAInterpolationType.RFC_NAT_NATURAL, LORRAVIAInterpolationType.RFC_LINEAR_TRI });
 
             /* Properties library items copied to datagrid. */
             if (propsLibrary.IsEmpty)
@@ -152,9 +151,9 @@ namespace LORRAVIA
             if (cur == null || !Collection.Contains(cur))
             {
                 if (data.Is3D)
-                    data.InterpolationMethod = RFCInterpolationType.RFC_NEAREST_NEIGH;
+                    data.InterpolationMethod = LORRAVIAInterpolationType.RFC_NEAREST_NEIGH;
                 else
-                    data.InterpolationMethod = RFCInterpolationType.RFC_LINEAR_INTERP;
+                    data.InterpolationMethod = LORRAVIAInterpolationType.RFC_LINEAR_INTERP;
             }
         }
 

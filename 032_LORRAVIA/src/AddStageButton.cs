@@ -2,8 +2,6 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using LORRAVIA;
 using RFCCollections;
-using LORRAVIACore;
-using LORRAVIACore.FileHandling;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA.CSVControls;
-using LORRAVIA.Geometry;
-using LORRAVIA.GeomUtil;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
 using Alphaleonis.Win32.Filesystem;
-using LORRAVIA.Collections.Helpers;
-using LORRAVIA.CSVModel;
 using System.Windows;
 using devDept.Graphics;
 

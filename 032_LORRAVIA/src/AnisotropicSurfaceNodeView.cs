@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using LORRAVIA.UserInterface;
 using System.Windows;
-using LORRAVIA.MaterialModel;
-using LORRAVIA.CmdOp;
 
 namespace LORRAVIA
 {

@@ -1,6 +1,6 @@
 using devDept.Eyeshot.Entities;
-using devDept.Geometry;
 using Eyeshot3DView;
+using devDept.Geometry;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using devDept.Eyeshot.Entities;
 using WF = System.Windows.Forms;
 using EyeshotObjManip = devDept.Eyeshot.ObjectManipulator;
 using LORRAVIA.UserInterface;
-using Render = LORRAVIA.RenderingControl;
 
 namespace LORRAVIA
 {

@@ -1,7 +1,7 @@
 using devDept.Eyeshot.Entities;
+using Eyeshot3DView;
 using devDept.Geometry;
 using EntityOperators;
-using Eyeshot3DView;
 using LORRAVIA.UserInterface;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,9 @@
 using devDept.Eyeshot;
+using Eyeshot3DView;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using EntityOperators;
-using Eyeshot3DView;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;

@@ -1,15 +1,10 @@
-using CADModel.Geometry;
-using CADModel.GeometryView;
-using CADModel.MathUtility;
 using devDept.Eyeshot.Entities;
 using LORRAVIA.StageFactors;
 using System;
 using System.Collections.Generic;
 using devDept.Geometry;
-using CADModel;
 using devDept.Eyeshot;
 using devDept.Graphics;
-using RFCApplication;
 
 namespace LORRAVIA
 {

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Threading.Tasks;
 
-using CADModel;
 using CADViewerComProtocol;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Grid;
@@ -14,7 +13,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using DevExpress.Mvvm.UI.Interactivity;
 using EntityOperators;
-using Extensions;
 using MathNet.Numerics.LinearAlgebra.Double;
 
 #nullable enable
@@ -299,7 +297,7 @@ namespace LORRAVIA
             applyPropertyColour();
         }
 
-        protected override void updateViewedEntityVisibility(bool b, bool invalidateViewportLayout = true)
+        protected override void updateViewedEntityVisibilityAll(bool b, bool invalidateViewportLayout = true)
         {
             if (GetEntities is not List<Entity>  ents)
             {
@@ -584,7 +582,7 @@ namespace LORRAVIA
 
         // Create a block model geometry node for material which is assigned by player (e.g., build a new block model node and corresponding view).
         // The node is created so that the new material can be added to the block model function and persist in the save file.
-        public void HandlePropertyChanged(ICAD3DProject proj, PropertyData newProp, PropertyData oldProp)
+        public void HandlePropertyChanged(ICAD3DProject proj, GeometryNode target, PropertyData newProp, PropertyData oldProp)
         {
             if (!_identifier.IsCreatableOnPropertyAssignmentChanged(proj, newProp, oldProp))
             {

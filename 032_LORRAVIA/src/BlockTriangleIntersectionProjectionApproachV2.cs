@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EyeshotExtensions;
-using LORRAVIA.BlockModel;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using System;
 using System.Collections.Generic;

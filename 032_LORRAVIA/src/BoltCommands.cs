@@ -1,12 +1,9 @@
-using CADModel;
 using LORRAVIA.Bolts;
 using LORRAVIA.UserInterface;
 using LORRAVIA.View.ImportBoltsFromCSVFile;
-using LORRAVIA.View.SnapToFeatures;
 using LORRAVIA.ViewModel.ImportBoltsFromCSVFile;
 using devDept.Geometry;
 using LORRAVIA.ViewModel.BoltUtilities;
-using LORRAVIA.SnapToFeatures;
 using System.IO;
 using System.Collections.Generic;
 using System.Windows;

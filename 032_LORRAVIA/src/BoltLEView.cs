@@ -8,8 +8,6 @@ using System.Collections.Specialized;
 using devDept.Eyeshot;
 using System.Drawing.Imaging;
 using System.Linq.Expressions;
-using RFCW;
-using Rui;
 
 namespace LORRAVIA
 {

@@ -2,7 +2,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.ComponentModel;
 
-using RFCW;
 
 namespace LORRAVIA
 {

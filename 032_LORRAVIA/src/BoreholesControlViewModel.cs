@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Eyeshot3DView;
 using System.Collections.ObjectModel;
 using System;
 using System.ComponentModel;
@@ -10,13 +11,10 @@ using devDept.Eyeshot.Labels;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Eyeshot3DView;
 using IGLUtil;
 using System.Windows.Media;
-using LORRAVIA.PersistenceFramework;
 using System.Linq;
 using LORRAVIA.UserInterface;
-using LORRAVIA.ViewModelFramework;
 
 namespace LORRAVIA
 {

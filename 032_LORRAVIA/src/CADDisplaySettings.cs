@@ -1,6 +1,6 @@
 namespace LORRAVIA {
-    using Eyeshot3DView;
     using System;
+using Eyeshot3DView;
     using System.Collections.Generic;
     using System.Linq;
     using System.ComponentModel;
@@ -12,7 +12,6 @@ namespace LORRAVIA {
     using System.Windows.Interop;
     using System.Reflection;
     using System.Xml.Linq;
-    using Dallatix.TerrainGeneration.Normalization;
     using System.Windows.Media.Imaging;
     using System.Runtime.InteropServices.WindowsRuntime;
 
@@ -1474,7 +1473,7 @@ namespace LORRAVIA {
         /// <summary>
         /// Maps index 0 to 7 onto Light1 to Light8. Any other index returns null.
         /// </summary>
-        public static LightSettings EyeshotLightSettingsFromIndex(int i, Render.BaseViewportLayout layout)
+        public static devDept.Eyeshot.LightSettings EyeshotLightSettingsFromIndex(int i, Render.BaseViewportLayout layout)
         {
             switch (i)
             {

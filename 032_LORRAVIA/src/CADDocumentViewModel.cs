@@ -1,4 +1,5 @@
 using System;
+using Eyeshot3DView;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -8,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using DevExpress.Xpf.Bars;
-using Eyeshot3DView;
 using LORRAVIA;
 using Render;
 using LORRAVIA.UserInterface;
@@ -475,10 +475,10 @@ namespace LORRAVIA
             Func<bool> conditions = () => CADProjectViewContext.AllowSelect && !CADProjectViewContext.SelectionModeIsNone;
             var box_select = vl.ActionList.get<BoxSelect>();
             if (box_select != null)
-                box_select.extra_conditions += conditions;
+                box_select.add_extra_conditions(conditions);
             var point_click_select = vl.ActionList.get<PointClickSelect>();
             if (point_click_select != null)
-                point_click_select.extra_conditions += conditions;
+                point_click_select.add_extra_conditions(conditions);
 
             // Add eyeshot event handlers.
             vl.SelectionColor = ColourManagement.SELECTED_COLOUR_ENTITY;

@@ -1,4 +1,5 @@
 using System;
+using Eyeshot3DView;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -7,7 +8,6 @@ using Dallatix;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Eyeshot;
-using Eyeshot3DView;
 using System.Collections;
 
 namespace LORRAVIA
@@ -95,7 +95,7 @@ namespace LORRAVIA
 
             // A whole node carries its own highlight flag. Face, edge and vertex highlights live
             // on the viewed entities.
-            if (selectable.EntityLevel == EntityLevel.GEOMETRY_NODE)
+            if (selectable.EntityLevel == EntityLevel.ENTITY)
             {
                 selectable.IsHighlighted = false;
             }
@@ -143,7 +143,7 @@ namespace LORRAVIA
             // Highlighting is skipped when the display settings turn off highlight on mouseover.
             if (selectable == null ||  Context?.DefaultDisplaySettings.highlight_on_mouseover == false) return;
 
-            if (selectable.EntityLevel == EntityLevel.GEOMETRY_NODE)
+            if (selectable.EntityLevel == EntityLevel.ENTITY)
             {
                 selectable.IsHighlighted = true;
             }
@@ -195,8 +195,8 @@ namespace LORRAVIA
 
         public void OnViewportLayoutChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
-            var old_value = args.OldValue as Model;
-            var new_value = args.NewValue as Model;
+            var old_value = args.OldValue as devDept.Eyeshot.Model;
+            var new_value = args.NewValue as devDept.Eyeshot.Model;
 
             // Guide extensions and the mouse-leave hook move from the old model to the new one, so
             // the cursor highlight clears when the pointer leaves.
@@ -416,30 +416,30 @@ namespace LORRAVIA
             GetPiece(pt2d, gn, iviews, out IViewIndependentEntityWrapper fpc, out IViewIndependentEntityWrapper epc, out IViewIndependentEntityWrapper vpc);
 
             //priority
-            if (lvl.HasFlag(EntityLevel.FACE) || lvl.HasFlag(EntityLevel.ALL))
+            if (lvl.HasFlag(EntityLevel.FACE) || lvl.HasFlag(EntityLevel.ANY))
             {
                 if (fpc != null) pc = fpc;
             }
 
-            if (lvl.HasFlag(EntityLevel.EDGE) || lvl.HasFlag(EntityLevel.ALL))
+            if (lvl.HasFlag(EntityLevel.EDGE) || lvl.HasFlag(EntityLevel.ANY))
             {
                 if (epc != null) pc = epc;
             }
 
-            if (lvl.HasFlag(EntityLevel.VERTEX) || lvl.HasFlag(EntityLevel.ALL))
+            if (lvl.HasFlag(EntityLevel.VERTEX) || lvl.HasFlag(EntityLevel.ANY))
             {
                 if (vpc != null) pc = vpc;
             }
 
             if (pc != null)
             {
-                if (lvl == EntityLevel.ALL)
+                if (lvl == EntityLevel.ANY)
                 {
                     // Under ALL, a geometry node that has sub-entities is not selected whole, so
                     // the pieces inside it can be picked.
                     if (pc is GeometryNode && pc.ViewIndependentNode.Sub != null)
                     {
-                        pc = pc.EntityLevel == EntityLevel.GEOMETRY_NODE ? null : pc;//Return null if it matches Geometry Node while also having a subnode, that way we wont be able to select it
+                        pc = pc.EntityLevel == EntityLevel.ENTITY ? null : pc;//Return null if it matches Geometry Node while also having a subnode, that way we wont be able to select it
                     }
                 }
                 else
@@ -511,7 +511,7 @@ namespace LORRAVIA
             if (epc?.Entity is LinearPath lp)
             {
                 var ln = new Line(lp.StartPoint, lp.EndPoint);
-                var gu = new GuideUnit(ln.MidPoint, ln.Tangent, GuideType.LINE_MIDPOINT, "", epc as EntityPiece);
+                var gu = new GuideUnit(ln.MidPoint, ln.Tangent, GuideType.AUTO | GuideType.EDGE, "", epc as EntityPiece);
                 lns.Add(ln, gu);
             }
             var alns = lns.Keys.ToArray();
@@ -527,7 +527,7 @@ namespace LORRAVIA
 
 
             //include/consolidate user points
-            var dpnts = no_guides ? new Dictionary<Point, GuideUnit>() : Guide.GetPointsFromGuides(GuideType.ALL);
+            var dpnts = no_guides ? new Dictionary<devDept.Eyeshot.Entities.Point, GuideUnit>() : Guide.GetPointsFromGuides(GuideType.ALL);
             // Each guide point's position is converted to a 3D point, and the vertex list keeps
             // the order of the guide-point keys.
             var vs = dpnts.Keys.ToArray().Select(v => (v.Position as Point2D).Clone() as Point3D).ToArray();
@@ -662,7 +662,7 @@ namespace LORRAVIA
                 var targeting = "";
 
                 //Target = Normal
-                if (gui.GuideType.HasFlag(GuideType.Normal)) targeting = "Normal";
+                if (gui.GuideType.HasFlag(GuideType.NORMAL)) targeting = "Normal";
                 else if (line != null && reference_plane != null) { targeting = EntityOperators.Guide.OutputLabel(line.Tangent, reference_plane); }
 
                 if (targeting != "" && Guide?.GuidePoint != null)

@@ -1,7 +1,5 @@
 using devDept.Eyeshot.Entities;
 
-using CADModel;
-using LORRAVIA.SnapToFeatures;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -49,26 +47,26 @@ namespace LORRAVIA {
 
             foreach (var geType in selectedGeometry) {
                 switch (geType.EntityLevel) {
-                    case EntityLevel.Face:
+                    case EntityLevel.FACE:
                         // The "as" cast gives null if the wrapper is not an EntityPiece, and that
                         // null is still added to the list.
                         faces.Add(geType as EntityPiece);
                         nodes.Add(geType.ViewIndependentNode);
                         break;
-                    case EntityLevel.Edge:
+                    case EntityLevel.EDGE:
 
                         edges.Add(geType as EntityPiece);
                         nodes.Add(geType.ViewIndependentNode);
                         break;
-                    case EntityLevel.Vertex:
+                    case EntityLevel.VERTEX:
                         vertices.Add(geType as EntityPiece);
                         nodes.Add(geType.ViewIndependentNode);
                         break;
                     // A whole entity adds only its owning node and no piece to any list.
-                    case EntityLevel.Entity:
+                    case EntityLevel.ENTITY:
                         nodes.Add(geType.ViewIndependentNode);
                         break;
-                    case EntityLevel.None:
+                    case EntityLevel.NONE:
                         break;
                 }
             }

@@ -1,8 +1,8 @@
 using System;
+using Eyeshot3DView;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
-using Eyeshot3DView;
 using System.ComponentModel;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -619,9 +619,9 @@ namespace LORRAVIA
         public int getFirstPerspectiveViewport()
         {
             var layout = DefaultDisplaySettings.get_current_viewport_layout_settings();
-            foreach (int item in layout.layout.all_unique_items)
+            foreach (int item in layout.layout.get_all_unique_items())
             {
-                if (layout.get_view(item) == Render.RenderingSettings.ProjectionMode.Perspective)
+                if (layout.get_view(item) == ViewportLayoutSettings.View.Perspective)
                 {
                     return item;
                 }
@@ -633,7 +633,7 @@ namespace LORRAVIA
         {
             //Try to get a perspective viewport, fall back to the last non-orthographic one
             var layout = DefaultDisplaySettings.get_current_viewport_layout_settings();
-            var items = layout.layout.all_unique_items;
+            var items = layout.layout.get_all_unique_items();
             // The first perspective viewport wins. Failing that, the last non-orthographic item is
             // used, and if there is none, 0.
             int fallback = 0;
@@ -643,7 +643,7 @@ namespace LORRAVIA
                 {
                     fallback = item;
                 }
-                if (layout.get_view(item) == Render.RenderingSettings.ProjectionMode.Perspective)
+                if (layout.get_view(item) == ViewportLayoutSettings.View.Perspective)
                 {
                     return item;
                 }
@@ -685,6 +685,13 @@ namespace LORRAVIA
 
         #region Guide
         public CADGuideView GuideView { get; private set; }
+        #endregion
+
+        #region Notifications
+        /// <summary>
+        /// The message bar of the view; the document view passes hyperlink clicks to it.
+        /// </summary>
+        public FlowbarNotifications flowbarNotifications { get; } = new FlowbarNotifications();
         #endregion
 
         #region ToolTips
@@ -824,7 +831,7 @@ namespace LORRAVIA
 
                 if (settings.IsFloatingEnabled)
                 {
-                    oi.OverlayPositionType = OverlayElement.PositionType.Float;
+                    oi.OverlayPositionType = OverlayElement.PositionType.PERCENTAGE;
 
                     // The settings hold percentages from 0 to 100, and the overlay takes
                     // fractions. For example, 25 becomes 0.25.
@@ -833,7 +840,7 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    oi.OverlayPositionType = OverlayElement.PositionType.Align;
+                    oi.OverlayPositionType = OverlayElement.PositionType.ALIGNMENT;
                 }
 
                 oi.image = propertyTable.drawGrid();
@@ -1037,7 +1044,7 @@ namespace LORRAVIA
                 // The saved file is opened with the shell's default program for .xlsx files.
                 System.Diagnostics.Process.Start(fileName);
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 Console.WriteLine(e.Message);
             }
@@ -1644,7 +1651,7 @@ namespace LORRAVIA
                                                                                 pt, v, ap.RolesForCADInteraction);
             if (entity == null)
             {
-                ap.Guide.SetVisibility(false, v.Parent.Layout.Widget3D); 
+                ap.Guide.HideExtension();
                 return null; 
             }
             #endregion
@@ -1719,12 +1726,12 @@ namespace LORRAVIA
 
                             buf = SubEntityUtility.GeneratePiecesFromMesh(hit_gn.Sub,
                                                                           faceNumber1,
-                                                                          current_level.HasFlag(EntityLevel.Piece) 
-                                                                            || current_level.HasFlag(EntityLevel.All),
-                                                                          current_level.HasFlag(EntityLevel.Face) 
-                                                                            || current_level.HasFlag(EntityLevel.All),
-                                                                          current_level.HasFlag(EntityLevel.Triangle) 
-                                                                            || current_level.HasFlag(EntityLevel.All));
+                                                                          current_level.HasFlag(EntityLevel.FACE) 
+                                                                            || current_level.HasFlag(EntityLevel.ANY),
+                                                                          current_level.HasFlag(EntityLevel.EDGE) 
+                                                                            || current_level.HasFlag(EntityLevel.ANY),
+                                                                          current_level.HasFlag(EntityLevel.VERTEX) 
+                                                                            || current_level.HasFlag(EntityLevel.ANY));
                             ap.Guide.GuidePoint = additional.Item3;
                         }
                     }
@@ -1739,7 +1746,7 @@ namespace LORRAVIA
                                                                                   pt,
                                                                                   entity.Entity as devDept.Eyeshot.Entities.Point);
 
-                    buf = new List<IViewIndependentEntityWrapper>() { new EntityPiece(hit_gn, EntityLevel.Piece, 0)};
+                    buf = new List<IViewIndependentEntityWrapper>() { new EntityPiece(hit_gn, EntityLevel.VERTEX, 0)};
 
                     ap.Guide.GuidePoint = guidePoint;
                     #endregion
@@ -1748,7 +1755,7 @@ namespace LORRAVIA
 
                 return entity;
             }
-            else if (ap.EntityLevelSelectionFilter.HasFlag(EntityLevel.Selectable))
+            else if (ap.EntityLevelSelectionFilter.HasFlag(EntityLevel.ENTITY))
             {
                 if (entity.Entity is LinearPath lp)
                 {
@@ -1791,7 +1798,7 @@ namespace LORRAVIA
 
             if(ap != null)
             if((args.PropertyName == "EntityLevelSelectionFilter") &&
-               (ap.EntityLevelSelectionFilter == EntityLevel.None))
+               (ap.EntityLevelSelectionFilter == EntityLevel.NONE))
             {
                 // ViewportLayout is not null-checked here, unlike the call below.
                 ViewportLayout.CursorLabel.ShowMainText = false;
@@ -1826,7 +1833,7 @@ namespace LORRAVIA
             {
                 if (CADProject?.GeomGraph?.GeometryDisplayControl != null)
                 {
-                    return CADProject?.GeomGraph?.GeometryDisplayControl.EntityLevelSelectionFilter == EntityLevel.None;
+                    return CADProject?.GeomGraph?.GeometryDisplayControl.EntityLevelSelectionFilter == EntityLevel.NONE;
                 }
                 return false;
             }

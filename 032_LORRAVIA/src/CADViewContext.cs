@@ -1,27 +1,16 @@
-using LORRAVIA.CADInterface;
-using Geometry.Numeric;
-using Eyeshot3DView;
 using LORRAVIA.Contour;
+using Eyeshot3DView;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
-using Rocks.Enumerations.GraphicsOptionsEnumerations;
-using Rocks.ExceptionHandling;
-using Rocks.RFCApplication.Backup.MVVMModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Image = System.Windows.Media.Imaging.BitmapSource;
 using Scenes;
-using Rocks.Extensions;
-using Rocks.Collections;
-using LORRAVIA.CADDisplaySettings;
-using Rocks.CAD;
 using System.Drawing;
-using Rocks.Misc.Delegates;
-using LORRAVIA.CADQueryParameters;
 
 namespace LORRAVIA
 {
@@ -276,7 +265,7 @@ namespace LORRAVIA
         int _backup_viewport_layout_settings_index = -1; //current viewport settings index when viewport settings are backed up.
         public void BackupViewSettings()
         {
-            _backup_viewport_layout_settings = DefaultDisplaySettings.viewport_settings.Select(setting => ValueTuple.Create(setting.Item1.duplicate(), setting.type)).ToList();
+            _backup_viewport_layout_settings = DefaultDisplaySettings.viewport_settings.Select(setting => ValueTuple.Create(setting.Item1.duplicate(), setting.Item2)).ToList();
             _backup_viewport_layout_settings_index = DefaultDisplaySettings.get_current_viewport_layout_settings_index();
         }
 
@@ -291,11 +280,11 @@ namespace LORRAVIA
             List<(ViewportLayoutSettings settings, CADDisplaySettings.ViewportLayoutType type)> settings_to_set_as_current = null;
             if (_backup_viewport_layout_settings == null || _backup_viewport_layout_settings.Empty())
             {
-                settings_to_set_as_current = DefaultDisplaySettings.viewport_settings.Select(setting => ValueTuple.Create(setting.Item1.duplicate(), setting.type)).ToList();
+                settings_to_set_as_current = DefaultDisplaySettings.viewport_settings.Select(setting => ValueTuple.Create(setting.Item1.duplicate(), setting.Item2)).ToList();
             }
             else
             {
-                settings_to_set_as_current = _backup_viewport_layout_settings.Select(setting => ValueTuple.Create(setting.Item1.duplicate(), setting.type)).ToList(); 
+                settings_to_set_as_current = _backup_viewport_layout_settings.Select(setting => ValueTuple.Create(setting.Item1.duplicate(), setting.Item2)).ToList(); 
             }
 
             int index = DefaultDisplaySettings.get_current_viewport_layout_settings_index();

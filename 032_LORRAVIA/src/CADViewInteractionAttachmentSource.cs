@@ -1,6 +1,4 @@
-using LORRAVIA.CADInterface;
 using System.Windows;
-using CADSelection = Geometry.Meshing.Selection.CADSelection;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,3 @@
-using LORRAVIA.CADInterface;
 using System;
 using System.Windows;
 using System.Windows.Forms;
@@ -11,12 +10,12 @@ namespace LORRAVIA
     /// look up the hub on each call, so attaching or replacing it takes effect for the next event.
     /// </summary>
     public class CADViewInteractionEvents {
-        public event MouseEventHandler MouseMove;
-        public event MouseEventHandler MouseWheel;
-        public event MouseEventHandler MouseDown;
-        public event MouseEventHandler MouseUp;
-        public event MouseEventHandler MouseClick;
-        public event MouseEventHandler MouseDoubleClick;
+        public event System.Windows.Forms.MouseEventHandler MouseMove;
+        public event System.Windows.Forms.MouseEventHandler MouseWheel;
+        public event System.Windows.Forms.MouseEventHandler MouseDown;
+        public event System.Windows.Forms.MouseEventHandler MouseUp;
+        public event System.Windows.Forms.MouseEventHandler MouseClick;
+        public event System.Windows.Forms.MouseEventHandler MouseDoubleClick;
         public event EventHandler MouseEnter;
         public event EventHandler MouseHover;
         public event EventHandler MouseLeave;

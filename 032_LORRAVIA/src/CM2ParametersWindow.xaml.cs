@@ -1,11 +1,9 @@
 using System;
+using CM2Util;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using CM2Util;
-using RFCApplication;
-using RFCCore;
 using devDept.Geometry;
 
 namespace LORRAVIA

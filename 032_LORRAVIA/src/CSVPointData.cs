@@ -5,7 +5,6 @@ using devDept.Eyeshot;
 using devDept.Geometry;
 using LORRAVIA.CSVControls;
 using LORRAVIA.IO.CSV;
-using LORRAVIA.Utils;
 
 namespace LORRAVIA
 {    

@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using LORRAVIA;
-using LORRAVIACore;
-using LORRAVIACore.FileHandling;
 
 namespace LORRAVIA
 {

@@ -1,24 +1,17 @@
-using CADModel.GeometryView;
 using devDept.Geometry;
+using CM2Util;
 using devDept.Eyeshot.Translators;
 using LORRAVIA.StageFactors;
 using System.Collections.Generic;
 using System;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using CADModel.Geometry;
-using CADModel.MathUtility;
-using CADModel;
 using System.Linq;
 using System.Drawing;
-using RFCUI;
 using LORRAVIA.UserInterface;
 using devDept.Eyeshot.Labels;
-using RFCApplication;
 using System.Windows;
-using CADModel.DataContexts.BoundaryApplication;
 using System.ComponentModel;
-using CM2Util;
 
 namespace LORRAVIA
 {

@@ -1,8 +1,6 @@
-using CADModel;
 using System.ComponentModel;
 using devDept.Eyeshot;
 using System.Xml.Serialization;
-using Utilities;
 
 namespace LORRAVIA
 {

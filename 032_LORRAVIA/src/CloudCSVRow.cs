@@ -1,5 +1,5 @@
-using Eyeshot3DView;
 using System.Collections.Generic;
+using Eyeshot3DView;
 
 namespace LORRAVIA
 {

@@ -12,7 +12,6 @@ using System.Windows.Input;
 using DevExpress.Xpf.Charts;
 using devDept.Geometry;
 using LORRAVIA;
-using LORRAVIAApplication;
 
 namespace LORRAVIA
 {

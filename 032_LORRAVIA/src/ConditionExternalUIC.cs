@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.Windows;
 using CM2Util;
+using System.Windows;
 namespace LORRAVIA
 {
     public class ConditionExternalUIC : GeometryCommands.PartitionExternalUIC, ICommandLineUIC

@@ -1,26 +1,11 @@
-using RFCViewContext;
 using System.Collections.Generic;
-using RFCApplication;
-using RFCView;
-using CADModel.Geometry;
+using CM2Util;
 using System.Linq;
 using System;
-using CADModel.CAD3DProject;
-using CADModel.GeometryView;
-using CADModel.MathUtility;
-using CADModel;
-using cmiDatabase;
 using devDept.Geometry;
-using Utilities;
-using UtilityMethods;
-using STRESSRockEngineWrapper;
 using System.Xml.Serialization;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
-using EntityOperators.Map;
-using cm2Wrapper;
-using Contour;
-using CM2Util;
 using LORRAVIA.Contour;
 
 namespace LORRAVIA

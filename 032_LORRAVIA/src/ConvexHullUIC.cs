@@ -1,4 +1,5 @@
 using System;
+using CM2Util;
 using static System.Math;
 using System.Linq;
 using System.Collections.Generic;
@@ -9,16 +10,10 @@ using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 
-using RFCCore;
-using RFCModel;
 using EntityOperators;
 
-using RFCModel.UndoableActions;
 
 using MathNet.Numerics.LinearAlgebra;
-using CM2Util;
-using RFCModel.TerrainModel;
-using RFCUserInterface;
 
 namespace LORRAVIA
 {

@@ -10,14 +10,9 @@ using System.Windows.Media.Effects;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
-using LORRAVIA.MenuTreeNode;
-using CSVControls;
-using CSVControls.Util;
+using LORRAVIA.CSVControls;
 using LORRAVIA.UserInterface;
-using Dallatix.TerrainGeneration;
-using LORRAVIA.Utilities;
 using devDept.Eyeshot;
-using LORRAVIA.Custom_Controls;
 using LORRAVIA.View.GeometryCreationWindows;
 
 namespace LORRAVIA
@@ -790,8 +785,8 @@ namespace LORRAVIA
                     Vector3D normal = new Vector3D(first3, second3, third3);
                     // The axis starts at the centroid of the three points, so the direction line
                     // is drawn through the middle of that plane.
-                    first = Triangle.Centroid(first3, second3, third3);
-                    double area = Triangle.Area(first3, second3, third3);
+                    first = devDept.Eyeshot.Entities.Triangle.Centroid(first3, second3, third3);
+                    double area = devDept.Eyeshot.Entities.Triangle.Area(first3, second3, third3);
 
                     // Scaling by the area only sets the length of the vector; the direction is
                     // what HandleDataChanged uses after normalising.

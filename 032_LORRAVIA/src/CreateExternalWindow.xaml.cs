@@ -1,9 +1,7 @@
-using CADModel.ViewModel;
 using DevExpress.Xpf.Charts;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using LORRAVIA.Model;
-using LORRAVIA.Model.LORRAVIAException;
 using LORRAVIA.UserInterface;
 using LORRAVIA.ViewModel;
 using System;

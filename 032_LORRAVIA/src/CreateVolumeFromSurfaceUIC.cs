@@ -1,4 +1,3 @@
-using LORRAVIA.DevExpSystem;
 
 using System.Linq;
 
@@ -9,7 +8,6 @@ using System.Windows;
 
 using devDept.Geometry;
 
-using ExtrudeType = LORRAVIA.ExtrudeSurfaceAndCut.ExtrudeType;
 
 using System.Collections.Generic;
 using devDept.Eyeshot.Entities;

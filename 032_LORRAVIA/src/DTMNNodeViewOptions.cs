@@ -3,17 +3,6 @@ using System;
 
 namespace LORRAVIA
 {
-    /// <summary>
-    /// DrawMode enum for DTMN View Options
-    /// </summary>
-    public enum DTMDrawMode
-    {
-        POINTS,
-        WIREFRAME,
-        SHADED,
-        SHADEDANDWIREFRAME
-    }
-
     [TypeConverter(typeof(ExpandableObjectConverter))]
     [DisplayName("View Options")]
     public class DTMNNodeViewOptions : ViewOptionsBase

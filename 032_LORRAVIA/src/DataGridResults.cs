@@ -158,7 +158,7 @@ namespace LORRAVIA
         protected override LORRAVIAPropertyGeneratorContext _generatorContext { get; }
 
         public LORRAVIA3DPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher,
-            IStagedProject activeProject, bool enableStats = true, eLORRAVIAPropertyTreeFilters filter = eLORRAVIAPropertyTreeFilters.AllPublic)
+            IStagedProject activeProject, bool enableStats = true, eRFCPropertyTreeFilters filter = eRFCPropertyTreeFilters.AllPublic)
     : base(newProperty, units, regenerationAction, propertyLauncher, activeProject, enableStats, filter)
         {
             _generatorContext = new LORRAVIA3DPropertyGeneratorContext();

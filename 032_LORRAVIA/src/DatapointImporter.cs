@@ -18,6 +18,7 @@ using System.Security.Cryptography;
 
 using System.Windows.Documents;
 using LORRAVIA;
+using LORRAVIA.CSVControls;
 
 namespace LORRAVIA
 {
@@ -703,7 +704,7 @@ namespace LORRAVIA
                     break;
             }
             // The standard column names depend on the abbreviated length unit label.
-            var columnNames = CSVImporterConstructor.GetStandardColumnNames(sgiPointCloud, _geometryUnits.length(Units.LabelLength.Abbreviated));
+            var columnNames = CSVImporterConstructor.GetStandardColumnNames(sgiPointCloud, _geometryUnits.length(Units.LabelLength.SHORT));
 
             if (!multiselect)
             {

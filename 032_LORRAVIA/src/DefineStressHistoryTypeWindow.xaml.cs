@@ -37,8 +37,8 @@ namespace LORRAVIA
             Dictionary<string, Tuple<string, int, bool>> columns = new Dictionary<string, Tuple<string, int, bool>>();
             // Both Depth and Elevation columns are always created; SetUpDataGrid later shows only
             // the one matching the chosen method.
-            columns["Depth"] = new Tuple<string, int, bool>(string.Format("Depth ({0})", Units.length(Units.LabelLength.SYMBOL)), 0, false);
-            columns["Elevation"] = new Tuple<string, int, bool>(string.Format("Elevation ({0})", Units.length(Units.LabelLength.SYMBOL)), 0, false);
+            columns["Depth"] = new Tuple<string, int, bool>(string.Format("Depth ({0})", Units.length(Units.LabelLength.SHORT)), 0, false);
+            columns["Elevation"] = new Tuple<string, int, bool>(string.Format("Elevation ({0})", Units.length(Units.LabelLength.SHORT)), 0, false);
             // The value column depends on the stress history type: a dimensionless OCR, or Pc
             // shown in the current pressure unit.
             if (type == eStressHistoryType.OVERCONSOLIDATION_RATIO)
@@ -47,7 +47,7 @@ namespace LORRAVIA
             }
             else
             {
-                columns["Pc"] = new Tuple<string, int, bool>(string.Format("Pc ({0})", Units.pressure(Units.LabelLength.SYMBOL)), 1, false);
+                columns["Pc"] = new Tuple<string, int, bool>(string.Format("Pc ({0})", Units.pressure(Units.LabelLength.SHORT)), 1, false);
             }
 
             // DataGridEnable is read once here, while _stressMethodType still holds its default;

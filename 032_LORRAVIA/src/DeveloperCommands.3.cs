@@ -18,6 +18,14 @@ namespace LORRAVIA
         public partial class ExternalSectionUIC : MeshSectionUIC
         {
             /// <summary>
+            /// One selection: the sectioning surface; the volumes are the external leaves.
+            /// </summary>
+            public ExternalSectionUIC(Workspace context) : base(context, 1)
+            {
+
+            }
+
+            /// <summary>
             /// The first selected geometry is the sectioning surface; every external volume leaf in
             /// the graph is paired with it, whatever else is selected.
             /// </summary>
@@ -100,7 +108,7 @@ namespace LORRAVIA
                     {
                         // curves is passed by ref and refilled for each cropped mesh, so only the
                         // bounding curves of the current output are read in the loop below.
-                        Geometer.GetBoundingCurves(output.cropped, ref curves);
+                        Geometer.GetBoundingCurves(output.cropped, out curves);
                         // The suffix restarts at 1 for each volume, so names stay unique per
                         // volume and surface pair, e.g. two closed loops on "A" cut by "S" give
                         // "A_on_S_1" and "A_on_S_2".
@@ -239,22 +247,22 @@ namespace LORRAVIA
 
         public class SelectAdjacentByFace : SelectAdjacent
         {
-            public SelectAdjacentByFace(Workspace context) : base(context, Boundary.Adjacency.Face) { }
+            public SelectAdjacentByFace(Workspace context) : base(context, Boundary.Adjacency.ByFace) { }
         }
 
         public class SelectAdjacentByEdge : SelectAdjacent
         {
-            public SelectAdjacentByEdge(Workspace context) : base(context, Boundary.Adjacency.Edge) { }
+            public SelectAdjacentByEdge(Workspace context) : base(context, Boundary.Adjacency.ByEdge) { }
         }
 
         public class SelectAdjacentByVert : SelectAdjacent
         {
-            public SelectAdjacentByVert(Workspace context) : base(context, Boundary.Adjacency.Verts) { }
+            public SelectAdjacentByVert(Workspace context) : base(context, Boundary.Adjacency.ByVertex) { }
         }
 
         public class SelectAdjacent : UICommandList.WithSelectionUIC, ICommandLineUIC
         {
-            private Boundary.Adjacency _adj = Boundary.Adjacency.Verts;
+            private Boundary.Adjacency _adj = Boundary.Adjacency.ByVertex;
             public SelectAdjacent(Workspace context, Boundary.Adjacency adj) : base(context) { _adj = adj; }
             public override void Execute(object parameter)
             {
@@ -270,7 +278,7 @@ namespace LORRAVIA
                 var bmap = FaceColouredBoundaryMap.Create(GeomGraph.getExternalVolumeLeaves(), null);
                 // The boundary map is built from all external volume leaves, so neighbours can be
                 // any external piece, not only selected ones.
-                if (bmap == null || !bmap.Connected(_adj, out var nb2nghbrs)) { return; }
+                if (bmap == null || !bmap.Connected(_adj, out EntityOperators.Map.KeyedHashset<IGraphGeometryNode, IGraphGeometryNode> nb2nghbrs)) { return; }
                 List<IGraphGeometryNode> nbs = new List<IGraphGeometryNode>();
                 foreach (var selected in selecteds)
                 {
@@ -328,19 +336,19 @@ namespace LORRAVIA
 
                     EntityOperators.Map.KeyedHashset<(string, int), (string, int)> fMin_NndMaps_s2t = default;
                     EntityOperators.Map.KeyedHashset<(string, int), (string, int)> fMmins2fPieces = default;
-                    if (!fminodes.ConcatFid2Uidx(ref fMin_NndMaps_s2t)) { continue; }
+                    if (!fminodes.ConcatFid2Uidx(out fMin_NndMaps_s2t)) { continue; }
                     // The mapping follows fids down to end nodes that are model leaves of the
                     // graph.
                     if (!gn.MapFidsToEndNode(uid2gn, fMin_NndMaps_s2t, (node) =>
                         {
                             return node is GeometryNode leaf && GeomGraph.IsModelLeaf(leaf);
                         },
-                        ref fMmins2fPieces)) { continue; }
+                        out fMmins2fPieces)) { continue; }
 
 
                     // Only face-level picks are looked up, keyed by the selected node's uid and
                     // the face's RefID.
-                    foreach (var pick in picks.Where(pc => pc.EntityLevel == EntityLevel.Face).OfType<EntityPiece>())
+                    foreach (var pick in picks.Where(pc => pc.EntityLevel == EntityLevel.FACE).OfType<EntityPiece>())
                     {
                         if (fMmins2fPieces.TryGetValue((item.Key, pick.RefID), out var mapped_faces))
                         {
@@ -367,13 +375,13 @@ namespace LORRAVIA
                     if (uid2gn.TryGetValue(item.Key, out var ign))
                     {
                         gepieces.AddRange(from f in item.Value
-                                          select new EntityPiece(ign, EntityLevel.Face, f));
+                                          select new EntityPiece(ign, EntityLevel.FACE, f));
                     }
                 }
 
                 // The current selection is replaced with the mapped faces.
                 GeomGraph.GeometryDisplayControl.ClearSelection(this);
-                GeomGraph.GeometryDisplayControl.modifyGeometrySelectionWithHit(SelectionBehaviour.Selected, gepieces, this);
+                GeomGraph.GeometryDisplayControl.modifyGeometrySelectionWithHit(SelectionBehaviour.SET, gepieces, this);
             }
         }
 
@@ -396,30 +404,30 @@ namespace LORRAVIA
                 var from_ePieces = graphgns.Except(UID2GN.Values).ToArray();
 
                 GeomGraph.GeometryDisplayControl.ClearSelection(this);
-                GeomGraph.GeometryDisplayControl.modifyGeometrySelectionWithHit(SelectionBehaviour.Selected, from_ePieces, this);
+                GeomGraph.GeometryDisplayControl.modifyGeometrySelectionWithHit(SelectionBehaviour.SET, from_ePieces, this);
             }
         }
 
 
         public class MergeByConnectedFacesUIC : MergeByConnectivityUIC
         {
-            public MergeByConnectedFacesUIC(Workspace context) : base(context, Boundary.Adjacency.Face) { }
+            public MergeByConnectedFacesUIC(Workspace context) : base(context, Boundary.Adjacency.ByFace) { }
         }
 
         public class MergeByConnectedEdgesUIC : MergeByConnectivityUIC
         {
-            public MergeByConnectedEdgesUIC(Workspace context) : base(context, Boundary.Adjacency.Face) { }
+            public MergeByConnectedEdgesUIC(Workspace context) : base(context, Boundary.Adjacency.ByEdge) { }
         }
 
         public class MergeByConnectedVertsUIC : MergeByConnectivityUIC
         {
-            public MergeByConnectedVertsUIC(Workspace context) : base(context, Boundary.Adjacency.Face) { }
+            public MergeByConnectedVertsUIC(Workspace context) : base(context, Boundary.Adjacency.ByVertex) { }
         }
 
 
         public class MergeByConnectivityUIC : UICommandList.WithSelectionUIC, ICommandLineUIC
         {
-            private Boundary.Adjacency _adj = Boundary.Adjacency.Verts;
+            private Boundary.Adjacency _adj = Boundary.Adjacency.ByVertex;
             public MergeByConnectivityUIC(Workspace context, Boundary.Adjacency adj) : base(context) { _adj = adj; }
             public override void Execute(object parameter)
             {
@@ -430,7 +438,7 @@ namespace LORRAVIA
                                             where m != null
                                             select m),
                                             out var i2ms,
-                                            out var lists_ids, true)) { return; }
+                                            out List<List<int>> lists_ids, true)) { return; }
                 var acts = new List<UndoableAction>();
                 foreach (var id_list in lists_ids)
                 {

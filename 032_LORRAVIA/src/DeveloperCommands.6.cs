@@ -16,6 +16,7 @@ using LORRAVIA.UserInterface;
 using Application = System.Windows.Application;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using Point3D = devDept.Geometry.Point3D;
+using LORRAVIA.CSVControls;
 
 
 namespace LORRAVIA {

@@ -34,7 +34,7 @@ namespace LORRAVIA
     /// on their projects.
     /// </summary>
     /// <seealso cref="RFC.CommandList" />
-    public class DeveloperCommands : CommandList
+    public partial class DeveloperCommands : CommandList
     {
         private RelayCommand _memory_leak_detector_enabled;
         private RelayCommand _show_memory_leak_info;

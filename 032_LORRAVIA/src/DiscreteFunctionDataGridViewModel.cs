@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using LORRAVIA.UserInterface;
+using LORRAVIA.CSVControls;
 
 namespace LORRAVIA
 {
@@ -21,7 +22,7 @@ namespace LORRAVIA
         private Units _units;
 
         private bool is3D, use_modulus;
-        private LORRAVIAInterpolation.Plane2DType plane_type;
+        private EvviVik.Plane2DType plane_type;
         private DiscreteFunctionStrengthFunction.eDiscreteFunctionType function_type;
 
         public DiscreteFunctionDataGridViewModel(Units units, Dictionary<string, System.Tuple<string, int, bool>> columns, DelayedObservableCollection<DiscreteFunctionPoints> data_points, string title)
@@ -50,37 +51,37 @@ namespace LORRAVIA
                 List<string> xstring = new List<string>();
                 if (!is3D)
                 {
-                    xstring.Add(plane_type == LORRAVIAInterpolation.Plane2DType.eXZ ?
-                       string.Format("X ({0})", _units.length(Units.LabelLength.m)) : string.Format("Y ({0})", _units.length(Units.LabelLength.m)));
+                    xstring.Add(plane_type == EvviVik.Plane2DType.XZ_PLANE ?
+                       string.Format("X ({0})", _units.length(Units.LabelLength.SHORT)) : string.Format("Y ({0})", _units.length(Units.LabelLength.SHORT)));
                 }
                 else
                 {
-                    xstring.Add("X (" + _units.length(Units.LabelLength.m) + ")");
-                    xstring.Add("Y (" + _units.length(Units.LabelLength.m) + ")");
+                    xstring.Add("X (" + _units.length(Units.LabelLength.SHORT) + ")");
+                    xstring.Add("Y (" + _units.length(Units.LabelLength.SHORT) + ")");
                 }
 
-                xstring.Add("Z (" + _units.length(Units.LabelLength.m) + ")");
+                xstring.Add("Z (" + _units.length(Units.LabelLength.SHORT) + ")");
 
                 if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.MohrCoulomb)
                 {
-                    xstring.Add(string.Format("C ({0})", _units.pressure(Units.LabelLength.m)));
+                    xstring.Add(string.Format("C ({0})", _units.pressure(Units.LabelLength.SHORT)));
                     xstring.Add("Phi (°)");
                 }
                 else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.Undrained)
                 {
-                    xstring.Add(string.Format("Cu ({0})", _units.pressure(Units.LabelLength.m)));
+                    xstring.Add(string.Format("Cu ({0})", _units.pressure(Units.LabelLength.SHORT)));
                 }
                 else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.Hoek)
                 {
                     xstring.Add("GSI");
                     xstring.Add("mi");
                     xstring.Add("D");
-                    xstring.Add(string.Format("UCS ({0})", _units.pressure(Units.LabelLength.m)));
+                    xstring.Add(string.Format("UCS ({0})", _units.pressure(Units.LabelLength.SHORT)));
                 }
 
                 if (use_modulus) //modulus column
                 {
-                    xstring.Add(string.Format("Modulus ({0})", _units.pressure(Units.LabelLength.m)));
+                    xstring.Add(string.Format("Modulus ({0})", _units.pressure(Units.LabelLength.SHORT)));
                 }
 
                 //First put a csv parser window that shows the correct rows to get from, etc.
@@ -118,8 +119,8 @@ namespace LORRAVIA
                         {
                             // In 2D only the in-plane coordinate is set, and the other keeps its
                             // default value.
-                            row_pt.X = (plane_type == LORRAVIAInterpolation.Plane2DType.eXZ) ? row[0] : row_pt.X;
-                            row_pt.Y = (plane_type == LORRAVIAInterpolation.Plane2DType.eYZ) ? row[0] : row_pt.Y;
+                            row_pt.X = (plane_type == EvviVik.Plane2DType.XZ_PLANE) ? row[0] : row_pt.X;
+                            row_pt.Y = (plane_type == EvviVik.Plane2DType.YZ_PLANE) ? row[0] : row_pt.Y;
                             row_pt.Z = row[1];
                         }
                         else
@@ -332,7 +333,7 @@ namespace LORRAVIA
             }
         }
 
-        public void UpdateFunctionParameters(bool is_3d, DiscreteFunctionStrengthFunction.eDiscreteFunctionType type, LORRAVIAInterpolation.Plane2DType plane, bool use_mod)
+        public void UpdateFunctionParameters(bool is_3d, DiscreteFunctionStrengthFunction.eDiscreteFunctionType type, EvviVik.Plane2DType plane, bool use_mod)
         {
             is3D = is_3d;
             function_type = type;
@@ -344,7 +345,7 @@ namespace LORRAVIA
         /// Shows a message and returns false on the first kind of problem. Rows are numbered from
         /// 1.
         /// </summary>
-        public static bool CheckFunctionValidity(List<DiscreteFunctionPoints> fn_points, string name, bool is_3d, LORRAVIAInterpolation.Plane2DType plane_type, bool check_hoek_values = false)
+        public static bool CheckFunctionValidity(List<DiscreteFunctionPoints> fn_points, string name, bool is_3d, EvviVik.Plane2DType plane_type, bool check_hoek_values = false)
         {
             if (fn_points.Count <= 0)
             {
@@ -416,7 +417,7 @@ namespace LORRAVIA
                 {
                     // In 2D only the in-plane coordinate and Z are compared, so points that differ
                     // only out of plane count as duplicates.
-                    var curr = plane_type == LORRAVIAInterpolation.Plane2DType.eXZ ? (fn_points[j].X, fn_points[j].Z) : (fn_points[j].Y, fn_points[j].Z);
+                    var curr = plane_type == EvviVik.Plane2DType.XZ_PLANE ? (fn_points[j].X, fn_points[j].Z) : (fn_points[j].Y, fn_points[j].Z);
                     if (!seen.Add(curr))
                     {
                         MessageBox.Show(string.Format("Function contains duplicate points, which are not allowed. Please fix the duplicate point on line {0}.", j + 1));

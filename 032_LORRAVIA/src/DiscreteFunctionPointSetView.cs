@@ -145,7 +145,7 @@ namespace LORRAVIA
             /// <summary>
             /// Helper method to get the point position types based off the given <see cref="DiscreteFunctionStrengthFunction"/>.
             /// For instance: if the <paramref name="func"/> is three-dimensional, then <see cref="_pointXPosType"/> and <see cref="_pointYPosType"/> are PointPos.
-            /// If <paramref name="func"/>'s <see cref="DiscreteFunctionStrengthFunction.Plane2DType"/> is <see cref="LORRAVIAInterpolation.Plane2DType.XZ"/>, then <see cref="_pointYPosType"/> is set to type BoxValue, since
+            /// If <paramref name="func"/>'s <see cref="DiscreteFunctionStrengthFunction.Plane2DType"/> is <see cref="EvviVik.Plane2DType.XZ_PLANE"/>, then <see cref="_pointYPosType"/> is set to type BoxValue, since
             /// points should be extended out in the Y-direction.
             /// </summary>
             private void SetPointPositionTypes(DiscreteFunctionStrengthFunction func)
@@ -153,8 +153,8 @@ namespace LORRAVIA
                 // X comes from the data when the function is 3D or lies in the XZ plane; otherwise
                 // every point gets the box-min X. For example, a YZ function puts all points at X
                 // = BoxMin.X.
-                _pointXPosType = func.Is3D || func.Plane2D_type == LORRAVIAInterpolation.Plane2DType.XZ ? PointPositionType.PointPos : PointPositionType.BoxValue;
-                _pointYPosType = func.Is3D || func.Plane2D_type == LORRAVIAInterpolation.Plane2DType.YZ ? PointPositionType.PointPos : PointPositionType.BoxValue;
+                _pointXPosType = func.Is3D || func.Plane2D_type == EvviVik.Plane2DType.XZ_PLANE ? PointPositionType.PointPos : PointPositionType.BoxValue;
+                _pointYPosType = func.Is3D || func.Plane2D_type == EvviVik.Plane2DType.YZ_PLANE ? PointPositionType.PointPos : PointPositionType.BoxValue;
             }
 
             /// <summary>
@@ -239,9 +239,9 @@ namespace LORRAVIA
         /// </summary>
         private static readonly Dictionary<DiscreteFunctionStrengthFunction.eDiscreteFunctionType, DataType> s_DefaultDataTypeDict = new Dictionary<DiscreteFunctionStrengthFunction.eDiscreteFunctionType, DataType>()
         {
-            { DiscreteFunctionStrengthFunction.eDiscreteFunctionType.drained, DataType.C },
-            { DiscreteFunctionStrengthFunction.eDiscreteFunctionType.undrained, DataType.Cu },
-            { DiscreteFunctionStrengthFunction.eDiscreteFunctionType.HB_Generalized, DataType.GSI }
+            { DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED, DataType.C },
+            { DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_UNDRAINED, DataType.Cu },
+            { DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_HOEKBROWN, DataType.GSI }
         };
 
         /// <summary>
@@ -308,6 +308,24 @@ namespace LORRAVIA
             return ret_array.ToList();
         }
 
+        /// <summary>
+        /// Extremes, mean, population standard deviation, count and a copy of the values.
+        /// </summary>
+        private static SummaryStatistics GetSummary(IList<double> values)
+        {
+            var summary = new SummaryStatistics();
+            if (values == null || values.Count == 0)
+                return summary;
+            summary.data = new List<double>(values);
+            summary.num_data = values.Count;
+            summary.min = values.Min();
+            summary.max = values.Max();
+            summary.mean = values.Average();
+            double mean = summary.mean;
+            summary.stdv = Math.Sqrt(values.Sum(v => (v - mean) * (v - mean)) / values.Count);
+            return summary;
+        }
+
         private static ContourRange CreateContourRangeFromPointValues(IList<double> point_values, int contour_intervals, ColourTable.BuiltInTable table)
         {
             SummaryStatistics point_sum = GetSummary(point_values);
@@ -328,11 +346,11 @@ namespace LORRAVIA
         {
             switch (func_type)
             {
-                case DiscreteFunctionStrengthFunction.eDiscreteFunctionType.drained:
+                case DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED:
                     return s_DrainedDataTypes;
-                case DiscreteFunctionStrengthFunction.eDiscreteFunctionType.undrained:
+                case DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_UNDRAINED:
                     return s_UndrainedDataTypes;
-                case DiscreteFunctionStrengthFunction.eDiscreteFunctionType.HB_Generalized:
+                case DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_HOEKBROWN:
                     return s_GeneralizedHoekBrownDataTypes;
                 // The constructor does not catch this, so a function type outside these three
                 // makes construction fail.
@@ -366,7 +384,7 @@ namespace LORRAVIA
         /// </param>
         public DiscreteFunctionPointSetView(GeometryNode selected_geometry, CADProjectViewContext context,
             ILabelFactory labelFactory, LORRAVIA.DiscreteFunctions.IFunctionInquirer inquirer = null) :
-            base(selected_geometry, context, context, labelFactory)
+            base(selected_geometry, context, context, labelFactory, (devDept.Eyeshot.Entities.Entity)null)
         {
             // The node is assumed to be a DiscreteFunctionPointSetNode; any other node type fails
             // below with a null reference.
@@ -452,7 +470,7 @@ namespace LORRAVIA
             // PointSet doesn't replace or rebind to a new function - it assumes DiscreteFunction doesn't change (more to a point, this DFPS doesn't 'know'
             // about when the DF or FunctionLibrary reloads). In this case, the actual DF is changed, and the right thing to do is refresh this View's
             // DF and other interesting props.
-            if (args.PropertyName == nameof(FunctionLibrary.DiscreteFunctions))
+            if (args.PropertyName == "DiscreteFunctions")
             {
                 DiscreteFunctionPointSetNode this_node = GeometryNode as DiscreteFunctionPointSetNode;
                 DiscreteFunctionStrengthFunction this_function = this_node.Function;
@@ -664,7 +682,7 @@ namespace LORRAVIA
         protected void ListenContourRangePropertyChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
             // Ignore this if filtered out by the CR target type property - unless some arbitrary type happens to target this member... such type should be investigated.
-            if (args.PropertyName == nameof(CRange.ContourUpdate))
+            if (args.PropertyName == "ContourUpdate")
             {
                 BuildPointCloudEntity(ConvertDiscreteFunctionTypeFromString(ViewOptions.DataType), false);
                 RefreshViewport();

@@ -62,7 +62,7 @@ namespace LORRAVIA {
         public ViewOptionsBase ViewOptionsAsBase { get => _viewOptions; }
 
         public ElevationMapNodeView(GeometryNode geometry, StagedProjectViewContext stageContext, CADProjectViewContext cadContext, ILabelFactory labelFactory) :
-            base(geometry, stageContext, cadContext, labelFactory, null, true) {
+            base(geometry, stageContext, cadContext, labelFactory, (devDept.Eyeshot.Entities.Entity)null, true) {
             // The range must exist before the mesh is built, because the mesh constructor takes
             // it.
             RebuildContourRange();
@@ -138,6 +138,30 @@ namespace LORRAVIA {
         }
 
 
+
+        /// <summary>
+        /// Sets the contour range to the heights of the node's mesh vertices. The first call
+        /// creates the range (terrain colours); later calls update the same range, so the contour
+        /// mesh, the legend and the listeners keep it.
+        /// </summary>
+        protected void RebuildContourRange() {
+            var stats = new SummaryStatistics();
+            var mesh = (this.GeometryNode as ElevationMapNode)?.CleanEntity as devDept.Eyeshot.Entities.Mesh;
+            if (mesh?.Vertices != null && mesh.Vertices.Length > 0) {
+                stats.data = mesh.Vertices.Select(v => v.Z).ToList();
+                stats.num_data = stats.data.Count;
+                stats.min = stats.data.Min();
+                stats.max = stats.data.Max();
+                stats.mean = stats.data.Average();
+                stats.stdv = Math.Sqrt(stats.data.Sum(z => (z - stats.mean) * (z - stats.mean)) / stats.num_data);
+            }
+
+            if (_cRange == null) {
+                _cRange = new ContourRange(stats.min, stats.max, stats, new ColourTable(ColourTable.BuiltInTable.Terrain));
+            } else {
+                _cRange.updateStageRanges(stats.min, stats.max, stats, _cRange.Units);
+            }
+        }
 
         /// <summary>
         /// Old contours are cleared first so the triangles below are not added on top of the
@@ -238,7 +262,7 @@ namespace LORRAVIA {
                     Vector3D normal = LORRAVIAContourMesh.getTriangleNormal(tVertices, mesh_center);
 
                     // Polygons accumulate into ContourPolygons; the return value is not used.
-                    var results = _elevationContourMap.getContourPolygons(null, normal, tVertices, heights, -1, _cRange, ContourPolygons);
+                    _elevationContourMap.getContourPolygons(null, normal, tVertices, heights, -1, _cRange, ContourPolygons);
                 }
                 contourPolys = ContourPolygons;
             }

@@ -525,11 +525,11 @@ namespace LORRAVIA
                                 // The exit state is set only if nothing has set it yet; a failed
                                 // scan is reported as Canceled when a cancel was requested and as
                                 // Failure otherwise.
-                                if (aaArg.ExitState == ExitState.None)
+                                if (aaArg.ExitState == ExitState.NotSet)
                                     if (aaArg.Success == true)
                                         aaArg.ExitState = ExitState.Completed;
                                     else
-                                        aaArg.ExitState = bgw.CancellationPending ? ExitState.Canceled : ExitState.Failure;
+                                        aaArg.ExitState = bgw.CancellationPending ? ExitState.Cancelled : ExitState.Error;
                                 bgw.EventTimer?.Stop();
                                 return;
                             };

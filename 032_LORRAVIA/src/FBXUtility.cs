@@ -9,6 +9,7 @@ using EntityOperators;
 using EntityOperators.Map;
 using System.Windows.Media;
 using Dallatix.RTree;
+using FBXExportDLLInterop;
 
 namespace LORRAVIA
 {

@@ -220,6 +220,13 @@ namespace LORRAVIA
 
         public abstract IEnumerable GetPoints();
 
+        /// <summary>
+        /// Called after a paste appended rows at the end of the points, the first at startFrom.
+        /// </summary>
+        public virtual void PointsAppendedFromPaste(int startFrom)
+        {
+        }
+
         public virtual void DataGridEditing()
         {
         }

@@ -45,7 +45,12 @@ namespace LORRAVIA
         /// </summary>
         private void DataGridPaste(object sender, EventArgs args)
         {
+            int countBefore = _viewModel.GetPoints().Cast<object>().Count();
             pointsDataGrid.Paste();
+            if (_viewModel.GetPoints().Cast<object>().Count() > countBefore)
+            {
+                _viewModel.PointsAppendedFromPaste(countBefore);
+            }
             _viewModel.CutPastePostProcess();
         }
 

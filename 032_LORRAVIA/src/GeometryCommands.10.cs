@@ -14,15 +14,8 @@ using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
-using static Dallatix.Scripting.RPCSupport.API;
-using RocPhysicalGeometry = Dallatix.Scripting.RPCSupport.Geometry;
-using VEye = EyeshotExtension.VisibleEye;
 using System.Linq;
-using UndoableAction = CCommon.UndoableAction;
 using RemeshSettings = CM2Util.RemeshSettings;
-using TransformAction = RFCCommon.TransformAction;
-using static RFCCommon.TRGeometryCollection;
-using static RFCUserInterface.PartCommands;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace LORRAVIA
@@ -150,11 +143,11 @@ namespace LORRAVIA
                         {
                             switch (res.ExitState)
                             {
-                                case ExitState.Interrupted: msg = "Operation cancelled"; break;
+                                case ExitState.Cancelled: msg = "Operation cancelled"; break;
                                 // InvalidTarget here means the added geometry's surface misses the
                                 // external entirely.
-                                case ExitState.InvalidTarget: msg = "Surface of solid being added does not intersect with the external"; break;
-                                case ExitState.Failed: msg = "Error extending the external\n" + a.Log; break;
+                                case ExitState.InvalidInput: msg = "Surface of solid being added does not intersect with the external"; break;
+                                case ExitState.Error: msg = "Error extending the external\n" + a.Log; break;
                                 default: msg = res.Msg; break;
                             }
                         }
@@ -227,14 +220,14 @@ namespace LORRAVIA
                         {
                             switch (res.ExitState)
                             {
-                                case ExitState.Interrupted: msg = "Operation cancelled"; break;
-                                case ExitState.NothingToPartition: msg = "Nothing to divide"; break;
-                                case ExitState.Failed: msg = "Error dividing geometries" + (string.IsNullOrEmpty(res.Msg) ? "" : ":\n\n" + res.Msg); break;
+                                case ExitState.Cancelled: msg = "Operation cancelled"; break;
+                                case ExitState.NotRun: msg = "Nothing to divide"; break;
+                                case ExitState.Error: msg = "Error dividing geometries" + (string.IsNullOrEmpty(res.Msg) ? "" : ":\n\n" + res.Msg); break;
                                 // This message depends on how many external leaves exist. With
                                 // exactly one, it gives repair steps for an invalid external. With
                                 // several, the external is already divided and must be undivided
                                 // first.
-                                case ExitState.InvalidExternal:
+                                case ExitState.InvalidInput:
                                     var extract_lcs = (res.Container as ICAD3DProject)?.GeomGraph?.getExternalVolumeLeaves();
                                     if (extract_lcs != null)
                                     {

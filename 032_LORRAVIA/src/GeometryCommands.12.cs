@@ -15,7 +15,6 @@ using devDept.Geometry;
 using MathNet.Numerics.LinearAlgebra;
 using RFCCollections;
 using wf = System.Windows.Forms;
-using rsc = RFCModel.RSCPersistence;
 
 using cm = CM2Util.Misc;
 
@@ -94,7 +93,7 @@ namespace LORRAVIA
                 }
                 // Capacity is the selection count. A curve whose extrusion fails is skipped, so
                 // there can be fewer previews than curves.
-                List<System.Tuple<Entity, string, PropertyData.PropertyData, LabelModel>> previews = new List<System.Tuple<Entity, string, PropertyData.PropertyData, LabelModel>>(((System.Collections.ObjectModel.Collection<ObservableIndexedGeometryNode>)this.selGeomList).Count);
+                List<System.Tuple<Entity, string, PropertyData, LabelModel>> previews = new List<System.Tuple<Entity, string, PropertyData, LabelModel>>(((System.Collections.ObjectModel.Collection<ObservableIndexedGeometryNode>)this.selGeomList).Count);
                 int index;
                 Mesh extruded = default(Mesh);
                 EntityOperators.Map.KeyedHashset<int, int> faceMap = default(EntityOperators.Map.KeyedHashset<int, int>);
@@ -102,11 +101,11 @@ namespace LORRAVIA
                 {
                     // The final false argument marks this as a preview-only extrusion. The
                     // committed result is built separately by ExtrudeGeomAction.
-                    if (ExtrusionNode.Extruded(Geometer.ProfileEntity(((System.Collections.ObjectModel.Collection<ObservableIndexedGeometryNode>)this.selGeomList)[index].Node.CleanEntity, this.extrudeWin.IsCloseVolume), previewDirection, previewOffset, previewDepth, ref extruded, ref faceMap, false))
+                    if (ExtrusionNode.Extruded(Geometer.ProfileEntity(((System.Collections.ObjectModel.Collection<ObservableIndexedGeometryNode>)this.selGeomList)[index].Node.CleanEntity, this.extrudeWin.IsCloseVolume), previewDirection, previewOffset, previewDepth, out extruded, out faceMap, false))
                     {
                         // Preview names use the position in the selection list, so the second
                         // curve gives "Extrude 1 Preview".
-                        System.Tuple<Entity, string, PropertyData.PropertyData, LabelModel> preview = new System.Tuple<Entity, string, PropertyData.PropertyData, LabelModel>(extruded, "Extrude " + index.ToString() + " Preview", this.geom_graph.GetCurrentDefaultProperty(), null);
+                        System.Tuple<Entity, string, PropertyData, LabelModel> preview = new System.Tuple<Entity, string, PropertyData, LabelModel>(extruded, "Extrude " + index.ToString() + " Preview", this.geom_graph.GetCurrentDefaultProperty(), null);
                         previews.Add(preview);
                     }
                 }

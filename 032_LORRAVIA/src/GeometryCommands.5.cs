@@ -135,11 +135,11 @@ namespace LORRAVIA
                                 win.SelectedVolume.IsSelected = false;
                                 win.SelectedSplitter.IsSelected = false;
                             }
-                            else if (args.ExitState == ExitState.CASDifferenceFailed)
+                            else if (args.ExitState == ExitState.Error)
                             {
                                 exitMessage = "Geometry could not be subtracted by the cutter";
                             }
-                            else if (args.ExitState == ExitState.UserCancelled)
+                            else if (args.ExitState == ExitState.Cancelled)
                             {
                                 exitMessage = "Operation cancelled";
                             }
@@ -298,11 +298,11 @@ namespace LORRAVIA
                                     win.SelectedVolume0.IsSelected = false;
                                     win.SelectedVolume1.IsSelected = false;
                                 }
-                                else if (args.ExitState == ExitState.CASIntersectionFailed)
+                                else if (args.ExitState == ExitState.Error)
                                 {
                                     exitMessage = "Geometries do not intersect";
                                 }
-                                else if (args.ExitState == ExitState.UserCancelled)
+                                else if (args.ExitState == ExitState.Cancelled)
                                 {
                                     exitMessage = "Operation cancelled";
                                 }
@@ -464,11 +464,11 @@ namespace LORRAVIA
                                 win.SelectedVolume.IsSelected = false;
                                 win.SelectedSplitter.IsSelected = false;
                             }
-                            else if (args.ExitState == ExitState.CASSplitFailed)
+                            else if (args.ExitState == ExitState.Error)
                             {
                                 exitMessage = "Geometry could not be split by the selected cutter";
                             }
-                            else if (args.ExitState == ExitState.UserCancelled)
+                            else if (args.ExitState == ExitState.Cancelled)
                             {
                                 exitMessage = "Operation cancelled";
                             }

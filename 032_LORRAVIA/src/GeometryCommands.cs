@@ -574,25 +574,19 @@ namespace LORRAVIA
         #region "geometry"
 
         #region Extrapolation
-        private RelayCommand _extrapolateSurfaceCommand;
         #endregion Extrapolation
 
         #region Copy
-        RelayCommand _copyGeomCommand;
-        protected abstract bool IsCopyableSelectedGeometryNode(IViewIndependentEntityWrapper wrapper);
         #endregion
 
         #region Delete
-        private RelayCommand _deleteGeometryCommand;
         protected abstract bool CanManipulateGeometryOfNode(GeometryNode n);
         #endregion
 
         #region Discard
-        private RelayCommand _discardGeometryCommand;
         #endregion Discard
 
         #region Extrude
-        RelayCommand _extrudeGeomCommand;
         #endregion Extrude
 
         #region Loft
@@ -604,19 +598,15 @@ namespace LORRAVIA
         #endregion Section
 
         #region ReverseCurve
-        RelayCommand _reverseCurveGeomCommand;
         #endregion ReverseCurve
 
         #region ExtractBoundingCurve
-        private RelayCommand _extractBoundingCurveGeomCommand;
         #endregion ExtractBoundingCurve
 
         #region Union
-        RelayCommand _unionGeomCommand;
         #endregion
 
         #region Difference
-        RelayCommand _differenceGeomCommand;
         #endregion
 
         #region Intersection

@@ -83,13 +83,13 @@ namespace LORRAVIA {
                                             item.Node.IsSelected = false;
                                         }
                                     }
-                                else if (res.ExitState == ExitState.UserCancelled)
+                                else if (res.ExitState == ExitState.Cancelled)
                                     msg = "Operation cancelled";
-                                else if (res.ExitState == ExitState.GeometryCheckFailed)
+                                else if (res.ExitState == ExitState.InvalidInput)
                                     msg = "Geometries do not overlap";
                                 else if (res.ExitState == ExitState.Error)
                                     msg = "Error unioning geometries\n" + act.Log;
-                                else if (res.ExitState == ExitState.ErrorWithMessage)
+                                else if (res.ExitState == ExitState.Error)
                                     msg = res.Msg;
                                 // Success leaves msg null, and an ErrorWithMessage result with an
                                 // empty Msg also shows nothing.

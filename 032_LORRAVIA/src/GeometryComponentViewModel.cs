@@ -18,7 +18,7 @@ namespace LORRAVIA
     /// assigning different sub-entities to them.
     /// </para>
     /// </remarks>
-    public class GeometryComponentViewModel : RFCViewModel, ISelectableEntityModel, ISelectableModel, IEntityContainer, IProxy<ISelectableModel>
+    public class GeometryComponentViewModel : LORRAVIAViewModel, ISelectableEntityModel, ISelectableModel, IEntityContainer, IProxy<ISelectableModel>
     {
         #region public properties
         /// <summary>
@@ -191,7 +191,7 @@ namespace LORRAVIA
         #endregion utility functions
 
         #region ISelectableEntityModel
-        public virtual EntityLevel EntityLevel { get { return EntityLevel.SUBENTITY; } }
+        public virtual EntityLevel EntityLevel { get { return EntityLevel.ENTITY; } }
         #endregion ISelectableEntityModel
 
         #region RFCViewModel

@@ -22,6 +22,8 @@ using System.Xml.Linq;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 using static LORRAVIA.FBXUtility;
 using CM2Util;
+using PLYIOInterop;
+using FBXExportDLLInterop;
 using EntityOperators;
 using devDept.Eyeshot.Translators;
 

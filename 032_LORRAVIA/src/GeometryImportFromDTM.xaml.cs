@@ -86,9 +86,9 @@ namespace LORRAVIA
                 LongActionHandler.DoLongAction(this.LoadIntoCurrentSet, args_);
             }
 
-            XColumnHeader.Header = "X (" + _units.length(Units.LabelLength.L) + ")";
-            YColumnHeader.Header = "Y (" + _units.length(Units.LabelLength.L) + ")";
-            ZColumnHeader.Header = "Z (" + _units.length(Units.LabelLength.L) + ")";
+            XColumnHeader.Header = "X (" + _units.length(Units.LabelLength.SHORT) + ")";
+            YColumnHeader.Header = "Y (" + _units.length(Units.LabelLength.SHORT) + ")";
+            ZColumnHeader.Header = "Z (" + _units.length(Units.LabelLength.SHORT) + ")";
 
             // Until a filter is applied, the final set is the whole unfiltered list.
             _finalPoints = unfilteredPoints;

@@ -259,9 +259,9 @@ namespace LORRAVIA
         }
         public void getGridHeaders()
         {
-            XColumnHeader.Header = "X" + " " + $"({_units.length(Units.LabelLength.loc)})";
-            YColumnHeader.Header = "Y" + " " + $"({_units.length(Units.LabelLength.loc)})";
-            ZColumnHeader.Header = "Z" + " " + $"({_units.length(Units.LabelLength.loc)})";
+            XColumnHeader.Header = "X" + " " + $"({_units.length(Units.LabelLength.SHORT)})";
+            YColumnHeader.Header = "Y" + " " + $"({_units.length(Units.LabelLength.SHORT)})";
+            ZColumnHeader.Header = "Z" + " " + $"({_units.length(Units.LabelLength.SHORT)})";
             DataValueColumnHeader.Header = "Data Value";
         }
         public void CheckForDataValues()
@@ -307,7 +307,7 @@ namespace LORRAVIA
 
         public string currentSpatialUnits
         {
-            get { return $"Radius between neighbour points ({_units.length(Units.LabelLength.loc)}):"; }
+            get { return $"Radius between neighbour points ({_units.length(Units.LabelLength.SHORT)}):"; }
         }
         /// <summary>
         /// Check if there is a filter we can undo

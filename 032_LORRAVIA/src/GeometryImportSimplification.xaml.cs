@@ -145,7 +145,7 @@ namespace LORRAVIA
                     svp.ToolBar.Visible = true;
                     // Themes the cube and axis icons; the cube itself is hidden just above, so
                     // only the axis colours show.
-                    ThemeControl3D.CreateViewport(svp);
+                    ThemeControl3D.ThemeViewport(svp);
 
                     // The themed viewport is added before ActiveViewport is used below, so those
                     // settings are meant for it.

@@ -3,6 +3,7 @@ using CM2Util;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using EyeshotExtensions;
+using PLYIOInterop;
 using LORRAVIA.IO;
 using LORRAVIA.IO.DUF;
 using LORRAVIA.IO.Shapefiles;
@@ -399,7 +400,7 @@ namespace LORRAVIA
                             appliedProperty, true, false));
                         entCount++;
                     }
-                    else if (ent is Triangle trio)
+                    else if (ent is devDept.Eyeshot.Entities.Triangle trio)
                     {
                         // All Triangle and Quad entities in the file are gathered into one shared
                         // vertex and triangle list. The dictionary is created on first use, so its
@@ -411,7 +412,7 @@ namespace LORRAVIA
                             tris = new List<devDept.Geometry.IndexTriangle>();
                         }
 
-                        Triangle tri = ent as Triangle;
+                        devDept.Eyeshot.Entities.Triangle tri = ent as devDept.Eyeshot.Entities.Triangle;
                         var tris_index = new devDept.Geometry.IndexTriangle();
                         // Equal vertices map to one index, so triangles that touch share vertices.
                         // The dictionary relies on Point3D equality, so vertices that differ
@@ -636,7 +637,7 @@ namespace LORRAVIA
                                     appliedProperty, true, false));
                                 entCount++;
                             }
-                            else if (ent is Triangle)
+                            else if (ent is devDept.Eyeshot.Entities.Triangle)
                             {
                                 newNodes.Add(graph.addPrimitive(ent, null, importedName + "_" + (entCount + 1),
                                     role, appliedProperty, true, false));
@@ -1310,7 +1311,7 @@ namespace LORRAVIA
                         allSelectedEntities.Add(eye_mesh);
                         entCount++;
                     }
-                    else if (ent is Triangle trio)
+                    else if (ent is devDept.Eyeshot.Entities.Triangle trio)
                     {
                         if (pointDictionary == null)
                         {
@@ -1319,7 +1320,7 @@ namespace LORRAVIA
                             tris = new List<devDept.Geometry.IndexTriangle>();
                         }
 
-                        Triangle tri = ent as Triangle;
+                        devDept.Eyeshot.Entities.Triangle tri = ent as devDept.Eyeshot.Entities.Triangle;
                         var tris_index = new devDept.Geometry.IndexTriangle();
                         if (pointDictionary.ContainsKey(tri.Vertices[0]))
                         {
@@ -2120,9 +2121,9 @@ namespace LORRAVIA
                         continue;
                     }
 
-                    if (ent is Triangle)
+                    if (ent is devDept.Eyeshot.Entities.Triangle)
                     {
-                        Triangle tri = ent as Triangle;
+                        devDept.Eyeshot.Entities.Triangle tri = ent as devDept.Eyeshot.Entities.Triangle;
                         var tris_index = new devDept.Geometry.IndexTriangle();
 
                         if (pointDictionary.ContainsKey(tri.Vertices[0]))
@@ -2428,7 +2429,7 @@ namespace LORRAVIA
             entities = new List<Entity>();
             SlowFileReaderArguments imp_args = new SlowFileReaderArguments(filePath);
             var progressHandler = new LORRAVIAProgressWindowHandler();
-            Project proj = new Project("", false, progressHandler);
+            Project proj = new Project("", false, progressHandler, "");
             proj.LongActionHandler.SetupLongAction("Reading geometry", false, true, null);
             var margs = new DoWorkEventArgs(imp_args);
             margs.Result = new SlowFileReaderResult();

@@ -6,6 +6,7 @@ namespace LORRAVIA
     using System.Drawing;
     using System.Linq;
     using LORRAVIA.StageFactors;
+    using Scenes;
     using LORRAVIA.UserInterface;
     using devDept.Eyeshot;
     using devDept.Eyeshot.Entities;
@@ -44,6 +45,32 @@ namespace LORRAVIA
         /// <param name="viewed_geometry_list">List of GeometryComponent models which represent components of the graph node.</param>
         protected GeometryNodeView(GeometryNode node, StagedProjectViewContext stage_context, CADProjectViewContext cad_context, ILabelFactory labelFactory, IEnumerable<Entity> viewed_geometry_list, bool selectComponentsAsUnit = true) : this(node, stage_context, cad_context, labelFactory, null, viewed_geometry_list, selectComponentsAsUnit)
         {
+        }
+
+        /// <summary>
+        /// Constructor. The node is its own identifier, visibility source, selection and geometry
+        /// model; its graph's active pieces are the selection context.
+        /// </summary>
+        /// <param name="node">CADnode (model) associated with this node.</param>
+        /// <param name="stage_context">Parent StageViewContext.</param>
+        /// <param name="cad_context">Parent CADViewContext.</param>
+        /// <param name="viewed_geometry">The geometry which is being viewed (can be null)</param>
+        /// <param name="viewed_geometry_list">List of GeometryComponent models which represent components of the graph node.</param>
+        protected GeometryNodeView(GeometryNode node, StagedProjectViewContext stage_context, CADProjectViewContext cad_context, ILabelFactory labelFactory, Entity viewed_geometry, IEnumerable<Entity> viewed_geometry_list, bool selectComponentsAsUnit)
+            : base(node, node, node, node, node, node.Labels, viewed_geometry, viewed_geometry_list, stage_context, cad_context, labelFactory, node.GeomGraph?.GeometryDisplayControl, selectComponentsAsUnit)
+        {
+            // The handlers hooked here are the ones disconnectListeners unhooks.
+            this.GeometryNode.PropertyChangedExtended += this.OnGeometryNodePropertyChanged;
+            if (this.CADContext != null)
+                this.GeometryNode.PropertyChangedExtended += this.CADContext.GeometryNodePropertyChangedEventListener.OnGeometryNodePropertyChanged;
+            foreach (PropertyData data in this.GeometryNode.AppliedProperties.OrderedValues())
+            {
+                if (data != null)
+                    data.PropertyChangedExtended += this.OnOriginalNodePropertyPropertyChanged;
+            }
+            this.GeometryNode.PropertyChangedExtended += this.OnAppliedNodeTextureChanged;
+            this.GeometryNode.PropertyChanged += OnHandleNodePropertyChanged;
+            TexturesOperationAllowed = IsTextureOperationAllowed();
         }
 
         // Wrap entities passed in so that they can track their sub-selectable parent.
@@ -354,6 +381,21 @@ namespace LORRAVIA
             }
 
             return useCustomBehaviour;
+        }
+
+        /// <summary>
+        /// The colour a renderer draws the node in instead of its property colour: the highlight
+        /// colour when highlighted, else the selection colour when selected, else Color.Empty (no
+        /// override). transparencyValue gets the view's alpha (0 to 255).
+        /// </summary>
+        public virtual Color GetCustomBehaviorColor(out int transparencyValue)
+        {
+            transparencyValue = converted_transparency();
+            if (GeometryNode.IsHighlighted)
+                return ColourManagement.HIGHLIGHT_COLOUR;
+            if (GeometryNode.IsSelected)
+                return ColourManagement.SELECTED_COLOUR;
+            return Color.Empty;
         }
 
         /// <summary>

@@ -413,7 +413,7 @@ namespace LORRAVIA
                         ISelectableFaces subface = component?.Entity as ISelectableFaces;
                         if (subface != null)
                         {
-                            var piece_ids = SelectionContext?.GetSelectedPieceIDsForNode(EntityLevel.P, uid);
+                            var piece_ids = SelectionContext?.GetSelectedPieceIDsForNode(EntityLevel.FACE, uid);
                             if (piece_ids != null)
                             {
                                 subface.SLFaces(piece_ids, false);
@@ -423,7 +423,7 @@ namespace LORRAVIA
                         var subedge = component?.Entity as ISelectableEdges;
                         if (subedge != null)
                         {
-                            var piece_ids = SelectionContext?.GetSelectedPieceIDsForNode(EntityLevel.E, uid);
+                            var piece_ids = SelectionContext?.GetSelectedPieceIDsForNode(EntityLevel.EDGE, uid);
                             if (piece_ids != null)
                             {
                                 subedge.SLEdges(piece_ids, false);
@@ -433,7 +433,7 @@ namespace LORRAVIA
                         var subverts = component?.Entity as ISelectableVerts;
                         if (subverts != null)
                         {
-                            var piece_ids = SelectionContext?.GetSelectedPieceIDsForNode(EntityLevel.V, uid);
+                            var piece_ids = SelectionContext?.GetSelectedPieceIDsForNode(EntityLevel.VERTEX, uid);
                             if (piece_ids != null)
                             {
                                 subverts.SLVerts(piece_ids, false);
@@ -1072,7 +1072,7 @@ namespace LORRAVIA
 
         public bool IsSelected => SelectionModel?.IsSelected == true;
 
-        [Scene]
+        [Scene(true)]
         public virtual double Transparency
         {
             get => _transparency;

@@ -7,6 +7,6 @@ namespace LORRAVIA
 {
     internal interface IEntityBuilder
     {
-        Entity BuildEntityByProeprtyData((PropertyData Prop, List<MaterialBlock> blocks) mat_and_blocks, BlockModelParameters parameters);
+        Entity BuildEntityByProeprtyData((PropertyData Material, List<MaterialBlock> Blocks) mat_and_blocks, BlockModelParameters parameters);
     }
 }

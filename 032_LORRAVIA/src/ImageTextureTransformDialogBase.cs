@@ -463,13 +463,13 @@ namespace LORRAVIA
 		}
 
 		// SetImageCommand - the ICommand used to open up a filedialog and choose an image to put onto the texture overlay
-		private LORRAVIA.UserInterface.RelayCommand _SetImageCommand;
+		private LORRAVIA.RelayCommand _SetImageCommand;
 		public ICommand SetImageCommand
 		{
 			get
 			{
 				if (_SetImageCommand == null)
-					_SetImageCommand = new LORRAVIA.UserInterface.RelayCommand(p => OnSetImageCommand());
+					_SetImageCommand = new LORRAVIA.RelayCommand(p => OnSetImageCommand());
 				return _SetImageCommand;
 			}
 		}
@@ -489,13 +489,13 @@ namespace LORRAVIA
 		}
 
 		// ResetScaleCommand - the ICommand used to reset the scale points for the overlay
-		private LORRAVIA.UserInterface.RelayCommand _ResetScaleCommand;
+		private LORRAVIA.RelayCommand _ResetScaleCommand;
 		public ICommand ResetScaleCommand
 		{
 			get
 			{
 				if (_ResetScaleCommand == null)
-					_ResetScaleCommand = new LORRAVIA.UserInterface.RelayCommand(p => ResetScalePoints());
+					_ResetScaleCommand = new LORRAVIA.RelayCommand(p => ResetScalePoints());
 				return _ResetScaleCommand;
 			}
 		}
@@ -544,13 +544,13 @@ namespace LORRAVIA
 
 		// UpdatePreview - this event handles all the interactions with geomView and updating all the contextUIElements accordingly
 		// `_UpdatePreview` - command that updates with new preview parameter values
-		private LORRAVIA.UserInterface.RelayCommand _UpdatePreviewCommand;
+		private LORRAVIA.RelayCommand _UpdatePreviewCommand;
 		public ICommand UpdatePreviewCommand
 		{
 			get
 			{
 				if (_UpdatePreviewCommand == null)
-					_UpdatePreviewCommand = new LORRAVIA.UserInterface.RelayCommand(p => UpdatePreview());
+					_UpdatePreviewCommand = new LORRAVIA.RelayCommand(p => UpdatePreview());
 				return _UpdatePreviewCommand;
 			}
 		}

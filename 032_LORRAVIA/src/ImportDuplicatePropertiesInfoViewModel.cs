@@ -11,7 +11,7 @@ namespace LORRAVIA
 
         #region Private
         private ObservableCollection<DuplicateItemPropertyType> _override_props;
-        private UserInterface.RelayCommand _selectAll = null;
+        private RelayCommand _selectAll = null;
         #endregion
 
         #endregion
@@ -79,7 +79,7 @@ namespace LORRAVIA
             {
                 if (null == _selectAll)
                 {
-                    _selectAll = new UserInterface.RelayCommand( p => SelectDeselect(true), p => true);
+                    _selectAll = new RelayCommand( p => SelectDeselect(true), p => true);
                 }
                 return _selectAll;
             }
@@ -91,7 +91,7 @@ namespace LORRAVIA
             {
                 if (null == _deselectAllCommand)
                 {
-                    _deselectAllCommand = new UserInterface.RelayCommand(p => SelectDeselect(false), p => true);
+                    _deselectAllCommand = new RelayCommand(p => SelectDeselect(false), p => true);
                 }
                 return _deselectAllCommand;
             }

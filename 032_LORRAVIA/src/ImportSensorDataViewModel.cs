@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.IO;
 using LORRAVIA.UserInterface;
+using LORRAVIA.CSVControls;
 
 namespace LORRAVIA
 {
@@ -114,7 +115,7 @@ namespace LORRAVIA
             reader.SetDelimiters(csv_vm.Delimiters);
             // Index 0 to 2 are the X, Y, Z column names and index 3 the value column, labelled
             // with the current length unit.
-            string[] names = CSVImporterConstructor.GetStandardColumnNames(true, units.length(Units.LabelLength.script));
+            string[] names = CSVImporterConstructor.GetStandardColumnNames(true, units.length(Units.LabelLength.SHORT));
             reader.AssignColumnToX(csv_vm.GetColumnIndex(names[0]));
             reader.AssignColumnToY(csv_vm.GetColumnIndex(names[1]));
             reader.AssignColumnToZ(csv_vm.GetColumnIndex(names[2]));
@@ -165,7 +166,7 @@ namespace LORRAVIA
                 {
                     // The column list is the standard X, Y, Z names plus whatever value column was
                     // selected on the options step.
-                    List<string> names = CSVImporterConstructor.GetStandardColumnNames(false, _units.length(Units.LabelLength.script)).ToList<string>();
+                    List<string> names = CSVImporterConstructor.GetStandardColumnNames(false, _units.length(Units.LabelLength.SHORT)).ToList<string>();
                     if(csv_options_vm != null)
                         names.AddRange(csv_options_vm.GetSelectedColumnNames());
                     // QuikSlope files get their own constructor; every other file type uses the

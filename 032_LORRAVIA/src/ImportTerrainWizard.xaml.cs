@@ -204,7 +204,7 @@ namespace LORRAVIA
                 // it. This depends on the stream still being readable from its current position.
                 System.Drawing.Image image = System.Drawing.Image.FromStream(generatedMesh.SatelliteImagery);
                 _viewContext.GeometryToViewedGeometry.TryGetValue(newNode, out var nodeView);
-                _proj.Textures.AddTextureWithImage(image, ref _createdTexture);
+                _proj.Textures.AddTextureWithImage(image, out _createdTexture);
 
                 // The texture coordinates are worked out against the mesh as it is shown in the
                 // view for the new node, not against repairedTerrainMesh. If no view exists,

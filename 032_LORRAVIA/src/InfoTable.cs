@@ -11,6 +11,7 @@ using LORRAVIA.UserInterface;
 using RFCCollections;
 using DisplayPropertyAttribute = LORRAVIA.DisplayPropertyAttribute;
 using Path = Alphaleonis.Win32.Filesystem.Path;
+using LORRAVIA.CSVControls;
 
 namespace LORRAVIA
 {
@@ -462,7 +463,7 @@ namespace LORRAVIA
             headerString += dAttribute.displayString;
             if (dAttribute.unitType != Unit.UnitType.NA)
             {
-                string unitString = Units.GetStringWithUnit(" (%u)", dAttribute.unitType, units, "%u", Units.LabelLength.Short);
+                string unitString = Units.GetStringWithUnit(" (%u)", dAttribute.unitType, units, "%u", Units.LabelLength.SHORT);
                 headerString += unitString;
             }
 
@@ -760,7 +761,7 @@ namespace LORRAVIA
     /// </summary>
     public class PWPPointSetDataGridViewModel : GenericPlainPointsDataGridUserControlViewModel<InterpolationPoint>
     {
-        private LORRAVIAInterpolation.Plane2DType plane_type;
+        private EvviVik.Plane2DType plane_type;
         private Units _units;
         private PWPPointSetType function_type;
         private bool is3D;
@@ -778,14 +779,14 @@ namespace LORRAVIA
             var columns = new List<string>();
             if (!is3D)
             {
-                columns.Add(plane_type == LORRAVIAInterpolation.Plane2DType.XZ
-                    ? "X (" + _units.length(Units.LabelLength.Short) + ")"
-                    : "Y (" + _units.length(Units.LabelLength.Short) + ")");
+                columns.Add(plane_type == EvviVik.Plane2DType.XZ_PLANE
+                    ? "X (" + _units.length(Units.LabelLength.SHORT) + ")"
+                    : "Y (" + _units.length(Units.LabelLength.SHORT) + ")");
             }
             else
             {
-                columns.Add("X (" + _units.length(Units.LabelLength.Short) + ")");
-                columns.Add("Y (" + _units.length(Units.LabelLength.Short) + ")");
+                columns.Add("X (" + _units.length(Units.LabelLength.SHORT) + ")");
+                columns.Add("Y (" + _units.length(Units.LabelLength.SHORT) + ")");
             }
 
             // The name holds true for every case except a 3D file whose extension is exactly
@@ -794,7 +795,7 @@ namespace LORRAVIA
             bool isPWP = Path.GetExtension(file_name) != ".pwp" || !is3D;
             if (isPWP)
             {
-                columns.Add("Z (" + _units.length(Units.LabelLength.Short) + ")");
+                columns.Add("Z (" + _units.length(Units.LabelLength.SHORT) + ")");
             }
 
             // Any other point set type adds no value column, yet the loop still reads a value from
@@ -802,13 +803,13 @@ namespace LORRAVIA
             switch (function_type)
             {
                 case PWPPointSetType.Pressure:
-                    columns.Add("Pore Pressure (" + _units.pressure(Units.LabelLength.Short) + ")");
+                    columns.Add("Pore Pressure (" + _units.pressure(Units.LabelLength.SHORT) + ")");
                     break;
                 case PWPPointSetType.PorePressureHead:
-                    columns.Add("Pore Head (" + _units.length(Units.LabelLength.Short) + ")");
+                    columns.Add("Pore Head (" + _units.length(Units.LabelLength.SHORT) + ")");
                     break;
                 case PWPPointSetType.TotalHead:
-                    columns.Add("Total Head (" + _units.length(Units.LabelLength.Short) + ")");
+                    columns.Add("Total Head (" + _units.length(Units.LabelLength.SHORT) + ")");
                     break;
             }
 
@@ -847,8 +848,8 @@ namespace LORRAVIA
                     if (!is3D)
                     {
                         // For 2d definitions, the x or y coordinate are read from point[0] and point[1] is the z coord
-                        newPPPoint.X = plane_type == LORRAVIAInterpolation.Plane2DType.XZ ? point[0] : newPPPoint.X;
-                        newPPPoint.Y = plane_type == LORRAVIAInterpolation.Plane2DType.YZ ? point[0] : newPPPoint.Y;
+                        newPPPoint.X = plane_type == EvviVik.Plane2DType.XZ_PLANE ? point[0] : newPPPoint.X;
+                        newPPPoint.Y = plane_type == EvviVik.Plane2DType.YZ_PLANE ? point[0] : newPPPoint.Y;
                         if (isPWP)
                         {
                             newPPPoint.Z = point[1];
@@ -879,7 +880,7 @@ namespace LORRAVIA
         /// Must be called before LoadPointsFromFile, because the column layout and the way each
         /// point is parsed both depend on these values.
         /// </summary>
-        public void UpdateFunctionParameters(bool is_3d, PWPPointSetType type, LORRAVIAInterpolation.Plane2DType plane)
+        public void UpdateFunctionParameters(bool is_3d, PWPPointSetType type, EvviVik.Plane2DType plane)
         {
             is3D = is_3d;
             function_type = type;

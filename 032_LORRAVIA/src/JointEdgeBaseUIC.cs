@@ -1,7 +1,5 @@
 using devDept.Eyeshot.Entities;
 using EntityOperators;
-using LORRAVIACore.UI.FreeForm;
-using LORRAVIACore.UI.MVVM;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -9,9 +7,6 @@ using System.Linq;
 using UIC = LORRAVIA.UICommandList;
 using devDept.Geometry;
 using EntityOperators.Map;
-using CADApplication.Mapping;
-using CADModel.SEMP;
-using LORRAVIACore.UI.Messages.Warning;
 
 namespace LORRAVIA
 {
@@ -42,7 +37,7 @@ namespace LORRAVIA
         {
           // Only views that select at piece level can supply edges, so the command is disabled in
           // all other views.
-          return IVIEWs.Any(iview => iview.EntityLevel == EntityLevel.Piece);
+          return IVIEWs.Any(iview => iview.EntityLevel == EntityLevel.ENTITY);
         }
       }
 
@@ -96,7 +91,7 @@ namespace LORRAVIA
       {
         if (pc?.Node?.Sub != null)
         {
-          if (pc.EntityLevel == EntityLevel.Piece || pc.EntityLevel == EntityLevel.PieceEdge)
+          if (pc.EntityLevel == EntityLevel.ENTITY || pc.EntityLevel == EntityLevel.EDGE)
           {
             return pc.Node?.UID != null;
           }

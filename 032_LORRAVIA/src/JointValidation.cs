@@ -1,6 +1,3 @@
-using LORRAVIACore.UI.FreeForm;
-using LORRAVIACore.UI.MVVM;
-using Dallatix.Scripting.RPCSupport;
 using System.Windows;
 
 namespace LORRAVIA
@@ -21,7 +18,7 @@ namespace LORRAVIA
         // Any other failing result returns false without telling the user anything.
         switch (jv.Res)
         {
-          case StagedJointValidation.ValidationResult.Error:
+          case StagedJointValidation.ValidationResult.NotRun:
             {
               MessageBox.Show(jv.Msg);
               break;

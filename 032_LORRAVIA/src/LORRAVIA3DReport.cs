@@ -1,5 +1,3 @@
-using CADModel;
-using LORRAVIACore;
 
 namespace LORRAVIA
 {

@@ -7,11 +7,6 @@ using EyeshotExtensions;
 using MathNet.Numerics.Distributions;
 using OpenGL;
 using LORRAVIA.Contour;
-using LORRAVIAActions;
-using LORRAVIAApplication;
-using LORRAVIACommands;
-using LORRAVIACore;
-using LORRAVIAModel;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -117,9 +112,9 @@ namespace LORRAVIA
             // contour outlines only, and POLYGONS fills the polygons and draws the entity outline.
             s_DrawModeConversionMap = new Dictionary<ContourDrawMode, DrawWorks>()
             {
-                { ContourDrawMode.FILLED_OUTLINES, DrawWorks.POLYGONS | DrawWorks.CONTOUR_OUTLINE },
+                { ContourDrawMode.FILLED_OUTLINES, DrawWorks.POLYGON | DrawWorks.CONTOUR_OUTLINE },
                 { ContourDrawMode.OUTLINES, DrawWorks.CONTOUR_OUTLINE },
-                { ContourDrawMode.POLYGONS, DrawWorks.POLYGONS | DrawWorks.OUTLINE }
+                { ContourDrawMode.POLYGONS, DrawWorks.POLYGON | DrawWorks.OUTLINE }
             };
         }
         #region CONSTRUCTORS/COPY
@@ -747,7 +742,7 @@ namespace LORRAVIA
         {            
             // With contours off the result is OUTLINE only. With contours on, a mapped mode
             // overrides the default of POLYGONS plus OUTLINE.
-            var draw_works = DrawContours ? DrawWorks.POLYGONS | DrawWorks.OUTLINE : DrawWorks.OUTLINE;
+            var draw_works = DrawContours ? DrawWorks.POLYGON | DrawWorks.OUTLINE : DrawWorks.OUTLINE;
             if (s_DrawModeConversionMap.ContainsKey(draw_mode) && DrawContours)
             {
                 draw_works = s_DrawModeConversionMap[draw_mode];

@@ -33,7 +33,7 @@ namespace LORRAVIA
         /// Sets up the next long action: its title, whether it reports progress, and whether (and
         /// how) it can be cancelled.
         /// </summary>
-        public void SetupLongAction(string action_title, bool is_finite, bool can_cancel, CancelEventHandler on_cancel = null)
+        public void SetupLongAction(string action_title, bool is_finite = false, bool can_cancel = false, CancelEventHandler on_cancel = null)
         {
             _actionTitle = action_title ?? "";
             _isFinite = is_finite;

@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using System.Diagnostics;
-using static LORRAVIAIntersection;
+using static LORRAVIA.LORRAVIAIntersection;
 using Numerical = System.Numerics;
 using IGLUtil;
-using LORRAVIA.TraceToFile;
 using LORRAVIA.Piles;
 
 namespace LORRAVIA
@@ -272,7 +271,7 @@ namespace LORRAVIA
                     (var v0, var v1, var v2) = mesh.GetTriangleVertices(triIdx);
 
                     var rayTriAndCollinearIntersectionType = RayTriangleAndCollinearIntersectionType(newStartPt.to_vector3(), segVec, v0.to_vector3(), v1.to_vector3(), v2.to_vector3(), out Vector3 intersectPt);
-                    if (rayTriAndCollinearIntersectionType == LORRAVIAIntersection.RayTriangleIntersectionType.NO_INTERSECT)
+                    if (rayTriAndCollinearIntersectionType == LORRAVIAIntersection.RayTriangleIntersectionType.None)
                         continue;
 
                     var triNormal = ComputeTriangleNormal(v0, v1, v2);
@@ -333,16 +332,16 @@ namespace LORRAVIA
                 point_of_intersection = default(Vector3);
 
                 // test for ray and triangle intersection
-                bool ray_intersects_triangle = ray_triangle(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon);
+                bool ray_intersects_triangle = ray_triangle(origin, direction_normalized, v0, v1, v2, out point_of_intersection, epsilon);
                 if (ray_intersects_triangle)
-                    return RayTriangleIntersectionType.RAY_INTERSECT;
+                    return RayTriangleIntersectionType.NonCollinear;
 
                 // return if the ray's origin point does not intersect the plane of the triangle
                 var normal = (v1 - v0).cross((v2 - v0));
                 // The normal is not normalised here. Parallel rays that miss fall through to the
                 // coplanar checks.
                 if (!point_plane(origin, normal, v0, epsilon))
-                    return RayTriangleIntersectionType.NO_INTERSECT;
+                    return RayTriangleIntersectionType.None;
 
                 // detect if the ray's origin is within the triangle shape by checking if its on one or more of the vertices,
                 // or on the interior of one of the triangle sides
@@ -350,14 +349,14 @@ namespace LORRAVIA
                 {
                     // The origin lies inside a coplanar triangle, so the origin itself is the hit.
                     point_of_intersection = origin;
-                    return RayTriangleIntersectionType.POINT_INTERSECT;
+                    return RayTriangleIntersectionType.RayOriginOnTriangle;
                 }
 
-                bool ray_intersects_with_triangle_sides = ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon);
+                bool ray_intersects_with_triangle_sides = ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, out point_of_intersection, epsilon);
                 if (ray_intersects_with_triangle_sides)
-                    return RayTriangleIntersectionType.COLLINAR_RAY_INTERSECT;
+                    return RayTriangleIntersectionType.RayOnTrianglePlaneAndCollinear;
 
-                return RayTriangleIntersectionType.NO_INTERSECT;
+                return RayTriangleIntersectionType.None;
             }
         }
 

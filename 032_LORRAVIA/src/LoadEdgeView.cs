@@ -37,7 +37,7 @@ namespace LORRAVIA
             List<Point3D> pts = new List<Point3D>();
             List<Vector3D> norm = new List<Vector3D>();
             List<string> text = new List<string>();
-            List<EntityPiece> edges = geom.Where(s => s.EntityLevel == EntityLevel.Curve).ToList();
+            List<EntityPiece> edges = geom.Where(s => s.EntityLevel == EntityLevel.EDGE).ToList();
             double Stage_Magnitude = 1.0;
             // Throws if the current stage has no entry in StageFactors.
             if (props.ApplyStageFactors)
@@ -46,7 +46,7 @@ namespace LORRAVIA
                 Stage_Magnitude = props.StageFactors[curr_stage].MagnitudeFactor;
             }
 
-            if (props.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            if (props.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
             {
                 foreach (EntityPiece curve in edges)
                 {
@@ -65,7 +65,7 @@ namespace LORRAVIA
                     }
                 }
             }
-            else if (props.LoadTypeIndex == LoadConditions.LoadType.NonUniformElevation)
+            else if (props.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
             {
                 foreach (EntityPiece curve in edges)
                 {

@@ -60,7 +60,7 @@ namespace LORRAVIA
             // pairing.
             var shape_info_and_normals = new List<Tuple<Plane, List<ICurve>, Region>>();
             var face_normals = new List<Vector3D>();
-            var pieces = geom.Where(s => s.EntityLevel == EntityLevel.Face).ToList();
+            var pieces = geom.Where(s => s.EntityLevel == EntityLevel.FACE).ToList();
 
             for (int i = 0; i < pieces.Count; i++)
             {
@@ -75,7 +75,7 @@ namespace LORRAVIA
 
             props.getConstantNormal();
 
-            if (props.LoadTypeIndex == LoadConditions.LoadType.Uniform || props.LoadTypeIndex == LoadConditions.LoadType.MegaMesh)
+            if (props.LoadTypeIndex == LoadConditions.LoadType.UNIFORM || props.LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER)
             {
                 if (props.UniformLoad.Points != null && props.UniformLoad.Points.Count > 0)
                 {
@@ -105,7 +105,7 @@ namespace LORRAVIA
                     }
                 }
             }
-            else if (props.LoadTypeIndex == LoadConditions.LoadType.NonUniform)
+            else if (props.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM)
             {
                 foreach (LoadPoint p in props.NonUniformLoad.Points)
                 {
@@ -116,7 +116,7 @@ namespace LORRAVIA
                     text.Add(string.Format("{0:G4}", p.Magnitude));
                 }
             }
-            else if (props.LoadTypeIndex == LoadConditions.LoadType.NonUniformElevation)
+            else if (props.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
             {
                 foreach (LoadPoint p in props.ElevationLoad.Points)
                 {

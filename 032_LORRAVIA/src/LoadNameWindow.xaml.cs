@@ -1,4 +1,3 @@
-using LORRAVIA.Core;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;

@@ -1,19 +1,3 @@
-using CADApplication.DataAreas.ViewportLayout.LoadsView;
-using CADModel.Geometry.CADNodes;
-using CADModel.Geometry.CADNodes.AbsCADNodes;
-using CADModel.Geometry.CADNodes.CAD3DNodes.CAD3DNodes;
-using CADModel.Geometry.CADNodes.CAD3DNodes.CAD3DNodes.CAD3DNodes;
-using CADModel.Geometry.CADNodes.CAD3DNodes.OperationNodes.OperationNodes;
-using CADModel.Geometry.CADNodes.CAD3DNodes.OperationNodes.OperationNodes.PropertyAppliedToGeometryNodes;
-using CADModel.Geometry.CADNodes.CADGeometryNodes;
-using CADModel.Geometry.CADNodes.CADGeometryNodes.CADGeometryNodes.OperationGeometryNodes;
-using CADModel.Geometry.CADNodes.CADGeometryNodes.CADGeometryNodes.OperationGeometryNodes.ApplicationGeometryNodes;
-using CADModel.Geometry.CADNodes.ViewportLayout.GraphicGeometryNodes;
-using CADModel.Geometry.CADNodes.ViewportLayout.GraphicGeometryNodes.CAD3D.CAD3DNodes;
-using CADModel.Geometry.CADNodes.ViewportLayout.GraphicGeometryNodes.CAD3D.CAD3DNodes.EdgeImprintRelatedNodes;
-using CADModel.Geometry.CADNodes.ViewportLayout.GraphicGeometryNodes.CAD3D.CAD3DNodes.PolylineNodes;
-using CADModel.Geometry.CADNodes.ViewportLayout.GraphicGeometryNodes.CAD3D.CAD3DNodes.VertexImprintRelatedNodes;
-using CADModel.Geometry.EntityPieces.WrapperTypes;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Eyeshot.Translators;
@@ -22,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
-using StagesModel.Stages.StageBases;
 using LORRAVIA.StageFactors;
 
 namespace LORRAVIA
@@ -161,15 +144,15 @@ namespace LORRAVIA
         protected string constructLoadBlockName()
         {
             string name = "";
-            if (LoadNode.AppliedOn == EntityLevel.Face)
+            if (LoadNode.AppliedOn == EntityLevel.FACE)
             {
                 name = "FaceLoad";
             }
-            else if (LoadNode.AppliedOn == EntityLevel.Edge)
+            else if (LoadNode.AppliedOn == EntityLevel.EDGE)
             {
                 name = "EdgeLoad";
             }
-            else if (LoadNode.AppliedOn == EntityLevel.Vertex)
+            else if (LoadNode.AppliedOn == EntityLevel.VERTEX)
             {
                 name = "VertexLoad";
             }
@@ -206,7 +189,7 @@ namespace LORRAVIA
             }
 
             List<Entity> entities = null;
-            if (LoadNode.AppliedOn == EntityLevel.Face)
+            if (LoadNode.AppliedOn == EntityLevel.FACE)
             {
                 FaceView fv = new FaceView(LoadNode);
                 var faces = new List<EntityPiece>(fv.Faces);
@@ -257,7 +240,7 @@ namespace LORRAVIA
                     if (should_treat_simple)
                     {
                         Solid s1 = EntityOperators.MeshUtility.ConvertFromMesh(Mesh.CreatePlanar(a, Mesh.natureType.Smooth));
-                        EntityPiece p = new EntityPiece(eig, s1, EntityLevel.Face);
+                        EntityPiece p = new EntityPiece(eig, s1, EntityLevel.FACE);
                         entities = createLoadViewAndLabelsForImprintFace(CurrentProperty as LoadConditions, faces[0], p, CurrentStage, ProjectViewContext.CADProject, out labels, LabelCount, is_ponded_derived, ponded_water_totalhead, spring_mag);
                     }
                 }
@@ -270,9 +253,9 @@ namespace LORRAVIA
                 }
 
             }
-            else if (LoadNode.AppliedOn == EntityLevel.Edge) //equivalent to EntityLevel.Contour
+            else if (LoadNode.AppliedOn == EntityLevel.EDGE) //equivalent to EntityLevel.Contour
             {
-                var edges = ((Parent as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.Edge).ToList());
+                var edges = ((Parent as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.EDGE).ToList());
                 if (vthis != null)
                 {
                     //check it is really simple edge
@@ -315,7 +298,7 @@ namespace LORRAVIA
                         || ((Point3D.AreEqual(c[0], a[1], tol)) && (Point3D.AreEqual(c[1], a[0], tol))))
                         {
                             var l = new LinearPath(a);
-                            EntityPiece p = new EntityPiece(eig, l, EntityLevel.Edge);
+                            EntityPiece p = new EntityPiece(eig, l, EntityLevel.EDGE);
                             entities = createLoadViewAndLabelsForImprintEdge(CurrentProperty as LoadConditions, edges, p, CurrentStage, ProjectViewContext.CADProject, out labels, is_ponded_derived, ponded_water_totalhead, spring_mag);
                         }
                     }
@@ -326,9 +309,9 @@ namespace LORRAVIA
                     entities = createLoadViewAndLabels(CurrentProperty as LoadConditions, edges, CurrentStage, ProjectViewContext.CADProject, used_scale_factor, out labels, LabelCount, is_ponded_derived, ponded_water_totalhead, spring_mag);
                 }
             }
-            else if (LoadNode.AppliedOn == EntityLevel.Vertex) //equivalent to EntityLevel.Point
+            else if (LoadNode.AppliedOn == EntityLevel.VERTEX) //equivalent to EntityLevel.VERTEX
             {
-                var points = ((Parent as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.Vertex).ToList());
+                var points = ((Parent as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.VERTEX).ToList());
                 double used_scale_factor = scale_factor <= 0 ? ((ICAD3DProject)ProjectViewContext.CAD3DProject).GeomGraph.RelativeScaleFactor : scale_factor;
                 entities = createLoadViewAndLabels(CurrentProperty as LoadConditions, points, CurrentStage, ProjectViewContext.CADProject, used_scale_factor, out labels, LabelCount, is_ponded_derived, ponded_water_totalhead, spring_mag);
             }
@@ -376,9 +359,9 @@ namespace LORRAVIA
             // any other level.
             switch (entity_pieces.First().EntityLevel)
             {
-                case EntityLevel.Face: entities = createFaceLoad(load_property, entity_pieces, null, stage, arr_length, arr_width, scale_magnitude, out labels, proj, labelCount, is_ponded_derived, ponded_water_totalhead, spring_mag); break;
-                case EntityLevel.Edge: entities = createEdgeLoad(load_property, entity_pieces, null, stage, arr_length, arr_width, scale_magnitude, out labels, proj, is_ponded_derived, ponded_water_totalhead, spring_mag); break;
-                case EntityLevel.Vertex: entities = createVertexLoad(load_property, entity_pieces, stage, arr_length, arr_width, scale_magnitude, out labels, proj, is_ponded_derived, ponded_water_totalhead, spring_mag); break;
+                case EntityLevel.FACE: entities = createFaceLoad(load_property, entity_pieces, null, stage, arr_length, arr_width, scale_magnitude, out labels, proj, labelCount, is_ponded_derived, ponded_water_totalhead, spring_mag); break;
+                case EntityLevel.EDGE: entities = createEdgeLoad(load_property, entity_pieces, null, stage, arr_length, arr_width, scale_magnitude, out labels, proj, is_ponded_derived, ponded_water_totalhead, spring_mag); break;
+                case EntityLevel.VERTEX: entities = createVertexLoad(load_property, entity_pieces, stage, arr_length, arr_width, scale_magnitude, out labels, proj, is_ponded_derived, ponded_water_totalhead, spring_mag); break;
             }
             return entities;
         }
@@ -391,7 +374,7 @@ namespace LORRAVIA
             LoadConditions.LoadType loadType = load_property.LoadTypeIndex;
             foreach (var p in faces)
             {
-                if (p.EntityLevel == EntityLevel.Face)
+                if (p.EntityLevel == EntityLevel.FACE)
                 {
                     Mesh face;
                     if (faces.Count == 1 && simpleFace != null)
@@ -411,7 +394,7 @@ namespace LORRAVIA
                     IList<Point3D> listOfVertexToInspect = new List<Point3D>();
                     // Non-uniform arrows are drawn at the stored load points, because the display
                     // mesh vertices don't exactly match the lookup keys and would get magnitude 0.
-                    if (loadType == LoadConditions.LoadType.NonUniformLoad)
+                    if (loadType == LoadConditions.LoadType.NON_UNIFORM)
                     {
                         //the verts in the mesh is not raw vertices, it is adjusted for display. so the point cannot match in nonuniform load
                         listOfVertexToInspect = load_property.NonUniformLoad.Points.Select(lp => lp.Point.Clone() as Point3D).ToList();
@@ -452,7 +435,7 @@ namespace LORRAVIA
                     }
 
                     //ponded strip
-                    if (loadType != LoadConditions.LoadType.Ponded || (loadType == LoadConditions.LoadType.Ponded && is_ponded_derived))
+                    if (loadType != LoadConditions.LoadType.PONDED_WATER || (loadType == LoadConditions.LoadType.PONDED_WATER && is_ponded_derived))
                     {
                         for (int j = 0; j < face.Edges.Count(); j++)
                         {
@@ -683,7 +666,7 @@ namespace LORRAVIA
             LoadConditions.LoadType loadType = load_property.LoadTypeIndex;
             foreach (var p in edges)
             {
-                if (p.EntityLevel == EntityLevel.Edge) //equivalent to EntityLevel.Contour
+                if (p.EntityLevel == EntityLevel.EDGE) //equivalent to EntityLevel.Contour
                 {
                     Vector3D dir = LoadGeometryNode.getLoadDirection(load_property, p, true);
                     List<Mesh> arrowCones = new List<Mesh>();
@@ -727,9 +710,9 @@ namespace LORRAVIA
                     double dir2 = mag2 > 0 ? 1 : -1;
                     // Ponded pressure is clamped to zero above the water level; the sign is
                     // already saved in dir1/dir2, so later steps use only the length.
-                    if (loadType == LoadConditions.LoadType.Ponded && mag1 < 0)
+                    if (loadType == LoadConditions.LoadType.PONDED_WATER && mag1 < 0)
                         mag1 = 0;
-                    if (loadType == LoadConditions.LoadType.Ponded && mag2 < 0)
+                    if (loadType == LoadConditions.LoadType.PONDED_WATER && mag2 < 0)
                         mag2 = 0;
 
                     mag1 = Math.Abs(mag1);
@@ -741,7 +724,7 @@ namespace LORRAVIA
                     // One end is above water, so the outline is a triangle from the submerged end
                     // to the water-line point; midmag interpolates Z between v2 and v1, and equal
                     // Z at both ends would divide by zero.
-                    if (mag1 == 0 && loadType == LoadConditions.LoadType.Ponded)
+                    if (mag1 == 0 && loadType == LoadConditions.LoadType.PONDED_WATER)
                     {
                         Vector3D dirt = new Vector3D(v1.X - v2.X, v1.Y - v2.Y, v1.Z - v2.Z);
                         double midmag = (ponded_water_totalhead - v2.Z) / (v1.Z - v2.Z);
@@ -752,7 +735,7 @@ namespace LORRAVIA
                         outline.ColorMethod = colorMethodType.byEntity;
                         entities.Add(outline);
                     }
-                    else if (mag2 == 0 && loadType == LoadConditions.LoadType.Ponded)
+                    else if (mag2 == 0 && loadType == LoadConditions.LoadType.PONDED_WATER)
                     {
                         Vector3D dirt = new Vector3D(v1.X - v2.X, v1.Y - v2.Y, v1.Z - v2.Z);
                         double midmag = (ponded_water_totalhead - v2.Z) / (v1.Z - v2.Z);
@@ -763,7 +746,7 @@ namespace LORRAVIA
                         outline.ColorMethod = colorMethodType.byEntity;
                         entities.Add(outline);
                     }
-                    else if (!(mag1 == 0 && mag2 == 0 && loadType == LoadConditions.LoadType.Ponded))
+                    else if (!(mag1 == 0 && mag2 == 0 && loadType == LoadConditions.LoadType.PONDED_WATER))
                     {
                         //create line
                         devDept.Eyeshot.Entities.LinearPath outline = new devDept.Eyeshot.Entities.LinearPath(new List<Point3D>() { v1, w1, w2, v2 });
@@ -802,7 +785,7 @@ namespace LORRAVIA
             List<Entity> arrowLines = new List<Entity>();
             foreach (var p in pts)
             {
-                if (p.EntityLevel == EntityLevel.Vertex) //equivalent to EntityLevel.Point
+                if (p.EntityLevel == EntityLevel.VERTEX) //equivalent to EntityLevel.VERTEX
                 {
                     Vector3D dir = LoadGeometryNode.getLoadDirection(load_property, p, true);
 
@@ -879,19 +862,19 @@ namespace LORRAVIA
 
             switch (loadType)
             {
-                case LoadConditions.LoadType.UniformLoad: mag = load_property.UniformLoad.Magnitude; break;
-                case LoadConditions.LoadType.SpringLoad: mag = spring_mag; break;
-                case LoadConditions.LoadType.NonUniformLoad:
-                case LoadConditions.LoadType.Elevation:
+                case LoadConditions.LoadType.UNIFORM: mag = load_property.UniformLoad.Magnitude; break;
+                case LoadConditions.LoadType.SPRING: mag = spring_mag; break;
+                case LoadConditions.LoadType.NON_UNIFORM:
+                case LoadConditions.LoadType.ELEVATION:
                     // Looks up the exact point in the table; a point that isn't in it, like a mesh
                     // vertex shifted for display, gets magnitude 0.
-                    IDictionary<Point3D, LoadPoint> p2l = (load_property.LoadTypeIndex == LoadConditions.LoadType.NonUniformLoad) ? load_property.NonUniformLoad.PointsLookup : load_property.ElevationLoad.PointsLookup;
+                    IDictionary<Point3D, LoadPoint> p2l = (load_property.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM) ? load_property.NonUniformLoad.PointsLookup : load_property.ElevationLoad.PointsLookup;
                     if (p2l.ContainsKey(point))
                     {
                         mag = p2l[point].Magnitude;
                     }
                     break;
-                case LoadConditions.LoadType.Ponded:
+                case LoadConditions.LoadType.PONDED_WATER:
                     if (is_ponded_derived)
                         mag = 1; //direction only
                     else
@@ -923,7 +906,7 @@ namespace LORRAVIA
             LoadConditions.LoadType loadType = load_property.LoadTypeIndex;
             // Ponded arrows above the water level are hidden; derived ponded loads use a unit
             // magnitude only for direction and are never clamped.
-            if (loadType == LoadConditions.LoadType.Ponded && mag < 0 && !is_ponded_derived)
+            if (loadType == LoadConditions.LoadType.PONDED_WATER && mag < 0 && !is_ponded_derived)
                 mag = 0;
             mag = Math.Abs(mag);
 
@@ -954,7 +937,7 @@ namespace LORRAVIA
             }
             // Only positive magnitudes are labelled, and ponded loads never are; the label sits at
             // the arrow tail.
-            if (rmag > 0 && loadType != LoadConditions.LoadType.Ponded)
+            if (rmag > 0 && loadType != LoadConditions.LoadType.PONDED_WATER)
             {
                 devDept.Eyeshot.Labels.TextOnly textOnly = new devDept.Eyeshot.Labels.TextOnly(lineTail, labelFormat(rmag),
                     new System.Drawing.Font("Tahoma", 9), System.Drawing.Color.Black);
@@ -1079,7 +1062,7 @@ namespace LORRAVIA
         private int calculateMaxLabelCount(LoadGeometryNode node)
         {
             // Only face loads support a label count; a face that won't mesh gives 0.
-            if (node.AppliedOn != EntityLevel.Face)
+            if (node.AppliedOn != EntityLevel.FACE)
             {
                 return 0;
             }
@@ -1091,7 +1074,7 @@ namespace LORRAVIA
 
             foreach (var p in fv.Faces)
             {
-                if (p.EntityLevel == EntityLevel.Face)
+                if (p.EntityLevel == EntityLevel.FACE)
                 {
                     var face = Geometer.ConvertToMesh(p.Entity, null, false, true);
                     if (face == null)

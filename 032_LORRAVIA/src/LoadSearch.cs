@@ -31,9 +31,9 @@ namespace LORRAVIA
 
             var planes = RetrieveGeometryFromFaces(search.faces);
 
-            if ((load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) ||
-                (load_prop.LoadTypeIndex == LoadConditions.LoadType.HeightBased) ||
-                (load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform))
+            if ((load_prop.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM) ||
+                (load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION) ||
+                (load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM))
             {
                 //project & decide which points are inside.
                 //discard points that are not.
@@ -131,8 +131,8 @@ namespace LORRAVIA
 
                 if (selecteds.Count <= 0)
                 {
-                    if ((load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) ||
-                        (load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform))
+                    if ((load_prop.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM) ||
+                        (load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM))
                     {
                         //invalid load: clear container(s) and exit...
                         search.faces.Clear();
@@ -146,7 +146,7 @@ namespace LORRAVIA
 
                 points = new List<LoadPoint>(selecteds);
 
-                if (load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform)
+                if (load_prop.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM)
                 {
                     //for each point interpolate...
                     load_prop.NonUniformLoad.Points = new ObservableCollection<LoadPoint>(points);
@@ -155,7 +155,7 @@ namespace LORRAVIA
 
                     Interpolate(search.faces, load_prop.NonUniformLoad.Points, wizard_params, ref load_prop.NonUniformLoad.interpolated);
                 }
-                else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.HeightBased)
+                else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                 {
                     // Sorted highest first. For example, with highest Z 10, top magnitude 5 and
                     // delta 2, a point at Z 7 gets 5 + 2 * 3 = 11.
@@ -249,7 +249,7 @@ namespace LORRAVIA
                             double value = 0d;
                             // Vertices that cannot be interpolated get -1.0, the same value passed
                             // to the interpolator.
-                            if (interpolator.Interpolate_TINTriangulation(projected, ref value, -1.0))
+                            if (interpolator.Interpolate_TINTriangulation(projected, out value, -1.0))
                             {
                                 interpolated[k] = value;
                             }

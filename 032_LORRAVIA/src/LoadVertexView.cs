@@ -61,7 +61,7 @@ namespace LORRAVIA
 		/// </summary>
 		public virtual BoundaryBCDrawData UpdateDrawData(PropertyData prop, List<EntityPiece> geom, double point_discritization)
 		{
-			IEnumerable<EntityPiece> load_geometrys = geom.Where(s => s.EntityLevel == EntityLevel.face);
+			IEnumerable<EntityPiece> load_geometrys = geom.Where(s => s.EntityLevel == EntityLevel.FACE);
 
 			//points on the plane
 			List<Point3D> drawPts = new List<Point3D>();
@@ -85,7 +85,7 @@ namespace LORRAVIA
 				// Indexes the factors by the current stage, so that stage must have an entry.
 				magnitudeFactorTemp = props.StageFactors[s].MagnitudeFactor;
 			}
-			if (props.LoadTypeIndex == LoadConditions.LoadType.Constant)
+			if (props.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
 			{
 				foreach (EntityPiece piece in load_geometrys)
 				{
@@ -105,7 +105,7 @@ namespace LORRAVIA
 					}
 				}
 			}
-			else if (props.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+			else if (props.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
 			{
 				foreach (EntityPiece piece in load_geometrys)
 				{

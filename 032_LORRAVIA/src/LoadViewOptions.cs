@@ -1,4 +1,3 @@
-using RFCollections;
 
 namespace LORRAVIA
 {

@@ -10,12 +10,7 @@ using devDept.Graphics;
 using devDept.Geometry;
 using System.Collections;
 using System.Windows.Controls;
-using LORRAVIA.Log;
-using RFCollections;
 using LORRAVIA.StageFactors;
-using LORRAVIA.Caching;
-using LORRAVIA.Mesh;
-using LORRAVIA.Extensions;
 
 namespace LORRAVIA
 {
@@ -50,7 +45,7 @@ namespace LORRAVIA
 
 			// Textured mode is chosen when any stage has a non-empty texture name. Otherwise the
 			// renderer's default mode is used.
-			MeshRenderMode.Mode mode = (MeshRenderMode.Mode)(GeometryNode.NodeTextures.StageValues.Where((n) => !String.IsNullOrEmpty(n.Value)).Empty() ? DefaultMeshRenderer.DefaultRenderMode : MeshRenderMode.Mode.DefaultWithTexture);
+			MeshRenderMode.Mode mode = (MeshRenderMode.Mode)(GeometryNode.NodeTextures.StageValues.Where((n) => !String.IsNullOrEmpty(n.Value)).Empty() ? DefaultMeshRenderer.DefaultRenderMode : MeshRenderMode.Mode.TEXTURE_MAPPING);
 
 			RenderMode = new MeshRenderMode(mode);
 		}

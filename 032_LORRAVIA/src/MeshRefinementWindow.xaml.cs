@@ -319,7 +319,7 @@ namespace LORRAVIA
                     NotifyPropertyChanged("ElementSize");
                     // With a non-uniform distribution the offset follows the element size; for
                     // example setting a size of 2.5 also sets the offset to 2.5.
-                    if (Distribution != MeshRefinementSettings.DistributionType.uniform)
+                    if (Distribution != MeshRefinementSettings.DistributionType.UNIFORM)
                     {
                         Offset = value;
                     }

@@ -54,7 +54,7 @@ namespace LORRAVIA
         protected VolumeSkin.PartitionSettings pSet
         {
             
-            get => new VolumeSkin.PartitionSettings(VolumeSkin.PartitionSettings.Quality.Standard)
+            get => new VolumeSkin.PartitionSettings(VolumeSkin.PartitionSettings.Quality.Default)
             {
                 TSet = {ShapeQualityWeight = 1.0, OptimLevel = 10, MaxGradation = 0.1, LengthUpperBound = 1.0}
             };
@@ -102,7 +102,7 @@ namespace LORRAVIA
                 return false;
 
             return Domain.Cluster(pivots, map, merged_ipts, out var clusters) &&
-                ClusterExtension.D2Cluster(clusters, ref d2cl);
+                ClusterExtension.D2Cluster(clusters, out d2cl);
         }
     }
 

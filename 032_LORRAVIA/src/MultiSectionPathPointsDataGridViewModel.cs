@@ -1,11 +1,11 @@
 using LORRAVIA.IO.CSV;
+using LORRAVIA.CSVControls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using devDept.Geometry;
 using LORRAVIA;
-using LORRAVIA.CSVControls;
 
 namespace LORRAVIA
 {

@@ -1,14 +1,13 @@
 using devDept.Eyeshot;
+using LORRAVIA.CSVControls;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA.IO.CSV;
-using RFCollections;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
 using System.Xml.Linq;
-using LORRAVIA.CSVControls;
 using LORRAVIA;
 
 namespace LORRAVIA

@@ -32,8 +32,8 @@ namespace LORRAVIA
 		{
 			RFCPropertyTree tree_root = new RFCPropertyTree("MultiSectionPoint");
 
-			tree_root.AddNodeToRoot("X", eRFCPropertyTreeFilters.CSV);
-			tree_root.AddNodeToRoot("Y", eRFCPropertyTreeFilters.CSV);
+			tree_root.AddNodeToRoot("X", eRFCPropertyTreeFilters.NONE);
+			tree_root.AddNodeToRoot("Y", eRFCPropertyTreeFilters.NONE);
 
 			return tree_root;
 		}

@@ -1,4 +1,3 @@
-using CPL_Model;
 using DevExpress.Xpf.Grid;
 using System;
 using System.Collections.Generic;
@@ -92,7 +91,7 @@ namespace LORRAVIA
                 var ant_list = oldValue.CADProject.GeomGraph.GeometryDisplayControl.ActiveNodeList;
                 if (ant_list != null)
                 {
-                    ant_list.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(combobox.HandleActiveNodeListCollectionChanged);
+                    ((System.Collections.Specialized.INotifyCollectionChanged)ant_list).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(combobox.HandleActiveNodeListCollectionChanged);
                     ant_list.PreviewCollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(combobox.PreviewActiveNodeListCollectionChanged);
                 }
             }
@@ -120,7 +119,7 @@ namespace LORRAVIA
                     // Preview is hooked before the change handler so outgoing nodes lose their
                     // role listener before incoming nodes gain one.
                     ant_list.PreviewCollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(combobox.PreviewActiveNodeListCollectionChanged);
-                    ant_list.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(combobox.HandleActiveNodeListCollectionChanged);
+                    ((System.Collections.Specialized.INotifyCollectionChanged)ant_list).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(combobox.HandleActiveNodeListCollectionChanged);
                 }
             }
 

@@ -1,4 +1,3 @@
-using LORRAVIA.Converters;
 using System.Windows;
 
 namespace LORRAVIA

@@ -4,13 +4,8 @@ using System.Collections.Generic;
 
 using LORRAVIA.UserInterface;
 
-using CSVModel;
-using LORRAVIA.File_IO;
-using LORRAVIA.GraphicsInterface;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using LORRAVIA.UserInterface.ActionDialogs;
-using LORRAVIA.Materials;
 
 namespace LORRAVIA
 {

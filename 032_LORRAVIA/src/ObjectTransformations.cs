@@ -3,7 +3,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using Region = devDept.Eyeshot.Entities.Region;
-using LORRAVIA.UI;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
 using System.Windows.Forms;
@@ -67,14 +66,14 @@ namespace LORRAVIA
             // Stays null for any mode other than CIRCLE or BOX, and the TransformBy calls below
             // then throw.
             Entity tempBox = null;
-            if (mode == BCGeometryApplicationMode.CIRCLE)
+            if (mode == BCGeometryApplicationMode.Cylinder)
                 tempBox = getBlankCircle(x, y, size_x);
-            else if (mode == BCGeometryApplicationMode.BOX)
+            else if (mode == BCGeometryApplicationMode.Box)
                 tempBox = getBlankBox(x, y, size_x, size_y, rotation_angle);
 
             // Two quarter turns are applied in sequence; swapping them gives a different
             // orientation.
-            if (view == BCGeometryApplicationDirection.RIGHT) //YZ
+            if (view == BCGeometryApplicationDirection.Right) //YZ
             {
                 Transformation r1 = new Rotation((Math.PI / 2), new Vector3D(1, 0, 0));
                 tempBox.TransformBy(r1);
@@ -82,19 +81,19 @@ namespace LORRAVIA
                 tempBox.TransformBy(r2);
             }
 
-            if (view == BCGeometryApplicationDirection.LEFT)
+            if (view == BCGeometryApplicationDirection.Left)
             {
                 Transformation r1 = new Rotation((Math.PI / 2), new Vector3D(1, 0, 0));
                 tempBox.TransformBy(r1);
                 Transformation r2 = new Rotation((Math.PI / 2), new Vector3D(0, 0, 1));
                 tempBox.TransformBy(r2);
             }
-            if (view == BCGeometryApplicationDirection.BACK)
+            if (view == BCGeometryApplicationDirection.Back)
             {
                 Transformation r1 = new Rotation((Math.PI / 2), new Vector3D(1, 0, 0));
                 tempBox.TransformBy(r1);
             }
-            if (view == BCGeometryApplicationDirection.FRONT)
+            if (view == BCGeometryApplicationDirection.Front)
             {
                 Transformation r1 = new Rotation(-(Math.PI / 2), new Vector3D(-1, 0, 0));
                 tempBox.TransformBy(r1);
@@ -102,17 +101,17 @@ namespace LORRAVIA
 
             // Only the coordinate along the view axis is taken from center_, so the outline sits
             // on the chosen face of the model.
-            if (view == BCGeometryApplicationDirection.BOTTOM || view == BCGeometryApplicationDirection.TOP)
+            if (view == BCGeometryApplicationDirection.Bottom || view == BCGeometryApplicationDirection.Top)
             {
                 var t2 = new Translation(0, 0, center_.Z);
                 tempBox.TransformBy(t2);
             }
-            else if (view == BCGeometryApplicationDirection.RIGHT || view == BCGeometryApplicationDirection.LEFT)
+            else if (view == BCGeometryApplicationDirection.Right || view == BCGeometryApplicationDirection.Left)
             {
                 var t2 = new Translation(center_.X, 0, 0);
                 tempBox.TransformBy(t2);
             }
-            else if (view == BCGeometryApplicationDirection.BACK || view == BCGeometryApplicationDirection.FRONT)
+            else if (view == BCGeometryApplicationDirection.Back || view == BCGeometryApplicationDirection.Front)
             {
                 var t2 = new Translation(0, center_.Y, 0);
                 tempBox.TransformBy(t2);
@@ -131,37 +130,37 @@ namespace LORRAVIA
             // not a Region.
             Entity pp2 = null;
 
-            if (view == BCGeometryApplicationDirection.TOP)
+            if (view == BCGeometryApplicationDirection.Top)
             {
                 double offset = (BoxSize.Z) * 1.2;
                 pp2 = ((Region)tempBox).ExtrudeAsMesh(new Vector3D(0, 0, -offset), 0, Mesh.natureType.RichSmooth);
                 pp2.Translate(0, 0, (BoxSize.Z) * .1);
             }
-            else if (view == BCGeometryApplicationDirection.BOTTOM)
+            else if (view == BCGeometryApplicationDirection.Bottom)
             {
                 double offset = (BoxSize.Z) * 1.2;
                 pp2 = ((Region)tempBox).ExtrudeAsMesh(new Vector3D(0, 0, offset), 0, Mesh.natureType.RichSmooth);
                 pp2.Translate(0, 0, -(BoxSize.Z) * .1);
             }
-            else if (view == BCGeometryApplicationDirection.BACK)
+            else if (view == BCGeometryApplicationDirection.Back)
             {
                 double offset = (BoxSize.Y) * 1.2;
                 pp2 = ((Region)tempBox).ExtrudeAsMesh(new Vector3D(0, offset, 0), 0, Mesh.natureType.RichSmooth);
                 pp2.Translate(0, -(BoxSize.Y) * .1, 0);
             }
-            else if (view == BCGeometryApplicationDirection.FRONT)
+            else if (view == BCGeometryApplicationDirection.Front)
             {
                 double offset = (BoxSize.Y) * 1.2;
                 pp2 = ((Region)tempBox).ExtrudeAsMesh(new Vector3D(0, -offset, 0), 0, Mesh.natureType.RichSmooth);
                 pp2.Translate(0, BoxSize.Y * .1, 0);
             }
-            else if (view == BCGeometryApplicationDirection.RIGHT)
+            else if (view == BCGeometryApplicationDirection.Right)
             {
                 double offset = (BoxSize.X) * 1.2;
                 pp2 = ((Region)tempBox).ExtrudeAsMesh(new Vector3D(offset, 0, 0), 0, Mesh.natureType.RichSmooth);
                 pp2.Translate(-(BoxSize.X) * .1, 0, 0);
             }
-            else if (view == BCGeometryApplicationDirection.LEFT)
+            else if (view == BCGeometryApplicationDirection.Left)
             {
                 double offset = (BoxSize.X) * 1.2;
                 pp2 = ((Region)tempBox).ExtrudeAsMesh(new Vector3D(-offset, 0, 0), 0, Mesh.natureType.RichSmooth);
@@ -194,34 +193,34 @@ namespace LORRAVIA
             var lineCenter = ((Point3D)(min + max)) / 2;
             new Plane(lineCenter, new Vector3D(0, 0, -1));
 
-            if (view == BCGeometryApplicationDirection.TOP)
+            if (view == BCGeometryApplicationDirection.Top)
             {
                 // TOP uses max.Z and BOTTOM uses min.Z. In the other pairs RIGHT and BACK take the
                 // min side, while LEFT and FRONT take the max side.
                 lineCenter.Z = max.Z;
             } 
-            else if (view == BCGeometryApplicationDirection.BOTTOM)
+            else if (view == BCGeometryApplicationDirection.Bottom)
             {
                 lineCenter.Z = min.Z;
                 new Plane(lineCenter, new Vector3D(0, 0, 1));
 
             }
-            else if (view == BCGeometryApplicationDirection.RIGHT)
+            else if (view == BCGeometryApplicationDirection.Right)
             {
                 lineCenter.X = min.X;
                 new Plane(lineCenter, new Vector3D(-1, 0, 0));
             }
-            else if (view == BCGeometryApplicationDirection.LEFT)
+            else if (view == BCGeometryApplicationDirection.Left)
             {
                 lineCenter.X = max.X;
                 new Plane(lineCenter, new Vector3D(1, 0, 0));
             }
-            else if (view == BCGeometryApplicationDirection.BACK)
+            else if (view == BCGeometryApplicationDirection.Back)
             {
                 lineCenter.Y = min.Y;
                 new Plane(lineCenter, new Vector3D(0, 1, 0));
             }
-            else if (view == BCGeometryApplicationDirection.FRONT)
+            else if (view == BCGeometryApplicationDirection.Front)
             {
                 lineCenter.Y = max.Y;
                 new Plane(lineCenter, new Vector3D(0, -1, 0));

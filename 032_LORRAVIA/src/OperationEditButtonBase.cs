@@ -1,12 +1,9 @@
-using CM2Util.VolumeSkin;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
-using LORRAVIA.Controls;
 using LORRAVIA.UserInterface;
-using LORRAVIAApplication;
 using RFCCollections;
 using System;
 using System.Collections.Generic;
@@ -67,13 +64,13 @@ namespace LORRAVIA
 				// keeps a replaced context from still re-evaluating the enabled state.
 				if (args.OldValue is TransformationNode transformationNode)
 					foreach (CAD3DNode childNode in transformationNode.Children)
-						childNode.Children.CollectionChanged -= OnGrandchildrenChanged;
+						((System.Collections.Specialized.INotifyCollectionChanged)childNode.Children).CollectionChanged -= OnGrandchildrenChanged;
 			}
 			if (args.NewValue != null)
 			{
 				if (args.NewValue is TransformationNode transformationNode)
 					foreach (CAD3DNode childNode in transformationNode.Children)
-						childNode.Children.CollectionChanged += OnGrandchildrenChanged;
+						((System.Collections.Specialized.INotifyCollectionChanged)childNode.Children).CollectionChanged += OnGrandchildrenChanged;
 			}
 		}
 

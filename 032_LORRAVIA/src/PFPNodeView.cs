@@ -5,8 +5,7 @@ namespace LORRAVIA {
     using System.Linq;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
-    using RFCUserInterface;
-    using RFCUserInterface.Model.StagedDataModel;
+    using LORRAVIA.UserInterface;
 
 
     /// <summary>

@@ -4,7 +4,6 @@ namespace LORRAVIA {
     using System;
     using System.Collections.Generic;
     using devDept.Geometry;
-    using RFCUserInterface.Model.Systems;
 
     /// <summary>
     /// Draws many supports as one shared block under a unique ID, with its entities rebuilt for

@@ -1,8 +1,5 @@
 namespace LORRAVIA {
     using System.ComponentModel;
-    using RFCCore;
-    using RFCCore.Rendering;
-    using RFCUserInterface.Model.Systems;
 
     /// <summary>
     /// View options for a support. Flip direction writes straight through to the node's application

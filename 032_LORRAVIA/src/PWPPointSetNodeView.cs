@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using RFCCore.Units;
 using UnitParsingConverter;
 using System.Windows.Media;
 using devDept.Geometry;
@@ -321,15 +320,15 @@ namespace LORRAVIA
         /// </summary>
         public static AxisDirection DisplacementTypeToAxisDirection(DisplacementType type)
         {
-            if (type.Equals(DisplacementType.RestrainX)) return AxisDirection.X;
-            if (type.Equals(DisplacementType.RestrainY)) return AxisDirection.Y;
-            if (type.Equals(DisplacementType.RestrainZ)) return AxisDirection.Z;
-            if (type.Equals(DisplacementType.RestrainXY)) return AxisDirection.XY;
-            if (type.Equals(DisplacementType.RestrainXZ)) return AxisDirection.XZ;
-            if (type.Equals(DisplacementType.RestrainYZ)) return AxisDirection.YZ;
-            if (type.Equals(DisplacementType.RestrainXYZ)) return AxisDirection.XYZ;
-            if (type.Equals(DisplacementType.RestrainInNormal)) return AxisDirection.NORMAL;
-            if (type.Equals(DisplacementType.Free)) return AxisDirection.FREE;
+            if (type.Equals(DisplacementType.RESTRAIN_X)) return AxisDirection.X;
+            if (type.Equals(DisplacementType.RESTRAIN_Y)) return AxisDirection.Y;
+            if (type.Equals(DisplacementType.RESTRAIN_Z)) return AxisDirection.Z;
+            if (type.Equals(DisplacementType.RESTRAIN_XY)) return AxisDirection.XY;
+            if (type.Equals(DisplacementType.RESTRAIN_XZ)) return AxisDirection.XZ;
+            if (type.Equals(DisplacementType.RESTRAIN_YZ)) return AxisDirection.YZ;
+            if (type.Equals(DisplacementType.RESTRAIN_XYZ)) return AxisDirection.XYZ;
+            if (type.Equals(DisplacementType.RESTRAIN_NORMAL)) return AxisDirection.NORMAL;
+            if (type.Equals(DisplacementType.FREE_XYZ)) return AxisDirection.FREE;
             else return AxisDirection.PERPENDICULAR_TO_NORMAL;
         }
 

@@ -1,14 +1,11 @@
 using System;
+using LORRAVIAInterpolation;
 using System.Windows;
 using System.Windows.Media;
 
 using System.ComponentModel;
-using LORRAVIAInterpolation;
 using System.ComponentModel.Design.Serialization;
-using CADModel.Utils;
-using LORRAVIA.CollectionStructures;
 using LORRAVIA.UserInterface;
-using LORRAVIA.UserInterface.CollectionViews;
 
 namespace LORRAVIA
 {

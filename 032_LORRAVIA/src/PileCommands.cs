@@ -1,4 +1,3 @@
-using LORRAVIA.Collections;
 using LORRAVIA.ImportStructuralElementsFromCSV;
 using LORRAVIA.Piles;
 using LORRAVIA.UserInterface;

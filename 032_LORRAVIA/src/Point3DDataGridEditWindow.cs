@@ -1,8 +1,6 @@
-using CADApplication;
-using CSVControls;
 using devDept.Eyeshot.Entities;
-using devDept.Geometry;
 using LORRAVIA.CSVControls;
+using devDept.Geometry;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.UserInterface;
 using System;

@@ -1,19 +1,14 @@
 namespace LORRAVIA
 {
     /// <summary>
-    /// The commands of drawing polylines in the 3D view: the polylines being drawn, and the mouse
-    /// events of the view passed to a drawing interaction while it runs.
+    /// The commands of drawing polylines in the 3D view: the mouse events of the view passed to a
+    /// drawing interaction while it runs.
     /// </summary>
     public class PolylineCommands : CommandList
     {
         public PolylineCommands(Workspace ws) : base(ws)
         {
         }
-
-        /// <summary>
-        /// The polylines being drawn, with their operations and interactions.
-        /// </summary>
-        public PolylineCollection Polylines { get; protected set; }
 
         /// <summary>
         /// Passes (enable true) or stops passing the mouse moves and clicks of the active

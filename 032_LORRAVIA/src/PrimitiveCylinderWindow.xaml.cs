@@ -16,10 +16,6 @@ using devDept.Eyeshot.Translators;
 using devDept.Graphics;
 
 using LORRAVIA.UserInterface;
-using LORRAVIA.Settings;
-using LORRAVIA.Conversion;
-using LORRAVIA.EventArgs;
-using LORRAVIA.Units;
 
 namespace LORRAVIA {
 	/// <summary>

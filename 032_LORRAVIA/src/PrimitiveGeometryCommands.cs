@@ -8,12 +8,10 @@ using devDept.Geometry;
 using System.Windows;
 using LORRAVIA.UserInterface;
 using System.Data;
-using LORRAVIA.Render;
 using LORRAVIA.ViewModel;
 using devDept.Eyeshot;
 using Environment = System.Environment;
 using DevExpress.Xpf.Docking;
-using LORRAVIA.FEModule;
 using EntityOperators;
 
 namespace LORRAVIA
@@ -1277,7 +1275,7 @@ namespace LORRAVIA
                     if (win != null)
                     {
                         IViewIndependentEntityWrapper piece = (project as ICAD3DProject).GeomGraph?.GeometryDisplayControl?.Guide?.GuidePiece as IViewIndependentEntityWrapper;
-                        result = piece != null && piece.EntityLevel == EntityLevel.Face;
+                        result = piece != null && piece.EntityLevel == EntityLevel.FACE;
                     }
                 }
             }

@@ -27,8 +27,8 @@ namespace LORRAVIA
     {
         /////////////////////// Member Variables ///////////////////////
 
-        private SphereCreationMethods _method = SphereCreationMethods.RadiusAndSegments;
-        private SphereShapes _shape = SphereShapes.BasicSphere;
+        private SphereCreationMethods _method = SphereCreationMethods.UV_SPHERE;
+        private SphereShapes _shape = SphereShapes.ICOSAHEDRON;
         private int _recursion = 4;
         private bool _clockwise = false;
         public EventHandler DataChanged;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Window = System.Windows.Window;
 using Dallatix;
-using Dallatix.Localization;
 using UnitParsingConverter;
 
 namespace LORRAVIA

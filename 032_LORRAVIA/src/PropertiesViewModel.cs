@@ -39,7 +39,7 @@ namespace LORRAVIA
             // view changes.
             if (_project != null)
             {
-                _project.GeomGraph.GeometryDisplayControl.ActiveNodeList.CollectionChanged += OnActiveNodeListCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)_project.GeomGraph.GeometryDisplayControl.ActiveNodeList).CollectionChanged += OnActiveNodeListCollectionChanged;
                 _project.GeomGraph.GeometryDisplayControl.SelectionFinalized += OnSelectedGeometryCollectionFinalized;
                 _project.GeomGraph.GeometryDisplayControl.PropertyChangedExtended += OnEntitySelectionChanged;
                 _project.GeomGraph.GeometryDisplayControl.SelectionStateChangedEvent += OnSelectionStateChanged;
@@ -64,7 +64,7 @@ namespace LORRAVIA
                 {
                     if (previousProject != null)
                     {
-                        previousProject.GeomGraph.GeometryDisplayControl.ActiveNodeList.CollectionChanged -= OnActiveNodeListCollectionChanged;
+                        ((System.Collections.Specialized.INotifyCollectionChanged)previousProject.GeomGraph.GeometryDisplayControl.ActiveNodeList).CollectionChanged -= OnActiveNodeListCollectionChanged;
                         previousProject.GeomGraph.GeometryDisplayControl.SelectionFinalized -= OnSelectedGeometryCollectionFinalized;
                         previousProject.GeomGraph.GeometryDisplayControl.PropertyChangedExtended -= OnEntitySelectionChanged;
                         previousProject.GeomGraph.GeometryDisplayControl.SelectionStateChangedEvent -= OnSelectionStateChanged;
@@ -72,7 +72,7 @@ namespace LORRAVIA
 
                     if (_project != null)
                     {
-                        _project.GeomGraph.GeometryDisplayControl.ActiveNodeList.CollectionChanged += OnActiveNodeListCollectionChanged;
+                        ((System.Collections.Specialized.INotifyCollectionChanged)_project.GeomGraph.GeometryDisplayControl.ActiveNodeList).CollectionChanged += OnActiveNodeListCollectionChanged;
                         _project.GeomGraph.GeometryDisplayControl.SelectionFinalized += OnSelectedGeometryCollectionFinalized;
                         _project.GeomGraph.GeometryDisplayControl.PropertyChangedExtended += OnEntitySelectionChanged;
                         _project.GeomGraph.GeometryDisplayControl.SelectionStateChangedEvent += OnSelectionStateChanged;
@@ -126,21 +126,21 @@ namespace LORRAVIA
 
                     switch (gdc.EntityLevelSelectionFilter)
                     {
-                        case EntityLevel.Entity:
+                        case EntityLevel.ENTITY:
                             ret = "Entities";
                             break;
-                        case EntityLevel.Face:
+                        case EntityLevel.FACE:
                             ret = "Faces";
                             break;
-                        case EntityLevel.Edge:
-                        case EntityLevel.ViewEdge:
+                        case EntityLevel.EDGE:
+                        case EntityLevel.AUTO_EDGE:
                             ret = "Edges";
                             break;
-                        case EntityLevel.Vertex:
-                        case EntityLevel.ViewVertex:
+                        case EntityLevel.VERTEX:
+                        case EntityLevel.AUTO_VERTEX:
                             ret = "Vertices";
                             break;
-                        case EntityLevel.All:
+                        case EntityLevel.ANY:
                             ret = "Face, Edge, Vertex";
                             break;
                         default:

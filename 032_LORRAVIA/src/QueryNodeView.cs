@@ -1,4 +1,3 @@
-using RFCCore.Units;
 using System.Collections.Generic;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;

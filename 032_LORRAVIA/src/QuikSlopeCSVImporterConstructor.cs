@@ -1,7 +1,5 @@
-using LORRAVIA.CSVControls;
-using Dallatix.CSVFileParser;
-using Dallatix.CSVFileParser.View.ViewModel;
 using System;
+using LORRAVIA.CSVControls;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using Dallatix.TerrainGeneration.UI;
 
 namespace LORRAVIA
 {

@@ -1,4 +1,3 @@
-using CPL_Model;
 using DevExpress.Xpf.Grid;
 using System;
 using System.Collections.Generic;

@@ -107,13 +107,13 @@ namespace LORRAVIA
             {
                 if (this.RSet != null)
                 {
-                    return this.RSet.AutoResolution ? CM2Util.RemeshSettings.Resolution.auto : CM2Util.RemeshSettings.Resolution.custom;
+                    return this.RSet.AutoResolution ? CM2Util.RemeshSettings.Resolution.Auto : CM2Util.RemeshSettings.Resolution.Custom;
                 }
-                else { return CM2Util.RemeshSettings.Resolution.auto; }
+                else { return CM2Util.RemeshSettings.Resolution.Auto; }
             }
             set 
             {
-                var auto_res = (value == CM2Util.RemeshSettings.Resolution.auto);
+                var auto_res = (value == CM2Util.RemeshSettings.Resolution.Auto);
                 if (auto_res != this.RSet.AutoResolution)
                 {
                     this.RSet.AutoResolution = auto_res;
@@ -125,7 +125,7 @@ namespace LORRAVIA
 
         public bool IsResolutionCustom
         {
-            get { return (this.AutoResolution == CM2Util.RemeshSettings.Resolution.custom); }
+            get { return (this.AutoResolution == CM2Util.RemeshSettings.Resolution.Custom); }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

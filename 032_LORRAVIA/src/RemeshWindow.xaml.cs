@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using RFCCore;
 using devDept.Geometry;
 using CM2Util;
 using System.Runtime;
-using CADModel;
 
 namespace LORRAVIA
 {

@@ -7,7 +7,6 @@ using devDept.Eyeshot;
 using System.Windows;
 using LORRAVIA.UserInterface;
 using LORRAVIA;
-using LORRAVIA.Enumerations;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;

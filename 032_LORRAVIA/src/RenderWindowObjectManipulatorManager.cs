@@ -16,7 +16,7 @@ namespace LORRAVIA
     /// </summary>
     public class RenderWindowObjectManipulatorManager
     {
-        private Model _vl;
+        private devDept.Eyeshot.Model _vl;
         ObjectManipulatorPartProperties _omPartDisable;
         ObjectManipulatorPartProperties _omPartTranslateBackup;
         ObjectManipulatorPartProperties _omPartTranslateXBackup;
@@ -46,7 +46,7 @@ namespace LORRAVIA
         /// bring back the scene's own settings; reversing the order would save the disabled state
         /// instead.
         /// </summary>
-        public RenderWindowObjectManipulatorManager(Model vl)
+        public RenderWindowObjectManipulatorManager(devDept.Eyeshot.Model vl)
         {
             _vl = vl;
             save_part_properties();

@@ -1,16 +1,13 @@
 using System;
 using System.Linq;
 using System.ComponentModel;
-using LORRAVIABackgroundWorkerModel;
 using System.Windows;
 using System.Collections.Generic;
 
 using LORRAVIA.StageFactors;
 using Eyeshot3DView;
-using LORRAVIA.UI;
 using CM2Util;
 
-using CSVModel;
 namespace LORRAVIA
 {
     public class RetriangulateExternalUIC : ExternalGeometryUIC, ICommandLineUIC
@@ -49,7 +46,7 @@ namespace LORRAVIA
                 }
                 
                 
-                var args_ = new GeomProcArgs(VolumeSkin.PartitionSettings.Quality.Conforming, null, win.RSet);
+                var args_ = new GeomProcArgs(VolumeSkin.PartitionSettings.Quality.High, null, win.RSet);
                 var action = new RetriangulateExternalAction(GeomGraph, gns) { GeomArgs = args_ };
                 // Interrupt support is enabled so the cancel handler passed to DoActionAsync can
                 // stop the operation.

@@ -335,25 +335,25 @@ namespace LORRAVIA
             bool validSelection = false;
             if (this._selectedEntities.Count == 1)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Line)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.EDGE)
                 {
                     validSelection = true;
                 }
-                else if (this._selectedEntities[0].EntityLevel == EntityLevel.Triangle)
+                else if (this._selectedEntities[0].EntityLevel == EntityLevel.FACE)
                 {
                     validSelection = true;
                 }
             }
             else if (this._selectedEntities.Count == 2)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX)
                 {
                     validSelection = true;
                 }
             }
             else if (this._selectedEntities.Count == 3)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point && this._selectedEntities[2].EntityLevel == EntityLevel.Point)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[2].EntityLevel == EntityLevel.VERTEX)
                 {
                     validSelection = true;
                 }
@@ -372,7 +372,7 @@ namespace LORRAVIA
             // and start-to-end becomes the axis.
             if (this._selectedEntities.Count == 1)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Line)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.EDGE)
                 {
                     LinearPath linearPath = this._selectedEntities[0].Entity as LinearPath;
                     // A Line-level entity that is not a LinearPath leaves both points null, which
@@ -380,7 +380,7 @@ namespace LORRAVIA
                     startPoint = linearPath?.StartPoint;
                     endPoint = linearPath?.EndPoint;
                 }
-                else if (this._selectedEntities[0].EntityLevel == EntityLevel.Triangle)
+                else if (this._selectedEntities[0].EntityLevel == EntityLevel.FACE)
                 {
                     // Face case: the axis starts at the face center and runs along its normal. Its
                     // length is the largest bounding-box dimension of the owning entity, so the
@@ -393,7 +393,7 @@ namespace LORRAVIA
             }
             else if (this._selectedEntities.Count == 2)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX)
                 {
                     startPoint = (this._selectedEntities[0].Entity as Point).Position;
                     endPoint = (this._selectedEntities[1].Entity as Point).Position;
@@ -401,7 +401,7 @@ namespace LORRAVIA
             }
             else if(this._selectedEntities.Count == 3)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point && this._selectedEntities[2].EntityLevel == EntityLevel.Point)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[2].EntityLevel == EntityLevel.VERTEX)
                 {
                     Point3D A = (this._selectedEntities[0].Entity as Point).Position;
                     Point3D B = (this._selectedEntities[1].Entity as Point).Position;
@@ -411,8 +411,8 @@ namespace LORRAVIA
                     // (0,1,0) give the centroid (1/3,1/3,0) and a length of 0.5. Collinear points
                     // give area 0, so the end equals the start.
                     Vector3D normal = new Vector3D(A, B, C);
-                    startPoint = Triangle.Centroid(A, B, C);
-                    double length = Triangle.Area(A, B, C);
+                    startPoint = devDept.Eyeshot.Entities.Triangle.Centroid(A, B, C);
+                    double length = devDept.Eyeshot.Entities.Triangle.Area(A, B, C);
                     endPoint = new Point3D(startPoint.X + length * normal.X, startPoint.Y + length * normal.Y, startPoint.Z + length * normal.Z);
                 }
             }

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
-using LORRAVIA.Persistence;
 using System.Collections.Generic;
 using System.Windows.Input;
 

@@ -187,7 +187,7 @@ namespace LORRAVIA
         public double AngleRadians {
             get {
                 double a = Angle;
-                if (AngleUnit == EyeshotExtensions.labelledAngularUnitsType.Degrees) {
+                if (AngleUnit == EyeshotExtensions.labelledAngularUnitsType.DEGREES) {
                     a = Utility.DegToRad(a);
                 }
 

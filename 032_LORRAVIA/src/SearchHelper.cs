@@ -46,7 +46,7 @@ namespace LORRAVIA
             var ext_leaves = new HashSet<GeometryNode>(proj_.GeomGraph.getExternalVolumeLeaves());
             // In visible-surface mode only the leaf matching the picked node is searched; when no
             // leaf matches, all external leaves stay in play.
-            if (wiz_params.bc_application_mode == BCGeometryProjectionMode.Visible_Surface)
+            if (wiz_params.bc_application_mode == BCGeometryProjectionMode.VollumeProjection)
             {
                 var ext_leaf_list = ext_leaves.Where(i => i.UID == wizard_win.picked_geometry_node.UID).ToList();
                 if (ext_leaf_list.Count > 0)
@@ -82,7 +82,7 @@ namespace LORRAVIA
                     continue;
 
                 List<int> mapping_face_inverse = null;
-                var result = AuxiliaryImprinter.DoImprint(proj_.GeomGraph, primitive_operand, sub_class, ref mapping_face_inverse);
+                var result = AuxiliaryImprinter.DoImprint(proj_.GeomGraph, primitive_operand, sub_class, out mapping_face_inverse);
                 if (result.Item1 == null)
                     continue;
 
@@ -143,8 +143,6 @@ namespace LORRAVIA
 
             var all_possible_faces = new HashSet<EntityPiece>();
 
-            var g = new Geometer();
-
             // Holds plane, boundary segments and region per face, indexed like selectedFaces.
             var curves = new List<Tuple<Plane, List<ICurve>, Region>>();
             Plane plane = null;
@@ -152,7 +150,7 @@ namespace LORRAVIA
             Region region = null;
             for (int i = 0; i < selectedFaces.Count; ++i)
             {
-                Geometer.getFaceGeometry(selectedFaces[i], ref plane, ref curve_segs, ref region);
+                Geometer.getFaceGeometry(selectedFaces[i], out plane, out curve_segs, out region);
                 curves.Add(new Tuple<Plane, List<ICurve>, Region>(plane, curve_segs, region));
             }
 
@@ -257,7 +255,7 @@ namespace LORRAVIA
             curves.Clear();
             for (int i = 0; i < selectedFaces.Count; ++i)
             {
-                Geometer.getFaceGeometry(selectedFaces[i], ref plane, ref curve_segs, ref region);
+                Geometer.getFaceGeometry(selectedFaces[i], out plane, out curve_segs, out region);
                 curves.Add(new Tuple<Plane, List<ICurve>, Region>(plane, curve_segs, region));
             }
 
@@ -268,7 +266,7 @@ namespace LORRAVIA
             // Non-conformal mode: each preview point is cast along the counter search direction
             // onto the first face it hits in front of it (small negative tolerance 1e-10), then
             // refined to the triangle it lands in.
-            if (wiz_params.bc_spacing_mode != BCGeometrySpacingMode.Conformal)
+            if (wiz_params.bc_spacing_mode != BCGeometrySpacingMode.UVParametrization)
             {
                 for (var i = 0; i < pattern_points.Count; ++i)
                 {
@@ -330,7 +328,7 @@ namespace LORRAVIA
                 return;
             }
 
-            if (wiz_params.bc_spacing_mode == BCGeometrySpacingMode.Conformal)
+            if (wiz_params.bc_spacing_mode == BCGeometrySpacingMode.UVParametrization)
             {
                 
 
@@ -338,7 +336,7 @@ namespace LORRAVIA
 
                 for (int j = 0; j < selectedFaces.Count; ++j)
                 {
-                    Geometer.getFaceGeometry(selectedFaces[j], ref plane, ref curve_segs, ref region);
+                    Geometer.getFaceGeometry(selectedFaces[j], out plane, out curve_segs, out region);
                     curves.Add(new Tuple<Plane, List<ICurve>, Region>(plane, curve_segs, region));
                 }
 
@@ -408,7 +406,7 @@ namespace LORRAVIA
                 // These writes go to the caller's properties: face-normal bolts of length 50 along
                 // a two-point path, with unbounded row counts and unit spacing until overridden
                 // below.
-                AppProps.Orientation = LineElementProperty.OrientationType.FaceNormal;
+                AppProps.Orientation = LineElementProperty.OrientationType.NORMAL;
                 AppProps.vector = new Vector3D(0, 0, 1);
                 AppProps.Length = 50;
                 AppProps.AutoRemoveInExcavated = false;
@@ -432,7 +430,7 @@ namespace LORRAVIA
 
                 PatternSpecification pattern = new PatternSpecification();
 
-                pattern.Type = PatternSpecification.PatternType.Curvilinear;
+                pattern.Type = PatternSpecification.PatternType.PATH;
                 pattern.HorizontalOffset = 0;
                 pattern.VerticalOffset = 0;
                 pattern.VerticalSpacing = wizard_win.bolt_application_prop.VerticalSpacing;
@@ -444,7 +442,7 @@ namespace LORRAVIA
                 string comm_stat = null;
                 // A non-empty status from path configuration is shown to the user, and the pattern
                 // is still attempted.
-                applyTo.ConfigurePrimary(base_path, ref comm_stat);
+                applyTo.ConfigurePrimary(base_path, out comm_stat);
                 if (!string.IsNullOrEmpty(comm_stat))
                 {
                     MessageBox.Show(comm_stat);
@@ -456,7 +454,7 @@ namespace LORRAVIA
                 // from AppProps.
                 patternSpec.HorizontalSpacing = wizard_win.bolt_application_prop.HorizontalSpacing;
                 patternSpec.VerticalSpacing = wizard_win.bolt_application_prop.VerticalSpacing;
-                patternSpec.Type = PatternSpecification.PatternType.Linear;
+                patternSpec.Type = PatternSpecification.PatternType.GRID;
                 applyTo.CreatePattern(patternSpec);
 
                 // On success the pattern vertices replace the preview points, with the piece map

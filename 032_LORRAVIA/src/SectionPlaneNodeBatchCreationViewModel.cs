@@ -58,7 +58,7 @@ namespace LORRAVIA
 			get
 			{
 				return _section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.DEFINED_AS_DRAWN || 
-					   _section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.MULTIPLE_SECTIONS
+					   _section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.SECTIONS_PER_SEGMENT
 					? System.Windows.Visibility.Visible
 					: System.Windows.Visibility.Collapsed;
 			}
@@ -67,7 +67,7 @@ namespace LORRAVIA
 		{
 			get
 			{
-				return _section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.MULTIPLE_SECTIONS
+				return _section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.SECTIONS_PER_SEGMENT
 					? System.Windows.Visibility.Visible
 					: System.Windows.Visibility.Collapsed;
 			}
@@ -438,7 +438,7 @@ namespace LORRAVIA
 				_update_section_preview_model_timer = null;
 			}
 
-			if (_section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.MULTIPLE_SECTIONS)
+			if (_section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.SECTIONS_PER_SEGMENT)
 			{
 				refreshPreviewedSections();
 			}
@@ -471,8 +471,8 @@ namespace LORRAVIA
 			Viewport3D overview_viewport = model_preview_viewport_layout.add_viewport3d();
 			overview_viewport.InitialView = viewType.Dimetric;
 
-			model_viewport.toolbar = ButtonType.MaximizeViewingWindow | ButtonType.Pan | ButtonType.ZoomWindow | ButtonType.Zoom;
-			overview_viewport.toolbar = ButtonType.MaximizeViewingWindow | ButtonType.SmoothOnOff | ButtonType.Pan | ButtonType.Zoom;
+			model_viewport.set_toolbar(ButtonType.Pan | ButtonType.ZoomWindow | ButtonType.Zoom);
+			overview_viewport.set_toolbar(ButtonType.Pan | ButtonType.Zoom);
 			model_viewport.CoordinateSystemIcon.Visible = true;
 			
 			GridLayout grid_layout = new GridLayout(2, 1);
@@ -568,7 +568,7 @@ namespace LORRAVIA
 			// is a preview to confirm.
 			preview_warning_visibility = output_points.Any() ? Visibility.Visible : Visibility.Collapsed;
 
-			if (section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.MULTIPLE_SECTIONS)
+			if (section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.SECTIONS_PER_SEGMENT)
 			{
 				clean_output_points(output_points, model_screen_min, model_screen_max);
 			}
@@ -614,7 +614,7 @@ namespace LORRAVIA
 			);
 			preview_warning_visibility = output_points.Any() ? Visibility.Visible : Visibility.Collapsed;
 
-			if (section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.MULTIPLE_SECTIONS)
+			if (section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.SECTIONS_PER_SEGMENT)
 			{
 				clean_output_points(output_points, _model_bounding_min, _model_bounding_max);
 			}
@@ -691,20 +691,30 @@ namespace LORRAVIA
 			update_preview_in_viewport_from_world_points(temp_point3D_list);
 		}
 
+		private static readonly Random _section_color_rng = new Random();
+
+		/// <summary>
+		/// A random opaque colour for the next new section.
+		/// </summary>
+		public static System.Drawing.Color get_next_section_color()
+		{
+			return System.Drawing.Color.FromArgb(255, _section_color_rng.Next(256), _section_color_rng.Next(256), _section_color_rng.Next(256));
+		}
+
 		protected virtual SectionPlaneNodeData CreateNewNodeData()
 		{
 			return new SectionPlaneNodeData
 			{
 				display_name = GetNextSectionName(),
 				transform_data = (_model_bounding_middle.X, _model_bounding_middle.Y, 0.0),
-				color = SectionPlaneNodeCreationViewModel.get_next_section_color()
+				color = SectionPlaneNodeBatchCreationViewModel.get_next_section_color()
 			};
 		}
 
 		private void AddNewSections()
 		{
 			if (section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.DEFINED_AS_DRAWN ||
-				section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.MULTIPLE_SECTIONS)
+				section_creation_method == MultiSectionPlaneNodeViewModel.eSectionDefinitionMethods.SECTIONS_PER_SEGMENT)
 			{
 				// Whichever preview action is enabled decides whether the output points are screen
 				// pixels or world coordinates; the two branches below must convert them

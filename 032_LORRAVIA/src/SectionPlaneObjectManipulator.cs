@@ -12,13 +12,13 @@ namespace LORRAVIA
     public class SectionPlaneObjectManipulator
     {
         ObjectManipulator _object_manipulator;
-        SectionPlaneNodeCreationViewModel view_model;
+        SectionPlaneNodeBatchCreationViewModel view_model;
         double _initial_section_strike_degrees;
 
         public event EventHandler DragStarted;
         public event EventHandler DragFinished;
 
-        public SectionPlaneObjectManipulator(ObjectManipulator object_manipulator, SectionPlaneNodeCreationViewModel section_node_creation_view_model)
+        public SectionPlaneObjectManipulator(ObjectManipulator object_manipulator, SectionPlaneNodeBatchCreationViewModel section_node_creation_view_model)
         {
             _object_manipulator = object_manipulator;
             view_model = section_node_creation_view_model;

@@ -1,5 +1,4 @@
 using Render;
-using MaterialEditorExtension;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -601,7 +600,7 @@ namespace LORRAVIA
             }
         }
 
-        protected void UpdateLinearPathWithTreeItem(SectionToolMultiTreeItem sectionToolMultiTreeItem, Model viewportLayout, ref LinearPath path)
+        protected void UpdateLinearPathWithTreeItem(SectionToolMultiTreeItem sectionToolMultiTreeItem, devDept.Eyeshot.Model viewportLayout, ref LinearPath path)
         {
             if (sectionToolMultiTreeItem != null)
             {
@@ -725,7 +724,7 @@ namespace LORRAVIA
             var multiSectionData = multiTreeItem.Data as MultiSectionData;
             if (multiSectionData != null)
             {
-                if (multiSectionData.CreationMode == MultiSectionData.SectionCreationMode.InterpolatedNumber)
+                if (multiSectionData.CreationMode == MultiSectionData.SectionCreationMode.TotalNumberOfSections)
                 {
                     // This is true only when the child count moves between zero and one. For
                     // example, it is true with no children and NumSections of 1, and with one
@@ -733,7 +732,7 @@ namespace LORRAVIA
                     return (multiTreeItem.Children.Count == 0 && multiSectionData.NumSections == 1 ||
                             multiTreeItem.Children.Count == 1 && multiSectionData.NumSections == 0);
                 }
-                else if (multiSectionData.CreationMode == MultiSectionData.SectionCreationMode.SegmentedInterpolated)
+                else if (multiSectionData.CreationMode == MultiSectionData.SectionCreationMode.OnEachSegment)
                 {
                     return (multiTreeItem.Children.Count == 0 && multiSectionData.NumSectionsPerSegment == 1 ||
                             multiTreeItem.Children.Count == 1 && multiSectionData.NumSectionsPerSegment == 0);
@@ -1281,13 +1280,13 @@ namespace LORRAVIA
             _section_viewport_layout = new GeneralViewportLayout();
             var section_viewport = _section_viewport_layout.add_viewport3d();
             section_viewport.as_nonrotatable_orthographic();
-            section_viewport.toolbar = ButtonType.left_top_right_new;
+            section_viewport.set_toolbar(ButtonType.Pan | ButtonType.Rotate | ButtonType.Zoom | ButtonType.ZoomFit | ButtonType.ZoomWindow);
             section_viewport.face_xy_plane();
 
             _viewport_layout = new GeneralViewportLayout();
             var viewport = _viewport_layout.add_viewport3d();
             viewport.CoordinateSystemIcon.Visible = false;
-            viewport.toolbar = ButtonType.left_top_right_new;
+            viewport.set_toolbar(ButtonType.Pan | ButtonType.Rotate | ButtonType.Zoom | ButtonType.ZoomFit | ButtonType.ZoomWindow);
 
             // Disables the default Eyeshot event handlers on a Eyeshot Viewport Layout
             _viewport_layout.DisableEyeshotMouseDragHandler = true;
@@ -1384,7 +1383,7 @@ namespace LORRAVIA
             }
         }
 
-        private void InitializeObjectManipulator(Model viewportLayout)
+        private void InitializeObjectManipulator(devDept.Eyeshot.Model viewportLayout)
         {
             if (viewportLayout != null)
             {
@@ -1527,7 +1526,7 @@ namespace LORRAVIA
         #endregion
 
         #region create/update the objectmanipulation planar mesh entity
-        private Mesh CreatePlanarMesh(Transformation transformation, double width, double height, int transparency, Color color, string matName, Model viewportLayout)
+        private Mesh CreatePlanarMesh(Transformation transformation, double width, double height, int transparency, Color color, string matName, devDept.Eyeshot.Model viewportLayout)
         {
             // A width or height of zero or less gives no mesh, and null is returned.
             if (width > 0 && height > 0)
@@ -1569,7 +1568,7 @@ namespace LORRAVIA
 
         #region add section curves to 3D viewports
 
-        private void AddSectionCurvesTo3DViewport(IList<LinearPath> paths, Model viewportLayout, Color sectionCurveColor)
+        private void AddSectionCurvesTo3DViewport(IList<LinearPath> paths, devDept.Eyeshot.Model viewportLayout, Color sectionCurveColor)
         {
             if (paths != null && viewportLayout != null)
             {
@@ -1581,7 +1580,7 @@ namespace LORRAVIA
             }
         }
 
-        private bool ClearSectionCurvesIn3DViewport(IList<LinearPath> paths, Model viewportLayout)
+        private bool ClearSectionCurvesIn3DViewport(IList<LinearPath> paths, devDept.Eyeshot.Model viewportLayout)
         {
             bool successful = true;
             if (paths != null && viewportLayout != null)
@@ -1764,7 +1763,7 @@ namespace LORRAVIA
         #region toggle the top view
 
 
-        private void RemoveCuttingPlaneEntitiesFromViewport(IList<Mesh> cuttingPlanes, Model viewportLayout)
+        private void RemoveCuttingPlaneEntitiesFromViewport(IList<Mesh> cuttingPlanes, devDept.Eyeshot.Model viewportLayout)
         {
             if (cuttingPlanes != null && viewportLayout != null)
             {
@@ -1967,7 +1966,7 @@ namespace LORRAVIA
             UpdateLinearPathInViewport(pts, _viewport_layout, (SelectedItem.Data as SectionData).Colour.ToDrawingColor(), ref _startSectionLine);
         }
 
-        private void UpdateLinearPathInViewport(Point3D[] pts, Model viewportLayout, Color color, ref LinearPath path)
+        private void UpdateLinearPathInViewport(Point3D[] pts, devDept.Eyeshot.Model viewportLayout, Color color, ref LinearPath path)
         {
             // The path entity is created once and then reused. Later calls replace its vertices
             // and recompile it for this viewport.

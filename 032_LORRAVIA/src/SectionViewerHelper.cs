@@ -418,7 +418,7 @@ namespace LORRAVIA
                     if (gn.Role == CAD3DGraph.BOLT_ROLE &&
                         gn.ParentOperation != null &&
                         (gn.ParentOperation as PropertyApplicatorNode).AppliedProperty is BoltData &&
-                        ((gn.ParentOperation as PropertyApplicatorNode).AppliedProperty as BoltData).BoltType == BoltType.CableBolt)
+                        ((gn.ParentOperation as PropertyApplicatorNode).AppliedProperty as BoltData).BoltType == BoltType.CABLE_BOLT)
                     {
                         isNewBolt = true;
                     }
@@ -517,14 +517,14 @@ namespace LORRAVIA
                     else if (gn.Role == CAD3DGraph.LOAD_ROLE)
                     {
                         var loadGn = gn as BoundaryApplicationGeometryNode;
-                        if (loadGn.AppliedOn == EntityLevel.FACES)
+                        if (loadGn.AppliedOn == EntityLevel.FACE)
                         {
                             var lstOutlines = GetSectionCurves(loadGn.CleanEntity, transformation, sectionTolerance,
                                                                out bool planeValid, allowPlaneRepositioning);
                             valid &= planeValid;
                             if (lstOutlines != null) { gnvToPathsDict.Add(gnv, lstOutlines); }
                         }
-                        else if (loadGn.AppliedOn == EntityLevel.PATHS)
+                        else if (loadGn.AppliedOn == EntityLevel.EDGE)
                         {
                             var multiLinearPath = loadGn.CleanEntity as MultiLinearPath;
 
@@ -542,7 +542,7 @@ namespace LORRAVIA
 
                                 List<Point3D> intersectPoints = new List<Point3D>();
                                 var line = Geometer.lineSegmentPlaneIntersection(p1, p2, pt1, pt2, pt3, intersectPoints);
-                                if (line != LineSegmentPlaneIntersectionType.NoIntersection)
+                                if (line != LineSegmentPlaneIntersectionType.NONE)
                                 {
                                     isValid = true;
                                     break;
@@ -1311,7 +1311,7 @@ namespace LORRAVIA
                                           out outVerticesFromIntersect,
                                           null,
                                           out pointReference,
-                                          new IntersectSettings(IntersectSettings.Mode.BOTH),
+                                          new IntersectSettings(IntersectSettings.Mode.MultiIterations),
                                           out outNewCommonPointInfo,
                                           out op,
                                           out oe,

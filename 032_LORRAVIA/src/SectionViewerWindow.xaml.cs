@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using InputConstraint;
+using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using LORRAVIA.UserInterface;
 using LORRAVIA.ViewModel;
 using Eyeshot3DView;
@@ -18,7 +18,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Windows.Forms;
 using System.Diagnostics.Eventing.Reader;
-using LORRAVIA.project;
 
 namespace LORRAVIA
 {
@@ -88,7 +87,7 @@ namespace LORRAVIA
         {
             // The default orientation is a vertical plane, dip 90 with dip direction 180.
             PlanarDir = new PlanarDirection();
-            PlanarDir.DirectionType = PlanarDirectionType.DipDirDip;
+            PlanarDir.DirectionType = PlanarDirectionType.DIP_DIRECTION_AND_DIP;
             PlanarDir.Dip = 90;
             PlanarDir.DipDirection = 180;
 
@@ -102,7 +101,7 @@ namespace LORRAVIA
 
             _section_viewport_layout = new GeneralViewportLayout();
 			_section_viewport = _section_viewport_layout.add_viewport3d().as_nonrotatable_orthographic();
-			_section_viewport.toolbar = ButtonType.fit;
+			_section_viewport.set_toolbar(ButtonType.ZoomFit);
 			_section_viewport.face_xy_plane();
 			PlanerSectionWFH.Child = _section_viewport_layout;
 

@@ -4,9 +4,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using System.Linq;
-using static CommandLog.CommandLog;
 using Geo = devDept.Geometry;
-using static LORRAVIA.NotifyCollectionChangedUtils;
 using System.Windows;
 
 namespace LORRAVIA

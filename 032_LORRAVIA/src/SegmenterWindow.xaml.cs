@@ -1,5 +1,3 @@
-using CADModel.Attributes;
-using CADModel.Entities.Solids;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

@@ -12,8 +12,6 @@ using System.Windows;
 using System.Timers;
 using System.Windows.Threading;
 using System.Threading;
-using TextCommands;
-using RFCCore;
 
 namespace LORRAVIA
 {

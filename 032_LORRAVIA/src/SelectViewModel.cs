@@ -90,18 +90,18 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Entity);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.ENTITY);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Entity);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.ENTITY);
                 if (value != current_value)
                 {
                     // XOR flips only this flag. The check above makes sure it is flipped only when
                     // the wanted state differs, so the setter works like a set or clear.
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Entity;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.ENTITY;
                 }
             }
         }
@@ -112,16 +112,16 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Face);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.FACE);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Face);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.FACE);
                 if (value != current_value)
                 {
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Face;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.FACE;
                 }
             }
         }
@@ -132,16 +132,16 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Edge);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.EDGE);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Edge);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.EDGE);
                 if (value != current_value)
                 {
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Edge;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.EDGE;
                 }
             }
         }
@@ -152,16 +152,16 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Vertex);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.VERTEX);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Vertex);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.VERTEX);
                 if (value != current_value)
                 {
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.Vertex;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.VERTEX;
                 }
             }
         }
@@ -172,16 +172,16 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.BestEntityOrFace);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.ANY);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.BestEntityOrFace);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.ANY);
                 if (value != current_value)
                 {
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.BestEntityOrFace;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.ANY;
                 }
             }
         }
@@ -196,16 +196,16 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.None);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.NONE);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.None);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.NONE);
                 if (value != current_value)
                 {
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.None;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.NONE;
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace LORRAVIA
             {
                 if (_project != null)
                 {
-                    var selectFaceFilter = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.Face);
+                    var selectFaceFilter = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.FACE);
                 }
                 return false;
             }
@@ -231,16 +231,16 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticEdgeChainSelection);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AUTO_EDGE);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticEdgeChainSelection);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AUTO_EDGE);
                 if (value != current_value)
                 {
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.AutomaticEdgeChainSelection;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.AUTO_EDGE;
                 }
             }
         }
@@ -265,16 +265,16 @@ namespace LORRAVIA
                 bool result = false;
                 if (_project != null)
                 {
-                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticVertexBasedOnParentSelection);
+                    result = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AUTO_VERTEX);
                 }
                 return result;
             }
             set
             {
-                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AutomaticVertexBasedOnParentSelection);
+                bool current_value = _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter.HasFlag(EntityLevel.AUTO_VERTEX);
                 if (value != current_value)
                 {
-                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.AutomaticVertexBasedOnParentSelection;
+                    _project.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter ^= EntityLevel.AUTO_VERTEX;
                 }
             }
         }

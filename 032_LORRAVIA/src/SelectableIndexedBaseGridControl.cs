@@ -154,22 +154,22 @@ using LORRAVIA.UserInterface;
                 // Note, its possible none are pressed here when SelectAll/DeselectAll is true. 
                 // The reason is because one must focus the grid using focusing the head, so no keyboard 
                 // modifiers are pressed
-                var selectionModifier = SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.None;
+                var selectionModifier = SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.NONE;
 
                 // Select-all and deselect-all take precedence and ignore Ctrl and Shift.
                 if(this.ViewModel.IsSelectingAll) {
-                    selectionModifier = SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.SelectAll;
+                    selectionModifier = SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.SELECT_ALL;
 
                 } else if(this.ViewModel.IsDeselectingAll) {
-                    selectionModifier = SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.DeselectAll;
+                    selectionModifier = SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.DESELECT_ALL;
 
                 } else {
                     if(Keyboard.Modifiers.HasFlag(ModifierKeys.Control)) {
                         // Ctrl and Shift are flags and can both be set at once.
-                        selectionModifier = selectionModifier | SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.Ctrl; 
+                        selectionModifier = selectionModifier | SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.TOGGLE_ITEM; 
                     }
                     if(Keyboard.Modifiers.HasFlag(ModifierKeys.Shift)) {
-                        selectionModifier = selectionModifier | SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.Shift; 
+                        selectionModifier = selectionModifier | SelectableItemsGridUCVM<ItemVMType>.SelectionModifier.ALL_ITEMS_BETWEEN; 
                     }
                 }
 

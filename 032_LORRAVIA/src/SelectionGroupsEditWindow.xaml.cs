@@ -2,7 +2,7 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using LORRAVIAUserInterface;
+using LORRAVIA.UserInterface;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;

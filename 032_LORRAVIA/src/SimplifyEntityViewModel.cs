@@ -1,5 +1,4 @@
 using devDept.Eyeshot.Entities;
-using ImportCommandLine.XMLViewModel;
 
 namespace LORRAVIA
 {

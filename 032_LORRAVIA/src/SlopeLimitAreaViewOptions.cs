@@ -63,7 +63,7 @@ namespace LORRAVIA
         #endregion
         #region Private Variables
         private float _lineWeight = 0.0f;
-        private StipplePattern _pattern = StipplePattern.Solid;
+        private StipplePattern _pattern = StipplePattern.SOLID;
         #endregion
     }
 }

@@ -1,4 +1,3 @@
-using LORRAVIA.Rocktopple;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
@@ -439,9 +438,9 @@ namespace LORRAVIA
                 validate = validateSlopeLimits.ValidateSlopeLimit;
             }
 
-            // The starting data has no type. The two numbers 0.0 and 100.00 and both flags are
+            // The starting data takes the default type (completely inside). The two numbers 0.0 and 100.00 and both flags are
             // passed as they stand.
-            SlopeLimitData init_data = new SlopeLimitData("Slope Limit", SlopeLimitData.getSlopeLimitColor(SlopeLimitData.SlopeLimitType.None), SlopeLimitData.SlopeLimitType.None, 0.0, 100.00, false, false);
+            SlopeLimitData init_data = new SlopeLimitData("Slope Limit", SlopeLimitData.getSlopeLimitColor(SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE), SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE, 0.0, 100.00, false, false);
             SlopeLimitSurfaceViewModel slViewModel = new SlopeLimitSurfaceViewModel(init_data, inverted: false) { Validate = validate };
             var addSlopeLimitBySurfaceWindow = new AddSlopeLimitBySurfaceWindow(Application.Current.MainWindow, proj, entity_geometry, temporarySurfaces, current_limit, slViewModel);
             WorkspaceContext.AddModelessWindow(proj, addSlopeLimitBySurfaceWindow);

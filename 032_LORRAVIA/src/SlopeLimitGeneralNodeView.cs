@@ -138,16 +138,16 @@ namespace LORRAVIA
             {
                 switch ( sld.LimitType )
                 {
-                    case SlopeLimitData.SlopeLimitType.Outer:
+                    case SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_OUTSIDE:
                         // Setting Pattern raises a change event when the value differs, which can
                         // call updateView again.
-                        SLAViewOptions.Pattern = StipplePattern.Solid;
+                        SLAViewOptions.Pattern = StipplePattern.SOLID;
                         break;
-                    case SlopeLimitData.SlopeLimitType.Inner:
-                        SLAViewOptions.Pattern = StipplePattern.Dashed;
+                    case SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE:
+                        SLAViewOptions.Pattern = StipplePattern.DASH;
                         break;
-                    case SlopeLimitData.SlopeLimitType.Both:
-                        SLAViewOptions.Pattern = StipplePattern.ThickThin3;
+                    case SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INTERSECTING:
+                        SLAViewOptions.Pattern = StipplePattern.DASH_DOT;
                         break;
                 }
             }

@@ -64,7 +64,7 @@ namespace LORRAVIA
         private bool ValidateSearchType()
         {
             // Rejects CompletelyInside only when neither plan projection nor Z limits are set.
-            if (sld.plan_projection == false && sld.z_limits == false && sld.LimitType == SlopeLimitData.SlopeLimitType.CompletelyInside)
+            if (sld.plan_projection == false && sld.z_limits == false && sld.LimitType == SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE)
             {
                 return false;
             }

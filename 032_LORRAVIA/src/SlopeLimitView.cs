@@ -2,7 +2,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry; //Point3D is shared by both libraries, so will be taken from here. 
 using LORRAVIA.StageFactors;
-using LORRAVIAUserInterface;
+using LORRAVIA.UserInterface;
 using System.Drawing;
 using System.Linq;
 

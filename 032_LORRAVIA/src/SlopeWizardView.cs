@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using LORRAVIA.Legacy;
 using System.Collections.Generic;
 using System;
 using devDept.Eyeshot;
@@ -90,17 +89,17 @@ namespace LORRAVIA
             Vector3D extrusionVector = null;
             switch (data.extrusion_type)
             {
-                case SlopeWizardModel.SlopeWizardExtrusionType.ExtrusionPlane_XY:
+                case SlopeWizardModel.SlopeWizardExtrusionType.X_AXIS:
                     extrusionVector = Vector3D.AxisX;
                     break;
-                case SlopeWizardModel.SlopeWizardExtrusionType.ExtrusionPlane_XZ:
+                case SlopeWizardModel.SlopeWizardExtrusionType.Y_AXIS:
                     extrusionVector = Vector3D.AxisY;
                     break;
-                case SlopeWizardModel.SlopeWizardExtrusionType.ExtrusionPlane_YZ:
+                case SlopeWizardModel.SlopeWizardExtrusionType.Z_AXIS:
                     extrusionVector = Vector3D.AxisZ;
                     break;
-                case SlopeWizardModel.SlopeWizardExtrusionType.ExtrusionPlane_Custom:
-                case SlopeWizardModel.SlopeWizardExtrusionType.ExtrusionPlane_Custom_XZ:
+                case SlopeWizardModel.SlopeWizardExtrusionType.VECTOR:
+                case SlopeWizardModel.SlopeWizardExtrusionType.TREND:
                     extrusionVector = data.extrusion_vector;
                     break;
             }

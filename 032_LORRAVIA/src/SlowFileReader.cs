@@ -1,13 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
-using RFCApplication;
-using RFCApplication.CAD.Scene;
-using RFCApplication.SpatialSearch;
-using RFCCore;
-using RFCUserInterface.Dialogs.GeomPickerDialog;
-using RSPersistence.Domain;
-using RSPersistence.Domain.InstanceManager;
 using System.Collections.Generic;
 using System.Windows;
 using UnitParsingConverter;

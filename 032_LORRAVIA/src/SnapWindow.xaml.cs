@@ -1,6 +1,4 @@
-using CADModel.Entities.Solids;
 using EntityOperators;
-using EntityOperators.Data;
 using LORRAVIA.UserInterface;
 using System;
 using System.Windows;

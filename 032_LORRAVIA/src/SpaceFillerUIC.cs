@@ -1,5 +1,4 @@
 using CM2Util;
-using CM2Util.Boolean;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -11,15 +10,8 @@ using EntityOperators.Map;
 using MathNet.Numerics.LinearAlgebra;
 
 using RFCCollections;
-using RFCCollections.TreeClasses;
-using RFCCore;
 
-using RFCGraphics;
-using RFCModel;
-using RFCModel.ModelCleaning;
-using RFCModel.TerrainModel;
-using RFCModel.UndoableActions;
-using RFCUserInterface;
+using LORRAVIA.UserInterface;
 
 using System;
 using System.Linq;

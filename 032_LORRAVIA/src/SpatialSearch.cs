@@ -1,7 +1,5 @@
-using CADModel;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using LORRAVIACore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,7 +62,7 @@ namespace LORRAVIA
         protected HashSet<GeometryNode> FindExternals(CAD3DProject proj, BCGeometryProjectionMode projection_mode, string picked_geometry_node_uid)
         {
             var external_nodes = new HashSet<GeometryNode>(proj.GeomGraph.getExternalVolumeLeaves());
-            if (projection_mode == BCGeometryProjectionMode.EXTERNAL)
+            if (projection_mode == BCGeometryProjectionMode.VollumeProjection)
             {
                 var found = (from object i in external_nodes
                              where (i as GeometryNode)?.UID == picked_geometry_node_uid
@@ -86,7 +84,7 @@ namespace LORRAVIA
             {
                 var impringting_checker = new List<IImprintable>() { new ExternalImprinterOverlappingChecker() };
                 // ALL mode also checks volumes whose applied material is an excavation material.
-                if (bcParams.bc_application_mode == BCGeometryProjectionMode.ALL)
+                if (bcParams.bc_application_mode == BCGeometryProjectionMode.TerrainProjection)
                 {
                     impringting_checker.Add(new ExternalExcavationMaterialAppliedChecker());
                 }
@@ -122,7 +120,7 @@ namespace LORRAVIA
                     Utility.DoOverlap(external_node.CleanEntity.BoxMin, external_node.CleanEntity.BoxMax,
                     projection_primitive.CleanEntity.BoxMin, projection_primitive.CleanEntity.BoxMax))
                 {
-                    var imprint_info = AuxiliaryImprinter.DoImprint(geom_graph, projection_primitive, node, ref imprint_indices);
+                    var imprint_info = AuxiliaryImprinter.DoImprint(geom_graph, projection_primitive, node, out imprint_indices);
                     if (imprint_info.Item1 != null)
                     {
                         imprinted_nodes.Add(node);
@@ -132,7 +130,7 @@ namespace LORRAVIA
                         selected_nodes.Add(projection_primitive);
                         // In ALL mode, volumes holding excavation material at the installation
                         // stage have their nodes recorded but give no faces.
-                        if (projection_mode != BCGeometryProjectionMode.ALL ||
+                        if (projection_mode != BCGeometryProjectionMode.TerrainProjection ||
                             !(external_node.AppliedProperties[duration.InstallationStage] is ExcavationMaterial)
                            )
                         {

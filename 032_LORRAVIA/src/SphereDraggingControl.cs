@@ -1,4 +1,3 @@
-using LORRAVIA.Controls;
 using LORRAVIA;
 using System;
 using devDept.Eyeshot;

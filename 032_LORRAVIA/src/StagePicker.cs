@@ -6,8 +6,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using LORRAVIA;
-using LORRAVIACore;
-using LORRAVIACore.FileHandling;
 using MathNet.Numerics;
 using System.CodeDom;
 using System.Collections.Specialized;

@@ -1,4 +1,3 @@
-using CADApplication;
 using devDept.Eyeshot;
 using LORRAVIA.UserInterface;
 using System.Drawing.Drawing2D;

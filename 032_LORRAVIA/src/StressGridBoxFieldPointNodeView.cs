@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Eyeshot = devDept.Eyeshot;
 
-using static CollectionUtil;
+using static LORRAVIA.CollectionUtil;
 
 namespace LORRAVIA
 {

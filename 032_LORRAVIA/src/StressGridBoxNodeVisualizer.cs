@@ -1,4 +1,3 @@
-using rf_collide.CADModel;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using System;
@@ -7,13 +6,8 @@ using devDept.Eyeshot.Translators;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using RFCApplication;
 using System.Windows.Media;
 using System.Linq;
-using RFCApplication.Geometry.Node;
-using RFCApplication.DataModelling.CreationControllers;
-using RFCCore.UndoRedo;
-using RFCApplication.Geometry.Load;
 
 namespace LORRAVIA
 {
@@ -233,16 +227,16 @@ namespace LORRAVIA
                 {
                     switch (axes[i][j])
                     {
-                        case eStressGridLineAxis.x_axis:
+                        case eStressGridLineAxis.X:
                             // Tick is centred on the point and spans twice edgeLineDelta.
                             lineEntities.Add(new Line(new Point3D(boxPoints[i].X - edgeLineDelta, boxPoints[i].Y, boxPoints[i].Z),
                             new Point3D(boxPoints[i].X + edgeLineDelta, boxPoints[i].Y, boxPoints[i].Z)) { EntityData = _parentView });
                             break;
-                        case eStressGridLineAxis.y_axis:
+                        case eStressGridLineAxis.Y:
                             lineEntities.Add(new Line(new Point3D(boxPoints[i].X, boxPoints[i].Y - edgeLineDelta, boxPoints[i].Z),
                             new Point3D(boxPoints[i].X, boxPoints[i].Y + edgeLineDelta, boxPoints[i].Z)) { EntityData = _parentView });
                             break;
-                        case eStressGridLineAxis.z_axis:
+                        case eStressGridLineAxis.Z:
                             lineEntities.Add(new Line(new Point3D(boxPoints[i].X, boxPoints[i].Y, boxPoints[i].Z - edgeLineDelta),
                             new Point3D(boxPoints[i].X, boxPoints[i].Y, boxPoints[i].Z + edgeLineDelta)) { EntityData = _parentView });
                             break;

@@ -1,5 +1,4 @@
 using devDept.Geometry;
-using RFCCore.UndoRedo;
 using System;
 using System.Collections.Generic;
 

@@ -1,8 +1,5 @@
-using CSVControls;
-using CSVModel.FileParsing;
-using Dallatix.CSVFileParser;
-using LORRAVIA.CSVControls;
 using System;
+using LORRAVIA.CSVControls;
 using System.Collections.Generic;
 using System.Windows;
 
@@ -19,7 +16,7 @@ namespace LORRAVIA
         /// Defaults to depth. The stress history type defaults to the enum's zero value until it is
         /// set.
         /// </summary>
-        private eStressHistoryTypeMethod method = eStressHistoryTypeMethod.eOCR_Depth;
+        private eStressHistoryTypeMethod method = eStressHistoryTypeMethod.DEPTH;
 
         public StressHistoryDataGridViewModel(Dictionary<string, Tuple<string, int, bool>> columns, DelayedObservableCollection<SHANSEPPoints> data_points, bool enable)
             : base(data_points, columns, "", enable, "Text Files(*.txt, *.csv, *.xyz)|*.txt;*.csv;*.xyz|All Files (*.*)|*.*")
@@ -34,7 +31,7 @@ namespace LORRAVIA
         public override void LoadPointsFromFile(string file_name)
         {
             //First put a csv parser window that shows the correct rows to get from, etc.
-            string[] xstring = new string[] { $"{(method == eStressHistoryTypeMethod.eOCR_Elevation ? "Elevation" : "Depth")}", $"{(stressHistory == eStressHistoryType.eInputOC ? "OCR" : "Pc")}" };
+            string[] xstring = new string[] { $"{(method == eStressHistoryTypeMethod.ELEVATION ? "Elevation" : "Depth")}", $"{(stressHistory == eStressHistoryType.OVERCONSOLIDATION_RATIO ? "OCR" : "Pc")}" };
 
             CSVImporterConstructor csvParserConstructor = new CSVImporterConstructor(file_name, 1, xstring);
 
@@ -71,7 +68,7 @@ namespace LORRAVIA
             foreach (PointXYZ pointXY in pointsXYOnly)
             {
                 SHANSEPPoints shanSepPoint = new SHANSEPPoints();
-                if (method == eStressHistoryTypeMethod.eOCR_Elevation)
+                if (method == eStressHistoryTypeMethod.ELEVATION)
                 {
                     shanSepPoint.Elevation = pointXY.X;
                 }
@@ -79,7 +76,7 @@ namespace LORRAVIA
                 {
                     shanSepPoint.Depth = pointXY.X;
                 }
-                if (stressHistory == eStressHistoryType.eInputOC)
+                if (stressHistory == eStressHistoryType.OVERCONSOLIDATION_RATIO)
                 {
                     shanSepPoint.OverconsolidationRatio = pointXY.Y;
                 }

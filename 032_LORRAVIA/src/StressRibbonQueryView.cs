@@ -7,12 +7,6 @@ using System.Windows.Forms;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Serialization;
-using LORRAVIA.Analysis.Colours;
-using RFCApplication;
-using RFCApplication.Geometry.Node;
-using RFCCore.Messaging;
-using RFCCore.Messaging.Messages;
-using CADApplication.Model;
 using Color = System.Drawing.Color;
 using Point3D = devDept.Geometry.Point3D;
 

@@ -220,10 +220,10 @@ namespace LORRAVIA {
             var b = _vl.SuspendSetColorForSelection;
             _vl.SuspendSetColorForSelection = false;
             switch(lv) {
-                case SearchLevel.EdgeLevel:
+                case SearchLevel.Edge:
                     EdgesForSearch();
                     break;
-                case SearchLevel.VertLevel:
+                case SearchLevel.Vert:
                     VertsForSearch();
                     break;
             }
@@ -304,7 +304,7 @@ namespace LORRAVIA {
 
         private (int v1, int v2)[] _edges;
 
-        private Map.Oneto1<(int v1, int v2), int> _vv2e => _gnv
+        private EntityOperators.Map.Oneto1<(int v1, int v2), int> _vv2e => _gnv
             .GeometryNode.Sub.EdgeVertsToEdgeID;
     }
 }

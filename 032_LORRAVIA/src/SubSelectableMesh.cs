@@ -274,13 +274,13 @@ namespace LORRAVIA {
             var b = _vl.SuspendSetColorForSelection;
             _vl.SuspendSetColorForSelection = false;
             switch(lv) {
-                case SearchLevel.FaceLevel:
+                case SearchLevel.Face:
                     FacesForSearch();
                     break;
-                case SearchLevel.EdgeLevel:
+                case SearchLevel.Edge:
                     EdgesForSearch();
                     break;
-                case SearchLevel.VertLevel:
+                case SearchLevel.Vert:
                     VertsForSearch();
                     break;
             }
@@ -477,13 +477,13 @@ namespace LORRAVIA {
             base.Draw(drawParams);
         }
 
-        private Map.KeyedHashset<int, (int v1, int v2)> _f2c =>
+        private EntityOperators.Map.KeyedHashset<int, (int v1, int v2)> _f2c =>
             _gnv.GeometryNode.Sub.FaceToEdgesMap;
 
-        private Map.MtoN<int, int> _mt2f => _gnv
+        private EntityOperators.Map.MtoN<int, int> _mt2f => _gnv
             .GeometryNode.Sub.MTtoFace;
 
-        private Map.Oneto1<(int v1, int v2), int> _vv2e => _gnv
+        private EntityOperators.Map.Oneto1<(int v1, int v2), int> _vv2e => _gnv
             .GeometryNode.Sub.EdgeVertsToEdgeID;
     }
 }

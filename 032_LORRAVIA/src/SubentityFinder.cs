@@ -5,6 +5,7 @@ using Eyeshot3DView;
 using EntityOperators;
 using devDept.Eyeshot;
 using System.Drawing;
+using Point = System.Drawing.Point;
 
 namespace LORRAVIA
 {
@@ -50,7 +51,7 @@ namespace LORRAVIA
                 GeometryNode node = (ve.EntityData as IGeometryNodeWrapper)?.GeometryNode;
                 // Only assembly-relative editable geometry nodes can be picked; entities without a
                 // node wrapper are made unselectable too.
-                if (node == null || node.EntityLevel != EntityLevel.AssemblyRelativeEditable)
+                if (node == null || node.EntityLevel != EntityLevel.ENTITY)
                 {
                     needToUpdate |= check_selectable(ve, false);
                     continue;
@@ -84,7 +85,7 @@ namespace LORRAVIA
         // cannot cast a a derived generic object to a generic object where the derived type is the generic argument.
         // So, if you try to cast Model<CAD2DNode, CAD2DSelectableEntity> to Model<Node, SelectableEntityModel>
         // the program will crash.
-        private static ISelectableEntityModel get_entity_under_mouse_cursor(Model vl, Point pt)
+        private static ISelectableEntityModel get_entity_under_mouse_cursor(devDept.Eyeshot.Model vl, Point pt)
         {
             if (vl == null)
             {

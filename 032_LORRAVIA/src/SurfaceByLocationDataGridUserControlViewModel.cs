@@ -2,8 +2,6 @@ using Alphaleonis.Win32.Filesystem;
 using LORRAVIA.CSVControls;
 using devDept.Geometry;
 using Microsoft.Win32;
-using LORRAVIA.Assets.CustomXmlElements;
-using LORRAVIA.Assets.Surfaces;
 using LORRAVIA.IO.CSV;
 using LORRAVIA.ViewModel;
 using System;
@@ -39,9 +37,9 @@ namespace LORRAVIA
             // for X and Y and false for elevation.
             return new Dictionary<string, Tuple<string, int, bool>>()
             {
-                { nameof(Point2D.X), new Tuple<string, int, bool>(string.Format("X ({0})", units.length(Units.LabelLength.Abbreviated)), 0, true) },
-                { nameof(Point2D.Y), new Tuple<string, int, bool>(string.Format("Y ({0})", units.length(Units.LabelLength.Abbreviated)), 1, true) },
-                { nameof(Point3D.Z), new Tuple<string, int, bool>(string.Format("Elevation ({0})", units.length(Units.LabelLength.Abbreviated)), 2, false) }
+                { nameof(Point2D.X), new Tuple<string, int, bool>(string.Format("X ({0})", units.length(Units.LabelLength.SHORT)), 0, true) },
+                { nameof(Point2D.Y), new Tuple<string, int, bool>(string.Format("Y ({0})", units.length(Units.LabelLength.SHORT)), 1, true) },
+                { nameof(Point3D.Z), new Tuple<string, int, bool>(string.Format("Elevation ({0})", units.length(Units.LabelLength.SHORT)), 2, false) }
             };
         }
 

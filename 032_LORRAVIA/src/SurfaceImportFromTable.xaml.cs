@@ -254,8 +254,8 @@ namespace LORRAVIA {
                 }
                 else {
                     int num_triangles_to_target = 100;
-                    if (CurrentItem.simplification_resolution == SurfaceResolutionType.Preview) num_triangles_to_target = less_details_threshold;
-                    else if (CurrentItem.simplification_resolution == SurfaceResolutionType.High) num_triangles_to_target = more_details_threshold;
+                    if (CurrentItem.simplification_resolution == SurfaceResolutionType.Coarse) num_triangles_to_target = less_details_threshold;
+                    else if (CurrentItem.simplification_resolution == SurfaceResolutionType.Fine) num_triangles_to_target = more_details_threshold;
                     else if (CurrentItem.simplification_resolution == SurfaceResolutionType.Custom) num_triangles_to_target = CurrentItem.custom_simplification_var;
                     // Lower bound on the target; a custom value of 0 or below, or one left
                     // unmatched, becomes 100.

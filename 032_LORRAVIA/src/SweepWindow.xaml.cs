@@ -387,7 +387,7 @@ namespace LORRAVIA
                 double ang = ProfileRollAngle;
                 // Only degrees are converted; every other unit is passed through as if already in
                 // radians.
-                if( ProfileRollAngleUnit==CUU.labelledAngularUnitsType.deg)
+                if( ProfileRollAngleUnit==CUU.labelledAngularUnitsType.DEGREES)
                 {
                     ang = devDept.Geometry.Utility.DegToRad(ang);
                 }

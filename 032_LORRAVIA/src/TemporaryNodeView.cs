@@ -2,7 +2,6 @@ using Color = System.Drawing.Color;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using LORRAVIA.Utilities.Eyeshot;
 
 namespace LORRAVIA
 {
@@ -18,7 +17,7 @@ namespace LORRAVIA
 
             // Go by the texture assigned to the asset to determine if the asset is displayed as a solid or transparent object.
             // Textures can be chosen but not colours. Therefore, use the default render mode only when there is no texture.
-            MeshRenderMode.Mode mrm = CollectionUtil.Empty(GeometryNode.NodeTextures.StageValues.Where((nt) => !string.IsNullOrEmpty(nt.Value))) ? DefaultMeshRenderer.DefaultRenderMode : MeshRenderMode.Mode.Ignore;
+            MeshRenderMode.Mode mrm = CollectionUtil.Empty(GeometryNode.NodeTextures.StageValues.Where((nt) => !string.IsNullOrEmpty(nt.Value))) ? DefaultMeshRenderer.DefaultRenderMode : MeshRenderMode.Mode.TEXTURE_MAPPING;
             RenderMode = new MeshRenderMode(mrm);
         }
 

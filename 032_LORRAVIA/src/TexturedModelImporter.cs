@@ -1,4 +1,5 @@
 using devDept.Eyeshot.Entities;
+using LORRAVIA.CSVControls;
 using devDept.Eyeshot.Translators;
 using devDept.Graphics;
 using System;
@@ -9,24 +10,9 @@ using System.Windows;
 using devDept.Geometry;
 using libxl;
 using Alphaleonis.Win32.Filesystem;
-using RFCCore.BaseClasses;
 using System.Windows.Controls;
-using CSVModel;
-using CSVControls;
-using LORRAVIA.CAD.ScenePresentor;
 using DevExpress.Utils;
-using RFCApplication.CAD.Supports;
-using RFCApplication.CAD.Scene;
-using RFCApplication.CAD.NearMine;
-using RFCUserInterface.Wizards.CreateSection;
-using RFCCore.StandardClasses;
-using RFCApplication;
-using RFCUserInterface.Dialogs.GeomPickerDialog;
-using RSPersistence.Domain;
-using RSPersistence.Domain.InstanceManager;
 using static LORRAVIA.GeomFileDiaglog;
-using RFCApplication.CAD.Project.ProjectInitialization;
-using RFCUserInterface.Wizards.DoubleBoundarySearch;
 namespace LORRAVIA
 {
     /// <summary>

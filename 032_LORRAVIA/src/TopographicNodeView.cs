@@ -7,7 +7,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
-using LORRAVIA.UserInterface.Prv.LegendLite;
 
 namespace LORRAVIA
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using devDept.Eyeshot.Entities;
-using RFCModel.UndoableActions.PresentationArgs;
 
 namespace LORRAVIA
 {

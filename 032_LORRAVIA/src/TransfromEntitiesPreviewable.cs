@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using static LORRAVIA.GeometryTransformationTool;
 namespace LORRAVIA
 {
     /// <summary>

@@ -96,7 +96,7 @@ namespace LORRAVIA
             }
             TreAltamiraImportWindow windowAltamira = new TreAltamiraImportWindow(geometryPoints, dataFileReader.GetProperties(), dataFileReader.Dates, _handler);
             windowAltamira.ShowDialog();
-            if(windowAltamira.Result == TreAltamiraImportWindow.ImportReuslt.IMPORT)
+            if(windowAltamira.Result == TreAltamiraImportWindow.ImportReuslt.SUCCESS)
             {
                 List<double> values = null;
                 // Deformation is the one property read by end date; the others are read as whole

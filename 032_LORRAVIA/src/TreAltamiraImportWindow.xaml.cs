@@ -36,7 +36,7 @@ namespace LORRAVIA
 
         public ILongActionHandler LongActionHandler { get; }
 
-        private Model _ViewPortModel;
+        private devDept.Eyeshot.Model _ViewPortModel;
         private readonly DatesController _dates_controller;
         private readonly List<Point4D> _coordinate_points;
 

@@ -13,9 +13,9 @@ namespace LORRAVIA
     /// </summary>
     public class TriangleCentroidProjectionApproach : IBlockModelProjectionApproach
     {
-        private readonly LORRAVIA.BlockModel.IValueHavingBlockModelQuery<string> idMap;
+        private readonly IValueHavingBlockModelQuery<string> idMap;
 
-        public TriangleCentroidProjectionApproach(LORRAVIA.BlockModel.IValueHavingBlockModelQuery<string> idMap)
+        public TriangleCentroidProjectionApproach(IValueHavingBlockModelQuery<string> idMap)
         {
             this.idMap = idMap;
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LORRAVIACore.Collections;
-using CSVModel;
 namespace LORRAVIA
 {
     using EntityOperators.Map;

@@ -199,7 +199,7 @@ namespace LORRAVIA
     {
         protected override void set_usage()
         {
-            this.Usage = UsageEnum.ExcavationSurface;
+            this.Usage = UsageEnum.EXCAVATION_SURFACE;
         }
 
         protected override void set_content_source()
@@ -213,7 +213,7 @@ namespace LORRAVIA
     {
         protected override void set_usage()
         {
-            this.Usage = UsageEnum.ExcavationVolume;
+            this.Usage = UsageEnum.EXCAVATION_VOLUME;
         }
 
         protected override void set_content_source()
@@ -226,7 +226,7 @@ namespace LORRAVIA
     {
         protected override void set_usage()
         {
-            this.Usage = UsageEnum.GeologySurface;
+            this.Usage = UsageEnum.GEOLOGY_SURFACE;
         }
 
         protected override void set_content_source()
@@ -241,7 +241,7 @@ namespace LORRAVIA
     {
         protected override void set_usage()
         {
-            this.Usage = UsageEnum.GeologyVolume;
+            this.Usage = UsageEnum.GEOLOGY_VOLUME;
         }
 
         protected override void set_content_source()
@@ -254,7 +254,7 @@ namespace LORRAVIA
     {
         protected override void set_usage()
         {
-            this.Usage = UsageEnum.OtherSurface;
+            this.Usage = UsageEnum.OTHER;
         }
 
         protected override void set_content_source()
@@ -267,7 +267,7 @@ namespace LORRAVIA
     {
         protected override void set_usage()
         {
-            this.Usage = UsageEnum.Unassigned;
+            this.Usage = UsageEnum.UNASSIGNED;
         }
 
         protected override void set_content_source()

@@ -1,5 +1,4 @@
 using CADViewerComProtocol;
-using RFCCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;

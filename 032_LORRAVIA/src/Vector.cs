@@ -1,6 +1,5 @@
 using System;
 using devDept.Geometry;
-using LORRAVIA.DataStructures.Tree_DS;
 
 namespace LORRAVIA
 {

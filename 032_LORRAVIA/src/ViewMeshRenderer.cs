@@ -1,5 +1,3 @@
-using CADApplication.Annotation;
-using CADApplication.Plot;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 

@@ -6,20 +6,15 @@ using System.ComponentModel;
 using System;
 using System.Drawing;
 using System.Collections.Generic;
-using Dallatix.Utility;
 using Dallatix;
 using Colour = System.Windows.Media.Color;
 using Point = System.Drawing.Point;
 using Brushes = System.Windows.Media.Brushes;
 using Eyeshot3DView;
 using devDept.Graphics;
-using Dallatix.Serialization;
 using System.Collections.Specialized;
-using Dallatix.Geometry.CAD;
 using devDept.Eyeshot.Entities;
 using System.Windows.Media;
-using Dallatix.Extensions;
-using System.Collections.Generic.Extensions;
 
 namespace LORRAVIA
 {

@@ -122,7 +122,7 @@ namespace LORRAVIA
         /// <param name="ID">the tag for the element associated with the underlying mesh</param>
         /// <param name="cRange">a ContourRange providing values to be mapped</param>
         /// <param name="args">drawing arguments for the legend</param>
-        public void drawLegend(Model vl, String ID, ContourRange cRange, ViewportLegendDrawArgs args)
+        public void drawLegend(devDept.Eyeshot.Model vl, String ID, ContourRange cRange, ViewportLegendDrawArgs args)
         {
             const int maxLabels = 11;
             List<double> unfilteredValues = cRange.SamplesGeneric.Select(x => x.GetMin()).ToList();

@@ -6,7 +6,6 @@ using devDept.Geometry;
 using devDept.Graphics;
 using System.Windows.Media;
 using System.Windows;
-using DallaTix.PersistanceModels;
 using System.Windows.Xps.Packaging;
 using System.Xml.Linq;
 

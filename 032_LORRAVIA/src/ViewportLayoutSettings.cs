@@ -1,20 +1,15 @@
 using Dallatix;
-using Dallatix.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Dallatix.Scripting;
 using System.Windows.Threading;
 using System.Windows;
 using DevExpress.Xpf.Charts;
 using Eyeshot3DView;
-using Dallatix.Extensions;
-using Dallatix.Geometry.CAD;
 using DevExpress.Xpf.Grid;
 using System.Dynamic;
 using devDept.Eyeshot;
-using Dallatix.Diagnostics;
 using MathNet.Numerics.Distributions;
 
 

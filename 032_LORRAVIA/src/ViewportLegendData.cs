@@ -2,7 +2,6 @@ namespace LORRAVIA
 {
     using System.Collections.Generic;
     using Eyeshot3DView;
-    using Dallatix.Extensions;
 
     /// <summary>
     /// A struct, so callers that change visibility must store the copy back. The overlay objects
@@ -18,7 +17,7 @@ namespace LORRAVIA
         public OverlayText MinUnitText;
         public OverlayText MaxUnitText;
 
-        public void RemoveFromViewportLayout(Dallatix.Render.BaseViewportLayout vp)
+        public void RemoveFromViewportLayout(Render.BaseViewportLayout vp)
         {
             vp.TextOverlayDrawer.Texts.Remove(TitleOverlayText);
             vp.TextOverlayDrawer.Texts.Remove(SubtitleOverlayText);
@@ -34,7 +33,7 @@ namespace LORRAVIA
         /// duplicates. "this" is copied into temp because struct members cannot be captured by
         /// lambdas.
         /// </summary>
-        public void AddToViewportLayoutIfNotThere(Dallatix.Render.BaseViewportLayout vp)
+        public void AddToViewportLayoutIfNotThere(Render.BaseViewportLayout vp)
         {
             var temp = this;
             if (!vp.TextOverlayDrawer.Texts.Exists(x => x.ID == temp.TitleOverlayText.ID))

@@ -71,7 +71,7 @@ namespace LORRAVIA
                     if (traget is IFace)
                     {
                         int unused = -1;
-                        _vl.FindClosestTriangle(traget as IFace, e.Location, ref point, ref unused);
+                        _vl.FindClosestTriangle(traget as IFace, e.Location, out point, out unused);
                         // The index stays -1 when nothing was found, so the point is discarded.
                         point = unused == -1 ? null : point;
                         return point;

@@ -15,7 +15,6 @@ using System.Windows.Input;
 using System.Windows.Documents;
 using System.Windows.Media;
 
-using CADModel;
 using GeneralLib;
 using LORRAVIA.StageFactors;
 using LORRAVIA.UserInterface;
@@ -55,9 +54,9 @@ namespace LORRAVIA
                 // and untick the groups being applied.
                 _pause_on_selection_changed_event_responses = true;
 
-                // With no view context or selection object the behaviour counts as Multiple, so
-                // the current selection is kept and the chosen groups are added to it.
-                if ((this.CADViewModel?.CADProjectViewContext?.ViewportLayout?.Selection?.selection_behaviour ?? SelectionBehaviour.Multiple) != SelectionBehaviour.Multiple)
+                // Only a plain (SET) selection replaces the current one; with no view context or
+                // selection object the current selection is kept and the chosen groups are added to it.
+                if ((this.CADViewModel?.CADProjectViewContext?.ViewportLayout?.Selection?.get_selection_behaviour() ?? SelectionBehaviour.COMPONENT) == SelectionBehaviour.SET)
                 {
                     this.CADViewModel?.CADProj?.GeomGraph?.GeometryDisplayControl?.ClearSelection(this);
                 }

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
-using LORRAVIA.Persistence;
 using DevExpress.Xpf.Core;
 
 namespace LORRAVIA
@@ -131,13 +130,13 @@ namespace LORRAVIA
             if ((args.OldValue as CADDocumentViewModel) is CADDocumentViewModel oldCADDocumentView)
             {
                 oldCADDocumentView.CADProj.GeomGraph.GeometryDisplayControl.ActiveNodeList.PreviewCollectionChanged -= visibilityTreeControl.PreviewActiveNodeListCollectionChanged;
-                oldCADDocumentView.CADProj.GeomGraph.GeometryDisplayControl.ActiveNodeList.CollectionChanged -= visibilityTreeControl.OnActiveNodeListCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)oldCADDocumentView.CADProj.GeomGraph.GeometryDisplayControl.ActiveNodeList).CollectionChanged -= visibilityTreeControl.OnActiveNodeListCollectionChanged;
                 oldCADDocumentView.CADProjectViewContext.unregisterSelectionChangedContext(visibilityTreeControl);
             }
             if ((args.NewValue as CADDocumentViewModel) is CADDocumentViewModel newCADDocumentView)
             {
                 newCADDocumentView.CADProj.GeomGraph.GeometryDisplayControl.ActiveNodeList.PreviewCollectionChanged += visibilityTreeControl.PreviewActiveNodeListCollectionChanged;
-                newCADDocumentView.CADProj.GeomGraph.GeometryDisplayControl.ActiveNodeList.CollectionChanged += visibilityTreeControl.OnActiveNodeListCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)newCADDocumentView.CADProj.GeomGraph.GeometryDisplayControl.ActiveNodeList).CollectionChanged += visibilityTreeControl.OnActiveNodeListCollectionChanged;
                 newCADDocumentView.CADProjectViewContext.registerSelectionChangedContext(visibilityTreeControl, "SELECTION_CHANGED_CONTEXT_LISTVIEW");
             }
         }

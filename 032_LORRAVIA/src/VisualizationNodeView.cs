@@ -1,17 +1,12 @@
 using System.Drawing;
 using RFCCollections;
-using LORRAVIAApplication;
-using LORRAVIACore;
-using LORRAVIACore.RenderContexts;
-using LORRAVIAUserInterface;
-using LORRAVIAUserInterface.Properties;
+using LORRAVIA.UserInterface;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using devDept.Graphics;
 using DevExpress.Xpf.Grid;
-using LORRAVIA.RenderingContexts;
 
 namespace LORRAVIA {
     public class VisualizationNodeView : GeometryNodeView {

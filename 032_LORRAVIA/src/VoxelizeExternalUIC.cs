@@ -1,9 +1,8 @@
-using GeometryCommands;
 using System.Collections.Generic;
 
 namespace LORRAVIA
 {
-    public class VoxelizeExternalUIC : PartitionExternalUIC, ICommandLineUIC
+    public class VoxelizeExternalUIC : GeometryCommands.PartitionExternalUIC, ICommandLineUIC
     {
         protected (int X, int Y, int Z) _partitions;
         public VoxelizeExternalUIC(Workspace context) : base(context, "Condition External Pieces") { }

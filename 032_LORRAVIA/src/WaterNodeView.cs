@@ -5,8 +5,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using devDept.Graphics;
-using LORRAVIAApplication;
-using LORRAVIAUserInterface.Properties;
 
 
 namespace LORRAVIA {

@@ -28,7 +28,7 @@ namespace LORRAVIA
             FastWindingNumber fwn = new FastWindingNumber();
             
             b.Start(nameof(WindingNumber));
-            if (!wn.Initialize(s.Triangles, s.Vertices, WindingNumberBase.Topology.Triangle))
+            if (!wn.Initialize(s.Triangles, s.Vertices, WindingNumberBase.Topology.Unknown))
                 return;
 
             if (!wn.Run(q.Vertices))
@@ -40,7 +40,7 @@ namespace LORRAVIA
             // Starting the second timer divides the timing between the two methods.
             b.Start(nameof(FastWindingNumber));
 
-            if (!fwn.Initialize(s.Triangles, s.Vertices, WindingNumberBase.Topology.Triangle))
+            if (!fwn.Initialize(s.Triangles, s.Vertices, WindingNumberBase.Topology.Unknown))
                 return;
 
             if (!fwn.Run(q.Vertices))

@@ -52,6 +52,7 @@ namespace LORRAVIA
 
         protected LineDrawViewModel _lineDrawView;                  // model for the line draw view
         protected ChartViewOptionsViewModel _chartOptionsView;      // model for the chart options view
+        protected ScenesUCVM scenesUCVM = new ScenesUCVM();         // model for the scenes pane, following the active project
 
         protected ICommand _defineGroupsCommand;
 

@@ -64,7 +64,7 @@ namespace LORRAVIA
 
                 _3vGeomaticsImportWindow windowDuvas = new _3vGeomaticsImportWindow(geometryPoints, properties, dates, _handler);
                 windowDuvas.ShowDialog();
-                if(windowDuvas.Result == _3vGeomaticsImportWindow.ImportResult.IMPORT)
+                if(windowDuvas.Result == _3vGeomaticsImportWindow.ImportResult.SUCCESS)
                 {
                     var displacementEndDate = windowDuvas.EndDate;
                     this._startDate = windowDuvas.BeginDate;

@@ -22,9 +22,9 @@ namespace LORRAVIA
             Dictionary<string, Tuple<string, int, bool>> columns = new Dictionary<string, Tuple<string, int, bool>>();
                         
             // All three coordinates use the length unit symbol in their headers.
-            columns["X"] = new Tuple<string, int, bool>(string.Format("X ({0})", units.length(Units.LabelLength.SYMBOL)), 0, false);
-            columns["Y"] = new Tuple<string, int, bool>(string.Format("Y ({0})", units.length(Units.LabelLength.SYMBOL)), 0, false);
-            columns["Z"] = new Tuple<string, int, bool>(string.Format("Z ({0})", units.length(Units.LabelLength.SYMBOL)), 0, false);
+            columns["X"] = new Tuple<string, int, bool>(string.Format("X ({0})", units.length(Units.LabelLength.SHORT)), 0, false);
+            columns["Y"] = new Tuple<string, int, bool>(string.Format("Y ({0})", units.length(Units.LabelLength.SHORT)), 0, false);
+            columns["Z"] = new Tuple<string, int, bool>(string.Format("Z ({0})", units.length(Units.LabelLength.SHORT)), 0, false);
             
             var temp = new DelayedObservableCollection<GridPoint3D>();
             foreach(Point3D p in points)

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Editors;
-using LORRAVIA.Properties;
 using LORRAVIA.UserInterface;
 using Eyeshot3DView;
 using devDept.Eyeshot.Labels;

@@ -22,7 +22,7 @@ namespace LORRAVIA
             if (e.Key == Key.Escape)
             {
                 // With any other DataContext, the event is left alone.
-                var view_model = DataContext as SectionPlaneNodeCreationViewModel;
+                var view_model = DataContext as SectionPlaneNodeBatchCreationViewModel;
                 if (view_model != null)
                 {
                     bool handle_escape = view_model.HandledEscapeKeyPressed();

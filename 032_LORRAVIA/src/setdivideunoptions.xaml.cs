@@ -1,4 +1,4 @@
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using LORRAVIA;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.IO.CSV;
@@ -34,13 +34,13 @@ namespace LORRAVIA
             // is selected and removed otherwise.
             DivideAllQualityOptions = new ObservableCollection<string>
             {
-                EnumViewConverter.GetEnumDescription(PartitionSettings.Quality.Fast),
-                EnumViewConverter.GetEnumDescription(PartitionSettings.Quality.Balanced),
+                EnumViewConverter.GetEnumDescription(PartitionSettings.Quality.Default),
+                EnumViewConverter.GetEnumDescription(PartitionSettings.Quality.Low),
                 EnumViewConverter.GetEnumDescription(PartitionSettings.Quality.High)
             };
 
             //Initialized
-            DivideAllQuality = PartitionSettings.Quality.Fast;
+            DivideAllQuality = PartitionSettings.Quality.Default;
             // PSet is created after DivideAllQuality is assigned, so that setter must not touch
             // PSet when its value actually changes. Fast equals the field's default, so the
             // assignment changes nothing and skips the setter body.
@@ -174,7 +174,7 @@ namespace LORRAVIA
                 PSet.VolumeCollapseTolerance == 1.0 &&
                 PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.ScaleForTIN)
             {
-                return PartitionSettings.Quality.Fast;
+                return PartitionSettings.Quality.Default;
             }
 
             //Balanced
@@ -184,7 +184,7 @@ namespace LORRAVIA
                 PSet.VolumeCollapseTolerance == 1.0 &&
                 PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.ScaleForTIN)
             {
-                return PartitionSettings.Quality.Balanced;
+                return PartitionSettings.Quality.Low;
             }
 
             //High

@@ -406,7 +406,7 @@ namespace LORRAVIA
             var level = (selected_geometry as BoundaryApplicationGeometryNode).AppliedOn;
 
             //intentamente split these out
-            if (level == EntityLevel.SurfaceBody)
+            if (level == EntityLevel.FACE)
             {
                 var test = selected_geometry.CleanEntity;
                 // LoadFaceView needs a mesh, so solids are converted first.
@@ -416,15 +416,15 @@ namespace LORRAVIA
                 ret = new LoadFaceView(test as Mesh, ret2);
                 // Colour-graded faces are built only for non-uniform loads that have interpolated
                 // values. Only then is the interpolated view option offered.
-                if (prop.LoadTypeIndex == LoadConditions.LoadType.nonuniform && prop.NonUniformLoad.interpolated.Count > 0)
+                if (prop.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM && prop.NonUniformLoad.interpolated.Count > 0)
                 {
                     BuildInterpolationMeshView(prop);
                     ret2.HasInterpolatedView = Visibility.Visible;
                 }
             }
-            else if (level == EntityLevel.Edge)
+            else if (level == EntityLevel.EDGE)
                 ret = new LoadEdgeView(selected_geometry.CleanEntity as MultiLinearPath, ret2);
-            else if (level == EntityLevel.Vertex)
+            else if (level == EntityLevel.VERTEX)
                 ret = new LoadVertexView(selected_geometry.CleanEntity as FastPointCloud, ret2);
 
 
@@ -438,7 +438,7 @@ namespace LORRAVIA
             // despite small floating point differences. A vertex with no matching key reads as 0
             // through TryGetValue.
             var interpolated = new Dictionary<Point3D, double>(prop.NonUniformLoad.interpolated, new PointEqualityComparer(0.0001));
-            var surface_face_piece = (GeometryNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.SurfaceBody).ToList();
+            var surface_face_piece = (GeometryNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.FACE).ToList();
 
             face_views.Clear();
             // Max and Min throw on an empty set. This method is only called when

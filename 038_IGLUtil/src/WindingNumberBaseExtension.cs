@@ -25,7 +25,7 @@ namespace IGLUtil
         {
             // Meshes that fail to convert are dropped, so the result can be shorter than the
             // input.
-            wns = ms?.Select(m => Convert<T>(m, out var w, t) ? w : null).WhereInstanced();
+            wns = ms?.Select(m => Convert<T>(m, out WindingNumberBase w, t) ? w : null).WhereInstanced();
             return wns != null && wns.Any();
         }
 
@@ -33,6 +33,12 @@ namespace IGLUtil
         /// Creates a T only for a non-null mesh and gives it the mesh's triangles and vertices.
         /// </summary>
         public static bool Convert<T>(this Mesh m, out WindingNumberBase wn, Topology t = Topology.Unknown) where T: WindingNumberBase, new() 
+            => (wn = m != null ? new T() : default) != null && wn.Initialize(m.Triangles, m.Vertices, t);
+
+        /// <summary>
+        /// The same, handing back the winding number object as its own type.
+        /// </summary>
+        public static bool Convert<T>(this Mesh m, out T wn, Topology t = Topology.Unknown) where T : WindingNumberBase, new()
             => (wn = m != null ? new T() : default) != null && wn.Initialize(m.Triangles, m.Vertices, t);
 
         public static bool UID2WN<T>(this IEnumerable<Tuple<Mesh, string>> mesh_uids, out Map.KeyedList<string, WindingNumberBase> uid2wns, Topology t = Topology.Unknown) where T : WindingNumberBase, new()
@@ -45,7 +51,7 @@ namespace IGLUtil
             // Entries with an empty key or a mesh that fails to convert are skipped; equal keys
             // collect several winding number objects.
             foreach (var mesh_uid in mesh_uids.WhereInstanced())
-                if (!string.IsNullOrEmpty(mesh_uid.Item2) && mesh_uid.Item1.Convert<T>(out var wn, t))
+                if (!string.IsNullOrEmpty(mesh_uid.Item2) && mesh_uid.Item1.Convert<T>(out WindingNumberBase wn, t))
                     uid2wns.Add(mesh_uid.Item2, wn);
 
             return true;

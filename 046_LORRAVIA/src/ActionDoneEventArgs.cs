@@ -74,7 +74,7 @@ namespace LORRAVIA
                             addition.UnionWith(vertexIndices);
                         }
 
-                        if (item.GeometryIn.Category != GeometryCategory.Unkown)
+                        if (item.GeometryIn.Category != DirtynessCategory.NUM_CATEGORIES)
                         {
                             var vInds = new HashSet<int>();
                             foreach (int index in addition)

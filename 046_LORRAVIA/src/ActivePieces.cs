@@ -10,6 +10,7 @@ using devDept.Eyeshot.Translators;
 using devDept.Serialization;
 using EntityOperators;
 using EntityOperators.Map;
+using LORRAVIA.IO;
 namespace LORRAVIA
 {
     /// <summary>
@@ -45,7 +46,7 @@ namespace LORRAVIA
         {
             // The table is removed and recreated so groups deleted since the last save do not
             // remain in the archive.
-            archive.arbitrary_value_table -= table_key;
+            archive.remove_arbitrary_value_table(table_key);
             archive.create_key_value_storage(table_key);
             foreach (var group in _stored_selections.Values)
             {
@@ -82,14 +83,14 @@ namespace LORRAVIA
                 // Each group record starts with its name at offset 0; q receives the bytes
                 // consumed and p tracks the running offset, so every later field is read in the
                 // same order save_in_archive wrote it.
-                var name = data.ToString(0, ref q); p += q;
+                var name = data.ToString(0, out q); p += q;
                 //　残った配置を追って、残りの uid, pieces: id, h', ref_id を取り出す
                 var uids_length = BitConverter.ToInt32(data, p); p += 4;
                 var pieces_length = BitConverter.ToInt32(data, p); p += 4;
                 // q is reused here as an out length, so p only advances correctly if ToStringArray
                 // reports the full byte span of the array it read.
-                var uids = data.ToStringArray(ref q, p, uids_length);           p += q;
-                var uid_to_element = data.ToStringArray(ref q, p, pieces_length).ToArray(); p += q;
+                var uids = data.ToStringArray(out q, p, uids_length);           p += q;
+                var uid_to_element = data.ToStringArray(out q, p, pieces_length).ToArray(); p += q;
                 // Each level and ref id takes 4 bytes, so three pieces span 12 bytes for levels
                 // and a further 12 for ref ids.
                 var entity_level_to_element = data.ToInt32Array(p, pieces_length*4).ToArray(); p+= pieces_length * 4;

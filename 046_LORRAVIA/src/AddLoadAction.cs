@@ -85,7 +85,7 @@ namespace LORRAVIA
 
             // Scale factors depend on the magnitude table, so they are recomputed after the entry
             // is removed.
-            this._graph.computeScaleFactors(forceRearrange: true);
+            this._graph.computeScaleFactors(raise: true);
 
             return res;
         }
@@ -115,7 +115,7 @@ namespace LORRAVIA
             // LoadConditions.
             this._graph.Magnitudes[old_load.UID] = propertyData.greatestMagnitude(true);
 
-            this._graph.computeScaleFactors(forceRearrange: true);
+            this._graph.computeScaleFactors(raise: true);
 
             return res;
         }

@@ -17,13 +17,13 @@ namespace LORRAVIA
     {
         private CAD3DGraph _graph;
         private IEnumerable<GeometryNode> _gns;
-        private Serialization.Import.InterfaceData _interfaceProperty;
+        private InterfaceData _interfaceProperty;
         private Stage _instage;
         private Stage _rmvstage;
 
         public PersistentJointSurfaceOperationNode _op { get; private set; }
 
-        public AddPersistentJointSurfaceAction(CAD3DGraph graph, IEnumerable<GeometryNode> gns, Serialization.Import.InterfaceData jData, Stage instage, Stage rmvstage) : base("Add Joint Surface")
+        public AddPersistentJointSurfaceAction(CAD3DGraph graph, IEnumerable<GeometryNode> gns, InterfaceData jData, Stage instage, Stage rmvstage) : base("Add Joint Surface")
         {
             _graph = graph;
             _gns = gns;

@@ -69,9 +69,9 @@ namespace LORRAVIA
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             // Converted as large lengths with a precision argument of 3.
-            X = Units.SpecialConversions(X, oldUnit, newUnit, UnitType.LENGTH_LARGE, 3);
-            Y = Units.SpecialConversions(Y, oldUnit, newUnit, UnitType.LENGTH_LARGE, 3);
-            Z = Units.SpecialConversions(Z, oldUnit, newUnit, UnitType.LENGTH_LARGE, 3);
+            X = Units.SpecialConversions(X, oldUnit, newUnit, UnitType.LENGTH, 3);
+            Y = Units.SpecialConversions(Y, oldUnit, newUnit, UnitType.LENGTH, 3);
+            Z = Units.SpecialConversions(Z, oldUnit, newUnit, UnitType.LENGTH, 3);
         }
         #endregion
 

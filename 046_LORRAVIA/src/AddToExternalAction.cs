@@ -11,7 +11,7 @@ namespace LORRAVIA
     /// </summary>
     public class AddToExternalAction : OptionalConformityAction, ICM2GeomProc
     {
-        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Original, null, null, null, false);
+        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Default, null, null, null, false);
 
         private GeometryNode _extension;
         private bool _trim = true;

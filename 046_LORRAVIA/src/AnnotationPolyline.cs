@@ -251,7 +251,7 @@ namespace LORRAVIA
         {
             if (_polyline_component != null && _polyline_component.IsActive)
             {
-                _polyline_component.AddPoint(PointOnCanvas);
+                _polyline_component.AddPoint(PointOnCanvas, false);
                 if (_polyline_component.IsActive) RaisePropertyChanged(UPDATE_ON_LAST_POINT);
             }
             else RecordVertex(null, true);

@@ -55,7 +55,7 @@ namespace LORRAVIA
             var rTreeQueryMesh = new RTreeQueryableMesh(mesh);
             var fwn = new IGLUtil.FastWindingNumber();
             // Set up with open topology, so the external's surface need not be closed.
-            if (!fwn.Initialize(mesh.Triangles, mesh.Vertices, IGLUtil.WindingNumberBase.Topology.OPEN))
+            if (!fwn.Initialize(mesh.Triangles, mesh.Vertices, IGLUtil.WindingNumberBase.Topology.Open))
             {
                 throw new Exception("Cannot initialize Fast Winding Number for external volume.");
             }

@@ -4,10 +4,12 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using EntityOperators;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
+using Size3D = devDept.Geometry.Size3D;
 
 namespace LORRAVIA
 {

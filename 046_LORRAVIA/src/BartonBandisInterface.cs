@@ -236,32 +236,32 @@ namespace LORRAVIA
             // A null slip stage is saved as the BEFORE_FIRST UID, which fromXML reloads as
             // BEFORE_FIRST.
             if (this._slipStage == (Stage)null)
-                xInterfaces.Item<string>("SlipStage", Stage.BEFORE_FIRST.UID);
+                xInterfaces.Item("SlipStage", Stage.BEFORE_FIRST.UID);
             else
-                xInterfaces.Item<string>("SlipStage", this._slipStage.UID);
-            xInterfaces.Item<double>("JCS", this._jcs);
-            xInterfaces.Item<double>("JRC", this._jrc);
-            xInterfaces.Item<double>("FrictionAngleResidual", this._FrictionAngleResidual);
-            xInterfaces.Item<bool>("HasResidualStrength", this._hasResidualStrength);
-            xInterfaces.Item<double>("NormalStiffness", this._normalStiffness);
-            xInterfaces.Item<double>("ShearStiffness", this._shearStiffness);
-            xInterfaces.Item<bool>("ApplySSR", this.ApplySSR);
+                xInterfaces.Item("SlipStage", this._slipStage.UID);
+            xInterfaces.Item("JCS", this._jcs);
+            xInterfaces.Item("JRC", this._jrc);
+            xInterfaces.Item("FrictionAngleResidual", this._FrictionAngleResidual);
+            xInterfaces.Item("HasResidualStrength", this._hasResidualStrength);
+            xInterfaces.Item("NormalStiffness", this._normalStiffness);
+            xInterfaces.Item("ShearStiffness", this._shearStiffness);
+            xInterfaces.Item("ApplySSR", this.ApplySSR);
             return xInterfaces;
         }
 
         public override void fromXML(XObjectElement xInterfaces, XDocumentWithMetadata xDoc)
         {
-            string uid = xInterfaces.Item<string>("SlipStage", "");
+            string uid = xInterfaces.Item("SlipStage", "");
             // An unknown or empty UID falls back to BEFORE_FIRST. A known UID whose entry is not a
             // Stage gives null through the "as" cast.
             this._slipStage = !xDoc.ArbitraryData.ContainsKey(uid) ? Stage.BEFORE_FIRST : xDoc.ArbitraryData[uid] as Stage;
-            this._jcs = xInterfaces.Item<double>("JCS", this._jcs);
-            this._jrc = xInterfaces.Item<double>("JRC", this._jrc);
-            this._FrictionAngleResidual = xInterfaces.Item<double>("FrictionAngleResidual", this._FrictionAngleResidual);
-            this._hasResidualStrength = xInterfaces.Item<bool>("HasResidualStrength", this._hasResidualStrength);
-            this._normalStiffness = xInterfaces.Item<double>("NormalStiffness", this._normalStiffness);
-            this._shearStiffness = xInterfaces.Item<double>("ShearStiffness", this._shearStiffness);
-            this.ApplySSR = xInterfaces.Item<bool>("ApplySSR", this.ApplySSR);
+            this._jcs = xInterfaces.Item("JCS", this._jcs);
+            this._jrc = xInterfaces.Item("JRC", this._jrc);
+            this._FrictionAngleResidual = xInterfaces.Item("FrictionAngleResidual", this._FrictionAngleResidual);
+            this._hasResidualStrength = xInterfaces.Item("HasResidualStrength", this._hasResidualStrength);
+            this._normalStiffness = xInterfaces.Item("NormalStiffness", this._normalStiffness);
+            this._shearStiffness = xInterfaces.Item("ShearStiffness", this._shearStiffness);
+            this.ApplySSR = xInterfaces.Item("ApplySSR", this.ApplySSR);
         }
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
@@ -276,15 +276,15 @@ namespace LORRAVIA
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree rfcPropertyTree = new RFCPropertyTree((IRFCProperty)this);
-            rfcPropertyTree.AddNodeToRoot("JCS", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeToRoot("JRC", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeToRoot("FrictionAngleResidual", eRFCPropertyTreeFilters.None);
+            rfcPropertyTree.AddNodeToRoot("JCS", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeToRoot("JRC", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeToRoot("FrictionAngleResidual", eRFCPropertyTreeFilters.NONE);
             // HasResidualStrength is always listed in the editor, and the residual angle is shown
             // whatever its value.
-            rfcPropertyTree.AddNodeToRoot("HasResidualStrength", eRFCPropertyTreeFilters.None);
-            int parentKey = rfcPropertyTree.AddNodeToRoot("Stiffness", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeAsChild(parentKey, "NormalStiffness", eRFCPropertyTreeFilters.None);
-            rfcPropertyTree.AddNodeAsChild(parentKey, "ShearStiffness", eRFCPropertyTreeFilters.None);
+            rfcPropertyTree.AddNodeToRoot("HasResidualStrength", eRFCPropertyTreeFilters.NONE);
+            int parentKey = rfcPropertyTree.AddNodeToRoot("Stiffness", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeAsChild(parentKey, "NormalStiffness", eRFCPropertyTreeFilters.NONE);
+            rfcPropertyTree.AddNodeAsChild(parentKey, "ShearStiffness", eRFCPropertyTreeFilters.NONE);
             return rfcPropertyTree;
         }
     }

@@ -11,7 +11,7 @@ namespace LORRAVIA
                               devDept.Eyeshot.Entities.Entity cleanEnt,
                               CAD3DGraph graph,
                               BlockModel.BlockModelWithMaterial blockModel) :
-            base(uid: uid, name: name, origEnt: origEnt, cleanEnt: cleanEnt, graph: graph, computeVertexAndArea: false)
+            base(uid: uid, name: name, origEnt: origEnt, cleanEnt: cleanEnt, graph: graph, requiresSubEntities: false)
         {
             Role = CAD3DGraph.BLOCK_MODEL;
             FileLabel = BLOCK_MODEL_FILE_LABEL;
@@ -47,7 +47,7 @@ namespace LORRAVIA
         {
             switch (args.PropertyName)
             {
-                case CAD3DGraph.GLOBAL_OFFSET:
+                case string propertyName when propertyName == CAD3DGraph.GLOBAL_OFFSET:
                     // Shifts geometry from the previous offset to the graph's current one without
                     // touching the clean entity.
                     updateOnGlobalOffsetChangeWithoutCleanEntity(args.OldValue as devDept.Geometry.Vector3D, (this.GeomGraph as CAD3DGraph).GlobalOffset);

@@ -222,7 +222,7 @@ namespace LORRAVIA
                 if (!(VolumeIGNs
                         .Where(ign => IGN2Mesh.ContainsKey(ign))
                         .Select(ign => new Tuple<Mesh, string>(IGN2Mesh[ign], ign.UID))
-                        .UID2WN<IsInsideVolumeCheck>(out var map, IGLUtil.WindingNumberBase.Topology.Triangle)))
+                        .UID2WN<IsInsideVolumeCheck>(out var map, IGLUtil.WindingNumberBase.Topology.Unknown)))
                     return null;
 
                 _volumeIGN2FWNs = new KeyedList<IGraphGeometryNode, IsInsideVolumeCheck>();
@@ -317,8 +317,8 @@ namespace LORRAVIA
                 return false;
 
             int[] sort = null;
-            CM2Util.Intersect.OrderTrianglesByColour(cmts, ref cmts,
-                                                    idx2colr, ref idx2colr, ref sort);
+            CM2Util.Intersect.OrderTrianglesByColour(cmts, out cmts,
+                                                    idx2colr, out idx2colr, out sort);
 
             idx2colr = CM2Util.Misc.IdxToColour(idx2colr);
 
@@ -343,12 +343,12 @@ namespace LORRAVIA
 
             switch (adjacency)
             {
-                case Boundary.Adjacency.ConnectedByFace:
-                    return Boundary.ConnectedByFace(cmts, idx2colr, ref colr2colrs);
-                case Boundary.Adjacency.ConnectedByEdge:
-                    return Boundary.ConnectedByEdge(cmts, idx2colr, ref colr2colrs);
-                case Boundary.Adjacency.ConnectedByVert:
-                    return Boundary.ConnectedByVert(cmts, idx2colr, ref colr2colrs);
+                case Boundary.Adjacency.ByFace:
+                    return Boundary.ConnectedByFace(cmts, idx2colr, out colr2colrs);
+                case Boundary.Adjacency.ByEdge:
+                    return Boundary.ConnectedByEdge(cmts, idx2colr, out colr2colrs);
+                case Boundary.Adjacency.ByVertex:
+                    return Boundary.ConnectedByVert(cmts, idx2colr, out colr2colrs);
                 default:
                     break;
             }

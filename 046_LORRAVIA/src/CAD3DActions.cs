@@ -406,7 +406,7 @@ namespace LORRAVIA
             ancestors.Add(descendant);
             if (descendant.ParentOperation != null && descendant.ParentOperation.Parents != null)
             {
-                foreach (var parNode in descendant.ParentOperation.Parents)
+                foreach (GeometryNode parNode in descendant.ParentOperation.Parents)
                 {
                     if (!visited.Contains(parNode))
                     {
@@ -740,6 +740,17 @@ namespace LORRAVIA
 
         private List<ExtrusionNode> _newNodes;
 
+        public ExtrudeGeomAction(CAD3DGraph graph, IReadOnlyList<ObservableIndexedGeometryNode> curves, Vector3D direction, double offset, double depth, bool closeVolume) :
+            base("Extrude " + (curves.Count == 1 ? curves[0].Node.Name : curves.Count.ToString() + " pieces"))
+        {
+            _graph = graph;
+            _curves = curves;
+            _direction = direction;
+            _offset = offset;
+            _depth = depth;
+            _close_volume = closeVolume;
+        }
+
         /// <summary>
         /// For any entity that has an outlined 2d shape (curve or planar surface with holes), 
         /// creates a volume by extrusion along the specified direction with the specified depth.
@@ -959,6 +970,19 @@ namespace LORRAVIA
         private double _tolerance;
 
         private List<RevolveNode> _newNodes;
+
+        public RevolveGeomAction(CAD3DGraph graph, IReadOnlyList<ObservableIndexedGeometryNode> curves, double startAngle, double deltaAngle, Vector3D revolvingAxis, Point3D center, int slices, double tolerance) :
+            base("Revolve " + (curves.Count == 1 ? curves[0].Node.Name : curves.Count.ToString() + " pieces"))
+        {
+            _graph = graph;
+            _curves = curves;
+            _startAngle = startAngle;
+            _deltaAngle = deltaAngle;
+            _revolvingAxis = revolvingAxis;
+            _center = center;
+            _slices = slices;
+            _tolerance = tolerance;
+        }
 
         /// <summary>
         /// For any entity that has an outlined 2d shape (curve or planar surface with holes),  

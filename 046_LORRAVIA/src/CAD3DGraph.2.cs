@@ -57,7 +57,7 @@ namespace LORRAVIA
             if (!load_leaf_nodes_when_changed) return;
             if (!Database.is_valid_database(p.Location)) return;
 
-            using (Database db = Database.open_at(p.Location))
+            using (Database db = Database.open_at(p.Location, false))
             {
                 NodeGeometryDynamicLoadingFreeing.read_nodes_required_immediately(db, this, true);
             }
@@ -72,8 +72,8 @@ namespace LORRAVIA
             // IFacePreservable are freed, so the others keep their geometry.
             var implicit_nodes = Nodes.OfType<GeometryNode>().Where(gn => gn.CleanEntity != null).Where(gn => !gn.IsImplicitlyLoaded && !gn.ForceLoadIntoMemory && !(gn is IFacePreservable)).ToArray();
             // Sub is cleared before the clean entity is cleared.
-            implicit_nodes.ForEach(gn => gn.Sub = null);
-            implicit_nodes.ForEach(gn => gn.setCleanEntity(null, notify: false, internal_access: true));
+            Array.ForEach(implicit_nodes, gn => gn.Sub = null);
+            Array.ForEach(implicit_nodes, gn => gn.setCleanEntity(null, notify: false, internal_access: true));
         }
 
         public void fetch_nodes_in_memory()
@@ -85,7 +85,7 @@ namespace LORRAVIA
             // Loads just the nodes whose clean entity is missing and that are marked to live in
             // memory, the reverse of release_nonpersistent_geometry_in_memory.
             IEnumerable<GeometryNode> implicit_nodes = Nodes.OfType<GeometryNode>().Where(gn => gn.CleanEntity == null).Where(gn => gn.IsImplicitlyLoaded || gn.ForceLoadIntoMemory);
-            using (Database db = Database.open_at(p.Location))
+            using (Database db = Database.open_at(p.Location, false))
             {
                 NodeGeometryDynamicLoadingFreeing.read(db, this, implicit_nodes, true);
             }
@@ -589,12 +589,12 @@ namespace LORRAVIA
                 return false;
         }
 
-        public IEnumerable<CAD.Regions.IFaceMapped> FaceMapped
+        public IEnumerable<IFaceMapped> FaceMapped
         {
             get
             {
 				IEnumerable<GeometryNode> geoNodes = GeometryNodeEnumerator;
-				return (geoNodes != null ? geoNodes.OfType<CAD.Regions.IFaceMapped>() : null);
+				return (geoNodes != null ? geoNodes.OfType<IFaceMapped>() : null);
 			}
         }
 

@@ -330,8 +330,8 @@ namespace LORRAVIA
                 disconnectSubtreeFromParents(subtreeNodes, false);
 
                 IList<CAD3DNode> sortedChildren;
-                topoSort(subtreeNodes.ToValueList(), forceSuppressStacking: false,
-                    respectSuppressStacking: false, sortedList: out sortedChildren);
+                topoSort(subtreeNodes.ToValueList(), includeEntireSubgraph: false,
+                    ancestorsFirst: false, sorted: out sortedChildren);
 
                 var suppressLongOperation = getShouldBeginLongNodeListOperation(sortedChildren.Count());
                 if (suppressLongOperation) NodesWritable.beginSuppressedActions();
@@ -376,8 +376,8 @@ namespace LORRAVIA
             disconnectSubtreeFromParents(subtreeNodes, true);
 
             IList<CAD3DNode> sortedList;
-            topoSort(subtreeNodes.ToValueList(), forceSuppressStacking: false, respectSuppressStacking: false,
-                sortedList: out sortedList);
+            topoSort(subtreeNodes.ToValueList(), includeEntireSubgraph: false, ancestorsFirst: false,
+                sorted: out sortedList);
 
             var suppress = getShouldBeginLongNodeListOperation(sortedList.Count());
             if (suppress) NodesWritable.beginSuppressedActions();
@@ -558,7 +558,7 @@ namespace LORRAVIA
             IList<CAD3DNode> sortedList;
             // The nodes are sorted topologically so parents enter the list before the nodes
             // derived from them.
-            this.topoSort(subtreeNodes.ToValueList(), false, true, out sortedList);
+            topoSort(subtreeNodes.ToValueList(), false, true, out sortedList);
 
             var suppress = getShouldBeginLongNodeListOperation(sortedList.Count());
             if (suppress) beginLongNodeListOperation();

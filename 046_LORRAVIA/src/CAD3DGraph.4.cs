@@ -11,6 +11,7 @@ using devDept.Graphics;
 using System.ComponentModel.Design.Serialization;
 using IGLUtil;
 using Newtonsoft.Json;
+using Mesh3DInterop;
 
 namespace LORRAVIA {
     public abstract partial class CAD3DGraph : PropertyChangedRaiser, IGraphGeometryNodeCollection {

@@ -47,7 +47,7 @@ namespace LORRAVIA
             double wt_elev = 0;
             foreach (var borehole in boreholes)
             {
-                if (borehole.gw_borehole_method == BoreholeData.GWBoreholeMethod.GW_BOREHOLE_NONE)
+                if (borehole.gw_borehole_method == BoreholeData.GWBoreholeMethod.GW_BOREHOLE_DRY)
                     continue;
                 else if (borehole.gw_borehole_method == BoreholeData.GWBoreholeMethod.GW_BOREHOLE_TOP)
                 {
@@ -81,7 +81,7 @@ namespace LORRAVIA
             // covers the model extent rather than just the spread of the boreholes.
             BoundingBoxOfExternalShell(out min_pt, out max_pt);
 
-            Entity surf_ent = surf_interp.MainInterpolation_BoreholeWater(unfiltered_points, extrapolation: true, Min_Pt: min_pt, Max_Pt: max_pt, copy_boreholes: false);
+            Entity surf_ent = surf_interp.MainInterpolation_BoreholeWater(unfiltered_points, is_extrapolate: true, box_min: min_pt, box_max: max_pt, doit: false);
             GeometryNode surface = new BoreholeSurfaceNode(System.Guid.NewGuid().ToString(), "Borehole Water Table", null, surf_ent, application_node, null, null, this, false);
             surface.Role = BOREHOLE_SURFACE_ROLE;
             application_node.addChild(surface);

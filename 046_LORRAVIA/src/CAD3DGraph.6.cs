@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using Mesh3DInterop;
 using Point3D = devDept.Geometry.Point3D;
 using Vector3D = devDept.Geometry.Vector3D;
 namespace LORRAVIA
@@ -231,7 +232,7 @@ namespace LORRAVIA
             
             // The timing report is only forwarded to the message sink when it is non-empty. It is
             // reset just before the unions so that it covers only their work.
-            var rep = bw?.EventTimer?.Report(includeCSV: true);
+            var rep = bw?.EventTimer?.Report();
             if(!string.IsNullOrEmpty(rep))
                 gpa?.Msg?.Update(rep + "\n");
 

@@ -202,7 +202,7 @@ namespace LORRAVIA
                 // Removed nodes are topologically sorted first, so removal follows dependency
                 // order and no node is taken out while something that depends on it is still
                 // attached.
-                this.topoSort(removed.Values.ToList(), false, false, out sortedRemoved);
+                topoSort(removed.Values.ToList(), false, false, out sortedRemoved);
                 foreach (CAD3DNode node in sortedRemoved)
                 {
                     // A node may already be gone as part of an earlier subtree removal, so each
@@ -815,6 +815,15 @@ namespace LORRAVIA
                 op = new ConditionExternalOperation(Guid.NewGuid().ToString(), "<condition>", this, gpa, bw);
             }), bw);
             return this.addGeomProcOperationNode<ConditionExternalOperation>(op, gpa, bw);
+        }
+        public VoxelizeExternalOperation addExternalVoxelizer((int X, int Y, int Z) partitions, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
+        {
+            VoxelizeExternalOperation op = null;
+            RFCBackgroundWorker.RunOnGUIIfPossible(new Action(() =>
+            {
+                op = new VoxelizeExternalOperation(Guid.NewGuid().ToString(), "<voxelize>", this, partitions, gpa, bw);
+            }), bw);
+            return this.addGeomProcOperationNode<VoxelizeExternalOperation>(op, gpa, bw);
         }
         public CropExternalOperation addExternalCropper(GeometryNode cropper, bool keep_pieces_outside_external, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
         {

@@ -309,6 +309,15 @@ namespace LORRAVIA
             }
         }
 
+        /// <summary>
+        /// The key a keyed handler of this node is registered under: the node's UID with the
+        /// handler's type and name, so each node holds one registration per handler.
+        /// </summary>
+        protected string generateDelegateKey(System.Reflection.MethodInfo method)
+        {
+            return UID + ":" + method?.DeclaringType?.FullName + "." + method?.Name;
+        }
+
         protected void addKeyedEventHandler(Action<object, PropertyChangedExtendedEventArgs> d)
         {
             GeomGraph?.AddListener(generateDelegateKey(d?.Method), d);

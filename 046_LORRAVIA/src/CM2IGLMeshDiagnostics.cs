@@ -318,7 +318,7 @@ namespace LORRAVIA
                 foreach (var fwn in fwns)
                 {
                     // Run and get 
-                    if (fwn.Run(qdigl) && fwn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.CONTAINED, out var TETIDs))
+                    if (fwn.Run(qdigl) && fwn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out var TETIDs))
                     {
                         // The first geometry in the list order to contain a centre wins; later
                         // overlapping geometries do not overwrite it.
@@ -376,7 +376,7 @@ namespace LORRAVIA
                         var centre = this._tm.GetTetCentre((tri.Item1, tri.Item2, tri.Item3, tetids_skin.First()));
 
                         // Get the geometry 
-                        if (fwns.Any(fwn => fwn.IsAnyPoint(IGLUtil.WindingNumberBase.Side.CONTAINED, centre)))
+                        if (fwns.Any(fwn => fwn.IsAnyPoint(IGLUtil.WindingNumberBase.Side.Inside, centre)))
                             return igngn.UID;
                     }
                 }
@@ -396,7 +396,7 @@ namespace LORRAVIA
                     if (compareVolume(vol, igngn as GeometryNode) && 
                         _map.VolumeIGN2FWNs.TryGetValue(igngn, out var fwns) && igngn != null && igngn.UID != null)
                     {
-                        if (fwns.Any(fwn => fwn.IsAnyPoint(IGLUtil.WindingNumberBase.Side.CONTAINED, centre)))
+                        if (fwns.Any(fwn => fwn.IsAnyPoint(IGLUtil.WindingNumberBase.Side.Inside, centre)))
                             return igngn.UID;
                     }
                 }

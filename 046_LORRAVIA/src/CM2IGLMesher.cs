@@ -65,12 +65,12 @@ namespace LORRAVIA {
                 if (!PreMesh(out errmsg, bw))
                     return false;
 
-                if (!DoMesh(out errmsg, gpa, bw) || Abort(cb, 90, "Preparing Geometry > Meshing Done > Post-processing"))
+                if (!DoMesh(out errmsg, gpa, bw) || Misc.Abort(cb, 90, "Preparing Geometry > Meshing Done > Post-processing"))
                     return false;
 
                 // DoMesh leaves errmsg empty on success, so the mapping errors are appended after
                 // blank lines.
-                if (!construct_maps(out var mapping_errs) || Abort(cb, 95, null)) {
+                if (!construct_maps(out var mapping_errs) || Misc.Abort(cb, 95, null)) {
                     errmsg += "\n\n" + mapping_errs;
                     return false;
                 }
@@ -87,7 +87,7 @@ namespace LORRAVIA {
 
             // The mesh counts as successful only if it is not cancelled at the final progress
             // step.
-            return !Abort(cb, 100, null);
+            return !Misc.Abort(cb, 100, null);
         }
 
         protected override bool PreMesh(out string errmsg, RFCBackgroundWorker bw = null) =>
@@ -117,13 +117,13 @@ namespace LORRAVIA {
             if (!geometry_throws_same_error.Any())
                 return true;
 
-            Abort(cb, -1, "Validating the external pieces");
+            Misc.Abort(cb, -1, "Validating the external pieces");
 
             var i = 0;
             var ct = geometry_throws_same_error.Count();
             foreach (var gn in geometry_throws_same_error) {
                 // Progress rises evenly. For example, with 4 nodes it reports 25, 50, 75 and 100.
-                if (Abort(cb, (int)((++i)*100.0/ct), null)) return false;
+                if (Misc.Abort(cb, (int)((++i)*100.0/ct), null)) return false;
                 gn.ApproximateVolume();
             }
 
@@ -185,7 +185,7 @@ namespace LORRAVIA {
             }
 
             var pcb = GeomProcArgs.ProgressUpdateCallBack(bw);
-            if (Abort(pcb, 5, "Preparing Geometry (Merging) ..."))
+            if (Misc.Abort(pcb, 5, "Preparing Geometry (Merging) ..."))
                 return false;
 
             if (!ResolveConstraints(_geometry_nodes, null, out var cm, out _map, pcb) ||
@@ -220,7 +220,7 @@ namespace LORRAVIA {
                 };
                 _tm.Colr2Idx = brm.Colr2Idx;
 
-                if (Abort(pcb, 15, "Preparing Geometry > Meshing ..."))
+                if (Misc.Abort(pcb, 15, "Preparing Geometry > Meshing ..."))
                     return false;
 
                 if (!_tm.Run(msg)) {
@@ -273,7 +273,7 @@ namespace LORRAVIA {
             // This step checks material assignment, then maps tet ids to solid UIDs for element
             // construction.
             var diag = CM2IGLMeshDiagnostics.Create(_tm, _map, _fid2tri?.InverseMap());
-            if (diag == null || Abort(pcb, -1, "Verifying material assignment of each element")) {
+            if (diag == null || Misc.Abort(pcb, -1, "Verifying material assignment of each element")) {
                 errmsg += "\nError validating volume mesh";
                 return false;
             }
@@ -286,7 +286,7 @@ namespace LORRAVIA {
 
             errmsg = "";
 
-            return !Abort(pcb, -1, null);
+            return !Misc.Abort(pcb, -1, null);
         }
 
         /// <summary>
@@ -314,8 +314,8 @@ namespace LORRAVIA {
             List<IndexTriangle> trimmed_mts = null;
             List<Point3D> trimmed_pts = null;
             KeyedHashset<int, int> trim_colr_from_old = null;
-            if (!VolumeSkin.Trim(roi, cm_in.Triangles, ref trimmed_mts, cm_in.Vertices, ref trimmed_pts,
-                                 cm_in.Idx2Colr?.InverseMap(), ref trim_colr_from_old, true, null, null))
+            if (!VolumeSkin.Trim(roi, cm_in.Triangles, out trimmed_mts, cm_in.Vertices, out trimmed_pts,
+                                 cm_in.Idx2Colr?.InverseMap(), out trim_colr_from_old, true, null, null))
                 return false;
 
             // Trim returns old-colour-from-new, so it is inverted to give the colour lookup
@@ -352,7 +352,7 @@ namespace LORRAVIA {
             if (!map.CleanConcat(out var cm_mts, out var cm_pts, out var cm_colrs))
                 return false;
 
-            if (Abort(pcb, -1, null))
+            if (Misc.Abort(pcb, -1, null))
                 return false;
 
             // Without additional constraints, there is no merge or trim, and the cleaned
@@ -373,7 +373,7 @@ namespace LORRAVIA {
             }
 
             KeyedHashset<int, int> cm_trim = null;
-            if (!VolumeSkin.MergeAndTrim(shell, cm_mts, ref cm_mts, cm_pts, ref cm_pts, cm_colrs, ref cm_trim,
+            if (!VolumeSkin.MergeAndTrim(shell, cm_mts, out cm_mts, cm_pts, out cm_pts, cm_colrs, out cm_trim,
                                          new IntersectSettings(default(IntersectSettings.Mode)), true, null, null, pcb))
                 return false;
 
@@ -388,7 +388,7 @@ namespace LORRAVIA {
             if (cm_colrs == null)
                 return false;
 
-            if (Abort(pcb, -1, null))
+            if (Misc.Abort(pcb, -1, null))
                return false;
 
             return (cm = ColouredMesh.Create(cm_mts, cm_pts, cm_colrs)) != null && map != null;

@@ -59,7 +59,7 @@ namespace LORRAVIA
             rset.Run = shObject.ReadBoolean();
             rset.AutoResolution = shObject.ReadBoolean();
             rset.RelativeResolution = shObject.ReadDouble();
-            rset.LengthType = shObject.ReadEnum<CM2Util.RemeshSettings.MetricLengthType>();
+            rset.LengthType = shObject.ReadEnum<CM2Util.Metric.LengthType>();
             rset.MinH = shObject.ReadDouble();
             rset.MaxH = shObject.ReadDouble();
             rset.FullRemesh = shObject.ReadBoolean();
@@ -72,10 +72,10 @@ namespace LORRAVIA
             rset.Retry = shObject.ReadBoolean();
 
             // v 1.002
-            double file_version = shDoc.getVersionMetadata(CM2Util.Settings.VersionLabel);
-            // Files older than AutoFaceVertConstraintVersion never wrote these two booleans, so
+            double file_version = shDoc.getVersionMetadata(CM2Util.PersisterConstants.CM2_SETTINGS_VERSION_LABEL);
+            // Files older than CM2_SETTINGS_VERSION (1.002) never wrote these two booleans, so
             // reading them there would consume bytes belonging to whatever follows this object.
-            if (CM2Util.RemeshSettings.AutoFaceVertConstraintVersion <= file_version)
+            if (CM2Util.PersisterConstants.CM2_SETTINGS_VERSION <= file_version)
             {
                 rset.AutoFaceConstraints = shObject.ReadBoolean();
                 rset.AutoVertConstraints = shObject.ReadBoolean();
@@ -116,7 +116,7 @@ namespace LORRAVIA
             // in the file.
             return new CM2Util.IntersectSettings(CM2Util.IntersectSettings.Mode.Once)
             {
-                ToleranceOption = shObject.ReadEnum<CM2Util.IntersectSettings.IntersectToleranceOptions>(),
+                ToleranceOption = shObject.ReadEnum<CM2Util.IntersectSettings.ToleranceOptions>(),
                 Run = shObject.ReadBoolean(),
                 Tol = shObject.ReadDouble(),
                 MinTol = shObject.ReadDouble(),
@@ -171,7 +171,7 @@ namespace LORRAVIA
             double file_version = shDoc.getVersionMetadata("CM2_SETTINGS_VERSION_LABEL");
             // The version is looked up by a literal label and any version above 1.0 is treated as
             // having the 1.002 fields, whereas ReadRemeshSettings uses
-            // CM2Util.Settings.VersionLabel and a named threshold; both gates must stay consistent
+            // CM2Util.PersisterConstants.CM2_SETTINGS_VERSION_LABEL and a named threshold; both gates must stay consistent
             // with what the writers emit.
             if (1.0 < file_version)
             {
@@ -257,7 +257,7 @@ namespace LORRAVIA
             else
             {
                 // This instance is overwritten immediately by the read result on the next line.
-                ise = new CM2Util.IntersectSettings();
+                ise = new CM2Util.IntersectSettings(CM2Util.IntersectSettings.Mode.Once);
                 ise = ReadIntersectSettings(shObject.ReadObjectElement("ISet"), shDoc);
             }
 

@@ -195,7 +195,7 @@ namespace LORRAVIA
             // Only leaf nodes that are RFCIDNode are used. Each node value names a public property
             // that is exported only if it carries ImportExportPropertyAttribute. A null property
             // value becomes a null field.
-            LORRAVIATreeNode currentNode = tree.GetNextNodeInSubTree();
+            RFCTreeNode currentNode = tree.GetNextNodeInSubTree();
             while (currentNode != null)
             {
                 if (!tree.IsCurrentNodeBranch())

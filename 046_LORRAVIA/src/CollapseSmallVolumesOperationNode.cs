@@ -23,7 +23,7 @@ namespace LORRAVIA
         {
             FileLabel = nameof(CollapseSmallVolumesOperationNode);
             // Copies the caller's sets but always forces Fast quality for the union.
-            Settings = new PartitionSettings(PartitionSettings.Quality.Fast, settings.ISet, settings.RSet, settings.TSet);
+            Settings = new PartitionSettings(PartitionSettings.Quality.Low, settings.ISet, settings.RSet, settings.TSet);
 
             if (toCollapse != null)
             {

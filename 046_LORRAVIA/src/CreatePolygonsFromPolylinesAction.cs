@@ -13,6 +13,12 @@ namespace LORRAVIA
         private IList<ObservableIndexedGeometryNode> _polylines;
         private CreatePlanarPolygonNode _newNode;
 
+        public CreatePolygonsFromPolylinesAction(CAD3DGraph graph, IList<ObservableIndexedGeometryNode> polylines) : base("Create Polygons")
+        {
+            _graph = graph;
+            _polylines = polylines;
+        }
+
         public override bool Do()
         {
             bool success = false;

@@ -53,7 +53,7 @@ namespace LORRAVIA
 
             Geoms = gns;
             // With no arguments given, partitioning runs at Normal quality.
-            GPA = gpa ?? new GeomProcArgs(CM2Util.VolumeSkin.PartitionSettings.Quality.Normal);
+            GPA = gpa ?? new GeomProcArgs(CM2Util.VolumeSkin.PartitionSettings.Quality.Default);
             this._bw    = bw;
         }
 

@@ -151,7 +151,7 @@ namespace LORRAVIA {
 
             double z = 0.0;
             foreach (var bh in boreholes) {
-                if (bh.gw_borehole_method != BoreholeData.GWBoreholeMethod.GW_NO_BOREHOLE)
+                if (bh.gw_borehole_method != BoreholeData.GWBoreholeMethod.GW_BOREHOLE_DRY)
                 {
                     if (bh.gw_borehole_method == BoreholeData.GWBoreholeMethod.GW_BOREHOLE_TOP)
                     {

@@ -40,7 +40,7 @@ namespace LORRAVIA
                 this.Log = "Failed to remove " + this._node.Name;
             }
 
-            this._graph.computeScaleFactors(forceRearrange: true);
+            this._graph.computeScaleFactors(raise: true);
 
             return _bOk;
         }
@@ -68,7 +68,7 @@ namespace LORRAVIA
                 this.Log = "Failed to add " + this._node.Name;
             }
 
-            this._graph.computeScaleFactors(forceRearrange: true);
+            this._graph.computeScaleFactors(raise: true);
 
             return _bOk;
         }

@@ -7,7 +7,7 @@ namespace LORRAVIA
     /// </summary>
     public class DerivedGeometryNode : GeometryNode
     {
-        public DerivedGeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, OperationNode parent, CAD3DGraph graph, bool requiresSubEntities, bool initializeLater, EntityOperators.Map.KeyedHashset<int, int> components = null, UserDefinedEdges udes = null) :
+        public DerivedGeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, OperationNode parent, CAD3DGraph graph, bool requiresSubEntities = true, bool initializeLater = false, EntityOperators.Map.KeyedHashset<int, int> components = null, UserDefinedEdges udes = null) :
             this(uid, name, origEnt, cleanEnt, null, parent, graph, requiresSubEntities, initializeLater, components, udes)
         {
             // Set again after the chained constructor, so this overload ends with the same label.

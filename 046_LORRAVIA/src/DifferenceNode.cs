@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using EntityOperators;
 
 namespace LORRAVIA
 {

@@ -40,13 +40,13 @@ namespace LORRAVIA
         public void fromXML(XObjectElement xDimensionDisplacement, XDocumentWithMetadata xDoc)
         {
             displacement_axis_type = xDimensionDisplacement.Item<DisplacementAxisType>("displacement_axis_type", displacement_axis_type);
-            _displacement = xDimensionDisplacement.Item<double>("Displacement", _displacement);
+            _displacement = xDimensionDisplacement.Item("Displacement", _displacement);
         }
 
         public XObjectElement toXML(XObjectElement xDimensionDisplacement, XDocumentWithMetadata xDoc)
         {
             xDimensionDisplacement.Item<DisplacementAxisType>("displacement_axis_type", displacement_axis_type);
-            xDimensionDisplacement.Item<double>("Displacement", Displacement);
+            xDimensionDisplacement.Item("Displacement", Displacement);
             return xDimensionDisplacement;
         }
 

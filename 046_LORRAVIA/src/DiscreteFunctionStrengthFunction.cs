@@ -163,15 +163,15 @@ namespace LORRAVIA
         }
         /// <summary>
         /// Sets the backing fields directly, so no change notice is raised except for PointColor.
-        /// Starts from a 3D, drained, cubic spline function with five blank points.
+        /// Starts from a 3D, drained, thin-plate spline function with five blank points.
         /// </summary>
         public virtual void restoreDefault()
         {
             _is3D = true;
             _functionType = eDiscreteFunctionType.DF_DRAINED; 
             _dataPoints = new DelayedObservableCollection<DiscreteFunctionPoints>();
-            _interpolationMethod = EvviVik.RFCInterpolationType.CUBIC_SPLINE; 
-            _plane2D_type = EvviVik.Plane2DType.XZ;
+            _interpolationMethod = EvviVik.RFCInterpolationType.ThinPlateSpline; 
+            _plane2D_type = EvviVik.Plane2DType.XZ_PLANE;
             for (int i = 0; i < 5; i++)
             {
                 _dataPoints.Add(new DiscreteFunctionPoints());

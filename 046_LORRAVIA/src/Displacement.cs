@@ -49,7 +49,7 @@ namespace LORRAVIA
         public void fromXML(XObjectElement xDisplacement, XDocumentWithMetadata xDoc)
         {
             // The current preset serves as the fallback label when the file has no Preset item.
-            string data = xDisplacement.Item<string>("Preset", EnumViewConverter.GetEnumFileLabel(_preset));
+            string data = xDisplacement.Item("Preset", EnumViewConverter.GetEnumFileLabel(_preset));
             double version = xDoc.getVersionMetadata("RS3_FILE_VERSION");
             // Only numeric labels go through the old-version mapping; a textual label is already
             // in the current form.
@@ -62,7 +62,7 @@ namespace LORRAVIA
 
         public XObjectElement toXML(XObjectElement xDisplacement, XDocumentWithMetadata xDoc)
         {
-            xDisplacement.Item<string>("Preset", EnumViewConverter.GetEnumFileLabel(_preset));
+            xDisplacement.Item("Preset", EnumViewConverter.GetEnumFileLabel(_preset));
             xDisplacement.Add(_dimensionDisplacements.toXML(new XObjectElement("DisplacementVector", typeof(DisplacementVector)), xDoc));
 
             return xDisplacement;

@@ -390,7 +390,7 @@ namespace LORRAVIA
             }
             switch (preset)
             {
-                case DisplacementType.FIX_XYZ:
+                case DisplacementType.RESTRAIN_XYZ:
                 case DisplacementType.FREE_XYZ:
                     int number = 0;
                     if (existing != null)

@@ -268,7 +268,7 @@ namespace LORRAVIA
         /// </summary>
         public override void fromXML(XObjectElement xDisplacementStageValue, XDocumentWithMetadata xDoc)
         {
-            var stageId = xDisplacementStageValue.Item<string>("Stage", "");
+            var stageId = xDisplacementStageValue.Item("Stage", "");
             if (xDoc.ArbitraryData.ContainsKey(stageId))
             {
                 this._stage = xDoc.ArbitraryData[stageId] as Stage;
@@ -281,24 +281,24 @@ namespace LORRAVIA
             this.x_displacement_axis_type = xDisplacementStageValue.Item<DisplacementAxisType>("x_displacement_axis_type", this.x_displacement_axis_type);
             this.y_displacement_axis_type = xDisplacementStageValue.Item<DisplacementAxisType>("y_displacement_axis_type", this.y_displacement_axis_type);
             this.z_displacement_axis_type = xDisplacementStageValue.Item<DisplacementAxisType>("z_displacement_axis_type", this.z_displacement_axis_type);
-            this.Value = xDisplacementStageValue.Item<double>("Value", this.Value);
+            this.Value = xDisplacementStageValue.Item("Value", this.Value);
             // The X/Y/Z values use the keys ValueX/ValueY/ValueZ, not the property names; these
             // must match toXML.
-            this.XValue = xDisplacementStageValue.Item<double>("ValueX", this.XValue);
-            this.YValue = xDisplacementStageValue.Item<double>("ValueY", this.YValue);
-            this.ZValue = xDisplacementStageValue.Item<double>("ValueZ", this.ZValue);
+            this.XValue = xDisplacementStageValue.Item("ValueX", this.XValue);
+            this.YValue = xDisplacementStageValue.Item("ValueY", this.YValue);
+            this.ZValue = xDisplacementStageValue.Item("ValueZ", this.ZValue);
         }
         public override XObjectElement toXML(XObjectElement xDisplacementStageValue, XDocumentWithMetadata xDoc)
         {
-            xDisplacementStageValue.Item<string>("Stage", this.Stage.UID);
+            xDisplacementStageValue.Item("Stage", this.Stage.UID);
             xDisplacementStageValue.Item<DisplacementAxisType>("displacement_axis_type", this.displacement_axis_type);
             xDisplacementStageValue.Item<DisplacementAxisType>("x_displacement_axis_type", this.x_displacement_axis_type);
             xDisplacementStageValue.Item<DisplacementAxisType>("y_displacement_axis_type", this.y_displacement_axis_type);
             xDisplacementStageValue.Item<DisplacementAxisType>("z_displacement_axis_type", this.z_displacement_axis_type);
-            xDisplacementStageValue.Item<double>("Value", this.Value);
-            xDisplacementStageValue.Item<double>("ValueX", this.XValue);
-            xDisplacementStageValue.Item<double>("ValueY", this.YValue);
-            xDisplacementStageValue.Item<double>("ValueZ", this.ZValue);
+            xDisplacementStageValue.Item("Value", this.Value);
+            xDisplacementStageValue.Item("ValueX", this.XValue);
+            xDisplacementStageValue.Item("ValueY", this.YValue);
+            xDisplacementStageValue.Item("ValueZ", this.ZValue);
             return xDisplacementStageValue;
         }
     }

@@ -35,13 +35,13 @@ namespace LORRAVIA
             // or splitters stops the operation before any processing.
             if (!RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(() => { return this.getGeoms(out exps, out spls); }), _bw))
             {
-                setState(ExitState.FailedToInitialize);
+                setState(ExitState.Error);
                 return false;
             }
 
             if (!isModelValidForProcessing(exps))
             {
-                setState(ExitState.FailedToPreprocess);
+                setState(ExitState.Error);
                 return false;
             }
 
@@ -57,7 +57,7 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    setMsgAndState(exd.Log, ExitState.FailedToProcess);
+                    setMsgAndState(exd.Log, ExitState.Error);
                 }
                 return false;
             }
@@ -83,7 +83,7 @@ namespace LORRAVIA
                 // fails.
                 GeomGraph.SetIsExternalDivided();
 
-                if (!res) { setState(ExitState.FailedToProcess); }
+                if (!res) { setState(ExitState.Error); }
                 return res;
             }), _bw);
         }

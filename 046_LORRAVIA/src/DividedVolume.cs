@@ -8,6 +8,7 @@ using EntityOperators.Map;
 using IGLUtil;
 using IGL_Interop;
 using CM2Util;
+using static CM2Util.Boolean;
 using Tetra = System.ValueTuple<int, int, int, int>;
 
 namespace LORRAVIA

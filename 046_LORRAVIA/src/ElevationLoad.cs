@@ -31,8 +31,8 @@ namespace LORRAVIA
         {
             base.restoreDefaults(units);
             // Both fields restart at zero expressed in the current input units.
-            _topElevationMagnitude = units.convert_force(0, Units.Input);
-            _deltaElevationPerUnitLength = units.convert_force_per_length(0, Units.Input);
+            _topElevationMagnitude = units.convert_force(0, 3);
+            _deltaElevationPerUnitLength = units.convert_force_per_length(0, 3);
         }
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)

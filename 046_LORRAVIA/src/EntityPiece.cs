@@ -383,7 +383,7 @@ namespace LORRAVIA
             var center = Center;
             if (plane != null)
             {
-                center = EntityOperators.Guide.ProjectedPoint3D(plane, center, confiningToPlaneExtents: false);
+                center = EntityOperators.Guide.ProjectedPoint3D(plane, center, two_dimensional: false);
             }
 
             return center;

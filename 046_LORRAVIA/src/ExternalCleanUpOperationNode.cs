@@ -21,12 +21,12 @@ namespace LORRAVIA
         /// </summary>
         protected virtual bool preProc()
         {
-            if (RegionOfInterest == null || !RegionOfInterest.Any()) { setState(ExitState.Success); return false; }
+            if (RegionOfInterest == null || !RegionOfInterest.Any()) { setState(ExitState.Completed); return false; }
             IEnumerable<GeometryNode> lgns = null;
             // The leaves are read on the GUI thread when possible, because the graph belongs to
             // the UI.
             RFCBackgroundWorker.RunOnGUIIfPossible(() => { lgns = GeomGraph.getExternalGeometryLeaves(); }, _bw);
-            if (!isModelValidForProcessing(lgns)) { setState(ExitState.NonGeometryInput); return false; }
+            if (!isModelValidForProcessing(lgns)) { setState(ExitState.InvalidInput); return false; }
 
             Map = FaceColouredBoundaryMap.Create(lgns);
 
@@ -35,14 +35,14 @@ namespace LORRAVIA
             // A single leaf has no neighbours, so the connectivity step is skipped.
             if (lgns.Count() > 1)
             {
-                if (!Map.Connected(Adjacency.Face, out ign2igns)) { setMsgAndState("Error finding connected external pieces", ExitState.Error); return false; }
+                if (!Map.Connected(Adjacency.ByFace, out ign2igns)) { setMsgAndState("Error finding connected external pieces", ExitState.Error); return false; }
                 // The region is widened to every piece that shares a face with one of its members,
                 // and the originals are kept. Example: a region {A}, where A touches B and C,
                 // becomes {A, B, C}.
                 RegionOfInterest = RegionOfInterest.Where(gn => ign2igns.ContainsKey(gn)).SelectMany(gn => ign2igns[gn]).Concat(RegionOfInterest).Distinct().OfType<GeometryNode>();
             }
             bool ok = RegionOfInterest.Any();
-            if (!ok) setState(ExitState.Success);
+            if (!ok) setState(ExitState.Completed);
             return ok;
         }
     }

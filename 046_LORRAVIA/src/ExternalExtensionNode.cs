@@ -124,7 +124,7 @@ namespace LORRAVIA
             CM2Util.Misc.Concat(new[] { shell, extension }, out var mts, out var pts, out var ix2clr, 0, 0);
             var ext = new CM2Util.Shell { Mesh = shell, Colrs = new HashSet<int> { 0 } };
             KeyedHashset<int, int> clr2ix = null;
-            if (!CM2Util.VolumeSkin.MergeAndTrim(ext, mts, ref mts, pts, ref pts, ix2clr, ref clr2ix, _gpa?.ISet, false, _gpa?.Msg, null, pcb)) { return false; }
+            if (!CM2Util.VolumeSkin.MergeAndTrim(ext, mts, out mts, pts, out pts, ix2clr, out clr2ix, _gpa?.ISet, false, _gpa?.Msg, null, pcb)) { return false; }
             var rmn = Enumerable.Range(0, mts.Count);
             // Triangles whose colour belongs to the shell are removed, so only the part of the
             // extension outside the shell is kept.

@@ -27,7 +27,7 @@ namespace LORRAVIA
             // treated as a cancel.
             if(!RFCBackgroundWorker.RunOnGUIIfPossible(() => {return getGeoms(out exps, out _); }, _bw))
             {
-                setState(ExitState.FailedCancel);
+                setState(ExitState.Cancelled);
                 return false;
             }
 
@@ -35,7 +35,7 @@ namespace LORRAVIA
             // geometries, shifted by the graph's global offset when present.
             if (!GeometryToBlockModelConverterBase.GetBlockParameters(Partitions, System.Linq.Enumerable.OfType<GeometryNode>(exps), GeomGraph?.GlobalOffset, out BlockModel.BlockModelParameters bmparams))
             {
-                setState(ExitState.FailedInput);
+                setState(ExitState.InvalidInput);
                 return false;
             }
 
@@ -43,7 +43,7 @@ namespace LORRAVIA
             GeometryToBlockModelConverter converter = new GeometryToBlockModelConverter(bmparams);
             if (!converter.CreateBlockModel(System.Linq.Enumerable.OfType<GeometryNode>(exps), out bm, out _))
             {
-                setState(ExitState.Failed);
+                setState(ExitState.Error);
                 return false;
             }
 
@@ -64,7 +64,7 @@ namespace LORRAVIA
 
                     // The voxel mesh keeps the source's role and properties so it behaves like the
                     // geometry it replaces.
-                    var new_spline = new DerivedGeometryNode(Guid.NewGuid().ToString(), gn.Name + " voxelized", m, null, null, GeomGraph, edgePackaged : true) { Role = gn.Role };
+                    var new_spline = new DerivedGeometryNode(Guid.NewGuid().ToString(), gn.Name + " voxelized", m, null, null, GeomGraph, requiresSubEntities : true) { Role = gn.Role };
                     new_spline.ApplyProperties(gn);
                     return new_spline;
                 }).ToArray();
@@ -83,7 +83,7 @@ namespace LORRAVIA
                 
                 if (!good)
                 {
-                    setState(ExitState.Failed);
+                    setState(ExitState.Error);
                 }
                 return good;
             }, _bw);

@@ -52,7 +52,7 @@ namespace LORRAVIA
                     Solid positiveChildVolume = node_i.CleanEntity as Solid;
 
                     //Add intersecting volumes as children of the intersection node
-                    string pname = ParentVolume.Name.GetNumberedName();
+                    string pname = NameUtility.GetNumberedName(ParentVolume.Name);
 
                     string uid = Guid.NewGuid().ToString();
                     GeometryNode node = new SplittedGeometryNode(uid, pname, null, positiveChildVolume, this, this.GeomGraph);

@@ -38,7 +38,7 @@ namespace LORRAVIA
                 {
                     // On success, the worker's exit state is forced to Success. On failure, the
                     // existing state is kept.
-                    args2.ExitState = success ? ExitState.Success : args2.ExitState;
+                    args2.ExitState = success ? ExitState.Completed : args2.ExitState;
                 }
             }
             else

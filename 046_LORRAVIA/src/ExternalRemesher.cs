@@ -58,7 +58,7 @@ namespace LORRAVIA
 		protected virtual RemeshSettings getSettings()
 		{
 			// When no settings are given, the default preserves sharp features.
-			var rSet = _gpa?.RSet ?? new RemeshSettings(RemeshSettings.Mode.Preserve, RemeshSettings.FeaturePreservation.Sharp);
+			var rSet = _gpa?.RSet ?? new RemeshSettings(RemeshSettings.Mode.Partial, RemeshSettings.FeaturePreservation.High);
 			rSet.FullRemesh = false;                    // Constrained remesh only
 			rSet.AutoFaceConstraints = false;           // Full control instead
 			return rSet;

@@ -123,7 +123,7 @@ namespace LORRAVIA
 
             //Add intersecting volumes as children of the intersection node
             var count = 0;
-            string pname = ParentVolume.Name.GetNumberedName();
+            string pname = NameUtility.GetNumberedName(ParentVolume.Name);
             // Children are created only when both sides produced at least one piece; a split that
             // leaves one side empty adds nothing and returns false.
             if (((positiveChildVolumes != null && positiveChildVolumes.Length != 0) && (negativeChildVolumes != null && negativeChildVolumes.Length != 0)))

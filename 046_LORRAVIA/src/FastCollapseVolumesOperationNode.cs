@@ -92,7 +92,7 @@ namespace LORRAVIA
 
             Dictionary<int, ColouredMesh> od2m = null;
             KeyedHashset<int, int> d2cl = null;
-            if (!Boundary.Collapse(toImport, id2m, ref od2m, ref d2cl, null, pmCallBack))
+            if (!Boundary.Collapse(toImport, id2m, out od2m, out d2cl, null, pmCallBack))
             {
                 return false;
             }
@@ -153,7 +153,7 @@ namespace LORRAVIA
                                 newM,
                                 null,
                                 GeomGraph,
-                                maps: maps[kvp.Key]);
+                                components: maps[kvp.Key]);
                             newGN.UpdateVolume(totalVolume);
                             newGN.ApplyProperties(oneGN);
                             newGN.Role = oneGN.Role;

@@ -5,6 +5,8 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
+using GeodesicSearchInterop;
+using GeodesicSearchInterop;
 
 using Tri = System.Tuple<System.ValueTuple<int, int>, System.Collections.Generic.List<int>>;
 using Edg = System.ValueTuple<int, int>;

@@ -56,7 +56,7 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="bw">the background worker that is the subscriber to progress change event notifications</param>
         /// <param name="txt">the progress update text for change event notifications</param>
-        public void AddRemoveProgressUpdateHandler(RFCBackgroundWorker bw, string txt)
+        public void AddRemoveProgressUpdateHandler(RFCBackgroundWorker bw, string txt = null)
         {
             // Remove event handler if one exists
             unSubAllEventHDLs();

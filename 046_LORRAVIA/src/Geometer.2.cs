@@ -8,7 +8,7 @@ using LinearPath = devDept.Eyeshot.Entities.LinearPath;
 
 namespace LORRAVIA
 {
-    public partial class Geometer
+    public static partial class Geometer
     {
         /// <summary>
         /// Flattens the mesh to x,y,z triples and index triples. Triangles that repeat a vertex

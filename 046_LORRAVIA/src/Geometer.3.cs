@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace LORRAVIA
 {
-    public partial class Geometer
+    public static partial class Geometer
     {
         public static List<List<int>> connectEdges(ICollection<Tuple<int, int>> edges)
         {
@@ -482,7 +482,7 @@ namespace LORRAVIA
             for (int i = 0; i < msh.Triangles.Length; i++)
                 tongue_inter_dict.Add(i, 0);
 
-            if (!CM2Util.Intersect.RunHybrid(msh.Triangles, out var triBlade_tris, msh.Vertices, out var triBlade_pts, tongue_inter_dict, out var _, new IntersectSettings(IntersectSettings.Mode.FEATURE), out _, out _, null))
+            if (!CM2Util.Intersect.RunHybrid(msh.Triangles, out var triBlade_tris, msh.Vertices, out var triBlade_pts, tongue_inter_dict, out var _, new IntersectSettings(IntersectSettings.Mode.Once), out _, out _, null))
                 return false;
 
             // The intersected result is split into connected pieces, one Mesh per disjoint
@@ -613,9 +613,9 @@ namespace LORRAVIA
             // folding.
             IList<Point3D> project_onto_plane(Mesh g, Plane plane) => g.Vertices.Select(pt => plane.PointAt(plane.Project(pt))).ToArray();
 
-            var settings = new IntersectSettings(IntersectSettings.Mode.FEATURE)
+            var settings = new IntersectSettings(IntersectSettings.Mode.Once)
             {
-                ToleranceOption = IntersectSettings.ToleranceOptions.CUSTOM,
+                ToleranceOption = IntersectSettings.ToleranceOptions.Custom,
                 Tol = 1e-6
             };
 

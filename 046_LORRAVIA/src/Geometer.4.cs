@@ -9,7 +9,7 @@ using System.Linq;
 namespace LORRAVIA
 {
 
-    public partial class Geometer
+    public static partial class Geometer
     {
 
         /// <summary>
@@ -1018,7 +1018,7 @@ namespace LORRAVIA
         /// Returns true unless e is a Region or an open mesh/solid/brep/surface.
         /// </summary>
         /// <param name="e"></param>
-        public static bool IsVolume(Entity e)
+        public static bool IsVolume(this Entity e)
         {
             return !IsOpenSurface(e);
         }

@@ -8,14 +8,14 @@ using EntityOperators;
 
 namespace LORRAVIA
 {
-	public partial class Geometer
+	public static partial class Geometer
 	{
 		/// <summary>
 		/// Converts entity to mesh if it's the right type, clones the entity, doesn't change the original
 		/// </summary>
 		/// <param name="ent"></param>
 		/// <returns></returns>
-		public static Mesh ConvertToMesh(Entity ent, double? tol = null, bool removeUnusedVertices = false, bool regen = true)
+		public static Mesh ConvertToMesh(this Entity ent, double? tol = null, bool removeUnusedVertices = false, bool regen = true)
 		{
 			// Anything without faces, such as curves, yields null.
 			if (!(ent is IFace))
@@ -262,7 +262,7 @@ namespace LORRAVIA
 		/// </summary>
 		/// <param name="e"></param>
 		/// <returns></returns>
-		public static bool IsClosedSurface(Entity e)
+		public static bool IsClosedSurface(this Entity e)
 		{
 			if (e is Mesh && e as Mesh is var m && m.IsClosed ||
 				e is Solid && e as Solid is var s && s.IsClosed ||

@@ -13,14 +13,14 @@ using EntityOperators;
 
 namespace LORRAVIA
 {
-    public partial class Geometer
+    public static partial class Geometer
     {
         /// <summary>
         /// Casts a ray from pt along v and reports the first hit on m: distance to the hit, the
         /// nearest corner of the hit triangle and that triangle's normal. Outputs stay at -1 or
         /// null when it returns false.
         /// </summary>
-        public static bool DoesRayFromPointIntersectMesh(Mesh m, Point3D pt, Vector3D v, out double dist,
+        public static bool DoesRayFromPointIntersectMesh(this Mesh m, Point3D pt, Vector3D v, out double dist,
             out Point3D closest_node, out int closest_node_idx, out Vector3D normal, bool checkAlternatePlanes = false)
         {
             dist = -1;

@@ -18,7 +18,7 @@ namespace LORRAVIA
     /// <summary>
     /// Contains static class methods that calculate geometric properties....
     /// </summary>
-    public partial class Geometer
+    public static partial class Geometer
     {
         /// <summary>
         /// Determines the intersections between surfaces.
@@ -400,7 +400,7 @@ namespace LORRAVIA
 
             // Colour triangles and invert them for igl
             int[] rgb = null;
-            CM2Util.Intersect.OrderTrianglesByColour(allTriangles, ref allTriangles, pointColour, ref pointColour, ref rgb);
+            CM2Util.Intersect.OrderTrianglesByColour(allTriangles, out allTriangles, pointColour, out pointColour, out rgb);
 
             // Each colour maps back to the triangles of one input mesh. Only the first colour per
             // triangle is used, so mixed colours within a mesh are not represented.

@@ -12,7 +12,7 @@ using devDept.Geometry;
 
 namespace LORRAVIA
 {
-    public partial class Geometer
+    public static partial class Geometer
     {
         private class TrianglesAdjacentToEdge
         {
@@ -63,7 +63,7 @@ namespace LORRAVIA
             List<IndexTriangle> intersectedConcatTris;
             List<Point3D> intersectedConcatVertices;
             KeyedHashset<int, int> concatIDToIntersectionID;
-            if (!Intersect.RunIGL(concatTris, out intersectedConcatTris, concatPts, out intersectedConcatVertices, concatIDToInput, out concatIDToIntersectionID))
+            if (!Intersect.RunIGL(concatTris, out intersectedConcatTris, concatPts, out intersectedConcatVertices, concatIDToInput, out concatIDToIntersectionID, null))
             {
                 return null;
             }

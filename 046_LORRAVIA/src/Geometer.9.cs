@@ -18,7 +18,7 @@ using Task = System.Threading.Tasks.Task;
 
 namespace LORRAVIA
 {
-    public partial class Geometer
+    public static partial class Geometer
     {
         public enum ePolylinePolygonIntersectionType
         {
@@ -57,7 +57,7 @@ namespace LORRAVIA
                 int[] nonempty = null;
                 // Triangles are regrouped by colour before the triangle-to-vertex map is rebuilt
                 // from t2c, so the indices passed to RunIGL match the reordered list.
-                Intersect.OrderTrianglesByColour(merged_mt, ref merged_mt, t2c, ref t2c, ref nonempty);
+                Intersect.OrderTrianglesByColour(merged_mt, out merged_mt, t2c, out t2c, out nonempty);
                 t2v = t2c.InverseMap(0);
 
                 var merged_mt_shift = merged_mt.Select(mt => new IndexTriangle(mt.V1, mt.V2, mt.V3 )).ToList();

@@ -11,7 +11,7 @@ using EntityOperators;
 
 
 namespace LORRAVIA {
-    public partial class Geometer {
+    public static partial class Geometer {
         public const double RELATIVE_EPSILON = 0.002;
         private const double BCGEOMETRY_EPS = 1e-09;
 
@@ -29,7 +29,7 @@ namespace LORRAVIA {
             }
             return RELATIVE_EPSILON * dist;
         }
-        public static double getTolerance( ICurve curve ) {
+        public static double getTolerance( this ICurve curve ) {
             if ( curve == null ) {
                 // Null curves and curves whose NURBS form or control box cannot be built fall back
                 // to double machine epsilon instead of throwing.

@@ -27,6 +27,11 @@ namespace LORRAVIA
         /// model nodes, then offers no selection.
         /// </summary>
         HideModelNode = 1 << 10,
+        /// <summary>
+        /// Set in a selection filter while labels are picked; the 3D document view then does no
+        /// hit testing of geometry under the cursor.
+        /// </summary>
+        Label = 1 << 11,
     }
     /// <summary>
     /// This delegate is used to allow external assemblies see the changes that are occuring within the graph.

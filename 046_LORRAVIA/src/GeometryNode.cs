@@ -149,8 +149,15 @@ namespace LORRAVIA
         /// <param name="graph">Graph to which the node belongs</param>
         /// <param name="requiresSubEntities">Should the node support graph edges</param>
         /// <param name="initializeLater">Should the initialization of this node be delayed</param>
-        public GeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph, bool requiresSubEntities, bool initializeLater)
+        public GeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph, bool requiresSubEntities, bool initializeLater = false)
             : this(uid, name, origEnt, cleanEnt, null, graph, requiresSubEntities, initializeLater) { }
+
+        /// <summary>
+        /// Constructor for a geometry node with a label; the clean entity is taken from origEnt
+        /// (with the global domain offset removed) when cleanEnt is null.
+        /// </summary>
+        public GeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, LabelModel label, CAD3DGraph graph, bool requiresSubEntities, bool initializeLater, KeyedHashset<int, int> components = null, UserDefinedEdges udes = null)
+            : this(uid, name, getCleanEntityListFromOriginalOrClean(origEnt, cleanEnt, graph), label != null ? new List<LabelModel>() { label } : null, graph, requiresSubEntities, initializeLater, components, udes) { }
 
         /// <summary>
         /// Instanced to NaN volume. See ApproximateVolume().
@@ -787,7 +794,7 @@ namespace LORRAVIA
             var node = input as GeometryNode;
             // Two nodes are equal only when the other is a GeometryNode with a non-empty UID equal
             // to this one's.
-            return node?.UID.IsNullOrEmpty() == false && UID.Equals(node.UID);
+            return string.IsNullOrEmpty(node?.UID) == false && UID.Equals(node.UID);
         }
 
         #endregion
@@ -926,7 +933,7 @@ namespace LORRAVIA
         public virtual void updateOriginalEntityFromClean(bool notifyOfChange = false)
         {
             if (notifyOfChange)
-                RaisePropertyChanged("OriginalEntity", null, GeomGraph.ApplyGlobalOffset(CleanEntity, doClone: true));
+                RaisePropertyChanged("OriginalEntity", null, GeomGraph.ApplyGlobalOffset(CleanEntity, copy: true));
         }
 
         public virtual void notifyCleanEntitiesChanged()
@@ -1266,7 +1273,7 @@ namespace LORRAVIA
             {
                 IsSelectedChangedEvent?.Invoke(this, new ValueChangedEventArgs<bool>(!value, value));
                 RaisePropertyChanged(nameof(IsSelected), !value, value);
-                RaisePropertyChanged(nameof(IsNodeSelected), !value, value);
+                RaisePropertyChanged("IsNodeSelected", !value, value);
                 // The display is told last, after the property events have gone out.
                 GeomGraph.GeometryDisplayControl.reportSelectionEvent(new SelectionStateChangedEventArgs(this, selectionChangedContext));
             }

@@ -9,6 +9,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using CM2Util;
 using EntityOperators.Map;
+using static LORRAVIA.EntityFinder;
 
 namespace LORRAVIA
 {
@@ -279,18 +280,18 @@ namespace LORRAVIA
                             var unmatchableComponentBoundary = new HashSet<int>();
                             var hardEdges = new HashSet<(int, int)>();
                             List<List<int>> boundaryVertexIndicesInRemesh = null;
-                            var partitionSettings = new VolumeSkin.PartitionSettings(VolumeSkin.PartitionSettings.Quality.Good, geomSettings.IntersectSettings, geomSettings.RemeshSettings, geomSettings.VolumeMeshSettings, false);
-                            partitionSettings.ISet.ToleranceOption = IntersectSettings.ToleranceOptions.Relative;
+                            var partitionSettings = new VolumeSkin.PartitionSettings(VolumeSkin.PartitionSettings.Quality.High, geomSettings.IntersectSettings, geomSettings.RemeshSettings, geomSettings.VolumeMeshSettings, false);
+                            partitionSettings.ISet.ToleranceOption = IntersectSettings.ToleranceOptions.Custom;
                             // The intersection tolerance scales with the model. For example, a
                             // relative tolerance of 0.001 on a 50-unit side gives 0.05.
                             partitionSettings.ISet.Tol = geomSettings.RepairSettings.RelativeRemeshTolerance * maxSideLength;
                             partitionSettings.RSet.AutoEdgeConstraints = false;
                             partitionSettings.RSet.AutoResolution = false;
                             partitionSettings.RSet.DepthOfNeighbour = 1;
-                            partitionSettings.RSet.FP = RemeshSettings.FeaturePreservation.Auto;
+                            partitionSettings.RSet.FP = RemeshSettings.FeaturePreservation.Medium;
                             partitionSettings.RSet.FullRemesh = true;
-                            partitionSettings.RSet.LengthType = Metric.LengthType.Euclidean;
-                            partitionSettings.RSet.M = RemeshSettings.Mode.Absolute;
+                            partitionSettings.RSet.LengthType = Metric.LengthType.Min;
+                            partitionSettings.RSet.M = RemeshSettings.Mode.Custom;
                             partitionSettings.RSet.PatchAngleTol = 1.0;
                             partitionSettings.RSet.RelativeResolution = 100;
                             partitionSettings.RSet.RemeshDegenerate = false;

@@ -203,22 +203,22 @@ namespace LORRAVIA
                 if (ApproximateExcavationDiameter.getIsValidDiameter(diameter))
                 {
                     double tolerance = PRECLEAN_RELATIVE_TOLERANCE_OF_DIAMETER * diameter;
-                    partitionSettings.ISet.ToleranceOption = IntersectSettings.ToleranceOptions.Relative;
+                    partitionSettings.ISet.ToleranceOption = IntersectSettings.ToleranceOptions.Custom;
                     partitionSettings.ISet.Tol = tolerance;
                     partitionSettings.ISet.MinTol = tolerance;
                     // The intersection tolerance is allowed to grow above its starting value and
                     // can never go below it.
                     partitionSettings.ISet.MaxTol = double.MaxValue;
                     partitionSettings.ISet.MaxIterations = 3;
-                    partitionSettings.RSet.FP = RemeshSettings.FeaturePreservation.Auto;
-                    partitionSettings.RSet.M = RemeshSettings.Mode.Absolute;
+                    partitionSettings.RSet.FP = RemeshSettings.FeaturePreservation.Medium;
+                    partitionSettings.RSet.M = RemeshSettings.Mode.Custom;
                     partitionSettings.RSet.AutoEdgeConstraints = false;
                     partitionSettings.RSet.AutoResolution = false;
                     partitionSettings.RSet.DepthOfNeighbour = 1;
                     partitionSettings.RSet.MinH = PRECLEAN_RELATIVE_EDGE_LENGTH_MIN_OF_DIAMETER * diameter;
                     partitionSettings.RSet.MaxH = PRECLEAN_RELATIVE_EDGE_LENGTH_MAX_OF_DIAMETER * diameter;
                     partitionSettings.RSet.FullRemesh = true;
-                    partitionSettings.RSet.LengthType = Metric.LengthType.Euclidean;
+                    partitionSettings.RSet.LengthType = Metric.LengthType.Min;
                     partitionSettings.RSet.PatchAngleTol = 1.0;
                     partitionSettings.RSet.RemeshDegenerate = false;
                     partitionSettings.RSet.RemeshPathological = true;
@@ -228,8 +228,8 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    partitionSettings.RSet.FP = RemeshSettings.FeaturePreservation.Auto;
-                    partitionSettings.RSet.M = RemeshSettings.Mode.Absolute;
+                    partitionSettings.RSet.FP = RemeshSettings.FeaturePreservation.Medium;
+                    partitionSettings.RSet.M = RemeshSettings.Mode.Custom;
                     partitionSettings.RSet.AutoEdgeConstraints = false;
                     partitionSettings.RSet.AutoResolution = false;
                     partitionSettings.RSet.DepthOfNeighbour = 1;
@@ -238,7 +238,7 @@ namespace LORRAVIA
                     // that method.
                     partitionSettings.RSet.SetMinMaxH(toCleanMesh.Vertices, 1.414);
                     partitionSettings.RSet.FullRemesh = true;
-                    partitionSettings.RSet.LengthType = Metric.LengthType.Euclidean;
+                    partitionSettings.RSet.LengthType = Metric.LengthType.Min;
                     partitionSettings.RSet.PatchAngleTol = 1.0;
                     partitionSettings.RSet.RemeshDegenerate = false;
                     partitionSettings.RSet.RemeshPathological = true;
@@ -282,15 +282,15 @@ namespace LORRAVIA
                 var remeshSettings = new RemeshSettings();
                 if (ApproximateExcavationDiameter.getIsValidDiameter(diameter))
                 {
-                    remeshSettings.FP = RemeshSettings.FeaturePreservation.Auto;
-                    remeshSettings.M = RemeshSettings.Mode.Absolute;
+                    remeshSettings.FP = RemeshSettings.FeaturePreservation.Medium;
+                    remeshSettings.M = RemeshSettings.Mode.Custom;
                     remeshSettings.AutoEdgeConstraints = false;
                     remeshSettings.AutoResolution = false;
                     remeshSettings.DepthOfNeighbour = 1;
                     remeshSettings.MinH = PRECLEAN_RELATIVE_EDGE_LENGTH_MIN_OF_DIAMETER * diameter;
                     remeshSettings.MaxH = PRECLEAN_RELATIVE_EDGE_LENGTH_MAX_OF_DIAMETER * diameter;
                     remeshSettings.FullRemesh = true;
-                    remeshSettings.LengthType = Metric.LengthType.Euclidean;
+                    remeshSettings.LengthType = Metric.LengthType.Min;
                     remeshSettings.PatchAngleTol = 1.0;
                     remeshSettings.RemeshDegenerate = false;
                     remeshSettings.RemeshPathological = true;
@@ -300,15 +300,15 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    remeshSettings.FP = RemeshSettings.FeaturePreservation.Auto;
-                    remeshSettings.M = RemeshSettings.Mode.Absolute;
+                    remeshSettings.FP = RemeshSettings.FeaturePreservation.Medium;
+                    remeshSettings.M = RemeshSettings.Mode.Custom;
                     remeshSettings.AutoEdgeConstraints = false;
                     remeshSettings.AutoResolution = false;
                     remeshSettings.DepthOfNeighbour = 1;
                     remeshSettings.RelativeResolution = PRECLEAN_RELATIVE_RESOLUTION_OF_DIAGONAL;
                     remeshSettings.SetMinMaxH(toCleanMesh.Vertices, 1.414);
                     remeshSettings.FullRemesh = true;
-                    remeshSettings.LengthType = Metric.LengthType.Euclidean;
+                    remeshSettings.LengthType = Metric.LengthType.Min;
                     remeshSettings.PatchAngleTol = 1.0;
                     remeshSettings.RemeshDegenerate = false;
                     remeshSettings.RemeshPathological = true;
@@ -336,8 +336,8 @@ namespace LORRAVIA
                     var outPointsIter = remesher.OPts?.ToList();
 
                     KeyedHashset<int, int> colr2IdxIter = remesher.Colr2Idx;
-                    KeyedHashset<int, HashSet<int>> connectivityIter = remesher.ECode;
-                    KeyedHashset<GeometricHandedness, HashSet<int>> windingCodeIter = remesher.WCode;
+                    int connectivityIter = remesher.ECode;
+                    int windingCodeIter = remesher.WCode;
 
                     KeyedHashset<int, int> idx2ColrIter = null;
                     if (bw != null && bw.CancellationPending)

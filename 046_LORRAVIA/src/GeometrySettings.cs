@@ -105,7 +105,7 @@ namespace LORRAVIA
       {
           SimplifySettings.restoreDefaults();
           RepairSettings.restoreDefaults();
-          PartitionExternalOption = VolumeSkin.PartitionSettings.Quality.Exact;
+          PartitionExternalOption = VolumeSkin.PartitionSettings.Quality.High;
           RemeshSettings.RestoreDefaults();
           IntersectSettings.restoreDefaults();
           VolumeMeshSettings.restoreDefaults();

@@ -214,7 +214,7 @@ namespace LORRAVIA
             // Closed meshes get their list filled by the winding-number check; open meshes start
             // empty and rely on surface overlap only.
             List<int> contained_indices = md.IsMeshClosed ? null : new List<int>();
-            if (md.IsMeshClosed && !md.WindingNumber.PointsInside(_winding_number_queries, ref contained_indices))
+            if (md.IsMeshClosed && !IsInsideVolumeCheckExtension.PointsInside(md.WindingNumber, _winding_number_queries, out contained_indices))
             {
                 throw new MeshToBlockModelConversionException("Cannot determine the points inside the mesh");
             }

@@ -542,16 +542,16 @@ namespace LORRAVIA
         /// Only the stiffness and strength values depend on units; the reduction factors, factor of
         /// safety and connection count are unitless and are left as they are.
         /// </summary>
-        public override void ConvertToUnit(Utility.Units oldUnit, Utility.Units newUnit)
+        public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             // The strengths are converted from the backing fields, not the getters, so an elastic
             // layer keeps its hidden peak and residual values converted too; reading through the
             // getters would convert 0 and wipe them.
-            Tensile_modulus = Utility.Units.SpecialConversions(tensile_modulus, oldUnit, newUnit, Unit.UnitType.GeosyntheticStiffness);
-            Tensile_strength_peak = Utility.Units.SpecialConversions(tensile_strength_peak, oldUnit, newUnit, Unit.UnitType.GeosyntheticStiffness);
-            Tensile_strength_residual = Utility.Units.SpecialConversions(tensile_strength_residual, oldUnit, newUnit, Unit.UnitType.GeosyntheticStiffness);
-            LongTermStrength = Utility.Units.SpecialConversions(_long_term_strength, oldUnit, newUnit, Unit.UnitType.GeosyntheticStiffness);
-            AllowableStrength = Utility.Units.SpecialConversions(_allowable_strength, oldUnit, newUnit, Unit.UnitType.GeosyntheticStiffness);
+            Tensile_modulus = Units.SpecialConversions(tensile_modulus, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
+            Tensile_strength_peak = Units.SpecialConversions(tensile_strength_peak, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
+            Tensile_strength_residual = Units.SpecialConversions(tensile_strength_residual, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
+            LongTermStrength = Units.SpecialConversions(_long_term_strength, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
+            AllowableStrength = Units.SpecialConversions(_allowable_strength, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)

@@ -109,7 +109,7 @@ namespace LORRAVIA
             IsPermeabilityUserDefined = false;
             // The default is 1e-5 m/s, converted into the project's units so the stored value
             // always follows the current unit system.
-            InPlanePermeability = units.convert_permeability(1e-5, LORRAVIA.Unit.Permeability.m_s);
+            InPlanePermeability = units.convert_permeability(1e-5);
             OutPlanePermeabilityRatio = 1.0f;
 
             // Every criterion is reset, not only the selected one, so a later change of type still

@@ -558,7 +558,7 @@ namespace LORRAVIA
 
 
         [DisplayProperty("Material Type", "IsPlastic")]
-        [ComboProperty(typeof(GEO_Library.eIsPlasticMaterial))]
+        [ComboProperty(typeof(eIsPlasticMaterial))]
         public bool IsPlastic
         {
             get => isPlastic;

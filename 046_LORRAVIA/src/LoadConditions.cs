@@ -233,7 +233,7 @@ namespace LORRAVIA
         public abstract void OnPreviewStagesChange(Object sender, NotifyCollectionChangedEventArgs args);
 
         [DisplayName("Type")]
-        [SearchableSelectorProperty("GetLoadIfMatchingLoadType", "GetTypeFromLoadType", SearchableSelectorLocation.Primary, SearchableSelectorLocation.Primary, true, true, true)]        
+        [SearchableSelectorProperty("GetLoadIfMatchingLoadType", "GetTypeFromLoadType", SearchableSelectorLocation.InDeclaringClass, SearchableSelectorLocation.InDeclaringClass, true, true, true)]        
 		[DisplayProperty("Type", "LoadTypeIndex")]
         [ComboProperty(typeof(LoadType))]
 		public LoadType LoadTypeIndex

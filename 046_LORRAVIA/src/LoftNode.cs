@@ -96,7 +96,7 @@ namespace LORRAVIA
 
             CM2Util.Messenger messenger = new CM2Util.Messenger();
             CM2Util.Misc.Concat(meshes, out List<IndexTriangle> lofTriangles, out List<Point3D> lofPoints,
-                out Map.KeyedHashset<int, int> lofPointRoute, 0, 0);
+                out EntityOperators.Map.KeyedHashset<int, int> lofPointRoute, 0, 0);
             // The bands and caps are concatenated and their self-intersections resolved. A failure
             // here returns null, so perform adds no child.
             if (!CM2Util.Intersect.RunHybrid(lofTriangles, out List<IndexTriangle> lofCleanTriangles,
@@ -218,14 +218,14 @@ namespace LORRAVIA
                         priority.Add(new Tuple<int, int>(a[i].Index, b[i].Index));
 
                     //forward
-                    Map.Oneto1<int, int> forward_map = new Map.Oneto1<int, int>(0);
+                    EntityOperators.Map.Oneto1<int, int> forward_map = new EntityOperators.Map.Oneto1<int, int>(0);
                     for (int i = 0; i < a.Count; ++i)
                     {
                         forward_map.Add(i, a[i].Index);
                     }
 
                     //backward
-                    Map.Oneto1<int, int> backward_map = new Map.Oneto1<int, int>(0);
+                    EntityOperators.Map.Oneto1<int, int> backward_map = new EntityOperators.Map.Oneto1<int, int>(0);
                     for (int i = 0; i < b.Count; ++i)
                         backward_map.Add(i, b[i].Index);
 

@@ -1291,7 +1291,7 @@ namespace LORRAVIA {
         [RedesignRequired("Cross product of first three nodes FaceNodeIDs are " +
                   "not necessarily oriented outward of solid element. " +
                   "This can be incorrectly used when other developers assume so.")]
-        public IReadOnlyDictionary<(string faceUID, int faceIDFilter), List<List<int>>> 
+        public IReadOnlyDictionary<(string uid, int fid), List<List<int>>> 
             FaceID_To_FaceNodeIDs {
             get {
                 return _fID_to_faces;
@@ -1307,7 +1307,7 @@ namespace LORRAVIA {
             }
         }
 
-        public IReadOnlyDictionary<(string edgeUID, int edgeIDFilter), List<List<int>>> 
+        public IReadOnlyDictionary<(string uid, int eid), List<List<int>>> 
                                                              EdgeID_To_EdgeNodeIDs
         {
             get
@@ -1323,7 +1323,7 @@ namespace LORRAVIA {
             }
         }
 
-        public IReadOnlyDictionary<(string vertexUID, int vertexIDFilter), int> VertexID_To_NodeID {
+        public IReadOnlyDictionary<(string uid, int vid), int> VertexID_To_NodeID {
             get {
                 return _vID_to_nodeID;
             }
@@ -1476,11 +1476,11 @@ namespace LORRAVIA {
         /// <returns></returns>
         public bool GetFacesAndNormalsOn(BoundaryApplicationGeometryNode gn,
             out List<List<List<int>>> faces, out List<Vector3D> normals,
-            out List<int> subEntityPieceIdx, out List<(string uid, int faceRefID)> faceID) {
+            out List<int> subEntityPieceIdx, out List<(string uid, int fid)> faceID) {
             faces = new List<List<List<int>>>();
             normals = new List<Vector3D>();
             subEntityPieceIdx = new List<int>();
-            faceID = new List<(string uid, int faceRefID)>();
+            faceID = new List<(string uid, int fid)>();
 
             if (gn.AppliedOn != EntityLevel.FACE ||
                 !_cad_graph.IsModelLeaf(gn)) {

@@ -22,7 +22,11 @@ namespace LORRAVIA
             Z,
             LocalX,
             LocalY,
-            LocalZ
+            LocalZ,
+            // Plane constraints; the manipulation itself treats them like ScreenNormal.
+            XYPlane,
+            YZPlane,
+            XZPlane
         }
 
         public ManipDirection Direction { get; set; }

@@ -99,6 +99,13 @@ namespace LORRAVIA
         /// defaults of the parameterless constructor.
         /// </summary>
         public PFPApplicationProperties(PFPApplicationProperties other) {
+            SetProperties(other);
+        }
+
+        /// <summary>
+        /// Takes every setting of other; a null source changes nothing.
+        /// </summary>
+        public void SetProperties(PFPApplicationProperties other) {
             if (other != null) {
             _orientation = other.Orientation;
             _axis = other.Axis;

@@ -13,7 +13,7 @@ namespace LORRAVIA
     {
         private PrimitiveParameters _geometryPrimitiveParameters;
 
-        public PrimitiveGeomNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph, bool requiresSubEntities, bool initializeLater, PrimitiveParameters parameters = null)
+        public PrimitiveGeomNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph, bool requiresSubEntities = true, bool initializeLater = false, PrimitiveParameters parameters = null)
             : this(uid, name, origEnt, cleanEnt, null, graph, requiresSubEntities: requiresSubEntities, initializeLater: initializeLater, parameters: parameters)
         {
         }

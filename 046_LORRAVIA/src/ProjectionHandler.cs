@@ -8,10 +8,10 @@ namespace LORRAVIA
     public class ProjectionHandler : IProjectionHandler
     {
         private readonly Vector3D screenNormal;
-        private readonly Model model;
+        private readonly devDept.Eyeshot.Model model;
         private readonly Point3D shapeOrigin;
 
-        public ProjectionHandler(Model _model, Point3D _shapeOrigin)
+        public ProjectionHandler(devDept.Eyeshot.Model _model, Point3D _shapeOrigin)
         {
             // View normal is captured once; if the camera moves later, projection still uses the
             // old plane.

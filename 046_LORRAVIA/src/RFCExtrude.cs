@@ -109,12 +109,12 @@ namespace LORRAVIA
                 // Linear paths need no tolerance. Other curves get one from Geometer.getTolerance
                 // for the polyline extrusion.
                 var tol = input is LinearPath ? 0 : Geometer.getTolerance(input as ICurve);
-                RFCExtrude.ExtrudePolyline(input as ICurve, disp, tol, out m, remesh);
+                LORRAVIAExtrude.ExtrudePolyline(input as ICurve, disp, tol, out m, remesh);
             }
             else if (Geometer.IsOpenSurface(input))
             {
                 var mesh = Geometer.ConvertToMesh(input);
-                RFCExtrude.ExtrudeSurface(mesh, disp, out m, out cmp2mtid, remesh);
+                LORRAVIAExtrude.ExtrudeSurface(mesh, disp, out m, out cmp2mtid, remesh);
             }
             // Input that is neither a curve nor an open surface leaves m null, so the result is
             // false.
@@ -170,7 +170,7 @@ namespace LORRAVIA
                 mesh.Translate(dir * offset);
 
                 // The cut target is the origin moved along dir by the elevation, given as a point.
-                if (!RFCExtrude.ExtrudeSurfaceAndCut(mesh, upstream.AsPoint, dir, out m, out cmp2mtid, remesh)) return false;
+                if (!LORRAVIAExtrude.ExtrudeSurfaceAndCut(mesh, upstream.AsPoint, dir, out m, out cmp2mtid, remesh)) return false;
             }
             catch
             {

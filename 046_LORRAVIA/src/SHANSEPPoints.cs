@@ -8,7 +8,7 @@ namespace LORRAVIA
     /// One stress-history point. Depth and Elevation are lengths, Pc is a pressure, and
     /// OverconsolidationRatio is a ratio.
     /// </summary>
-    public class SHANSEPPoints : PropertyChangedRaiser, IXMLConvertible, LORRAVIA.IO.CSV.IExportablePoint
+    public class SHANSEPPoints : PropertyChangedRaiser, IXMLConvertible, IExportablePoint
     {
         [ImportExportProperty(null, "Depth")]
         [DisplayName("sp : Depth (%u) : %length")]

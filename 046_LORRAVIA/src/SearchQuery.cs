@@ -117,7 +117,7 @@ namespace LORRAVIA
             _queryComponents = new List<QueryComponent>();
         }
 
-        public SearchQuery Extend(Func<object, bool, IEnumerable<object>> accessor, BooleanCombininatorType resultCombineType = BooleanCombininatorType.AND)
+        public SearchQuery Extend(Func<object, bool, IEnumerable<object>> accessor, BooleanCombininatorType resultCombineType = BooleanCombininatorType.All)
         {
             var result = new SearchQuery
             {

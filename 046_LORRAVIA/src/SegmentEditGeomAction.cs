@@ -19,7 +19,7 @@ namespace LORRAVIA
 			Log = "";
 			// The old operation must be removed on the GUI thread before base.Do adds the new one;
 			// if the removal fails, base.Do never runs.
-			return Workers.RFCBackgroundWorker.RunOnGUIIfPossible(() => {
+			return RFCBackgroundWorker.RunOnGUIIfPossible(() => {
 				bool op_undone = _graph != null && _graph.removeSubTreeFromGraph(_oldNode);
 				if (!op_undone) {
 					Log = "Failed to undo existing segmenter operation";

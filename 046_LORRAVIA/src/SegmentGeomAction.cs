@@ -52,11 +52,11 @@ namespace LORRAVIA
 					TryDetachProps();
 				}
 			} else
-				retVal = Workers.RFCBackgroundWorker.RunOnGUIIfPossible(() => _graph.addExistingNode(_op), Worker);
+				retVal = RFCBackgroundWorker.RunOnGUIIfPossible(() => _graph.addExistingNode(_op), Worker);
 			if (retVal) {
 				// Hiding the sources and updating the external-division state run on the GUI
 				// thread.
-				Workers.RFCBackgroundWorker.RunOnGUIIfPossible(() => {
+				RFCBackgroundWorker.RunOnGUIIfPossible(() => {
 					display_source(false);
 					_graph.SetIsExternalDivided();
 				}, Worker);
@@ -92,7 +92,7 @@ namespace LORRAVIA
 				return false;
 			}
 			// also only external pieces can be segmented
-			if (!Workers.RFCBackgroundWorker.RunOnGUIIfPossible(() => !CAD3DGraph.GetIsExternalPiece(_volume), Worker))
+			if (!RFCBackgroundWorker.RunOnGUIIfPossible(() => !CAD3DGraph.GetIsExternalPiece(_volume), Worker))
 				return check_conformity_of_external_pieces();
 			return true;
 		}

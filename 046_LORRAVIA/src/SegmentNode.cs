@@ -125,7 +125,7 @@ namespace LORRAVIA
                 {
                     // Null means the pieces could not be grouped into conformal components; the
                     // node is then left with its old children.
-                    IReadOnlyDictionary<int, Map.KeyedHashset<int, int>> out_o_src
+                    IReadOnlyDictionary<int, EntityOperators.Map.KeyedHashset<int, int>> out_o_src
                         = Boundary.X.ConformalMeshComponents(sections, out IReadOnlyDictionary<int, ColouredMesh> id2cm);
                     if (out_o_src == null)
                     {
@@ -232,14 +232,14 @@ namespace LORRAVIA
 
             return RFCBackgroundWorker.RunOnGUIIfPossible(() =>
             {
-                IReadOnlyDictionary<int, Map.KeyedHashset<int, int>> out_o_src
+                IReadOnlyDictionary<int, EntityOperators.Map.KeyedHashset<int, int>> out_o_src
                     = Boundary.X.ConformalMeshComponents(exd.Pivot2Mesh);
                 if (out_o_src == null)
                 {
                     return false;
                 }
 
-                Map.KeyedHashset<string, int> src2did = exd.SrcUIDToDomainID;
+                EntityOperators.Map.KeyedHashset<string, int> src2did = exd.SrcUIDToDomainID;
                 if (exd.DomainInfo == null || exd.Domain2Source == null || exd.Pivot2Mesh == null || exd.Domain2Cluster == null || src2did == null)
                 {
                     return false;

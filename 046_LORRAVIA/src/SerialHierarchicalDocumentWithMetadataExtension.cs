@@ -282,7 +282,7 @@ namespace LORRAVIA {
         /// at hand, for example when reading a block that was written through the extension
         /// methods.
         /// </summary>
-        public static Point3D pointFromBinary(BinaryReader reader) {
+        public static Point3D pointFromBinary(this BinaryReader reader) {
             Point3D data = new Point3D();
             data.X = reader.ReadDouble();
             data.Y = reader.ReadDouble();
@@ -292,7 +292,7 @@ namespace LORRAVIA {
         public static Vector2D vector2DFromBinary(BinaryReader reader) {
             return new Vector2D { X = reader.ReadDouble(), Y = reader.ReadDouble() };
         }
-        public static Vector3D vector3DFromBinary(BinaryReader reader) {
+        public static Vector3D vector3DFromBinary(this BinaryReader reader) {
             Vector3D data = new Vector3D();
             data.X = reader.ReadDouble();
             data.Y = reader.ReadDouble();

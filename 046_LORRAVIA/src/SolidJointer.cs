@@ -114,7 +114,7 @@ namespace LORRAVIA
         /// Each triangle is stored in a canonical vertex order, so (3,1,2) and (1,2,3) count as one
         /// entry.
         /// </summary>
-        public static bool GetTris(Map.KeyedList<string, JointablePart> uid2parts, out HashSet<(int, int, int)> tris)
+        public static bool GetTris(EntityOperators.Map.KeyedList<string, JointablePart> uid2parts, out HashSet<(int, int, int)> tris)
         {
             tris = null;
             if (uid2parts == null) { return false; }

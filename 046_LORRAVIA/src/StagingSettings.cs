@@ -79,6 +79,12 @@ namespace LORRAVIA
 		public StagingSettingsValidationResult Validate(){
 			return StagingSettingsValidator.Validate(_stages, InstallStage, RemovalStage);
 		}
+
+		/// <summary> True when the stage lies in the installed range of the project's stages: from the install
+		/// stage up to, but not including, the removal stage.</summary>
+		public bool IsStageInRange(IStagedProject project, Stage stage){
+			return project.lessThanOrEqual(InstallStage, stage) && project.lessThan(stage, RemovalStage);
+		}
 		
 		#endregion
 

@@ -977,26 +977,26 @@ namespace LORRAVIA
         public override void restoreDefaults(Units units)
         {
             // Defaults are written straight into the fields, with no change events, and each is
-            // stated in a fixed unit and converted into the given unit system. For example, 30000
-            // kPa becomes 30 MPa in a system that uses megapascals.
-            this.elastic_youngs_modulus = units.convert_pressure(30000, Unit.ePressureUnit.KILOPASCALS);
+            // stated in the metric base unit (MPa, m, m2, m4, MN/m3) and converted into the given
+            // unit system, rounded to the given number of decimals.
+            this.elastic_youngs_modulus = units.convert_pressure(30000, 0);
             // Poisson's ratio has no unit, so it is set as is.
             this.elastic_poissons_ratio = 0.2;
             // Defaults to an elastic, thickness-based, weightless liner. The strength, area and
             // unit weight defaults are still filled in so that switching modes later shows
             // sensible numbers.
             this.isPlastic = false;
-            this.strength_shear = units.convert_pressure(5, Unit.ePressureUnit.MEGAPASCALS);
-            this.strength_compressive_peak = units.convert_pressure(35, Unit.ePressureUnit.MEGAPASCALS);
-            this.strength_compressive_residual = units.convert_pressure(5, Unit.ePressureUnit.MEGAPASCALS);
-            this.strength_tensile_peak = units.convert_pressure(5, Unit.ePressureUnit.MEGAPASCALS);
-            this.strength_tensile_residual = units.convert_pressure(0, Unit.ePressureUnit.MEGAPASCALS);
+            this.strength_shear = units.convert_pressure(5, 1);
+            this.strength_compressive_peak = units.convert_pressure(35, 1);
+            this.strength_compressive_residual = units.convert_pressure(5, 1);
+            this.strength_tensile_peak = units.convert_pressure(5, 1);
+            this.strength_tensile_residual = units.convert_pressure(0, 1);
             this.is_geometry_thickness = true;
-            this.geometry_thickness = units.convert_length(0.1, Unit.eLengthUnit.METERS);
-            this.geometry_area = units.convert_area(0.1, Unit.eAreaUnit.SQUAREMETERS);
-            this.geometry_moment_of_inertia = units.convert_moment_of_inertia(0.000083, Unit.eMomentOfInertiaUnit.QUARTICMILLIMETERS);
+            this.geometry_thickness = units.convert_length(0.1, 3);
+            this.geometry_area = units.convert_area(0.1, 3);
+            this.geometry_moment_of_inertia = units.convert_moment_of_inertia(0.000083, 8);
             this.is_analysis_include_weight = false;
-            this.unit_weight = units.convert_unit_weight(0.02, Unit.eUnitWeightUnit.KILONEWTONSPERCUBICMETER);
+            this.unit_weight = units.convert_unit_weight(0.02, 4);
         }
 
         /// <summary>

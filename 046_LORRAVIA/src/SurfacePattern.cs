@@ -55,7 +55,7 @@ namespace LORRAVIA
 
                 // Holds the crossings reported by the geodesic patch; output is only kept when
                 // exactly one is reported.
-                Map.KeyedHashset<int, int> interactions = null;
+                EntityOperators.Map.KeyedHashset<int, int> interactions = null;
 
                 // Closed curves are not traced, which leaves output null and skips the rest.
                 if ( path != null && !path.IsClosedICurve() )

@@ -127,7 +127,7 @@ namespace LORRAVIA
         {
             return SetPreview(entity_pool, clear_stack, update_stack, out nodes, null, false, null, false, false, 0.15, false, 2);
         }
-        public bool SetPreview(List<System.Tuple<Entity, string, PropertyData, LabelModel>> entity_pool, bool clear_stack, bool update_stack, List<object> UI_objects = null, bool preview_selectable = false, List<string> uidsForGeometry = null, bool useInputColours = false, bool useInputTransparency = false, double inputTransparency = 0.15, bool useCustomLineWeight = false, double CustomLineWeight = 2)
+        public bool SetPreview(List<System.Tuple<Entity, string, PropertyData, LabelModel>> entity_pool, bool clear_stack = false, bool update_stack = true, List<object> UI_objects = null, bool preview_selectable = false, List<string> uidsForGeometry = null, bool useInputColours = false, bool useInputTransparency = false, double inputTransparency = 0.15, bool useCustomLineWeight = false, double CustomLineWeight = 2)
         {
             return SetPreview(entity_pool, clear_stack, update_stack, out List<PrimitiveGeomNode> nodes, UI_objects, preview_selectable, uidsForGeometry, useInputColours, useInputTransparency, inputTransparency, useCustomLineWeight, CustomLineWeight);
         }

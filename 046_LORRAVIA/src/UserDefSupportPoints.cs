@@ -16,11 +16,11 @@ namespace LORRAVIA
         /// DisplayName matches the entries in UserDefinedSupport.AllowedEntries; change both
         /// together.
         /// </summary>
-        [ImportExportProperty(Tag: "Distance")]
+        [ImportExportProperty(propertyName: "Distance")]
         [DisplayName("udsp : Distance (%u) : %length")]
         public double Distance { get; set; }
 
-        [ImportExportProperty(Tag: "Capacity")]
+        [ImportExportProperty(propertyName: "Capacity")]
         [DisplayName("udsp : Capacity (%u) : %force")]
         public double Capacity { get; set; }
 

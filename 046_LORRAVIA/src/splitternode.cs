@@ -67,7 +67,7 @@ namespace LORRAVIA
     /// </summary>
     public class SplittedGeometryNode : DerivedGeometryNode
     {
-        public SplittedGeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, SplitterNode parent, CAD3DGraph graph, bool initializeLater, double volume = 0) :
+        public SplittedGeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, SplitterNode parent, CAD3DGraph graph, bool initializeLater = false, double volume = 0) :
             this(uid, name, origEnt, cleanEnt, null, parent, graph, initializeLater,volume) { FileLabel = "SplittedGeometryNode"; }
         public SplittedGeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, LabelModel label, SplitterNode parent, CAD3DGraph graph, bool initializeLater, double volume = 0)
             : base(uid, name, origEnt, cleanEnt, label, parent, graph, true, initializeLater)

@@ -89,6 +89,7 @@ namespace RS3
 		RS3Project _proj;
 		DFNApplicationSettings _dfn_settings;
 		IReadOnlyList<DFNData> _dfn_data;
+		IList<DFNSetNode> _DFNSubTree;
 
 		public AddDFNAction(RS3Project proj, DFNApplicationSettings dfn_args, IReadOnlyList<DFNData> dfn_data)
 			: base("Apply DFN")

@@ -7,6 +7,11 @@ namespace RS3
     /// </summary>
     public partial class AddDFNControlVolumeAction : LORRAVIA.UndoableAction
     {
+        private RS3ModelGraph _graph;
+        private string _Name;
+        private devDept.Eyeshot.Entities.Entity _Entity;
+        private DFNControlVolumeNode _DFNCtrlVolNode;
+
         /// <summary>
         /// The node is created on the first Do; a redo adds the same node back.
         /// </summary>

@@ -1,8 +1,6 @@
 using System.Linq;
 using LORRAVIA;
 using Tooler;
-using static Tooler.LogExtension;
-using static Tooler.LogLocation;
 
 namespace RS3
 {

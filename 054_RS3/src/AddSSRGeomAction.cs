@@ -3,8 +3,6 @@ using Tooler;
 using LORRAVIA;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using RFCSketch;
-using SSRDFNTool;
 
 namespace RS3
 {
@@ -13,6 +11,15 @@ namespace RS3
     /// </summary>
     public partial class AddSSRGeomAction : UndoableAction
     {
+        private RS3ModelGraph _graph;
+        private PropertyData _appliedProperty;
+        private string _ssrName;
+        private Entity _originalEntity;
+        private Entity _cleanEntity;
+        private string _role;
+        private PrimitiveParameters _params;
+        public SSRGeomNode NewNode { get; private set; }
+
         /// <summary>
         /// The node is created on the first Do only; on redo the same node is put back into the
         /// graph, so references to it stay valid.
@@ -87,6 +94,12 @@ namespace RS3
     /// </summary>
     public partial class EditSSRGeomAction : UndoableAction
     {
+        private RS3ModelGraph _graph;
+        private SSRGeomNode _node;
+        private Entity _newCleanEntity;
+        private Entity _oldCleanEntity;
+        private PrimitiveParameters _params;
+
         /// <summary>
         /// Do and Undo swap the parameters with the node's own, so each call leaves the other
         /// call's values in _params.
@@ -153,6 +166,15 @@ namespace RS3
     /// </summary>
     public partial class AddSSRExcludeGeomAction : UndoableAction
     {
+        private RS3ModelGraph _graph;
+        private PropertyData _appliedProperty;
+        private string _ssrExcludeName;
+        private Entity _originalEntity;
+        private Entity _cleanEntity;
+        private string _role;
+        private PrimitiveParameters _params;
+        public SSRExcludeGeomNode NewNode { get; private set; }
+
         /// <summary>
         /// This mirrors AddSSRGeomAction but adds the node through addExcludeSSR.
         /// </summary>
@@ -218,6 +240,12 @@ namespace RS3
     /// </summary>
     public partial class EditSSRExcludeGeomAction : UndoableAction
     {
+        private RS3ModelGraph _graph;
+        private SSRExcludeGeomNode _node;
+        private Entity _newCleanEntity;
+        private Entity _oldCleanEntity;
+        private PrimitiveParameters _params;
+
         /// <summary>
         /// This mirrors EditSSRGeomAction, and the parameters are swapped the same way.
         /// </summary>

@@ -1,7 +1,5 @@
 using devDept.Geometry;
 using LORRAVIA;
-using RFCModel;
-using RS3_Interop;
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;

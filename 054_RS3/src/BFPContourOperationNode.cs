@@ -2,8 +2,8 @@ using LORRAVIA;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static ResultsBeamsForepolesPilesMetaData;
-using static ResultsBeamsForepolesPilesMetaData.NodeInSortedBFP;
+using static RS3.ResultsBeamsForepolesPilesMetaData;
+using static RS3.ResultsBeamsForepolesPilesMetaData.NodeInSortedBFP;
 
 namespace RS3 {
     

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA;
-using TunnelDesignerModel;
 using System.IO.Compression;
 using System.Xml.Serialization;
 using System.Reflection;
-using RS3.Modeler.Common;
-using RFCCore.Station_Serializer;
 
 namespace RS3
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using LORRAVIA;
-using RFCScripting;
 using Tooler;
 using Dallatix.RTree;
 

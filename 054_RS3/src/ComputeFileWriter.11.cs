@@ -4,7 +4,6 @@ using LORRAVIA;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static RS3.RS3MeshImportationTools;
 
 namespace RS3
 {

@@ -8,15 +8,7 @@ using LORRAVIA;
 using System.IO;
 using System.Windows.Controls;
 using devDept.Geometry;
-using RFCCore.RFCGeometry;
-using RFCCore.RFCToolkit.RFCMeshing;
-using RS3.ToolerClasses;
 using devDept.Eyeshot.Entities;
-using RFCCore.RFCToolkit.RFCSupport;
-using RFCCore.RFCToolkit;
-using RFCCore;
-using static RFCCore.RFCDataTypes.DataTypes.DataTypes;
-using RS3.Analysis;
 using System.Windows.Threading;
 
 namespace RS3

@@ -8,7 +8,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
-using static LORRAVIA.EntOpWrapper;
 
 namespace RS3
 {

@@ -1,24 +1,15 @@
 using LORRAVIA;
-using LORRAVIA.BlockOperations;
-using LORRAVIA.FEM;
 using LORRAVIA.StageFactors;
-using RS3.Analysis;
-using RS3.AnalysisEngines;
-using RS3.Analysis.BlockMesherStrategies;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net.Configuration;
-using LORRAVIA.Acoustics;
 using EntityOperators;
-using static CSharpFastMath.FastMath;
 using Tooler;
-using static RS3.Analysis.Verification;
 using System.Runtime.CompilerServices;
 using CM2Util;
-using EyeshotExtension;
 
 #if BLOCKMODEL
 using BlockMesherStrategies;

@@ -6,10 +6,8 @@ using System.Runtime.CompilerServices;
 using LORRAVIA;
 using System.Windows.Controls;
 using System.Windows;
-using TunnelDesignerModel;
 using EntityOperators;
 using devDept.Geometry;
-using StressTransformRS2_Interop_x64;
 
 namespace RS3
 {

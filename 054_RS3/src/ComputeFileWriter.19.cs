@@ -4,17 +4,9 @@ using System.Windows;
 using System.Linq;
 using System.Collections.Generic;
 using LORRAVIA;
-using LORRAVIA.ML;
-using LORRAVIA.Snip;
-using RFCCoreConvertersManaged;
 using RFCCollections;
-using TunnelModel;
-using TunnelProfilerModelInterface;
-using TunnelModel.Tunnel;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using LORRAVIA.FEA_And_Integrator;
-using LORRAVIA.Snip.ML.Material;
 using RS3;
 
 namespace RS3

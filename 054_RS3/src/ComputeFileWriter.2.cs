@@ -1,12 +1,6 @@
 using devDept.Geometry;
 using LORRAVIA;
 using RFCCollections;
-using RFCScripting;
-using RFCScripting.Core;
-using RS2.Interface;
-using RS3_Model;
-using RS3_Model.Loading;
-using RS3_Model.Material;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

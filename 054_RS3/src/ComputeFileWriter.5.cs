@@ -1,6 +1,5 @@
 using LORRAVIA;
 using EvviVik;
-using RS_API;
 using Serilog;
 using Serilog.Exceptions;
 using System;
@@ -8,8 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Dallatix;
-using Dallatix.Units.Parsing;
-using EyeshotExtension;
 using devDept.Geometry;
 
 namespace RS3

@@ -8,9 +8,7 @@ using BlockModel;
 using static RS3.ComputeFileWriterExtension;
 using System.Text;
 using EvviVik;
-using Dallatix.Collections.Generic;
 using EntityOperators;
-using RFCStrength;
 
 namespace RS3
 {

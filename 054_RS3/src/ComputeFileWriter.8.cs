@@ -1,17 +1,10 @@
-using CADModel;
-using CSVModel;
-using EP3;
 using LORRAVIA;
 using RFCCollections;
-using RS2;
-using RS2_Interop;
-using StressTransformRS2_Interop;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using devDept.Graphics;
-using ConverterPlugins.Dxf.Converter;
 using System.Runtime.InteropServices;
 
 namespace RS3

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA;
-using LORRAVIA.UnitsAndMeasurements;
-using RS3.StagedLoadProcessor;
 using Serilog;
 
 namespace RS3

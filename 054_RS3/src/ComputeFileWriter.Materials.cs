@@ -1,5 +1,4 @@
 using LORRAVIA;
-using RFCCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,40 +146,13 @@ namespace RS3
                     // Every implicit copy gets the same prefix, so copies are told apart by number
                     // and source name.
                     var materialName = "material " + num + ": elasticSSRorPlastic_" + used.Name.Replace(" ", "_");
-                    // Data holds the source material and DataSecondary holds the copy stored in
+                    // ExplicitData holds the source material and Data holds the copy stored in
                     // the dictionary.
                     solidMaterials.Add(new SolidMaterialEntry(num, materialName, used, plastic));
                     count++;
                 }
             }
             return count;
-        }
-
-        /// <summary>
-        /// DataSecondary is null for plain materials and set only for SSR and plastic study region
-        /// copies.
-        /// </summary>
-        public struct SolidMaterialEntry
-        {
-            public readonly int Num;
-            public readonly string Name;
-            public readonly MaterialData Data;
-            public readonly MaterialData DataSecondary;
-
-            public SolidMaterialEntry(int num, string name, MaterialData data)
-            {
-                Num = num;
-                Name = name;
-                Data = data;
-                DataSecondary = null;
-            }
-            public SolidMaterialEntry(int num, string name, MaterialData data, MaterialData secondaryData)
-            {
-                Num = num;
-                Name = name;
-                Data = data;
-                DataSecondary = secondaryData;
-            }
         }
     }
 }

@@ -78,7 +78,7 @@ namespace RS3
         /// <param name="nids">second parameter nids, reference to an IList of type int containing list of given node ids</param> 
         /// <param name="idx_begin">third parameter idx_begin of type int, the index base</param> 
         /// <returns>a text formatted string which is then written to the compute file</returns>
-        public static string ChangeElement(int eidx, IList<int> nids, int idx_begin)
+        public static string ChangeElement(this int eidx, IList<int> nids, int idx_begin)
         {
             // A null list writes nothing instead of an element with no nodes.
             if (nids == null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LORRAVIA;
-using LORRAVIA.ObjectExtension;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System;
 using System.Windows;
 using LORRAVIA;
-using RFCTool;
 using DFN3DModel;
-using SSRDFNTool;
 using Tooler;
 using EntityOperators;
 using System.Linq;
-using Dallatix.Logging;
 
 namespace RS3
 {
@@ -33,6 +30,10 @@ namespace RS3
 
     public partial class DFNOperationNode : OperationNode
     {
+        private DFNApplicationSettings _DFNSettings;
+        private RS3Project _Proj;
+        private IReadOnlyList<DFNData> _DFN_Data;
+
         public DFNOperationNode(string uid, string name, IList<DFNSetNode> parents, RS3Project proj, DFNApplicationSettings dfn_settings, IReadOnlyList<DFNData> dfn_data) : base (uid, name, proj.RS3ModelGraph)
         {
             NodeType += "DFNOperationNode";
@@ -145,6 +146,8 @@ namespace RS3
             DFNModelID = dFNModelID;
         }
 
+        public DFNToolModelID DFNModelID { get; private set; }
+
 
         /// <summary>
         /// This builds a replacement from a remeshed surface and returns null when prev is not a
@@ -201,7 +204,7 @@ namespace RS3
         /// The face is keyed by the UID that the graph maps this node to, not by this node's own
         /// UID.
         /// </summary>
-        protected override (string UID, int FaceID) ComposeFaceID(int face) => (GeomGraph.GetMapped(this).UID, face);
+        protected override (string uid, int face) ComposeFaceID(int face) => (GeomGraph.GetMapped(this).UID, face);
     }
 
     public class DFNControlVolumeNode : GeometryNode

@@ -2,7 +2,6 @@ using LORRAVIA;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RS2;
 
 namespace RS3
 {

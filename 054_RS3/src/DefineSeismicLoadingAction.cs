@@ -1,5 +1,4 @@
 using LORRAVIA;
-using RS2;
 
 namespace RS3
 {

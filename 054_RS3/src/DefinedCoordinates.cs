@@ -3,7 +3,6 @@ using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Serialization;
 using LORRAVIA;
-using LORRAVIA.ObjectExtension;
 
 namespace RS3
 {

@@ -1,13 +1,11 @@
 using System.Windows.Media.Media3D;
 
 using RFCCollections;
-using trickCarz = RS2.RS2SupportedSolver;
 using CroppingMesh = LORRAVIA.EdgyMesh;
 
 
 using LORRAVIA;
 
-using LORRAVIA.GeometryInformation;
 using devDept.Geometry;
 
 using devDept.Eyeshot;
@@ -18,9 +16,7 @@ using LORRAVIA.DataModel;
 
 using RS3;
 
-using DefM = global::Tooler.DeformationMethods;
 
-using RS2Core = RS2;
 
 namespace RS3
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using RFCCollections;
-using trickCarz = RS2.RS2SupportedSolver;
 using CroppingMesh = LORRAVIA.EdgyMesh;
 
 using System.Diagnostics;
@@ -20,9 +19,7 @@ using LORRAVIA.DataModel;
 
 using RS3;
 
-using DefM = global::Tooler.DeformationMethods;
 
-using RS2Core = RS2;
 
 namespace RS3
 {

@@ -6,11 +6,8 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using LORRAVIA;
-using LORRAVIA.GeometryInformation;
 using LORRAVIA.DataModel;
 
-using RS2;
-using RS2Core = RS2;
 using RFCCollections;
 
 

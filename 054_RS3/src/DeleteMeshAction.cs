@@ -2,8 +2,6 @@ using Alphaleonis.Win32.Filesystem;
 using LORRAVIA;
 using Tooler;
 using Serilog;
-using static Tooler.LogExtension;
-using static Tooler.LogLocation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

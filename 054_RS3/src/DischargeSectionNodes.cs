@@ -105,6 +105,23 @@ namespace RS3
         {
         }
 
+        /// <summary>
+        /// The results node has no geometry of its own: it carries the label and the sections
+        /// whose discharge is queried.
+        /// </summary>
+        private DischargeSectionQueryGeometryNode(
+            string uid,
+            string name,
+            DischargeSectionLabelModel label,
+            RS3ModelGraph graph,
+            DischargeSectionQueryOperationNode parentOperation,
+            bool initializeLater)
+            : base(uid, name, null, null, label, parentOperation, graph, false, initializeLater)
+        {
+            this.FileLabel = typeof(DischargeSectionQueryGeometryNode).Name;
+            this.Role = CAD3DGraph.QUERY_ROLE;
+            this.SectionIDs = new HashSet<DischargeSectionInElement>();
+        }
         
         public HashSet<DischargeSectionInElement> SectionIDs { get; private set; }
         public virtual void InvalidateValues()

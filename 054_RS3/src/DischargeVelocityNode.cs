@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using System.Windows.Media.Media3D;
 
 using RFCCollections;
-using trickCarz = RS2.RS2SupportedSolver;
 using CroppingMesh = LORRAVIA.EdgyMesh;
 
 
 using LORRAVIA;
 
-using LORRAVIA.GeometryInformation;
 using devDept.Geometry;
 
 using devDept.Eyeshot;
@@ -19,9 +17,7 @@ using LORRAVIA.DataModel;
 
 using RS3;
 
-using DefM = global::Tooler.DeformationMethods;
 
-using RS2Core = RS2;
 
 namespace RS3
 {

@@ -7,12 +7,9 @@ using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Eyeshot.Translators;
 using LORRAVIA;
-using LORRAVIA.GeometryInformation;
 using LORRAVIA.DataModel;
 using devDept.Geometry;
 using RFCCollections;
-using RS2;
-using RS2Core = RS2;
 using CroppingMesh = LORRAVIA.EdgyMesh;
 
 namespace RS3

@@ -1,11 +1,9 @@
-using CAMD;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SIG = Tooler.SignedIntGreater;
 
 namespace RS3
 {
@@ -18,7 +16,7 @@ namespace RS3
             // Any level other than face, edge or vertex falls back to the whole clean entity.
             if (this.AppliedOn != EntityLevel.FACE && this.AppliedOn != EntityLevel.EDGE && this.AppliedOn != EntityLevel.VERTEX)
             {
-                this.AppliedOn = EntityLevel.CLEAN_ENTITY;
+                this.AppliedOn = EntityLevel.ENTITY;
             }
             Role = CAD3DGraph.DYNAMIC_BC_ROLE;
         }
@@ -44,6 +42,12 @@ namespace RS3
             // The node takes the property's name for every property type, not only DynamicBCData.
             this.Name = p.Name;
         }
+
+        public DynamicBCGeometryNode neighbor;
+        public Vector3D neibhbor_normal;
+        public Dictionary<int, double> area;
+        public List<int> bottom_nodes;
+        public bool g_ground;
 
         /// <summary>
         /// This resets the neighbour, its normal, the per-node areas and the bottom nodes before

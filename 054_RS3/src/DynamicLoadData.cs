@@ -1,10 +1,8 @@
 using LORRAVIA;
-using RFCCommands;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System;
 using Geo = devDept.Geometry;
-using CommonStringsResources = RS3.Resources.Strings.CommonStrings;
 
 namespace RS3
 {

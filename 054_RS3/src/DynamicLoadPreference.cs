@@ -1,7 +1,5 @@
-using RF5_4_CAD_Physics;
 using LORRAVIA;
 using System.ComponentModel;
-using XPathUtilities = LORRAVIA.XPathUtilities;
 
 namespace RS3
 {

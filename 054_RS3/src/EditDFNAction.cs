@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using DFN3DModel;
 using LORRAVIA;
-using RFCTool;
 using Tooler;
 
 namespace RS3
@@ -13,6 +12,14 @@ namespace RS3
     /// </summary>
     public partial class EditDFNAction : UndoableAction, IAsyncAction
     {
+        private RFCBackgroundWorker _bw;
+        private RS3Project _proj;
+        private DFNOperationNode _oldDFNOp;
+        private DFNApplicationSettings _dfn_settings;
+        private IReadOnlyList<DFNData> _dfn_data;
+        private List<DFNSetNode> _oldDFNSubtree;
+        private IList<DFNSetNode> _newDFNSubtree;
+
         /// <summary>
         /// This swaps the whole DFN subtree: Do removes the old set nodes and adds new geometry,
         /// and Undo reverses that.

@@ -13,6 +13,15 @@ namespace RS3
     /// </summary>
     public partial class EditDFNDataAction : UndoableAction, IAsyncAction
     {
+        private RFCBackgroundWorker _bw;
+        private RS3Project _proj;
+        private DFNOperationNode _DFNOp;
+        private DFNApplicationSettings _newSettings;
+        private IReadOnlyList<DFNData> _newDFNData;
+        private DFNApplicationSettings _oldSettings;
+        private IReadOnlyList<DFNData> _oldDFNData;
+        private bool _isPropertyOnly;
+
         /// <summary>
         /// Only names and properties change here; the geometry is untouched.
         /// </summary>

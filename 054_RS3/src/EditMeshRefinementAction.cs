@@ -1,7 +1,5 @@
 using LORRAVIA;
 using Tooler;
-using static Tooler.LogExtension;
-using static Tooler.LogLocation;
 
 namespace RS3
 {

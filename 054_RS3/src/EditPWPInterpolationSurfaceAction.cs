@@ -7,6 +7,11 @@ namespace RS3
     /// </summary>
     public partial class EditPWPInterpolationSurfaceAction : UndoableAction
     {
+        private RS3Project _proj;
+        private PWPInterpolationSurfaceGeometryNode _waterNode;
+        private PWPInterpolationSurfaceData _oldWaterProperty;
+        private PWPInterpolationSurfaceData _newWaterProperty;
+
         /// <summary>
         /// The old data is copied, so later edits to the caller's object do not change what Undo
         /// restores. The new data is kept by reference.

@@ -1,5 +1,4 @@
 using LORRAVIA;
-using RFCSketch;
 using System.Windows;
 using Tooler;
 

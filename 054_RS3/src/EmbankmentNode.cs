@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 using LORRAVIA;
-using CADModel;
 
 using devDept.Eyeshot.Entities;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
-using LORRAVIA.Mesh3D_Results;
 using LORRAVIA.DataModel;
 
 namespace RS3

@@ -1,6 +1,5 @@
 using LORRAVIA;
 using LORRAVIA.Unit;
-using LORRAVIA.Utilities;
 using System;
 
 namespace RS3

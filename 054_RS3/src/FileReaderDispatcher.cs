@@ -1,13 +1,11 @@
 using LORRAVIA;
 using Dallatix;
 using RFCCollections;
-using RFCCore.Utilities.EntityProvider;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using BlockModelSerializerManaged.JSONParsable;
 using Newtonsoft.Json.Linq;
 using BlockModel;
 

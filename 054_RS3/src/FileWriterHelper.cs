@@ -1,6 +1,4 @@
 using BlockModel;
-using BlockModelSerializerManaged;
-using BlockModelSerializerManaged.JSONParsable;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using CAMD;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
@@ -21,7 +20,7 @@ namespace RS3
             // same as for dynamic boundaries.
             if (this.AppliedOn != EntityLevel.FACE && this.AppliedOn != EntityLevel.EDGE && this.AppliedOn != EntityLevel.VERTEX)
             {
-                this.AppliedOn = EntityLevel.CLEAN_ENTITY;
+                this.AppliedOn = EntityLevel.ENTITY;
             }
             Role = CAD3DGraph.GWBC_ROLE;
         }

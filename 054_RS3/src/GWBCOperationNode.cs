@@ -8,7 +8,6 @@ using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Serialization;
 
-using RCIO;
 
 using System.Collections;
 using LORRAVIA;

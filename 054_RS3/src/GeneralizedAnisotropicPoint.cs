@@ -1,6 +1,5 @@
 using LORRAVIA;
 using System.ComponentModel;
-using UnitParsing;
 
 namespace RS3
 {

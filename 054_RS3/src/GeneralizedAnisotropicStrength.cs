@@ -1,6 +1,5 @@
 using LORRAVIA;
 using LORRAVIA.StageFactors;
-using RFCCollections.RFCPoints;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Media3D;

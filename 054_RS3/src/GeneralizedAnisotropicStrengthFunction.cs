@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using LORRAVIA;
-using RS2;
-using RFCCollections.RFCPoints;
-using RS2.Interop.EnumHelpers;
 using BlockModel;
 
 namespace RS3

@@ -5,9 +5,6 @@ using System.ComponentModel;
 
 using devDept.Geometry;
 
-using RCIO;
-using LORRAVIA.Units;
-using ConverterUnitsUtility;
 using Serilog;
 
 using System.Runtime.CompilerServices;

@@ -39,6 +39,18 @@ namespace RS3
             ORTHOTROPIC
         }
 
+        /// <summary>
+        /// The soil water curve models by their index in the model list, the value ModelType holds
+        /// (see initialize).
+        /// </summary>
+        public enum SoilWaterCurveID
+        {
+            BROOKS_COREY = 0,
+            FREDLUND_XING = 1,
+            GARDNER = 2,
+            VANGENUCHTEN = 4
+        }
+
         public enum WCInputType
         {
             [Description("By Water Content")]

@@ -1,12 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using LORRAVIA;
-using LORRAVIA.DF;
 using LORRAVIA.IO.CSV;
-using LORRAVIA.PW;
-using LORRAVIA.RS3;
-using LORRAVIA.RS3.UI.Diagnostics;
-using LORRAVIA.RS3.stages;
 namespace RS3
 {
     /// <summary>

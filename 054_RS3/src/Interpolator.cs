@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using RS2;
 using Dallatix;
-using GCS = Dallatix.Geometry.CartesianSpace;
 
 using LORRAVIA;
 using devDept.Geometry;

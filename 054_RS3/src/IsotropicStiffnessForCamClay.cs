@@ -1,7 +1,6 @@
 using LORRAVIA;
 using System;
 using System.ComponentModel;
-using static LORRAVIA.Model_Strings;
 
 namespace RS3
 {

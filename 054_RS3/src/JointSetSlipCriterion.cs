@@ -115,6 +115,24 @@ namespace RS3
         }
 
         /// <summary>
+        /// Reads back what toXML writes; an item that is missing keeps the current value.
+        /// </summary>
+        public virtual void fromXML(XObjectElement xJointSlip, XDocumentWithMetadata xDoc)
+        {
+            _dilationAngle = xJointSlip.Item("DilationAngle", _dilationAngle);
+            _useSSR = xJointSlip.Item("UseSSR", _useSSR);
+
+            _selectedDirectionType = (LinearPlanarDirectionCombinedType)xJointSlip.Item("SelectedDirectionType", (int)_selectedDirectionType);
+
+            XObjectElement xLinear = xJointSlip.ObjectElement("JointOrientation");
+            if (xLinear != null)
+                _jointLinearOrientation.fromXML(xLinear, xDoc);
+            XObjectElement xPlanar = xJointSlip.ObjectElement("JointPlanarOrientation");
+            if (xPlanar != null)
+                _jointPlanarOrientation.fromXML(xPlanar, xDoc);
+        }
+
+        /// <summary>
         /// The base class holds no unit-dependent values and does nothing here. Subclasses override
         /// it as needed.
         /// </summary>

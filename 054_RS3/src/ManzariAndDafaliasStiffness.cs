@@ -50,9 +50,9 @@ namespace RS3
             // project's pressure unit.
             this.G0 = 125;
             this.V = 0.05;
-            // The 0.1 kPa default is converted into the current project units so that the stored
+            // The 0.1 MPa (atmospheric) default is converted into the current project units so that the stored
             // value always matches the active unit system.
-            this.Patm = units.convert_pressure(0.1, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this.Patm = units.convert_pressure(0.1, 1);
             this.InitialVoidRatio = 0.9;
         }
 
@@ -95,7 +95,7 @@ namespace RS3
             // Only Patm is converted. Adding another pressure parameter means adding its
             // conversion here too, or it will be misread after a unit change.
             this.Patm = LORRAVIA.Units.SpecialConversions(this._patm, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
         public override LORRAVIA.RFCPropertyTree buildTree(LORRAVIA.IStagedProject proj)
@@ -108,7 +108,7 @@ namespace RS3
             return propertyTree;
         }
 
-        [LORRAVIA.DisplayProperty("G0 Parameter", "(0,inf)", LORRAVIA.Unit.UnitType.number, "G0")]
+        [LORRAVIA.DisplayProperty("G0 Parameter", "(0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "G0")]
         public double G0
         {
             get => this._g0;
@@ -126,7 +126,7 @@ namespace RS3
         /// <summary>
         /// The editor range for v is (0,5), which is wider than the defaults suggest.
         /// </summary>
-        [LORRAVIA.DisplayProperty("v Parameter", "(0,5)", LORRAVIA.Unit.UnitType.number, "V")]
+        [LORRAVIA.DisplayProperty("v Parameter", "(0,5)", LORRAVIA.Unit.UnitType.UNITLESS, "V")]
         public double V
         {
             get => this._v;
@@ -141,7 +141,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("Patm Parameter", "(0,inf)", LORRAVIA.Unit.UnitType.pressure, "Patm")]
+        [LORRAVIA.DisplayProperty("Patm Parameter", "(0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "Patm")]
         public double Patm
         {
             get => this._patm;
@@ -156,7 +156,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("Initial Void Ratio", "[0,inf)", LORRAVIA.Unit.UnitType.number, "InitialVoidRatio")]
+        [LORRAVIA.DisplayProperty("Initial Void Ratio", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "InitialVoidRatio")]
         public double InitialVoidRatio
         {
             get => this._initialVoidRatio;

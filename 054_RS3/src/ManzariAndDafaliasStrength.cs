@@ -125,7 +125,7 @@ namespace RS3
         }
 
         /// <summary>
-        /// Empty because every parameter has Unit.UnitType.NONE.
+        /// Empty because every parameter has Unit.UnitType.UNITLESS.
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
@@ -178,7 +178,7 @@ namespace RS3
         /// The range text in these attributes is the allowed input range. Xi, Ch, A0, Zmax and Cz
         /// accept any value.
         /// </summary>
-        [DisplayProperty("Critical State M", "[0,inf)", Unit.UnitType.NONE, nameof(CriticalStateM))]
+        [DisplayProperty("Critical State M", "[0,inf)", Unit.UnitType.UNITLESS, nameof(CriticalStateM))]
         public double CriticalStateM
         {
             get => _criticalStateM;
@@ -198,7 +198,7 @@ namespace RS3
         /// The property is named "c" in lower case, and this same name is used as the XML tag and
         /// the tree key.
         /// </summary>
-        [DisplayProperty("c Parameter", "[0,inf)", Unit.UnitType.NONE, "c")]
+        [DisplayProperty("c Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "c")]
         public double c
         {
             get => _c;
@@ -214,7 +214,7 @@ namespace RS3
         }
 
         double _lambdaC;
-        [DisplayProperty("LambdaC", "[0,inf)", Unit.UnitType.NONE, "LambdaC")]
+        [DisplayProperty("LambdaC", "[0,inf)", Unit.UnitType.UNITLESS, "LambdaC")]
         public double LambdaC
         {
             get => _lambdaC;
@@ -230,7 +230,7 @@ namespace RS3
         }
 
         double _e0;
-        [DisplayProperty("e0 Parameter", "[0,inf)", Unit.UnitType.NONE, "E0")]
+        [DisplayProperty("e0 Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "E0")]
         public double E0
         {
             get => _e0;
@@ -246,7 +246,7 @@ namespace RS3
         }
 
         double _xi;
-        [DisplayProperty("Xi Parameter", "(-inf,inf)", Unit.UnitType.NONE, "Xi")]
+        [DisplayProperty("Xi Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "Xi")]
         public double Xi
         {
             get => _xi;
@@ -262,7 +262,7 @@ namespace RS3
         }
 
         double _yieldSurfaceM;
-        [DisplayProperty("Yield Surface m", "[0,inf)", Unit.UnitType.NONE, "YieldSurfaceM")]
+        [DisplayProperty("Yield Surface m", "[0,inf)", Unit.UnitType.UNITLESS, "YieldSurfaceM")]
         public double YieldSurfaceM
         {
             get => _yieldSurfaceM;
@@ -278,7 +278,7 @@ namespace RS3
         }
 
         double _h0;
-        [DisplayProperty("h0 Parameter", "[0,inf)", Unit.UnitType.NONE, "H0")]
+        [DisplayProperty("h0 Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "H0")]
         public double H0
         {
             get => _h0;
@@ -294,7 +294,7 @@ namespace RS3
         }
 
         double _ch;
-        [DisplayProperty("ch Parameter", "(-inf,inf)", Unit.UnitType.NONE, "Ch")]
+        [DisplayProperty("ch Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "Ch")]
         public double Ch
         {
             get => _ch;
@@ -310,7 +310,7 @@ namespace RS3
         }
 
         double _nb;
-        [DisplayProperty("nb Parameter", "[0,inf)", Unit.UnitType.NONE, "Nb")]
+        [DisplayProperty("nb Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "Nb")]
         public double Nb
         {
             get => _nb;
@@ -326,7 +326,7 @@ namespace RS3
         }
 
         double _a0;
-        [DisplayProperty("a0 Parameter", "(-inf,inf)", Unit.UnitType.NONE, "A0")]
+        [DisplayProperty("a0 Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "A0")]
         public double A0
         {
             get => _a0;
@@ -342,7 +342,7 @@ namespace RS3
         }
 
         double _nd;
-        [DisplayProperty("nd Parameter", "[0,inf)", Unit.UnitType.NONE, "Nd")]
+        [DisplayProperty("nd Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "Nd")]
         public double Nd
         {
             get => _nd;
@@ -358,7 +358,7 @@ namespace RS3
         }
 
         double _zmax;
-        [DisplayProperty("Zmax", "(-inf,inf)", Unit.UnitType.NONE, "Zmax")]
+        [DisplayProperty("Zmax", "(-inf,inf)", Unit.UnitType.UNITLESS, "Zmax")]
         public double Zmax
         {
             get => _zmax;
@@ -374,7 +374,7 @@ namespace RS3
         }
 
         double _cz;
-        [DisplayProperty("Cz Parameter", "(-inf,inf)", Unit.UnitType.NONE, "Cz")]
+        [DisplayProperty("Cz Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "Cz")]
         public double Cz
         {
             get => _cz;

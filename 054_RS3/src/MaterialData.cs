@@ -66,7 +66,7 @@ namespace RS3
             // Staging applies only when all of these hold: the material is user-defined, staging
             // is turned on, the stage is not null, and the stage belongs to the project's factor
             // dictionary.
-            return this.material_type == MaterialType.USER_DEFINED
+            return this.material_type == MaterialType.USER_DEFINED_MATERIAL
                 && ApplyUserDefinedMaterialStageFactors
                 && s != null
                 && UserDefinedMaterialStageFactors.ProjectContainsStage(s);
@@ -104,7 +104,7 @@ namespace RS3
             return parameters;
 		}
 
-        public bool isUserDefinedMaterial => this.material_type == MaterialType.USER_DEFINED;
+        public bool isUserDefinedMaterial => this.material_type == MaterialType.USER_DEFINED_MATERIAL;
         #endregion
 
         #region LUT
@@ -213,7 +213,7 @@ namespace RS3
             init();
 
             JointsCount = 1;
-            material_type = MaterialType.NORMAL;
+            material_type = MaterialType.STANDARD_MATERIAL;
         }
 
         public MaterialData(LORRAVIA.IStagedProject project, string name, System.Windows.Media.Color colour, UserDefinedMaterialData userDefinedMaterialData)
@@ -221,7 +221,7 @@ namespace RS3
         {
             init();
             JointsCount = 1;
-            material_type = MaterialType.USER_DEFINED;
+            material_type = MaterialType.USER_DEFINED_MATERIAL;
             UserDefinedMaterialData = userDefinedMaterialData;
         }
 
@@ -255,7 +255,7 @@ namespace RS3
             // that can be used as the base material in anisotropic strength materials (see getBaseMaterialForAnisotropicStrength())
 
             init();
-            material_type = MaterialType.NORMAL;
+            material_type = MaterialType.STANDARD_MATERIAL;
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace RS3
 
             // User-defined data exists only for USER_DEFINED materials. For every other type it is
             // cleared.
-            if (material_type == MaterialType.USER_DEFINED)
+            if (material_type == MaterialType.USER_DEFINED_MATERIAL)
             {
                 if (_userDefinedMaterialData == null)
                     _userDefinedMaterialData = new UserDefinedMaterialData();
@@ -482,9 +482,9 @@ namespace RS3
 
             // Locked and user-defined materials keep their type through a reset. Every other type
             // becomes NORMAL.
-            if (material_type != MaterialType.LOCKED && material_type != MaterialType.USER_DEFINED)
+            if (material_type != MaterialType.DERIVED_MATERIAL && material_type != MaterialType.USER_DEFINED_MATERIAL)
             {
-                this.material_type = MaterialType.NORMAL;
+                this.material_type = MaterialType.STANDARD_MATERIAL;
             }
 
             // The datum dependencies are rebuilt last, after the stiffness defaults they depend
@@ -519,7 +519,7 @@ namespace RS3
             this.copyFrom(otherProp);
 
             //must also update stage factors
-            if (material_type == MaterialType.USER_DEFINED)
+            if (material_type == MaterialType.USER_DEFINED_MATERIAL)
             {
                 // The factors are captured first, because the dictionary is replaced just below.
                 // Their keys are still the other project's stages.
@@ -615,7 +615,7 @@ namespace RS3
             // on it.
             material_type = (MaterialType)xMaterialData.Item("MaterialType", 0);
 
-            if (material_type == MaterialType.USER_DEFINED)
+            if (material_type == MaterialType.USER_DEFINED_MATERIAL)
             {
                 _userDefinedMaterialData = new UserDefinedMaterialData();
                 var userMaterialPropsOE = xMaterialData.ObjectElement("UserDefinedMaterialData");
@@ -707,7 +707,7 @@ namespace RS3
                 // Legacy files keep only loading type and unit weight at the top level. Fresh
                 // initial conditions supply everything else.
                 this._initialConditions = new MaterialInitialConditions(this);
-                this._initialConditions.InitialElementLoading    = (InitialElementLoading)xMaterialData.Item("InitialElementLoading", (int)InitialElementLoading.GRAVITATIONAL);
+                this._initialConditions.InitialElementLoading    = (InitialElementLoading)xMaterialData.Item("InitialElementLoading", (int)InitialElementLoading.BOTH_FIELD_AND_BODY);
                 this._initialConditions.UnitWeight               = xMaterialData.Item("UnitWeight", this._initialConditions.UnitWeight);
             }
             else
@@ -1112,7 +1112,7 @@ namespace RS3
 
             xMaterialData.Item("MaterialType", (int)material_type);
 
-            if (material_type == MaterialType.USER_DEFINED)
+            if (material_type == MaterialType.USER_DEFINED_MATERIAL)
             {
                 XObjectElement xUserMaterialData = new XObjectElement("UserDefinedMaterialData", typeof(UserDefinedMaterialData));
                 _userDefinedMaterialData.toXML(xUserMaterialData, xDoc);
@@ -1265,7 +1265,7 @@ namespace RS3
 
             InitialConditions.ConvertToUnit(oldUnit, newUnit);
 
-            SolidParticleBulkModulus = Units.SpecialConversions(this._solidParticleBulkModulus, oldUnit, newUnit, Unit.UnitType.MODULUS);
+            SolidParticleBulkModulus = Units.SpecialConversions(this._solidParticleBulkModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE);
             SolidParticleUnitWeight = Units.SpecialConversions(this._solidParticleUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT);
 
             this.Hydraulic.ConvertToUnit(oldUnit, newUnit);
@@ -1423,8 +1423,8 @@ namespace RS3
         [LORRAVIA.SearchableSelectorProperty(
             "GetStrengthIfMatchingStrengthType",
             "GetTypeFromStrengthType",
-            LORRAVIA.SearchableSelectorLocation.Right,   // Image Location
-            LORRAVIA.SearchableSelectorLocation.Right,   // Description Location
+            LORRAVIA.SearchableSelectorLocation.InDeclaringClass,   // value selector location
+            LORRAVIA.SearchableSelectorLocation.InDeclaringClass,   // type selector location
             true, // recursive search
             true,  // expand with force
             true  // is search result
@@ -1598,7 +1598,7 @@ namespace RS3
             set { }
         }
 
-        [LORRAVIA.DisplayProperty("Number of Joints", "[1,3]", LORRAVIA.Unit.UnitType.NONE, "JointsCount")]
+        [LORRAVIA.DisplayProperty("Number of Joints", "[1,3]", LORRAVIA.Unit.UnitType.UNITLESS, "JointsCount")]
         public int JointsCount
         {
             get
@@ -1965,8 +1965,8 @@ namespace RS3
             {
                 default:
                     break;
-                case LORRAVIA.GWMethod.IS_FINITE_ELEMENT:
-                case LORRAVIA.GWMethod.WATER_SURFACES:
+                case LORRAVIA.GWMethod.GW_STEADYSTATE:
+                case LORRAVIA.GWMethod.GW_SURFACES:
                     {
                         if (this.UseGWStageFactors)
                         {
@@ -2026,8 +2026,8 @@ namespace RS3
 
             // The water condition factor applies to a constant water surface, or to water surfaces
             // when pore pressure is set by stage.
-            bool flag = gwsettings.Method == LORRAVIA.GWMethod.WATER_SURFACES && gwsettings.PWPMethodByStage;
-            if (this.UseGWStageFactors && ((gwsettings.Method == LORRAVIA.GWMethod.CONSTANT_WATER_SURFACE) | flag))
+            bool flag = gwsettings.Method == LORRAVIA.GWMethod.GW_SURFACES && gwsettings.PWPMethodByStage;
+            if (this.UseGWStageFactors && ((gwsettings.Method == LORRAVIA.GWMethod.GW_SURFACES) | flag))
             {
                 allowedStageFactorEntries.Add("GW : Water Condition");
             }
@@ -2079,10 +2079,10 @@ namespace RS3
 
         /// <summary>
         /// Unit weight matters under dynamic analysis, or under any initial loading other than none
-        /// or K0 dependent on unit weight.
+        /// or field stress only.
         /// </summary>
         public bool is_unitweight_applicable => UseDynamic ||
-            !(this._initialConditions.InitialElementLoading == InitialElementLoading.NONE || this._initialConditions.InitialElementLoading == InitialElementLoading.K0_DEPENDENT_ON_UNIT_WEIGHT);
+            !(this._initialConditions.InitialElementLoading == InitialElementLoading.NONE || this._initialConditions.InitialElementLoading == InitialElementLoading.FIELD_STRESS_ONLY);
 
         public MaterialBehaviorTypes MaterialBehaviorAtStage(LORRAVIA.Stage s)
         {
@@ -2325,18 +2325,18 @@ namespace RS3
             // Build and add root and nodes/sub trees
 
             // Display Name and Colour first
-            tree.AddNodeToRoot(nameof(Name), new LORRAVIA.RFCPropertyFilter(LORRAVIA.eRFCPropertyTreeFilters.DONT_ALLOW_EDIT_LOCK, LORRAVIA.eRFCPropertyTreeFilters.FORCE_SHOW));
-            tree.AddNodeToRoot(nameof(Colour), new LORRAVIA.RFCPropertyFilter(LORRAVIA.eRFCPropertyTreeFilters.FORMATTED_COLOUR, LORRAVIA.eRFCPropertyTreeFilters.DONT_ALLOW_EDIT_LOCK));
+            tree.AddNodeToRoot(nameof(Name), new LORRAVIA.RFCPropertyFilter(LORRAVIA.eRFCPropertyTreeFilters.NONE, LORRAVIA.eRFCPropertyTreeFilters.NONE));
+            tree.AddNodeToRoot(nameof(Colour), new LORRAVIA.RFCPropertyFilter(LORRAVIA.eRFCPropertyTreeFilters.NONE, LORRAVIA.eRFCPropertyTreeFilters.NONE));
 
             // Then initial conditions
             tree.AddSubTreeToRoot(this.InitialConditions.buildTree(proj));
 
             // Strength Properties
-            tree.AddNodeToRoot(nameof(StrengthType), LORRAVIA.eRFCPropertyTreeFilters.FORMATTED_COLOUR);
+            tree.AddNodeToRoot(nameof(StrengthType), LORRAVIA.eRFCPropertyTreeFilters.NONE);
             tree.AddSubTreeToRoot(this.Strength.buildTree(proj));
 
             // Stiffness Properties
-            tree.AddNodeToRoot(nameof(StiffnessType), LORRAVIA.eRFCPropertyTreeFilters.FORMATTED_COLOUR);
+            tree.AddNodeToRoot(nameof(StiffnessType), LORRAVIA.eRFCPropertyTreeFilters.NONE);
             tree.AddSubTreeToRoot(this.Stiffness.buildTree(proj));
 
             tree.AddSubTreeToRoot(this.Hydraulic.buildTree(proj));

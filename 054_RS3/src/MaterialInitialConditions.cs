@@ -196,7 +196,7 @@ namespace RS3
             var project = material.StagedProject as RS3Project;
             // If the project is not an RS3Project, the method compares as null, which is not NONE.
             // In that case only UseMoistureUnitWeight decides.
-            return project?.GWSetting?.Method != GWMethod.NONE && UseMoistureUnitWeight;
+            return project?.GWSetting?.Method != GWMethod.GW_NONE && UseMoistureUnitWeight;
         }        
 
         /// <summary>
@@ -243,12 +243,12 @@ namespace RS3
                 if (material.is_unitweight_applicable)
                 {
 
-                    if (project.GWSetting.Method != GWMethod.NONE)
+                    if (project.GWSetting.Method != GWMethod.GW_NONE)
                     {
                         tree.AddNodeToRoot("UseMoistureUnitWeight");
                     }
 
-                    if (!UseMoistureUnitWeight || project.GWSetting.Method == GWMethod.NONE)
+                    if (!UseMoistureUnitWeight || project.GWSetting.Method == GWMethod.GW_NONE)
                     {
                         tree.AddNodeToRoot("UnitWeight");
 

@@ -7,7 +7,7 @@ namespace RS3
     /// it forwards the rock-mass modulus settings to the material's Generalized Hoek-Brown strength
     /// when there is one.
     /// </summary>
-    [LORRAVIA.SubSectionPropertyAttribute("Stiffness Properties", LORRAVIA.SubSectionPropertyAttribute.SectionType.POST_VALUES)]
+    [LORRAVIA.SubSectionPropertyAttribute("Stiffness Properties", LORRAVIA.SubSectionPropertyAttribute.SectionType.OUTER)]
     public abstract class MaterialStiffness : LORRAVIA.PropertyChangedRaiser, LORRAVIA.IXMLConvertible, LORRAVIA.IRFCProperty
     {
         private bool _useUnloading;
@@ -102,7 +102,7 @@ namespace RS3
             set { (material.Strength as GeneralizedHoekBrownStrength).GsiParameters.ERMMethod = value; }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("EI", "(0,inf)", LORRAVIA.Unit.UnitType.STRESS, "EI")]
+        [LORRAVIA.DisplayPropertyAttribute("EI", "(0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "EI")]
         public double EI
         {
             get

@@ -12,7 +12,7 @@ namespace RS3
 	/// Base class for the strength settings of a material. Holds whether the material is plastic and its unsaturated soil data,
 	/// and maps each material strength type to the class that implements it.
 	/// </summary>
-	[SubSectionProperty("Strength Properties", SubSectionProperty.SectionType.Collapsed)]
+	[SubSectionProperty("Strength Properties", SubSectionPropertyAttribute.SectionType.OUTER)]
 	public abstract class MaterialStrength : PropertyChangedRaiser, IXMLConvertible, IRFCProperty
 	{
 		/// <summary>

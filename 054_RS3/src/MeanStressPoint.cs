@@ -67,9 +67,9 @@ namespace RS3
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
 
-            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.EFFECTIVE_PLSTIC_STRAIN, 3);
+            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             // Mean stress is converted with the same unit type as plastic strain.
-            MeanStress = Units.SpecialConversions(MeanStress, oldUnit, newUnit, Unit.UnitType.EFFECTIVE_PLSTIC_STRAIN, 3);
+            MeanStress = Units.SpecialConversions(MeanStress, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
         }
         #endregion
 

@@ -151,10 +151,10 @@ namespace RS3
         /// </summary>
         public static BoundaryRemesherSettings GetDefaultBoundaryRemesherSettings()
         {
-            // Remeshing runs with no feature-preservation constraint, the optimisation level at
+            // Remeshing runs in full with low feature preservation, the optimisation level at
             // 10, and vertex constraints added automatically.
-            BoundaryRemesherSettings r = new BoundaryRemesherSettings(remeshMode: RemeshSettings.Mode.Remesh,
-                                                                      fpMode: RemeshSettings.FeaturePreservation.NoConstraint)
+            BoundaryRemesherSettings r = new BoundaryRemesherSettings(remeshMode: RemeshSettings.Mode.Full,
+                                                                      fpMode: RemeshSettings.FeaturePreservation.Low)
             {
                 Remesher = new CM2Interop.CM2RemeshCLI()
             };
@@ -170,7 +170,7 @@ namespace RS3
         public static MeshProcArgs GetDefaultMeshProcArgs()
         {
             return new MeshProcArgs(remesherSettings: GetDefaultBoundaryRemesherSettings(),
-                                    partitionQ: VolumeSkin.PartitionSettings.Quality.Coarse,
+                                    partitionQ: VolumeSkin.PartitionSettings.Quality.Low,
                                     intersectSettings: null, // use defaults
                                     boundarySettings: null, // use defaults
                                     tetraSettings: null, // use defaults

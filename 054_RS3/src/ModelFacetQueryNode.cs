@@ -210,7 +210,7 @@ namespace RS3
 										bool farEnoughInside = true;
 										// The face centroid must be inside the geometry by at
 										// least GAP_SIZE.
-										if ( farEnoughInside && Geometer.InsideMesh( Geometer.pointSetAverage( facetFaceNodes ), geomMesh, GAP_SIZE ) != GeometricContainment.Inside )
+										if ( farEnoughInside && Geometer.InsideMesh( Geometer.pointSetAverage( facetFaceNodes ), geomMesh, GAP_SIZE ) != GeometricContainment.INTERIOR )
 										{
 											farEnoughInside = false;
 										}
@@ -322,7 +322,7 @@ namespace RS3
 				// Test that triangle face average point is inside the query (open) mesh
 
 				Point3D avgTriPt = Geometer.pointSetAverage( triangleNodeIDs.Select( nid => FEMesh.Nodes[nid] ).ToList() );
-				if( Geometer.InsideMesh( avgTriPt, queryMesh, GAP_SIZE ) == GeometricContainment.Inside )
+				if( Geometer.InsideMesh( avgTriPt, queryMesh, GAP_SIZE ) == GeometricContainment.INTERIOR )
 				{
 					queryElementIsGood = true;
 				}

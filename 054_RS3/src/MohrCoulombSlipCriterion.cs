@@ -116,10 +116,10 @@ namespace RS3 {
             // Only pressure-valued fields are converted; friction angles are in degrees and stay
             // as they are. Setting through tensileStrength and peakCohe raises change
             // notifications here.
-            tensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-            peakCohe = Units.SpecialConversions(_peakCohe, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-            residTensile = Units.SpecialConversions(residTensile, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-            residCohe = Units.SpecialConversions(residCohe, oldUnit, newUnit, Unit.UnitType.pressure, 3);
+            tensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            peakCohe = Units.SpecialConversions(_peakCohe, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            residTensile = Units.SpecialConversions(residTensile, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            residCohe = Units.SpecialConversions(residCohe, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         #endregion

@@ -411,7 +411,7 @@ namespace RS3
                 else // Only show options for empirical methods
                 {
                     // Behavior of mohr coulomb materials under negative pore pressures
-                    if (rs3Proj.GWSetting.Method != GWMethod.NONE)
+                    if (rs3Proj.GWSetting.Method != GWMethod.GW_NONE)
                     {
                         int unsatNode = tree.AddNodeToRoot("Unsaturated Zone Calculations");
                         tree.AddNodeAsChild(unsatNode, "MCUnsaturatedBehavior");
@@ -564,7 +564,7 @@ namespace RS3
         /// </summary>
         [BlockModelProperty]
         [DisplayProperty("Peak Tensile Strength", AssociatedPropertyName = "TensileStrength", 
-                         Unit = Unit.UnitType.PRESSURE_UNIT_ID, RegularExpression = "[0,inf)")]
+                         Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
         public DynamicProperty<double> TensileStrength
         {
             get { return _tensileStrengthBMParameter.Source; }
@@ -631,7 +631,7 @@ namespace RS3
         [DisplayName(@"Friction Angle")]
         [SearchableProperty(isSearchable: true, isFloatOrDouble: true)]
         [BlockModelProperty]
-        [DisplayProperty("Peak Friction Angle", Unit = Unit.UnitType.ANGLE_UNIT_ID, AssociatedPropertyName = "FrictionAngle", RegularExpression = "[0,90]")]
+        [DisplayProperty("Peak Friction Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "FrictionAngle", RegularExpression = "[0,90]")]
         public DynamicProperty<double> FrictionAngle
         {
             get { return _frictionAngleBMParameter.Source; }
@@ -694,7 +694,7 @@ namespace RS3
         /// </summary>
         [SearchableProperty(isSearchable: true, isFloatOrDouble: true)]
         [BlockModelProperty]
-        [DisplayProperty("Peak Cohesion", Unit = Unit.UnitType.PRESSURE_UNIT_ID, AssociatedPropertyName = "Cohesion", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Peak Cohesion", Unit = Unit.UnitType.PRESSURE, AssociatedPropertyName = "Cohesion", RegularExpression = "[0,inf)")]
         public DynamicProperty<double> Cohesion
         {
             get { return _cohesionBMParameter.Source; }
@@ -761,7 +761,7 @@ namespace RS3
         /// Dilation angle of the slope.
         /// </summary>
         [DisplayName(@"Dilation Angle")]
-        [DisplayProperty("Dilation Angle", Unit = Unit.UnitType.ANGLE_UNIT_ID, AssociatedPropertyName = "DilationAngle", RegularExpression = "[0,FrictionAngleResidualValue]")]
+        [DisplayProperty("Dilation Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "DilationAngle", RegularExpression = "[0,FrictionAngleResidualValue]")]
         [SearchableProperty(isSearchable: true, isFloatOrDouble: true)]
         public double DilationAngle
         {
@@ -815,7 +815,7 @@ namespace RS3
         ///  Storage for the Friction angle
         /// </summary>
         [BlockModelProperty]
-        [DisplayProperty("Residual Friction Angle", Unit = Unit.UnitType.ANGLE_UNIT_ID, AssociatedPropertyName = "FrictionAngleResidual", RegularExpression = "[0,90]")]
+        [DisplayProperty("Residual Friction Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "FrictionAngleResidual", RegularExpression = "[0,90]")]
         public DynamicProperty<double> FrictionAngleResidual
         {
             get { return _residualFrictionAngleBMParameter.Source; }
@@ -879,7 +879,7 @@ namespace RS3
         /// Storage for the Cohesion
         /// </summary>
         [BlockModelProperty]
-        [DisplayProperty("Residual Cohesion", Unit = Unit.UnitType.PRESSURE_UNIT_ID, AssociatedPropertyName = "CohesionResidual", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Residual Cohesion", Unit = Unit.UnitType.PRESSURE, AssociatedPropertyName = "CohesionResidual", RegularExpression = "[0,inf)")]
         public DynamicProperty<double> CohesionResidual
         {
             get { return _residualCohesionBMParameter.Source; }
@@ -944,7 +944,7 @@ namespace RS3
         /// </summary>
         [BlockModelProperty]
         [DisplayProperty("Residual Tensile Strength", AssociatedPropertyName = "TensileStrengthResidual", 
-                         Unit = Unit.UnitType.PRESSURE_UNIT_ID, RegularExpression = "[0,inf)")]
+                         Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
         public DynamicProperty<double> TensileStrengthResidual
         {
             get { return _residualTensileStrengthBMParameter.Source; }
@@ -1024,7 +1024,7 @@ namespace RS3
         /// <summary>
         /// A read-only cohesion residual property for when the Set residual strength values to the peak values is set to true.
         /// </summary>
-        [DisplayProperty("Residual Cohesion (set from peak)", Unit = Unit.UnitType.DEFAULT, AssociatedPropertyName = "CohesionResidualReadOnly", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Residual Cohesion (set from peak)", Unit = Unit.UnitType.UNITLESS, AssociatedPropertyName = "CohesionResidualReadOnly", RegularExpression = "[0,inf)")]
         [ReadOnly(true)]
         public double CohesionResidualReadOnly
         {
@@ -1042,7 +1042,7 @@ namespace RS3
         /// <summary>
         /// A read-only friction angle residual property for when the Set residual strength values to the peak values is set to true.
         /// </summary>
-        [DisplayProperty("Residual Friction Angle (set from peak)", Unit = Unit.UnitType.DEFAULT, AssociatedPropertyName = "FrictionAngleResidualReadOnly", RegularExpression = "[0,90]")]
+        [DisplayProperty("Residual Friction Angle (set from peak)", Unit = Unit.UnitType.UNITLESS, AssociatedPropertyName = "FrictionAngleResidualReadOnly", RegularExpression = "[0,90]")]
         [ReadOnly(true)]
         public double FrictionAngleResidualReadOnly
         {
@@ -1057,7 +1057,7 @@ namespace RS3
         /// <summary>
         /// A read-only tensile strength residual property for when the Set residual strength values to the peak values is set to true.
         /// </summary>
-        [DisplayProperty("Residual Tensile Strength (set from peak)", Unit = Unit.UnitType.DEFAULT, AssociatedPropertyName = "TensileStrengthResidualReadOnly", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Residual Tensile Strength (set from peak)", Unit = Unit.UnitType.UNITLESS, AssociatedPropertyName = "TensileStrengthResidualReadOnly", RegularExpression = "[0,inf)")]
         [ReadOnly(true)]
         public double TensileStrengthResidualReadOnly
         {
@@ -1075,7 +1075,7 @@ namespace RS3
         /// <summary>
         /// Unsaturated shear strength parameter (aka “phi b”) for steady-state pore pressure.
         /// </summary>
-        [DisplayProperty("Unsaturated Shear Strength Angle", Unit = Unit.UnitType.ANGLE_UNIT_ID, AssociatedPropertyName = "UnsaturatedShearStrengthPhiB",
+        [DisplayProperty("Unsaturated Shear Strength Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "UnsaturatedShearStrengthPhiB",
             RegularExpression = "[0,FrictionAngleValue]")]
         public double UnsaturatedShearStrengthPhiB
         {
@@ -1108,7 +1108,7 @@ namespace RS3
         /// <summary>
         /// Air entry value, used in calculations of unsaturated strength for the steady-state case.
         /// </summary>
-        [DisplayProperty("Air Entry Value", Unit = Unit.UnitType.PRESSURE_UNIT_ID, AssociatedPropertyName = "UnsaturatedShearStrengthAirEntry", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Air Entry Value", Unit = Unit.UnitType.PRESSURE, AssociatedPropertyName = "UnsaturatedShearStrengthAirEntry", RegularExpression = "[0,inf)")]
         public double UnsaturatedShearStrengthAirEntry
         {
             get { return _unsaturatedShearStrengthAirEntry; }
@@ -1186,7 +1186,7 @@ namespace RS3
                     return true;
 
                 // The equation choice is disabled under steady-state groundwater analysis.
-                return (rs3proj?.GWSetting.Method != GWMethod.STEADY_STATE);
+                return (rs3proj?.GWSetting.Method != GWMethod.GW_STEADYSTATE);
             }
         }
 
@@ -1230,7 +1230,7 @@ namespace RS3
             }
         }
         [DisplayProperty("Max. Neg. PWP Unsaturated Shear Strength", AssociatedPropertyName = "MaxNegPWPUnsaturatedShearStrength", 
-            Unit = Unit.UnitType.PRESSURE_UNIT_ID, RegularExpression = "(0, inf)")]
+            Unit = Unit.UnitType.PRESSURE, RegularExpression = "(0, inf)")]
         [ToggleEnable("EnableMaxNegPWPUnsaturatedShearStrength")]
         public double MaxNegPWPUnsaturatedShearStrength
         {
@@ -1322,7 +1322,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Air Entry Suction", AssociatedPropertyName = "AirEntrySuction", Unit = Unit.UnitType.PRESSURE_UNIT_ID, RegularExpression = "[0,inf)")]
+        [DisplayProperty("Air Entry Suction", AssociatedPropertyName = "AirEntrySuction", Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
         public double AirEntrySuction
         {
             get { return this.UnsaturatedSoil.AirEntrySuction; }
@@ -1337,7 +1337,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Critical Suction", AssociatedPropertyName = "CriticalSuction", Unit = Unit.UnitType.PRESSURE_UNIT_ID, RegularExpression = "[0,inf)")]
+        [DisplayProperty("Critical Suction", AssociatedPropertyName = "CriticalSuction", Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
         public double CriticalSuction
         {
             get { return this.UnsaturatedSoil.CriticalSuction; }
@@ -1545,13 +1545,13 @@ namespace RS3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            TensileStrengthValue = Units.SpecialConversions(TensileStrengthValue, oldUnit, newUnit, Unit.UnitType.PRESSURE_UNIT_ID);
-            CohesionValue = Units.SpecialConversions(CohesionValue, oldUnit, newUnit, Unit.UnitType.PRESSURE_UNIT_ID);
+            TensileStrengthValue = Units.SpecialConversions(TensileStrengthValue, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            CohesionValue = Units.SpecialConversions(CohesionValue, oldUnit, newUnit, Unit.UnitType.PRESSURE);
             // Residuals are converted after the peaks, because the peak setters may already have
             // copied a converted peak into them. Read while the material is elastic, the residual
             // getters give 0, so the residual is converted from 0.
-            CohesionResidualValue = Units.SpecialConversions(CohesionResidualValue, oldUnit, newUnit, Unit.UnitType.PRESSURE_UNIT_ID);
-            TensileStrengthResidualValue = Units.SpecialConversions(TensileStrengthResidualValue, oldUnit, newUnit, Unit.UnitType.PRESSURE_UNIT_ID);
+            CohesionResidualValue = Units.SpecialConversions(CohesionResidualValue, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            TensileStrengthResidualValue = Units.SpecialConversions(TensileStrengthResidualValue, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
         #endregion Import/Export
@@ -1694,12 +1694,12 @@ namespace RS3
             // Unlike restoreDefaults, this conversion passes no decimal places.
             Units uts = this.material.StagedProject.GetUnits();
             double cohesion = uts.UseLargeDefaults ? MohrCoulombStrength.COHESION_LARGE_DEFAULT_VALUE : MohrCoulombStrength.COHESION_SMALL_DEFAULT_VALUE;
-            return uts.convert_pressure(cohesion);
+            return uts.convert_pressure(cohesion, NUM_DECIMAL_PLACES_IN_CONVERT);
         }
 
         private double GetDefaultTensileStrengthValue()
         {
-            return this.material.StagedProject.GetUnits().convert_pressure(MohrCoulombStrength.TENSILE_STRENGTH_DEFAULT_VALUE);
+            return this.material.StagedProject.GetUnits().convert_pressure(MohrCoulombStrength.TENSILE_STRENGTH_DEFAULT_VALUE, NUM_DECIMAL_PLACES_IN_CONVERT);
         }
 
         /// <summary>
@@ -1713,11 +1713,11 @@ namespace RS3
             if(_cohesionBMParameter.BlockModelParameterExist)
             {
                 double cohesion = uts.UseLargeDefaults ? MohrCoulombStrength.COHESION_LARGE_DEFAULT_VALUE : MohrCoulombStrength.COHESION_SMALL_DEFAULT_VALUE;
-                this.CohesionValue = uts.convert_pressure(cohesion);
+                this.CohesionValue = uts.convert_pressure(cohesion, NUM_DECIMAL_PLACES_IN_CONVERT);
             }
 
             if (_tensileStrengthBMParameter.BlockModelParameterExist)
-                this.TensileStrengthValue = uts.convert_pressure(MohrCoulombStrength.TENSILE_STRENGTH_DEFAULT_VALUE);
+                this.TensileStrengthValue = uts.convert_pressure(MohrCoulombStrength.TENSILE_STRENGTH_DEFAULT_VALUE, NUM_DECIMAL_PLACES_IN_CONVERT);
             if (_frictionAngleBMParameter.BlockModelParameterExist)
                 this.FrictionAngleValue = FRICTION_ANGLE_DEFAULT_VALUE;
 
@@ -1726,11 +1726,11 @@ namespace RS3
                 // The residual defaults here are written after the peaks, so they override any
                 // copy that the peak setters made.
                 double cohesion = uts.UseLargeDefaults ? MohrCoulombStrength.COHESION_LARGE_DEFAULT_VALUE : MohrCoulombStrength.COHESION_SMALL_DEFAULT_VALUE;
-                this.CohesionResidualValue = uts.convert_pressure(cohesion);
+                this.CohesionResidualValue = uts.convert_pressure(cohesion, NUM_DECIMAL_PLACES_IN_CONVERT);
             }
 
             if (_residualTensileStrengthBMParameter.BlockModelParameterExist)
-                this.TensileStrengthResidualValue = uts.convert_pressure(MohrCoulombStrength.TENSILE_STRENGTH_DEFAULT_VALUE);
+                this.TensileStrengthResidualValue = uts.convert_pressure(MohrCoulombStrength.TENSILE_STRENGTH_DEFAULT_VALUE, NUM_DECIMAL_PLACES_IN_CONVERT);
             if (_residualFrictionAngleBMParameter.BlockModelParameterExist)
                 this.FrictionAngleResidualValue = FRICTION_ANGLE_DEFAULT_VALUE;
         }

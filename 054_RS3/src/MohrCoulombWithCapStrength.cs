@@ -100,17 +100,17 @@ namespace RS3 {
 			// Large-default unit systems get a cohesion 1000 times bigger than the small-default
 			// ones: 10.5 against 0.0105 before conversion.
 			if (units.UseLargeDefaults) {
-				Cohesion = units.convert_pressure(10.5);
+				Cohesion = units.convert_pressure(10.5, 1);
 			} else {
-				Cohesion = units.convert_pressure(0.0105);
+				Cohesion = units.convert_pressure(0.0105, 4);
 			}
 			IsPlastic = false;
-			TensileStrength = units.convert_pressure(0);
+			TensileStrength = units.convert_pressure(0, 1);
 			FrictionAngle = 35;
 			_dilationAngle = 0;
 			IsJointed = false;
 			Cap = CapType.NONE;
-			InitialMeanStress = units.convert_pressure(1);
+			InitialMeanStress = units.convert_pressure(1, 1);
 			LambdaKappa = 0;
 			CapIsExponential = true;
 			// Going through the MeanStressPoints getter first makes sure the list exists. A
@@ -238,7 +238,7 @@ namespace RS3 {
 		/// <summary>
 		/// Peak Friction Angle is a double [0,90]
 		/// </summary>
-		[DisplayProperty("Peak Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.ANGLEDEGREES, "FrictionAngle")]
+		[DisplayProperty("Peak Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.ANGLE, "FrictionAngle")]
 		public double FrictionAngle {
 			get {
 				return _frictionAngle;
@@ -310,7 +310,7 @@ namespace RS3 {
 		/// <summary>
 		/// What is the dilation angle
 		/// </summary>
-		[DisplayProperty("Dilation Angle", "[0,90]", LORRAVIA.Unit.UnitType.ANGLEDEGREES, "DilationAngle")]
+		[DisplayProperty("Dilation Angle", "[0,90]", LORRAVIA.Unit.UnitType.ANGLE, "DilationAngle")]
 		public double DilationAngle {
 			get {
 				return _dilationAngle;
@@ -340,15 +340,15 @@ namespace RS3 {
 		/// </summary>
 		public override LORRAVIA.RFCPropertyTree buildTree(IStagedProject proj) {
 			var tree = new LORRAVIA.RFCPropertyTree(this);
-			tree.AddNodeToRoot("TensileStrength", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("FrictionAngle", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("Cohesion", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("DilationAngle", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("Cap", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("CapIsExponential", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("InitialMeanStress", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
+			tree.AddNodeToRoot("TensileStrength", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("FrictionAngle", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("Cohesion", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("DilationAngle", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("Cap", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("CapIsExponential", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("InitialMeanStress", LORRAVIA.eRFCPropertyTreeFilters.NONE);
 			if (CapIsExponential) {
-				tree.AddNodeToRoot("LambdaKappa", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
+				tree.AddNodeToRoot("LambdaKappa", LORRAVIA.eRFCPropertyTreeFilters.NONE);
 			}
 			tree.AddSubTreeToRoot(UnsaturatedSoil.buildTree(proj));
 			return tree;

@@ -221,12 +221,12 @@ public class NonLinearStiffness : MaterialStiffness, IMaterialStiffnessWithUnloa
 	/// </summary>
 	public override void ConvertToUnit(Units oldUnit, Units newUnit)
 	{
-		LoadingData.YoungsModulusResidual = Units.SpecialConversions(LoadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
+		LoadingData.YoungsModulusResidual = Units.SpecialConversions(LoadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE);
 		foreach (StiffnessFormula formula in LoadingData.Formulas)
 		{
 			formula.ConvertToUnit(oldUnit, newUnit);
 		}
-		UnloadingData.YoungsModulusResidual = Units.SpecialConversions(UnloadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
+		UnloadingData.YoungsModulusResidual = Units.SpecialConversions(UnloadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE);
 		foreach (StiffnessFormula formula in UnloadingData.Formulas)
 		{
 			formula.ConvertToUnit(oldUnit, newUnit);
@@ -288,7 +288,7 @@ public override RFCPropertyTree buildTree(IStagedProject proj) {
 		tree.AddNodeAsChild(root, "UseRockElasticMethod");
 		if (UseRockElasticMethod) {
 			tree.AddNodeAsChild(root, "GHBMethod");
-			if (GHBMethod == GHBMethodType.CALCULATE_INITIAL_E_AND_STRESS_EXPONENT) {
+			if (GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.GENERALIZED_HOEK_DIEDERICHS) {
 				tree.AddNodeAsChild(root, "UsingEI");
 				if (UsingEI) {
 					tree.AddNodeAsChild(root, "EI");

@@ -18,7 +18,7 @@ namespace RS3
         private double _youngsModulusResidual;
         private StiffnessFormula[] _formulas;
 
-        [DisplayProperty("Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "PoissonsRatio")]
+        [DisplayProperty("Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS, "PoissonsRatio")]
         public double PoissonsRatio
         {
             get { return this._poissonsRatio; }

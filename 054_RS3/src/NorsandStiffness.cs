@@ -61,11 +61,11 @@ namespace RS3
         /// </summary>
         public override void restoreDefaults(LORRAVIA.Units units)
         {
-            _shearModulusAtRefPressure = units.convert_pressure(40, LORRAVIA.Units.ePressure.MPa);
-            _refPressureForShearModulus = units.convert_pressure(0.01, LORRAVIA.Units.ePressure.MPa);
+            _shearModulusAtRefPressure = units.convert_pressure(40, 1);
+            _refPressureForShearModulus = units.convert_pressure(0.01, 2);
             _modulusExponent = 0.5;
             _poissonsRatio = 0.3;
-            _minimumShearModulus = units.convert_pressure(0.001, LORRAVIA.Units.ePressure.MPa);
+            _minimumShearModulus = units.convert_pressure(0.001, 3);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace RS3
         /// Range [0,1]; at 0 the shear modulus does not depend on pressure, and the default 0.5
         /// gives square-root scaling.
         /// </summary>
-        [DisplayProperty("Modulus Exponent", "[0,1]", LORRAVIA.Unit.UnitType.RATIO)]
+        [DisplayProperty("Modulus Exponent", "[0,1]", LORRAVIA.Unit.UnitType.UNITLESS)]
         public double ModulusExponent
         {
             get => _modulusExponent;
@@ -129,7 +129,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Poisson's Ratio", "(0,0.5)", LORRAVIA.Unit.UnitType.RATIO)]
+        [DisplayProperty("Poisson's Ratio", "(0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS)]
         public double PoissonsRatio
         {
             get => _poissonsRatio;

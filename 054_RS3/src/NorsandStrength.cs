@@ -63,10 +63,10 @@ namespace RS3 {
 			InitialStateParameter = -.025;
 			AltitudeOfCSLAt1kpa = 1.2;
 			InitialConsolidationCondition = eNorsandInitialConsolidationType.OVERCONSOLIDATION_RATIO;
-			OverConsolidationRatio = units.convert_pressure(0.001);
-			InitialMeanStress = units.convert_pressure(0.1);
+			OverConsolidationRatio = units.convert_pressure(0.001, 3);
+			InitialMeanStress = units.convert_pressure(0.1, 1);
 			CapSoftening = false;
-			FluidBulkModulus = units.convert_pressure(1e6);
+			FluidBulkModulus = units.convert_pressure(1e6, 0);
 			UnsaturatedSoil.restoreDefaults(units);
 		} // end of restoreDefaults
 
@@ -128,7 +128,7 @@ namespace RS3 {
 		/// <summary>
 		/// M_TC - Critical Friction Ratio is a double (0,inf)
 		/// </summary>
-		[DisplayProperty("M_TC - Critical Friction Ratio", "(0,inf)", LORRAVIA.Unit.UnitType.PLAIN, "CriticalFrictionRatio")]
+		[DisplayProperty("M_TC - Critical Friction Ratio", "(0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "CriticalFrictionRatio")]
 		public double CriticalFrictionRatio {
 			get {
 				return _criticalFrictionRatio;
@@ -145,7 +145,7 @@ namespace RS3 {
 		/// <summary>
 		/// Lambda - Slope of CSL (natural log) is a double (0,inf)
 		/// </summary>
-		[DisplayProperty("Lambda - Slope of CSL (natural log)", "(0,inf)", LORRAVIA.Unit.UnitType.PLAIN, "SlopeOfCSL")]
+		[DisplayProperty("Lambda - Slope of CSL (natural log)", "(0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "SlopeOfCSL")]
 		public double SlopeOfCSL {
 			get {
 				return _slopeOfCSL;
@@ -162,7 +162,7 @@ namespace RS3 {
 		/// <summary>
 		/// H0 - Plastic Hardening Modulus is a double (0,inf)
 		/// </summary>
-		[DisplayProperty("H0 - Plastic Hardening Modulus", "(0,inf)", LORRAVIA.Unit.UnitType.PLAIN, "PlasticHardeningModulus")]
+		[DisplayProperty("H0 - Plastic Hardening Modulus", "(0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "PlasticHardeningModulus")]
 		public double PlasticHardeningModulus {
 			get {
 				return _plasticHardeningModulus;
@@ -179,7 +179,7 @@ namespace RS3 {
 		/// <summary>
 		/// Chi_TC - Dilation Coefficient is a double (-inf,inf)
 		/// </summary>
-		[DisplayProperty("Chi_TC - Dilation Coefficient", "(-inf,inf)", LORRAVIA.Unit.UnitType.PLAIN, "DilationCoefficient")]
+		[DisplayProperty("Chi_TC - Dilation Coefficient", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "DilationCoefficient")]
 		public double DilationCoefficient {
 			get {
 				return _dilationCoefficient;
@@ -196,7 +196,7 @@ namespace RS3 {
 		/// <summary>
 		/// N - Volumetric Coupling Coefficient is a double (-inf,inf)
 		/// </summary>
-		[DisplayProperty("N - Volumetric Coupling Coefficient", "(-inf,inf)", LORRAVIA.Unit.UnitType.PLAIN, "VolumetricCouplingCoefficient")]
+		[DisplayProperty("N - Volumetric Coupling Coefficient", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "VolumetricCouplingCoefficient")]
 		public double VolumetricCouplingCoefficient {
 			get {
 				return _volumetricCouplingCoefficient;
@@ -213,7 +213,7 @@ namespace RS3 {
 		/// <summary>
 		/// Hy - Change in Hardening Modulus is a double (-inf,inf)
 		/// </summary>
-		[DisplayProperty("Hy - Change in Hardening Modulus", "(-inf,inf)", LORRAVIA.Unit.UnitType.PLAIN, "ChangeInHardeningModulus")]
+		[DisplayProperty("Hy - Change in Hardening Modulus", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "ChangeInHardeningModulus")]
 		public double ChangeInHardeningModulus {
 			get {
 				return _changeInHardeningModulus;
@@ -230,7 +230,7 @@ namespace RS3 {
 		/// <summary>
 		/// Psi0 - Initial State Parameter is a double (-inf,inf)
 		/// </summary>
-		[DisplayProperty("Psi0 - Initial State Parameter", "(-inf,inf)", LORRAVIA.Unit.UnitType.PLAIN, "InitialStateParameter")]
+		[DisplayProperty("Psi0 - Initial State Parameter", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "InitialStateParameter")]
 		public double InitialStateParameter {
 			get {
 				return _initialStateParameter;
@@ -247,7 +247,7 @@ namespace RS3 {
 		/// <summary>
 		/// Gamma - Altitude of CSL at 1 kPa is a double [0,inf)
 		/// </summary>
-		[DisplayProperty("Gamma - Altitude of CSL at 1 kPa", "[0,inf)", LORRAVIA.Unit.UnitType.PLAIN, "AltitudeOfCSLAt1kpa")]
+		[DisplayProperty("Gamma - Altitude of CSL at 1 kPa", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "AltitudeOfCSLAt1kpa")]
 		public double AltitudeOfCSLAt1kpa {
 			get {
 				return _altitudeOfCSLAt1kpa;
@@ -360,27 +360,27 @@ namespace RS3 {
 				return new LORRAVIA.RFCPropertyTree(this);
 			}
 			var tree = new LORRAVIA.RFCPropertyTree(this);
-			tree.AddNodeToRoot("CriticalFrictionRatio", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("SlopeOfCSL", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("PlasticHardeningModulus", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("DilationCoefficient", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("VolumetricCouplingCoefficient", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("ChangeInHardeningModulus", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("InitialStateParameter", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("AltitudeOfCSLAt1kpa", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
-			tree.AddNodeToRoot("InitialConsolidationCondition", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
+			tree.AddNodeToRoot("CriticalFrictionRatio", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("SlopeOfCSL", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("PlasticHardeningModulus", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("DilationCoefficient", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("VolumetricCouplingCoefficient", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("ChangeInHardeningModulus", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("InitialStateParameter", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("AltitudeOfCSLAt1kpa", LORRAVIA.eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("InitialConsolidationCondition", LORRAVIA.eRFCPropertyTreeFilters.NONE);
 			// Only one of OCR and initial mean stress is shown, depending on the consolidation
 			// condition. Any value other than OCR shows the mean stress.
 			if (InitialConsolidationCondition == eNorsandInitialConsolidationType.OVERCONSOLIDATION_RATIO) {
-				tree.AddNodeToRoot("OverConsolidationRatio", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
+				tree.AddNodeToRoot("OverConsolidationRatio", LORRAVIA.eRFCPropertyTreeFilters.NONE);
 			} else { // must be initial mean stress
-				tree.AddNodeToRoot("InitialMeanStress", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
+				tree.AddNodeToRoot("InitialMeanStress", LORRAVIA.eRFCPropertyTreeFilters.NONE);
 			}
-			tree.AddNodeToRoot("CapSoftening", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
+			tree.AddNodeToRoot("CapSoftening", LORRAVIA.eRFCPropertyTreeFilters.NONE);
 			// The fluid bulk modulus is listed only while cap softening is on. The value is still
 			// stored, cloned and converted when it is hidden.
 			if (CapSoftening) {
-				tree.AddNodeToRoot("FluidBulkModulus", LORRAVIA.eRFCPropertyTreeFilters.NON_ZERO);
+				tree.AddNodeToRoot("FluidBulkModulus", LORRAVIA.eRFCPropertyTreeFilters.NONE);
 			}
 			tree.AddSubTreeToRoot(UnsaturatedSoil.buildTree(proj));
 			return tree;

@@ -262,7 +262,7 @@ namespace RS3
 				if (UseRockElasticMethod)
 				{
 					tree.AddNodeAsChild(i, "GHBMethod");
-					if (GHBMethod == GeneralizedHoekBrownStrength.GHBEstimationType.HOEK)
+					if (GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.GENERALIZED_HOEK_DIEDERICHS)
 					{
 						tree.AddNodeAsChild(i, "UsingEI");
 						if (UsingEI)

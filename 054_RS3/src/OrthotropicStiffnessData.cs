@@ -16,7 +16,7 @@ namespace RS3
 
         #region G-Matrix Properties
         double _g12;
-        [DisplayProperty("Shear Modulus G12", "[0,inf)", Unit.UnitType.Pressure, "G12")]
+        [DisplayProperty("Shear Modulus G12", "[0,inf)", Unit.UnitType.PRESSURE, "G12")]
         public double G12
         {
             get { return _g12; }
@@ -43,7 +43,7 @@ namespace RS3
 		}
 
 		double _g13;
-        [DisplayProperty("Shear Modulus G13", "[0,inf)", Unit.UnitType.Pressure, "G13")]
+        [DisplayProperty("Shear Modulus G13", "[0,inf)", Unit.UnitType.PRESSURE, "G13")]
         public double G13
         {
             get { return _g13; }
@@ -66,7 +66,7 @@ namespace RS3
 		}
 
 		double _g23;
-        [DisplayProperty("Shear Modulus G23", "[0,inf)", Unit.UnitType.Pressure, "G23")]
+        [DisplayProperty("Shear Modulus G23", "[0,inf)", Unit.UnitType.PRESSURE, "G23")]
         public double G23
         {
             get { return _g23; }
@@ -92,7 +92,7 @@ namespace RS3
 		#endregion
 		#region E Properties
 		double _e1;
-        [DisplayProperty("E1", "[0,inf)", Unit.UnitType.Pressure, "E1")]
+        [DisplayProperty("E1", "[0,inf)", Unit.UnitType.PRESSURE, "E1")]
         public double E1
         {
             // The getter can trigger updateERM on the parent, so reading E1 may change the stored
@@ -119,7 +119,7 @@ namespace RS3
         /// Read-only mirror of E1 for the panel, shown instead of E1 when the rock elastic method
         /// computes the value. Reading it goes through the E1 getter, including the refresh.
         /// </summary>
-        [DisplayProperty("E1", "[0,inf)", Unit.UnitType.Pressure, "ReadOnlyE1")]
+        [DisplayProperty("E1", "[0,inf)", Unit.UnitType.PRESSURE, "ReadOnlyE1")]
         [ReadOnly(true)]
         public double ReadOnlyE1
         {
@@ -138,7 +138,7 @@ namespace RS3
 		}
 
 		double _e2;
-        [DisplayProperty("E2", "[0,inf)", Unit.UnitType.Pressure, "E2")]
+        [DisplayProperty("E2", "[0,inf)", Unit.UnitType.PRESSURE, "E2")]
         public double E2
         {
             get
@@ -159,7 +159,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("E2", "[0,inf)", Unit.UnitType.Pressure, "ReadOnlyE2")]
+        [DisplayProperty("E2", "[0,inf)", Unit.UnitType.PRESSURE, "ReadOnlyE2")]
         [ReadOnly(true)]
         public double ReadOnlyE2
         {
@@ -174,7 +174,7 @@ namespace RS3
 		}
 
 		double _e3;
-        [DisplayProperty("E3", "[0,inf)", Unit.UnitType.Pressure, "E3")]
+        [DisplayProperty("E3", "[0,inf)", Unit.UnitType.PRESSURE, "E3")]
         public double E3
         {
             get
@@ -195,7 +195,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("E3", "[0,inf)", Unit.UnitType.Pressure, "ReadOnlyE3")]
+        [DisplayProperty("E3", "[0,inf)", Unit.UnitType.PRESSURE, "ReadOnlyE3")]
         [ReadOnly(true)]
         public double ReadOnlyE3
         {
@@ -249,7 +249,7 @@ namespace RS3
         /// Range "[0,inf)" is the panel's bound. Nothing here enforces it, since the setter accepts
         /// any value.
         /// </summary>
-        [DisplayProperty("v12", "[0,inf)", Unit.UnitType.Unitless, "V12")]
+        [DisplayProperty("v12", "[0,inf)", Unit.UnitType.UNITLESS, "V12")]
         public double V12
         {
             get { return _v12; }
@@ -272,7 +272,7 @@ namespace RS3
 		}
 
 		double _v13;
-        [DisplayProperty("v13", "[0,inf)", Unit.UnitType.Unitless, "V13")]
+        [DisplayProperty("v13", "[0,inf)", Unit.UnitType.UNITLESS, "V13")]
         public double V13
         {
             get { return _v13; }
@@ -298,7 +298,7 @@ namespace RS3
 		}
 
 		double _v23;
-        [DisplayProperty("v23", "[0,inf)", Unit.UnitType.Unitless, "V23")]
+        [DisplayProperty("v23", "[0,inf)", Unit.UnitType.UNITLESS, "V23")]
         public double V23
         {
             get { return _v23; }
@@ -337,39 +337,39 @@ namespace RS3
         public RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("G12", eRFCPropertyTreeFilters.Enabled);
+            tree.AddNodeToRoot("G12", eRFCPropertyTreeFilters.NONE);
             if (_stiffness.UseRockElasticMethod)
             {
-                tree.AddNodeToRoot("ReadOnlyE1", eRFCPropertyTreeFilters.Enabled);
+                tree.AddNodeToRoot("ReadOnlyE1", eRFCPropertyTreeFilters.NONE);
             }
             else
             {
-                tree.AddNodeToRoot("E1", eRFCPropertyTreeFilters.Enabled);
+                tree.AddNodeToRoot("E1", eRFCPropertyTreeFilters.NONE);
             }
-            tree.AddNodeToRoot("E1Direction", eRFCPropertyTreeFilters.Enabled);
-            tree.AddNodeToRoot("V12", eRFCPropertyTreeFilters.Enabled);
-            tree.AddNodeToRoot("G13", eRFCPropertyTreeFilters.Enabled);
+            tree.AddNodeToRoot("E1Direction", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("V12", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("G13", eRFCPropertyTreeFilters.NONE);
             if (_stiffness.UseRockElasticMethod)
             {
-                tree.AddNodeToRoot("ReadOnlyE2", eRFCPropertyTreeFilters.Enabled);
+                tree.AddNodeToRoot("ReadOnlyE2", eRFCPropertyTreeFilters.NONE);
             }
             else
             {
-                tree.AddNodeToRoot("E2", eRFCPropertyTreeFilters.Enabled);
+                tree.AddNodeToRoot("E2", eRFCPropertyTreeFilters.NONE);
             }
-            tree.AddNodeToRoot("E2Direction", eRFCPropertyTreeFilters.Enabled);
-            tree.AddNodeToRoot("V13", eRFCPropertyTreeFilters.Enabled);
-            tree.AddNodeToRoot("G23", eRFCPropertyTreeFilters.Enabled);
+            tree.AddNodeToRoot("E2Direction", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("V13", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("G23", eRFCPropertyTreeFilters.NONE);
             if (_stiffness.UseRockElasticMethod)
             {
-                tree.AddNodeToRoot("ReadOnlyE3", eRFCPropertyTreeFilters.Enabled);
+                tree.AddNodeToRoot("ReadOnlyE3", eRFCPropertyTreeFilters.NONE);
             }
             else
             {
-                tree.AddNodeToRoot("E3", eRFCPropertyTreeFilters.Enabled);
+                tree.AddNodeToRoot("E3", eRFCPropertyTreeFilters.NONE);
             }
 
-            tree.AddNodeToRoot("V23", eRFCPropertyTreeFilters.Enabled);
+            tree.AddNodeToRoot("V23", eRFCPropertyTreeFilters.NONE);
             return tree;
         }
         

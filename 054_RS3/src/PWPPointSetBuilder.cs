@@ -58,7 +58,7 @@ namespace RS3
                 // A leaf contributes only when it has material at this stage, its phreatic
                 // condition uses a point set, and groundwater is enabled.
                 if (leaf.AppliedProperties[stage] is MaterialData && pc != null
-                    && pc.Type == PhreaticCondition.WaterType.PWP_POINT_SET && project.GWSetting.Method != LORRAVIA.GWMethod.Disabled)
+                    && pc.Type == PhreaticCondition.WaterType.PWP_POINT_SET && project.GWSetting.Method != LORRAVIA.GWMethod.GW_NONE)
                 {
                     // The point set is found through the property applied at the first stage of
                     // the phreatic condition node.
@@ -101,18 +101,18 @@ namespace RS3
                             {
                                 switch (context.Data.Type)
                                 {
-                                    case LORRAVIA.PWPPointSetType.PIEZO_METRIC:
+                                    case LORRAVIA.PWPPointSetType.TotalHead:
                                         // Converts head to pressure as (head - elevation) x fluid
                                         // weight. For example, (10 - 4) x 9.81 = 58.86.
                                         ppv -= pos.Z;
                                         ppv *= project.GWSetting.PoreFluidWeight;
                                         break;
-                                    case LORRAVIA.PWPPointSetType.PIEZO_IMPERIAL:
-                                        // Imperial piezometric values are only multiplied by the
-                                        // fluid weight, with no elevation subtracted.
+                                    case LORRAVIA.PWPPointSetType.PressureHead:
+                                        // Pressure heads are only multiplied by the fluid
+                                        // weight, with no elevation subtracted.
                                         ppv *= project.GWSetting.PoreFluidWeight;
                                         break;
-                                    case LORRAVIA.PWPPointSetType.PRESSURES:
+                                    case LORRAVIA.PWPPointSetType.PorePressure:
                                         break;
                                 }
                                 // Values within 1e-10 of zero snap to zero. Negative values are

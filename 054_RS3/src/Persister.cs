@@ -607,21 +607,21 @@ namespace RS3
 
         private static void RealPostProcess(RS3Project project)
         {
-            if (project.GWSetting.Method == GWMethod.Grid)
+            if (project.GWSetting.Method == GWMethod.GW_STEADYSTATE)
             {
                 // The loop starts at index 1, so the first stage keeps its own method.
                 for (int i = 1; i < project.Stages.Count; i++)
                 {
                     RS3Stage.SetGWMethod(project.Stages[i],
-                        GWMethod.Grid);
+                        GWMethod.GW_STEADYSTATE);
                 }
             }
-			if (project.GWSetting.Method == GWMethod.Tetrahedron && !project.GWSetting.PWPMethodByStage)
+			if (project.GWSetting.Method == GWMethod.GW_TRANSIENT && !project.GWSetting.PWPMethodByStage)
 			{
 				for (int i = 1; i < project.Stages.Count; i++)
 				{
 					RS3Stage.SetGWMethod(project.Stages[i],
-						GWMethod.Tetrahedron);
+						GWMethod.GW_TRANSIENT);
 				}
 			}
 		}

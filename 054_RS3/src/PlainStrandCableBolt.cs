@@ -343,7 +343,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Constant Shear Stiffness", "[0,inf)", UnitType.PRESSUREPERLENGTH, "Stiffness")]
+        [DisplayProperty("Constant Shear Stiffness", "[0,inf)", UnitType.PRESSURE_PER_LENGTH, "Stiffness")]
         public double Stiffness
         {
             get

@@ -552,7 +552,7 @@ namespace RS3
 			_fw.Item("dB2", strength.B2Parameter);
 			// Only the CCW-from-positive-X definition maps to 0; every other surface definition is
 			// written as 1.
-			_fw.Item("iAnisotropyDefinition", orientation == AnisotropicLinearStrength.eSurfaceDefinition.ANGLE_CCW_FROM_POSITIVE_X_AXIS ? 0 : 1);
+			_fw.Item("iAnisotropyDefinition", orientation == AnisotropicLinearStrength.eSurfaceDefinition.PLANE_DEFINITION ? 0 : 1);
 			_fw.Item("dAnisotropyAngle", angle);
 			_fw.Item("iAnisotropicSurface", surfaceIndex);
 		}

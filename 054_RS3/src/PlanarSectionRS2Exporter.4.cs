@@ -260,7 +260,7 @@ namespace RS3
                 // The x value is depth or elevation, chosen by the definition method, and y is OCR
                 // or Pc, chosen by the history type. Both use the same key names, so the reader
                 // relies on iStressHistoryDefinitionMethod and iStressHistoryType to read them.
-                if (ssep.StressHistoryTypeMethod == eStressHistoryTypeMethod.Depth)
+                if (ssep.StressHistoryTypeMethod == eStressHistoryTypeMethod.DEPTH)
                 {
                     _fw.Item("x", ssep.DataPoints[i].Depth);
                 }
@@ -269,7 +269,7 @@ namespace RS3
                     _fw.Item("x", ssep.DataPoints[i].Elevation);
                 }
 
-                if (ssep.StressHistoryType == eStressHistoryType.OverconsolidationPoints)
+                if (ssep.StressHistoryType == eStressHistoryType.OVERCONSOLIDATION_RATIO)
                 {
                     _fw.Item("y", ssep.DataPoints[i].OverconsolidationRatio);
                 }
@@ -355,7 +355,7 @@ namespace RS3
         {
             // For any other groundwater method no block is written at all. The method still
             // returns true.
-            if (_project.GWSetting.Method == GWMethod.STEADY || _project.GWSetting.Method == GWMethod.SEEPAGE)
+            if (_project.GWSetting.Method == GWMethod.GW_STEADYSTATE || _project.GWSetting.Method == GWMethod.GW_TRANSIENT)
             {
                 _fw.Write("\n");
                 // write our block name
@@ -482,7 +482,7 @@ namespace RS3
 
                     // Saturated and residual water content and mv are written only for seepage
                     // analysis. use_mv is always 1 when they are written.
-                    if (_project.GWSetting.Method == GWMethod.SEEPAGE)
+                    if (_project.GWSetting.Method == GWMethod.GW_TRANSIENT)
                     {
                         line += " ";
                         line += " wc: " + hd.WCSat.ToString();
@@ -537,8 +537,8 @@ namespace RS3
                 EndAnchoredBolt ancorBolt = bolt.GetBoltByType(BoltType.END_ANCHORED) as EndAnchoredBolt;
                 FullyBondedBolt fullBondBolt = bolt.GetBoltByType(BoltType.FULLY_BONDED) as FullyBondedBolt;
                 PlainStrandCableBolt plainBolt = bolt.GetBoltByType(BoltType.PLAIN_STRAND_CABLE) as PlainStrandCableBolt;
-                SwellexBolt swellBolt = bolt.GetBoltByType(BoltType.SWELLEX) as SwellexBolt;
-                TieBackBolt tieBol = bolt.GetBoltByType(BoltType.TIE_BACK) as TieBackBolt;
+                SwellexBolt swellBolt = bolt.GetBoltByType(BoltType.SWELLEX_BOLT) as SwellexBolt;
+                TieBackBolt tieBol = bolt.GetBoltByType(BoltType.TIEBACK_BOLT) as TieBackBolt;
 
                 switch (bolt.BoltType)
                 {
@@ -579,7 +579,7 @@ namespace RS3
                         is_constant_shear_stiffness = plainBolt.IsConstantShearStiffness;
                         is_shear = (plainBolt.IsJointShear) ? 1 : 0;
                         break;
-                    case BoltType.SWELLEX:
+                    case BoltType.SWELLEX_BOLT:
                         modulus = swellBolt.BoltModulus;
                         is_attached = swellBolt.IsAttachedFacePlates;
                         cable_peak = swellBolt.TensileCapacity;
@@ -594,7 +594,7 @@ namespace RS3
                         constant = (swellBolt.IsConstantForce) ? 1 : 0;
                         is_shear = (swellBolt.IsJointShear) ? 1 : 0;
                         break;
-                    case BoltType.TIE_BACK:
+                    case BoltType.TIEBACK_BOLT:
                         diameter = tieBol.Diameter;
                         modulus = tieBol.Modulus;
                         is_attached = tieBol.IsAttachedFacePlates;

@@ -19,9 +19,9 @@ namespace RS3
         {
             _fw.WriteLine("stages and time:");
             _fw.AddOneIndent();
-            _fw.WriteLine("stage time units: \"" + _project.Units.time(Units.LabelLength.ShortForm) + "\"");
-            _fw.WriteLine("metric permeability: \"" + Units.PermeabilityMetricToString(_project.Units.Permeability_Metric, Units.LabelLength.ShortForm) + "\"");
-            _fw.WriteLine("imperial permeability: \"" + Units.PermeabilityImperialToString(_project.Units.Permeability_Imperial, Units.LabelLength.ShortForm) + "\"");
+            _fw.WriteLine("stage time units: \"" + _project.Units.time(Units.LabelLength.SHORT) + "\"");
+            _fw.WriteLine("metric permeability: \"" + Units.PermeabilityMetricToString(_project.Units.Permeability_Metric, Units.LabelLength.SHORT) + "\"");
+            _fw.WriteLine("imperial permeability: \"" + Units.PermeabilityImperialToString(_project.Units.Permeability_Imperial, Units.LabelLength.SHORT) + "\"");
             _fw.Item("time defined by date", "no");
             _fw.Item("num stages", _project.NumStages);
             _fw.Item("last id", 0);
@@ -45,16 +45,16 @@ namespace RS3
                 // listed here falls through and keeps 0, the same code as steady state.
                 switch (RS3Stage.GetGWMethod(st))
                 {
-                    case GWMethod.NoGWAnalysis:
+                    case GWMethod.GW_NONE:
                         pwp_type = 8;
                         break;
-                    case GWMethod.FullyCoupled:
+                    case GWMethod.GW_STEADYSTATE:
                         pwp_type = 5;
                         break;
-                    case GWMethod.SteadyState:
+                    case GWMethod.GW_SURFACES:
                         pwp_type = 0;
                         break;
-                    case GWMethod.Transient:
+                    case GWMethod.GW_TRANSIENT:
                         pwp_type = 6;
                         break;
                 }
@@ -94,16 +94,16 @@ namespace RS3
             // with no value.
             switch (gwsettings.Method)
             {
-                case GWMethod.NoGWAnalysis:
+                case GWMethod.GW_NONE:
                     gw_type = "\"None\"";
                     break;
-                case GWMethod.FullyCoupled:
+                case GWMethod.GW_STEADYSTATE:
                     gw_type = "\"Finite Element Analysis\"";
                     break;
-                case GWMethod.SteadyState:
+                case GWMethod.GW_SURFACES:
                     gw_type = "\"Static Analysis\"";
                     break;
-                case GWMethod.Transient:
+                case GWMethod.GW_TRANSIENT:
                     gw_type = "\"Transient\"";
                     break;
             }
@@ -382,13 +382,13 @@ namespace RS3
                     // NOTE: RS2's point set scale3d seed2d ordering is dependent on plane order, scale is first in xy view port, second in xz, third in yz. 
                     switch (propData.Type)
                     {
-                        case PWPPointSetType.StaticIsocontour:
+                        case PWPPointSetType.TotalHead:
                             _fw.WriteLine("2");
                             break;
-                        case PWPPointSetType.StaticWaterSurfaceLocation:
+                        case PWPPointSetType.PressureHead:
                             _fw.WriteLine("1");
                             break;
-                        case PWPPointSetType.Complex:
+                        case PWPPointSetType.PorePressure:
                             _fw.WriteLine("0");
                             break;
                     }
@@ -767,9 +767,9 @@ namespace RS3
                     _fw.StartSection(string.Format("point {0}", i + 1));
                     _fw.Item("x", point.X);
                     _fw.Item("y", point.Y);
-                    // Cohesion functions write C into "coh"; every other type writes Cu into the
+                    // Drained functions write C into "coh"; every other type writes Cu into the
                     // same field.
-                    _fw.Item("coh", item.DiscreteFunctionType == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.COHESION ? point.C : point.Cu);
+                    _fw.Item("coh", item.DiscreteFunctionType == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED ? point.C : point.Cu);
                     _fw.Item("phi", point.Phi);
                     _fw.Item("mod", point.Modulus);
                     // Residual modulus is always 0 here, matching the "modulus_res" item above.

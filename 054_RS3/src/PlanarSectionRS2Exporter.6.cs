@@ -40,16 +40,12 @@ namespace RS3
         private RS2Interop.RS2InterpolationMethods RFCInterpolationMethodToRS2Interpolation(
             EvviVik.RFCInterpolationType method)
         {
-            // Unrecognised interpolation types fall back to the same RS2 method as IDW, so every
+            // Other interpolation types fall back to the same RS2 method as inverse distance, so every
             // input maps to a defined RS2 value.
             switch (method)
             {
-                case EvviVik.RFCInterpolationType.IDW:
+                case EvviVik.RFCInterpolationType.InverseDistance:
                     return RS2Interop.RS2InterpolationMethods.ContourSearchDW2;
-                case EvviVik.RFCInterpolationType.UniformNearestNeighbors:
-                    return RS2Interop.RS2InterpolationMethods.Nearest5;
-                case EvviVik.RFCInterpolationType.NearestNeighbor:
-                    return RS2Interop.RS2InterpolationMethods.Closest;
                 default:
                     return RS2Interop.RS2InterpolationMethods.ContourSearchDW2;
             }
@@ -421,13 +417,12 @@ namespace RS3
                         var interaction = false;
                         foreach(var edge in allEdges)
                         {
-                            EdgesInteractState res1, res2;
                             Tuple<Point, Point> c1, c2;
                             // Both new sides, outer-to-inner, must touch no existing edge. Any
-                            // result other than OtherConditions, including a shared endpoint,
+                            // result other than None, including a shared endpoint,
                             // rejects the candidate.
-                            if(Geometry2DHelper.EdgeInteraction(e1,edge,out res1,out _,out _,out _,out _,out c1,out _,out _)!= EdgesInteractState.OtherConditions
-                                || Geometry2DHelper.EdgeInteraction(e2,edge,out res2, out _, out _, out _, out _, out c2, out _, out _) != EdgesInteractState.OtherConditions)
+                            if(Geometry2DHelper.EdgeInteraction(e1,edge,out _,out _,out c1)!= EdgesInteractState.None
+                                || Geometry2DHelper.EdgeInteraction(e2,edge,out _, out _, out c2) != EdgesInteractState.None)
                             {
                                 interaction = true;
                                 break;
@@ -571,7 +566,7 @@ namespace RS3
                     // Each edge of the new group is tested against the collected edges until its
                     // first crossing.
                     var interactionType = EdgeInteraction(vertices, edge1.Item1, edge2.Item1, out edge1Segments, out edge2Segments, out commonSegment);
-                    if (interactionType == EdgesInteractState.CrossInterior || interactionType == EdgesInteractState.CrossEndPoint)
+                    if (interactionType == EdgesInteractState.Intersect)
                     {
                         // A crossing edge is replaced by its pieces, keeping its flag. If there
                         // are no pieces it is just removed, and i is stepped back so the next edge

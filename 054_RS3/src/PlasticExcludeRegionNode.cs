@@ -9,8 +9,7 @@ using System.Windows.Media;
 namespace RS3
 {
     /// <summary>
-    /// Drawn the same as the include region, plus opaque writing, so the two kinds can be told
-    /// apart.
+    /// Drawn the same way as the include region; the IsExcept flag tells the two kinds apart.
     /// </summary>
     public class PlasticExcludeRegionNode : PlasticRegionNode
     {
@@ -21,7 +20,7 @@ namespace RS3
             NodeType += "PlasticExcludeRegion";
             FileLabel = "PlasticExcludeRegionNode";
             Role = RS3ModelGraph.PLASTIC_EXCLUDE_REGION_ROLE;
-            Pattern = StipplePattern.SHORT_DASHES | StipplePattern.OPAQUE_WRITING;
+            Pattern = StipplePattern.DASH;
             LineWeight = 5.0f;
             Colour = Color.FromArgb(255, 204, 154, 27);
         }

@@ -9,7 +9,7 @@ using System.Windows.Media;
 namespace RS3
 {
     /// <summary>
-    /// Plastic region drawn with short dashes. The copy keeps the IsExcept flag.
+    /// Plastic region drawn with dashes. The copy keeps the IsExcept flag.
     /// </summary>
     public class PlasticIncludeRegionNode : PlasticRegionNode
     {
@@ -19,7 +19,7 @@ namespace RS3
             NodeType += "PlasticIncludeRegion";
             FileLabel = "PlasticIncludeRegionNode";
             Role = RS3ModelGraph.PLASTIC_INCLUDE_REGION_ROLE;
-            Pattern = StipplePattern.SHORT_DASHES;
+            Pattern = StipplePattern.DASH;
             LineWeight = 5.0f;
             Colour = Color.FromArgb(255, 204, 154, 27);
         }

@@ -10,6 +10,18 @@ namespace RS3
 {
     public abstract partial class PlasticRegionNode : GeometryNode, IStudyRegionNode, IPlasticRegion
     {
+        private List<string> _associatedNodeIDs;
+
+        /// <summary>
+        /// True for a region whose area is left out of the plastic zone; false for one it covers.
+        /// </summary>
+        public bool IsExcept { get; private set; }
+
+        public PrimitiveParameters Params { get; set; }
+        public StipplePattern Pattern { get; set; }
+        public float LineWeight { get; set; }
+        public Color Colour { get; set; }
+
         /// <summary>
         /// Base for plastic study regions. It starts with a transparent default colour and an empty
         /// list of associated node ids.

@@ -80,8 +80,8 @@ namespace RS3
             // are raised for those while defaults are restored.
             IsPlastic = false;
             _frictionAngle = 30.0;
-            _cohesion = units.convert_pressure(10.0);
-            _tensileStrength = units.convert_pressure(10.0);
+            _cohesion = units.convert_pressure(10.0, 1);
+            _tensileStrength = units.convert_pressure(10.0, 1);
             _dilationAngle = 5.0;
             UnsaturatedSoil.restoreDefaults(units);
         }

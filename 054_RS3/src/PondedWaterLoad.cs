@@ -97,7 +97,7 @@ namespace RS3
 		{
 			// Head resets to zero length in the given units, so the value depends on the units
 			// passed in.
-			_totalHead = units.convert_length(0.0);
+			_totalHead = units.convert_length(0.0, 2);
 			attached_to_water_node_id = PondedLoadCondition.constant_id;
 		}
 

@@ -72,16 +72,16 @@ namespace RS3
             IsPlastic = false;
             _aParameter = 0.7;
             _bParameter = 1.0;
-            _cParameter = units.convert_pressure(3.0);
+            _cParameter = units.convert_pressure(3.0, 1);
             // Converting zero still gives zero, so this only matters if the default is later made
             // non-zero.
-            _dParameter = units.convert_pressure(0.0);
+            _dParameter = units.convert_pressure(0.0, 1);
             _waviness = 0.0;
 
             _aParameterResidual = 0.7;
             _bParameterResidual = 1.0;
-            _cParameterResidual = units.convert_pressure(3.0);
-            _dParameterResidual = units.convert_pressure(0.0);
+            _cParameterResidual = units.convert_pressure(3.0, 1);
+            _dParameterResidual = units.convert_pressure(0.0, 1);
             _wavinessResidual = 0.0;
             _dilationRatio = 0.5;
             UnsaturatedSoil.restoreDefaults(units);
@@ -179,7 +179,7 @@ namespace RS3
         /// <para>This property gets and sets the peak primary coefficient for the power curve strength model</para>
         /// <para>Note that this is a unitless coefficient </para>
         /// </summary>
-        [DisplayProperty("a Parameter", "(-inf,inf)", Unit.UnitType.NULL, "AParameter")]
+        [DisplayProperty("a Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "AParameter")]
         public double AParameter
         {
             set
@@ -201,7 +201,7 @@ namespace RS3
         /// <para>This property gets and sets the peak secondary coefficient for the power curve strength model</para>
         /// <para>Note that this is a unitless coefficient </para>
         /// </summary>
-        [DisplayProperty("b Parameter", "(-inf,inf)", Unit.UnitType.NULL, "BParameter")]
+        [DisplayProperty("b Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "BParameter")]
         public double BParameter
         {
             set
@@ -289,7 +289,7 @@ namespace RS3
         /// <para>This property gets and sets the residual primary coefficient for the power curve strength model</para>
         /// <para>Note that this is a unitless coefficient</para>
         /// </summary>
-        [DisplayProperty("Residual a Parameter", "(-inf,inf)", Unit.UnitType.NULL, "AParameterResidual")]
+        [DisplayProperty("Residual a Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "AParameterResidual")]
         public double AParameterResidual
         {
             set
@@ -311,7 +311,7 @@ namespace RS3
         /// <para>This property gets and sets the residual secondary coefficient for the power curve strength model</para>
         /// <para>Note that this is a unitless coefficient</para>
         /// </summary>
-        [DisplayProperty("Residual b Parameter", "(-inf,inf)", Unit.UnitType.NULL, "BParameterResidual")]
+        [DisplayProperty("Residual b Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "BParameterResidual")]
         public double BParameterResidual
         {
             set
@@ -399,7 +399,7 @@ namespace RS3
         /// <summary>
         /// 0 to 1, full dilation (effective friction = 90) is a=1 and no dilation (effective friction = 0) is a=0
         /// </summary>
-        [DisplayProperty("Dilation Ratio", "[0,1]", Unit.UnitType.NULL, "DilationRatio")]
+        [DisplayProperty("Dilation Ratio", "[0,1]", Unit.UnitType.UNITLESS, "DilationRatio")]
         public double DilationRatio
         {
             get { return _dilationRatio; }
@@ -425,27 +425,27 @@ namespace RS3
             RFCPropertyTree tree = new RFCPropertyTree(this);
             if (rs3Proj != null)
             {
-                tree.AddNodeToRoot("IsPlastic", eRFCPropertyTreeFilters.DEFAULT);
-                int peakNode = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.DEFAULT);
-                tree.AddNodeAsChild(peakNode, "AParameter", eRFCPropertyTreeFilters.DEFAULT);
-                tree.AddNodeAsChild(peakNode, "BParameter", eRFCPropertyTreeFilters.DEFAULT);
-                tree.AddNodeAsChild(peakNode, "CParameter", eRFCPropertyTreeFilters.DEFAULT);
-                tree.AddNodeAsChild(peakNode, "DParameter", eRFCPropertyTreeFilters.DEFAULT);
-                tree.AddNodeAsChild(peakNode, "Waviness", eRFCPropertyTreeFilters.DEFAULT);
+                tree.AddNodeToRoot("IsPlastic", eRFCPropertyTreeFilters.NONE);
+                int peakNode = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "AParameter", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "BParameter", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "CParameter", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "DParameter", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "Waviness", eRFCPropertyTreeFilters.NONE);
                 if (IsPlastic)
                 {
-                    int residualParams = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.DEFAULT);
-                    tree.AddNodeAsChild(residualParams, "AParameterResidual", eRFCPropertyTreeFilters.DEFAULT);
-                    tree.AddNodeAsChild(residualParams, "BParameterResidual", eRFCPropertyTreeFilters.DEFAULT);
-                    tree.AddNodeAsChild(residualParams, "CParameterResidual", eRFCPropertyTreeFilters.DEFAULT);
-                    tree.AddNodeAsChild(residualParams, "DParameterResidual", eRFCPropertyTreeFilters.DEFAULT);
-                    tree.AddNodeAsChild(residualParams, "WavinessResidual", eRFCPropertyTreeFilters.DEFAULT);
-                    tree.AddNodeAsChild(residualParams, "DilationRatio", eRFCPropertyTreeFilters.DEFAULT);
+                    int residualParams = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualParams, "AParameterResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualParams, "BParameterResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualParams, "CParameterResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualParams, "DParameterResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualParams, "WavinessResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualParams, "DilationRatio", eRFCPropertyTreeFilters.NONE);
                     // The UseSSR row appears only when shear strength reduction is on for the
                     // project and this material allows it.
                     if (rs3Proj.SSRSetting.SRF_is_on && CanSSR())
                     {
-                        tree.AddNodeAsChild(residualParams, "UseSSR", eRFCPropertyTreeFilters.DEFAULT);
+                        tree.AddNodeAsChild(residualParams, "UseSSR", eRFCPropertyTreeFilters.NONE);
                     }
                 }
                 // Unsaturated soil settings are appended whatever the value of IsPlastic.

@@ -24,9 +24,9 @@ namespace RS3
         {
             LoadTypes = new System.Collections.Generic.List<LoadConditions.LoadType>()
             {
-                LoadConditions.LoadType.UniformBoundary,
-                LoadConditions.LoadType.GravityAcceleration,
-                LoadConditions.LoadType.Pondedwater
+                LoadConditions.LoadType.UNIFORM,
+                LoadConditions.LoadType.SPRING,
+                LoadConditions.LoadType.PONDED_WATER
             };
         }
 

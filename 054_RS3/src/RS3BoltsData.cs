@@ -186,9 +186,9 @@ namespace RS3
             {
                 BoltType.EndAnchoredBolt,
                 BoltType.FullyBondedBolt,
-                BoltType.PlainStrandCableBolt,
-                BoltType.SwellexBolt,
-                BoltType.TieBackBolt,
+                BoltType.PLAIN_STRAND_CABLE,
+                BoltType.SWELLEX_BOLT,
+                BoltType.TIEBACK_BOLT,
             };
         }
 
@@ -206,13 +206,13 @@ namespace RS3
                 case BoltType.FullyBondedBolt:
                     result = new FullyBondedBolt();
                     break;
-                case LORRAVIA.BoltType.PlainStrandCableBolt:
+                case LORRAVIA.BoltType.PLAIN_STRAND_CABLE:
                     result = new PlainStrandCableBolt();
                     break;
-                case LORRAVIA.BoltType.SwellexBolt:
+                case LORRAVIA.BoltType.SWELLEX_BOLT:
                     result = new SwellexBolt();
                     break;
-                case LORRAVIA.BoltType.TieBackBolt:
+                case LORRAVIA.BoltType.TIEBACK_BOLT:
                     result = new TieBackBolt();
                     break;
             }
@@ -223,9 +223,9 @@ namespace RS3
         {
             RFCPropertyTree filteredTree = new RFCPropertyTree(this);
 
-            filteredTree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.ASSIGNABLE);
-            filteredTree.AddNodeToRoot("Colour", new RFCPropertyFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.EDITABLE, eRFCPropertyTreeFilters.ASSIGNABLE }));
-            filteredTree.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.EDITABLE);
+            filteredTree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.NONE);
+            filteredTree.AddNodeToRoot("Colour", new RFCPropertyFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.NONE, eRFCPropertyTreeFilters.NONE }));
+            filteredTree.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.NONE);
 
             // A null result here would make the buildTree call throw.
             Bolt boltTypeProps = GetBoltByType(BoltType);
@@ -267,7 +267,7 @@ namespace RS3
         {
             get
             {
-                var props = GetBoltByType(BoltType.PlainStrandCableBolt);
+                var props = GetBoltByType(BoltType.PLAIN_STRAND_CABLE);
                 if (props == null || !(props is PlainStrandCableBolt))
                 {
                     return null;
@@ -280,7 +280,7 @@ namespace RS3
         {
             get
             {
-                var props = GetBoltByType(BoltType.SwellexBolt);
+                var props = GetBoltByType(BoltType.SWELLEX_BOLT);
                 if (props == null || !(props is SwellexBolt))
                 {
                     return null;
@@ -293,7 +293,7 @@ namespace RS3
         {
             get
             {
-                var props = GetBoltByType(BoltType.TieBackBolt);
+                var props = GetBoltByType(BoltType.TIEBACK_BOLT);
                 if (props == null || !(props is TieBackBolt))
                 {
                     return null;

@@ -34,7 +34,7 @@ namespace RS3
         };
 
         //return label that correspond nicely to DataType
-        public static string chartingDataTypeUnits(RS3LocalEvaluationContext.DataTypeDimension dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.UNIT_LENGTH_NAME)
+        public static string chartingDataTypeUnits(RS3LocalEvaluationContext.DataTypeDimension dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.NAME)
         {
             string unit_label = null;
             SECONDARY_DATA_TYPE data_type = (SECONDARY_DATA_TYPE)dataType.DataType;

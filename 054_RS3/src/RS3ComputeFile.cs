@@ -78,7 +78,7 @@ namespace RS3
                 // A null material gives a null block type, which matches neither value, so null
                 // counts as not applicable instead of throwing.
                 var block_type = m?.BlockType;
-                return block_type == MaterialData.BlockModelType.GLOBAL || block_type == MaterialData.BlockModelType.LOCAL;
+                return block_type == MaterialData.BlockModelType.MASTER || block_type == MaterialData.BlockModelType.CHILD;
             }
         }
 

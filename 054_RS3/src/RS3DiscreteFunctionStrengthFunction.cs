@@ -191,7 +191,7 @@ namespace RS3
 
                 // Cohesion with friction angle and undrained strength Cu are alternatives, so only
                 // one of the two sets is ever allowed.
-                if (DiscreteFunctionType == eDiscreteFunctionType.C_AND_PHI)
+                if (DiscreteFunctionType == eDiscreteFunctionType.DF_DRAINED)
                 {
                     entry = "C";
                     allowed_entries.AddDisplayNameToList(typeof(DiscreteFunctionPoints), ref entry);
@@ -246,16 +246,11 @@ namespace RS3
             this.TensileStrengthResidual = xFunctionDefinitions.Item("TensileStrengthResidual", TensileStrengthResidual);
             this.HasModulus = xFunctionDefinitions.Item("HasModulus", HasModulus);
 
-            // Any interpolation method outside this list, including a value read from a file,
-            // falls back to LINEAR.
-            if( this.InterpolationMethod != RFCInterpolationType.LINEAR
-                && this.InterpolationMethod != RFCInterpolationType.LINEAR_BIQUINTIC_SPLINE
-                && this.InterpolationMethod != RFCInterpolationType.LINEAR_BIQUINTIC_AKIMA
-                && this.InterpolationMethod != RFCInterpolationType.LINEAR_LINEAR
-                && this.InterpolationMethod != RFCInterpolationType.ROUGH_LINEAR
-                && this.InterpolationMethod != RFCInterpolationType.ROUGH_TRICUBIC)
+            // An interpolation method read from a file that is not one of the known methods falls
+            // back to thin-plate spline, the default.
+            if( !System.Enum.IsDefined(typeof(RFCInterpolationType), this.InterpolationMethod))
             {
-                this.InterpolationMethod = RFCInterpolationType.LINEAR;
+                this.InterpolationMethod = RFCInterpolationType.ThinPlateSpline;
             }
         }
         

@@ -14,11 +14,11 @@ namespace RS3
         public GWMethod getMethod(Stage stage)
         {
 
-            GWMethod pwpType = GWMethod.None;
+            GWMethod pwpType = GWMethod.GW_NONE;
 
             // The stage's own method is used only under transient with per-stage mode. Otherwise
             // the global Method applies to every stage.
-            if (Method == GWMethod.Transient && PWPMethodByStage == true)
+            if (Method == GWMethod.GW_TRANSIENT && PWPMethodByStage == true)
             {
                 pwpType = RS3Stage.GetGWMethod(stage);
             }
@@ -32,8 +32,8 @@ namespace RS3
 
         public static GWMethod GetGWMethod(GroundwaterSettings input, Stage stage )
         {
-            // Settings that are null or not RS3 give Undefined and not None.
-            GWMethod ret = GWMethod.Undefined;
+            // Settings that are null or not RS3 give GW_NONE.
+            GWMethod ret = GWMethod.GW_NONE;
             if (input != null && input is RS3GroundwaterSettings)
             {
                 ret = (input as RS3GroundwaterSettings).getMethod(stage);

@@ -12,6 +12,10 @@ namespace RS3;
 
 public partial class RegionOfInterestNode : StressGridBoxFieldPointNode
 {
+	protected List<int[]> _elementIDs;
+	protected IMesher3D _feMesh;
+	protected Tuple<ulong, Stage, List<double>> _pointResults;
+
 	public RegionOfInterestNode( string uid, string name, Entity origEnt, Entity cleanEnt, LORRAVIA.CAD3DGraph graph, bool initializeLater, string role, PrimitiveBoxParameters boxParameters ) : base( uid, name, origEnt, cleanEnt, graph, initializeLater, role, boxParameters, "RegionOfInterestNode" )
 	{
 		_elementIDs = new List<int[]>( );
@@ -108,13 +112,13 @@ public partial class RegionOfInterestNode : StressGridBoxFieldPointNode
 			{
 				devDept.Eyeshot.Entities.Mesh current = Geometer.getTetElementAsMeshEntity( FEMesh.Nodes, FEMesh.Elements, id );
 				GeometricContainment geo = Geometer.InsideMesh( location, current, -1.0 );
-				if( geo == GeometricContainment.Partial )//only on plane
+				if( geo == GeometricContainment.BOUNDARY )//only on plane
 				{
 					// Element IDs are stored one-based. A point on a face plane may touch several
 					// elements, so searching continues and every match is kept.
 					eleIDs.Add( id + 1 );
 				}
-				else if( geo == GeometricContainment.Contained ) // inside or on boundary
+				else if( geo == GeometricContainment.INTERIOR ) // inside or on boundary
 				{
 					eleIDs.Add( id + 1 );//Debug will have point ID - 1 (0 based debugging)
 					// Containment in one element settles the location, so no further elements are
@@ -218,10 +222,10 @@ public partial class WickDrainGeometryNode : BoundaryApplicationGeometryNode
 	{
 		FileLabel = "WickDrainGeometryNode";
 		WickDrainProperties = property;
-		// Any level other than Point is treated as a region or solid application.
-		if( AppliedOn != EntityLevel.Point )
+		// Any level other than VERTEX is treated as a region or solid application.
+		if( AppliedOn != EntityLevel.VERTEX )
 		{
-			AppliedOn = EntityLevel.RegionOrSolid;
+			AppliedOn = EntityLevel.ENTITY;
 		}
 		Role = CAD3DGraph.WICKDRAIN_ROLE;
 	}

@@ -355,12 +355,12 @@ namespace RS3
                 }
             );
 
-            // Files may hold no wizard parameters for a load, so a single-operation default is
+            // Files may hold no wizard parameters for a load, so a surface-mode default is
             // filled in to keep bc_application_parameters non-null.
             if(nn.bc_application_parameters == null)
             {
                 nn.bc_application_parameters = new BCApplicationWizardParameters();
-                nn.bc_application_parameters.mode = BCGeometryApplicationMode.SINGLE_OPERATION;
+                nn.bc_application_parameters.mode = BCGeometryApplicationMode.Surface;
             }
 
 

@@ -27,18 +27,18 @@ namespace RS3
         /// </summary>
         public override double Magnitude(Stage s, devDept.Geometry.Point3D location, devDept.Geometry.Point3D ref_location)
         {
-            if (LoadTypeIndex == LoadType.PondedWater)
+            if (LoadTypeIndex == LoadType.PONDED_WATER)
             {
                 if (!PondedWaterLoad.isDerived())
                     return getPondedWaterMagnitude(s, location.Z);
                 else
                     return GetPondedWaterMagnitudeFromWaterSurface(s, location);
             }
-            else if (LoadTypeIndex == LoadType.Constant)
+            else if (LoadTypeIndex == LoadType.UNIFORM)
             {
                 return getConstantMagnitude(s);
             }
-            else if (LoadTypeIndex == LoadType.Spring)
+            else if (LoadTypeIndex == LoadType.SPRING)
             {
                 return SpringMagnitude();
             }
@@ -51,7 +51,7 @@ namespace RS3
         /// </summary>
         public virtual double SpringMagnitude()
         {
-            if (LoadTypeIndex == LoadType.Spring)
+            if (LoadTypeIndex == LoadType.SPRING)
             {
                 double x = SpringLoad.Forcex * SpringLoad.Forcex;
                 double y = SpringLoad.Forcey * SpringLoad.Forcey;
@@ -129,11 +129,11 @@ namespace RS3
 
         public override string GetContextIndependentIconPath()
         {
-            if (LoadTypeIndex == LoadType.PondedWater)
+            if (LoadTypeIndex == LoadType.PONDED_WATER)
             {
                 return "/CADApplication;component/Icons/entities/ponded_water_load.ico";
             }
-            else if (LoadTypeIndex == LoadConditions.LoadType.Spring)
+            else if (LoadTypeIndex == LoadConditions.LoadType.SPRING)
             {
                 return "/RS3/Icons/loads/spring.ico";
             }
@@ -156,9 +156,9 @@ namespace RS3
         {
             get
             {
-                if (LoadTypeIndex == LoadConditions.LoadType.PondedWater)
+                if (LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER)
                     return PondedWaterLoad;
-                else if (LoadTypeIndex == LoadConditions.LoadType.Spring)
+                else if (LoadTypeIndex == LoadConditions.LoadType.SPRING)
                     return SpringLoad;
                 else
                     return base.Load;
@@ -299,18 +299,18 @@ namespace RS3
 
 
                 // With hydraulic data, the result is the largest candidate pressure, not a sum.
-                // FromFactor entries scale the depth pressure by HuValue. If no entry is Auto,
-                // only those FromFactor values count, so the result is 0 when there are none.
+                // Custom entries scale the depth pressure by HuValue. If no entry is Auto,
+                // only those Custom values count, so the result is 0 when there are none.
                 if (hydraulicDataList != null && hydraulicDataList.Any())
                 {
 
 
                     bool calculateHu_auto = false;
-                    // give first priority to FromFactor
+                    // give first priority to Custom
                     foreach (HydraulicData hu in hydraulicDataList)
                     {
 
-                        if (hu.HuFactorType == HydraulicData.HuType.FromFactor)
+                        if (hu.HuFactorType == HydraulicData.HuType.Custom)
                             wp = System.Math.Max(wp, poreFluidWeight * intDist * hu.HuValue);
                         else
                         {
@@ -428,7 +428,7 @@ namespace RS3
                 return new Tuple<bool, double>(hasChange, getChange);
             }
 
-            if (LoadTypeIndex != LoadType.PondedWater)
+            if (LoadTypeIndex != LoadType.PONDED_WATER)
                 return new Tuple<bool, double>(hasChange, getChange);
 
             
@@ -483,7 +483,7 @@ namespace RS3
         public override double greatestMagnitude(bool stagefactors = true)
         {
             double magnitude = 0;
-            if (LoadTypeIndex == LoadType.PondedWater)
+            if (LoadTypeIndex == LoadType.PONDED_WATER)
             {
                 magnitude = System.Math.Abs(PondedWaterLoad.TotalHead);
                 if (StageFactors.Count > 0 && stagefactors && ApplyStageFactors)
@@ -497,7 +497,7 @@ namespace RS3
                     magnitude *= maxFactor;
                 }
             }
-            else if (LoadTypeIndex == LoadType.Spring)
+            else if (LoadTypeIndex == LoadType.SPRING)
             {
                 magnitude = System.Math.Abs(SpringMagnitude());
             }
@@ -603,10 +603,10 @@ namespace RS3
         public RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.Always);
-            tree.AddNodeToRoot("Colour", eRFCPropertyTreeFilters.Labels);
-            tree.AddNodeToRoot("LoadTypeIndex", eRFCPropertyTreeFilters.Always);
-            tree.AddNodeToRoot("LoadAttachment", eRFCPropertyTreeFilters.Always);
+            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("Colour", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("LoadTypeIndex", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("LoadAttachment", eRFCPropertyTreeFilters.NONE);
             return tree;
         }
         /// <summary>

@@ -49,7 +49,7 @@ namespace RS3
 			var load = AppliedProperty as RS3LoadConditions;
 
 			//compute the magnitudes for coloring
-			GeomGraph.Magnitudes[UID] = (load.LoadTypeIndex == LORRAVIA.LoadConditions.LoadType.Natural) ? 0.0 : load.greatestMagnitude(includeHydro: true);
+			GeomGraph.Magnitudes[UID] = (load.LoadTypeIndex == LORRAVIA.LoadConditions.LoadType.SPRING) ? 0.0 : load.greatestMagnitude(includeHydro: true);
 
 			foreach (var entity in AppliedGeometry)
 			{

@@ -240,7 +240,7 @@ namespace RS3
                 }
             }
 
-            public string getUnits(bool includeBrackets = false, Units.LabelLength labelLength = Units.LabelLength.Short)
+            public string getUnits(bool includeBrackets = false, Units.LabelLength labelLength = Units.LabelLength.SHORT)
             {
                 return Results.DataTypeUnits(ResultsMaterial, DataType, RS3Proj.Units, includeBrackets, labelLength);
             }

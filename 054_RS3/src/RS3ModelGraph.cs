@@ -1375,7 +1375,7 @@ namespace RS3
                     // Water levels are taken from boreholes only when groundwater is not set by
                     // the automatic-boundary method. Otherwise the borehole data gathered above
                     // goes unused.
-                    if (proj.GWSetting.Method != GWMethod.Automatic_Boundary)
+                    if (proj.GWSetting.Method != GWMethod.GW_STEADYSTATE)
                     {
                         addWaterFromBorehole(boreholes, _boreholeContainer, derivedApp);
                     }
@@ -2500,7 +2500,7 @@ namespace RS3
             // single interval sample.
             if (verts.Count == 1)
             {
-                sampleGenerationLocation = PolylineQueryNode.SampleType.Interval;
+                sampleGenerationLocation = PolylineQueryNode.SampleType.EVENLY_SPACED;
                 numSamples = 1;
             }
             PolylineQueryNode n = new PolylineQueryNode(System.Guid.NewGuid().ToString(), name, verts,
@@ -2526,7 +2526,7 @@ namespace RS3
         {
             if (verts.Count == 1)
             {
-                sampleGenerationLocation = PolylineQueryNode.SampleType.Interval;
+                sampleGenerationLocation = PolylineQueryNode.SampleType.EVENLY_SPACED;
                 numSamples = 1;
             }
             PolylineQueryNode n = new PolylineQueryNode(System.Guid.NewGuid().ToString(), name, verts,

@@ -108,7 +108,7 @@ namespace RS3
 
             Entity initialEntityToMatchInitialPiecePtr;
             Entity currentColorEntityToMatchCurrentPiecePtr; //apply color and material from this entity onto the piece ptr
-            EntityLevel appliedOn = EntityLevel.Entity;
+            EntityLevel appliedOn = EntityLevel.ENTITY;
             List<int> subEntitiesIdx;
 
             LabelModel Label;
@@ -193,7 +193,7 @@ namespace RS3
 
             Entity initialEntityToMatchInitialPiecePtr;
             Entity currentColorEntityToMatchCurrentPiecePtr; //apply color and material from this entity onto the piece ptr
-            EntityLevel appliedOn = EntityLevel.Entity;
+            EntityLevel appliedOn = EntityLevel.ENTITY;
             List<int> subEntitiesIdx;
 
             LabelModel Label;
@@ -298,7 +298,7 @@ namespace RS3
 
             Entity initialEntityToMatchInitialPiecePtr;
             Entity currentColorEntityToMatchCurrentPiecePtr; //apply color and material from this entity onto the piece ptr
-            EntityLevel appliedOn = EntityLevel.Entity;
+            EntityLevel appliedOn = EntityLevel.ENTITY;
             List<int> subEntitiesIdx;
 
             LabelModel Label;
@@ -355,7 +355,7 @@ namespace RS3
 
             Entity initialEntityToMatchInitialPiecePtr;
             Entity currentColorEntityToMatchCurrentPiecePtr; //apply color and material from this entity onto the piece ptr
-            EntityLevel appliedOn = EntityLevel.Entity;
+            EntityLevel appliedOn = EntityLevel.ENTITY;
             List<int> subEntitiesIdx;
 
             LabelModel Label;

@@ -661,12 +661,12 @@ namespace RS3
                 nn = new BoltOperationNode(n.UID, n.Name, new List<GeometryNode>(), n.SubEntityPieces, null, null, n.AppliedProperty, boltAppProps, n.Duration, n.GeomGraph, null, null, null);
             }));
 
-            // Older files carry no wizard parameters, so a default set in entity-pieces mode is
+            // Older files carry no wizard parameters, so a default set in surface mode is
             // created before any read, keeping the field non-null for all versions.
             if (nn.bc_application_parameters == null)
             {
                 nn.bc_application_parameters = new BCApplicationWizardParameters();
-                nn.bc_application_parameters.mode = BCGeometryApplicationMode.AsEntityPieces;
+                nn.bc_application_parameters.mode = BCGeometryApplicationMode.Surface;
             }
             // Wizard parameters are stored only from bolt format 1.001 on; reading them from an
             // older file would consume bytes that belong to the next node.

@@ -543,10 +543,10 @@ namespace RS3
 
                     var app_para = load_op_node.bc_application_parameters;
 
-                    // All and Custom modes leave every parent visible. The continue here skips the
+                    // Surface and Wizard modes leave every parent visible. The continue here skips the
                     // rest of this node's checks, including the bolt check below, and moves on to
                     // the next node.
-                    if (app_para.mode == BCGeometryApplicationMode.All || app_para.mode == BCGeometryApplicationMode.Custom)
+                    if (app_para.mode == BCGeometryApplicationMode.Surface || app_para.mode == BCGeometryApplicationMode.Wizard)
                         continue;
 
                     // An empty id list hides nothing, because of the Count check below. With ids A
@@ -576,7 +576,7 @@ namespace RS3
                     {
                         var app_para = bolt_op_node.bc_application_parameters;
 
-                        if (app_para.mode == BCGeometryApplicationMode.All || app_para.mode == BCGeometryApplicationMode.Custom)
+                        if (app_para.mode == BCGeometryApplicationMode.Surface || app_para.mode == BCGeometryApplicationMode.Wizard)
                             continue;
 
                         // Same rule as for load nodes: only parents outside a non-empty id set are

@@ -79,8 +79,8 @@ namespace RS3
                 // The null checks come after the attribute's Value has already been read, so a
                 // missing "AppliedOn" fails on the previous line. Any value other than "0" or "1"
                 // maps to Vertex.
-                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.Entity :
-                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.Face : EntityLevel.Vertex;
+                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.ENTITY :
+                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.FACE : EntityLevel.VERTEX;
 
                 XElement xSub = sub.Element("SubEntitySelection");
                 if (xSub != null)
@@ -129,8 +129,8 @@ namespace RS3
             {
                 Name = sub.Attribute("Name").Value;
                 string tempAppliedOn = sub.Attribute("AppliedOn").Value;
-                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.Entity :
-                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.Face : EntityLevel.Vertex;
+                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.ENTITY :
+                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.FACE : EntityLevel.VERTEX;
 
                 XElement xSub = sub.Element("SubEntitySelection");
                 if (xSub != null)
@@ -214,8 +214,8 @@ namespace RS3
             {
                 Name = sub.Attribute("Name").Value;
                 string tempAppliedOn = sub.Attribute("AppliedOn").Value;
-                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.Entity :
-                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.Face : EntityLevel.Vertex;
+                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.ENTITY :
+                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.FACE : EntityLevel.VERTEX;
 
                 XElement xSub = sub.Element("SubEntitySelection");
                 if (xSub != null)
@@ -266,8 +266,8 @@ namespace RS3
             {
                 // This one reads "AppliedOn" without any null guard. "0" maps to Entity, "1" maps
                 // to Face, and anything else maps to Vertex.
-                appliedOn = origPWP.Attribute("AppliedOn").Value == "0" ? EntityLevel.Entity :
-                  origPWP.Attribute("AppliedOn").Value == "1" ? EntityLevel.Face : EntityLevel.Vertex;
+                appliedOn = origPWP.Attribute("AppliedOn").Value == "0" ? EntityLevel.ENTITY :
+                  origPWP.Attribute("AppliedOn").Value == "1" ? EntityLevel.FACE : EntityLevel.VERTEX;
                 Name = origPWP.Attribute("Name").Value;
                 xSub = origPWP.Element("Selection");
                 if (xSub != null)
@@ -379,8 +379,8 @@ namespace RS3
             {
                 Name = xb.Attribute("Name").Value;
                 string tempAppliedOn = xb.Attribute("AppliedOn").Value;
-                appliedOn = tempAppliedOn == "0" && xb.Attribute("AppliedOn") != null ? EntityLevel.Entity :
-                    tempAppliedOn == "1" && xb.Attribute("AppliedOn") != null ? EntityLevel.Face : EntityLevel.Vertex;
+                appliedOn = tempAppliedOn == "0" && xb.Attribute("AppliedOn") != null ? EntityLevel.ENTITY :
+                    tempAppliedOn == "1" && xb.Attribute("AppliedOn") != null ? EntityLevel.FACE : EntityLevel.VERTEX;
 
                 XElement xSub = xb.Element("SubEntitySelection");
                 if (xSub != null)
@@ -1231,8 +1231,8 @@ namespace RS3
             {
                 Name = sub.Attribute("Name").Value;
                 string tempAppliedOn = sub.Attribute("AppliedOn").Value;
-                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.Entity :
-                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.Face : EntityLevel.Vertex;
+                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.ENTITY :
+                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.FACE : EntityLevel.VERTEX;
 
                 XElement xSub = sub.Element("SubEntitySelection");
                 if (xSub != null)
@@ -1271,8 +1271,8 @@ namespace RS3
             {
                 Name = sub.Attribute("Name").Value;
                 string tempAppliedOn = sub.Attribute("AppliedOn").Value;
-                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.Entity :
-                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.Face : EntityLevel.Vertex;
+                appliedOn = tempAppliedOn == "0" && sub.Attribute("AppliedOn") != null ? EntityLevel.ENTITY :
+                    tempAppliedOn == "1" && sub.Attribute("AppliedOn") != null ? EntityLevel.FACE : EntityLevel.VERTEX;
 
                 XElement xSub = sub.Element("SubEntitySelection");
                 if (xSub != null)

@@ -25,7 +25,7 @@ namespace RS3
 			List<TypeDecorator> typeDecorators = base.GenerateInitTypeDecorators(relevantAssemblies);
 
 			//MaterialData
-			MaterialTypeDecorator = new TypeDecorator("Material", TypeDecoratorKind.AbstractOrInterface, typeof(MaterialData).FindAllDerivedTypes(relevantAssemblies, true));
+			MaterialTypeDecorator = new TypeDecorator("Material", TypeDecoratorKind.STAGED, typeof(MaterialData).FindAllDerivedTypes(relevantAssemblies, true));
 			typeDecorators.Add(MaterialTypeDecorator);
 
 			return typeDecorators;

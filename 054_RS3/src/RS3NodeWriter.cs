@@ -527,12 +527,12 @@ namespace RS3
 
             CreatePropertyApplicatorNode(n);
 
-            // Older nodes may have no application parameters; a default set in independent mode is
+            // Older nodes may have no application parameters; a default set in surface mode is
             // attached to the node itself before writing, so saving changes the in-memory model.
             if (n.bc_application_parameters == null)
             {
                 n.bc_application_parameters = new LORRAVIA.BCApplicationWizardParameters();
-                n.bc_application_parameters.mode = LORRAVIA.BCGeometryApplicationMode.IndependentApplication;
+                n.bc_application_parameters.mode = LORRAVIA.BCGeometryApplicationMode.Surface;
             }
 
             n.bc_application_parameters.Write(_shCurrentNodeObject);

@@ -478,7 +478,7 @@ namespace RS3
                             if (load_condition.LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER && load_op_node.bc_application_parameters != null)
                             {
                                 // Nodes without application parameters are not reported.
-                                return load_op_node.bc_application_parameters.mode != BCGeometryApplicationMode.PONDED_WATER;
+                                return load_op_node.bc_application_parameters.mode != BCGeometryApplicationMode.Surface;
                             }
                         }
                     }
@@ -514,7 +514,7 @@ namespace RS3
                 HydraulicData hydro = property?.Hydraulic;
                 if (hydro != null)
                 {
-                    if (hydro.IsWaterContentOrDegOfSaturation() && hydro.WCInput == HydraulicData.WCInputType.WATER_CONTENT)
+                    if (hydro.IsWaterContentOrDegOfSaturation() && hydro.WCInput == HydraulicData.WCInputType.WATERCONTENT)
                     {
                         if (!hydro.IsPorosityOK(out theLog))
                         {
@@ -950,7 +950,7 @@ namespace RS3
         /// </summary>
         public bool isHydraulicCustomModel_Mv_And_WaterContentTable_used()
         {
-            return this.GWSetting.Method == GWMethod.HYDRAULIC_CUSTOM_MODEL &&
+            return this.GWSetting.Method == GWMethod.GW_TRANSIENT &&
                 this.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED;
         }
         /// <summary>
@@ -959,8 +959,8 @@ namespace RS3
         /// </summary>
         public bool IsWaterContent()
         {
-            return (this.GWSetting.Method == GWMethod.HYDRAULIC_CUSTOM_MODEL && this.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.COUPLED_BIOT) ||
-                    this.GWSetting.Method == GWMethod.DEGREE_OF_SATURATION;
+            return (this.GWSetting.Method == GWMethod.GW_TRANSIENT && this.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.COUPLED_BIOT) ||
+                    this.GWSetting.Method == GWMethod.GW_STEADYSTATE;
         }
 
         /// <summary>
@@ -992,7 +992,7 @@ namespace RS3
                 switch (this.GWSetting.Method)
                 {
                     
-                    case GWMethod.HYDRAULIC_INITIAL:
+                    case GWMethod.GW_SURFACES:
                         
                         // Under HYDRAULIC_INITIAL, a stage factor of the material takes priority.
                         // The material's own hydraulic phreatic condition is the fallback.
@@ -1005,18 +1005,18 @@ namespace RS3
                         ret = override_if_steady_state_with_initial_water_condition(ret);
 
                         break;
-                    case GWMethod.DEGREE_OF_SATURATION:
+                    case GWMethod.GW_STEADYSTATE:
                         // Degree of saturation only uses the initial water condition, and never
                         // the stage factors or the PWP override.
                         return get_phreatic_surface_at_current_stage_from_wo(s);
 
-                    case GWMethod.HYDRAULIC_CUSTOM_MODEL:
+                    case GWMethod.GW_TRANSIENT:
                         ret = get_phreatic_surface_at_current_stage_from_wo(s);
 
                         // The custom model falls back to stage factors only for stages whose own
                         // groundwater method is HYDRAULIC_INITIAL, and only when PWP method by
                         // stage is on.
-                        if (GWSetting.PWPMethodByStage && RS3Stage.GetGWMethod(s) == GWMethod.HYDRAULIC_INITIAL)
+                        if (GWSetting.PWPMethodByStage && RS3Stage.GetGWMethod(s) == GWMethod.GW_SURFACES)
                         {
                             if (get_phreatic_surface_at_current_stage_from_wp(out PhreaticCondition condition))
                             {
@@ -1541,15 +1541,15 @@ namespace RS3
                 {
                     DisplacementType curDispType = (DisplacementType)value;
 
-                    // Normal and shear input displacement types get no library entry.
-                    if (curDispType == DisplacementType.NormalInput || curDispType == DisplacementType.ShearInput)
+                    // The prescribed displacement type gets no library entry.
+                    if (curDispType == DisplacementType.DISPLACE)
                         continue;
 
                     DisplacementData data_displacement = new DisplacementData(this, EnumViewConverter.GetEnumDescription(curDispType), curDispType);
                     _propertyLibrary.Add(data_displacement);
                 }
                 #region Create at studio startup. Don't need to create at here
-                GWBCData newGWBC = new GWBCData(this, "Groundwater BC 1", GWBCType.PointFlux);
+                GWBCData newGWBC = new GWBCData(this, "Groundwater BC 1", GWBCType.NodalFlowRate);
                 _propertyLibrary.Add(newGWBC);
 
                 DynamicBCData newDynamicBC = new DynamicBCData(this, "Dynamic BC 1", DynamicBCType.Absorb);
@@ -1622,10 +1622,10 @@ namespace RS3
             // closed and open pair.
             if (!_propertyLibrary.Where(i => i is LinerBCData).Any())
             {
-                LinerBCData newLinerBC = new LinerBCData(this, "Closed Joint", LinerBCType.ClosedLiner);
+                LinerBCData newLinerBC = new LinerBCData(this, "Closed Joint", LinerBCType.ClosedEdge);
                 _propertyLibrary.Add(newLinerBC);
 
-                LinerBCData newLinerBC2 = new LinerBCData(this, "Open Joint", LinerBCType.OpenLiner);
+                LinerBCData newLinerBC2 = new LinerBCData(this, "Open Joint", LinerBCType.None);
                 _propertyLibrary.Add(newLinerBC2);
             }
         }
@@ -1938,7 +1938,7 @@ namespace RS3
                 return false;
             }
 
-            return gw.Method == GWMethod.HYDRAULIC_CUSTOM_MODEL;
+            return gw.Method == GWMethod.GW_TRANSIENT;
         }
 
         public RS3MeshSettings MeshSetting
@@ -2042,7 +2042,7 @@ namespace RS3
         ////////////////////////////////////////////////
         public bool isWaterActive(LORRAVIA.CAD3DNode node, LORRAVIA.Stage currentStage)
         {
-            if (this.GWSetting.Method == GWMethod.None)
+            if (this.GWSetting.Method == GWMethod.GW_NONE)
             {
                 return false;
             }
@@ -2155,7 +2155,7 @@ namespace RS3
             if (this.PropertyLibrary.Any((p) => { return p is MaterialData && ((MaterialData)p).isUserDefinedMaterial; }))
             {
                 // User-defined materials cannot be combined with material-dependent joints.
-                if (this.PropertyLibrary.Any((p) => { return p is InterfaceData && (p as InterfaceData).InterfaceTypeIndex == InterfaceType.MaterialDependent; }))
+                if (this.PropertyLibrary.Any((p) => { return p is InterfaceData && (p as InterfaceData).InterfaceTypeIndex == InterfaceType.MATERIAL_DEPENDENT; }))
                 {
                     errors += "Project cannot have both user-defined materials, and material dependent joints. \n";
                     status = false;

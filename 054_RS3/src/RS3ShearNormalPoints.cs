@@ -77,9 +77,9 @@ namespace RS3
         public void ConvertToUnit(LORRAVIA.Units oldUnit, LORRAVIA.Units newUnit)
         {
 
-            Normal = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.stress);
-            Shear = Units.SpecialConversions(Shear, oldUnit, newUnit, Unit.UnitType.stress);
-            ResidualShear = Units.SpecialConversions(ResidualShear, oldUnit, newUnit, Unit.UnitType.stress);
+            Normal = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            Shear = Units.SpecialConversions(Shear, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            ResidualShear = Units.SpecialConversions(ResidualShear, oldUnit, newUnit, Unit.UnitType.PRESSURE);
 
         }
 

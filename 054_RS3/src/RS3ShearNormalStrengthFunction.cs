@@ -140,7 +140,7 @@ namespace RS3
         }
 
         private double _peakTensile;
-        [DisplayProperty("Peak Tensile Strength", "[0,inf)", Unit.UnitType.stress, "PeakTensile")]
+        [DisplayProperty("Peak Tensile Strength", "[0,inf)", Unit.UnitType.PRESSURE, "PeakTensile")]
         public double PeakTensile
         {
             get => _peakTensile;
@@ -156,7 +156,7 @@ namespace RS3
         }
 
         private double _residualTensile;
-        [DisplayProperty("Residual Tensile Strength", "[0,inf)", Unit.UnitType.stress, "ResidualTensile")]
+        [DisplayProperty("Residual Tensile Strength", "[0,inf)", Unit.UnitType.PRESSURE, "ResidualTensile")]
         public double ResidualTensile
         {
             get => _residualTensile;
@@ -172,7 +172,7 @@ namespace RS3
         }
 
         private double _dilationRatio;
-        [DisplayProperty("Dilation Ratio", "[0,1]", Unit.UnitType.dimensionless, "DilationRatiio")]
+        [DisplayProperty("Dilation Ratio", "[0,1]", Unit.UnitType.UNITLESS, "DilationRatiio")]
         public double DilationRatiio
         {
             get => _dilationRatio;
@@ -267,8 +267,8 @@ namespace RS3
         /// </summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            PeakTensile = Units.SpecialConversions(PeakTensile, oldUnit, newUnit, Unit.UnitType.stress);
-            ResidualTensile = Units.SpecialConversions(ResidualTensile, oldUnit, newUnit, Unit.UnitType.stress);
+            PeakTensile = Units.SpecialConversions(PeakTensile, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            ResidualTensile = Units.SpecialConversions(ResidualTensile, oldUnit, newUnit, Unit.UnitType.PRESSURE);
 
             foreach (var dataPoint in _dataPoints)
             {

@@ -104,7 +104,7 @@ namespace RS3
         }
 
         private GWMethod _pwpMethod;
-        private readonly GWMethod _default = GWMethod.SteadySeepage;
+        private readonly GWMethod _default = GWMethod.GW_STEADYSTATE;
 
         /// <summary>
         /// Specifies the method of the pwp analysis

@@ -163,12 +163,12 @@ namespace RS3
 
                     GeometricContainment cmnt = Geometer.InsideMesh(location, meshelement);
 
-                    if (cmnt == GeometricContainment.Inside)
+                    if (cmnt == GeometricContainment.INTERIOR)
                     {
                         // IDs are one-based. For example, mesh element 0 is reported as 1.
                         ids.Add(element + 1); //use db ID because that's what the results services expect
                     }
-                    else if (cmnt == GeometricContainment.Boundary)
+                    else if (cmnt == GeometricContainment.BOUNDARY)
                     {
                         ids.Add(element + 1);
                         // A point on a boundary belongs to several elements. Only the first one

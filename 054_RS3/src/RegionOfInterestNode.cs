@@ -98,11 +98,11 @@ namespace RS3
                     Mesh ent = Geometer.getTetElementAsMeshEntity(FEMesh.Nodes, FEMesh.Elements, elementsConnectedToNode[i]);
                     // The -1.0 tolerance argument is passed as it stands to the containment test.
                     var containment = Geometer.InsideMesh(location, ent, -1.0);
-                    if (containment == GeometricContainment.Boundary)
+                    if (containment == GeometricContainment.BOUNDARY)
                     {
                         elementIndices.Add(elementsConnectedToNode[i] + 1);
                     }
-                    else if (containment == GeometricContainment.Inside)
+                    else if (containment == GeometricContainment.INTERIOR)
                     {
                         elementIndices.Add(elementsConnectedToNode[i] + 1);
                         break;

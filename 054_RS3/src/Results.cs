@@ -527,12 +527,12 @@ namespace RS3
             if (include_units)
             {
                 // The units label goes after a single space, using the default bracket setting.
-                name = name + " " + DataTypeUnits(material, datatype, units, true, LORRAVIA.Units.LabelLength.AbbreviationConventional);
+                name = name + " " + DataTypeUnits(material, datatype, units, true, LORRAVIA.Units.LabelLength.SHORT);
             }
             return name;
         }
 
-        public static string DataTypeUnits(Material material, ulong dataType, LORRAVIA.Units units, bool include_brackets = true, LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.AbbreviationConventional)
+        public static string DataTypeUnits(Material material, ulong dataType, LORRAVIA.Units units, bool include_brackets = true, LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.SHORT)
         {
             string unit_string = "";
             switch (material)
@@ -2070,7 +2070,7 @@ namespace RS3
 			// without brackets. Only the rest are handled by the switch below.
 			if (nonUdv != ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
 			{
-                retString = ResultsSolidsMetaData.DataTypeUnits((ulong)nonUdv, units, false, LORRAVIA.Units.LabelLength.AbbreviationConventional);
+                retString = ResultsSolidsMetaData.DataTypeUnits((ulong)nonUdv, units, false, LORRAVIA.Units.LabelLength.SHORT);
 			}
 			else
 			{
@@ -2097,7 +2097,7 @@ namespace RS3
                     case UserDataSolidVars.FRIC_ANGLE_FAILURE:
                     case UserDataSolidVars.FRIC_ANGLE_NORM_CONS:
                     case UserDataSolidVars.CONST_VOL_FRIC_ANGLE:
-                        retString = units.angle(LORRAVIA.Units.LabelLength.AbbreviationConventional);
+                        retString = units.angle(LORRAVIA.Units.LabelLength.SHORT);
 						break;
 
 					case UserDataSolidVars.BUBBLING_PRESSURE:
@@ -2176,7 +2176,7 @@ namespace RS3
 					case UserDataSolidVars.G0_REF:
 					case UserDataSolidVars.ELASTIC_MOD_TANGENTIAL:
 					case UserDataSolidVars.ELASTIC_MOD_NORMAL:
-                        retString = units.pressure(LORRAVIA.Units.LabelLength.AbbreviationConventional);
+                        retString = units.pressure(LORRAVIA.Units.LabelLength.SHORT);
 						break;
 					case UserDataSolidVars.PERM_X:
 					case UserDataSolidVars.PERM_Y:
@@ -2185,17 +2185,17 @@ namespace RS3
 					case UserDataSolidVars.K1:
 						// Permeability uses the plain Abbreviation label length; every other
 						// branch uses AbbreviationConventional.
-						retString = units.permeability(LORRAVIA.Units.LabelLength.Abbreviation);
+						retString = units.permeability(LORRAVIA.Units.LabelLength.SHORT);
 						break;
 
 					case UserDataSolidVars.MV:
 						// Shown as the reciprocal of the pressure unit; for example, kPa becomes
 						// "1/kPa".
-						retString = "1/" + units.pressure(LORRAVIA.Units.LabelLength.AbbreviationConventional);
+						retString = "1/" + units.pressure(LORRAVIA.Units.LabelLength.SHORT);
 						break;
 					case UserDataSolidVars.MAT_UNIT_WEIGHT:
 					case UserDataSolidVars.WATER_UNIT_WEIGHT:
-						retString = units.unit_weight(LORRAVIA.Units.LabelLength.AbbreviationConventional);
+						retString = units.unit_weight(LORRAVIA.Units.LabelLength.SHORT);
 						break;
 				}
 			}

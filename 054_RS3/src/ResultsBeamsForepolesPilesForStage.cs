@@ -152,7 +152,7 @@ namespace RS3
                 // values up to INTERFACE_LOCKED_DENSE_UNLOCKED_DENSE_ELEMENT_FLAG. Types at or
                 // past that last bound match no branch. Then allValid stays true with numValid at
                 // zero, and nrmsd becomes 0.
-                if (dataType < ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X)
+                if (dataType < ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES)
                 {
                     Func<Vector3D, double> displacementFunc = null;
                     switch (dataType)
@@ -214,9 +214,9 @@ namespace RS3
                     else
                         allValid = false;
                 }
-                else if (dataType < ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.FRICTION_LOCKED_UNLOCKED_ELEMENT_FLAG)
+                else if (dataType < ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES)
                 {
-                    int elemIndex = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+                    int elemIndex = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
                     if (this._elementResults[elemIndex].Count == otherSet._elementResults[elemIndex].Count)
                     {
                         foreach (KeyValuePair<int, Tuple<double, double, double>> elemPair in this._elementResults[elemIndex])
@@ -244,9 +244,9 @@ namespace RS3
                     else
                         allValid = false;
                 }
-                else if (dataType < ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_LOCKED_DENSE_UNLOCKED_DENSE_ELEMENT_FLAG)
+                else if (dataType < ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_AND_INTERFACE_TYPES)
                 {
-                    int intElemIndex = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X;
+                    int intElemIndex = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES;
                     if (this._interfaceElementResults[intElemIndex].Count == otherSet._interfaceElementResults[intElemIndex].Count)
                     {
                         foreach (KeyValuePair<int, Tuple<double, double, double>> intElemPair in this._interfaceElementResults[intElemIndex])
@@ -350,7 +350,7 @@ namespace RS3
                 // The number of element slots covers everything from BEAM_ELEMENT_LOAD_X through
                 // TOTAL_BEAM_NONCOMPUTED_TYPES inclusive. That leaves room for the derived total,
                 // which computeNonReadDataType fills in later.
-                int numDataTypes = (int)(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NONCOMPUTED_TYPES - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X + 1);
+                int numDataTypes = (int)(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NONCOMPUTED_TYPES - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES + 1);
                 this._elementResults = new System.Collections.Generic.Dictionary<int, System.Tuple<double, double, double>>[numDataTypes];
                 for (int i = 0; i < numDataTypes; ++i)
                 {
@@ -371,7 +371,7 @@ namespace RS3
                 System.Collections.Generic.HashSet<int> elementIDs = this.BeamsForepolesPilesResultsMetaData.getInterfaceElementIDs(this.OtherMaterialResults.CurrentStage);
                 // The interface slots likewise run through INTERFACE_NONCOMPUTED_TYPES_FLAG
                 // inclusive, which leaves room for the derived interface magnitude.
-                int numDataTypes = (int)(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X + 1);
+                int numDataTypes = (int)(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES + 1);
                 this._interfaceElementResults = new System.Collections.Generic.Dictionary<int, System.Tuple<double, double, double>>[numDataTypes];
                 for (int i = 0; i < numDataTypes; ++i)
                 {
@@ -548,13 +548,13 @@ namespace RS3
                                         // the file, and resultsIndex is the slot the value is
                                         // stored in. Missing trailing columns are stored as the
                                         // sentinel.
-                                        for (int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X; i < ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER.Length; ++i)
+                                        for (int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES; i < ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER.Length; ++i)
                                         {
-                                            int lineIndex = 1 + i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+                                            int lineIndex = 1 + i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
                                             double value = double.MaxValue;
                                             if (lineIndex < splitLine.Length)
                                                 value = RFCPersistence.TryParse(splitLine[lineIndex], double.MaxValue);
-                                            int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER[i] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+                                            int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER[i] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
                                             
                                             Tuple<double, double, double> elemData = this._elementResults[resultsIndex][currentBFPSectionElement.elementID.Item4];
 
@@ -636,7 +636,7 @@ namespace RS3
         /// <returns>True if successful</returns>
         public bool readResultsBinary()
         {
-            int numBFPPerNodeElementResults = ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER.Length - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+            int numBFPPerNodeElementResults = ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER.Length - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
             bool successfulRead = false;
             if (0 < this.BeamsForepolesPilesResultsMetaData.getNumBFPs())
             {
@@ -701,9 +701,9 @@ namespace RS3
                             int nodeID = Convert.ToInt32(reader.Reader.ReadUInt64());
 
                             double[] nodeValues = new double[numBFPPerNodeElementResults];
-                            for (int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X; i < ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER.Length; ++i)
+                            for (int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES; i < ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER.Length; ++i)
                             {
-                                int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER[i] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+                                int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_FILE_RESULTS_ORDER[i] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
                                 nodeValues[resultsIndex] = reader.Reader.ReadDouble();
                             }
 
@@ -720,7 +720,7 @@ namespace RS3
                             // Cable beams get the sentinel in stored slots 1 to 4, so whatever the
                             // file holds there is ignored. getBeamPropertyData can return null,
                             // and this dereferences its result without a check.
-                            if (beamProperty.BeamType == BeamType.Cable)
+                            if (beamProperty.BeamType == BeamType.TRUSS)
                             {
                                 for (int nodeIndex = 0; nodeIndex < nodeData.Length; ++nodeIndex)
                                 {
@@ -918,13 +918,13 @@ namespace RS3
                                 if (currentBFPInterfaceElement != null)
                                 {
                                     int nodeID = Convert.ToInt32(splitLine[0]);
-                                    for (int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X; i < (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG; ++i)
+                                    for (int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES; i < (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG; ++i)
                                     {
-                                        int lineIndex = 1 + i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X;
+                                        int lineIndex = 1 + i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES;
                                         // Every interface node line must contain all the value
                                         // columns. A short line throws IndexOutOfRangeException.
                                         double value = RFCPersistence.TryParse(splitLine[lineIndex], double.MaxValue);
-                                        int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_INTERFACE_FILE_RESULTS_ORDER[i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X;
+                                        int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_INTERFACE_FILE_RESULTS_ORDER[i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES;
                                         System.Tuple<double, double, double> elemData = this._interfaceElementResults[resultsIndex][currentBFPInterfaceElement.elementID.Item4];
 
                                         ResultsBeamsForepolesPilesMetaData.BFPSectionElement.NodeIDsForStage nodeIDsForStage = currentBFPInterfaceElement.nodeStaging.getNodeIDsForStage(this.OtherMaterialResults.Cache.Project, this.OtherMaterialResults.CurrentStage);
@@ -1015,9 +1015,9 @@ namespace RS3
                             int nodeID = Convert.ToInt32(reader.Reader.ReadUInt64());
 
                             double[] nodeValues = new double[numDataInterfaceElements];
-                            for(int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X; i < (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG; ++i)
+                            for(int i = (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES; i < (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG; ++i)
                             {
-                                int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_INTERFACE_FILE_RESULTS_ORDER[i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X;
+                                int resultsIndex = (int)ResultsBeamsForepolesPilesMetaData.BEAM_INTERFACE_FILE_RESULTS_ORDER[i - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES] - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES;
                                 nodeValues[resultsIndex] = reader.Reader.ReadDouble();
                             }
 
@@ -1067,7 +1067,7 @@ namespace RS3
             for (int i = 0; i < dataTypes.Count; ++i)
             {
                 // skip flag data types since summary stats are not needed for them
-                if (dataTypes[i] >= (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_LOCKED_DENSE_UNLOCKED_DENSE_ELEMENT_FLAG)
+                if (dataTypes[i] >= (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_AND_INTERFACE_TYPES)
                     continue;
                 if (this.ComputeMinMaxValue(dataTypes[i]))
                     this._dataTypesRead.Add(dataTypes[i]);
@@ -1090,9 +1090,9 @@ namespace RS3
         /// </summary>
         private void computeNonReadDataType(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES dataType)
         {
-            if (dataType >= ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X)
+            if (dataType >= ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES)
             {
-                int index = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X;
+                int index = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES;
                 HashSet<int> resultKeys = new HashSet<int>(this._interfaceElementResults[index].Keys);
                 foreach (int key in resultKeys)
                 {
@@ -1112,7 +1112,7 @@ namespace RS3
             }
             else
             {
-                int index = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+                int index = (int)dataType - (int)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
                 HashSet<int> resultKeys = new HashSet<int>(this._elementResults[index].Keys);
                 foreach (int key in resultKeys)
                 {
@@ -1146,11 +1146,11 @@ namespace RS3
                         value = forces.Length;
                     break;
                 case ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG:
-                    // The magnitude of pore pressure together with the normal and tangential-V
-                    // effective shear pressures. It uses the same sentinel rule as above.
-                    Vector3D pores = new Vector3D(this.getBFPValue((ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_PORE_PRESSURE, bfpElement, nodeType),
-                        this.getBFPValue((ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_EFFECTIVE_SHEAR_NORMAL_PRESSURE, bfpElement, nodeType),
-                        this.getBFPValue((ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_EFFECTIVE_SHEAR_TANGENT_PRESSURE_V, bfpElement, nodeType));
+                    // The magnitude of the rock displacements X, Y and Z at the interface. It uses
+                    // the same sentinel rule as above.
+                    Vector3D pores = new Vector3D(this.getBFPValue((ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_ROCK_DISP_X, bfpElement, nodeType),
+                        this.getBFPValue((ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_ROCK_DISP_Y, bfpElement, nodeType),
+                        this.getBFPValue((ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_ROCK_DISP_Z, bfpElement, nodeType));
                     if (pores.X != double.MaxValue && pores.Y != double.MaxValue && pores.Z != double.MaxValue)
                         value = pores.Length;
                     break;
@@ -1171,7 +1171,7 @@ namespace RS3
             // Get range for each data type
             LORRAVIA.NumericalDataSet dataSet = new LORRAVIA.NumericalDataSet();
 
-            if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X)
+            if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES)
             {
                 Func<Vector3D, double> displacementFunc = null;
                 ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES bfpType = (ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES)dataType;
@@ -1209,10 +1209,10 @@ namespace RS3
                 }
                 
             }
-            else if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.FRICTION_LOCKED_UNLOCKED_ELEMENT_FLAG)
+            else if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES)
             {
                 // there are 3 data values at each node
-                ulong elemDataType = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+                ulong elemDataType = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
                 dataSet.initialize_data(3 * this._elementResults[elemDataType].Count);
                 foreach (KeyValuePair<int, System.Tuple<double, double, double>> elemPair in this._elementResults[elemDataType])
                 {
@@ -1227,10 +1227,10 @@ namespace RS3
                         dataSet.data_point = thisValue3;
                 }
             }
-            else if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_LOCKED_DENSE_UNLOCKED_DENSE_ELEMENT_FLAG)
+            else if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_AND_INTERFACE_TYPES)
             {
                 // there are 3 data values at each node
-                ulong intElemDataType = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X;
+                ulong intElemDataType = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES;
                 dataSet.initialize_data(3 * this._interfaceElementResults[intElemDataType].Count);
                 foreach (KeyValuePair<int, System.Tuple<double, double, double>> elemPair in this._interfaceElementResults[intElemDataType])
                 {
@@ -1310,7 +1310,7 @@ namespace RS3
         {
             double value = double.MaxValue;
             Vector3D disp = null;
-            if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X)
+            if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES)
             {
                 if (this._nodeResults != null)
                 {
@@ -1333,11 +1333,11 @@ namespace RS3
                     }
                 }
             }
-            else if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.FRICTION_LOCKED_UNLOCKED_ELEMENT_FLAG)
+            else if (dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES)
             {
                 if (this._elementResults != null)
                 {
-                    ulong index = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_ELEMENT_LOAD_X;
+                    ulong index = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES;
                     if (this._elementResults[index].ContainsKey(bfpElement.elementID.Item4))
                     {
                         switch (nodeType)
@@ -1355,13 +1355,13 @@ namespace RS3
                     }
                 }
             }
-            else if(dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_LOCKED_DENSE_UNLOCKED_DENSE_ELEMENT_FLAG)
+            else if(dataType < (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_AND_INTERFACE_TYPES)
             {
                 // An element ID of -1 marks an element with no interface element, so the lookup is
                 // skipped.
                 if (this._interfaceElementResults != null && bfpElement.elementID.Item4 != -1)
                 {
-                    ulong index = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_X;
+                    ulong index = dataType - (ulong)ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES;
                     if (this._interfaceElementResults[index].ContainsKey(bfpElement.elementID.Item4))
                     {
                         switch (nodeType)

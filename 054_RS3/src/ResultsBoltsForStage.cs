@@ -88,7 +88,7 @@ namespace RS3
 				// Data types below FIRST_ELEMENT_DATA_TYPE are nodal displacements kept as
 				// vectors; the next ranges index _elementResults and then _interfaceElementResults
 				// by offset from their first data type.
-				if (dataType < ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE)
+				if (dataType < ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES)
 				{
 					// Equal counts plus a key lookup for every entry of this set together mean
 					// both sets hold the same IDs; a missing ID stops the loop and marks the
@@ -156,9 +156,9 @@ namespace RS3
 						haveAllDataPoints = false;
 					}
 				}
-				else if ((ulong)dataType < (ulong)(ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE + _elementResults.Length))
+				else if ((ulong)dataType < (ulong)(ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES + _elementResults.Length))
 				{
-					int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE;
+					int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES;
 					if (_elementResults[dataTypeIndex].Count == otherSet._elementResults[dataTypeIndex].Count)
 					{
 						foreach (var idAndValues in _elementResults[dataTypeIndex])
@@ -188,9 +188,9 @@ namespace RS3
 						haveAllDataPoints = false;
 					}
 				}
-				else if ((ulong)dataType < (ulong)(ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE + _interfaceElementResults.Length))
+				else if ((ulong)dataType < (ulong)(ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES + _interfaceElementResults.Length))
 				{
-					int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE;
+					int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;
 					if (_interfaceElementResults[dataTypeIndex].Count == otherSet._interfaceElementResults[dataTypeIndex].Count)
 					{
 						foreach (var idAndValues in _interfaceElementResults[dataTypeIndex])
@@ -495,11 +495,11 @@ namespace RS3
 												// element type, and token 0 is the node ID; so the
 												// value for file position p is in token 1 + p -
 												// FIRST_ELEMENT_DATA_TYPE.
-												for (int boltOutputIndex = 0 + (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE; boltOutputIndex < ResultsBoltsMetaData.BOLT_FILE_RESULTS_ORDER.Length; boltOutputIndex++)
+												for (int boltOutputIndex = 0 + (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES; boltOutputIndex < ResultsBoltsMetaData.BOLT_FILE_RESULTS_ORDER.Length; boltOutputIndex++)
 												{
-													int datunIndex = 1 + boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE;
+													int datunIndex = 1 + boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES;
 													double nodeResult = LORRAVIA.RFCPersistence.TryParse(datum[datunIndex], double.MaxValue);
-													int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_FILE_RESULTS_ORDER[boltOutputIndex] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE;
+													int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_FILE_RESULTS_ORDER[boltOutputIndex] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES;
 													var currentTuple = _elementResults[dataTypeIndex][currentElementDataBoltSectionElement.elementID.Item4];
 													System.Tuple<double, double, double> nodalTuple = null;
 													// The node ID picks which slot of the three-node
@@ -769,11 +769,11 @@ namespace RS3
 												// from FIRST_INTERFACE_ELEMENT_DATA_TYPE up to 17,
 												// ordered by BOLT_INTERFACE_FILE_RESULTS_ORDER,
 												// after the node ID in token 0.
-												for (int boltOutputIndex = 0 + (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE; boltOutputIndex < 17; boltOutputIndex++)
+												for (int boltOutputIndex = 0 + (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES; boltOutputIndex < 17; boltOutputIndex++)
 												{
-													int datumIndex = 1 + boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE;
+													int datumIndex = 1 + boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;
 													double nodeResult = LORRAVIA.RFCPersistence.TryParse(boltInterfaceKeywords[datumIndex], double.MaxValue);
-													int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_INTERFACE_FILE_RESULTS_ORDER[boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE;
+													int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_INTERFACE_FILE_RESULTS_ORDER[boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;
 													var currentTuple = _interfaceElementResults[dataTypeIndex][currentElementDataBoltSectionElement.interfaceElementID];
 													System.Tuple<double, double, double> nodalTuple = null;
 													// A tuple that is already null stays null, so one
@@ -874,9 +874,9 @@ namespace RS3
 							int nodeID = System.Convert.ToInt32(tokenReader.Reader.ReadUInt64());
 								
 							double[] data = new double[numDataTypes];
-							for (int boltOutputIndex = 0 + (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE; boltOutputIndex < 17; boltOutputIndex++)
+							for (int boltOutputIndex = 0 + (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES; boltOutputIndex < 17; boltOutputIndex++)
 							{
-								int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_INTERFACE_FILE_RESULTS_ORDER[boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE;
+								int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_INTERFACE_FILE_RESULTS_ORDER[boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;
 								data[dataTypeIndex] = tokenReader.Reader.ReadDouble();
 							}
 							nodeData[nodalPointIndex] = (nodeID, data);
@@ -969,7 +969,7 @@ namespace RS3
 
 			for (int i = 0; i < boltsVisualDataTypes.Count; i++)
 			{
-				if (boltsVisualDataTypes[i] < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.NUM_DATA_TYPES)
+				if (boltsVisualDataTypes[i] < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_AND_INTERFACE_TYPES)
 				{
 					if (ComputeMinMaxValue(boltsVisualDataTypes[i]))
 					{
@@ -985,11 +985,11 @@ namespace RS3
 		/// </summary>
 		private void computeAllNonReadDataTypes()
 		{
-			for (ulong dataType = 8; dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE; dataType++)
+			for (ulong dataType = 8; dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES; dataType++)
 			{
 				computeNonReadDataType((ResultsBoltsMetaData.BOLT_DATA_TYPES)dataType);
 			}
-			for (ulong dataType = 17; dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.NUM_DATA_TYPES; dataType++)
+			for (ulong dataType = 17; dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_AND_INTERFACE_TYPES; dataType++)
 			{
 				computeNonReadDataType((ResultsBoltsMetaData.BOLT_DATA_TYPES)dataType);
 			}
@@ -997,9 +997,9 @@ namespace RS3
 
 		private void computeNonReadDataType(ResultsBoltsMetaData.BOLT_DATA_TYPES dataType)
 		{
-			if (ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE <= dataType)
+			if (ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES <= dataType)
 			{
-				int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE;
+				int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;
 				// The keys are copied into a set because the loop assigns into the same
 				// dictionary, which would otherwise break its enumerator.
 				var interfaceElementIDs = new HashSet<int>(_interfaceElementResults[dataTypeIndex].Keys);
@@ -1023,7 +1023,7 @@ namespace RS3
 			}
 			else
 			{
-				int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE;
+				int dataTypeIndex = (int)dataType - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES;
 				var boltElementIDs = new HashSet<int>(_elementResults[dataTypeIndex].Keys);
 				foreach (int elementID in boltElementIDs)
 				{
@@ -1096,7 +1096,7 @@ namespace RS3
 			stats.Reset();
 			stats.max = double.MinValue;
 			LORRAVIA.NumericalDataSet numericalData = new LORRAVIA.NumericalDataSet();
-			if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE)
+			if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES)
 			{
 				System.Func<Vector3D, double> convertDisplacementVectorToDouble = null;
 				ResultsBoltsMetaData.BOLT_DATA_TYPES realDataType = (ResultsBoltsMetaData.BOLT_DATA_TYPES)dataType;
@@ -1130,9 +1130,9 @@ namespace RS3
 						numericalData.data_point += displacement;
 				}
 			}
-			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE)
+			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES)
 			{
-				ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE;
+				ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES;
 				// Three slots per element: first, last and midside nodes.
 				numericalData.initialize_data(3 * _elementResults[dataTypeIndex].Count);
 					
@@ -1149,9 +1149,9 @@ namespace RS3
 						numericalData.data_point += dataPoint;
 				}
 			}
-			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.NUM_DATA_TYPES)
+			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_AND_INTERFACE_TYPES)
 			{
-				ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE;				
+				ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;				
 				numericalData.initialize_data(3 * _interfaceElementResults[dataTypeIndex].Count);
 					
 				foreach (var idAndValues in _interfaceElementResults[dataTypeIndex])
@@ -1192,7 +1192,7 @@ namespace RS3
 		public double getBoltValue(ulong dataType, ResultsBoltsMetaData.BoltSectionElement boltElement, ResultsBoltsMetaData.BoltSectionElementNodeType nodeType)
 		{
 			double res = double.MaxValue;
-			if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE)
+			if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES)
 			{
 				if (null != _nodeResults)
 				{
@@ -1236,11 +1236,11 @@ namespace RS3
 					}
 				}
 			}
-			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE)
+			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES)
 			{
 				if (null != _elementResults)
 				{
-					ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_ELEMENT_DATA_TYPE;
+					ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES;
 					if (_elementResults[dataTypeIndex].ContainsKey(boltElement.elementID.Item4))
 					{
 						switch (nodeType)
@@ -1258,12 +1258,12 @@ namespace RS3
 					}
 				}
 			}
-			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.NUM_DATA_TYPES)
+			else if (dataType < (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_AND_INTERFACE_TYPES)
 			{
 				// An interfaceElementID of -1 means the bolt element has no interface element.
 				if (null != _interfaceElementResults && -1 != boltElement.interfaceElementID)
 				{
-					ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.FIRST_INTERFACE_ELEMENT_DATA_TYPE;
+					ulong dataTypeIndex = dataType - (ulong)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;
 					System.Tuple<double, double, double> nodalTuple;
 					if (_interfaceElementResults[dataTypeIndex].ContainsKey(boltElement.interfaceElementID) && _interfaceElementResults[dataTypeIndex].TryGetValue(boltElement.interfaceElementID, out nodalTuple) && null != nodalTuple)
 					{

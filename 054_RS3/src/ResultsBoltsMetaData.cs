@@ -476,8 +476,8 @@ namespace RS3
             BoltType.END_ANCHORED,
             BoltType.FULLY_BONDED,
             BoltType.PLAIN_STRAND_CABLE,
-            BoltType.SWELLEX,
-            BoltType.TIEBACK,
+            BoltType.SWELLEX_BOLT,
+            BoltType.TIEBACK_BOLT,
         };
 
         /// <summary>
@@ -1313,12 +1313,12 @@ namespace RS3
                     residualCapacity = "Residual Cable Peak";
                     break;
 
-                case BoltType.SWELLEX:
+                case BoltType.SWELLEX_BOLT:
                     capacity = "Tensile Capacity";
                     residualCapacity = "Residual Tensile Capacity";
                     break;
 
-                case BoltType.TIEBACK:
+                case BoltType.TIEBACK_BOLT:
                     capacity = "Tensile Capacity";
                     residualCapacity = "Residual Tensile Capacity";
                     break;
@@ -1371,13 +1371,13 @@ namespace RS3
                     residualCapacity = cableBolt.ResidualCablePeak;
                     break;
 
-                case BoltType.SWELLEX:
+                case BoltType.SWELLEX_BOLT:
                     SwellexBolt swellexBolt = boltData.BoltTypeProps as SwellexBolt;
                     capacity = swellexBolt.TensileCapacity;
                     residualCapacity = swellexBolt.ResidualTensileCapacity;
                     break;
 
-                case BoltType.TIEBACK:
+                case BoltType.TIEBACK_BOLT:
                     TieBackBolt tiebackBolt = boltData.BoltTypeProps as TieBackBolt;
                     capacity = tiebackBolt.TensileCapacity;
                     residualCapacity = tiebackBolt.TensileCapacityResidual;
@@ -1953,7 +1953,7 @@ namespace RS3
                 // Units are appended only for a known type with units supplied. For example,
                 // "Axial Force" plus the long force label in brackets.
                 answer += " ";
-                answer += DataTypeUnits((ulong)dataType, units, true, LORRAVIA.Units.LabelLength.LONG_LABEL);
+                answer += DataTypeUnits((ulong)dataType, units, true, LORRAVIA.Units.LabelLength.LONG);
             }
 
 
@@ -1964,7 +1964,7 @@ namespace RS3
         /// <summary>
         /// Gets the Units text given a data type (optionally in brackets)
         /// </summary>
-        public static string DataTypeUnits(ulong dataType, LORRAVIA.Units units, bool include_brackets = true, LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.LONG_LABEL)
+        public static string DataTypeUnits(ulong dataType, LORRAVIA.Units units, bool include_brackets = true, LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.LONG)
         {
             string answer = "";
 

@@ -73,11 +73,11 @@ namespace RS3
             // reaches any of the material cases.
             if (type == ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
             {
-                // Stage types other than USER_DATA reach the default at the end of this switch and
+                // Stage types other than THIS reach the default at the end of this switch and
                 // return the marker.
                 switch (varInfo.Item2)
                 {
-                    case Results.DataStageType.USER_DATA:
+                    case Results.DataStageType.THIS:
                         // userVar is the same value as varInfo.Item1. The permeability block below
                         // switches on Item1 directly, and both refer to the same variable.
                         Results.UserDataSolidVars userVar = varInfo.Item1;
@@ -124,7 +124,7 @@ namespace RS3
                                 // The permeability components are reported only for the two
                                 // transient groundwater methods. Any other method skips this block
                                 // and falls to the break below with v still at the marker.
-                                if (gwMethod == LORRAVIA.GWMethod.STEADY_STATE_TRANSIENT || gwMethod == LORRAVIA.GWMethod.FULLY_TRANSIENT)
+                                if (gwMethod == LORRAVIA.GWMethod.GW_STEADYSTATE || gwMethod == LORRAVIA.GWMethod.GW_TRANSIENT)
                                 {
                                     double perm_x;
                                     double perm_y;
@@ -190,7 +190,7 @@ namespace RS3
                             case Results.UserDataSolidVars.K:
                                 // K uses the project-level groundwater method, not a
                                 // stage-resolved one, and needs one of the two transient methods.
-                                if (Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT)
                                 {
                                     HydraulicData psm = material.Hydraulic;
                                     // Within a transient method, K is reported only for a
@@ -235,7 +235,7 @@ namespace RS3
                                 // MV is reported only for fully transient groundwater in a
                                 // finite-element analysis. Steady-state transient groundwater or
                                 // any other analysis method returns the marker.
-                                if (Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement)
                                 {
                                     HydraulicData psm = material.Hydraulic;
 
@@ -247,7 +247,7 @@ namespace RS3
                                 // The saturated water content has the same fully-transient
                                 // finite-element requirement as MV, and additionally needs a
                                 // non-custom hydraulic model.
-                                if (Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement && !material.Hydraulic.Model.IsCustom)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement && !material.Hydraulic.Model.IsCustom)
                                 {
                                     v = material.Hydraulic.WCSatAtStage(this.CurrentStage);
                                 }
@@ -255,7 +255,7 @@ namespace RS3
                             case Results.UserDataSolidVars.WC_RES:
                                 // The residual water content follows exactly the same three
                                 // conditions as WC_SAT.
-                                if (Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement && !material.Hydraulic.Model.IsCustom)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement && !material.Hydraulic.Model.IsCustom)
                                 {
                                     v = material.Hydraulic.WCResAtStage(this.CurrentStage);
                                 }
@@ -264,7 +264,7 @@ namespace RS3
                                 // Brooks-Corey parameters are reported only under a transient
                                 // groundwater method with a Brooks-Corey model. The type test
                                 // guarantees that the cast below yields a model, not null.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is BrooksCoreyModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is BrooksCoreyModel)
                                 {
                                     v = (material.Hydraulic.Model as BrooksCoreyModel).PoreSizeIndexAtStage(this.CurrentStage);
                                 }
@@ -272,7 +272,7 @@ namespace RS3
                             case Results.UserDataSolidVars.BUBBLING_PRESSURE:
                                 // The bubbling pressure uses the same transient-method plus
                                 // Brooks-Corey gate as the pore size index.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is BrooksCoreyModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is BrooksCoreyModel)
                                 {
                                     v = (material.Hydraulic.Model as BrooksCoreyModel).BubblingPressureAtStage(this.CurrentStage);
                                 }
@@ -281,21 +281,21 @@ namespace RS3
                                 // Fredlund-Xing A, B and C are reported only under a transient
                                 // method with a Fredlund-Xing model. The type test guarantees the
                                 // cast succeeds.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is FredlundXingModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is FredlundXingModel)
                                 {
                                     v = (material.Hydraulic.Model as FredlundXingModel).FredXingAAtStage(this.CurrentStage);
                                 }
                                 break;
                             case Results.UserDataSolidVars.FRED_XING_B:
                                 // Fredlund-Xing B uses the same gate as A.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is FredlundXingModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is FredlundXingModel)
                                 {
                                     v = (material.Hydraulic.Model as FredlundXingModel).FredXingBAtStage(this.CurrentStage);
                                 }
                                 break;
                             case Results.UserDataSolidVars.FRED_XING_C:
                                 // Fredlund-Xing C uses the same gate as A.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is FredlundXingModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is FredlundXingModel)
                                 {
                                     v = (material.Hydraulic.Model as FredlundXingModel).FredXingCAtStage(this.CurrentStage);
                                 }
@@ -305,7 +305,7 @@ namespace RS3
                                 // types, each behind a transient groundwater method. Brooks-Corey
                                 // is not among them, so a Brooks-Corey material returns the marker
                                 // here.
-                                if (Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT)
                                 {
                                     if (material.Hydraulic.Model is FredlundXingModel)
                                     {
@@ -344,14 +344,14 @@ namespace RS3
                             case Results.UserDataSolidVars.GARDNER_A:
                                 // Gardner A and N are reported only under a transient method with
                                 // a Gardner model. The type test guarantees the cast succeeds.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is GardnerModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is GardnerModel)
                                 {
                                     v = (material.Hydraulic.Model as GardnerModel).GardnerAAtStage(this.CurrentStage);
                                 }
                                 break;
                             case Results.UserDataSolidVars.GARDNER_N:
                                 // Gardner N uses the same gate as Gardner A.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is GardnerModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is GardnerModel)
                                 {
                                     v = (material.Hydraulic.Model as GardnerModel).GardnerNAtStage(this.CurrentStage);
                                 }
@@ -359,14 +359,14 @@ namespace RS3
                             case Results.UserDataSolidVars.VAN_GENUCHTEN_ALPHA:
                                 // The Van Genuchten alpha, n and m are reported only under a
                                 // transient method with a Van Genuchten model.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is VanGenuchtenModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is VanGenuchtenModel)
                                 {
                                     v = (material.Hydraulic.Model as VanGenuchtenModel).VanGnuAlphaAtStage(this.CurrentStage);
                                 }
                                 break;
                             case Results.UserDataSolidVars.VAN_GENUCHTEN_N:
                                 // Van Genuchten n uses the same gate as alpha.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is VanGenuchtenModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is VanGenuchtenModel)
                                 {
                                     v = (material.Hydraulic.Model as VanGenuchtenModel).VanGnuNAtStage(this.CurrentStage);
                                 }
@@ -375,7 +375,7 @@ namespace RS3
                                 // Van Genuchten m passes the same model gate but is reported only
                                 // when UseCustomM is set. Without a custom m there is no entered
                                 // value to show, and v stays at the marker.
-                                if ((Cache.Project.GWSetting.Method == GWMethod.STEADY_STATE_TRANSIENT || Cache.Project.GWSetting.Method == GWMethod.FULLY_TRANSIENT) && material.Hydraulic.Model is VanGenuchtenModel)
+                                if ((Cache.Project.GWSetting.Method == GWMethod.GW_STEADYSTATE || Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT) && material.Hydraulic.Model is VanGenuchtenModel)
                                 {
                                     VanGenuchtenModel model = material.Hydraulic.Model as VanGenuchtenModel;
                                     if (model.UseCustomM)
@@ -799,7 +799,7 @@ namespace RS3
                                     // method is steady-state FEA and the material's phreatic type
                                     // is piezometric heads, and also for a jointed strength.
                                     // Either condition leaves the marker.
-                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.STEADY_STATE_FEA && material.Hydraulic.Phreatic.Type == CM.GroundwaterType.PIEZO_HEADS) || strength.IsJointed))
+                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE && material.Hydraulic.Phreatic.Type == CM.GroundwaterType.PIEZO_HEADS) || strength.IsJointed))
                                     {
                                         // When it is reported, the value is taken at CurrentStage.
                                         v = strength.UnsaturatedShearStrengthPhiBAtStage(this.CurrentStage);
@@ -812,7 +812,7 @@ namespace RS3
                                 if (material.StrengthType == MaterialStrengthType.MOHR_COULOMB)
                                 {
                                     MohrCoulombStrength strength = (material.Strength as MohrCoulombStrength);
-                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.STEADY_STATE_FEA && material.Hydraulic.Phreatic.Type == CM.GroundwaterType.PIEZO_HEADS) || strength.IsJointed))
+                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE && material.Hydraulic.Phreatic.Type == CM.GroundwaterType.PIEZO_HEADS) || strength.IsJointed))
                                     {
                                         v = strength.UnsaturatedShearStrengthAirEntryAtStage(this.CurrentStage);
                                     }
@@ -1113,7 +1113,7 @@ namespace RS3
                                     material.StrengthType == MaterialStrengthType.MODIFIED_CAM_CLAY)
                                 {
                                     CamClayStrength str = material.Strength as CamClayStrength;
-                                    if (str.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.INPUT_N)
+                                    if (str.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N)
                                     {
                                         v = str.NormalCompressionLineNAtStage(this.CurrentStage);
                                     }
@@ -2140,21 +2140,21 @@ namespace RS3
                                     case MaterialStrengthType.HARDENING_SOIL:
                                     case MaterialStrengthType.HARDENING_SOIL_SMALL_STRAIN_STIFFNESS:
                                         HardeningSoilStrength hsStrength = material.Strength as HardeningSoilStrength;
-                                        if (hsStrength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.POST_CONSOLIDATION_VERTICAL_STRESS)
+                                        if (hsStrength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO)
                                         {
                                             v = hsStrength.OcrStress;
                                         }
                                         break;
                                     case MaterialStrengthType.SOFT_SOIL:
                                         SoftSoilStrength sStrength = material.Strength as SoftSoilStrength;
-                                        if (sStrength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.POST_CONSOLIDATION_VERTICAL_STRESS)
+                                        if (sStrength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO)
                                         {
                                             v = sStrength.OcrStress;
                                         }
                                         break;
                                     case MaterialStrengthType.SOFT_SOIL_CREEP:
                                         SoftSoilCreepStrength scStrength = material.Strength as SoftSoilCreepStrength;
-                                        if (scStrength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.POST_CONSOLIDATION_VERTICAL_STRESS)
+                                        if (scStrength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO)
                                         {
                                             v = scStrength.OcrStress;
                                         }
@@ -2426,7 +2426,7 @@ namespace RS3
                                         // For Duncan-Chang stiffness, the ratio is reported only
                                         // when its source is INPUT_VALUE. With STRESS_DEPENDENT,
                                         // BULK_MODULUS and BULK_MODULUS_EXP_M report instead.
-                                        if (dcStiffness.PoissonRatioSource == DuncanChangHyperbolicStiffness.PoissonsRatioType.INPUT_VALUE)
+                                        if (dcStiffness.PoissonRatioSource == DuncanChangHyperbolicStiffness.PoissonsRatioType.CONSTANT)
                                         {
                                             v = dcStiffness.PoissonsRatioAtStage(this.CurrentStage);
                                         }
@@ -2523,14 +2523,14 @@ namespace RS3
                                 {
                                     case MaterialStiffnessType.ISOTROPIC_FOR_CAMCLAY_STRENGTH:
                                         IsotropicStiffnessForCamClay camStiff = material.Stiffness as IsotropicStiffnessForCamClay;
-                                        if (camStiff.ElasticParameters == IsotropicStiffnessForCamClay.ElasticParameterType.ELASTIC_SHEAR_MODULUS_G)
+                                        if (camStiff.ElasticParameters == IsotropicStiffnessForCamClay.ElasticParameterType.CONSTANT_SHEAR_MODULUS)
                                         {
                                             v = camStiff.ShearModulusAtStage(this.CurrentStage);
                                         }
                                         break;
                                     case MaterialStiffnessType.BARCELONA_BASIC:
                                         BarcelonaBasicStiffness baStiffness = material.Stiffness as BarcelonaBasicStiffness;
-                                        if (baStiffness.ElasticParameters == BarcelonaBasicStiffness.eElasticPrameters.ELASTIC_SHEAR_MODULUS_G)
+                                        if (baStiffness.ElasticParameters == BarcelonaBasicStiffness.eElasticPrameters.CONSTANT_SHEAR_MODULUS)
                                         {
                                             v = baStiffness.ShearModulus;
                                         }

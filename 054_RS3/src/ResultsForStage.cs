@@ -12,6 +12,18 @@ namespace RS3
         #region Public Members
 
         /// <summary>
+        /// Number of values kept per mesh node: the node data types below TOTAL_NODE_TYPES
+        /// (displacements and pore pressures).
+        /// </summary>
+        public const int NUM_POINT_RESULTS = (int)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_NODE_TYPES;
+        /// <summary>
+        /// Number of values kept per node and material: the types the solver writes after the node
+        /// types, up to TOTAL_NONCOMPUTED_TYPES. A data type t of this block is stored at slot
+        /// t - NUM_POINT_RESULTS.
+        /// </summary>
+        public const int NUM_ELEMENT_NODE_RESULTS = (int)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_NONCOMPUTED_TYPES - NUM_POINT_RESULTS;
+
+        /// <summary>
         /// The results cache from which results are accessed
         /// </summary>
         public readonly ResultsCache Cache;

@@ -633,7 +633,7 @@ namespace RS3
             return retval;
         }
 
-        public static string DataTypeUnits(ulong dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.MEDIUM) {
+        public static string DataTypeUnits(ulong dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.SHORT) {
             string retval = "";
 
             switch ((JOINT_DATA_TYPES)dataType) {

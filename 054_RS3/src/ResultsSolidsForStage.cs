@@ -1099,10 +1099,10 @@ namespace RS3
             //now determine which user data sets can now be computed, we have to ensure that this is done after the primary
             //data sets are computed beacuse this function depends on this.
             HashSet<UInt64> userDataTypesRead = this.getNewlyReadUserDataTypes(newlyReadTypes);
-            // User data types have IDs at or above SPECIAL_DATA_TYPE__USER_DATA__. A user data
+            // User data types have IDs at or above TOTAL_DATA_TYPES. A user data
             // type that is requested directly is always recomputed, even when none of the types it
             // depends on were newly read.
-            if ((UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.SPECIAL_DATA_TYPE__USER_DATA__ <= dataType)
+            if ((UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES <= dataType)
             {
                 userDataTypesRead.Add(dataType);
             }
@@ -1123,12 +1123,12 @@ namespace RS3
             Func<LORRAVIA.Stage, bool> funcDynamicStage;
             if (this.OtherMaterialResults.Cache.Project.DynamicSetting.is_dynamic_on)
             {
-                funcDynamicStage = (s) => (RS3Stage.GetGWMethod(s) == GWMethod.GW_METHOD_HU3D_FromEngine)
+                funcDynamicStage = (s) => (RS3Stage.GetGWMethod(s) == GWMethod.GW_TRANSIENT)
                                          || RS3Stage.IsStageDynamic(s);
             }
             else
             {
-                funcDynamicStage = (s) => RS3Stage.GetGWMethod(s) == GWMethod.GW_METHOD_HU3D_FromEngine;
+                funcDynamicStage = (s) => RS3Stage.GetGWMethod(s) == GWMethod.GW_TRANSIENT;
             }
             // The loop walks back over previous stages for as long as each stage is computed by
             // the engine's 3D groundwater method, or is dynamic while dynamic analysis is on. The
@@ -1220,7 +1220,7 @@ namespace RS3
             if ((SolidFileRead && !typeHasGWData) || (GWFileRead && typeHasGWData))
             {
                 NumericalDataSet DataSet = new NumericalDataSet();
-                if (dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.SPECIAL_DATA_TYPE__USER_DATA__)
+                if (dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
                 {
                     //go through the nodal values
                     if (ResultsSolidsMetaData.IsSolidTypeANodeDataType(dataType))
@@ -1333,7 +1333,7 @@ namespace RS3
                     if ((this.SolidFileRead && !typeHasGWData) || (this.GWFileRead && typeHasGWData))
                     {
                         NumericalDataSet dataSet = new NumericalDataSet();
-                        if (type < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.SPECIAL_DATA_TYPE__USER_DATA__)
+                        if (type < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
                         {
                             // go through the nodal values
                             if (ResultsSolidsMetaData.IsSolidTypeANodeDataType(type))
@@ -1479,7 +1479,7 @@ namespace RS3
         /// <param name="data_type"></param>
         public void ComputeNonReadDataType(IReadOnlyDictionary<int, double> nodeMaterialFailures, UInt64 data_type)
         {
-            if (data_type < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.SPECIAL_DATA_TYPE__USER_DATA__)
+            if (data_type < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
             {
                 if (SolidsResultsMetaData.IsSolidTypeAnElementDataType(data_type))
                 {
@@ -1904,7 +1904,7 @@ namespace RS3
             double retVal = double.MaxValue;
             if (this._dataTypesRead.Contains(dataType))
             {
-                if (dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.SPECIAL_DATA_TYPE__USER_DATA__)
+                if (dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
                 {
                     if (ResultsSolidsMetaData.IsSolidTypeANodeDataType(dataType))
                     {
@@ -2015,7 +2015,7 @@ namespace RS3
             // The reads below are guarded by type category and by node range. A type that has not
             // been read, or an out-of-range node, gives MaxValue, and the reference step is
             // skipped.
-            if (this._dataTypesRead.Contains(dataType) && ResultsSolidsMetaData.IsSolidTypeANodeDataType(dataType) && dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.SPECIAL_DATA_TYPE__USER_DATA__ && pointIndex < this.OtherMaterialResults.TotalNumNodes)
+            if (this._dataTypesRead.Contains(dataType) && ResultsSolidsMetaData.IsSolidTypeANodeDataType(dataType) && dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES && pointIndex < this.OtherMaterialResults.TotalNumNodes)
             {
                 retVal = this._nodeResults[pointIndex * ResultsForStage.NUM_POINT_RESULTS + dataType];
 
@@ -2050,7 +2050,7 @@ namespace RS3
         public double getNodeMaterialValue(int nodeMaterialIndex, UInt64 dataType, Stage referenceStage, SRFValue referenceSRF)
         {
             double retVal = double.MaxValue;
-            if (this._dataTypesRead.Contains(dataType) && ((!ResultsSolidsMetaData.IsSolidTypeANodeDataType(dataType)) && !SolidsResultsMetaData.IsSolidTypeAnElementDataType(dataType)) && (dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.SPECIAL_DATA_TYPE__USER_DATA__))
+            if (this._dataTypesRead.Contains(dataType) && ((!ResultsSolidsMetaData.IsSolidTypeANodeDataType(dataType)) && !SolidsResultsMetaData.IsSolidTypeAnElementDataType(dataType)) && (dataType < (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES))
             {
                 retVal = this._nodeMaterialResults[(ulong)nodeMaterialIndex * ResultsForStage.NUM_ELEMENT_NODE_RESULTS + (dataType - ResultsForStage.NUM_POINT_RESULTS)];
 

@@ -199,7 +199,7 @@ namespace RS3
         public Units Units { get; private set; }
         public string ValueTypeLabel
         {
-            get { return "Maximum Total Displacement [" + Units.length(Units.LabelLength.Short) + "]"; }
+            get { return "Maximum Total Displacement [" + Units.length(Units.LabelLength.SHORT) + "]"; }
         }
 
         public bool Converged { get; private set; }

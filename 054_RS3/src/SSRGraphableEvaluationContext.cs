@@ -278,7 +278,7 @@ namespace RS3
                         case DimensionEnum.MAX_TOTAL_DISPLACEMENT:
                             // For example, with a short length label of "m" this yields "Maximum
                             // Total Displacement [m]".
-                            label = "Maximum Total Displacement [" + Units.length(LORRAVIA.Units.LabelLength.Short) + "]";
+                            label = "Maximum Total Displacement [" + Units.length(LORRAVIA.Units.LabelLength.SHORT) + "]";
                             break;
                         case DimensionEnum.SRF:
                             label = "Strength Reduction Factor";

@@ -127,20 +127,20 @@ namespace RS3
 
             // Pressure defaults go through the unit system so they are right for the project's
             // current units. A zero stays zero in any unit.
-            AParameter = units.convert_pressure(0);
+            AParameter = units.convert_pressure(0, 1);
             SParameter = 0.400;
             MParameter = 0.800;
             // 1e100 stands in for "no cap" on shear strength. It only takes effect when
             // UseMaxShearStrength is set.
-            ShearStrength = units.convert_pressure(1e100);
-            TensileStrength = units.convert_pressure(0);
-            AParameterRes = units.convert_pressure(0);
+            ShearStrength = units.convert_pressure(1e100, 0);
+            TensileStrength = units.convert_pressure(0, 1);
+            AParameterRes = units.convert_pressure(0, 1);
             SParameterRes = 0.400;
             MParameterRes = 0.800;
-            ShearStrengthRes = units.convert_pressure(1e100);
-            TensileStrengthRes = units.convert_pressure(0);
-            StressHistoryType = eStressHistoryType.OverconsolidationRatio;
-            StressHistoryTypeMethod = eStressHistoryTypeMethod.depth;
+            ShearStrengthRes = units.convert_pressure(1e100, 0);
+            TensileStrengthRes = units.convert_pressure(0, 1);
+            StressHistoryType = eStressHistoryType.OVERCONSOLIDATION_RATIO;
+            StressHistoryTypeMethod = eStressHistoryTypeMethod.DEPTH;
             // Seeds ten blank rows straight into the field, so no DataPoints change notification
             // is raised for them.
             _dataPoints = new DelayedObservableCollection<SHANSEPPoints>();
@@ -382,7 +382,7 @@ namespace RS3
         }
 
 
-        [DisplayProperty("S Parameter", "[0,inf)", Unit.UnitType.NONE, "SParameter")]
+        [DisplayProperty("S Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "SParameter")]
         public double SParameter
         {
             get => _sParameter;
@@ -397,7 +397,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual S Parameter", "[0,inf)", Unit.UnitType.NONE, "SParameterRes")]
+        [DisplayProperty("Residual S Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "SParameterRes")]
         public double SParameterRes
         {
             get => _sParameterRes;
@@ -413,7 +413,7 @@ namespace RS3
         }
 
 
-        [DisplayProperty("M Parameter", "[0,inf)", Unit.UnitType.NONE, "MParameter")]
+        [DisplayProperty("M Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "MParameter")]
         public double MParameter
         {
             get => _mParameter;
@@ -428,7 +428,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual M Parameter", "[0,inf)", Unit.UnitType.NONE, "MParameterRes")]
+        [DisplayProperty("Residual M Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "MParameterRes")]
         public double MParameterRes
         {
             get => _mParameterRes;
@@ -511,7 +511,7 @@ namespace RS3
         /// <summary>
         /// The only parameter allowed to be negative, as its range string shows.
         /// </summary>
-        [DisplayProperty("Stress History Constant", "(-inf,inf)", Unit.UnitType.NONE, "Constant")]
+        [DisplayProperty("Stress History Constant", "(-inf,inf)", Unit.UnitType.UNITLESS, "Constant")]
         public double Constant
         {
             get => _constant;
@@ -601,7 +601,7 @@ namespace RS3
                 _allowedEntries.Clear();
                 // The first entry is Elevation or Depth, chosen by the method. The second is OCR
                 // or Pc, chosen by the stress history type.
-                if (_stressHistoryTypeMethod == eStressHistoryTypeMethod.elevation)
+                if (_stressHistoryTypeMethod == eStressHistoryTypeMethod.ELEVATION)
                 {
                     _allowedEntries.AddDisplayNameToList(typeof(SHANSEPPoints), "Elevation");
                 }
@@ -609,7 +609,7 @@ namespace RS3
                 {
                     _allowedEntries.AddDisplayNameToList(typeof(SHANSEPPoints), "Depth");
                 }
-                if (_stressHistoryType == eStressHistoryType.OverconsolidationRatio)
+                if (_stressHistoryType == eStressHistoryType.OVERCONSOLIDATION_RATIO)
                 {
                     _allowedEntries.AddDisplayNameToList(typeof(SHANSEPPoints), "OverconsolidationRatio");
                 }

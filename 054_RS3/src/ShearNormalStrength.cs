@@ -132,7 +132,7 @@ namespace RS3
             RFCPropertyTree ans = new RFCPropertyTree(this);
             if (proj_ != null)
             {
-                ans.AddNodeToRoot("ProjShearFunctions", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.SubDialogProperty));
+                ans.AddNodeToRoot("ProjShearFunctions", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.DIALOG));
                 RS3ShearNormalStrengthFunction ShearStrengthFunc = proj_?.PropertyFunctions?.ShearNormalFunctions?.FirstOrDefault(f => f.UUID == _selectedFunctionID);
                 // UseSSR is offered only when a function matches the stored ID, SRF is on, the
                 // stiffness is not Duncan-Chang hyperbolic, and the function is plastic.

@@ -33,7 +33,7 @@ namespace RS3
         public System.Collections.Generic.List<MaterialData> ConstructJoints(RS3Project proj)
         {
             //This function is here to handle old versions of the project that were always dip/dipdir
-            if (AnisotropyDefinition == eSurfaceDefinition.DIP_DIPDIR)
+            if (AnisotropyDefinition == eSurfaceDefinition.PLANE_DEFINITION)
             {
                 // anisotropyDefinition is refreshed only here, so read it after this method has
                 // run.
@@ -241,7 +241,7 @@ namespace RS3
             if (rs3Project != null)
             {
                 result.AddNodeToRoot("IsPlastic");
-                result.AddNodeToRoot("BeddingStrengthFunc", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.ADVANCED_ONLY));
+                result.AddNodeToRoot("BeddingStrengthFunc", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.DIALOG));
                 result.AddNodeToRoot("A1Parameter");
                 result.AddNodeToRoot("A2Parameter");
                 result.AddNodeToRoot("B1Parameter");
@@ -250,7 +250,7 @@ namespace RS3
 
                 // The plane editor appears only for the dip/dip-direction definition; any other
                 // definition shows the surface selection instead.
-                if (AnisotropyDefinition == eSurfaceDefinition.DIP_DIPDIR)
+                if (AnisotropyDefinition == eSurfaceDefinition.PLANE_DEFINITION)
                 {
                     result.AddSubTreeToRoot(PlaneDefinition.buildTree(proj));
                 }

@@ -100,7 +100,7 @@ namespace RS3
 
         #region Display Properties
 
-        [DisplayProperty("Mu", "[0,inf)", LORRAVIA.Unit.UnitType.None, nameof(Mu))]
+        [DisplayProperty("Mu", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(Mu))]
         public double Mu
         {
             get { return _mu; }
@@ -141,7 +141,7 @@ namespace RS3
                 tree.AddNodeToRoot(nameof(K0NormalConsolidation));
                 tree.AddNodeToRoot(nameof(InitialConsolidationCondition));
 
-                if (InitialConsolidationCondition == ePlaxisInitialConsolidationCondition.OCR_STRESS)
+                if (InitialConsolidationCondition == ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO)
                 {
                     tree.AddNodeToRoot(nameof(OcrStress));
                 }

@@ -39,7 +39,7 @@ namespace RS3
             // events.
             this._poissonsRatio = 0.3;
             // The 10 kPa default is converted into the current pressure unit.
-            this._pLimit = units.convert_pressure(10, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this._pLimit = units.convert_pressure(0.01, 2);
         }
 
         /// <summary>
@@ -77,10 +77,10 @@ namespace RS3
             // PLimit is assigned through its property, so a change in its value raises a
             // notification.
             this.PLimit = LORRAVIA.Units.SpecialConversions(this._pLimit, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
-        [LORRAVIA.DisplayProperty("Poisson's Ratio", "(0,0.5)", LORRAVIA.Unit.UnitType.number, "PoissonsRatio")]
+        [LORRAVIA.DisplayProperty("Poisson's Ratio", "(0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS, "PoissonsRatio")]
         public double PoissonsRatio
         {
             get => this._poissonsRatio;
@@ -95,7 +95,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("P Limit", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "PLimit")]
+        [LORRAVIA.DisplayProperty("P Limit", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "PLimit")]
         public double PLimit
         {
             get => this._pLimit;

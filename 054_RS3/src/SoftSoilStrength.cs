@@ -133,7 +133,7 @@ namespace RS3
         /// The range string is display metadata and this setter does not enforce it, so values
         /// loaded or set in code can fall outside it.
         /// </summary>
-        [DisplayProperty("Lambda", "[0,inf)", LORRAVIA.Unit.UnitType.None, nameof(Lambda))]
+        [DisplayProperty("Lambda", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(Lambda))]
         public double Lambda
         {
             get { return _lambda; }
@@ -150,7 +150,7 @@ namespace RS3
         }
 
 
-        [DisplayProperty("Kappa", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, nameof(Kappa))]
+        [DisplayProperty("Kappa", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(Kappa))]
         public double Kappa
         {
             get { return _kappa; }
@@ -166,7 +166,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("K0 Normal Consolidation", "[0,inf)", LORRAVIA.Unit.UnitType.None, nameof(K0NormalConsolidation))]
+        [DisplayProperty("K0 Normal Consolidation", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(K0NormalConsolidation))]
         public double K0NormalConsolidation
         {
             get { return _k0NormalConsolidation; }
@@ -207,7 +207,7 @@ namespace RS3
         /// <summary>
         /// The OCR row is shown only when the condition is OCR_STRESS.
         /// </summary>
-        [DisplayProperty("OCR Stress", "[1,inf)", LORRAVIA.Unit.UnitType.None, nameof(OcrStress))]
+        [DisplayProperty("OCR Stress", "[1,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(OcrStress))]
         public double OcrStress
         {
             get { return _ocrStress; }
@@ -226,7 +226,7 @@ namespace RS3
         /// <summary>
         /// The mean stress row is shown for every condition except OCR_STRESS.
         /// </summary>
-        [DisplayProperty("Initial Mean Stress", "[0,inf)", LORRAVIA.Unit.UnitType.None, nameof(InitialMeanStress))]
+        [DisplayProperty("Initial Mean Stress", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(InitialMeanStress))]
         public double InitialMeanStress
         {
             get { return _initialMeanStress; }
@@ -269,7 +269,7 @@ namespace RS3
 
                 // Only one of the two start-state values is listed, and which one depends on the
                 // current condition.
-                if (InitialConsolidationCondition == ePlaxisInitialConsolidationCondition.OCR_STRESS)
+                if (InitialConsolidationCondition == ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO)
                 {
                     tree.AddNodeToRoot(nameof(OcrStress));
                 }

@@ -147,17 +147,17 @@ namespace RS3
             // before unit conversion.
             if (units.UseLargeDefaults)
             {
-                Cohesion = units.convert_pressure(10.5);
+                Cohesion = units.convert_pressure(10.5, 1);
             }
             else
             {
-                Cohesion = units.convert_pressure(.0105);
+                Cohesion = units.convert_pressure(.0105, 4);
             }
             IsPlastic = false;
-            TensileStrength = units.convert_pressure(0.0);
+            TensileStrength = units.convert_pressure(0.0, 1);
             FrictionAngle = 35.0;
             Cap = CapType.NONE;
-            InitialMeanStress = units.convert_pressure(1.0);
+            InitialMeanStress = units.convert_pressure(1.0, 1);
             LambdaKappa = 0.0;
             HardeningProperty = .005;
             DilationAngle = 0.0;

@@ -1,6 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using EntityOperators.MeshUtility;
+using static EntityOperators.MeshUtility;
 using System;
 using System.Linq;
 using System.Diagnostics;

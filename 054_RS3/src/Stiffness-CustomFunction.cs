@@ -287,7 +287,7 @@ namespace RS3
                 if (this.UseRockElasticMethod == true)
                 {
                     propTree.AddNodeAsChild(ghbTree, "GHBMethod");
-                    if (this.GHBMethod == GHBMethodOption.FIT_TO_REAL_DATA)
+                    if (this.GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.GENERALIZED_HOEK_DIEDERICHS)
                     {
                         propTree.AddNodeAsChild(ghbTree, "UsingEI");
                         if (this.UsingEI == true)
@@ -337,7 +337,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Constant Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "PoissonsRatio")]
+        [DisplayProperty("Constant Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS, "PoissonsRatio")]
         public double PoissonsRatio
         {
             get { return this._poissonsRatio; }
@@ -447,9 +447,9 @@ namespace RS3
             propTree.AddNodeToRoot("IsConstantPoissonsRatio");
             if (this.IsConstantPoissonsRatio == true)
                 propTree.AddNodeToRoot("PoissonsRatio");
-            // The filter keeps the tabular data out of views filtered to DATA.
+            // The filter keeps the tabular data out of every view but the dialog.
             propTree.AddNodeToRoot("DataPoints", 
-                new RFCPropertyNotFilter(eRFCPropertyTreeFilters.DATA));
+                new RFCPropertyNotFilter(eRFCPropertyTreeFilters.DIALOG));
             return propTree;
         }
     }

@@ -4,7 +4,7 @@ namespace RS3
     /// Heads the property section with "Loading" or "Unloading", so one data class can serve both
     /// conditions.
     /// </summary>
-    [LORRAVIA.SubSectionPropertyAttribute("LoadingString", LORRAVIA.SubSectionPropertyAttribute.SectionType.PRE_VALUES)]
+    [LORRAVIA.SubSectionPropertyAttribute("LoadingString", LORRAVIA.SubSectionPropertyAttribute.SectionType.INNER)]
     public class StiffnessData : LORRAVIA.PropertyChangedRaiser
     {
         private bool _isUnloading;

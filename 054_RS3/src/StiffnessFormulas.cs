@@ -98,14 +98,14 @@ namespace RS3
 		/// </summary>
 		public override void ConvertToUnit(Units oldUnit, Units newUnit)
 		{
-			InitialE = Units.SpecialConversions(_initialE, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
-			Pref = Units.SpecialConversions(_pref, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
+			InitialE = Units.SpecialConversions(_initialE, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+			Pref = Units.SpecialConversions(_pref, oldUnit, newUnit, Unit.UnitType.PRESSURE);
 		}
 
 		/// <summary>
 		/// The initial modulus of elasticity. (default value 9 MPa)
 		/// </summary>
-		[DisplayProperty("Initial E", "(0,inf)", Unit.UnitType.STRESS_OR_PRESSURE, "InitialE")]
+		[DisplayProperty("Initial E", "(0,inf)", Unit.UnitType.PRESSURE, "InitialE")]
 		public double InitialE
 		{
 			get { return _initialE; }
@@ -125,7 +125,7 @@ namespace RS3
 		/// <summary>
 		///defaults to 0.1 MPa
 		/// </summary>
-		[DisplayProperty("Pref", "(-inf,inf)", Unit.UnitType.STRESS_OR_PRESSURE, "Pref")]
+		[DisplayProperty("Pref", "(-inf,inf)", Unit.UnitType.PRESSURE, "Pref")]
 		public double Pref
 		{
 			get { return _pref; }
@@ -138,7 +138,7 @@ namespace RS3
 			return _pref * material.StageFactors[s].Formula1_Pref;
 		}
 
-		[DisplayProperty("Alpha","(-inf,inf)", Unit.UnitType.SCALAR, "Alpha")]
+		[DisplayProperty("Alpha","(-inf,inf)", Unit.UnitType.UNITLESS, "Alpha")]
 		public double Alpha
 		{
 			get { return _alpha; }
@@ -228,14 +228,14 @@ namespace RS3
 
 		public override void ConvertToUnit(Units oldUnit, Units newUnit)
 		{
-			InitialE = Units.SpecialConversions(_initialE, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
-			Pref = Units.SpecialConversions(_pref, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
+			InitialE = Units.SpecialConversions(_initialE, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+			Pref = Units.SpecialConversions(_pref, oldUnit, newUnit, Unit.UnitType.PRESSURE);
 		}
 
 		/// <summary>
 		/// Default value 9 MPa
 		/// </summary>
-		[DisplayProperty("Initial E", "(0,inf)", Unit.UnitType.SCALAR, "InitialE")]
+		[DisplayProperty("Initial E", "(0,inf)", Unit.UnitType.UNITLESS, "InitialE")]
 		public double InitialE
 		{
 			get { return _initialE; }
@@ -252,7 +252,7 @@ namespace RS3
 		/// <summary>
 		/// Default value 0.1 MPa
 		/// </summary>
-		[DisplayProperty("Pref", "(-inf,inf)", Unit.UnitType.STRESS_OR_PRESSURE, "Pref")]
+		[DisplayProperty("Pref", "(-inf,inf)", Unit.UnitType.PRESSURE, "Pref")]
 		public double Pref
 		{
 			get { return _pref; }
@@ -265,7 +265,7 @@ namespace RS3
 			return _pref * material.StageFactors[s].Formula2_Pref;
 		}
 
-		[DisplayProperty("a Parameter", "(-inf,inf)", Unit.UnitType.SCALAR, "A")]
+		[DisplayProperty("a Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "A")]
 		public double A
 		{
 			get { return _a; }
@@ -279,7 +279,7 @@ namespace RS3
 		}
 
 
-		[DisplayProperty("b Parameter", "(-inf,inf)", Unit.UnitType.SCALAR, "B")]
+		[DisplayProperty("b Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "B")]
 		public double B
 		{
 			get { return _b; }
@@ -292,7 +292,7 @@ namespace RS3
 			return _b * material.StageFactors[s].Formula2_b;
 		}
 
-		[DisplayProperty("m Parameter", "(-inf,inf)", Unit.UnitType.SCALAR, "M")]
+		[DisplayProperty("m Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "M")]
 		public double M
 		{
 			get { return _m; }
@@ -384,14 +384,14 @@ public override RFCPropertyTree buildTree(IStagedProject proj) {
 
 		public override void ConvertToUnit(Units oldUnit, Units newUnit)
 		{
-			GMax = Units.SpecialConversions(_gMax, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
-			TaoY = Units.SpecialConversions(_taoY, oldUnit, newUnit, Unit.UnitType.STRESS_OR_PRESSURE);
+			GMax = Units.SpecialConversions(_gMax, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+			TaoY = Units.SpecialConversions(_taoY, oldUnit, newUnit, Unit.UnitType.PRESSURE);
 		}
 
 		/// <summary>
 		/// Default value 5 MPa
 		/// </summary>
-		[DisplayProperty("Gamma Max", "(0,inf)", Unit.UnitType.STRESS_OR_PRESSURE, "GMax")]
+		[DisplayProperty("Gamma Max", "(0,inf)", Unit.UnitType.PRESSURE, "GMax")]
 		public double GMax
 		{
 			get { return _gMax; }
@@ -411,7 +411,7 @@ public override RFCPropertyTree buildTree(IStagedProject proj) {
 		/// <summary>
 		/// Default value 0.1 MPa
 		/// </summary>
-		[DisplayProperty("Gamma Y", "(0,inf)", Unit.UnitType.SCALAR, "TaoY")]
+		[DisplayProperty("Gamma Y", "(0,inf)", Unit.UnitType.UNITLESS, "TaoY")]
 		public double TaoY
 		{
 			get { return _taoY; }
@@ -424,7 +424,7 @@ public override RFCPropertyTree buildTree(IStagedProject proj) {
 			return _taoY * material.StageFactors[s].Formula3_TaoY;
 		}
 
-		[DisplayProperty("a Parameter", "(-inf,inf)", Unit.UnitType.SCALAR, "A")]
+		[DisplayProperty("a Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "A")]
 		public double A
 		{
 			get { return _a; }
@@ -438,7 +438,7 @@ public override RFCPropertyTree buildTree(IStagedProject proj) {
 		}
 
 
-		[DisplayProperty("r Parameter", "(-inf,inf)", Unit.UnitType.SCALAR, "R")]
+		[DisplayProperty("r Parameter", "(-inf,inf)", Unit.UnitType.UNITLESS, "R")]
 		public double R
 		{
 			get { return _r; }

@@ -417,13 +417,13 @@ namespace RS3
             double[] vec = new double[3] { 0, 0, -1 };
             if (dir != null)
             {
-                if (dir.DirectionType == LinearDirectionType.Angles)
+                if (dir.DirectionType == LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE)
                 {
                     double trend = dir.Trend;
                     double plunge = dir.Plunge;
                     vec = sigma_vector(trend, plunge);
                 }
-                else if (dir.DirectionType == LinearDirectionType.Vector)
+                else if (dir.DirectionType == LinearDirectionType.LINEAR_DIRECTION_VECTOR)
                 {
                     vec[0] = dir.Vector.X;
                     vec[1] = dir.Vector.Y;

@@ -29,7 +29,7 @@ namespace RS3
 
         public override string getUnitsName()
         {
-            return RS3Graph.RS3Proj.Units.stress(LORRAVIA.Units.LabelLength.Current);
+            return RS3Graph.RS3Proj.Units.stress(LORRAVIA.Units.LabelLength.SHORT);
         }
 
         public override void getRequiredSolidDataTypes(HashSet<UInt64> requiredSolidDataTypes)
@@ -202,7 +202,7 @@ namespace RS3
             LORRAVIA.GeometricContainment eltContainment = LORRAVIA.Geometer.InsideMesh(location, eltMesh, -1);
             // A point strictly inside an element only counts if the element has material at this
             // stage; a boundary hit is accepted without checking material.
-            if (eltContainment == GeometricContainment.INSIDE)
+            if (eltContainment == GeometricContainment.INTERIOR)
             {
                 PropertyData materialAtLoc = getMaterialAtElement(eleID, evaluationContext);
                 if ( materialAtLoc != null)
@@ -229,7 +229,7 @@ namespace RS3
                 {
                     Mesh neighbourEltMesh = LORRAVIA.Geometer.getTetElementAsMeshEntity(FEMesh.Nodes, FEMesh.Elements, neigbourElementIDs[i] - 1);
                     LORRAVIA.GeometricContainment containment = LORRAVIA.Geometer.InsideMesh(location, neighbourEltMesh, -1);
-                    if (containment == GeometricContainment.INSIDE)
+                    if (containment == GeometricContainment.INTERIOR)
                     {
                         if (getMaterialAtElement(neigbourElementIDs[i], evaluationContext) != null)
                         {
@@ -249,7 +249,7 @@ namespace RS3
 
             // If no neighbour fits, the current element is kept for an inside point even without
             // material, so the trace is not dropped at material gaps.
-            if (eltContainment == GeometricContainment.INSIDE && properEleID == -1)
+            if (eltContainment == GeometricContainment.INTERIOR && properEleID == -1)
                 properEleID = eleID;
 
 

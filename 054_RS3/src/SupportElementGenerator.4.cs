@@ -62,8 +62,8 @@ namespace RS3
         
         // A head on the boundary wins over a liner face; a liner face is one with a non-empty name
         // and index -1.
-        var support_elem_type = bgn.IsBoltHeadOnBoundary(body_idx) ? LinearSupportHeadType.Boundary :
-          (!String.IsNullOrEmpty(face_id.Item1) && face_id.Item2 == -1) ? LinearSupportHeadType.Liner : LinearSupportHeadType.Regular;
+        var support_elem_type = bgn.IsBoltHeadOnBoundary(body_idx) ? LinearSupportHeadType.BOUNDARY :
+          (!String.IsNullOrEmpty(face_id.Item1) && face_id.Item2 == -1) ? LinearSupportHeadType.NONE : LinearSupportHeadType.INTERNAL;
         string extension_reinforcement_id;
         var found_linear_support_discret = discretizeLinearSupport(hole_pts, tris, faceTree, duration,
           support_elem_type,
@@ -88,9 +88,9 @@ namespace RS3
 
           BoltElement bolt_element_first = null;
 
-            // A plain bolt is one element from the first point of the first piece to the second
+            // A fully bonded bolt is one element from the first point of the first piece to the second
             // point of the last piece, carrying all of bolt_cnx.
-            if (bolt_prop.BoltType == BoltType.Plain)
+            if (bolt_prop.BoltType == BoltType.FULLY_BONDED)
             {
                 var element_nodes = new List<Point3D>();
                 var point_a = bolt_pieces.First()[0]; //first piece first point
@@ -123,7 +123,7 @@ namespace RS3
                 }
                 bolt_element_first = bolt_element;
             }
-            else if (bolt_prop.BoltType == BoltType.StagableBondLength)
+            else if (bolt_prop.BoltType == BoltType.TIEBACK_BOLT)
             {
                 var full_bolt_length = hole_pts.Item1.DistanceTo(hole_pts.Item2);
 
@@ -389,8 +389,8 @@ namespace RS3
                   bolt_element_first = bolt_element;
                 }
 
-                // Twin strand cables get no interface elements.
-                if (!(bolt_prop.BoltType == BoltType.TwinStrandCable))
+                // Fully bonded bolts get no interface elements.
+                if (!(bolt_prop.BoltType == BoltType.FULLY_BONDED))
                 {
                   var bolt_interface = new BoltInterfaceElement(bolt_element, null);
                   bolt_interface_elements.Add(bolt_interface);
@@ -408,9 +408,9 @@ namespace RS3
             }
             List<int> cnx_face;
 
-          // Stagable bolts keep bolt_cnx reversed, so the head connectivity is then its last entry
+          // Tieback bolts keep bolt_cnx reversed, so the head connectivity is then its last entry
           // instead of the first.
-          if (bolt_prop.BoltType == BoltType.StagableBondLength)
+          if (bolt_prop.BoltType == BoltType.TIEBACK_BOLT)
           {
             cnx_face = new List<int>(1) { bolt_cnx.Last() };
           }
@@ -426,7 +426,7 @@ namespace RS3
             }
 
             // Face plates and couplers are only added for heads on the boundary.
-            if(support_elem_type == LinearSupportHeadType.Boundary)
+            if(support_elem_type == LinearSupportHeadType.BOUNDARY)
             {
               constructBoltConnectivity(bolt_prop, bgn, hole_direction, bolt_head_cnx, bolt_element_first, duration, stage_facePlate);
             }
@@ -466,7 +466,7 @@ namespace RS3
 
       // Liners are searched for the span from bolt installation to the head's removal stage.
       var liner_prntDuration = new BoundaryApplicationDuration(duration.InstallationStage, rm_stage);
-      var has_liner_overlap = doesLinerExist(bolt_head_cnx, liner_prntDuration, v, LiningConnectionType.Head, out List<ILiningElement> ltrsHead, out List<Tuple<LinerInterfaceElement, BoundaryApplicationDuration>> ltrsInterface);
+      var has_liner_overlap = doesLinerExist(bolt_head_cnx, liner_prntDuration, v, LiningConnectionType.FIRST_LINER_AT_INSTALL, out List<ILiningElement> ltrsHead, out List<Tuple<LinerInterfaceElement, BoundaryApplicationDuration>> ltrsInterface);
       //If we have a plate, we always add a hinge to the bolt, as the plate is allowed to rotate.
       if (is_face_plates)
       {
@@ -495,7 +495,7 @@ namespace RS3
           // installation and the earlier removal are taken.
           var install_stage = _staged_project.lessThan(duration.InstallationStage, ltrInterface.Item2.InstallationStage) ? ltrInterface.Item2.InstallationStage : duration.InstallationStage;
           var rmv_stage = _staged_project.lessThan(ltrInterface.Item2.RemovalStage, rm_stage) ? ltrInterface.Item2.RemovalStage : rm_stage;
-          var spec = BoltCrossingElement.BoltCrossingType.COUPLER;
+          var spec = BoltCrossingElement.BoltCrossingType.BCJ;
           var crossing_liner_id = ltrInterface.Item1.uID;
           IBoltElement plate_on_coupler = new BoltCrossingElement(spec, bolt_element_first, v, crossing_liner_id, bolt_head_cnx, install_stage, rmv_stage);
           _boltUID_To_boltElements[bgn.UID].Add(plate_on_coupler);

@@ -311,15 +311,15 @@ namespace RS3
 
                 foreach (ILiningElement lining in this._face_to_liningElement[face_id])
                 {
-                    // REPLACE keeps liners installed at or before the support install stage and
-                    // whose install precedes their removal; OVERLAY keeps liners whose stage
+                    // FIRST_LINER_AT_INSTALL keeps liners installed at or before the support install stage and
+                    // whose install precedes their removal; ALL_LINERS keeps liners whose stage
                     // interval overlaps the support's.
-                    if (lining is LinerElement && lctype == LORRAVIA.LiningConnectionType.REPLACE && this._staged_project.lessThanOrEqual(lining.install_stage, duration.InstallationStage) &&
+                    if (lining is LinerElement && lctype == LORRAVIA.LiningConnectionType.FIRST_LINER_AT_INSTALL && this._staged_project.lessThanOrEqual(lining.install_stage, duration.InstallationStage) &&
                       this._staged_project.lessThan(lining.install_stage, lining.remove_stage))
                     {
                         liners.Add(lining as LinerElement);
                     }
-                    else if (lining is LinerElement && lctype == LORRAVIA.LiningConnectionType.OVERLAY &&
+                    else if (lining is LinerElement && lctype == LORRAVIA.LiningConnectionType.ALL_LINERS &&
                       StageIntervals.DoStagesOverlap(duration.InstallationStage, duration.RemovalStage, lining.install_stage, lining.remove_stage))
                     {
                         liners.Add(lining as LinerElement);
@@ -339,13 +339,13 @@ namespace RS3
 
                 Vector3D normal = liners.First().normal;
 
-                if (lctype == LORRAVIA.LiningConnectionType.OVERLAY)
+                if (lctype == LORRAVIA.LiningConnectionType.ALL_LINERS)
                 {
                     liner_cnx = liners.Cast<ILiningElement>().ToList<ILiningElement>();
                 }
                 else
                 {
-                    // For REPLACE the support links to the first layer when its direction points
+                    // For FIRST_LINER_AT_INSTALL the support links to the first layer when its direction points
                     // along the lowest layer's normal, otherwise to the last layer.
                     LinerElement le = Vector3D.Dot(normal, direction) > 0 ? liners.First() : liners.Last();
                     liner_cnx = new List<ILiningElement>() { le };

@@ -148,7 +148,7 @@ namespace RS3
                         }
 
                         // Add connection to liner at top of PFP only
-                        if (j == 0 && pfp_data.Connection != ConnectionType.None)
+                        if (j == 0 && pfp_data.Connection != ConnectionType.FREE)
                         {
                             string linerUID = NoLinerUID;
 
@@ -213,7 +213,7 @@ namespace RS3
 
             PFPData pfp_data = ((PFPOperationNode) pgn.ParentOperation).AppliedProperty as PFPData;
             BoundaryApplicationDuration duration = pgn.ParentOperation.Duration;
-            if (pfp_data.Connection != ConnectionType.None)
+            if (pfp_data.Connection != ConnectionType.FREE)
             {
                 // Set up groupings
                 var list_of_grouped_pfpIDs = _pfpUID_To_pfpElements[pgn.UID]

@@ -187,7 +187,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Bond Strength", range: "[0,inf)", unitType: Unit.UnitType.BOND_STRENGTH, bindingName: nameof(BondStrength))]
+        [DisplayProperty(displayName: "Bond Strength", range: "[0,inf)", unitType: Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, bindingName: nameof(BondStrength))]
         public double BondStrength
         {
             get { return _bondStrength; }
@@ -443,7 +443,7 @@ namespace RS3
             TensileCapacity = Units.SpecialConversions(_tensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             TributaryArea = Units.SpecialConversions(_tributaryArea, oldUnit, newUnit, Unit.UnitType.AREA);
             BoltModulus = Units.SpecialConversions(_boltModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE);
-            BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH);
+            BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
             BondShearStiffness = Units.SpecialConversions(_bondShearStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE);
             ResidualTensileCapacity = Units.SpecialConversions(_residualTensileCapacity, oldUnit, newUnit, Unit.UnitType.PRESSURE);
             Force = Units.SpecialConversions(_force, oldUnit, newUnit, Unit.UnitType.FORCE);
@@ -460,21 +460,21 @@ namespace RS3
             var old = base.buildTree(proj);
 
             if (!string.IsNullOrWhiteSpace(ShortCommonType))
-                old.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("TensileCapacity", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("ResidualTensileCapacity", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("TributaryArea", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("BoltModulus", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("BondStrength", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("BondShearStiffness", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("IsJointShear", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("PreTensioningForce", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("IsConstantForce", eRFCPropertyTreeFilters.none);
-            old.AddNodeToRoot("IsAttachedFacePlates", eRFCPropertyTreeFilters.none);
+                old.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("TensileCapacity", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("ResidualTensileCapacity", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("TributaryArea", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("BoltModulus", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("BondStrength", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("BondShearStiffness", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("IsJointShear", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("PreTensioningForce", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("IsConstantForce", eRFCPropertyTreeFilters.NONE);
+            old.AddNodeToRoot("IsAttachedFacePlates", eRFCPropertyTreeFilters.NONE);
             // Force is listed only while IsPullOutForce is true, so the pull-out force value shows
             // only when that option is on.
             if (IsPullOutForce)
-                old.AddNodeToRoot("Force", eRFCPropertyTreeFilters.none);
+                old.AddNodeToRoot("Force", eRFCPropertyTreeFilters.NONE);
             return old;
         }
 

@@ -68,11 +68,11 @@ namespace RS3
             _beddingPlaneDef = new PlanarDirection();
             // Defaults are fixed in MPa and converted into the project's units; for example,
             // 120000 MPa becomes 120 GPa's equivalent in whatever pressure unit is active.
-            _elasticModTangential = units.convert_pressure(120000, LORRAVIA.Units.ePressure.MPa);
-            _elasticModNormal = units.convert_pressure(120000, LORRAVIA.Units.ePressure.MPa);
+            _elasticModTangential = units.convert_pressure(120000, 0);
+            _elasticModNormal = units.convert_pressure(120000, 0);
             _poissonsRatioOutBedding = 0.2;
             _poissonsRatioInBedding = 0.2;
-            _shearModulus = units.convert_pressure(50000, LORRAVIA.Units.ePressure.MPa);
+            _shearModulus = units.convert_pressure(50000, 0);
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Poisson's Ratio out of Bedding Planes", "(0,0.5)", LORRAVIA.Unit.UnitType.RATIO)]
+        [DisplayProperty("Poisson's Ratio out of Bedding Planes", "(0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS)]
         public double PoissonsRatioOutBedding
         {
             get => _poissonsRatioOutBedding;
@@ -183,7 +183,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Poisson's Ratio within Bedding Planes", "(0,0.5)", LORRAVIA.Unit.UnitType.RATIO)]
+        [DisplayProperty("Poisson's Ratio within Bedding Planes", "(0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS)]
         public double PoissonsRatioInBedding
         {
             get => _poissonsRatioInBedding;

@@ -185,10 +185,10 @@ namespace RS3
             base.ConvertToUnit(oldUnit, newUnit);
 
             // The last argument, 3, is passed the same way for all four pressures.
-            _maxSwellStressNormal = Units.SpecialConversions(_maxSwellStressNormal, oldUnit, newUnit, LORRAVIA.Unit.UnitType.Pressure, 3);
-            _maxSwellStressTangential = Units.SpecialConversions(_maxSwellStressTangential, oldUnit, newUnit, LORRAVIA.Unit.UnitType.Pressure, 3);
-            _minSwellStress = Units.SpecialConversions(_minSwellStress, oldUnit, newUnit, LORRAVIA.Unit.UnitType.Pressure, 3);
-            _sigmaCoupling = Units.SpecialConversions(_sigmaCoupling, oldUnit, newUnit, LORRAVIA.Unit.UnitType.Pressure, 3);
+            _maxSwellStressNormal = Units.SpecialConversions(_maxSwellStressNormal, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
+            _maxSwellStressTangential = Units.SpecialConversions(_maxSwellStressTangential, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
+            _minSwellStress = Units.SpecialConversions(_minSwellStress, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
+            _sigmaCoupling = Units.SpecialConversions(_sigmaCoupling, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
         #region Display Properties
@@ -197,7 +197,7 @@ namespace RS3
         /// A0 and the other coefficients here are unitless, so a unit change leaves them as they
         /// are.
         /// </summary>
-        [DisplayProperty("A0", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, nameof(A0))]
+        [DisplayProperty("A0", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(A0))]
         public double A0
         {
             get { return _a0; }
@@ -213,7 +213,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("A_Elastic", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, nameof(AElastic))]
+        [DisplayProperty("A_Elastic", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(AElastic))]
         public double AElastic
         {
             get { return _aElastic; }
@@ -229,7 +229,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("A_Plastic", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, nameof(APlastic))]
+        [DisplayProperty("A_Plastic", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(APlastic))]
         public double APlastic
         {
             get { return _aPlastic; }
@@ -245,7 +245,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Maximum Plastic Volumetric Strain for A_Plastic", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, nameof(MaxVolumetricStrainAPlastic))]
+        [DisplayProperty("Maximum Plastic Volumetric Strain for A_Plastic", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(MaxVolumetricStrainAPlastic))]
         public double MaxVolumetricStrainAPlastic
         {
             get { return _maxVolumetricStrainAPlastic; }
@@ -261,7 +261,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("K_Swell Normal", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, nameof(KSwellNormal))]
+        [DisplayProperty("K_Swell Normal", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(KSwellNormal))]
         public double KSwellNormal
         {
             get { return _kSwellNormal; }
@@ -277,7 +277,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("K_Swell Tangential", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, nameof(KSwellTangential))]
+        [DisplayProperty("K_Swell Tangential", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(KSwellTangential))]
         public double KSwellTangential
         {
             get { return _kSwellTangential; }
@@ -297,7 +297,7 @@ namespace RS3
         /// This and the three other Pressure properties must also appear in ConvertToUnit, or their
         /// values stay in the old units after a unit change.
         /// </summary>
-        [DisplayProperty("Maximum Swelling Stress - Normal", "(-inf,inf)", LORRAVIA.Unit.UnitType.Pressure, nameof(MaxSwellStressNormal))]
+        [DisplayProperty("Maximum Swelling Stress - Normal", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(MaxSwellStressNormal))]
         public double MaxSwellStressNormal
         {
             get { return _maxSwellStressNormal; }
@@ -313,7 +313,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Maximum Swelling Stress - Tangential", "(-inf,inf)", LORRAVIA.Unit.UnitType.Pressure, nameof(MaxSwellStressTangential))]
+        [DisplayProperty("Maximum Swelling Stress - Tangential", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(MaxSwellStressTangential))]
         public double MaxSwellStressTangential
         {
             get { return _maxSwellStressTangential; }
@@ -329,7 +329,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Minimum Swelling Stress", "(-inf,inf)", LORRAVIA.Unit.UnitType.Pressure, nameof(MinSwellStress))]
+        [DisplayProperty("Minimum Swelling Stress", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(MinSwellStress))]
         public double MinSwellStress
         {
             get { return _minSwellStress; }
@@ -379,7 +379,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Sigma Coupling", "(-inf,inf)", LORRAVIA.Unit.UnitType.Pressure, nameof(SigmaCoupling))]
+        [DisplayProperty("Sigma Coupling", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(SigmaCoupling))]
         public double SigmaCoupling
         {
             get { return _sigmaCoupling; }

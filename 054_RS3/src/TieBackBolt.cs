@@ -131,7 +131,7 @@ namespace RS3
 
         private double _bondStrength = 0;
 
-        [DisplayProperty("Bond Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH, "BondStrength")]
+        [DisplayProperty("Bond Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "BondStrength")]
         public double BondStrength
         {
             get { return _bondStrength; }
@@ -489,23 +489,23 @@ namespace RS3
         public override void restoreDefaults(Units units)
         {
             base.restoreDefaults(units);
-            // Defaults are given in base units and converted into the project's unit system, with
-            // each one using its own presentation view.
-            BondShearStiffness = units.convert_pressure(100.0, Units.PresentationType.STANDARD_VIEW);
-            BondStrength = units.convert_bond_strength(50.000, Units.PresentationType.EDIT_VIEW);
-            BoreholeDiameter = units.convert_length(0.019, Units.PresentationType.SMALL_LENGTH_VIEW);
+            // Defaults are given in base units and converted into the project's unit system, each
+            // rounded to its own number of decimals.
+            BondShearStiffness = units.convert_pressure(100.0, 0);
+            BondStrength = units.convert_bond_strength(50.000, 3);
+            BoreholeDiameter = units.convert_length(0.019, 4);
             IsAttachedFacePlates = true;
             IsPullOutForce = false;
-            Force = units.convert_force(0, Units.PresentationType.EDIT_VIEW);
+            Force = units.convert_force(0, 1);
             IsPercentLength = true;
             // The default primary bond is 20% of the bolt length, because IsPercentLength is set
             // to true above.
             PercentLength = 20.000;
-            Length = units.convert_length(1.0, Units.PresentationType.EDIT_VIEW);
+            Length = units.convert_length(1.0, 2);
             IsSecondaryBondLength = false;
             SecondaryBondType = PERCENT_LENGTH;
             SecondaryPercentLength = 0.000;
-            SecondaryLength = units.convert_length(0.0, Units.PresentationType.EDIT_VIEW);
+            SecondaryLength = units.convert_length(0.0, 2);
             Installation = 0;
             BondMaterial = "";
             BondType = "";
@@ -590,7 +590,7 @@ namespace RS3
             Modulus = Units.SpecialConversions(_modulus, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
             TensileCapacity = Units.SpecialConversions(TensileCapacity, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
             TensileCapacityResidual = Units.SpecialConversions(TensileCapacityResidual, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
-            BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH);
+            BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
             BondShearStiffness = Units.SpecialConversions(_bondShearStiffness, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
             BoreholeDiameter = Units.SpecialConversions(_boreholeDiameter, oldUnit, newUnit, Unit.UnitType.LENGTH);
             PreTensioningForce = Units.SpecialConversions(PreTensioningForce, oldUnit, newUnit, Unit.UnitType.FORCE);
@@ -609,7 +609,7 @@ namespace RS3
             //special exceptions
             if (!String.IsNullOrWhiteSpace(ShortCommonType))
             {
-                tree.AddNodeToRoot("ShortCommonType", LORRAVIA.eRFCPropertyTreeFilters.NO_FILTER);
+                tree.AddNodeToRoot("ShortCommonType", LORRAVIA.eRFCPropertyTreeFilters.NONE);
             }
             //other things
             tree.AddNodeToRoot("Diameter");

@@ -179,13 +179,13 @@ namespace RS3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            LoadingData.ShearModulus = Units.SpecialConversions(LoadingData.ShearModulus, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            LoadingData.E1E3 = Units.SpecialConversions(LoadingData.E1E3, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            LoadingData.E2 = Units.SpecialConversions(LoadingData.E2, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
+            LoadingData.ShearModulus = Units.SpecialConversions(LoadingData.ShearModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            LoadingData.E1E3 = Units.SpecialConversions(LoadingData.E1E3, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            LoadingData.E2 = Units.SpecialConversions(LoadingData.E2, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 
-            UnloadingData.ShearModulus = Units.SpecialConversions(UnloadingData.ShearModulus, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            UnloadingData.E1E3 = Units.SpecialConversions(UnloadingData.E1E3, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            UnloadingData.E2 = Units.SpecialConversions(UnloadingData.E2, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
+            UnloadingData.ShearModulus = Units.SpecialConversions(UnloadingData.ShearModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            UnloadingData.E1E3 = Units.SpecialConversions(UnloadingData.E1E3, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            UnloadingData.E2 = Units.SpecialConversions(UnloadingData.E2, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         /// <summary>
@@ -213,10 +213,10 @@ namespace RS3
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             var tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("UseUnloading", eRFCPropertyTreeFilters.Enabled);
+            tree.AddNodeToRoot("UseUnloading", eRFCPropertyTreeFilters.NONE);
             if (UseUnloading)
             {
-                tree.AddNodeToRoot("UnloadingStiffness", eRFCPropertyTreeFilters.Enabled);
+                tree.AddNodeToRoot("UnloadingStiffness", eRFCPropertyTreeFilters.NONE);
             }
             tree.AddSubTreeToRoot(LoadingData.buildTree(proj));
             if (UseUnloading)
@@ -226,21 +226,21 @@ namespace RS3
 
             if (StrengthIsGHB)
             {
-                int indexGHB = tree.AddNodeToRoot("Generalized Hoek-Brown Estimation", eRFCPropertyTreeFilters.Enabled);
-                tree.AddNodeAsChild(indexGHB, "UseRockElasticMethod", eRFCPropertyTreeFilters.Enabled);
+                int indexGHB = tree.AddNodeToRoot("Generalized Hoek-Brown Estimation", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(indexGHB, "UseRockElasticMethod", eRFCPropertyTreeFilters.NONE);
                 if (UseRockElasticMethod)
                 {
-                    tree.AddNodeAsChild(indexGHB, "GHBMethod", eRFCPropertyTreeFilters.Enabled);
-                    if (GHBMethod == GSIParameters.GHBMethodType.SiengPerami)
+                    tree.AddNodeAsChild(indexGHB, "GHBMethod", eRFCPropertyTreeFilters.NONE);
+                    if (GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.GENERALIZED_HOEK_DIEDERICHS)
                     {
-                        tree.AddNodeAsChild(indexGHB, "UsingEI", eRFCPropertyTreeFilters.Enabled);
+                        tree.AddNodeAsChild(indexGHB, "UsingEI", eRFCPropertyTreeFilters.NONE);
                         if (UsingEI)
                         {
-                            tree.AddNodeAsChild(indexGHB, "EI", eRFCPropertyTreeFilters.Enabled);
+                            tree.AddNodeAsChild(indexGHB, "EI", eRFCPropertyTreeFilters.NONE);
                         }
                         else
                         {
-                            tree.AddNodeAsChild(indexGHB, "MR", eRFCPropertyTreeFilters.Enabled);
+                            tree.AddNodeAsChild(indexGHB, "MR", eRFCPropertyTreeFilters.NONE);
                         }
                     }
                 }

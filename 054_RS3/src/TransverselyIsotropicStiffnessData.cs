@@ -64,7 +64,7 @@ namespace RS3
         /// <summary>
         /// Get or set the Shear Modulus (Gt).
         /// </summary>
-        [DisplayProperty("Shear Modulus", "[0,inf)", Unit.UnitType.pressure, "ShearModulus")]
+        [DisplayProperty("Shear Modulus", "[0,inf)", Unit.UnitType.PRESSURE, "ShearModulus")]
         public double ShearModulus
         {
             get => _shearModulus;
@@ -99,7 +99,7 @@ namespace RS3
         /// <summary>
         /// Get or set Young's Modulus (Ez or E1).
         /// </summary>
-        [DisplayProperty("Young's Modulus (E1 and E3)", "[0,inf)", Unit.UnitType.pressure, "E1E3")]
+        [DisplayProperty("Young's Modulus (E1 and E3)", "[0,inf)", Unit.UnitType.PRESSURE, "E1E3")]
         public double E1E3
         {
             get
@@ -126,7 +126,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Young's Modulus (E1 and E3)", "[0,inf)", Unit.UnitType.pressure, "ReadOnlyE1E3")]
+        [DisplayProperty("Young's Modulus (E1 and E3)", "[0,inf)", Unit.UnitType.PRESSURE, "ReadOnlyE1E3")]
         [ReadOnly(true)]
         public double ReadOnlyE1E3
         {
@@ -154,7 +154,7 @@ namespace RS3
         /// <summary>
         /// Get or set Young's Modulus (E2).
         /// </summary>
-        [DisplayProperty("Young's Modulus (E2)", "[0,inf)", Unit.UnitType.pressure, "E2")]
+        [DisplayProperty("Young's Modulus (E2)", "[0,inf)", Unit.UnitType.PRESSURE, "E2")]
         public double E2
         {
             get
@@ -180,7 +180,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Young's Modulus (E2)", "[0,inf)", Unit.UnitType.pressure, "ReadOnlyE2")]
+        [DisplayProperty("Young's Modulus (E2)", "[0,inf)", Unit.UnitType.PRESSURE, "ReadOnlyE2")]
         [ReadOnly(true)]
         public double ReadOnlyE2
         {
@@ -226,7 +226,7 @@ namespace RS3
         /// <summary>
         /// Get or set the Poisson's Ratio (v12).
         /// </summary>
-        [DisplayProperty("Poisson's Ratio (v12)", "[0,inf)", Unit.UnitType.dimensionless, "V12")]
+        [DisplayProperty("Poisson's Ratio (v12)", "[0,inf)", Unit.UnitType.UNITLESS, "V12")]
         public double V12
         {
             get
@@ -259,7 +259,7 @@ namespace RS3
         /// <summary>
         /// Get or set the Poisson's Ratio (v or v13).
         /// </summary>
-        [DisplayProperty("Poisson's Ratio (v and v13)", "[0,inf)", Unit.UnitType.dimensionless, "V13")]
+        [DisplayProperty("Poisson's Ratio (v and v13)", "[0,inf)", Unit.UnitType.UNITLESS, "V13")]
         public double V13
         {
             get

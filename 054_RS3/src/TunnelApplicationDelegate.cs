@@ -29,7 +29,7 @@ namespace RS3
         public GWMethod pwp_method;
 
         public StageTransport() {
-            pwp_method = GWMethod.None;
+            pwp_method = GWMethod.GW_NONE;
             Name = "Stage";
             time = 0.0d;
         }
@@ -117,7 +117,7 @@ namespace RS3
 
             // Only surface supports add patch contours; edges found here are appended to those
             // already gathered for this host by earlier applications.
-            if (one_bc_application.ent_type_ == TDM.BCSType.SURFACE_SUPPORT && one_bc_application._bc_model is LORRAVIA.SectorBCModel) {
+            if (one_bc_application.ent_type_ == TDM.BCSType.None && one_bc_application._bc_model is LORRAVIA.SectorBCModel) {
                 sel_outer = one_bc_application._mesh_region.Cast<Region>().ToList();
                 BCPropagation.OrientWithGlobalTransformations(_proj.GeomGraph.GlobalOffset, ref sel_outer, global_application_data);
                 points = bcprop.GetEdges(host, sel_outer, new HashSet<IndexTriangle>(indexTriangle));
@@ -331,41 +331,41 @@ namespace RS3
             bolt_application_prop.Plunge = ld.DegPlunge;
             bolt_application_prop.FlipOrientation = ld.FlipDirection;
             switch (ld.DirectionType) {
-                case LinearDirectionType.GLOBAL:
-                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.UserDefined;
+                case LinearDirectionType.LINEAR_DIRECTION_VECTOR:
+                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.VECTOR;
                     // Global and horizontal directions ignore the requested flip.
                     bolt_application_prop.FlipOrientation = false;
                     break;
-                case LinearDirectionType.HORIZONTAL:
-                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.XY_Plane;
+                case LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE:
+                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.TREND_PLUNGE;
                     bolt_application_prop.FlipOrientation = false;
                     break;
-                case LinearDirectionType.SURFACE_NORMAL:
-                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.Normal;
+                case LinearDirectionType.LINEAR_DIRECTION_NORMAL:
+                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.NORMAL;
                     bolt_application_prop.FlipOrientation = ld.FlipDirection;
                     // force_flip toggles the flip only for surface-normal orientation.
                     if (force_flip) {
                         bolt_application_prop.FlipOrientation = !bolt_application_prop.FlipOrientation;
                     }
                     break;
-                case LinearDirectionType.TANGENT1:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_X:
                     //tangent1
-                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.UserDefined1;
+                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.LocalX;
                     bolt_application_prop.FlipOrientation = ld.FlipDirection;
                     bolt_application_prop.VectorX = 1;
                     bolt_application_prop.VectorY = 0;
                     bolt_application_prop.VectorZ = 0;
                     break;
-                case LinearDirectionType.TANGENT2:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y:
                     //tangent2
-                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.UserDefined2;
+                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.LocalY;
                     bolt_application_prop.FlipOrientation = ld.FlipDirection;
                     bolt_application_prop.VectorX = 0;
                     bolt_application_prop.VectorY = 1;
                     bolt_application_prop.VectorZ = 0;
                     break;
-                case LinearDirectionType.CURVE_NORMAL:
-                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.UserDefined3;
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z:
+                    bolt_application_prop.Orientation = LineElementProperty.OrientationType.LocalZ;
                     bolt_application_prop.FlipOrientation = ld.FlipDirection;
                     bolt_application_prop.VectorX = 0;
                     bolt_application_prop.VectorY = 0;
@@ -405,28 +405,28 @@ namespace RS3
             load_prop.Plunge = ld.DegPlunge;
             load_prop.FlipOrientation = ld.FlipDirection;
             switch (ld.DirectionType) {
-                case LinearDirectionType.GLOBAL:
-                    load_prop.OrientationType = LoadConditions.LoadOrientationType.UserDefined;
+                case LinearDirectionType.LINEAR_DIRECTION_VECTOR:
+                    load_prop.OrientationType = LoadConditions.LoadOrientationType.VECTOR_XYZ;
                     load_prop.FlipOrientation = false;
                     break;
-                case LinearDirectionType.HORIZONTAL:
-                    load_prop.OrientationType = LoadConditions.LoadOrientationType.XY_Plane;
+                case LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE:
+                    load_prop.OrientationType = LoadConditions.LoadOrientationType.TREND_PLUNGE;
                     load_prop.FlipOrientation = false;
                     break;
-                case LinearDirectionType.SURFACE_NORMAL:
-                    load_prop.OrientationType = LoadConditions.LoadOrientationType.Normal;
+                case LinearDirectionType.LINEAR_DIRECTION_NORMAL:
+                    load_prop.OrientationType = LoadConditions.LoadOrientationType.NORMAL;
                     load_prop.FlipOrientation = ld.FlipDirection;
                     break;
-                case LinearDirectionType.TANGENT1:
-                    load_prop.OrientationType = LoadConditions.LoadOrientationType.UserDefined1;
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_X:
+                    load_prop.OrientationType = LoadConditions.LoadOrientationType.LOCAL_X;
                     load_prop.FlipOrientation = ld.FlipDirection;
                     break;
-                case LinearDirectionType.TANGENT2:
-                    load_prop.OrientationType = LoadConditions.LoadOrientationType.UserDefined2;
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y:
+                    load_prop.OrientationType = LoadConditions.LoadOrientationType.LOCAL_Y;
                     load_prop.FlipOrientation = ld.FlipDirection;
                     break;
-                case LinearDirectionType.CURVE_NORMAL:
-                    load_prop.OrientationType = LoadConditions.LoadOrientationType.UserDefined3;
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z:
+                    load_prop.OrientationType = LoadConditions.LoadOrientationType.LOCAL_Z;
                     load_prop.FlipOrientation = ld.FlipDirection;
                     break;
             }
@@ -440,21 +440,21 @@ namespace RS3
         private PropertyData GetProp(TDM.BCSSequenceModel model) {
             PropertyData prop = null;
             switch (model.ent_type_) {
-                case TDM.BCSType.BOLT:
+                case TDM.BCSType.Bolt:
                     prop = model.bolt_prop;
                     break;
-                case TDM.BCSType.LINER:
+                case TDM.BCSType.Liner:
                     prop = model.liner_prop;
                     break;
-                case TDM.BCSType.LOAD:
+                case TDM.BCSType.Load:
                     prop = model.load_prop;
-                    // The stored load is replaced by a new deformation load that keeps only the
+                    // The stored load is replaced by a new uniform load that keeps only the
                     // uniform magnitude of model.load_prop; model.load_prop must be a
                     // LoadConditions or the cast throws.
-                    prop = new RS3LoadConditions(_proj, "Load") { LoadTypeIndex = LoadConditions.LoadType.Deformation, UniformLoad = { Magnitude = (prop as LoadConditions).UniformLoad.Magnitude } };
+                    prop = new RS3LoadConditions(_proj, "Load") { LoadTypeIndex = LoadConditions.LoadType.UNIFORM, UniformLoad = { Magnitude = (prop as LoadConditions).UniformLoad.Magnitude } };
                     break;
                 // Surface supports have no property and return null.
-                case TDM.BCSType.SURFACE_SUPPORT:
+                case TDM.BCSType.None:
                     break;
                 default:
                     prop = model.load_prop;
@@ -465,7 +465,7 @@ namespace RS3
 
         /// <summary>
         /// Returns the highest install stage, and removal stage for removed supports, over all
-        /// supports that have a BC model and are applied. Supports with PER_DECK_REGION sync only
+        /// supports that have a BC model and are applied. Supports with ByRegion sync only
         /// count for the material sequence whose index equals SyncRegion.
         /// </summary>
         public static int GetMaxStageFromBC(TDM.TunnelModel _TunnelDesign) {
@@ -473,7 +473,7 @@ namespace RS3
             List<TDM.BCSSequenceModel> bcss = new List<TDM.BCSSequenceModel>();
             foreach (var x in _TunnelDesign.Sequences) {
                 foreach (var y in x.Sequences) {
-                    if (!(y is TDM.BCSSequenceModel z && z.application_mode_ != TDM.TunnelBCApplication.none && z._bc_model != null)) {
+                    if (!(y is TDM.BCSSequenceModel z && z.application_mode_ != TDM.TunnelBCApplication.None && z._bc_model != null)) {
                         continue;
                     }
                     bcss.Add(z);
@@ -484,7 +484,7 @@ namespace RS3
                     for (int j = 0; j < _TunnelDesign.Materials.MaterialSequences[i].MaterialSequence.Count; j++) {
                         var instal_ids = _TunnelDesign.Materials.MaterialSequences[i].MaterialSequence[j].Staging;
                         foreach (var bc in bcss) {
-                            if (bc.SyncRegion != i && bc.syncMode == TDM.SyncMode.PER_DECK_REGION) {
+                            if (bc.SyncRegion != i && bc.syncMode == TDM.SyncMode.ByRegion) {
                                 continue;
                             }
 

@@ -11,7 +11,19 @@ namespace RS3
     internal abstract class UnknownBCElementWriter : ElementWriterBase
     {
         #region Properties
+        /// <summary>
+        /// The groundwater boundary condition leaves of the model graph, ordered by entity level.
+        /// </summary>
+        protected readonly GWBCGeometryNode[] gWBCs;
         protected abstract bool getConnectedSolidElementIDs(List<int> geom, ComputeFileWriter.BoundaryOnSide bos, out IReadOnlyList<int> eids);
+        /// <summary>
+        /// The boundary conditions this writer makes elements for.
+        /// </summary>
+        protected abstract bool getGWBCGeometryNodes(out IEnumerable<GWBCGeometryNode> gns);
+        /// <summary>
+        /// The mesh node ids of the faces or edges a boundary condition lies on, one list each.
+        /// </summary>
+        protected abstract bool getMappedGeometriesFromMesh(GWBCGeometryNode gn, out List<List<int>> geoms);
         #endregion //Properties
 
         #region IWriter
@@ -59,9 +71,9 @@ namespace RS3
                     if (!getConnectedSolidElementIDs(geo, bos, out var eids))
                         continue;
                     var neids = eids; // connected by face by default
-                    if (gn.AppliedOn == EntityLevel.Edge && !getElementConnectedByEdge(geo, edges, eids, out neids))
+                    if (gn.AppliedOn == EntityLevel.EDGE && !getElementConnectedByEdge(geo, edges, eids, out neids))
                         continue;
-                    if (gn.AppliedOn == EntityLevel.Edge)
+                    if (gn.AppliedOn == EntityLevel.EDGE)
                         edges.Add((geo[0], geo[1], neids.First())); // to avoid adding duplicate elements
                     var e = new StagedElement(element_id, d.InstallationStage, d.RemovalStage);
                     // The element follows the first connected solid element. Node renumbering from
@@ -76,7 +88,7 @@ namespace RS3
                     foreach (var nid in geo)
                     {
                         var u_nid = -1;
-                        var ues = ue != null && ue.GetUpdatedByNodeID(nid, ref u_nid);
+                        var ues = ue != null && ue.GetUpdatedByNodeID(nid, out u_nid);
                         e.SetInitialByNodeID(nid, ues ? u_nid : nid);
                         e.SetUpdatedByNodeID(nid, ues ? u_nid : nid);
                     }
@@ -129,7 +141,7 @@ namespace RS3
                     var oid = un.Item2;
                     var upd = un.Item3;
                     int rid = default, rupd = default;
-                    if (!e.GetInitialByNodeID(n, ref rid) || !e.GetUpdatedByNodeID(n, ref rupd))
+                    if (!e.GetInitialByNodeID(n, out rid) || !e.GetUpdatedByNodeID(n, out rupd))
                         continue;
                     // Pairs that are unchanged are left out, so repeated updates do not write the
                     // same change again.
@@ -195,7 +207,7 @@ namespace RS3
             int _nid = default;
             for (int i = 0; i < nids.Count; ++i)
             {
-                var nid = element.GetUpdatedByNodeID(nids[i], ref _nid) ? _nid : nids[i];
+                var nid = element.GetUpdatedByNodeID(nids[i], out _nid) ? _nid : nids[i];
                 e += (nid + IdxBase).ToString() + (i < nids.Count - 1 ? "," : "");
             }
             e += "] ";

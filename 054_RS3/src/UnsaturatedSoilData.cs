@@ -73,7 +73,7 @@ namespace RS3
                 RS3Project proj = _material.StagedProject as RS3Project;
                 if (proj == null)
                     return true;
-                return proj.GWSetting.Method != GWMethod.Saturated;
+                return proj.GWSetting.Method != GWMethod.GW_NONE;
             }
         }
 
@@ -125,7 +125,7 @@ namespace RS3
         /// <summary>
         /// The cap of negative pore water pressures used in the calculations of the unsaturated shear strength, the unity is 'unit of pressure'.
         /// </summary>
-        [DisplayProperty("Max. Neg. PWP Unsaturated Shear Strength", "(0, inf)", Unit.UnitType.pressure, "MaxNegPWPUnsaturatedShearStrength")]
+        [DisplayProperty("Max. Neg. PWP Unsaturated Shear Strength", "(0, inf)", Unit.UnitType.PRESSURE, "MaxNegPWPUnsaturatedShearStrength")]
         [ToggleEnable("EnableMaxNegPWPUnsaturatedShearStrength")]
         public double MaxNegPWPUnsaturatedShearStrength
         {
@@ -243,7 +243,7 @@ namespace RS3
         /// <summary>
         /// Reference soil air entry suction.
         /// </summary>
-        [DisplayProperty("Air Entry Suction", "[0,inf)", Unit.UnitType.pressure, "AirEntrySuction")]
+        [DisplayProperty("Air Entry Suction", "[0,inf)", Unit.UnitType.PRESSURE, "AirEntrySuction")]
         public double AirEntrySuction
         {
             get
@@ -262,7 +262,7 @@ namespace RS3
         /// <summary>
         /// Empirically determined fitting parameter related to the suction value where the fully dried condition is reached.
         /// </summary>
-        [DisplayProperty("Critical Suction", "[0,inf)", Unit.UnitType.pressure, "CriticalSuction")]
+        [DisplayProperty("Critical Suction", "[0,inf)", Unit.UnitType.PRESSURE, "CriticalSuction")]
         public double CriticalSuction
         {
             get
@@ -620,7 +620,7 @@ namespace RS3
         {
             RS3Project rs3 = proj as RS3Project;
             var t = new RFCPropertyTree(this);
-            if (rs3.GWSetting.Method != GWMethod.None)
+            if (rs3.GWSetting.Method != GWMethod.GW_NONE)
             {
                 int unsatNode = t.AddNodeToRoot("Unsaturated Zone Calculations");
                 t.AddNodeAsChild(unsatNode, "UnsaturatedBehavior");

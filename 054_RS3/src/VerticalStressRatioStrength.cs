@@ -119,12 +119,12 @@ namespace RS3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            _minShearStrength = Units.SpecialConversions(_minShearStrength, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS);
-            _maxShearStrength = Units.SpecialConversions(_maxShearStrength, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS);
-            _peakTensileStrength = Units.SpecialConversions(_peakTensileStrength, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS);
-            _minShearStrengthResidual = Units.SpecialConversions(_minShearStrengthResidual, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS);
-            _maxShearStrengthResidual = Units.SpecialConversions(_maxShearStrengthResidual, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS);
-            _peakTensileStrengthResidual = Units.SpecialConversions(_peakTensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS);
+            _minShearStrength = Units.SpecialConversions(_minShearStrength, oldUnit, newUnit, Unit.UnitType.UNITLESS);
+            _maxShearStrength = Units.SpecialConversions(_maxShearStrength, oldUnit, newUnit, Unit.UnitType.UNITLESS);
+            _peakTensileStrength = Units.SpecialConversions(_peakTensileStrength, oldUnit, newUnit, Unit.UnitType.UNITLESS);
+            _minShearStrengthResidual = Units.SpecialConversions(_minShearStrengthResidual, oldUnit, newUnit, Unit.UnitType.UNITLESS);
+            _maxShearStrengthResidual = Units.SpecialConversions(_maxShearStrengthResidual, oldUnit, newUnit, Unit.UnitType.UNITLESS);
+            _peakTensileStrengthResidual = Units.SpecialConversions(_peakTensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.UNITLESS);
         }
 
 
@@ -168,7 +168,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Vertical Stress Ratio", "(0,inf)", Unit.UnitType.DIMENSIONLESS, "VerticalStressRatio")]
+        [DisplayProperty("Vertical Stress Ratio", "(0,inf)", Unit.UnitType.UNITLESS, "VerticalStressRatio")]
         public double VerticalStressRatio
         {
             get => _verticalStressRatio;
@@ -186,7 +186,7 @@ namespace RS3
         /// <summary>
         /// The declared range excludes zero, while the cap and tension ranges below include it.
         /// </summary>
-        [DisplayProperty("Minimum Shear Strength", "(0,inf)", Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS, "MinShearStrength")]
+        [DisplayProperty("Minimum Shear Strength", "(0,inf)", Unit.UnitType.UNITLESS, "MinShearStrength")]
         public double MinShearStrength
         {
             get => _minShearStrength;
@@ -201,7 +201,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Maximum Shear Strength", "[0,inf)", Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS, "MaxShearStrength")]
+        [DisplayProperty("Maximum Shear Strength", "[0,inf)", Unit.UnitType.UNITLESS, "MaxShearStrength")]
         public double MaxShearStrength
         {
             get => _maxShearStrength;
@@ -216,7 +216,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Peak Tensile Strength", "[0,inf)", Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS, "PeakTensileStrength")]
+        [DisplayProperty("Peak Tensile Strength", "[0,inf)", Unit.UnitType.UNITLESS, "PeakTensileStrength")]
         public double PeakTensileStrength
         {
             get => _peakTensileStrength;
@@ -231,7 +231,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Vertical Stress Ratio", "(0,inf)", Unit.UnitType.DIMENSIONLESS, "VerticalStressResidual")]
+        [DisplayProperty("Residual Vertical Stress Ratio", "(0,inf)", Unit.UnitType.UNITLESS, "VerticalStressResidual")]
         public double VerticalStressResidual
         {
             get => _verticalStressResidual;
@@ -246,7 +246,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Minimum Shear Strength", "(0,inf)", Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS, "MinShearStrengthResidual")]
+        [DisplayProperty("Residual Minimum Shear Strength", "(0,inf)", Unit.UnitType.UNITLESS, "MinShearStrengthResidual")]
         public double MinShearStrengthResidual
         {
             get => _minShearStrengthResidual;
@@ -261,7 +261,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Maximum Shear Strength", "[0,inf)", Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS, "MaxShearStrengthResidual")]
+        [DisplayProperty("Residual Maximum Shear Strength", "[0,inf)", Unit.UnitType.UNITLESS, "MaxShearStrengthResidual")]
         public double MaxShearStrengthResidual
         {
             get => _maxShearStrengthResidual;
@@ -276,7 +276,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Tensile Strength", "[0,inf)", Unit.UnitType.VERY_SMALL_POSITIVE_DIMENSIONLESS, "PeakTensileStrengthResidual")]
+        [DisplayProperty("Residual Tensile Strength", "[0,inf)", Unit.UnitType.UNITLESS, "PeakTensileStrengthResidual")]
         public double PeakTensileStrengthResidual
         {
             get => _peakTensileStrengthResidual;

@@ -149,7 +149,7 @@ namespace RS3
             var faceSubEntityPieces = new List<EntityPiece>();
             foreach (var piece in subEntityPieces)
             {
-                if(piece.EntityLevel == EntityLevel.Face)
+                if(piece.EntityLevel == EntityLevel.FACE)
                 {
                     faceSubEntityPieces.Add(piece);
                 }

@@ -44,7 +44,7 @@ namespace RS3
 
         protected override bool getGWBCGeometryNodes(out IEnumerable<GWBCGeometryNode> gns)
         {
-            getGroundWaterBoundaryConditionGeometryNodeByType(GWBCType.WICK_DRAIN, out gns);
+            getGroundWaterBoundaryConditionGeometryNodeByType(GWBCType.UnknownElementFormulation, out gns);
             // Wick drains applied on edges are left for UnknownBCLineElementWriter, so each drain
             // is written by exactly one of the two writers.
             gns = gns?.Where(gn => gn != null && gn.AppliedOn == EntityLevel.FACE);
@@ -60,7 +60,7 @@ namespace RS3
 
             // A face lookup that succeeds but maps no faces counts as failure, unlike the edge
             // writer, which accepts an empty edge list.
-            return FEMesh != null && gn != null && FEMesh.GetFacesOn(gn, ref geoms) && geoms.Any();
+            return FEMesh != null && gn != null && FEMesh.GetFacesOn(gn, out geoms) && geoms.Any();
         }
 
         protected override bool getConnectedSolidElementIDs(List<int> geom, ComputeFileWriter.BoundaryOnSide bos, out IReadOnlyList<int> eids)
@@ -112,7 +112,7 @@ namespace RS3
 
         protected override bool getGWBCGeometryNodes(out IEnumerable<GWBCGeometryNode> gns)
         {
-            getGroundWaterBoundaryConditionGeometryNodeByType(GWBCType.WICK_DRAIN, out gns);
+            getGroundWaterBoundaryConditionGeometryNodeByType(GWBCType.UnknownElementFormulation, out gns);
             // Only edge-level wick drains are taken here; face-level ones belong to
             // UnknownBCPlaneElementWriter.
             gns = gns?.Where(gn => gn != null && gn.AppliedOn == EntityLevel.EDGE);
@@ -126,7 +126,7 @@ namespace RS3
 
             // Success depends on GetEdgesOn alone, so an empty edge list is still reported as
             // found.
-            return FEMesh != null && gn != null && FEMesh.GetEdgesOn(gn, ref edges);
+            return FEMesh != null && gn != null && FEMesh.GetEdgesOn(gn, out edges);
         }
 
         protected override bool getConnectedSolidElementIDs(List<int> geom, ComputeFileWriter.BoundaryOnSide bos, out IReadOnlyList<int> eids)
@@ -177,7 +177,7 @@ namespace RS3
                         GWBCData data = an?.AppliedProperty as GWBCData; 
                         if (data != null)
                         {
-                            if( data.type == GWBCType.FIXED_HEAD || data.type == GWBCType.TRANSIENT_HEAD)
+                            if( data.type == GWBCType.TotalHead || data.type == GWBCType.Transient)
                             {
                                 return data.is_seepage;
                             }
@@ -281,34 +281,34 @@ namespace RS3
 
             switch (type)
             {
-                case DisplacementType.DISPLACEMENT:
+                case DisplacementType.DISPLACE:
                     s = write_displacement(isRemoved, dv);
                     break;
-                case DisplacementType.RESTRAINT_NORMAL:
+                case DisplacementType.RESTRAIN_NORMAL:
                     s = write_restraint_normal(orientation, isRemoved);
                     break;
-                case DisplacementType.RESTRAINT_FREEALL:
+                case DisplacementType.FREE_XYZ:
                     s = "ux: free uy: free uz: free";
                     break;
-                case DisplacementType.RESTRAINT_X:
+                case DisplacementType.RESTRAIN_X:
                     s = "ux: fixed uy: free  uz: free";
                     break;
-                case DisplacementType.RESTRAINT_Y:
+                case DisplacementType.RESTRAIN_Y:
                     s = "ux: free uy: fixed uz: free";
                     break;
-                case DisplacementType.RESTRAINT_Z:
+                case DisplacementType.RESTRAIN_Z:
                     s = "ux: free uy: free uz: fixed";
                     break;
-                case DisplacementType.RESTRAINT_XY:
+                case DisplacementType.RESTRAIN_XY:
                     s = "ux: fixed  uy: fixed uz: free";
                     break;
-                case DisplacementType.RESTRAINT_XZ:
+                case DisplacementType.RESTRAIN_XZ:
                     s = "ux: fixed uy: free uz: fixed";
                     break;
-                case DisplacementType.RESTRAINT_ZY:
+                case DisplacementType.RESTRAIN_YZ:
                     s = "ux: free uy: fixed  uz: fixed";
                     break;
-                case DisplacementType.RESTRAINT_FIXED:
+                case DisplacementType.RESTRAIN_XYZ:
                     s = "ux: fixed uy: fixed uz: fixed";
                     break;
                 // Unhandled types produce an empty record, which is still stored for the node.
@@ -367,15 +367,15 @@ namespace RS3
 
                 z = dv.Item3.Displacement;
 
-                // An axis whose type is ANY is written as "fixed" even when a displacement value
-                // is set; the value is written only when the axis is neither free nor ANY.
-                xfixed = (dv.Item1.displacement_axis_type == DisplacementAxisType.ANY);
-                yfixed = (dv.Item2.displacement_axis_type == DisplacementAxisType.ANY);
-                zfixed = (dv.Item3.displacement_axis_type == DisplacementAxisType.ANY);
+                // An axis whose type is FIXED is written as "fixed" even when a displacement
+                // value is set; the value is written only when the axis is neither free nor fixed.
+                xfixed = (dv.Item1.displacement_axis_type == DisplacementAxisType.FIXED);
+                yfixed = (dv.Item2.displacement_axis_type == DisplacementAxisType.FIXED);
+                zfixed = (dv.Item3.displacement_axis_type == DisplacementAxisType.FIXED);
 
             }
 
-            // Free takes precedence over fixed, so an axis flagged both free and ANY is written as
+            // Free takes precedence over fixed, so an axis flagged both free and fixed is written as
             // "free".
             if (free_x == true)
                 s += "ux: free ";

@@ -319,7 +319,7 @@ namespace RS3
                                     }
 
                                     StressComponents res = null;
-                                    if (_project.FldStress.StressType == FieldStress.FieldStressType.CONSTANT_STRESS)
+                                    if (_project.FldStress.StressType == FieldStress.FieldStressType.FIELD_STRESS_CONSTANT)
                                     {
                                         if (mat != null)
                                         {
@@ -462,7 +462,7 @@ namespace RS3
                         {
                             var _rs3 = _pan.AppliedProperty as RS3LoadConditions;
                             if (_rs3 != null)
-                                return _rs3.LoadTypeIndex == LoadConditions.LoadType.LOAD_POND_WATER;
+                                return _rs3.LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER;
                         }
                         return false;
                     })?.ToArray();

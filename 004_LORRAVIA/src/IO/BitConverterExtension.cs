@@ -5,12 +5,12 @@ using System.Text;
 using devDept.Geometry;
 
 namespace LORRAVIA.IO {
-  public class BitConverterExtension {
+  public static class BitConverterExtension {
     /// <summary>
     /// Converts string array to byte array by prefixing each array
     /// item with a byte size of UTF-8 encoded string
     /// </summary>
-    public static byte[] GetBytes( IEnumerable<string> strings ) {
+    public static byte[] GetBytes( this IEnumerable<string> strings ) {
       // Each item is a 4-byte length in machine byte order, then its UTF-8 bytes. For example,
       // "ab" becomes 2,0,0,0,'a','b' on little-endian machines.
       return strings.SelectMany(
@@ -20,11 +20,11 @@ namespace LORRAVIA.IO {
         }
       ).ToArray();
     }
-    public static byte[] GetBytes( string s ) {
+    public static byte[] GetBytes( this string s ) {
       var str_bytes = Encoding.UTF8.GetBytes( s );
       return BitConverter.GetBytes( str_bytes.Length ).Concat( str_bytes ).ToArray();
     }
-    public static string ToString( byte[] bytes, int start_index, out int byte_count ) {
+    public static string ToString( this byte[] bytes, int start_index, out int byte_count ) {
       var l = BitConverter.ToInt32( bytes, start_index );
       // The count includes the 4-byte length prefix, so the caller can add it to start_index to
       // reach the next item.
@@ -65,7 +65,7 @@ namespace LORRAVIA.IO {
     /// <summary>
     /// Converts single dimension array of ints to byte array
     /// </summary>
-    public static byte[] GetBytes( IEnumerable<int> array ) {
+    public static byte[] GetBytes( this IEnumerable<int> array ) {
       if( array == null ) {
         throw new ArgumentNullException( nameof( array ) );
       }
@@ -90,12 +90,12 @@ namespace LORRAVIA.IO {
     /// max item count is all the items starting from start index
     /// </summary>
     public static IEnumerable<string> ToStringArray(
-      byte[] bytes, int start = 0, int max_items = int.MaxValue
+      this byte[] bytes, int start = 0, int max_items = int.MaxValue
       ) {
       return _to_string_array( bytes, start, max_items ).Select( s => s.item );
     }
     public static IEnumerable<string> ToStringArray(
-      byte[] bytes, out int byte_count, int start = 0, int max_items = int.MaxValue
+      this byte[] bytes, out int byte_count, int start = 0, int max_items = int.MaxValue
       ) {
       var items = new List<string>();
       byte_count = 0;
@@ -126,7 +126,7 @@ namespace LORRAVIA.IO {
     /// <summary>
     /// Converts an array of bytes into int32 array
     /// </summary>
-    public static IEnumerable<int> ToInt32Array( byte[] bytes, int start_index = 0, int length_in_bytes = -1 ) {
+    public static IEnumerable<int> ToInt32Array( this byte[] bytes, int start_index = 0, int length_in_bytes = -1 ) {
       if( bytes == null ) {
         throw new ArgumentNullException( nameof( bytes ) );
       }

@@ -122,7 +122,7 @@ namespace LORRAVIA.Bolts
                 var intersType = ray_triangle_and_collinear_intersection_type(newStartPt.to_vector3(), boltVec_vector3, v1.to_vector3(), v2.to_vector3(), v3.to_vector3(),
                     out poi, 1e-9);
 
-                if (intersType != LORRAVIAIntersection.RayTriangleIntersectionType.MISS)
+                if (intersType != LORRAVIAIntersection.RayTriangleIntersectionType.None)
                 {
                     var faceNormal = ComputeTriangleNormal(v1, v2, v3);
 
@@ -176,31 +176,31 @@ namespace LORRAVIA.Bolts
             out Vector3 point_of_intersection, double epsilon = 1e-9)
         {
             point_of_intersection = default(Vector3);
-            if (LORRAVIAIntersection.ray_triangle(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon))
+            if (LORRAVIAIntersection.ray_triangle(origin, direction_normalized, v0, v1, v2, out point_of_intersection, epsilon))
             {
-                return LORRAVIAIntersection.RayTriangleIntersectionType.INTERSECT;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.NonCollinear;
             }
 
             var edge1 = v1 - v0;
             var edge2 = v2 - v0;
             if (!LORRAVIAIntersection.point_plane(origin, edge1.cross(edge2), v0, epsilon))
             {
-                return LORRAVIAIntersection.RayTriangleIntersectionType.MISS;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.None;
             }
 
             if (LORRAVIAIntersection.point_triangle_assume_coplanar(origin, v0, v1, v2, epsilon))
             {
                 // An origin inside a coplanar triangle is itself the hit point.
                 point_of_intersection = origin;
-                return LORRAVIAIntersection.RayTriangleIntersectionType.ORIGIN_IN_TRIANGLE;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.RayOriginOnTriangle;
             }
 
-            if (!LORRAVIAIntersection.ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon))
+            if (!LORRAVIAIntersection.ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, out point_of_intersection, epsilon))
             {
-                return LORRAVIAIntersection.RayTriangleIntersectionType.MISS;
+                return LORRAVIAIntersection.RayTriangleIntersectionType.None;
             }
 
-            return LORRAVIAIntersection.RayTriangleIntersectionType.COLLINEAR;
+            return LORRAVIAIntersection.RayTriangleIntersectionType.RayOnTrianglePlaneAndCollinear;
         }
 
     }

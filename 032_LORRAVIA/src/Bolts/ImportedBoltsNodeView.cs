@@ -1,7 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using LORRAVIA.GeometryCreation;
 using System;
 using System.ComponentModel;
 using System.Drawing;

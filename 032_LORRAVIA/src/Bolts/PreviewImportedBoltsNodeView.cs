@@ -80,13 +80,13 @@ namespace LORRAVIA.Bolts
         {
             switch (e.Operation)
             {
-                case ImportedBoltPropertyChangedEventArgs.OperationEnum.Update:
+                case ImportedBoltPropertyChangedEventArgs.OperationEnum.CHANGE_PROPERTIES:
                     OnUpdateBoltEntitiesProperty(e.UpdatedBolts);
                     break;
-                case ImportedBoltPropertyChangedEventArgs.OperationEnum.Add:
+                case ImportedBoltPropertyChangedEventArgs.OperationEnum.ADD_BOLTS:
                     OnAddNewBoltEntities(e.UpdatedBolts);
                     break;
-                case ImportedBoltPropertyChangedEventArgs.OperationEnum.Remove:
+                case ImportedBoltPropertyChangedEventArgs.OperationEnum.REMOVE_BOLTS:
                     OnRemoveBoltEntities(e.UpdatedBolts.Select(pair => pair.Item1));
                     break;
                 default:

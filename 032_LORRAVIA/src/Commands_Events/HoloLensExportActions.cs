@@ -1,6 +1,3 @@
-using CADApplication;
-using CADApplication.Commands_Events;
-using CADModel;
 using CADViewerComProtocol;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -8,7 +5,6 @@ using devDept.Geometry;
 using devDept.Graphics;
 using EntityOperators;
 using Newtonsoft.Json;
-using LORRAVIA.Main_Functions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -74,7 +70,7 @@ namespace LORRAVIA.Commands_Events
                     og.model.units = view.Proj.Units.Name;
                     og.model.text = GetEntityName(gnv);
                     og.model.guid = gnv.getUIDFromModel();
-                    og.model.modelType = IsEntityResults(gnv) ? UploadableModel.ModelType.RESULT : UploadableModel.ModelType.GEOMETRY;
+                    og.model.modelType = IsEntityResults(gnv) ? UploadableModel.ModelType.contourResults : UploadableModel.ModelType.geology;
                     // False so the viewer adds this model to what it already shows instead of
                     // replacing it.
                     og.model.clearAll = false;
@@ -151,7 +147,7 @@ namespace LORRAVIA.Commands_Events
 
         protected virtual Entity ExtractEntityFromGnv(GeometryNodeView gnv)
         {
-            return gnv?.ViewedGeometry;
+            return gnv?.ViewedGeometry?.Entity;
         }
 
         protected virtual bool IsEntityResults(GeometryNodeView gnv)

@@ -49,8 +49,8 @@ namespace LORRAVIA.Contour
             return new LORRAVIAContourMesh(view_context, null, null)
             {
                 DrawMode = view_context.CADViewContext.ShowContourLines
-                    ? ContourDrawMode.WITHOUT_DEPTH_OFFSET
-                    : ContourDrawMode.WITH_DEPTH_OFFSET,
+                    ? ContourDrawMode.FILLED_OUTLINES
+                    : ContourDrawMode.POLYGONS,
                 DrawContours = true,
             };
         }

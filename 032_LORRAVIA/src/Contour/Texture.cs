@@ -26,7 +26,7 @@ namespace LORRAVIA.Contour
         {
             // The range is widened by an epsilon so that values exactly at min or max still count
             // as inside.
-            contour_range.getMinMaxFromSource(ref _min, ref _max);
+            contour_range.getMinMaxFromSource(out _min, out _max);
             double epsilon = GetEpsilon();
             _max += epsilon;
             _min -= epsilon;

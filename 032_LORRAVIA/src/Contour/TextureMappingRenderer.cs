@@ -2,6 +2,7 @@ using devDept.Eyeshot;
 using devDept.Graphics;
 using EntityOperators;
 using LORRAVIA.Properties;
+using OpenGL;
 using System;
 using System.Text;
 

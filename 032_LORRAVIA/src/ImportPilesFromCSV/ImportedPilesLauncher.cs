@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.ImportStructuralElementsFromCSV;
-using LORRAVIA.ImportStructuralElementsFromCSV.LineSegmentEdit;
 using LORRAVIA.Piles;
 using LORRAVIA.View.ImportStructuralElementsFromCSV;
 using LORRAVIA.ViewModel.Piles;
@@ -47,7 +46,7 @@ namespace LORRAVIA.ImportPilesFromCSV
             // types in the collection are dropped.
             var pfpData = new List<PropertyData>(propsLibrary.SourceCollection.OfType<PFPData>());
             var step1Vm = new CSVFileImportAndOptionSelectionVMPiles(isMultiStage);
-            var wizardVm = new ImportStructuralElementsFromCSVWizardVM(proj, step1Vm, "Pile Property", "Imported Piles", pfpData, isMultiStage, null, LineSegmentStructuralElementForImport.Pile);
+            var wizardVm = new ImportStructuralElementsFromCSVWizardVM(proj, step1Vm, "Pile Property", "Imported Piles", pfpData, isMultiStage, null, LineSegmentStructuralElementForImport.Piles);
             var view = new ImportStructuralElementsFromCSVWizard(wizardVm);
             // The previous operation is captured before overwriting so Closing can restore it,
             // whatever the wizard result.
@@ -154,7 +153,7 @@ namespace LORRAVIA.ImportPilesFromCSV
             var tolerance = System.Math.Max(0, System.Math.Min(100, snapping.SnapTolerance));
             // Vertical snapping maps to direction-and-distance; every other option falls back to
             // shortest distance.
-            var method = snapping.SnapMethod == SnapMethod.Vertically ? LineSegmentSnapMethod.DirectionAndDistance : LineSegmentSnapMethod.ShortesDistance;
+            var method = snapping.SnapMethod == LineSegmentSnapMethodType.Direction ? LineSegmentSnapMethod.LineSegmentDirection : LineSegmentSnapMethod.ClosestPoint;
 
             var segments = entries.Select(e => e.Geometry).ToList();
             var result = LineSegmentSnapping.SnapLineSegments(segments, rTreeMesh, tolerance, method,

@@ -88,7 +88,7 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
                 string propertyName,
                 bool isMultiStage,
                 IPropertyFromRowResolver propertyFromRowResolver = null,
-            LineSegmentStructuralElementForImport structuralElementType = LineSegmentStructuralElementForImport.ExcavationSupport)
+            LineSegmentStructuralElementForImport structuralElementType = LineSegmentStructuralElementForImport.Bolts)
         {
             _proj = project;
             _stages = project.Stages;

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Documents.DocumentStructures;
 using System.Windows.Input;
 using Microsoft.Win32;
-using LORRAVIA.Collections.Generic;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.UserInterface;
 

@@ -1,10 +1,8 @@
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
-using LORRAVIA.CSVTemplate;
 using LORRAVIA.ViewModel.ImportStructuralElementsFromCSV;
 using System.Runtime.CompilerServices;
-using LORRAVIA.CollectionExtensions;
 using LORRAVIA.ImportStructuralElementsFromCSV;
 using static LORRAVIA.ImportStructuralElementsFromCSV.PreviewedLineSegmentsCollectionEntity;
 

@@ -1,4 +1,3 @@
-using LORRAVIA.CSVTemplate;
 using System.Collections.Generic;
 
 namespace LORRAVIA.ImportStructuralElementsFromCSV

@@ -58,7 +58,7 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
 			string propertyName,
 			List<PropertyData> propertyLibrary,
 			bool isMultiStage, IPropertyFromRowResolver propertyFromRowResolver = null,
-			LineSegmentStructuralElementForImport structuralElementType = LineSegmentStructuralElementForImport.Rockbolt)
+			LineSegmentStructuralElementForImport structuralElementType = LineSegmentStructuralElementForImport.Bolts)
 		{
 			_proj = project ?? throw new ArgumentNullException(nameof(project));
 			_propertyColumnHeader = propertyColumnHeader ?? throw new ArgumentNullException(nameof(propertyColumnHeader));
@@ -274,11 +274,11 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
 					if (ImporterConstructorViewModel == null)
 					{
 						string[] columns = GetColumnOptions().GetSelectedOptionNames().ToArray();
-						// The header is taken as row 1, and PreviewLimit at int.MaxValue lets
-						// every row be previewed rather than a sample.
+						// Reading starts at row 1, and PreviewLimit at int.MaxValue lets every
+						// row be previewed rather than a sample.
 						ImporterConstructorViewModel = new CSVImporterConstructor(
 							Step1ViewModel.FileName,
-							headerRow: 1,
+							startRow: 1,
 							columns)
 						{
 							PreviewLimit = int.MaxValue

@@ -9,7 +9,7 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
         public LineSegmentPointsDataGridViewModel(
             DelayedObservableCollection<LineSegmentStartTrendPlungeLengthPoint> dataPoints,
             Dictionary<string, Tuple<string, int, bool>> columns) 
-            : base(dataPoints, columns, defaultFileName:"", showAddColumnButton:true, loadFileBrowserFilter:"Text files (*.csv, *.txt)|*.csv;*.txt|All Files (*.*)|*.*", useSeconds:false)
+            : base(dataPoints, columns, title:"", has_sets:true, filter:"Text files (*.csv, *.txt)|*.csv;*.txt|All Files (*.*)|*.*", ask_for_file_location:false)
         {
         }
 

@@ -148,8 +148,8 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
         {
             var result = StagingSettingsValidator.Validate(
                 stages,
-                InstallStageComboData.DisplayData,
-                RemovalStageComboData.DisplayData);
+                InstallStageComboData.DisplayData as Stage,
+                RemovalStageComboData.DisplayData as Stage);
 
             // A null or empty reason counts as valid. The reason is stored as an empty string
             // rather than null.

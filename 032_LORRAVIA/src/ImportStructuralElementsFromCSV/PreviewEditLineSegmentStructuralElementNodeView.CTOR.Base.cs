@@ -7,7 +7,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using OpenGL;
-using static LORRAVIA.CSVControls.StructuralElementLineSegment;
 using Color = System.Drawing.Color;
 
 namespace LORRAVIA.ImportStructuralElementsFromCSV {

@@ -93,13 +93,13 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
             // Unknown operations are ignored.
             switch (e.Operation)
             {
-                case LineSegmentPreviewPropertyChangedEventArgs.OperationEnum.Add:
+                case LineSegmentPreviewPropertyChangedEventArgs.OperationEnum.ADD:
                     OnAddNewSegmentEntities(e.UpdatedEntries);
                     break;
-                case LineSegmentPreviewPropertyChangedEventArgs.OperationEnum.Remove:
-                    OnRemoveSegmentEntities(e.UpdatedEntries.Select(x => x.Index));
+                case LineSegmentPreviewPropertyChangedEventArgs.OperationEnum.REMOVE:
+                    OnRemoveSegmentEntities(e.UpdatedEntries.Select(x => x.index));
                     break;
-                case LineSegmentPreviewPropertyChangedEventArgs.OperationEnum.PropertyChanged:
+                case LineSegmentPreviewPropertyChangedEventArgs.OperationEnum.CHANGE_PROPERTIES:
                     OnUpdateSegmentEntitiesProperty(e.UpdatedEntries);
                     break;
                 default:

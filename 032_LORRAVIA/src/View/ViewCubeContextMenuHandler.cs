@@ -1,5 +1,4 @@
-using LORRAVIA.ActionList;
-using LORRAVIA.Render;
+using Render;
 using System;
 using System.Linq;
 using System.Windows.Forms;

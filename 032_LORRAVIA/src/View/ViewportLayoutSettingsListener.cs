@@ -1,6 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Graphics;
-using LORRAVIA.Render;
+using Render;
 using System;
 
 namespace LORRAVIA.View

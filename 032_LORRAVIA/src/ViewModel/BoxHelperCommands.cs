@@ -14,10 +14,7 @@ using EntityOperators;
 using Dallatix;
 using System.Windows.Forms;
 using static LORRAVIA.PrimitiveBoxControlsVM;
-using ModelView;
-using static Render.Rendering3D;
 using Eyeshot3DView;
-using CM2Util;
 using Render;
 
 namespace LORRAVIA.ViewModel
@@ -269,7 +266,7 @@ namespace LORRAVIA.ViewModel
                         // trigger DataChanged and rebuild the box from the partially updated
                         // dialog.
                         boxWin.suppressChanges();
-                        if (boxWin.SelectedDefinitionMethod == PrimitiveBoxControlsVM.DefinitionMethods.DEFINED_BY_CENTER_LENGTHS)
+                        if (boxWin.SelectedDefinitionMethod == PrimitiveBoxControlsVM.DefinitionMethods.DEFINED_BY_DIMENSIONS)
                         {
                             boxWin.Center = center;
                             boxWin.BoxLength = dims[0];
@@ -394,7 +391,7 @@ namespace LORRAVIA.ViewModel
                         Transformation tempRotation;
                         // Whichever definition the user edited is the source. The other set of
                         // fields is derived from it so that both stay consistent.
-                        if (win.SelectedDefinitionMethod == PrimitiveBoxControlsVM.DefinitionMethods.DEFINED_BY_CENTER_LENGTHS)
+                        if (win.SelectedDefinitionMethod == PrimitiveBoxControlsVM.DefinitionMethods.DEFINED_BY_DIMENSIONS)
                         {
                             Vector3D dims = new Vector3D(win.BoxLength / 2, win.BoxWidth / 2, win.BoxHeight / 2);
                             win.Corner0 = win.Center - dims;

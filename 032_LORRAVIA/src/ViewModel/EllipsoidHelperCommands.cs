@@ -8,12 +8,6 @@ using static devDept.Eyeshot.ObjectManipulator;
 using devDept.Geometry;
 using EntityOperators;
 using Eyeshot3DView;
-using LORRAVIA.Model.Modifiers;
-using LORRAVIA.ModellingModel;
-using LORRAVIA.ModellingModel.Geom;
-using LORRAVIA.Preview;
-using RFCApplication;
-using RFCCore.Drawing;
 
 namespace LORRAVIA.ViewModel
 {

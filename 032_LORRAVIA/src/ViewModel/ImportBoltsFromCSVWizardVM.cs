@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using LORRAVIA.CSVControls;
 using LORRAVIA.GenericViewModel;
-using LORRAVIA.Project;
 using LORRAVIA.ViewModel.ImportBoltsFromCSVFile;
 
 namespace LORRAVIA.ViewModel
@@ -196,7 +195,7 @@ namespace LORRAVIA.ViewModel
                 {
                     // When neither start/end nor start/orientation is selected, the option set
                     // earlier is kept. It defaults to trend/plunge/length.
-                    _importOptionType = FileImportAndOptionSelectionViewModel.OrientationType == CSVFileImportAndOptionSelectionVM.OrientationOptionType.PLUNGE_TREND
+                    _importOptionType = FileImportAndOptionSelectionViewModel.OrientationType == Orientation.TREND_PLUNGE
                         ? CSVImportOptionType.START_TREND_PLUNGE_LENGTH
                         : CSVImportOptionType.START_VECTOR_LENGTH;
                 }

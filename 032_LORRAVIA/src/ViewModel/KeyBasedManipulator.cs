@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using static LORRAVIA.ViewModel.MouseBasedManipulator;
+using static LORRAVIA.MouseBasedManipulator;
 using Eyeshot = devDept.Eyeshot;
 using Geometry = devDept.Geometry;
 using Entities = devDept.Eyeshot.Entities;
@@ -160,7 +160,7 @@ namespace LORRAVIA.ViewModel
             initialZAxis = new Geometry.Vector3D(this.shapeZAxis.X, this.shapeZAxis.Y, this.shapeZAxis.Z);
 
             // Every new action starts unconstrained.
-            manipulator.Direction = ManipDirection.Default;
+            manipulator.Direction = ManipDirection.ScreenNormal;
 
         }
         /// <summary>
@@ -265,15 +265,15 @@ namespace LORRAVIA.ViewModel
                     Color green = Color.Green;
                     Color blue = Color.Blue;
                     Color color;
-                    if (manipulator.Direction == ManipDirection.RedX)
+                    if (manipulator.Direction == ManipDirection.X)
                     {
                         color = red;
                     }
-                    else if (manipulator.Direction == ManipDirection.GreenY)
+                    else if (manipulator.Direction == ManipDirection.Y)
                     {
                         color = green;
                     }
-                    else if (manipulator.Direction == ManipDirection.BlueZ)
+                    else if (manipulator.Direction == ManipDirection.Z)
                     {
                         color = blue;
                     }
@@ -338,24 +338,24 @@ namespace LORRAVIA.ViewModel
                 {
                     // Pressing the same axis key again toggles back to unconstrained movement.
                     case 'x': // align x-axis after the first click
-                        if (manipulator.Direction == ManipDirection.RedX)
-                            manipulator.Direction = ManipDirection.Default;
+                        if (manipulator.Direction == ManipDirection.X)
+                            manipulator.Direction = ManipDirection.ScreenNormal;
                         else
-                            manipulator.Direction = ManipDirection.RedX;
+                            manipulator.Direction = ManipDirection.X;
 
                         break;
                     case 'y': // align y-axis after the first click
-                        if (manipulator.Direction == ManipDirection.GreenY)
-                            manipulator.Direction = ManipDirection.Default;
+                        if (manipulator.Direction == ManipDirection.Y)
+                            manipulator.Direction = ManipDirection.ScreenNormal;
                         else
-                            manipulator.Direction = ManipDirection.GreenY;
+                            manipulator.Direction = ManipDirection.Y;
 
                         break;
                     case 'z': // align z-axis after the first click
-                        if (manipulator.Direction == ManipDirection.BlueZ)
-                            manipulator.Direction = ManipDirection.Default;
+                        if (manipulator.Direction == ManipDirection.Z)
+                            manipulator.Direction = ManipDirection.ScreenNormal;
                         else
-                            manipulator.Direction = ManipDirection.BlueZ;
+                            manipulator.Direction = ManipDirection.Z;
 
                         break;
                     case 'o':
@@ -368,14 +368,14 @@ namespace LORRAVIA.ViewModel
                         manipulator.Direction = ManipDirection.XZPlane;
                         break;
                     case 'd': // reset 
-                        manipulator.Direction = ManipDirection.Default;
+                        manipulator.Direction = ManipDirection.ScreenNormal;
                         break;
                     case (char)Keys.Escape:
                     case 'c':
                         CancelTransform();
                         break;
                     default:
-                        manipulator.Direction = ManipDirection.Default;
+                        manipulator.Direction = ManipDirection.ScreenNormal;
                         break;
                 }
 
@@ -402,15 +402,15 @@ namespace LORRAVIA.ViewModel
             Color green = Color.Green;
             Color blue = Color.Blue;
             Color color;
-            if (manipulator.Direction == ManipDirection.RedX)
+            if (manipulator.Direction == ManipDirection.X)
             {
                 color = red;
             }
-            else if (manipulator.Direction == ManipDirection.GreenY)
+            else if (manipulator.Direction == ManipDirection.Y)
             {
                 color = green;
             }
-            else if (manipulator.Direction == ManipDirection.BlueZ)
+            else if (manipulator.Direction == ManipDirection.Z)
             {
                 color = blue;
             }
@@ -474,9 +474,9 @@ namespace LORRAVIA.ViewModel
                 // The manipulator reports distance without a sign. A minus is shown when the
                 // cursor lies below the start on the locked axis. With no axis locked, the
                 // distance is always shown as positive.
-                if ((manipulator.Direction == ManipDirection.RedX && TextPoint.X < manipulator.initialPosition.X)
-                    || (manipulator.Direction == ManipDirection.GreenY && TextPoint.Y < manipulator.initialPosition.Y)
-                    || (manipulator.Direction == ManipDirection.BlueZ && TextPoint.Z < manipulator.initialPosition.Z))
+                if ((manipulator.Direction == ManipDirection.X && TextPoint.X < manipulator.initialPosition.X)
+                    || (manipulator.Direction == ManipDirection.Y && TextPoint.Y < manipulator.initialPosition.Y)
+                    || (manipulator.Direction == ManipDirection.Z && TextPoint.Z < manipulator.initialPosition.Z))
                 {
                     DisplayText = "Distance: -" + String.Format("{0:0.00}", manipulator.TranslateDistance);
                 }
@@ -635,7 +635,7 @@ namespace LORRAVIA.ViewModel
         /// </summary>
         private void CancelTransform()
         {
-            manipulator.Direction = ManipDirection.Default;
+            manipulator.Direction = ManipDirection.ScreenNormal;
 
             shapeXAxis = this.initialXAxis.Clone() as Geometry.Vector3D;
             shapeYAxis = this.initialYAxis.Clone() as Geometry.Vector3D;

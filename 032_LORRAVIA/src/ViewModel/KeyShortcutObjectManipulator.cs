@@ -99,7 +99,7 @@ namespace LORRAVIA.ViewModel
             ioc.DraggingObject.DrawCenterBall();
         }
 
-        protected abstract void AddLabel(TransformationEventArgs args);
+        protected abstract void AddLabel(KeyBasedManipulator.TransformationEventArgs args);
 
         /// <summary>
         /// Order matters: the window's key handler is detached first so keys go only to the
@@ -125,8 +125,8 @@ namespace LORRAVIA.ViewModel
             ioc.DraggingObject.ObjectManipulator.Visible = false;
             ioc.DraggingObject.IsHidden = true;
             ioc.DraggingObject.IndexLocked = true;
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if (args != null && args.Rotation)
             {
                 ioc.DraggingObject.IsRotating = true;
@@ -166,8 +166,8 @@ namespace LORRAVIA.ViewModel
         /// </summary>
         protected virtual void OnPreview(object sender, EventArgs e)
         {
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if(args != null)
             {
                 if(!args.Rotation)
@@ -207,7 +207,7 @@ namespace LORRAVIA.ViewModel
             {
                 project.ActiveOperation = prevOperation;
             }
-            if (e is TransformationEventArgs)
+            if (e is KeyBasedManipulator.TransformationEventArgs)
             {
                 ioc.DraggingObject.IsHidden = false;
                 ioc.DraggingObject.IndexLocked = false;
@@ -231,8 +231,8 @@ namespace LORRAVIA.ViewModel
             {
                 project.ActiveOperation = prevOperation;
             }
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if (args != null)
             {
                 for (int i = 0; i < ioc.DraggingObject.UnRotatedCoordinates.Count(); i++)

@@ -1,4 +1,3 @@
-using CADModel;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.UserInterface;
 using System;

@@ -69,8 +69,8 @@ namespace LORRAVIA.ViewModel
 
         protected override void OnPreview(object sender, EventArgs e)
         {
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if (args != null)
             {
                 base.OnPreview(sender, e);
@@ -95,7 +95,7 @@ namespace LORRAVIA.ViewModel
         /// Adds lines to DisplayText for the current mode and shows them as a red label at
         /// TextPoint. Rotation is checked before IsScaled, so a rotation always shows the normal.
         /// </summary>
-        protected override void AddLabel(TransformationEventArgs args)
+        protected override void AddLabel(KeyBasedManipulator.TransformationEventArgs args)
         {
             PlaneWindow plane;
             plane = win as PlaneWindow;
@@ -138,8 +138,8 @@ namespace LORRAVIA.ViewModel
                     plane_window = win as PlaneWindow;
                     if (plane_window != null)
                     {
-                        TransformationEventArgs args;
-                        args = e as TransformationEventArgs;
+                        KeyBasedManipulator.TransformationEventArgs args;
+                        args = e as KeyBasedManipulator.TransformationEventArgs;
                         if (args != null)
                         {
                             base.OnCommit(sender, e);
@@ -167,7 +167,7 @@ namespace LORRAVIA.ViewModel
         {
             DraggingPlane plane;
             plane = ioc.DraggingObject as DraggingPlane;
-            if (plane != null && e is TransformationEventArgs)
+            if (plane != null && e is KeyBasedManipulator.TransformationEventArgs)
             {
                 base.OnCancel(sender, e);
                 plane.UsingInteractive = false;
@@ -216,8 +216,8 @@ namespace LORRAVIA.ViewModel
 
         protected override void OnPreview(object sender, EventArgs e)
         {
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if (args != null)
             {
                 base.OnPreview(sender, e);
@@ -226,7 +226,7 @@ namespace LORRAVIA.ViewModel
             }
         }
 
-        protected override void AddLabel(TransformationEventArgs args)
+        protected override void AddLabel(KeyBasedManipulator.TransformationEventArgs args)
         {
             BoxWindow box;
             box = win as BoxWindow;
@@ -256,8 +256,8 @@ namespace LORRAVIA.ViewModel
 
         protected override void OnCommit(object sender, EventArgs e)
         {
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if (args != null)
             {
                 base.OnCommit(sender, e);
@@ -280,7 +280,7 @@ namespace LORRAVIA.ViewModel
 
         protected override void OnCancel(object sender, EventArgs e)
         {
-            if (e is TransformationEventArgs)
+            if (e is KeyBasedManipulator.TransformationEventArgs)
             {
                 base.OnCancel(sender, e);
                 BoxHelperCommands.ObjectManipulatorMouseUp(null, null);

@@ -45,8 +45,8 @@ namespace LORRAVIA.ViewModel
 
         protected override void OnPreview(object sender, EventArgs e)
         {
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if (args != null)
             {
                 base.OnPreview(sender, e);
@@ -77,7 +77,7 @@ namespace LORRAVIA.ViewModel
             }
         }
 
-        protected override void AddLabel(TransformationEventArgs args)
+        protected override void AddLabel(KeyBasedManipulator.TransformationEventArgs args)
         {
             if (this.win is PrimitiveSphereWindow sphere)
             {
@@ -100,7 +100,7 @@ namespace LORRAVIA.ViewModel
         {
             DraggingSphere drag;
             drag = ioc.DraggingObject as DraggingSphere;
-            if (drag != null && e is TransformationEventArgs)
+            if (drag != null && e is KeyBasedManipulator.TransformationEventArgs)
             {
                 base.OnCommit(sender, e);
                 drag.UsingInteractive = false;
@@ -116,7 +116,7 @@ namespace LORRAVIA.ViewModel
         {
             DraggingSphere drag;
             drag = ioc.DraggingObject as DraggingSphere;
-            if (drag != null && e is TransformationEventArgs)
+            if (drag != null && e is KeyBasedManipulator.TransformationEventArgs)
             {
                 base.OnCancel(sender, e);
                 PrimitiveSphereWindow sphere;
@@ -170,8 +170,8 @@ namespace LORRAVIA.ViewModel
 
         protected override void OnPreview(object sender, EventArgs e)
         {
-            TransformationEventArgs args;
-            args = e as TransformationEventArgs;
+            KeyBasedManipulator.TransformationEventArgs args;
+            args = e as KeyBasedManipulator.TransformationEventArgs;
             if (args != null)
             {
                 base.OnPreview(sender, e);
@@ -193,7 +193,7 @@ namespace LORRAVIA.ViewModel
             }
         }
 
-        protected override void AddLabel(TransformationEventArgs args)
+        protected override void AddLabel(KeyBasedManipulator.TransformationEventArgs args)
         {
             if (this.win is PrimitiveEllipsoidWindow ellipsoid)
             {
@@ -223,7 +223,7 @@ namespace LORRAVIA.ViewModel
         {
             DraggingEllipsoid drag;
             drag = ioc.DraggingObject as DraggingEllipsoid;
-            if (drag != null && e is TransformationEventArgs)
+            if (drag != null && e is KeyBasedManipulator.TransformationEventArgs)
             {
                 base.OnCommit(sender, e);
                 drag.UsingInteractive = false;
@@ -243,7 +243,7 @@ namespace LORRAVIA.ViewModel
             {
                 DraggingEllipsoid drag;
                 drag = ioc.DraggingObject as DraggingEllipsoid;
-                if (drag != null && e is TransformationEventArgs)
+                if (drag != null && e is KeyBasedManipulator.TransformationEventArgs)
                 {
                     base.OnCancel(sender, e);
                     PrimitiveEllipsoidWindow ellipsoid_window;

@@ -42,9 +42,9 @@ namespace LORRAVIA.ViewModel
         bool _apply_symmetric_option = true;
         List<string> _extrusionTypes = new List<string>
         {
-           EnumExtension.GetDescription(SlopeWizardModel.SlopeWizardExtrusionType.NORMAL),
-           EnumExtension.GetDescription(SlopeWizardModel.SlopeWizardExtrusionType.NORMAL_REVERSED),
-           EnumExtension.GetDescription(SlopeWizardModel.SlopeWizardExtrusionType.CUSTOM_NORMAL)
+           EnumExtension.GetDescription(SlopeWizardModel.SlopeWizardExtrusionType.Y_AXIS),
+           EnumExtension.GetDescription(SlopeWizardModel.SlopeWizardExtrusionType.VECTOR),
+           EnumExtension.GetDescription(SlopeWizardModel.SlopeWizardExtrusionType.TREND)
         };
 
         SlopeWizard_MaterialPlane _materialPlaneSelectedItem = new SlopeWizard_MaterialPlane();
@@ -261,9 +261,9 @@ namespace LORRAVIA.ViewModel
             {
                 // Visible only for the three extrusion types offered in ExtrusionTypes, and only
                 // when the option is allowed.
-                if ((slope.extrusion_type != SlopeWizardModel.SlopeWizardExtrusionType.NORMAL &&
-                    slope.extrusion_type != SlopeWizardModel.SlopeWizardExtrusionType.NORMAL_REVERSED &&
-                    slope.extrusion_type != SlopeWizardModel.SlopeWizardExtrusionType.CUSTOM_NORMAL) ||
+                if ((slope.extrusion_type != SlopeWizardModel.SlopeWizardExtrusionType.Y_AXIS &&
+                    slope.extrusion_type != SlopeWizardModel.SlopeWizardExtrusionType.VECTOR &&
+                    slope.extrusion_type != SlopeWizardModel.SlopeWizardExtrusionType.TREND) ||
                     !allowSymmetricOption)
                 {
                     return Visibility.Collapsed;
@@ -701,7 +701,7 @@ namespace LORRAVIA.ViewModel
         {
             get
             {
-                return ExtrusionType == SlopeWizardModel.SlopeWizardExtrusionType.CUSTOM_NORMAL;
+                return ExtrusionType == SlopeWizardModel.SlopeWizardExtrusionType.TREND;
             }
         }
 

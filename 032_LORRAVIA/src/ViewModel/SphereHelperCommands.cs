@@ -90,7 +90,7 @@ namespace LORRAVIA.ViewModel
             }
             Spherecalc sphereCalc = new Spherecalc();
             Mesh sphereMesh = null;
-            if (win.Method == SphereCreationMethods.UseSlicesAndStacks)
+            if (win.Method == SphereCreationMethods.UV_SPHERE)
             {
                 // Slices below 3 or stacks below 2 also return null.
                 if (win.Slices >= 3 && win.Stacks >= 2)
@@ -101,7 +101,7 @@ namespace LORRAVIA.ViewModel
                         sphereMesh.Translate(center.X, center.Y, center.Z);
                     }
                 }
-            }else if(win.Method == SphereCreationMethods.Spherecalc)
+            }else if(win.Method == SphereCreationMethods.ICOSPHERE)
             {
                 sphereCalc.SetFunction(win.Clockwise, win.Recursion, (int)win.Shape);
                 using (new WaitCursor())

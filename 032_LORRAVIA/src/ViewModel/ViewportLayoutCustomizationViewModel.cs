@@ -14,7 +14,7 @@ using System.Windows.Forms.Integration;
 using System.Linq;
 using LORRAVIA.GenericViewModel;
 using DevExpress.Xpf.Docking.Base;
-using static LORRAVIA.ViewModel.ViewportLayoutSettings;
+using static LORRAVIA.ViewportLayoutSettings;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;

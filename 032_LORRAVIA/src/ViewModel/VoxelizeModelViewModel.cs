@@ -1,10 +1,7 @@
 using Render;
-using LORRAVIA.Geometry;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.UserInterface;
-using LORRAVIA.UserInterface.Command;
 using LORRAVIA.Vector.XYZ;
-using LORRAVIA.Voxelizer;
 using System;
 using System.Collections;
 using System.Collections.Generic;

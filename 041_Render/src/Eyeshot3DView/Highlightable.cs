@@ -14,9 +14,9 @@ namespace Eyeshot3DView
         void HLEdge(int eid);
 
         /// <summary>
-        /// The edge is given as a face index and edge index pair.
+        /// The edge is given by the indices of its two vertices.
         /// </summary>
-        void HLEdge((int fid, int eid) vv);
+        void HLEdge((int v1, int v2) vv);
     }
 
     /// <summary>
@@ -39,9 +39,9 @@ namespace Eyeshot3DView
         /// </summary>
         void DSLEdges(IEnumerable<int> eids);
 
-        void SLEdges(IEnumerable<(int fid, int eid)> vvs, bool clear = false);
+        void SLEdges(IEnumerable<(int v1, int v2)> vvs, bool clear = false);
 
-        void DSLEdges(IEnumerable<(int fid, int eid)> vvs);
+        void DSLEdges(IEnumerable<(int v1, int v2)> vvs);
     }
 
     /// <summary>

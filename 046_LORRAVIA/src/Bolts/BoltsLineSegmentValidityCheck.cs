@@ -49,9 +49,9 @@ namespace LORRAVIA.Bolts
             var fcnRunner = new FastWindingNumber();
             // A single Invalid side rejects the whole batch, because a partial answer would
             // misalign the pairwise indexing below.
-            if (!fcnRunner.Initialize(_shell.Triangles, _shell.Vertices, WindingNumberBase.Topology.TetrahedronMesh) ||
+            if (!fcnRunner.Initialize(_shell.Triangles, _shell.Vertices, WindingNumberBase.Topology.Unknown) ||
                 !fcnRunner.Run(queryPTs) || !fcnRunner.Sidedness(out var sideness) ||
-                sideness.Any(s=> s == WindingNumberBase.Side.Invalid))
+                sideness.Any(s=> s == WindingNumberBase.Side.Unknown))
             {
                 Log = "Query sidedness in Fast Winding Number fails.";
                 return false; // Cannot determine within shell or not.
@@ -74,7 +74,7 @@ namespace LORRAVIA.Bolts
 
         private bool SegmentHeadValid(WindingNumberBase.Side sideness, Point3D headPos)
         {
-            return sideness == WindingNumberBase.Side.On || sideness == WindingNumberBase.Side.Within
+            return sideness == WindingNumberBase.Side.OnSurface || sideness == WindingNumberBase.Side.Inside
                 || IntersectedOnRTreeQueryMesh(headPos);// faster check then query RTree.
         }
 
@@ -90,7 +90,7 @@ namespace LORRAVIA.Bolts
         /// </summary>
         private static bool SegmentTailValid(WindingNumberBase.Side sideness)
         {
-            return sideness == WindingNumberBase.Side.Within;
+            return sideness == WindingNumberBase.Side.Inside;
         }
     }
 }

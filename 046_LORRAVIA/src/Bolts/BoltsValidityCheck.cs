@@ -64,7 +64,7 @@ namespace LORRAVIA.Bolts
 
             // Any Unknown side rejects the whole batch, because one unresolved point would leave a
             // bolt's result undefined.
-            if (!(fastWindingNumber.Initialize(_shell.Triangles, _shell.Vertices, FastWindingNumber.Topology.ConnectedFace)
+            if (!(fastWindingNumber.Initialize(_shell.Triangles, _shell.Vertices, FastWindingNumber.Topology.Unknown)
                   && fastWindingNumber.Run(queryPointsArray) &&
                   fastWindingNumber.Sidedness(out var sidenesses) &&
                   !sidenesses.Any(s => s == WindingNumberBase.Side.Unknown)))
@@ -99,7 +99,7 @@ namespace LORRAVIA.Bolts
 
         private bool BoltHeadValid(WindingNumberBase.Side sideness, Point3D boltHeadPos)
         {
-            return sideness == WindingNumberBase.Side.Positive || sideness == WindingNumberBase.Side.Boundary
+            return sideness == WindingNumberBase.Side.Inside || sideness == WindingNumberBase.Side.OnSurface
                                                                || IntersectedOnRTreeQueryMesh(boltHeadPos);
         }
 
@@ -124,7 +124,7 @@ namespace LORRAVIA.Bolts
 
         private static bool BoltTailValid(WindingNumberBase.Side sideness)
         {
-            return sideness == WindingNumberBase.Side.Boundary;
+            return sideness == WindingNumberBase.Side.OnSurface;
         }
     }
 }

@@ -312,7 +312,7 @@ namespace LORRAVIA.Bolts
                 var externalMesh = _queryMesh.Mesh;
                 var evalPts = elementDependentData.Select(e => e.GeomData.Start).ToArray();
                 var meshSidedness = new FastWindingNumber();
-                if (!meshSidedness.Initialize(externalMesh.Triangles, externalMesh.Vertices, FastWindingNumber.Topology.ManifoldWithOrWithoutBoundary) ||
+                if (!meshSidedness.Initialize(externalMesh.Triangles, externalMesh.Vertices, FastWindingNumber.Topology.Unknown) ||
                     !meshSidedness.Run(evalPts) ||
                     !meshSidedness.Sidedness(out List<FastWindingNumber.Side> sidedness))
                 {

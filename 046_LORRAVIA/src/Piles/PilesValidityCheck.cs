@@ -45,7 +45,7 @@ namespace LORRAVIA.Piles
 
             _fastWindingNumber = new IGLUtil.FastWindingNumber();
             // Set up once per checker, so every later validation runs against this shell.
-            if (!_fastWindingNumber.Initialize(_shellForFwn.Triangles, _shellForFwn.Vertices, IGLUtil.FastWindingNumber.Topology.TetrahedronSheath))
+            if (!_fastWindingNumber.Initialize(_shellForFwn.Triangles, _shellForFwn.Vertices, IGLUtil.FastWindingNumber.Topology.Unknown))
             {
                 throw new InvalidOperationException("Cannot initialize Fast Winding Number for external shell.");
             }
@@ -117,7 +117,7 @@ namespace LORRAVIA.Piles
             if (!_fastWindingNumber.Run(queryPoints)) return false;
             // Any point still in CURRENTLY_SETTING_UP fails the whole batch rather than just that
             // segment.
-            if (!_fastWindingNumber.Sidedness(out List<IGLUtil.WindingNumberBase.Side> sidedness) || sidedness.Any(s => s == IGLUtil.WindingNumberBase.Side.CURRENTLY_SETTING_UP)) return false;
+            if (!_fastWindingNumber.Sidedness(out List<IGLUtil.WindingNumberBase.Side> sidedness) || sidedness.Any(s => s == IGLUtil.WindingNumberBase.Side.Unknown)) return false;
 
             for (int i = 0; i < segmentList.Count; i++)
             {

@@ -47,7 +47,7 @@ namespace LORRAVIA.Terrain
             if (queryPt == null)
                 return false;
 
-            if (!processed.Convert<FastWindingNumber>(out var solver) ||
+            if (!processed.Convert<FastWindingNumber>(out FastWindingNumber solver) ||
                 !solver.Run(new[] { queryPt }))
                 return false;
 

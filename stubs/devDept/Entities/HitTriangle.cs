@@ -18,6 +18,9 @@ namespace devDept.Eyeshot.Entities
 
         public int TriangleIndex { get; }
 
+        /// <summary>For a Solid, the portion the triangle belongs to; 0 for a Mesh.</summary>
+        public int FaceIndex { get; set; }
+
         public Point3D IntersectionPoint { get; }
 
         /// <summary>The distance from the start of the segment or ray to the intersection point.</summary>

@@ -16,6 +16,9 @@ namespace devDept.Geometry
         /// <summary>A plain triangle on the other triangle's vertex indices.</summary>
         public IndexTriangle(IndexTriangle another) : this(another.V1, another.V2, another.V3) { }
 
+        /// <summary>The three vertex indices in V1, V2, V3 order.</summary>
+        public int[] ToArray() => new[] { V1, V2, V3 };
+
         /// <summary>Reverses the winding (V2 and V3 swap), so the normal points the other way.</summary>
         public virtual void FlipNormal()
         {

@@ -2,7 +2,7 @@
 // texture coordinate indices (T1..T3) and normal indices (N1..N3) for its corners.
 namespace devDept.Geometry
 {
-    public class RichSmoothTriangle : RichTriangle
+    public class RichSmoothTriangle : RichTriangle, ITriangleSupportsNormals
     {
         public int N1 { get; set; }
 

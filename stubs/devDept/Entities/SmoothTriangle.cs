@@ -2,7 +2,7 @@
 // also holds, for each corner, the index of its normal in the mesh's normal array.
 namespace devDept.Geometry
 {
-    public class SmoothTriangle : IndexTriangle
+    public class SmoothTriangle : IndexTriangle, ITriangleSupportsNormals
     {
         public int N1 { get; set; }
 

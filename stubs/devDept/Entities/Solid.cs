@@ -80,6 +80,30 @@ namespace devDept.Eyeshot.Entities
 
             public int Id { get; set; }
 
+            /// <summary>The number of faces of the portion.</summary>
+            public int FaceCount => Faces?.Length ?? 0;
+
+            /// <summary>The contours of a face as closed paths: the outline, then the holes (its other contours).</summary>
+            public void GetFace(int index, out LinearPath outer, out LinearPath[] inner, double tolerance)
+            {
+                outer = null;
+                inner = new LinearPath[0];
+                if (Faces == null || index < 0 || index >= Faces.Length || Cycles == null || EdgeDatas == null || Vertices == null)
+                    return;
+                var rings = new List<LinearPath>();
+                for (int c = Faces[index].FirstContour, guard = 0; c >= 0 && c < Cycles.Length && guard <= Cycles.Length; c = Cycles[c].NextContour, guard++)
+                {
+                    List<Point3D> ring = CycleVertices(Cycles[c]).Select(v => (Point3D)Vertices[v].Clone()).ToList();
+                    if (ring.Count > 0)
+                        ring.Add((Point3D)ring[0].Clone());
+                    rings.Add(new LinearPath(ring));
+                }
+                if (rings.Count == 0)
+                    return;
+                outer = rings[0];
+                inner = rings.Skip(1).ToArray();
+            }
+
             /// <summary>The vertex indices of a cycle, walking its half-edges from the first.</summary>
             private List<int> CycleVertices(Cycle cycle)
             {
@@ -171,26 +195,26 @@ namespace devDept.Eyeshot.Entities
 
         public Solid() : base(entityNatureType.Surface)
         {
-            Portions = new Portion[0];
+            Portions = new List<Portion>();
             SmoothingAngle = Mesh.DefaultSmoothingAngle;
         }
 
         public Solid(bool smooth, TextureMappingData textureMapping, IList<Portion> portions) : this()
         {
             TextureMapping = textureMapping;
-            Portions = portions.ToArray();
+            Portions = portions.ToList();
             Regen(0);
         }
 
         /// <summary>Copy constructor: the portions are copied.</summary>
         public Solid(Solid another) : base(another)
         {
-            Portions = another.Portions.Select(p => (Portion)p.Clone()).ToArray();
+            Portions = another.Portions.Select(p => (Portion)p.Clone()).ToList();
             TextureMapping = another.TextureMapping;
             SmoothingAngle = another.SmoothingAngle;
         }
 
-        public Portion[] Portions { get; set; }
+        public List<Portion> Portions { get; set; }
 
         public TextureMappingData TextureMapping { get; set; }
 
@@ -198,7 +222,7 @@ namespace devDept.Eyeshot.Entities
         public double SmoothingAngle { get; set; }
 
         /// <summary>Whether every portion bounds a volume.</summary>
-        public bool IsClosed => Portions.Length > 0 && Portions.All(p => p.IsClosed);
+        public bool IsClosed => Portions.Count > 0 && Portions.All(p => p.IsClosed);
 
         /// <summary>The vertices of all portions.</summary>
         public override void Regen(double chordalErr)

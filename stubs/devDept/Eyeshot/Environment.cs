@@ -303,6 +303,12 @@ namespace devDept.Eyeshot
             return false;
         }
 
+        /// <summary>Intersects the screen ray with the plane of the given equation, as the overload above.</summary>
+        public bool ScreenToPlane(System.Drawing.Point mousePosition, PlaneEquation plane, out Point3D point)
+        {
+            return ScreenToPlane(mousePosition, new Plane(plane), out point);
+        }
+
         /// <summary>Maps a world point to the screen; there is no screen projection, so every point maps to the screen origin.</summary>
         public Point3D WorldToScreen(Point3D point)
         {

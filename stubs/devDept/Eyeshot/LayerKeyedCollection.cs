@@ -19,6 +19,12 @@ namespace devDept.Eyeshot
         Add(new Layer(name, color));
     }
 
+    /// <summary>Adds a layer of the given name and colour, shown or hidden.</summary>
+    public void Add(string name, Color color, bool visible)
+    {
+        Add(new Layer(name, color) { Visible = visible });
+    }
+
     public void AddRange(IEnumerable<Layer> layers)
     {
         foreach (Layer layer in layers)

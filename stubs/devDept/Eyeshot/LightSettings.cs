@@ -16,5 +16,9 @@ namespace devDept.Eyeshot
         public Color Color { get; set; } = Color.White;
 
         public Color Specular { get; set; } = Color.White;
+
+        public devDept.Graphics.lightType Type { get; set; } = devDept.Graphics.lightType.Directional;
+
+        public Vector3D Direction { get; set; } = new Vector3D(0, 0, -1);
     }
 }

@@ -46,6 +46,12 @@ namespace devDept.Graphics
             TextureImage = textureImage;
         }
 
+        /// <summary>A textured material from any image; the image is kept as a bitmap.</summary>
+        public Material(string name, Image textureImage)
+            : this(name, textureImage as Bitmap ?? (textureImage == null ? null : new Bitmap(textureImage)))
+        {
+        }
+
         public string Name { get; set; }
 
         public string Description { get; set; }

@@ -157,6 +157,8 @@ namespace devDept.Graphics
 
         public void DrawLines(IList<Point3D> points, float[] colors) { }
 
+        public void DrawLines(IList<Point3D> points, IList<Color> colors) { }
+
         public void DrawLineStrip(IList<Point3D> points) { }
 
     public void DrawLineLoop(IList<Point3D> points) { }

@@ -23,6 +23,8 @@ namespace System.Runtime.CompilerServices
     [global::System.AttributeUsage(global::System.AttributeTargets.Module, Inherited =false, AllowMultiple =false)]
     internal sealed partial class RefSafetyRulesAttribute : Attribute
     {
+        public readonly int Version;
+
         /// <summary>
         /// AttributeUsage allows one instance per module that is not inherited; the constructor
         /// keeps the version it is given.

@@ -5,15 +5,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
-using GUIHelper;
 using LORRAVIA.Bolts;
 using LORRAVIA.CSVControls;
 using LORRAVIA.GenericViewModel;
-using LORRAVIA.Mediator;
 using LORRAVIA.ViewModel.BoltUtilities;
-using LORRAVIA.DraftTools.IGLParser;
 using LORRAVIA.UserInterface;
-using LORRAVIA.GeomEntities;
 
 
 namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
@@ -76,7 +72,7 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 				}
 
 				var previewAction = new PreviewImportedBoltsAction(_tempGeom, previewBoltEntries, false);
-				_tempGeom.SetPreview(previewAction, previewInProgress: false, hidePrimaryGeometry: false,
+				_tempGeom.SetPreview(previewAction, clear_stack: false, update_stack: false,
 					out List<PrimitiveGeomNode> previewNodes);
 				// First() throws when no PreviewImportedBoltsGeometryNode comes back, so the null
 				// check below is only reached with a node present.
@@ -903,16 +899,16 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 					// any of these columns.
 					DataRows.Add(new StartEndRowProp(
 						rowIdx,
-						isRowValid: false,
+						isGeometryDataValid: false,
 						startX: geometryDataDictionary["Start X"],
 						startY: geometryDataDictionary["Start Y"],
 						startZ: geometryDataDictionary["Start Z"],
 						endX: geometryDataDictionary["End X"],
 						endY: geometryDataDictionary["End Y"],
 						endZ: geometryDataDictionary["End Z"],
-						boltDataInitial: importedBoltData,
-						installStageInitial: installStage,
-						removalStageInitial: removalStage,
+						boltData: importedBoltData,
+						installStage: installStage,
+						removalStage: removalStage,
 						boltCollectionView: _boltCollectionView,
 						stages: _stages));
 					// Rows built here start outside the preview, so they are counted as invalid.
@@ -944,16 +940,16 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 
 					DataRows.Add(new StartEndRowProp(
 						rowIdx,
-						isRowValid: false,
+						isGeometryDataValid: false,
 						startX: geometryDataDictionary["Start X"],
 						startY: geometryDataDictionary["Start Y"],
 						startZ: geometryDataDictionary["Start Z"],
 						endX: geometryDataDictionary["End X"],
 						endY: geometryDataDictionary["End Y"],
 						endZ: geometryDataDictionary["End Z"],
-						boltDataInitial: importedBoltData,
-						installStageInitial: installStage,
-						removalStageInitial: removalStage,
+						boltData: importedBoltData,
+						installStage: installStage,
+						removalStage: removalStage,
 						boltCollectionView: _boltCollectionView,
 						stages: _stages));
 					_invalidRows++;
@@ -962,22 +958,22 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 
 				var newRow = new StartEndRowProp(
 					rowIdx,
-					isRowValid: true,
+					isGeometryDataValid: true,
 					startX: geometryDataDictionary["Start X"],
 					startY: geometryDataDictionary["Start Y"],
 					startZ: geometryDataDictionary["Start Z"],
 					endX: geometryDataDictionary["End X"],
 					endY: geometryDataDictionary["End Y"],
 					endZ: geometryDataDictionary["End Z"],
-					boltDataInitial: importedBoltData,
-					installStageInitial: installStage,
-					removalStageInitial: removalStage,
+					boltData: importedBoltData,
+					installStage: installStage,
+					removalStage: removalStage,
 					boltCollectionView: _boltCollectionView,
 					stages: _stages);
 
 				DataRows.Add(newRow);
 					
-				// isRowValid was true, but the row can still be invalid, for example from a
+				// isGeometryDataValid was true, but the row can still be invalid, for example from a
 				// missing bolt or a stage entry, so the count is taken from the row.
 				if (!newRow.IsRowValid)
 				{
@@ -1051,16 +1047,16 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 
 				var newRow = new StartTrendPlungeLengthProp(
 					rowIdx,
-					isRowValid: allEntryIsValid,
+					isGeometryDataValid: allEntryIsValid,
 					startX: geometryDataDictionary["Start X"],
 					startY: geometryDataDictionary["Start Y"],
 					startZ: geometryDataDictionary["Start Z"],
 					trend: geometryDataDictionary["Trend"],
 					plunge: geometryDataDictionary["Plunge"],
 					length: geometryDataDictionary["Length"],
-					boltDataInitial: importedBoltData,
-					installStageInitial: installStage,
-					removalStageInitial: removalStage,
+					boltData: importedBoltData,
+					installStage: installStage,
+					removalStage: removalStage,
 					boltCollectionView: _boltCollectionView,
 					stages: _stages);
 
@@ -1159,17 +1155,17 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 
 				var newRow = new StartVectorLengthProp(
 					rowIdx,
-					isRowValid: lengthIsValid,
+					isGeometryDataValid: lengthIsValid,
 					startX: geometryDataDictionary["Start X"],
 					startY: geometryDataDictionary["Start Y"],
 					startZ: geometryDataDictionary["Start Z"],
-					directionX: geometryDataDictionary["Direction X"],
-					directionY: geometryDataDictionary["Direction Y"],
-					directionZ: geometryDataDictionary["Direction Z"],
+					dirX: geometryDataDictionary["Direction X"],
+					dirY: geometryDataDictionary["Direction Y"],
+					dirZ: geometryDataDictionary["Direction Z"],
 					length: geometryDataDictionary["Length"],
-					boltDataInitial: importedBoltData,
-					installStageInitial: installStage,
-					removalStageInitial: removalStage,
+					boltData: importedBoltData,
+					installStage: installStage,
+					removalStage: removalStage,
 					boltCollectionView: _boltCollectionView,
 					stages: _stages);
 

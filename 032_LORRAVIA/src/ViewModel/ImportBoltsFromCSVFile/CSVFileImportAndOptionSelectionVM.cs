@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Contracts.GenericView;
 using LORRAVIA.Bolts;
 using LORRAVIA.GenericViewModel;
 using LORRAVIA.UserInterface;

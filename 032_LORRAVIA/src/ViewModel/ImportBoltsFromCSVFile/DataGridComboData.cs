@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Contracts.GenericView;
 using LORRAVIA.Bolts;
 
 namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Contracts.GenericView;
 using devDept.Geometry;
 using LORRAVIA.Bolts;
 using LORRAVIA.GenericViewModel;

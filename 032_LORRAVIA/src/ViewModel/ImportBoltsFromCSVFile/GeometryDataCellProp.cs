@@ -1,4 +1,3 @@
-using Contracts.GenericView;
 using devDept.Geometry;
 using LORRAVIA.Bolts;
 

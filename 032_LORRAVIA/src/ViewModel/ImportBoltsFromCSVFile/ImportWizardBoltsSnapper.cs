@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA.Bolts;
-using RFCCore;
 
 namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 {

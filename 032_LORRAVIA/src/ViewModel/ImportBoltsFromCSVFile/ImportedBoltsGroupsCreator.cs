@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Contracts.GenericView;
 using devDept.Geometry;
 using LORRAVIA.Bolts;
 

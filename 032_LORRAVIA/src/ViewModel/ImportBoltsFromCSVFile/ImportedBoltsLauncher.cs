@@ -6,11 +6,9 @@ using System.Linq;
 using System.Windows;
 using devDept.Geometry;
 using LORRAVIA.Bolts;
-using LORRAVIA.Documents;
 using LORRAVIA.UserInterface;
 using LORRAVIA.View.ImportBoltsFromCSVFile;
 using LORRAVIA.ViewModel.ImportBoltsFromCSVFile;
-using RFCCore;
 
 namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using EntityOperators;
 using LORRAVIA.Bolts;
-using RFCCore;
-using LORRAVIA.BoltProperties;
 using LORRAVIA.GenericViewModel;
 
 namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile

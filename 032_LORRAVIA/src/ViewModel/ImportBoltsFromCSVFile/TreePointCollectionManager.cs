@@ -4,6 +4,6 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile {
     /// <summary>
     /// Tree collection manager for trend/plunge rows.
     /// </summary>
-    public class TreePointCollectionManager : TreeCollectionManager<StartTrendPlungeLengthPoint> {
+    public class TreePointCollectionManager : TreeObservableCollectionManager<StartTrendPlungeLengthPoint> {
     }
 }

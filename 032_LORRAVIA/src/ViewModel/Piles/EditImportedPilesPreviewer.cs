@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using LORRAVIA.ImportStructuralElementsFromCSV;
-using LORRAVIA.ImportStructuralElementsFromCSV.LineSegmentEdit;
 using LORRAVIA.Piles;
 using System;
 using System.Collections.Generic;
@@ -41,8 +40,8 @@ namespace LORRAVIA.ViewModel.Piles
         {
             // The preview is built by the same action type as the committed node, so the shape,
             // caps and colours match.
-            var action = new PreviewEditImportedPileAction(_tempGeom, _segmentEntries, _previewPileProperty, _boundNode);
-            _tempGeom.SetPreview(action, zoom: false, screenRefresh: false, out List<PrimitiveGeomNode> previewedNodes);
+            var action = new PreviewEditImportedPileAction(_tempGeom, _segmentEntries, _previewPileProperty, _boundNode, false);
+            _tempGeom.SetPreview(action, clear_stack: false, update_stack: false, out List<PrimitiveGeomNode> previewedNodes);
             // Null is returned if the action produced no pile preview node.
             return previewedNodes.OfType<PreviewEditImportedPileGeometryNode>().FirstOrDefault();
         }

@@ -95,9 +95,9 @@ namespace LORRAVIA.ViewModel.Snapping
             // Clamping to 0..100 matches the range SnapPreviewContext checks, so out-of-range
             // settings never throw there.
             double tolerance = System.Math.Max(0, System.Math.Min(100, _snapSettingVM.SnapTolerance));
-            LineSegmentSnapMethod method = _snapSettingVM.SnapMethod == SnapMethod.Vertically
-                ? LineSegmentSnapMethod.DirectionAndDistance
-                : LineSegmentSnapMethod.ShortesDistance;
+            LineSegmentSnapMethod method = _snapSettingVM.SnapMethod == LORRAVIA.ImportStructuralElementsFromCSV.LineSegmentSnapMethodType.Direction
+                ? LineSegmentSnapMethod.LineSegmentDirection
+                : LineSegmentSnapMethod.ClosestPoint;
             bool removeUnsnapped = _snapSettingVM.RemoveUnsnappedSegments;
 
             var context = new SnapPreviewContext(
@@ -134,7 +134,7 @@ namespace LORRAVIA.ViewModel.Snapping
             }
 
             double snapTol = System.Math.Max(0, System.Math.Min(100, _snapSettingVM.SnapTolerance));
-            LineSegmentSnapMethod snapMethod = _snapSettingVM.SnapMethod == SnapMethod.Vertically ? LineSegmentSnapMethod.DirectionAndDistance : LineSegmentSnapMethod.ShortesDistance;
+            LineSegmentSnapMethod snapMethod = _snapSettingVM.SnapMethod == LORRAVIA.ImportStructuralElementsFromCSV.LineSegmentSnapMethodType.Direction ? LineSegmentSnapMethod.LineSegmentDirection : LineSegmentSnapMethod.ClosestPoint;
             bool removeUnsnappedSegments = _snapSettingVM.RemoveUnsnappedSegments;
 
             var snapResults = new List<UndoableSnappedLineSegmentResults>();

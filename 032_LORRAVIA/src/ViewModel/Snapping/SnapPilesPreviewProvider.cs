@@ -91,14 +91,14 @@ namespace LORRAVIA.ViewModel.Snapping
             if (geometryEntities.Count > 0)
             {
                 var tempGeom = _projForCleanup.GeomGraph.TemporaryGeom;
-                // clearGeometry replaces any earlier preview, so running Preview again does not
+                // A preview action replaces any earlier preview, so running Preview again does not
                 // stack results.
-                var previewAction = new PreviewTemporaryGeometryAction(tempGeom, geometryEntities, tempGeom.GeometryPool, zoom: false,
-                    defaultDepth: 0.15, clearGeometry: true, lineWeight: PreviewLineWeight)
+                var previewAction = new PreviewTemporaryGeometryAction(tempGeom, geometryEntities, tempGeom.GeometryPool, preview_selectable: false,
+                    inputTransparency: 0.15, useCustomLineWeight: true, CustomLineWeight: PreviewLineWeight)
                 {
                     PreviewNodeCreator = new PreviewSnappingPilesNodeCreator()
                 };
-                tempGeom.SetPreview(previewAction, zoom: false, screenRefresh: false, out _);
+                tempGeom.SetPreview(previewAction, clear_stack: false, update_stack: false, out _);
             }
 
             _previewed = true;

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace LORRAVIA
+{
+    public static class DictionaryExtension
+    {
+        /// <summary>
+        /// The value stored under the key, or the default value (null for a class) when the key is
+        /// not in the dictionary.
+        /// </summary>
+        public static TValue Get<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            return dictionary.TryGetValue(key, out var value) ? value : default;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for CGALInterop.IndexTriangle (native geometry wrapper, not in this source): a
+// triangle as three vertex indices.
+namespace CGALInterop
+{
+    public class IndexTriangle
+    {
+        public IndexTriangle(int v1, int v2, int v3)
+        {
+            V1 = v1;
+            V2 = v2;
+            V3 = v3;
+        }
+
+        public int V1 { get; set; }
+
+        public int V2 { get; set; }
+
+        public int V3 { get; set; }
+    }
+}
