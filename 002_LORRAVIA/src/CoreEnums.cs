@@ -27,7 +27,11 @@ namespace LORRAVIA
         [Description("Steady State")]
         GW_STEADYSTATE = 2,
         [Description("Transient")]
-        GW_TRANSIENT = 3
+        GW_TRANSIENT = 3,
+        // The 2D stages' steady-state pore pressure computed at each stage's time (011's stage
+        // editor offers it beside the time-independent steady state).
+        [Description("Steady State (Time Dependent)")]
+        GW_STEADYSTATE_TIME_DEPENDENT = 4
     }
 
     public enum LengthUnit

@@ -10,7 +10,7 @@ namespace LORRAVIA
     /// </summary>
     public static class DisplayNameExtension
     {
-        public static void AddDisplayNameToList(IList list, Type type, in string name)
+        public static void AddDisplayNameToList(this IList list, Type type, in string name)
         {
             string name_i = type.GetProperty(name)?.GetCustomAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName;
             if (name_i != null)

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using devDept.Geometry;
 
 namespace LORRAVIA
 {
@@ -500,6 +502,242 @@ namespace LORRAVIA
 
             point_on_ray = a1 + da * sc;
             point_on_b = b1 + db * tc;
+            return true;
+        }
+
+        /// <summary>
+        /// Determines the intersection of two triangles, each given by its vertex indices into its
+        /// own point list.
+        /// </summary>
+        /// <param name="t0">first triangle</param>
+        /// <param name="pts0">points of the first triangle</param>
+        /// <param name="t1">second triangle</param>
+        /// <param name="pts1">points of the second triangle</param>
+        /// <param name="intersections">the end points of the intersection segment (one point when the
+        /// triangles only touch); for coplanar triangles, the edge crossings and the vertices lying in
+        /// the other triangle</param>
+        /// <param name="infinite_collinear">true when the triangles are coplanar, so they meet in an
+        /// area rather than a segment</param>
+        /// <param name="epsilon">numerical error tolerance, relative to the size of the triangles</param>
+        /// <returns>True if the triangles intersect or touch.</returns>
+        public static bool triangle_and_triangle(IndexTriangle t0, IList<Point3D> pts0,
+                                                 IndexTriangle t1, IList<Point3D> pts1,
+                                                 out List<Point3D> intersections,
+                                                 out bool infinite_collinear,
+                                                 double epsilon = 1e-9)
+        {
+            intersections = new List<Point3D>();
+            infinite_collinear = false;
+
+            var a = new[] { _to_vector(pts0[t0.V1]), _to_vector(pts0[t0.V2]), _to_vector(pts0[t0.V3]) };
+            var b = new[] { _to_vector(pts1[t1.V1]), _to_vector(pts1[t1.V2]), _to_vector(pts1[t1.V3]) };
+
+            var na = (a[1] - a[0]).cross(a[2] - a[0]);
+            var nb = (b[1] - b[0]).cross(b[2] - b[0]);
+            // Degenerate triangles have no plane and are treated as not intersecting.
+            if (na.length() == 0 || nb.length() == 0)
+            {
+                return false;
+            }
+            na = na.normalized();
+            nb = nb.normalized();
+
+            double scale = 1.0;
+            foreach (var v in a.Concat(b))
+            {
+                scale = Math.Max(scale, Math.Max(Math.Abs(v.x), Math.Max(Math.Abs(v.y), Math.Abs(v.z))));
+            }
+            double eps = epsilon * scale;
+
+            // Signed distances of each triangle's vertices to the other's plane; a triangle wholly
+            // on one side cannot meet the other.
+            var db = b.Select(v => _snap(na.dot(v - a[0]), eps)).ToArray();
+            if (db.All(d => d > 0) || db.All(d => d < 0))
+            {
+                return false;
+            }
+            var da = a.Select(v => _snap(nb.dot(v - b[0]), eps)).ToArray();
+            if (da.All(d => d > 0) || da.All(d => d < 0))
+            {
+                return false;
+            }
+
+            if (da.All(d => d == 0))
+            {
+                infinite_collinear = true;
+                return _coplanar_triangles(a, b, na, eps, intersections);
+            }
+
+            // Both triangles cut the line where the planes meet; they intersect where the two cuts
+            // overlap on it.
+            var direction = na.cross(nb);
+            var cut_a = _plane_cut(a, da);
+            var cut_b = _plane_cut(b, db);
+            if (cut_a.Count == 0 || cut_b.Count == 0)
+            {
+                return false;
+            }
+
+            var sa = cut_a.Select(p => direction.dot(p)).ToArray();
+            var sb = cut_b.Select(p => direction.dot(p)).ToArray();
+            double lo = Math.Max(sa.Min(), sb.Min());
+            double hi = Math.Min(sa.Max(), sb.Max());
+            if (lo > hi + eps)
+            {
+                return false;
+            }
+            hi = Math.Max(lo, hi);
+
+            intersections.Add(_to_point(_point_on_cut(cut_a, sa, lo)));
+            if (hi - lo > eps)
+            {
+                intersections.Add(_to_point(_point_on_cut(cut_a, sa, hi)));
+            }
+            return true;
+        }
+
+        private static Vector3 _to_vector(Point3D p) => new Vector3(p.X, p.Y, p.Z);
+
+        private static Point3D _to_point(Vector3 v) => new Point3D(v.x, v.y, v.z);
+
+        private static double _snap(double d, double eps) => Math.Abs(d) <= eps ? 0.0 : d;
+
+        /// <summary>
+        /// Points where the triangle meets a plane, from the signed distances of its vertices:
+        /// vertices on the plane and edge crossings.
+        /// </summary>
+        private static List<Vector3> _plane_cut(Vector3[] v, double[] d)
+        {
+            var cut = new List<Vector3>(3);
+            for (int i = 0; i < 3; i++)
+            {
+                int j = (i + 1) % 3;
+                if (d[i] == 0)
+                {
+                    cut.Add(v[i]);
+                }
+                if (d[i] * d[j] < 0)
+                {
+                    cut.Add(v[i] + (v[j] - v[i]) * (d[i] / (d[i] - d[j])));
+                }
+            }
+            return cut;
+        }
+
+        /// <summary>
+        /// The point of the cut (a segment on the planes' common line) at parameter s along the line.
+        /// </summary>
+        private static Vector3 _point_on_cut(List<Vector3> cut, double[] s, double at)
+        {
+            int i0 = Array.IndexOf(s, s.Min());
+            int i1 = Array.IndexOf(s, s.Max());
+            double span = s[i1] - s[i0];
+            if (span == 0)
+            {
+                return cut[i0];
+            }
+            return cut[i0] + (cut[i1] - cut[i0]) * ((at - s[i0]) / span);
+        }
+
+        /// <summary>
+        /// Overlap of two coplanar triangles, tested in the coordinate plane the normal is most
+        /// perpendicular to: edge crossings and vertices inside the other triangle.
+        /// </summary>
+        private static bool _coplanar_triangles(Vector3[] a, Vector3[] b, Vector3 normal, double eps, List<Point3D> intersections)
+        {
+            double ax = Math.Abs(normal.x), ay = Math.Abs(normal.y), az = Math.Abs(normal.z);
+            Func<Vector3, (double u, double v)> flat;
+            if (ax >= ay && ax >= az)
+            {
+                flat = p => (p.y, p.z);
+            }
+            else if (ay >= az)
+            {
+                flat = p => (p.x, p.z);
+            }
+            else
+            {
+                flat = p => (p.x, p.y);
+            }
+
+            var a2 = a.Select(flat).ToArray();
+            var b2 = b.Select(flat).ToArray();
+
+            for (int i = 0; i < 3; i++)
+            {
+                for (int j = 0; j < 3; j++)
+                {
+                    if (_segments_2d(a2[i], a2[(i + 1) % 3], b2[j], b2[(j + 1) % 3], eps, out double t))
+                    {
+                        intersections.Add(_to_point(a[i] + (a[(i + 1) % 3] - a[i]) * t));
+                    }
+                }
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                if (_inside_2d(a2[i], b2, eps))
+                {
+                    intersections.Add(_to_point(a[i]));
+                }
+                if (_inside_2d(b2[i], a2, eps))
+                {
+                    intersections.Add(_to_point(b[i]));
+                }
+            }
+            return intersections.Count > 0;
+        }
+
+        private static double _cross_2d((double u, double v) o, (double u, double v) p, (double u, double v) q)
+            => (p.u - o.u) * (q.v - o.v) - (p.v - o.v) * (q.u - o.u);
+
+        /// <summary>
+        /// Whether the 2D segments p0-p1 and q0-q1 cross or touch; t is the parameter of the
+        /// crossing on p0-p1.
+        /// </summary>
+        private static bool _segments_2d((double u, double v) p0, (double u, double v) p1,
+                                         (double u, double v) q0, (double u, double v) q1,
+                                         double eps, out double t)
+        {
+            t = double.NaN;
+            double ru = p1.u - p0.u, rv = p1.v - p0.v;
+            double su = q1.u - q0.u, sv = q1.v - q0.v;
+            double denom = ru * sv - rv * su;
+            // Parallel (also collinear) edges are left to the vertex containment tests.
+            if (Math.Abs(denom) <= eps * eps)
+            {
+                return false;
+            }
+            double qpu = q0.u - p0.u, qpv = q0.v - p0.v;
+            double tp = (qpu * sv - qpv * su) / denom;
+            double tq = (qpu * rv - qpv * ru) / denom;
+            double lp = Math.Sqrt(ru * ru + rv * rv), lq = Math.Sqrt(su * su + sv * sv);
+            if (tp * lp < -eps || (tp - 1) * lp > eps || tq * lq < -eps || (tq - 1) * lq > eps)
+            {
+                return false;
+            }
+            t = Math.Min(1.0, Math.Max(0.0, tp));
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the 2D point lies in the triangle, boundary included, whatever its winding.
+        /// </summary>
+        private static bool _inside_2d((double u, double v) p, (double u, double v)[] tri, double eps)
+        {
+            double area = _cross_2d(tri[0], tri[1], tri[2]);
+            if (area == 0)
+            {
+                return false;
+            }
+            double sign = Math.Sign(area);
+            double tol = eps * Math.Sqrt(Math.Abs(area));
+            for (int i = 0; i < 3; i++)
+            {
+                if (sign * _cross_2d(tri[i], tri[(i + 1) % 3], p) < -tol)
+                {
+                    return false;
+                }
+            }
             return true;
         }
 

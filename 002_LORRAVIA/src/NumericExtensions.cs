@@ -45,9 +45,35 @@ namespace LORRAVIA
         }
 
         /// <summary>
+        /// The fractional part of value / divisor, from 0 up to 1; e.g. 7.5 by 2 gives 0.75 and
+        /// -0.5 by 2 gives 0.75.
+        /// </summary>
+        public static double RemainderAsFraction(this double value, double divisor)
+        {
+            double quotient = value / divisor;
+            return quotient - Math.Floor(quotient);
+        }
+
+        /// <summary>
+        /// True when the two masks share a set bit.
+        /// </summary>
+        public static bool AnyCommonBit(this uint value, uint other)
+        {
+            return (value & other) != 0u;
+        }
+
+        /// <summary>
+        /// The bits of value that are also set in mask.
+        /// </summary>
+        public static uint MaskBits(this uint value, uint mask)
+        {
+            return value & mask;
+        }
+
+        /// <summary>
         /// Bit bitIndex (0 is the lowest) of value, as 1u or 0u.
         /// </summary>
-        public static uint GetBit(uint value, int bitIndex)
+        public static uint GetBit(this uint value, int bitIndex)
         {
             return (value >> bitIndex) & 1u;
         }
@@ -56,7 +82,7 @@ namespace LORRAVIA
         /// Index of the highest set bit (0 is the lowest bit), or -1 when value is 0; e.g. 2048
         /// gives 11.
         /// </summary>
-        public static int HighestSetBit(uint value)
+        public static int HighestSetBit(this uint value)
         {
             int index = -1;
             while (value != 0)

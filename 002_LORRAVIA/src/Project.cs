@@ -339,6 +339,14 @@ namespace LORRAVIA
         public const string IDLE_OPERATION = "Idle";
 
         /// <summary>
+        /// Keys of UndoableAction.Affects: whether an action changes the mesh, the computed results
+        /// or the material zones.
+        /// </summary>
+        public const string AFFECTS_MESH = "Mesh";
+        public const string AFFECTS_RESULTS = "Results";
+        public const string AFFECTS_ZONES = "Zones";
+
+        /// <summary>
         /// This should only be called from ProjectOperationController.DoOperation.
         /// </summary>
         public string ActiveOperation

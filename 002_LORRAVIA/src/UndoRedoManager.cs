@@ -185,11 +185,14 @@ namespace LORRAVIA
             DoWorkEventHandler work = (sender, e) =>
             {
                 var worker = sender as RFCBackgroundWorker;
-                // The worker holds the result while the action runs, so the action can set its
-                // exit state and message, and onComplete reads it from the worker.
-                var result = new AsyncActionArg(_container);
-                if (worker != null)
+                // A geometry processing action reports through an AsyncActionArg the worker holds
+                // while it runs (it sets the exit state and message; onComplete reads it). Other
+                // actions leave the worker's result to the bool set below, which the worker takes
+                // when the run was not cancelled.
+                AsyncActionArg result = null;
+                if (worker != null && action is ICM2GeomProc)
                 {
+                    result = new AsyncActionArg(_container);
                     worker.Result = result;
                 }
                 if (action is IAsyncAction asyncAction)
@@ -197,7 +200,10 @@ namespace LORRAVIA
                     asyncAction.Worker = worker;
                 }
                 workDone = action.Do();
-                result.Success = workDone;
+                if (result != null)
+                {
+                    result.Success = workDone;
+                }
                 e.Result = workDone;
             };
             EventHandler<RunWorkerCompletedEventArgs> complete = (sender, e) =>

@@ -7,6 +7,17 @@ namespace Examine3
 	/// </summary>
 	public partial class AddMeshRefinementAction : FC.UndoableAction
 	{
+		#region Fields
+
+		private Examine3Project _project;
+		private Examine3ModelGraph _graph;
+		private FC.MeshRefinementSettings _settings;
+		private string _name;
+		private devDept.Eyeshot.Entities.Entity _entity;
+		private FC.MeshRefinementNode _newNode;
+
+		#endregion Fields
+
 		#region Constructors
 
 		/// <summary>

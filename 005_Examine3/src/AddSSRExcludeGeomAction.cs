@@ -5,6 +5,14 @@ namespace Examine3
 {
     public partial class AddSSRExcludeGeomAction : UndoableAction
     {
+        private Examine3ModelGraph _graph;
+        private PropertyData _appliedProperty;
+        private string _ssrExcludeName;
+        private Entity _originalEntity;
+        private Entity _cleanEntity;
+        private string _role;
+        public SSRExcludeGeomNode NewNode { get; private set; }
+
         /// <summary>
         /// Same flow as AddSSRGeomAction but through addExcludeSSR; the first Do creates the
         /// exclusion node and later redos re-insert it.

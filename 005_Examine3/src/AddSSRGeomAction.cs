@@ -5,6 +5,14 @@ namespace Examine3
 {
     public partial class AddSSRGeomAction : UndoableAction
     {
+        private Examine3ModelGraph _graph;
+        private PropertyData _appliedProperty;
+        private string _ssrName;
+        private Entity _originalEntity;
+        private Entity _cleanEntity;
+        private string _role;
+        public SSRGeomNode NewNode { get; private set; }
+
         /// <summary>
         /// NewNode starts null so that the first Do builds the node and any later redo re-inserts
         /// that same node instead of creating a second one.

@@ -442,5 +442,13 @@ namespace Examine3
 		{
 			get { return DataType.Label + " - " + Stage.Label; }
 		}
+
+		/// <summary>
+		/// A local query chart has no title of its own.
+		/// </summary>
+		public string ChartTitle
+		{
+			get { return string.Empty; }
+		}
 	};
 }

@@ -54,13 +54,12 @@ namespace Examine3
         }
 
         /// <summary>
-        /// Cohesion goes through the same strain conversion as the plastic strain, with the same
-        /// precision argument of 3.
+        /// The strain is dimensionless; the cohesion is converted as a pressure.
         /// </summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.Strain, 3);
-            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.Strain, 3);
+            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
+            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
     }
 }

@@ -7,6 +7,8 @@ namespace Examine3
 	/// </summary>
 	public partial class DummyRS3JointSurfaceNode : FC.DerivedGeometryNode
 	{
+		public const string DummyRS3JointSurfaceNodeLabel = "DummyRS3JointSurfaceNode";
+
 		#region Constructors
 
 		/// <summary>

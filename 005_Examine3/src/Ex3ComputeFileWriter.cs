@@ -1,8 +1,7 @@
 using Alphaleonis.Win32.Filesystem;
 using devDept.Geometry;
-using Examine3_Model;
 using LORRAVIA;
-using StressBuilder;
+using static Examine3.StressBuilder;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -571,11 +570,11 @@ namespace Examine3
             fw.WriteLine("description: ");
 
             string solver;
-            // Only the iterative mode honours the solver choice. Every other mode writes
-            // GMRES_FMM.
-            if (s.AnalysisMode == AnalysisSettings.eAnalysisMode.ITERATIVE)
+            // Only the traditional mode honours the solver choice (direct: pardiso, iterative:
+            // GMRES). The fast multipole mode writes GMRES_FMM.
+            if (s.AnalysisMode == AnalysisSettings.eAnalysisMode.AM_TRADITIONAL)
             {
-                if (s.Solver == AnalysisSettings.eSolver.PARDISO)
+                if (s.Solver == AnalysisSettings.SolverType.DIRECT)
                 {
                     solver = "pardiso";
                 }
@@ -613,9 +612,9 @@ namespace Examine3
             fw.WriteLine("units: " + s.Units.Name);
             fw.WriteLine("zones: " + _preppedComputeFile.MergedZones.Count.ToString());
             fw.WriteLine("stages: " + proj.NumStages.ToString());
-            // A static load step type always writes a single step, whatever NumberOfLoadSteps is
-            // set to.
-            fw.WriteLine("steps: " + (proj.AnalysisSetting.LoadStepType == AnalysisSettings.eLoadStepType.STATIC ? 1 : proj.AnalysisSetting.NumberOfLoadSteps).ToString());
+            // The automatic load step type always writes a single step, whatever NumberOfLoadSteps
+            // is set to.
+            fw.WriteLine("steps: " + (proj.AnalysisSetting.LoadStepType == AnalysisSettings.eLoadStepType.LoadAuto ? 1 : proj.AnalysisSetting.NumberOfLoadSteps).ToString());
 
             fw.WriteLine("origin_offset: x: " + _offset.X.ToString() + " y: " + _offset.Y.ToString() + " z: " + _offset.Z.ToString());
 
@@ -857,6 +856,20 @@ namespace Examine3
                 fw.WriteLine(line);
             }
             fw.WriteLine();
+        }
+
+        /// <summary>
+        /// Writes the gravity the analysis uses: its magnitude in the project's unit system and
+        /// its direction.
+        /// </summary>
+        void write_gravity()
+        {
+            AnalysisSettings s = proj.AnalysisSetting;
+            this.NotifyOfStepChange(0, 1);
+            fw.WriteLine("gravity: " + s.GravityMagnitude().ToString());
+            fw.WriteLine("vec_gravity: x: " + s.GravityDirection.X + " y: " + s.GravityDirection.Y + " z: " + s.GravityDirection.Z);
+            fw.WriteLine();
+            this.NotifyOfStepChange(1, 1);
         }
 
         void write_nodes()

@@ -3,8 +3,6 @@ using System.Linq;
 using CM2Interop;
 using EntityOperators;
 using LORRAVIA;
-using LORRAVIA.Interval;
-using LORRAVIA.Interval.Collapse;
 
 
 namespace Examine3

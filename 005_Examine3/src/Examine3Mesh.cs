@@ -650,8 +650,8 @@ namespace Examine3
                 }
                 // Drops unused points and renumbers the triangles, so each node mesh holds only
                 // its own vertices.
-                Filter.FilterOutUnusedVertices(trigs: mts, pts: this.SurfaceMeshPoints,
-                                               cleanedTrigs: out mts, cleanedPts: out var reducedVertices, out var _);
+                Filter.FilterOutUnusedVertices(mts, this.SurfaceMeshPoints,
+                                               out mts, out var reducedVertices, out var _);
                 result.Add(key: gn.UID, new Mesh(reducedVertices, mts));
             }
             return result;

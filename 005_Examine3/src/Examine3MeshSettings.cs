@@ -46,7 +46,7 @@ namespace Examine3
 		private static Examine3MeshSettings _lowMeshSettingDefaults = new Examine3MeshSettings
 		{
 			_meshDensity = eMeshDensity.LOW,
-			_meshElementSizeType = eElementSize.relative,
+			_meshElementSizeType = eElementSize.RELATIVE,
 			_relativeMinElementSize = 10,
 			_relativeMaxElementSize = 50,
 			_gradation1D = 0.5,
@@ -56,7 +56,7 @@ namespace Examine3
 		private static Examine3MeshSettings _mediumMeshSettingDefaults = new Examine3MeshSettings
 		{
 			_meshDensity = eMeshDensity.MEDIUM,
-			_meshElementSizeType = eElementSize.relative,
+			_meshElementSizeType = eElementSize.RELATIVE,
 			_relativeMinElementSize = 20,
 			_relativeMaxElementSize = 100,
 			_gradation1D = 0.5,
@@ -66,7 +66,7 @@ namespace Examine3
 		private static Examine3MeshSettings _highMeshSettingDefaults = new Examine3MeshSettings
 		{
 			_meshDensity = eMeshDensity.HIGH,
-			_meshElementSizeType = eElementSize.relative,
+			_meshElementSizeType = eElementSize.RELATIVE,
 			_relativeMinElementSize = 40,
 			_relativeMaxElementSize = 200,
 			_gradation1D = 0.5,
@@ -283,7 +283,7 @@ namespace Examine3
 			
 			// Only the active size type's pair is compared. Two settings with the same relative
 			// sizes but different absolute sizes still count as equal.
-			if (MeshElementSizeType == eElementSize.relative)
+			if (MeshElementSizeType == eElementSize.RELATIVE)
 			{
 				isEqual &= Math.Abs(RelativeMinElementSize - otherSettings.RelativeMinElementSize) < DoubleTolerance;
 				isEqual &= Math.Abs(RelativeMaxElementSize - otherSettings.RelativeMaxElementSize) < DoubleTolerance;
@@ -421,7 +421,7 @@ namespace Examine3
 		private static Examine3MeshSettings _lowFieldPointMeshSettingDefaults = new Examine3FieldPointMeshSettings
 		{
 			_meshDensity = eMeshDensity.LOW,
-			_meshElementSizeType = eElementSize.relative,
+			_meshElementSizeType = eElementSize.RELATIVE,
 			_relativeMinElementSize = 10,
 			_relativeMaxElementSize = 100,
 			_gradation1D = 1d/32,
@@ -431,7 +431,7 @@ namespace Examine3
 		private static Examine3MeshSettings _mediumFieldPointMeshSettingDefaults = new Examine3FieldPointMeshSettings
 		{
 			_meshDensity = eMeshDensity.MEDIUM,
-			_meshElementSizeType = eElementSize.relative,
+			_meshElementSizeType = eElementSize.RELATIVE,
 			_relativeMinElementSize = 20,
 			_relativeMaxElementSize = 200,
 			_gradation1D = 1d/64,
@@ -441,7 +441,7 @@ namespace Examine3
 		private static Examine3MeshSettings _highFieldPointMeshSettingDefaults = new Examine3FieldPointMeshSettings
 		{
 			_meshDensity = eMeshDensity.HIGH,
-			_meshElementSizeType = eElementSize.relative,
+			_meshElementSizeType = eElementSize.RELATIVE,
 			_relativeMinElementSize = 40,
 			_relativeMaxElementSize = 400,
 			_gradation1D = 1d/128,

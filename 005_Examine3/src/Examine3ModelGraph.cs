@@ -1193,7 +1193,7 @@ namespace Examine3
                 {
                     return false;
                 }
-                if (!VirtualExternalDivider.CreateVirtualExternalGeometryNode(this, ret_mesh, ref virtual_ext_gn))
+                if (!VirtualExternalDivider.CreateVirtualExternalGeometryNode(this, ret_mesh, out virtual_ext_gn))
                 {
                     return false;
                 }
@@ -1238,7 +1238,7 @@ namespace Examine3
 
             // The remesher is stored in _meshConstructionSettings so CancelMeshing can stop it
             // while it runs.
-            BoundaryRemesherSettings remeshSettings = new BoundaryRemesherSettings(RemeshSettings.Mode.Both, RemeshSettings.FeaturePreservation.Geom)
+            BoundaryRemesherSettings remeshSettings = new BoundaryRemesherSettings(RemeshSettings.Mode.Full, RemeshSettings.FeaturePreservation.High)
             {
                 Remesher = new CM2Interop.CM2RemeshCLI()
                 {

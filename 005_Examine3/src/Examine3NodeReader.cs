@@ -224,7 +224,7 @@ namespace Examine3
                 {
                     // A NULL_UID property key means "no property for this stage" and is applied as
                     // null. Any other key must already exist in propertyData.
-                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
                 n.IsSelected = isSelected;
             });
@@ -261,7 +261,7 @@ namespace Examine3
                 n.Role = Role;
                 foreach (Tuple<string, string> stageKey in appliedProperties)
                 {
-                    n.ApplyProperty(stages[stageKey.Item1], (stageKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stageKey.Item2]);
+                    n.ApplyProperty(stages[stageKey.Item1], (stageKey.Item2 == NULL_UID) ? null : propertyData[stageKey.Item2]);
                 }
                 n.IsSelected = isSelected;
             });
@@ -330,7 +330,7 @@ namespace Examine3
                 n.Role = Role;
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
-                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
 
                 n.IsSelected = isSelected;
@@ -358,7 +358,7 @@ namespace Examine3
             n.Role = Role;
             foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
             {
-                n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
             }
 
             n.IsSelected = isSelected;
@@ -382,7 +382,7 @@ namespace Examine3
                 n.Role = Role;
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
-                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
 
                 n.IsSelected = isSelected;
@@ -435,14 +435,14 @@ namespace Examine3
 
             // An element labelled NULL_UID marks a list that was written as absent. The list then
             // stays null instead of becoming empty.
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 fieldPoints = new List<Point3D>();
                 LORRAVIA.SerializationExtensions.fromSerialObject(fieldPoints, element, _shDoc);
             }
 
             element = _shCurrentNodeObject.ReadObjectElement(null);
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 meshTriangles = new List<IndexTriangle>();
                 LORRAVIA.SerializationExtensions.fromSerialObject(meshTriangles, element, _shDoc);
@@ -473,7 +473,7 @@ namespace Examine3
             // constructed with.
             element = _shCurrentNodeObject.ReadObjectElement(null);
 
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 n.MeshSettings.fromSerialObject(element, _shDoc);
             }
@@ -566,7 +566,7 @@ namespace Examine3
                     // the lookup.
                     if (stages.Contains(stage_stageUID_prop.Item1))
                     {
-                        newNode.ApplyProperty(stages[stage_stageUID_prop.Item1], (stage_stageUID_prop.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_stageUID_prop.Item2]);
+                        newNode.ApplyProperty(stages[stage_stageUID_prop.Item1], (stage_stageUID_prop.Item2 == NULL_UID) ? null : propertyData[stage_stageUID_prop.Item2]);
                     }
                 }
                 newNode.IsSelected = isSelected;
@@ -597,7 +597,7 @@ namespace Examine3
                 n.Role = Role;
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
-                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                    n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
 
                 n.IsSelected = isSelected;
@@ -643,7 +643,7 @@ namespace Examine3
 
             LORRAVIA.SerialHierarchicalObjectElement element = _shCurrentNodeObject.ReadObjectElement(null);
             LORRAVIA.PrimitivePlaneParameters param = null;
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 param = new LORRAVIA.PrimitivePlaneParameters();
                 param.fromSerialObject(element, _shDoc);
@@ -655,14 +655,14 @@ namespace Examine3
             if (version > 1.0)
             {
                 element = _shCurrentNodeObject.ReadObjectElement(null);
-                if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+                if (element != null && element.Label != NULL_UID)
                 {
                     fieldPoints = new List<Point3D>();
                     LORRAVIA.SerializationExtensions.fromSerialObject(fieldPoints, element, _shDoc);
                 }
 
                 element = _shCurrentNodeObject.ReadObjectElement(null);
-                if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+                if (element != null && element.Label != NULL_UID)
                 {
                     meshTriangles = new List<IndexTriangle>();
                     LORRAVIA.SerializationExtensions.fromSerialObject(meshTriangles, element, _shDoc);
@@ -682,7 +682,7 @@ namespace Examine3
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
                     if (stages.Contains(stage_propertyKey.Item1))
-                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
 
                 n.IsSelected = isSelected;
@@ -708,7 +708,7 @@ namespace Examine3
             if (version >= 1.019)
             {
                 element = _shCurrentNodeObject.ReadObjectElement(null);
-                if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+                if (element != null && element.Label != NULL_UID)
                 {
                     param2.fromSerialObject(element, _shDoc);
                 }
@@ -745,7 +745,7 @@ namespace Examine3
 
             // Parameters are applied last, so they use settings that may have been replaced above.
             // Redlining is off during load.
-            n.SetParameters(meshType, param2, MeshResolutionVertical, MeshResolution, doRedline: false);
+            n.SetParameters(meshType, param2, MeshResolutionVertical, MeshResolution, notifyOfChange: false);
 
             return n;
         }
@@ -763,7 +763,7 @@ namespace Examine3
 
             LORRAVIA.SerialHierarchicalObjectElement element = _shCurrentNodeObject.ReadObjectElement(null);
             LORRAVIA.PrimitiveBoxParameters param = null;
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 param = new LORRAVIA.PrimitiveBoxParameters();
                 param.fromSerialObject(element, _shDoc);
@@ -774,7 +774,7 @@ namespace Examine3
             if (version > 1.0)
             {
                 element = _shCurrentNodeObject.ReadObjectElement(null);
-                if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+                if (element != null && element.Label != NULL_UID)
                 {
                     fieldPoints = new List<Point3D>();
                     LORRAVIA.SerializationExtensions.fromSerialObject(fieldPoints, element, _shDoc);
@@ -794,7 +794,7 @@ namespace Examine3
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
                     if (stages.Contains(stage_propertyKey.Item1))
-                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
 
                 n.IsSelected = isSelected;
@@ -840,7 +840,7 @@ namespace Examine3
 
             LORRAVIA.SerialHierarchicalObjectElement element = _shCurrentNodeObject.ReadObjectElement(null);
             List<Point3D> outline = null;
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 outline = new List<Point3D>();
                 LORRAVIA.SerializationExtensions.fromSerialObject(outline, element, _shDoc);
@@ -848,7 +848,7 @@ namespace Examine3
 
             element = _shCurrentNodeObject.ReadObjectElement(null);
             List<Point3D> fieldPoints = null;
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 fieldPoints = new List<Point3D>();
                 LORRAVIA.SerializationExtensions.fromSerialObject(fieldPoints, element, _shDoc);
@@ -866,7 +866,7 @@ namespace Examine3
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
                     if (stages.Contains(stage_propertyKey.Item1))
-                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
 
                 n.IsSelected = isSelected;
@@ -899,7 +899,7 @@ namespace Examine3
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
                     if (stages.Contains(stage_propertyKey.Item1))
-                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                        n.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
 
                 n.IsSelected = isSelected;
@@ -980,7 +980,7 @@ namespace Examine3
                 mfqn.Role = Role;
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
-                    mfqn.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                    mfqn.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
                 mfqn.IsSelected = isSelected;
             });
@@ -1036,7 +1036,7 @@ namespace Examine3
         {
             string[] output = null;
             var element = _shCurrentNodeObject.ReadObjectElement(null);
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 var nodePaneCount = element.ReadInt32();
                 List<string> uids = new List<string>();
@@ -1056,7 +1056,7 @@ namespace Examine3
         protected KeyedHashset<int, string> loadPointIndexToUIDs()
         {
             var element = _shCurrentNodeObject.ReadObjectElement(null);
-            if (element == null || element.Label == LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element == null || element.Label == NULL_UID)
             {
                 return null;
             }
@@ -1072,7 +1072,7 @@ namespace Examine3
                     for (int j = 0; j < pointUIDsSize; ++j)
                     {
                         var uid = element.ReadString();
-                        if (!string.Equals(uid, LORRAVIA.StandardUniqueIdentifiers.NULL_UID))
+                        if (!string.Equals(uid, NULL_UID))
                         {
                             output.Add(pointIndex, uid);
                         }
@@ -1125,13 +1125,13 @@ namespace Examine3
             // Unlike the field-point readers, absent mesh lists become empty rather than null.
             List<IndexTriangle> meshTriangles = new List<IndexTriangle>();
             LORRAVIA.SerialHierarchicalObjectElement element = _shCurrentNodeObject.ReadObjectElement(null);
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 LORRAVIA.SerializationExtensions.fromSerialObject(meshTriangles, element, _shDoc);
             }
             List<Point3D> meshPoints = new List<Point3D>();
             element = _shCurrentNodeObject.ReadObjectElement(null);
-            if (element != null && element.Label != LORRAVIA.StandardUniqueIdentifiers.NULL_UID)
+            if (element != null && element.Label != NULL_UID)
             {
                 LORRAVIA.SerializationExtensions.fromSerialObject(meshPoints, element, _shDoc);
             }
@@ -1169,11 +1169,24 @@ namespace Examine3
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)
                 {
                     if (stages.Contains(stage_propertyKey.Item1))
-                        jointNode.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == LORRAVIA.StandardUniqueIdentifiers.NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
+                        jointNode.ApplyProperty(stages[stage_propertyKey.Item1], (stage_propertyKey.Item2 == NULL_UID) ? null : propertyData[stage_propertyKey.Item2]);
                 }
                 jointNode.IsSelected = isSelected;
             });
             return jointNode;
+        }
+
+        /// <summary>
+        /// Raised once the nodes are linked and their entities read; the handlers are then dropped
+        /// so a later read does not call them again.
+        /// </summary>
+        protected event EventHandler NodesLoaded;
+
+        protected override void PostProcessToolData(LORRAVIA.ICAD3DProject project)
+        {
+            base.PostProcessToolData(project);
+            NodesLoaded?.Invoke(this, new EventArgs());
+            NodesLoaded = null;
         }
 
         /// <summary>

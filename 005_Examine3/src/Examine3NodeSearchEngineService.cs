@@ -42,7 +42,7 @@ namespace Examine3
 
             MaterialTypeDecorator = new LORRAVIA.TypeDecorator(
                 "Material",
-                LORRAVIA.TypeDecoratorKind.HAS_DERIVED_TYPES,
+                LORRAVIA.TypeDecoratorKind.STAGED,
                 typeof(MaterialData).FindAllDerivedTypes(relevantAssemblies, true)
                 );
             toReturn.Add(MaterialTypeDecorator);

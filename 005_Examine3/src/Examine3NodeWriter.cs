@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using static LORRAVIA.BoundaryApplicationGeometryNode;
-using eExportType = LORRAVIA.RFCEntityFactoryWriter.eExportType;
 
 namespace Examine3
 {
@@ -199,7 +198,7 @@ namespace Examine3
         private void CreatePolylineQueryNode(PolylineQueryNode n)
         {
             CreateCommonGeometryNodeData(n);
-            RFCEntityFactoryWriter.CreateXElementForVertices(n.Outline, _shCurrentNodeObject);
+            LORRAVIAEntityFactoryWriter.CreateXElementForVertices(n.Outline, _shCurrentNodeObject);
             _shCurrentNodeObject.Write(n.ResultsMaterial);
             _shCurrentNodeObject.Write((int)n.SampleGenerationLocation);
             _shCurrentNodeObject.Write(n.NumSamples);
@@ -431,7 +430,7 @@ namespace Examine3
 
             // This writer is created but never passed on or used below.
             var BinFile = new EyeshotBinWriter(_shDoc, _shCurrentNodeObject, project);
-            RFCEntityFactoryWriter.CreateXElementForPlane(n.Plane, _shCurrentNodeObject);
+            LORRAVIAEntityFactoryWriter.CreateXElementForPlane(n.Plane, _shCurrentNodeObject);
             _shCurrentNodeObject.Write(n.ResultsMaterial);
         }
 

@@ -120,7 +120,7 @@ namespace Examine3
                     imp.Run();  //run it
 
                     string[] ouduids = null; //gotta have a place to put it.
-                    imp.Partitions(all_mesh_uid_pairs, "", ref ouduids);  //this extracts out disjointed regions. 
+                    imp.Partitions(all_mesh_uid_pairs, "", out ouduids);  //this extracts out disjointed regions. 
 
                     _triangleIndexToUID[bn.UID] = ouduids;
 

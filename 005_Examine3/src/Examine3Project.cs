@@ -7,14 +7,8 @@ using System.Windows.Data;
 using System.Windows.Media;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using EyeshotHelpers;
-using GeometryHelpers;
-using GeometryUtils;
 using LORRAVIA;
 using LORRAVIA.StageFactors;
-using LORRAVIA.Import;
-using LORRAVIA.RS3;
-using RS3WrapperHelpers;
 using TunnelProfiler;
 using Units = LORRAVIA.Units;
 
@@ -58,7 +52,7 @@ namespace Examine3
             Examine3ModelGraph.SurfaceMesh.PropertyChanged += OnSurfaceMeshChanged;
             Examine3ModelGraph.SurfaceMesh.NotifyMeshFinishedPostProcessing += OnSurfaceMeshFinishedPostProcessing;
 
-            _geomGraph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.Entity;
+            _geomGraph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.ENTITY;
 
             EmptyUndoRedoManager = new UndoRedoManager(this);
 
@@ -109,6 +103,8 @@ namespace Examine3
         }
 
         public bool ShiftComputeNodesToOrigin { get; set; } = true;
+
+        private InfoViewOptions _infoviewOptions;
 
         public Examine3InfoViewOptions infoviewOptions
         {
@@ -205,7 +201,7 @@ namespace Examine3
         {
             get
             {
-                if (ActiveOperation != CAD3DProject.IdleState)
+                if (ActiveOperation != CAD3DProject.IDLE_OPERATION)
                 {
                     if (DisableUndoRedoForTempGeomOperation)
                     {
@@ -235,6 +231,12 @@ namespace Examine3
 
         public bool IsTempComputeSaved { get; set; }
         public string TempBaseFile { get; set; }
+
+        public override void SignalOverlayTableUpdates()
+        {
+            SignalMaterialOverlayTableUpdate();
+            SignalJointOverlayTableUpdate();
+        }
 
         public void SignalJointOverlayTableUpdate()
         {
@@ -748,13 +750,13 @@ namespace Examine3
                 return (material != null);
             };
 
-            InitPropDataLib(PropertyLibrary, ref _materialsViewSource, ref view, materialFilter);
+            InitPropDataLib(PropertyLibrary, out _materialsViewSource, out view, materialFilter, true);
             MaterialsLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _sectionDataViewSource, ref view, typeof(SectionData));
+            InitPropDataLib(PropertyLibrary, out _sectionDataViewSource, out view, typeof(SectionData), true);
             SectionDataLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _displacementViewSource, ref view, typeof(DisplacementData), false);
+            InitPropDataLib(PropertyLibrary, out _displacementViewSource, out view, typeof(DisplacementData), false);
             DisplacementLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _jointsViewSource, ref view, typeof(JointData));
+            InitPropDataLib(PropertyLibrary, out _jointsViewSource, out view, typeof(JointData), true);
             JointsLibrary = view;
         }
         protected override void InitializeUsedPropertyLibrary()
@@ -889,6 +891,18 @@ namespace Examine3
             }
             return null;
         }
+        /// <summary>
+        /// The undo/redo manager in use follows the active operation (see CurrentUndoRedoManager),
+        /// so a change of operation is passed on as a change of the current manager.
+        /// </summary>
+        public void OnActiveOperationChanged2(object sender, PropertyChangedExtendedEventArgs args)
+        {
+            if (args.Properties.ContainsKey("ActiveOperation"))
+            {
+                RaisePropertyChanged(nameof(CurrentUndoRedoManager));
+            }
+        }
+
         public void OnGWSettingMethodChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
             if(args.Properties.ContainsKey("Method"))
@@ -940,7 +954,7 @@ namespace Examine3
                          gn is BeamGeometryNode ||
                          gn is PFPGeometryNode)
                 {
-                    requiredSolidDataTypes.Add((ulong)LORRAVIA.RS3.Enums.RS3CalculationDataType.SUPPORTCONSTRAINTDATA);
+                    requiredSolidDataTypes.Add(47ul); // the support constraint data, as RS3Project asks for it
                 }
             }
         }
@@ -992,7 +1006,7 @@ namespace Examine3
 
         public bool CanRefreshResults()
         {
-            bool success = ActiveOperation == CAD3DProject.IdleState && ResultsAvailable;
+            bool success = ActiveOperation == CAD3DProject.IDLE_OPERATION && ResultsAvailable;
             return success;
         }
 
@@ -1016,7 +1030,7 @@ namespace Examine3
             var externalNodes = (from gn in g3g.getExternalVolumeLeaves() where !CAD3DGraph.CONSTRUCTION_ROLE.Equals(gn?.Role) select gn);
             ExternalValidation.Error err = default(ExternalValidation.Error);
             int stageOffset = 0;
-            if (!ExternalValidation.Check(externalNodes, ref err, ref stageOffset))
+            if (!ExternalValidation.Check(externalNodes, out err, out stageOffset))
             {
                 msg = ExternalValidation.Interpret(err, stageOffset);
                 return false;

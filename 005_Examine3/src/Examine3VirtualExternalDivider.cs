@@ -58,10 +58,10 @@ namespace Examine3
             { return false; }
 
             Point3D pmin, pmax;
-            // The extent is scaled by scalar, but xy_scalar is 1, which may keep the horizontal
-            // extent unscaled.
+            // The extent is a cube about the geometry, its half-side the largest half-extent
+            // scaled by scalar and at least 1.
             if (!GetExtent(igns,
-                out pmin, out pmax, scalar, xy_scalar: 1))
+                out pmin, out pmax, scalar, tol: 1))
             { return false; }
 
             // 2020-08-26: set up VirtualExternalFromGroundSurface if there is one
@@ -140,9 +140,9 @@ namespace Examine3
                 return false;
             }
                 
-            // Any vertex reported by the winding-number test fails the whole division. There is no
-            // tolerance or count threshold.
-            if(wachecker.IsAnyPoint())
+            // Any vertex outside the volume under the ground surface fails the whole division.
+            // There is no tolerance or count threshold.
+            if(wachecker.IsAnyPoint(WindingNumberBase.Side.Outside))
             {
                 Log = "The geometries to be divided have " +
                     "a greater extent than the specified ground surface.\n" +

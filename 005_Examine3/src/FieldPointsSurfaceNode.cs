@@ -8,6 +8,30 @@ namespace Examine3
 {
     public partial class FieldPointsSurfaceNode : FieldPointNode, IMeshRefinement, IFieldPointSurface
     {
+        public const string FieldPointsSurfaceNodeFileLabel = "FieldPointsSurfaceNode";
+
+        private bool _refineAroundStressGrid;
+
+        /// <summary>
+        /// The triangles of the surface mesh whose vertices are the field points.
+        /// </summary>
+        public IReadOnlyList<IndexTriangle> MeshTriangles { get; set; }
+
+        /// <summary>
+        /// Per stage, the mesh elements that lie in excavated material.
+        /// </summary>
+        public Dictionary<Stage, HashSet<int>> ExcavatedFieldPointElements { get; set; }
+
+        /// <summary>
+        /// The mesh elements that lie above the ground surface.
+        /// </summary>
+        public HashSet<int> FieldPointElementsOutsideBoundsOfGroundSurface { get; set; }
+
+        /// <summary>
+        /// For each field point, the UIDs of the surfaces that cover it.
+        /// </summary>
+        public EntityOperators.Map.KeyedHashset<int, string> FieldPointIndexToUIDs { get; set; }
+
         /// <summary>
         /// Exposes this node through the IFieldPointSurface contract.
         /// </summary>
@@ -67,8 +91,8 @@ namespace Examine3
                 var maxEdgeMultiplier = 4.0;
                 // Maximum edge length is one twentieth of the larger plan extent.
                 var absoluteMaxEdgeDistance = brange / 20;
-                return new MeshRefinementSettings(-1, maxEdgeMultiplier, MeshRefinementSettings.DistributionType.LINEAR,
-                    absoluteMaxEdgeDistance, MeshRefinementSettings.MetricType.MAX_EDGE_LENGTH);
+                return new MeshRefinementSettings(-1, maxEdgeMultiplier, MeshRefinementSettings.DistributionType.OFFSET,
+                    absoluteMaxEdgeDistance, MeshRefinementSettings.MetricType.RELATIVE);
             }
         }
 

@@ -89,7 +89,7 @@ namespace Examine3
             _sigmaH1K1c = 0.0;
             _sigmaH1LockedIn = 0.0;
             _k0Condition = true;
-            _sigmaH1Orientation.DirectionType = LinearDirectionType.X;
+            _sigmaH1Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
             _sigmaH1Orientation.X = 1.0;
             _sigmaH1Orientation.Y = 0.0;
             _sigmaH1Orientation.Z = 0.0;
@@ -97,7 +97,7 @@ namespace Examine3
             // LinearDirection holds the same axis in trend/plunge form. Setting DirectionType
             // before the components is what makes them read as Cartesian; swapping the order would
             // put 1,0,0 into the wrong representation.
-            _sigmaH1Orientation.DirectionType = LinearDirectionType.DegTrendPlunge;
+            _sigmaH1Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
             // The default K2 is 2.0 while the default K1 is 1.0.
             _sigmaH2K2 = 2.0;
             _sigmaH2K2a = 1.0;
@@ -114,10 +114,10 @@ namespace Examine3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            GroundSurfaceElevation = Units.SpecialConversions(_groundSurfaceElevation, oldUnit, newUnit, Unit.UnitType.Length, 3);
-            UnitWeight = Units.SpecialConversions(_unitWeight, oldUnit, newUnit, Unit.UnitType.UnitWeight, 3);
-            SigmaH1LockedIn = Units.SpecialConversions(_sigmaH1LockedIn, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            SigmaH2LockedIn = Units.SpecialConversions(_sigmaH2LockedIn, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
+            GroundSurfaceElevation = Units.SpecialConversions(_groundSurfaceElevation, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
+            UnitWeight = Units.SpecialConversions(_unitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
+            SigmaH1LockedIn = Units.SpecialConversions(_sigmaH1LockedIn, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            SigmaH2LockedIn = Units.SpecialConversions(_sigmaH2LockedIn, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 
         }
         #endregion
@@ -497,7 +497,7 @@ namespace Examine3
             // GravityFieldStress.restoreDefaults, so the vertical axis (0,0,1) is entered as
             // Cartesian and then shown as trend/plunge. The DirectionType already held before this
             // call decides how X/Y/Z are read first.
-            Sigma1Orientation.DirectionType = LinearDirectionType.DegTrendPlunge;
+            Sigma1Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
 
 
             Sigma3Orientation.X = 1.0;
@@ -505,7 +505,7 @@ namespace Examine3
             Sigma3Orientation.Z = 0.0;
             // Sigma3 defaults to the X axis (1,0,0), which is horizontal and at right angles to
             // the vertical Sigma1 set above.
-            Sigma3Orientation.DirectionType = LinearDirectionType.DegTrendPlunge;
+            Sigma3Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
 
 
         }
@@ -516,9 +516,9 @@ namespace Examine3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            Sigma1 = Units.SpecialConversions(_sigma1, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            Sigma2 = Units.SpecialConversions(_sigma2, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
-            Sigma3 = Units.SpecialConversions(_sigma3, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
+            Sigma1 = Units.SpecialConversions(_sigma1, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            Sigma2 = Units.SpecialConversions(_sigma2, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            Sigma3 = Units.SpecialConversions(_sigma3, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 
         }
         #endregion

@@ -63,7 +63,7 @@ namespace Examine3
         /// </summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.Strain, 3);
+            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
         }
     }
 }

@@ -110,8 +110,8 @@ namespace Examine3
 
 
     [System.ComponentModel.DisplayName("a")]
-    [SearchableProperty(includePropertyGridCategoryLabel: true, includePropertyGridPropertyLabel: true)]
-    [DisplayProperty("a Parameter", "(0,1]", Unit.UnitType.NUL, "AParameter")]
+    [SearchableProperty(true, true)]
+    [DisplayProperty("a Parameter", "(0,1]", Unit.UnitType.UNITLESS, "AParameter")]
     public double AParameter
     {   get { return _aParameter; }
         set
@@ -125,7 +125,7 @@ namespace Examine3
         }
     }
 
-    [DisplayProperty("GSI", "(0,inf)", Unit.UnitType.NUL, "GSI")]
+    [DisplayProperty("GSI", "(0,inf)", Unit.UnitType.UNITLESS, "GSI")]
     [SubDialogProperty()]
     [ResettingProperty()]
     public double GSI
@@ -146,7 +146,7 @@ namespace Examine3
         }
     }
 
-    [DisplayProperty("mi", "(0,inf)", Unit.UnitType.NUL, "MI")]
+    [DisplayProperty("mi", "(0,inf)", Unit.UnitType.UNITLESS, "MI")]
     [SubDialogProperty()]
     [ResettingProperty()]
     public double MI
@@ -162,7 +162,7 @@ namespace Examine3
         }
     }
 
-    [DisplayProperty("d", "[0,1]", Unit.UnitType.NUL, "D_FACTOR")]
+    [DisplayProperty("d", "[0,1]", Unit.UnitType.UNITLESS, "D_FACTOR")]
     [SubDialogProperty()]
     [ResettingProperty()]
     public double D_FACTOR
@@ -216,7 +216,7 @@ namespace Examine3
         Examine3Project hProj = proj as Examine3Project;
         RFCPropertyTree tr = new RFCPropertyTree(this);
         if (hProj != null)
-        {   tr.AddNodeToRoot("strengthType", eRFCPropertyTreeFilters.ReadOnly);
+        {   tr.AddNodeToRoot("strengthType", eRFCPropertyTreeFilters.NONE);
             tr.AddNodeToRoot("IntactCompressiveStrength");
             tr.AddNodeToRoot("UsingGSI_MI_D_Calc");
             // Only one group of three inputs is listed, matching the define-by choice. That
@@ -292,7 +292,7 @@ namespace Examine3
             GHD_UseEiNotMR = true;
             // The default intact modulus is given through the unit system, so it lands in the
             // current pressure units. The modulus ratio default of 400 has no units.
-            GHD_Ei = units.convert_pressure(20000);
+            GHD_Ei = units.convert_pressure(20000, 1);
             GHD_MR = 400.0;
         }
 

@@ -6,6 +6,8 @@ namespace Examine3
 {
     public class GroundSurfaceNode : GeometryNode
     {
+        public const string NodeFileLabel = "GroundSurfaceNode";
+
         /// <summary>
         /// Every stage gets the default green "Ground Surface" property, and the role is fixed to
         /// "Geology".

@@ -10,13 +10,12 @@ using devDept.Serialization;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 
-using EyeshotExtension.Entity;
+using EyeshotExtensions;
 using CM2Util;
 using CM2Interop;
 using IGLUtil;
 using LORRAVIA;
 using LORRAVIA.IO;
-using LORRAVIA.Geolib;
 
 using EntityOperators;
 using EntityOperators.Map;
@@ -258,13 +257,13 @@ namespace Examine3
                     }
                     roi?.Item1?.Translate(offset_1);
                 }
-                if (!impr.Partitions(uMesh, surfaceUID, ref triangle_index_2_uid))
+                if (!impr.Partitions(uMesh, surfaceUID, out triangle_index_2_uid))
                     return false;
                 
                 if (roi?.Item1 != null && !string.IsNullOrEmpty(roi.Item2))
                 {
                     WindingNumberBase wnb;
-                    if (!roi.Item1.Convert<CM2Util.Boolean.IsInsideVolumeCheck>(out wnb, WindingNumberBase.Topology.CLESEDED_SURFACE_3D))
+                    if (!roi.Item1.Convert<CM2Util.Boolean.IsInsideVolumeCheck>(out wnb, WindingNumberBase.Topology.Closed))
                         return false;
 
                     Point3D[] pts = impr.OPts.ToArray();
@@ -283,7 +282,7 @@ namespace Examine3
                     if (!wnb.Run(pointsToQuery))
                         return false;
 
-                    if (!wnb.QueryPointsOf(WindingNumberBase.Side.POSITIVE, out List<int> indicesWithPositiveWinding))
+                    if (!wnb.QueryPointsOf(WindingNumberBase.Side.Inside, out List<int> indicesWithPositiveWinding))
                         return false;
 
                     foreach (int index in indicesWithPositiveWinding)

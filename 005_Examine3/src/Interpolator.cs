@@ -1,4 +1,3 @@
-using Eyeshot;
 using LORRAVIA;
 using devDept.Geometry;
 using devDept.Graphics;

@@ -105,7 +105,7 @@ namespace Examine3 {
             }
         }
 
-        [DisplayProperty("MR", "(0,inf)", Unit.UnitType.NONE, nameof(MR))]
+        [DisplayProperty("MR", "(0,inf)", Unit.UnitType.UNITLESS, nameof(MR))]
         [SubDialogProperty]
         public double MR {
             get {
@@ -170,7 +170,7 @@ namespace Examine3 {
 
         public override void restoreDefaults(Units units) {
             // Default modulus is 2000 in the blocks unit system, converted to the target units.
-            YoungsModulus = units.convert_pressure(2000, Units.ID.blocks);
+            YoungsModulus = units.convert_pressure(2000, 1);
             PoissonsRatio = 0.3;
         }
 
@@ -192,7 +192,7 @@ namespace Examine3 {
             YoungsModulus = Units.SpecialConversions(YoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
-        [DisplayProperty("Poisson's Ratio", "[0,0.5)", Unit.UnitType.NONE, nameof(PoissonsRatio))]
+        [DisplayProperty("Poisson's Ratio", "[0,0.5)", Unit.UnitType.UNITLESS, nameof(PoissonsRatio))]
         public double PoissonsRatio {
             get {
                 return _poissonsRatio;
@@ -264,7 +264,7 @@ namespace Examine3 {
                     if(UseRockElasticMethod) {
                         tree.AddNodeToRoot(nameof(ReadOnlyYoungsModulus));
                         tree.AddNodeAsChild(root, nameof(GHBMethod));
-                        if(GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.HoekDiederichs) {
+                        if(GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.GENERALIZED_HOEK_DIEDERICHS) {
                             tree.AddNodeAsChild(root, nameof(UsingEI));
                             if(UsingEI) {
                                 tree.AddNodeAsChild(root, nameof(EI));

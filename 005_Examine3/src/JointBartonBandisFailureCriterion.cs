@@ -13,7 +13,7 @@ namespace Examine3
 		private double _residualFrictionAngle;
 		private bool _useResidualStrength;
 
-		[DisplayProperty("Compressive Strength", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "CompressiveStrength")]
+		[DisplayProperty("Compressive Strength", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "CompressiveStrength")]
 		public double CompressiveStrength
 		{
 			get
@@ -30,7 +30,7 @@ namespace Examine3
 				}
 			}
 		}
-		[DisplayProperty("Roughness Coefficient", "[0,20]", LORRAVIA.Unit.UnitType.unitless, "RoughnessCoefficient")]
+		[DisplayProperty("Roughness Coefficient", "[0,20]", LORRAVIA.Unit.UnitType.UNITLESS, "RoughnessCoefficient")]
 		public double RoughnessCoefficient
 		{
 			get
@@ -47,7 +47,7 @@ namespace Examine3
 				}
 			}
 		}
-		[DisplayProperty("Residual Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.dpunitless, "ResidualFrictionAngle")]
+		[DisplayProperty("Residual Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.ANGLE, "ResidualFrictionAngle")]
 		public double ResidualFrictionAngle
 		{
 			get
@@ -112,22 +112,22 @@ namespace Examine3
 		{
 			// Only the compressive strength is a pressure. The roughness coefficient is unitless
 			// and the friction angle is in degrees, so neither is converted.
-			CompressiveStrength = LORRAVIA.Units.SpecialConversions(_compressiveStrength, oldUnit, newUnit, Unit.UnitType.pressure, 3);
+			CompressiveStrength = LORRAVIA.Units.SpecialConversions(_compressiveStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 		}
 
 		public override void fromXML(XObjectElement xElement, XDocumentWithMetadata xDoc)
 		{
-			CompressiveStrength = xElement.Item<double>("CompressiveStrength", _compressiveStrength);
-			RoughnessCoefficient = xElement.Item<double>("RoughnessCoefficient", _roughnessCoefficient);
-			ResidualFrictionAngle = xElement.Item<double>("ResidualFrictionAngle", _residualFrictionAngle);
-			UseResidualStrength = xElement.Item<bool>("UseResidualStrength", _useResidualStrength);
+			CompressiveStrength = xElement.Item("CompressiveStrength", _compressiveStrength);
+			RoughnessCoefficient = xElement.Item("RoughnessCoefficient", _roughnessCoefficient);
+			ResidualFrictionAngle = xElement.Item("ResidualFrictionAngle", _residualFrictionAngle);
+			UseResidualStrength = xElement.Item("UseResidualStrength", _useResidualStrength);
 		}
 		public override XObjectElement toXML(XObjectElement xElement, XDocumentWithMetadata xDoc)
 		{
-			xElement.Item<double>("CompressiveStrength", _compressiveStrength);
-			xElement.Item<double>("RoughnessCoefficient", _roughnessCoefficient);
-			xElement.Item<double>("ResidualFrictionAngle", _residualFrictionAngle);
-			xElement.Item<bool>("UseResidualStrength", _useResidualStrength);
+			xElement.Item("CompressiveStrength", _compressiveStrength);
+			xElement.Item("RoughnessCoefficient", _roughnessCoefficient);
+			xElement.Item("ResidualFrictionAngle", _residualFrictionAngle);
+			xElement.Item("UseResidualStrength", _useResidualStrength);
 			return xElement;
 		}
 		public override void RestoreDefaults(LORRAVIA.Units units)

@@ -166,12 +166,12 @@ namespace Examine3
 
             // Then we give the instances from building method
             tree.AddNodeToRoot(nameof(Name),
-                new RFCPropertyFilter( eRFCPropertyTreeFilters.FILE,
-                eRFCPropertyTreeFilters.UNUSED));
+                new RFCPropertyFilter( eRFCPropertyTreeFilters.NONE,
+                eRFCPropertyTreeFilters.NONE));
 
             tree.AddNodeToRoot(nameof(Colour),
-                new RFCPropertyFilter( eRFCPropertyTreeFilters.FILE,
-                eRFCPropertyTreeFilters.UNUSED));
+                new RFCPropertyFilter( eRFCPropertyTreeFilters.NONE,
+                eRFCPropertyTreeFilters.NONE));
 
             // Stiffness is a group node whose children are the two stiffness properties.
             int nodeIdx = tree.AddNodeToRoot
@@ -300,9 +300,9 @@ namespace Examine3
             // These go through the setters, so a stiffness that changes under conversion raises a
             // property-changed notification.
             NormalStiffness = Units.SpecialConversions(_normalStiffness,
-               oldUnit, newUnit, Unit.UnitType.UNIT_TYPE_PRESSURE, 4);
+               oldUnit, newUnit, Unit.UnitType.PRESSURE, 4);
             ShearStiffness = Units.SpecialConversions(_shearStiffness,
-                oldUnit, newUnit, Unit.UnitType.UNIT_TYPE_PRESSURE, 4);
+                oldUnit, newUnit, Unit.UnitType.PRESSURE, 4);
         }
         #endregion
 
@@ -351,7 +351,7 @@ namespace Examine3
             }
         }
 
-        [DisplayProperty("Normal Stiffness", "[0,inf)", Unit.UnitType.UNIT_TYPE_STIFFNESS, "NormalStiffness")]
+        [DisplayProperty("Normal Stiffness", "[0,inf)", Unit.UnitType.STIFFNESS, "NormalStiffness")]
         public double NormalStiffness
         {
             get { return _normalStiffness; }
@@ -367,7 +367,7 @@ namespace Examine3
             }
         }
 
-        [DisplayProperty("Shear Stiffness", "[0,inf)", Unit.UnitType.UNIT_TYPE_STIFFNESS, "ShearStiffness")]
+        [DisplayProperty("Shear Stiffness", "[0,inf)", Unit.UnitType.STIFFNESS, "ShearStiffness")]
         public double ShearStiffness
         {
             get { return _shearStiffness; }

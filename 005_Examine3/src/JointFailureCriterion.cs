@@ -13,7 +13,7 @@ namespace Examine3
     /// <para>2020-02-27: add member for FailureCriterionType and
     /// convenors</para>
     /// </remarks>
-    [SubSectionProperty("Strength Criterion Properties", SubSectionPropertyAttribute.SectionType.APPEARANCE)]
+    [SubSectionProperty("Strength Criterion Properties", SubSectionPropertyAttribute.SectionType.OUTER)]
     public abstract class JointFailureCriterion : PropertyChangedRaiser, IXMLConvertible, IRFCProperty
     {
         #region Members

@@ -19,7 +19,7 @@ namespace Examine3
 		/// The range string and unit type go to the property display. The setter itself does not
 		/// enforce the [0,inf) range.
 		/// </summary>
-		[DisplayProperty("Peak Cohesion", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "PeakCohesion")]
+		[DisplayProperty("Peak Cohesion", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "PeakCohesion")]
 		public double PeakCohesion
 		{
 			get
@@ -36,7 +36,7 @@ namespace Examine3
 				}
 			}
 		}
-		[DisplayProperty("Peak Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.dpunitless, "PeakFrictionAngle")]
+		[DisplayProperty("Peak Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.ANGLE, "PeakFrictionAngle")]
 		public double PeakFrictionAngle
 		{
 			get
@@ -53,7 +53,7 @@ namespace Examine3
 				}
 			}
 		}
-		[DisplayProperty("Peak Tensile Strength", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "PeakTensileStrength")]
+		[DisplayProperty("Peak Tensile Strength", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "PeakTensileStrength")]
 		public double PeakTensileStrength
 		{
 			get
@@ -90,7 +90,7 @@ namespace Examine3
 				}
 			}
 		}
-		[DisplayProperty("Residual Cohesion", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "ResidualCohesion")]
+		[DisplayProperty("Residual Cohesion", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ResidualCohesion")]
 		public double ResidualCohesion
 		{
 			get
@@ -107,7 +107,7 @@ namespace Examine3
 				}
 			}
 		}
-		[DisplayProperty("Residual Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.dpunitless, "ResidualFrictionAngle")]
+		[DisplayProperty("Residual Friction Angle", "[0,90]", LORRAVIA.Unit.UnitType.ANGLE, "ResidualFrictionAngle")]
 		public double ResidualFrictionAngle
 		{
 			get
@@ -124,7 +124,7 @@ namespace Examine3
 				}
 			}
 		}
-		[DisplayProperty("Residual Tensile Strength", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "ResidualTensileStrength")]
+		[DisplayProperty("Residual Tensile Strength", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ResidualTensileStrength")]
 		public double ResidualTensileStrength
 		{
 			get
@@ -155,7 +155,7 @@ namespace Examine3
 			tree.AddNodeToRoot("PeakFrictionAngle");
 			tree.AddNodeToRoot("PeakTensileStrength");
 			tree.AddNodeToRoot("DefineResidualValues",
-				new RFCPropertyNotFilter(eRFCPropertyTreeFilters.edit_phase));
+				new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
 			// Residual fields are shown only while enabled. Changing DefineResidualValues
 			// therefore changes the tree's shape, which is why it carries ResettingProperty.
 			if (DefineResidualValues)
@@ -185,33 +185,33 @@ namespace Examine3
 		{
 			// Only pressure quantities are converted. Friction angles are in degrees and are left
 			// unchanged.
-			PeakCohesion = LORRAVIA.Units.SpecialConversions(_peakCohesion, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-			PeakTensileStrength = LORRAVIA.Units.SpecialConversions(_peakTensileStrength, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-			ResidualCohesion = LORRAVIA.Units.SpecialConversions(_residualCohesion, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-			ResidualTensileStrength = LORRAVIA.Units.SpecialConversions(_residualTensileStrength, oldUnit, newUnit, Unit.UnitType.pressure, 3);
+			PeakCohesion = LORRAVIA.Units.SpecialConversions(_peakCohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+			PeakTensileStrength = LORRAVIA.Units.SpecialConversions(_peakTensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+			ResidualCohesion = LORRAVIA.Units.SpecialConversions(_residualCohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+			ResidualTensileStrength = LORRAVIA.Units.SpecialConversions(_residualTensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 		}
 
 		public override void fromXML(XObjectElement xElement, XDocumentWithMetadata xDoc)
 		{
 			// Assigning through the setters raises change events while loading. An item that is
 			// missing keeps the current value.
-			PeakCohesion = xElement.Item<double>("PeakCohesion", _peakCohesion);
-			PeakFrictionAngle = xElement.Item<double>("PeakFrictionAngle", _peakFrictionAngle);
-			PeakTensileStrength = xElement.Item<double>("PeakTensileStrength", _peakTensileStrength);
-			DefineResidualValues = xElement.Item<bool>("DefineResidualValues", _defineResidualValues);
-			ResidualCohesion = xElement.Item<double>("ResidualCohesion", _residualCohesion);
-			ResidualFrictionAngle = xElement.Item<double>("ResidualFrictionAngle", _residualFrictionAngle);
-			ResidualTensileStrength = xElement.Item<double>("ResidualTensileStrength", _residualTensileStrength);
+			PeakCohesion = xElement.Item("PeakCohesion", _peakCohesion);
+			PeakFrictionAngle = xElement.Item("PeakFrictionAngle", _peakFrictionAngle);
+			PeakTensileStrength = xElement.Item("PeakTensileStrength", _peakTensileStrength);
+			DefineResidualValues = xElement.Item("DefineResidualValues", _defineResidualValues);
+			ResidualCohesion = xElement.Item("ResidualCohesion", _residualCohesion);
+			ResidualFrictionAngle = xElement.Item("ResidualFrictionAngle", _residualFrictionAngle);
+			ResidualTensileStrength = xElement.Item("ResidualTensileStrength", _residualTensileStrength);
 		}
 		public override XObjectElement toXML(XObjectElement xElement, XDocumentWithMetadata xDoc)
 		{
-			xElement.Item<double>("PeakCohesion", _peakCohesion);
-			xElement.Item<double>("PeakFrictionAngle", _peakFrictionAngle);
-			xElement.Item<double>("PeakTensileStrength", _peakTensileStrength);
-			xElement.Item<bool>("DefineResidualValues", _defineResidualValues);
-			xElement.Item<double>("ResidualCohesion", _residualCohesion);
-			xElement.Item<double>("ResidualFrictionAngle", _residualFrictionAngle);
-			xElement.Item<double>("ResidualTensileStrength", _residualTensileStrength);
+			xElement.Item("PeakCohesion", _peakCohesion);
+			xElement.Item("PeakFrictionAngle", _peakFrictionAngle);
+			xElement.Item("PeakTensileStrength", _peakTensileStrength);
+			xElement.Item("DefineResidualValues", _defineResidualValues);
+			xElement.Item("ResidualCohesion", _residualCohesion);
+			xElement.Item("ResidualFrictionAngle", _residualFrictionAngle);
+			xElement.Item("ResidualTensileStrength", _residualTensileStrength);
 			return xElement;
 		}
 		public override void RestoreDefaults(LORRAVIA.Units units)

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using devDept.Geometry;
 using System.Linq;
-using EntityOperators.Extension;
 using IGLUtil;
 
 namespace Examine3
@@ -20,8 +19,18 @@ namespace Examine3
         OPEN
     }
 
-    public partial class JointNode : GeometryNode, IAdditionalFaceConstraint, IAdditionalMeshConstraint, DataModel.IAmRequiredImmediately
+    public partial class JointNode : GeometryNode, IAdditionalFaceConstraint, IAdditionalMeshConstraint, LORRAVIA.DataModel.IAmRequiredImmediately
     {
+        private eJointEdgeConditions _jointEdgeConditions;
+        private List<Point3D> _jointMeshNodes;
+        private List<IndexTriangle> _jointMeshTriangles;
+        private Examine3ModelGraph _examine3Graph;
+
+        /// <summary>
+        /// For each triangle of the joint mesh, the UID of the volume that contains it.
+        /// </summary>
+        public string[] TriangleIndexToUID { get; set; }
+
         public eJointEdgeConditions JointEdgeConditions
         {
             get { return _jointEdgeConditions; }
@@ -151,7 +160,7 @@ namespace Examine3
             if (!
                 Filter.FilterOutUnusedVertices(
                     new_mesh_triangles, ipts,
-                    ref tris, ref pts, ref ipt_cvt
+                    out tris, out pts, out ipt_cvt
                 )
             )
                 return;

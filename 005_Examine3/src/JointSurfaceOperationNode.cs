@@ -51,7 +51,7 @@ namespace Examine3
 		/// The surface becomes this node's only parent. perform reads only the first parent and
 		/// needs it to be a GeometryNode.
 		/// </summary>
-		public JointSurfaceOperationNode(string newJointName, GeometryNode surface, PropertyData property, CAD3DGraph graph, bool isParentDeletable, eJointEdgeConditions jointEdgeConditions = eJointEdgeConditions.DEFAULT)
+		public JointSurfaceOperationNode(string newJointName, GeometryNode surface, PropertyData property, CAD3DGraph graph, bool isParentDeletable, eJointEdgeConditions jointEdgeConditions = eJointEdgeConditions.CLOSED)
 			: base(System.Guid.NewGuid().ToString(), "<joint surface>", graph)
 		{
 			FileLabel = "JointSurfaceOperationNode";
@@ -67,7 +67,7 @@ namespace Examine3
 		/// attached.
 		/// </summary>
 		public JointSurfaceOperationNode(string UID, string newJointName, PropertyData property, CAD3DGraph graph,
-			bool isParentDeletable, eJointEdgeConditions jointEdgeConditions = eJointEdgeConditions.DEFAULT)
+			bool isParentDeletable, eJointEdgeConditions jointEdgeConditions = eJointEdgeConditions.CLOSED)
 			: base(UID, "<joint surface>", graph)
 		{
 			FileLabel = "JointSurfaceOperationNode";

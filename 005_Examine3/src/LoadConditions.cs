@@ -19,7 +19,7 @@ namespace Examine3
         /// </summary>
         public override double Magnitude(Stage s = null, Point3D location = null, Point3D ref_location = null)
         {
-            if (LoadTypeIndex == LoadType.Uniform)
+            if (LoadTypeIndex == LoadType.UNIFORM)
                 return getConstantMagnitude(s);
             else
                 return UniformLoad.Magnitude;

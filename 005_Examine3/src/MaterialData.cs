@@ -73,7 +73,7 @@ namespace Examine3
             // Every stiffness and strength model must exist before any property access. The
             // Stiffness and Strength getters index the dictionaries directly.
             initializeLists();
-            material_type = MaterialProperty.MaterialType.Extruded;
+            material_type = MaterialProperty.MaterialType.STANDARD_MATERIAL;
         }
 
         public MaterialData(IStagedProject project)
@@ -81,7 +81,7 @@ namespace Examine3
                   "Material", project)
         {
             initializeLists();
-            material_type = MaterialProperty.MaterialType.Extruded;
+            material_type = MaterialProperty.MaterialType.STANDARD_MATERIAL;
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace Examine3
             XDocumentWithMetadata xDoc)
         {
             base.fromXML(xMaterialData, xDoc);
-            material_type = xMaterialData.Item("MaterialType", MaterialProperty.MaterialType.Extruded);
+            material_type = xMaterialData.Item("MaterialType", MaterialProperty.MaterialType.STANDARD_MATERIAL);
             // Backing fields are set directly while loading, so no change events fire.
             _stiffnessType = xMaterialData.Item("StiffnessType",
                 MaterialStiffnessType.ISOTROPIC);
@@ -535,8 +535,8 @@ namespace Examine3
         public RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("Name", new RFCPropertyFilter(eRFCPropertyTreeFilters.Hidden, eRFCPropertyTreeFilters.ReadOnly));
-            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.ForcedReadOnly, eRFCPropertyTreeFilters.Hidden));
+            tree.AddNodeToRoot("Name", new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE, eRFCPropertyTreeFilters.NONE));
+            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE, eRFCPropertyTreeFilters.NONE));
             tree.AddSubTreeToRoot(Stiffness.buildTree(proj));
             tree.AddSubTreeToRoot(Strength.buildTree(proj));
             return tree;

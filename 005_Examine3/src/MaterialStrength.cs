@@ -114,8 +114,8 @@ namespace Examine3 {
         public override void restoreDefaults(Units units) {
             // Zero is zero in any unit; the conversion only keeps the pattern used for other
             // defaults.
-            Cohesion = units.convert_pressure(0, Units.ID.metric_kpa);
-            TensileStrength = units.convert_pressure(0, Units.ID.metric_kpa);
+            Cohesion = units.convert_pressure(0, 1);
+            TensileStrength = units.convert_pressure(0, 1);
             // Friction angle is in degrees and is not unit-converted.
             FrictionAngle = 35;
         }
@@ -191,7 +191,7 @@ namespace Examine3 {
             var tree = new RFCPropertyTree(this);
             // Non-Examine3 projects get an empty tree.
             if(proj3D != null) {
-                tree.AddNodeToRoot(nameof(strengthType), eRFCPropertyTreeFilters.eShowSearchable);
+                tree.AddNodeToRoot(nameof(strengthType), eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeToRoot(nameof(Cohesion));
                 tree.AddNodeToRoot(nameof(FrictionAngle));
                 tree.AddNodeToRoot(nameof(TensileStrength));
@@ -227,7 +227,7 @@ namespace Examine3 {
         public override void restoreDefaults(Units units) {
             // Default strength is 100 in the blocks system; mb and s are dimensionless and are not
             // converted.
-            _intactCompressiveStrength = units.convert_pressure(100, Units.ID.blocks);
+            _intactCompressiveStrength = units.convert_pressure(100, 1);
             SParameter = 0.001; // This is for fractured rock
             _mbParameter = 1;
         }
@@ -282,7 +282,7 @@ namespace Examine3 {
 
         [DisplayName("mb")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("mb Parameter", "[0,inf)", Unit.UnitType.NONE, nameof(MbParameter))]
+        [DisplayProperty("mb Parameter", "[0,inf)", Unit.UnitType.UNITLESS, nameof(MbParameter))]
         public double MbParameter {
             get {
                 return _mbParameter;
@@ -298,7 +298,7 @@ namespace Examine3 {
 
         [DisplayName("s")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("s Parameter", "[0,inf)", Unit.UnitType.NONE, nameof(SParameter))]
+        [DisplayProperty("s Parameter", "[0,inf)", Unit.UnitType.UNITLESS, nameof(SParameter))]
         public double SParameter {
             get {
                 return _sParameter;
@@ -316,7 +316,7 @@ namespace Examine3 {
             var proj3D = proj as Examine3Project;
             var tree = new RFCPropertyTree(this);
             if(proj3D != null) {
-                tree.AddNodeToRoot(nameof(strengthType), eRFCPropertyTreeFilters.eShowSearchable);
+                tree.AddNodeToRoot(nameof(strengthType), eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeToRoot(nameof(IntactCompressiveStrength));
                 tree.AddNodeToRoot(nameof(MbParameter));
                 tree.AddNodeToRoot(nameof(SParameter));

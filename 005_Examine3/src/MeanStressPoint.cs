@@ -72,7 +72,7 @@ namespace Examine3
         {
             // plastic strain is dimensionless and is not converted
             MeanStress = Units.SpecialConversions(MeanStress, oldUnit, newUnit,
-                Unit.UnitType.SPECIAL, 3);
+                Unit.UnitType.PRESSURE, 3);
         }
     }
 }

@@ -278,6 +278,18 @@ namespace Examine3
         }
 
         /// <summary>
+        /// The profile is drawn in the XY plane with Y up. This returns a copy turned a quarter turn
+        /// about the X axis, so the profile stands in the XZ plane facing +Y, as OrientEntity
+        /// expects; the profile's own curve is not changed.
+        /// </summary>
+        public static Entity ConvertCurveEntity(Entity e)
+        {
+            Entity re_val = (e.Clone() as Entity);
+            re_val.Rotate(Math.PI / 2, Vector3D.AxisX, Point3D.Origin);
+            return re_val;
+        }
+
+        /// <summary>
         /// Works on a clone, so the profile's own curves are never moved.
         /// </summary>
         public static Entity OrientEntity(Entity e, LinearDirection orientation_, Point3D start_point, Point3D translation)

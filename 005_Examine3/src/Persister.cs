@@ -1,4 +1,3 @@
-using Examine3.Geom;
 using Examine3.IO;
 using LORRAVIA;
 using LORRAVIA.IO;
@@ -6,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using EAlias = Alphaleonis.Win32.Filesystem;
-using LORRAVIA.CAD3D;
 
 namespace Examine3
 {
@@ -717,7 +715,7 @@ namespace Examine3
                     case "MeshRefinementParameters":
                         // This type is created with fixed arguments. fromXML then reads whatever
                         // the file stores.
-                        propData = new MeshRefinementSettings(-1.0, 2.0, MeshRefinementSettings.DistributionType.Linear, -1.0, MeshRefinementSettings.MetricType.Isotropic); // Placeholder Data as we don't save data related to this properly yet.
+                        propData = new MeshRefinementSettings(-1.0, 2.0, MeshRefinementSettings.DistributionType.OFFSET, -1.0, MeshRefinementSettings.MetricType.RELATIVE); // Placeholder Data as we don't save data related to this properly yet.
                         break;
                     case "Anisotropic Surface":
                         propData = new AnisotropicSurfaceData(project);
@@ -770,7 +768,7 @@ namespace Examine3
             }
         }
 
-        protected static XObjectElement SaveStages(XObjectElement xStages, ReadOnlyObservableCollection<Stage> stages, XDocumentWithMetadata xDoc)
+        protected static XObjectElement SaveStages(XObjectElement xStages, IReadOnlyObservableCollection<Stage> stages, XDocumentWithMetadata xDoc)
         {
             foreach (Stage stage in stages)
             {

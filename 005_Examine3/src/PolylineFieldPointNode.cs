@@ -24,7 +24,7 @@ namespace Examine3
 		/// sample types.
 		/// </summary>
 		public OutlineSampleVertexMapping VertexMapping
-			=> SampleType != PolylineQueryNode.SampleType.Equispaced ? null : _vertexMapping;
+			=> SampleType != PolylineQueryNode.SampleType.EVENLY_SPACED ? null : _vertexMapping;
 
 		public PolylineQueryNode.SampleType SampleType { get; set; }
 		public int NumSamples { get; set; }
@@ -61,13 +61,13 @@ namespace Examine3
 
 			switch (SampleType)
 			{
-				case PolylineQueryNode.SampleType.Equispaced:
+				case PolylineQueryNode.SampleType.EVENLY_SPACED:
 					GenerateEvenlySpacedSampleLocations(newFieldPoints);
 					break;
-				case PolylineQueryNode.SampleType.AtVertices:
+				case PolylineQueryNode.SampleType.VERTICES:
 					GenerateSampleLocationsAtVertices(newFieldPoints);
 					break;
-				case PolylineQueryNode.SampleType.EquispacedPerSegment:
+				case PolylineQueryNode.SampleType.EVENLY_SPACED_PER_SEGMENT:
 					GenerateEvenlySpacedSampleLocationsPerSegment(newFieldPoints);
 					break;
 				default:
@@ -86,7 +86,7 @@ namespace Examine3
 
 		private void GenerateEvenlySpacedSampleLocations(List<Point3D> fieldPointsList)
 		{
-			List<Point3D> sampleLocations = _outline.SamplePath(NumSamples, ref _vertexMapping);
+			List<Point3D> sampleLocations = _outline.SamplePath(NumSamples, out _vertexMapping);
 			fieldPointsList.AddRange(sampleLocations);
 		}
 

@@ -1,10 +1,8 @@
-using CM2.Geometry.Data;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
 using LORRAVIA;
-using CM2;
-using EyeshotExtension;
+using EyeshotExtensions;
 using Point3D = devDept.Geometry.Point3D;
 using System.Linq;
 using System.Collections.Generic;

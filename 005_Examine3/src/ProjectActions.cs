@@ -439,9 +439,8 @@ namespace Examine3
                 var op_node = _parentNode.ParentOperation as Examine3LoadOperationNode;
                 op_node.AppliedProperty = _newLoadConditions;
                 op_node.Duration = _newDuration;
-                // Far-field loads record magnitude 0 so they do not drive the scale factors; other
-                // loads use their greatest magnitude.
-                _project.Examine3ModelGraph.Magnitudes[op_node.UID] = (_newLoadConditions.LoadTypeIndex == LoadConditions.LoadType.FAR_FIELD_TYPE_INDEX ? 0.0 : _newLoadConditions.greatestMagnitude());
+                // The load records its greatest magnitude, which drives the scale factors.
+                _project.Examine3ModelGraph.Magnitudes[op_node.UID] = _newLoadConditions.greatestMagnitude();
             }
             _project.Examine3ModelGraph.computeScaleFactors();
 
@@ -459,8 +458,8 @@ namespace Examine3
                 var op_node = _parentNode.ParentOperation as Examine3LoadOperationNode;
                 op_node.AppliedProperty = _oldLoadConditions;
                 op_node.Duration = _oldDuration;
-                // Mirrors Do with the old values, far-field again counted as 0.
-                _project.Examine3ModelGraph.Magnitudes[op_node.UID] = (_oldLoadConditions.LoadTypeIndex == LoadConditions.LoadType.FAR_FIELD_TYPE_INDEX ? 0.0 : _oldLoadConditions.greatestMagnitude());
+                // Mirrors Do with the old values.
+                _project.Examine3ModelGraph.Magnitudes[op_node.UID] = _oldLoadConditions.greatestMagnitude();
             }
             _project.Examine3ModelGraph.computeScaleFactors();
 

@@ -19,6 +19,13 @@ namespace Examine3
 		/// </summary>
 		public static readonly int MAX_NUM_SOLID_USER_DATA_TYPES = 20;
 
+		/// <summary>
+		/// Whitespace a results file header line may hold on its own.
+		/// </summary>
+		public const string newLine = "\n";
+		public const string returnCarraige = "\r";
+		public const string tab = "\t";
+
 		#region Materials
 
 		/// <summary>

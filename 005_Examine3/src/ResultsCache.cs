@@ -4,12 +4,10 @@ using devDept.Geometry;
 using System.ComponentModel;
 using System.Linq;
 using LORRAVIA;
-using SpatialTools;
 using Xceed.Wpf.Toolkit;
 using Alphaleonis.Win32.Filesystem;
-using PrepComputeFile;
+using static Examine3.PrepComputeFile;
 using devDept.Eyeshot.Translators;
-using CM2.Extensions;
 
 using static Examine3.Results;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LORRAVIA;
 using CM2Interop;
-using Examine3.Collections;
 
 
 namespace Examine3

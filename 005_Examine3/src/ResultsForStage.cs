@@ -103,7 +103,7 @@ namespace Examine3
             int rval = 0;
             switch(mat)
             {
-                case Results.Material.SOLID:
+                case Results.Material.SOLIDS:
                     rval = EnumUtil<SOLID_DATA_TYPES>.Count;
                     break;
                 default:

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Examine3.IGLApplicationSpecific;
-using PrepComputeFile;
+using static Examine3.PrepComputeFile;
 using LORRAVIA;
 
 namespace Examine3

@@ -1,4 +1,3 @@
-using Examine3D.CAD;
 using LORRAVIA;
 using static Examine3.Results;
 using System;
@@ -349,7 +348,7 @@ namespace Examine3
             return name;
         }
 
-        public static string DataTypeUnits(ulong dataType, Units units, bool include_brackets = true, LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.MED)
+        public static string DataTypeUnits(ulong dataType, Units units, bool include_brackets = true, LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.LONG)
         {
             string parenth_text = "";
             // Types not listed here, such as strength factor, the ratios, the tendencies and any

@@ -171,13 +171,13 @@ namespace Examine3
             double[] cur_sig = new double[] { 0, 0, -1 };
             if (dir != null)
             {
-                if (dir.DirectionType == LinearDirectionType.TrendPlunge)
+                if (dir.DirectionType == LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE)
                 {
                     double trend = dir.Trend;
                     double plunge = dir.Plunge;
                     cur_sig = sigma_vector(trend, plunge);
                 }
-                else if (dir.DirectionType == LinearDirectionType.UnitVector)
+                else if (dir.DirectionType == LinearDirectionType.LINEAR_DIRECTION_VECTOR)
                 {
                     cur_sig[0] = dir.Vector.X;
                     cur_sig[1] = dir.Vector.Y;
@@ -432,7 +432,7 @@ namespace Examine3
             bool hit = false;
             double _z = double.MaxValue;
             double _z_max = double.MinValue;            
-            Rectangle point_rect = new Rectangle(pt.X, pt.Y, pt.X, pt.Y);
+            Rectangle point_rect = new Rectangle(pt.X, pt.Y, pt.X, pt.Y, 0d, 0d);
             List<int> potential_triangles = gsurf_rtree.Intersects(point_rect);
             foreach (int p in potential_triangles)
             {
@@ -514,7 +514,7 @@ namespace Examine3
 
             double startZ = z_bounds.Item2 + (z_bounds.Item2 - z_bounds.Item1) / 2;
             Point3D _start = new Point3D(pt.X, pt.Y, startZ);
-            Rectangle point_rect = new Rectangle(pt.X, pt.Y, pt.X, pt.Y);
+            Rectangle point_rect = new Rectangle(pt.X, pt.Y, pt.X, pt.Y, 0d, 0d);
             List<Tuple<int, int>> potential_triangles = volumes_rtree.Intersects(point_rect);
             Point2D pt2d = new Point2D(pt.X, pt.Y);
             HashSet<int> items_to_skip = new HashSet<int>();

@@ -13,9 +13,6 @@ using devDept.Serialization;
 using FC = LORRAVIA;
 using UI = System.Drawing;
 
-using Examine3.CM2.Extension;
-using Examine3.CM2.Util;
-
 namespace Examine3
 {
 	/// <summary>
@@ -23,11 +20,54 @@ namespace Examine3
 	/// </summary>
 	public partial class StressGridPlaneFieldPointNode : FC.StressGridFieldPointNode, FC.IMeshRefinement, IFieldPointSurface
 	{
+		#region Fields
+		public const string StressGridPlaneNodeFileLabel = "StressGridPlaneNode";
+
+		private FC.StressGridFieldPointNode.eMeshType _meshType;
+		private Examine3FieldPointMeshSettings _automaticMeshSettings;
+		private int _gridSpacingWidth;
+		private int _gridSpacingHeight;
+		#endregion Fields
+
+		#region Constructors
+		/// <summary>
+		/// The plane parameters reach PlaneParameters through the base constructor, which sets
+		/// GeometryPrimitiveParameters. The mesh type, settings and grid spacing are set afterwards
+		/// through SetParameters.
+		/// </summary>
+		public StressGridPlaneFieldPointNode(string uid, string name, Entity origEnt, Entity cleanEnt, FC.CAD3DGraph graph, bool initializeLater, string role, FC.PrimitivePlaneParameters param)
+			: base(uid, name, origEnt, cleanEnt, graph, initializeLater, role, param)
+		{
+			_automaticMeshSettings = new Examine3FieldPointMeshSettings(Examine3MeshSettings.eMeshDensity.LOW);
+			FileLabel = StressGridPlaneNodeFileLabel;
+		}
+		#endregion Constructors
+
 		#region properties
 		public FC.FieldPointNode FieldPointSurfaceNode //IFieldPointSurface
 		{
 			get { return this; }
 		}
+
+		/// <summary>
+		/// The plane the grid lies in; kept in step with GeometryPrimitiveParameters.
+		/// </summary>
+		public FC.PrimitivePlaneParameters PlaneParameters { get; private set; }
+
+		protected Examine3ModelGraph examine3GeomGraph => GeomGraph as Examine3ModelGraph;
+
+		/// <summary>
+		/// For each point of CleanStressGridPointsOnOutline, the plane axis its grid line runs along.
+		/// </summary>
+		public List<FC.eStressGridLineAxis> StressGridLineDrawingAxes { get; protected set; }
+
+		public IReadOnlyList<IndexTriangle> MeshTriangles { get; set; }
+
+		public Dictionary<FC.Stage, HashSet<int>> ExcavatedFieldPointElements { get; set; }
+
+		public HashSet<int> FieldPointElementsOutsideBoundsOfGroundSurface { get; set; }
+
+		public EntityOperators.Map.KeyedHashset<int, string> FieldPointIndexToUIDs { get; set; }
 
 		public override FC.PrimitiveParameters GeometryPrimitiveParameters
 		{
@@ -134,13 +174,13 @@ namespace Examine3
 		public override void ConstructFieldPoints()
 		{
 			Mesh mesh = null;
-			if (MeshType == FC.StressGridFieldPointNode.eMeshType.ExternalPlane)
+			if (MeshType == FC.StressGridFieldPointNode.eMeshType.AUTOMATIC)
 			{
 				// The clean entity is cloned so triangulation never alters the stored geometry.
 				Mesh cleanMesh = CleanEntity.Clone() as Mesh;
 				mesh = cleanMesh;
 			}
-			else if (MeshType == FC.StressGridFieldPointNode.eMeshType.Automatic2D)
+			else if (MeshType == FC.StressGridFieldPointNode.eMeshType.REGULAR)
 			{
 				// the clean points
 				Point2D origin = new Point2D((-1.0 * PlaneParameters.Width) / 2, (-1.0 * PlaneParameters.Height) / 2);
@@ -191,7 +231,7 @@ namespace Examine3
 				};
 			// Imported planes go through the stress-grid imprinter sized by the plane's largest
 			// dimension; generated grids use a plain surface imprinter.
-			FC.SurfaceImprinter imprinter = MeshType == FC.StressGridFieldPointNode.eMeshType.ExternalPlane ? new FC.StressGridImprinter(settings, largestDimension) : new FC.SurfaceImprinter() { MainColr = 0 };
+			FC.SurfaceImprinter imprinter = MeshType == FC.StressGridFieldPointNode.eMeshType.AUTOMATIC ? new FC.StressGridImprinter(settings, largestDimension) : new FC.SurfaceImprinter() { MainColr = 0 };
 			this.TriangulateSurfaceToGenerateFieldPoints(mesh, AutomaticMeshSettings, imprinter, examine3GeomGraph);
 		}
 
@@ -219,8 +259,8 @@ namespace Examine3
 			{
 				return null;
 			}
-			Map<(int, int), HashSet<int>> e2f = MeshUtility.Edge.EdgeToMTMap(mts);
-			Map<int, HashSet<int>> v2f = MeshUtility.Vert.VertToMTMap(mts);
+			EntityOperators.Map.KeyedHashset<(int, int), int> e2f = MeshUtility.Edge.EdgeToMTMap(mts);
+			EntityOperators.Map.KeyedHashset<int, int> v2f = MeshUtility.Vert.VertToMTMap(mts);
 			if (e2f == null || v2f == null)
 			{
 				return null;
@@ -269,7 +309,7 @@ namespace Examine3
 				int countAfter = adjs.Count;
 				return countAfter > countBefore;
 			});
-			var map = new Map.KeyedHashset<int, string>();
+			var map = new EntityOperators.Map.KeyedHashset<int, string>();
 			for (int i = 0; i < FieldPoints.Count; i++)
 			{
 				Point2D test = fps_2d[i];
@@ -358,14 +398,14 @@ namespace Examine3
 			{
 				CleanStressGridPointsOnOutline.Add(new Point3D(origin.X + h * deltaWidth, origin.Y, 0));
 				CleanStressGridPointsOnOutline.Add(new Point3D(origin.X + h * deltaWidth, origin.Y + planeParameters.Height, 0));
-				StressGridLineDrawingAxes.AddRange(Enumerable.Repeat(FC.eStressGridLineAxis.vertical, 2));
+				StressGridLineDrawingAxes.AddRange(Enumerable.Repeat(FC.eStressGridLineAxis.Y, 2));
 			}
 			// do not double-add at corners so do not start/end at zero or max height/width
 			for (int v = 1; v < GridSpacingHeight - 1; v++)
 			{
 				CleanStressGridPointsOnOutline.Add(new Point3D(origin.X, origin.Y + v * deltaHeight, 0));
 				CleanStressGridPointsOnOutline.Add(new Point3D(origin.X + planeParameters.Width, origin.Y + v * deltaHeight, 0));
-				StressGridLineDrawingAxes.AddRange(Enumerable.Repeat(FC.eStressGridLineAxis.horizontal, 2));
+				StressGridLineDrawingAxes.AddRange(Enumerable.Repeat(FC.eStressGridLineAxis.X, 2));
 			}
 			for (int i = 0; i < CleanStressGridPointsOnOutline.Count; i++)
 			{
@@ -402,9 +442,9 @@ namespace Examine3
 					var settings = new FC.MeshRefinementSettings(
 						-1,
 						defaultFactor,
-						FC.MeshRefinementSettings.DistributionType.ConstantTriangleSize,
+						FC.MeshRefinementSettings.DistributionType.UNIFORM,
 						defaultMinimumSize,
-						FC.MeshRefinementSettings.MetricType.OnePlusWmin);
+						FC.MeshRefinementSettings.MetricType.RELATIVE);
 
 					return settings;
 				}

@@ -115,7 +115,7 @@ namespace Examine3
 
         public override string getUnitsName()
         {
-            return Examine3Graph.Examine3Proj.Units.stress(Units.LabelLength.unitStr);
+            return Examine3Graph.Examine3Proj.Units.stress(Units.LabelLength.SHORT);
         }
 
         public Examine3ModelGraph Examine3Graph
@@ -298,7 +298,7 @@ namespace Examine3
             // The Runge-Kutta methods use the configured step. Every other method uses one
             // thousandth of the box diagonal. For example, a 3 x 4 x 12 box has a diagonal of 13,
             // which gives a step of 0.013.
-            if (FlowIntegrationMethod == IntegrationMethod.eRungeKuttaCauchy || FlowIntegrationMethod == IntegrationMethod.eRungeKuttaFehlberg)
+            if (FlowIntegrationMethod == IntegrationMethod.RUNGE_KUTTA_CONSTANT || FlowIntegrationMethod == IntegrationMethod.RUNGE_KUTTA_ADAPTIVE)
             {
                 return getStepSizeToUse();
             }
@@ -337,7 +337,7 @@ namespace Examine3
             Tuple<double, double, double, double, double, double> toReturn = null;
             Examine3LocalEvaluationContext context = (Examine3LocalEvaluationContext)evaluationContext;
             Examine3Project p = Examine3Graph.Examine3Proj;
-            ResultsForStage resultForStage = p.CachedResults.getResultsForStage(false, null, context.Stage.Stage);
+            ResultsForStage resultForStage = p.CachedResults.getResultsForStage(false, null, context.Stage.Stage, null);
             Stage s = context.Stage.Stage;
 
             if (resultForStage != null)

@@ -209,7 +209,7 @@ namespace Examine3
                         }
                     }
 
-                    double[] projection = camera.GetProjectionMatrix(distanceMin, distanceMax);
+                    double[] projection = camera.GetProjectionMatrix(distanceMin, distanceMax, CameraEyePosType.Center);
 
                     // The flag tells PostDraw to pop the projection pushed here.
                     this.restoreMatrix = true;

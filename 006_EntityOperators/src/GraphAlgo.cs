@@ -174,5 +174,11 @@ namespace EntityOperators
 
             return connected.Count > 0;
         }
+
+        /// <summary>
+        /// The cycles the edges form, each as its vertex sequence ending with its first vertex
+        /// again (an open chain of edges is given from one end to the other).
+        /// </summary>
+        public static List<List<int>> FindCycles(IEnumerable<(int, int)> edges) => MeshUtility.Edge.FindContours(edges, true);
     }
 }

@@ -268,10 +268,23 @@ namespace EntityOperators
             public static bool FindSkin(IList<IndexTriangle> mts, out List<IndexTriangle> skin)
             {
                 skin = null;
+                if (!FindSkin(mts, out HashSet<int> ids))
+                    return false;
+                skin = ids.OrderBy(id => id).Select(id => mts[id]).ToList();
+                return true;
+            }
+
+            /// <summary>
+            /// As above, giving the positions of the skin triangles.
+            /// </summary>
+            public static bool FindSkin(IEnumerable<IndexTriangle> mts, out HashSet<int> skin_ids)
+            {
+                skin_ids = null;
                 if (mts == null)
                     return false;
+                var list = mts as IList<IndexTriangle> ?? mts.ToList();
                 var counts = new Dictionary<(int, int, int), int>();
-                foreach (var mt in mts)
+                foreach (var mt in list)
                 {
                     var key = Ordered(mt);
                     if (key.IsInvalid())
@@ -279,7 +292,8 @@ namespace EntityOperators
                     counts.TryGetValue(key, out int c);
                     counts[key] = c + 1;
                 }
-                skin = mts.Where(mt => counts.TryGetValue(Ordered(mt), out int c) && c == 1).ToList();
+                skin_ids = new HashSet<int>(Enumerable.Range(0, list.Count)
+                    .Where(id => counts.TryGetValue(Ordered(list[id]), out int c) && c == 1));
                 return true;
             }
 
@@ -812,7 +826,7 @@ namespace EntityOperators
             /// <summary>
             /// Mean length of the distinct edges ending at vertex vid; NaN when no triangle uses it.
             /// </summary>
-            public static double AverageEdgeLength(int vid, IList<IndexTriangle> mts, IList<Point3D> pts, KeyedHashset<int, int> v2mt = null)
+            public static double AverageEdgeLength(int vid, IList<IndexTriangle> mts, IList<Point3D> pts, IDictionary<int, HashSet<int>> v2mt = null)
             {
                 if (mts == null || pts == null || !pts.IsValidIndex(vid))
                     return double.NaN;
@@ -1215,17 +1229,17 @@ namespace EntityOperators
         }
 
         /// <summary>
-        /// As above, listing the triangles whose winding disagrees with the orientation spread
-        /// from baseIndex (from the first triangle in parts not reached from it).
+        /// As above, listing (in triangle order) the triangles whose winding disagrees with the
+        /// orientation spread from baseIndex (from the first triangle in parts not reached from it).
         /// </summary>
-        public static bool AnyFlip(IList<IndexTriangle> mts, out List<int> flipped, int baseIndex = 0, bool manifold_only = true)
+        public static bool AnyFlip(IList<IndexTriangle> mts, out List<IndexTriangle> flipped, int baseIndex = 0, bool manifold_only = true)
         {
             flipped = null;
             if (mts == null || mts.Count == 0)
                 return false;
             if (!mts.IsValidIndex(baseIndex))
                 baseIndex = 0;
-            flipped = orientationParts(mts, baseIndex, manifold_only).SelectMany(part => part.Where(p => p.flip).Select(p => p.id)).OrderBy(id => id).ToList();
+            flipped = orientationParts(mts, baseIndex, manifold_only).SelectMany(part => part.Where(p => p.flip).Select(p => p.id)).OrderBy(id => id).Select(id => mts[id]).ToList();
             return flipped.Count > 0;
         }
 

@@ -16,7 +16,7 @@ namespace EyeshotExtensions
         /// <summary>
         /// Any value other than Degrees or Radians maps to DEGREES.
         /// </summary>
-        public static labelledAngularUnitsType GetLabelledFromEyeshotType(angularUnitsType newUnit)
+        public static labelledAngularUnitsType GetLabelledFromEyeshotType(this angularUnitsType newUnit)
         {
             switch (newUnit)
             {
@@ -34,7 +34,7 @@ namespace EyeshotExtensions
         /// Inverse of the mapping above; unknown labelled values map to Degrees, so both directions
         /// default to degrees.
         /// </summary>
-        public static angularUnitsType GetEyeshotTypeFromLabelled(labelledAngularUnitsType currentUnit)
+        public static angularUnitsType GetEyeshotTypeFromLabelled(this labelledAngularUnitsType currentUnit)
         {
             switch (currentUnit)
             {

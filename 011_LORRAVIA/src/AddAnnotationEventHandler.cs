@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using LORRAVIA.AppActions;
-using LORRAVIA.DisplayRules;
 
 namespace LORRAVIA
 {
@@ -105,7 +104,7 @@ namespace LORRAVIA
             {
                 // Only a left-button press is snapped here; it is added directly and consumed, so
                 // the base handler never sees it.
-                if (action is MouseClickAction mouseAction && mouseAction.mb == MouseButtons.Left && mouseAction.mb_state == eMouseButtonsState.JUST_DOWN)
+                if (action is MouseClickAction mouseAction && mouseAction.mb == System.Windows.Input.MouseButton.Left && mouseAction.mb_state == System.Windows.Input.MouseButtonState.Pressed)
                 {
                     var pt = handleAspectRatio(mouseAction.mouse_pt);
                     _constructingPolyline.AddPoint(pt);
@@ -148,7 +147,7 @@ namespace LORRAVIA
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
             // A closed outline becomes an area annotation and an open one a polyline annotation.
-            eAnnotationType type = ((Polyline2D)_constructingPolyline).IsPolygon ? eAnnotationType.Area : eAnnotationType.Polyline;
+            eAnnotationType type = ((Polyline2D)_constructingPolyline).IsPolygon ? eAnnotationType.ANNOTATION_POLYGON : eAnnotationType.ANNOTATION_POLYLINE;
             return new AnnotationPolylineNode((Polyline2D)_constructingPolyline, type, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(type, viewContext.DisplaySettings));
         }
 
@@ -159,14 +158,14 @@ namespace LORRAVIA
             LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
             // A line that closes on itself counts as an area even if the handler was not started
             // as a polygon.
-            eAnnotationType type = (((Polyline2D)_constructingPolyline).IsPolygon | selfClosing) ? eAnnotationType.Area : eAnnotationType.Polyline;
+            eAnnotationType type = (((Polyline2D)_constructingPolyline).IsPolygon | selfClosing) ? eAnnotationType.ANNOTATION_POLYGON : eAnnotationType.ANNOTATION_POLYLINE;
             return new AnnotationPolylineNode((Polyline2D)newPolyline, type, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(type, viewContext.DisplaySettings));
         }
     }
 
     public class AddAnnotationDimLengthEventHandler : AddAnnotationEventHandler
     {
-        public AddAnnotationDimLengthEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.DimLength)
+        public AddAnnotationDimLengthEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_DIM_LENGTH)
         {
 
         }
@@ -198,7 +197,7 @@ namespace LORRAVIA
 
     public class AddAnnotationDimXEventHandler : AddAnnotationEventHandler
     {
-        public AddAnnotationDimXEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.DimX)
+        public AddAnnotationDimXEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_DIM_X)
         {
 
         }
@@ -229,7 +228,7 @@ namespace LORRAVIA
 
     public class AddAnnotationDimYEventHandler : AddAnnotationEventHandler
     {
-        public AddAnnotationDimYEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.DimY)
+        public AddAnnotationDimYEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_DIM_Y)
         {
 
         }
@@ -260,7 +259,7 @@ namespace LORRAVIA
 
     public class AddAnnotationDimAngleEventHandler : AddAnnotationEventHandler
     {
-        public AddAnnotationDimAngleEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.DimAngle)
+        public AddAnnotationDimAngleEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_DIM_ANGLE)
         {
 
         }
@@ -291,7 +290,7 @@ namespace LORRAVIA
 
     public class AddAnnotationDimRatioEventHandler : AddAnnotationEventHandler
     {
-        public AddAnnotationDimRatioEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.DimRatio)
+        public AddAnnotationDimRatioEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_DIM_RATIO)
         {
         }
 
@@ -321,7 +320,7 @@ namespace LORRAVIA
 
     public class AddAnnotationArrowEventHandler : AddAnnotationEventHandler
     {
-        public AddAnnotationArrowEventHandler(CAD2DProjectViewContext context, eAnnotationType type = eAnnotationType.Arrow) : 
+        public AddAnnotationArrowEventHandler(CAD2DProjectViewContext context, eAnnotationType type = eAnnotationType.ANNOTATION_ARROW) : 
             base(context, type)
         {
         }
@@ -354,7 +353,7 @@ namespace LORRAVIA
     public class AddAnnotationLineEventHandler : AddAnnotationArrowEventHandler
     {
         public AddAnnotationLineEventHandler(CAD2DProjectViewContext context) :
-            base(context, eAnnotationType.Line)
+            base(context, eAnnotationType.ANNOTATION_LINE)
         {
         }
 
@@ -376,7 +375,7 @@ namespace LORRAVIA
     public class AddAnnotationMeasureEventHandler : AddAnnotationArrowEventHandler
     {
         public AddAnnotationMeasureEventHandler(CAD2DProjectViewContext context) :
-            base(context, eAnnotationType.Measure)
+            base(context, eAnnotationType.ANNOTATION_MEASURE)
         {
         }
 
@@ -397,7 +396,7 @@ namespace LORRAVIA
 
     public class AddAnnotationRectangleEventHandler : AddAnnotationFixedAspectRatioHandler
     {
-        public AddAnnotationRectangleEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.Rectangle)
+        public AddAnnotationRectangleEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_RECTANGLE)
         {
         }
 
@@ -444,7 +443,7 @@ namespace LORRAVIA
 
     public class AddAnnotationCircleEventHandler : AddAnnotationFixedAspectRatioHandler
     {
-        public AddAnnotationCircleEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.Circle)
+        public AddAnnotationCircleEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_CIRCLE)
         {
         }
 
@@ -492,7 +491,7 @@ namespace LORRAVIA
 
     public class AddAnnotationAxesEventHandler : AddAnnotationEventHandler
     {
-        public AddAnnotationAxesEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.Axes)
+        public AddAnnotationAxesEventHandler(CAD2DProjectViewContext context) : base(context, eAnnotationType.ANNOTATION_AXES)
         {
         }
 
@@ -524,7 +523,7 @@ namespace LORRAVIA
     {
         private double widthOverHeight;
         private string filename;
-        public AddAnnotationImageEventHandler(CAD2DProjectViewContext context, string filename_) : base(context, eAnnotationType.Image)
+        public AddAnnotationImageEventHandler(CAD2DProjectViewContext context, string filename_) : base(context, eAnnotationType.ANNOTATION_IMAGE)
         {
             filename = filename_;
             // The bitmap is read once here only to get its aspect ratio. A missing or unreadable
@@ -593,7 +592,7 @@ namespace LORRAVIA
         private bool autoScale;
         private AnnotationTextBoxDisplaySettings displaySettings;
         public AddAnnotationTextBoxEventHandler(CAD2DProjectViewContext context, string text_, bool autoScale_, AnnotationTextBoxDisplaySettings displaySettings_) : 
-            base(context, eAnnotationType.TextBox)
+            base(context, eAnnotationType.ANNOTATION_TEXT_BOX)
         {
             text = text_;
             autoScale = autoScale_;
@@ -657,7 +656,7 @@ namespace LORRAVIA
         private bool autoScale;
         private Type propertyTableType;
         public AddAnnotationPropertyTableEventHandler(Type propertyTableType_, CAD2DProjectViewContext context, bool autoScale_) :
-            base(context, eAnnotationType.PropertyTable)
+            base(context, eAnnotationType.ANNOTATION_PROPERTYTABLE)
         {
             autoScale = autoScale_;
             propertyTableType = propertyTableType_;

@@ -12,7 +12,7 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new ExcavationBoundaryNode(_constructingPolyline, (dynamic)GetUIComponent(eUIComponent.TemporaryPolylineName), stagedProject);
+            return new ExcavationBoundaryNode(_constructingPolyline, OperationString, stagedProject);
         }
 
         protected override Polyline2DNode GetNewPolylineNode()

@@ -12,7 +12,7 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new ExternalNode(_constructingPolyline, (dynamic)GetUIComponent(eUIComponent.TemporaryPolylineName), stagedProject);
+            return new ExternalNode(_constructingPolyline, OperationString, stagedProject);
         }
 
         protected override Polyline2DNode GetNewPolylineNode()

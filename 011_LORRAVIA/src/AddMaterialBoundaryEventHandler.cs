@@ -13,7 +13,7 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new MaterialBoundaryNode(_constructingPolyline, (dynamic)GetUIComponent(eUIComponent.TemporaryPolylineName), stagedProject);
+            return new MaterialBoundaryNode(_constructingPolyline, OperationString, stagedProject);
         }
 
         protected override Polyline2DNode GetNewPolylineNode()

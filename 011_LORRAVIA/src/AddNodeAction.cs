@@ -8,7 +8,7 @@ namespace LORRAVIA
     /// Adds one node to the database. Only Do is defined here, so reversal depends on the database
     /// action base class.
     /// </summary>
-    public class AddNodeAction : CAD2DDatabaseAction
+    public class CAD2DAddNodeAction : CAD2DDatabaseAction
     {
         private readonly CADNode _newNode;
         private readonly CAD2DDatabase _database;
@@ -22,7 +22,7 @@ namespace LORRAVIA
 
         #region NodeModification
 
-        public AddNodeAction(ICAD2DStagedProject project, CADNode newNode, CAD2DDatabase database) : base(project)
+        public CAD2DAddNodeAction(ICAD2DStagedProject project, CADNode newNode, CAD2DDatabase database) : base(project)
         {
             _newNode = newNode;
             _database = database;

@@ -6,7 +6,7 @@ namespace LORRAVIA
     /// <summary>
     /// Adding a stage affects results rather than geometry, so it reports Results as its target.
     /// </summary>
-    public class AddStageAction : CAD2DNonDatabaseAction, IAffects
+    public class CAD2DAddStageAction : CAD2DNonDatabaseAction, IAffects
     {
         IStagedProject _project;
         Stage _newStage;
@@ -17,7 +17,7 @@ namespace LORRAVIA
         }
         public IReadOnlyCollection<IAffectTarget> Affects => new IAffectTarget[] { AffectTargets.Results };
 
-        public AddStageAction(IStagedProject proj, Stage s)
+        public CAD2DAddStageAction(IStagedProject proj, Stage s)
         {
             _project = proj;
             _newStage = s;

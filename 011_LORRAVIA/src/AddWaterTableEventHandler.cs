@@ -1,5 +1,4 @@
 using LORRAVIA;
-using Unit_Parsing_Converter;
 using System.Windows;
 
 namespace LORRAVIA
@@ -11,7 +10,7 @@ namespace LORRAVIA
     {
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new WaterTableNode(_constructingPolyline, (dynamic)GetUIComponent(eUIComponent.TemporaryPolylineName), stagedProject);
+            return new WaterTableNode(_constructingPolyline, OperationString, stagedProject);
         }
 
         protected override Polyline2DNode GetNewPolylineNode()

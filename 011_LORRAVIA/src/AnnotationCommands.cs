@@ -1,5 +1,4 @@
 using LORRAVIA.AppActions;
-using LORRAVIA.DxfDwgStructures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +14,7 @@ namespace LORRAVIA
     /// order of selected annotations. Each command is created on first access and the same instance
     /// is returned afterwards.
     /// </summary>
-    public class AnnotationCommands : CommandList
+    public class CAD2DAnnotationCommands : CommandList
     {
         private RelayCommand _drawAnnotationDimLengthCommand;
         private RelayCommand _drawAnnotationDimXCommand;
@@ -49,7 +48,7 @@ namespace LORRAVIA
         private RelayCommand _LayerSendBackCommand;
         private RelayCommand _LayerBringForwardCommand;
 
-        public AnnotationCommands(Workspace ws) : base(ws)
+        public CAD2DAnnotationCommands(Workspace ws) : base(ws)
         {
         }
         /// <summary>
@@ -65,11 +64,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationDimLengthCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.DIM_LENGTH);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_LENGTH);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.DIM_LENGTH);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_LENGTH);
                    });
                 }
                 return _drawAnnotationDimLengthCommand;
@@ -83,11 +82,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationDimXCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.DIMX);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_X);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.DIMX);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_X);
                    });
                 }
                 return _drawAnnotationDimXCommand;
@@ -101,11 +100,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationDimYCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.DIMY);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_Y);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.DIMY);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_Y);
                    });
                 }
                 return _drawAnnotationDimYCommand;
@@ -119,11 +118,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationArrowCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.ARROW);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_ARROW);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.ARROW);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_ARROW);
                    });
                 }
                 return _drawAnnotationArrowCommand;
@@ -137,11 +136,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationRectangleCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.RECTANGLE);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_RECTANGLE);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.RECTANGLE);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_RECTANGLE);
                    });
                 }
                 return _drawAnnotationRectangleCommand;
@@ -155,11 +154,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationCircleCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.CIRCLE);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_CIRCLE);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.CIRCLE);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_CIRCLE);
                    });
                 }
                 return _drawAnnotationCircleCommand;
@@ -173,11 +172,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationImageCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.IMAGE);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_IMAGE);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.IMAGE);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_IMAGE);
                    });
                 }
                 return _drawAnnotationImageCommand;
@@ -191,11 +190,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationLineCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.LINE);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_LINE);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.LINE);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_LINE);
                    });
                 }
                 return _drawAnnotationLineCommand;
@@ -209,11 +208,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationMeasureCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.MEASURE);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_MEASURE);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.MEASURE);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_MEASURE);
                    });
                 }
                 return _drawAnnotationMeasureCommand;
@@ -227,11 +226,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationDimAngleCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.DIMANGLE);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_ANGLE);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.DIMANGLE);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_ANGLE);
                    });
                 }
                 return _drawAnnotationDimAngleCommand;
@@ -245,11 +244,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationDimRatioCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.DIMRATIO);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_RATIO);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.DIMRATIO);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_RATIO);
                    });
                 }
                 return _drawAnnotationDimRatioCommand;
@@ -263,11 +262,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationPolylineCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.POLYLINE);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_POLYLINE);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.POLYLINE);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_POLYLINE);
                    });
                 }
                 return _drawAnnotationPolylineCommand;
@@ -281,11 +280,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationPolygonCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.POLYGON);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_POLYGON);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.POLYGON);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_POLYGON);
                    });
                 }
                 return _drawAnnotationPolygonCommand;
@@ -299,11 +298,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationAxesCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.AXES);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_AXES);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.AXES);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_AXES);
                    });
                 }
                 return _drawAnnotationAxesCommand;
@@ -317,11 +316,11 @@ namespace LORRAVIA
                 {
                     _drawAnnotationTextBoxCommand = new RelayCommand((p) =>
                     {
-                        OnDrawAnnotation(p, eAnnotationType.TEXTBOX);
+                        OnDrawAnnotation(p, eAnnotationType.ANNOTATION_TEXT_BOX);
                     },
                    (p) =>
                    {
-                       return CanDrawAnnotation(p, eAnnotationType.TEXTBOX);
+                       return CanDrawAnnotation(p, eAnnotationType.ANNOTATION_TEXT_BOX);
                    });
                 }
                 return _drawAnnotationTextBoxCommand;
@@ -360,44 +359,44 @@ namespace LORRAVIA
             UIEventHandler handler = null;
             switch (annotation_type)
             {
-                case eAnnotationType.DIM_LENGTH:
+                case eAnnotationType.ANNOTATION_DIM_LENGTH:
                     handler = new AddAnnotationDimLengthEventHandler(ac);
                     break;
 
-                case eAnnotationType.DIMX:
+                case eAnnotationType.ANNOTATION_DIM_X:
                     handler = new AddAnnotationDimXEventHandler(ac);
                     break;
 
-                case eAnnotationType.DIMY:
+                case eAnnotationType.ANNOTATION_DIM_Y:
                     handler = new AddAnnotationDimYEventHandler(ac);
                     break;
 
-                case eAnnotationType.DIMANGLE:
+                case eAnnotationType.ANNOTATION_DIM_ANGLE:
                     handler = new AddAnnotationDimAngleEventHandler(ac);
                     break;
 
-                case eAnnotationType.DIMRATIO:
+                case eAnnotationType.ANNOTATION_DIM_RATIO:
                     handler = new AddAnnotationDimRatioEventHandler(ac);
                     break;
 
-                case eAnnotationType.ARROW:
+                case eAnnotationType.ANNOTATION_ARROW:
                     // Only the arrow handler receives the annotation type explicitly.
-                    handler = new AddAnnotationArrowEventHandler(ac, eAnnotationType.ARROW);
+                    handler = new AddAnnotationArrowEventHandler(ac, eAnnotationType.ANNOTATION_ARROW);
                     break;
 
-                case eAnnotationType.RECTANGLE:
+                case eAnnotationType.ANNOTATION_RECTANGLE:
                     handler = new AddAnnotationRectangleEventHandler(ac);
                     break;
 
-                case eAnnotationType.CIRCLE:
+                case eAnnotationType.ANNOTATION_CIRCLE:
                     handler = new AddAnnotationCircleEventHandler(ac);
                     break;
 
-                case eAnnotationType.AXES:
+                case eAnnotationType.ANNOTATION_AXES:
                     handler = new AddAnnotationAxesEventHandler(ac);
                     break;
 
-                case eAnnotationType.IMAGE:
+                case eAnnotationType.ANNOTATION_IMAGE:
                     Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
                     openFileDialog.Filter = "Image files (*.png;*.jpeg,*.jpg; *.bmp)|*.png;*.jpeg;*.jpg;*.bmp|All files (*.*)|*.*";
                     openFileDialog.Multiselect = false;
@@ -409,24 +408,24 @@ namespace LORRAVIA
                     handler = new AddAnnotationImageEventHandler(ac, file_name);
                     break;
 
-                case eAnnotationType.POLYLINE:
+                case eAnnotationType.ANNOTATION_POLYLINE:
                     // Polyline and polygon share one handler. The boolean is false here and true
                     // for the polygon case below.
                     handler = new AddAnnotationPolylineEventHandler(ac, false);
                     break;
 
-                case eAnnotationType.POLYGON:
+                case eAnnotationType.ANNOTATION_POLYGON:
                     handler = new AddAnnotationPolylineEventHandler(ac, true);
                     break;
 
-                case eAnnotationType.LINE:
+                case eAnnotationType.ANNOTATION_LINE:
                     handler = new AddAnnotationLineEventHandler(ac);
                     break;
 
-                case eAnnotationType.MEASURE:
+                case eAnnotationType.ANNOTATION_MEASURE:
                     handler = new AddAnnotationMeasureEventHandler(ac);
                     break;
-                case eAnnotationType.TEXTBOX:
+                case eAnnotationType.ANNOTATION_TEXT_BOX:
                     // The text starts empty for a new text box. The dialog fills it in.
                     string textToDisplay = "";
                     // The auto-scale choice is stored per document in PersistDocData. The dialog
@@ -662,7 +661,7 @@ namespace LORRAVIA
                             {
                                 // The copy is offset diagonally by one twentieth of the window's X
                                 // extent. For example, an extent of 200 gives a shift of (10, 10).
-                                double val = pvc.Viewport.Transform.wind_extent.X / 20;
+                                double val = pvc.Viewport.Transform.get_wind_extent().X / 20;
                                 (obj as Polyline2DNode)?.Polyline.Translate(new LORRAVIA2DVector(val, val));
                                 newNodes.Add(pnode);
                             }
@@ -679,7 +678,7 @@ namespace LORRAVIA
                 if (newNodes.Count > 0)
                 {
 
-                    AddNodesAction a = new AddNodesAction(pvc.StagedProject,
+                    AddNodesAction a = new AddNodesAction(pvc.StagedProject as ICAD2DStagedProject,
                             newNodes.Cast<CADNode>().ToList(), pvc.CADProject.Database);
 
                     pvc.CAD2DProject.ActionManager.Do(a);

@@ -1,4 +1,3 @@
-using CAD2DModel;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -166,7 +165,7 @@ namespace LORRAVIA
 
 			double value = get_dimension_value(firstPoint, secondPoint);
 			// The units suffix is left out when there is no active project or it has no units.
-			strings.Add(string.Format("{0}{1}", FormattedVal(value), showUnits ? Workspace.This.ActiveProject?.Units?.length(Units.LabelLength.Short) : ""));
+			strings.Add(string.Format("{0}{1}", FormattedVal(value), showUnits ? Workspace.This.ActiveProject?.Units?.length(Units.LabelLength.SHORT) : ""));
 
 			return strings.Count;
 		}

@@ -1,4 +1,3 @@
-using CAD2DModel;
 using System.Windows;
 using System.Windows.Media;
 

@@ -40,7 +40,7 @@ namespace LORRAVIA
             var A = get_dimension_angle(pt1, pt2);
             // The length unit label comes from the view context. If the context or its units are
             // missing, the text shows no unit.
-            strings.Add( String.Format("L = {0}{2}\nAngle = {1}{3}", FormattedVal(M), FormattedVal(A), showUnits ? _viewContext?.Units?.length(Units.LabelLength.LABEL) : "", showUnits ? "°" : "" ) );
+            strings.Add( String.Format("L = {0}{2}\nAngle = {1}{3}", FormattedVal(M), FormattedVal(A), showUnits ? _viewContext?.Units?.length(Units.LabelLength.SHORT) : "", showUnits ? "°" : "" ) );
             return strings.Count;
         }
 

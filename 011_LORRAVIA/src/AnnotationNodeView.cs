@@ -1,5 +1,3 @@
-using CAD2DModel.Actions;
-using LORRAVIA.Graphics;
 using System.Collections.Generic;
 
 namespace LORRAVIA
@@ -8,10 +6,10 @@ namespace LORRAVIA
 	/// Base view for annotation polylines. It shares the node's own display settings with the drawn
 	/// entity.
 	/// </summary>
-	public abstract class AnnotationNodeView : Polyline2DNodeView
+	public abstract class CAD2DAnnotationNodeView : Polyline2DNodeView
 	{
 		public AnnotationPolylineNode AnnotationPolyNode { get { return (AnnotationPolylineNode)Node; } }
-		protected AnnotationNodeView(AnnotationPolylineNode node, CAD2DViewContext viewContext) : base(node, viewContext)
+		protected CAD2DAnnotationNodeView(AnnotationPolylineNode node, CAD2DViewContext viewContext) : base(node, viewContext)
 		{
 			entDisplaySettings = AnnotationPolyNode.displaySettings;
 		}
@@ -45,7 +43,7 @@ namespace LORRAVIA
 		}
 	}
 
-	public class AnnotationPolylineNodeView : AnnotationNodeView
+	public class AnnotationPolylineNodeView : CAD2DAnnotationNodeView
 	{
 		public AnnotationPolylineNodeView(AnnotationPolylineNode node, CAD2DViewContext context) : base(node, context)
 		{
@@ -63,7 +61,7 @@ namespace LORRAVIA
 		}
 	}
 
-	public class AnnotationDimLengthNodeView : AnnotationNodeView
+	public class AnnotationDimLengthNodeView : CAD2DAnnotationNodeView
 	{
 		public AnnotationDimLengthNodeView(AnnotationDimLengthNode node, CAD2DViewContext context) : base(node, context)
 		{
@@ -77,7 +75,7 @@ namespace LORRAVIA
 		}
 	}
 
-	public class AnnotationDimXNodeView : AnnotationNodeView
+	public class AnnotationDimXNodeView : CAD2DAnnotationNodeView
 	{
 		public AnnotationDimXNodeView(AnnotationDimXNode node, CAD2DViewContext context) : base(node, context)
 		{
@@ -91,7 +89,7 @@ namespace LORRAVIA
 		}
 	}
 
-	public class AnnotationDimYNodeView : AnnotationNodeView
+	public class AnnotationDimYNodeView : CAD2DAnnotationNodeView
 	{
 		public AnnotationDimYNodeView(AnnotationDimYNode node, CAD2DViewContext context) : base(node, context)
 		{

@@ -145,7 +145,7 @@ namespace LORRAVIA
 				// Any dock position forces the measured-size layout, whatever the node's autoScale
 				// says.
 				bool? constantSize = (this.Node as AnnotationPropertyTableNode)?.autoScale;
-				if (this.dockPosition != AnnotationPropertyTableDisplaySettings.ePropertyTableDock.none)
+				if (this.dockPosition != AnnotationPropertyTableDisplaySettings.ePropertyTableDock.None)
                 {
 					constantSize = false;
                 }
@@ -380,55 +380,55 @@ namespace LORRAVIA
 					// view edge.
 					double pen_extra = this.drawingPen.Thickness / 2.0;
 
-					if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.topLeft ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.topMiddle ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.topRight)
+					if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.TopLeft ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.TopCenter ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.TopRight)
 					{
-						whatTopLeft.Y = transform.view_origin.Y + pen_extra;
+						whatTopLeft.Y = transform.get_view_origin().Y + pen_extra;
 					}
-					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.bottomLeft ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.bottomMiddle ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.bottomRight)
+					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.BottomLeft ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.BottomCenter ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.BottomRight)
 					{
 						// Bottom docking also lifts the table by 20 when the ruler is shown, so it
 						// sits above the ruler.
-						whatTopLeft.Y = transform.view_extent.Y - (totalHeight) - pen_extra;
+						whatTopLeft.Y = transform.get_view_extent().Y - (totalHeight) - pen_extra;
 						if (this._viewContext?.DisplaySettings.DrawRuler == true)
                         {
 							whatTopLeft.Y -= 20.0; //ruler size
 						}
 					}
-					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.middleLeft ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.middleMiddle ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.middleRight)
+					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.MiddleLeft ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.MiddleCenter ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.MiddleRight)
 					{
 						// With no dock, neither position block runs and the table stays at the
 						// entity's corner.
-						whatTopLeft.Y = transform.view_extent.Y / 2.0 - (totalHeight / 2.0);
+						whatTopLeft.Y = transform.get_view_extent().Y / 2.0 - (totalHeight / 2.0);
 					}
 
 
-					if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.topLeft ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.middleLeft ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.bottomLeft)
+					if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.TopLeft ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.MiddleLeft ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.BottomLeft)
 					{
-						whatTopLeft.X = transform.view_origin.X + pen_extra;
+						whatTopLeft.X = transform.get_view_origin().X + pen_extra;
 						if (this._viewContext?.DisplaySettings.DrawRuler == true)
 						{
 							whatTopLeft.X += 20.0; //ruler size
 						}
 					}
-					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.topRight ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.middleRight ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.bottomRight)
+					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.TopRight ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.MiddleRight ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.BottomRight)
 					{
-						whatTopLeft.X = transform.view_extent.X - (totalWidth) - pen_extra;
+						whatTopLeft.X = transform.get_view_extent().X - (totalWidth) - pen_extra;
 					}
-					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.bottomMiddle ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.middleMiddle ||
-						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.topMiddle)
+					else if (this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.BottomCenter ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.MiddleCenter ||
+						this.dockPosition == AnnotationPropertyTableDisplaySettings.ePropertyTableDock.TopCenter)
 					{
-						whatTopLeft.X = transform.view_extent.X / 2.0 - (totalWidth / 2.0);
+						whatTopLeft.X = transform.get_view_extent().X / 2.0 - (totalWidth / 2.0);
 					}
 
 					System.Windows.Point whatBottomRight = whatRightBottom;

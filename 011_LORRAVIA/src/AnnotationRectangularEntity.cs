@@ -1,4 +1,3 @@
-using CAD2DModel;
 using System.Collections.Generic;
 using System.Windows;
 

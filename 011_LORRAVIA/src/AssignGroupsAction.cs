@@ -8,7 +8,7 @@ namespace LORRAVIA
     /// Assigns one group to the selected nodes at the given stage, spreading it to the following
     /// stages. The full grouping of each node is captured for undo.
     /// </summary>
-    public class AssignGroupsAction : CAD2DNonDatabaseAction
+    public class CAD2DAssignGroupsAction : CAD2DNonDatabaseAction
     {
         private readonly Stage _stageAssigned;
         private readonly IList<CADNode> _nodesToChange;
@@ -21,7 +21,7 @@ namespace LORRAVIA
             get { return "Changed Node Grouping"; }
         }
 
-        public AssignGroupsAction(Stage currentStage, IList<CADNode> selectedNodes, GroupModel assignedGroup, Project proj)
+        public CAD2DAssignGroupsAction(Stage currentStage, IList<CADNode> selectedNodes, GroupModel assignedGroup, Project proj)
         {
             _stageAssigned = currentStage;
             _nodesToChange = selectedNodes;

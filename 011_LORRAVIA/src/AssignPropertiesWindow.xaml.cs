@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Docking;
-using LORRAVIACommon;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;

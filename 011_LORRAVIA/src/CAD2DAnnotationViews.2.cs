@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using SimpleDXF;
+using LORRAVIA.UserInterface;
 
 namespace LORRAVIA
 {

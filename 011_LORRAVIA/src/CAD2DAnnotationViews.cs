@@ -10,7 +10,7 @@ using System.ComponentModel;
 namespace LORRAVIA
 {
     #region Annotation Polylines    
-    public class AnnotationDimAngleNodeView : AnnotationNodeView {
+    public class AnnotationDimAngleNodeView : CAD2DAnnotationNodeView {
 
         public AnnotationDimAngleNodeView(AnnotationDimAngleNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
@@ -20,7 +20,7 @@ namespace LORRAVIA
         }      
     }
 
-    public class AnnotationDimRatioNodeView : AnnotationNodeView {
+    public class AnnotationDimRatioNodeView : CAD2DAnnotationNodeView {
         public AnnotationDimRatioNodeView(AnnotationDimRatioNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
         protected override void ConstructEntity()
@@ -30,7 +30,7 @@ namespace LORRAVIA
         }
     }
 
-    public class AnnotationArrowNodeView : AnnotationNodeView {
+    public class AnnotationArrowNodeView : CAD2DAnnotationNodeView {
         public AnnotationArrowNodeView(AnnotationArrowNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
         protected override void ConstructEntity()
@@ -40,7 +40,7 @@ namespace LORRAVIA
         }
     }
 
-    public class AnnotationLineNodeView : AnnotationNodeView {
+    public class AnnotationLineNodeView : CAD2DAnnotationNodeView {
         public AnnotationLineNodeView(AnnotationLineNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
         protected override void ConstructEntity()
@@ -50,7 +50,7 @@ namespace LORRAVIA
         }
     }
 
-    public class AnnotationMeasureNodeView : AnnotationNodeView {
+    public class AnnotationMeasureNodeView : CAD2DAnnotationNodeView {
         public AnnotationMeasureNodeView(AnnotationMeasureNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
         protected override void ConstructEntity()
@@ -60,7 +60,7 @@ namespace LORRAVIA
         }
     }
 
-    public class AnnotationCircleNodeView : AnnotationNodeView {
+    public class AnnotationCircleNodeView : CAD2DAnnotationNodeView {
 
         public AnnotationCircleNodeView(AnnotationCircleNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
@@ -71,7 +71,7 @@ namespace LORRAVIA
         }
     }
 
-    public class AnnotationRectangleNodeView : AnnotationNodeView {
+    public class AnnotationRectangleNodeView : CAD2DAnnotationNodeView {
         public AnnotationRectangleNodeView(AnnotationRectangleNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
         protected override void ConstructEntity()
@@ -81,7 +81,7 @@ namespace LORRAVIA
         }
     }
 
-    public class AnnotationAxesNodeView : AnnotationNodeView {
+    public class AnnotationAxesNodeView : CAD2DAnnotationNodeView {
         public AnnotationAxesNodeView(AnnotationAxesNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
         protected override void ConstructEntity()
@@ -93,7 +93,7 @@ namespace LORRAVIA
     #endregion
 
     #region Annotation Images
-    public class AnnotationImageNodeView : AnnotationNodeView {
+    public class AnnotationImageNodeView : CAD2DAnnotationNodeView {
 
         public AnnotationImageNodeView(AnnotationImageNode node, CAD2DViewContext context) : base(node, context) { ConstructEntity(); }
 
@@ -106,7 +106,7 @@ namespace LORRAVIA
     #endregion
 
     #region Annotation TextBoxes
-    public class AnnotationTextBoxNodeView : AnnotationNodeView {
+    public class AnnotationTextBoxNodeView : CAD2DAnnotationNodeView {
         /// <summary>
         /// The handler is attached before the entity is built so that no change made during
         /// construction is missed.
@@ -152,7 +152,7 @@ namespace LORRAVIA
     #endregion
 
     #region Annotation Tables
-    public class AnnotationPropertyTableNodeView : AnnotationNodeView {
+    public class AnnotationPropertyTableNodeView : CAD2DAnnotationNodeView {
         private List<List<string>> _infoGrid;
 
         public AnnotationPropertyTableNodeView(AnnotationPropertyTableNode node, CAD2DViewContext context) : base(node, context) {
@@ -201,9 +201,9 @@ namespace LORRAVIA
 
             // Branch nodes recurse into their subtree before the walk moves on to siblings, so
             // headings come out in depth-first order.
-            for (LORRAVIATreeNode node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode()) {
+            for (RFCTreeNode node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode()) {
                 if (propertyTree.IsCurrentNodeBranch()) {
-                    LORRAVIAPropertyNode p = node as LORRAVIAPropertyNode;
+                    RFCPropertyNode p = node as RFCPropertyNode;
                     if (p != null) {
                         DisplayPropertyAttribute dpa = p.nodeValue.GetType().GetCustomAttribute<DisplayPropertyAttribute>();
                         if (dpa != null) {
@@ -247,7 +247,7 @@ namespace LORRAVIA
             string str = dAttribute.displayString;
             // Appends the unit label, e.g. "Length" with a length unit becomes "Length (mm)" when
             // the project is in millimetres.
-            if (dAttribute.unitType != Unit.UnitType.None) {
+            if (dAttribute.unitType != Unit.UnitType.UNITLESS) {
                 string unitName = Units.GetStringWithUnit(" (%u)", dAttribute.unitType, units);
                 str += unitName;
             }
@@ -287,9 +287,9 @@ namespace LORRAVIA
         }
 
         void AddDataToGrid(RFCPropertyTree propertyTree, IRFCProperty property, int row_index, List<string> columnHeaders) {
-            for (LORRAVIATreeNode node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode()) {
+            for (RFCTreeNode node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode()) {
                 if (propertyTree.IsCurrentNodeBranch()) {
-                    LORRAVIAPropertyNode p = node as LORRAVIAPropertyNode;
+                    RFCPropertyNode p = node as RFCPropertyNode;
                     if (p != null) {
                         DisplayPropertyAttribute dpa = p.nodeValue.GetType().GetCustomAttribute<DisplayPropertyAttribute>();
                         if (dpa != null) {

@@ -27,7 +27,7 @@ namespace LORRAVIA
             get { return LORRAVIA2DPropertyGeneratorContext.GetCoordinateTemplateNameStatic(); }
         }
 
-        public override LORRAVIAPropertyGenerator GetPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, eLORRAVIAPropertyTreeFilters filter = eLORRAVIAPropertyTreeFilters.AllPropertiesFlat, Window parent = null)
+        public override LORRAVIAPropertyGenerator GetPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject, eRFCPropertyTreeFilters filter = eRFCPropertyTreeFilters.All, Window parent = null)
         {
             // The parent window is accepted but never passed on to the 2D generator.
             return new LORRAVIA2DPropertyGenerator(newProperty, units, regenerationAction, propertyLauncher, activeProject, filter);

@@ -34,7 +34,7 @@ namespace LORRAVIA
             }
             else
             {
-                return viewContext?.getCurrentEvent()?.GetUIComponent(CAD2DInterface.FileIO.eUIComponent.ContextMenu);
+                return viewContext?.getCurrentEvent()?.GetUIComponent(eUIComponent.CONTEXT_MENU) as string;
             }
         }
 
@@ -46,7 +46,7 @@ namespace LORRAVIA
         static string get_idle_NOT_SELECTED_right_click_menu(CAD2DProjectViewContext viewContext)
         {
 
-            string context_menu_name = viewContext?.getCurrentEvent()?.GetUIComponent(CAD2DInterface.FileIO.eUIComponent.ContextMenu);
+            string context_menu_name = viewContext?.getCurrentEvent()?.GetUIComponent(eUIComponent.CONTEXT_MENU) as string;
             return context_menu_name;
         }
     }

@@ -1,8 +1,3 @@
-using CAD2DModel;
-using CAD2DModel.Geometry;
-using CAD2DInterface;
-using CAD2DModel.Extensions;
-using CAD2DModel.Display;
 using DevExpress.Xpf.Core;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;

@@ -5,9 +5,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Collections.Generic;
-using CAD2DInterface;
 using System.Windows.Media.Imaging;
-using CAD2DModel;
 using Alphaleonis.Win32.Filesystem;
 using Rectangle = System.Drawing.Rectangle;
 

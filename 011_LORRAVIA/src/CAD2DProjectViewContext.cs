@@ -1,5 +1,3 @@
-using CAD2DInterface;
-using CAD2DModel;
 using System;
 using System.Collections.Generic;
 using System.Windows;

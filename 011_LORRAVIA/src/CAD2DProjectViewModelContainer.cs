@@ -1,5 +1,3 @@
-using CAD2DModel;
-using LORRAVIACore;
 using System.Drawing.Imaging;
 using System.IO.MemoryMappedFiles;
 

@@ -1,5 +1,3 @@
-using CAD2DInterface;
-using CAD2DModel;
 using DevExpress.Xpf.Docking;
 using System;
 using System.Collections.Generic;
@@ -24,7 +22,7 @@ namespace LORRAVIA
         /// </summary>
         protected CAD2DWorkspace(RFCApp app_) : base(app_)
         {
-            ThemeControl.InitializeThemes(false, true);
+            ThemeControl.InitializeThemes();
             LORRAVIADisplaySettings.setup_default_themes(true);
             InitializeAnnotationNodesAndEntitiesList();
         }
@@ -381,14 +379,14 @@ namespace LORRAVIA
         protected PropertiesPaneViewModel _propertiesPaneView;
 
 
-        public AnnotationCommands AnnotationCommandList
+        public CAD2DAnnotationCommands AnnotationCommandList
         {
             get
             {
                 return _annotationCommandList;
             }
         }
-        protected AnnotationCommands _annotationCommandList;
+        protected CAD2DAnnotationCommands _annotationCommandList;
 
 
         public SelectionCommands SelectionCommandList
@@ -446,14 +444,14 @@ namespace LORRAVIA
         protected HelpCommands _helpCommandList;
 
 
-        public DeveloperCommands DeveloperCommandList
+        public CAD2DDeveloperCommands DeveloperCommandList
         {
             get
             {
                 return _developerCommandList;
             }
         }
-        protected DeveloperCommands _developerCommandList;
+        protected CAD2DDeveloperCommands _developerCommandList;
 
 
         /// <summary>

@@ -1,4 +1,4 @@
-using CoordinateInputCommands;
+using static LORRAVIA.CoordinateInputCommands;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -49,22 +49,22 @@ namespace LORRAVIA
 
         protected void SelectAbsolute(object sender, RoutedEventArgs e)
         {
-            ChangeCoordSystem(eRegCoordinatesMode.absolute);
+            ChangeCoordSystem(eRegCoordinatesMode.ABSOLUTE);
         }
 
         protected void SelectRelative(object sender, RoutedEventArgs e)
         {
-            ChangeCoordSystem(eRegCoordinatesMode.relative);
+            ChangeCoordSystem(eRegCoordinatesMode.RELATIVE);
         }
 
         protected void SelectSlopeRatio(object sender, RoutedEventArgs e)
         {
-            ChangeCoordSystem(eRegCoordinatesMode.slopeRatio);
+            ChangeCoordSystem(eRegCoordinatesMode.RATIO);
         }
 
         protected void SelectPolar(object sender, RoutedEventArgs e)
         {
-            ChangeCoordSystem(eRegCoordinatesMode.polar);
+            ChangeCoordSystem(eRegCoordinatesMode.DIST_ANGLE);
         }
 
         private bool ProcessEnter(CAD2DViewContext context, string text)
@@ -178,7 +178,7 @@ namespace LORRAVIA
 
             // The command list is dynamic and each item is cast to KeyEventCommand below, so any
             // item of another type throws.
-            dynamic commands = viewContext.getCurrentEvent()?.GetUIComponent(eUIComponent.helpWindowCommands);
+            dynamic commands = viewContext.getCurrentEvent()?.GetUIComponent(eUIComponent.COMMAND_LIST);
 
             if (commands != null)
             {

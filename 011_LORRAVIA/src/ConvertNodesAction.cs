@@ -31,7 +31,7 @@ namespace LORRAVIA
                 {
                     // The factory may return null, for example for an unsupported type. In that
                     // case the source node is deleted with nothing added in its place.
-                    CAD2DGeometryNode newNode = proj.GetNew2DGeometryNode(nodeType, polyline2DNode.Polyline.Points, proj, name);
+                    CAD2DGeometryNode newNode = proj.GetNew2DGeometryNode(nodeType, polyline2DNode.Polyline.Points, project, name);
                     if (newNode != null)
                     {
                         _nodesToAdd.Add(newNode);

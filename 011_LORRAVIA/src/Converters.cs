@@ -3,10 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using CAD2DModel;
-using CAD2DInterface;
 using System.Globalization;
-using LORRAVIACore;
 
 
 namespace LORRAVIA

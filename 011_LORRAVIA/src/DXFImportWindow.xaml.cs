@@ -79,7 +79,7 @@ namespace LORRAVIA
                 theLayer.layers.Add(dxfLayer);
 
                 var newPoly2D = new LORRAVIA2DPolyline(dxfLayer.LORRAVIA2DPoints());
-                var polyDisplaySettings = new PolyDisplaySettings() { lineColor = dxfLayer.color };
+                var polyDisplaySettings = new PolyDisplaySettings(typeof(Polyline2DNode)) { lineColor = dxfLayer.color };
                 var polyVM = new Polyline2DViewModel(newPoly2D, null, polyDisplaySettings);
 
                 // Vertex markers are turned off, because imported outlines usually have many

@@ -8,7 +8,7 @@ namespace LORRAVIA
     /// Replaces the project's group list and clears node assignments that point at deleted groups.
     /// Undo brings back both the old definitions and the cleared assignments.
     /// </summary>
-    internal class DefineGroupsAction : CAD2DNonDatabaseAction
+    internal class CAD2DDefineGroupsAction : CAD2DNonDatabaseAction
     {
         private readonly List<GroupModel> _newGroups;
         private readonly HashSet<string> _deletedGroups;
@@ -19,7 +19,7 @@ namespace LORRAVIA
 
         private Dictionary<CADNode, Dictionary<Stage, GroupModel>> _replacedGrouping;
 
-        public DefineGroupsAction(List<GroupModel> newGroups, HashSet<string> deletedGroups, CAD2DProject proj)
+        public CAD2DDefineGroupsAction(List<GroupModel> newGroups, HashSet<string> deletedGroups, CAD2DProject proj)
         {
             _newGroups = newGroups;
             _deletedGroups = deletedGroups;

@@ -2,13 +2,13 @@ using System.Windows.Input;
 
 namespace LORRAVIA
 {
-    public class DeveloperCommands : CommandList
+    public class CAD2DDeveloperCommands : CommandList
     {
         private RelayCommand _ToggleDrawingPerformanceCommand;
         private PickBoxEntity _pickBoxEntity;
         private RelayCommand _drawPickBoxCommand;
 
-        public DeveloperCommands(Workspace ws) : base(ws)
+        public CAD2DDeveloperCommands(Workspace ws) : base(ws)
         { }
 
         public ICommand ToggleDrawingPerformanceCommand

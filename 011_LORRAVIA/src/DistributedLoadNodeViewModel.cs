@@ -1,5 +1,3 @@
-using CAD2DModel;
-using LORRAVIACore;
 
 namespace LORRAVIA
 {

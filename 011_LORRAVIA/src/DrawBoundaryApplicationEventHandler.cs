@@ -124,11 +124,11 @@ namespace LORRAVIA
         {
             if (_canApplyToVertices)
             {
-                addValidSelectionMode(0, eSelectionMode.RC_SEL_VERTICES);
+                addValidSelectionMode(0, eSelectionMode.SelectVertices);
             }
             if (_canApplyToSegments)
             {
-                addValidSelectionMode(0, eSelectionMode.RC_SEL_SEGMENTS);
+                addValidSelectionMode(0, eSelectionMode.SelectSegments);
             }
         }
 

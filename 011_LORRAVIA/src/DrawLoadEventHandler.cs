@@ -28,7 +28,7 @@ namespace LORRAVIA
         {
             // A clone is added, so the project's node stays separate from the temporary preview
             // that Cleanup clears.
-            AddNodeAction action = new AddNodeAction(project as ICAD2DStagedProject, (LoadNode)_newNode.Clone(), project.Database);
+            CAD2DAddNodeAction action = new CAD2DAddNodeAction(project as ICAD2DStagedProject, (LoadNode)_newNode.Clone(), project.Database);
 
             bool success = project.ActionManager.Do(action);
 

@@ -46,7 +46,7 @@ namespace LORRAVIA
         {
             // The temporary node is built over the live constructing polyline, so later changes to
             // that polyline show without rebuilding the node.
-            return new Polyline2DNode(_constructingPolyline, (dynamic)GetUIComponent(eUIComponent.EVENT_HANDLER), stagedProject);
+            return new Polyline2DNode(_constructingPolyline, OperationString, stagedProject);
         }
         public override void StartActions()
         {
@@ -258,7 +258,7 @@ namespace LORRAVIA
 
         protected override bool PerformEventCompletionActions()
         {
-            AddNodeAction action = new AddNodeAction(stagedProject as ICAD2DStagedProject, GetNewPolylineNode(), project.Database);
+            CAD2DAddNodeAction action = new CAD2DAddNodeAction(stagedProject as ICAD2DStagedProject, GetNewPolylineNode(), project.Database);
 
             bool success = project.ActionManager.Do(action);
 

@@ -23,7 +23,7 @@ namespace LORRAVIA
         {
             // Keyed by this node type so excavation boundaries draw with their own themed colours.
             entDisplaySettings = new PolyDisplaySettings(typeof(ExcavationBoundaryNode));
-            context.DisplaySettings.themed_colors = entDisplaySettings;
+            context.DisplaySettings.set_themed_colors(entDisplaySettings);
             // Called only once the display settings are assigned, because the entity takes them.
             ConstructEntity();
         }

@@ -24,7 +24,7 @@ namespace LORRAVIA
         {
             // Display settings are keyed by node type so each boundary kind keeps its own look.
             entDisplaySettings = new PolyDisplaySettings(typeof(ExternalNode));
-            context.DisplaySettings.themed_colors = entDisplaySettings;
+            context.DisplaySettings.set_themed_colors(entDisplaySettings);
             // Called last so the entity is built after the display settings exist.
             ConstructEntity();
         }

@@ -7,7 +7,6 @@ namespace LORRAVIA
     using System.Windows;
     using System.Windows.Input;
     using System.Windows.Media;
-    using CAD2DApplication;
     using LORRAVIA.AppActions;
     using SimpleDXF;
 
@@ -16,7 +15,7 @@ namespace LORRAVIA
     /// its RelayCommand on first read and returns that same instance on every later read, so
     /// bindings always see one object per command.
     /// </summary>
-    public class GeometryCommands : CommandList
+    public class CAD2DGeometryCommands : CommandList
     {
         private RelayCommand _drawPolylineCommand;
         private RelayCommand _drawPolygonCommand;
@@ -58,7 +57,7 @@ namespace LORRAVIA
         ///   Creates an instance of the class.
         /// </summary>
         /// <param name="ws">A <see cref="Workspace"/> object.</param>
-        public GeometryCommands(Workspace ws) : base(ws) { }
+        public CAD2DGeometryCommands(Workspace ws) : base(ws) { }
 
         /// <summary>
         /// Can-execute check shared by DrawPolylineCommand and DrawPolygonCommand. Drawing is
@@ -324,7 +323,7 @@ namespace LORRAVIA
                 // The selection is cleared and switched to vertex-picking mode while the editor is
                 // open. The Closing handler restores the previous mode.
                 viewModel.CADProjectViewContext.Selection.ClearSelection();
-                viewModel.CADProjectViewContext.Selection.SetTemporarySelectionMode(eSelectionMode.POLYLINE_VERTEX);
+                viewModel.CADProjectViewContext.Selection.SetTemporarySelectionMode(eSelectionMode.SelectVertices);
                 // The bounds-rectangle setting is saved here so the Closing handler can put it
                 // back after it is turned off for the editor.
                 bool oldDrawBoundsRect = viewModel.CADProjectViewContext.DisplaySettings.DrawBoundsRect;

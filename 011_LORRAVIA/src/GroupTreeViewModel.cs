@@ -1,5 +1,3 @@
-using CAD2DModel;
-using ResourceFileConstructor;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Media;

@@ -70,14 +70,13 @@ namespace LORRAVIA
         {
             _context = context;
             _entities = new List<Tuple<RFC2DEntity, int, int>>(entities.Count);
-            // The position is one variable passed by ref to every GetEntityLayer call, so each
-            // call starts from the value the previous call left.
+            // GetEntityLayer gives each entity's position within its layer through this variable.
             int currentPosition = 0;
             foreach (RFC2DEntity e in entities)
             {
                 // This uses Viewport without a null check, unlike Do and Undo, so the viewport
                 // must exist when the action is built.
-                int currentLayer = context.Viewport.GetEntityLayer(e, ref currentPosition);
+                int currentLayer = context.Viewport.GetEntityLayer(e, out currentPosition);
                 _entities.Add(new Tuple<RFC2DEntity, int, int>(e, currentLayer, currentPosition));
             }
 

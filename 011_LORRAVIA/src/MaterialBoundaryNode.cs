@@ -24,7 +24,7 @@ namespace LORRAVIA
         {
             // Keyed by this node type so material boundaries draw with their own themed colours.
             entDisplaySettings = new PolyDisplaySettings(typeof(MaterialBoundaryNode));
-            context.DisplaySettings.themed_colors = entDisplaySettings;
+            context.DisplaySettings.set_themed_colors(entDisplaySettings);
             // Called only once the display settings are assigned, because the entity takes them.
             ConstructEntity();
         }

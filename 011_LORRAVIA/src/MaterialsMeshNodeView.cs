@@ -1,6 +1,4 @@
 using System.Windows.Media;
-using LORRAVIACore;
-using CAD2DModel;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -110,11 +108,11 @@ namespace LORRAVIA
             // Only the two mesh display settings cause a redraw; other setting changes are
             // ignored.
             bool flag = true;
-            if (e.PropertyName == nameof(CADDisplaySettings.MaterialsMeshElements))
+            if (e.PropertyName == nameof(CAD2DDisplaySettings.MaterialsMeshElements))
             {
                 meshEntity.drawLines = CAD2DViewContext.DisplaySettings.MaterialsMeshElements;
             }
-            else if (e.PropertyName == nameof(CADDisplaySettings.MaterialsMeshEdgeColor))
+            else if (e.PropertyName == nameof(CAD2DDisplaySettings.MaterialsMeshEdgeColor))
             {
                 meshEntity.lineColor = CAD2DViewContext.DisplaySettings.MaterialsMeshEdgeColor;
             }

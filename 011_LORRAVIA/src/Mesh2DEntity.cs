@@ -86,7 +86,7 @@ namespace LORRAVIA
         {
             //check if point is inside geometry
             PropertyData prop = null;
-            (Node as MaterialsMeshNode)?.GetMaterial(pt.X, pt.Y, currentStage, ref prop, BCGeometry.eBCEdgeFlags.eBCEdgeFlagAll);
+            (Node as MaterialsMeshNode)?.GetMaterial(pt.X, pt.Y, currentStage, out prop, BCGeometry.eBCEdgeFlags.eBCEdgeFlagAll);
             // A null result means the point hit no material, and the base tooltip is used instead.
             if (prop != null)
             {
@@ -98,7 +98,7 @@ namespace LORRAVIA
         public override String GetContextMenu(System.Windows.Point pt)
         {
             PropertyData prop = null;
-            (Node as MaterialsMeshNode)?.GetMaterial(pt.X, pt.Y, currentStage, ref prop, BCGeometry.eBCEdgeFlags.eBCEdgeFlagAll);
+            (Node as MaterialsMeshNode)?.GetMaterial(pt.X, pt.Y, currentStage, out prop, BCGeometry.eBCEdgeFlags.eBCEdgeFlagAll);
             if (prop != null)
             {
                 return ((Node as MaterialsMeshNode)?.GetContextMenu(prop, pt));

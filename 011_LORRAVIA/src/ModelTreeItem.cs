@@ -1,5 +1,3 @@
-using CAD2DModel;
-using LORRAVIACore;
 using System;
 using System.Collections;
 using System.Collections.Generic;

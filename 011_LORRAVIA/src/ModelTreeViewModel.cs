@@ -1,5 +1,3 @@
-using LORRAVIAApplication;
-using LORRAVIACore.BaseClasses;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,14 +6,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
-using CAD2DModel;
-using LORRAVIAApplication.CAD2D;
-using LORRAVIACommon;
-using LORRAVIAApplication.LORRAVIAProject;
-using ResourceFileConstructor;
-using LORRAVIACore;
-using LORRAVIAApplication.CAD.Menu;
-using CAD2DInterface;
 using System.Windows;
 
 namespace LORRAVIA

@@ -39,7 +39,7 @@ namespace LORRAVIA
 		protected override void setupSelectionModes()
 		{
 			// Segment mode makes the picks segment indices, not vertices or whole lines.
-			addValidSelectionMode(SelectStep.MAIN, eSelectionMode.Segment);
+			addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectSegments);
 		}
 
 		protected override void setupSelectionTypes()

@@ -45,7 +45,7 @@ namespace LORRAVIA
 		protected override void setupSelectionModes()
 		{
 			// Points mode, so the picks are single vertices and not whole entities.
-			addValidSelectionMode(SelectStep.MAIN, eSelectionMode.Points);
+			addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectVertices);
 		}
 
 		protected override void setupSelectionTypes()
@@ -121,9 +121,9 @@ namespace LORRAVIA
 
       protected override void setupSelectionModes()
       {
-         addValidSelectionMode(SelectStep.MAIN, eSelectionMode.Window);
+         addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectNodes);
          // The target step uses points mode so that a vertex index is returned.
-         addValidSelectionMode(SelectStep.ENDING_VERTEX, eSelectionMode.Points);
+         addValidSelectionMode(SelectStep.ENDING_VERTEX, eSelectionMode.SelectVertices);
          setStepIsSingleSelection(SelectStep.MAIN);
          setStepIsSingleSelection(SelectStep.ENDING_VERTEX);
       }
@@ -179,7 +179,7 @@ namespace LORRAVIA
 		{
 			_line = line;
 			_vertex = vertex;
-			_affects.Add(Affect.AffectTargets.Geometry);
+			_affects.Add(AppActions.Affect.AffectTargets.Geometry);
 		}
 
       public override bool Do()

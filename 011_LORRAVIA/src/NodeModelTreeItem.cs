@@ -1,8 +1,3 @@
-using CAD2DModel;
-using LORRAVIAApplication;
-using LORRAVIAApplication.CAD2D;
-using LORRAVIACore;
-using LORRAVIACore.BaseClasses;
 using System;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CAD2DModel;
 using DevExpress.Xpf.Core;
 using System.Windows;
 using System.Windows.Controls;
@@ -87,7 +86,7 @@ namespace LORRAVIA
             // Extract the points from the strings
             foreach(var pointString in PointStrings)
             {
-                isNumerical = pointString.IsNumerical(ref XYPair);
+                isNumerical = pointString.IsNumerical(out XYPair);
                 if(isNumerical)
                 {
                     newPoints.Add(new LORRAVIA2DPoint(XYPair[0], XYPair[1]));
@@ -110,7 +109,7 @@ namespace LORRAVIA
             double[] XYPair = null;
             foreach (var pointString in PointStrings)
             {
-                isNumerical = pointString.IsNumerical(ref XYPair);
+                isNumerical = pointString.IsNumerical(out XYPair);
                 if (isNumerical)
                 {
                     return true;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using CAD2DModel;
 
 using System.Windows;
 using System.Windows.Controls;

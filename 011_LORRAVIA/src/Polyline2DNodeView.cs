@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System;
-using CAD2DInterface;
-using CAD2DModel;
 namespace LORRAVIA {
     /// <summary>
     /// View of a polyline node. Create it through createPolyline2DNodeView so the entity is built
@@ -39,7 +37,7 @@ namespace LORRAVIA {
             if (this.relevant_display_params.Contains(args.PropertyName)) {
                 this.ViewedGeometryChanged?.Invoke(this);
             } else if (entDisplaySettings != null && args.PropertyName == "themeChanged") {
-                this.CAD2DViewContext.DisplaySettings.themed_colors = entDisplaySettings;
+                this.CAD2DViewContext.DisplaySettings.set_themed_colors(entDisplaySettings);
             }
         }
         protected virtual void ConstructEntity() {

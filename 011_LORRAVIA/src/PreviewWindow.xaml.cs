@@ -1,4 +1,3 @@
-using CAD2DModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -13,7 +12,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
-using CAD2DInterface.APIInterface;
 using LORRAVIA;
 using LORRAVIA.UserInterface;
 

@@ -4,8 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 
-using CAD2DInterface;
-using CAD2DModel;
 
 namespace LORRAVIA
 {
@@ -196,7 +194,7 @@ namespace LORRAVIA
             for(int i = 0; i < _treeItemsSelection.Count; ++i)
 			{
 				ModelTreeItem mti = _treeItemsSelection[i];
-				IRFCProperty item = mti.GetRFCProperty();
+				IRFCProperty item = mti.GetLORRAVIAProperty();
 				if(item != null)
 				{
 
@@ -354,7 +352,7 @@ namespace LORRAVIA
             {
                 foreach (var selectedView in ViewContext.ViewModelContainer.GetNodeViews(selected))
 				{
-                    var item = new NodeModelTreeItem(selectedView, selectedView.DisplayName);
+                    var item = new NodeModelTreeItem(selectedView, selectedView.DisplayName, "", false);
                     _treeItemsSelection.Add(item);
 					_groupingItems.Add(item);
                 }

@@ -7,7 +7,7 @@ namespace LORRAVIA
 	/// <summary>
 	/// Grid row that edits a 2D point or vector as text in the form "(x,y)".
 	/// </summary>
-	public class DataGridCoordinateDisplayProperty : DataGridDisplayProperty
+	public class CAD2DDataGridCoordinateDisplayProperty : DataGridDisplayProperty
 	{
 		public LORRAVIA2DComparable CoordinateValue
 		{
@@ -29,7 +29,7 @@ namespace LORRAVIA
 				return _property.PropertyType == typeof(LORRAVIA2DVector);
 			}
 		}
-		public DataGridCoordinateDisplayProperty(IRFCProperty lorraviaProperty, string name, System.Reflection.PropertyInfo pi, Action regenerationAction) :
+		public CAD2DDataGridCoordinateDisplayProperty(IRFCProperty lorraviaProperty, string name, System.Reflection.PropertyInfo pi, Action regenerationAction) :
 			base(lorraviaProperty, name, pi, regenerationAction)
 		{
 		}
@@ -77,7 +77,7 @@ namespace LORRAVIA
 
 	/// <summary>
 	/// Treats LORRAVIA2DVector and LORRAVIA2DPoint as coordinates. Rows for them use
-	/// DataGridCoordinateDisplayProperty and the "coordinatePropertyTemplate" template.
+	/// CAD2DDataGridCoordinateDisplayProperty and the "coordinatePropertyTemplate" template.
 	/// </summary>
 	public class LORRAVIA2DPropertyGeneratorContext : LORRAVIAPropertyGeneratorContext
 	{
@@ -88,12 +88,12 @@ namespace LORRAVIA
 
 		public override bool IsDisplayPropertyCoordinate(DataGridDisplayProperty displayProperty)
 		{
-			return displayProperty is DataGridCoordinateDisplayProperty;
+			return displayProperty is CAD2DDataGridCoordinateDisplayProperty;
 		}
 
 		public override DataGridDisplayProperty GetCoordinateDisplayProperty(IRFCProperty lorraviaProperty, string name, System.Reflection.PropertyInfo pi, Action regenerationAction)
 		{
-			return new DataGridCoordinateDisplayProperty(lorraviaProperty, name, pi, regenerationAction);
+			return new CAD2DDataGridCoordinateDisplayProperty(lorraviaProperty, name, pi, regenerationAction);
 		}
 
 		public override string GetCoordinateTemplateName()
@@ -117,7 +117,7 @@ namespace LORRAVIA
 		{ get; }
 
 		public LORRAVIA2DPropertyGenerator(IRFCProperty newProperty, Units units, Action regenerationAction, LORRAVIAPropertySubDialogLauncher propertyLauncher, IStagedProject activeProject,
-				eLORRAVIAPropertyTreeFilters filter = eLORRAVIAPropertyTreeFilters.FILTER_SHOW_VISIBLE) : base(newProperty, units, regenerationAction, propertyLauncher, activeProject, true, filter)
+				eRFCPropertyTreeFilters filter = eRFCPropertyTreeFilters.All) : base(newProperty, units, regenerationAction, propertyLauncher, activeProject, true, filter)
 		{
 			_generatorContext = new LORRAVIA2DPropertyGeneratorContext();
 		}

@@ -1,3 +1,5 @@
+using LORRAVIA.UserInterface;
+using System.Linq;
 using System.Windows.Input;
 
 namespace LORRAVIA
@@ -77,7 +79,7 @@ namespace LORRAVIA
                     if (currentEvent is SelectionBasedEventHandler someEvent)
                     {
                         return (!someEvent.IsSelectionComplete() &&
-                                someEvent.IsSelectingType(eSelectionMode.Nodes));
+                                someEvent.IsSelectingType(eSelectionMode.SelectNodes));
                     }
                 }
             }
@@ -127,7 +129,7 @@ namespace LORRAVIA
                     if (currentEvent is SelectionBasedEventHandler someEvent)
                     {
                         return (!someEvent.IsSelectionComplete() &&
-                                someEvent.IsSelectingType(eSelectionMode.Vertices));
+                                someEvent.IsSelectingType(eSelectionMode.SelectVertices));
                     }
                 }
             }
@@ -175,7 +177,7 @@ namespace LORRAVIA
                     if (currentEvent is SelectionBasedEventHandler someEvent)
                     {
                         return (!someEvent.IsSelectionComplete() &&
-                                someEvent.IsSelectingType(eSelectionMode.Segments));
+                                someEvent.IsSelectingType(eSelectionMode.SelectSegments));
                     }
                 }
             }
@@ -189,5 +191,73 @@ namespace LORRAVIA
 
             viewContext.Selection.ActiveSelectionMode.ToggleSelectingSegments();
         }
+
+        #region Selection groups (3D)
+
+        /// <summary>
+        /// The stored selection groups of a 3D project can be edited when it has any.
+        /// </summary>
+        public static bool can_edit_selection_groups(object parameter)
+        {
+            return GetCommandParameterActiveObject(false, parameter, out CAD3DProject proj)
+                && proj.GeomGraph?.GeometryDisplayControl?.selection_group_ids.Length > 0;
+        }
+
+        /// <summary>
+        /// Opens the selection groups dialog. Its edits are made on copies; on OK the groups
+        /// removed there are removed from the project and the renamed ones take their new names.
+        /// </summary>
+        public static void edit_selection_groups(object parameter)
+        {
+            if (!GetCommandParameterActiveObject(false, parameter, out CAD3DProject proj))
+                return;
+
+            var activePieces = proj.GeomGraph.GeometryDisplayControl;
+            var viewModel = new LORRAVIA.ViewModel.SelectionGroupsEditWindowViewModel(proj);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(viewModel);
+            if (!viewModel.DialogResult)
+                return;
+
+            var kept = viewModel.selection_groups.ToDictionary(w => w.groupID, w => w.groupName);
+            foreach (string id in activePieces.selection_group_ids)
+            {
+                var group = activePieces.selection_group_by_id(id);
+                if (kept.TryGetValue(id, out string name))
+                    group.name = name;
+                else
+                    activePieces.remove_selection(group);
+            }
+        }
+
+        /// <summary>
+        /// The current selection of a 3D project can be stored as a group when something is
+        /// selected.
+        /// </summary>
+        public static bool can_add_selection_groups(object parameter)
+        {
+            return GetCommandParameterActiveObject(false, parameter, out CAD3DProject proj)
+                && proj.GeomGraph?.GeometryDisplayControl?.SelectedGeometry.Count > 0;
+        }
+
+        /// <summary>
+        /// Stores the current selection as a new group, under a name the user gives (by default
+        /// "Selection Group N", N one more than the number of groups). Cancelling stores nothing.
+        /// </summary>
+        public static void add_selection_groups(object parameter)
+        {
+            if (!GetCommandParameterActiveObject(false, parameter, out CAD3DProject proj))
+                return;
+
+            var activePieces = proj.GeomGraph.GeometryDisplayControl;
+            var popup = new EditTextPopup(RFCApp.CurrentRFCApp.MainWindow, "Selection Group " + (activePieces.selection_group_ids.Length + 1), "Add Selection Group");
+            popup.ShowDialog();
+            if (!popup.ModelessResult || string.IsNullOrWhiteSpace(popup.new_ent_name))
+                return;
+
+            string id = activePieces.add_selection_group(popup.new_ent_name);
+            activePieces.save_selection(id, activePieces.SelectedGeometry.ToList(), false);
+        }
+
+        #endregion
     }
 }

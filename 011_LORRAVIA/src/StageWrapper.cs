@@ -1,4 +1,3 @@
-using CAD2DModel.Models;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -30,8 +29,8 @@ namespace LORRAVIA
         /// <summary>
         /// The first stage's list leaves out the time-dependent option that later stages offer.
         /// </summary>
-        readonly ObservableCollection<string> first_pwp_types = new ObservableCollection<string>() { EnumViewConverter.GetEnumDescription(GWMethod.StationaryTimeIndependent), EnumViewConverter.GetEnumDescription(GWMethod.StationaryTimeDependent), EnumViewConverter.GetEnumDescription(GWMethod.Phreatic)};
-        readonly ObservableCollection<string> nth_pwp_types = new ObservableCollection<string>() { EnumViewConverter.GetEnumDescription(GWMethod.StationaryTimeIndependent), EnumViewConverter.GetEnumDescription(GWMethod.StationaryTimeDependent), EnumViewConverter.GetEnumDescription(GWMethod.Phreatic), EnumViewConverter.GetEnumDescription(GWMethod.TimeDependent)};
+        readonly ObservableCollection<string> first_pwp_types = new ObservableCollection<string>() { EnumViewConverter.GetEnumDescription(GWMethod.GW_STEADYSTATE), EnumViewConverter.GetEnumDescription(GWMethod.GW_STEADYSTATE_TIME_DEPENDENT), EnumViewConverter.GetEnumDescription(GWMethod.GW_SURFACES)};
+        readonly ObservableCollection<string> nth_pwp_types = new ObservableCollection<string>() { EnumViewConverter.GetEnumDescription(GWMethod.GW_STEADYSTATE), EnumViewConverter.GetEnumDescription(GWMethod.GW_STEADYSTATE_TIME_DEPENDENT), EnumViewConverter.GetEnumDescription(GWMethod.GW_SURFACES), EnumViewConverter.GetEnumDescription(GWMethod.GW_TRANSIENT)};
         public Stage stage_ { get; set; }
         public StageWrapper(Stage s, StageWrapper first_stage, Units units_ , GroundwaterSettings gw_settings_)
         {
@@ -118,9 +117,9 @@ namespace LORRAVIA
             {
                 if (stage_ == first_stage_reference)
                     return true;
-                if(PWPMethodByStage == false && Method == GWMethod.TimeDependent)
+                if(PWPMethodByStage == false && Method == GWMethod.GW_TRANSIENT)
                     return true;
-                if(PWPMethod == GWMethod.TimeDependent && PWPMethodByStage && Method == GWMethod.TimeDependent)
+                if(PWPMethod == GWMethod.GW_TRANSIENT && PWPMethodByStage && Method == GWMethod.GW_TRANSIENT)
                     return true;
                 return false;
             }
@@ -137,9 +136,9 @@ namespace LORRAVIA
                 // The first stage's relative time is fixed at zero, so it is never editable.
                 if (stage_ == first_stage_reference)
                     return false;
-                if (PWPMethodByStage == false && Method == GWMethod.TimeDependent && is_time1970_on == false)
+                if (PWPMethodByStage == false && Method == GWMethod.GW_TRANSIENT && is_time1970_on == false)
                         return true;
-                if (PWPMethod == GWMethod.TimeDependent && PWPMethodByStage && is_time1970_on == false)
+                if (PWPMethod == GWMethod.GW_TRANSIENT && PWPMethodByStage && is_time1970_on == false)
                         return true;
                 return false;
             }

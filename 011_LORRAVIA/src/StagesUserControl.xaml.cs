@@ -1,6 +1,3 @@
-using CAD2DApplication.Models;
-using CAD2DModel;
-using CAD2DModel.Models;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -248,14 +245,14 @@ namespace LORRAVIA
         {
             get
             {
-                return this.gw_setting_Method == GWMethod.TimeDependent && gw_setting_PWPMethodByStage;
+                return this.gw_setting_Method == GWMethod.GW_TRANSIENT && gw_setting_PWPMethodByStage;
             }
         }
         public bool isTimeOn
         {
             get
             {
-                return this.gw_setting_Method == GWMethod.TimeDependent;
+                return this.gw_setting_Method == GWMethod.GW_TRANSIENT;
             }
         }
 
@@ -319,10 +316,10 @@ namespace LORRAVIA
             }
             // The first stage may not use the time-dependent method, so the change is reverted to
             // phreatic whatever the selection.
-            if (e.PropertyName == "pwp_method" && wrapped_stages.First().PWPMethod == GWMethod.TimeDependent)
+            if (e.PropertyName == "pwp_method" && wrapped_stages.First().PWPMethod == GWMethod.GW_TRANSIENT)
             {
                 MessageBox.Show("Fist Stage PWP Method has to be Steady or Phreatic.");
-                wrapped_stages.First().PWPMethod = GWMethod.Phreatic;
+                wrapped_stages.First().PWPMethod = GWMethod.GW_SURFACES;
             }
             if (selected_stages.Count <= 1)
             {
@@ -425,23 +422,23 @@ namespace LORRAVIA
                 added = true,
                 to_highlight = this.highlight_is_on,
             };
-            if (stageToAdd.first_stage_reference != stageToAdd.stage_ && gw_setting_Method == GWMethod.TimeDependent)
+            if (stageToAdd.first_stage_reference != stageToAdd.stage_ && gw_setting_Method == GWMethod.GW_TRANSIENT)
             {
-                stageToAdd.PWPMethod = GWMethod.TimeDependent;
+                stageToAdd.PWPMethod = GWMethod.GW_TRANSIENT;
             }
-            if (gw_setting_Method == GWMethod.TimeDependent && gw_setting_PWPMethodByStage == false)
+            if (gw_setting_Method == GWMethod.GW_TRANSIENT && gw_setting_PWPMethodByStage == false)
             {
                 foreach (var r in wrapped_stages)
                 {
                     if (r.first_stage_reference != r.stage_)
                     {
-                        r.PWPMethod = GWMethod.TimeDependent;
+                        r.PWPMethod = GWMethod.GW_TRANSIENT;
                     }
                 }
             }
-            if (stageToAdd.first_stage_reference == stageToAdd.stage_ && gw_setting_Method == GWMethod.Phreatic)
+            if (stageToAdd.first_stage_reference == stageToAdd.stage_ && gw_setting_Method == GWMethod.GW_SURFACES)
             {
-                stageToAdd.PWPMethod = GWMethod.Phreatic;
+                stageToAdd.PWPMethod = GWMethod.GW_SURFACES;
             }
             wrapped_stages.Insert(indx, stageToAdd);
         }
@@ -453,7 +450,7 @@ namespace LORRAVIA
             // phreatic, because the first stage may not be time-dependent.
             if (prev_index == 0)
             {
-                wrapped_stages[0].PWPMethod = GWMethod.Phreatic;
+                wrapped_stages[0].PWPMethod = GWMethod.GW_SURFACES;
                 foreach (var w in wrapped_stages)
                 {
                     w.first_stage_reference = wrapped_stages[0].stage_;
@@ -499,9 +496,9 @@ namespace LORRAVIA
             selected_stages.Clear();
             NotifyPropertyChanged("StageCount");
             // Deleting can promote a time-dependent stage to first place, so it is reset here.
-            if (wrapped_stages.First().PWPMethod == GWMethod.TimeDependent)
+            if (wrapped_stages.First().PWPMethod == GWMethod.GW_TRANSIENT)
             {
-                wrapped_stages.First().PWPMethod = GWMethod.Phreatic;
+                wrapped_stages.First().PWPMethod = GWMethod.GW_SURFACES;
             }
         }
         #endregion

@@ -1,6 +1,3 @@
-using CAD2DApplication.Models;
-using CAD2DModel;
-using CAD2DModel.Models;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -59,7 +56,7 @@ namespace LORRAVIA
             {
                 return;
             }
-            _propertyGenerator = new LORRAVIA2DPropertyGenerator(displaySettings, null, RegeneratePropertyGrid, null, null, eLORRAVIAPropertyTreeFilters.Presentation);
+            _propertyGenerator = new LORRAVIA2DPropertyGenerator(displaySettings, null, RegeneratePropertyGrid, null, null, eRFCPropertyTreeFilters.DIALOG);
             RegeneratePropertyGrid();
         }
 

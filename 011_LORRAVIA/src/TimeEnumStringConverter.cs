@@ -1,4 +1,3 @@
-using CAD2DModel.Models;
 using System;
 using System.ComponentModel;
 using System.Globalization;

@@ -36,7 +36,7 @@ namespace LORRAVIA
         protected override void setupSelectionHighlights()
         {
             setSelectionHighlightPen(
-                (int)EPipeEventType.EPET_Default,
+                SelectStep.MAIN,
                 ThemeControl.CurrentModePenDictionary["BlueHighlight"]
                 );
         }
@@ -256,7 +256,7 @@ namespace LORRAVIA
                     success = IsProcessedByCommands(KCAction);
                     if (!success && !string.IsNullOrWhiteSpace(KCAction.key_command))
                     {
-                        if (CoordinateStringParser.ParseCoordinates(KCAction.key_command, ref resultPt))
+                        if (CoordinateStringParser.ParseCoordinates(KCAction.key_command, out resultPt))
                         {
                             _offset = new LORRAVIA2DVector(resultPt.X, resultPt.Y);
                             success = true;
@@ -321,17 +321,17 @@ namespace LORRAVIA
 
         protected override void setupSelectionModes()
         {
-            addValidSelectionMode((int)EPipeEventType.EPET_Default, eSelectionMode.eSM_Dragged);
+            addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectNodes);
         }
 
         protected override void setupSelectionTypes()
         {
-            addValidSelectionType((int)EPipeEventType.EPET_Default, typeof(ITranslateable), true);
+            addValidSelectionType(SelectStep.MAIN, typeof(ITranslateable), true);
         }
 
         protected override void setupSelectionPrompts()
         {
-            setSelectionCustomPrompt((int)EPipeEventType.EPET_Default, "Select nodes to translate");
+            setSelectionCustomPrompt(SelectStep.MAIN, "Select nodes to translate");
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace LORRAVIA
 
         protected override IEnumerable<ITranslateable> getObjectsToTranslate()
         {
-            return GetSelectedNodes((int)EPipeEventType.EPET_Default).Cast<ITranslateable>();
+            return GetSelectedNodes(SelectStep.MAIN).Cast<ITranslateable>();
         }
 
         protected override string GetPromptComponent()
@@ -431,19 +431,19 @@ namespace LORRAVIA
 
         protected override void setupSelectionModes()
         {
-            addValidSelectionMode((int)EPipeEventType.EPET_Default, eSelectionMode.eSM_Dragged);
-            addValidSelectionMode((int)EPipeEventType.EPET_Default, eSelectionMode.eSM_Feature);
-            addValidSelectionMode((int)EPipeEventType.EPET_Default, eSelectionMode.eSM_Locked);
+            addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectNodes);
+            addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectVertices);
+            addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectSegments);
         }
 
         protected override void setupSelectionTypes()
         {
-            addValidSelectionType((int)EPipeEventType.EPET_Default, typeof(Polyline2DNode), true);
+            addValidSelectionType(SelectStep.MAIN, typeof(Polyline2DNode), true);
         }
 
         protected override void setupSelectionPrompts()
         {
-            setSelectionCustomPrompt((int)EPipeEventType.EPET_Default, "");
+            setSelectionCustomPrompt(SelectStep.MAIN, "");
         }
 
         protected override string GetPromptComponent()

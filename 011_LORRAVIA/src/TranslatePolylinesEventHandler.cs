@@ -75,8 +75,8 @@ namespace LORRAVIA
 
 		protected override void setupSelectionModes()
 		{
-			addValidSelectionMode(SelectStep.MAIN, eSelectionMode.Window);
-			addValidSelectionMode(SelectStep.ENDPOINT, eSelectionMode.Window);
+			addValidSelectionMode(SelectStep.MAIN, eSelectionMode.SelectNodes);
+			addValidSelectionMode(SelectStep.ENDPOINT, eSelectionMode.SelectNodes);
 		}
 
 		protected override void setupSelectionTypes()

@@ -24,7 +24,7 @@ namespace LORRAVIA
             // Each water table view uses its own display settings and also installs them as the
             // context's themed colors.
             entDisplaySettings = new PolyDisplaySettings(typeof(WaterTableNode));
-            context.DisplaySettings.themed_colors = entDisplaySettings;
+            context.DisplaySettings.set_themed_colors(entDisplaySettings);
             entDisplaySettings.isDefaultColors = false;
             ConstructEntity();
         }

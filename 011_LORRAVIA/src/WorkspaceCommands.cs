@@ -1,7 +1,6 @@
-using CAD2DModel.Actions;
+using System.Linq;
 using LORRAVIA;
 using LORRAVIA.AppActions;
-using LORRAVIA.Graphics;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -434,8 +433,8 @@ namespace LORRAVIA
 
 		/// <summary>
 		/// Opens the modeless group editor on clones of the project's groups, so edits only reach
-		/// the project through DefineGroupsAction when the user accepts. The method returns with
-		/// nothing done for a null view model or a non-idle project.
+		/// the project through CAD2DDefineGroupsAction when the user accepts. The method returns
+		/// with nothing done for a null view model or a non-idle project.
 		/// </summary>
 		public static void DefineGroups(CAD2DDocumentViewModel cadViewModel, GroupModel selectedGroup = null)
 		{
@@ -479,13 +478,77 @@ namespace LORRAVIA
 			{
 				if (groupWindow.ModelessResult)
 				{
-					cadProject.ActionManager.Do(new DefineGroupsAction(groupWindow.DefinedGroupList, groupWindow.DeletedGroups, project as CAD2DProject));
+					cadProject.ActionManager.Do(new CAD2DDefineGroupsAction(groupWindow.DefinedGroupList, groupWindow.DeletedGroups, project as CAD2DProject));
+				}
+				project.ActiveOperation = OperationMode.Idle;
+			});
+			groupWindow.Show();
+		}
+
+		/// <summary>
+		/// The 3D form: opens the same group editor on clones of the 3D project's groups, and when
+		/// the user accepts, the edits reach the project through DefineGroupsAction on the
+		/// project's undo/redo manager. Nothing is done for a null view model or a non-idle project.
+		/// </summary>
+		public static void DefineGroups(CADDocumentViewModel cadViewModel, GroupModel selectedGroup = null)
+		{
+			if (cadViewModel == null)
+				return;
+
+			var cadContext = cadViewModel.CADProjectViewContext;
+			var project = cadViewModel.Proj;
+			if (project.ActiveOperation != OperationMode.Idle)
+				return;
+
+			// The GUIDs of the groups assigned to any node at any stage; null entries are skipped.
+			HashSet<string> groupsInModel = new HashSet<string>();
+			foreach (var node in cadViewModel.CADProj.GeomGraph.Nodes)
+			{
+				foreach (var gr in node.NodeGrouping.StageValues)
+				{
+					if (gr.Value != null)
+						groupsInModel.Add(gr.Value.GUID);
+				}
+			}
+			int selectedIndex = -1;
+			if (selectedGroup != null)
+				selectedIndex = project.DefinedGroups.IndexOf(selectedGroup);
+
+			List<GroupModel> groupsCopy = new List<GroupModel>(project.DefinedGroups.Count);
+			foreach (var gr in project.DefinedGroups)
+				groupsCopy.Add(gr.Clone() as GroupModel);
+
+			project.ActiveOperation = OperationMode.DefiningGroups;
+			var groupWindow = new GroupDefinitionWindow(Application.Current.MainWindow, groupsInModel, groupsCopy, selectedIndex, false);
+			groupWindow.Closing += new CancelEventHandler((object sender, CancelEventArgs args) =>
+			{
+				if (groupWindow.ModelessResult)
+				{
+					project.UndoRedoManager.DoAction(new DefineGroupsAction(groupWindow.DefinedGroupList, groupWindow.DeletedGroups, cadContext));
 				}
 				project.ActiveOperation = OperationMode.Idle;
 			});
 			groupWindow.Show();
 		}
 		#endregion
+
+		/// <summary>
+		/// Selects every leaf of the 3D document's node tree (the shown nodes with no children) that
+		/// is a geometry node, adding them to the current selection.
+		/// </summary>
+		public static void SelectAllLeafNodes(CADDocumentViewModel context)
+		{
+			var activePieces = context?.CADProj?.GeomGraph?.GeometryDisplayControl;
+			if (activePieces == null)
+				return;
+
+			var leaves = activePieces.ActiveNodeList
+				.Where(node => node.Children.Count == 0)
+				.OfType<GeometryNode>()
+				.Cast<ISelectableEntityModel>()
+				.ToList();
+			activePieces.select(leaves, true, context);
+		}
 	}
 
 	/// <summary>

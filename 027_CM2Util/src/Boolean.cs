@@ -39,7 +39,7 @@ namespace CM2Util
 			var selected = new HashSet<int>();
 			// A tetrahedron is kept when its centre lies bounded by any input mesh. One failed
 			// query fails the whole union.
-			foreach (var wn in v.Id2WN.Values) if (!wn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Bounded, out var ss))
+			foreach (var wn in v.Id2WN.Values) if (!wn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out var ss))
 					return false;
 				else ss.ForEach(s => selected.Add(s));
 
@@ -124,7 +124,7 @@ namespace CM2Util
 			var selected = Enumerable.Range(0, mp.Tets.Count) as IEnumerable<int>;
 			foreach (var wn in v.Id2WN.Values)
 			{
-				if (!selected.Any() || !wn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Bounded, out var ss)) return false;
+				if (!selected.Any() || !wn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out var ss)) return false;
 				selected = selected.Intersect(ss);
 			}
 
@@ -155,11 +155,11 @@ namespace CM2Util
 			var mp = v?.DInfo?.TetraMesher;
 			if (mp?.Tets == null || mp.OPts == null) return false;
 
-			if (!v.Id2WN.TryGetValue(0, out var mwn) || !mwn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Bounded, out var ids) || !ids.Any()) return false;
+			if (!v.Id2WN.TryGetValue(0, out var mwn) || !mwn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out var ids) || !ids.Any()) return false;
 			var selected = ids.AsEnumerable();
 			// Removes every tetrahedron bounded by any other mesh from the main mesh's set.
 			foreach (var kv in v.Id2WN.Where(kv => kv.Key != 0))
-				if (!kv.Value.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Bounded, out ids)) return false;
+				if (!kv.Value.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out ids)) return false;
 				else selected = selected.Except(ids);
 
 			var ts = new[] { mp.Tets.ToArray().SubSet(selected) }.ToList();
@@ -194,7 +194,7 @@ namespace CM2Util
 
 			var mp = v?.DInfo?.TetraMesher;
 			if (mp?.Tets == null || mp.OPts == null) return false;
-			if (!v.Id2WN.TryGetValue(0, out var mwn) || !mwn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Bounded, out var ids) || !ids.Any()) return false;
+			if (!v.Id2WN.TryGetValue(0, out var mwn) || !mwn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out var ids) || !ids.Any()) return false;
 
 			var tet_abc = new { tets = mp.Tets.ToArray(), all_sets = new List<List<(int v0, int v1, int v2, int v3)>>(), tetid2d = mp.TetID2Dom };
 			var d2tids = new KeyedHashset<int, int>();
@@ -202,7 +202,7 @@ namespace CM2Util
 			// included, so every such tetrahedron has at least that entry.
 			foreach (var kv in v.Id2WN)
 			{
-				if (!kv.Value.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Bounded, out var tids)) return false;
+				if (!kv.Value.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out var tids)) return false;
 				var inter = ids.Intersect(tids);
 				if (inter.Any()) foreach (var tid in inter) d2tids.Add(tid, kv.Key);
 			}
@@ -367,7 +367,7 @@ namespace CM2Util
 					if (Abort(_pcb, (int)((100.0 * pct++) / Id2Mesh.Count), "Post Processing...")) return false;
 					// Open input meshes are silently skipped, so Id2WN can hold fewer keys than
 					// Id2Mesh. Operations that look up key 0 then fail when the main mesh is open.
-					if (MeshUtility.IsClosed(kv.Value?.Triangles) && kv.Value.Convert<IsInsideVolumeCheck>(out var wn) && wn.Run(qd))
+					if (MeshUtility.IsClosed(kv.Value?.Triangles) && kv.Value.Convert<IsInsideVolumeCheck>(out IsInsideVolumeCheck wn) && wn.Run(qd))
 						Id2WN.Add(kv.Key, wn);
 				}
 				return Id2WN.Any();
@@ -471,13 +471,13 @@ namespace CM2Util
 			/// treat NaN as failure.
 			/// </summary>
 			public static double ApproximateError(Mesh m) =>
-				m.Convert<IsInsideVolumeCheck>(out var wn) && wn != null ?
+				m.Convert<IsInsideVolumeCheck>(out IsInsideVolumeCheck wn) && wn != null ?
 				Math.Pow(Math.Abs(wn.CalibratedMax - 1.0), 2.0) + Math.Pow(Math.Abs(wn.CalibratedMin), 2.0) : double.NaN;
 
 			public static bool PointsInside(IsInsideVolumeCheck wn, IGL_Interop.QueryDataInterop qd, out List<int> ptids)
 			{
 				ptids = null;
-				return wn !=null && qd != null && wn.Run(qd) && wn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Bounded, out ptids);
+				return wn !=null && qd != null && wn.Run(qd) && wn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out ptids);
 			}
 		}
 		#endregion Utilities

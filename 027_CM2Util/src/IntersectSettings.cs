@@ -52,7 +52,7 @@ namespace CM2Util
         /// <summary>
         /// A null source yields default settings instead of throwing.
         /// </summary>
-        public IntersectSettings(IntersectSettings s)
+        public IntersectSettings(IntersectSettings s = null)
         {
             if (s == null)
                 this.restoreDefaults();

@@ -41,7 +41,7 @@ namespace CM2Util
             // The mesher runs on points shifted so the bounding-box centre sits at the origin. The
             // output is shifted back by the same centre afterwards, so the two translations must
             // stay paired around Run.
-            var c = rmr.IPts.GetBoundingBoxCentre();
+            var c = Misc.GetBoundingBoxCentre(rmr.IPts);
             rmr.TranslateIPts(c, -1);
             // If Run fails, the output points are never shifted back, so OPts must not be used
             // after a false return.
@@ -80,8 +80,7 @@ namespace CM2Util
                         _omts, out _omts,
                         _opts, out _opts,
                         Colr2Idx?.InverseMap(0), out Colr2Idx,
-                        out CleanUpV2V, out CleanUpF2F, msg,
-                        tjunp: false);
+                        out CleanUpV2V, out CleanUpF2F, msg);
 
             var cmss = new List<Tuple<IList<IndexTriangle>, IList<Point3D>, KeyedHashset<int,int>>>();
             msg?.Update("Number of disjoint patches: " + dcis.Count + "\n");
@@ -112,8 +111,7 @@ namespace CM2Util
                 _omts, out _omts,
                 _opts, out _opts,
                 clrs, out Colr2Idx,
-                out CleanUpV2V, out CleanUpF2F, msg,
-                tjunp: false);
+                out CleanUpV2V, out CleanUpF2F, msg);
         }
     }
     public class RemeshColouredX : RemeshX

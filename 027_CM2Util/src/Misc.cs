@@ -63,6 +63,17 @@ namespace CM2Util
       Concat(ms?.Where(m => m != null)?.Select(m => new Tuple<IList<IndexTriangle>, IList<Point3D>>(m.Triangles, m.Vertices)), out cmts, out cpts, out idx2colr,start_id,start_c);
     }
 
+    /// <summary>
+    /// Concatenates the meshes, each taking the next colour, and cleans the result: coincident
+    /// vertices are welded and duplicate and degenerate triangles removed, the orientation kept.
+    /// idx2colr maps each cleaned triangle to the colours of the meshes it came from.
+    /// </summary>
+    public static bool CleanConcat(IEnumerable<Mesh> ms, out List<IndexTriangle> cmts, out List<Point3D> cpts, out KeyedHashset<int, int> idx2colr)
+    {
+      Concat(ms, out List<IndexTriangle> mts, out List<Point3D> pts, out KeyedHashset<int, int> concat_idx2colr);
+      return Repair.BasicCleanUp(mts, out cmts, pts, out cpts, concat_idx2colr, out idx2colr, null, false, true, false);
+    }
+
     public static void Concat(IEnumerable<Tuple<IList<IndexTriangle>, IList<Point3D>>> ms,
                               out List<IndexTriangle> cmts, out List<Point3D> cpts)
     {

@@ -223,8 +223,8 @@ namespace CM2Util
             if (mtids == null || Settings == null) return false;
             if (!Settings.RemeshDegenerate) return true;
 
-            var near_degen = NearDegenerateTriangleFinder.Get(IMTs, IPts, degen_len: 0.01,
-            degen_deg: 35, size_reference: -1);
+            var near_degen = NearDegenerateTriangleFinder.Get(IMTs, IPts, len_tol: 0.01,
+            asp_tol: 35, abs_area_tol: -1);
             // A null finder result makes target_mtids fail, but run ignores that result and goes
             // on with whatever ids were gathered.
             if (near_degen != null)

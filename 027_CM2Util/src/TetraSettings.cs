@@ -15,6 +15,17 @@ namespace CM2Util
         public const double LOW_TET_QUALITY = 0.1;
         public const double DEFAULT_LENGTH_UPPERBOUND = 1.414;
 
+        /// <summary>
+        /// The sub-domain forcing modes, by the index of the options control's combo box: holes,
+        /// solids, none. SubDomainForcing holds the value as an int.
+        /// </summary>
+        public enum SubDomainForceConstr
+        {
+            holes = 0,
+            solids = 1,
+            none = 2
+        }
+
         #region FIELDS
 
         public bool Run;

@@ -34,6 +34,18 @@ namespace CM2Util
       : base(mts, pts, idx2colr, pset, shell, offset, pcb)
     {
     }
+    /// <summary>
+    /// Takes the triangles (with their points and index-to-colour map) that the volumes are to be
+    /// built from and gives those to keep; false stops the run.
+    /// </summary>
+    public delegate bool RemoveTrianglesDelegate(IList<IndexTriangle> in_triangles, IList<Point3D> in_points, KeyedHashset<int, int> in_idx2colr,
+      out IList<IndexTriangle> out_triangles, out IList<Point3D> out_points, out KeyedHashset<int, int> out_idx2colr);
+
+    /// <summary>
+    /// When set, it filters the retriangulated triangles before they are tetrahedralized.
+    /// </summary>
+    public RemoveTrianglesDelegate RemoveTriangleDelegate { get; set; }
+
     public override bool Run(Messenger msg = null)
     {
       msg?.Update("Find Volumes...\n");
@@ -68,8 +80,12 @@ namespace CM2Util
         return false;
       }
       if (Misc.Abort(_pcb, 60, "Creating volumes...")) return false;
+      IList<IndexTriangle> mts = _omts;
+      IList<Point3D> pts = _opts;
+      KeyedHashset<int, int> idx2colr = Colr2Idx.InverseMap(0);
+      if (RemoveTriangleDelegate != null && !RemoveTriangleDelegate(_omts, _opts, idx2colr, out mts, out pts, out idx2colr)) return false;
       TetraMesh tetraMesh = getTetraMesh(
-        _omts, _opts, Colr2Idx.InverseMap(0), Colr2Idx);
+        mts, pts, idx2colr, RemoveTriangleDelegate != null ? idx2colr.InverseMap(0) : Colr2Idx);
       // The tetra mesh is built from the retriangulated output (_omts, _opts), not the input, so
       // retriangulation must come first.
       if (tetraMesh == null || !tetraMesh.Run(PSet, _pcb)) return false;

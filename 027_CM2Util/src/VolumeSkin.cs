@@ -232,7 +232,7 @@ namespace CM2Util{
             public IntersectSettings ISet{get; private set;}
             public RemeshSettings RSet{get; private set;}
             public TetraSettings TSet{get; private set;}
-            public virtual void EnableInterrupt(bool b){
+            public virtual void EnableInterrupt(bool b = true){
                 ISet?.Intersector?.EnableInterrupt(b);
                 RSet?.Remesher?.EnableInterrupt(b);
                 TSet?.TetraMesher?.EnableInterrupt(b);
@@ -424,7 +424,7 @@ namespace CM2Util{
             //GET THE WN SUBSETS FOR EACH SHELL AND MERGE
 
             //make wns
-            if (!WindingNumberBaseExtension.UID2WN<Boolean.IsInsideVolumeCheck>(shell.Meshes.Select((m, index) => new Tuple<Mesh, string>(m, index.ToString())), out var uid2wn, WindingNumberBase.Topology.Identity)){
+            if (!WindingNumberBaseExtension.UID2WN<Boolean.IsInsideVolumeCheck>(shell.Meshes.Select((m, index) => new Tuple<Mesh, string>(m, index.ToString())), out var uid2wn, WindingNumberBase.Topology.Closed)){
                 msg?.Update("Error constructing uid to wn map");
                 return false;
             }
@@ -444,7 +444,7 @@ namespace CM2Util{
                 foreach(var wn in km.Value.WhereInstanced()){ //special handle 
                     // is_inside picks the positive side; otherwise groups on the negative side are
                     // kept. Any failing query aborts the whole trim.
-                    if (!wn.Run(qd) || !wn.QueryPointsOf(is_inside ? WindingNumberBase.Side.Positive : WindingNumberBase.Side.Negative, out var qps)){
+                    if (!wn.Run(qd) || !wn.QueryPointsOf(is_inside ? WindingNumberBase.Side.Inside : WindingNumberBase.Side.Outside, out var qps)){
                         return false;
                     }
 

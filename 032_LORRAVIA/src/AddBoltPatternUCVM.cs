@@ -46,8 +46,8 @@ namespace LORRAVIA
 
 			public override void LoadPointsFromFile(string file_name)
 			{
-				string ucol = "U (" + units.length(Units.LabelLength.m) + ")";
-				string vcol = "V (" + units.length(Units.LabelLength.m) + ")";
+				string ucol = "U (" + units.length(Units.LabelLength.SHORT) + ")";
+				string vcol = "V (" + units.length(Units.LabelLength.SHORT) + ")";
 
 				LORRAVIA.CSVControls.CSVImporterConstructor columns_manager = new LORRAVIA.CSVControls.CSVImporterConstructor(file_name, 1, new string[] { ucol, vcol });
 				columns_manager.ValidationRules.Add(LORRAVIA.CSVControls.CSVImporterConstructor.DoubleOnlyRule);
@@ -138,7 +138,7 @@ namespace LORRAVIA
 		public Units units { get; set; }
 		public bool isStaging { get; set; }
 
-		public bool isViewEnabled { get { return params_.mode != BCGeometryApplicationMode.Geometry; } }
+		public bool isViewEnabled { get { return params_.mode != BCGeometryApplicationMode.Surface; } }
 
 		public List<GeometryNode> volume_leafs { get; set; }
 
@@ -152,21 +152,21 @@ namespace LORRAVIA
 		{
 			get
 			{
-				if (params_.bc_application_mode == BCGeometryProjectionMode.Edge)
+				if (params_.bc_application_mode == BCGeometryProjectionMode.ArbitraryPlane)
 				{
 					return false;
 				}
-				if (params_.bc_application_mode == BCGeometryProjectionMode.Elevation)
+				if (params_.bc_application_mode == BCGeometryProjectionMode.HorizontalPlaneElevation)
 				{
 					return false;
 				}
-				else if (params_.bc_application_mode == BCGeometryProjectionMode.Surface)
+				else if (params_.bc_application_mode == BCGeometryProjectionMode.TerrainProjection)
 				{
 					return true;
 				}
 				else
 				{
-					return !(applicationDirection == BCGeometryApplicationDirection.ZPlus || applicationDirection == BCGeometryApplicationDirection.ZMinus);
+					return !(applicationDirection == BCGeometryApplicationDirection.Top || applicationDirection == BCGeometryApplicationDirection.Bottom);
 				}
 			}
 		}
@@ -175,21 +175,21 @@ namespace LORRAVIA
 		{
 			get
 			{
-				if (params_.bc_application_mode == BCGeometryProjectionMode.Edge)
+				if (params_.bc_application_mode == BCGeometryProjectionMode.ArbitraryPlane)
 				{
 					return true;
 				}
-				if (params_.bc_application_mode == BCGeometryProjectionMode.Elevation)
+				if (params_.bc_application_mode == BCGeometryProjectionMode.HorizontalPlaneElevation)
 				{
 					return true;
 				}
-				else if (params_.bc_application_mode == BCGeometryProjectionMode.Surface)
+				else if (params_.bc_application_mode == BCGeometryProjectionMode.TerrainProjection)
 				{
 					return true;
 				}
 				else
 				{
-					return !(applicationDirection == BCGeometryApplicationDirection.YPlus || applicationDirection == BCGeometryApplicationDirection.YMinus);
+					return !(applicationDirection == BCGeometryApplicationDirection.Back || applicationDirection == BCGeometryApplicationDirection.Front);
 				}
 			}
 		}
@@ -198,21 +198,21 @@ namespace LORRAVIA
 		{
 			get
 			{
-				if (params_.bc_application_mode == BCGeometryProjectionMode.Edge)
+				if (params_.bc_application_mode == BCGeometryProjectionMode.ArbitraryPlane)
 				{
 					return true;
 				}
-				if (params_.bc_application_mode == BCGeometryProjectionMode.Elevation)
+				if (params_.bc_application_mode == BCGeometryProjectionMode.HorizontalPlaneElevation)
 				{
 					return true;
 				}
-				else if (params_.bc_application_mode == BCGeometryProjectionMode.Surface)
+				else if (params_.bc_application_mode == BCGeometryProjectionMode.TerrainProjection)
 				{
 					return true;
 				}
 				else
 				{
-					return !(applicationDirection == BCGeometryApplicationDirection.XPlus || applicationDirection == BCGeometryApplicationDirection.XMinus);
+					return !(applicationDirection == BCGeometryApplicationDirection.Right || applicationDirection == BCGeometryApplicationDirection.Left);
 				}
 			}
 		}
@@ -655,14 +655,14 @@ namespace LORRAVIA
 		{
 			get
 			{
-				return params_.bc_application_mode == BCGeometryProjectionMode.Volume;
+				return params_.bc_application_mode == BCGeometryProjectionMode.VollumeProjection;
 			}
 		}
 		public bool is_custom_plane_visible
 		{
 			get
 			{
-				return applicationDirection == BCGeometryApplicationDirection.ProjectionPlane;
+				return applicationDirection == BCGeometryApplicationDirection.Custom;
 			}
 		}
 
@@ -670,7 +670,7 @@ namespace LORRAVIA
 		{
 			get
 			{
-				return params_.bc_application_mode == BCGeometryProjectionMode.Elevation;
+				return params_.bc_application_mode == BCGeometryProjectionMode.HorizontalPlaneElevation;
 			}
 		}
 
@@ -685,19 +685,19 @@ namespace LORRAVIA
 
 		public bool rectangle_param_visible
 		{
-			get { return params_.mode == BCGeometryApplicationMode.Rectangular; }
+			get { return params_.mode == BCGeometryApplicationMode.Box; }
 		}
 
 		public bool circle_param_visible
 		{
-			get { return params_.mode == BCGeometryApplicationMode.Circular; }
+			get { return params_.mode == BCGeometryApplicationMode.Cylinder; }
 		}
 
 		public bool OrientationVisibility
 		{
 			get
 			{
-				return params_.rotation_vec.DirectionType == LinearDirectionType.TrendPlunge && is_custom_plane_visible;
+				return params_.rotation_vec.DirectionType == LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE && is_custom_plane_visible;
 			}
 		}
 
@@ -705,7 +705,7 @@ namespace LORRAVIA
 		{
 			get
 			{
-				return params_.rotation_vec.DirectionType == LinearDirectionType.Vector && is_custom_plane_visible;
+				return params_.rotation_vec.DirectionType == LinearDirectionType.LINEAR_DIRECTION_VECTOR && is_custom_plane_visible;
 			}
 		}
 
@@ -976,8 +976,8 @@ namespace LORRAVIA
 				// again through ProjectionDirectionChanged.
 				params_.translation = objectTransformations.getCenter(proj, applicationDirection);
 
-				applicationMode = BCGeometryApplicationMode.Rectangular;
-				applicationDirection = BCGeometryApplicationDirection.ZPlus;
+				applicationMode = BCGeometryApplicationMode.Box;
+				applicationDirection = BCGeometryApplicationDirection.Top;
 
 				// This assumes the library holds at least one non-inverted bolt property. First
 				// throws if there is none.
@@ -1011,33 +1011,33 @@ namespace LORRAVIA
 			bolt_orientation.FlipDirection = bolt_application_prop.FlipOrientation;
 			switch (bolt_application_prop.Orientation)
 			{
-				case LineElementProperty.OrientationType.DirectionCosines:
-					bolt_orientation.DirectionType = LinearDirectionType.Vector;
+				case LineElementProperty.OrientationType.VECTOR:
+					bolt_orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
 					// Vector and trend/plunge directions are given explicitly, so flipping is
 					// always turned off for them.
 					bolt_orientation.FlipDirection = false;
 					break;
-				case LineElementProperty.OrientationType.Plunge:
-					bolt_orientation.DirectionType = LinearDirectionType.TrendPlunge;
+				case LineElementProperty.OrientationType.TREND_PLUNGE:
+					bolt_orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
 					bolt_orientation.FlipDirection = false;
 					break;
-				case LineElementProperty.OrientationType.XAxisOut:
-					bolt_orientation.DirectionType = LinearDirectionType.XAxisOut;
+				case LineElementProperty.OrientationType.LocalX:
+					bolt_orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_LOCAL_X;
 					break;
-				case LineElementProperty.OrientationType.YAxisOut:
-					bolt_orientation.DirectionType = LinearDirectionType.YAxisOut;
+				case LineElementProperty.OrientationType.LocalY:
+					bolt_orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y;
 					break;
-				case LineElementProperty.OrientationType.ZAxisOut:
-					bolt_orientation.DirectionType = LinearDirectionType.ZAxisOut;
+				case LineElementProperty.OrientationType.LocalZ:
+					bolt_orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z;
 					break;
-				case LineElementProperty.OrientationType.Normal:
-					bolt_orientation.DirectionType = LinearDirectionType.Normal;
+				case LineElementProperty.OrientationType.NORMAL:
+					bolt_orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_NORMAL;
 					bolt_orientation.FlipDirection = bolt_application_prop.FlipOrientation;
 					break;
 				// Perpendicular has no direction type of its own and is shown as Normal. Saving
 				// writes it back as Normal.
-				case LineElementProperty.OrientationType.Perpendicular:
-					bolt_orientation.DirectionType = LinearDirectionType.Normal;
+				case LineElementProperty.OrientationType.RADIAL:
+					bolt_orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_NORMAL;
 					bolt_orientation.FlipDirection = bolt_application_prop.FlipOrientation;
 					break;
 			}
@@ -1056,24 +1056,24 @@ namespace LORRAVIA
 			Vector3D direction = new Vector3D(0, 0, 1);
 			switch (view)
 			{
-				case BCGeometryApplicationDirection.ZPlus:
+				case BCGeometryApplicationDirection.Top:
 					direction = new Vector3D(0, 0, 1);
 					break;
-				case BCGeometryApplicationDirection.ZMinus:
+				case BCGeometryApplicationDirection.Bottom:
 					direction = new Vector3D(0, 0, -1);
 					break;
-				case BCGeometryApplicationDirection.YPlus:
+				case BCGeometryApplicationDirection.Back:
 					// For the Y and X views the direction vector points against the sign in the
 					// view's name, for example YPlus maps to (0, -1, 0).
 					direction = new Vector3D(0, -1, 0);
 					break;
-				case BCGeometryApplicationDirection.YMinus:
+				case BCGeometryApplicationDirection.Front:
 					direction = new Vector3D(0, 1, 0);
 					break;
-				case BCGeometryApplicationDirection.XPlus:
+				case BCGeometryApplicationDirection.Right:
 					direction = new Vector3D(-1, 0, 0);
 					break;
-				case BCGeometryApplicationDirection.XMinus:
+				case BCGeometryApplicationDirection.Left:
 					direction = new Vector3D(1, 0, 0);
 					break;
 				default:
@@ -1085,14 +1085,14 @@ namespace LORRAVIA
 
 		private void BCApplicationChanged(BCGeometryProjectionMode prev_app)
 		{
-			if (params_.bc_application_mode == BCGeometryProjectionMode.Edge ||
-				params_.bc_application_mode == BCGeometryProjectionMode.Elevation)
+			if (params_.bc_application_mode == BCGeometryProjectionMode.ArbitraryPlane ||
+				params_.bc_application_mode == BCGeometryProjectionMode.HorizontalPlaneElevation)
 			{
 				params_.projection_plane_direction = ViewToDirection(applicationDirection);
 				// Coming from Volume mode with the default ZPlus view keeps the user's
 				// translation. Every other change re-centres it on the model for the new
 				// direction.
-				if (prev_app != BCGeometryProjectionMode.Volume || applicationDirection != BCGeometryApplicationDirection.ZPlus)
+				if (prev_app != BCGeometryProjectionMode.VollumeProjection || applicationDirection != BCGeometryApplicationDirection.Top)
 				{
 					params_.translation = objectTransformations.getCenter(proj, applicationDirection);
 				}
@@ -1506,26 +1506,26 @@ namespace LORRAVIA
 			viewport_layout.Labels.Add(point_label);
 
 			//Dimension Labels
-			if (params_.mode == BCGeometryApplicationMode.Rectangular)
+			if (params_.mode == BCGeometryApplicationMode.Box)
 			{
 				devDept.Geometry.Point3D coord = new devDept.Geometry.Point3D(0, -params_.rectangular.height / 2, 0);
-				string txt = "W = " + params_.rectangular.width.ToString("g6") + " (" + units.length(Units.LabelLength.m) + ")";
+				string txt = "W = " + params_.rectangular.width.ToString("g6") + " (" + units.length(Units.LabelLength.SHORT) + ")";
 
 				var zeroWloc_ln = new TextLabelWithOffset(coord, txt, font_material_name, textColor, outtextColor, new Point2D(0, -10));
 				zeroWloc_ln.Selectable = false;
 				viewport_layout.Labels.Add(zeroWloc_ln);
 
 				var heightloc_pt = new devDept.Geometry.Point3D(params_.rectangular.width / 2, 0, 0);
-				string heighttxt = "H = " + params_.rectangular.height.ToString("g6") + " (" + units.length(Units.LabelLength.m) + ")";
+				string heighttxt = "H = " + params_.rectangular.height.ToString("g6") + " (" + units.length(Units.LabelLength.SHORT) + ")";
 
 				var heightloc_ln = new TextLabelWithOffset(heightloc_pt, heighttxt, font_material_name, textColor, outtextColor, new Point2D(30, 0));
 				heightloc_ln.Selectable = false;
 				viewport_layout.Labels.Add(heightloc_ln);
 			}
-			else if (params_.mode == BCGeometryApplicationMode.Circular)
+			else if (params_.mode == BCGeometryApplicationMode.Cylinder)
 			{
 				devDept.Geometry.Point3D zeroRloc_pt = new devDept.Geometry.Point3D(0, -params_.circle.radius, 0);
-				string zeroRloc_txt = "R = " + params_.circle.radius.ToString("g6") + " (" + units.length(Units.LabelLength.m) + ")";
+				string zeroRloc_txt = "R = " + params_.circle.radius.ToString("g6") + " (" + units.length(Units.LabelLength.SHORT) + ")";
 
 				var zeroRloc_ln = new TextLabelWithOffset(zeroRloc_pt, zeroRloc_txt, font_material_name, textColor, outtextColor, new Point2D(0, -10));
 				zeroRloc_ln.Selectable = false;
@@ -1617,8 +1617,8 @@ namespace LORRAVIA
 		protected void initDataGrid()
 		{
 			var columns = new Dictionary<string, Tuple<string, int, bool>>();
-			columns["X"] = new Tuple<string, int, bool>(string.Format("U ({0})", units.length(Units.LabelLength.m)), 0, false);
-			columns["Y"] = new Tuple<string, int, bool>(string.Format("V ({0})", units.length(Units.LabelLength.m)), 0, false);
+			columns["X"] = new Tuple<string, int, bool>(string.Format("U ({0})", units.length(Units.LabelLength.SHORT)), 0, false);
+			columns["Y"] = new Tuple<string, int, bool>(string.Format("V ({0})", units.length(Units.LabelLength.SHORT)), 0, false);
 
 			dataGridUserControlViewModel = new BCPointsDataGridViewModel(columns, polyline_points, true, units);
 			dataGridUserControlViewModel.DataGridEdited += DataGridEdited;
@@ -1775,34 +1775,34 @@ namespace LORRAVIA
 
 			switch (bolt_orientation.DirectionType)
 			{
-				case LinearDirectionType.Vector:
-					bolt_application_prop.Orientation = LineElementProperty.OrientationType.DirectionCosines;
+				case LinearDirectionType.LINEAR_DIRECTION_VECTOR:
+					bolt_application_prop.Orientation = LineElementProperty.OrientationType.VECTOR;
 					bolt_application_prop.FlipOrientation = false;
 					break;
-				case LinearDirectionType.TrendPlunge:
-					bolt_application_prop.Orientation = LineElementProperty.OrientationType.Plunge;
+				case LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE:
+					bolt_application_prop.Orientation = LineElementProperty.OrientationType.TREND_PLUNGE;
 					bolt_application_prop.FlipOrientation = false;
 					break;
-				case LinearDirectionType.Normal:
-					bolt_application_prop.Orientation = LineElementProperty.OrientationType.Normal;
+				case LinearDirectionType.LINEAR_DIRECTION_NORMAL:
+					bolt_application_prop.Orientation = LineElementProperty.OrientationType.NORMAL;
 					bolt_application_prop.FlipOrientation = bolt_orientation.FlipDirection;
 					break;
-				case LinearDirectionType.XAxisOut:
-					bolt_application_prop.Orientation = LineElementProperty.OrientationType.XAxisOut;
+				case LinearDirectionType.LINEAR_DIRECTION_LOCAL_X:
+					bolt_application_prop.Orientation = LineElementProperty.OrientationType.LocalX;
 					bolt_application_prop.FlipOrientation = bolt_orientation.FlipDirection;
 					bolt_application_prop.VectorX = 1;
 					bolt_application_prop.VectorY = 0;
 					bolt_application_prop.VectorZ = 0;
 					break;
-				case LinearDirectionType.YAxisOut:
-					bolt_application_prop.Orientation = LineElementProperty.OrientationType.YAxisOut;
+				case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y:
+					bolt_application_prop.Orientation = LineElementProperty.OrientationType.LocalY;
 					bolt_application_prop.FlipOrientation = bolt_orientation.FlipDirection;
 					bolt_application_prop.VectorX = 0;
 					bolt_application_prop.VectorY = 1;
 					bolt_application_prop.VectorZ = 0;
 					break;
-				case LinearDirectionType.ZAxisOut:
-					bolt_application_prop.Orientation = LineElementProperty.OrientationType.ZAxisOut;
+				case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z:
+					bolt_application_prop.Orientation = LineElementProperty.OrientationType.LocalZ;
 					bolt_application_prop.FlipOrientation = bolt_orientation.FlipDirection;
 					bolt_application_prop.VectorX = 0;
 					bolt_application_prop.VectorY = 0;
@@ -1812,7 +1812,7 @@ namespace LORRAVIA
 
 			// For a custom plane in Volume mode, the projection direction is taken from the chosen
 			// rotation vector, because ViewToDirection has no axis for ProjectionPlane.
-			if (applicationDirection == BCGeometryApplicationDirection.ProjectionPlane && params_.bc_application_mode == BCGeometryProjectionMode.Volume)
+			if (applicationDirection == BCGeometryApplicationDirection.Custom && params_.bc_application_mode == BCGeometryProjectionMode.VollumeProjection)
 			{
 				params_.projection_plane_direction = new Vector3D(params_.rotation_vec.Vector.X, params_.rotation_vec.Vector.Y, params_.rotation_vec.Vector.Z);
 			}

@@ -156,13 +156,13 @@ namespace LORRAVIA
             }
         }
 
-        public bool IsPondedWaterLoad => (LoadTypeIndex == LoadConditions.LoadType.PondedWater);
+        public bool IsPondedWaterLoad => (LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER);
 
         #endregion
 
         private void SetDefaultLoadColour()
         {
-            if (LoadTypeIndex == LoadConditions.LoadType.PondedWater && _model.PondedWaterLoad != null)
+            if (LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER && _model.PondedWaterLoad != null)
             {
                 LoadColour = PondedWaterLoad.DEFAULT_PONDED_WATER_COLOURS[0];
                 return;
@@ -206,11 +206,11 @@ namespace LORRAVIA
             get {
                 switch (LoadTypeIndex)
                 {
-                    case LoadConditions.LoadType.Uniform:
+                    case LoadConditions.LoadType.UNIFORM:
                         return "Magnitude";
-                    case LoadConditions.LoadType.Elevation:
+                    case LoadConditions.LoadType.ELEVATION:
                         return "Magnitude";
-                    case LoadConditions.LoadType.PondedWater:
+                    case LoadConditions.LoadType.PONDED_WATER:
                         return "Total Head";
                     default:
                         return "";
@@ -221,14 +221,14 @@ namespace LORRAVIA
         public string DeltaUnitText
         {
             get {
-                if (_appliedOn == EntityLevel.Face)
+                if (_appliedOn == EntityLevel.FACE)
                 {
                     // The gradient unit for faces is pressure per length, and for edges it is
                     // force per length squared. Vertices get no unit text.
                     return "(" + _model.LoadPropertyData.StagedProject.GetUnits().pressure(Units.LabelLength.Int) +
                         "/" + _model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.Int) + ")";
                 }
-                else if (_appliedOn == EntityLevel.Edge)
+                else if (_appliedOn == EntityLevel.EDGE)
                 {
                     return "(" + _model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.Int) +
                         "/" + _model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.Int) + "2)";
@@ -237,7 +237,7 @@ namespace LORRAVIA
             }
         }
 
-        public bool UniformMagnitudeVisibility { get { return LoadTypeIndex == LoadConditions.LoadType.Uniform; } }
+        public bool UniformMagnitudeVisibility { get { return LoadTypeIndex == LoadConditions.LoadType.UNIFORM; } }
         public double UniformMagnitude
         {
             get {
@@ -275,19 +275,19 @@ namespace LORRAVIA
             get
             {
                 Units.Units units = _model.LoadPropertyData.StagedProject.GetUnits();
-                if (LoadTypeIndex == LoadConditions.LoadType.PondedWater)
+                if (LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER)
                 {
                     return "(" + units.length(Units.LabelLength.Int) + ")";
                 }
-                else if (_appliedOn == EntityLevel.Face)
+                else if (_appliedOn == EntityLevel.FACE)
                 {
-                    if (LoadTypeIndex == LoadConditions.LoadType.Elevation)
+                    if (LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                     {
                         return "(" + units.pressure(Units.LabelLength.Int) + ")";
                     }
                     return "(" + units.force(Units.LabelLength.Int) + "/" + units.length(Units.LabelLength.Int) + "2)"; 
                 }
-                else if (_appliedOn == EntityLevel.Edge)
+                else if (_appliedOn == EntityLevel.EDGE)
                 {
                     return "(" + units.force(Units.LabelLength.Int) + "/" + units.length(Units.LabelLength.Int) + ")";
                 }
@@ -295,8 +295,8 @@ namespace LORRAVIA
             }
         }
 
-        public bool MagnitudeVisibility { get { return LoadTypeIndex == LoadConditions.LoadType.Elevation; } }
-        public bool MagnitudeInvisibility { get { return !(LoadTypeIndex == LoadConditions.LoadType.Elevation); } }
+        public bool MagnitudeVisibility { get { return LoadTypeIndex == LoadConditions.LoadType.ELEVATION; } }
+        public bool MagnitudeInvisibility { get { return !(LoadTypeIndex == LoadConditions.LoadType.ELEVATION); } }
 
         public double MagnitudeAtHighestElevation
         {
@@ -328,7 +328,7 @@ namespace LORRAVIA
             }
         }
 
-        public bool LinearOrientationVisibility { get { return !(LoadTypeIndex == LoadConditions.LoadType.PondedWater); } }
+        public bool LinearOrientationVisibility { get { return !(LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER); } }
 
         #region Linear Orientation Direction
 
@@ -440,7 +440,7 @@ namespace LORRAVIA
         {
             get
             {
-                if (LoadTypeIndex == LoadConditions.LoadType.PondedWater)
+                if (LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER)
                 {
                     // For ponded water, the second column shows total head in length units instead
                     // of a magnitude factor.
@@ -556,7 +556,7 @@ namespace LORRAVIA
         #endregion
         #endregion
         #region Ponded Water Load
-        public bool TotalHeadVisibility { get { return LoadTypeIndex == LoadConditions.LoadType.PondedWater; } }
+        public bool TotalHeadVisibility { get { return LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER; } }
         
         /// <summary>
         /// Total head can be edited only when the ponded load is not derived from another water
@@ -717,11 +717,11 @@ namespace LORRAVIA
                 double pointDiscretization = GetPointDiscretization();
 
                 BoundaryBCDrawData LoadIconPt = null;
-                if (_appliedOn == EntityLevel.Edge)
+                if (_appliedOn == EntityLevel.EDGE)
                     LoadIconPt = UpdateLoadEdgeDrawData(pointDiscretization);
-                else if (_appliedOn == EntityLevel.Vertex)
+                else if (_appliedOn == EntityLevel.VERTEX)
                     LoadIconPt = UpdateLoadVertexDrawData();
-                else if (_appliedOn == EntityLevel.Face)
+                else if (_appliedOn == EntityLevel.FACE)
                     LoadIconPt = UpdateLoadFaceDrawData(pointDiscretization);
 
                 // draw_pts, draw_normals and draw_magnitudes are indexed together. All three are
@@ -822,7 +822,7 @@ namespace LORRAVIA
                 factor = propData.StageFactors[_viewContext.CurrentStage].MagnitudeFactor;
 
             Point3D[] pointOnAEdge;
-            if (propData.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            if (propData.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
             {
                 foreach (EntityPiece ep in _model.EditedSubents)
                 {
@@ -846,7 +846,7 @@ namespace LORRAVIA
                     }
                 }
             }
-            else if (propData.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+            else if (propData.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
             {
                 foreach (var ep in _model.EditedSubents)
                 {
@@ -870,7 +870,7 @@ namespace LORRAVIA
 
         private BoundaryBCDrawData UpdateLoadVertexDrawData()
         {
-            var tempEntityPieces = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.Vertex).ToList();
+            var tempEntityPieces = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.VERTEX).ToList();
 
             LoadConditions propData = _model.LoadPropertyData;
             if (propData == null)
@@ -884,7 +884,7 @@ namespace LORRAVIA
             if (propData.ApplyStageFactors)
                 factor = propData.StageFactors[_viewContext.CurrentStage].MagnitudeFactor;
 
-            if (propData.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            if (propData.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
             {
                 foreach (var piece in tempEntityPieces)
                 {
@@ -903,7 +903,7 @@ namespace LORRAVIA
                     }
                 }
             }
-            else if (propData.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+            else if (propData.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
             {
                 foreach (var piece in tempEntityPieces)
                 {
@@ -943,7 +943,7 @@ namespace LORRAVIA
             List<ICurve> bdry = null;
             devDept.Eyeshot.Entities.Region region = null;
 
-            var entityPieces = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.Face).ToList();
+            var entityPieces = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.FACE).ToList();
             foreach (var piece in entityPieces)
             {
                 // face, bdry and region are passed by ref and reused. Each tuple takes whatever
@@ -956,8 +956,8 @@ namespace LORRAVIA
 
             switch (propData.LoadTypeIndex)
             {
-                case LoadConditions.LoadType.Uniform:
-                case LoadConditions.LoadType.PondedWater:
+                case LoadConditions.LoadType.UNIFORM:
+                case LoadConditions.LoadType.PONDED_WATER:
                     // Check if there are previously defined points to maintain the same sampling.
                     var previous_list = propData.UniformLoad.Points;
                     // Existing load points are reused so that the preview sampling matches the
@@ -1002,7 +1002,7 @@ namespace LORRAVIA
                         }
                     }
                     break;
-                case LoadConditions.LoadType.Elevation:
+                case LoadConditions.LoadType.ELEVATION:
                     foreach (LoadPoint pt in propData.ElevationLoad.Points)
                     {
                         var normal = LoadFaceView.getNormal(pt.Point, allFaceGeom, normals, propData);

@@ -64,8 +64,8 @@ namespace LORRAVIA
                 if (_drawAnnotationArrowCommand == null)
                 {
                     _drawAnnotationArrowCommand = new RelayCommand(
-                        p => OnDrawAnnotation(p, eAnnotationType.Arrow),
-                        p => CanDrawAnnotation(p, eAnnotationType.Arrow));
+                        p => OnDrawAnnotation(p, eAnnotationType.ANNOTATION_ARROW),
+                        p => CanDrawAnnotation(p, eAnnotationType.ANNOTATION_ARROW));
                 }
 
                 return _drawAnnotationArrowCommand;

@@ -155,7 +155,7 @@ namespace LORRAVIA
             // ends shift by the same vector.
             string annoText = string.Format("{0:F" + annoContext.num_decimal_places + "}", (new Vector3D(p1, p2)).Length);
             if (annoContext.show_units == true)
-                annoText += $" {(CADContext.CADProject as Project).Units.length(Units.LabelLength.abbreviated)}";
+                annoText += $" {(CADContext.CADProject as Project).Units.length(Units.LabelLength.SHORT)}";
 
             annoContext.text = annoText;
             Point3D p_textLabel = (p1 + p2) / 2;
@@ -191,58 +191,50 @@ namespace LORRAVIA
 
             switch (formula.Params.type)
             {
-                case eAnnotationType.arrow:
+                case eAnnotationType.ANNOTATION_ARROW:
                     {
                         AnnotationArrowCreator creator = new AnnotationArrowCreator(CADContext, this.GeometryNode.Entity, formula.Params);
                         drawingEntity = creator.createDrawingEntity();
                         color = (formula.Params as AnnotationWithLineParameters).line_color;
                     }
                     break;
-                case eAnnotationType.dimLength:
+                case eAnnotationType.ANNOTATION_DIM_LENGTH:
                     {
                         AnnotationDimLengthCreator creator = new AnnotationDimLengthCreator(CADContext, this.GeometryNode.Entity, formula.Params, formula.UID);
                         drawingEntity = creator.createDrawingEntity(ref this.labels, formula.Params);
                     }
                     break;
-                case eAnnotationType.dimSmart:
+                case eAnnotationType.ANNOTATION_DIM_SMART:
                     {
                         AnnotationDimSmartCreator creator = new AnnotationDimSmartCreator(CADContext, this.GeometryNode.Entity, formula.Params, formula.UID);
                         drawingEntity = creator.createDrawingEntity(ref this.labels, formula.Params);
                     }
                     break;
-                case eAnnotationType.dimAngular:
+                case eAnnotationType.ANNOTATION_DIM_ANGLE:
                     {
                         AnnotationDimAngleCreator creator = new AnnotationDimAngleCreator(CADContext, this.GeometryNode.Entity, formula.Params, formula.UID);
                         drawingEntity = creator.createDrawingEntity(ref this.labels, formula.Params);
                     }
                     break;
-                case eAnnotationType.axes:
+                case eAnnotationType.ANNOTATION_AXES:
                     {
                         AnnotationAxesCreator creator = new AnnotationAxesCreator(CADContext, this.GeometryNode.Entity, formula.Params, formula.UID);
                         drawingEntity = creator.createDrawingEntity(ref this.labels, formula.Params);
                     }
                     break;
-                case eAnnotationType.label:
+                case eAnnotationType.ANNOTATION_LABEL:
                     {
                         AnnotationLabelCreator creator = new AnnotationLabelCreator(CADContext, this.GeometryNode.Entity, formula.Params, formula.UID);
                         drawingEntity = creator.createDrawingEntity(ref this.labels, formula.Params);
                         color = (formula.Params as AnnotationWithTextParameters).text_color;
                     }
                     break;
-                case eAnnotationType.textbox:
+                case eAnnotationType.ANNOTATION_TEXT_BOX:
                     {
                         AnnotationTextboxCreator creator = new AnnotationTextboxCreator(CADContext, this.GeometryNode.Entity, formula.Params, formula.UID);
                         drawingEntity = creator.createDrawingEntity(ref this.labels, formula.Params);
                         color = (formula.Params as AnnotationWithTextParameters).text_color;
                     }
-                    break;
-                case eAnnotationType.centerLine:
-                    break;
-                case eAnnotationType.chainDim:
-                    break;
-                case eAnnotationType.coord:
-                    break;
-                case eAnnotationType.piecewiseDim:
                     break;
             }
 
@@ -497,10 +489,10 @@ namespace LORRAVIA
             AnnotationNode annoNode = this.GeometryNode as AnnotationNode;
             if (annoNode != null)
             {
-                if (annoNode.Params.type == eAnnotationType.dimLength
-                    || annoNode.Params.type == eAnnotationType.dimSmart
-                    || annoNode.Params.type == eAnnotationType.arrow
-                    || annoNode.Params.type == eAnnotationType.dimAngular)
+                if (annoNode.Params.type == eAnnotationType.ANNOTATION_DIM_LENGTH
+                    || annoNode.Params.type == eAnnotationType.ANNOTATION_DIM_SMART
+                    || annoNode.Params.type == eAnnotationType.ANNOTATION_ARROW
+                    || annoNode.Params.type == eAnnotationType.ANNOTATION_DIM_ANGLE)
                 {
                     // Sets the first entity, which is not used for viewing, to invisible
                     Entity path = this.ViewedGeometryList?.FirstOrDefault()?.Entity;

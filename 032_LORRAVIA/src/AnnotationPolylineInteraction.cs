@@ -128,35 +128,35 @@ namespace LORRAVIA
                     // only the raw polyline is returned.
                     switch (AnnotationPolylineInstance._parameters.type)
                     {
-                        case eAnnotationType.TEXT_BOX:
+                        case eAnnotationType.ANNOTATION_TEXT_BOX:
                             AnnotationTextboxCreator textCreator = new AnnotationTextboxCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.properties.text);
                             ret.AddRange(textCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             break;
-                        case eAnnotationType.LABEL:
+                        case eAnnotationType.ANNOTATION_LABEL:
                             AnnotationLabelCreator labelCreator = new AnnotationLabelCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.properties.text);
                             ret.AddRange(labelCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             break;
-                        case eAnnotationType.ARROW:
+                        case eAnnotationType.ANNOTATION_ARROW:
                             AnnotationArrowCreator arrowCreator = new AnnotationArrowCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters);
                             ret.AddRange(arrowCreator.createDrawingEntity());
                             break;
-                        case eAnnotationType.DIM_LENGTH:
+                        case eAnnotationType.ANNOTATION_DIM_LENGTH:
                             AnnotationDimLengthCreator lengthCreator = new AnnotationDimLengthCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
                             ret.AddRange(lengthCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             // Length, smart and axes dimensions produce their own geometry, so the
                             // raw pick path is not returned alongside them.
                             addPolyline = false;
                             break;
-                        case eAnnotationType.DIM_ANGLE:
+                        case eAnnotationType.ANNOTATION_DIM_ANGLE:
                             AnnotationDimAngleCreator angleCreator = new AnnotationDimAngleCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
                             ret.AddRange(angleCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             break;
-                        case eAnnotationType.DIM_SMART:
+                        case eAnnotationType.ANNOTATION_DIM_SMART:
                             AnnotationDimSmartCreator smartCreator = new AnnotationDimSmartCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
                             ret.AddRange(smartCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             addPolyline = false;
                             break;
-                        case eAnnotationType.AXES:
+                        case eAnnotationType.ANNOTATION_AXES:
                             addPolyline = false;
                             AnnotationAxesCreator axesCreator = new AnnotationAxesCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
                             ret.AddRange(axesCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
@@ -210,7 +210,7 @@ namespace LORRAVIA
                     // If we are snapping to an edge for our first selection, 
                     // we add its first point and have the guide move to the second point
                     // of the entity we're snapping to (see special handling of this below in GeneralGeometryGuide).
-                    if (AnnotationPolylineInstance._parameters.type == eAnnotationType.DIM_SMART)
+                    if (AnnotationPolylineInstance._parameters.type == eAnnotationType.ANNOTATION_DIM_SMART)
                     {
                         var guidePiece = AnnotationPolylineInstance.PolylineGuide?.GuidePiece;
                         var guideEntity = (guidePiece as IEntityContainer)?.Entity;
@@ -218,7 +218,7 @@ namespace LORRAVIA
                         // Applies only when no vertex is recorded yet and the guide is snapped to
                         // an edge entity.
                         if (guidePiece is IViewIndependentEntityWrapper wrapper && guideEntity != null && AnnotationPolylineInstance.Vertices.Count == 0 &&
-                            wrapper.EntityLevel == EntityLevel.Edge)
+                            wrapper.EntityLevel == EntityLevel.EDGE)
                         {
                             // Vertex 0 is stored directly, while vertex 1 goes through
                             // RecordVertex so the guide continues from the edge's second point.

@@ -13,7 +13,7 @@ namespace LORRAVIA
                 
                     // Surface mode takes its direction from the selected surfaces, so the view
                     // choices are disabled.
-                    if (mode == BCGeometryApplicationMode.SURFACE)
+                    if (mode == BCGeometryApplicationMode.Surface)
                     {
                         return false;
                     }
@@ -55,8 +55,8 @@ namespace LORRAVIA
         public BCGeometryApplicationSelector(Window parent,Workspace workspace_, bool has_selected_surfaces) : base(parent)
         {
             DataContext = this;
-            mode = BCGeometryApplicationMode.BOX;
-            view = BCGeometryApplicationDirection.TOP;           
+            mode = BCGeometryApplicationMode.Box;
+            view = BCGeometryApplicationDirection.Top;           
             spill = false;
             workspace = workspace_;
             isSurfaceEnabled_ = has_selected_surfaces;
@@ -75,40 +75,40 @@ namespace LORRAVIA
             // these branches runs and view keeps its earlier value.
             if (top.IsChecked == true)
             {
-                view = BCGeometryApplicationDirection.TOP;
+                view = BCGeometryApplicationDirection.Top;
             }
             else if (bottom.IsChecked == true)
             {
-                view = BCGeometryApplicationDirection.BOTTOM;
+                view = BCGeometryApplicationDirection.Bottom;
             }
       
             if (left.IsChecked == true)
             {
-                view = BCGeometryApplicationDirection.LEFT;
+                view = BCGeometryApplicationDirection.Left;
             }
             else if (right.IsChecked == true)
             {
-                view = BCGeometryApplicationDirection.RIGHT;
+                view = BCGeometryApplicationDirection.Right;
             }
 
             if (front.IsChecked == true)
             {
-                view = BCGeometryApplicationDirection.FRONT;
+                view = BCGeometryApplicationDirection.Front;
             }
             else if (back.IsChecked == true)
             {
-                view = BCGeometryApplicationDirection.BACK;
+                view = BCGeometryApplicationDirection.Back;
             }
 
             // Mode is read again from the buttons because the click handlers may not fire for
             // every path that changes the selection.
             if (rectangle.IsChecked == true)
             {
-                mode = BCGeometryApplicationMode.BOX;
+                mode = BCGeometryApplicationMode.Box;
             }
             else if (circle.IsChecked == true)
             {
-                mode = BCGeometryApplicationMode.CYLINDER;
+                mode = BCGeometryApplicationMode.Cylinder;
             }
             else if (polygon.IsChecked == true)
             {
@@ -116,11 +116,11 @@ namespace LORRAVIA
             }
             else if (surface.IsChecked == true)
             {
-                mode = BCGeometryApplicationMode.SURFACE;
+                mode = BCGeometryApplicationMode.Surface;
             }
             else if (wizard.IsChecked == true)
             {
-                mode = BCGeometryApplicationMode.WIZARD;
+                mode = BCGeometryApplicationMode.Wizard;
             }
             base.okayButtonHandler(sender, args);
         }
@@ -132,7 +132,7 @@ namespace LORRAVIA
         /// <param name="e"></param>
         private void Surface_Click(object sender, RoutedEventArgs e)
         {
-            mode = BCGeometryApplicationMode.SURFACE;
+            mode = BCGeometryApplicationMode.Surface;
             update_view();
         }
 
@@ -149,19 +149,19 @@ namespace LORRAVIA
 
         private void Cylinder_Click(object sender, RoutedEventArgs e)
         {
-            mode = BCGeometryApplicationMode.CYLINDER;
+            mode = BCGeometryApplicationMode.Cylinder;
             update_view();
         }
 
         private void Box_Click(object sender, RoutedEventArgs e)
         {
-            mode = BCGeometryApplicationMode.BOX;
+            mode = BCGeometryApplicationMode.Box;
             update_view();
         }
 
         private void Wizard_Click(object sender, RoutedEventArgs e)
         {
-            mode = BCGeometryApplicationMode.WIZARD;
+            mode = BCGeometryApplicationMode.Wizard;
             update_view();
         }
 

@@ -102,7 +102,7 @@ namespace LORRAVIA
           
 
             //BOREHOLE SETTINGS
-            bhs.LayerPositionMode = elevationMode? BoreholeSettings.SoilLayerPositionType.ELEVATION: BoreholeSettings.SoilLayerPositionType.DEPTH;
+            bhs.LayerPositionMode = elevationMode? BoreholeSettings.SoilLayerPositionType.Elevation: BoreholeSettings.SoilLayerPositionType.DEPTH;
             bhs.OrientationMode = tpMode ? LinearDirectionType.TRUENORTH : LinearDirectionType.GRIDNORTH;
             bhs.InterpolationMode = this.interpolationMode;
             bhs.SurfaceResolution = this.resolutionMode;
@@ -128,7 +128,7 @@ namespace LORRAVIA
             // Each icon gets the Exterior brush for both of its brush arguments, so the symbols
             // follow the outline colour.
             IconsList.Add(new BoreholeIcon(BoreholeIcon.IconType.VCross, "VCross", Exterior, Exterior));
-            IconsList.Add(new BoreholeIcon(BoreholeIcon.IconType.Dcross, "Dcross", Exterior, Exterior));
+            IconsList.Add(new BoreholeIcon(BoreholeIcon.IconType.DCross, "Dcross", Exterior, Exterior));
             IconsList.Add(new BoreholeIcon(BoreholeIcon.IconType.Dot, "Dot", Exterior, Exterior));
             IconsList.Add(new BoreholeIcon(BoreholeIcon.IconType.Square, "Square", Exterior, Exterior));
             IconsList.Add(new BoreholeIcon(BoreholeIcon.IconType.TUp, "TUp", Exterior, Exterior));
@@ -145,7 +145,7 @@ namespace LORRAVIA
 
         private void Load_BoreholeSettings()
         {
-            elevationMode = bhs.LayerPositionMode == BoreholeSettings.SoilLayerPositionType.ELEVATION;
+            elevationMode = bhs.LayerPositionMode == BoreholeSettings.SoilLayerPositionType.Elevation;
             tpMode = bhs.OrientationMode == LinearDirectionType.TRUENORTH;
             interpolationMode = bhs.InterpolationMode;
             resolutionMode = bhs.SurfaceResolution;

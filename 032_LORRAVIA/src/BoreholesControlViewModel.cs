@@ -107,7 +107,7 @@ namespace LORRAVIA
             List<LinearDirection> direction = new List<LinearDirection>(length);
             // Vector mode produces three rows, X, Y and Z. The other mode produces two rows, Trend
             // and Plunge, so the row count depends on the setting.
-            if (settings.OrientationMode == LinearDirectionType.Vector)
+            if (settings.OrientationMode == LinearDirectionType.LINEAR_DIRECTION_VECTOR)
             {
                 List<double> xDir = new List<double>(length);
                 List<double> yDir = new List<double>(length);
@@ -683,7 +683,7 @@ namespace LORRAVIA
     [TypeConverter(typeof(ExpandableObjectConverter))]
     public class BoundaryApplicationGeometryNodeView : GroupableNodeView
     {
-        protected BoundaryApplicationGeometryNodeView(GeometryNode geometry, StagedProjectViewContext stageContext, CADProjectViewContext cadContext, ILabelFactory labelFactory, Entity viewedGeometry)
+        protected BoundaryApplicationGeometryNodeView(GeometryNode geometry, StagedProjectViewContext stageContext, CADProjectViewContext cadContext, ILabelFactory labelFactory, Entity viewedGeometry = null)
             : base(geometry, stageContext, cadContext, labelFactory, viewedGeometry, null, true)
         {
         }

@@ -266,7 +266,7 @@ namespace LORRAVIA
             location_viewport = location_viewport_layout.add_viewport3d().as_nonrotatable_orthographic();
             location_winforms_host.Child = location_viewport_layout;
             location_viewport.face_xy_plane();
-            location_viewport.toolbar = ButtonType.binocular | ButtonType.zoom | ButtonType.zoomExt;
+            location_viewport.toolbar = ButtonType.binocular | ButtonType.Zoom | ButtonType.zoomExt;
             location_viewport_layout.Layers.Add(new devDept.Eyeshot.Layer("second"));
             UpdateLocationEntities();
             ZoomInvariantPicture.MyFunc(location_viewport_layout);
@@ -576,25 +576,25 @@ namespace LORRAVIA
                     case IconType.CROSS:
                         image = canvasImages.drawDCross();
                         break;
-                    case IconType.DOT:
+                    case IconType.Dot:
                         image = canvasImages.drawDot();
                         break;
-                    case IconType.RHOMB:
+                    case IconType.Rhomb:
                         image = canvasImages.drawRhomb();
                         break;
-                    case IconType.SQUARE:
+                    case IconType.Square:
                         image = canvasImages.drawSquare(25);
                         break;
-                    case IconType.TARGET:
+                    case IconType.Target:
                         image = canvasImages.drawTarget();
                         break;
-                    case IconType.T_DOWN:
+                    case IconType.TDown:
                         image = canvasImages.drawTDown();
                         break;
-                    case IconType.T_UP:
+                    case IconType.TUp:
                         image = canvasImages.drawTUp();
                         break;
-                    case IconType.VCROSS:
+                    case IconType.VCross:
                         image = canvasImages.drawVCross();
                         break;
                 }

@@ -79,9 +79,9 @@ namespace LORRAVIA
 
         public override void LoadPointsFromFile(string file_name)
         {
-            string X = "X (" + units.length(Units.LabelLength.SYMBOL) + ")";
-            string Y = "Y (" + units.length(Units.LabelLength.SYMBOL) + ")";
-            string Z = "Z (" + units.length(Units.LabelLength.SYMBOL) + ")";
+            string X = "X (" + units.length(Units.LabelLength.SHORT) + ")";
+            string Y = "Y (" + units.length(Units.LabelLength.SHORT) + ")";
+            string Z = "Z (" + units.length(Units.LabelLength.SHORT) + ")";
 
             //Import window
             CSVImporterConstructor VM = new CSVImporterConstructor(file_name, 1, new[] { X, Y, Z });

@@ -37,15 +37,15 @@ namespace LORRAVIA
 		{
 			if (sender == intervalSourceSize)
 			{
-				CurrentContourRange.IntervalBoundarySource = ContourRange.IntervalSource.INTERVALS_BY_SIZE;
+				CurrentContourRange.IntervalBoundarySource = ContourRange.IntervalSource.AUTO_FROM_SIZE;
 			}
 			else if (sender == intervalSourceCount)
 			{
-				CurrentContourRange.IntervalBoundarySource = ContourRange.IntervalSource.INTERVALS_BY_COUNT;
+				CurrentContourRange.IntervalBoundarySource = ContourRange.IntervalSource.AUTO_FROM_COUNT;
 			}
 			else if (sender == intervalSourceCustom)
 			{
-				CurrentContourRange.IntervalBoundarySource = ContourRange.IntervalSource.INTERVALS_CUSTOM;
+				CurrentContourRange.IntervalBoundarySource = ContourRange.IntervalSource.CUSTOM;
 			}
 		}
 
@@ -123,13 +123,13 @@ namespace LORRAVIA
 				// does not write its source back.
 				switch (_contourRange.IntervalBoundarySource)
 				{
-					case ContourRange.IntervalSource.INTERVALS_BY_SIZE:
+					case ContourRange.IntervalSource.AUTO_FROM_SIZE:
 						intervalSourceSize.IsChecked = true;
 						break;
-					case ContourRange.IntervalSource.INTERVALS_BY_COUNT:
+					case ContourRange.IntervalSource.AUTO_FROM_COUNT:
 						intervalSourceCount.IsChecked = true;
 						break;
-					case ContourRange.IntervalSource.INTERVALS_CUSTOM:
+					case ContourRange.IntervalSource.CUSTOM:
 						intervalSourceCustom.IsChecked = true;
 						break;
 				}

@@ -26,15 +26,15 @@ namespace LORRAVIA
 		{
 			if (sender == minMaxAutoAllStages)
 			{
-				CurrentContourRange.RangeSource = ContourRange.MinMaxSource.ALL_STAGES;
+				CurrentContourRange.RangeSource = ContourRange.MinMaxSource.AUTO_ALL_STAGES;
 			}
 			else if (sender == minMaxAutoThisStage)
 			{
-				CurrentContourRange.RangeSource = ContourRange.MinMaxSource.THIS_STAGE;
+				CurrentContourRange.RangeSource = ContourRange.MinMaxSource.AUTO_THIS_STAGE;
 			}
 			else if (sender == minMaxAutoStdDevThisStage)
 			{
-				CurrentContourRange.RangeSource = ContourRange.MinMaxSource.THIS_STDDEV;
+				CurrentContourRange.RangeSource = ContourRange.MinMaxSource.AUTO_5_STD_DEV_THIS_STAGE;
 			}
 			else if (sender == minMaxCustom)
 			{
@@ -48,7 +48,7 @@ namespace LORRAVIA
 		{
 			// Intervals are regenerated only when they are custom; other interval sources return
 			// unchanged.
-			if( _contourRange.IntervalBoundarySource != ContourRange.IntervalSource.INTERVALS_CUSTOM )
+			if( _contourRange.IntervalBoundarySource != ContourRange.IntervalSource.CUSTOM )
 				return;
 
 			// CustomIntervalCount must be ColourTable size.  ColourTable.size is used for maintaining
@@ -89,13 +89,13 @@ namespace LORRAVIA
 				_contourRange = value;
 				switch (_contourRange.RangeSource)
 				{
-					case ContourRange.MinMaxSource.ALL_STAGES:
+					case ContourRange.MinMaxSource.AUTO_ALL_STAGES:
 						minMaxAutoAllStages.IsChecked = true;
 						break;
-					case ContourRange.MinMaxSource.THIS_STAGE:
+					case ContourRange.MinMaxSource.AUTO_THIS_STAGE:
 						minMaxAutoThisStage.IsChecked = true;
 						break;
-					case ContourRange.MinMaxSource.THIS_STDDEV:
+					case ContourRange.MinMaxSource.AUTO_5_STD_DEV_THIS_STAGE:
 						minMaxAutoStdDevThisStage.IsChecked = true;
 						break;
 					case ContourRange.MinMaxSource.CUSTOM:

@@ -872,7 +872,7 @@ namespace LORRAVIA
                 else
                 {
                     List<Tuple<Entity, string, PropertyData, LabelModel>> entitiesToAdd = new List<Tuple<Entity, string, PropertyData, LabelModel>>();
-                    entitiesToAdd.Add(new Tuple<Entity, string, PropertyData, LabelModel>(plane, "Plane Preview", new ColourPropertyData("Preview", ColourExtension.ToMediaColor(ColourManagement.PREVIEW_COLOUR)), null));
+                    entitiesToAdd.Add(new Tuple<Entity, string, PropertyData, LabelModel>(plane, "Plane Preview", new ColourPropertyData("Preview", ColorExtensions.ToMediaColor(ColourManagement.PREVIEW_COLOUR)), null));
                     this._tempGeom.AddToPreview(entitiesToAdd, false, null, false, new List<string> { this._previewPlaneUID }, flagOtherPreviews: true);
                 }
             }

@@ -711,7 +711,7 @@ namespace LORRAVIA
 
             if (this._selectedEntities.Count == 1)
             {
-                if(this._selectedEntities[0].EntityLevel == EntityLevel.Edge)
+                if(this._selectedEntities[0].EntityLevel == EntityLevel.EDGE)
                 {
                     validSelection = true;
                 } else if (this._selectedEntities[0].EntityLevel == EntityLevel.Piece)
@@ -743,7 +743,7 @@ namespace LORRAVIA
 
             if(this._selectedEntities.Count == 1)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Edge)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.EDGE)
                 {
                     // Only LinearPath edges supply end points. Any other edge leaves the points
                     // null and reaches the "Invalid Selection!" message.

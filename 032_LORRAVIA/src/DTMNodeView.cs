@@ -184,6 +184,27 @@ namespace LORRAVIA
         /// </summary>
         public bool ExternalSet => this.CADContext?.CADProject.GeomGraph.External != null;
 
+        /// <summary>
+        /// Extremes, mean, standard deviation and values of the node's data values (the W of each
+        /// point) inside its filter range; empty statistics when there are none.
+        /// </summary>
+        private SummaryStatistics initializeStatistics()
+        {
+            var stats = new SummaryStatistics();
+            var values = this.OrigNode.getUnfilteredLocationsAndValues()?
+                .Where(v => this.OrigNode.FilterMinMapValue <= v.W && v.W <= this.OrigNode.FilterMaxMapValue)
+                .Select(v => v.W).ToList();
+            if (values == null || values.Count == 0)
+                return stats;
+            stats.data = values;
+            stats.num_data = values.Count;
+            stats.min = values.Min();
+            stats.max = values.Max();
+            stats.mean = values.Average();
+            stats.stdv = Math.Sqrt(values.Sum(w => (w - stats.mean) * (w - stats.mean)) / values.Count);
+            return stats;
+        }
+
         public DTMNodeView(GeometryNode geometry, StagedProjectViewContext stageContext, CADProjectViewContext cadContext, ILabelFactory labelFactory) : base(geometry, stageContext, cadContext, labelFactory, true)
         {
             var node = geometry as DigitalTerrainModelNode;
@@ -212,7 +233,7 @@ namespace LORRAVIA
                 if (uniqueClasses < 100)
                 {
                     CRange.IntervalCount = Convert.ToInt32(uniqueClasses);
-                    CRange.RangeSource = ContourRange.MinMaxSource.Custom;
+                    CRange.RangeSource = ContourRange.MinMaxSource.CUSTOM;
                     CRange.CustomMin = 0.5;
                     CRange.CustomMax = uniqueClasses + 0.5;
                 }
@@ -373,7 +394,7 @@ namespace LORRAVIA
         // #329 custom colour ranges can exclude other-of-range values
         private static bool valueOutsideCustomRange(double value, ContourRange contourRange)
         {
-            return contourRange.RangeSource == ContourRange.MinMaxSource.Custom &&
+            return contourRange.RangeSource == ContourRange.MinMaxSource.CUSTOM &&
                    ((!contourRange.AllowLessThanMin && value < contourRange.CustomMin) ||
                     (!contourRange.AllowGreaterThanMax && value > contourRange.CustomMax));
         }

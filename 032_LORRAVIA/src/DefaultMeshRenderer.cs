@@ -5,6 +5,7 @@ using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
+using static Render.SystemDefeinedTextures;
 
 namespace LORRAVIA
 {
@@ -123,7 +124,7 @@ namespace LORRAVIA
             }
             else if (matProp != null && matProp.isDerivedMaterial)
             {
-                materialID += PredeinedTexturCategory.Host.GetDescription();
+                materialID += PredeinedTexturCategory.DerivedMaterial.GetDescription();
             }
             // May return null when no variant exists, which then clears the entity's material
             // name.
@@ -210,6 +211,15 @@ namespace LORRAVIA
             // Refresh the graphics context to reflect changes.
             viewContext.ViewportLayout.Invalidate();
         }
+        /// <summary>
+        /// The colour the view's custom behaviour (highlight, selection) asks for, or Color.Empty
+        /// when none applies, with the alpha to draw it with.
+        /// </summary>
+        private static Color GetViewGeometryCustomBehaviourColour(GeometryNodeView view, out int alpha)
+        {
+            return view.GetCustomBehaviorColor(out alpha);
+        }
+
         /// <summary>
         /// Retrives node's applied property colour at the specified stage.
         /// </summary>

@@ -24,7 +24,7 @@ namespace LORRAVIA
             base(parent, true)
         {
             LinearDir = new LinearDirection();
-            LinearDir.DirectionType = LinearDirectionType.Nah;
+            LinearDir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_NORMAL;
             LinearDir.Trend = 0;
             LinearDir.Plunge = 0;
             centre = new Point3DViewModel(centre_);

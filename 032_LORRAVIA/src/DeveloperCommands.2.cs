@@ -468,6 +468,53 @@ namespace LORRAVIA
 
         #region ImportTexturedModel
         public ICommand ImportTexturedModelCommand => _import_textured_model ?? (_import_textured_model = new RelayCommand(p => OnImportTexturedModel(p)));
+
+        /// <summary>
+        /// Imports a textured model: its texture images are added to the project's textures and
+        /// each of its entities becomes a geometry node, in one undoable step.
+        /// </summary>
+        public virtual void OnImportTexturedModel(object parameter)
+        {
+            var dialog = new OpenFileDialog
+            {
+                Filter = TexturedModelImporter.GetSupportedFilters()
+            };
+            if (!dialog.ShowDialog().GetValueOrDefault())
+            {
+                return;
+            }
+            var projViewContext = WorkspaceContext.ActiveDocumentView?.ProjectViewContext as CADProjectViewContext;
+            var proj = projViewContext?.CAD3DProject;
+            if (proj == null)
+            {
+                return;
+            }
+
+            var importer = new TexturedModelImporter();
+            if (!importer.ImportTexturedModel(dialog.FileName, out string error))
+            {
+                MessageBox.Show(error);
+                return;
+            }
+
+            foreach (var image in importer.ImageTextures.Values)
+            {
+                proj.Textures.AddTextureWithImage(image, out _);
+            }
+
+            // Nodes are named after the file, numbered from 1.
+            string name = Path.GetFileNameWithoutExtension(dialog.FileName);
+            var actions = importer.Entities
+                .Select((entity, i) => new AddPrimitiveGeomAction(proj.GeomGraph, name + "_" + (i + 1), null, entity, CAD3DGraph.GEOLOGY_ROLE))
+                .ToList<UndoableAction>();
+            // The other nodes are added as post-actions of the first, so one undo removes them all.
+            var action = actions[0];
+            action.PostActions.AddRange(actions.Skip(1));
+            if (!proj.UndoRedoManager.DoAction(action))
+            {
+                MessageBox.Show("Unable to import the textured model.\n\n" + action.Log);
+            }
+        }
         #endregion
     }
 }

@@ -243,7 +243,7 @@ namespace LORRAVIA
                 // The cleanup runs on the tetra mesh's output points rather than the input points,
                 // since the skin indices refer to those. The result is added only if cleanup
                 // succeeds.
-                if (CM2Util.Repair.BasicCleanUp(efs, ref efs, tet_mesh.OPts?.ToList(), ref ofpts, null, ref remap, null, true, true, true))
+                if (CM2Util.Repair.BasicCleanUp(efs, out efs, tet_mesh.OPts?.ToList(), out ofpts, null, out remap, null, true, true, true))
                 {
                     AddPrimitiveGeomAction aa = new(ICADProj.GeomGraph, "dm", null, new Mesh(ofpts, efs), "Geology");
                     UndoRedo.DoAction(aa);
@@ -570,7 +570,7 @@ namespace LORRAVIA
                         // their own coefficient.
                         smoothingCoefficient = estimate_smoothing_rate(m);
                     }
-                    if (!Laplacian.Smooth(m, smoothingCoefficient, smoothingIterations, ref smoothed))
+                    if (!Laplacian.Smooth(m, smoothingCoefficient, smoothingIterations, out smoothed))
                     {
                         continue;
                     }
@@ -583,7 +583,7 @@ namespace LORRAVIA
             {
                 double avgEdgeLength =
                 CM2Util.Metric.WeightedLength(
-                    CM2Util.Metric.LengthType.Cotangent,
+                    CM2Util.Metric.LengthType.Avg,
                     mesh?.Triangles,
                     mesh?.Vertices);
                 // The rate is 0.1 times the cotangent-weighted average edge length. An average of
@@ -654,7 +654,7 @@ namespace LORRAVIA
                 {
 
                     // this point we can standardize vertex ordering through a consistency winding check
-                    if (!LORRAVIA.Terrain.SurfaceUtility.CheckAndRepairTriangleConsistencyByWindingNumber(kv.Value.CleanEntity as Mesh, ref m))
+                    if (!LORRAVIA.Terrain.SurfaceUtility.CheckAndRepairTriangleConsistencyByWindingNumber(kv.Value.CleanEntity as Mesh, out m))
                     {
                         MessageBox.Show($"{kv.Value.Name} has inconsistent triangle normals and cannot be consistently oriented");
                         continue;

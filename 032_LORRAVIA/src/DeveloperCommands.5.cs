@@ -270,7 +270,7 @@ namespace LORRAVIA
                 // Only the first selected mesh is imprinted, and every selected path goes onto
                 // that same mesh.
                 var mesh = IVIEWs.Where(IVIEWs => IVIEWs.Entity is Mesh).First().Entity as Mesh;
-                Map.KeyedHashset<int, int> vertex_map = default;
+                EntityOperators.Map.KeyedHashset<int, int> vertex_map = default;
                 LinearPath new_path = default;
                 foreach (var path in IVIEWs.Select(IVIEWs => IVIEWs.Entity).OfType<LinearPath>())
                 {
@@ -280,9 +280,9 @@ namespace LORRAVIA
                     var patch = new GeodesicPatch(mesh);
 
 
-                    // vertex_map and new_path are carried by ref between iterations. new_path is
+                    // vertex_map and new_path are given again by each call. new_path is
                     // added after each call.
-                    patch.GeodesicPath(path, ref mesh, ref vertex_map, ref new_path);
+                    patch.GeodesicPath(path, out mesh, out vertex_map, out new_path);
 
                     // A null mesh signals failure. The whole command stops before anything is
                     // added, so the graph never gets a partial imprint.
@@ -458,7 +458,7 @@ namespace LORRAVIA
             {
                 // Faces facing Top are collected, with Bottom as the opposing side. The small
                 // negative distance is a tolerance passed to the extractor.
-                var top_faces_extractor = new ExternalFacesBySide(GeomGraph, null, ExternalFacesBySide.Side.Top, ExternalFacesBySide.Side.Bottom, distance: -1E-3);
+                var top_faces_extractor = new ExternalFacesBySide(GeomGraph, null, ExternalFacesBySide.Side.TOP, ExternalFacesBySide.Side.BOTTOM, tol: -1E-3);
 
                 if (!top_faces_extractor.GetPieces(out var top_faces))
                 {
@@ -515,7 +515,7 @@ namespace LORRAVIA
                         // Triangle winding is flipped in place on the clean entity. It is then
                         // written back to the original so that both stay in step.
                         MeshUtility.FlipNormal(mesh.Triangles);
-                        gn.setCleanEntity(mesh);
+                        gn.setCleanEntity(mesh, false);
                         gn.updateOriginalEntityFromClean();
                     }
                 }

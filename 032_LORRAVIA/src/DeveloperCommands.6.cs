@@ -93,7 +93,7 @@ namespace LORRAVIA {
 
                 //create 3d surface geom node
 
-                if (!UndoRedo.DoAction(new AddPrimitiveGeomAction(GeomGraph, "Non terrain surface", null, new Mesh(resVs, resTris)))) MessageBox.Show("Cannot create the non terrain surface geometry node");
+                if (!UndoRedo.DoAction(new AddPrimitiveGeomAction(GeomGraph, "Non terrain surface", null, new Mesh(resVs, resTris), CAD3DGraph.GEOLOGY_ROLE))) MessageBox.Show("Cannot create the non terrain surface geometry node");
 
                 //remove overhang
                 if (!SurfaceGeometry.RemoveOverhang(resTris, resVs, out var resTrisWithoutOverhang))
@@ -125,7 +125,7 @@ namespace LORRAVIA {
                 //create 3d surface geom node
 
                 if (!UndoRedo.DoAction(new AddPrimitiveGeomAction(GeomGraph, "Non terrain surface without overhang", null,
-                        new Mesh(resVs, resTris)))) MessageBox.Show("Cannot create the non terrain surface geometry node without overhang");
+                        new Mesh(resVs, resTris), CAD3DGraph.GEOLOGY_ROLE))) MessageBox.Show("Cannot create the non terrain surface geometry node without overhang");
 
             }
         }
@@ -143,7 +143,7 @@ namespace LORRAVIA {
                 {
                     foreach (var ns in Geometer.FindClosedBoundaries(m))
                     {
-                        UndoRedo.DoAction(new AddPrimitiveGeomAction(GeomGraph, "path", null, ns));
+                        UndoRedo.DoAction(new AddPrimitiveGeomAction(GeomGraph, "path", null, ns, CAD3DGraph.CONSTRUCTION_ROLE));
                     }
                 }
             }
@@ -413,7 +413,7 @@ namespace LORRAVIA {
             /// </summary>
             public void ViewEventHandler_Cursor(object sender, EventArgs args)
             {
-                SelectionBehaviour behaviour = SelectionBehaviour.Select;
+                SelectionBehaviour behaviour = SelectionBehaviour.SET;
                 if (nodes == null)
                     return;
                 ///1. Get Filter value from dialog

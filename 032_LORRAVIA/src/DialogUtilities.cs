@@ -10,7 +10,7 @@ namespace LORRAVIA
         /// <summary>
         /// De-reference and clear WindowsFormsHost from the parent UI, in order to safely close the dialog.
         /// </summary>
-        public static void CleanupWinformsViewport(ref WindowsFormsHost wfh, Model m)
+        public static void CleanupWinformsViewport(ref WindowsFormsHost wfh, devDept.Eyeshot.Model m)
         {
             if (m != null)
             {

@@ -62,16 +62,16 @@ namespace LORRAVIA
 
                 xstring.Add("Z (" + _units.length(Units.LabelLength.SHORT) + ")");
 
-                if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.MohrCoulomb)
+                if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED)
                 {
                     xstring.Add(string.Format("C ({0})", _units.pressure(Units.LabelLength.SHORT)));
                     xstring.Add("Phi (°)");
                 }
-                else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.Undrained)
+                else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_UNDRAINED)
                 {
                     xstring.Add(string.Format("Cu ({0})", _units.pressure(Units.LabelLength.SHORT)));
                 }
-                else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.Hoek)
+                else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_HOEKBROWN)
                 {
                     xstring.Add("GSI");
                     xstring.Add("mi");
@@ -131,7 +131,7 @@ namespace LORRAVIA
                         }
 
                         int modulusIndex = 0;
-                        if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.MohrCoulomb)
+                        if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED)
                         {
                             // Strength values start at index 3 in 3D and 2 in 2D. For example,
                             // Mohr-Coulomb in 2D gives C=row[2], Phi=row[3], modulus=row[4].
@@ -139,7 +139,7 @@ namespace LORRAVIA
                             row_pt.Phi = is3D ? row[4] : row[3];
                             modulusIndex = is3D ? 5 : 4;
                         }
-                        else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.Undrained)
+                        else if (function_type == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_UNDRAINED)
                         {
                             row_pt.Cu = is3D ? row[3] : row[2];
                             modulusIndex = is3D ? 4 : 3;
@@ -266,15 +266,15 @@ namespace LORRAVIA
                 string type = line.Substring(19);
                 if (type.Contains("undrained"))
                 {
-                    function_type = DiscreteFunctionStrengthFunction.eDiscreteFunctionType.Undrained;
+                    function_type = DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_UNDRAINED;
                 }
                 else if (type.Contains("hoek"))
                 {
-                    function_type = DiscreteFunctionStrengthFunction.eDiscreteFunctionType.Hoek;
+                    function_type = DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_HOEKBROWN;
                 }
                 else
                 {
-                    function_type = DiscreteFunctionStrengthFunction.eDiscreteFunctionType.MohrCoulomb;
+                    function_type = DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED;
                 }
             }
 

@@ -5,6 +5,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using EntityOperators;
+using Render;
 
 namespace LORRAVIA
 {
@@ -200,7 +201,7 @@ namespace LORRAVIA
                             this.Coordinates[i] += v;
                             this.UnRotatedCoordinates[i] += v;
                         }
-                        this.DraggingObject.centerBall.Translate(v);
+                        DraggingObject.centerBall.Translate(v);
                         this.UnRotated.Translate(v);
                         this._vl.CustomObjectManipulator.Position = ObjectManipulatorUtility.Location(this.ObjectManipulator);
                     }

@@ -536,7 +536,7 @@ namespace LORRAVIA
                 RaisePropertyChanged(nameof(PolylineType), oldValue, value);
                 // Switching the type can change which plane applies, so dependents of
                 // PlaneDefinition are notified too.
-                RaisePropertyChanged(nameof(PlaneDefinition));
+                RaisePropertyChanged("PlaneDefinition");
             }
         }
 

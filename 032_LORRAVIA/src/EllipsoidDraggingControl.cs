@@ -1,4 +1,4 @@
-
+using Render;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using static devDept.Eyeshot.ObjectManipulator;

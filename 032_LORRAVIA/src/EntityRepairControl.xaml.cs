@@ -61,7 +61,7 @@ namespace LORRAVIA
             _selectedDegeneracyViewSource = new CollectionViewSource();
             _selectedDegeneracyViewSource.Source = this.SelectedProblems;
             SelectedDegeneracy = _selectedDegeneracyViewSource.View;
-            this.SelectedDegeneracy.Filter = delegate (object gp) { var ret = false; if (gp is BadFeatureViewModel) { ret = ((BadFeatureViewModel)gp).FeatureData.Category == DirtynessCategory.DEGENERACY; } return ret; };
+            this.SelectedDegeneracy.Filter = delegate (object gp) { var ret = false; if (gp is BadFeatureViewModel) { ret = ((BadFeatureViewModel)gp).FeatureData.Category == DirtynessCategory.NEAR_DEGENERACY; } return ret; };
             AnySelectedDegeneracy = false;
             //
             NumHoles = 0;
@@ -313,7 +313,7 @@ namespace LORRAVIA
         {
             var ret = false;
             switch (cat) {
-                case DirtynessCategory.DEGENERACY:
+                case DirtynessCategory.NEAR_DEGENERACY:
                     ret = ShowDegeneracy;
                     break;
                 case DirtynessCategory.HOLE:
@@ -494,7 +494,7 @@ namespace LORRAVIA
                         }
 
                         var eyeEnt = one_ent.ent as Mesh;
-                        var profile = GeometryUsage.Get(one_ent?.Usage ?? UsageEnum.None)?.Profile;
+                        var profile = GeometryUsage.Get(one_ent?.Usage ?? UsageEnum.UNASSIGNED)?.Profile;
                         // Only meshes whose usage has a geometry profile are scanned. Other
                         // entities just get a file/entity summary and keep their invalidParts as
                         // it was.
@@ -927,7 +927,7 @@ namespace LORRAVIA
                         if (got_it)
                         {
                             switch (featCatId.Item1) {
-                                case DirtynessCategory.DEGENERACY:
+                                case DirtynessCategory.NEAR_DEGENERACY:
                                     ++num_degen;
                                     break;
                                 case DirtynessCategory.HOLE:
@@ -998,7 +998,7 @@ namespace LORRAVIA
         private void on_vl_mouse_moved(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             hide_label();
-            var vl = sender as IBaseViewportLayout;
+            var vl = sender as Render.BaseViewportLayout;
             if (vl != null)
             {
                 int i = vl.GetEntityUnderMouseCursor(e.Location, true);
@@ -1242,7 +1242,7 @@ namespace LORRAVIA
                         if (added is BadFeatureViewModel) {
                             isBadFeatureChange = true;
                             switch (((BadFeatureViewModel)added).FeatureData.Category) {
-                                case DirtynessCategory.DEGENERACY:
+                                case DirtynessCategory.NEAR_DEGENERACY:
                                     isDegeneracyChange = true;
                                     break;
                                 case DirtynessCategory.HOLE:
@@ -1268,7 +1268,7 @@ namespace LORRAVIA
                         if (removed is BadFeatureViewModel) {
                             isBadFeatureChange = true;
                             switch (((BadFeatureViewModel)removed).FeatureData.Category) {
-                                case DirtynessCategory.DEGENERACY:
+                                case DirtynessCategory.NEAR_DEGENERACY:
                                     isDegeneracyChange = true;
                                     break;
                                 case DirtynessCategory.HOLE:

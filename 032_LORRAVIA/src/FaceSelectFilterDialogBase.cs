@@ -55,7 +55,7 @@ namespace LORRAVIA {
 
             // Mouse events stay subscribed until Cleanup; selection mode only switches whether
             // they are acted on.
-            viewportMouseInteraction = new ViewportMouseInteraction(vl, viewportMouse);
+            viewportMouseInteraction = new ViewportMouseInteraction(vl, viewportMouse, true, false);
             viewportMouseInteraction.UpdatePreview += ViewportMouseInteraction_UpdatePreview;
             viewportMouseInteraction.StopOperation += ViewportMouseInteraction_StopOperation;
         }

@@ -164,7 +164,7 @@ namespace LORRAVIA
             {
                 // Converted on every read, so changes to EntityColorAsMediaColor show up the next
                 // time the cloud is built.
-                return ColourExtension.ToDrawingColor(EntityColorAsMediaColor);
+                return ColorExtensions.ToDrawingColor(EntityColorAsMediaColor);
             }
         }
 

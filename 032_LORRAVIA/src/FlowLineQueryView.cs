@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using LORRAVIA.Geometer.Entities;
 using Dallatix;
 using Point2D = devDept.Geometry.Point2D;
 
@@ -135,6 +134,25 @@ namespace LORRAVIA
 
         protected abstract void viewGeometries(Object sender, DoWorkEventArgs e);
         protected abstract void updateOtherGeometries();
+
+        /// <summary>
+        /// Extremes, mean, standard deviation and values of the given magnitudes; empty
+        /// statistics when there are none.
+        /// </summary>
+        private static SummaryStatistics InitializeStatistics(double[] values)
+        {
+            var stats = new SummaryStatistics();
+            if (values == null || values.Length == 0)
+                return stats;
+            stats.data = new List<double>(values);
+            stats.num_data = values.Length;
+            stats.min = values.Min();
+            stats.max = values.Max();
+            stats.mean = values.Average();
+            double mean = stats.mean;
+            stats.stdv = Math.Sqrt(values.Sum(v => (v - mean) * (v - mean)) / values.Length);
+            return stats;
+        }
 
         /// <summary>
         /// Create and return the CRange for the Flow Line Visulaizer

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Color = System.Windows.Media.Color;
-using Message = Dallatix.Message;
 
 namespace LORRAVIA
 {

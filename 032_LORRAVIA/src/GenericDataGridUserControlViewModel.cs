@@ -98,6 +98,22 @@ namespace LORRAVIA
                 return _dataGridAppend;
             }
         }
+        /// <summary>
+        /// An entry of the grid's Import menu: its caption, the command it runs and the name of its
+        /// icon.
+        /// </summary>
+        public class ImportMenuItem
+        {
+            public string Caption { get; set; }
+            public ICommand Command { get; set; }
+            public string Icon { get; set; }
+        }
+
+        /// <summary>
+        /// The entries of the Import menu, for grids that offer more than the plain data file import.
+        /// </summary>
+        public System.Collections.ObjectModel.ObservableCollection<ImportMenuItem> ImportMenuItems { get; set; }
+
         public ICommand DataGridImport
         {
             get

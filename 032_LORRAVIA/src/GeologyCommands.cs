@@ -84,7 +84,7 @@ namespace LORRAVIA
                 }
             }
 
-            var win = new BoreholesWindow(proj, materials, Application.Current.MainWindow, boreholes_copy, boreholeContainer, proj.GeomGraph.GlobalOffset);
+            var win = new BoreholesWindow(proj, materials, Application.Current.MainWindow, boreholes_copy, boreholeContainer, proj.GeomGraph.GlobalOffset, true);
             if (!string.IsNullOrWhiteSpace(active_borehole_id))
             {
                 win.SetActivePropByID(active_borehole_id);
@@ -108,7 +108,7 @@ namespace LORRAVIA
                     // The old water count comes from boreholeProps and the new one from the
                     // window's list; the water assignment window opens only when the number of
                     // boreholes with a groundwater method has gone up.
-                    int before_valid_water = boreholes_to_save.Where(b => b.gw_borehole_method != WaterBoreholeMethod.None).Count();
+                    int before_valid_water = boreholes_to_save.Where(b => b.gw_borehole_method != BoreholeData.GWBoreholeMethod.GW_BOREHOLE_DRY).Count();
                     var save_action = new DefineBoreholesAction(proj, boreholeContainer, win.BoreholesList, boreholes_to_save, proj.Stages[0], true, win.borehole_settings);
                     try
                     {
@@ -120,7 +120,7 @@ namespace LORRAVIA
                         success = false;
                     }
 
-                    int now_valid_water = win.BoreholesList.Where(b => b.gw_borehole_method != WaterBoreholeMethod.None).Count();
+                    int now_valid_water = win.BoreholesList.Where(b => b.gw_borehole_method != BoreholeData.GWBoreholeMethod.GW_BOREHOLE_DRY).Count();
                     if (now_valid_water > before_valid_water)
                     {
                         IAssignWaterToMaterials winterface = _workspace as IAssignWaterToMaterials;

@@ -17,6 +17,7 @@ using devDept.Geometry;
 using System.Linq;
 using RemeshSettings = CM2Util.RemeshSettings;
 using Point3D = System.Windows.Media.Media3D.Point3D;
+using static CM2Util.VolumeSkin;
 
 namespace LORRAVIA
 {
@@ -338,7 +339,7 @@ namespace LORRAVIA
                         return;
                     }
 
-                    GeomProcArgs geom_args = new GeomProcArgs(PartitionSettings.Quality.fast, null, win.RSet, null, false);
+                    GeomProcArgs geom_args = new GeomProcArgs(PartitionSettings.Quality.Low, null, win.RSet, null, false);
                     var a = new RemeshGeomAction(GeomGraph, gns) { GeomArgs = geom_args };
                     a.GeomArgs.EnableInterrupt(true);
                     EventHandler<RunWorkerCompletedEventArgs> action = (bw, e) => {
@@ -385,7 +386,7 @@ namespace LORRAVIA
                     foreach (IGraphGeometryNode child_gn in operation.getGeometryChildrenOf(op_parent.UID))
                     {
                         GeometryNode child = child_gn as GeometryNode;
-                        TexturesApplyUtility.ApplyTextureFromParentIfApplicable(project, child, parent_gn, ref error_msg, false);
+                        TexturesApplyUtility.ApplyTextureFromParentIfApplicable(project, child, parent_gn, out error_msg, false);
                     }
                 }
             }
@@ -419,7 +420,7 @@ namespace LORRAVIA
                         return;
                     }
 
-                    GeomProcArgs geom_args = new GeomProcArgs(PartitionSettings.Quality.fast, win.ISet, null, null, false);
+                    GeomProcArgs geom_args = new GeomProcArgs(PartitionSettings.Quality.Low, win.ISet, null, null, false);
                     var a = new MergeGeomAction(GeomGraph, gns) { GeomArgs = geom_args };
                     a.GeomArgs.EnableInterrupt(true);
                     EventHandler<RunWorkerCompletedEventArgs> action = (bw, e) => {
@@ -459,7 +460,7 @@ namespace LORRAVIA
                 var project = SetProjectToBusy(Proj);
                 // Uses auto quality and no dialog. Unlike the other commands, this filter does not
                 // check whether the node can be modified.
-                GeomProcArgs args = new GeomProcArgs(PartitionSettings.Quality.auto);
+                GeomProcArgs args = new GeomProcArgs(PartitionSettings.Quality.Default);
                 var uid2gns = UID2GN;
                 var gns = uid2gns?.Values?.Where(gn => !CAD3DGraph.GetIsExternalPiece(gn) && gn?.Sub?.Mesh != null)?.ToList();
                 if (gns == null || gns.Count == 0)
@@ -471,7 +472,7 @@ namespace LORRAVIA
 
                 // A single selected geometry always uses Group. The prompt appears only when more
                 // than one geometry is selected.
-                var opt = CreateVolumeOperationNode.Option.Group;
+                var opt = CreateVolumeOperationNode.Option.Combine;
                 if (gns.Count > 1)
                 {
                     var res = MessageBox.Show("Yes - Form closed triangulations of all selected geometries at once\n\n" +
@@ -485,7 +486,7 @@ namespace LORRAVIA
                     }
                     // Yes processes the selection together and No processes each geometry
                     // separately.
-                    opt = (res == MessageBoxResult.Yes) ? CreateVolumeOperationNode.Option.Group : CreateVolumeOperationNode.Option.Simple;
+                    opt = (res == MessageBoxResult.Yes) ? CreateVolumeOperationNode.Option.Combine : CreateVolumeOperationNode.Option.Individual;
                 }
 
                 var a = new CreateVolumeAction(GeomGraph, gns, opt) { GeomArgs = args };

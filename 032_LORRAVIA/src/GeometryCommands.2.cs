@@ -56,8 +56,8 @@ namespace LORRAVIA
         {
             var container = new BoreholeContainer();
             bool useEntShrinkwrap = true;
-            container.BoreholeSettings.InterpolationMode = SurfaceInterpolationMethod.GP;
-            container.BoreholeSettings.SurfaceResolution = SurfaceResolutionType.Normal;
+            container.BoreholeSettings.InterpolationMode = SurfaceInterpolationMethod.Gaussian;
+            container.BoreholeSettings.SurfaceResolution = SurfaceResolutionType.Standard;
             var si = new SurfaceInterpolation(container, useEntShrinkwrap);
             var _points = points;
             Entity result = null;
@@ -75,7 +75,7 @@ namespace LORRAVIA
             // something other than a solid.
             if (result is Solid)
             {
-                result = Geometer.ConvertToMesh(result, null, closeIfSolid: true);
+                result = Geometer.ConvertToMesh(result, null);
                 result.Regen(0);
             }
 
@@ -178,7 +178,7 @@ namespace LORRAVIA
 
             #region graph stuffs
 
-            _graph.addPrimitive(out_entity, out_entity, "extrapolated", "Geology", (activeProject as IStagedProject).ExcavatedMaterialOb());
+            _graph.addPrimitive(out_entity, out_entity, "extrapolated", "Geology", (activeProject as IStagedProject).ExcavatedMaterialOb(), true, false);
 
             #endregion
         }
@@ -303,7 +303,7 @@ namespace LORRAVIA
                     else if (Geometer.IsOpenSurface(exnode.Profile.CleanEntity))
                     {
                         // Use the surface's vertex points.
-                        var mesh = Geometer.ConvertToMesh(exnode.Profile.CleanEntity, null, closeIfSolid: true);
+                        var mesh = Geometer.ConvertToMesh(exnode.Profile.CleanEntity, null);
                         extPlane = mesh != null ? Utility.FitPlane(mesh.Vertices) : null;
                     }
 

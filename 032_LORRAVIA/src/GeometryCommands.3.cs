@@ -147,15 +147,12 @@ namespace LORRAVIA
             {
                 var geomNode = selGeomList[i].Node;
                 var curClosedPlanarEntity = Geometer.ProfileEntity(geomNode.CleanEntity, extrudeWin.IsCloseVolume);
-                if (ExtrusionNode.Extruded(curClosedPlanarEntity, dirVector, offset, depth, out Mesh extProfile, out _, closerOpenSurface: false))
+                if (ExtrusionNode.Extruded(curClosedPlanarEntity, dirVector, offset, depth, out Mesh extProfile, out _))
                 {
                     initPrevEnts.Add(new Tuple<Entity, string, PropertyData, LabelModel>(extProfile, "Extrude " + i + " Preview", geom_graph.GetCurrentDefaultProperty(), null));
                 }
             }
-            // The first preview is appended. Later updates pass appendEntities false and replace
-            // it.
-            geom_graph.TemporaryGeom.SetPreview(initPrevEnts,
-                appendEntities: true, refreshScreen: true);
+            geom_graph.TemporaryGeom.SetPreview(initPrevEnts);
 
             extrudeWin.DataChanged += new EventHandler((sender, args) =>
             {
@@ -165,7 +162,7 @@ namespace LORRAVIA
                 var depth = parWin.Depth;
 
                 // If validation fails, the previous preview stays on screen unchanged.
-                if (!extrudeWin.ValidateData(out string modifiedDirResult))
+                if (!extrudeWin.ValidateData())
                 {
                     return;
                 }
@@ -178,14 +175,13 @@ namespace LORRAVIA
                     // The profile depends on the window's current close-volume setting, so
                     // toggling it changes the preview without any change to the selection.
                     var curClosedPlanarEntity = Geometer.ProfileEntity(geomNode.CleanEntity, extrudeWin.IsCloseVolume);
-                    if (ExtrusionNode.Extruded(curClosedPlanarEntity, curDir, offset, depth, out Mesh extProfile, out _, closerOpenSurface: false))
+                    if (ExtrusionNode.Extruded(curClosedPlanarEntity, curDir, offset, depth, out Mesh extProfile, out _))
                     {
                         var le = new Tuple<devDept.Eyeshot.Entities.Entity, string, PropertyData, LabelModel>(extProfile, "Extrude " + i + " Preview", geom_graph.GetCurrentDefaultProperty(), null);
                         prevEnts.Add(le);
                     }
                 }
-                geom_graph.TemporaryGeom.SetPreview(prevEnts,
-                    appendEntities: false, refreshScreen: true);
+                geom_graph.TemporaryGeom.SetPreview(prevEnts);
             });
 
             extrudeWin.Closing += new CancelEventHandler((sender, args) =>
@@ -524,7 +520,7 @@ namespace LORRAVIA
             {
                 mainTup.Add(new Tuple<Entity, string, PropertyData, LabelModel>(prevMesh, "Loft Preview", null, null));
             }
-            geom_graph.TemporaryGeom.SetPreview(mainTup, appendEntities: true, refreshScreen: true);
+            geom_graph.TemporaryGeom.SetPreview(mainTup);
 
             win.DataChanged += new EventHandler((sender, args) =>
             {
@@ -537,7 +533,7 @@ namespace LORRAVIA
                     mainTup.Add(new Tuple<Entity, string, PropertyData, LabelModel>(prevMesh, "Loft Preview", null, null));
                 }
                 // Each update replaces the previous loft preview rather than adding to it.
-                geom_graph.TemporaryGeom.SetPreview(mainTup, appendEntities: false, refreshScreen: true);
+                geom_graph.TemporaryGeom.SetPreview(mainTup);
             });
 
             win.Closing += new CancelEventHandler((sender, args) =>

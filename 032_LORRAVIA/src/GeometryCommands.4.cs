@@ -566,12 +566,11 @@ namespace LORRAVIA
 
                 if (win.ModelessResult == true)
                 {
-                    // The union inputs come from the window's GetChildren, not from the row list
-                    // built here.
-                    UnionGeometryAction action =
-                        new UnionGeometryAction(geom_graph, win.GetChildren().ToList());
+                    // The union inputs are the window's volume rows as the user left them.
+                    UnionGeomAction action =
+                        new UnionGeomAction(geom_graph, win.VolumeList.Select(item => item.Node).ToList());
 
-                    if (proj.UndoRedoManager.DoAction(action, geom_graph))
+                    if (proj.UndoRedoManager.DoAction(action))
                     {
                         geom_graph.GeometryDisplayControl.ClearSelection(sender);
                     }

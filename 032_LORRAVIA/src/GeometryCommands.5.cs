@@ -537,7 +537,7 @@ namespace LORRAVIA
                     }
                     if(res)
                     {
-                        return graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.TriSurfaceMesh);
+                        return graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.ENTITY);
                     }
                 }
             }
@@ -559,9 +559,9 @@ namespace LORRAVIA
             if (nodes != null && nodes.Count() > 0)
             {
                 // Enable object manipulator.
-                EyeshotContainer eyeshotContainer = cadDocument.EyeshotContainer;
+                EyeshotContainerViewModel eyeshotContainer = cadDocument.EyeshotContainer;
                 var viewport = cadDocument.CADProjectViewContext.ViewportLayout;
-                HelpLabel label = viewport.CursorLabel;
+                Render.CursorLabel label = viewport.CursorLabel;
 
                 // Marks the matching render entities as selected so the manipulator picks them up
                 // when it is enabled.
@@ -737,7 +737,7 @@ namespace LORRAVIA
                     {
                         // A selection made only of non-mesh levels, or an empty selection, returns
                         // false here.
-                        return graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.TriSurfaceMesh);
+                        return graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.ENTITY);
                     }
                 }
             }

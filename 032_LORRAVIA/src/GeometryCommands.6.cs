@@ -295,7 +295,7 @@ namespace LORRAVIA
                 }
                 if (allowed)
                 {
-                    allowed = (geom_graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.Document));
+                    allowed = (geom_graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.ENTITY));
                 }
                 bool nonTransformableSelected = false;
                 if (allowed)
@@ -498,7 +498,7 @@ namespace LORRAVIA
                 }
                 if (allowed)
                 {
-                    allowed = (geom_graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.Document));
+                    allowed = (geom_graph.GeometryDisplayControl.SelectedGeometry.Any(n => n.EntityLevel == EntityLevel.ENTITY));
                 }
                 ret = allowed;
             }

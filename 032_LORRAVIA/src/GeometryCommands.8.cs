@@ -414,7 +414,7 @@ namespace LORRAVIA
                 // entity; faces are converted to a mesh first.
                 Entity geom = (Entity)gn.CleanEntity.Clone();
                 if (geom is IFace)
-                    ent.ent = Geometer.ConvertToMesh(geom, null, false, skipTransparent: true);
+                    ent.ent = Geometer.ConvertToMesh(geom, null, false);
                 else
                     ent.ent = geom; //if this object needs to be converted to use e.g. entSpacingTolerance, it will be clone in the Entity Repairer. Pieces could be a CurveComposite, LinearPath
                 ent.ent.Regen(0);
@@ -428,13 +428,13 @@ namespace LORRAVIA
                 //in case we need to import this entity into the model, we need to know what usage to give it
                 bool skipTransparent = true;
                 if (gn.Role == CAD3DGraph.CONSTRUCTION_ROLE)
-                    ent.Usage = UsageEnum.Construction;
+                    ent.Usage = UsageEnum.OTHER;
                 else if (gn.Role == CAD3DGraph.EXCAVATION_ROLE)
-                    ent.Usage = skipTransparent ? UsageEnum.Excavation : UsageEnum.Openings;
+                    ent.Usage = skipTransparent ? UsageEnum.EXCAVATION_SURFACE : UsageEnum.EXCAVATION_VOLUME;
                 else if (gn.Role == "Geology")
-                    ent.Usage = skipTransparent ? UsageEnum.Rocks : UsageEnum.Boundary;
+                    ent.Usage = skipTransparent ? UsageEnum.GEOLOGY_SURFACE : UsageEnum.GEOLOGY_VOLUME;
                 else
-                    ent.Usage = UsageEnum.Other;
+                    ent.Usage = UsageEnum.OTHER;
 
                 if (ent != null)
                     entities.Add(ent);
@@ -504,7 +504,7 @@ namespace LORRAVIA
                     var fixedEntity = project.GeomGraph.getNodeFromID(entity.FixedID) as GeometryNode;
                     var originalEntity = project.GeomGraph.getNodeFromID(entity.ID) as GeometryNode;
                     string textureFolder = null;
-                    TexturesApplyUtility.ApplyTextureFromParentIfApplicable(project, fixedEntity, originalEntity, ref textureFolder, false);
+                    TexturesApplyUtility.ApplyTextureFromParentIfApplicable(project, fixedEntity, originalEntity, out textureFolder, false);
                 }
             }
         }

@@ -35,7 +35,7 @@ namespace LORRAVIA
             var externalNodes = graph.getExternalVolumeLeaves();
             // The settings and the window both start from the external volume leaves taken once
             // here; after each collapse the window is reseeded from a fresh query.
-            var crush_opts = new CollapseSmallVolumeSettings(CollapseSmallVolumeSettings.VolumeSortMethod.DIMENSION_X, externalNodes);
+            var crush_opts = new CollapseSmallVolumeSettings(CollapseSmallVolumeSettings.VolumeSortMethod.LENGTH, externalNodes);
 
             var crush_small_vol_win = new CollapseSmallVolumesWindow(Application.Current.MainWindow, crush_opts, externalNodes, proj.Units, graph);
             base.WorkspaceContext.AddModelessWindow(proj, crush_small_vol_win);
@@ -219,13 +219,13 @@ namespace LORRAVIA
                 // CanSimplifyTriangulation lets only those three roles through, so this branch is
                 // reached only through that filter.
                 if (g.Role == CAD3DGraph.CONSTRUCTION_ROLE)
-                    geomImpEn.Usage = UsageEnum.Construction;
+                    geomImpEn.Usage = UsageEnum.OTHER;
                 else if (g.Role == CAD3DGraph.EXCAVATION_ROLE)
-                    geomImpEn.Usage = UsageEnum.Excavation;
+                    geomImpEn.Usage = UsageEnum.EXCAVATION_SURFACE;
                 else if (g.Role == CAD3DGraph.GEOLOGY_ROLE)
-                    geomImpEn.Usage = UsageEnum.Geology;
+                    geomImpEn.Usage = UsageEnum.GEOLOGY_SURFACE;
                 else
-                    geomImpEn.Usage = UsageEnum.notused_geology;
+                    geomImpEn.Usage = UsageEnum.UNASSIGNED;
                 
                 toCleanList.Add(geomImpEn);
             }
@@ -461,73 +461,55 @@ namespace LORRAVIA
                                     };
             var win = new AddSurfaceFromPointsWindow(Application.Current.MainWindow, proj, proj.Units, points);
 
-            Material tempMat = null;
+            PropertyData tempMat = null;
             Mesh mesh = null;
             List<System.Tuple<Entity, string, PropertyData, LabelModel>> newPieces = null;
 
-            win.PreviewUpdate += (sender, args) =>
+            win.PreviewUpdate += (object sender, SurfaceFromPointsArguments args, out int pointsAfterSimplification) =>
             {
-                //if there already is a surface this module can create, do a undo first
-                //when rendering a preview send up the mesh
-
-                if (args.x_coords == null || args.y_coords == null || args.z_coords == null)
+                // The surface is built through the window's points with its interpolation
+                // settings; the preview shows it shifted by the negative global offset, as the
+                // model holds it.
+                pointsAfterSimplification = win.Points.Count;
+                mesh = null;
+                Mesh built = null;
+                int builtVertexCount = 0;
+                DoWorkEventHandler work = (s, e) =>
+                {
+                    var points = win.Points.Select(pvm => win.Points.ModelExtractor(pvm)).ToList();
+                    built = SurfaceFromPointsOperationNode.BuildSurface(points, args.interpolateOn, args.extrapolateOn,
+                        args.interpMethod, args.resolutionType, s as BackgroundWorker, args.pcSimplificationParameters);
+                    builtVertexCount = built?.Vertices?.Length ?? 0;
+                };
+                proj.LongActionHandler.SetupLongAction("Constructing Surface...");
+                proj.LongActionHandler.DoLongAction(work, args);
+                if (built == null)
                 {
                     return false;
                 }
-                else
+
+                built.Translate(-1 * geom_graph.GlobalOffset);
+                mesh = built;
+                newPieces = new List<System.Tuple<Entity, string, PropertyData, LabelModel>>(1)
                 {
-                    Plane surface = null;
-
-                    // 1 - loop through the selected nodes and create a plane
-                    try
-                    {
-                        // Indexes 0 to 2 are read with no length check; too short an array throws
-                        // and is caught below as a failed preview.
-                        surface = new Plane(new Point3D(args.x_coords[0], args.y_coords[0], args.z_coords[0]),
-                                            new Point3D(args.x_coords[1], args.y_coords[1], args.z_coords[1]),
-                                            new Point3D(args.x_coords[2], args.y_coords[2], args.z_coords[2]));
-
-                        //If surface is degenerate, let the user know. Return control to the user.
-                        var notValid = double.IsNaN(surface.Normal.X) || double.IsNaN(surface.Normal.Y) || double.IsNaN(surface.Normal.Z);
-                        if (notValid)
-                        {
-                            return false;
-                        }
-
-                        // 2 - Render the shape                           
-
-                        // once new surface is defined, create new 3dmesh
-                        mesh = devDept.Eyeshot.Entities.Mesh.CreateFaceFromVertices("extruded", new Point3D(args.x_coords[0], args.y_coords[0], args.z_coords[0]),
-                                                            new Point3D(args.x_coords[1], args.y_coords[1], args.z_coords[1]),
-                                                            new Point3D(args.x_coords[2], args.y_coords[2], args.z_coords[2]));
-                        // The old preview is cleared before the new triangle is shown, so only one
-                        // candidate is visible.
-                        proj.GeomGraph.TemporaryGeom.Clear(true);
-                        tempMat = new Material((float)args.Transparency);
-
-                        newPieces = new List<System.Tuple<Entity, string, PropertyData, LabelModel>>(1)
-                        {
-                            new System.Tuple<Entity, string, PropertyData, LabelModel>(mesh, "Surface", tempMat, null)
-                        };
-                        geom_graph.TemporaryGeom.SetPreview(newPieces, addTransformation: false, addCurves: true);
-                        return true;
-                    }
-                    catch (Exception)
-                    {
-                        return false;
-                    }
-                }
+                    new System.Tuple<Entity, string, PropertyData, LabelModel>((Entity)mesh.Clone(), "Surface", tempMat, null)
+                };
+                geom_graph.TemporaryGeom.SetPreview(newPieces);
+                pointsAfterSimplification = builtVertexCount;
+                return true;
             };
 
             win.Closing += (sender, e) =>
             {
-                IViolator ao = null;
                 // mesh holds the last valid preview; if the user never made a valid one, no
                 // surface is created.
                 if (win.ModelessResult && mesh != null)
                 {
-                    ao = new SurfaceCreationFromCADElementsAction(mesh, null, "surface", 0, geom_graph, null, null);
-                    ((UndoableAction)ao).DoAction();
+                    var ao = new AddPrimitiveGeomAction(geom_graph, "surface", null, mesh, role);
+                    if (!proj.UndoRedoManager.DoAction(ao))
+                    {
+                        MessageBox.Show("Failed to construct a surface.\n\n" + ao.Log);
+                    }
                 }
 
                 geom_graph.TemporaryGeom.EndPreview();
@@ -620,59 +602,42 @@ namespace LORRAVIA
 
             var win = new AddSurfaceFromPointsWindow(Application.Current.MainWindow, proj, proj.Units, ps);
 
-            Material tempMat = null;
+            PropertyData tempMat = null;
             Mesh mesh = null;
             List<System.Tuple<Entity, string, PropertyData, LabelModel>> newPieces = null;
 
-            win.PreviewUpdate += (sender, args) =>
+            win.PreviewUpdate += (object sender, SurfaceFromPointsArguments args, out int pointsAfterSimplification) =>
             {
-                //if there already is a surface this module can create, do a undo first
-                //when rendering a preview send up the mesh
-
-                if (args.x_coords == null || args.y_coords == null || args.z_coords == null)
+                // The surface is built through the window's points with its interpolation
+                // settings; the preview shows it shifted by the negative global offset, as the
+                // model holds it.
+                pointsAfterSimplification = win.Points.Count;
+                mesh = null;
+                Mesh built = null;
+                int builtVertexCount = 0;
+                DoWorkEventHandler work = (s, e) =>
+                {
+                    var points = win.Points.Select(pvm => win.Points.ModelExtractor(pvm)).ToList();
+                    built = SurfaceFromPointsOperationNode.BuildSurface(points, args.interpolateOn, args.extrapolateOn,
+                        args.interpMethod, args.resolutionType, s as BackgroundWorker, args.pcSimplificationParameters);
+                    builtVertexCount = built?.Vertices?.Length ?? 0;
+                };
+                proj.LongActionHandler.SetupLongAction("Constructing Surface...");
+                proj.LongActionHandler.DoLongAction(work, args);
+                if (built == null)
                 {
                     return false;
                 }
-                else
+
+                built.Translate(-1 * geom_graph.GlobalOffset);
+                mesh = built;
+                newPieces = new List<System.Tuple<Entity, string, PropertyData, LabelModel>>(1)
                 {
-                    Plane surface = null;
-
-                    // 1 - loop through the selected nodes and create a plane
-                    try
-                    {
-                        surface = new Plane(new Point3D(args.x_coords[0], args.y_coords[0], args.z_coords[0]),
-                                            new Point3D(args.x_coords[1], args.y_coords[1], args.z_coords[1]),
-                                            new Point3D(args.x_coords[2], args.y_coords[2], args.z_coords[2]));
-
-                        //If surface is degenerate, let the user know. Return control to the user.
-                        var notValid = double.IsNaN(surface.Normal.X) || double.IsNaN(surface.Normal.Y) || double.IsNaN(surface.Normal.Z);
-                        if (notValid)
-                        {
-                            return false;
-                        }
-
-                        // 2 - Render the shape                           
-
-                        // once new surface is defined, create new 3dmesh
-                        mesh = Mesh.CreateFaceFromVertices("extruded", new Point3D(args.x_coords[0], args.y_coords[0], args.z_coords[0]),
-                                                            new Point3D(args.x_coords[1], args.y_coords[1], args.z_coords[1]),
-                                                            new Point3D(args.x_coords[2], args.y_coords[2], args.z_coords[2]));
-                        proj.GeomGraph.TemporaryGeom.Clear(true);
-                        tempMat = new Material((float)args.Transparency);
-
-                        newPieces = new List<System.Tuple<Entity, string, PropertyData, LabelModel>>(1)
-                        {
-                            new System.Tuple<Entity, string, PropertyData, LabelModel>(mesh, "Surface", tempMat, null)
-                        };
-                        
-                        geom_graph.TemporaryGeom.SetPreview(newPieces, addTransformation: false, addCurves: true);
-                        return true;
-                    }
-                    catch (Exception)
-                    {
-                        return false;
-                    }
-                }
+                    new System.Tuple<Entity, string, PropertyData, LabelModel>((Entity)mesh.Clone(), "Surface", tempMat, null)
+                };
+                geom_graph.TemporaryGeom.SetPreview(newPieces);
+                pointsAfterSimplification = builtVertexCount;
+                return true;
             };
 
             win.Closing += (sender, e) =>
@@ -680,7 +645,7 @@ namespace LORRAVIA
                 
                 if (win.ModelessResult && mesh != null)
                 {
-                    var ao = new SurfaceCreationFromCADElementsAction(mesh, null, "surface", 0, geom_graph, null, null);
+                    var ao = new AddPrimitiveGeomAction(geom_graph, "surface", null, mesh, role);
                     // On success the source nodes are deselected and only the new surface is
                     // selected.
                     if (proj.UndoRedoManager.DoAction(ao))
@@ -689,7 +654,10 @@ namespace LORRAVIA
                         {
                             n.IsSelected = false;
                         }
-                        (ao.Operation as CAD3DNode)?.Select();
+                        if (ao.NewNode != null)
+                        {
+                            ao.NewNode.IsSelected = true;
+                        }
                     }
                     else
                     {
@@ -765,7 +733,7 @@ namespace LORRAVIA
 
             var win = new AddSurfaceFromContoursWindow(Application.Current.MainWindow, proj.Units, dist);
 
-            Material tempMat = null;
+            PropertyData tempMat = null;
             List<System.Tuple<Entity, string, PropertyData, LabelModel>> newPieces = null;
             Mesh meshToBeAdded = null;
             win.PreviewUpdate += (sender, args) =>
@@ -801,7 +769,7 @@ namespace LORRAVIA
                             new System.Tuple<Entity, string, PropertyData, LabelModel>(mClone, "Surface", tempMat, null)
                         };
 
-                    geom_graph.TemporaryGeom.SetPreview(newPieces, addTransformation: false, addCurves: true);
+                    geom_graph.TemporaryGeom.SetPreview(newPieces);
 
                     return true;
                 }

@@ -168,7 +168,7 @@ namespace LORRAVIA
             {
                 CAD3DGraph geom_graph = view.CADProj.GeomGraph;
                 Project p = view.Proj;
-                GraphCameraCollection cam = view.CADProjectViewContext.ViewportLayout;
+                var cam = view.CADProjectViewContext.ViewportLayout;
                 SetupCreateExternalRoles(out var roles_to_consider, out var roles_for_expansion, out var default_role);
                 // ActiveOperation leaves Idle here, which disables the Idle-gated commands while
                 // the dialog is open. Nothing in this method sets it back.
@@ -237,7 +237,7 @@ namespace LORRAVIA
                     if (preview != null)
                     {
                         additionalPreviewItems.Add(new Tuple<Entity, string, PropertyData, LabelModel>(preview, tempName, geom_graph.GetCurrentDefaultProperty(), null));
-                        _ = _boxDraggingControl.NearestCornerOrCenter(); 
+                        _boxDraggingControl.NearestCornerOrCenter(); 
                     }
                     // set preview now
                     geom_graph.TemporaryGeom.SetPreview(additionalPreviewItems);
@@ -256,7 +256,7 @@ namespace LORRAVIA
                             MessageBox.Show("Error creating external box. Parameters are ill-defined?\n\n");
                             return;
                         }
-                        AddPrimitiveGeomAction action = new AddPrimitiveGeomAction(geom_graph, "External", existingEntity: null, newEntity: meshEnt, default_role, geometryParams: null);
+                        AddPrimitiveGeomAction action = new AddPrimitiveGeomAction(geom_graph, "External", origEntity: null, cleanEntity: meshEnt, default_role, paramters: null);
                         if (p.UndoRedoManager.DoAction(action))
                         {
                             ResetViewportsAfterCreateBox(view);

@@ -27,7 +27,7 @@ namespace LORRAVIA
         private Color _degen_rect_color;
         private Color _near_folding_rect_color;
 
-        private UsageEnum _usage = UsageEnum.Undecided;
+        private UsageEnum _usage = UsageEnum.UNASSIGNED;
         private readonly byte _alpha = 200;
 
         private string _summary = "";
@@ -40,7 +40,7 @@ namespace LORRAVIA
 
         public GeometryImportEntityViewModel(SelectionObj parent, IFilterPickedSource filterPickedSource) : base(filterPickedSource)
         {
-            Usage = UsageEnum.Undecided;
+            Usage = UsageEnum.UNASSIGNED;
             NonManifoldBlockKey = Guid.NewGuid().ToString();
             NonManifoldBlock = new Block(NonManifoldBlockKey);
             NonManifoldBlockReference = new BlockReference(new Identity(), NonManifoldBlockKey);
@@ -221,15 +221,15 @@ namespace LORRAVIA
             {
                 // An undecided usage is inferred from role, but only when read. The stored _usage
                 // stays Undecided.
-                if (_usage == UsageEnum.Undecided)
+                if (_usage == UsageEnum.UNASSIGNED)
                 {
                     if (this.role == CAD3DGraph.CONSTRUCTION_ROLE)
-                        return UsageEnum.Put;
+                        return UsageEnum.OTHER;
                     if (this.role == CAD3DGraph.EXCAVATION_ROLE)
-                        return UsageEnum.Got;
+                        return UsageEnum.EXCAVATION_SURFACE;
                     if (this.role == "Geology")
-                        return UsageEnum.Existing_Ground;
-                    return UsageEnum.Undecided;
+                        return UsageEnum.GEOLOGY_SURFACE;
+                    return UsageEnum.UNASSIGNED;
                 }
                 return _usage;
             }
@@ -358,11 +358,11 @@ namespace LORRAVIA
             // A rectangle is coloured only when the usage's profile checks that defect and the
             // count is above zero. Holes count if either Holes or InnerHoles is enabled.
             ValidationProfile profile = GeometryUsage.Get(Usage)?.Profile;
-            HoleRectColor = ((profile.Holes || profile.InnerHoles) && invalidParts.numHoles > 0) ? EntityValidationControl.HOLE_COLOUR : OK_RECT_COLOUR;
-            SelfIntersectionRectColor = (profile.SelfIntersections && invalidParts.numSelfIntersections > 0) ? EntityValidationControl.SELF_INTERSECTION_COLOUR : OK_RECT_COLOUR;
-            NonManifoldRectColor = (profile.NonManifold && invalidParts.numNonManifold > 0) ? EntityValidationControl.NON_MANIFOLD_COLOUR : OK_RECT_COLOUR;
-            DegenRectColor = (profile.Degeneracies && invalidParts.numNearDegenerate > 0) ? EntityValidationControl.DEGENERACY_COLOUR : OK_RECT_COLOUR;
-            NearFoldingRectColor = (profile.NearFolding && invalidParts.numNearFoldings > 0) ? EntityValidationControl.NEAR_FOLDING_COLOUR : OK_RECT_COLOUR;
+            HoleRectColor = ((profile.Holes || profile.InnerHoles) && invalidParts.numHoles > 0) ? EntityRepairControl.HOLE_COLOUR : OK_RECT_COLOUR;
+            SelfIntersectionRectColor = (profile.SelfIntersections && invalidParts.numSelfIntersections > 0) ? EntityRepairControl.SELF_INTERSECTION_COLOUR : OK_RECT_COLOUR;
+            NonManifoldRectColor = (profile.NonManifold && invalidParts.numNonManifold > 0) ? EntityRepairControl.NON_MANIFOLD_COLOUR : OK_RECT_COLOUR;
+            DegenRectColor = (profile.Degeneracies && invalidParts.numNearDegenerate > 0) ? EntityRepairControl.DEGENERACY_COLOUR : OK_RECT_COLOUR;
+            NearFoldingRectColor = (profile.NearFolding && invalidParts.numNearFoldings > 0) ? EntityRepairControl.NEAR_FOLDING_COLOUR : OK_RECT_COLOUR;
         }
         public bool IsClean
         {
@@ -489,7 +489,7 @@ namespace LORRAVIA
             // Usage only has meaning for faces, so curves and other entities are forced to
             // Undecided.
             if (!(ent is IFace))
-                _usage = UsageEnum.Undecided;
+                _usage = UsageEnum.UNASSIGNED;
         }
         /// <summary>
         /// Linear paths are wrapped directly. Other curves are first tessellated at the regen

@@ -102,7 +102,7 @@ namespace LORRAVIA
         private readonly List<Point4D> importedPoints;
         private Viewport svp;
         private List<Point4D> unfilteredPoints;
-        private Model viewport;
+        private devDept.Eyeshot.Model viewport;
         private IList<Point4D> _finalPoints;
         private const float POINT_SIZE = 3f;
         private Tuple<double, double> _appliedFilter;
@@ -343,7 +343,7 @@ namespace LORRAVIA
         #region Eyeshot control implementation
         private void InitializeEyeshotControl()
         {
-            viewport = new Model();
+            viewport = new devDept.Eyeshot.Model();
             viewport.Unlock("EYESHOT-LICENSE-KEY");
             svp = new Viewport();
             viewport.Rendered = new DisplayModeSettingsRendered(true);
@@ -587,7 +587,7 @@ namespace LORRAVIA
 
             // Builds the filtered entity from the full point set and the applied bounds, writing
             // the kept points into _finalPoints.
-            Entity ent = DigitalTerrainModelNode.GetEntityForDataValuesWithFilter(unfilteredPoints, GlobalOffset, unfilteredEnt, AppliedFilter.Item1, AppliedFilter.Item2, ref _finalPoints);
+            Entity ent = DigitalTerrainModelNode.GetEntityForDataValuesWithFilter(unfilteredPoints, GlobalOffset, unfilteredEnt, AppliedFilter.Item1, AppliedFilter.Item2, out _finalPoints);
             if (ent == null)
             {
                 this.filteredEnt = null;

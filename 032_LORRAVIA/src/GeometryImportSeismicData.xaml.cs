@@ -38,10 +38,10 @@ namespace LORRAVIA
         public static readonly IReadOnlyDictionary<ClusteringMethods, ClusteringMethodItem> ClusteringMethodItems =
             new Dictionary<ClusteringMethods, ClusteringMethodItem>
             {
-                { ClusteringMethods.PointDensity, new ClusteringMethodItem(ClusteringMethods.PointDensity, "The largest cluster is the one with the most data points") },
-                { ClusteringMethods.GreatestVolume, new ClusteringMethodItem(ClusteringMethods.GreatestVolume, "The largest cluster is the one with the greatest distance from its centroid to its outermost point") },
-                { ClusteringMethods.HighestAverageDataValue, new ClusteringMethodItem(ClusteringMethods.HighestAverageDataValue, "The largest cluster is the one with the greatest average data value") },
-                { ClusteringMethods.GreatestDataSum, new ClusteringMethodItem(ClusteringMethods.GreatestDataSum, "The largest cluster is the one with the greatest total data value") },
+                { ClusteringMethods.SIZE, new ClusteringMethodItem(ClusteringMethods.SIZE, "The largest cluster is the one with the most data points") },
+                { ClusteringMethods.DISTANCE, new ClusteringMethodItem(ClusteringMethods.DISTANCE, "The largest cluster is the one with the greatest distance from its centroid to its outermost point") },
+                { ClusteringMethods.AVERAGE, new ClusteringMethodItem(ClusteringMethods.AVERAGE, "The largest cluster is the one with the greatest average data value") },
+                { ClusteringMethods.TOTAL, new ClusteringMethodItem(ClusteringMethods.TOTAL, "The largest cluster is the one with the greatest total data value") },
 
             };
 
@@ -126,14 +126,14 @@ namespace LORRAVIA
             {
 
                 var list = new List<ClusteringMethodItem>(4);
-                list.Add(ClusteringMethodItems[ClusteringMethods.PointDensity]);
-                list.Add(ClusteringMethodItems[ClusteringMethods.GreatestVolume]);
+                list.Add(ClusteringMethodItems[ClusteringMethods.SIZE]);
+                list.Add(ClusteringMethodItems[ClusteringMethods.DISTANCE]);
                 // The data-value ranking methods are offered only when the points carry data
                 // values.
                 if (DataValues)
                 {
-                    list.Add(ClusteringMethodItems[ClusteringMethods.HighestAverageDataValue]);
-                    list.Add(ClusteringMethodItems[ClusteringMethods.GreatestDataSum]);
+                    list.Add(ClusteringMethodItems[ClusteringMethods.AVERAGE]);
+                    list.Add(ClusteringMethodItems[ClusteringMethods.TOTAL]);
                 }
                 return list;
             }

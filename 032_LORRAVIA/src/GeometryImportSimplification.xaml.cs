@@ -24,7 +24,7 @@ namespace LORRAVIA
             /// <summary>
             /// This is the 3d graphics window to view the solid
             /// </summary>
-            private Model viewport;
+            private devDept.Eyeshot.Model viewport;
             private devDept.Eyeshot.Viewport svp;
 
             #endregion

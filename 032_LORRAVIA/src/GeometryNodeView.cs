@@ -26,6 +26,21 @@ namespace LORRAVIA
         public ISceneSettingsApplier Applier => new ReflectionSceneAttributeHelper<GeometryNodeView>(this, false);
         
         /// <summary>
+        /// Constructor viewing (a clone of) the node's own clean entity, or of its clean entities
+        /// when it has several; a view that builds its own entities finds none to start with.
+        /// </summary>
+        /// <param name="node">CADnode (model) associated with this node.</param>
+        /// <param name="stage_context">Parent StageViewContext.</param>
+        /// <param name="cad_context">Parent CADViewContext.</param>
+        protected GeometryNodeView(GeometryNode node, StagedProjectViewContext stage_context, CADProjectViewContext cad_context, ILabelFactory labelFactory, bool selectComponentsAsUnit = true)
+            : this(node, stage_context, cad_context, labelFactory,
+                  node.getAreMultipleCleanEntities() ? null : node.CleanEntity?.Clone() as Entity,
+                  node.getAreMultipleCleanEntities() ? node.CleanEntities.Select(e => (e?.Clone()) as Entity) : null,
+                  selectComponentsAsUnit)
+        {
+        }
+
+        /// <summary>
         /// Constructor
         /// </summary>
         /// <param name="node">CADnode (model) associated with this node.</param>

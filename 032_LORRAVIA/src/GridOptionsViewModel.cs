@@ -50,7 +50,7 @@ namespace LORRAVIA
             // A new collection is created, and the setter does not notify, so the change is raised
             // by hand just below.
             ViewportNames = new ObservableCollection<string>();
-            foreach (int i in _vl.Layout.all_unique_items)
+            foreach (int i in _vl.Layout.get_all_unique_items())
                 ViewportNames.Add((i + 1).ToString());
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ViewportNames"));
         }

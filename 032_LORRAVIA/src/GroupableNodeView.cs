@@ -52,7 +52,7 @@ namespace LORRAVIA
 
         private void DisplayOptionsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if(args.PropertyName == nameof(DisplayOptions.VisualizeByGroups))
+            if(args.PropertyName == nameof(CADDisplaySettings.VisualizeByGroups))
                 ForceUpdateVisualization();
         }
 

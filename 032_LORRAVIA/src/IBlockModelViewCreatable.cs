@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static LORRAVIA.BlockModel.BlockModelMaterialUtilities;
 
 namespace LORRAVIA
 {

@@ -2,7 +2,6 @@ using BlockModel;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using System.Collections.Generic;
-using static LORRAVIA.BlockModel.BlockModelMaterialUtilities;
 namespace LORRAVIA
 {
     internal interface IEntityBuilder

@@ -29,11 +29,11 @@ namespace LORRAVIA
                     return element.FindResource("DotIconTemplate") as DataTemplate;
                 case (BoreholeIcon.IconType.Square):
                     return element.FindResource("SquareIconTemplate") as DataTemplate;
-                case (BoreholeIcon.IconType.TUP):
+                case (BoreholeIcon.IconType.TUp):
                     return element.FindResource("TUpIconTemplate") as DataTemplate;
                 case (BoreholeIcon.IconType.TDown):
                     return element.FindResource("TDownIconTemplate") as DataTemplate;
-                case (BoreholeIcon.IconType.Rhombus):
+                case (BoreholeIcon.IconType.Rhomb):
                     return element.FindResource("RhombIconTemplate") as DataTemplate;
                 case (BoreholeIcon.IconType.Circle):
                     return element.FindResource("CircleIconTemplate") as DataTemplate;

@@ -6,6 +6,7 @@ using System.Windows;
 using System.IO;
 using LORRAVIA.UserInterface;
 using LORRAVIA.CSVControls;
+using static LORRAVIA.DatapointImporter;
 
 namespace LORRAVIA
 {

@@ -11,6 +11,7 @@ using devDept.Geometry;
 using UnitParsingConverter;
 using devDept.Eyeshot;
 using devDept.Graphics;
+using Render;
 
 namespace LORRAVIA
 {
@@ -493,7 +494,7 @@ namespace LORRAVIA
             var viewportLayout = new GeneralViewportLayout();
             var b = viewportLayout.add_viewport3d();
 
-            b.toolbar = Render.ButtonType.Top_MOST;
+            b.set_toolbar(Render.ButtonType.Home | Render.ButtonType.Pan | Render.ButtonType.Rotate | Render.ButtonType.Zoom | Render.ButtonType.ZoomFit | Render.ButtonType.ZoomWindow);
             b.ToolBar.Position = devDept.Eyeshot.ToolBar.positionType.Left;
 
             b.OriginSymbol.Visible = true;

@@ -50,7 +50,7 @@ namespace LORRAVIA
             var imprintableExternals = targetOnSourceExternalsMap.Keys.ToArray();
 
             IImprintSurfaceProcessable imprintProcessor;
-            if (bcParams.bc_application_mode == BCGeometryProjectionMode.FORWARD_PROJECTION)
+            if (bcParams.bc_application_mode == BCGeometryProjectionMode.VollumeProjection)
             {
                 // Forward projection needs the picked node in the graph; First throws if no node
                 // has that UID.

@@ -304,12 +304,12 @@ namespace LORRAVIA
         /// <param name="columnHeaders"></param>
         protected void AddDataToGrid(RFCPropertyTree propertyTree, IRFCProperty property, int row_index, InfoTableCellDrawParam draw_param, List<string> columnHeaders)
         {
-            LORRAVIATreeNode node;
+            RFCTreeNode node;
             for (node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode())
             {
                 if (propertyTree.IsCurrentNodeBranch())
                 {
-                    LORRAVIAPropertyNode pn = node as LORRAVIAPropertyNode;
+                    RFCPropertyNode pn = node as RFCPropertyNode;
                     if (pn != null)
                     {
                         DisplayPropertyAttribute attr = pn.nodeValue.GetType().GetCustomAttribute<DisplayPropertyAttribute>();
@@ -391,12 +391,12 @@ namespace LORRAVIA
             var headers = new List<string>();
             Type propertyType = property.GetType();
 
-            LORRAVIATreeNode node;
+            RFCTreeNode node;
             for (node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode())
             {
                 if (propertyTree.IsCurrentNodeBranch())
                 {
-                    LORRAVIAPropertyNode pn = node as LORRAVIAPropertyNode;
+                    RFCPropertyNode pn = node as RFCPropertyNode;
                     if (pn != null)
                     {
                         DisplayPropertyAttribute attr = pn.nodeValue.GetType().GetCustomAttribute<DisplayPropertyAttribute>();
@@ -461,7 +461,7 @@ namespace LORRAVIA
             // indented.
             string headerString = (indentString) ? "   " : "";
             headerString += dAttribute.displayString;
-            if (dAttribute.unitType != Unit.UnitType.NA)
+            if (dAttribute.unitType != Unit.UnitType.UNITLESS)
             {
                 string unitString = Units.GetStringWithUnit(" (%u)", dAttribute.unitType, units, "%u", Units.LabelLength.SHORT);
                 headerString += unitString;
@@ -495,7 +495,7 @@ namespace LORRAVIA
             }
         }
 
-        public static List<string> GetColHeaders(IStagedProject project, IRFCProperty property, eLORRAVIAPropertyTreeFilters filter = eLORRAVIAPropertyTreeFilters.FILTER_NONE)
+        public static List<string> GetColHeaders(IStagedProject project, IRFCProperty property, eRFCPropertyTreeFilters filter = eRFCPropertyTreeFilters.NONE)
         {
             var returnHeaders = new List<string>();
             // A null project or property gives an empty header list.
@@ -534,12 +534,12 @@ namespace LORRAVIA
         /// <returns></returns>
         private static PropertyInfo getPropertyInfo(RFCPropertyTree propertyTree, IRFCProperty property, string header, IStagedProject project, ref IRFCProperty parentProperty)
         {
-            LORRAVIATreeNode node;
+            RFCTreeNode node;
             for (node = propertyTree.GetNextNodeInSubTree(); node != null; node = propertyTree.GetNextSiblingNode())
             {
                 if (propertyTree.IsCurrentNodeBranch())
                 {
-                    LORRAVIAPropertyNode pn = node as LORRAVIAPropertyNode;
+                    RFCPropertyNode pn = node as RFCPropertyNode;
                     if (pn != null)
                     {
                         DisplayPropertyAttribute attr = pn.nodeValue.GetType().GetCustomAttribute<DisplayPropertyAttribute>();
@@ -648,7 +648,7 @@ namespace LORRAVIA
                 var tree = BuildLORRAVIAPropertyTree(project, prop);
                 // The filter is set before headers are collected, so the headers and the data walk
                 // both see the same filtered nodes.
-                tree.SetFilter(eLORRAVIAPropertyTreeFilters.FILTER_PROPERTIES);
+                tree.SetFilter(eRFCPropertyTreeFilters.PROPERTY_TABLE);
                 propertyTrees.Add(tree);
             }
 
@@ -802,10 +802,10 @@ namespace LORRAVIA
             // the file.
             switch (function_type)
             {
-                case PWPPointSetType.Pressure:
+                case PWPPointSetType.PorePressure:
                     columns.Add("Pore Pressure (" + _units.pressure(Units.LabelLength.SHORT) + ")");
                     break;
-                case PWPPointSetType.PorePressureHead:
+                case PWPPointSetType.PressureHead:
                     columns.Add("Pore Head (" + _units.length(Units.LabelLength.SHORT) + ")");
                     break;
                 case PWPPointSetType.TotalHead:

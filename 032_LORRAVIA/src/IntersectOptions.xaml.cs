@@ -79,7 +79,7 @@ namespace LORRAVIA
             get
             {
                 if (this.ISet == null) { return false; }
-                return this.ISet.ToleranceOption == CM2Util.IntersectSettings.ToleranceOptions.custom;
+                return this.ISet.ToleranceOption == CM2Util.IntersectSettings.ToleranceOptions.Custom;
             }
         }
 
@@ -89,7 +89,7 @@ namespace LORRAVIA
             {
                 // With no settings, high is reported. The setter has no such guard and needs ISet
                 // to be set.
-                if (this.ISet == null) { return CM2Util.IntersectSettings.ToleranceOptions.high; }
+                if (this.ISet == null) { return CM2Util.IntersectSettings.ToleranceOptions.High; }
                 return this.ISet.ToleranceOption;
             }
             set

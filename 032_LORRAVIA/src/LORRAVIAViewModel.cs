@@ -9,7 +9,7 @@ namespace LORRAVIA
     /// explicitly visible (the user's choice) or implicitly visible (a subclass rule, such as
     /// being selected).
     /// </summary>
-    public abstract class LORRAVIAViewModel : PropertyChangedRaiser, IComparable
+    public abstract class LORRAVIAViewModel : PropertyChangedRaiser, IComparable, IRFCProperty
     {
         private StagedProjectViewContext _stageContext;
         private bool _isExplicitlyVisible = true;

@@ -219,7 +219,7 @@ namespace LORRAVIA
                 foreach (var idx in liner_node.SubEntityPieceIdx)
                 {
                     var piece = operation_node.SubEntityPieces[idx];
-                    var sm = Geometer.ConvertToMesh(piece.Entity, convert_normals: true);
+                    var sm = Geometer.ConvertToMesh(piece.Entity);
                     if (sm != null)
                     {
                         // Vertices are rebuilt as plain Point3D so that the mesh can be extruded.

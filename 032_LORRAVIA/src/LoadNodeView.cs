@@ -191,7 +191,7 @@ namespace LORRAVIA
             List<Entity> entities = null;
             if (LoadNode.AppliedOn == EntityLevel.FACE)
             {
-                FaceView fv = new FaceView(LoadNode);
+                FaceView fv = new FaceView(LoadNode, -1, false);
                 var faces = new List<EntityPiece>(fv.Faces);
                 // A single face is swapped for a planar face built from the imprint vertices only
                 // when every imprint vertex lies exactly on the face mesh and both bounding boxes
@@ -340,7 +340,7 @@ namespace LORRAVIA
         {
             double arr_length, arr_width;
             calcArrowDimension(proj.GeomGraph.ScaleFactor, out arr_length, out arr_width);
-            var proj_cs = ((ICAD3DGraph)(proj.GeomGraph));
+            var proj_cs = ((CAD3DGraph)(proj.GeomGraph));
             double scale_magnitude = scale_factor;
             // With no per-load magnitudes registered in the graph, arrows are normalized by this
             // load's own greatest magnitude, so the largest arrow equals scale_factor; a zero
@@ -1070,7 +1070,7 @@ namespace LORRAVIA
             // Shared mesh vertices are counted once, because the set removes duplicates.
             HashSet<Point3D> points = new HashSet<Point3D>();
             
-            FaceView fv = new FaceView(node);
+            FaceView fv = new FaceView(node, -1, false);
 
             foreach (var p in fv.Faces)
             {

@@ -45,7 +45,7 @@ namespace LORRAVIA
 
 			// Only the first two configured columns are read, as X and Y. The order of the column
 			// dictionary therefore matters.
-			ReadCSVDataAsPoint<PointXY> reader = new ReadCSVDataAsPoint<PointXY>(file_name, 2, chunk_size: 100, number_of_lines: int.MaxValue);
+			ReadCSVDataAsPoint<PointXY> reader = new ReadCSVDataAsPoint<PointXY>(file_name, 2, batch_size: 100, max_lines: int.MaxValue);
 
 			reader.SetDelimiters(import.Delimiters);
 			reader.AssignColumnToX(import.GetColumnIndex(data_column_names[0]));

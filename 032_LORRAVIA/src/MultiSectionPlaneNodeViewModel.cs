@@ -72,7 +72,7 @@ namespace LORRAVIA
 						// Coordinates are truncated to int before clipping against the bounds
 						// padded by 5 on every side. The closing point repeats the first to close
 						// the region.
-						var clipped_segment = LORRAVIA.Mesh.Geometry2DHelper.ClipPolylineInRegion(new List<System.Windows.Point>()
+						var clipped_segment = Geometry2DHelper.ClipPolylineInRegion(new List<System.Windows.Point>()
 						{
 							new System.Windows.Point((int)new_pt_one.X, (int)new_pt_one.Y),
 							new System.Windows.Point((int)new_pt_two.X, (int)new_pt_two.Y)
@@ -155,7 +155,7 @@ namespace LORRAVIA
 					Point3D new_pt_one = vecToDrawOut * (world_model_max.X - world_model_min.X) * 2 + currPt;
 					Point3D new_pt_two = -1 * vecToDrawOut * (world_model_max.X - world_model_min.X) * 2 + currPt;
 
-					var clipped_segment = LORRAVIA.Mesh.Geometry2DHelper.ClipPolylineInRegion(new List<System.Windows.Point>()
+					var clipped_segment = Geometry2DHelper.ClipPolylineInRegion(new List<System.Windows.Point>()
 					{
 						new System.Windows.Point((int)new_pt_one.X, (int)new_pt_one.Y),
 						new System.Windows.Point((int)new_pt_two.X, (int)new_pt_two.Y)
@@ -244,7 +244,7 @@ namespace LORRAVIA
 
 		#region Geometry Storage Methods
 
-		public static LinearPath GetMultiLineLinearPathFromPoints(Point3D[] arr)
+		public static LinearPath GetMultiLineLinearPathFromPoints(params Point3D[] arr)
 		{
 				var lp = new LinearPath(arr)
 				{

@@ -79,7 +79,7 @@ namespace LORRAVIA
                     // over the node's own staged properties.
                     if (node.ParentOperation is PropertyApplicatorNode)
                     {
-                        float duration = (node.ParentOperation as PropertyApplicatorNode).Duration;
+                        var duration = (node.ParentOperation as PropertyApplicatorNode).Duration;
                         prop = (node.ParentOperation as PropertyApplicatorNode).AppliedProperty;
                     }
                     if (prop != null)

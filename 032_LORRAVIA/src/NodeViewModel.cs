@@ -15,5 +15,13 @@ namespace LORRAVIA
         /// The node shown.
         /// </summary>
         public CADNode Node { get; protected set; }
+
+        /// <summary>
+        /// The properties shown for the view model are the node's own.
+        /// </summary>
+        public override RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            return (Node as IRFCProperty)?.buildTree(proj);
+        }
     }
 }

@@ -247,7 +247,7 @@ namespace LORRAVIA
 						if (ExtrusionNode.Extruded(
 							Geometer.ProfileEntity(extrudeWin.ExtrusionCurveList[i].Node.CleanEntity, extrudeWin.IsCloseVolume),
 							exNode.Direction, exNode.Offset, exNode.Depth,
-							out extrusionMesh, out entityMap, nogui: false)
+							out extrusionMesh, out entityMap, false)
 						)
 						{
 							var t = new Tuple<Entity, string, PropertyData, LabelModel>(extrusionMesh, string.Concat("Extrude ", i, " Preview"), firstMat, null);
@@ -277,7 +277,7 @@ namespace LORRAVIA
 					{
 						if (ExtrusionNode.Extruded(
 							Geometer.ProfileEntity(extrudeWin.ExtrusionCurveList[i].Node.CleanEntity, extrudeWin.IsCloseVolume),
-							dir, off, dep, out extrusionMesh, out entityMap, nogui: false)
+							dir, off, dep, out extrusionMesh, out entityMap, false)
 						)
 						{
 							var t = new Tuple<Entity, string, PropertyData, LabelModel>(extrusionMesh, string.Concat("Extrude ", i, " Preview"), firstMat, null);
@@ -475,7 +475,7 @@ namespace LORRAVIA
 						}
 						else if (Geometer.IsOpenSurface(exNode.Profile.CleanEntity))
 						{
-							Mesh exProfileMesh = Geometer.ConvertToMesh(exNode.Profile.CleanEntity, keepWedges: true );
+							Mesh exProfileMesh = Geometer.ConvertToMesh(exNode.Profile.CleanEntity);
 							if (exProfileMesh != null)
 							{
 								exPathStart = exProfileMesh.Vertices.First();

@@ -61,12 +61,12 @@ namespace LORRAVIA {
             GeometryComponentViewModel currentPileGeometry = null;
 
             if (ViewOptions.SimpleRendering) {
-                Entity newpiles = construct_pfp_simple(PFPNode.PFPAppProps, (ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0],
+                Entity newpiles = construct_pfp_simple(PFPNode.PFPAppProps, (PFPNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0],
                                                        _currentProperty, _projectViewContext?.ViewportLayout?.DefaultLayerName);
                 if (newpiles != null)
                     newpilepartitions.Add(newpiles);
             } else {
-                List<Entity> newpilesets = construct_pfp((ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0]);
+                List<Entity> newpilesets = construct_pfp((PFPNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0]);
                 if (newpilesets != null && newpilesets.Count>0) {
                     newpilepartitions.AddRange(newpilesets);
                 }
@@ -164,10 +164,10 @@ namespace LORRAVIA {
                     clearViewedGeometryList();
 
                     if (ViewOptions.SimpleRendering) {
-                        addInViewedGeometryList(construct_pfp_simple(PFPNode.PFPAppProps, (ParentOperation as PropertyApplicatorNode).SubEntityPieces[0],
+                        addInViewedGeometryList(construct_pfp_simple(PFPNode.PFPAppProps, (PFPNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces[0],
                                                                      PFPNode.StartLocations[0], _currentProperty, _projectViewContext?.ViewportLayout?.DefaultLayerName));
                     } else {
-                        addRangeInViewedGeometryList(construct_pfp((ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0]));
+                        addRangeInViewedGeometryList(construct_pfp((PFPNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0]));
                     }
                     if (CADContext.ViewportLayout != null) {
                         foreach (var vgo in ViewedGeometryList) {
@@ -184,7 +184,7 @@ namespace LORRAVIA {
                     if (PFPNode.PFPAppProps.AutoRemoveInExcavated && !ViewOptions.SimpleRendering && CADContext.ViewportLayout != null) {
                         removeEntitiesFromViewportLayout();
                         clearViewedGeometryList();
-                        addRangeInViewedGeometryList(construct_pfp((ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0]));
+                        addRangeInViewedGeometryList(construct_pfp((PFPNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces[0], PFPNode.StartLocations[0]));
                     }
                     updateViewedEntityVisibility();
                     break;
@@ -196,7 +196,7 @@ namespace LORRAVIA {
                     if (PFPNode.PFPAppProps.AutoRemoveInExcavated && !ViewOptions.SimpleRendering && CADContext.ViewportLayout != null) {
                         removeEntitiesFromViewportLayout();
                         clearViewedGeometryList();
-                        addRangeInViewedGeometryList(construct_pfp((ParentOperation as PropertyApplicatorNode).SubEntityPieces[0],
+                        addRangeInViewedGeometryList(construct_pfp((PFPNode.ParentOperation as PropertyApplicatorNode).SubEntityPieces[0],
                                                                            PFPNode.StartLocations[0]));
                         foreach (var vgo in ViewedGeometryList) {
                             if (vgo?.Entity != null) {
@@ -310,7 +310,7 @@ namespace LORRAVIA {
 
             if (PFPNode.PFPAppProps.AutoRemoveInExcavated) {
                 Segment3D pile_shaft_line = new Segment3D(location, location + pile_direction * pile_len);
-                BoundaryApplicationDuration pileduration = (ParentOperation as PropertyApplicatorNode).Duration;
+                BoundaryApplicationDuration pileduration = (PFPNode.ParentOperation as PropertyApplicatorNode).Duration;
                 // Each returned solid carries the stage at which it is excavated in EntityData,
                 // which is copied into _pfpPartitionRemoveStage at the same index as its mesh.
                 List<Solid> pile_sets = BoundaryApplicationUtilities.SplitLinearSupportWithExcavatedVolumes(pile_piece, pile_shaft_line,

@@ -112,6 +112,30 @@ namespace LORRAVIA
         }
 
         /// <summary>
+        /// Builds the contour range over the values of the point set's points (their CommonValue),
+        /// with CONTOUR_INTERVALS_COUNT intervals and its sample locations and colours. With no
+        /// points the range spans 0 to 0.
+        /// </summary>
+        private void setupContourRange(PWPPointSetData pwp_data)
+        {
+            var stats = new SummaryStatistics();
+            if (pwp_data?.points != null && pwp_data.points.Count > 0)
+            {
+                stats.data = pwp_data.points.Select(p => p.CommonValue).ToList();
+                stats.num_data = stats.data.Count;
+                stats.min = stats.data.Min();
+                stats.max = stats.data.Max();
+                stats.mean = stats.data.Average();
+                stats.stdv = Math.Sqrt(stats.data.Sum(v => (v - stats.mean) * (v - stats.mean)) / stats.num_data);
+            }
+
+            CRange = new ContourRange(stats.min, stats.max, stats, new ColourTable(ColourTable.BuiltInTable.ByHue));
+            CRange.IntervalCount = CONTOUR_INTERVALS_COUNT;
+            CRange.generateSampleLocations();
+            CRange.generateSampleColours();
+        }
+
+        /// <summary>
         /// Colour by value only when colour points are on; otherwise every point gets the point
         /// set's single colour.
         /// </summary>

@@ -48,7 +48,7 @@ namespace LORRAVIA
         /// </summary>
         private static bool CanSnapPiles(object parameter)
         {
-            if (!GetCommandParameterActiveObject<CADDocumentViewModel>(refresh: true, parameter, out var proj))
+            if (!GetCommandParameterActiveObject<CADDocumentViewModel>(true, parameter, out var proj))
                 return false;
 
             if (proj.Proj is CAD3DProject c3Dproj)
@@ -70,7 +70,7 @@ namespace LORRAVIA
         {
             // CanSnapPiles has already checked the parameter, so the result is not checked again
             // here.
-            GetCommandParameterActiveObject<CADDocumentViewModel>(refresh: false, parameter, out var doc);
+            GetCommandParameterActiveObject<CADDocumentViewModel>(false, parameter, out var doc);
 
             CAD3DProject proj = doc.Proj as CAD3DProject;
 
@@ -89,7 +89,7 @@ namespace LORRAVIA
             const string snapOperationText = "Snap Imported Piles";
             SnapPilesPreviewProvider previewProvider = new SnapPilesPreviewProvider();
             SnapLineSegmentsVM snapVM = new SnapLineSegmentsVM(proj, pileNodes.Cast<LineSegmentStructuralElementGeometryNode>(), concatExternalMesh,
-                /*snapWindowTitleText*/ snapOperationText, validateLineSegmentDirectionTriangleNormalOpposite: true, previewProvider, contextKind: LineSegmentSnapFeatureContext.Pile);
+                /*snapWindowTitleText*/ snapOperationText, validateDirectionVsNormal: true, previewProvider, snapFeatureContext: LineSegmentSnapFeatureContext.Pile);
             SnapLineSegmentStructuralElementsWindow dialog = new SnapLineSegmentStructuralElementsWindow() { DataContext = snapVM };
             // Any value other than "Idle" disables both commands until the Closed handler clears
             // it.
@@ -130,7 +130,7 @@ namespace LORRAVIA
 
         private static bool CanRemoveInvalidPiles(object parameter)
         {
-            if (!GetCommandParameterActiveObject<CADDocumentViewModel>(refresh: true, parameter, out var proj))
+            if (!GetCommandParameterActiveObject<CADDocumentViewModel>(true, parameter, out var proj))
                 return false;
 
             if (proj.Proj is CAD3DProject c3Dproj)
@@ -156,7 +156,7 @@ namespace LORRAVIA
         /// </summary>
         private void OnRemoveInvalidPiles(object parameter)
         {
-            GetCommandParameterActiveObject<CADDocumentViewModel>(refresh: false, parameter, out var doc);
+            GetCommandParameterActiveObject<CADDocumentViewModel>(false, parameter, out var doc);
 
             var proj = doc.Proj as CAD3DProject;
 

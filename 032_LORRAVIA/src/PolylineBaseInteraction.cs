@@ -94,7 +94,7 @@ namespace LORRAVIA
         {
             var out_of_view = false;
             if(vl != null) {
-                out_of_view = vl.IsMouseOverToolBar(pt) || vl.IsMouseOverViewCubeIcon(pt) || vl.is_hovering_over_any_dividers(pt);
+                out_of_view = vl.IsMouseOverToolBar(pt) || vl.IsMouseOverViewCubeIcon(pt) || Render.ViewportLayoutUIExtension.is_hovering_over_any_dividers(vl, pt);
             }
             return out_of_view;
         }

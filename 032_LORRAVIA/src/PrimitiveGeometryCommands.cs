@@ -983,8 +983,8 @@ namespace LORRAVIA
                 Project proj = viewModel.Proj;
                 CAD3DGraph geom_graph = (proj as ICAD3DProject).GeomGraph;
                 CADProjectViewContext proj_view = viewModel.CADProjectViewContext;
-                Guide guide = geom_graph.GeometryDisplayControl.Guide;
-                BaseViewportLayout vl = proj_view.ViewportLayout;
+                CADGuide guide = geom_graph.GeometryDisplayControl.Guide;
+                Render.BaseViewportLayout vl = proj_view.ViewportLayout;
 
                 // The bounding box is computed before any window opens so the initial plane is
                 // sized from the current selection or from the visible geometry.

@@ -364,7 +364,7 @@ namespace LORRAVIA
                 else
                 {
                     SolidColorBrush sBrush =
-                        App.Current.Resources["ProgramTextBoxColor"] as SolidColorBrush;
+                        System.Windows.Application.Current.Resources["ProgramTextBoxColor"] as SolidColorBrush;
                     if (sBrush != null)
                     {
                         this.radius.Background = sBrush;

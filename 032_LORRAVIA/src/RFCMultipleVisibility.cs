@@ -28,7 +28,7 @@ namespace LORRAVIA
         {
             var vm = ((DataControlBase)DataControl).DataContext as VisibilityViewModel;
             //Exits this if statement if the OperatingMode is Assign Properties
-            if (vm != null && vm.CADViewModel != null && vm.CADViewModel.CADProj != null && vm.CADViewModel.CADProj.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter != EntityFilterType.Properties)
+            if (vm != null && vm.CADViewModel != null && vm.CADViewModel.CADProj != null && vm.CADViewModel.CADProj.GeomGraph.GeometryDisplayControl.EntityLevelSelectionFilter != EntityLevel.HideModelNode)
             {
                 var clickedView = e.Source as TableView;
                 if (clickedView is not null)

@@ -139,7 +139,7 @@ namespace LORRAVIA
         /// </summary>
         public void SetupWindow()
         {
-            CADViewInteractionAttachments attachments = LORRAVIA.CADViewInteractionAttachmentSource.GetInteractionEvents(viewContext.CAD3DProject);
+            CADViewInteractionEvents attachments = LORRAVIA.CADViewInteractionAttachmentSource.GetInteractionEvents(viewContext.CAD3DProject);
             attachments.MouseMove += OnViewportMouseMove;
             viewContext.ViewportLayout.MouseDoubleClick += OnEyeshotViewportMouseDoubleClick;
 
@@ -172,7 +172,7 @@ namespace LORRAVIA
         /// </summary>
         public void EndWindow()
         {
-            CADViewInteractionAttachments attachments = LORRAVIA.CADViewInteractionAttachmentSource.GetInteractionEvents(viewContext.CAD3DProject);
+            CADViewInteractionEvents attachments = LORRAVIA.CADViewInteractionAttachmentSource.GetInteractionEvents(viewContext.CAD3DProject);
             attachments.MouseMove -= OnViewportMouseMove;
             viewContext.ViewportLayout.MouseDoubleClick -= OnEyeshotViewportMouseDoubleClick;
 

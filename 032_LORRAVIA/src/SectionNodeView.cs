@@ -152,7 +152,7 @@ namespace LORRAVIA
             _entUpperCuts.Clear();
             _entLowerCuts.Clear();
 
-            var siblSections = _sectionNode.GetSiblings(includeSelf:true);
+            var siblSections = _sectionNode.GetSiblings(includeMyself:true);
             if (siblSections != null)
             {
                 var curIndex = siblSections.IndexOf(_sectionNode);
@@ -371,7 +371,7 @@ namespace LORRAVIA
         protected override void OnGeometryNodePropertyChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
             if (args.PropertyName == nameof(GeometryNode.AppliedProperties) ||
-                args.PropertyName == nameof(SectionNode.SectionData))
+                args.PropertyName == "SectionData")
             {
                 // Changed properties or section data rebuild the block before the base class
                 // handles the event.

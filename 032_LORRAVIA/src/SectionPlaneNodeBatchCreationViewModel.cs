@@ -476,7 +476,7 @@ namespace LORRAVIA
 			model_viewport.CoordinateSystemIcon.Visible = true;
 			
 			GridLayout grid_layout = new GridLayout(2, 1);
-			grid_layout.set_item(0, 0);
+			grid_layout.set_item(0, 0, 0);
 			grid_layout.set_item(1, 1, 0);
 			
 			model_preview_viewport_layout.Layout = grid_layout;

@@ -1354,7 +1354,7 @@ namespace LORRAVIA
                             {
                                 SingleSectionData child = Activator.CreateInstance(childdata.GetType()) as SingleSectionData;
                                 child.copyProperties(childdata);
-                                SectionToolTreeItem newItem = new SectionToolSingleTreeItem(multiTreeItem, child);
+                                SectionToolSingleTreeItem newItem = new SectionToolSingleTreeItem(multiTreeItem, child);
                                 multiTreeItem.Children.Add(newItem);
                                 if (sectionData == selected)
                                 {

@@ -441,7 +441,7 @@ namespace LORRAVIA
                             poly.Vertices.Add(pt4);
                             poly.Vertices.Add(pt1);
 
-                            var lstOutlines = GetSectionCurves(Geometer.ProfileEntity(poly.DrawnPolyline), transformation,
+                            var lstOutlines = GetSectionCurves(Geometer.ProfileEntity(poly.DrawnPolyline, true), transformation,
                                                                sectionTolerance, out bool planeValid,
                                                                allowPlaneRepositioning);
                             valid &= planeValid;

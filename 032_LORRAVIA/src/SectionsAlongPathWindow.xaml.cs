@@ -228,7 +228,7 @@ namespace LORRAVIA
 
             SegmentLengths.Insert(
                 Math.Max(selectedIndex, isFlipped() ? 1 : 0),
-                new SegmentLength());
+                new SegmentLength(0));
 
             SegmentLengthsGrid.Items.Refresh();
             UpdateLastSegment();
@@ -242,7 +242,7 @@ namespace LORRAVIA
 
             SegmentLengths.Insert(
                 Math.Min(selectedIndex + 1, isFlipped() ? SegmentLengths.Count : SegmentLengths.Count - 1),
-                new SegmentLength());
+                new SegmentLength(0));
 
             SegmentLengthsGrid.Items.Refresh();
             UpdateLastSegment();

@@ -20,6 +20,25 @@ namespace LORRAVIA
 
         public List<List<ClusteredPoint>> allClusters = new List<List<ClusteredPoint>>();
 
+        /// <summary>
+        /// Extremes, mean, standard deviation and values of the node's data values (the W of each
+        /// filtered point); empty statistics when there are none.
+        /// </summary>
+        private SummaryStatistics initializeStatistics()
+        {
+            var stats = new SummaryStatistics();
+            var values = OrigNode?.getFilteredLocationsAndValues()?.Select(p => p.W).ToList();
+            if (values == null || values.Count == 0)
+                return stats;
+            stats.data = values;
+            stats.num_data = values.Count;
+            stats.min = values.Min();
+            stats.max = values.Max();
+            stats.mean = values.Average();
+            stats.stdv = Math.Sqrt(values.Sum(w => (w - stats.mean) * (w - stats.mean)) / values.Count);
+            return stats;
+        }
+
         public SeismicNodeView(SeismicDataNode sdn, StagedProjectViewContext stageContext, CADProjectViewContext cadContext, ILabelFactory labelFactory)
             : base(sdn, stageContext, cadContext, labelFactory, true)
         {

@@ -34,7 +34,7 @@ namespace LORRAVIA
             ds.Width = myImage.Width;
             ds.Height = myImage.Height;
             ds.Children.Add(myImage);
-            return images.convert(ds);
+            return (System.Drawing.Bitmap)images.convert(ds);
         }
     }
 }

@@ -69,7 +69,7 @@ namespace LORRAVIA
                 return;
             }
 
-            var viewModel = new ShrinkWrapWindowViewModel(initialAlpha, initialOffset);
+            var viewModel = new ShrinkWrapWindowViewModel(initialAlpha, initialOffset, null);
 
             viewModel.PreviewAction = () => UpdatePreviewAndShow(viewModel);
             

@@ -151,11 +151,11 @@ namespace LORRAVIA
                 }
                 // The dialog gets the global offset so that it can display and convert coordinates
                 // between local and global space.
-                PrimitiveBoxWindow win = new PrimitiveBoxWindow(Application.Current.MainWindow, cad_project.GeomGraph.GlobalOffset, is_edit, isSlopeLimitWindow: true, initial_params, project.GetApplicableRoles());
+                PrimitiveBoxWindow win = new PrimitiveBoxWindow(Application.Current.MainWindow, cad_project.GeomGraph.GlobalOffset, is_edit, meshMode: true, initial_params, project.GetApplicableRoles());
 
                 win.Title = (is_edit ? "Edit" : "Create") + " Search Limit Area";
                 win.alternativeHelpString = SEARCH_LIMIT_DIALOG;
-                BoxHelperCommands.BeginBoxResizing(win, modelLayerData, previewName, false, initial_params.Rotation, isShapeFile: true);
+                BoxHelperCommands.BeginBoxResizing(win, modelLayerData, previewName, false, initial_params.Rotation);
                 win.Closing += (object sender, System.ComponentModel.CancelEventArgs args) =>
                 {
                     PrimitiveBoxParameters newParams;
@@ -390,8 +390,9 @@ namespace LORRAVIA
                     // becomes its own undoable action, so a failure in one does not stop the rest.
                     for (int i = 0; i < win.SelectedEntities.Count; i++)
                     {
-                        // Limits taken from volumes are always created inverted.
-                        UndoableAction undoableAction = new AddSlopeLimitByEntityAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.SelectedEntities[i], inverted: true);
+                        // The selected entities are graph nodes, not temporary geometry, so the
+                        // limit is built on them directly.
+                        UndoableAction undoableAction = new AddSlopeLimitByEntityAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.SelectedEntities[i], isParentTempGeometry: false);
 
                         if (!proj.UndoRedoManager.DoAction(undoableAction))
                         {
@@ -441,7 +442,7 @@ namespace LORRAVIA
             // The starting data takes the default type (completely inside). The two numbers 0.0 and 100.00 and both flags are
             // passed as they stand.
             SlopeLimitData init_data = new SlopeLimitData("Slope Limit", SlopeLimitData.getSlopeLimitColor(SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE), SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE, 0.0, 100.00, false, false);
-            SlopeLimitSurfaceViewModel slViewModel = new SlopeLimitSurfaceViewModel(init_data, inverted: false) { Validate = validate };
+            SlopeLimitSurfaceViewModel slViewModel = new SlopeLimitSurfaceViewModel(init_data, edit_mode: false) { Validate = validate };
             var addSlopeLimitBySurfaceWindow = new AddSlopeLimitBySurfaceWindow(Application.Current.MainWindow, proj, entity_geometry, temporarySurfaces, current_limit, slViewModel);
             WorkspaceContext.AddModelessWindow(proj, addSlopeLimitBySurfaceWindow);
             addSlopeLimitBySurfaceWindow.Closing += (object sender, System.ComponentModel.CancelEventArgs args) =>
@@ -457,7 +458,7 @@ namespace LORRAVIA
                         {
                             if (slViewModel.sld.z_limits)
                             {
-                                UndoableAction undoableAction = new AddSlopeLimitByZLimitSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.userControlViewModel.SelectedSurfaces[i], temporary: false);
+                                UndoableAction undoableAction = new AddSlopeLimitByZLimitSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.userControlViewModel.SelectedSurfaces[i], isParentTempGeometry: false);
 
                                 if (!proj.UndoRedoManager.DoAction(undoableAction))
                                 {
@@ -466,7 +467,7 @@ namespace LORRAVIA
                             }
                             else
                             {
-                                UndoableAction undoableAction = new AddSlopeLimitBySurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.userControlViewModel.SelectedSurfaces[i], temporary: false);
+                                UndoableAction undoableAction = new AddSlopeLimitBySurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.userControlViewModel.SelectedSurfaces[i], isParentTempGeometry: false);
 
                                 if (!proj.UndoRedoManager.DoAction(undoableAction))
                                 {
@@ -476,7 +477,7 @@ namespace LORRAVIA
                         }
                         else
                         {
-                            UndoableAction undoableAction = new AddSlopeLimitByNonProjectionSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.userControlViewModel.SelectedSurfaces[i], temporary: false);
+                            UndoableAction undoableAction = new AddSlopeLimitByNonProjectionSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i], win.userControlViewModel.SelectedSurfaces[i], isParentTempGeometry: false);
 
                             if (!proj.UndoRedoManager.DoAction(undoableAction))
                             {
@@ -493,7 +494,7 @@ namespace LORRAVIA
                         {
                             if (slViewModel.sld.z_limits)
                             {
-                                UndoableAction undoableAction = new AddSlopeLimitByZLimitSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i + win.userControlViewModel.SelectedSurfaces.Count], win.userControlViewModel.SelectedTempSurfaces[i], temporary: true);
+                                UndoableAction undoableAction = new AddSlopeLimitByZLimitSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i + win.userControlViewModel.SelectedSurfaces.Count], win.userControlViewModel.SelectedTempSurfaces[i], isParentTempGeometry: true);
 
                                 if (!proj.UndoRedoManager.DoAction(undoableAction))
                                 {
@@ -502,7 +503,7 @@ namespace LORRAVIA
                             }
                             else
                             {
-                                UndoableAction undoableAction = new AddSlopeLimitBySurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i + win.userControlViewModel.SelectedSurfaces.Count], win.userControlViewModel.SelectedTempSurfaces[i], temporary: true);
+                                UndoableAction undoableAction = new AddSlopeLimitBySurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i + win.userControlViewModel.SelectedSurfaces.Count], win.userControlViewModel.SelectedTempSurfaces[i], isParentTempGeometry: true);
 
                                 if (!proj.UndoRedoManager.DoAction(undoableAction))
                                 {
@@ -512,7 +513,7 @@ namespace LORRAVIA
                         }
                         else
                         {
-                            UndoableAction undoableAction = new AddSlopeLimitByNonProjectionSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i + win.userControlViewModel.SelectedSurfaces.Count], win.userControlViewModel.SelectedTempSurfaces[i], temporary: true);
+                            UndoableAction undoableAction = new AddSlopeLimitByNonProjectionSurfaceAction(proj as IPropertyProject, proj.GeomGraph, win.SlopeLimitsData[i + win.userControlViewModel.SelectedSurfaces.Count], win.userControlViewModel.SelectedTempSurfaces[i], isParentTempGeometry: true);
 
                             if (!proj.UndoRedoManager.DoAction(undoableAction))
                             {

@@ -24,7 +24,7 @@ namespace LORRAVIA
             : base( node, context, labelFactory )
         {
             _node = node;
-            var clean_entity = SlopeLimitGeometryNode.construct_surface( node );
+            var clean_entity = SlopeLimitGeometryNode.construct_surface( node, false );
             setViewedGeometryEntity( clean_entity );
 
             node.PropertyChangedExtended += SlopeLimitNode_PropertyChangedExtended;

@@ -40,7 +40,7 @@ namespace LORRAVIA
             if (StressNode is StressGridBoxFieldPointNode boxStressNode)
             {
                 FieldPointsVisualizer = new StressGridBoxNodeVisualizer(CADContext, StressNode, this, defaultEntityColor,
-                    viewMode: ViewContext.CurrentViewMode?.Name == "Results");
+                    inResultsView: ViewContext.CurrentViewMode?.Name == "Results");
             }
             else
             {

@@ -338,7 +338,7 @@ namespace LORRAVIA
                     // Project file import is allowed only for Canary data.
                     importWindow.AllowPRJImport = fileType == DatapointImporter.PointCloudDataFileType.Canary;
                     importWindow.ShowDialog();
-                    if (importWindow.Result == CommonFormatImportWindowViewModel.DialogResults.OK)
+                    if (importWindow.Result == CommonFormatImportWindow.ImportResult.SUCCESS)
                     {
                         // Upon successful import, change the displayed title of the Surface by Location tool
                         set_title = Path.GetFileName(fileName) + " " + importWindow.BeginSelectedDate + " - " + importWindow.EndSelectedDate;

@@ -227,7 +227,7 @@ namespace LORRAVIA {
             
             Mesh result = null;
             try {
-                GeometrySimplify.simplify(gs, arr);
+                GeometrySimplify.simplify(gs, arr, null);
                 if (edge.FixedEntity != null && edge.FixedEntity is Mesh && edge.FixedEntity != edge.getOriginalGeometry()) {
                     result = edge.FixedEntity as Mesh;
                 }

@@ -9,6 +9,7 @@ using System.Drawing;
 using System.Windows;
 using devDept.Geometry;
 using libxl;
+using Exception = System.Exception;
 using Alphaleonis.Win32.Filesystem;
 using System.Windows.Controls;
 using DevExpress.Utils;

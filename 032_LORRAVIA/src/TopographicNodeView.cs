@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows;
@@ -177,6 +178,26 @@ namespace LORRAVIA
                 using (var cursor = new WaitCursor())
                     PushCurrentLablsToView();
             }
+        }
+
+        /// <summary>
+        /// Fits the contour range to the heights of the current mesh's vertices, so the colours run
+        /// from the surface's lowest to its highest point.
+        /// </summary>
+        void SetUpContour()
+        {
+            var stats = new SummaryStatistics();
+            if (_currentMesh?.Vertices != null && _currentMesh.Vertices.Length > 0)
+            {
+                stats.data = _currentMesh.Vertices.Select(v => v.Z).ToList();
+                stats.num_data = stats.data.Count;
+                stats.min = stats.data.Min();
+                stats.max = stats.data.Max();
+                stats.mean = stats.data.Average();
+                stats.stdv = Math.Sqrt(stats.data.Sum(z => (z - stats.mean) * (z - stats.mean)) / stats.num_data);
+            }
+
+            _contourRange?.updateStageRanges(stats.min, stats.max, stats, _contourRange.Units);
         }
 
         /// <summary>

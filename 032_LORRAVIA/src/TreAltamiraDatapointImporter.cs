@@ -5,6 +5,8 @@ using System.ComponentModel;
 using System.IO;
 using LORRAVIA.IO.Shapefiles.TreAltamira;
 using LORRAVIA.IO.Shapefiles;
+using ModelMaker = LORRAVIA.IO.Shapefiles.TreAltamira.ModelMaker;
+using LatLongModelMaker = LORRAVIA.IO.Shapefiles.TreAltamira.LatLongModelMaker;
 
 namespace LORRAVIA
 {

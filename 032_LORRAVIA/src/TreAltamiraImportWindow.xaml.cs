@@ -90,7 +90,7 @@ namespace LORRAVIA
         private void InitEyeshotView()
         {
             // Create model and assign to EyeshotViewer control
-            _ViewPortModel = new Model();
+            _ViewPortModel = new devDept.Eyeshot.Model();
             _ViewPortModel.Unlock("EYESHOT-LICENSE-KEY-PLACEHOLDER");
 
             _ViewPortModel.Rendered = new DisplayModeSettingsRendered(true, edgeColorMethodType.EntityColor, Color.Black, 1f, 2f, silhouettesDrawingType.Never, false, devDept.Graphics.shadowType.None);

@@ -1,4 +1,5 @@
 using CADViewerComProtocol;
+using LORRAVIA.CSVControls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +34,8 @@ namespace LORRAVIA
             CSVImporterConstructor window = new CSVImporterConstructor(file_name, 1, column_name);
             window.ValidationRules.Add(CSVImporterConstructor.DoubleOnlyRule);
             // A canceled import dialog leaves the existing points unchanged.
-            if (window.ShowDialog() == false)
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(window);
+            if (!window.DialogResult)
                 return;
 
             ReadCSVDataAsPoint3D import = new ReadCSVDataAsPoint3D(file_name, 100, int.MaxValue);

@@ -228,6 +228,42 @@ namespace LORRAVIA
             }
 
         }
+
+        /// <summary>
+        /// Draws the selected function's points, capacity against distance, in the chart's line
+        /// series. Before the chart exists (during construction) nothing is drawn.
+        /// </summary>
+        private void refreshPlot()
+        {
+            if (lineSeries == null)
+            {
+                return;
+            }
+
+            lineSeries.Points.Clear();
+            if (selectedFunction == null)
+            {
+                return;
+            }
+
+            foreach (UserDefSupportPoints point in selectedFunction.DataPoints)
+            {
+                lineSeries.Points.Add(new SeriesPoint(point.Distance, point.Capacity));
+            }
+        }
+
+        /// <summary>
+        /// The list may switch to another function only when the points of the one being left are
+        /// valid; otherwise the click is swallowed and the selection stays.
+        /// </summary>
+        private void OnSelectionChanging(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (selectedFunction != null &&
+                !GenericPlainPointsDataGridUserControlViewModel<UserDefSupportPoints>.CheckFunctionValidity(selectedFunction.DataPoints.ToList<UserDefSupportPoints>(), selectedFunction.Name))
+            {
+                e.Handled = true;
+            }
+        }
         #endregion
     }
 }

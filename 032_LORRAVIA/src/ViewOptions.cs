@@ -269,7 +269,7 @@ namespace LORRAVIA
                         GeometryNode geometryNode = initial_node_views.GeometryNode;
                         // "?." applies only to the geometry node; a non-null node still indexes
                         // AppliedImageTextures by stage, so the lookup itself must succeed.
-                        List<AppliedImageTexture> textures = geometryNode?.AppliedImageTextures[initial_node_views.StageContext.CurrentStage];
+                        List<TextureInfo> textures = geometryNode?.AppliedImageTextures[initial_node_views.StageContext.CurrentStage];
 
                         textureCheck = textures?.Count > 0;
                     }

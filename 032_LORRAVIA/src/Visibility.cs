@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using DevExpress.Mvvm.Native;
 
 using System.Windows;
 using System.Windows.Controls;
@@ -354,10 +353,9 @@ namespace LORRAVIA
                 // changes.
                 if(_selection_groups == null)
                 {
-                    _selection_groups = active_pieces.selection_group_ids
+                    _selection_groups = DevExpress.Mvvm.Native.EnumerableExtensions.ToObservableCollection(active_pieces.selection_group_ids
                         .Select(id => active_pieces.selection_group_by_id(id))
-                        .Select(group => new SelectionTreeViewModel(graph, group))
-                        .ToObservableCollection();
+                        .Select(group => new SelectionTreeViewModel(graph, group)));
                 }
 
                 return _selection_groups;

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Forms;
-using DatapointImporter;
+using static LORRAVIA.DatapointImporter;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using LORRAVIA.UserInterface;
@@ -24,7 +24,7 @@ namespace LORRAVIA {
 		private DateTime _beginSelectedDateTime;
 		private DateTime _endSelectedDate;
 		private DateTime _endSelectedDateTime;
-		private Model _ViewPortModel;
+		private devDept.Eyeshot.Model _ViewPortModel;
 		public ImportResult Result { get; private set; }
 		public List<DateTime> AllNonEmptyDates;
 		public DateTime BeginMinDate { get; set; }
@@ -223,7 +223,7 @@ namespace LORRAVIA {
 		}
 
 		private void InitEyeshotView() {
-			_ViewPortModel = new Model();
+			_ViewPortModel = new devDept.Eyeshot.Model();
 			_ViewPortModel.Unlock("EYESHOT-LICENSE-KEY-PLACEHOLDER");
 
 

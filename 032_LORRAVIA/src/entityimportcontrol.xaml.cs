@@ -31,6 +31,8 @@ using LORRAVIA.UserInterface;
 
 using Alphaleonis.Win32.Filesystem;
 using System.Diagnostics;
+using Render;
+using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 
 
 namespace LORRAVIA

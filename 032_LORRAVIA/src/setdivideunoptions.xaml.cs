@@ -1,3 +1,4 @@
+using CM2Util;
 using static CM2Util.VolumeSkin;
 using LORRAVIA;
 using LORRAVIA.GenericViewModel;
@@ -123,7 +124,7 @@ namespace LORRAVIA
         //Note: VisibilityVisibleIfTrue converter not working in this context
         public bool ShowMergeTolerance
         {
-            get { return IsAdvancedOptionsExpanded && PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.FixedValueForTIN; }
+            get { return IsAdvancedOptionsExpanded && PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.Custom; }
         }
 
         private void SettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
@@ -170,9 +171,9 @@ namespace LORRAVIA
             //Fast
             if (PSet.ISet.DiscardUnresolved == false && 
                 PSet.TSet.Strict == false && 
-                PSet.RSet.FP == RemeshSettings.FeaturePreservation.Point && 
+                PSet.RSet.FP == RemeshSettings.FeaturePreservation.Medium && 
                 PSet.VolumeCollapseTolerance == 1.0 &&
-                PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.ScaleForTIN)
+                PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.Low)
             {
                 return PartitionSettings.Quality.Default;
             }
@@ -180,9 +181,9 @@ namespace LORRAVIA
             //Balanced
             if (PSet.ISet.DiscardUnresolved == true &&
                 PSet.TSet.Strict == false &&
-                PSet.RSet.FP == RemeshSettings.FeaturePreservation.Line &&
+                PSet.RSet.FP == RemeshSettings.FeaturePreservation.Low &&
                 PSet.VolumeCollapseTolerance == 1.0 &&
-                PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.ScaleForTIN)
+                PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.Low)
             {
                 return PartitionSettings.Quality.Low;
             }
@@ -190,9 +191,9 @@ namespace LORRAVIA
             //High
             if (PSet.ISet.DiscardUnresolved == false &&
                 PSet.TSet.Strict == true &&
-                PSet.RSet.FP == RemeshSettings.FeaturePreservation.None &&
+                PSet.RSet.FP == RemeshSettings.FeaturePreservation.High &&
                 PSet.VolumeCollapseTolerance == 1.0 &&
-                PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.ScaleForTIN)
+                PSet.ISet.ToleranceOption == IntersectSettings.ToleranceOptions.Low)
             {
                 return PartitionSettings.Quality.High;
             }

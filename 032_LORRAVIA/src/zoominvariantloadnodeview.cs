@@ -178,7 +178,7 @@ namespace LORRAVIA
         protected virtual void ListenAppliedPropertyChanged(object sender, PropertyChangedExtendedEventArgs e)
         {
 
-            if (e.PropertyName == nameof(this.LoadNode.FlipOrientation))
+            if (e.PropertyName == nameof(LoadConditions.FlipOrientation))
             {
                 RemoveViewGeometry();
                 RebuildView();
@@ -186,7 +186,7 @@ namespace LORRAVIA
         }
         protected void ListenNodePropertyChanged(object sender, PropertyChangedExtendedEventArgs e)
         {
-            if (e.PropertyName == nameof(Node.ViewportLayout))
+            if (e.PropertyName == "ViewportLayout")
             {
                 RemoveViewGeometry();
                 RebuildView();

@@ -10,12 +10,17 @@ namespace IGLUtil
 {
     public abstract class WindingNumberBase : IGLBase
     {
+        /// <summary>
+        /// One bit a side, so a point can be marked with two sides at once (Outside | Inside),
+        /// which then matches neither.
+        /// </summary>
+        [Flags]
         public enum Side
         {
-            Inside,
-            Outside,
-            OnSurface,
-            Unknown
+            Inside = 1,
+            Outside = 2,
+            OnSurface = 4,
+            Unknown = 8
         }
 
         public enum Topology

@@ -51,7 +51,15 @@ namespace LORRAVIA
         [Description("Surface")]
         Surface,
         [Description("Wizard")]
-        Wizard
+        Wizard,
+        /// <summary>
+        /// The boundary condition goes on every static (or dynamic) boundary of the model, with no
+        /// shape selecting them.
+        /// </summary>
+        [Description("All Static Boundaries")]
+        applyToAllStaticBoundaries,
+        [Description("All Dynamic Boundaries")]
+        applyToAllDynamicBoundaries
     }
     public enum BCGeometryApplicationDirection
     {

@@ -902,35 +902,35 @@ namespace LORRAVIA {
 
             // Name and colour use a tri-state checkbox filter so they can be shown across several
             // selected items.
-            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.DYNAMIC_TRISTATECHECKBOX);
-            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.IS_COLOUR, eRFCPropertyTreeFilters.DYNAMIC_TRISTATECHECKBOX));
-            tree.AddNodeToRoot("BeamType", eRFCPropertyTreeFilters.EDITABLE);
+            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.DIALOG);
+            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.INFOVIEWER, eRFCPropertyTreeFilters.DIALOG));
+            tree.AddNodeToRoot("BeamType", eRFCPropertyTreeFilters.NONE);
 
-            tree.AddNodeToRoot("Modulus", eRFCPropertyTreeFilters.EDITABLE);
-            tree.AddNodeToRoot("PoissonRatio", eRFCPropertyTreeFilters.EDITABLE);
-            tree.AddNodeToRoot("IsPlasticMaterial", eRFCPropertyTreeFilters.EDITABLE);
+            tree.AddNodeToRoot("Modulus", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("PoissonRatio", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("IsPlasticMaterial", eRFCPropertyTreeFilters.NONE);
             if (this.IsPlasticMaterial) {
-                tree.AddNodeToRoot("PeakCompressiveStrength", eRFCPropertyTreeFilters.EDITABLE);
-                tree.AddNodeToRoot("ResidualCompressiveStrength", eRFCPropertyTreeFilters.EDITABLE);
-                tree.AddNodeToRoot("PeakTensileStrength", eRFCPropertyTreeFilters.EDITABLE);
-                tree.AddNodeToRoot("ResidualTensileStrength", eRFCPropertyTreeFilters.EDITABLE);
+                tree.AddNodeToRoot("PeakCompressiveStrength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ResidualCompressiveStrength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("PeakTensileStrength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("ResidualTensileStrength", eRFCPropertyTreeFilters.NONE);
             }
 
-            tree.AddNodeToRoot("StageProperties", eRFCPropertyTreeFilters.EDITABLE);
-            tree.AddNodeToRoot("Area", eRFCPropertyTreeFilters.EDITABLE);
-            tree.AddNodeToRoot("IMin", eRFCPropertyTreeFilters.EDITABLE);
-            tree.AddNodeToRoot("IMax", eRFCPropertyTreeFilters.EDITABLE);
-            tree.AddNodeToRoot("WeightInAnalysis", eRFCPropertyTreeFilters.EDITABLE);
+            tree.AddNodeToRoot("StageProperties", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("Area", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("IMin", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("IMax", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeToRoot("WeightInAnalysis", eRFCPropertyTreeFilters.NONE);
             if (this.WeightInAnalysis) {
-                tree.AddNodeToRoot("UnitWeight", eRFCPropertyTreeFilters.EDITABLE);
+                tree.AddNodeToRoot("UnitWeight", eRFCPropertyTreeFilters.NONE);
             }
 
-            tree.AddNodeToRoot("PreTensioning", eRFCPropertyTreeFilters.EDITABLE);
+            tree.AddNodeToRoot("PreTensioning", eRFCPropertyTreeFilters.NONE);
             if (this.PreTensioning) {
-                tree.AddNodeToRoot("PreTensioningForce", eRFCPropertyTreeFilters.EDITABLE);
+                tree.AddNodeToRoot("PreTensioningForce", eRFCPropertyTreeFilters.NONE);
             }
 
-            tree.AddNodeToRoot("ElementFormulation", eRFCPropertyTreeFilters.EDITABLE);
+            tree.AddNodeToRoot("ElementFormulation", eRFCPropertyTreeFilters.NONE);
 
             return tree;
         }

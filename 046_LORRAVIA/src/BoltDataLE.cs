@@ -540,10 +540,10 @@ namespace LORRAVIA
         {
             RFCPropertyTree toRet = new RFCPropertyTree(this);
 
-            toRet.AddNodeToRoot("Name", eRFCPropertyTreeFilters.HIDDEN);
-            toRet.AddNodeToRoot("Colour", new RFCPropertyFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.PROPERTIES, eRFCPropertyTreeFilters.HIDDEN }));
-            toRet.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.PROPERTIES);
-            toRet.AddNodeToRoot("ActiveApplication", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
+            toRet.AddNodeToRoot("Name", eRFCPropertyTreeFilters.DIALOG);
+            toRet.AddNodeToRoot("Colour", new RFCPropertyFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.INFOVIEWER, eRFCPropertyTreeFilters.DIALOG }));
+            toRet.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.INFOVIEWER);
+            toRet.AddNodeToRoot("ActiveApplication", eRFCPropertyTreeFilters.NONE);
             // If no bolt matches the active type, bolt is null and the next line throws.
             Bolt bolt = GetBoltByType(BoltType);
             toRet.AddSubTreeToRoot(bolt.buildGeneralTree(proj, false));
@@ -602,8 +602,8 @@ namespace LORRAVIA
         {
             RFCPropertyTree node = new RFCPropertyTree(this);
             Bolt bolt = GetBoltByType(BoltType);
-            int force_orientation_node = node.AddNodeToRoot("Force Application and Orientation", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
-            node.AddNodeAsChild(force_orientation_node, "ActiveApplication", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);  
+            int force_orientation_node = node.AddNodeToRoot("Force Application and Orientation", eRFCPropertyTreeFilters.NONE);
+            node.AddNodeAsChild(force_orientation_node, "ActiveApplication", eRFCPropertyTreeFilters.NONE);  
             // The ActiveApplication value decides which nodes the bolt's general tree includes.
             node.AddSubTreeToRoot(bolt.buildGeneralTree(proj, ActiveApplication));
             return node;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CM2Util;
 using EntityOperators;
-using static EyeshotExtension.EyeshotExt;
 using Misc = CM2Util.Misc;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
@@ -59,7 +58,7 @@ namespace LORRAVIA
                 return;
             // Any gradation other than GRADED falls back to one uniform element size used as both
             // min and max.
-            if (userSettings.MeshGradation == MeshGradation.GRADED)
+            if (userSettings.MeshGradation == MeshSettings.Gradation.GRADED)
             {
                 gradedSetting(br.BoundaryRemesherSettings,
                                 br.IPts,
@@ -499,7 +498,7 @@ namespace LORRAVIA
 
             bench.Start("Build RTree");
             
-            var rtree = pts.BuildTree();
+            var rtree = RTreeUtility.BuildTree(pts);
 
             bench.Stop();
 

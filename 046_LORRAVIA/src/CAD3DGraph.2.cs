@@ -73,7 +73,7 @@ namespace LORRAVIA
             var implicit_nodes = Nodes.OfType<GeometryNode>().Where(gn => gn.CleanEntity != null).Where(gn => !gn.IsImplicitlyLoaded && !gn.ForceLoadIntoMemory && !(gn is IFacePreservable)).ToArray();
             // Sub is cleared before the clean entity is cleared.
             Array.ForEach(implicit_nodes, gn => gn.Sub = null);
-            Array.ForEach(implicit_nodes, gn => gn.setCleanEntity(null, notify: false, internal_access: true));
+            Array.ForEach(implicit_nodes, gn => gn.setCleanEntity(null, clone: false, notifyOfChange: false));
         }
 
         public void fetch_nodes_in_memory()

@@ -1,4 +1,5 @@
 using EntityOperators.Map;
+using static EntityOperators.MeshUtility;
 using LORRAVIA.Bolts;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

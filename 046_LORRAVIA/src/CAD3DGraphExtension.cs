@@ -186,7 +186,7 @@ namespace LORRAVIA
         /// Null for null or empty input or a missing delegate; a node whose delegate returns null
         /// gets no entry.
         /// </summary>
-        public static KeyedHashset<Source, Destination> NodeToConnectedNodes<Source, Destination>(IEnumerable<Source> nodes, GetConnectedNodes<Source, Destination> del)
+        public static KeyedHashset<Source, Destination> NodeToConnectedNodes<Source, Destination>(this IEnumerable<Source> nodes, GetConnectedNodes<Source, Destination> del)
             where Source : CAD3DNode
             where Destination : CAD3DNode
         {
@@ -253,7 +253,7 @@ namespace LORRAVIA
         /// single call fails, but all pairs are still processed.
         /// </summary>
         public static bool UpdateConnection<Source, Destination>(
-            KeyedHashset<Source, Destination> s2d,
+            this KeyedHashset<Source, Destination> s2d,
             ConnectionDelegate<Source, Destination> del1,
             ConnectionDelegate<Destination, Source> del2
             )

@@ -20,7 +20,7 @@ namespace LORRAVIA
         /// </summary>
         Align3D a;
 
-        public DelaunayPlanar(IList<Point3D> outer, IList<IList<Point3D>> inners)
+        public DelaunayPlanar(IList<Point3D> outer, IList<IList<Point3D>> inners = null)
         {
             _outer = outer;
             _inners = inners;

@@ -6,7 +6,7 @@ namespace LORRAVIA
     /// <summary>
     /// DDCS Point structure
     /// </summary>
-    public class DepthDependentPoint:LORRAVIA.IO.CSV.IExportableClass,IXMLConvertible
+    public class DepthDependentPoint:IExportableClass,IXMLConvertible
     {
         /// <summary>
         /// Verical Stress Property
@@ -68,7 +68,7 @@ namespace LORRAVIA
         {
             // ToString uses the current culture; under a culture with comma decimals, each value
             // may contain commas that PrepareCSVLine has to handle.
-            sw.WriteLine(LORRAVIA.IO.CSV.CSVUtility.PrepareCSVLine(new string[] { VerticalStress.ToString(), ConnectionStrength.ToString() }));
+            sw.WriteLine(CSVFileExporter.PrepareCSVLine(new string[] { VerticalStress.ToString(), ConnectionStrength.ToString() }));
         }
 
         /// <summary>

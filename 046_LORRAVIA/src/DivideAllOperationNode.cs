@@ -241,9 +241,8 @@ namespace LORRAVIA
         public static bool FindSource(ColouredBoundaryMap map, CM2Util.Domain.Info di, out Dictionary<int, SourceGeomInfo> d2src, CM2Util.Misc.UpdateProgressCallBack pcb = null)
         {
             d2src = null;
-            // Calling pcb.Abort while pcb is null depends on that extension method accepting a
-            // null receiver.
-            if (pcb.Abort(0, "Assigning material properties to volume pieces...")) { return false; }
+            // Misc.Abort accepts a null pcb and then never aborts.
+            if (Misc.Abort(pcb, 0, "Assigning material properties to volume pieces...")) { return false; }
             if (map?.ESNs == null || map.ESNColrs == null || map.SplColrs == null || map.Colr2IGN == null || map.IGN2Mesh == null
                 || di?.D2Bs == null) { return false; }
 

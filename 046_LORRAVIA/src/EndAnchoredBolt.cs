@@ -223,16 +223,16 @@ namespace LORRAVIA
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree toRet = base.buildTree(proj);
-            toRet.AddNodeToRoot("ForceOrientation", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
+            toRet.AddNodeToRoot("ForceOrientation", eRFCPropertyTreeFilters.NONE);
             // The manufacturer node is shown only for a real value, not for empty or the "None"
             // marker.
             if (!string.IsNullOrWhiteSpace(ShortCommonType) && ShortCommonType != EMPTY_COMMON_TYPE)
             {
-                int manufacturer_summary_node = toRet.AddNodeToRoot("Selected Manufacturer", eRFCPropertyTreeFilters.PROPERTIES);
-                toRet.AddNodeAsChild(manufacturer_summary_node, "ShortCommonType", eRFCPropertyTreeFilters.PROPERTIES);
+                int manufacturer_summary_node = toRet.AddNodeToRoot("Selected Manufacturer", eRFCPropertyTreeFilters.INFOVIEWER);
+                toRet.AddNodeAsChild(manufacturer_summary_node, "ShortCommonType", eRFCPropertyTreeFilters.INFOVIEWER);
             }
-            int cap_summary_node = toRet.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
-            toRet.AddNodeAsChild(cap_summary_node, "AnchorCapacity", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
+            int cap_summary_node = toRet.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.NONE);
+            toRet.AddNodeAsChild(cap_summary_node, "AnchorCapacity", eRFCPropertyTreeFilters.NONE);
             return toRet;
         }
 
@@ -243,13 +243,13 @@ namespace LORRAVIA
         public override RFCPropertyTree buildGeneralTree(IStagedProject proj, bool active)
         {
             RFCPropertyTree node = base.buildGeneralTree(proj, active);
-            node.AddNodeToRoot("ForceOrientation", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
+            node.AddNodeToRoot("ForceOrientation", eRFCPropertyTreeFilters.NONE);
             if (!string.IsNullOrWhiteSpace(ShortCommonType) && ShortCommonType != EMPTY_COMMON_TYPE)
             {
-                node.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.PROPERTIES);
+                node.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.INFOVIEWER);
             }
-            int cap_node = node.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
-            node.AddNodeAsChild(cap_node, "AnchorCapacity", eRFCPropertyTreeFilters.FILTERABLE_PROPERTIES);
+            int cap_node = node.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.NONE);
+            node.AddNodeAsChild(cap_node, "AnchorCapacity", eRFCPropertyTreeFilters.NONE);
             return node;
         }
 

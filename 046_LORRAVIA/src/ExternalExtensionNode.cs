@@ -60,7 +60,7 @@ namespace LORRAVIA
                     return lgns != null && lgns.Count > 0;
                 }), _bw)) { return false; }
 
-            var nesn = new ExternalSplitNodeLight(nlm, uid, Extension.UID, Extension.Name, ext, Extension.Role, Extension.AppliedProperties.OrderedStageValues().ToArray());
+            var nesn = new ExternalSplitNodeLight(nlm, uid, Extension.UID, Extension.Name, ext, Extension.Role, Extension.AppliedProperties.OrderedStageValues().ToArray(), null, null, true, false);
 
             // A single leaf gets a looser volume tolerance (0.5) than several leaves (0.001).
             var gd = new GeometryDivider(_gpa, _bw) { DetermineROI = false, VolumeDeltaTolerance = lgns != null && lgns.Count == 1 ? 0.5 : 0.001 };

@@ -1,4 +1,6 @@
 using EntityOperators;
+using static EntityOperators.MeshUtility;
+using CMUtil;
 using Eyeshot = devDept.Eyeshot;
 using Entities = devDept.Eyeshot.Entities;
 using Geometry = devDept.Geometry;
@@ -84,12 +86,12 @@ namespace LORRAVIA
                 foreach (var mfi in mfis)
                 {
                     if (!map.Colr2FID.TryGetValue(mfi, out var uid_fid) ||
-                        !map.UID2IGN.TryGetValue(uid_fid.uid, out var ign)
+                        !map.UID2IGN.TryGetValue(uid_fid.Item1, out var ign)
                         )
                         continue;
 
                     // Pieces go into a hash set, so a face hit by many triangles appears once.
-                    pieces.Add(new EntityPiece(ign, EntityLevel.FACE, uid_fid.fid));
+                    pieces.Add(new EntityPiece(ign, EntityLevel.FACE, uid_fid.Item2));
                 }
             }
             return pieces.Any();

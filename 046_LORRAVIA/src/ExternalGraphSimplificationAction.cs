@@ -35,8 +35,8 @@ namespace LORRAVIA
             if (parents == null || parents.Count == 0) return false;
 
             // Both maps keep the cut connections, so Undo can reconnect exactly these pairs later.
-            _leaf2Op = leaves.NodeToConnectedNodes<GeometryNode, OperationNode>(getParentsOfLeafGeometries);
-            _source2Op = parents.NodeToConnectedNodes<GeometryNode, OperationNode>(getChildrenOfExternalSources);
+            _leaf2Op = leaves.NodeToConnectedNodes<GeometryNode, OperationNode>(getParentsOfLeafGeometries<GeometryNode, OperationNode>);
+            _source2Op = parents.NodeToConnectedNodes<GeometryNode, OperationNode>(getChildrenOfExternalSources<GeometryNode, OperationNode>);
             // Notifications stay suppressed while links are cut, so no update runs on a
             // half-detached graph; the matching End call always runs, even when a removal fails.
             _graph?.BeginTotalSuppression();

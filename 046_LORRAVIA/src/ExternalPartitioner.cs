@@ -75,7 +75,7 @@ namespace LORRAVIA
                     // Nodes below this operation are passed along with the new ones so they count
                     // as new or downstream when connecting.
                     var new_or_below_nodes = new_splines.Select(newn => newn as CAD3DNode).Concat(this.GetEnumerable());
-                    good = this.ConnectNodesToOperation(getParentNodes(exps).OfType<GeometryNode>().Distinct(), new_splines, new_or_below_nodes, GeomGraph.addNodesWritable, GeomGraph, createAnyway: true);
+                    good = this.ConnectNodesToOperation(getParentNodes(exps).OfType<GeometryNode>().Distinct(), new_splines, new_or_below_nodes, GeomGraph.addNodesWritable, GeomGraph, suppression: true);
                 }
                 // Marked as externally divided even when nothing was produced, so this runs
                 // whether or not the connect succeeded.

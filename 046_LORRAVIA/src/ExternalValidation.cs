@@ -3,6 +3,7 @@ using System.Linq;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using CM2Util;
+using EntityOperators;
 using Mesh3DInterop;
 
 namespace LORRAVIA

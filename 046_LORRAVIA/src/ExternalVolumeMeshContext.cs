@@ -141,7 +141,7 @@ namespace LORRAVIA
             CM2Util.Misc.Concat(externalVolumes.Select(ign => ign?.Sub?.Mesh?.Input), out var ts, out var vs);
             // Conformity is checked over all volumes together before the union, since the
             // conformal union depends on it.
-            if (!CM2Util.Geometer.CheckConformity(ts, vs, out _))
+            if (!Geometer.CheckConformity(ts, vs, out _))
             {
                 log = "Non-conformal input volumes";
                 return false;

@@ -29,7 +29,7 @@ namespace LORRAVIA
             {
                 // Only surface entities are meshed. A parent that cannot be meshed is skipped, and
                 // perform still returns true.
-                var mesh = Geometer.ConvertToMesh(surf.CleanEntity, meshOnlySurfaces: true);
+                var mesh = Geometer.ConvertToMesh(surf.CleanEntity);
                 if(mesh != null)
                 {
                     var bcs = Geometer.getBoundingCurves(mesh);

@@ -1,3 +1,4 @@
+using EntityOperators;
 using EntityOperators.Map;
 using System;
 using System.Collections.Generic;
@@ -89,7 +90,7 @@ namespace LORRAVIA
             // empty entry. Invalid values inside a kept set are still written.
             var fid2uidx = Fid2Uidx?.Where
             (
-                kv => !(IsInvalid(kv.Key) || kv.Value is null || !kv.Value.Any(value => !IsInvalid(value)))
+                kv => !(MeshUtility.IsInvalid(kv.Key) || kv.Value is null || !kv.Value.Any(value => !MeshUtility.IsInvalid(value)))
             );
             // Nothing is written here, not even a zero count, so the caller must know not to call
             // Read.
@@ -151,7 +152,7 @@ namespace LORRAVIA
         /// </summary>
         static void write((string uid, int uidx) id, SerialHierarchicalObjectElement shObject)
         {
-            if (IsInvalid(id) || shObject is null)
+            if (MeshUtility.IsInvalid(id) || shObject is null)
                 return;
 
             // A null uid cannot go through BinaryWriter.Write(string), so it is replaced by a
@@ -174,7 +175,7 @@ namespace LORRAVIA
             (
                 temp_str == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}"? id : (temp_str, temp_int)
             );
-            return !IsInvalid(id);
+            return !MeshUtility.IsInvalid(id);
         }
 
         #endregion
@@ -192,7 +193,7 @@ namespace LORRAVIA
 
             var fid2uidx = Fid2Uidx?.Where
             (
-                kv => !(IsInvalid(kv.Key) || kv.Value is null || !kv.Value.Any(value => !IsInvalid(value)))
+                kv => !(MeshUtility.IsInvalid(kv.Key) || kv.Value is null || !kv.Value.Any(value => !MeshUtility.IsInvalid(value)))
             );
             if (fid2uidx is null || !fid2uidx.Any())
             {
@@ -248,7 +249,7 @@ namespace LORRAVIA
                         values.Add(value);
                 // Entries with an invalid key or no valid values are dropped after reading, so the
                 // stream position is unaffected.
-                if (!IsInvalid(key) && values.Count != 0)
+                if (!MeshUtility.IsInvalid(key) && values.Count != 0)
                     Fid2Uidx.Add(key, values);
             }
             return true;

@@ -93,7 +93,7 @@ namespace LORRAVIA
 
                 var adjfids = uidxes.ConvertToFIDs(uid2ign);
                 if (!(adjfids is null))
-                    foreach (var adj in adjfids.Where(adj => !IsInvalid(adj)))
+                    foreach (var adj in adjfids.Where(adj => !MeshUtility.IsInvalid(adj)))
                         adjstack.Push(adj);
             }
             return ofids.Count > 0;
@@ -111,7 +111,7 @@ namespace LORRAVIA
             var opfids = new List<(string, int)>();
             // Reused as the out buffer of GetForward; it is read only right after a true return.
             IEnumerable<int> others = null;
-            foreach (var id in uidx.Where(id => !IsInvalid(id)))
+            foreach (var id in uidx.Where(id => !MeshUtility.IsInvalid(id)))
                 if (uid2ign.TryGetValue(id.Item1, out var temp) && !(temp?.Sub?.MTtoFace is null)
                     && temp.Sub.MTtoFace.GetForward(id.Item2, ref others))
                         opfids.AddRange(others.Select(f => (uid: id.Item1, uidx: f)));

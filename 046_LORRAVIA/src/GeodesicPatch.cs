@@ -77,7 +77,7 @@ namespace LORRAVIA
 
             // Duplicate input points are dropped first, so a point repeated to close a loop is
             // inserted only once.
-            RTreeUtility.BuildTree(pts, out var filtered_pts, filter_duplicates: true);
+            RTreeUtility.BuildTree(pts, out var filtered_pts, unique: true);
 
             var v2mtids = RTreeUtility.CoincidentMTsAtPoint(filtered_pts, _ftree, _pts, _mts, false, ImprintTolerance);
             var ninvalid = v2mtids.Where(v2mtid => v2mtid.Index == null || v2mtid.Index.Count == 0).Count();

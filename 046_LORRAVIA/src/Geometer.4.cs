@@ -931,7 +931,7 @@ namespace LORRAVIA
                 {
                     // Each crossing segment adds both of its endpoints, so Count / 2 is the number
                     // of crossing segments. BOTH means every segment crossed.
-                    intersectionTypePerPolyline.Add((intersectionPoints.Count / 2 == numseg - 1) ? ePolylinePolygonIntersectionType.POLYLINE_INTERSECTION_BOTH : ePolylinePolygonIntersectionType.POLYLINE_INTERSECTION_ONE);
+                    intersectionTypePerPolyline.Add((intersectionPoints.Count / 2 == numseg - 1) ? ePolylinePolygonIntersectionType.POLYLINE_INTERSECTION_TOTAL : ePolylinePolygonIntersectionType.POLYLINE_INTERSECTION_PARTIAL);
                     // endPoints gets an entry only for polylines that cross, so its indexes don't
                     // line up with intersectionTypePerPolyline.
                     endPoints.Add(intersectionPoints);

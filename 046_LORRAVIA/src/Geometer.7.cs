@@ -409,7 +409,7 @@ namespace LORRAVIA
             var triangleIndexTypeConv = allTriangles.Select(meshTriangle => new IndexTriangle(meshTriangle.V1, meshTriangle.V2, meshTriangle.V3)).ToArray();
             var pointPoint3Conv = allPoints.Select(meshPoint => new Point3D(meshPoint.X, meshPoint.Y, meshPoint.Z)).ToArray();
 
-            if (!Intersect.RunIGL(triangleIndexTypeConv, out List<IndexTriangle> mInters, pointPoint3Conv, out List<Point3D> p_m, allTriangleColours, out KeyedHashset<int, int> newMInterColour, null, false, false))
+            if (!CM2Util.Intersect.RunIGL(triangleIndexTypeConv, out List<IndexTriangle> mInters, pointPoint3Conv, out List<Point3D> p_m, allTriangleColours, out KeyedHashset<int, int> newMInterColour, null, false, false))
             {
                 return null;
             }
@@ -498,6 +498,8 @@ namespace LORRAVIA
             // Create the single merged mesh from the parts
             Mesh mergedMeshesTrianglesForIntersection = new Mesh(mergedMesh.Vertices,
                     mergedMesh.Triangles.SubSet(mergedMeshIntersectionTriangleIDs));
+            // The tree given to the split indexes the triangles of that subset.
+            var intersectionRTree = RTreeUtility.BuildTree(mergedMeshesTrianglesForIntersection.Triangles, mergedMeshesTrianglesForIntersection.Vertices);
 
 
             // Every task shares the same string as its lock. Each must receive the same instance
@@ -509,7 +511,7 @@ namespace LORRAVIA
             {
                 // Constructs the intersection section for this thread part i
                 Mesh constructedMesh = meshToCrop.GetIntersectionMeshTest(
-                mergedMeshesTrianglesForIntersection, mergedMeshRTree,
+                mergedMeshesTrianglesForIntersection, intersectionRTree,
                 localLockObject, numParts, i, out bool intersectionRemains);
 
                 // Not sure when this would happen
@@ -588,15 +590,19 @@ namespace LORRAVIA
             {
                 List<IndexTriangle> trianglesInsideMesh = new List<IndexTriangle>();
 
-                foreach (var tri in triangles)
+                // A triangle counts as inside when the winding number at its centroid puts the
+                // centroid inside the cutter. Triangles spanning a boundary are therefore judged by
+                // their centre alone. The centroids are queried in one run; the check is shared by
+                // the parallel tasks, so a run holds it.
+                Point3D[] centroids = triangles.Select(tri => tri.GeometricalCentroid(points)).ToArray();
+                List<int> insideIds;
+                lock (windingNumberCalculator)
                 {
-                    Point3D centroid = tri.GeometricalCentroid(points);
-                    // A centroid counts as inside only when some cell reports a winding number of
-                    // exactly 1.0. Triangles spanning a boundary are therefore judged by their
-                    // centre alone.
-                    if (windingNumberCalculator.Cells.Any(t => t.GetWindingNumber(centroid) == 1.0))
-                        trianglesInsideMesh.Add(tri);
+                    if (!windingNumberCalculator.QueryPointsOf(WindingNumberBase.Side.Inside, out insideIds, centroids))
+                        insideIds = null;
                 }
+                if (insideIds != null)
+                    trianglesInsideMesh.AddRange(insideIds.Select(id => triangles[id]));
 
                 // Returns null rather than an empty list when nothing is inside, which is why
                 // callers test for null.
@@ -608,14 +614,14 @@ namespace LORRAVIA
                 bool OverlapFilter(int index)
                 {
                     IndexTriangle triangle = mergedMesh.Triangles[index];
-                    if (triangle == null || mergedMesh.Vertices.NotValidIndex(triangle.V1, triangle.V2, triangle.V3))
+                    if (triangle == null || !mergedMesh.Vertices.IsValidIndex(triangle.V1, triangle.V2, triangle.V3))
                     {
                         return false;
                     }
 
-                    var thisTriangle = meshToCrop.Triangles[tvert.Index];
+                    var thisTriangle = tvert;
                     var thisPoint = meshToCrop.Vertices;
-                    if (thisTriangle == null || thisPoint.NotValidIndex(thisTriangle.V1, thisTriangle.V2, thisTriangle.V3))
+                    if (thisTriangle == null || !thisPoint.IsValidIndex(thisTriangle.V1, thisTriangle.V2, thisTriangle.V3))
                         return false;
 
 
@@ -625,7 +631,7 @@ namespace LORRAVIA
                         // The merged-mesh triangle is recorded so that only triangles actually
                         // crossed are passed to the split step. The set is written while the
                         // filter runs.
-                        mergedMeshIntersectionTriangleIDs.Add(triangle.Index);
+                        mergedMeshIntersectionTriangleIDs.Add(index);
                         return true;
                     }
 
@@ -635,7 +641,8 @@ namespace LORRAVIA
 
                 // The bounding box is swollen before the R-tree search so that triangles which
                 // only touch at the box edge are still tested exactly.
-                bool overlapFound = mergedMeshRTree.Search(tvert.BoundingBox.swell(), OverlapFilter) > 0;
+                var box = tvert == null ? null : RTreeUtility.GetRTreeRectangle(tvert, meshToCrop.Vertices);
+                bool overlapFound = box != null && mergedMeshRTree.Search(box.swell(), OverlapFilter) > 0;
 
                 return overlapFound;
             }
@@ -690,13 +697,15 @@ namespace LORRAVIA
 
             Mesh vol_mesh_for_intersection = new Mesh(vol.Vertices,
                     vol.Triangles.SubSet(unique_vol_mtids));
+            // The tree given to the split indexes the triangles of that subset.
+            var vol_intersection_tree = RTreeUtility.BuildTree(vol_mesh_for_intersection.Triangles, vol_mesh_for_intersection.Vertices);
 
             var localLockObject = "LockObject"; // For async read-write access
             var tasks = Enumerable.Range(0, num_parts).Select(i => Task.Factory.StartNew(() =>
             {
                 // Constructs the intersection section for this thread part i
                 Mesh constructedMesh = sur.GetIntersectionMeshTest(
-                vol_mesh_for_intersection, vol_tree,
+                vol_mesh_for_intersection, vol_intersection_tree,
                 localLockObject, num_parts, i, out bool intersectionRemains);
 
                 // A slice with nothing left to split contributes no mesh.
@@ -739,12 +748,17 @@ namespace LORRAVIA
             {
                 List<IndexTriangle> trianglesInsideVolume = new List<IndexTriangle>();
 
-                foreach (var tri in triangles)
+                // The centroids are queried in one run; the check is shared by the parallel tasks,
+                // so a run holds it.
+                Point3D[] centroids = triangles.Select(tri => tri.GeometricalCentroid(points)).ToArray();
+                List<int> insideIds;
+                lock (windingNumberCalculator)
                 {
-                    Point3D centroid = tri.GeometricalCentroid(points);
-                    if (windingNumberCalculator.Cells.Any(t => t.GetWindingNumber(centroid) == 1.0))
-                        trianglesInsideVolume.Add(tri);
+                    if (!windingNumberCalculator.QueryPointsOf(WindingNumberBase.Side.Inside, out insideIds, centroids))
+                        insideIds = null;
                 }
+                if (insideIds != null)
+                    trianglesInsideVolume.AddRange(insideIds.Select(id => triangles[id]));
 
                 return trianglesInsideVolume.Any() ? trianglesInsideVolume : null;
             }
@@ -754,14 +768,14 @@ namespace LORRAVIA
                 bool OverlapFilter(int index)
                 {
                     IndexTriangle triangle = vol.Triangles[index];
-                    if (triangle == null || vol.Vertices.NotValidIndex(triangle.V1, triangle.V2, triangle.V3))
+                    if (triangle == null || !vol.Vertices.IsValidIndex(triangle.V1, triangle.V2, triangle.V3))
                     {
                         return false;
                     }
 
-                    var thisTriangle = sur.Triangles[tvert.Index];
+                    var thisTriangle = tvert;
                     var thisPoint = sur.Vertices;
-                    if (thisTriangle == null || thisPoint.NotValidIndex(thisTriangle.V1, thisTriangle.V2, thisTriangle.V3))
+                    if (thisTriangle == null || !thisPoint.IsValidIndex(thisTriangle.V1, thisTriangle.V2, thisTriangle.V3))
                         return false;
 
                     if (LORRAVIAIntersection.triangle_and_triangle(triangle, vol.Vertices, thisTriangle, thisPoint,
@@ -769,7 +783,7 @@ namespace LORRAVIA
                     {
                         // Records which volume triangles the surface crosses, so the split works
                         // against that subset only.
-                        unique_vol_mtids.Add(triangle.Index);
+                        unique_vol_mtids.Add(index);
                         return true;
                     }
 
@@ -778,8 +792,162 @@ namespace LORRAVIA
 
                 // Reports whether any volume triangle within the swollen box truly intersects this
                 // surface triangle.
-                return vol_tree.Search(tvert.BoundingBox.swell(), OverlapFilter) > 0;
+                var box = tvert == null ? null : RTreeUtility.GetRTreeRectangle(tvert, sur.Vertices);
+                return box != null && vol_tree.Search(box.swell(), OverlapFilter) > 0;
             }
+        }
+
+        /// <summary>
+        /// Splits the triangles of one part of the mesh that meet the cutter along the lines where
+        /// they cross it. The triangles are taken in <paramref name="numParts"/> consecutive parts so
+        /// that parts can run in parallel; this does part <paramref name="part"/>.
+        /// </summary>
+        /// <param name="mesh">Mesh whose triangles are split</param>
+        /// <param name="cutter">Mesh the triangles are split against</param>
+        /// <param name="cutterTree">Tree of the cutter's triangles, by their index in the cutter</param>
+        /// <param name="lockObject">Object the parallel parts share; the split only reads the shared meshes and tree, so it takes no lock on it</param>
+        /// <param name="numParts">Number of parts the triangles are divided into</param>
+        /// <param name="part">The part to split, from 0</param>
+        /// <param name="intersectionRemains">Whether any triangle of the part meets the cutter</param>
+        /// <returns>The triangles of the part that meet the cutter, those that cross it replaced by
+        /// the pieces on either side of the crossing; null when none meets it.</returns>
+        public static Mesh GetIntersectionMeshTest(this Mesh mesh, Mesh cutter, RTree<int> cutterTree,
+            object lockObject, int numParts, int part, out bool intersectionRemains)
+        {
+            intersectionRemains = false;
+            if (mesh?.Triangles == null || mesh.Vertices == null || cutter?.Triangles == null || cutter.Vertices == null
+                || cutterTree == null || numParts < 1 || part < 0 || part >= numParts)
+                return null;
+
+            var triangles = mesh.Triangles;
+            var points = mesh.Vertices;
+            int first = (int)((long)triangles.Length * part / numParts);
+            int last = (int)((long)triangles.Length * (part + 1) / numParts);
+
+            var outPoints = new List<Point3D>();
+            var outTriangles = new List<IndexTriangle>();
+            var pointIds = new Dictionary<Point3D, int>();
+            int pointId(Point3D p)
+            {
+                if (!pointIds.TryGetValue(p, out int id))
+                {
+                    id = outPoints.Count;
+                    outPoints.Add(p);
+                    pointIds.Add(p, id);
+                }
+                return id;
+            }
+
+            for (int t = first; t < last; t++)
+            {
+                var tri = triangles[t];
+                if (tri == null || !points.IsValidIndex(tri.V1, tri.V2, tri.V3))
+                    continue;
+                var box = RTreeUtility.GetRTreeRectangle(tri, points);
+                if (box == null)
+                    continue;
+
+                bool meets = false;
+                var cuts = new List<(Point3D, Point3D)>();
+                foreach (int c in cutterTree.Intersects(box.swell()))
+                {
+                    var other = cutter.Triangles.IsValidIndex(c) ? cutter.Triangles[c] : null;
+                    if (other == null || !cutter.Vertices.IsValidIndex(other.V1, other.V2, other.V3))
+                        continue;
+                    if (!LORRAVIAIntersection.triangle_and_triangle(tri, points, other, cutter.Vertices,
+                        out var intersections, out var infinite_collinear))
+                        continue;
+                    meets = true;
+                    // Coplanar overlaps and single touching points do not divide the triangle.
+                    if (!infinite_collinear && intersections.Count == 2)
+                        cuts.Add((intersections[0], intersections[1]));
+                }
+                if (!meets)
+                    continue;
+                intersectionRemains = true;
+
+                var corners = new List<Point3D> { points[tri.V1], points[tri.V2], points[tri.V3] };
+                foreach (var polygon in SplitConvexPolygon(corners, cuts))
+                {
+                    // Each convex piece keeps the triangle's winding and is fanned from its first corner.
+                    for (int k = 1; k + 1 < polygon.Count; k++)
+                    {
+                        outTriangles.Add(new IndexTriangle(pointId(polygon[0]), pointId(polygon[k]), pointId(polygon[k + 1])));
+                    }
+                }
+            }
+
+            return outTriangles.Any() ? new Mesh(outPoints, outTriangles) : null;
+        }
+
+        /// <summary>
+        /// Splits a planar convex polygon by the lines through the given segments lying in its
+        /// plane. A piece is split only where the segment itself crosses it, so the pieces never
+        /// straddle a segment. The pieces keep the polygon's winding.
+        /// </summary>
+        private static List<List<Point3D>> SplitConvexPolygon(List<Point3D> polygon, IEnumerable<(Point3D, Point3D)> segments)
+        {
+            var pieces = new List<List<Point3D>> { polygon };
+            Vector3D normal = Vector3D.Cross(polygon[1] - polygon[0], polygon[2] - polygon[0]);
+            if (normal.IsZero)
+                return pieces;
+            normal.Normalize();
+
+            foreach (var (p, q) in segments)
+            {
+                Vector3D along = q - p;
+                double length = along.Length;
+                if (length <= 0)
+                    continue;
+                along.Normalize();
+                // The splitting plane holds the segment and the polygon's normal.
+                Vector3D side = Vector3D.Cross(along, normal);
+                double eps = 1e-9 * Math.Max(1.0, length);
+
+                var next = new List<List<Point3D>>(pieces.Count + 1);
+                foreach (var piece in pieces)
+                {
+                    var distances = piece.Select(v => Vector3D.Dot(side, v - p)).ToArray();
+                    if (!distances.Any(d => d > eps) || !distances.Any(d => d < -eps))
+                    {
+                        next.Add(piece);
+                        continue;
+                    }
+
+                    var front = new List<Point3D>();
+                    var back = new List<Point3D>();
+                    var crossings = new List<Point3D>();
+                    for (int i = 0; i < piece.Count; i++)
+                    {
+                        int j = (i + 1) % piece.Count;
+                        double di = distances[i], dj = distances[j];
+                        if (di >= -eps) front.Add(piece[i]);
+                        if (di <= eps) back.Add(piece[i]);
+                        if (Math.Abs(di) <= eps) crossings.Add(piece[i]);
+                        if ((di > eps && dj < -eps) || (di < -eps && dj > eps))
+                        {
+                            var x = piece[i] + (piece[j] - piece[i]) * (di / (di - dj));
+                            front.Add(x);
+                            back.Add(x);
+                            crossings.Add(x);
+                        }
+                    }
+
+                    // The chord the line cuts through the piece must overlap the segment itself.
+                    var along_chord = crossings.Select(x => Vector3D.Dot(along, x - p)).ToArray();
+                    bool crossesSegment = along_chord.Length >= 2
+                        && along_chord.Max() > eps && along_chord.Min() < length - eps;
+                    if (!crossesSegment || front.Count < 3 || back.Count < 3)
+                    {
+                        next.Add(piece);
+                        continue;
+                    }
+                    next.Add(front);
+                    next.Add(back);
+                }
+                pieces = next;
+            }
+            return pieces;
         }
 
         #endregion

@@ -294,7 +294,7 @@ namespace LORRAVIA {
                 // takes that case.
                 if ( Math.Abs ( full.X ) < 1e-12 || Math.Abs ( full.Y ) < 1e-12 || Math.Abs (full.Z) < 1e-12 ) {
                     //ok in this case we can't do the box thing because one of the directions is too small.
-                    return Custom.CreatePlanar(bmin,bmax, pln, scale);
+                    return Custom.CreatePlanar(bmin,bmax, pln, scale, true);
                 }
 
 
@@ -383,7 +383,7 @@ namespace LORRAVIA {
             return p;
         }
 
-        static protected bool isPointOnFace( EntityPiece face, Point3D p ) {
+        static private bool isPointOnFace( EntityPiece face, Point3D p ) {
             // The point must first lie on the plane fitted to the face's mesh. Only then is it
             // tested against the region, which is inside, or against a contour, which is the
             // boundary.
@@ -409,12 +409,12 @@ namespace LORRAVIA {
             return false;
         }
 
-        static protected bool isPointOnEdge( EntityPiece pc, Point3D p ) {
+        static private bool isPointOnEdge( EntityPiece pc, Point3D p ) {
             Point3D ret;
             return isPointOnEdge(pc,p,out ret);
         }
 
-        static protected bool isPointOnEdge( EntityPiece pc, Point3D p, out Point3D p_proj ) {
+        static private bool isPointOnEdge( EntityPiece pc, Point3D p, out Point3D p_proj ) {
             p_proj = new Point3D();
             if( pc == null )
                 return false;
@@ -484,7 +484,7 @@ namespace LORRAVIA {
             return retVal;
         }
         
-        static protected Point3D projectToFacePlane( EntityPiece face, Point3D p ) {
+        static private Point3D projectToFacePlane( EntityPiece face, Point3D p ) {
             var m = ConvertToMesh ( face.Entity, null, true, true );
             if ( m == null ) {
                 return null;

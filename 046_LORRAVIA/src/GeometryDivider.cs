@@ -21,7 +21,7 @@ namespace LORRAVIA
         protected Domain.Info _dinfo; // key id
         protected Dictionary<int, SourceGeomInfo> _d2src;
         protected Dictionary<int, ColouredMesh> _p2m;
-        protected Map.KeyedHashset<int, int> _d2cl;
+        protected KeyedHashset<int, int> _d2cl;
 
         public double VolumeDeltaTolerance { get; set; } = 0.001;
 
@@ -138,7 +138,7 @@ namespace LORRAVIA
             HashSet<int> selected_pivot_indices = null;
             if (!Boundary.Collapse(findPivotVolumes(pivot_params),
                                     DomainInfo,
-                                   ref _p2m, ref _d2cl, selected_pivot_indices))
+                                   out _p2m, out _d2cl, selected_pivot_indices))
             {
                 Log = "Error cleaning up small geometries";
                 return false;

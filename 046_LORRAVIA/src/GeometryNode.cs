@@ -804,7 +804,7 @@ namespace LORRAVIA
         /// <summary>
         /// Center of global entity - used as a default custom translation anchor.
         /// </summary>
-        [SearchablePropertyAttribute(hiddenFromExpression: false, hiddenFromFilter: true)]
+        [SearchablePropertyAttribute(isSearchableAsFinalProperty: false)]
         public Point3D Center
         {
             get

@@ -168,7 +168,7 @@ namespace LORRAVIA
                 return true;
             }
             // Meshes are grouped into connected components.
-            if (!CM2Util.Boundary.FindDisjoint(ms, out var msDict, out var comps, true))
+            if (!CM2Util.Boundary.FindDisjoint(ms, out var msDict, out List<List<int>> comps, true))
             {
                 Log = "Error perform conformity check";
                 return false;

@@ -13,6 +13,13 @@ namespace LORRAVIA
         CAD3DGraph _graph;
         IList<EntityToFix> _toFix;
 
+        public GeometryRepairAsyncAction(GeometrySettings geometrySettings, CAD3DGraph graph, IList<EntityToFix> toFix) : base("Repair Geometry")
+        {
+            _geometrySettings = geometrySettings;
+            _graph = graph;
+            _toFix = toFix;
+        }
+
         /// <inheritdoc/>
         public RFCBackgroundWorker Worker { get; set; }
 

@@ -25,7 +25,7 @@ namespace LORRAVIA
         SimplifySettings = new GeometrySimplifySettings();
         RepairSettings = new GeometryRepairSettings();
         RemeshSettings = new RemeshSettings();
-        IntersectSettings = new IntersectSettings();
+        IntersectSettings = new IntersectSettings(IntersectSettings.Mode.Once);
         VolumeMeshSettings = new TetraSettings();
 
         restoreDefaults();

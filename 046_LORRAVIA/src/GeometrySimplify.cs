@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
+using Geometry_Backend_Interop;
 
 namespace LORRAVIA
 {

@@ -436,12 +436,12 @@ namespace LORRAVIA
         public override void restoreDefaults(Units units)
         {
             base.restoreDefaults(units);
-            // The default stiffnesses are given in kPa and converted into the project's current
-            // units.
-            tensile_modulus = units.convert_stiffness(0.2, Unit.Stiffness.kPa);
+            // The default stiffnesses are given in MN/m and converted into the project's current
+            // units, rounded to 3 decimals.
+            tensile_modulus = units.convert_stiffness(0.2, 3);
             isPlastic = false;
-            tensile_strength_peak = units.convert_stiffness(0.01, Unit.Stiffness.kPa);
-            tensile_strength_residual = units.convert_stiffness(0.0, Unit.Stiffness.kPa);
+            tensile_strength_peak = units.convert_stiffness(0.01, 3);
+            tensile_strength_residual = units.convert_stiffness(0.0, 3);
             CommonType = "";
             _commonTypeTooltip = "";
             _shortDescription = "";

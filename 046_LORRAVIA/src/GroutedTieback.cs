@@ -50,7 +50,7 @@ namespace LORRAVIA {
         /************************************************************************/
 
 
-        public GroutedTieback(GroutedTieback other) : base() {
+        public GroutedTieback(Bolt other) : base() {
             // The base constructor runs before copyFrom, so every field is then overwritten from
             // the other object.
             copyFrom(other);
@@ -508,15 +508,15 @@ namespace LORRAVIA {
             // The manufacturer node is shown only when a real short type is set. A blank value or
             // EMPTY_COMMON_TYPE leaves it out.
             if (!string.IsNullOrWhiteSpace(ShortCommonType) && ShortCommonType != EMPTY_COMMON_TYPE) {
-                int manufacturerNodeID = tree.AddNodeToRoot("Selected Manufacturer", eRFCPropertyTreeFilters.TREE_VIEW);
-                tree.AddNodeAsChild(manufacturerNodeID, "ShortCommonType", eRFCPropertyTreeFilters.TREE_VIEW);
+                int manufacturerNodeID = tree.AddNodeToRoot("Selected Manufacturer", eRFCPropertyTreeFilters.INFOVIEWER);
+                tree.AddNodeAsChild(manufacturerNodeID, "ShortCommonType", eRFCPropertyTreeFilters.INFOVIEWER);
             }
 
             //BOND Length
             int lengthNodeID = tree.AddNodeToRoot("Bond Length");
             // The NotFilter on TREE_VIEW hides the flag in the tree view but keeps it in other
             // views.
-            tree.AddNodeAsChild(lengthNodeID, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.TREE_VIEW));
+            tree.AddNodeAsChild(lengthNodeID, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             // Only the active input is shown: the percent or the fixed length, never both. The
             // tree is built from the current flag, so it has to be rebuilt after
             // UsePercentOfLength changes. That property is marked ResettingProperty.
@@ -531,13 +531,13 @@ namespace LORRAVIA {
             tree.AddNodeAsChild(capacityNodeID, "PlateCapacity");
 
 
-            tree.AddNodeAsChild(lengthNodeID, "UseShearCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.TREE_VIEW));
+            tree.AddNodeAsChild(lengthNodeID, "UseShearCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             // ShearCapacity is listed only while its flag is on. The same holds for compression
             // below.
             if(UseShearCapacity) {
                 tree.AddNodeAsChild(capacityNodeID, "ShearCapacity");
             }
-            tree.AddNodeAsChild(lengthNodeID, "UseCompressionCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.TREE_VIEW));
+            tree.AddNodeAsChild(lengthNodeID, "UseCompressionCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             if(UseCompressionCapacity) {
                 tree.AddNodeAsChild(capacityNodeID, "CompressionCapacity");
             }
@@ -565,7 +565,7 @@ namespace LORRAVIA {
             // This uses the same rule as buildTree. The short type appears only when it is neither
             // blank nor EMPTY_COMMON_TYPE, and here it sits directly under the root.
             if (!string.IsNullOrWhiteSpace(ShortCommonType) && ShortCommonType != EMPTY_COMMON_TYPE) {
-                tree.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.TREE_VIEW);
+                tree.AddNodeToRoot("ShortCommonType", eRFCPropertyTreeFilters.INFOVIEWER);
             }
 
             //TENSILE
@@ -575,7 +575,7 @@ namespace LORRAVIA {
 
             // The section gets an empty filter when shear or compression is enabled. Otherwise it
             // is hidden from the tree view, as the toggle nodes are in buildTree.
-            int shearCompressionNodeID = tree.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? (RFCFilter)new RFCPropertyFilter(new eRFCPropertyTreeFilters[1]) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.TREE_VIEW));
+            int shearCompressionNodeID = tree.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? (RFCFilter)new RFCPropertyFilter(new eRFCPropertyTreeFilters[1]) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             tree.AddNodeAsChild(shearCompressionNodeID, "UseShearCapacity");
             if(UseShearCapacity) {
                 tree.AddNodeAsChild(shearCompressionNodeID, "ShearCapacity");
@@ -603,7 +603,7 @@ namespace LORRAVIA {
             int BondStrength_Node = tree.AddNodeToRoot("Bond Strength");
             tree.AddNodeAsChild(BondStrength_Node, "BondStrength");
             tree.AddNodeAsChild(BondStrength_Node, "MaterialDependent");
-            tree.AddNodeAsChild(BondStrength_Node, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.TREE_VIEW));
+            tree.AddNodeAsChild(BondStrength_Node, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
 
             // This mirrors the bond-length rule in buildTree. Only the input that GetBondLength
             // will actually use is listed.

@@ -196,7 +196,7 @@ namespace LORRAVIA
             RFCPropertyTree tree = buildBasicTree(proj);
             tree.AddNodeToRoot("ForceOrientation");
             int bondLength = tree.AddNodeToRoot("Bond Length");
-            tree.AddNodeAsChild(bondLength, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.GeneralTree));
+            tree.AddNodeAsChild(bondLength, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             // The panel is built from the current state, so switching UsePercentOfLength shows
             // either PercentOfLength or BondLength, never both, and the tree has to be rebuilt
             // after a change.
@@ -213,12 +213,12 @@ namespace LORRAVIA
             tree.AddNodeAsChild(capacity, "PlateCapacity");
             // The toggle sits under the bond length node while the value it reveals goes under
             // Capacity.
-            tree.AddNodeAsChild(bondLength, "UseShearCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.GeneralTree));
+            tree.AddNodeAsChild(bondLength, "UseShearCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             if (UseShearCapacity)
             {
                 tree.AddNodeAsChild(capacity, "ShearCapacity");
             }
-            tree.AddNodeAsChild(bondLength, "UseCompressionCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.GeneralTree));
+            tree.AddNodeAsChild(bondLength, "UseCompressionCapacity", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             if (UseCompressionCapacity)
             {
                 tree.AddNodeAsChild(capacity, "CompressionCapacity");
@@ -246,7 +246,7 @@ namespace LORRAVIA
             tree.AddNodeAsChild(shearStrength, "Adhesion");
             tree.AddNodeAsChild(shearStrength, "FrictionAngle");
             tree.AddNodeAsChild(shearStrength, "GroutDiameter");
-            tree.AddNodeAsChild(shearStrength, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.GeneralTree));
+            tree.AddNodeAsChild(shearStrength, "UsePercentOfLength", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             if (UsePercentOfLength)
             {
                 tree.AddNodeAsChild(shearStrength, "PercentOfLength");

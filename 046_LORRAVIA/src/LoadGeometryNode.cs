@@ -102,7 +102,7 @@ namespace LORRAVIA
             bool shouldFlip = load_property.FlipOrientation;
             // For Normal orientation the flag has the opposite meaning: an unticked flag negates
             // the normal, so the default load points against it, into the surface.
-            if (load_property.OrientationType == BCDirectionType.Normal)
+            if (load_property.OrientationType == LoadConditions.LoadOrientationType.NORMAL)
             {
                 shouldFlip = !load_property.FlipOrientation;
             }

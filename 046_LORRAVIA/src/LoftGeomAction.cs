@@ -7,6 +7,22 @@ namespace LORRAVIA
 	/// </summary>
 	public class LoftGeomAction : UndoableAction
 	{
+		/// <summary>
+		/// Lofts through the curves in list order with the given degree; cap0 and cap1 close the
+		/// first and last ends. The new node takes the role.
+		/// </summary>
+		public LoftGeomAction(CAD3DGraph graph, IList<ObservableIndexedGeometryNode> toLoft, int degree, bool cap0, bool cap1, string role) :
+			base("Loft Geometry")
+		{
+			_graph = graph;
+			_toLoft = toLoft;
+			_degree = degree;
+			_cap0 = cap0;
+			_cap1 = cap1;
+			_role = role;
+			graph.SetAffectsFlagsForCommonActions(this);
+		}
+
 		public override bool Do()
 		{
 			bool retVal = false;

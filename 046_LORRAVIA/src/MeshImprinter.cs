@@ -43,9 +43,9 @@ public class MeshImprinter
         for (int i = 0; i < host_t.Count; i++)
             _etcher_to_host.Add(i, i);
 
-        var intersection_settings = new CM2Util.IntersectSettings(CM2Util.IntersectSettings.Mode.All)
+        var intersection_settings = new CM2Util.IntersectSettings(CM2Util.IntersectSettings.Mode.Once)
         {
-            ToleranceOption = CM2Util.IntersectSettings.ToleranceOptions.AbsDouble,
+            ToleranceOption = CM2Util.IntersectSettings.ToleranceOptions.Custom,
             Tol = tol
         };
 
@@ -54,9 +54,9 @@ public class MeshImprinter
         int intersect_count1 = 0, intersect_count2 = 0;
 
         if (!CM2Util.Intersect.Run(
-                host_t, ref host_t,
-                host_v, ref host_v, _etcher_to_host, ref tmpEtcherTrisAndVerts,
-                intersection_settings, ref intersect_info, ref intersect_count1, ref intersect_count2, null, false))
+                host_t, out host_t,
+                host_v, out host_v, _etcher_to_host, out tmpEtcherTrisAndVerts,
+                intersection_settings, out intersect_info, out intersect_count1, out intersect_count2, null, false))
         {
             throw new InvalidOperationException("Error intersecting the meshes");
         }
@@ -77,7 +77,7 @@ public class MeshImprinter
 
         // Vertices only used by etcher pieces are dropped and indices renumbered.
         if (!Filter.FilterOutUnusedVertices(
-                resultant_t, host_v, out resultant_t, out var used_vertices))
+                resultant_t, host_v, out resultant_t, out var used_vertices, out _))
         {
             throw new InvalidOperationException("Error filtering out unused vertices");
         }

@@ -1842,7 +1842,7 @@ namespace LORRAVIA
                 // The compressed bytes are cut into chunks of 500,000,000 bytes, and only five
                 // columns exist. For example, 1.2 GB fills three parts, and anything past 2.5 GB
                 // is lost.
-                var splits = GeneralLib.IEnumerableExtensions.Split(LZ4.LZ4Codec.Wrap(byte_parser.ToBytes(), 0, int.MaxValue),
+                var splits = GeneralLib.EnumerableExtension.Split(LZ4.LZ4Codec.Wrap(byte_parser.ToBytes(), 0, int.MaxValue),
                                                                     500000000).ToArray();
                 var empty = new byte[] { };
 

@@ -438,8 +438,8 @@ namespace LORRAVIA
         public virtual void OnUndoRedoSync(object sender, PropertyChangedExtendedEventArgs args)
         {
             PreviewTemporaryGeometryAction tempGeomAction = args.NewValue as PreviewTemporaryGeometryAction;
-            if (args is PropertyChangedExtendedEventArgs && (args.PropertyName == nameof(UiGeometryFeature.UndoAction)
-                              || args.PropertyName == nameof(UiGeometryFeature.DoAction)))
+            if (args is PropertyChangedExtendedEventArgs && (args.PropertyName == "UndoAction"
+                              || args.PropertyName == "DoAction"))
             {
                 // The polyline is rebuilt wholly from the action's UI data; any List<Point3D>
                 // entries found are appended in order.

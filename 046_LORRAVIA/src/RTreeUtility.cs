@@ -19,7 +19,7 @@ namespace LORRAVIA
     /// and overlap queries against them; every box is padded by a tolerance so that touching or
     /// flat geometry still intersects.
     /// </summary>
-    public class RTreeUtility
+    public static class RTreeUtility
     {
         public const double POINT_DISTANCE = 1e-06;
         private const string find_point_error_msg = "pt(s) not found";
@@ -44,7 +44,7 @@ namespace LORRAVIA
         /// Returns null for a null list; otherwise pads the bounding box of the points by tol so
         /// that a flat triangle still has volume.
         /// </summary>
-        public static RTree.Rectangle PointsToRect(IList<Point3D> pts, double tol = POINT_DISTANCE)
+        public static RTree.Rectangle PointsToRect(this IList<Point3D> pts, double tol = POINT_DISTANCE)
         {
             RTree.Rectangle RectPts = null;
 

@@ -85,7 +85,7 @@ namespace LORRAVIA
         public override void OnGraphGlobalOffsetChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
             base.OnGraphGlobalOffsetChanged(sender, args);
-            if(args.PropertyName == nameof(GlobalOffset))
+            if(args.PropertyName == nameof(CAD3DGraph.GlobalOffset))
                 DataModifiedByOffsetChange?.Invoke();
         }
 

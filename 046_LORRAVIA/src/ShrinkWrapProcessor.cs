@@ -682,7 +682,7 @@ namespace LORRAVIA
             nodes =
                 Enumerable.Range(0, Triangles.Count)
                     .Where(triangle_index => Geometer.NotSurface(mesh, triangle_index, AngleTolerance)).ToList();
-            EntityOperators.Map.RemovableKeyedList<(int, int), int> vert_tris = null;
+            EntityOperators.Map.KeyedList<(int, int), int> vert_tris = null;
 
             return EntityOperators.MeshUtility.Tri.TriangleConnections(Triangles, out vert_tris, out edges, nodes);
         }

@@ -406,7 +406,7 @@ namespace LORRAVIA
             var toFixTris = insideTris.Select(ti => toOperateOn.Triangles[ti]).ToList();
 
             var partSettings = new CM2Util.VolumeSkin.PartitionSettings(CM2Util.VolumeSkin.PartitionSettings.Quality.NORMAL, settings.IntersectSettings, settings.RemeshSettings, settings.VolumeMeshSettings, verbose: false);
-            partSettings.ISet.ToleranceOption = IntersectSettings.ToleranceOptions.ABSOLUTE;
+            partSettings.ISet.ToleranceOption = IntersectSettings.ToleranceOptions.Custom;
             // For example, a relative tolerance of 0.001 on a domain size of 100 gives an absolute
             // intersect tolerance of 0.3.
             partSettings.ISet.Tol = 3.0 * settings.RepairSettings.RelativeRemeshTolerance * domainSize;

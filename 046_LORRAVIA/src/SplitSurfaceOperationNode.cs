@@ -73,7 +73,7 @@ namespace LORRAVIA
                 {
                     var name = string.IsNullOrEmpty(gn1.Name) ? "" : gn1.Name;
                     // Progress is the share of processed meshes, e.g. 2 of 8 gives 25.
-                    if (pcb.Abort((int)(res * 100.0 / Geoms.Count), "Split " + name))
+                    if (Misc.Abort(pcb, (int)(res * 100.0 / Geoms.Count), "Split " + name))
                     {
                         return false;
                     }

@@ -2005,7 +2005,7 @@ namespace LORRAVIA
                             // head of the pile is floating, then these connections do nothing (physically) to restrain it.
                             // Any pile can have a head attachment to pile caps (and so on), so we add it anyway.
                             if ((ptNum == 0) &&
-                                (prop.Connection != PileForepoleConnectionType.NONE))
+                                (prop.Connection != ConnectionType.FREE))
                             {
                                 // we only check a connection at the head of the pile
                                 var linerUID = NoLinerUID;
@@ -2325,7 +2325,7 @@ namespace LORRAVIA
             {
                 var prop = (pgn.ParentOperation as PFPOperationNode).AppliedProperty as PFPData;
                 var duration = (pgn.ParentOperation as PFPOperationNode).Duration;
-                if (prop.Connection == PileForepoleConnectionType.NONE)
+                if (prop.Connection == ConnectionType.FREE)
                 {
                     return;
                 }

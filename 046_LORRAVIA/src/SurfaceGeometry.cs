@@ -180,7 +180,7 @@ namespace LORRAVIA
                 if (use_face_area_heuristic)
                 {
                     // Find all the veritices that form found_fid
-                    foreach (int t_rep_new in se.MTtoFace.GetReverse(found_fid))
+                    foreach (int t_rep_new in se.MTtoFace.Reverse[found_fid])
                     {
                         Geom.IndexTriangle m_t = se.Mesh.Ts[t_rep_new];
                         Geom.Point3D v_c0 = se.Mesh.Vs[m_t.V1];
@@ -194,7 +194,7 @@ namespace LORRAVIA
                         }
                     }
                 }
-                else se.MTtoFace.GetReverse(found_fid, out t_rep);
+                else se.MTtoFace.GetReverse(found_fid, ref t_rep);
                 
                 if (t_rep != -1)
                 {

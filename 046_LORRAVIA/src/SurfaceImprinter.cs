@@ -73,9 +73,9 @@ namespace LORRAVIA
             edges = null;
 
             {
-                var settings = new IntersectSettings(IntersectSettings.Mode.I)
+                var settings = new IntersectSettings(IntersectSettings.Mode.Once)
                 {
-                    ToleranceOption = IntersectSettings.ToleranceOptions.Other,
+                    ToleranceOption = IntersectSettings.ToleranceOptions.Custom,
                     Tol = 1e-12
                 };
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
+using EntityOperators;
 
 namespace LORRAVIA
 {

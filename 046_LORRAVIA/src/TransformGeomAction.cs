@@ -19,6 +19,21 @@ namespace LORRAVIA
 
         private IEnumerable<IApplyTransformationView> _viewsToUpdate;
 
+        /// <summary>
+        /// Transforms the listed nodes; the given views are told after each change.
+        /// </summary>
+        public TransformGeomAction(CAD3DGraph graph, devDept.Geometry.Transformation transformation, IList<ObservableIndexedGeometryNode> toTransform,
+            TransformationParameters parameters, IEnumerable<IApplyTransformationView> viewsToUpdate = null) :
+            base("Transform " + (toTransform.Count == 1 ? toTransform[0].Node.Name : toTransform.Count.ToString() + " pieces"))
+        {
+            _graph = graph;
+            _transformation = transformation;
+            _toTransform = toTransform;
+            _params = parameters;
+            _viewsToUpdate = viewsToUpdate;
+            graph.SetAffectsFlagsForCommonActions(this);
+        }
+
         public override bool Do()
         {
             bool success = false;

@@ -230,52 +230,52 @@ namespace LORRAVIA
             // annotation types. No settings object is passed, so no defaults are copied in. The
             // typed annotation getters index this dictionary directly and would throw for any type
             // left out here.
-            eAnnotationType type = eAnnotationType.TEXTBOX;
+            eAnnotationType type = eAnnotationType.ANNOTATION_TEXT_BOX;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.IMAGE;
+            type = eAnnotationType.ANNOTATION_IMAGE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.AXES;
+            type = eAnnotationType.ANNOTATION_AXES;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.ARROW;
+            type = eAnnotationType.ANNOTATION_ARROW;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.POLYGON;
+            type = eAnnotationType.ANNOTATION_POLYGON;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.POLYLINE;
+            type = eAnnotationType.ANNOTATION_POLYLINE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.LINE;
+            type = eAnnotationType.ANNOTATION_LINE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.CIRCLE;
+            type = eAnnotationType.ANNOTATION_CIRCLE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.RECT;
+            type = eAnnotationType.ANNOTATION_RECTANGLE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.MEASURE;
+            type = eAnnotationType.ANNOTATION_MEASURE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.DIMLENGTH;
+            type = eAnnotationType.ANNOTATION_DIM_LENGTH;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.DIMX;
+            type = eAnnotationType.ANNOTATION_DIM_X;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.DIMY;
+            type = eAnnotationType.ANNOTATION_DIM_Y;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.DIMRATIO;
+            type = eAnnotationType.ANNOTATION_DIM_RATIO;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.DIMANGLE;
+            type = eAnnotationType.ANNOTATION_DIM_ANGLE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
 
-            type = eAnnotationType.PROPERTY_TABLE;
+            type = eAnnotationType.ANNOTATION_PROPERTYTABLE;
             setAnnotationDS(type, getAnnotationDisplaySettings(type));
         }
         /// <summary>
@@ -304,52 +304,52 @@ namespace LORRAVIA
             // gives null.
             switch (annotationType)
             {
-                case eAnnotationType.ARROW:
+                case eAnnotationType.ANNOTATION_ARROW:
                     ads = new AnnotationArrowDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.TEXTBOX:
+                case eAnnotationType.ANNOTATION_TEXT_BOX:
                     ads = new AnnotationTextBoxDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.AXES:
+                case eAnnotationType.ANNOTATION_AXES:
                     ads = new AnnotationAxesDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.IMAGE:
+                case eAnnotationType.ANNOTATION_IMAGE:
                     ads = new AnnotationImageDisplaySettings(annotationType); ;
                     break;
-                case eAnnotationType.POLYLINE:
+                case eAnnotationType.ANNOTATION_POLYLINE:
                     ads = new AnnotationPolylineDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.POLYGON:
+                case eAnnotationType.ANNOTATION_POLYGON:
                     ads = new AnnotationFillablePolyDisplaySetttings(annotationType);
                     break;
-                case eAnnotationType.DIMLENGTH:
+                case eAnnotationType.ANNOTATION_DIM_LENGTH:
                     ads = new AnnotationDimLengthDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.DIMX:
+                case eAnnotationType.ANNOTATION_DIM_X:
                     ads = new AnnotationDimLengthDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.DIMY:
+                case eAnnotationType.ANNOTATION_DIM_Y:
                     ads = new AnnotationDimLengthDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.DIMANGLE:
+                case eAnnotationType.ANNOTATION_DIM_ANGLE:
                     ads = new AnnotationDimAngleDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.DIMRATIO:
+                case eAnnotationType.ANNOTATION_DIM_RATIO:
                     ads = new AnnotationDimRatioDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.LINE:
+                case eAnnotationType.ANNOTATION_LINE:
                     ads = new AnnotationLineDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.MEASURE:
+                case eAnnotationType.ANNOTATION_MEASURE:
                     ads = new AnnotationMeasureDisplaySettings(annotationType);
                     break;
-                case eAnnotationType.RECT:
+                case eAnnotationType.ANNOTATION_RECTANGLE:
                     ads = new AnnotationFillablePolyDisplaySetttings(annotationType);
                     break;
-                case eAnnotationType.CIRCLE:
+                case eAnnotationType.ANNOTATION_CIRCLE:
                     ads = new AnnotationFillablePolyDisplaySetttings(annotationType);
                     break;
-                case eAnnotationType.PROPERTY_TABLE:
+                case eAnnotationType.ANNOTATION_PROPERTYTABLE:
                     ads = new AnnotationPropertyTableDisplaySettings(annotationType);
                     break;
             }
@@ -370,7 +370,7 @@ namespace LORRAVIA
             {
                 // Every stored annotation is switched to dark-mode colours or light-mode colours
                 // to match the current theme.
-                kvp.Value.themed_colors = ThemeControl.IsDarkMode();
+                kvp.Value.set_themed_colors(ThemeControl.IsDarkMode());
             }
         }
 
@@ -447,7 +447,7 @@ namespace LORRAVIA
             {
                 if (ds is AnnotationDisplaySettings ads)
                 {
-                    ads.themed_colors = ThemeControl.IsDarkMode();
+                    ads.set_themed_colors(ThemeControl.IsDarkMode());
                 }
             }
         }
@@ -467,7 +467,11 @@ namespace LORRAVIA
             // neither read nor written.
             if (!(Application.Current is RFCApp app))
                 return;
-            HasDefaultsExtension.io_defaults(read, proj, this, DEFAULTS_FILENAME, app.get_app_string(eRFC_AppStrings.DEFAULTS_DIRECTORY_NAME));
+            DefaultsFileIO defaultsFile = new DefaultsFileIO(app.get_app_string(eRFC_AppStrings.DEFAULTS_DIRECTORY_NAME));
+            if (read)
+                defaultsFile.ReadDefaults(proj, this);
+            else
+                defaultsFile.WriteDefaults(proj, this);
         }
         #region getters
         /// <summary>
@@ -823,7 +827,7 @@ namespace LORRAVIA
         {
             // Indexing throws KeyNotFoundException if the type is missing. The as cast gives null
             // if the stored object is of another class.
-            get => annotationDSLookup[eAnnotationType.TEXTBOX] as AnnotationTextBoxDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_TEXT_BOX] as AnnotationTextBoxDisplaySettings;
         }
         /// <summary>
         /// Gets the annotation image display settings.
@@ -831,7 +835,7 @@ namespace LORRAVIA
         /// <value>The annotation image display settings.</value>
         public AnnotationImageDisplaySettings annotationImageDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.IMAGE] as AnnotationImageDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_IMAGE] as AnnotationImageDisplaySettings;
         }
         /// <summary>
         /// Gets the annotation axes display settings.
@@ -839,7 +843,7 @@ namespace LORRAVIA
         /// <value>The annotation axes display settings.</value>
         public AnnotationAxesDisplaySettings annotationAxesDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.AXES] as AnnotationAxesDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_AXES] as AnnotationAxesDisplaySettings;
         }
         /// <summary>
         /// Gets the annotation arrow display settings.
@@ -847,7 +851,7 @@ namespace LORRAVIA
         /// <value>The annotation arrow display settings.</value>
         public AnnotationArrowDisplaySettings annotationArrowDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.ARROW] as AnnotationArrowDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_ARROW] as AnnotationArrowDisplaySettings;
         }
         /// <summary>
         /// Gets the annotation polyline display settings.
@@ -855,7 +859,7 @@ namespace LORRAVIA
         /// <value>The annotation polyline display settings.</value>
         public AnnotationPolylineDisplaySettings annotationPolylineDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.POLYLINE] as AnnotationPolylineDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_POLYLINE] as AnnotationPolylineDisplaySettings;
         }
 
         /// <summary>
@@ -867,7 +871,7 @@ namespace LORRAVIA
             // POLYGON holds an AnnotationFillablePolyDisplaySetttings. This getter casts it to
             // AnnotationPolylineDisplaySettings, so the result is null unless that class derives
             // from the polyline one.
-            get => annotationDSLookup[eAnnotationType.POLYGON] as AnnotationPolylineDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_POLYGON] as AnnotationPolylineDisplaySettings;
         }
 
         /// <summary>
@@ -876,7 +880,7 @@ namespace LORRAVIA
         /// <value>The annotation circle display settings.</value>
         public AnnotationPolylineDisplaySettings annotationCircleDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.CIRCLE] as AnnotationPolylineDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_CIRCLE] as AnnotationPolylineDisplaySettings;
         }
 
         /// <summary>
@@ -885,7 +889,7 @@ namespace LORRAVIA
         /// <value>The annotation rect display settings.</value>
         public AnnotationPolylineDisplaySettings annotationRectDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.RECT] as AnnotationPolylineDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_RECTANGLE] as AnnotationPolylineDisplaySettings;
         }
         /// <summary>
         /// Gets the annotation line display settings.
@@ -893,7 +897,7 @@ namespace LORRAVIA
         /// <value>The annotation line display settings.</value>
         public AnnotationLineDisplaySettings annotationLineDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.LINE] as AnnotationLineDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_LINE] as AnnotationLineDisplaySettings;
         }
         /// <summary>
         /// Gets the annotation measure display settings.
@@ -901,7 +905,7 @@ namespace LORRAVIA
         /// <value>The annotation measure display settings.</value>
         public AnnotationMeasureDisplaySettings annotationMeasureDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.MEASURE] as AnnotationMeasureDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_MEASURE] as AnnotationMeasureDisplaySettings;
         }
 
         /// <summary>
@@ -910,7 +914,7 @@ namespace LORRAVIA
         /// <value>The annotation dim length display settings.</value>
         public AnnotationDimLengthDisplaySettings annotationDimLengthDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.DIMLENGTH] as AnnotationDimLengthDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_DIM_LENGTH] as AnnotationDimLengthDisplaySettings;
         }
 
         /// <summary>
@@ -919,7 +923,7 @@ namespace LORRAVIA
         /// <value>The annotation dim x display settings.</value>
         public AnnotationDimLengthDisplaySettings annotationDimXDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.DIMX] as AnnotationDimLengthDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_DIM_X] as AnnotationDimLengthDisplaySettings;
         }
 
         /// <summary>
@@ -928,7 +932,7 @@ namespace LORRAVIA
         /// <value>The annotation dim y display settings.</value>
         public AnnotationDimLengthDisplaySettings annotationDimYDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.DIMY] as AnnotationDimLengthDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_DIM_Y] as AnnotationDimLengthDisplaySettings;
         }
 
         /// <summary>
@@ -937,7 +941,7 @@ namespace LORRAVIA
         /// <value>The annotation dim ratio display settings.</value>
         public AnnotationDimRatioDisplaySettings annotationDimRatioDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.DIMRATIO] as AnnotationDimRatioDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_DIM_RATIO] as AnnotationDimRatioDisplaySettings;
         }
 
         /// <summary>
@@ -946,7 +950,7 @@ namespace LORRAVIA
         /// <value>The annotation dim angle display settings.</value>
         public AnnotationDimAngleDisplaySettings annotationDimAngleDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.DIMANGLE] as AnnotationDimAngleDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_DIM_ANGLE] as AnnotationDimAngleDisplaySettings;
         }
 
         /// <summary>
@@ -955,7 +959,7 @@ namespace LORRAVIA
         /// <value>The annotation property table display settings.</value>
         public AnnotationPropertyTableDisplaySettings annotationPropertyTableDisplaySettings
         {
-            get => annotationDSLookup[eAnnotationType.PROPERTY_TABLE] as AnnotationPropertyTableDisplaySettings;
+            get => annotationDSLookup[eAnnotationType.ANNOTATION_PROPERTYTABLE] as AnnotationPropertyTableDisplaySettings;
         }
         #endregion
         #region get/set properties
@@ -1226,7 +1230,7 @@ namespace LORRAVIA
                 // value, with the type's own settings tree added below it.
                 int root = tree.AddNodeToRoot(EnumViewConverter.GetEnumDescription(kvp.Key));
                 RFCPropertyTree subTree = kvp.Value.buildTree(proj);
-                if (subTree.GetRootNode() is LORRAVIAPropertyNode pnr)
+                if (subTree.GetRootNode() is RFCPropertyNode pnr)
                 {
                     // The root of each subtree is bound to the property that exposes its settings,
                     // so the names must match the getters above exactly. A type missing from the
@@ -1234,22 +1238,22 @@ namespace LORRAVIA
                     string varname = "";
                     switch (kvp.Key)
                     {
-                        case eAnnotationType.ARROW: varname = "annotationArrowDisplaySettings"; break;
-                        case eAnnotationType.TEXTBOX: varname = "annotationTextBoxDisplaySettings"; break;
-                        case eAnnotationType.AXES: varname = "annotationAxesDisplaySettings"; break;
-                        case eAnnotationType.IMAGE: varname = "annotationImageDisplaySettings"; break;
-                        case eAnnotationType.POLYLINE: varname = "annotationPolylineDisplaySettings"; break;
-                        case eAnnotationType.POLYGON: varname = "annotationPolygonDisplaySettings"; break;
-                        case eAnnotationType.DIMLENGTH: varname = "annotationDimLengthDisplaySettings"; break;
-                        case eAnnotationType.DIMX: varname = "annotationDimXDisplaySettings"; break;
-                        case eAnnotationType.DIMY: varname = "annotationDimYDisplaySettings"; break;
-                        case eAnnotationType.DIMANGLE: varname = "annotationDimAngleDisplaySettings"; break;
-                        case eAnnotationType.DIMRATIO: varname = "annotationDimRatioDisplaySettings"; break;
-                        case eAnnotationType.LINE: varname = "annotationLineDisplaySettings"; break;
-                        case eAnnotationType.MEASURE: varname = "annotationMeasureDisplaySettings"; break;
-                        case eAnnotationType.RECT: varname = "annotationRectDisplaySettings"; break;
-                        case eAnnotationType.CIRCLE: varname = "annotationCircleDisplaySettings"; break;
-                        case eAnnotationType.PROPERTY_TABLE: varname = "annotationPropertyTableDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_ARROW: varname = "annotationArrowDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_TEXT_BOX: varname = "annotationTextBoxDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_AXES: varname = "annotationAxesDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_IMAGE: varname = "annotationImageDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_POLYLINE: varname = "annotationPolylineDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_POLYGON: varname = "annotationPolygonDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_DIM_LENGTH: varname = "annotationDimLengthDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_DIM_X: varname = "annotationDimXDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_DIM_Y: varname = "annotationDimYDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_DIM_ANGLE: varname = "annotationDimAngleDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_DIM_RATIO: varname = "annotationDimRatioDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_LINE: varname = "annotationLineDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_MEASURE: varname = "annotationMeasureDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_RECTANGLE: varname = "annotationRectDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_CIRCLE: varname = "annotationCircleDisplaySettings"; break;
+                        case eAnnotationType.ANNOTATION_PROPERTYTABLE: varname = "annotationPropertyTableDisplaySettings"; break;
                     }
                     pnr.thisVariableName = varname;
                 }

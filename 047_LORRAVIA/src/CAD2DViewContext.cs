@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using RFCCore;
-using CAD2DModel;
 using System.ComponentModel;
-using CAD2DModel.IndivisibleItems;
-using RFCCommands;
-using RFCCommands.StatusBarCommands;
 using System.Windows.Controls;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using System.Text;
 using System.Runtime.CompilerServices;
-using RFCCore.ErrorsAndFixes;
 using DevExpress.Xpf.Core;
 using LORRAVIA.UserInterface;
 
@@ -122,14 +116,14 @@ namespace LORRAVIA
             _viewport.ShouldToggleAntiAliasing = DisplaySettings.DrawingPerformance;
             _viewport.GetCursorAction = this.GetCurrentEventCursor;
 
-            _viewport.RFCMouseLeftButtonDown += OnViewportMouseLeftButtonDown;
-            _viewport.RFCMouseLeftButtonUp += OnViewportMouseLeftButtonUp;
-            _viewport.RFCMouseRightButtonDown += OnViewportMouseRightButtonDown;
+            _viewport.LORRAVIAMouseLeftButtonDown += OnViewportMouseLeftButtonDown;
+            _viewport.LORRAVIAMouseLeftButtonUp += OnViewportMouseLeftButtonUp;
+            _viewport.LORRAVIAMouseRightButtonDown += OnViewportMouseRightButtonDown;
             if (handleMouseMove)
             {
-                _viewport.RFCMouseMove += OnViewportMouseMove;
+                _viewport.LORRAVIAMouseMove += OnViewportMouseMove;
             }
-            _viewport.RFCMouseLeftButtonDoubleClick += OnViewportMouseLeftButtonDoubleClick;
+            _viewport.LORRAVIAMouseLeftButtonDoubleClick += OnViewportMouseLeftButtonDoubleClick;
 
             _viewport.SetupViewControlLayers();
             ViewModelContainer.AddViewModel(new ViewportRulersViewModel(this));
@@ -546,10 +540,10 @@ namespace LORRAVIA
                 // Theme changes are applied from the global selected theme, dark only when it
                 // matches the dark preset id.
                 case "selectedThemeLocalCopy":
-                    if (RFCDisplaySettings.SelectedTheme == ThemeControl.PRESET_DARK_ID)
-                        ThemeControl.ChangeTheme(ThemeControl.eThemeModes.DARK_MODE);
+                    if (LORRAVIADisplaySettings.SelectedTheme == ThemeControl.PRESET_DARK_ID)
+                        ThemeControl.ChangeTheme(ThemeControl.eThemeModes.DARK_THEME);
                     else
-                        ThemeControl.ChangeTheme(ThemeControl.eThemeModes.LIGHT_MODE);
+                        ThemeControl.ChangeTheme(ThemeControl.eThemeModes.DEFAULT_THEME);
                     break;
             }
         }
@@ -791,17 +785,17 @@ namespace LORRAVIA
                 SetActiveSnapTypes(_defaultSnapTypes, value, false);
 
                 // special case for GRID, since it's usually on but we may have explicitly turned snapping off
-                ref eSnapType field = ref GetActiveSnapTypesRef();
+                ref eSnapType @field = ref GetActiveSnapTypesRef();
                 // Grid snapping follows the general snap switch only while the grid is shown;
                 // turning snap off leaves the GRID bit as it was.
                 if (value && GridOn)
                 {
-                    SetSnapTypesInField(ref field, eSnapType.GRID, true);
+                    SetSnapTypesInField(ref @field, eSnapType.GRID, true);
                 }
 
                 // Example: turning snap off with ORTHO still set keeps the controller attached;
                 // with no bits left it is detached.
-                if (field == 0)
+                if (@field == 0)
                 {
                     SetSnapControllerAttached(false);
                 }
@@ -1292,7 +1286,7 @@ namespace LORRAVIA
             // the press point is cleared so this happens once per press.
             if (mouseDownPoint != null)
             {
-                new CAD2DControls.DragSelectionEventHandler(this, mouseDownPoint.Value, mousePoint).StartActions();
+                new DragSelectionEventHandler(this, mouseDownPoint.Value, mousePoint).StartActions();
                 mouseDownPoint = null;
                 return;
             }
@@ -1536,7 +1530,7 @@ namespace LORRAVIA
             {
                 WpfDrawingLayers drawingLayers = Viewport?.Control as WpfDrawingLayers;
                 totalErrorMessage.Insert(0, "Error: ");
-                RFCFlyoutControl.ShowInnerFlyoutMessage(totalErrorMessage.ToString(), drawingLayers);
+                LORRAVIAFlyoutControl.ShowInnerFlyoutMessage(totalErrorMessage.ToString(), drawingLayers, HorizontalAlignment.Center, VerticalAlignment.Top);
             }
             else if (useMessageBox)
             {
@@ -1551,8 +1545,8 @@ namespace LORRAVIA
                 WpfDrawingLayers drawingLayers = Viewport?.Control as WpfDrawingLayers;
                 if (drawingLayers != null)
                 {
-                    Point windowSize = drawingLayers.Transform.wind_extent;
-                    Point windowOrigin = drawingLayers.Transform.wind_origin;
+                    Point windowSize = drawingLayers.Transform.get_wind_extent();
+                    Point windowOrigin = drawingLayers.Transform.get_wind_origin();
                     
                     if (navPoint == null)
                     {

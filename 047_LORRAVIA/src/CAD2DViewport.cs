@@ -1,5 +1,4 @@
 using LORRAVIA;
-using LORRAVIACore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -429,8 +428,8 @@ namespace LORRAVIA
         {
             // The foreground sits at Int32.MaxValue, above every other layer; the background sits
             // at priority 2 and holds the grid.
-            var foreground = layers.AddLayer(Int32.MaxValue);
-            var background = layers.AddLayer(2);
+            var foreground = layers.AddLayer(Int32.MaxValue, null);
+            var background = layers.AddLayer(2, null);
             return new Tuple<WpfLayerInfo, WpfLayerInfo>(foreground, background);
         }
 
@@ -745,14 +744,14 @@ namespace LORRAVIA
         private CAD2DViewportEventContext GetControlEventContext()
         {
             return new CAD2DViewportEventContext(
-                overrideControl: (eCADHostMouseEventType type, CADHostMouseEventHandler newHandler) => OverrideDefaultEvent(_mainControl, type, newHandler),
-                restoreControl: (eCADHostMouseEventType type, CADHostMouseEventArgs args) => {
+                overrideMouseEvent: (eCADHostMouseEventType type, CADHostMouseEventHandler newHandler) => OverrideDefaultEvent(_mainControl, type, newHandler),
+                callBaseMouseEvent: (eCADHostMouseEventType type, CADHostMouseEventArgs args) => {
                     // Restoring calls the default handler once with the click point; it does not
                     // change which handlers are subscribed.
                     GetDefaultEvent(type).Invoke(args.clickPoint);
                 },
-                isControlOverriden: (eCADHostMouseEventType type) => IsOverriden(_mainControl, type),
-                restoreAllControls: () => RemoveAllEventOverrides(_mainControl)
+                isEventOverriden: (eCADHostMouseEventType type) => IsOverriden(_mainControl, type),
+                removeOverrides: () => RemoveAllEventOverrides(_mainControl)
             );
         }
     }

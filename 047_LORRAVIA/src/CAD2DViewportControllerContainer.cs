@@ -1,4 +1,3 @@
-using LORRAVIACore;
 using System;
 using System.Collections.Generic;
 

@@ -323,9 +323,9 @@ namespace LORRAVIA
         /// <param name="transform"></param>
         private void DrawDashedLines(DrawingContext context, DBTransform transform)
         {
-            Point vextents = transform.view_extent;
+            Point vextents = transform.get_view_extent();
             Point wextents = transform.to_world_dimensions(vextents);
-            Point windorigin = transform.wind_origin;
+            Point windorigin = transform.get_wind_origin();
             for (int i = 0; i < _wlines.Count; i++)
             {
                 (var first, var second) = GetScreenLine(_wlines[i], transform, vextents, wextents, windorigin);

@@ -1,4 +1,3 @@
-using LORRAVIACore;
 using System.Windows;
 using System.Windows.Input;
 

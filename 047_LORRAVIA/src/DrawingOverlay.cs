@@ -1,5 +1,3 @@
-using CAD2DModel;
-using RFCommon;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -49,7 +47,7 @@ namespace LORRAVIA
         public static double DrawArcAndText(LORRAVIA2DPoint point1, LORRAVIA2DPoint point2, LORRAVIA2DPoint point3, double arc_radius_lb, DrawingContext context, DBTransform transform, Brush fontBrush, Pen pen, bool checkSeg2MinLength = false)
         {
             //angle of corner in deg
-            double angleDeg = Math.Acos(BCGeometry.GetCOSAngle(point1, point2, point3)) * RFCGlobals.RAD2DEG;
+            double angleDeg = Math.Acos(BCGeometry.GetCOSAngle(point1, point2, point3)).ToDegrees();
 
             //world radius of the arc
             if (Math.Abs(angleDeg) < 1.0) //cannot draw if parallel
@@ -57,7 +55,7 @@ namespace LORRAVIA
 
             // Angles under one degree were rejected above, so dividing by angleRad below stays
             // bounded.
-            double angleRad = angleDeg * RFCGlobals.M_DEG2RAD;
+            double angleRad = angleDeg.ToRadians();
             SweepDirection dirSweep = BCGeometry.IsClockwise(point1, point2, point3) ? SweepDirection.Clockwise : SweepDirection.Counterclockwise;
 
 
@@ -220,7 +218,7 @@ namespace LORRAVIA
                     pt.Y -= labelDirection.Y * OFFSETDIST;
 
                     FormattedText text = new FormattedText(
-                        String.Format("L = {0:0.##}{1}", dist, units?.length(Units.LabelLength.LABEL_LENGTH_FULL)),
+                        String.Format("L = {0:0.##}{1}", dist, units?.length(Units.LabelLength.LONG)),
                         CultureInfo.CurrentCulture,
                         FlowDirection.LeftToRight,
                         typeFace_,

@@ -1,4 +1,3 @@
-using ShoeboxSharedObjects;
 
 namespace LORRAVIA
 {

@@ -75,7 +75,7 @@ namespace LORRAVIA
             {
                 // The world point of the press anchors the pan; later moves shift the view
                 // relative to it.
-                viewContext.Viewport.Transform.pan_first_click_world = mouseClick.mouse_pt;
+                viewContext.Viewport.Transform.set_pan_first_click_world(mouseClick.mouse_pt);
                 return true;
             }
             return false;

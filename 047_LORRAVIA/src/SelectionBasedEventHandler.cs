@@ -1,4 +1,3 @@
-using LORRAVIACore;
 using LORRAVIA.UserInterface;
 using System;
 using System.Collections.Generic;

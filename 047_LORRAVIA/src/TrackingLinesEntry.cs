@@ -1,4 +1,3 @@
-using ShoeboxSharedObjects;
 using System.Collections.Generic;
 
 namespace LORRAVIA

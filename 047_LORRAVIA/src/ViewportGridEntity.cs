@@ -194,8 +194,8 @@ namespace LORRAVIA
         public override void DrawEntity(DrawingContext? context, DBTransform? transform = null)
         {
             //For this entity, we need to know what kind of grid we are drawing.
-            Point view_extent = transform.view_extent;
-            Point wind = transform.wind_origin;
+            Point view_extent = transform.get_view_extent();
+            Point wind = transform.get_wind_origin();
             LORRAVIA2DDimensions deviceGridSpacing = GetDeviceSpacing(_wgridSpacing, transform);
             if (AutoScale)
             {

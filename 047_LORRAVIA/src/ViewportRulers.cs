@@ -191,8 +191,8 @@ namespace LORRAVIA
 		/// <param name="num_ticks">How many smooth ticks there will be.</param>
 		protected static void DetermineSmoothRange(DBTransform transform, ref Point min, ref Point max, ref Point delta, ref Point num_ticks)
 		{
-            Point dim = transform.view_extent;
-			Point orig = transform.view_origin;
+            Point dim = transform.get_view_extent();
+			Point orig = transform.get_view_origin();
 
 			//1.4 is TICK_SPACE, 96 is px to inches
 			Point approx_bounds_nticks = new Point(dim.X * 1.4 / 96, dim.Y * 1.4 / 96);
@@ -399,8 +399,8 @@ namespace LORRAVIA
 			double device_ruler_boundary_y;
 			Pen ruler_pen;
 
-			device_extent_y = transform.view_extent.Y;
-			device_extent_x = transform.view_extent.X;
+			device_extent_y = transform.get_view_extent().Y;
+			device_extent_x = transform.get_view_extent().X;
 			device_rect = new Rect(new Point(0, 0), new Point(device_extent_x, device_extent_y));
 
 			// The horizontal ruler is a band along the bottom, and the vertical ruler is a band

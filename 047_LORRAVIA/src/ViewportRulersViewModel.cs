@@ -1,4 +1,3 @@
-using RFCommon;
 using System.ComponentModel;
 using System.Windows;
 

@@ -538,7 +538,7 @@ namespace LORRAVIA
       if (viewportMessages.Count > 0)
       {
         LORRAVIA2DPoint viewportPoint = new LORRAVIA2DPoint();
-        System.Windows.Point screenSize = Transform.view_extent;
+        System.Windows.Point screenSize = Transform.get_view_extent();
 
         double xMin = 0.0;
         double yMin = 0.0;
@@ -807,7 +807,7 @@ namespace LORRAVIA
         if (transform != null)
         {
           // Stores the anchor point that pan_window measures later mouse movement from.
-          transform.pan_first_click = e.GetPosition(this);
+          transform.set_pan_first_click(e.GetPosition(this));
         }
         ToggleAntiAliasing(false);
       }

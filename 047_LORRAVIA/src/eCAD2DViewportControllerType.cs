@@ -1,5 +1,4 @@
 using System;
-using LORRAVIA.controller;
 
 namespace LORRAVIA
 { 

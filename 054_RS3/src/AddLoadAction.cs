@@ -137,7 +137,7 @@ namespace RS3
       // on one object.
       if (_newNode == null)
       {
-        _newNode = _project.RS3ModelGraph.addLoad(_parentNodes, _faces, _edges, _vertices, _appliedProperty, _duration, _imprint_operand, _imprint_operand0, _params);
+        _newNode = _project.RS3ModelGraph.AddLoad(_parentNodes, _faces, _edges, _vertices, _appliedProperty, _duration, _imprint_operand, _imprint_operand0, _params);
         if (_newNode == null)
         {
           ok = false;

@@ -81,6 +81,6 @@ namespace RS3
         private MeshRefinementSettings _settings;
         private Entity _entity;
         private string _name;
-        private MeshRefinementGeometryNode _newNode;
+        private MeshRefinementNode _newNode;
     }
 }

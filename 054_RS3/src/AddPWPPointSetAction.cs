@@ -145,10 +145,10 @@ namespace RS3
                 }
 
                 // Create a "standard" load property for the user to configure
-                RS3LoadConditions water_conditions = new RS3LoadConditions(proj, "wp load", LORRAVIA.LoadConditions.LoadAttachmentType.Surface);
+                RS3LoadConditions water_conditions = new RS3LoadConditions(proj, "wp load", LORRAVIA.LoadConditions.LoadAttachmentType.SOLID);
                 water_conditions.restoreDefaults(proj.AnalysisSetting.Units);
-                water_conditions.LoadTypeIndex = LORRAVIA.LoadConditions.LoadType.WaterPressure;
-                water_conditions.OrientationType = LORRAVIA.LoadConditions.LoadOrientationType.Follow;
+                water_conditions.LoadTypeIndex = LORRAVIA.LoadConditions.LoadType.PONDED_WATER;
+                water_conditions.OrientationType = LORRAVIA.LoadConditions.LoadOrientationType.NORMAL;
                 load_props.Add(water_conditions);
                 // The load applies from before the first stage to after the last, so it covers
                 // every stage.

@@ -54,7 +54,7 @@ namespace RS3
                 // both are null.
                 if (_originalEntity == null && _cleanEntity == null) { base.Log = "Could not create " + _ssrName; }
                 else {
-                    NewNode = _graph.addSSR(_originalEntity, _cleanEntity, _ssrName, _role, appliedProperty: _appliedProperty, standardSSR: false);
+                    NewNode = _graph.addSSR(_originalEntity, _cleanEntity, _ssrName, _role, appliedProperty: _appliedProperty, initializeLater: false);
                     if (NewNode == null) { base.Log = "Failed to add " + _ssrName; }
                     else
                     {
@@ -125,7 +125,7 @@ namespace RS3
             if (_newCleanEntity == null) { base.Log = "Could not create edited SSR Geometry."; return false; }
             if (_node != null)
             {
-                _node.setCleanEntity(_newCleanEntity);
+                _node.setCleanEntity(_newCleanEntity, true);
                 // The original entity is rebuilt from the clean one after each swap, so the two
                 // stay in step.
                 _node.updateOriginalEntityFromClean();
@@ -147,7 +147,7 @@ namespace RS3
             base.Log = "";
             if (_node != null)
             {
-                _node.setCleanEntity(_oldCleanEntity);
+                _node.setCleanEntity(_oldCleanEntity, true);
                 _node.updateOriginalEntityFromClean();
                 _graph.computeScaleFactors();
 
@@ -205,7 +205,7 @@ namespace RS3
             {
                 if (_originalEntity == null && _cleanEntity == null) { base.Log = "Could not create " + _ssrExcludeName; }
                 else {
-                    NewNode = _graph.addExcludeSSR(_originalEntity, _cleanEntity, _ssrExcludeName, _role, appliedProperty: _appliedProperty, standardSSR: false);
+                    NewNode = _graph.addExcludeSSR(_originalEntity, _cleanEntity, _ssrExcludeName, _role, appliedProperty: _appliedProperty, initializeLater: false);
                     if (NewNode == null) { base.Log = "Failed to add " + _ssrExcludeName; }
                     else
                     {
@@ -270,7 +270,7 @@ namespace RS3
             if (_newCleanEntity == null) { base.Log = "Could not create edited SSR Exclude Geometry."; return false; }
             if (_node != null)
             {
-                _node.setCleanEntity(_newCleanEntity);
+                _node.setCleanEntity(_newCleanEntity, true);
                 _node.updateOriginalEntityFromClean();
                 _graph.computeScaleFactors();
 
@@ -288,7 +288,7 @@ namespace RS3
             base.Log = "";
             if (_node != null)
             {
-                _node.setCleanEntity(_oldCleanEntity);
+                _node.setCleanEntity(_oldCleanEntity, true);
                 _node.updateOriginalEntityFromClean();
                 _graph.computeScaleFactors();
 

@@ -63,7 +63,7 @@ namespace RS3
                 }
 
                 _proj.AddPropertyData(_waterProperty);
-                _newWaterOperation = _proj.RS3ModelGraph.addWaterSurface(_isParentTempGeometry ? _newGeometry : _parentSurface, _waterProperty, _isParentTempGeometry, ref log);
+                _newWaterOperation = _proj.RS3ModelGraph.addWaterSurface(_isParentTempGeometry ? _newGeometry : _parentSurface, _waterProperty, _isParentTempGeometry, out log);
 
                 success = _newWaterOperation != null;
             }

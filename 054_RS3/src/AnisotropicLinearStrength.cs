@@ -35,7 +35,7 @@ namespace RS3
         {
             // anisotropyDefinition keeps its previous value if AnisotropyDefinition is neither
             // DIP_DIPDIR nor SURFACE.
-            if (AnisotropyDefinition == eSurfaceDefinition.DIP_DIPDIR)
+            if (AnisotropyDefinition == eSurfaceDefinition.PLANE_DEFINITION)
             {
                 anisotropyDefinition = eAnisotropyDefinition.DIP_DIPDIR;
             }
@@ -49,16 +49,16 @@ namespace RS3
             // Only the base material copies the owning material's properties. The joint material
             // keeps what getBaseMaterialForAnisotropicStrength gives it.
             baseMaterial.copyProperties(material);
-            baseMaterial.StrengthType = RFCSoils.MaterialStrengthType.MOHR_COULOMB;
-            baseMaterial.Strengths[RFCSoils.MaterialStrengthType.MOHR_COULOMB] = GetBaseMaterial();
+            baseMaterial.StrengthType = MaterialStrengthType.MOHR_COULOMB;
+            baseMaterial.Strengths[MaterialStrengthType.MOHR_COULOMB] = GetBaseMaterial();
             baseMaterial.UseSSR = UseSSR;
             // Set after the base material is created, so its ID is the one stored for this call.
             BaseMaterialID = baseMaterial.ID;
             materials.Add(baseMaterial);
 
             MaterialData jointMaterial = MaterialData.getBaseMaterialForAnisotropicStrength(proj);
-            jointMaterial.StrengthType = RFCSoils.MaterialStrengthType.MOHR_COULOMB;
-            jointMaterial.Strengths[RFCSoils.MaterialStrengthType.MOHR_COULOMB] = GetJointMaterial();
+            jointMaterial.StrengthType = MaterialStrengthType.MOHR_COULOMB;
+            jointMaterial.Strengths[MaterialStrengthType.MOHR_COULOMB] = GetJointMaterial();
             jointMaterial.UseSSR = UseSSR;
             materials.Add(jointMaterial);
 
@@ -304,18 +304,18 @@ namespace RS3
         public override void ConvertToUnit(LORRAVIA.Units oldUnit, LORRAVIA.Units newUnit)
         {
             base.ConvertToUnit(oldUnit, newUnit);
-            _cohesion1 = LORRAVIA.Units.SpecialConversions(_cohesion1, oldUnit, newUnit, Unit.UnitType.Cohesion, 3);
-            _cohesion2 = LORRAVIA.Units.SpecialConversions(_cohesion2, oldUnit, newUnit, Unit.UnitType.Cohesion, 3);
-            _frictionAngle1 = LORRAVIA.Units.SpecialConversions(_frictionAngle1, oldUnit, newUnit, Unit.UnitType.Angle, 3);
-            _frictionAngle2 = LORRAVIA.Units.SpecialConversions(_frictionAngle2, oldUnit, newUnit, Unit.UnitType.Angle, 3);
-            _peakTensileStrength = LORRAVIA.Units.SpecialConversions(_peakTensileStrength, oldUnit, newUnit, Unit.UnitType.Cohesion, 3);
-            _cohesion1Residual = LORRAVIA.Units.SpecialConversions(_cohesion1Residual, oldUnit, newUnit, Unit.UnitType.Cohesion, 3);
-            _cohesion2Residual = LORRAVIA.Units.SpecialConversions(_cohesion2Residual, oldUnit, newUnit, Unit.UnitType.Cohesion, 3);
-            _frictionAngle1Residual = LORRAVIA.Units.SpecialConversions(_frictionAngle1Residual, oldUnit, newUnit, Unit.UnitType.Angle, 3);
-            _frictionAngle2Residual = LORRAVIA.Units.SpecialConversions(_frictionAngle2Residual, oldUnit, newUnit, Unit.UnitType.Angle, 3);
-            _dilationAngle1 = LORRAVIA.Units.SpecialConversions(_dilationAngle1, oldUnit, newUnit, Unit.UnitType.Angle, 3);
-            _dilationAngle2 = LORRAVIA.Units.SpecialConversions(_dilationAngle2, oldUnit, newUnit, Unit.UnitType.Angle, 3);
-            _tensileStrengthResidual = LORRAVIA.Units.SpecialConversions(_tensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.Cohesion, 3);
+            _cohesion1 = LORRAVIA.Units.SpecialConversions(_cohesion1, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _cohesion2 = LORRAVIA.Units.SpecialConversions(_cohesion2, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _frictionAngle1 = LORRAVIA.Units.SpecialConversions(_frictionAngle1, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
+            _frictionAngle2 = LORRAVIA.Units.SpecialConversions(_frictionAngle2, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
+            _peakTensileStrength = LORRAVIA.Units.SpecialConversions(_peakTensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _cohesion1Residual = LORRAVIA.Units.SpecialConversions(_cohesion1Residual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _cohesion2Residual = LORRAVIA.Units.SpecialConversions(_cohesion2Residual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _frictionAngle1Residual = LORRAVIA.Units.SpecialConversions(_frictionAngle1Residual, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
+            _frictionAngle2Residual = LORRAVIA.Units.SpecialConversions(_frictionAngle2Residual, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
+            _dilationAngle1 = LORRAVIA.Units.SpecialConversions(_dilationAngle1, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
+            _dilationAngle2 = LORRAVIA.Units.SpecialConversions(_dilationAngle2, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
+            _tensileStrengthResidual = LORRAVIA.Units.SpecialConversions(_tensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         #region PROPERTIES
@@ -341,7 +341,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Cohesion 1", "[0,inf)", Unit.UnitType.Cohesion, "Cohesion1")]
+        [DisplayProperty("Cohesion 1", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion1")]
         public double Cohesion1
         {
             get
@@ -359,7 +359,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Cohesion 2", "[0,inf)", Unit.UnitType.Cohesion, "Cohesion2")]
+        [DisplayProperty("Cohesion 2", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion2")]
         public double Cohesion2
         {
             get
@@ -377,7 +377,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Friction Angle 1", "[0,90]", Unit.UnitType.Angle, "FrictionAngle1")]
+        [DisplayProperty("Friction Angle 1", "[0,90]", Unit.UnitType.ANGLE, "FrictionAngle1")]
         public double FrictionAngle1
         {
             get
@@ -395,7 +395,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Friction Angle 2", "[0,90]", Unit.UnitType.Angle, "FrictionAngle2")]
+        [DisplayProperty("Friction Angle 2", "[0,90]", Unit.UnitType.ANGLE, "FrictionAngle2")]
         public double FrictionAngle2
         {
             get
@@ -413,7 +413,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Peak Tensile Strength", "[0,inf)", Unit.UnitType.Cohesion, "PeakTensileStrength")]
+        [DisplayProperty("Peak Tensile Strength", "[0,inf)", Unit.UnitType.PRESSURE, "PeakTensileStrength")]
         public double PeakTensileStrength
         {
             get
@@ -431,7 +431,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Cohesion 1", "[0,inf)", Unit.UnitType.Cohesion, "Cohesion1Residual")]
+        [DisplayProperty("Residual Cohesion 1", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion1Residual")]
         public double Cohesion1Residual
         {
             get
@@ -449,7 +449,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Cohesion 2", "[0,inf)", Unit.UnitType.Cohesion, "Cohesion2Residual")]
+        [DisplayProperty("Residual Cohesion 2", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion2Residual")]
         public double Cohesion2Residual
         {
             get
@@ -471,7 +471,7 @@ namespace RS3
         /// The range bounds name other properties: residual friction is limited by its peak angle,
         /// and dilation by the residual friction angle.
         /// </summary>
-        [DisplayProperty("Residual Friction Angle 1", "[0,FrictionAngle1]", Unit.UnitType.Angle, "FrictionAngle1Residual")]
+        [DisplayProperty("Residual Friction Angle 1", "[0,FrictionAngle1]", Unit.UnitType.ANGLE, "FrictionAngle1Residual")]
         public double FrictionAngle1Residual
         {
             get
@@ -489,7 +489,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Friction Angle 2", "[0,FrictionAngle2]", Unit.UnitType.Angle, "FrictionAngle2Residual")]
+        [DisplayProperty("Residual Friction Angle 2", "[0,FrictionAngle2]", Unit.UnitType.ANGLE, "FrictionAngle2Residual")]
         public double FrictionAngle2Residual
         {
             get
@@ -507,7 +507,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Dilation Angle 1", "[0,FrictionAngle1Residual]", Unit.UnitType.Angle, "DilationAngle1")]
+        [DisplayProperty("Dilation Angle 1", "[0,FrictionAngle1Residual]", Unit.UnitType.ANGLE, "DilationAngle1")]
         public double DilationAngle1
         {
             get
@@ -525,7 +525,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Dilation Angle 2", "[0,FrictionAngle2Residual]", Unit.UnitType.Angle, "DilationAngle2")]
+        [DisplayProperty("Dilation Angle 2", "[0,FrictionAngle2Residual]", Unit.UnitType.ANGLE, "DilationAngle2")]
         public double DilationAngle2
         {
             get
@@ -543,7 +543,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Tensile Strength", "[0,inf)", Unit.UnitType.Cohesion, "TensileStrengthResidual")]
+        [DisplayProperty("Residual Tensile Strength", "[0,inf)", Unit.UnitType.PRESSURE, "TensileStrengthResidual")]
         public double TensileStrengthResidual
         {
             get
@@ -573,59 +573,59 @@ namespace RS3
 
             if (project != null)
             {
-                tree.AddNodeToRoot("IsPlastic", eRFCPropertyTreeFilters.None);
-                tree.AddNodeToRoot("A1Parameter", eRFCPropertyTreeFilters.None);
-                tree.AddNodeToRoot("B1Parameter", eRFCPropertyTreeFilters.None);
+                tree.AddNodeToRoot("IsPlastic", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("A1Parameter", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeToRoot("B1Parameter", eRFCPropertyTreeFilters.NONE);
 
-                tree.AddNodeToRoot("UseTensile", eRFCPropertyTreeFilters.None);
+                tree.AddNodeToRoot("UseTensile", eRFCPropertyTreeFilters.NONE);
 
-                int peakStrength = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakStrength, "Cohesion1", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakStrength, "Cohesion2", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakStrength, "FrictionAngle1", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakStrength, "FrictionAngle2", eRFCPropertyTreeFilters.None);
+                int peakStrength = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakStrength, "Cohesion1", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakStrength, "Cohesion2", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakStrength, "FrictionAngle1", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakStrength, "FrictionAngle2", eRFCPropertyTreeFilters.NONE);
                 // PeakTensileStrength is listed only when UseTensile is set.
                 if (UseTensile)
                 {
-                    tree.AddNodeAsChild(peakStrength, "PeakTensileStrength", eRFCPropertyTreeFilters.None);
+                    tree.AddNodeAsChild(peakStrength, "PeakTensileStrength", eRFCPropertyTreeFilters.NONE);
                 }
 
                 // Residual values, dilation angles and UseSSR are shown only for plastic
                 // materials.
                 if (IsPlastic)
                 {
-                    int residualStrength = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.None);
+                    int residualStrength = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.NONE);
 
-                    tree.AddNodeAsChild(residualStrength, "Cohesion1Residual", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualStrength, "Cohesion2Residual", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualStrength, "FrictionAngle1Residual", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualStrength, "FrictionAngle2Residual", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualStrength, "DilationAngle1", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualStrength, "DilationAngle2", eRFCPropertyTreeFilters.None);
+                    tree.AddNodeAsChild(residualStrength, "Cohesion1Residual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualStrength, "Cohesion2Residual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualStrength, "FrictionAngle1Residual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualStrength, "FrictionAngle2Residual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualStrength, "DilationAngle1", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualStrength, "DilationAngle2", eRFCPropertyTreeFilters.NONE);
 
                     if (UseTensile)
                     {
-                        tree.AddNodeAsChild(residualStrength, "TensileStrengthResidual", eRFCPropertyTreeFilters.None);
+                        tree.AddNodeAsChild(residualStrength, "TensileStrengthResidual", eRFCPropertyTreeFilters.NONE);
                     }
 
                     // UseSSR is shown only when the project has SRF analysis on and this strength
                     // allows SSR.
                     if (project.SSRSetting.SRF_is_on && CanSSR())
                     {
-                        tree.AddNodeAsChild(residualStrength, "UseSSR", eRFCPropertyTreeFilters.None);
+                        tree.AddNodeAsChild(residualStrength, "UseSSR", eRFCPropertyTreeFilters.NONE);
                     }
                 }
 
-                tree.AddNodeToRoot("AnisotropyDefinition", eRFCPropertyTreeFilters.None);
+                tree.AddNodeToRoot("AnisotropyDefinition", eRFCPropertyTreeFilters.NONE);
                 // DIP_DIPDIR shows the plane editor; any other definition shows the surface picker
                 // instead.
-                if (AnisotropyDefinition == eSurfaceDefinition.DIP_DIPDIR)
+                if (AnisotropyDefinition == eSurfaceDefinition.PLANE_DEFINITION)
                 {
                     tree.AddSubTreeToRoot(PlaneDefinition.buildTree(proj));
                 }
                 else
                 {
-                    tree.AddNodeToRoot("AnisoSurfs", eRFCPropertyTreeFilters.None);
+                    tree.AddNodeToRoot("AnisoSurfs", eRFCPropertyTreeFilters.NONE);
                 }
                 
                 tree.AddSubTreeToRoot(UnsaturatedSoil.buildTree(proj));

@@ -90,7 +90,7 @@ namespace RS3
 			}
 		}
 
-		public Entity ProcessPath(TunnelModel tm, double tol)
+		public Entity ProcessPath(TunnelDesignModel tm, double tol)
 		{
 			bool IsClockWise = false;
 			// The source path and profile are cloned so transforming vertices does not move the
@@ -104,7 +104,7 @@ namespace RS3
 			List<Point3D> transformed_points = path.Vertices.ToList();
 			// Excavation paths use the clockwise frame convention when lifting the 2D profile into
 			// 3D.
-			IsClockWise = tm.Path.PathType == TunnelPathType.Excavation;
+			IsClockWise = tm.Path.PathType == TunnelPathType.EXTRUDE;
 			foreach (Point3D F in transformed_points)
 			{
 				Transformation profile_t = tm.Profile.GetProfileTransformation();
@@ -343,26 +343,26 @@ namespace RS3
 			var duration = new BoundaryApplicationDuration(operation.Duration);
 			switch (operation.FileLabel)
 			{
-				case LinerBCOperationNode.Label:
+				case nameof(LinerBCOperationNode):
 					graph.addLinerBC(parents, sub_entities, prop, duration);
 					break;
-				case LinerOperationNode.Label:
+				case nameof(LinerOperationNode):
 					graph.addLiningToGraph(parents, sub_entities, prop as LiningData, duration);
 					break;
-				case GWBCOperationNode.Label:
+				case nameof(GWBCOperationNode):
 					graph.addGWBC(parents, sub_entities, prop, duration);
 					break;
-				case DisplacementOperationNode.Label:
+				case nameof(DisplacementOperationNode):
 					graph.addDisplacement(parents, sub_entities, prop, duration);
 					break;
-				case LoadOperationNode.Label:
+				case nameof(LoadOperationNode):
 					{
 						var params_tmp = new BCApplicationWizardParameters((operation as LoadOperationNode).bc_application_parameters);
 						graph.AddLoad(parents,
 									  sub_entities, new List<EntityPiece>(), new List<EntityPiece>(), prop, duration, null, null, params_tmp);
 						break;
 					}
-				case PFPOperationNode.Label:
+				case nameof(PFPOperationNode):
 					{
 						var pfp_props = new PFPApplicationProperties((operation as PFPOperationNode).PFPAppProps);
 						var locations = new List<Point3D>((operation as PFPOperationNode).Locations);
@@ -380,7 +380,7 @@ namespace RS3
 						}
 						break;
 					}
-				case BoltOperationNode.Label:
+				case nameof(BoltOperationNode):
 					{
 						var bolt_props = new BoltApplicationProperties((operation as BoltOperationNode).BoltAppProps);
 						var bolt_locations = new List<Point3D>((operation as BoltOperationNode).Locations);
@@ -399,7 +399,7 @@ namespace RS3
 						}
 						break;
 					}
-				case BeamOperationNode.Label:
+				case nameof(BeamOperationNode):
 					{
 						// A beam operation without a geometry child has no application properties,
 						// so nothing is reapplied.
@@ -412,7 +412,7 @@ namespace RS3
 										   beam_apt, prop as BeamData, duration);
 						break;
 					}
-				case DynamicBCOperationNode.Label:
+				case nameof(DynamicBCOperationNode):
 					{
 						var dyn_bc_prop = prop as DynamicBCData;
 						if (dyn_bc_prop != null)
@@ -538,7 +538,7 @@ namespace RS3
 			}
 			var all_imprinted_sub = new List<EntityPiece>();
 			var parent_nodes = operation.Parents;//this also contains imprinted nodes, as well as hiden in visibility tree imprinted nodes
-			var all_sub_on_operation = operation.SubEntityPieces.Where((i) => i.EntityLevel == EntityLevel.Face).ToList();
+			var all_sub_on_operation = operation.SubEntityPieces.Where((i) => i.EntityLevel == EntityLevel.FACE).ToList();
 			var load_index = new Dictionary<string, List<int>>();
 			var volume_index = new List<int>();
 			var surface_index = new List<int>();
@@ -580,7 +580,7 @@ namespace RS3
 				{
 					var imp_node = imprinted_node as EmbeddedImprintNode;
 					//mapping
-					bool IsImnpactOrJointLoad = operation is LoadOperationNode && !((operation as LoadOperationNode).bc_application_parameters.mode == BCGeometryApplicationMode.Selected);
+					bool IsImnpactOrJointLoad = operation is LoadOperationNode && !((operation as LoadOperationNode).bc_application_parameters.mode == BCGeometryApplicationMode.Surface);
 					// Non-load operations and loads without a search direction fall back to the X
 					// axis for face mapping.
 					Vector3D search_dir = (operation as LoadOperationNode)?.bc_application_parameters?.search_direction != null ? (operation as LoadOperationNode)?.bc_application_parameters?.search_direction : Vector3D.AxisX;
@@ -606,7 +606,7 @@ namespace RS3
 					{
 						switch (node.AppliedOn)
 						{
-							case EntityLevel.Face:
+							case EntityLevel.FACE:
 								if (list.Count() > 0)
 								{
 									// This stores the shared volume_index list itself, not a copy;
@@ -616,7 +616,7 @@ namespace RS3
 								}
 
 								break;
-							case EntityLevel.Edge:
+							case EntityLevel.EDGE:
 								var load_list_line = mapper.MapEdge(geom, (node.Entity) as MultiLinearPath,
 													imprinted_node);
 								if (load_list_line.Count() > 0)
@@ -635,7 +635,7 @@ namespace RS3
 									all_imprinted_sub.AddRange(load_list_line);
 								}
 								break;
-							case EntityLevel.Vertex:
+							case EntityLevel.VERTEX:
 								{
 									var load_list_vertices = mapper.MapVertex(geom, (node.Entity) as FastPointCloud,
 													   imprinted_node);
@@ -715,14 +715,14 @@ namespace RS3
 				// The short-circuit order matters: concat_fids must be filled before
 				// MapFidsToEndNode reads it.
 				if (fid_nodes.Any() && geom_nodes.Any() &&
-					fid_nodes.ConcatFid2Uidx(ref concat_fids) &&
+					fid_nodes.ConcatFid2Uidx(out concat_fids) &&
 					leafNodeTree.MapFidsToEndNode(fids_to_targets_dict,
 								   concat_fids,
 								   node => node is GeometryNode leaf && GeomGraph.IsModelLeaf(leaf),
-								   ref leaf_fid_to_graph_uidx))
+								   out leaf_fid_to_graph_uidx))
 				{
 					// Only face pieces carry fids here; edge and vertex pieces are skipped.
-					var decendant_subs = subs_on_geom.Where(pc => pc.EntityLevel == EntityLevel.Face).OfType<EntityPiece>();
+					var decendant_subs = subs_on_geom.Where(pc => pc.EntityLevel == EntityLevel.FACE).OfType<EntityPiece>();
 					foreach (var sub in decendant_subs)
 					{
 						if (!leaf_fid_to_graph_uidx.TryGetValue((leafNode.UID, sub.RefID), out var target_uidxs))
@@ -833,6 +833,21 @@ namespace RS3
 			foreach (var operation in tunnelseqs)
 			{
 				PropagateBCOperationSingleTunnel(project, operation);
+			}
+		}
+
+		/// <summary>
+		/// Propagates the BC operations applied on the geometry that one tunnel sequence operation
+		/// made.
+		/// </summary>
+		private void PropagateBCOperationSingleTunnel(RS3Project project, TunnelSequenceOperationNode tunnel_operation)
+		{
+			foreach (var geometry in tunnel_operation.Children.OfType<GeometryNode>().ToList())
+			{
+				foreach (var operation in geometry.Children.OfType<PropertyApplicatorNode>().ToList())
+				{
+					PropagateSingleOperation(operation);
+				}
 			}
 		}
 

@@ -69,7 +69,7 @@ namespace RS3{
 			ICollection<GeometryNode> volumes = _targetVolumeIDToTempPrimitiveMap.Values;
 			GeometryNode primitive = BCApplicationWizard.CreatePrimitiveForWizard(_project,bcParam);
 			IImprintSurfaceProcessable processor;
-			if (bcParam.bc_application_mode == BCGeometryProjectionMode.VolumeProjection){
+			if (bcParam.bc_application_mode == BCGeometryProjectionMode.VollumeProjection){
 				// Volume projection needs every listed target to have a temporary copy; one
 				// unknown id aborts the whole process.
 				if (bcParam.geom_node_ids.Any(id => !_targetVolumeIDToTempPrimitiveMap.ContainsKey(id))) return false;
@@ -91,7 +91,7 @@ namespace RS3{
 
 			foreach ((GeometryNode node, Mesh m) in restored) {
 				_imprintedNodes.Add(node);
-				node.setCleanEntity(m);
+				node.setCleanEntity(m, true);
 			}
 
 			return true;
@@ -142,16 +142,16 @@ namespace RS3{
 		private static bool ImprintApplicable(IBCApplicationProvider bcProvider){
 			BCApplicationWizardParameters parameters = bcProvider?.bc_application_parameters;
 			return parameters != null
-				&& (parameters.mode == BCGeometryApplicationMode.Boundary
-				|| parameters.mode == BCGeometryApplicationMode.Body
-				|| parameters.mode == BCGeometryApplicationMode.Target);
+				&& (parameters.mode == BCGeometryApplicationMode.Box
+				|| parameters.mode == BCGeometryApplicationMode.Cylinder
+				|| parameters.mode == BCGeometryApplicationMode.Polyline);
 		}
 
 		public static GeometryNode CreateTempPrimitiveFromTargetVolume(ICAD3DProject proj, GeometryNode targetVolume){
 			Entity meshAlgo = targetVolume.CleanEntity;
-			// The copy starts with the target's clean entity and is marked temporary, hidden and
-			// excluded from the visibility tree.
-			PrimitiveGeomNode primitive = new PrimitiveGeomNode(System.Guid.NewGuid().ToString(), $"Temp Imprint: {targetVolume.Name}", meshAlgo, meshAlgo, proj.GeomGraph,_temporary:true);
+			// The copy starts with the target's clean entity and is hidden and excluded from the
+			// visibility tree.
+			PrimitiveGeomNode primitive = new PrimitiveGeomNode(System.Guid.NewGuid().ToString(), $"Temp Imprint: {targetVolume.Name}", meshAlgo, meshAlgo, proj.GeomGraph);
 			primitive.hide_from_visibility_tree = true;
 			primitive.IsVisibleOverride = false;
 			proj.GeomGraph.addSurfaceImprintWritable(primitive);

@@ -55,7 +55,7 @@ namespace RS3
     public override void restoreDefaults(LORRAVIA.Units units)
     {
       ElasticParameters = eElasticPrameters.CONSTANT_SHEAR_MODULUS;
-      ShearModulus = units.convert_pressure(8.3333, LORRAVIA.Units.ePressure.MPa);
+      ShearModulus = units.convert_pressure(8.3333, 4);
       PoissonsRatio = 0.4;
     }
 
@@ -119,7 +119,7 @@ namespace RS3
       }
     }
 
-    [DisplayProperty("Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.RATIO)]
+    [DisplayProperty("Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS)]
     public double PoissonsRatio
     {
       get => _poissonsRatio;
@@ -132,6 +132,13 @@ namespace RS3
           RaisePropertyChanged(nameof(PoissonsRatio), old, value);
         }
       }
+    }
+
+    /// <summary>
+    /// This model has no separate unloading set, so there is nothing to copy.
+    /// </summary>
+    public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
+    {
     }
 
     /// <summary>

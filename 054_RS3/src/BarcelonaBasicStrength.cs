@@ -183,17 +183,17 @@ namespace RS3
 		{
 			// Only the stress-valued parameters are converted. Lambda, Kappa, OCR, alfa and the
 			// suction parameters are unitless and stay as they are.
-			PreConsolidationPressure = Units.SpecialConversions(PreConsolidationPressure, oldUnit, newUnit, Unit.UnitType.UNIT_STRESS, 3);
-			MinBulkModulus = Units.SpecialConversions(MinBulkModulus, oldUnit, newUnit, Unit.UnitType.UNIT_STRESS, 3);
-			RefMeanStress = Units.SpecialConversions(RefMeanStress, oldUnit, newUnit, Unit.UnitType.UNIT_STRESS, 3);
-			AtmosphericPressure = Units.SpecialConversions(AtmosphericPressure, oldUnit, newUnit, Unit.UnitType.UNIT_STRESS, 3);
+			PreConsolidationPressure = Units.SpecialConversions(PreConsolidationPressure, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+			MinBulkModulus = Units.SpecialConversions(MinBulkModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+			RefMeanStress = Units.SpecialConversions(RefMeanStress, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+			AtmosphericPressure = Units.SpecialConversions(AtmosphericPressure, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 		}
 
 		#endregion Public Methods
 
 		#region Public Properties
 
-		[DisplayProperty("Slope of Critical State Lines", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(SlopeCritStateLines))]
+		[DisplayProperty("Slope of Critical State Lines", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(SlopeCritStateLines))]
 		public double SlopeCritStateLines
 		{
 			get => _slopeCritStateLines;
@@ -207,7 +207,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Include the Effect of Lode's Angle", "[0,inf)", RFCPropertyTypes.Angle, nameof(IncludeLodesAngle))]
+		[DisplayProperty("Include the Effect of Lode's Angle", "[0,inf)", LORRAVIA.Unit.UnitType.ANGLE, nameof(IncludeLodesAngle))]
 		public bool IncludeLodesAngle
 		{
 			get => _includeLodesAngle;
@@ -221,7 +221,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Lambda", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(Lambda))]
+		[DisplayProperty("Lambda", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(Lambda))]
 		public double Lambda
 		{
 			get => _lambda;
@@ -235,7 +235,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Kappa", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(Kappa))]
+		[DisplayProperty("Kappa", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(Kappa))]
 		public double Kappa
 		{
 			get => _kappa;
@@ -249,7 +249,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Specific Volume at Unit Pressure", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(SpecificVolAtUnitPressure))]
+		[DisplayProperty("Specific Volume at Unit Pressure", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(SpecificVolAtUnitPressure))]
 		public double SpecificVolAtUnitPressure
 		{
 			get => _specificVolAtUnitPressure;
@@ -285,7 +285,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Over Consolidation Ratio", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(OverConsolidationratio))]
+		[DisplayProperty("Over Consolidation Ratio", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(OverConsolidationratio))]
 		public double OverConsolidationratio
 		{
 			get => _overConsolidationRatio;
@@ -299,7 +299,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Preconsolidation Pressure", "(-inf,inf)", RFCPropertyTypes.Stress, nameof(PreConsolidationPressure))]
+		[DisplayProperty("Preconsolidation Pressure", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(PreConsolidationPressure))]
 		public double PreConsolidationPressure
 		{
 			get => _preConsolidationPressure;
@@ -318,7 +318,7 @@ namespace RS3
 		/// is marked as resetting.
 		/// </summary>
 		[ResettingProperty]
-		[DisplayProperty("Automatically Calculate Alfa Factor", "[0,inf)", RFCPropertyTypes.Unitless, nameof(AutoCalcAlfaFactor))]
+		[DisplayProperty("Automatically Calculate Alfa Factor", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(AutoCalcAlfaFactor))]
 		public bool AutoCalcAlfaFactor
 		{
 			get => _autoCalcAlfaFactor;
@@ -332,7 +332,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Alfa Factor", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(AlfaFactor))]
+		[DisplayProperty("Alfa Factor", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(AlfaFactor))]
 		public double AlfaFactor
 		{
 			get => _alfaFactor;
@@ -346,7 +346,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Minimum Bulk Modulus", "(-inf,inf)", RFCPropertyTypes.Stress, nameof(MinBulkModulus))]
+		[DisplayProperty("Minimum Bulk Modulus", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(MinBulkModulus))]
 		public double MinBulkModulus
 		{
 			get => _minBulkModulus;
@@ -360,7 +360,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("K Tension Suction", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(KTensionSuction))]
+		[DisplayProperty("K Tension Suction", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(KTensionSuction))]
 		public double KTensionSuction
 		{
 			get => _kTensionSuction;
@@ -374,7 +374,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Kappa Suction", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(KappaSuction))]
+		[DisplayProperty("Kappa Suction", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(KappaSuction))]
 		public double KappaSuction
 		{
 			get => _kappaSuction;
@@ -388,7 +388,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("r Parameter", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(RParameter))]
+		[DisplayProperty("r Parameter", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(RParameter))]
 		public double RParameter
 		{
 			get => _rParameter;
@@ -402,7 +402,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Beta Parameter", "(-inf,inf)", RFCPropertyTypes.Unitless, nameof(BetaParameter))]
+		[DisplayProperty("Beta Parameter", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(BetaParameter))]
 		public double BetaParameter
 		{
 			get => _betaParameter;
@@ -416,7 +416,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Reference Mean Stress", "(-inf,inf)", RFCPropertyTypes.Stress, nameof(RefMeanStress))]
+		[DisplayProperty("Reference Mean Stress", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(RefMeanStress))]
 		public double RefMeanStress
 		{
 			get => _refMeanStress;
@@ -430,7 +430,7 @@ namespace RS3
 			}
 		}
 
-		[DisplayProperty("Atmospheric Pressure", "(-inf,inf)", RFCPropertyTypes.Stress, nameof(AtmosphericPressure))]
+		[DisplayProperty("Atmospheric Pressure", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(AtmosphericPressure))]
 		public double AtmosphericPressure
 		{
 			get => _atmosphericPressure;
@@ -453,34 +453,34 @@ namespace RS3
 			RFCPropertyTree tree = new RFCPropertyTree(this);
 
 			// Add root branches
-			tree.AddNodeToRoot("SlopeCritStateLines", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("IncludeLodesAngle", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("Lambda", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("Kappa", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("SpecificVolAtUnitPressure", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("InitialStateOfConsolidation", eRFCPropertyTreeFilters.None);
+			tree.AddNodeToRoot("SlopeCritStateLines", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("IncludeLodesAngle", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("Lambda", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("Kappa", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("SpecificVolAtUnitPressure", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("InitialStateOfConsolidation", eRFCPropertyTreeFilters.NONE);
 
 			// If OCR, only show the OCR values, not the associated preconsolidation stresses
 			if (InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.OVERCONSOLIDATION_RATIO_OCR)
-				tree.AddNodeToRoot("OverConsolidationratio", eRFCPropertyTreeFilters.None);
+				tree.AddNodeToRoot("OverConsolidationratio", eRFCPropertyTreeFilters.NONE);
 			// If preconsolidation stress, only show the value for that, not the OCR
 			else
-				tree.AddNodeToRoot("PreConsolidationPressure", eRFCPropertyTreeFilters.None);
+				tree.AddNodeToRoot("PreConsolidationPressure", eRFCPropertyTreeFilters.NONE);
 
 			// If you are automatically calculating alfa, don't show alfa
-			tree.AddNodeToRoot("AutoCalcAlfaFactor", eRFCPropertyTreeFilters.None);
+			tree.AddNodeToRoot("AutoCalcAlfaFactor", eRFCPropertyTreeFilters.NONE);
 			// AlfaFactor is still saved, cloned and reset when it is hidden. Only its display
 			// depends on this flag.
 			if (!AutoCalcAlfaFactor)
-				tree.AddNodeToRoot("AlfaFactor", eRFCPropertyTreeFilters.None);
+				tree.AddNodeToRoot("AlfaFactor", eRFCPropertyTreeFilters.NONE);
 
-			tree.AddNodeToRoot("MinBulkModulus", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("KTensionSuction", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("KappaSuction", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("RParameter", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("BetaParameter", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("RefMeanStress", eRFCPropertyTreeFilters.None);
-			tree.AddNodeToRoot("AtmosphericPressure", eRFCPropertyTreeFilters.None);
+			tree.AddNodeToRoot("MinBulkModulus", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("KTensionSuction", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("KappaSuction", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("RParameter", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("BetaParameter", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("RefMeanStress", eRFCPropertyTreeFilters.NONE);
+			tree.AddNodeToRoot("AtmosphericPressure", eRFCPropertyTreeFilters.NONE);
 			return tree;
 		}
 

@@ -50,7 +50,7 @@ namespace RS3 {
 
             // JCS is a pressure, so its default is put into the project's units; JRC and the
             // friction angle carry no pressure unit.
-            JCS = units.convert_pressure(90.0);
+            JCS = units.convert_pressure(90.0, 1);
             JRC = 9.0;
             residFric = 28.0;
             residStrength = false;
@@ -81,7 +81,7 @@ namespace RS3 {
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit) {
             // Only JCS is converted; JRC and residual friction have no pressure unit.
-            JCS = Units.SpecialConversions(JCS, oldUnit, newUnit, Unit.UnitType.pressure, 3);
+            JCS = Units.SpecialConversions(JCS, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         #endregion

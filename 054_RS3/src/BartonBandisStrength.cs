@@ -109,8 +109,8 @@ namespace RS3
 		{
 			// PhiR is converted as an angle and JCS as a stress. The dilation angle is not
 			// converted here, and JRC is unitless.
-			_phiR = Units.SpecialConversions(_phiR, oldUnit, newUnit, RFCPropertyTypes.Angle, 3);
-			_jcs = Units.SpecialConversions(_jcs, oldUnit, newUnit, Unit.UnitType.UNIT_STRESS, 3);
+			_phiR = Units.SpecialConversions(_phiR, oldUnit, newUnit, LORRAVIA.Unit.UnitType.ANGLE, 3);
+			_jcs = Units.SpecialConversions(_jcs, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 		}
 
 		#endregion Public Methods
@@ -136,7 +136,7 @@ namespace RS3
 		/// </summary>
 		public override string Formula => @"\tau = \sigma'_{n}\tan\left\[JRC\log_{10}\left(JCS/\sigma'_{n}\right) + \phi_{r}\right\]";
 
-		[DisplayProperty("Phi r", "[0,90)", RFCPropertyTypes.Angle, nameof(PhiR))]
+		[DisplayProperty("Phi r", "[0,90)", LORRAVIA.Unit.UnitType.ANGLE, nameof(PhiR))]
 		public double PhiR
 		{
 			get => _phiR;
@@ -162,7 +162,7 @@ namespace RS3
 			return _phiR * material.StageFactors[s].BartonBandis_FrictionAngle;
 		}
 
-		[DisplayProperty("JRC", "[0,inf)", RFCPropertyTypes.Unitless, nameof(JRC))]
+		[DisplayProperty("JRC", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(JRC))]
 		public double JRC
 		{
 			get => _jrc;
@@ -185,7 +185,7 @@ namespace RS3
 			return _jrc * material.StageFactors[s].BartonBandis_JRC;
 		}
 
-		[DisplayProperty("JCS", "[0,inf)", RFCPropertyTypes.Stress, nameof(JCS))]
+		[DisplayProperty("JCS", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(JCS))]
 		public double JCS
 		{
 			get => _jcs;
@@ -206,7 +206,7 @@ namespace RS3
 			return _jcs * material.StageFactors[s].BartonBandis_JCS;
 		}
 
-		[DisplayProperty("Dilation Angle", "[0,PhiR]", RFCPropertyTypes.Angle, nameof(DilationAngle))]
+		[DisplayProperty("Dilation Angle", "[0,PhiR]", LORRAVIA.Unit.UnitType.ANGLE, nameof(DilationAngle))]
 		public double DilationAngle
 		{
 			get => _dilationAngle;
@@ -231,7 +231,7 @@ namespace RS3
 			return _dilationAngle * material.StageFactors[s].BartonBandis_DilationAngle;
 		}
 
-		[DisplayProperty("Residual Strength", "[0,1]", RFCPropertyTypes.Unitless, nameof(ResidualStrength))]
+		[DisplayProperty("Residual Strength", "[0,1]", LORRAVIA.Unit.UnitType.UNITLESS, nameof(ResidualStrength))]
 		public bool ResidualStrength
 		{
 			get => _residualStrength;
@@ -259,26 +259,26 @@ namespace RS3
 			if (typedProject != null)
 			{
 				// Add basic properties to the root
-				tree.AddNodeToRoot(nameof(IsPlastic), eRFCPropertyTreeFilters.None);
+				tree.AddNodeToRoot(nameof(IsPlastic), eRFCPropertyTreeFilters.NONE);
 
 				// Create "Peak Strength" subtree
-				var nIndex = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.None);
-				tree.AddNodeAsChild(nIndex, "PhiR", eRFCPropertyTreeFilters.None);
-				tree.AddNodeAsChild(nIndex, "JRC", eRFCPropertyTreeFilters.None);
-				tree.AddNodeAsChild(nIndex, "JCS", eRFCPropertyTreeFilters.None);
+				var nIndex = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.NONE);
+				tree.AddNodeAsChild(nIndex, "PhiR", eRFCPropertyTreeFilters.NONE);
+				tree.AddNodeAsChild(nIndex, "JRC", eRFCPropertyTreeFilters.NONE);
+				tree.AddNodeAsChild(nIndex, "JCS", eRFCPropertyTreeFilters.NONE);
 
 				// Create "Residual Strength" subtree
 				if (IsPlastic)
 				{
 					// Dilation and residual-strength settings appear only for plastic materials,
 					// matching the notifications raised by the IsPlastic setter.
-					var nIndexRes = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.None);
-					tree.AddNodeAsChild(nIndexRes, "DilationAngle", eRFCPropertyTreeFilters.None);
-					tree.AddNodeAsChild(nIndexRes, "ResidualStrength", eRFCPropertyTreeFilters.None);
+					var nIndexRes = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.NONE);
+					tree.AddNodeAsChild(nIndexRes, "DilationAngle", eRFCPropertyTreeFilters.NONE);
+					tree.AddNodeAsChild(nIndexRes, "ResidualStrength", eRFCPropertyTreeFilters.NONE);
 
 					// SSR yes/no
 					if (typedProject.SSRSetting.SRF_is_on && CanSSR())
-						tree.AddNodeAsChild(nIndexRes, "UseSSR", eRFCPropertyTreeFilters.None);
+						tree.AddNodeAsChild(nIndexRes, "UseSSR", eRFCPropertyTreeFilters.NONE);
 				}
 				// The unsaturated-soil subtree is attached whether or not the material is plastic.
 				tree.AddSubTreeToRoot(UnsaturatedSoil.buildTree(proj));

@@ -118,7 +118,7 @@ namespace RS3
       }
     }
 
-    [DisplayProperty("Dilation Ratio", "(-inf,inf)", LORRAVIA.Unit.UnitType.None, "DilationRatio")]
+    [DisplayProperty("Dilation Ratio", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "DilationRatio")]
     public double DilationRatio
     {
       get

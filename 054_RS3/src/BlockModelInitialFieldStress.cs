@@ -107,7 +107,7 @@ namespace RS3
             // The element centre is in local model space; adding the global offset moves it into
             // block model world coordinates before the grid lookup.
             Point3D model_global_coords = element_ctr + proj?.GeomGraph?.GlobalOffset ?? new Point3D(0, 0, 0);
-            (int, int, int) index = coordsys.WorldToIndex(model_global_coords.X, model_global_coords.Y, model_global_coords.Z);
+            (int, int, int) index = coordsys.WorldToIndex((model_global_coords.X, model_global_coords.Y, model_global_coords.Z));
             if (blk_material.TryGetValue(ref index, out string mat_id))//returns valid id
             {
                 blk_mat = proj?.PropertyLibrary?.FirstOrDefault(p => p is MaterialData m && m.ID == mat_id) as MaterialData;
@@ -269,7 +269,7 @@ namespace RS3
             // adds more depth than its own span.
             double dist_boundary = Math.Abs(distance.Item2 - distance.Item1);
 
-            (int, int, int) index = coordsys.WorldToIndex(model_global_coords.X, model_global_coords.Y, model_global_coords.Z);
+            (int, int, int) index = coordsys.WorldToIndex((model_global_coords.X, model_global_coords.Y, model_global_coords.Z));
 
             double depth_accounted = 0;
 
@@ -392,7 +392,7 @@ namespace RS3
                 return false;
             }
 
-            (int, int, int) rinx = bm.Coordinates.WorldToIndex(pt.X, pt.Y, pt.Z);
+            (int, int, int) rinx = bm.Coordinates.WorldToIndex((pt.X, pt.Y, pt.Z));
             (int, int, int) max_index_range = bm.GetBoundingMinMax().Item2;
             // The search stops once a block starts at or above the top of the layer.
             double pt_top_z = pt.Z + depth;
@@ -429,7 +429,7 @@ namespace RS3
         {
             nearest_blk_idx = new ValueTuple<int, int, int>(-1, -1, -1);
 
-            (int, int, int) idx = bm.Coordinates.WorldToIndex(pt.X, pt.Y, pt.Z);
+            (int, int, int) idx = bm.Coordinates.WorldToIndex((pt.X, pt.Y, pt.Z));
 
             Point3D btm_corner;
             Point3D top_corner;

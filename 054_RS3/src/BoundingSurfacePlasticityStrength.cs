@@ -121,13 +121,13 @@ namespace RS3
     {
       base.fromXML(xStrength, xDoc);
 
-      _tensileStrength = xStrength.Item<double>("TensileStrength", _tensileStrength);
-      _frictionAngle = xStrength.Item<double>("FrictionAngle", _frictionAngle);
-      _cohesion = xStrength.Item<double>("Cohesion", _cohesion);
-      _criticalFrictionAngle = xStrength.Item<double>("CriticalFrictionAngle", _criticalFrictionAngle);
-      _hardeningProperty = xStrength.Item<double>("HardeningProperty", _hardeningProperty);
-      _unloadLoadPlasticModRatio = xStrength.Item<double>("UnloadLoadPlasticModRatio", _unloadLoadPlasticModRatio);
-      _powerTerm = xStrength.Item<double>("PowerTerm", _powerTerm);
+      _tensileStrength = xStrength.Item("TensileStrength", _tensileStrength);
+      _frictionAngle = xStrength.Item("FrictionAngle", _frictionAngle);
+      _cohesion = xStrength.Item("Cohesion", _cohesion);
+      _criticalFrictionAngle = xStrength.Item("CriticalFrictionAngle", _criticalFrictionAngle);
+      _hardeningProperty = xStrength.Item("HardeningProperty", _hardeningProperty);
+      _unloadLoadPlasticModRatio = xStrength.Item("UnloadLoadPlasticModRatio", _unloadLoadPlasticModRatio);
+      _powerTerm = xStrength.Item("PowerTerm", _powerTerm);
     }
 
     #endregion
@@ -229,7 +229,7 @@ namespace RS3
       }
     }
 
-    [DisplayProperty("Critical Friction Angle (zero dilation)", "[0,FrictionAngle]", LORRAVIA.Unit.UnitType.None, "CriticalFrictionAngle")]
+    [DisplayProperty("Critical Friction Angle (zero dilation)", "[0,FrictionAngle]", LORRAVIA.Unit.UnitType.UNITLESS, "CriticalFrictionAngle")]
     public double CriticalFrictionAngle
     {
       get
@@ -265,7 +265,7 @@ namespace RS3
       }
     }
 
-    [DisplayProperty("Unloading to Loading Plastic Modulus Ratio", "[0,inf)", LORRAVIA.Unit.UnitType.None, "UnloadLoadPlasticModRatio")]
+    [DisplayProperty("Unloading to Loading Plastic Modulus Ratio", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "UnloadLoadPlasticModRatio")]
     public double UnloadLoadPlasticModRatio
     {
       get
@@ -283,7 +283,7 @@ namespace RS3
       }
     }
 
-    [DisplayProperty("Power Term", "[0,inf)", LORRAVIA.Unit.UnitType.None, "PowerTerm")]
+    [DisplayProperty("Power Term", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "PowerTerm")]
     public double PowerTerm
     {
       get

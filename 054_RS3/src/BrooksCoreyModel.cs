@@ -146,7 +146,7 @@ namespace RS3
             set => base.AirEntryPressure = value;
         }
 
-        [DisplayProperty("Pore Size Index", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, nameof(PoreSizeIndex))]
+        [DisplayProperty("Pore Size Index", "(-inf,inf)", Unit.UnitType.UNITLESS, nameof(PoreSizeIndex))]
         public double PoreSizeIndex
         {
             get=> _poreSizeIndex;

@@ -49,7 +49,7 @@ namespace RS3
             this.MK = 0.5f;
             // The 100 kPa default is converted into the active pressure unit, for example 0.1 if
             // the project works in MPa.
-            this.ReferencePressure = units.convert_pressure(100f, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this.ReferencePressure = units.convert_pressure(0.1, 4);
         }
 
         /// <summary>
@@ -94,14 +94,14 @@ namespace RS3
             // This writes the field directly, unlike the Hardening Soil versions, so no property
             // change event fires for this conversion.
             this._referencePressure = LORRAVIA.Units.SpecialConversions(this._referencePressure, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
         /// <summary>
         /// GRef and KRef are tagged as unitless numbers, so they are not converted when the units
         /// change.
         /// </summary>
-        [LORRAVIA.DisplayProperty("G Ref", "[0,inf)", LORRAVIA.Unit.UnitType.number, "GRef")]
+        [LORRAVIA.DisplayProperty("G Ref", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "GRef")]
         public double GRef
         {
             get => this._gRef;
@@ -116,7 +116,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("n G", "[0,inf)", LORRAVIA.Unit.UnitType.number, "NG")]
+        [LORRAVIA.DisplayProperty("n G", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "NG")]
         public double NG
         {
             get => this._nG;
@@ -131,7 +131,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("K Ref", "[0,inf)", LORRAVIA.Unit.UnitType.number, "KRef")]
+        [LORRAVIA.DisplayProperty("K Ref", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "KRef")]
         public double KRef
         {
             get => this._kRef;
@@ -146,7 +146,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("m K", "[0,inf)", LORRAVIA.Unit.UnitType.number, "MK")]
+        [LORRAVIA.DisplayProperty("m K", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "MK")]
         public double MK
         {
             get => this._mK;
@@ -161,7 +161,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("Reference Pressure", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "ReferencePressure")]
+        [LORRAVIA.DisplayProperty("Reference Pressure", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ReferencePressure")]
         public double ReferencePressure
         {
             get => this._referencePressure;
@@ -174,6 +174,13 @@ namespace RS3
                     this.RaisePropertyChanged("ReferencePressure", prev, value);
                 }
             }
+        }
+
+        /// <summary>
+        /// This model has no separate unloading set, so there is nothing to copy.
+        /// </summary>
+        public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
+        {
         }
 
         public override LORRAVIA.RFCPropertyTree buildTree(LORRAVIA.IStagedProject proj)

@@ -41,7 +41,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Cohesion", "[0,inf)", Unit.UnitType.PRESSURESTRESS, "Cohesion")]
+        [DisplayProperty("Cohesion", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion")]
         public double Cohesion
         {
             get => _cohesion;
@@ -56,7 +56,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Failure Ratio", "[0,1]", Unit.UnitType.DIMENSIONLESS, "FailureRatio")]
+        [DisplayProperty("Failure Ratio", "[0,1]", Unit.UnitType.UNITLESS, "FailureRatio")]
         public double FailureRatio
         {
             get => _failureRatio;
@@ -94,7 +94,7 @@ namespace RS3
         [DisplayProperty(
             "Tensile Strength",
             "[0,inf)",
-            Unit.UnitType.PRESSURESTRESS,
+            Unit.UnitType.PRESSURE,
             "TensileStrength"
         )]
         public double TensileStrength
@@ -262,17 +262,17 @@ namespace RS3
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             _frictionAngleFailure = Units.SpecialConversions(_frictionAngleFailure, oldUnit,
-                newUnit, Unit.UnitType.ANGLE, Units.ANGLE_DECIMAL_PLACES);
+                newUnit, Unit.UnitType.ANGLE);
             _cohesion = Units.SpecialConversions(_cohesion, oldUnit,
-                newUnit, Unit.UnitType.PRESSURESTRESS, Units.PRESSURE_STRESS_DECIMAL_PLACES);
+                newUnit, Unit.UnitType.PRESSURE);
             _frictionAngleNormallyConsolidated = Units.SpecialConversions(_frictionAngleNormallyConsolidated,
-                oldUnit, newUnit, Unit.UnitType.ANGLE, Units.ANGLE_DECIMAL_PLACES);
+                oldUnit, newUnit, Unit.UnitType.ANGLE);
             _tensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit,
-                newUnit, Unit.UnitType.PRESSURESTRESS, Units.PRESSURE_STRESS_DECIMAL_PLACES);
+                newUnit, Unit.UnitType.PRESSURE);
             _dilationAngle = Units.SpecialConversions(_dilationAngle, oldUnit,
-                newUnit, Unit.UnitType.ANGLE, Units.ANGLE_DECIMAL_PLACES);
+                newUnit, Unit.UnitType.ANGLE);
             _constantVolumeFrictionAngle = Units.SpecialConversions(_constantVolumeFrictionAngle, oldUnit,
-                newUnit, Unit.UnitType.ANGLE, Units.ANGLE_DECIMAL_PLACES);
+                newUnit, Unit.UnitType.ANGLE);
         }
         /// <summary>
         /// The tree stays empty unless the project is an RS3Project.

@@ -51,7 +51,7 @@ namespace RS3
             this.RK = 1f;
             // Converted from 100 kPa so that the stored value always agrees with the current
             // project units.
-            this.ReferencePressure = units.convert_pressure(100f, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this.ReferencePressure = units.convert_pressure(0.1, 4);
             this.PoissonsRatio = 0.3;
         }
 
@@ -95,10 +95,10 @@ namespace RS3
         {
             // The field is assigned directly, so the conversion raises no change notification.
             this._referencePressure = LORRAVIA.Units.SpecialConversions(this._referencePressure, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
-        [LORRAVIA.DisplayProperty("K Ref iso", "[0,inf)", LORRAVIA.Unit.UnitType.number, "KRefIso")]
+        [LORRAVIA.DisplayProperty("K Ref iso", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "KRefIso")]
         public double KRefIso
         {
             get => this._kRefIso;
@@ -113,7 +113,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("m K", "[0,inf)", LORRAVIA.Unit.UnitType.number, "MK")]
+        [LORRAVIA.DisplayProperty("m K", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "MK")]
         public double MK
         {
             get => this._mK;
@@ -128,7 +128,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("R K", "[0,inf)", LORRAVIA.Unit.UnitType.number, "RK")]
+        [LORRAVIA.DisplayProperty("R K", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "RK")]
         public double RK
         {
             get => this._rK;
@@ -143,7 +143,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("Reference Pressure", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "ReferencePressure")]
+        [LORRAVIA.DisplayProperty("Reference Pressure", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ReferencePressure")]
         public double ReferencePressure
         {
             get => this._referencePressure;
@@ -162,7 +162,7 @@ namespace RS3
         /// Poisson's ratio is limited to [0,0.5) in the editor; the default of 0.3 lies inside that
         /// range.
         /// </summary>
-        [LORRAVIA.DisplayProperty("Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.number, "PoissonsRatio")]
+        [LORRAVIA.DisplayProperty("Poisson's Ratio", "[0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS, "PoissonsRatio")]
         public double PoissonsRatio
         {
             get => this._poissonsRatio;
@@ -175,6 +175,13 @@ namespace RS3
                     this.RaisePropertyChanged("PoissonsRatio", prev, value);
                 }
             }
+        }
+
+        /// <summary>
+        /// This model has no separate unloading set, so there is nothing to copy.
+        /// </summary>
+        public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
+        {
         }
 
         public override LORRAVIA.RFCPropertyTree buildTree(LORRAVIA.IStagedProject proj)

@@ -75,7 +75,7 @@ namespace RS3
 
         #region Cam-Clay Properties
 
-        [DisplayProperty("Critical State Slope", "(0,inf)", Unit.UnitType.DIMENSIONLESS, "CriticalStateLineSlopeM")]
+        [DisplayProperty("Critical State Slope", "(0,inf)", Unit.UnitType.UNITLESS, "CriticalStateLineSlopeM")]
         public double CriticalStateLineSlopeM
         {
             get => _criticalStateLineSlopeM;
@@ -102,7 +102,7 @@ namespace RS3
                 : _criticalStateLineSlopeM;
         }
 
-        [DisplayProperty("Lambda", "(0,inf)", Unit.UnitType.DIMENSIONLESS, "Lambda")]
+        [DisplayProperty("Lambda", "(0,inf)", Unit.UnitType.UNITLESS, "Lambda")]
         public double Lambda
         {
             get => _lambda;
@@ -126,7 +126,7 @@ namespace RS3
             return IsStaged(s) ? _lambda * material.StageFactors[s].CamClay_Lambda : _lambda;
         }
 
-        [DisplayProperty("Kappa", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, "Kappa")]
+        [DisplayProperty("Kappa", "(-inf,inf)", Unit.UnitType.UNITLESS, "Kappa")]
         public double Kappa
         {
             get => _kappa;
@@ -171,7 +171,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("N Parameter", "[1,inf)", Unit.UnitType.DIMENSIONLESS, "NormalCompressionLineN")]
+        [DisplayProperty("N Parameter", "[1,inf)", Unit.UnitType.UNITLESS, "NormalCompressionLineN")]
         public double NormalCompressionLineN
         {
             // Returns 0 unless N is the selected option. The stored value is kept, so switching
@@ -206,7 +206,7 @@ namespace RS3
             return IsStaged(s) ? _normalCompressionLineN * material.StageFactors[s].CamClay_N : _normalCompressionLineN;
         }
 
-        [DisplayProperty("Gamma", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, "CriticalStateLineGamma")]
+        [DisplayProperty("Gamma", "(-inf,inf)", Unit.UnitType.UNITLESS, "CriticalStateLineGamma")]
         public double CriticalStateLineGamma
         {
             // Returns 0 unless Gamma is the selected option. The stored value is kept, so
@@ -261,7 +261,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Overconsolidation Ratio", "[1,inf)", Unit.UnitType.DIMENSIONLESS, "OverconsolidationRatio")]
+        [DisplayProperty("Overconsolidation Ratio", "[1,inf)", Unit.UnitType.UNITLESS, "OverconsolidationRatio")]
         public double OverconsolidationRatio
         {
             // Reads 0 when the consolidation state is set by pressure. The ratio stays stored in
@@ -296,7 +296,7 @@ namespace RS3
             return IsStaged(s) ? _overconsolidationRatio * material.StageFactors[s].CamClay_OCR : _overconsolidationRatio;
         }
 
-        [DisplayProperty("Preconsolidation Stress", "(-inf,inf)", Unit.UnitType.PRESSURESTRESS, "PreconsolidationStress")]
+        [DisplayProperty("Preconsolidation Stress", "(-inf,inf)", Unit.UnitType.PRESSURE, "PreconsolidationStress")]
         public double PreconsolidationStress
         {
             // Reads 0 when the consolidation state is set by OCR. The stress stays stored in the
@@ -443,7 +443,7 @@ namespace RS3
         {
             base.ConvertToUnit(oldUnit, newUnit);
             _preconsolidationStress = Units.SpecialConversions(_preconsolidationStress, oldUnit,
-                newUnit, Unit.UnitType.PRESSURESTRESS, Units.PRESSURE_STRESS_DECIMAL_PLACES);
+                newUnit, Unit.UnitType.PRESSURE);
         }
 
         /// <summary>

@@ -70,9 +70,9 @@ namespace RS3
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
 
-            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.EFFECTIVE_PLSTIC_STRAIN, 3);
+            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             // Cohesion is converted with the same unit type as plastic strain.
-            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.EFFECTIVE_PLSTIC_STRAIN, 3);
+            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
         }
         #endregion
 

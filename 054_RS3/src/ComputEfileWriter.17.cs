@@ -110,7 +110,7 @@ namespace RS3
 
                 this.fw.WriteLine("option: 3D");
 
-                ISolver selected_solver = SolverWriter.GetSolverByType(analysis_settings.Solver);
+                SolverWriter selected_solver = SolverWriter.GetSolverByType(analysis_settings.Solver);
                 string solver_prop = selected_solver.WriteFormatedData(analysis_settings);
 
                 this.fw.Write(solver_prop + " ");
@@ -124,8 +124,8 @@ namespace RS3
                 // maxiterfluid is written only when a fluid solve takes place, that is, with Biot
                 // coupling or an uncoupled groundwater method.
                 if (analysis_settings.Method == AnalysisSettings.AnalysisMethod.COUPLED_BIOT ||
-                    gw_setting.Method == GWMethod.TRANSIENT_UNCOUPLED ||
-                    gw_setting.Method == GWMethod.STEADYSTATE_UNCOUPLED)
+                    gw_setting.Method == GWMethod.GW_TRANSIENT ||
+                    gw_setting.Method == GWMethod.GW_STEADYSTATE)
                     this.fw.Write("maxiterfluid: " + gw_setting.max_num_iterations + "  ");
 
                 this.fw.Write("miniter: " + analysis_settings.IterationsMin + "  ");
@@ -151,14 +151,14 @@ namespace RS3
                 else this.fw.Write("autoLoadStep: 0  ");
                 // In both NumLoadSteps and LoadAdaptive modes, steps is written as 0 and
                 // NumberLoadSteps is not used.
-                if (analysis_settings.load_step_type == AnalysisSettings.LoadStepType.NumLoadSteps || analysis_settings.load_step_type == AnalysisSettings.LoadStepType.LoadAdaptive)
+                if (analysis_settings.load_step_type == AnalysisSettings.LoadStepType.LoadAuto || analysis_settings.load_step_type == AnalysisSettings.LoadStepType.LoadAdaptive)
                     this.fw.Write("steps: " + 0 + " ");
                 else this.fw.Write("steps: " + analysis_settings.NumberLoadSteps + " ");
 
                 this.fw.Write("autoLoadStep_GW: " + 0 + " ");
                 // Groundwater auto load stepping is always written as 0. steps_GW is 0 in
                 // NumLoadSteps mode and otherwise uses LoadSteps.
-                if (gw_setting.load_step_type == AnalysisSettings.LoadStepType.NumLoadSteps)
+                if (gw_setting.load_step_type == GroundwaterSettings.LoadStepType.Auto)
                     this.fw.WriteLine("steps_GW: " + 0);
                 else this.fw.WriteLine("steps_GW: " + gw_setting.LoadSteps);
 
@@ -226,7 +226,7 @@ namespace RS3
                 this.fw.WriteLine("STAGE: " + (projectLocal.getIndex(stage) + 1));
                 this.fw.WriteLine();
                 this.fw.WriteLine("model description:");
-                ISolver selected_solver = SolverWriter.GetSolverByType(analysis_settings.Solver);
+                SolverWriter selected_solver = SolverWriter.GetSolverByType(analysis_settings.Solver);
                 string solver_prop = selected_solver.WriteFormatedData(analysis_settings);
 
                 this.fw.Write(solver_prop + " ");
@@ -238,8 +238,8 @@ namespace RS3
 
                 this.fw.Write("maxiter: " + analysis_settings.Iterations + "  ");
                 if (analysis_settings.Method == AnalysisSettings.AnalysisMethod.COUPLED_BIOT ||
-                    gw_setting.Method == GWMethod.TRANSIENT_UNCOUPLED ||
-                    gw_setting.Method == GWMethod.STEADYSTATE_UNCOUPLED)
+                    gw_setting.Method == GWMethod.GW_TRANSIENT ||
+                    gw_setting.Method == GWMethod.GW_STEADYSTATE)
                     this.fw.Write("maxiterfluid: " + gw_setting.max_num_iterations + "  ");
 
                 this.fw.Write("miniter: " + analysis_settings.IterationsMin + "  ");
@@ -262,12 +262,12 @@ namespace RS3
                 if (analysis_settings.load_step_type == AnalysisSettings.LoadStepType.LoadAdaptive)
                     this.fw.Write("autoLoadStep: 1  ");
                 else this.fw.Write("autoLoadStep: 0  ");
-                if (analysis_settings.load_step_type == AnalysisSettings.LoadStepType.NumLoadSteps || analysis_settings.load_step_type == AnalysisSettings.LoadStepType.LoadAdaptive)
+                if (analysis_settings.load_step_type == AnalysisSettings.LoadStepType.LoadAuto || analysis_settings.load_step_type == AnalysisSettings.LoadStepType.LoadAdaptive)
                     this.fw.Write("steps: " + 0 + " ");
                 else this.fw.Write("steps: " + analysis_settings.NumberLoadSteps + " ");
 
                 this.fw.Write("autoLoadStep_GW: " + 0 + " ");
-                if (gw_setting.load_step_type == AnalysisSettings.LoadStepType.NumLoadSteps)
+                if (gw_setting.load_step_type == GroundwaterSettings.LoadStepType.Auto)
                     this.fw.WriteLine("steps_GW: " + 0);
                 else this.fw.WriteLine("steps_GW: " + gw_setting.LoadSteps);
 
@@ -299,7 +299,7 @@ namespace RS3
 
                 fw.WriteLine("total time: " + totalTime);
 
-                if (projectLocal.DynamicSetting.time_history_type == DynamicProperties.TimeHistoryType.NumberOfTimeSteps)
+                if (projectLocal.DynamicSetting.time_history_type == DynamicProperties.TimeHistoryType.NumTimeSteps)
                 {
                     // In number-of-time-steps mode, the step is written as 0 and the count is not
                     // used here.
@@ -322,8 +322,8 @@ namespace RS3
                 this.fw.WriteLine("Newmark: " + project.DynamicSetting.betta + " " + project.DynamicSetting.gamma);
 
             }
-            else if ((projectLocal.GWSetting.Method == GWMethod.TRANSIENT_UNCOUPLED && !projectLocal.GWSetting.PWPMethodByStage)
-                 || (projectLocal.GWSetting.Method == GWMethod.TRANSIENT_UNCOUPLED && projectLocal.GWSetting.PWPMethodByStage && RS3Stage.GetGWMethod(stage) == GWMethod.TRANSIENT_UNCOUPLED))
+            else if ((projectLocal.GWSetting.Method == GWMethod.GW_TRANSIENT && !projectLocal.GWSetting.PWPMethodByStage)
+                 || (projectLocal.GWSetting.Method == GWMethod.GW_TRANSIENT && projectLocal.GWSetting.PWPMethodByStage && RS3Stage.GetGWMethod(stage) == GWMethod.GW_TRANSIENT))
             {
                 if (stage != projectLocal.Stages.First())
                 {
@@ -332,8 +332,8 @@ namespace RS3
                         : (projectLocal.Stages[projectLocal.getIndex(stage)].Time - projectLocal.Stages[projectLocal.getIndex(stage) - 1].Time);
 
                     int num_outputdt = projectLocal.GWSetting.TimeSteps;
-                    // NO_TIMESTEPS forces a time step of 0, even when TimeSteps is positive.
-                    if (projectLocal.GWSetting.time_step_type == TimeControl.NO_TIMESTEPS)
+                    // Auto time stepping writes a time step of 0, even when TimeSteps is positive.
+                    if (projectLocal.GWSetting.time_step_type == GroundwaterSettings.TimeStepType.Auto)
                         num_outputdt = 0;
 
                     // For example, stages at times 5 and 20 with 3 steps give a stage length of 15
@@ -403,16 +403,16 @@ namespace RS3
             // Transient flow needs an initial state, so the first stage is always written as
             // steady state. A first stage set to transient therefore comes out as "drained" or
             // "drained_dynamic".
-            if (mtype == GWMethod.TRANSIENT_UNCOUPLED && s == projectLocal.Stages.First())
-                mtype = GWMethod.STEADYSTATE_UNCOUPLED;
+            if (mtype == GWMethod.GW_TRANSIENT && s == projectLocal.Stages.First())
+                mtype = GWMethod.GW_STEADYSTATE;
 
             switch (mtype)
             {
-                case GWMethod.UNDRAINED:
+                case GWMethod.GW_NONE:
                     mode_prop = is_dynamic ? "solid dynamic" : "solid";
                     break;
 
-                case GWMethod.SAME_AS_PREVIOUS_STAGE:
+                case GWMethod.GW_SURFACES:
                     // An inherited method uses pore pressures only when this stage has water or an
                     // Ru boundary. Otherwise the analysis stays solid.
                     bool use_gw_prop = hasWater(s) || hasRuPressureCalc(s);
@@ -422,11 +422,11 @@ namespace RS3
                         mode_prop = use_gw_prop ? "drained" : "solid";
                     break;
 
-                case GWMethod.STEADYSTATE_UNCOUPLED:
+                case GWMethod.GW_STEADYSTATE:
                     mode_prop = is_dynamic ? "drained_dynamic" : "drained";
                     break;
 
-                case GWMethod.TRANSIENT_UNCOUPLED: //transient uncoupled
+                case GWMethod.GW_TRANSIENT: //transient uncoupled
                     // Biot coupling gives "consolidation". A dynamic stage always uses the
                     // uncoupled dynamic keyword, whatever the coupling.
                     mode_prop = (projectLocal.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.COUPLED_BIOT)
@@ -480,14 +480,14 @@ namespace RS3
                     // A missing stage factor entry or a NO_CONDITION entry is skipped for this
                     // material, and the loop checks the next one.
                     var phreatic_condition = mtl.StageFactors[s]?.PhreaticCondition;
-                    if (phreatic_condition == null || phreatic_condition.Type == PhreaticCondition.WaterType.NO_CONDITION)
+                    if (phreatic_condition == null || phreatic_condition.Type == PhreaticCondition.WaterType.DRY)
                         continue;
                     return true;
                 }
                 else
                 {
                     // A user-defined phreatic value of exactly 0 is treated as no water.
-                    if (mtl.Hydraulic.Phreatic.Type != PhreaticCondition.WaterType.NO_CONDITION)
+                    if (mtl.Hydraulic.Phreatic.Type != PhreaticCondition.WaterType.DRY)
                         if (!((mtl.Hydraulic.Phreatic.Type == PhreaticCondition.WaterType.USER_DEFINED_VALUE) && (mtl.Hydraulic.Phreatic.UserDefinedValue == 0)))
                             return true;
                 }
@@ -508,7 +508,7 @@ namespace RS3
 
             bool hasRuBoundary = false;
 
-            foreach (MaterialData mtl in project.PropertyLibrary.Where(p => p is MaterialData && p.isUsedInAnalysis && p.setting.bool_setting[PropertiesSettings.GeneralBoolKeys.NON_DUMMY].value).OfType<MaterialData>().ToList())
+            foreach (MaterialData mtl in project.UsedProperties.OfType<MaterialData>().ToList())
             {
                 PhreaticCondition ph = (mtl.Hydraulic.Phreatic);
 
@@ -531,7 +531,7 @@ namespace RS3
         /// </summary>
         private bool IsSeepageInfiltration(GWBCData gw)
         {
-            return (gw.type == GWBCType.RAINFALLSEEPAGE || gw.type == GWBCType.EVAPOTRANSPIRATION) && gw.is_seepage;
+            return (gw.type == GWBCType.NormalInfiltration || gw.type == GWBCType.VerticalInfiltration) && gw.is_seepage;
 
         }
 

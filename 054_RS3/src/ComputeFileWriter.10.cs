@@ -58,11 +58,11 @@ namespace RS3
                 if (lc.Load is NonUniformLoad)
                 {
                     List<LoadPoint> load_points = new List<LoadPoint>();
-                    if (lc.LoadTypeIndex == LoadConditions.LoadType.Distribute)
+                    if (lc.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM)
                     {
                         load_points = (lc.Load as NonUniformLoad).Points.ToList();
                     }
-                    else if (lc.LoadTypeIndex == LoadConditions.LoadType.Stress_from_L)
+                    else if (lc.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                     {
                         var el = lc.Load as ElevationLoad;
                         direction_to_max = LoadGeometryNode.getMaximumElevationPtOnLoadPoints(gravity_dir, el.Points);
@@ -75,7 +75,7 @@ namespace RS3
                         loadpts_interpolator.Add(lp.Point, lp.Magnitude);
                     }
 
-                    if (lgn.AppliedOn == EntityLevel.Geom_3D_Face)
+                    if (lgn.AppliedOn == EntityLevel.FACE)
                     {
                         // Only face loads get an interpolator built from the load points. Edges
                         // and points use loadpts_dict directly, and uniform face loads keep the
@@ -87,7 +87,7 @@ namespace RS3
                 EntityLevel entityLevel = lgn.AppliedOn;
                 switch (entityLevel)
                 {
-                    case EntityLevel.Geom_3D_Face:
+                    case EntityLevel.FACE:
                         {
                             List<List<List<int>>> face_nids;
                             List<Vector3D> face_normals;
@@ -138,7 +138,7 @@ namespace RS3
                                             // at stage s, and the rest of this block uses it. The
                                             // liner branches below may replace it with a liner
                                             // element's ID.
-                                            bool is_not_excavated = getNonExcavatedElementID(els, s, out eID,sjt:sjt,applied_lgn:lgn);
+                                            bool is_not_excavated = getNonExcavatedElementID(els, s, out eID,sjt:sjt,bc:lgn);
                                             
 
                                             bool is_lining_present = ((femsh as ISupportElementGenerator).SupportElements.
@@ -330,12 +330,12 @@ namespace RS3
                             break;
                         }
 
-                    case EntityLevel.Geom_1D_Edge:
+                    case EntityLevel.EDGE:
                         {
                             List<List<List<int>>> entity_edgenidss = null;
                             List<Vector3D> normals = null;
                             // If no mesh edges are found, this load is skipped.
-                            if (!femsh.GetEdgesAndNormalsOn(lgn, ref entity_edgenidss, ref normals))
+                            if (!femsh.GetEdgesAndNormalsOn(lgn, out entity_edgenidss, out normals))
                                 continue;
                             for (int il = 0; il < entity_edgenidss.Count; il++)
                             {
@@ -401,9 +401,9 @@ namespace RS3
 
                                     switch (lc.LoadTypeIndex)
                                     {
-                                        case LoadConditions.LoadType.Not_used:
+                                        case LoadConditions.LoadType.SPRING:
                                             break;
-                                        case LoadConditions.LoadType.Uniform:
+                                        case LoadConditions.LoadType.UNIFORM:
                                             // The stage factor scales the magnitude. has_val
                                             // decides whether any line is written for this stage.
                                             var (has_val, stage_factor) = lc.getChangeInStageFactor(s, duration.InstallationStage, duration.RemovalStage,
@@ -429,7 +429,7 @@ namespace RS3
                                             }
 
                                             break;
-                                        case LoadConditions.LoadType.Distribute:
+                                        case LoadConditions.LoadType.NON_UNIFORM:
                                             if (load_pts.Count()>=1)
                                             {
                                                 (has_val, stage_factor) = lc.getChangeInStageFactor(s, duration.InstallationStage, duration.RemovalStage,
@@ -488,7 +488,7 @@ namespace RS3
                                                 }
                                             }
                                             break;
-                                        case LoadConditions.LoadType.Stress_from_L:
+                                        case LoadConditions.LoadType.ELEVATION:
                                             if (load_pts.Count() >= 1)
                                             {
                                                 (has_val, stage_factor) = lc.getChangeInStageFactor(s, duration.InstallationStage, duration.RemovalStage,
@@ -547,11 +547,11 @@ namespace RS3
                             break;
                         }
 
-                    case EntityLevel.Geom_0D_Point:
+                    case EntityLevel.VERTEX:
                         {
                             List<int> entity_nids = null;
                             List<Vector3D> node_normals = null;
-                            if (femsh.GetNodesAndNormalsOn(lgn, ref entity_nids, ref node_normals))
+                            if (femsh.GetNodesAndNormalsOn(lgn, out entity_nids, out node_normals))
                             {
                                 for (int k = 0; k < entity_nids.Count; k++)
                                 {
@@ -572,9 +572,9 @@ namespace RS3
 
                                     switch (lc.LoadTypeIndex)
                                     {
-                                        case LoadConditions.LoadType.Not_used:
+                                        case LoadConditions.LoadType.SPRING:
                                             break;
-                                        case LoadConditions.LoadType.Uniform:
+                                        case LoadConditions.LoadType.UNIFORM:
                                             var (has_val, stage_factor) = lc.getChangeInStageFactor(s, duration.InstallationStage, duration.RemovalStage, is_not_excavated, 0.0);
                                             has_val_s = has_val;
                                             if (has_val_s)
@@ -592,7 +592,7 @@ namespace RS3
                                                         " fz: " + fz;
                                             }
                                             break;
-                                        case LoadConditions.LoadType.Distribute:
+                                        case LoadConditions.LoadType.NON_UNIFORM:
                                             // A node with no load point at exactly its coordinates
                                             // gets no force line.
                                             if (loadpts_dict.ContainsKey(pt))
@@ -619,7 +619,7 @@ namespace RS3
                                                 }
                                             }
                                             break;
-                                        case LoadConditions.LoadType.Stress_from_L:
+                                        case LoadConditions.LoadType.ELEVATION:
                                             if (loadpts_dict.ContainsKey(pt))
                                             {
                                                 LoadPoint load_pt = loadpts_dict[pt];

@@ -66,7 +66,7 @@ namespace RS3
                                     ty = magnitude * loadDirVec.Y * factor;
                                     tz = magnitude * loadDirVec.Z * factor;
                                 }
-                                else if (NonUnifLoadInterpolator.Interpolate_TINTriangulation(node, ref magnitude, -1))
+                                else if (NonUnifLoadInterpolator.Interpolate_TINTriangulation(node, out magnitude, -1))
                                 {
                                     tx = magnitude * loadDirVec.X * factor;
                                     ty = magnitude * loadDirVec.Y * factor;
@@ -423,7 +423,7 @@ namespace RS3
 
                 // Only rectangular beams need a formulation and a minor axis direction; other beam
                 // types write neither.
-                if (pfp_prop.BeamMaterial.BeamType == BeamType.RECTANGULAR)
+                if (pfp_prop.BeamMaterial.BeamType == BeamType.STANDARD)
                 {
                     line += "formulation: ";
                     switch (pfp_prop.BeamMaterial.ElementFormulation)
@@ -431,11 +431,11 @@ namespace RS3
                         case BeamElementFormulation.BERNOULLI:
                             line += "Ber";
                             break;
-                        case BeamElementFormulation.TIMONSHENKO:
+                        case BeamElementFormulation.TIMOSHENKO:
                             line += "Tim";
                             break;
                     }
-                    Vector3D yV = pfp_app_prop.getBeamMinAxisDirection(pfpHeadLocation, pfpEndLocation);
+                    Vector3D yV = pfp_app_prop.getBeamMinAxisDirection(pfpHeadLocation, pfpEndLocation, null);
                     line += " y_Vector: ";
                     line = line + yV.X.ToString() + " " + yV.Y.ToString() + " " + yV.Z.ToString();
                 }
@@ -445,7 +445,7 @@ namespace RS3
             }
             else if (p is PFPInterfaceElement)
             {
-                if ((p as PFPInterfaceElement).type == PFPInterfaceElement.PFPInterfaceType.SKIN)
+                if ((p as PFPInterfaceElement).type == PFPInterfaceElement.PFPInterfaceType.INDIVIDUAL)
                 {
                     int interface_pile_id = -1;
                     //assuming that each PFPData is used only for piles or grout
@@ -471,7 +471,7 @@ namespace RS3
 
                     line += "Tmax: " + Tmax.ToString() + " ";
                     line += "iGroup: " + 1 + " ";
-                    Vector3D yV = pfp_app_prop.getBeamMinAxisDirection(pfpHeadLocation, pfpEndLocation);
+                    Vector3D yV = pfp_app_prop.getBeamMinAxisDirection(pfpHeadLocation, pfpEndLocation, null);
                     line += "y_Vector: ";
                     line = line + yV.X.ToString() + " " + yV.Y.ToString() + " " + yV.Z.ToString();
                     line += Environment.NewLine;
@@ -514,7 +514,7 @@ namespace RS3
                 interface_pile_id = usedForepolePileIDs[pfp_prop].First();
 
                 line += (p.eID + 1).ToString() + " ";
-                line += "type: " + (pfp_prop.Connection == ConnectionType.HINGE ? "hinge" : "rigid") + " ";
+                line += "type: " + (pfp_prop.Connection == ConnectionType.HINGED ? "hinge" : "rigid") + " ";
                 line += "material: pile" + (interface_pile_id + 1).ToString() + " ";
                 var match_liner = femsh.SupportElements.GetLinerElementNumber(connectionElement.face_cnx, connectionElement.linerlayer_or_interface_guid);
                 // When the face matches a liner element, connect to that liner; otherwise use the
@@ -524,7 +524,7 @@ namespace RS3
                 else
                     line += "e: " + (p.e_cxn.First() + 1).ToString() + " ";
                 line += "nodes: " + (p.nIDs.First() + 1).ToString() + " ";
-                line += "fixity: " + (pfp_prop.Connection == ConnectionType.HINGE ? "0" : "1") + " ";
+                line += "fixity: " + (pfp_prop.Connection == ConnectionType.HINGED ? "0" : "1") + " ";
                 line += Environment.NewLine;
             }
             return new Tuple<string, List<Tuple<int, Point3D>>>(line, load);
@@ -555,7 +555,7 @@ namespace RS3
 
                     //find the average location of this element
                     Point3D elem_loc = p.nodes.First();
-                    if (piecewiseLinearElement.type == PFPInterfaceElement.PFPInterfaceType.SKIN)
+                    if (piecewiseLinearElement.type == PFPInterfaceElement.PFPInterfaceType.INDIVIDUAL)
                     {
                         Point3D local_p1 = p.nodes[0];
                         Point3D local_p2 = p.nodes[1];
@@ -581,14 +581,14 @@ namespace RS3
                     }
 
                     break;
-                case SkinResistanceType.MOHR_COULOMB:
+                case SkinResistanceType.CANDPHI:
                     Tmx = 0.0;
                     break;
-                case SkinResistanceType.MULTI_LINEAR:
+                case SkinResistanceType.MULTILINEAR:
                     //find the average location of this element
                     Point3D local_p = p.nodes.First();
 
-                    if (piecewiseLinearElement.type == PFPInterfaceElement.PFPInterfaceType.SKIN)
+                    if (piecewiseLinearElement.type == PFPInterfaceElement.PFPInterfaceType.INDIVIDUAL)
                     {
                         Point3D local_p1 = p.nodes[0];
                         Point3D local_p2 = p.nodes[1];
@@ -680,7 +680,7 @@ namespace RS3
 
                             break;
 
-                        case SkinResistanceType.MOHR_COULOMB:
+                        case SkinResistanceType.CANDPHI:
                             sline_p2 = sline_p2 + " Mohr" +
                                     "  cohesion: " + prop.CohesionAtStage(s).ToString() + " angle: " + prop.FrictionAngleAtStage(s).ToString() +
                                     " cutOff: " + (prop.HasShearResistanceCutoff? prop.ShearResistanceCutoffAtStage(s) : 0).ToString() +
@@ -688,7 +688,7 @@ namespace RS3
                                     + " angle_res: " + prop.ResidualFrictionAngleAtStage(s).ToString() +
                                     " perimeter: " + perimeter.ToString();
                             break;
-                        case SkinResistanceType.MULTI_LINEAR:
+                        case SkinResistanceType.MULTILINEAR:
 
                             sline_p2 = sline_p2 + " Multi_Linear" +
                                        "  perimeter: " + perimeter.ToString();

@@ -296,11 +296,11 @@ namespace RS3
                 return res;
             }
             IPFPElement piElement = pfpi_elements.First();
-            if (pfp_prop.ForceDisplacementPlacement == ForcePlacementType.LOCAL_TOP)
+            if (pfp_prop.ForceDisplacementPlacement == ForcePlacementType.TOP)
             {
                 piElement = pfpi_elements.First();
             }
-            else if (pfp_prop.ForceDisplacementPlacement == ForcePlacementType.LOCAL_BOTTOM)
+            else if (pfp_prop.ForceDisplacementPlacement == ForcePlacementType.BOTTOM)
             {
                 // LOCAL_BOTTOM picks the last PFPElement before the first non-PFPElement, or the
                 // last element if every element is a PFPElement. This assumes the list does not
@@ -327,7 +327,7 @@ namespace RS3
             Stage installStage = pfpElement.install_stage as Stage;
             Stage removalStage = pfpElement.remove_stage as Stage;
             // The top load goes on the element's start node, and the bottom load on its end node.
-            int nid = (pfp_prop.ForceDisplacementPlacement == ForcePlacementType.LOCAL_TOP) ? pfpElement.nIDs[0] : pfpElement.nIDs[1];
+            int nid = (pfp_prop.ForceDisplacementPlacement == ForcePlacementType.TOP) ? pfpElement.nIDs[0] : pfpElement.nIDs[1];
             if (project.lessThan(s, installStage) || project.lessThan(removalStage, s))
             {
                 return res;
@@ -409,7 +409,7 @@ namespace RS3
             {
                 throw new ArgumentNullException("Invalid GWSetting");
             }
-            return project.GWSetting.PWPMethodByStage || project.GWSetting.Method == GWMethod.SemiConfined;
+            return project.GWSetting.PWPMethodByStage || project.GWSetting.Method == GWMethod.GW_SURFACES;
         }
 
 
@@ -581,7 +581,7 @@ namespace RS3
 
                             // Write virtual JIDs for virtual solids
                             HashSet<int> virtualJidSet = null;
-                            if (sjt != null && sjt.GetActiveVirtualJIDFromNID(nid, ref virtualJidSet))
+                            if (sjt != null && sjt.GetActiveVirtualJIDFromNID(nid, out virtualJidSet))
                             {
                                 foreach (var jid in virtualJidSet)
                                 {
@@ -621,7 +621,7 @@ namespace RS3
 
                             // Write virtual JIDs for virtual solids
                             HashSet<int> virtualJidSet = null;
-                            if (sjt != null && sjt.GetActiveVirtualJIDFromNID(nid, ref virtualJidSet))
+                            if (sjt != null && sjt.GetActiveVirtualJIDFromNID(nid, out virtualJidSet))
                             {
                                 foreach (var jid in virtualJidSet)
                                 {
@@ -676,7 +676,7 @@ namespace RS3
             HashSet<int> nodal_list = new HashSet<int>(nodes);
 
             // use a uniform value for every node
-            if (pc_user_def.UserDefinedType == PhreaticCondition.ParameterType.PORE_PRESSURE)
+            if (pc_user_def.UserDefinedType == PhreaticCondition.ParameterType.PWP)
             {
                 new_pwps = nodal_list.ToDictionary(nid => nid, nid => pc_user_def.UserDefinedValue);
             }

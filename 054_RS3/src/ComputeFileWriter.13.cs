@@ -5,6 +5,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using LORRAVIA;
+using EntityOperators;
 using System.IO;
 using System.Windows.Controls;
 using devDept.Geometry;
@@ -489,7 +490,7 @@ namespace RS3
                          "  ke: " + stiffness_DC.ModulusNumberAtStage(stage).ToString() +
                          " nExp: " + stiffness_DC.ModulusExponentNAtStage(stage).ToString() +
                          " Kur: " + stiffness_DC.UnloadingModulusNumberAtStage(stage).ToString() +
-                         " nu_variable: " + Nu(stiffness_DC.PoissonRatioSource == DuncanChangHyperbolicStiffness.PoissonsRatioInputType.CALCULATED ? 1u : 0).ToString() +
+                         " nu_variable: " + Nu(stiffness_DC.PoissonRatioSource == DuncanChangHyperbolicStiffness.PoissonsRatioType.STRESS_DEPENDENT ? 1u : 0).ToString() +
                          " nu: " + Nu(stiffness_DC.PoissonsRatioAtStage(stage)).ToString() +
                          " kb: " + stiffness_DC.BulkModulusNumberAtStage(stage).ToString() +
                          " mExp: " + stiffness_DC.BulkModulusExponentMAtStage(stage).ToString() +
@@ -508,7 +509,7 @@ namespace RS3
                     // When N is not entered directly, it is derived from the critical-state line.
                     // Cam-Clay uses Gamma + lambda, and Modified Cam-Clay uses Gamma + ln2 *
                     // lambda. For example, Gamma = 2.0 and lambda = 0.1 give 2.1 and about 2.069.
-                    double SPV = strength_CC.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.SPECIFIC_VOLUME_N
+                    double SPV = strength_CC.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N
                         ? strength_CC.NormalCompressionLineNAtStage(stage)
                         : m.StrengthType == MaterialStrengthType.CAM_CLAY
                             ? strength_CC.CriticalStateLineGammaAtStage(stage) + strength_CC.LambdaAtStage(stage)

@@ -23,7 +23,7 @@ namespace RS3
             const string plasticity = " Plasticity Specifications: ";
             string im = plasticity;
             //check is the master block material
-            if (m.BlockType == BlockType.MASTER)
+            if (m.BlockType == MaterialData.BlockModelType.MASTER)
             {
                 // A master block material gets only the keyword. It returns before the block-model
                 // options at the end, so it never carries any.
@@ -79,7 +79,7 @@ namespace RS3
                             // 1-based. A value of 0 is written for point-defined orientation.
                             im += "  SurfaceID: " + (this.usedAnisotropicSurfaceID[joint.SurfaceID] + 1) + " ";
                         }
-                        else if (jointed_strength.anisotropyDefinition == eAnisotropyDefinition.POINT)
+                        else if (jointed_strength.anisotropyDefinition == eAnisotropyDefinition.DIP_DIPDIR)
                         {
                             im += "  SurfaceID: 0 ";
                         }
@@ -92,7 +92,7 @@ namespace RS3
                         // material. A joint material that is not found is written as 1.
                         MaterialData mat_joint = usedSolidMaterials.Concat(usedSolidBaseMaterials.Select(x => x.Item2)).ToList().Find(m_ => m_.ID == joint.MaterialID);
                         int mat_joint_id = mat_joint == null ? 0 : usedSolidMaterials.Concat(usedSolidBaseMaterials.Select(x => x.Item2)).ToList().IndexOf(mat_joint);
-                        PlanarDirection orientation = new PlanarDirection { DirectionType = PlanarDirectionType.DipDipdir, Dip = joint.GetDip(), DipDirection = joint.GetDipDirection() };
+                        PlanarDirection orientation = new PlanarDirection { DirectionType = PlanarDirectionType.DIP_DIRECTION_AND_DIP, Dip = joint.GetDip(), DipDirection = joint.GetDipDirection() };
                         Vector3D nv = orientation.NormalDirection;
                         // Only generalized anisotropic points can take their dip or dip direction
                         // from the block model. Any other joint type always uses the normal
@@ -164,7 +164,7 @@ namespace RS3
                     // Unsaturated shear strength terms are written only when a groundwater method
                     // is active and the material uses unsaturated shear strength. Otherwise the
                     // line ends at Apply_SSR.
-                    if (project.GWSetting.Method != GWMethod.None && part.MCUnsaturatedBehavior == MohrCoulombStrength.MCUnsaturatedBehaviorType.UNSATURATED_SHEAR_STRENGTH)
+                    if (project.GWSetting.Method != GWMethod.GW_NONE && part.MCUnsaturatedBehavior == MohrCoulombStrength.MCUnsaturatedBehaviorType.UNSATURATED_SHEAR_STRENGTH)
                     {
                         if (part.UnsaturatedShearStrength == MohrCoulombStrength.UnsaturatedShearStrengthType.FREDLUND)
                         {
@@ -296,7 +296,7 @@ namespace RS3
                     }
                     // TensionCutoffOptions is 1 for any cutoff type other than None. The cutoff
                     // value itself is written regardless.
-                    im += " dil: " + gen_hb_part.DilationParameterAtStage(stage) + " TensileFlag: " + (project.AnalysisSetting.is_tensile_failure_HoekBrown ? 1 : 0) + " TensionCutoffOptions: " + (gen_hb_part.TensionCutoff != HoekBrownStrength.TensionCutoffType.None ? 1 : 0) + " TensionCutoff: " + gen_hb_part.TensionCutoffValue + " Apply_SSR: " + (m.UseSSR ? 1 : 0) + " SSR_Option: " + 0;
+                    im += " dil: " + gen_hb_part.DilationParameterAtStage(stage) + " TensileFlag: " + (project.AnalysisSetting.is_tensile_failure_HoekBrown ? 1 : 0) + " TensionCutoffOptions: " + (gen_hb_part.TensionCutoff != GeneralizedHoekBrownStrength.TensionCutoffOption.NONE ? 1 : 0) + " TensionCutoff: " + gen_hb_part.TensionCutoffValue + " Apply_SSR: " + (m.UseSSR ? 1 : 0) + " SSR_Option: " + 0;
                     // Only the generalized Hoek-Brown model contributes block-model options among
                     // the standard cases. They are appended at the end.
                     if (ComputeFileWriter.BlockModel.GenHoekBrownBlockDataOptionApplicable(gen_hb_part, bmImported, solidBaseMatIDs.Contains(m.ID)))
@@ -535,15 +535,15 @@ namespace RS3
                     CHSoilStiffness chsoil_stiff = m.Stiffness as CHSoilStiffness;
                     CHSoilStrength chsoil_strength = m.Strength as CHSoilStrength;
 
-                    im += "ChSoil" + Environment.NewLine + "  G_Ref: " + chsoil_stiff.GRef + " n_G: " + chsoil_stiff.NG + " K_Ref: " + chsoil_stiff.KRef + " m_K: " + chsoil_stiff.MK + " p_Ref: " + chsoil_stiff.ReferencePressure + " Friction_Angle_f: " + chsoil_strength.FrictionAngleFailure + " Cohesion: " + chsoil_strength.Cohesion + " Failure_Ratio: " + chsoil_strength.FailureRatio + " Friction_Angle_NC: " + chsoil_strength.FrictionAngleNormallyConsolidated + " Dilation_Angle_f: " + chsoil_strength.DilationAngle + " Dilation_Option: " + (chsoil_strength.DilationOption != CHSoilStrength.CHDilationOption.NONE ? 1 : 0) + " Friction_Angle_CV: " + chsoil_strength.ConstantVolumeFrictionAngle + " Tensile_Strength: " + chsoil_strength.TensileStrength;
+                    im += "ChSoil" + Environment.NewLine + "  G_Ref: " + chsoil_stiff.GRef + " n_G: " + chsoil_stiff.NG + " K_Ref: " + chsoil_stiff.KRef + " m_K: " + chsoil_stiff.MK + " p_Ref: " + chsoil_stiff.ReferencePressure + " Friction_Angle_f: " + chsoil_strength.FrictionAngleFailure + " Cohesion: " + chsoil_strength.Cohesion + " Failure_Ratio: " + chsoil_strength.FailureRatio + " Friction_Angle_NC: " + chsoil_strength.FrictionAngleNormallyConsolidated + " Dilation_Angle_f: " + chsoil_strength.DilationAngle + " Dilation_Option: " + (chsoil_strength.DilationOption != eDilationOption.DILATION_ONLY ? 1 : 0) + " Friction_Angle_CV: " + chsoil_strength.ConstantVolumeFrictionAngle + " Tensile_Strength: " + chsoil_strength.TensileStrength;
                     break;
                 case MaterialStrengthType.CY_SOIL:
                     CYSoilStrength cysoil_strength = m.Strength as CYSoilStrength;
                     CYSoilDoubleYieldStiffness cysoil_stiffness = m.Stiffness as CYSoilDoubleYieldStiffness;
                     // With no cap, both cap fields are written as -1.
-                    im += "CySoil" + Environment.NewLine + "  K_Ref_iso: " + cysoil_stiffness.KRefIso + " m_K: " + cysoil_stiffness.MK + " R_K: " + cysoil_stiffness.RK + " p_Ref: " + cysoil_stiffness.ReferencePressure + " Nu: " + Nu(cysoil_stiffness.PoissonsRatio) + " Alpha_Cap: " + (cysoil_strength.Cap == CapType.NONE ? -1.0 : cysoil_strength.AlfaCap) + " P_Cap_NC: " + (cysoil_strength.Cap == CapType.NONE ? -1.0 : cysoil_strength.CapPressureNormallyConsolidated)
+                    im += "CySoil" + Environment.NewLine + "  K_Ref_iso: " + cysoil_stiffness.KRefIso + " m_K: " + cysoil_stiffness.MK + " R_K: " + cysoil_stiffness.RK + " p_Ref: " + cysoil_stiffness.ReferencePressure + " Nu: " + Nu(cysoil_stiffness.PoissonsRatio) + " Alpha_Cap: " + (cysoil_strength.Cap == CYSoilStrength.CapTypeCYSoil.NONE ? -1.0 : cysoil_strength.AlfaCap) + " P_Cap_NC: " + (cysoil_strength.Cap == CYSoilStrength.CapTypeCYSoil.NONE ? -1.0 : cysoil_strength.CapPressureNormallyConsolidated)
                                 + " Friction_Angle_f: " + cysoil_strength.FrictionAngleFailure + " Cohesion: " + cysoil_strength.Cohesion + " Failure_Ratio: " + cysoil_strength.FailureRatio + " Friction_Angle_NC: " + cysoil_strength.FrictionAngleNormallyConsolidated
-                                + " Dilation_Angle_f: " + cysoil_strength.DilationAngle + " Dilation_Option: " + (cysoil_strength.DilationOption != CYSoilStrength.CYDilationOption.NONE ? 1 : 0) + " Friction_Angle_CV: " + cysoil_strength.ConstantVolumeFrictionAngle + " Beta_Shear: " + cysoil_strength.Beta + " Tensile_Strength: " + cysoil_strength.TensileStrength;
+                                + " Dilation_Angle_f: " + cysoil_strength.DilationAngle + " Dilation_Option: " + (cysoil_strength.DilationOption != eDilationOption.DILATION_ONLY ? 1 : 0) + " Friction_Angle_CV: " + cysoil_strength.ConstantVolumeFrictionAngle + " Beta_Shear: " + cysoil_strength.Beta + " Tensile_Strength: " + cysoil_strength.TensileStrength;
 
                     break;
                 case MaterialStrengthType.DOUBLE_YIELD:
@@ -551,9 +551,9 @@ namespace RS3
                     CYSoilDoubleYieldStiffness dbyield_stiffness = m.Stiffness as CYSoilDoubleYieldStiffness;
                     // Double yield reuses the CySoil keyword, always with Alpha_Cap -1.
                     im += "CySoil" + Environment.NewLine + "  K_Ref_iso: " + dbyield_stiffness.KRefIso + " m_K: " + dbyield_stiffness.MK + " R_K: " + dbyield_stiffness.RK + " p_Ref: " + dbyield_stiffness.ReferencePressure + " Nu: " + Nu(dbyield_stiffness.PoissonsRatio) + " Alpha_Cap: " + (-1.0)
-                                + " P_Cap_NC: " + (dbyield_strength.Cap == CapType.NONE ? -1.0 : dbyield_strength.CapPressureNormallyConsolidated)
+                                + " P_Cap_NC: " + (dbyield_strength.Cap == DoubleYieldStrength.CapTypeDoubleYield.NONE ? -1.0 : dbyield_strength.CapPressureNormallyConsolidated)
                                 + " Friction_Angle_f: " + dbyield_strength.FrictionAngleFailure + " Cohesion: " + dbyield_strength.Cohesion + " Failure_Ratio: " + dbyield_strength.FailureRatio + " Friction_Angle_NC: " + dbyield_strength.FrictionAngleNormallyConsolidated
-                                + " Dilation_Angle_f: " + dbyield_strength.DilationAngle + " Dilation_Option: " + (dbyield_strength.DilationOption != CYSoilStrength.CYDilationOption.NONE ? 1 : 0) + " Friction_Angle_CV: " + dbyield_strength.ConstantVolumeFrictionAngle + " Beta_Shear: " + dbyield_strength.Beta + " Tensile_Strength: " + dbyield_strength.TensileStrength;
+                                + " Dilation_Angle_f: " + dbyield_strength.DilationAngle + " Dilation_Option: " + (dbyield_strength.DilationOption != eDilationOption.DILATION_ONLY ? 1 : 0) + " Friction_Angle_CV: " + dbyield_strength.ConstantVolumeFrictionAngle + " Beta_Shear: " + dbyield_strength.Beta + " Tensile_Strength: " + dbyield_strength.TensileStrength;
                     break;
                 case MaterialStrengthType.HARDENING_SOIL:
                     HardeningSoilStrength hard_strength = m.Strength as HardeningSoilStrength;
@@ -562,9 +562,9 @@ namespace RS3
                     // initial mean stress exclude each other: OCR uses -1 when not chosen and mean
                     // stress uses 0.
                     im += "HardeningSoil" + Environment.NewLine + "  E_Ref_50: " + hard_stiff.ERef50 + " E_Ref_oed: " + hard_stiff.ERefOed + " E_Ref_ur: " + hard_stiff.ERefUr + " m: " + hard_stiff.M + " p_Ref: " + hard_stiff.ReferencePressure + " Nu: " + Nu(hard_stiff.PoissonsRatio)
-                        + " K0: " + hard_strength.K0NormalConsolidation + " Friction_Angle: " + hard_strength.FrictionAngle + " Cohesion: " + hard_strength.Cohesion + " Failure_Ratio: " + hard_strength.FailureRatio + " Dilation_Angle: " + hard_strength.DilationAngle + " Dilation_Options: " + (hard_strength.DilationOption != PlaxisBaseStrength.DilationOptions.NONE ? 1 : 0) + " Tensile_Strength: " + hard_strength.TensileStrength
-                        + " p_limit: " + hard_stiff.PLimit + " Dilatancy: " + (hard_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? 1 : 0) + " e_0: " + (hard_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_strength.E0 : 0.0) + " e_max: " + (hard_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_strength.EMax : 0.0) + " OCR: " + (hard_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? hard_strength.OcrStress : -1.0)
-                        + " Initial_Mean_Stress: " + (hard_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? 0.0 : hard_strength.InitialMeanStress) + " G0_ref: " + -1.0 + " Gama_07: " + 0.0;
+                        + " K0: " + hard_strength.K0NormalConsolidation + " Friction_Angle: " + hard_strength.FrictionAngle + " Cohesion: " + hard_strength.Cohesion + " Failure_Ratio: " + hard_strength.FailureRatio + " Dilation_Angle: " + hard_strength.DilationAngle + " Dilation_Options: " + (hard_strength.DilationOption != PlaxisBaseStrength.ePlaxisDilationOption.CONDITIONAL ? 1 : 0) + " Tensile_Strength: " + hard_strength.TensileStrength
+                        + " p_limit: " + hard_stiff.PLimit + " Dilatancy: " + (hard_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? 1 : 0) + " e_0: " + (hard_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_strength.E0 : 0.0) + " e_max: " + (hard_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_strength.EMax : 0.0) + " OCR: " + (hard_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? hard_strength.OcrStress : -1.0)
+                        + " Initial_Mean_Stress: " + (hard_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? 0.0 : hard_strength.InitialMeanStress) + " G0_ref: " + -1.0 + " Gama_07: " + 0.0;
                     break;
                 case MaterialStrengthType.HARDENING_SOIL_SMALL_STRAIN_STIFFNESS:
                     HardeningSoilStrength hard_old_strength = m.Strength as HardeningSoilStrength;
@@ -572,16 +572,16 @@ namespace RS3
                     // This is the same layout as Hardening Soil, but here the small-strain G0_ref
                     // and Gama_07 come from stiffness instead of the fixed -1 and 0.
                     im += "HardeningSoil" + Environment.NewLine + "  E_Ref_50: " + hard_ss_stiff.ERef50 + " E_Ref_oed: " + hard_ss_stiff.ERefOed + " E_Ref_ur: " + hard_ss_stiff.ERefUr + " m: " + hard_ss_stiff.M + " p_Ref: " + hard_ss_stiff.ReferencePressure + " Nu: " + Nu(hard_ss_stiff.PoissonsRatio)
-                        + " K0: " + hard_old_strength.K0NormalConsolidation + " Friction_Angle: " + hard_old_strength.FrictionAngle + " Cohesion: " + hard_old_strength.Cohesion + " Failure_Ratio: " + hard_old_strength.FailureRatio + " Dilation_Angle: " + hard_old_strength.DilationAngle + " Dilation_Options: " + (hard_old_strength.DilationOption != PlaxisBaseStrength.DilationOptions.NONE ? 1 : 0) + " Tensile_Strength: " + hard_old_strength.TensileStrength
-                        + " p_limit: " + hard_ss_stiff.PLimit + " Dilatancy: " + (hard_old_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? 1 : 0) + " e_0: " + (hard_old_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_old_strength.E0 : 0.0) + " e_max: " + (hard_old_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_old_strength.EMax : 0.0) + " OCR: " + (hard_old_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? hard_old_strength.OcrStress : -1.0)
-                        + " Initial_Mean_Stress: " + (hard_old_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? 0.0 : hard_old_strength.InitialMeanStress) + " G0_ref: " + hard_ss_stiff.G0Ref + " Gama_07: " + hard_ss_stiff.Gamma07;
+                        + " K0: " + hard_old_strength.K0NormalConsolidation + " Friction_Angle: " + hard_old_strength.FrictionAngle + " Cohesion: " + hard_old_strength.Cohesion + " Failure_Ratio: " + hard_old_strength.FailureRatio + " Dilation_Angle: " + hard_old_strength.DilationAngle + " Dilation_Options: " + (hard_old_strength.DilationOption != PlaxisBaseStrength.ePlaxisDilationOption.CONDITIONAL ? 1 : 0) + " Tensile_Strength: " + hard_old_strength.TensileStrength
+                        + " p_limit: " + hard_ss_stiff.PLimit + " Dilatancy: " + (hard_old_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? 1 : 0) + " e_0: " + (hard_old_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_old_strength.E0 : 0.0) + " e_max: " + (hard_old_strength.DilatancyCutoff == PlaxisBaseStrength.ePlaxisDilatancyCutoff.ACTIVATED ? hard_old_strength.EMax : 0.0) + " OCR: " + (hard_old_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? hard_old_strength.OcrStress : -1.0)
+                        + " Initial_Mean_Stress: " + (hard_old_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? 0.0 : hard_old_strength.InitialMeanStress) + " G0_ref: " + hard_ss_stiff.G0Ref + " Gama_07: " + hard_ss_stiff.Gamma07;
                     break;
                 case MaterialStrengthType.SOFT_SOIL:
                     SoftSoilStrength ss_strength = m.Strength as SoftSoilStrength;
                     SoftSoilStiffness softsoi_stiff = m.Stiffness as SoftSoilStiffness;
                     // OCR and initial mean stress follow the same either-or encoding as Hardening
                     // Soil.
-                    im += "SoftSoil" + Environment.NewLine + "  Lambda: " + ss_strength.Lambda + " Kappa: " + ss_strength.Kappa + " Nu: " + Nu(softsoi_stiff.PoissonsRatio) + " K0: " + ss_strength.K0NormalConsolidation + " Cohesion: " + ss_strength.Cohesion + " Friction_Angle: " + ss_strength.FrictionAngle + " Dilation_Angle: " + ss_strength.DilationAngle + " Tensile_Strength: " + ss_strength.TensileStrength + " p_limit: " + softsoi_stiff.PLimit + " OCR: " + (ss_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? ss_strength.OcrStress : -1.0) + " Initial_Mean_Stress: " + (ss_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? 0.0 : ss_strength.InitialMeanStress);
+                    im += "SoftSoil" + Environment.NewLine + "  Lambda: " + ss_strength.Lambda + " Kappa: " + ss_strength.Kappa + " Nu: " + Nu(softsoi_stiff.PoissonsRatio) + " K0: " + ss_strength.K0NormalConsolidation + " Cohesion: " + ss_strength.Cohesion + " Friction_Angle: " + ss_strength.FrictionAngle + " Dilation_Angle: " + ss_strength.DilationAngle + " Tensile_Strength: " + ss_strength.TensileStrength + " p_limit: " + softsoi_stiff.PLimit + " OCR: " + (ss_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? ss_strength.OcrStress : -1.0) + " Initial_Mean_Stress: " + (ss_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? 0.0 : ss_strength.InitialMeanStress);
                     break;
                 case MaterialStrengthType.SOFT_SOIL_CREEP:
                     SoftSoilCreepStrength softc_strength = m.Strength as SoftSoilCreepStrength;
@@ -597,8 +597,8 @@ namespace RS3
                         " Dilation_Angle: " + softc_strength.DilationAngle +
                         " Tensile_Strength: " + softc_strength.TensileStrength +
                         " p_limit: " + softc_stiff.PLimit +
-                        " OCR: " + (softc_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? softc_strength.OcrStress : -1.0) +
-                        " Initial_Mean_Stress: " + (softc_strength.InitialConsolidationCondition == InitialConsolidationCondition.OCR ? 0.0 : softc_strength.InitialMeanStress) +
+                        " OCR: " + (softc_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? softc_strength.OcrStress : -1.0) +
+                        " Initial_Mean_Stress: " + (softc_strength.InitialConsolidationCondition == PlaxisBaseStrength.ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO ? 0.0 : softc_strength.InitialMeanStress) +
                         " Mu: " + softc_strength.Mu +
                         " Tau: " + 60.0 * 60.0 * 24.0; //one day in seconds
                     break;
@@ -611,7 +611,7 @@ namespace RS3
                     swr_normal.Normalize();
                     // Swelling_Formulation writes 1 for enum value 0 and 2 otherwise.
                     // Water_Condition is 0 only for air.
-                    im += "SwellingRock" + Environment.NewLine + "  Vx: " + swr_normal.X + " Vy: " + swr_normal.Y + " Vx: " + swr_normal.Z + " Elastic_Modulus_Tangent: " + swr_stiff.ElasticModTangential + " Elastic_Modulus_Normal: " + swr_stiff.ElasticModNormal + " Poissons_out: " + Nu(swr_stiff.PoissonsRatioOutBedding) + " Poissons_within: " + Nu(swr_stiff.PoissonsRatioInBedding) + " Shear_Modulus: " + swr_stiff.ShearModulus + " Friction_Angle: " + swr_strength.FrictionAngle + " Cohesion: " + swr_strength.Cohesion + " Tensile_Strength: " + swr_strength.TensileStrength + " Dilation_Angle: " + swr_strength.DilationAngle + " A0: " + swr_strength.A0 + " A_Elastic: " + swr_strength.AElastic + " A_Plastic: " + swr_strength.APlastic + " Maximum_Plastic_Strain: " + swr_strength.AElastic + " K_Swell_Normal: " + swr_strength.KSwellNormal + " K_Swell_Tangential: " + swr_strength.KSwellTangential + " Max_Swelling_Stress_Normal: " + swr_strength.MaxSwellStressNormal + " Max_Swelling_Stress_Tangential: " + swr_strength.MaxSwellStressTangential + " Min_Swelling_Stress: " + swr_strength.MinSwellStress + " Swelling_Formulation: " + ((int)swr_strength.SwellingFormation == 0 ? 1 : 2) + " Water_Condition: " + (swr_strength.WaterCondition != SwellingRockStrength.eSwellingRockSaturation.AIR ? 1 : 0) + " Sigma_Coupling: " + swr_strength.SigmaCoupling;
+                    im += "SwellingRock" + Environment.NewLine + "  Vx: " + swr_normal.X + " Vy: " + swr_normal.Y + " Vx: " + swr_normal.Z + " Elastic_Modulus_Tangent: " + swr_stiff.ElasticModTangential + " Elastic_Modulus_Normal: " + swr_stiff.ElasticModNormal + " Poissons_out: " + Nu(swr_stiff.PoissonsRatioOutBedding) + " Poissons_within: " + Nu(swr_stiff.PoissonsRatioInBedding) + " Shear_Modulus: " + swr_stiff.ShearModulus + " Friction_Angle: " + swr_strength.FrictionAngle + " Cohesion: " + swr_strength.Cohesion + " Tensile_Strength: " + swr_strength.TensileStrength + " Dilation_Angle: " + swr_strength.DilationAngle + " A0: " + swr_strength.A0 + " A_Elastic: " + swr_strength.AElastic + " A_Plastic: " + swr_strength.APlastic + " Maximum_Plastic_Strain: " + swr_strength.AElastic + " K_Swell_Normal: " + swr_strength.KSwellNormal + " K_Swell_Tangential: " + swr_strength.KSwellTangential + " Max_Swelling_Stress_Normal: " + swr_strength.MaxSwellStressNormal + " Max_Swelling_Stress_Tangential: " + swr_strength.MaxSwellStressTangential + " Min_Swelling_Stress: " + swr_strength.MinSwellStress + " Swelling_Formulation: " + ((int)swr_strength.SwellingFormation == 0 ? 1 : 2) + " Water_Condition: " + (swr_strength.WaterCondition != SwellingRockStrength.eWaterConditionType.SWELLING ? 1 : 0) + " Sigma_Coupling: " + swr_strength.SigmaCoupling;
 
                     break;
                 case MaterialStrengthType.GENERALIZED_ANISOTROPIC:
@@ -630,7 +630,7 @@ namespace RS3
                         {
                             im += "  SurfaceID: " + (usedAnisotropicSurfaceID[joint.SurfaceID] + 1) + " ";
                         }
-                        else if (anisotropic_function.anisotropyDefinition == eAnisotropyDefinition.POINT)
+                        else if (anisotropic_function.anisotropyDefinition == eAnisotropyDefinition.DIP_DIPDIR)
                         {
                             im += "  SurfaceID: 0 ";
                         }
@@ -641,7 +641,7 @@ namespace RS3
 
                         MaterialData mat_joint = usedSolidMaterials.Find(m_ => m_.ID == joint.MaterialID);
                         int mat_joint_id = mat_joint == null ? 0 : usedSolidMaterials.IndexOf(mat_joint);
-                        PlanarDirection orientation = new PlanarDirection { DirectionType = PlanarDirectionType.DipDipdir, Dip = joint.GetDip(), DipDirection = joint.GetDipDirection() };
+                        PlanarDirection orientation = new PlanarDirection { DirectionType = PlanarDirectionType.DIP_DIRECTION_AND_DIP, Dip = joint.GetDip(), DipDirection = joint.GetDipDirection() };
                         // Only the last data point, matched by reference, has no trailing line
                         // break.
                         im += "A1: " + joint.A1 + " B1: " + joint.B1 + " A2: " + joint.A2 + " B2: " + joint.B2 + " Joint_Material: " + (mat_joint_id + 1) + " Nx: " + (orientation.NormalDirection).X + " Ny: " + (orientation.NormalDirection).Y + " Nz: " + orientation.NormalDirection.Z + " SSR: " + (m.UseSSR ? 1 : 0) + (!ReferenceEquals(joint, anisotropic_function.DataPoints.Last()) ? Environment.NewLine : "");
@@ -772,7 +772,7 @@ namespace RS3
                     BeddingStrengthFunction sad_strength = m.Strength as BeddingStrengthFunction;
                     // Only shear/normal and cohesion/friction tables are expected. Any other
                     // function type is written as the cohesion/friction table.
-                    if (sad_strength.BeddingFunctionType == BeddingStrengthFunction.eBeddingFunctionType.SHEARNORMAL)
+                    if (sad_strength.BeddingFunctionType == BeddingStrengthFunction.eBeddindStregnthFunctionType.SHEAR_NORMAL)
                     {
                         im += "ShearNormal" +
                         Environment.NewLine +

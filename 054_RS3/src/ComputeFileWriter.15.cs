@@ -268,7 +268,7 @@ namespace RS3
                     Point3D hp = (mesh.Vertices[ind_tri.V3] as Point3D).Clone() as Point3D;
                     ctrs.Add((sp + ep + hp) / 3);
                     List<Point3D> pl = new List<Point3D>() { sp, ep, hp };
-                    LORRAVIA.Geometer.ComputeBoundingBoxMinSize(pl, mesh_grid_size, ref min_pt, ref max_pt);
+                    LORRAVIA.Geometer.ComputeBoundingBoxMinSize(pl, mesh_grid_size, out min_pt, out max_pt);
                     //need a small tolerance in three dimensions as well
                     var min = new Dallatix.RTree.Rectangle(min_pt.X, min_pt.Y, max_pt.X, max_pt.Y, min_pt.Z, max_pt.Z);
                     triangles.Add(min, pl);
@@ -312,7 +312,7 @@ namespace RS3
             {
                 return false;
             }
-            if (project.GWSetting.Method == LORRAVIA.GWMethod.NO_FLOW)
+            if (project.GWSetting.Method == LORRAVIA.GWMethod.GW_NONE)
             {
                 return false;
             }
@@ -338,7 +338,7 @@ namespace RS3
             int body_force_bool = m.InitialConditions.InitialElementLoading == InitialElementLoading.BODY_FORCE_ONLY || m.InitialConditions.InitialElementLoading == InitialElementLoading.BOTH_FIELD_AND_BODY ? 1 : 0;
 
             //assume the GWSetting is updated and also reflected in the UI
-            int body_force_fluid = (p.GWSetting.Method == LORRAVIA.GWMethod.STEADY_STATE_LINEAR || p.GWSetting.Method == LORRAVIA.GWMethod.STEADY_STATE_NON_LINEAR) && p.GWSetting.is_add_fluid_body_force ? 1 : 0;
+            int body_force_fluid = (p.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE || p.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE) && p.GWSetting.is_add_fluid_body_force ? 1 : 0;
 
             var porosity = m.Hydraulic.GetPorosity();
             // When a moist unit weight is available, the dry weight is used directly. Otherwise

@@ -181,7 +181,7 @@ namespace RS3 {
 
                 foreach (var used_interface in surfInterfaces) {
                     var newInterface = new LORRAVIA.InterfaceData(used_interface, project);
-                    newInterface.InterfaceTypeIndex = InterfaceType.STANDARD_SLIP_ALLOWS_SEPARATION;
+                    newInterface.InterfaceTypeIndex = InterfaceType.MOHR_COULOMB;
                     var kvp = new Tuple<int, LORRAVIA.InterfaceData>(interfaceTreeOffset, newInterface);
                     usedInterfaceData_to_ssrInterfaceData.Add(used_interface, kvp);
                     interfaceTreeOffset++;
@@ -264,8 +264,8 @@ namespace RS3 {
             foreach (var bolt in usedBolts)
             {
                 var bolt_index = usedBolts.IndexOf(bolt);
-                if (bolt.BoltType == BoltType.FULLY_GROUTED || bolt.BoltType == BoltType.FULLY_ADHERING ||
-                    bolt.BoltType == BoltType.ADVANCED_FULLY_ADHERING)
+                if (bolt.BoltType == BoltType.TIEBACK_BOLT || bolt.BoltType == BoltType.SWELLEX_BOLT ||
+                    bolt.BoltType == BoltType.PLAIN_STRAND_CABLE)
                 {
                     if (!usedBoltMatIdx_to_usedBoltInterfaceIdx.ContainsKey(bolt_index))
                     {
@@ -373,7 +373,7 @@ namespace RS3 {
                     }
                 }
 
-                IList<int> used_elements_for_ru = staged_ele.ToList();
+                List<int> used_elements_for_ru = staged_ele.ToList();
                 initial_stress_bulder_for_Ru = new StressBuilderForRU(project);
                 initial_stress_bulder_for_Ru.Configure(false, used_elements_for_ru);
             }
@@ -381,18 +381,18 @@ namespace RS3 {
             usedGWBCProperties = p.UsedProperties.OfType<GWBCData>().ToList();
             foreach (GWBCGeometryNode gn in this.gwBC)
             {
-                if (gn.AppliedOn == EntityLevel.Plane || gn.AppliedOn == EntityLevel.Stratum)
+                if (gn.AppliedOn == EntityLevel.FACE || gn.AppliedOn == EntityLevel.EDGE)
                 {
                     var prop = ((gn.ParentOperation as PropertyApplicatorNode).AppliedProperty as GWBCData);
                     var pos = this.usedGWBCProperties.IndexOf(prop);
 
-                    if (prop.type == GWBCType.CONTINUOUS_WICK_DRAIN || IsSeepageInfiltration(prop))
+                    if (prop.type == GWBCType.UnknownElementFormulation || IsSeepageInfiltration(prop))
                     {
                         switch (gn.AppliedOn)
                         {
-                            case EntityLevel.Edge:
+                            case EntityLevel.VERTEX:
                                 continue;
-                            case EntityLevel.Plane:
+                            case EntityLevel.FACE:
                                 {
                                     if (usedGWBCPlanePropIdx_to_usedWickDrainMatIdx.ContainsKey(pos))
                                         continue;
@@ -400,7 +400,7 @@ namespace RS3 {
                                     usedGWBCPlanePropIdx_to_usedWickDrainMatIdx.Add(pos, next_element_idx);
                                 }
                                 break;
-                            case EntityLevel.Stratum:
+                            case EntityLevel.EDGE:
                                 {
                                     if (!usedGWBCLinePropIdx_to_usedWickDrainMatIdx.ContainsKey(pos))
                                     {
@@ -428,7 +428,7 @@ namespace RS3 {
             if (_IsHybridMesh){
 
                 var higherOrderNodes = p.RS3ModelGraph.getLeaves().Cast<GeometryNode>().Where(n => n is HigherOrderElementsRegionNode).ToList();
-                var dynamicBCNodes = p.RS3ModelGraph.getLeaves().Cast<GeometryNode>().Where(n => n is DynamicBCGeometryNode && p.SelectedAnalysisType == RS3AnalysisType.Dynamic).ToList();
+                var dynamicBCNodes = p.RS3ModelGraph.getLeaves().Cast<GeometryNode>().Where(n => n is DynamicBCGeometryNode && p.DynamicSetting.is_dynamic_on).ToList();
                 _HigherOrderRegion = new ComputeFileHigherOrderRegion(p, higherOrderNodes, dynamicBCNodes);
             }
            }

@@ -62,7 +62,7 @@ namespace RS3
                                         List<int> nodes = null;
                                         List<Vector3D> normals = null;
 
-                                        if (femsh.GetNodesAndNormalsOn(d, ref nodes, ref normals, true))
+                                        if (femsh.GetNodesAndNormalsOn(d, out nodes, out normals, true))
                                         {
                                             List<int> nodes_on_boundary = new List<int>();
                                             List<Vector3D> normal_for_each_node = new List<Vector3D>();
@@ -90,7 +90,7 @@ namespace RS3
                                         List<List<List<int>>> edgeAndSides = null;
                                         List<Vector3D> normals = null;
 
-                                        if (femsh.GetEdgesAndNormalsOn(d, ref edgeAndSides, ref normals, true))
+                                        if (femsh.GetEdgesAndNormalsOn(d, out edgeAndSides, out normals, true))
                                         {
                                             List<List<List<int>>> nodes_on_boundary = new List<List<List<int>>>();
 
@@ -109,7 +109,7 @@ namespace RS3
                                         }
                                     }
                                     break;
-                                case EntityLevel.SURFACE:
+                                case EntityLevel.FACE:
                                     {
                                         List<List<List<int>>> faceAndSides;
                                         List<Vector3D> normals;
@@ -133,12 +133,12 @@ namespace RS3
                                         }
                                     }
                                     break;
-                                case EntityLevel.VOLUME:
+                                case EntityLevel.ENTITY:
                                     // Volume restraints of the FIX_ALL_NODES and NULL_NODES
                                     // presets are not written node by node here. This reads disp
                                     // without a null check, so volume boundaries need data in the
                                     // current stage.
-                                    if (disp.Displacement.Preset != DisplacementType.FIX_ALL_NODES && disp.Displacement.Preset != DisplacementType.NULL_NODES)
+                                    if (disp.Displacement.Preset != DisplacementType.RESTRAIN_XYZ && disp.Displacement.Preset != DisplacementType.FREE_XYZ)
                                     {
                                         List<IGraphGeometryNode> family = (d as GeometryNode).GetNextFamilyGeometry(true, true);
                                         List<int> nodes;
@@ -224,7 +224,7 @@ namespace RS3
                 var load = liconds.Load;
                 var durat = (spring.ParentOperation as PropertyApplicatorNode).Duration;
 
-                if (liconds.LoadTypeIndex == LoadConditions.LoadType.SPRING_FORCE)
+                if (liconds.LoadTypeIndex == LoadConditions.LoadType.SPRING)
                 {
                     if (stage.Equals(durat.InstallationStage))
                     {
@@ -241,7 +241,7 @@ namespace RS3
 
                         switch (spring.AppliedOn)
                         {
-                            case EntityLevel.SURFACE:
+                            case EntityLevel.FACE:
                                 {
                                     List<List<List<int>>> faceAndSides;
                                     List<Vector3D> normals;
@@ -311,7 +311,7 @@ namespace RS3
                                 {
                                     List<List<List<int>>> edgeAndSides = null;
                                     List<Vector3D> normals = null;
-                                    if (femsh.GetEdgesAndNormalsOn(spring, ref edgeAndSides, ref normals, false))
+                                    if (femsh.GetEdgesAndNormalsOn(spring, out edgeAndSides, out normals, false))
                                     {
                                         for (int i = 0; i < edgeAndSides.Count; i++)
                                         {
@@ -378,7 +378,7 @@ namespace RS3
 
                                     List<int> vertex = null;
                                     List<Vector3D> normals = null;
-                                    if (femsh.GetNodesAndNormalsOn(spring, ref vertex, ref normals, false))
+                                    if (femsh.GetNodesAndNormalsOn(spring, out vertex, out normals, false))
                                     {
                                         for (int i = 0; i < vertex.Count; i++)
                                         {
@@ -437,7 +437,7 @@ namespace RS3
                                     {
                                         List<List<List<int>>> edgeAndSides = null;
                                         List<Vector3D> normals = null;
-                                        if (femsh.GetEdgesAndNormalsOn(spring, ref edgeAndSides, ref normals, false))
+                                        if (femsh.GetEdgesAndNormalsOn(spring, out edgeAndSides, out normals, false))
                                         {
                                             for (int i = 0; i < edgeAndSides.Count; i++)
                                             {
@@ -473,7 +473,7 @@ namespace RS3
                                         }
                                         break;
                                     }
-                                case EntityLevel.SURFACE:
+                                case EntityLevel.FACE:
                                     {
                                         if (femsh.GetFacesAndNormalsOn(spring, out List<List<List<int>>> faceAndSides, out List<Vector3D> normals) && faceAndSides.Any())
                                         {
@@ -636,7 +636,7 @@ namespace RS3
                     // Solid and triangle node ids are taken again from the current joint state,
                     // because earlier stages may have split nodes, and any changed id is written
                     // back to the element.
-                    var found = sjt.GetFacesOfJoint(je.Unjointed, (IMesher3D)this.femsh, ref sol, ref tri);
+                    var found = sjt.GetFacesOfJoint(je.Unjointed, (IMesher3D)this.femsh, out sol, out tri);
                     if (found)
                     {
                         bool updated_ids = false;

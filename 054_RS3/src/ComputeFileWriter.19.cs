@@ -182,7 +182,7 @@ namespace RS3
             // Discharge sections go only into the first stage, and only for diffusivity or seepage
             // analysis.
             if (s != rs3.Stages.First()) return;
-            if (rs3.GWSetting.Method != GWMethod.DIFFUSIVITY && rs3.GWSetting.Method != GWMethod.SEEPAGE_ANALYSIS) return;
+            if (rs3.GWSetting.Method != GWMethod.GW_TRANSIENT && rs3.GWSetting.Method != GWMethod.GW_STEADYSTATE) return;
             IMesh3D _femsh = femsh;
             if (_femsh.DischargeElements == null) return;
 
@@ -698,7 +698,7 @@ namespace RS3
 
                 Mesh m = n.CleanEntity as Solid != null ? (n.CleanEntity as Solid).ConvertToMesh(true) : n.CleanEntity as Mesh;
                 // Only INSIDE counts here, so points on the boundary fail.
-                return m != null && Geometer.InsideMesh(pt, m, -1.0) == LORRAVIA.GeometricContainment.INSIDE;
+                return m != null && Geometer.InsideMesh(pt, m, -1.0) == LORRAVIA.GeometricContainment.INTERIOR;
             }
         }
     }

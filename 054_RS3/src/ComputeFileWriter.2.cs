@@ -32,7 +32,7 @@ namespace RS3
             var type = bolt_prop.BoltType;
             switch (type)
             {
-                case BoltType.Anchor:
+                case BoltType.END_ANCHORED:
                     // Every node of the element is reported back so that write_bolts can emit it
                     // in the "add nodes" block, even if it was already added by a previous
                     // element.
@@ -73,7 +73,7 @@ namespace RS3
                         if (bolt_jNode != null) { node_ids.Add(bolt_jNode); }
                     }
                     break;
-                case BoltType.Bonded:
+                case BoltType.FULLY_BONDED:
                     for (int i = 0; i < b.nIDs.Count(); i++)
                     {
                         int node_id = b.nIDs[i];
@@ -101,7 +101,7 @@ namespace RS3
                         if (bolt_jNode != null) { node_ids.Add(bolt_jNode); }
                     }
                     break;
-                case BoltType.CableBolt:
+                case BoltType.PLAIN_STRAND_CABLE:
                     for (int i = 0; i < b.nIDs.Count(); i++)
                     {
                         int node_id = b.nIDs[i];
@@ -196,7 +196,7 @@ namespace RS3
                         if (bolt_jNode != null) { node_ids.Add(bolt_jNode); }
                     }
                     break;
-                case BoltType.PlainStrand:
+                case BoltType.SWELLEX_BOLT:
                     for (int i = 0; i < b.nIDs.Count(); i++)
                     {
                         int node_id = b.nIDs[i];
@@ -236,7 +236,7 @@ namespace RS3
                         if (bolt_jNode != null) { node_ids.Add(bolt_jNode); }
                     }
                     break;
-                case BoltType.TendonBolt:
+                case BoltType.TIEBACK_BOLT:
                     for (int i = 0; i < b.nIDs.Count(); i++)
                     {
                         int node_id = b.nIDs[i];
@@ -293,7 +293,7 @@ namespace RS3
             bolt_jNode = null;
             // A hinge crossing writes a single element on one node, oriented by the bolt
             // direction.
-            if (b.type == BoltCrossingElement.BoltCrossingType.BCH)
+            if (b.type == BoltCrossingElement.BoltCrossingType.HINGE)
             {
                 to_return += (b.eID + 1) + " ";
                 to_return += "type: hinge ";
@@ -402,15 +402,15 @@ namespace RS3
         {
             switch (type)
             {
-                case BoltType.Anchor:
+                case BoltType.END_ANCHORED:
                     return "anchor bolts:" + Environment.NewLine;
-                case BoltType.Bonded:
+                case BoltType.FULLY_BONDED:
                     return "bonded bolts:" + Environment.NewLine;
-                case BoltType.CableBolt:
+                case BoltType.PLAIN_STRAND_CABLE:
                     return "shear bolts:" + Environment.NewLine;
-                case BoltType.PlainStrand:
+                case BoltType.SWELLEX_BOLT:
                     return "shear bolts:" + Environment.NewLine;
-                case BoltType.TendonBolt:
+                case BoltType.TIEBACK_BOLT:
                     return "shear bolts:" + Environment.NewLine;
                 default:
                     return "unhandled bolt type:" + Environment.NewLine;
@@ -456,17 +456,17 @@ namespace RS3
 
             return list.Where(b =>
             {
-                if (b?.Type != LORRAVIA.GeometryType.BOLT)
+                if (b == null)
                     return false;
                 var bolt_properties = b.BoltProperty;
                 // Bolt types other than these five are skipped entirely, so they never reach the
                 // writers.
                 if ((bolt_properties == null) ||
-                    (bolt_properties.BoltType != BoltType.Anchor &&
-                     bolt_properties.BoltType != BoltType.Bonded &&
-                     bolt_properties.BoltType != BoltType.CableBolt &&
-                     bolt_properties.BoltType != BoltType.PlainStrand &&
-                     bolt_properties.BoltType != BoltType.TendonBolt))
+                    (bolt_properties.BoltType != BoltType.END_ANCHORED &&
+                     bolt_properties.BoltType != BoltType.FULLY_BONDED &&
+                     bolt_properties.BoltType != BoltType.PLAIN_STRAND_CABLE &&
+                     bolt_properties.BoltType != BoltType.SWELLEX_BOLT &&
+                     bolt_properties.BoltType != BoltType.TIEBACK_BOLT))
                     return false;
                 return true;
             }).ToList();
@@ -483,7 +483,7 @@ namespace RS3
             // The header is written when the bolt type changes, or before the first element when
             // that element is an Anchor. Because the starting value is Anchor, a first non-Anchor
             // element takes the change branch instead, which also adds a leading blank line.
-            BoltType add_bolt_type = BoltType.Anchor;
+            BoltType add_bolt_type = BoltType.END_ANCHORED;
             foreach (var bgn in bgns)
             {
                 if (bolt_elements.TryGetValue(bgn.UID, out var eles))
@@ -698,7 +698,7 @@ namespace RS3
                             // grout material was already written at creation. A body_index of -1
                             // finds no interface mapping, so nothing is changed.
                             if ((b.install_stage != null) && (b.install_grout_stage != null) &&
-                                !b.install_stage.Equals(s) && bolt_prop.BoltType == BoltType.TendonBolt && b.install_grout_stage.Equals(s) &&
+                                !b.install_stage.Equals(s) && bolt_prop.BoltType == BoltType.TIEBACK_BOLT && b.install_grout_stage.Equals(s) &&
                                 (usedBoltMatIdx_to_usedBoltInterfaceIdx.TryGetValue(body_index, out int install_grout_mat_idx)))
                             {
                                 string grout_matID = "bolS" + (install_grout_mat_idx + 1);

@@ -232,11 +232,11 @@ namespace RS3
                 {
                     // Interfaces that are already no-slip need no replacement and get no entry in
                     // the map.
-                    if (j.InterfaceTypeIndex == InterfaceType.NO_SLIP)
+                    if (j.InterfaceTypeIndex == InterfaceType.NONE)
                         continue;
                     var je = new InterfaceData(j, RS3Proj);
                     je.copyProperties(j);
-                    je.InterfaceTypeIndex = InterfaceType.NO_SLIP;
+                    je.InterfaceTypeIndex = InterfaceType.NONE;
                     var jpair = new Tuple<int, InterfaceData>(jID_elastic, je);
                     _UsedInterfaceData2NoSlipInterfaceData[j] = jpair;
                     ++jID_elastic;
@@ -406,7 +406,7 @@ namespace RS3
         private static partial class BlockModel
         {
             const string BlockDataHeader = "BlockFlags: ";
-            static public string GetLinearElasticOptions(LORRAVIA.IsotropicStiffness m, bool include_header = true)
+            static public string GetLinearElasticOptions(IsotropicStiffness m, bool include_header = true)
             {
                 if (!IsBlockDataOptionApplicable(m.material))
                 {
@@ -419,14 +419,14 @@ namespace RS3
                     + "nu: " + (m.LoadingData.UseBlockModelPoissonsRatio ? "1" : "0") + " "
                     + "E: " + (m.LoadingData.UseBlockModelYoungsModulus ? "1" : "0");
             }
-            static public bool LinearElasticBlockDataOptionApplicable(LORRAVIA.IsotropicStiffness m, bool bmImported)
+            static public bool LinearElasticBlockDataOptionApplicable(IsotropicStiffness m, bool bmImported)
             {
                 if (!bmImported || !IsBlockDataOptionApplicable(m.material)) { return false; }
                 var lr = m.LoadingData;
                 return lr.YoungsModulusBlockModelParameterExist || lr.PoissonRatioBlockModelParameterExist;
             }
 
-            static public string GetMohrCoulumbOptions(LORRAVIA.MohrCoulombStrength m, bool include_header = true)
+            static public string GetMohrCoulumbOptions(MohrCoulombStrength m, bool include_header = true)
             {
                 if (!IsBlockDataOptionApplicable(m.material))
                 {
@@ -441,7 +441,7 @@ namespace RS3
                     + "phir: " + (m.UseBlockModelFrictionAngleResidual ? "1" : "0") + " "
                     + "Tr: " + (m.DoesBlockModelResidualTensileStrengthParameterExist == true && m.UseBlockModelTensileStrengthResidual ? "1" : "0") + " ";
             }
-            static public bool MohrCoulumbBlockDataOptionApplicable(LORRAVIA.MohrCoulombStrength m, bool bmImported, bool isBaseOrJointMaterial)
+            static public bool MohrCoulumbBlockDataOptionApplicable(MohrCoulombStrength m, bool bmImported, bool isBaseOrJointMaterial)
             {
                 // Base or joint materials never get block-model Mohr-Coulomb options.
                 if (!bmImported || !IsBlockDataOptionApplicable(m.material) || isBaseOrJointMaterial) { return false; }
@@ -454,7 +454,7 @@ namespace RS3
                 return m.IsPlastic && notNull;
             }
 
-            static public string GetGenHoekBrownOptions(LORRAVIA.GeneralizedHoekBrownStrength ghb, bool include_header = true)
+            static public string GetGenHoekBrownOptions(GeneralizedHoekBrownStrength ghb, bool include_header = true)
             {
                 if (!IsBlockDataOptionApplicable(ghb.material))
                 {
@@ -470,7 +470,7 @@ namespace RS3
                     + "mir: " + (ghb.GsiParameters.UseBlockModelIntactRockConstantMIResidual ? "1" : "0") + " "
                     + "Dr: " + (ghb.GsiParameters.UseBlockModelDisturbanceFactorDResidual ? "1" : "0") + " ";
             }
-            static public bool GenHoekBrownBlockDataOptionApplicable(LORRAVIA.GeneralizedHoekBrownStrength ghb, bool bmImported, bool isBaseOrJointMaterial)
+            static public bool GenHoekBrownBlockDataOptionApplicable(GeneralizedHoekBrownStrength ghb, bool bmImported, bool isBaseOrJointMaterial)
             {
                 // Generalized Hoek-Brown options apply only when strength is computed from GSI, mi
                 // and D.

@@ -29,16 +29,16 @@ namespace RS3
                     var pretensionForce = 0.0;
                     switch (boltProperty.BoltType)
                     {
-                        case BoltType.EncapsulatedRebar:
-                        case BoltType.EncapsulatedSelfDrilling:
-                        case BoltType.ComponentStrandBolt:
+                        case BoltType.FULLY_BONDED:
+                        case BoltType.END_ANCHORED:
+                        case BoltType.PLAIN_STRAND_CABLE:
                             // In a switch inside a foreach, continue moves to the next bolt node,
                             // so these bolt types write nothing here.
                             continue;
-                        case BoltType.Swellex:
+                        case BoltType.SWELLEX_BOLT:
                             pretensionForce = (boltProperty.BoltTypeProps as SwellexBolt).PreTensioningForce;
                             break;
-                        case BoltType.TieBack:
+                        case BoltType.TIEBACK_BOLT:
                             pretensionForce = (boltProperty.BoltTypeProps as TieBackBolt).PreTensioningForce;
                             break;
                     }
@@ -166,12 +166,12 @@ namespace RS3
 
                     switch (boltProperty.BoltType)
                     {
-                        case BoltType.EncapsulatedRebar:
-                        case BoltType.EncapsulatedSelfDrilling:
+                        case BoltType.FULLY_BONDED:
+                        case BoltType.END_ANCHORED:
                             // This continue skips the rest of the current bolt node, the same as
                             // in the pretension writer.
                             continue;
-                        case BoltType.ComponentStrandBolt:
+                        case BoltType.PLAIN_STRAND_CABLE:
                             var plainStrand = boltProperty.BoltTypeProps as PlainStrandCableBolt;
                             // The 'as' casts assume BoltTypeProps matches BoltType; a mismatch
                             // gives null and throws here.
@@ -181,7 +181,7 @@ namespace RS3
                             }
                             force = plainStrand.Force;
                             break;
-                        case BoltType.Swellex:
+                        case BoltType.SWELLEX_BOLT:
                             var swellex = boltProperty.BoltTypeProps as SwellexBolt;
                             if (!swellex.IsPullOutForce)
                             {
@@ -189,7 +189,7 @@ namespace RS3
                             }
                             force = swellex.Force;
                             break;
-                        case BoltType.TieBack:
+                        case BoltType.TIEBACK_BOLT:
                             var tieBack = boltProperty.BoltTypeProps as TieBackBolt;
                             if (!tieBack.IsPullOutForce)
                             {
@@ -291,7 +291,7 @@ namespace RS3
             transmit_function_id = 0;
             transmit_element_id = 0;
             dynamic_load_props = new List<DynamicLoadData>();
-            foreach (var node in project.DynamicLoadLibrary)
+            foreach (DynamicLoadData node in project.DynamicLoadLibrary)
             {
                 dynamic_load_props.Add(node);
             }

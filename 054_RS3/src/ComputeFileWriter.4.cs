@@ -186,7 +186,7 @@ using devDept.Eyeshot.Entities;
 
                     }
                     break;
-                case EntityLevel.SOLID:
+                case EntityLevel.ENTITY:
                     //not implemented yet
                     break;
             }
@@ -273,7 +273,7 @@ using devDept.Eyeshot.Entities;
 
                     }
                     break;
-                case EntityLevel.SOLID:
+                case EntityLevel.ENTITY:
                     //not implemented yet
                     break;
             }
@@ -319,7 +319,7 @@ using devDept.Eyeshot.Entities;
                         }
                     }
                     break;
-                case EntityLevel.SOLID:
+                case EntityLevel.ENTITY:
                     //not implemented yet
                     break;
             }

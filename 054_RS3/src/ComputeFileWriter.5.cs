@@ -62,7 +62,7 @@ namespace RS3
                 // find the elements with node
                 switch (node.AppliedOn)
                 {
-                    case EntityLevel.Edges:
+                    case EntityLevel.FACE:
                         {
                             if (femsh.GetFacesAndNormalsOn((BoundaryApplicationGeometryNode)node, out List<List<List<int>>> faces, out List<Vector3D> faceNormals) && faces.Any())
                             {
@@ -182,11 +182,11 @@ namespace RS3
                             // node.
                             continue;
                         }
-                    case EntityLevel.QuadEdges:
+                    case EntityLevel.EDGE:
                         {
                             List<List<List<int>>> edges = null;
                             List<Vector3D> edgeNormals = null;
-                            if (!femsh.GetEdgesAndNormalsOn((BoundaryApplicationGeometryNode)node, ref edges, ref edgeNormals, false)) continue;
+                            if (!femsh.GetEdgesAndNormalsOn((BoundaryApplicationGeometryNode)node, out edges, out edgeNormals, false)) continue;
                             for (int i = 0; i < edges.Count(); i++)
                             {
                                 // These coordinates are collected but are not passed to any writer
@@ -276,11 +276,11 @@ namespace RS3
                             }
                             continue;
                         }
-                    case EntityLevel.QuadCorners:
+                    case EntityLevel.VERTEX:
                         {
                             List<int> corner_nodes = null;
                             List<Vector3D> nodeNormals = null;
-                            if (!femsh.GetNodesAndNormalsOn((BoundaryApplicationGeometryNode)node, ref corner_nodes, ref nodeNormals, false)) continue;
+                            if (!femsh.GetNodesAndNormalsOn((BoundaryApplicationGeometryNode)node, out corner_nodes, out nodeNormals, false)) continue;
                             for (int i = 0; i < corner_nodes.Count(); i++)
                             {
                                 int index = corner_nodes[i];
@@ -492,9 +492,9 @@ namespace RS3
         /// one for any other type (Cu). A material whose selected function id matches no stored
         /// function gets no entry.
         /// </summary>
-        Dictionary<MaterialData, List<Interpolator>> GetInterpolatorsForUsedMaterials()
+        Dictionary<MaterialData, List<EvviVik.Interpolator>> GetInterpolatorsForUsedMaterials()
         {
-            Dictionary<MaterialData, List<Interpolator>> interpolatorByDiscreteFunctionMaterial = new Dictionary<MaterialData, List<Interpolator>>();
+            Dictionary<MaterialData, List<EvviVik.Interpolator>> interpolatorByDiscreteFunctionMaterial = new Dictionary<MaterialData, List<EvviVik.Interpolator>>();
             foreach (var prop in project.UsedProperties)
             {
                 if (prop is MaterialData md && md.StrengthType == MaterialStrengthType.DISCRETE_FUNCTION)
@@ -516,7 +516,7 @@ namespace RS3
                         // failure marks the whole material.
                         bool interpolatorIsInitialized = true;
 
-                        if (df.DiscreteFunctionType == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.CPhi)
+                        if (df.DiscreteFunctionType == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED)
                         {
                             //first interpolator for cohesion, second for friction angle
                             List<InterpolationPoint3DData> interpolationCohesionData = new List<InterpolationPoint3DData>(df.DataPoints.Count);
@@ -529,15 +529,15 @@ namespace RS3
 
                             // Every interpolator spans the model bounding box, so points outside
                             // the data range are still covered by the interpolator's own rule.
-                            var interpolatorForC = new Interpolator(df.Is3D, df.Plane2D_type, df.InterpolationMethod, project.RS3ModelGraph.BoxMin, project.RS3ModelGraph.BoxMax);
+                            var interpolatorForC = new EvviVik.Interpolator(df.Is3D, df.Plane2D_type, df.InterpolationMethod, project.RS3ModelGraph.BoxMin, project.RS3ModelGraph.BoxMax);
                             interpolatorIsInitialized &= interpolatorForC.InitializeInterpolation(interpolationCohesionData);
 
-                            var interpolatorForPhi = new Interpolator(df.Is3D, df.Plane2D_type, df.InterpolationMethod, project.RS3ModelGraph.BoxMin, project.RS3ModelGraph.BoxMax);
+                            var interpolatorForPhi = new EvviVik.Interpolator(df.Is3D, df.Plane2D_type, df.InterpolationMethod, project.RS3ModelGraph.BoxMin, project.RS3ModelGraph.BoxMax);
                             interpolatorIsInitialized &= interpolatorForPhi.InitializeInterpolation(interpolationFrictionAngleData);
 
                             // The list order is fixed: index 0 is cohesion and index 1 is friction
                             // angle.
-                            interpolatorByDiscreteFunctionMaterial.Add(md, new List<Interpolator>(2) { interpolatorForC, interpolatorForPhi });
+                            interpolatorByDiscreteFunctionMaterial.Add(md, new List<EvviVik.Interpolator>(2) { interpolatorForC, interpolatorForPhi });
                         }
                         else
                         {
@@ -547,10 +547,10 @@ namespace RS3
                                 interpolationUCSData.Add(new InterpolationPoint3DData(dataPoint.X, dataPoint.Y, dataPoint.Z, dataPoint.Cu));
                             }
 
-                            var interpolatorForUcs = new Interpolator(df.Is3D, df.Plane2D_type, df.InterpolationMethod, project.RS3ModelGraph.BoxMin, project.RS3ModelGraph.BoxMax);
+                            var interpolatorForUcs = new EvviVik.Interpolator(df.Is3D, df.Plane2D_type, df.InterpolationMethod, project.RS3ModelGraph.BoxMin, project.RS3ModelGraph.BoxMax);
                             interpolatorIsInitialized &= interpolatorForUcs.InitializeInterpolation(interpolationUCSData);
 
-                            interpolatorByDiscreteFunctionMaterial.Add(md, new List<Interpolator>(1) { interpolatorForUcs });
+                            interpolatorByDiscreteFunctionMaterial.Add(md, new List<EvviVik.Interpolator>(1) { interpolatorForUcs });
                         }
 
                         // A material is added to the result even when initialisation fails. The

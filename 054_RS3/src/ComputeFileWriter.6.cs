@@ -17,7 +17,7 @@ namespace RS3
         void write_mesh(MeshGeometryNode mesh_node)
         {
             IMesh3D mesh = mesh_node.Msh;
-            Dictionary<MaterialData, List<Interpolator>> interpolators = GetInterpolatorsForUsedMaterials();
+            Dictionary<MaterialData, List<EvviVik.Interpolator>> interpolators = GetInterpolatorsForUsedMaterials();
 
             fw.WriteLine(Sections.NODES.StringOf());         
             foreach (Point3D p in mesh.Nodes)
@@ -189,18 +189,18 @@ namespace RS3
                         var sb = curMatToSBList[mat];
                         sb.calc_vertical_stress_shansep(i, 0, out double s_vert, out double vert_extent);
                         double shansep_OCR;
-                        if (ss.StressHistoryTypeMethod == eStressHistoryTypeMethod.Constant)
+                        if (ss.StressHistoryTypeMethod == eStressHistoryTypeMethod.CONSTANT)
                             shansep_OCR = ss.Constant;
                         else
                         {
                             var curveList = new List<Tuple<double, double>>();
                             double inter_point = 0;
-                            if (ss.StressHistoryTypeMethod == eStressHistoryTypeMethod.Litho_based_Surface)
+                            if (ss.StressHistoryTypeMethod == eStressHistoryTypeMethod.DEPTH)
                             {
                                 // Litho-based surfaces interpolate on the vertical extent returned
                                 // by the stress builder, matched against each data point's depth.
                                 inter_point = vert_extent;
-                                curveList = ss.DataPoints.Select(x => new Tuple<double, double>(x.Depth, ss.StressHistoryType == eStressHistoryType.OverconsolidationRatio ? x.OverconsolidationRatio : x.Pc)).ToList();
+                                curveList = ss.DataPoints.Select(x => new Tuple<double, double>(x.Depth, ss.StressHistoryType == eStressHistoryType.OVERCONSOLIDATION_RATIO ? x.OverconsolidationRatio : x.Pc)).ToList();
                                 curveList.Sort((a, b) => a.Item1.CompareTo(b.Item1));
                             }
                             else
@@ -209,7 +209,7 @@ namespace RS3
                                 // element's first location centre, matched against each data
                                 // point's elevation.
                                 inter_point = sb.Locations.Get(i).First().Centre.Y;
-                                curveList = ss.DataPoints.Select(x => new Tuple<double, double>(x.Elevation, ss.StressHistoryType == eStressHistoryType.OverconsolidationRatio ? x.OverconsolidationRatio : x.Pc)).ToList();
+                                curveList = ss.DataPoints.Select(x => new Tuple<double, double>(x.Elevation, ss.StressHistoryType == eStressHistoryType.OVERCONSOLIDATION_RATIO ? x.OverconsolidationRatio : x.Pc)).ToList();
                                 curveList.Sort((a, b) => a.Item1.CompareTo(b.Item1));
                             }
 
@@ -321,9 +321,9 @@ namespace RS3
                     // is written.
                     switch (x.SetGlobalJID(nID, stageSolidJointer.CoupledSolidJointNodes))
                     {
-                        case JointElementGenerator.Result.FATAL:
+                        case JointElementGenerator.Result.Error:
                             return;
-                        case JointElementGenerator.Result.UNSELECTED:
+                        case JointElementGenerator.Result.Skip:
                             break;
                         default:
                             sjns.Add(x);
@@ -391,7 +391,7 @@ namespace RS3
                     // Each changed element is written with pairs of previous and updated node IDs,
                     // flattened into one list.
                     var deformed_nodes = e.Value?.GetInitialAndUpdated()?.SelectMany(np => { return new[] { np.Item2, np.Item3 }; })?.ToList();
-                    fw.Write(e.Key.ChangeElement(deformed_nodes));
+                    fw.Write(e.Key.ChangeElement(deformed_nodes, IDX_BEGIN));
                 }
                 fw.WriteLine();
             }
@@ -411,25 +411,25 @@ namespace RS3
             var v = dbc.getValueAtStage(s);
             switch (t)
             {
-                case GWBCType.Unselected:
+                case GWBCType.None:
                     sp = "p: free";
                     break;
-                case GWBCType.Dirichlet:
+                case GWBCType.PorePressure:
                     sp = "u: " + v;
                     break;
-                case GWBCType.Flux:
+                case GWBCType.PressureHead:
                     sp = "ph: " + v;
                     break;
-                case GWBCType.FluidFlowRate:
+                case GWBCType.TotalHead:
                     sp = "th: " + v;
                     break;
-                case GWBCType.Pressure:
+                case GWBCType.ZeroPressure:
                     sp = "p: " + v;
                     break;
-                case GWBCType.Head:
+                case GWBCType.Unknown:
                     sp = "p: unknown";
                     break;
-                case GWBCType.Potential:
+                case GWBCType.NormalInfiltration:
                     sp = "p: unknown";
                     break;
                 case GWBCType.NodalFlowRate:
@@ -459,13 +459,13 @@ namespace RS3
                         }
                     }
                     break;
-                case GWBCType.Gradient:
+                case GWBCType.UnknownElementFormulation:
                     sp = "p: unknown";
                     break;
-                case GWBCType.Free_unspecified:
+                case GWBCType.VerticalInfiltration:
                     sp = "p: unknown";
                     break;
-                case GWBCType.TimeVariantBC:
+                case GWBCType.Transient:
                     GWBCData k = _transient_props.Find(i => i.ID == dbc.ID);
                     // The time-variant user ID is the 1-based position in _transient_props; a
                     // missing entry gives index -1 and user ID 0.
@@ -516,8 +516,8 @@ namespace RS3
             var t = dbc.type;
             switch (t)
             {
-                case GWBCType.Potential:
-                case GWBCType.Free_unspecified:
+                case GWBCType.NormalInfiltration:
+                case GWBCType.VerticalInfiltration:
                     {
                         sb.Append(" UnknownBC: 0");
                         // Potential and free cases write the flux vector scaled by magnitude, but
@@ -526,7 +526,7 @@ namespace RS3
                         sb.Append(vector_to_string(direction * magnitude));
                     }
                     break;
-                case GWBCType.TimeVariantBC:
+                case GWBCType.Transient:
                     {
                         if (null == _transient_props || false == _transient_props.Any())
                             return null;
@@ -560,14 +560,14 @@ namespace RS3
         private void write_unknown_bc(Stage s, Dictionary<int, ElementBase> updated_ses, StagedJointTracker sjt)
         {
             // For each writer, removal runs before update and before new elements, and new
-            // elements take IDs from the shared _eid counter.
+            // elements take IDs from the shared eID counter.
             _unknown_bc_plane_writer?.RemoveElements(fw, s, updated_ses);
             _unknown_bc_plane_writer?.UpdateElements(fw, s, updated_ses);
-            _unknown_bc_plane_writer?.WriteNewElements(fw, s, updated_ses, sjt, ref _eid);
+            _unknown_bc_plane_writer?.WriteNewElements(fw, s, updated_ses, sjt, ref eID);
 
             _unknown_bc_line_writer?.RemoveElements(fw, s, updated_ses);
             _unknown_bc_line_writer?.UpdateElements(fw, s, updated_ses);
-            _unknown_bc_line_writer?.WriteNewElements(fw, s, updated_ses, sjt, ref _eid);
+            _unknown_bc_line_writer?.WriteNewElements(fw, s, updated_ses, sjt, ref eID);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace RS3
                     var unused_value_when_not_transient = gwbc_prop.StagedProject.previous(s);
                     // Infiltration conditions are written per element face by write_flux_gwbc, not
                     // as nodal restraints.
-                    if (gwbc_prop.type != GWBCType.Infiltration)
+                    if (gwbc_prop.type != GWBCType.NormalInfiltration)
                     {
                         //get the active nodes connected to the parents
                         IEnumerable<string> parentUIDS = ((CAD3DNode)bc.ParentOperation).Parents.Select((CAD3DNode p) => p.UID);
@@ -67,7 +67,7 @@ namespace RS3
                                 List<List<int>> edgeIds = null;
                                 // This continue skips the whole boundary condition, not just this
                                 // case.
-                                if (!femsh.GetEdgesOn(bc, ref edgeIds)) continue;
+                                if (!femsh.GetEdgesOn(bc, out edgeIds)) continue;
                                 var hs_nids_edge = new HashSet<int>();
                                 foreach(var edge in edgeIds)
                                 {
@@ -81,7 +81,7 @@ namespace RS3
                                     List<Vector3D> normals = null;
                                     // As with edges, a vertex condition with no matching nodes
                                     // skips to the next boundary condition.
-                                    if (!femsh.GetNodesAndNormalsOn(bc, ref nids, ref normals, false)) continue;
+                                    if (!femsh.GetNodesAndNormalsOn(bc, out nids, out normals, false)) continue;
                                     var hs_nids_vertex = new HashSet<int>();
                                     foreach (var nid in nids)//for nodal boundary conditions, we need to check if a corresponding hard-node exists.
                                     {
@@ -129,7 +129,7 @@ namespace RS3
                                     {
                                         // This GWBCData is built only to format the entry and is
                                         // not stored in the project.
-                                        GWBCData unknown_flow_data = new GWBCData(project, "fake_unknown_nodal_flow", GWBCType.Flux);
+                                        GWBCData unknown_flow_data = new GWBCData(project, "fake_unknown_nodal_flow", GWBCType.PressureHead);
                                         var nodal_string = gwbc_nodal_to_string(s, unknown_flow_data, s == du.InstallationStage, s == du.RemovalStage);
                                         if (gwbcStrings.ContainsKey(nid))
                                             gwbcStrings[nid] = nodal_string;
@@ -227,9 +227,9 @@ namespace RS3
         {
             string res = "";
             string sub_bc_type = transient_function.Transient.sub_type == GWBCType.TotalHead ? "th" :
-                transient_function.Transient.sub_type == GWBCType.Pressure ? "p" :
+                transient_function.Transient.sub_type == GWBCType.ZeroPressure ? "p" :
                 transient_function.Transient.sub_type == GWBCType.PressureHead ? "ph" :
-                transient_function.Transient.sub_type == GWBCType.WaterSurface ? "nf" :
+                transient_function.Transient.sub_type == GWBCType.NodalFlowRate ? "nf" :
                 "infiltration";
             int unknownBC = transient_function.Transient.is_seepage ? 1 : 0;
             res = "ID: " + index + " BCType: " + sub_bc_type + " UnknownBC: " + unknownBC + " " + Environment.NewLine;
@@ -369,7 +369,7 @@ namespace RS3
         /// </summary>
         private void initialize_gwbc_flux_writer()
         {
-            _gwbc_to_staged_factor_tracker_on_flux = new Dictionary<GWBCData, StateModel.StagedValueTracker>();
+            _gwbc_to_staged_factor_tracker_on_flux = new Dictionary<GWBCData, LORRAVIA.StateModel.StagedValueTracker>();
         }
         /// <summary>
         /// Flux is written per element, and only for a tetrahedral mesh; any other mesher writes
@@ -414,12 +414,12 @@ namespace RS3
                     // factor history.
                     if (!_gwbc_to_staged_factor_tracker_on_flux.TryGetValue(gwbc_prop, out var svt))
                     {
-                        svt = new StateModel.StagedValueTracker();
+                        svt = new LORRAVIA.StateModel.StagedValueTracker();
                         _gwbc_to_staged_factor_tracker_on_flux.Add(gwbc_prop, svt);
                     }
 
                     double f_on_s = 0;
-                    bool has_factor_on_s = gwbc_prop.TryGetStageFactor(s, ref f_on_s);
+                    bool has_factor_on_s = gwbc_prop.TryGetStageFactor(s, out f_on_s);
                     // At installation the tracker starts from 0, so the first delta is the full
                     // factor; a missing stage factor counts as 1. Later stages without a factor
                     // keep the current value, giving a delta of 0.
@@ -466,7 +466,7 @@ namespace RS3
                         var nrml = norms[i] * -1;
                         // A unit gradient always acts straight down, whatever the face
                         // orientation.
-                        var nrml_used = _gwbc_type == GWBCType.UnitGradient ? Vector3D.AxisZ * -1 : nrml;
+                        var nrml_used = _gwbc_type == GWBCType.VerticalInfiltration ? Vector3D.AxisZ * -1 : nrml;
                         foreach (var nids_on_face in allIds[i])
                         {
                             // Get the elements corresponding to the nodes on the face
@@ -475,7 +475,7 @@ namespace RS3
                             // Tests to date have shown that this is true.
                             List<int> ordered_fnids = null;
                             if (rs3TetMesh.TryGetElementsConnectedToFace(nids_on_face, out var eids)
-                                && rs3TetMesh.OrderFaceNodesAlignedWithNormal(nids_on_face, nrml, ref ordered_fnids))
+                                && rs3TetMesh.OrderFaceNodesAlignedWithNormal(nids_on_face, nrml, out ordered_fnids))
                             {
                                 var side_faces = boundary_on_side.GetNodesOnSideOfElementByOrientedFace(nids_on_face, ordered_fnids);
                                 foreach (var nids_on_side in side_faces)
@@ -509,11 +509,11 @@ namespace RS3
         }
         private void write_seepage_gwbc(Stage s, Dictionary<int, ElementBase> updated_ses, StagedJointTracker sjt)
         {
-            // Removal runs before updates and new elements; new elements take ids from _eid, which
+            // Removal runs before updates and new elements; new elements take ids from eID, which
             // is passed by reference.
             _Seepage_Element_Writer?.RemoveElements(fw, s, updated_ses);
             _Seepage_Element_Writer?.UpdateElements(fw, s, updated_ses);
-            _Seepage_Element_Writer?.WriteNewElements(fw, s, updated_ses, sjt, ref _eid);
+            _Seepage_Element_Writer?.WriteNewElements(fw, s, updated_ses, sjt, ref eID);
         }
 
         private void write_ponded_water_loads(Stage s, StagedJointTracker sjt)
@@ -531,13 +531,13 @@ namespace RS3
                 {
                     // Only derived ponded loads that are tied to a groundwater boundary node are
                     // written here.
-                    if (lc.LoadTypeIndex == LoadConditions.LoadType.PondedWater && lc.PondedWaterLoad.isDerived())
+                    if (lc.LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER && lc.PondedWaterLoad.isDerived())
                     {
                         var ID = lc.PondedWaterLoad.attached_to_water_node_id;
                         var waterNode = project.GeomGraph.getNodeFromID(ID) as GeometryNode;
                         if (waterNode.Role == CAD3DGraph.GWBC_ROLE)
                         {
-                            if (project.GWSetting.Method == GWMethod.Porous || project.GWSetting.Method == GWMethod.Flow)
+                            if (project.GWSetting.Method == GWMethod.GW_STEADYSTATE || project.GWSetting.Method == GWMethod.GW_TRANSIENT)
                             {
                                 var du = (node.ParentOperation as PropertyApplicatorNode).Duration;
                                 bool is_install_stage = s == du.InstallationStage;
@@ -591,10 +591,10 @@ namespace RS3
         private void write_wick_drain_properties(Stage s) //compute wick_properties
         {
             var rs3p = project; //as RS3Project;
-            var first_stage = rs3p.StagedProject.Stages.First();
+            var first_stage = rs3p.Stages.First();
             Stage last_stage = first_stage;
             // Finds the stage just before s. For the first stage it stays as the first stage.
-            foreach (var stage in rs3p.StagedProject.Stages)
+            foreach (var stage in rs3p.Stages)
             {
                 if (stage == s)
                     break;

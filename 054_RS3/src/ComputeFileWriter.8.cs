@@ -48,7 +48,7 @@ namespace RS3
                 // The map key is an index into usedGWBCProperties, and the map value is the wick
                 // drain material index.
                 GWBCData wickdrain = this.usedGWBCProperties[prop_idx.Key];
-                if (wickdrain.type == GWBCType.WICK_DRAIN
+                if (wickdrain.type == GWBCType.UnknownElementFormulation
                     || IsSeepageInfiltration(wickdrain))
                 {
                     string name = "material ";
@@ -87,7 +87,7 @@ namespace RS3
             foreach (var prop_idx in this.usedGWBCLinePropIdx_to_usedWickDrainMatIdx)
             {
                 GWBCData wickdrain = this.usedGWBCProperties[prop_idx.Key];
-                if (wickdrain.type == GWBCType.WICK_DRAIN)
+                if (wickdrain.type == GWBCType.UnknownElementFormulation)
                 {
                     
                     string name = "material ";
@@ -206,7 +206,7 @@ namespace RS3
             // formulation as just " formulation:".
             switch (layerdata.LayerType)
             {
-                case LinerLayerType.Standard:
+                case LinerLayerType.STANDARD:
                     // Stage-dependent values come from the stage factors, filtered by
                     // IsStagePropOn.
                     var layer_props = layerdata.LayerTypeProps as StandardLinerLayer;
@@ -242,7 +242,7 @@ namespace RS3
                     }
                     break;
 
-                case LinerLayerType.Geosynthetic:
+                case LinerLayerType.GEOSYNTHETIC:
                     var geosynthetic = layerdata.LayerTypeProps as GeosyntheticLinerLayer;
 
                     // The geosynthetic line uses a fixed Poisson ratio of 0.2 and a density of 0.
@@ -261,7 +261,7 @@ namespace RS3
                     break;
 
 
-                case LinerLayerType.ReinforcedConcrete:
+                case LinerLayerType.REINFORCED_CONCRETE:
 
                     var reinforced_concrete = layerdata.LayerTypeProps as ReinforcedConcreteLinerLayer;
                     // The five equivalent strengths are filled by the out call below and are
@@ -364,7 +364,7 @@ namespace RS3
             string constitutive_model = " failure:";
             switch (layerdata.LayerType)
             {
-                case LinerLayerType.Standard:
+                case LinerLayerType.STANDARD:
                     var layer_props = layerdata.LayerTypeProps as StandardLinerLayer;
                     //calculate E, nu, thickness, Mohr params based on stage factors and their map
                     formulation += " isotropicPlate E: " + layer_props.ElasticYoungsModulusAtRelativeStage(dstage, layerdata.RelativeStageFactors, layerdata.IsStagePropOn)
@@ -393,7 +393,7 @@ namespace RS3
                     }
                     break;
 
-                case LinerLayerType.Geosynthetic:
+                case LinerLayerType.GEOSYNTHETIC:
                     var geosynthetic = layerdata.LayerTypeProps as GeosyntheticLinerLayer;
 
                     formulation += " geotext E: " + geosynthetic.TensileModulusAtRelativeStage(dstage, layerdata.RelativeStageFactors, layerdata.IsStagePropOn)
@@ -410,7 +410,7 @@ namespace RS3
                     break;
 
 
-                case LinerLayerType.ReinforcedConcrete:
+                case LinerLayerType.REINFORCED_CONCRETE:
 
                     var reinforced_concrete = layerdata.LayerTypeProps as ReinforcedConcreteLinerLayer;
                     double tyeq, syeq, tyreq, syreq, shreq;
@@ -524,7 +524,7 @@ namespace RS3
             string constitutive_model = " failure:";
             // SSR is "on" only when strength reduction is enabled for the project, the interface
             // has a real type (not None), and the joint opts in.
-            string ssr = " SSR: " + (project.SSRSetting.SRF_is_on && j.InterfaceTypeIndex != InterfaceType.None && j.ApplySSR ? "on" : "off");
+            string ssr = " SSR: " + (project.SSRSetting.SRF_is_on && j.InterfaceTypeIndex != InterfaceType.NONE && j.ApplySSR ? "on" : "off");
 
             // Kt flag: with no groundwater settings it is 0. Under transient or steady-state flow
             // it is 2 for a user-defined permeable joint and 1 for other permeable joints, but
@@ -533,11 +533,11 @@ namespace RS3
             string permeable_flag =
                 (project?.GWSetting == null
                     ? "0"
-                    : project.GWSetting.Method == GWMethod.Transient || project.GWSetting.Method == GWMethod.SteadyState
+                    : project.GWSetting.Method == GWMethod.GW_TRANSIENT || project.GWSetting.Method == GWMethod.GW_STEADYSTATE
                         ? j.IsPermeable && j.IsPermeabilityUserDefined
                           ? (j.IsPermeableAtStage(s) ? 2 : 0).ToString()
                           : (j.IsPermeableAtStage(s) ? 1 : 0).ToString()
-                        : (project.GWSetting.Method != GWMethod.Ignore ? 1 : 0).ToString());
+                        : (project.GWSetting.Method != GWMethod.GW_NONE ? 1 : 0).ToString());
             string gw_permeable_method = " Kt: " + permeable_flag;
 
             // Only flag 2 adds SK, condx and condy. condx is fixed at 1 and condy carries the
@@ -559,7 +559,7 @@ namespace RS3
             // An unlisted type writes bare headers along with the SSR line.
             switch (j.InterfaceTypeIndex)
             {
-                case InterfaceType.None:
+                case InterfaceType.NONE:
                     var no = j.InterfaceTypeProps as NoneInterface;
                     formulation += " joint Kn: " + no.NormalStiffnessAtStage(s, j.StageFactors, j.IsStaged)
                         + " Ks: " + no.ShearStiffnessAtStage(s, j.StageFactors, j.IsStaged)
@@ -570,7 +570,7 @@ namespace RS3
                         + " InitialDeform: " + (j.InitialJointDeformation ? 1 : 0);
                     constitutive_model += " Elastic";
                     break;
-                case InterfaceType.Coulomb_Mohr:
+                case InterfaceType.MOHR_COULOMB:
                     var mohr = j.InterfaceTypeProps as MohrCoulombInterface;
                     formulation += " joint Kn: " + mohr.NormalStiffnessAtStage(s, j.StageFactors, j.IsStaged)
                         + " Ks: " + mohr.ShearStiffnessAtStage(s, j.StageFactors, j.IsStaged)
@@ -603,7 +603,7 @@ namespace RS3
                         + " dilation: " + mohr.DilationAngleAtStage(s, j.StageFactors, j.IsStaged)
                         + " directional: " + (mohr.IsDirectional ? "yes" : "no");
                     break;
-                case InterfaceType.Barton_Bandis:
+                case InterfaceType.BARTON_BANDIS:
                     var barton = j.InterfaceTypeProps as BartonBandisInterface;
                     formulation += " joint Kn: " + barton.NormalStiffnessAtStage(s, j.StageFactors, j.IsStaged)
                         + " Ks: " + barton.ShearStiffnessAtStage(s, j.StageFactors, j.IsStaged)
@@ -618,7 +618,7 @@ namespace RS3
                         + " phiRes: " + barton.FrictionAngleResidualAtStage(s, j.StageFactors, j.IsStaged)
                         + " resT: " + (barton.HasResidualStrength ? 1 : 0);
                     break;
-                case InterfaceType.Geosynthetic_Liner:
+                case InterfaceType.GEOSYNTHETIC_HYPERBOLIC:
                     var geo = j.InterfaceTypeProps as GeosyntheticHyperbolicInterface;
                     formulation += " joint Kn: " + geo.NormalStiffnessAtStage(s, j.StageFactors, j.IsStaged)
                         + " Ks: " + geo.ShearStiffnessAtStage(s, j.StageFactors, j.IsStaged)
@@ -636,7 +636,7 @@ namespace RS3
                         + " k: " + geo.KAtStage(s, j.StageFactors, j.IsStaged)
                         + " workSoftening: " + (geo.HasWorkSoftening ? 1 : 0);
                     break;
-                case InterfaceType.Liner_Soil_Interface:
+                case InterfaceType.MATERIAL_DEPENDENT:
                     var liner = j.InterfaceTypeProps as MaterialDependentInterface;
                     formulation += " joint Kn: " + liner.NormalStiffnessAtStage(s, j.StageFactors, j.IsStaged)
                         + " Ks: " + liner.ShearStiffnessAtStage(s, j.StageFactors, j.IsStaged)

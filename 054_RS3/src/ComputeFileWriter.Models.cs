@@ -84,7 +84,7 @@ namespace RS3
                 }
             }
 
-            if (proj.GWSetting.Method == GWMethod.Steady || proj.GWSetting.Method == GWMethod.Transient)
+            if (proj.GWSetting.Method == GWMethod.GW_STEADYSTATE || proj.GWSetting.Method == GWMethod.GW_TRANSIENT)
             {
                 // These stay 0 for the custom model and for any input type other than the two
                 // handled.
@@ -249,7 +249,7 @@ namespace RS3
         {
             // Mohr-Coulomb is let through here so the check below can pick the controlling
             // setting.
-            if (project.GWSetting.Method == GWMethod.Phreatic
+            if (project.GWSetting.Method == GWMethod.GW_SURFACES
                 || (!(m.Strength is MohrCoulombStrength || m.Strength.UnsaturatedSoil.UnsaturatedBehavior == UnsaturatedBehaviorType.SINGLE_EFFECTIVE_STRESS))) 
             {
                 return "";
@@ -336,7 +336,7 @@ namespace RS3
             if (us == null)
                 return -1;
 
-            if (us.SingleEffectiveStress == SingleEffectiveStressType.USER_DEFINED)
+            if (us.SingleEffectiveStress == SingleEffectiveStressType.TABULAR)
                 return 1;
 
             if (us.SingleEffectiveStress == SingleEffectiveStressType.TABULAR && us.TabularValue == SingleEffectiveStressTabularDataType.DEGREE_OF_SATURATION)

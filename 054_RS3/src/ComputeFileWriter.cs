@@ -37,7 +37,6 @@ namespace RS3
 
         const int IDX_BEGIN = 1;
 
-        int _eid;
         int nID;
         RS3Project project;
         StressBuilderForRU initial_stress_bulder_for_Ru;
@@ -99,12 +98,12 @@ namespace RS3
             string bStr_3 = " failure:";
             switch (b.BeamType)
             {
-                case BeamType.Standard:
+                case BeamType.STANDARD:
                     bStr_2 += " isotropicBeam E: " + b.ModulusAtStage(s).ToString()
                         + " nu: " + b.PoissonRatioAtStage(s).ToString()
                         + " rhoS: " + (b.UnitWeightAtStage(s) / project.AnalysisSetting.GravityMagnitude()).ToString();
                     break;
-                case BeamType.Strut:
+                case BeamType.TRUSS:
                     bStr_2 += " strut E: " + b.ModulusAtStage(s).ToString()
                         + " nu: " + b.PoissonRatioAtStage(s).ToString()
                         + " rhoS: " + (b.UnitWeightAtStage(s) / project.AnalysisSetting.GravityMagnitude()).ToString()
@@ -120,7 +119,7 @@ namespace RS3
 
             // Struts take their area from the formulation line, so only non-strut beams write a
             // geometry line.
-            if (b.BeamType != BeamType.Strut)
+            if (b.BeamType != BeamType.TRUSS)
             {
                 bStr_2 += Environment.NewLine + " geometry:";
                 bStr_2 += " Circle Area: " + b.AreaAtStage(s).ToString() + " Iy: " + b.IMinAtStage(s).ToString()
@@ -136,14 +135,14 @@ namespace RS3
                 bStr_3 += " plastic ";
                 switch (b.BeamType)
                 {
-                    case BeamType.Standard:
+                    case BeamType.STANDARD:
                         bStr_3 += " tau: " + b.ShearStrengthAtStage(s).ToString()
                         + " Ty: " + b.PeakTensileStrengthAtStage(s).ToString()
                         + " Tyr: " + b.ResidualTensileStrengthAtStage(s).ToString()
                         + " Sy: " + b.PeakCompressiveStrengthAtStage(s).ToString()
                         + " Syr: " + b.ResidualCompressiveStrengthAtStage(s).ToString();
                         break;
-                    case BeamType.Strut:
+                    case BeamType.TRUSS:
                         bStr_3 += " Ty: " + b.PeakTensileStrengthAtStage(s).ToString()
                             + " Tyr: " + b.ResidualTensileStrengthAtStage(s).ToString()
                             + " Sy: " + b.PeakCompressiveStrengthAtStage(s).ToString()
@@ -171,7 +170,7 @@ namespace RS3
             if (_PlasticStudyRegion.UseElasticBeamData(beam_prop, b.nodes, out var alt_id))
                 beam_id_prop = alt_id;
 
-            if (b.type == BeamElement.BeamElementType.STANDARD)
+            if (b.type == BeamElement.BeamElementType.MESHCONFORMING)
             {
                 // Node positions are returned only for standard elements. Embedded elements get
                 // their own nodes, which are not placed in sorted_beam_nodes.
@@ -193,15 +192,15 @@ namespace RS3
                 eStr += "] ";
                 eStr += "material: beam" + (beam_id_prop + 1).ToString() + " ";
 
-                if (beam_prop.BeamType == BeamType.Standard)
+                if (beam_prop.BeamType == BeamType.STANDARD)
                 {
                     eStr += "formulation: ";
                     switch (beam_prop.ElementFormulation)
                     {
-                        case BeamElementFormulation.Bernoulli:
+                        case BeamElementFormulation.BERNOULLI:
                             eStr += "Ber";
                             break;
-                        case BeamElementFormulation.Timoshenko:
+                        case BeamElementFormulation.TIMOSHENKO:
                             eStr += "Tim";
                             break;
                     }
@@ -430,7 +429,7 @@ namespace RS3
 
                 switch (boltProps.BoltType)
                 {
-                    case BoltType.EndAnchoredBoltType:
+                    case BoltType.END_ANCHORED:
                         {
                             EndAnchoredBolt end = boltProps.BoltTypeProps as EndAnchoredBolt;
                             double area = end.getCrossSectionalArea();
@@ -448,7 +447,7 @@ namespace RS3
                             + Environment.NewLine;
                             break;
                         }
-                    case BoltType.FullyBondedBoltType:
+                    case BoltType.FULLY_BONDED:
                         {
                             FullyBondedBolt full = boltProps.BoltTypeProps as FullyBondedBolt;
                             double area = full.getCrossSectionalArea();
@@ -466,7 +465,7 @@ namespace RS3
                             + Environment.NewLine;
                             break;
                         }
-                    case BoltType.SinglePivotBoltType:
+                    case BoltType.PLAIN_STRAND_CABLE:
                         {
                             PlainStrandCableBolt cable = boltProps.BoltTypeProps as PlainStrandCableBolt;
                             double area = cable.getCrossSectionalArea();
@@ -500,7 +499,7 @@ namespace RS3
                             hasInterface = true;
                             break;
                         }
-                    case BoltType.SwellableSlotBoltType:
+                    case BoltType.SWELLEX_BOLT:
                         {
                             SwellexBolt swell = boltProps.BoltTypeProps as SwellexBolt;
 
@@ -534,7 +533,7 @@ namespace RS3
                             hasInterface = true;
                             break;
                         }
-                    case BoltType.GroutedTendonBoltType:
+                    case BoltType.TIEBACK_BOLT:
                         {
                             TieBackBolt tieback = boltProps.BoltTypeProps as TieBackBolt;
 

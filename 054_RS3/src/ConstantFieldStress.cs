@@ -65,18 +65,18 @@ namespace RS3
             Sigma1Orientation.X = 0;
             Sigma1Orientation.Y = 0;
             Sigma1Orientation.Z = 1;
-            Sigma1Orientation.DirectionType = LinearDirectionType.PlungeAndTrend;
+            Sigma1Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
             Sigma3Orientation.X = 1;
             Sigma3Orientation.Y = 0;
             Sigma3Orientation.Z = 0;
-            Sigma3Orientation.DirectionType = LinearDirectionType.PlungeAndTrend;
+            Sigma3Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
         }
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            Sigma1 = Units.SpecialConversions(_sigma1, oldUnit, newUnit, Unit.UnitType.Stress, 3);
-            Sigma2 = Units.SpecialConversions(_sigma2, oldUnit, newUnit, Unit.UnitType.Stress, 3);
-            Sigma3 = Units.SpecialConversions(_sigma3, oldUnit, newUnit, Unit.UnitType.Stress, 3);
+            Sigma1 = Units.SpecialConversions(_sigma1, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            Sigma2 = Units.SpecialConversions(_sigma2, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            Sigma3 = Units.SpecialConversions(_sigma3, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         public double Sigma1

@@ -245,8 +245,8 @@ namespace RS3
                 return false;
 
             // The new region is the union of the original extents and the shifted box.
-            var new_min = orig_min.GetMinComponents(pts.Item1);
-            var new_max = orig_max.GetMaxComponents(pts.Item2);
+            var new_min = Aux.GetMinComponents(orig_min, pts.Item1);
+            var new_max = Aux.GetMaxComponents(orig_max, pts.Item2);
 
             //re-extend
             if (DFNUtil.GetExtendedDFNData(

@@ -471,25 +471,18 @@ namespace RS3
                 return false;
             }
 
-            // Extrapolation runs on its own worker shown through wk; the flag below tracks
+            // Extrapolation runs as a long action through wk; the flag below tracks
             // cancellation.
-            var bw = new RFCBackgroundWorker();
-            bw.DoWork += (s, args) =>
+            bool isExtrapolationCancelled = false;
+            // Any cancellation request marks the result as failed, but dfnData is still set from
+            // the model.
+            wk.SetupLongAction("Extrapolating isosurface...", false, true, (s, e) => isExtrapolationCancelled = true);
+            wk.DoLongAction((s, args) =>
             {
                 var w = s as RFCBackgroundWorker;
                 dfn_to_adapt.SetBoundingBox(bmin, bmax, doClipToBox, w);
-            };
+            }, null);
 
-            bool isExtrapolationCancelled = false;
-            bw.WorkerSupportsCancellation = true;
-            // Any cancellation request marks the result as failed, but dfnData is still set from
-            // the model.
-            bw.CancellationPending           += (s, e) => isExtrapolationCancelled = true;
-
-            wk.ShowProgressAndRun(new List<RFCBackgroundWorker>() { bw },
-                I18n.T("Running","Extrapolating isosurface..."));
-
-            wk.IsModal = true;
             // Read after the run, so it holds the entities made by SetBoundingBox.
             dfnData = dfn_to_adapt.DFNEntities;
             return !isExtrapolationCancelled;
@@ -583,7 +576,7 @@ namespace RS3
 
                 if (!Geometer.SurfaceCropping(
                     bounding_vol, geometry_to_crop,
-                    ref geometry_cropped, bw, 32)
+                    out geometry_cropped, bw, 32)
                     )
                 {
                     geometry_cropped = null;

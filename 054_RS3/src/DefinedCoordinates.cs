@@ -138,7 +138,7 @@ namespace RS3
         {
             double[] aux = new double[] { point[0], point[1], point[2], 1 };
             double[,] temp=Matrix.Transpose(RotationMatrix_1_0);
-            double[,] homTemp = HomogeneousMatrix_1_0.Copy();
+            double[,] homTemp = (double[,])HomogeneousMatrix_1_0.Clone();
             for(int i=0;i<3;i++)
             {
                 for(int j=0;j<3;j++)
@@ -176,7 +176,7 @@ namespace RS3
             {
                 return null;
             }
-            double[] tensor_0 = tensor.Copy();
+            double[] tensor_0 = (double[])tensor.Clone();
 
             double[,] temp = Matrix.Transpose(RotationMatrix_1_0);
             double [,] tensor_0_aux = new double[3,3];
@@ -228,7 +228,7 @@ namespace RS3
         /// </summary>
         public Transformation GetArrowtoAxisTransformation()
         {
-            double[,] T = HomogeneousMatrix_0_1.Copy();
+            double[,] T = (double[,])HomogeneousMatrix_0_1.Clone();
             int count = 0;
             foreach (var i in TranslationVector_1_0)
             {

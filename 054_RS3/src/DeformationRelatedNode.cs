@@ -271,7 +271,7 @@ namespace RS3
                 var eleAverage = Geometer.pointSetAverage(FEMesh.GetMeshEntityForFElement(triElementIndex).Vertices);
                 breaker = true;
             }
-            else if (Geometer.InsideMesh(Geometer.pointSetAverage(triangleNodeIDs.Select(nid => FEMesh.Nodes[nid]).ToList()), queryMesh, tol) == GeometricContainment.Inside)
+            else if (Geometer.InsideMesh(Geometer.pointSetAverage(triangleNodeIDs.Select(nid => FEMesh.Nodes[nid]).ToList()), queryMesh, tol) == GeometricContainment.INTERIOR)
             {
                 breaker = true;
             }

@@ -17,7 +17,7 @@ namespace RS3
         /// </summary>
         /// <param name="proj"></param>
         /// <param name="nodes"></param>
-        public DeleteMultipleNodesAction(RS3Project proj, IReadOnlyList<CAD3DNode> nodes) : base(nodes, proj.GeomGraph)
+        public DeleteMultipleNodesAction(RS3Project proj, IReadOnlyList<CAD3DNode> nodes) : base(nodes, proj.GeomGraph, true, false)
         {
             _proj = proj;
 
@@ -49,7 +49,7 @@ namespace RS3
 
                 //Check if surface is being used
                 List<string> used_in_materials = new List<string>();
-                foreach (var mat in _proj.MaterialsLibrary)
+                foreach (MaterialData mat in _proj.MaterialsLibrary)
                 {
                     var strength = mat.Strength;
                     if (strength is AnisotropicLinearBase anisoLin)
@@ -329,10 +329,10 @@ namespace RS3
                     if (!uniqueNodesToDelete.Contains(addedNode))
                     {
                         var proj = _proj;
-                        // Any initial water method other than WATER_GRADIENT is passed on as an
+                        // Any groundwater method other than phreatic surfaces is passed on as an
                         // initial water equilibrium; the borehole action always receives the first
                         // stage.
-                        bool hasInitialWaterEquilibrium = proj.GWSetting.Method != LORRAVIA.eInitialWaterType.WATER_GRADIENT ? true : false;
+                        bool hasInitialWaterEquilibrium = proj.GWSetting.Method != GWMethod.GW_SURFACES ? true : false;
                         deleteAction = new LORRAVIA.DeleteBoreholeAction(proj, node as LORRAVIA.BoreholeNode, proj.RS3ModelGraph.BoreholeContainer, proj.Stages[0], hasInitialWaterEquilibrium);
                     }
                 }

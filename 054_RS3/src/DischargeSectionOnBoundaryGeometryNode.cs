@@ -13,6 +13,8 @@ namespace RS3
     /// </summary>
     public class DischargeSectionOnBoundaryGeometryNode : BoundaryApplicationGeometryNode, IDischargeSectionGeometry
     {
+        public const string NodeFileLabel = "DischargeSectionOnBoundaryGeometryNode";
+
         public DischargeSectionOnBoundaryGeometryNode(string uid, string name, PropertyApplicatorNode operation_node,
             Tuple<Entity, EntityLevel, List<int>> applied_on, PropertyData prop)
             : base(uid, name, operation_node, applied_on, false, true)

@@ -61,7 +61,7 @@ namespace RS3
                 var child = new DischargeSectionGeometryNode(
                     child_uid, child_name, null,
                     cad_entity,
-                    this, GeomGraph);
+                    this, GeomGraph, false);
 
                 child.ApplyPropertyForAllStages(_waterProperty);
                 addChild(child);

@@ -115,7 +115,7 @@ namespace RS3
             {
                 // This node is shown only if the tree is not filtered by the user-defined-function
                 // filter.
-                root.AddNodeToRoot(nameof(ProjDiscreteFunctions), new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PROPERTY_TREE_FILTER_HAS_UDF));
+                root.AddNodeToRoot(nameof(ProjDiscreteFunctions), new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PROPERTY_TABLE));
 
                 // The SSR toggle appears only when the project has strength reduction switched on
                 // and this material allows it.

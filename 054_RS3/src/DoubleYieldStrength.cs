@@ -206,7 +206,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Failure Ratio", "[0,1]", Unit.UnitType.NONE, "FailureRatio")]
+        [DisplayProperty("Failure Ratio", "[0,1]", Unit.UnitType.UNITLESS, "FailureRatio")]
         public double FailureRatio
         {
             get => _failureRatio;
@@ -236,7 +236,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Beta (Shear Calibration Factor)", "[0,inf)", Unit.UnitType.NONE, "Beta")]
+        [DisplayProperty("Beta (Shear Calibration Factor)", "[0,inf)", Unit.UnitType.UNITLESS, "Beta")]
         public double Beta
         {
             get => _beta;

@@ -167,7 +167,7 @@ namespace RS3
 
         [DisplayName("q")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Peak q Parameter", "(0,inf)", Unit.UnitType.CARTESIANUNITS, "QParameter")]
+        [DisplayProperty("Peak q Parameter", "(0,inf)", Unit.UnitType.LENGTH, "QParameter")]
         public double QParameter
         {
             get { return _qParameter; }
@@ -241,7 +241,7 @@ namespace RS3
 
 
 
-        [DisplayProperty("Dilation Parameter", "[0,QParameterResidual]", Unit.UnitType.CARTESIANUNITS, "DilationParameter")]
+        [DisplayProperty("Dilation Parameter", "[0,QParameterResidual]", Unit.UnitType.LENGTH, "DilationParameter")]
         public double DilationParameter
         {
             // While the material is elastic this reads as 0, but the stored value is kept. Stage,
@@ -276,7 +276,7 @@ namespace RS3
             return _dilationParameter * material.StageFactors[s].DruckerPrager_DilationParameter;
         }
 
-        [DisplayProperty("Residual q Parameter", "(0,inf)", Unit.UnitType.CARTESIANUNITS, "QParameterResidual")]
+        [DisplayProperty("Residual q Parameter", "(0,inf)", Unit.UnitType.LENGTH, "QParameterResidual")]
         public double QParameterResidual
         {
             // Reads as 0 unless IsPlastic. The stored residual q survives switching plasticity off

@@ -76,7 +76,7 @@ namespace RS3
                 {
                     // AppliedOn holds the level of the last child built in perform, so perform
                     // must run before this check.
-                    if (AppliedOn != EntityLevel.Face)
+                    if (AppliedOn != EntityLevel.FACE)
                     {
                         log = "Transmit Condition is applicable to faces only.";
                         return false;
@@ -103,7 +103,7 @@ namespace RS3
 
                 if (load.compliant_base)
                 {
-                    if (AppliedOn != EntityLevel.Face)
+                    if (AppliedOn != EntityLevel.FACE)
                     {
                         log = "Compliant Base Enabled Load is applicable to faces only.";
                         return false;
@@ -225,7 +225,7 @@ namespace RS3
                 name = this.GeomGraph.NodeNames.AddOrMakeUniqueName(id, name);
                 // One child for each applied piece, each with a fresh GUID and a name made unique
                 // within the graph.
-                BCGeometryNode bcGeom = new DynamicBCGeometryNode(id, name, this, part, false);
+                BoundaryApplicationGeometryNode bcGeom = new DynamicBCGeometryNode(id, name, this, part, false);
                 this.addChild(bcGeom);
                 this.AppliedOn = ((DynamicBCGeometryNode)bcGeom).AppliedOn;
             }

@@ -43,7 +43,7 @@ namespace RS3
             LORRAVIA.GWBCData newData = _project.PropertyLibrary.First(i => i.ID == _newGWBC.ID) as LORRAVIA.GWBCData;
             // For NELUMP the node's staged property is left as it is, but the applicator is still
             // updated.
-            if (newData.type != LORRAVIA.GWBCType.NELUMP) // if we're  not deleting removing, then reapply to the parent graph node
+            if (newData.type != LORRAVIA.GWBCType.None) // if we're  not deleting removing, then reapply to the parent graph node
             {
                 _parentNode.ApplyPropertyForStages(newData, _newDuration.InstallationStage, _newDuration.RemovalStage);
             }
@@ -65,7 +65,7 @@ namespace RS3
         public override bool Undo()
         {
             LORRAVIA.GWBCData newData = _project.PropertyLibrary.First(i => i.ID == _oldGWBC.ID) as LORRAVIA.GWBCData;
-            if (newData.type != LORRAVIA.GWBCType.NELUMP) // if we're  not deleting removing, then reapply to the parent graph node
+            if (newData.type != LORRAVIA.GWBCType.None) // if we're  not deleting removing, then reapply to the parent graph node
             {
                 _parentNode.ApplyPropertyForStages(newData, _oldDuration.InstallationStage, _oldDuration.RemovalStage);
             }

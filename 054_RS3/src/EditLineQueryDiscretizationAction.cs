@@ -53,7 +53,7 @@ namespace RS3
             var success = false;
             // A zero or negative count is allowed only for Subdivision; any other combination is
             // rejected without changes.
-            if (numSamples > 0 || sampleType == SampleType.Subdivision)
+            if (numSamples > 0 || sampleType == SampleType.EVENLY_SPACED_PER_SEGMENT)
             {
                 _lineQueryNode.Rediscretize(sampleType, numSamples);
                 _lineQueryNode.ForceRecompute();

@@ -9,6 +9,13 @@ namespace RS3
     /// </summary>
     public partial class EditStudyRegionEntityAction : UndoableAction
     {
+        private RS3ModelGraph _graph;
+        private IStudyRegionNode _studyRegionNode;
+        private devDept.Eyeshot.Entities.Entity _newCleanEntity;
+        private devDept.Eyeshot.Entities.Entity _oldCleanEntity;
+        private PrimitiveParameters _newParams;
+        private PrimitiveParameters _oldParams;
+
         /// <summary>
         /// The old parameters are read from the node here, so they must be the node's state from
         /// before the edit.

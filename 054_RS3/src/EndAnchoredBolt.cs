@@ -1,5 +1,4 @@
 using LORRAVIA;
-using LORRAVIA.Unit;
 using System;
 
 namespace RS3
@@ -35,7 +34,7 @@ namespace RS3
             this.copyFrom(other);
         }
 
-        public override BoltType BoltType => BoltType.EndAnchored;
+        public override BoltType BoltType => BoltType.END_ANCHORED;
 
         public override void copyFrom(Bolt temp)
         {
@@ -238,17 +237,17 @@ namespace RS3
         {
             // Each read falls back to the current field value when the key is missing, so older
             // files keep whatever the object already held, usually the restored defaults.
-            this.Diameter = xBoltType.Item<double>("EndAnchoredDiameter", this._diameter);
-            this.Modulus = xBoltType.Item<double>("EndAnchoredModulus", this._modulus);
-            this.TensileCapacity = xBoltType.Item<double>("EndAnchoredTensileCapacity", this._tensileCapacity);
-            this.TensileCapacityResidual = xBoltType.Item<double>("EndAnchoredTensileCapacityResidual", this._tensileCapacityResidual);
-            this.PreTensioningForce = xBoltType.Item<double>("EndAnchoredPreTensioningForce", this._preTensioningForce);
-            this.IsConstantForce = xBoltType.Item<bool>("EndAnchoredIsConstantForce", this._isConstantForce);
+            this.Diameter = xBoltType.Item("EndAnchoredDiameter", this._diameter);
+            this.Modulus = xBoltType.Item("EndAnchoredModulus", this._modulus);
+            this.TensileCapacity = xBoltType.Item("EndAnchoredTensileCapacity", this._tensileCapacity);
+            this.TensileCapacityResidual = xBoltType.Item("EndAnchoredTensileCapacityResidual", this._tensileCapacityResidual);
+            this.PreTensioningForce = xBoltType.Item("EndAnchoredPreTensioningForce", this._preTensioningForce);
+            this.IsConstantForce = xBoltType.Item("EndAnchoredIsConstantForce", this._isConstantForce);
             // The marker written by toXML is turned into an empty string, not back into null, so a
             // save and load cycle changes null to empty.
-            this.CommonType = xBoltType.Item<string>("CommonType", this._commonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item<string>("CommonType", this._commonType);
-            this.ShortCommonType = xBoltType.Item<string>("ShortCommonType", this._shortCommonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item<string>("ShortCommonType", this._shortCommonType);
-            this.IsAttachedFacePlates = xBoltType.Item<bool>("IsAttachedFacePlates", this._isAttachedFacePlates);
+            this.CommonType = xBoltType.Item("CommonType", this._commonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item("CommonType", this._commonType);
+            this.ShortCommonType = xBoltType.Item("ShortCommonType", this._shortCommonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item("ShortCommonType", this._shortCommonType);
+            this.IsAttachedFacePlates = xBoltType.Item("IsAttachedFacePlates", this._isAttachedFacePlates);
         }
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)

@@ -147,7 +147,7 @@ namespace RS3
         }
 
         [System.ComponentModel.DisplayName("Datum"),
-            DisplayProperty("Datum", "(-inf,inf)", Unit.UnitType.DISTANCE, "datum")]
+            DisplayProperty("Datum", "(-inf,inf)", Unit.UnitType.LENGTH, "datum")]
         public double datum
         {
             get
@@ -389,7 +389,7 @@ namespace RS3
             }
         }
         [System.ComponentModel.DisplayName("Peak Cutoff Value"),
-            DisplayProperty("Peak Cutoff Value", "[0,inf)", Unit.UnitType.FORCE_PER_DISTANCE2, "peak_cutoff_value")]
+            DisplayProperty("Peak Cutoff Value", "[0,inf)", Unit.UnitType.PRESSURE, "peak_cutoff_value")]
         public double peak_cutoff_value
         {
             get
@@ -446,7 +446,7 @@ namespace RS3
             }
         }
         [System.ComponentModel.DisplayName("Residual Cutoff Value"),
-            DisplayProperty("Residual Cutoff Value", "[0,inf)", Unit.UnitType.FORCE_PER_DISTANCE2, "residual_cutoff_value")]
+            DisplayProperty("Residual Cutoff Value", "[0,inf)", Unit.UnitType.PRESSURE, "residual_cutoff_value")]
         public double residual_cutoff_value
         {
             get
@@ -650,8 +650,8 @@ namespace RS3
             // The change values are converted as NORMALIZED and the cutoff values as PRESSURE. The
             // values are converted in place, so calling this twice with the same units converts
             // them twice.
-            peak_change = Units.SpecialConversions(Convert.ToDouble(peak_change), oldUnit, newUnit, Unit.UnitType.NORMALIZED, 3);
-            residual_change = Units.SpecialConversions(Convert.ToDouble(residual_change), oldUnit, newUnit, Unit.UnitType.NORMALIZED, 3);
+            peak_change = Units.SpecialConversions(Convert.ToDouble(peak_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
+            residual_change = Units.SpecialConversions(Convert.ToDouble(residual_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             peak_cutoff_value = Units.SpecialConversions(Convert.ToDouble(peak_cutoff_value) , oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             residual_cutoff_value = Units.SpecialConversions(Convert.ToDouble(residual_cutoff_value), oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
@@ -841,8 +841,8 @@ namespace RS3
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             base.ConvertToUnit(oldUnit, newUnit);
-            peak_change = Units.SpecialConversions(Convert.ToDouble(peak_change), oldUnit, newUnit, Unit.UnitType.NORMALIZED, 3);
-            residual_change = Units.SpecialConversions(Convert.ToDouble(residual_change), oldUnit, newUnit, Unit.UnitType.NORMALIZED, 3);
+            peak_change = Units.SpecialConversions(Convert.ToDouble(peak_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
+            residual_change = Units.SpecialConversions(Convert.ToDouble(residual_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             residual_cutoff_value = Units.SpecialConversions(Convert.ToDouble(residual_cutoff_value), oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             peak_cutoff_value = Units.SpecialConversions(Convert.ToDouble(peak_cutoff_value), oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
@@ -1096,8 +1096,8 @@ namespace RS3
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             base.ConvertToUnit(oldUnit, newUnit);
-            peak_change = Units.SpecialConversions(Convert.ToDouble(peak_change), oldUnit, newUnit, Unit.UnitType.NORMALIZED, 3);
-            residual_change = Units.SpecialConversions(Convert.ToDouble(residual_change), oldUnit, newUnit, Unit.UnitType.NORMALIZED, 3);
+            peak_change = Units.SpecialConversions(Convert.ToDouble(peak_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
+            residual_change = Units.SpecialConversions(Convert.ToDouble(residual_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             residual_cutoff_value = Units.SpecialConversions(Convert.ToDouble(residual_cutoff_value), oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             peak_cutoff_value = Units.SpecialConversions(Convert.ToDouble(peak_cutoff_value), oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }

@@ -77,7 +77,7 @@ namespace RS3
         /// </summary>
         public override string getUnitsName()
         {
-            return ((Project)RS3Graph.RS3Proj).Units.flux(Units.LabelLength.Long);
+            return ((Project)RS3Graph.RS3Proj).Units.flux(Units.LabelLength.LONG);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace RS3
         {
             // Only the velocity magnitude is requested, although getDerivativeAtPoint also reads
             // the X, Y and Z velocity components.
-            requiredSolidDataTypes.Add((ulong)SolidDataType.FLUIDVELOCITYMAG);
+            requiredSolidDataTypes.Add((ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.FLUX_TOTAL);
         }
 
         protected override int getNumDirectionsToStartIn()
@@ -250,11 +250,11 @@ namespace RS3
 
             // A point strictly inside needs material to count. A point on a face or vertex is
             // accepted without a material check.
-            if (containment == GeometricContainment.Inside && getMaterialAtElement(newID, evaluationContext) != null)
+            if (containment == GeometricContainment.INTERIOR && getMaterialAtElement(newID, evaluationContext) != null)
             {
                 correctID = newID;
             }
-            else if (containment == GeometricContainment.On)
+            else if (containment == GeometricContainment.BOUNDARY)
             {
                 correctID = newID;
             }
@@ -268,7 +268,7 @@ namespace RS3
                 {
                     Mesh neighbourElem = Geometer.getTetElementAsMeshEntity(FEMesh.Nodes, FEMesh.Elements, neighboursIDs[n] - 1);
                     GeometricContainment neighbourContainment = Geometer.InsideMesh(location, neighbourElem);
-                    if (neighbourContainment == GeometricContainment.Inside)
+                    if (neighbourContainment == GeometricContainment.INTERIOR)
                     {
                         if (getMaterialAtElement(neighboursIDs[n], evaluationContext) != null)
                         {                            
@@ -276,7 +276,7 @@ namespace RS3
                             break;
                         }
                     }
-                    else if (neighbourContainment == GeometricContainment.On)
+                    else if (neighbourContainment == GeometricContainment.BOUNDARY)
                     {                        
                         correctID = neighboursIDs[n];                       
                         break;
@@ -286,7 +286,7 @@ namespace RS3
 
             // If no neighbour fits, a point inside the current element stays there even when that
             // element has no material.
-            if (containment == GeometricContainment.Inside && correctID == -1) //go back to original
+            if (containment == GeometricContainment.INTERIOR && correctID == -1) //go back to original
             {
                 correctID = newID;
             }
@@ -386,11 +386,11 @@ namespace RS3
             {
                 var reses = results.Solids;
 
-                double derivX = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)SolidDataType.FLUIDVELOCITYX, location, ref eID);
-                double derivY = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)SolidDataType.FLUIDVELOCITYY, location, ref eID);
-                double derivZ = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)SolidDataType.FLUIDVELOCITYZ, location, ref eID);
+                double derivX = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.X_FLUX, location, ref eID);
+                double derivY = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.Y_FLUX, location, ref eID);
+                double derivZ = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.Z_FLUX, location, ref eID);
 
-                double magnitude = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)SolidDataType.FLUIDVELOCITYMAG, location, ref eID);
+                double magnitude = (double)Interpolator.getSolidValAtLocation(mesh, reses, null, (ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.FLUX_TOTAL, location, ref eID);
 
                 ElementID = eID;
 

@@ -178,7 +178,7 @@ namespace RS3
             return _fredXingA * material.StageFactors[s].GW_FredXingA;
         }
 
-        [DisplayProperty("B", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, nameof(FredXingB))]
+        [DisplayProperty("B", "(-inf,inf)", Unit.UnitType.UNITLESS, nameof(FredXingB))]
         public double FredXingB
         {
             get => _fredXingB;
@@ -208,7 +208,7 @@ namespace RS3
             return _fredXingB * material.StageFactors[s].GW_FredXingB;
         }
 
-        [DisplayProperty("C", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, nameof(FredXingC))]
+        [DisplayProperty("C", "(-inf,inf)", Unit.UnitType.UNITLESS, nameof(FredXingC))]
         public double FredXingC
         {
             get => _fredXingC;

@@ -68,7 +68,7 @@ namespace RS3
         {
 
             // friction angle is measured in degrees not a unit type
-            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.EFFECTIVE_PLSTIC_STRAIN, 3);
+            PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
         }
         #endregion
 

@@ -1,5 +1,4 @@
 using LORRAVIA;
-using LORRAVIA.Unit;
 
 namespace RS3
 {
@@ -21,7 +20,7 @@ namespace RS3
             this.copyFrom(other);
         }
 
-        public override BoltType BoltType => BoltType.FullyBonded;
+        public override BoltType BoltType => BoltType.FULLY_BONDED;
 
         public override void copyFrom(Bolt temp)
         {
@@ -90,7 +89,7 @@ namespace RS3
         {
             base.fromXML(xBoltType, xDoc);
 
-            this.IsJointShear = xBoltType.Item<bool>("FullyBondedIsJointShear", this._isJointShear);
+            this.IsJointShear = xBoltType.Item("FullyBondedIsJointShear", this._isJointShear);
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace RS3
             RS3Project project = RS3Graph.RS3Proj;
 
             // Boundary conditions only apply under a seepage method, steady or transient.
-            if (project.GWSetting.Method != GWMethod.Transient && project.GWSetting.Method != GWMethod.Steady)
+            if (project.GWSetting.Method != GWMethod.GW_TRANSIENT && project.GWSetting.Method != GWMethod.GW_STEADYSTATE)
                 return false;
 
             var gwData = AppliedProperty as GWBCData;
@@ -87,7 +87,7 @@ namespace RS3
                 // range are not excluded.
                 if (gwData.is_transient)
                 {
-                    if (project.GWSetting.Method != GWMethod.Transient)
+                    if (project.GWSetting.Method != GWMethod.GW_TRANSIENT)
                         return false;
 
                     List<Stage> validStages = new List<Stage>();
@@ -96,7 +96,7 @@ namespace RS3
                     // InstallationStage, or the loop does not end.
                     while (installStage != Duration.RemovalStage)
                     {
-                        if (RS3Stage.GetGWMethod(installStage) == GWMethod.Transient)
+                        if (RS3Stage.GetGWMethod(installStage) == GWMethod.GW_TRANSIENT)
                         {
                             validStages.Add(installStage);
                         }
@@ -118,8 +118,8 @@ namespace RS3
                     // the first gap once the run has begun.
                     while (installStage != Duration.RemovalStage && installStage != RS3Stage.AFTER_LAST)
                     {
-                        if ((RS3Stage.GetGWMethod(installStage) == GWMethod.Transient
-                            || RS3Stage.GetGWMethod(installStage) == GWMethod.Steady))
+                        if ((RS3Stage.GetGWMethod(installStage) == GWMethod.GW_TRANSIENT
+                            || RS3Stage.GetGWMethod(installStage) == GWMethod.GW_STEADYSTATE))
                         {
                             validStages.Add(installStage);
                         }
@@ -144,7 +144,7 @@ namespace RS3
             {
                 if (gwData.is_transient)
                 {
-                    if (project.GWSetting.Method != GWMethod.Transient)
+                    if (project.GWSetting.Method != GWMethod.GW_TRANSIENT)
                         return false;
 
                     // With one stage, a transient condition has no later stage to run in.

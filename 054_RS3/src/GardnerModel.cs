@@ -135,7 +135,7 @@ namespace RS3
             set => base.AirEntryPressure = value;
         }
 
-        [DisplayProperty("a", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, nameof(GardnerA))]
+        [DisplayProperty("a", "(-inf,inf)", Unit.UnitType.UNITLESS, nameof(GardnerA))]
         public double GardnerA
         {
             get => _gardnerA;
@@ -166,7 +166,7 @@ namespace RS3
             return _gardnerA * material.StageFactors[s].GW_GardnerA;
         }
 
-        [DisplayProperty("n", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, nameof(GardnerN))]
+        [DisplayProperty("n", "(-inf,inf)", Unit.UnitType.UNITLESS, nameof(GardnerN))]
         public double GardnerN
         {
             get => _gardnerN;

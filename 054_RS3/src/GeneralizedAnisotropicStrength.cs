@@ -122,7 +122,7 @@ namespace RS3
 
             if (rs3 != null)
             {
-                tree.AddNodeToRoot("ProjGeneralizedAnisotropicStrengthFunctions", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.Materials));
+                tree.AddNodeToRoot("ProjGeneralizedAnisotropicStrengthFunctions", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PROPERTY_TABLE));
                 if (rs3.SSRSetting.SRF_is_on && CanSSR())
                 {
                     tree.AddNodeToRoot("UseSSR");

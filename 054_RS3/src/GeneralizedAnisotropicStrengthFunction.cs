@@ -89,20 +89,16 @@ namespace RS3
         {
             get
             {
-                // This point is configured and then discarded; only the returned list is used.
-                GeneralizedAnisotropicPoint t = new GeneralizedAnisotropicPoint();
                 // The same list instance is cleared and refilled on every read, so a list held by
                 // a caller changes under it.
                 _allowedEntries.Clear();
                 if (anisotropyDefinition == eAnisotropyDefinition.DIP_DIPDIR)
                 {
-                    t.strength.JRC_AdjustmentFactor = 1;
                     _allowedEntries.AddDisplayNameToList(typeof(GeneralizedAnisotropicPoint), "Dip");
                     _allowedEntries.AddDisplayNameToList(typeof(GeneralizedAnisotropicPoint), "DipDir");
                 }
                 else
                 {
-                    t.strength.JRC_AdjustmentFactor = 0;
                     _allowedEntries.AddDisplayNameToList(typeof(GeneralizedAnisotropicPoint), "Orientation");
                 }
                 _allowedEntries.AddDisplayNameToList(typeof(GeneralizedAnisotropicPoint), "A1");

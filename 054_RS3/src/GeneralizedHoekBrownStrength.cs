@@ -471,7 +471,7 @@ namespace RS3
 
         [System.ComponentModel.DisplayName("mb")]
         [LORRAVIA.SearchablePropertyAttribute(true, true)]
-        [LORRAVIA.DisplayPropertyAttribute("mb Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "MbParameter")]
+        [LORRAVIA.DisplayPropertyAttribute("mb Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "MbParameter")]
         public double MbParameter
         {
             get { return _mbParameter; }
@@ -500,7 +500,7 @@ namespace RS3
 
         [System.ComponentModel.DisplayName("a")]
         [LORRAVIA.SearchablePropertyAttribute(true, true)]
-        [LORRAVIA.DisplayPropertyAttribute("a Parameter", "(0,1]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "AParameter")]
+        [LORRAVIA.DisplayPropertyAttribute("a Parameter", "(0,1]", LORRAVIA.Unit.UnitType.UNITLESS, "AParameter")]
         public double AParameter
         {
             get { return _aParameter; }
@@ -525,7 +525,7 @@ namespace RS3
 
         [System.ComponentModel.DisplayName("s")]
         [LORRAVIA.SearchablePropertyAttribute(true, true)]
-        [LORRAVIA.DisplayPropertyAttribute("s Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "SParameter")]
+        [LORRAVIA.DisplayPropertyAttribute("s Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "SParameter")]
         public double SParameter
         {
             get { return _sParameter; }
@@ -550,7 +550,7 @@ namespace RS3
 
         [System.ComponentModel.DisplayName("Dilation")]
         [LORRAVIA.SearchablePropertyAttribute(true, true)]
-        [LORRAVIA.DisplayPropertyAttribute("Dilation Parameter", "[0,MbParameterResidual]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "DilationParameter")]
+        [LORRAVIA.DisplayPropertyAttribute("Dilation Parameter", "[0,MbParameterResidual]", LORRAVIA.Unit.UnitType.UNITLESS, "DilationParameter")]
         public double DilationParameter
         {
             // Reads 0 when the material is elastic. DilationParameterAtStage and toXML use the
@@ -582,7 +582,7 @@ namespace RS3
             return _dilationParameter * material.StageFactors[s].GenHoekBrown_DilationParameter;
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Residual mb Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "MbParameterResidual")]
+        [LORRAVIA.DisplayPropertyAttribute("Residual mb Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "MbParameterResidual")]
         public double MbParameterResidual
         {
             // Same rule as DilationParameter: 0 unless plastic. The field and the AtStage result
@@ -616,7 +616,7 @@ namespace RS3
             return _mbParameterResidual * material.StageFactors[s].GenHoekBrown_mbParameterResidual;
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Residual s Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "SParameterResidual")]
+        [LORRAVIA.DisplayPropertyAttribute("Residual s Parameter", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "SParameterResidual")]
         public double SParameterResidual
         {
             // 0 unless plastic; the stored field is left untouched.
@@ -648,7 +648,7 @@ namespace RS3
             return _sParameterResidual * material.StageFactors[s].GenHoekBrown_sParameterResidual;
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Residual a Parameter", "(0,1]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "AParameterResidual")]
+        [LORRAVIA.DisplayPropertyAttribute("Residual a Parameter", "(0,1]", LORRAVIA.Unit.UnitType.UNITLESS, "AParameterResidual")]
         public double AParameterResidual
         {
             // 0 unless plastic; the stored field is left untouched.
@@ -710,7 +710,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("GSI", "(0,100]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "GSI")]
+        [LORRAVIA.DisplayPropertyAttribute("GSI", "(0,100]", LORRAVIA.Unit.UnitType.UNITLESS, "GSI")]
         [LORRAVIA.SubDialogPropertyAttribute("PickList")]
 
         [LORRAVIA.BlockModelProperty]
@@ -732,7 +732,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("mi", "(0,50]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "MI")]
+        [LORRAVIA.DisplayPropertyAttribute("mi", "(0,50]", LORRAVIA.Unit.UnitType.UNITLESS, "MI")]
         [LORRAVIA.SubDialogPropertyAttribute("PickList")]
 
         [LORRAVIA.BlockModelProperty]
@@ -751,7 +751,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("d", "[0,1]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "D_FACTOR")]
+        [LORRAVIA.DisplayPropertyAttribute("d", "[0,1]", LORRAVIA.Unit.UnitType.UNITLESS, "D_FACTOR")]
         [LORRAVIA.SubDialogPropertyAttribute("PickList")]
 
         [LORRAVIA.BlockModelProperty]
@@ -770,7 +770,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("GSI Residual", "(0,100]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "GSIResidual")]
+        [LORRAVIA.DisplayPropertyAttribute("GSI Residual", "(0,100]", LORRAVIA.Unit.UnitType.UNITLESS, "GSIResidual")]
         [LORRAVIA.SubDialogPropertyAttribute("PickList")]
 
         [LORRAVIA.BlockModelProperty]
@@ -789,7 +789,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("mi Residual", "(0,50]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "MIResidual")]
+        [LORRAVIA.DisplayPropertyAttribute("mi Residual", "(0,50]", LORRAVIA.Unit.UnitType.UNITLESS, "MIResidual")]
         [LORRAVIA.SubDialogPropertyAttribute("PickList")]
 
         [LORRAVIA.BlockModelProperty]
@@ -805,7 +805,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("d Residual", "[0,1]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "D_FACTORResidual")]
+        [LORRAVIA.DisplayPropertyAttribute("d Residual", "[0,1]", LORRAVIA.Unit.UnitType.UNITLESS, "D_FACTORResidual")]
         [LORRAVIA.SubDialogPropertyAttribute("PickList")]
 
         [LORRAVIA.BlockModelProperty]
@@ -826,7 +826,7 @@ namespace RS3
         /// has a side effect. The write goes straight to GsiParameters, so residual mb, s and a are
         /// not recomputed here.
         /// </summary>
-        [LORRAVIA.DisplayPropertyAttribute("GSI Residual (set from peak)", "(0,inf)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "GSIResidualReadOnly")]
+        [LORRAVIA.DisplayPropertyAttribute("GSI Residual (set from peak)", "(0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "GSIResidualReadOnly")]
         [ReadOnly(true)]
         public double GSIResidualReadOnly
         {
@@ -841,7 +841,7 @@ namespace RS3
         /// <summary>
         /// Same side effect as GSIResidualReadOnly, for mi.
         /// </summary>
-        [LORRAVIA.DisplayPropertyAttribute("mi Residual (set from peak)", "(0,inf)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "MIResidualReadOnly")]
+        [LORRAVIA.DisplayPropertyAttribute("mi Residual (set from peak)", "(0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "MIResidualReadOnly")]
         [ReadOnly(true)]
         public double MIResidualReadOnly
         {
@@ -856,7 +856,7 @@ namespace RS3
         /// <summary>
         /// Same side effect as GSIResidualReadOnly, for d.
         /// </summary>
-        [LORRAVIA.DisplayPropertyAttribute("d Residual (set from peak)", "[0,1]", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "D_FACTORResidualReadOnly")]
+        [LORRAVIA.DisplayPropertyAttribute("d Residual (set from peak)", "[0,1]", LORRAVIA.Unit.UnitType.UNITLESS, "D_FACTORResidualReadOnly")]
         [ReadOnly(true)]
         public double D_FACTORResidualReadOnly
         {
@@ -1057,7 +1057,7 @@ namespace RS3
         /// whichever one matches the TensionCutoff option. Switching the option reinterprets the
         /// same number: a dimensionless mi for Hoek-Martin, a pressure when user defined.
         /// </summary>
-        [LORRAVIA.DisplayPropertyAttribute("Hoek-Martin mi", "[0,inf)", LORRAVIA.Unit.UnitType.DIMENSIONLESS, "TensionCutoffMi")]
+        [LORRAVIA.DisplayPropertyAttribute("Hoek-Martin mi", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "TensionCutoffMi")]
         public double TensionCutoffMi
         {
             get
@@ -1721,7 +1721,7 @@ namespace RS3
             {
                 double val = 0;
                 LORRAVIA.Units usiUnits = new LORRAVIA.Units();
-                usiUnits.Unit_System = LORRAVIA.Units.UnitSystem.USI;
+                usiUnits.Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_MPA;
                 double ICSUSI = LORRAVIA.Units.SpecialConversions(ICS, units, usiUnits, LORRAVIA.Unit.UnitType.PRESSURE, 3);
                 double EiUSI = LORRAVIA.Units.SpecialConversions(Ei, units, usiUnits, LORRAVIA.Unit.UnitType.PRESSURE, 3);
                 switch (method)

@@ -27,7 +27,7 @@ namespace RS3
         /// The mesh node, face map and surface normal are ignored; every node gets the same
         /// identity frame.
         /// </summary>
-        public DefinedCoordinates getFrameForNodeID(int meshNodeID, IReadOnlyDictionary<(string Tag, int Index), List<List<int>>> faceIDToFaceNodeIDs, Vector3D surfaceNormal)
+        public DefinedCoordinates getFrameForNodeID(int meshNodeID, IReadOnlyDictionary<(string, int), List<List<int>>> faceIDToFaceNodeIDs, Vector3D surfaceNormal)
         {
             // Built lazily on first request and cached, so all callers share one instance.
             if (_globalFrame == null)

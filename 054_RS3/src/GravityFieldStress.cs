@@ -98,12 +98,12 @@ namespace RS3
             _sigmaH1LockedIn = 0;
             _k0Condition = true;
 
-            VerticalStressOrientation.DirectionType = LinearDirectionType.PlungeAndTrend;
+            VerticalStressOrientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
             // Trend 0, plunge 90 points straight down; the calculator recomputes SigmaH1 plunge
             // from this.
             VerticalStressOrientation.SetAdjustedTrendPlungeValues(0, 90);
 
-            _sigmaH1Orientation.DirectionType = LinearDirectionType.PlungeAndTrend;
+            _sigmaH1Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
 
             // Just let the calculator figure out valid values for SigmaH1Orientation.Plunge
             _sigmaH1Orientation.DegTrend = 0;
@@ -122,10 +122,10 @@ namespace RS3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            GroundSurfaceElevation = Units.SpecialConversions(_groundSurfaceElevation, oldUnit, newUnit, Unit.UnitType.Length, 3);
-            OverburdenUnitWeight = Units.SpecialConversions(_overburdenUnitWeight, oldUnit, newUnit, Unit.UnitType.UnitWeight, 3);
-            SigmaH1LockedIn = Units.SpecialConversions(_sigmaH1LockedIn, oldUnit, newUnit, Unit.UnitType.Stress, 3);
-            SigmaH2LockedIn = Units.SpecialConversions(_sigmaH2LockedIn, oldUnit, newUnit, Unit.UnitType.Stress, 3);
+            GroundSurfaceElevation = Units.SpecialConversions(_groundSurfaceElevation, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
+            OverburdenUnitWeight = Units.SpecialConversions(_overburdenUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
+            SigmaH1LockedIn = Units.SpecialConversions(_sigmaH1LockedIn, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            SigmaH2LockedIn = Units.SpecialConversions(_sigmaH2LockedIn, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         public bool UseActualGroundSurface

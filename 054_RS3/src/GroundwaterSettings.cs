@@ -41,11 +41,11 @@ namespace RS3
         /// <param name="method">GWMethod to enable</param>
         public static bool IsSeepageAnalysis(GWMethod method)
         {
-            return method == GWMethod.Transient || method == GWMethod.Steady;
+            return method == GWMethod.GW_TRANSIENT || method == GWMethod.GW_STEADYSTATE;
         }
         public static bool NonSeepageAnalysis(GWMethod method)
         {
-            return method == GWMethod.None;
+            return method == GWMethod.GW_NONE;
         }
         #endregion
         #region Public Properties
@@ -104,7 +104,7 @@ namespace RS3
             get
             {
                 // Everything except Undefined allows hydraulic properties, including None.
-                return Method != GWMethod.Undefined;
+                return Method != GWMethod.GW_NONE;
             }
         }
 
@@ -214,7 +214,7 @@ namespace RS3
         /// <returns>True if the analysis method is transient, false otherwise.</returns>
         public bool isTransient()
         {
-            return Method == GWMethod.Transient;
+            return Method == GWMethod.GW_TRANSIENT;
         }
 
         #region Constructors
@@ -223,7 +223,7 @@ namespace RS3
 
             // These defaults differ from restoreDefaults. Here Tolerance is 1e-6, while
             // restoreDefaults sets 0.001.
-            Method = GWMethod.None;
+            Method = GWMethod.GW_NONE;
             PWPMethodByStage = false;
             Tolerance = 1e-6;
             LoadSteps = 1;

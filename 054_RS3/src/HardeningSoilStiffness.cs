@@ -52,13 +52,13 @@ namespace RS3
         {
             // The moduli are stored in pressure units. With a project in MPa, the defaults become
             // 40, 40 and 120.
-            this.ERef50 = units.convert_pressure(40000, LORRAVIA.Unit.PressureUnits.kilopascal);
-            this.ERefOed = units.convert_pressure(40000, LORRAVIA.Unit.PressureUnits.kilopascal);
-            this.ERefUr = units.convert_pressure(120000, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this.ERef50 = units.convert_pressure(40, 1);
+            this.ERefOed = units.convert_pressure(40, 1);
+            this.ERefUr = units.convert_pressure(120, 1);
             this.M = 0.5;
-            this.ReferencePressure = units.convert_pressure(100, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this.ReferencePressure = units.convert_pressure(0.1, 4);
             this.PoissonsRatio = 0.3;
-            this.PLimit = units.convert_pressure(10, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this.PLimit = units.convert_pressure(0.01, 4);
         }
 
         /// <summary>
@@ -105,18 +105,18 @@ namespace RS3
             // Each value is assigned through its property, so every conversion that changes a
             // value raises a change notification. All five pressure fields must be listed here.
             ERef50 = LORRAVIA.Units.SpecialConversions(this._eRef50, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
             ERefOed = LORRAVIA.Units.SpecialConversions(this._eRefOed, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
             ERefUr = LORRAVIA.Units.SpecialConversions(this._eRefUr, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
             ReferencePressure = LORRAVIA.Units.SpecialConversions(this._referencePressure, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
             PLimit = LORRAVIA.Units.SpecialConversions(this._pLimit, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
-        [LORRAVIA.DisplayProperty("E_Ref_50", "(0,inf)", LORRAVIA.Unit.UnitType.pressure, "ERef50")]
+        [LORRAVIA.DisplayProperty("E_Ref_50", "(0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ERef50")]
         public double ERef50
         {
             get => this._eRef50;
@@ -131,7 +131,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("E_Ref_oed", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "ERefOed")]
+        [LORRAVIA.DisplayProperty("E_Ref_oed", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ERefOed")]
         public double ERefOed
         {
             get => this._eRefOed;
@@ -150,7 +150,7 @@ namespace RS3
         /// ERefUr and M accept any real value in the editor, unlike ERef50, which must be strictly
         /// positive.
         /// </summary>
-        [LORRAVIA.DisplayProperty("E_Ref_ur", "(-inf,inf)", LORRAVIA.Unit.UnitType.pressure, "ERefUr")]
+        [LORRAVIA.DisplayProperty("E_Ref_ur", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ERefUr")]
         public double ERefUr
         {
             get => this._eRefUr;
@@ -165,7 +165,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("m", "(-inf,inf)", LORRAVIA.Unit.UnitType.number, "M")]
+        [LORRAVIA.DisplayProperty("m", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "M")]
         public double M
         {
             get => this._m;
@@ -180,7 +180,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("Reference Pressure", "(0,inf)", LORRAVIA.Unit.UnitType.pressure, "ReferencePressure")]
+        [LORRAVIA.DisplayProperty("Reference Pressure", "(0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ReferencePressure")]
         public double ReferencePressure
         {
             get => this._referencePressure;
@@ -195,7 +195,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("Poisson's Ratio", "(0,0.5)", LORRAVIA.Unit.UnitType.number, "PoissonsRatio")]
+        [LORRAVIA.DisplayProperty("Poisson's Ratio", "(0,0.5)", LORRAVIA.Unit.UnitType.UNITLESS, "PoissonsRatio")]
         public double PoissonsRatio
         {
             get => this._poissonsRatio;
@@ -210,7 +210,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("P Limit", "[0,inf)", LORRAVIA.Unit.UnitType.pressure, "PLimit")]
+        [LORRAVIA.DisplayProperty("P Limit", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "PLimit")]
         public double PLimit
         {
             get => this._pLimit;
@@ -223,6 +223,13 @@ namespace RS3
                     this.RaisePropertyChanged("PLimit", prev, value);
                 }
             }
+        }
+
+        /// <summary>
+        /// This model has no separate unloading set, so there is nothing to copy.
+        /// </summary>
+        public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
+        {
         }
 
         public override LORRAVIA.RFCPropertyTree buildTree(LORRAVIA.IStagedProject proj)

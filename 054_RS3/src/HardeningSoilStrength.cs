@@ -121,7 +121,7 @@ namespace RS3
             base.ConvertToUnit(oldUnit, newUnit);
         }
 
-        [DisplayProperty("Failure Ratio", "[0,1]", Unit.UnitType.DIMENSIONLESS, "FailureRatio")]
+        [DisplayProperty("Failure Ratio", "[0,1]", Unit.UnitType.UNITLESS, "FailureRatio")]
         public double FailureRatio
         {
             get { return _failureRatio; }
@@ -170,7 +170,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("e_0", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "E0")]
+        [DisplayProperty("e_0", "[0,inf)", Unit.UnitType.UNITLESS, "E0")]
         public double E0
         {
             get { return _e0; }
@@ -185,7 +185,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("e_max", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "EMax")]
+        [DisplayProperty("e_max", "[0,inf)", Unit.UnitType.UNITLESS, "EMax")]
         public double EMax
         {
             get { return _eMax; }
@@ -200,7 +200,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("K0 Normal Consolidation", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "K0NormalConsolidation")]
+        [DisplayProperty("K0 Normal Consolidation", "[0,inf)", Unit.UnitType.UNITLESS, "K0NormalConsolidation")]
         public double K0NormalConsolidation
         {
             get { return _k0NormalConsolidation; }
@@ -232,7 +232,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("OCR Stress", "[1,inf)", Unit.UnitType.DIMENSIONLESS, "OcrStress")]
+        [DisplayProperty("OCR Stress", "[1,inf)", Unit.UnitType.UNITLESS, "OcrStress")]
         public double OcrStress
         {
             get { return _ocrStress; }
@@ -247,7 +247,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Initial Mean Stress", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "InitialMeanStress")]
+        [DisplayProperty("Initial Mean Stress", "[0,inf)", Unit.UnitType.UNITLESS, "InitialMeanStress")]
         public double InitialMeanStress
         {
             get { return _initialMeanStress; }

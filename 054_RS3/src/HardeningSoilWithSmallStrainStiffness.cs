@@ -45,7 +45,7 @@ namespace RS3
         {
             // The base defaults must run first; only the two extra parameters are set after them.
             base.restoreDefaults(units);
-            this.G0Ref = units.convert_pressure(200000, LORRAVIA.Unit.PressureUnits.kilopascal);
+            this.G0Ref = units.convert_pressure(200, 1);
             this.Gamma07 = 2e-4;
         }
 
@@ -84,10 +84,10 @@ namespace RS3
             // separately.
             base.ConvertToUnit(oldUnit, newUnit);
             this.G0Ref = LORRAVIA.Units.SpecialConversions(this._g0Ref, oldUnit, newUnit,
-                LORRAVIA.Unit.UnitType.pressure, 3);
+                LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
-        [LORRAVIA.DisplayProperty("G0_ref", "(-inf,inf)", LORRAVIA.Unit.UnitType.pressure, "G0Ref")]
+        [LORRAVIA.DisplayProperty("G0_ref", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "G0Ref")]
         public double G0Ref
         {
             get => this._g0Ref;
@@ -102,7 +102,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayProperty("Gamma_07", "(-inf,inf)", LORRAVIA.Unit.UnitType.number, "Gamma07")]
+        [LORRAVIA.DisplayProperty("Gamma_07", "(-inf,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "Gamma07")]
         public double Gamma07
         {
             get => this._gamma07;

@@ -14,6 +14,11 @@ namespace RS3
     /// </summary>
     public class HigherOrderElementsRegionNode : GeometryNode, IStudyRegionNode
     {
+        public PrimitiveParameters Params { get; set; }
+        public StipplePattern Pattern { get; set; }
+        public float LineWeight { get; set; }
+        public Color Colour { get; set; }
+
         public HigherOrderElementsRegionNode(string uid, string name, Entity ent, RS3ModelGraph graph) :
             base(uid, name, null, ent, graph, false, false)
         {
@@ -24,7 +29,7 @@ namespace RS3
             ColourPropertyData color = new ColourPropertyData("n/a", Colors.Transparent);
             AppliedProperties.SetDefaultValue(color);
             ApplyPropertyForAllStages(color);
-            Pattern = StipplePattern.DASHED_DOTTED_DOTTED;
+            Pattern = StipplePattern.DASH_DOT;
             LineWeight = 5.0f;
             Colour = Color.FromArgb(255, 204, 0, 150);
         }

@@ -45,7 +45,7 @@ namespace RS3
         public override void restoreDefaults(Units units)
         {
             // 100 is given in the reference pressure unit and converted into the project's units.
-            _intactCompressiveStrength = units.convert_pressure(100, Unit.UnitType.COMPRESSIVE_STRENGTH);
+            _intactCompressiveStrength = units.convert_pressure(100, 1);
             // This goes through the override, which raises change notices for the residual fields
             // the editor shows.
             IsPlastic = false;
@@ -139,7 +139,7 @@ namespace RS3
 
         [DisplayName("mb")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("mb Parameter", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "MbParameter")]
+        [DisplayProperty("mb Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "MbParameter")]
         public double MbParameter
         {
             get { return _mbParameter; }
@@ -164,7 +164,7 @@ namespace RS3
 
         [DisplayName("s")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("s Parameter", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "SParameter")]
+        [DisplayProperty("s Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "SParameter")]
         public double SParameter
         {
             get { return _sParameter; }
@@ -192,7 +192,7 @@ namespace RS3
         /// </summary>
         [DisplayName("Dilation")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Dilation Parameter", "[0,MbParameterResidual]", Unit.UnitType.DIMENSIONLESS, "DilationParameter")]
+        [DisplayProperty("Dilation Parameter", "[0,MbParameterResidual]", Unit.UnitType.UNITLESS, "DilationParameter")]
         public double DilationParameter
         {
             // An elastic material reports 0, but the stored value is kept and comes back when the
@@ -227,7 +227,7 @@ namespace RS3
                 return _dilationParameter * material.StageFactors[s].HoekBrown_DilationParameter;
         }
 
-        [DisplayProperty("Residual mb Parameter", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "MbParameterResidual")]
+        [DisplayProperty("Residual mb Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "MbParameterResidual")]
         public double MbParameterResidual
         {
             get 
@@ -256,7 +256,7 @@ namespace RS3
                 return _mbParameterResidual * material.StageFactors[s].HoekBrown_mbParameterResidual;
         }
 
-        [DisplayProperty("Residual s Parameter", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "SParameterResidual")]
+        [DisplayProperty("Residual s Parameter", "[0,inf)", Unit.UnitType.UNITLESS, "SParameterResidual")]
         public double SParameterResidual
         {
             get

@@ -185,12 +185,12 @@ namespace RS3
             apply_initial_water = false;
             // Each vector is assigned while the type is VECTOR. The type is then set to
             // HORIZONTAL, which is the one left in use.
-            K1Orientation.DirectionType = LinearDirectionType.VECTOR;
+            K1Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
             K1Orientation.Vector = new Vector3D(0, 0, 1);
-            K1Orientation.DirectionType = LinearDirectionType.HORIZONTAL;
-            K2Orientation.DirectionType = LinearDirectionType.VECTOR;
+            K1Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
+            K2Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
             K2Orientation.Vector = new Vector3D(1, 0, 0);
-            K2Orientation.DirectionType = LinearDirectionType.HORIZONTAL;
+            K2Orientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
 
             _materialBehaviorType = MaterialData.MaterialBehaviorTypes.DRAINED;
             _isPorosity = MaterialData.UnitWeightPorosity.POROSITY;
@@ -475,7 +475,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Hu Value", "[0,inf)", Unit.UnitType._dimensionless, "HuValue")]
+        [DisplayProperty("Hu Value", "[0,inf)", Unit.UnitType.UNITLESS, "HuValue")]
         public double HuValue
         {
             get
@@ -638,7 +638,7 @@ namespace RS3
             return success;
         }
 
-        [DisplayProperty("WC sat", "[0,inf)", Unit.UnitType.VOLUMETRIC_RATIO, "WCSat")]
+        [DisplayProperty("WC sat", "[0,inf)", Unit.UnitType.VOLUME_PER_VOLUME, "WCSat")]
         public double WCSat
         {
             get
@@ -661,7 +661,7 @@ namespace RS3
             return IsStaged(s) ? _wcSat * _material.StageFactors[s].GW_WCSat : _wcSat;
         }
 
-        [DisplayProperty("WC res", "[0,inf)", Unit.UnitType.VOLUMETRIC_RATIO, "WCRes")]
+        [DisplayProperty("WC res", "[0,inf)", Unit.UnitType.VOLUME_PER_VOLUME, "WCRes")]
         public double WCRes
         {
             get
@@ -684,7 +684,7 @@ namespace RS3
             return IsStaged(s) ? _wcRes * _material.StageFactors[s].GW_WCRes : _wcRes;
         }
 
-        [DisplayProperty("mv", "[0,inf)", Unit.UnitType.ONE_OVER_PRESSURE, "MV")]
+        [DisplayProperty("mv", "[0,inf)", Unit.UnitType.INVERSE_PRESSURE, "MV")]
         public double MV
         {
             get
@@ -707,7 +707,7 @@ namespace RS3
             return IsStaged(s) ? _mv * _material.StageFactors[s].GW_MV : _mv;
         }
 
-        [DisplayProperty("K2/K1", "(-inf,inf)", Unit.UnitType._dimensionless, "K2K1Ratio")]
+        [DisplayProperty("K2/K1", "(-inf,inf)", Unit.UnitType.UNITLESS, "K2K1Ratio")]
         public double K2K1Ratio
         {
             get
@@ -737,7 +737,7 @@ namespace RS3
             return IsStaged(s) ? _k2k1Ratio * _material.StageFactors[s].GW_K2K1Ratio : _k2k1Ratio;
         }
 
-        [DisplayProperty("K3/K1", "(-inf,inf)", Unit.UnitType._dimensionless, "K3K1Ratio")]
+        [DisplayProperty("K3/K1", "(-inf,inf)", Unit.UnitType.UNITLESS, "K3K1Ratio")]
         public double K3K1Ratio
         {
             get
@@ -803,7 +803,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Porosity", "[0,1]", Unit.UnitType._dimensionless, "Porosity")]
+        [DisplayProperty("Porosity", "[0,1]", Unit.UnitType.UNITLESS, "Porosity")]
         public double Porosity
         {
             get { return _porosity; }
@@ -818,7 +818,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Void Ratio", "(0,inf)", Unit.UnitType._dimensionless, "VoidRatio")]
+        [DisplayProperty("Void Ratio", "(0,inf)", Unit.UnitType.UNITLESS, "VoidRatio")]
         public double VoidRatio
         {
             get { return _voidRatio; }
@@ -984,7 +984,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Biot's Coefficient", "[0, 1)", Unit.UnitType._dimensionless, "BiotCoefficient")]
+        [DisplayProperty("Biot's Coefficient", "[0, 1)", Unit.UnitType.UNITLESS, "BiotCoefficient")]
         [ToggleEnable("UseCustomBiotCoefficient")]
         public double BiotCoefficient
         {
@@ -1030,7 +1030,7 @@ namespace RS3
         }
 
         #region DoS
-        [DisplayProperty("DoS sat", "[0,1]", Unit.UnitType._dimensionless, "DoSSat")]
+        [DisplayProperty("DoS sat", "[0,1]", Unit.UnitType.UNITLESS, "DoSSat")]
         public double DoSSat
         {
             get
@@ -1056,7 +1056,7 @@ namespace RS3
         }
 
 
-        [DisplayProperty("DoS res", "[0,1]", Unit.UnitType._dimensionless, "DoSRes")]
+        [DisplayProperty("DoS res", "[0,1]", Unit.UnitType.UNITLESS, "DoSRes")]
         public double DoSRes
         {
             get
@@ -1123,7 +1123,7 @@ namespace RS3
                     gwtree.AddNodeAsChild(id1, "BiotCoefficient");
                 }
 
-                if (proj_asRS3.GWSetting.Method == GWMethod.SEEPAGE || proj_asRS3.GWSetting.Method == GWMethod.WITH_SLOPE)
+                if (proj_asRS3.GWSetting.Method == GWMethod.GW_STEADYSTATE || proj_asRS3.GWSetting.Method == GWMethod.GW_TRANSIENT)
                 {
                     int id = gwtree.AddNodeToRoot("Hydraulic Parameters");
                     gwtree.AddNodeAsChild(id, "MethodType");
@@ -1142,18 +1142,18 @@ namespace RS3
                     {
                         gwtree.AddNodeAsChild(id, "K2K1Ratio");
                         gwtree.AddNodeAsChild(id, "K3K1Ratio");
-                        gwtree.AddNodeAsChild(id, "K1Orientation", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.LINEAR));
+                        gwtree.AddNodeAsChild(id, "K1Orientation", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PROPERTY_TABLE));
                     }
                     else if (MethodType == HydraulicMethodType.ORTHOTROPIC)
                     {
                         gwtree.AddNodeAsChild(id, "K2K1Ratio");
                         gwtree.AddNodeAsChild(id, "K3K1Ratio");
-                        gwtree.AddNodeAsChild(id, "K2Orientation", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.LINEAR));
+                        gwtree.AddNodeAsChild(id, "K2Orientation", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PROPERTY_TABLE));
                     }
 
                     // && binds tighter than ||. mv is shown for WITH_SLOPE with uncoupled
                     // analysis, or whenever the simple model is in use under seepage.
-                    if (proj_asRS3.GWSetting.Method == GWMethod.WITH_SLOPE && proj_asRS3.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED || IsSimpleModelMV())
+                    if (proj_asRS3.GWSetting.Method == GWMethod.GW_TRANSIENT && proj_asRS3.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED || IsSimpleModelMV())
                     {
                         gwtree.AddNodeAsChild(id, "MV");
                     }
@@ -1184,7 +1184,7 @@ namespace RS3
             {
                 return false;
             }
-            return (Model is SimpleHydraulicModel) && ((proj.GWSetting.Method == GWMethod.SEEPAGE || proj.GWSetting.Method == GWMethod.WITH_SLOPE));
+            return (Model is SimpleHydraulicModel) && ((proj.GWSetting.Method == GWMethod.GW_STEADYSTATE || proj.GWSetting.Method == GWMethod.GW_TRANSIENT));
         }
 
         /// <summary>
@@ -1198,7 +1198,7 @@ namespace RS3
             {
                 return false;
             }
-            return ((proj.GWSetting.Method == GWMethod.SEEPAGE || (proj.GWSetting.Method == GWMethod.WITH_SLOPE && proj.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED)) && !Model.IsCustom);
+            return ((proj.GWSetting.Method == GWMethod.GW_STEADYSTATE || (proj.GWSetting.Method == GWMethod.GW_TRANSIENT && proj.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED)) && !Model.IsCustom);
         }
 
 

@@ -51,10 +51,10 @@ namespace RS3 {
 
             // A zero default converts to zero in any linear unit system; the conversion call keeps
             // the pattern used for pressure fields.
-            peakAdhesion = units.convert_pressure(0.0);
+            peakAdhesion = units.convert_pressure(0.0, 1);
             peakFric = 20.0;
             residFric = 10.0;
-            residAdhesion = units.convert_pressure(0.0);
+            residAdhesion = units.convert_pressure(0.0, 1);
             dilationRatio = 0.0;
         }
 
@@ -87,8 +87,8 @@ namespace RS3 {
         public override void ConvertToUnit(Units oldUnit, Units newUnit) {
             // Only the adhesions are pressures; friction angles and the dilation ratio are not
             // converted.
-            peakAdhesion = Units.SpecialConversions(peakAdhesion, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-            residAdhesion = Units.SpecialConversions(residAdhesion, oldUnit, newUnit, Unit.UnitType.pressure, 3);
+            peakAdhesion = Units.SpecialConversions(peakAdhesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            residAdhesion = Units.SpecialConversions(residAdhesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         #endregion

@@ -53,13 +53,13 @@ namespace RS3
             // before it is converted to pressure.
             if (units.UseLargeDefaults)
             {
-                _cohesion = units.convert_pressure(10.5, Unit.UnitType.COHESION);
-                _cohesionResidual = units.convert_pressure(10.5, Unit.UnitType.COHESION);
+                _cohesion = units.convert_pressure(10.5, 1);
+                _cohesionResidual = units.convert_pressure(10.5, 1);
             }
             else
             {
-                _cohesion = units.convert_pressure(0.0105, Unit.UnitType.COHESION);
-                _cohesionResidual = units.convert_pressure(0.0105, Unit.UnitType.COHESION);
+                _cohesion = units.convert_pressure(0.0105, 4);
+                _cohesionResidual = units.convert_pressure(0.0105, 4);
             }
             UnsaturatedSoil.restoreDefaults(units);
         }
@@ -91,9 +91,9 @@ namespace RS3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            _frictionAngle = Units.SpecialConversions(_frictionAngle, oldUnit, newUnit, Unit.UnitType.EXTRAS, 3);
+            _frictionAngle = Units.SpecialConversions(_frictionAngle, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             _cohesion = Units.SpecialConversions(_cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            _frictionAngleResidual = Units.SpecialConversions(_frictionAngleResidual, oldUnit, newUnit, Unit.UnitType.EXTRAS, 3);
+            _frictionAngleResidual = Units.SpecialConversions(_frictionAngleResidual, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             _cohesionResidual = Units.SpecialConversions(_cohesionResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
@@ -121,7 +121,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Friction Angle", "[0,90]", Unit.UnitType.EXTRAS, "FrictionAngle")]
+        [DisplayProperty("Friction Angle", "[0,90]", Unit.UnitType.UNITLESS, "FrictionAngle")]
         public double FrictionAngle
         {
             get { return _frictionAngle; }
@@ -172,7 +172,7 @@ namespace RS3
                 return _cohesion * material.StageFactors[s].Hyperbolic_AdhesionPeak;
         }
 
-        [DisplayProperty("Friction Angle Residual", "[0,90]", Unit.UnitType.EXTRAS, "FrictionAngleResidual")]
+        [DisplayProperty("Friction Angle Residual", "[0,90]", Unit.UnitType.UNITLESS, "FrictionAngleResidual")]
         public double FrictionAngleResidual
         {
             get { return _frictionAngleResidual; }
@@ -218,7 +218,7 @@ namespace RS3
                 return _cohesionResidual * material.StageFactors[s].Hyperbolic_AdhesionResidual;
         }
 
-        [DisplayProperty("Dilation Ratio", "[0,1]", Unit.UnitType.DIMENSIONLESS, "DilationRatio")]
+        [DisplayProperty("Dilation Ratio", "[0,1]", Unit.UnitType.UNITLESS, "DilationRatio")]
         public double DilationRatio
         {
             get { return _dilationRatio; }

@@ -76,12 +76,12 @@ namespace RS3
         /// Interface node triples are stored for each stage; stages without data fall back to an
         /// earlier stage through the lookup below.
         /// </summary>
-        void AddInterfaceNodeStaging(IStagedProject p, IReadOnlyDictionary<Stage, IReadOnlyList<(int, int, int)>> s);
-        IReadOnlyList<(int, int, int)> GetInterfaceNodeStaging(Stage s);
+        void AddInterfaceNodeStaging(IStagedProject p, IReadOnlyDictionary<Stage, IReadOnlyList<(int i, int j, int l)>> s);
+        IReadOnlyList<(int i, int j, int l)> GetInterfaceNodeStaging(Stage s);
         /// <summary>
         /// The stage that data was actually taken from is returned through s_prev.
         /// </summary>
-        IReadOnlyList<(int, int, int)> GetPrevInterfaceNodeStaging(IStagedProject p, Stage s, out Stage s_prev);
+        IReadOnlyList<(int i, int j, int l)> GetPrevInterfaceNodeStaging(IStagedProject p, Stage s, out Stage s_prev);
 
         /// <summary>
         /// Maps node ids to node ids for a stage where the joint nodes are duplicated.

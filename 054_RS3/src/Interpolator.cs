@@ -661,7 +661,7 @@ namespace RS3
                 {
                     var aMesh = Geometer.getTetElementAsMeshEntity(mesh.Nodes, mesh.Elements, con); // 0 index
                     var containment = Geometer.InsideMesh(location, aMesh, -1); // -1 is pretty big when doing comparison asking to be inside mesh
-                    if (containment == GeometricContainment.InsideGeometry)
+                    if (containment == GeometricContainment.INTERIOR)
                     {
                         elementID = con + 1;
                         string uidInGeometry = mesh.GetGeometryNodeUID(con);
@@ -670,7 +670,7 @@ namespace RS3
                             continue;
                         break;
                     }
-                    else if (containment == GeometricContainment.OnGeometry)
+                    else if (containment == GeometricContainment.BOUNDARY)
                     {
                         elementID = con + 1;
                         string uidInGeometry = mesh.GetGeometryNodeUID(con);
@@ -687,7 +687,7 @@ namespace RS3
                     {
                         var aMesh = Geometer.getTetElementAsMeshEntity(mesh.Nodes, mesh.Elements, elementID - 1); // 0 index
                         GeometricContainment containment = Geometer.InsideMesh(location, aMesh, -1); // -1 is pretty big when doing comparison asking to be inside mesh
-                        if (containment == GeometricContainment.InsideGeometry)
+                        if (containment == GeometricContainment.INTERIOR)
                         {
                             string uidInGeometry = mesh.GetGeometryNodeUID(elementID - 1);
                             material = ((GeometryNode)results.OtherMaterialResults.Cache.Project.RS3ModelGraph.getNodeFromID(uidInGeometry)).AppliedProperties[results.OtherMaterialResults.CurrentStage] as MaterialData;
@@ -695,7 +695,7 @@ namespace RS3
                                 continue;
                             break;
                         }
-                        else if (containment == GeometricContainment.OnGeometry)
+                        else if (containment == GeometricContainment.BOUNDARY)
                         {
                             string uidInGeometry = mesh.GetGeometryNodeUID(elementID - 1);
                             material = ((GeometryNode)results.OtherMaterialResults.Cache.Project.RS3ModelGraph.getNodeFromID(uidInGeometry)).AppliedProperties[results.OtherMaterialResults.CurrentStage] as MaterialData;
@@ -721,7 +721,7 @@ namespace RS3
                     points3D.Length == 10
                     );
 
-                if (dataType == (ulong)ResultType.MaxShearStrengthRF)
+                if (dataType == (ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.STRENGTH_FACTOR)
                     result = Math.Min(result, 100.0);
             }
 

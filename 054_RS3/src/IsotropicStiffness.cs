@@ -242,10 +242,10 @@ namespace RS3
         {
             // Only Young's moduli, including residuals, are converted as pressure; Poisson's
             // ratios are dimensionless and stay unchanged.
-            LoadingData.YoungsModulusValue = LORRAVIA.Units.SpecialConversions(LoadingData.YoungsModulusValue, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-            UnloadingData.YoungsModulus = LORRAVIA.Units.SpecialConversions(UnloadingData.YoungsModulus, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-            LoadingData.YoungsModulusResidual = LORRAVIA.Units.SpecialConversions(LoadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.pressure, 3);
-            UnloadingData.YoungsModulusResidual = LORRAVIA.Units.SpecialConversions(UnloadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.pressure, 3);
+            LoadingData.YoungsModulusValue = LORRAVIA.Units.SpecialConversions(LoadingData.YoungsModulusValue, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            UnloadingData.YoungsModulus = LORRAVIA.Units.SpecialConversions(UnloadingData.YoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            LoadingData.YoungsModulusResidual = LORRAVIA.Units.SpecialConversions(LoadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            UnloadingData.YoungsModulusResidual = LORRAVIA.Units.SpecialConversions(UnloadingData.YoungsModulusResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
@@ -287,7 +287,7 @@ namespace RS3
                 if (this.UseRockElasticMethod)
                 {
                     tree.AddNodeAsChild(idx, "GHBMethod");
-                    if (this.GHBMethod == eGHBMethod.MI)
+                    if (this.GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.GENERALIZED_HOEK_DIEDERICHS)
                     {
                         tree.AddNodeAsChild(idx, "UsingEI");
                         if (this.UsingEI)

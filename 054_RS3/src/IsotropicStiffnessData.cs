@@ -49,7 +49,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.STRESS, "YoungsModulus")]
+        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "YoungsModulus")]
         public double YoungsModulus
         {
             get
@@ -73,7 +73,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.STRESS, "ReadOnlyYoungsModulus")]
+        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ReadOnlyYoungsModulus")]
         [ReadOnly(true)]
         public double ReadOnlyYoungsModulus
         {
@@ -83,7 +83,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.STRESS, "ReadOnlyYoungsModulusModel")]
+        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "ReadOnlyYoungsModulusModel")]
         [ReadOnly(true)]
         public double ReadOnlyYoungsModulusModel
         {
@@ -143,7 +143,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Residual Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.STRESS, "YoungsModulusResidual")]
+        [LORRAVIA.DisplayPropertyAttribute("Residual Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "YoungsModulusResidual")]
         public double YoungsModulusResidual
         {
             get

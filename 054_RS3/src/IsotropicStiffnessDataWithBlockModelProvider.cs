@@ -75,7 +75,7 @@ namespace RS3
             }
         }
 
-        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.STRESS, "YoungsModulusFromBlockData")]
+        [LORRAVIA.DisplayPropertyAttribute("Young's Modulus", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "YoungsModulusFromBlockData")]
         [LORRAVIA.BlockModelPropertyAttribute()]
         public LORRAVIA.PropertyDefinitions.DynamicProperty<double> YoungsModulusFromBlockData
         {

@@ -151,7 +151,7 @@ namespace RS3
         /// <remarks>
         /// if the shear modulus is not specified as an elastic paramater, return zero
         /// </remarks>
-        [DisplayProperty("Shear Modulus", "[0,inf)", Unit.UnitType.pressure, "ShearModulus")]
+        [DisplayProperty("Shear Modulus", "[0,inf)", Unit.UnitType.PRESSURE, "ShearModulus")]
         public double ShearModulus
         {
             get
@@ -197,7 +197,7 @@ namespace RS3
         /// <remarks>
         /// if poisson's ratio is not specified as an elastic parameter, return zero
         /// </remarks>
-        [DisplayProperty("Poisson's Ratio", "[0,0.5)", Unit.UnitType.dimensionless, "PoissonsRatio")]
+        [DisplayProperty("Poisson's Ratio", "[0,0.5)", Unit.UnitType.UNITLESS, "PoissonsRatio")]
         public double PoissonsRatio
         {
             get
@@ -259,7 +259,7 @@ namespace RS3
                 if (this.UseRockElasticMethod)
                 {
                     tree.AddNodeAsChild(idx, "GHBMethod");
-                    if (this.GHBMethod == eGHBMethod.MI)
+                    if (this.GHBMethod == GeneralizedHoekBrownStrength.GSIParameters.RockMassElasticModulusMethod.GENERALIZED_HOEK_DIEDERICHS)
                     {
                         tree.AddNodeAsChild(idx, "UsingEI");
                         if (this.UsingEI)
@@ -276,7 +276,7 @@ namespace RS3
         {
             // Uses the public setter, so a change event is raised; only the shear modulus is
             // converted, since Poisson's ratio is dimensionless.
-            this.ShearModulus = LORRAVIA.Units.SpecialConversions(this._shearModulus, oldUnit, newUnit, Unit.UnitType.pressure, 3);
+            this.ShearModulus = LORRAVIA.Units.SpecialConversions(this._shearModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
     }
 }

@@ -71,11 +71,11 @@ namespace RS3
         {
             DilationAngle = 0;
 
-            JointLinearOrientation.DirectionType = LinearDirectionType.PLUNGE_TREND;
+            JointLinearOrientation.DirectionType = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
             JointLinearOrientation.Trend = 0;
             JointLinearOrientation.Plunge = 0;
 
-            JointPlanarOrientation.DirectionType = PlanarDirectionType.DIP_DIPDIR;
+            JointPlanarOrientation.DirectionType = PlanarDirectionType.DIP_DIRECTION_AND_DIP;
             JointPlanarOrientation.Dip = 0;
             JointPlanarOrientation.DipDirection = 0;
 
@@ -86,10 +86,10 @@ namespace RS3
         {
             switch (SelectedDirectionType)
             {
-                case LinearPlanarDirectionCombinedType.LINEAR_DIRECTION:
+                case LinearPlanarDirectionCombinedType.LINEAR_DIRECTION_TREND_PLUNGE:
                     // A linear direction is wrapped as a plane whose normal is that line's vector.
                     return new PlanarDirection() { NormalDirection = JointLinearOrientation.toVector() };
-                case LinearPlanarDirectionCombinedType.PLANAR_DIRECTION:
+                case LinearPlanarDirectionCombinedType.DIP_DIRECTION_AND_DIP:
                     return JointPlanarOrientation;
                 // Callers must handle null for a direction type that matches neither case.
                 default:

@@ -181,6 +181,15 @@ namespace RS3
         }
 
         /// <summary>
+        /// True when the joint's geometry is a surface mesh with faces, the form joint elements
+        /// are generated on.
+        /// </summary>
+        public bool Has2DRepresentation()
+        {
+            return CleanEntity is Mesh mesh && mesh.Triangles != null && mesh.Triangles.Any();
+        }
+
+        /// <summary>
         /// Virtual, so subclasses can map a face to a different uid in the mesher's face table.
         /// </summary>
         protected virtual (string uid, int face) ComposeFaceID(int face)

@@ -56,17 +56,17 @@ namespace RS3
                             : parentGeom.Name;
 
                         var newNode = new JointSurfaceGeometryNode( 
-                            id: uid,
+                            uid: uid,
                             name: name,
                             role: CAD3DGraph.JOINTSURFACE_ROLE,
                             orig: null,
-                            clean: entity,
+                            surface: entity,
                             interfaceProperty: InterfaceProperty,
-                            installStage: InStage,
-                            removalStage: RmvStage,
+                            instage: InStage,
+                            rmvstage: RmvStage,
                             graph: GeomGraph,
                             initializeLater: false,
-                            userDefinedEdgeSegments: null);
+                            udes: null);
 
                         // Attaching the operation and linking parents and children happen only
                         // after a mesh is obtained, so skipped inputs stay unlinked.

@@ -170,7 +170,7 @@ namespace RS3
                         // A vertical ray is cast from the node. If several triangles are hit, the
                         // last one checked sets z.
                         if (LORRAVIAIntersection.ray_triangle(p.to_vector3() , Vector3.Z,
-                            topo.Mesh.Vertices[t.V1].to_vector3(), topo.Mesh.Vertices[t.V2].to_vector3(), topo.Mesh.Vertices[t.V3].to_vector3(), ref uvt, 1e-09))
+                            topo.Mesh.Vertices[t.V1].to_vector3(), topo.Mesh.Vertices[t.V2].to_vector3(), topo.Mesh.Vertices[t.V3].to_vector3(), out uvt, 1e-09))
                             z = uvt.z;
                     }
                     // Pressure is head times unit weight. For example, a surface at z=12, a node

@@ -83,36 +83,36 @@ namespace RS3 {
 
             // A project that is not an RS3Project gets an empty tree.
             if (project != null) {
-                tree.AddNodeToRoot("IsPlasticForBase", eRFCPropertyTreeFilters.None);
-                int peakNode = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakNode, "IntactCompressiveStrength", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakNode, "MbParameter", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakNode, "SParameter", eRFCPropertyTreeFilters.None);
-                tree.AddNodeAsChild(peakNode, "AParameter", eRFCPropertyTreeFilters.None);
+                tree.AddNodeToRoot("IsPlasticForBase", eRFCPropertyTreeFilters.NONE);
+                int peakNode = tree.AddNodeToRoot("Peak Strength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "IntactCompressiveStrength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "MbParameter", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "SParameter", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(peakNode, "AParameter", eRFCPropertyTreeFilters.NONE);
                 // Residual nodes only appear when the base is plastic, because only then are the
                 // residual values used.
                 if (IsPlasticForBase) {
-                    int residualNode = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualNode, "MbParameterResidual", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualNode, "SParameterResidual", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualNode, "AParameterResidual", eRFCPropertyTreeFilters.None);
-                    tree.AddNodeAsChild(residualNode, "DilationParameter", eRFCPropertyTreeFilters.None);
+                    int residualNode = tree.AddNodeToRoot("Residual Strength", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualNode, "MbParameterResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualNode, "SParameterResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualNode, "AParameterResidual", eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(residualNode, "DilationParameter", eRFCPropertyTreeFilters.NONE);
                     // UseSSR only appears when strength reduction is on for the project and this
                     // strength supports it.
                     if (project.SSRSetting.SRF_is_on && CanSSR()) {
-                        tree.AddNodeAsChild(residualNode, "UseSSR", eRFCPropertyTreeFilters.None);
+                        tree.AddNodeAsChild(residualNode, "UseSSR", eRFCPropertyTreeFilters.NONE);
                     }
                 }
-                tree.AddNodeToRoot("TensionCutoff", eRFCPropertyTreeFilters.None);
+                tree.AddNodeToRoot("TensionCutoff", eRFCPropertyTreeFilters.NONE);
                 // The extra tension cutoff input only appears for the user-defined and Hoek-Martin
                 // options.
                 if (TensionCutoff == GeneralizedHoekBrownStrength.TensionCutoffOption.USER_DEFINED) {
-                    tree.AddNodeToRoot("TensionCutoffUD", eRFCPropertyTreeFilters.None);
+                    tree.AddNodeToRoot("TensionCutoffUD", eRFCPropertyTreeFilters.NONE);
                 } else if (TensionCutoff == GeneralizedHoekBrownStrength.TensionCutoffOption.HOEK_MARTIN) {
-                    tree.AddNodeToRoot("TensionCutoffMi", eRFCPropertyTreeFilters.None);
+                    tree.AddNodeToRoot("TensionCutoffMi", eRFCPropertyTreeFilters.NONE);
                 }
                 // The Joints node is hidden when the Retrograde filter is active.
-                tree.AddNodeToRoot("Joints", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.Retrograde }));
+                tree.AddNodeToRoot("Joints", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.PROPERTY_TABLE }));
                 tree.AddSubTreeToRoot(UnsaturatedSoil.buildTree(proj));
             }
 
@@ -225,7 +225,7 @@ namespace RS3 {
 
         // IsPlastic of the base material.
         bool _isPlasticForBase;
-        [ComboProperty(typeof(eMaterialType))]
+        [ComboProperty(typeof(eIsPlasticMaterial))]
         [DisplayProperty("Material Type", "IsPlasticForBase"), ResettingProperty]
         public virtual bool IsPlasticForBase {
             get { return _isPlasticForBase; }

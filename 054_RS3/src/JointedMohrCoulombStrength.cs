@@ -108,9 +108,9 @@ namespace RS3
                         tree.AddNodeAsChild(hResidual, "UseSSR");
                 }
 
-                if (rs3proj.GWSetting.Method != GWMethod.STEADY_STATE || material.Hydraulic.Phreatic.Type != PhreaticType.BY_MATERIAL)
+                if (rs3proj.GWSetting.Method != GWMethod.GW_STEADYSTATE || material.Hydraulic.Phreatic.Type != PhreaticCondition.WaterType.USER_DEFINED_VALUE)
                 {
-                    //Can't have a water table with PhreaticType.BY_MATERIAL because it's calculated on the fly based
+                    //Can't have a water table with PhreaticCondition.WaterType.USER_DEFINED_VALUE because it's calculated on the fly based
                     //on the values in the BGWpTable, which isn't available to users.  (PhreaticType.FROM_FILE and
                     //PhreaticType.SATURATED_CONDITIONS are also available.)  So only allow unsaturated behavior
                     //properties if there are other ways of obtaining saturation.
@@ -123,7 +123,7 @@ namespace RS3
                 }
 
                 // The Joints node is hidden when several materials are selected at once.
-                tree.AddNodeToRoot("Joints", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.IsMultiSelect));
+                tree.AddNodeToRoot("Joints", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.PROPERTY_TABLE));
                 tree.AddSubTreeToRoot(UnsaturatedSoil.buildTree(proj));
             }
             return tree;
@@ -241,7 +241,7 @@ namespace RS3
         /// properties.
         /// </summary>
         [DisplayProperty("Material Type", "IsPlasticForBase")]
-        [ComboProperty(typeof(eMaterialType))]
+        [ComboProperty(typeof(eIsPlasticMaterial))]
         [ResettingProperty]
         public virtual bool IsPlasticForBase
         {
@@ -345,7 +345,7 @@ namespace RS3
             // This is only set for Mohr-Coulomb joints with residual values. It then decides below
             // whether the residual stage factors are used or the peak ones are copied into them.
             bool hasResidualStrengths = false;
-            if (joint.SlipCriterionType == JointSlipCriterionType.MOHR_COLOUMB)
+            if (joint.SlipCriterionType == JointSlipCriterionType.MOHR_COULOMB)
             {
                 MohrCoulombSlipCriterion mohrSlipCriterion = joint.slipCriterion as MohrCoulombSlipCriterion;
                 MohrCoulombStrength mohrStrength = new MohrCoulombStrength(ret);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using LORRAVIA;
 using Newtonsoft.Json.Linq;
+using JointNode = LORRAVIA.SolidElementJointer.JointNode;
 
 namespace RS3
 {
@@ -986,7 +987,7 @@ namespace RS3
 			{
                 // If any node of the face has no active joint ID the result is null, so callers
                 // see a partial face as having no solid neighbour.
-                if (!sj.GetActiveLocalJID(nid, uid, ref vid))
+                if (!sj.GetActiveLocalJID(nid, uid, out vid))
 				{
                     return null; // At least one node is invalid
 				}

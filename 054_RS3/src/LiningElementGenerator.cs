@@ -59,7 +59,7 @@ namespace RS3
 
 				// Each tuple holds the previous interface layer index (negative when there is
 				// none) with the install and remove stages of that active span.
-				this._liner_prop.IsAfterInterface(layer_i, this._lnr_install_stage, this._lnr_remove_stage, ref active_interface_layers);
+				this._liner_prop.IsAfterInterface(layer_i, this._lnr_install_stage, this._lnr_remove_stage, out active_interface_layers);
 
 				if (citem.Item is LinerLayerData)
 				{
@@ -490,7 +490,7 @@ namespace RS3
 
 			foreach (int nid in nids)
 			{
-				if (jointer.GetActiveLocalJID(nid, eid, ref localID))
+				if (jointer.GetActiveLocalJID(nid, eid, out localID))
 					nids_new.Add(localID);
 				else
 					nids_new.Add(nid);
@@ -730,7 +730,7 @@ namespace RS3
 			// We define the bald liners elements as the determined boundary faces of the solid bodies by comparing the geometry 
 			// of the liner onto a solid element. Effectively, the boundary found by the soild element scan (GetElementGeometryOn)
 			// is mapped onto the points that satisfy the liner geometry constraint.
-			this._m3D.GetFacesAndNormalsOn((BoundaryApplicationGeometryNode)this._lnr, ref this._faces, ref this._normals, ref this._subEntityPieceIdx, ref this._faceIDs);
+			this._m3D.GetFacesAndNormalsOn((BoundaryApplicationGeometryNode)this._lnr, out this._faces, out this._normals, out this._subEntityPieceIdx, out this._faceIDs);
 			// The normals are taken from the liner's own orientation, so every later dot-product
 			// test uses that side convention.
 			this._normals = this._normals.ConvertAll(n => this._lnr.orientNormal(n));

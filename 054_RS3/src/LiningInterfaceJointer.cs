@@ -1129,7 +1129,7 @@ namespace RS3 {
             foreach (int n in nids) {
                 // If any face node has no active local joint ID for this element, the whole face
                 // is rejected and null is returned, so callers never see a partial face.
-                if (!npr.GetActiveLocalJID(n, eID, ref mj)) {
+                if (!npr.GetActiveLocalJID(n, eID, out mj)) {
                     return null;
                 }
                 face.Add(mj);

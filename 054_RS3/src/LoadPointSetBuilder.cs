@@ -111,7 +111,7 @@ namespace RS3
                     Double val = 0.0;
                     // Nodes whose projected point the triangulation cannot interpolate get a load
                     // of 0.
-                    if (I.Interpolate_TINTriangulation(unprojected, ref val))
+                    if (I.Interpolate_TINTriangulation(unprojected, out val))
                         interpolated[p] = val;
                     else
                         interpolated[p] = 0.0;
@@ -171,13 +171,13 @@ namespace RS3
             IEnumerable<LoadOperationNode> op_nodes = project.RS3ModelGraph.getBCLeaveOperations().OfType<LoadOperationNode>().ToList();
             foreach (LoadOperationNode operationNode in op_nodes)
             {
-                IEnumerable<Shape> selections = operationNode.SubEntityPieces;
+                IEnumerable<EntityPiece> selections = operationNode.SubEntityPieces;
                 RSLC condition = operationNode.AppliedProperty as RSLC;
                 BCApplicationWizardParameters wiz_parameters = operationNode.bc_application_parameters;
 
                 // Only non-uniform loads not applied at prescribed nodes are interpolated onto the
                 // mesh; the cast above is assumed to give a non-null condition.
-                if (condition.LoadTypeIndex == LoadConditions.LoadType.NonUniform && wiz_parameters.mode != BCGeometryApplicationMode.PrescribedNode)
+                if (condition.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM && wiz_parameters.mode != BCGeometryApplicationMode.Wizard)
                 {
 
 

@@ -1,13 +1,9 @@
 using System;
-using Geom = Geometry;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Media;
-using EyeshotControl;
-using PresentationControl;
-using SceneManager;
 using devDept.Graphics;
 using GeneralLib;
 using LORRAVIA;
@@ -16,10 +12,7 @@ using System.Windows;
 
 using RFC_Scripting.StageFactors;
 using System.Collections.Specialized;
-using RS3_StressTransform;
 using BlockModel;
-using RS2Interop;
-using Dallatix.Messaging;
 
 namespace RS3
 {
@@ -899,7 +892,7 @@ namespace RS3
         /// </summary>
         private void legacyMatStiffnessFromXML(XObjectElement xMaterialData, XDocumentWithMetadata xDoc, ref bool materialWasDatum)
         {
-            this._stiffnessType = (MaterialStiffnessType)xMaterialData.Item<int>("StiffnessType", 0);
+            this._stiffnessType = (MaterialStiffnessType)xMaterialData.Item("StiffnessType", 0);
             int stiffnessCount = xMaterialData.Item("StiffnessCount", NUM_OLD_STIFFNESS_TYPES);
 
             XObjectElement xStiffnesses = xMaterialData.ObjectElement("Stiffnesses");
@@ -2245,7 +2238,7 @@ namespace RS3
                 //create new one if its of the base element type
                 if (DatumDependencyList[DatumDependencyIndex.YOUNGS_MODULUS] as YoungsModulusDatumDependency == null)
                 {
-                    DatumDependencyList[DatumDependencyIndex.YOUNGS_MODULUS] = new YoungsModulusDatumDependency(this);
+                    DatumDependencyList[DatumDependencyIndex.YOUNGS_MODULUS] = new YoungsModulusDatumDependency(this, false, false);
                 }
                 return DatumDependencyList[DatumDependencyIndex.YOUNGS_MODULUS] as YoungsModulusDatumDependency;
             }
@@ -2262,7 +2255,7 @@ namespace RS3
                 //create new one if its of the base element type
                 if (DatumDependencyList[DatumDependencyIndex.UNLOADING_YOUNGS_MODULUS] as YoungsModulusDatumDependency == null)
                 {
-                    DatumDependencyList[DatumDependencyIndex.UNLOADING_YOUNGS_MODULUS] = new YoungsModulusDatumDependency(this, true);
+                    DatumDependencyList[DatumDependencyIndex.UNLOADING_YOUNGS_MODULUS] = new YoungsModulusDatumDependency(this, true, false);
                 }
                 return DatumDependencyList[DatumDependencyIndex.UNLOADING_YOUNGS_MODULUS] as YoungsModulusDatumDependency;
             }
@@ -2287,10 +2280,10 @@ namespace RS3
         public void resetDatumDependency(LORRAVIA.Units units)
         {
             //add new objects to override geneic one
-            _datumDependencyList[DatumDependencyIndex.YOUNGS_MODULUS]  = new YoungsModulusDatumDependency(this);
+            _datumDependencyList[DatumDependencyIndex.YOUNGS_MODULUS]  = new YoungsModulusDatumDependency(this, false, false);
             _datumDependencyList[DatumDependencyIndex.COHESION]        = new CohesionDatumDependency(this);
             _datumDependencyList[DatumDependencyIndex.FRICTION_ANGLE]  = new FrictionAngleDatumDependency(this);
-            _datumDependencyList[DatumDependencyIndex.UNLOADING_YOUNGS_MODULUS] = new YoungsModulusDatumDependency(this, true);
+            _datumDependencyList[DatumDependencyIndex.UNLOADING_YOUNGS_MODULUS] = new YoungsModulusDatumDependency(this, true, false);
 
             //this sets the default for my material datum dependency objects in question
             foreach (KeyValuePair<DatumDependencyIndex, DatumDependency> p in _datumDependencyList)
@@ -2306,7 +2299,7 @@ namespace RS3
             // The phreatic condition is reset only when it refers to the removed water item.
             if (this.Hydraulic.Phreatic.UID == id_to_kill)
             {
-                this.Hydraulic.Phreatic = new LORRAVIA.PhreaticCondition();
+                this.Hydraulic.Phreatic = new PhreaticCondition();
             }
         }
 

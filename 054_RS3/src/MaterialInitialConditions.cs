@@ -270,7 +270,7 @@ namespace RS3
         {
             if (bmFuncData?.BlockModelNew != null)
             {
-                int materialType = material.BlockType;
+                int materialType = (int)material.BlockType;
             }
         }
         public void ResetToDefaultNumeric()

@@ -91,10 +91,10 @@ namespace RS3
         {
             base.fromXML(xJointSet, xDoc);
 
-            _slipCriterionType = (JointSlipCriterionType)(xJointSet.Item<int>("SlipCriterionType", (int)JointSlipCriterionType.MOHR_COULOMB));
+            _slipCriterionType = (JointSlipCriterionType)(xJointSet.Item("SlipCriterionType", (int)JointSlipCriterionType.MOHR_COULOMB));
             // The slip count is read but not used. Criteria are filled in file order, and more
             // than 3 saved elements would overrun the array.
-            int SlipCount = xJointSet.Item<int>("SlipCriterionCount", 3);
+            int SlipCount = xJointSet.Item("SlipCriterionCount", 3);
             int i = 0;
             var div = xJointSet.ObjectElement("SlipCriterions");
             if (div != null)
@@ -109,7 +109,7 @@ namespace RS3
             // Read stage factor map.
             StageFactors.Clear();
             // The count is read but not used. The entries themselves are counted by iterating.
-            int stageFactorCount = xJointSet.Item<int>("MaterialJointsStageFactorsCount", 0);
+            int stageFactorCount = xJointSet.Item("MaterialJointsStageFactorsCount", 0);
             var element = xJointSet.ObjectElement("MaterialJointStageFactors");
             if (element != null)
             {
@@ -125,15 +125,15 @@ namespace RS3
                 }
             }
 
-            this._useStageFactors = xJointSet.Item<bool>("UseStageFactors", this._useStageFactors);
-            this._dilationAngle = xJointSet.Item<double>("DilationAngle", this._dilationAngle);
+            this._useStageFactors = xJointSet.Item("UseStageFactors", this._useStageFactors);
+            this._dilationAngle = xJointSet.Item("DilationAngle", this._dilationAngle);
         }
         public override XObjectElement toXML(XObjectElement xJointSet, XDocumentWithMetadata xDoc)
         {
             base.toXML(xJointSet, xDoc);
 
-            xJointSet.Item<int>("SlipCriterionType", (int)_slipCriterionType);
-            xJointSet.Item<int>("SlipCriterionCount", _slipCriterions.Length);
+            xJointSet.Item("SlipCriterionType", (int)_slipCriterionType);
+            xJointSet.Item("SlipCriterionCount", _slipCriterions.Length);
             XObjectElement slips = new XObjectElement("SlipCriterions", typeof(JointSetSlipCriterion[]));
             // Each element is tagged with the runtime type of its criterion. Elements are written
             // in array order, which fromXML depends on.
@@ -142,7 +142,7 @@ namespace RS3
 
 
             // Store stage factor map.
-            xJointSet.Item<int>("MaterialJointsStageFactorsCount", StageFactors.Count);
+            xJointSet.Item("MaterialJointsStageFactorsCount", StageFactors.Count);
             XObjectElement stageFactorsElement = new XObjectElement("MaterialJointStageFactors", typeof(Dictionary<Stage, MaterialJointStageFactors>));
             // Store stage factor values.
             foreach (var val in StageFactors.OrderedStageValues())
@@ -157,8 +157,8 @@ namespace RS3
             }
             // Store stage factor values.
             xJointSet.Add(stageFactorsElement);
-            xJointSet.Item<bool>("UseStageFactors", this._useStageFactors);
-            xJointSet.Item<double>("DilationAngle", this._dilationAngle);
+            xJointSet.Item("UseStageFactors", this._useStageFactors);
+            xJointSet.Item("DilationAngle", this._dilationAngle);
 
             return xJointSet; // root
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EyeshotExtension;
+using EyeshotExtensions;
 using Newtonsoft.Json;
 using LORRAVIA;
 using Dallatix;
@@ -141,7 +141,7 @@ namespace RS3
 
 		}
 		[DisplayProperty("Material Type", nameof(IsPlastic))]
-		[ComboProperty(typeof(eMaterialType))]
+		[ComboProperty(typeof(eIsPlasticMaterial))]
 		[ResettingProperty()]
 		virtual public bool IsPlastic
 		{

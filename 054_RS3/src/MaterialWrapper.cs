@@ -1,5 +1,4 @@
 using LORRAVIA;
-using RS2;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 

@@ -42,8 +42,8 @@ namespace RS3
             GeomArgs = GetDefaultMeshProcArgs();
 
             // RS-5941 - Creating a new mesh does not invalidate all the corresponding results
-            Affects.Add("Mesh", affects: true);
-            Affects.Add("Results", affects: true);
+            Affects.Add("Mesh", true);
+            Affects.Add("Results", true);
         }
 
         public override bool Do()
@@ -94,7 +94,7 @@ namespace RS3
             }
 
             // call this even if success==false to get around some drawing problems (RS-2065)
-            RFCBackgroundWorker.RunOnGUIIfPossible(new Action(() => _graph.complete_create_refine_mesh(success)), Worker);
+            RFCBackgroundWorker.RunOnGUIIfPossible(new Action(() => _graph.complete_create_refine_mesh(success, false)), Worker);
 
             return success;
         }
@@ -153,8 +153,8 @@ namespace RS3
         {
             // Remeshing runs in full with low feature preservation, the optimisation level at
             // 10, and vertex constraints added automatically.
-            BoundaryRemesherSettings r = new BoundaryRemesherSettings(remeshMode: RemeshSettings.Mode.Full,
-                                                                      fpMode: RemeshSettings.FeaturePreservation.Low)
+            BoundaryRemesherSettings r = new BoundaryRemesherSettings(RemeshSettings.Mode.Full,
+                                                                      RemeshSettings.FeaturePreservation.Low)
             {
                 Remesher = new CM2Interop.CM2RemeshCLI()
             };
@@ -169,12 +169,11 @@ namespace RS3
         /// </summary>
         public static MeshProcArgs GetDefaultMeshProcArgs()
         {
-            return new MeshProcArgs(remesherSettings: GetDefaultBoundaryRemesherSettings(),
-                                    partitionQ: VolumeSkin.PartitionSettings.Quality.Low,
-                                    intersectSettings: null, // use defaults
-                                    boundarySettings: null, // use defaults
-                                    tetraSettings: null, // use defaults
-                                    imprintProcessed: false);
+            return new MeshProcArgs(GetDefaultBoundaryRemesherSettings(),
+                                    VolumeSkin.PartitionSettings.Quality.Low,
+                                    null, // use defaults
+                                    null, // use defaults
+                                    null); // use defaults
         }
 
 
@@ -203,9 +202,9 @@ namespace RS3
             // Recorded at construction, so Undo stores the entities again only if they existed
             // before the clear.
             _hasStoredMeshEntitiesOnResults = _resultsCache.getHasStoredMeshEntities();
-            Affects.Add("Mesh", affects: false);
+            Affects.Add("Mesh", false);
             // for clearing of boundary entities
-            Affects.Add("Results", affects: true);
+            Affects.Add("Results", true);
         }
 
         public override bool Do()

@@ -61,7 +61,7 @@ namespace RS3
                 msh = setup_mesh();
             }), _bw);
             if (msh == null) return false;
-            if (!msh.Mesh(ref Log, _gpa, _bw) || msh.IsEmpty()) return false;
+            if (!msh.Mesh(out Log, _gpa, _bw) || msh.IsEmpty()) return false;
             return RFCBackgroundWorker.RunOnGUIIfPossible((Func<bool>)(() => {
                 clearChildren();
                 string mesh_name = _proj?.MeshSetting?.IsHybrid == true ?

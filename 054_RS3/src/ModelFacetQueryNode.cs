@@ -8,8 +8,7 @@ using Serilog;
 using EyeshotExtensions;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using LORRAVIA;
-using static Tooler.LogLocation;
-using static Tooler.LogExtension;
+using LORRAVIA.DataModel;
 
 using devDept.Graphics;
 

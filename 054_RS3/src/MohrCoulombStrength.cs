@@ -102,14 +102,14 @@ namespace RS3
 
             // SetValue is called with setBlockModelUsage false, so copying the number does not
             // change the block model usage flag. That flag is copied on the next line.
-            copy._residualFrictionAngleBMParameter.SetValue(_residualFrictionAngleBMParameter.GetValue(), setBlockModelUsage: false);
+            copy._residualFrictionAngleBMParameter.SetValue(_residualFrictionAngleBMParameter.GetValue(), false);
             copy._residualFrictionAngleBMParameter.UseBlockModelParameterMeta = _residualFrictionAngleBMParameter.UseBlockModelParameterMeta;
             copy._residualFrictionAngleBMParameter.DisableBlockModelParameter = _residualFrictionAngleBMParameter.DisableBlockModelParameter;
 
-            copy._residualCohesionBMParameter.SetValue(_residualCohesionBMParameter.GetValue(), setBlockModelUsage: false);
+            copy._residualCohesionBMParameter.SetValue(_residualCohesionBMParameter.GetValue(), false);
             copy._residualCohesionBMParameter.UseBlockModelParameterMeta = _residualCohesionBMParameter.UseBlockModelParameterMeta;
 
-            copy._residualTensileStrengthBMParameter.SetValue(_residualTensileStrengthBMParameter.GetValue(), setBlockModelUsage: false);
+            copy._residualTensileStrengthBMParameter.SetValue(_residualTensileStrengthBMParameter.GetValue(), false);
             copy._residualTensileStrengthBMParameter.UseBlockModelParameterMeta = _residualTensileStrengthBMParameter.UseBlockModelParameterMeta;
 
             // These go through the public setters, so each one raises a property change on the
@@ -191,7 +191,7 @@ namespace RS3
             // rounded to one decimal place.
             double newCohesionValue = units.convert_pressure(units.UseLargeDefaults ? COHESION_LARGE_DEFAULT_VALUE : COHESION_SMALL_DEFAULT_VALUE, NUM_DECIMAL_PLACES_IN_CONVERT);
             CohesionValue = newCohesionValue;
-            _residualCohesionBMParameter.SetValue(newCohesionValue, setBlockModelUsage: false);
+            _residualCohesionBMParameter.SetValue(newCohesionValue, false);
 
             // IsPlastic is cleared only after the peak cohesion has been written. Clearing it
             // later means the tensile strength and friction angle setters below copy the peak into
@@ -201,10 +201,10 @@ namespace RS3
 
             double newTensileStrengthValue = units.convert_pressure(TENSILE_STRENGTH_DEFAULT_VALUE, NUM_DECIMAL_PLACES_IN_CONVERT);
             TensileStrengthValue = newTensileStrengthValue;
-            _residualTensileStrengthBMParameter.SetValue(newTensileStrengthValue, setBlockModelUsage: false);
+            _residualTensileStrengthBMParameter.SetValue(newTensileStrengthValue, false);
 
             FrictionAngleValue = FRICTION_ANGLE_DEFAULT_VALUE;
-            _residualFrictionAngleBMParameter.SetValue(FRICTION_ANGLE_DEFAULT_VALUE, setBlockModelUsage: false);
+            _residualFrictionAngleBMParameter.SetValue(FRICTION_ANGLE_DEFAULT_VALUE, false);
             // The field is written directly, so no DilationAngle change notification is raised
             // here.
             _dilationAngle = 0;
@@ -563,8 +563,7 @@ namespace RS3
         /// Protected storage field of the tensile strength
         /// </summary>
         [BlockModelProperty]
-        [DisplayProperty("Peak Tensile Strength", AssociatedPropertyName = "TensileStrength", 
-                         Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
+        [DisplayProperty("Peak Tensile Strength", "[0,inf)", Unit.UnitType.PRESSURE, "TensileStrength")]
         public DynamicProperty<double> TensileStrength
         {
             get { return _tensileStrengthBMParameter.Source; }
@@ -595,11 +594,11 @@ namespace RS3
             {
                 // setBlockModelUsage is false, so writing a number does not switch the block model
                 // usage off.
-                _tensileStrengthBMParameter.SetValue(value, setBlockModelUsage: false);
+                _tensileStrengthBMParameter.SetValue(value, false);
                 // The residual mirrors the peak while the material is elastic or residual is set
                 // to peak. Otherwise the residual keeps its own value.
                 if (!IsPlastic || _setRtoP)
-                    _residualTensileStrengthBMParameter.SetValue(value, setBlockModelUsage: false);
+                    _residualTensileStrengthBMParameter.SetValue(value, false);
             }
         }
         /// <summary>
@@ -629,9 +628,9 @@ namespace RS3
         ///  Storage for the Friction angle
         /// </summary>
         [DisplayName(@"Friction Angle")]
-        [SearchableProperty(isSearchable: true, isFloatOrDouble: true)]
+        [SearchableProperty(true, isSearchableAsFinalProperty: true)]
         [BlockModelProperty]
-        [DisplayProperty("Peak Friction Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "FrictionAngle", RegularExpression = "[0,90]")]
+        [DisplayProperty("Peak Friction Angle", "[0,90]", Unit.UnitType.ANGLE, "FrictionAngle")]
         public DynamicProperty<double> FrictionAngle
         {
             get { return _frictionAngleBMParameter.Source; }
@@ -657,9 +656,9 @@ namespace RS3
             }
             set
             {
-                _frictionAngleBMParameter.SetValue(value, setBlockModelUsage: false);
+                _frictionAngleBMParameter.SetValue(value, false);
                 if (!IsPlastic || _setRtoP)
-                    _residualFrictionAngleBMParameter.SetValue(value, setBlockModelUsage: false);
+                    _residualFrictionAngleBMParameter.SetValue(value, false);
             }
         }
         /// <summary>
@@ -692,9 +691,9 @@ namespace RS3
         /// <summary>
         /// Storage for the Cohesion
         /// </summary>
-        [SearchableProperty(isSearchable: true, isFloatOrDouble: true)]
+        [SearchableProperty(true, isSearchableAsFinalProperty: true)]
         [BlockModelProperty]
-        [DisplayProperty("Peak Cohesion", Unit = Unit.UnitType.PRESSURE, AssociatedPropertyName = "Cohesion", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Peak Cohesion", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion")]
         public DynamicProperty<double> Cohesion
         {
             get { return _cohesionBMParameter.Source; }
@@ -717,10 +716,10 @@ namespace RS3
             set
             {
                 // This writes the peak cohesion only. Block model usage stays as it was.
-                _cohesionBMParameter.SetValue(value, setBlockModelUsage: false);
+                _cohesionBMParameter.SetValue(value, false);
                 //The residual cohesion follows this value when the material is not plastic or residual is set to peak
                 if (!IsPlastic || _setRtoP)
-                    _residualCohesionBMParameter.SetValue(value, setBlockModelUsage: false);
+                    _residualCohesionBMParameter.SetValue(value, false);
             }
         }
         /// <summary>
@@ -736,7 +735,7 @@ namespace RS3
             return CohesionValue * material.StageFactors[s].MohrCoulomb_Cohesion;
         }
 
-        [DisplayProperty("Jointed Material", AssociatedPropertyName = "IsJointed")]
+        [DisplayProperty("Jointed Material", "IsJointed")]
         [ResettingProperty()]
         public bool IsJointed
         {
@@ -761,8 +760,8 @@ namespace RS3
         /// Dilation angle of the slope.
         /// </summary>
         [DisplayName(@"Dilation Angle")]
-        [DisplayProperty("Dilation Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "DilationAngle", RegularExpression = "[0,FrictionAngleResidualValue]")]
-        [SearchableProperty(isSearchable: true, isFloatOrDouble: true)]
+        [DisplayProperty("Dilation Angle", "[0,FrictionAngleResidualValue]", Unit.UnitType.ANGLE, "DilationAngle")]
+        [SearchableProperty(true, isSearchableAsFinalProperty: true)]
         public double DilationAngle
         {
             get
@@ -815,7 +814,7 @@ namespace RS3
         ///  Storage for the Friction angle
         /// </summary>
         [BlockModelProperty]
-        [DisplayProperty("Residual Friction Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "FrictionAngleResidual", RegularExpression = "[0,90]")]
+        [DisplayProperty("Residual Friction Angle", "[0,90]", Unit.UnitType.ANGLE, "FrictionAngleResidual")]
         public DynamicProperty<double> FrictionAngleResidual
         {
             get { return _residualFrictionAngleBMParameter.Source; }
@@ -849,7 +848,7 @@ namespace RS3
                 // reads 0, so writing 0 then is skipped and the stored residual stays.
                 if (value != FrictionAngleResidualValue)
                 {
-                    _residualFrictionAngleBMParameter.SetValue(value, setBlockModelUsage: false);
+                    _residualFrictionAngleBMParameter.SetValue(value, false);
                 }
             }
         }
@@ -879,7 +878,7 @@ namespace RS3
         /// Storage for the Cohesion
         /// </summary>
         [BlockModelProperty]
-        [DisplayProperty("Residual Cohesion", Unit = Unit.UnitType.PRESSURE, AssociatedPropertyName = "CohesionResidual", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Residual Cohesion", "[0,inf)", Unit.UnitType.PRESSURE, "CohesionResidual")]
         public DynamicProperty<double> CohesionResidual
         {
             get { return _residualCohesionBMParameter.Source; }
@@ -913,7 +912,7 @@ namespace RS3
             {
                 if (value != CohesionResidualValue)
                 {
-                    _residualCohesionBMParameter.SetValue(value, setBlockModelUsage: false);
+                    _residualCohesionBMParameter.SetValue(value, false);
                 }
             }
         }
@@ -943,8 +942,7 @@ namespace RS3
         /// Protected storage field of the  residual tensile strength
         /// </summary>
         [BlockModelProperty]
-        [DisplayProperty("Residual Tensile Strength", AssociatedPropertyName = "TensileStrengthResidual", 
-                         Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
+        [DisplayProperty("Residual Tensile Strength", "[0,inf)", Unit.UnitType.PRESSURE, "TensileStrengthResidual")]
         public DynamicProperty<double> TensileStrengthResidual
         {
             get { return _residualTensileStrengthBMParameter.Source; }
@@ -971,7 +969,7 @@ namespace RS3
             {
                 if (value != TensileStrengthResidualValue)
                 {
-                    _residualTensileStrengthBMParameter.SetValue(value, setBlockModelUsage: false);
+                    _residualTensileStrengthBMParameter.SetValue(value, false);
                 }
             }
         }
@@ -1024,7 +1022,7 @@ namespace RS3
         /// <summary>
         /// A read-only cohesion residual property for when the Set residual strength values to the peak values is set to true.
         /// </summary>
-        [DisplayProperty("Residual Cohesion (set from peak)", Unit = Unit.UnitType.UNITLESS, AssociatedPropertyName = "CohesionResidualReadOnly", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Residual Cohesion (set from peak)", "[0,inf)", Unit.UnitType.PRESSURE, "CohesionResidualReadOnly")]
         [ReadOnly(true)]
         public double CohesionResidualReadOnly
         {
@@ -1042,7 +1040,7 @@ namespace RS3
         /// <summary>
         /// A read-only friction angle residual property for when the Set residual strength values to the peak values is set to true.
         /// </summary>
-        [DisplayProperty("Residual Friction Angle (set from peak)", Unit = Unit.UnitType.UNITLESS, AssociatedPropertyName = "FrictionAngleResidualReadOnly", RegularExpression = "[0,90]")]
+        [DisplayProperty("Residual Friction Angle (set from peak)", "[0,90]", Unit.UnitType.ANGLE, "FrictionAngleResidualReadOnly")]
         [ReadOnly(true)]
         public double FrictionAngleResidualReadOnly
         {
@@ -1057,7 +1055,7 @@ namespace RS3
         /// <summary>
         /// A read-only tensile strength residual property for when the Set residual strength values to the peak values is set to true.
         /// </summary>
-        [DisplayProperty("Residual Tensile Strength (set from peak)", Unit = Unit.UnitType.UNITLESS, AssociatedPropertyName = "TensileStrengthResidualReadOnly", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Residual Tensile Strength (set from peak)", "[0,inf)", Unit.UnitType.PRESSURE, "TensileStrengthResidualReadOnly")]
         [ReadOnly(true)]
         public double TensileStrengthResidualReadOnly
         {
@@ -1075,8 +1073,7 @@ namespace RS3
         /// <summary>
         /// Unsaturated shear strength parameter (aka “phi b”) for steady-state pore pressure.
         /// </summary>
-        [DisplayProperty("Unsaturated Shear Strength Angle", Unit = Unit.UnitType.ANGLE, AssociatedPropertyName = "UnsaturatedShearStrengthPhiB",
-            RegularExpression = "[0,FrictionAngleValue]")]
+        [DisplayProperty("Unsaturated Shear Strength Angle", "[0,FrictionAngleValue]", Unit.UnitType.ANGLE, "UnsaturatedShearStrengthPhiB")]
         public double UnsaturatedShearStrengthPhiB
         {
             get { return _unsaturatedShearStrengthPhiB; }
@@ -1108,7 +1105,7 @@ namespace RS3
         /// <summary>
         /// Air entry value, used in calculations of unsaturated strength for the steady-state case.
         /// </summary>
-        [DisplayProperty("Air Entry Value", Unit = Unit.UnitType.PRESSURE, AssociatedPropertyName = "UnsaturatedShearStrengthAirEntry", RegularExpression = "[0,inf)")]
+        [DisplayProperty("Air Entry Value", "[0,inf)", Unit.UnitType.PRESSURE, "UnsaturatedShearStrengthAirEntry")]
         public double UnsaturatedShearStrengthAirEntry
         {
             get { return _unsaturatedShearStrengthAirEntry; }
@@ -1134,7 +1131,7 @@ namespace RS3
         /// <summary>
         ///  Unsaturated material method properties
         /// </summary>
-        [DisplayProperty("Unsaturated Behavior", AssociatedPropertyName = "MCUnsaturatedBehavior")]
+        [DisplayProperty("Unsaturated Behavior", "MCUnsaturatedBehavior")]
         [ComboProperty(typeof(MCUnsaturatedBehaviorType))]
         [ResettingProperty()]
         public MCUnsaturatedBehaviorType MCUnsaturatedBehavior
@@ -1157,7 +1154,7 @@ namespace RS3
         /// <summary>
         /// The unsaturated equation method of the slope.
         /// </summary>
-        [DisplayProperty("Unsaturated Shear Strength", AssociatedPropertyName = "UnsaturatedShearStrength")]
+        [DisplayProperty("Unsaturated Shear Strength", "UnsaturatedShearStrength")]
         [ComboProperty(typeof(UnsaturatedShearStrengthType))]
         [ToggleEnable("EnableUnsaturatedShearStrength")]
         [ResettingProperty()]
@@ -1193,7 +1190,7 @@ namespace RS3
         /// <summary>
         /// What single effective stress equation to use in MC calculation
         /// </summary>
-        [DisplayProperty("Single Effective Stress", AssociatedPropertyName = "SingleEffectiveStress")]
+        [DisplayProperty("Single Effective Stress", "SingleEffectiveStress")]
         [ComboProperty(typeof(SingleEffectiveStressType))]
         [ResettingProperty()]
         public SingleEffectiveStressType SingleEffectiveStress
@@ -1211,7 +1208,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Define Max. Neg. PWP Unsaturated Shear Strength", AssociatedPropertyName = "UseMaxNegPWPUnsaturatedShearStrength")]
+        [DisplayProperty("Define Max. Neg. PWP Unsaturated Shear Strength", "UseMaxNegPWPUnsaturatedShearStrength")]
         [ResettingProperty()]
         public bool UseMaxNegPWPUnsaturatedShearStrength
         {
@@ -1229,8 +1226,7 @@ namespace RS3
                 }
             }
         }
-        [DisplayProperty("Max. Neg. PWP Unsaturated Shear Strength", AssociatedPropertyName = "MaxNegPWPUnsaturatedShearStrength", 
-            Unit = Unit.UnitType.PRESSURE, RegularExpression = "(0, inf)")]
+        [DisplayProperty("Max. Neg. PWP Unsaturated Shear Strength", "(0, inf)", Unit.UnitType.PRESSURE, "MaxNegPWPUnsaturatedShearStrength")]
         [ToggleEnable("EnableMaxNegPWPUnsaturatedShearStrength")]
         public double MaxNegPWPUnsaturatedShearStrength
         {
@@ -1259,7 +1255,7 @@ namespace RS3
                 }
             }
         }
-        [DisplayProperty("Use Cutoff", AssociatedPropertyName = "UseCutOff")]
+        [DisplayProperty("Use Cutoff", "UseCutOff")]
         [ResettingProperty()]
         public bool UseCutOff
         {
@@ -1277,7 +1273,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Cutoff", RegularExpression = "(0, inf)")]
+        [DisplayProperty("Cutoff", "(0, inf)", Unit.UnitType.UNITLESS)]
         [ToggleEnable("EnableCutOff")]
         public double CutOff
         {
@@ -1307,7 +1303,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Alpha", RegularExpression = "(0, inf)")]
+        [DisplayProperty("Alpha", "(0, inf)", Unit.UnitType.UNITLESS)]
         public double Alpha
         {
             get { return this.UnsaturatedSoil.Alpha; }
@@ -1322,7 +1318,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Air Entry Suction", AssociatedPropertyName = "AirEntrySuction", Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
+        [DisplayProperty("Air Entry Suction", "[0,inf)", Unit.UnitType.PRESSURE, "AirEntrySuction")]
         public double AirEntrySuction
         {
             get { return this.UnsaturatedSoil.AirEntrySuction; }
@@ -1337,7 +1333,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Critical Suction", AssociatedPropertyName = "CriticalSuction", Unit = Unit.UnitType.PRESSURE, RegularExpression = "[0,inf)")]
+        [DisplayProperty("Critical Suction", "[0,inf)", Unit.UnitType.PRESSURE, "CriticalSuction")]
         public double CriticalSuction
         {
             get { return this.UnsaturatedSoil.CriticalSuction; }
@@ -1352,7 +1348,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Material Parameter", RegularExpression = "(0, inf)")]
+        [DisplayProperty("Material Parameter", "(0, inf)", Unit.UnitType.UNITLESS)]
         public double MaterialParameter
         {
             get { return this.UnsaturatedSoil.MaterialParameter; }
@@ -1367,7 +1363,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Tabular Values", AssociatedPropertyName = "TabularValue")]
+        [DisplayProperty("Tabular Values", "TabularValue")]
         [ComboProperty(typeof(SingleEffectiveStressTabularDataType))]
         [SubDialogProperty()]
         [ResettingProperty()]
@@ -1501,9 +1497,9 @@ namespace RS3
 
             // Residuals are set through the parameters instead of the public setters, which skip
             // unchanged values and would read 0 for elastic materials.
-            _residualFrictionAngleBMParameter.SetValue(xStrength.Item("FrictionAngleResidual", _residualFrictionAngleBMParameter.GetValue()), setBlockModelUsage: false);
-            _residualCohesionBMParameter.SetValue(xStrength.Item("CohesionResidual", _residualCohesionBMParameter.GetValue()), setBlockModelUsage: false);
-            _residualTensileStrengthBMParameter.SetValue(xStrength.Item("TensileStrengthResidual", _residualTensileStrengthBMParameter.GetValue()), setBlockModelUsage: false);
+            _residualFrictionAngleBMParameter.SetValue(xStrength.Item("FrictionAngleResidual", _residualFrictionAngleBMParameter.GetValue()), false);
+            _residualCohesionBMParameter.SetValue(xStrength.Item("CohesionResidual", _residualCohesionBMParameter.GetValue()), false);
+            _residualTensileStrengthBMParameter.SetValue(xStrength.Item("TensileStrengthResidual", _residualTensileStrengthBMParameter.GetValue()), false);
 
             // Unsaturated zone settings
             _unsaturatedShearStrengthPhiB = xStrength.Item("UnsaturatedShearStrengthPhiB", _unsaturatedShearStrengthPhiB);

@@ -11,10 +11,10 @@ namespace RS3 {
 	public class MultiBFPContourGeometryNode : MultiLineQueryBase {
 		public MultiBFPContourGeometryNode(string uid, string name, CAD3DGraph graph, MultiBFPContourOperationNode parentOperation, bool initializeLater)
 			:base(uid, name, getSectionsSegments(parentOperation.BeamsForepolesPilesResultsMetaData, parentOperation.BFPNode, parentOperation),
-				 null, graph, numLayersForLog: 5, isCopy: false, initializeLater: initializeLater) {
+				 null, graph, 5, false, initializeLater) {
 			FileLabel = "MultiBFPContourGeometryNode";
 			if (parentOperation != null) {
-				growParents(relationshipsNum: 1);
+				growParents(1);
 				ParentOperation = parentOperation;
 			}
 			// The parent operation is dereferenced here without a null check, so it must be

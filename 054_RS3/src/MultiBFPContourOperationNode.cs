@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using LORRAVIA;
 using devDept.Geometry;
-using static Tooler.LogLocation;
-using static Tooler.LogExtension;
 
 
 namespace RS3

@@ -46,10 +46,10 @@ namespace RS3 {
 	public class MultiBoltContourGeometryNode : MultiLineQueryBase {
 		public MultiBoltContourGeometryNode(string uid, string name, CAD3DGraph graph, MultiBoltContourOperationNode parentOperation, bool initializeLater)
 			: base(uid, name, getSectionsSegments(parentOperation.BoltsResultsMetaData, parentOperation.BoltNode),
-				 null, graph, numLayersForLog: 3, isCopy: false, initializeLater: initializeLater) {
+				 null, graph, 3, false, initializeLater) {
 			FileLabel = "MultiBoltContourGeometryNode";
 			if (parentOperation != null) {
-				growParents(relationshipsNum: 1);
+				growParents(1);
 				ParentOperation = parentOperation;
 			}
 			// Identifiers use the same count and order as the paths from getSectionsSegments, so

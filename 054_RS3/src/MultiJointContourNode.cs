@@ -68,10 +68,10 @@ namespace RS3 {
 	public class MultiJointContourGeometryNode : MultiSurfaceQueryBase {
 		public MultiJointContourGeometryNode(string uid, string name, CAD3DGraph graph, MultiJointContourOperationNode parentOperation, bool initializeLater)
 			: base(uid, name, getLayers(parentOperation.JointsResultsMetaData, parentOperation.LinerOrJointNode),
-				 null, graph, numLayersForLog: 2, isCopy: false, initializeLater: initializeLater) {
+				 null, graph, 2, false, initializeLater) {
 			FileLabel = "MultiJointContourGeometryNode";
 			if (parentOperation != null) {
-				growParents(relationshipsNum: 1);
+				growParents(1);
 				ParentOperation = parentOperation;
 			}
 			LayerIDs = null;

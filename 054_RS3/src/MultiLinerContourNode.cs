@@ -38,10 +38,10 @@ namespace RS3 {
 	public class MultiLinerContourGeometryNode : MultiSurfaceQueryBase {
 		public MultiLinerContourGeometryNode(string uid, string name, CAD3DGraph graph, MultiLinerContourOperationNode parentOperation, bool initializeLater)
 			: base(uid, name, getLayers(parentOperation.LinersResultsMetaData, parentOperation.LinerNode),
-				 null, graph, numLayersForLog: 1, isCopy: false, initializeLater: initializeLater) {
+				 null, graph, 1, false, initializeLater) {
 			FileLabel = "MultiLinerContourGeometryNode";
 			if (parentOperation != null) {
-				growParents(relationshipsNum: 1);
+				growParents(1);
 				ParentOperation = parentOperation;
 			}
 			LayerIDs = null;

@@ -12,6 +12,12 @@ namespace RS3
 {
     public partial class NodedMesh : Mesh, INodedEntity
     {
+        // Node numbering mapping: original node index -> global node number
+        private Dictionary<int, int> map;
+
+        // Visibility is kept here, apart from the base class's storage, and starts as true.
+        private bool Visible_ = true;
+
         public bool ShowNodes { get; set; }
 
         public override bool Visible

@@ -107,7 +107,7 @@ namespace RS3
         protected override void Draw(DrawParams data)
         {
             Pre();
-            gl.Color3fv(Geometry.Utility.ColorToFloatArray(Color));
+            gl.Color3fv(devDept.Geometry.Utility.ColorToFloatArray(Color));
             base.Draw(data);
             Post();
         }
@@ -115,7 +115,7 @@ namespace RS3
         protected override void Render(RenderParams data)
         {
             Pre();
-            gl.Color3fv(Geometry.Utility.ColorToFloatArray(Color));
+            gl.Color3fv(devDept.Geometry.Utility.ColorToFloatArray(Color));
             base.Render(data);
             Post();
         }

@@ -9,6 +9,13 @@ namespace RS3
     /// </summary>
     public class NorsandStiffness : MaterialStiffness
     {
+        /// <summary>
+        /// This model keeps no separate unloading data, so there is nothing to copy.
+        /// </summary>
+        public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
+        {
+        }
+
         private double _shearModulusAtRefPressure;
         private double _refPressureForShearModulus;
         private double _modulusExponent;

@@ -1,4 +1,5 @@
 using System.Linq;
+using LORRAVIA;
 
 namespace RS3 {
 	/// <summary>

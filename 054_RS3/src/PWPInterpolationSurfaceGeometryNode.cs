@@ -1,4 +1,3 @@
-using CAMD;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
@@ -13,6 +12,11 @@ namespace RS3
     /// </summary>
     public class PWPInterpolationSurfaceGeometryNode : BoundaryApplicationGeometryNode
     {
+        /// <summary>
+        /// The label under which the node is written to and read from the project file.
+        /// </summary>
+        public const string NodeFileLabel = "PWPInterpolationSurfaceGeometryNode";
+
         public PWPInterpolationSurfaceGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> applied_geometry, bool initializeLater)
             : base(uid, name, parent, applied_geometry, true, initializeLater)
         {

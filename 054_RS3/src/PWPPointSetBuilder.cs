@@ -166,7 +166,7 @@ namespace RS3
             var water_props = new List<LORRAVIA.PWPPointSetData>();
             var water_dic = new Dictionary<string, LORRAVIA.PWPPointSetData>();
             bool has_data = false;
-            foreach (var wp in project.PWPPointSetPropsLibrary)
+            foreach (LORRAVIA.PWPPointSetData wp in project.PWPPointSetPropsLibrary)
             {
                 water_props.Add(wp);
                 water_dic[wp.ID] = wp;

@@ -1,10 +1,7 @@
 using System.ComponentModel;
 using Newtonsoft.Json;
 using LORRAVIA;
-using LORRAVIA.DF;
 using LORRAVIA.IO.CSV;
-using LORRAVIA.RS3;
-using LORRAVIA.RS3.UI.Diagnostics;
 namespace RS3
 {
     /// <summary>

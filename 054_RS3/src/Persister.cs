@@ -290,7 +290,7 @@ namespace RS3
                                                 project.IsComputeFileValid = LoadComputeFileValidFlag(Path.ChangeExtension(orig_file_loc, "rs3compute"));
 
                                                 // Notify after load
-                                                project.notifyAfterLoad(ref notifyAfterLoadLog);
+                                                project.notifyAfterLoad(out notifyAfterLoadLog);
 
                                                 bw.LongActionHandler.KeepAlive(1000);
                                             }
@@ -791,7 +791,7 @@ namespace RS3
 					xDoc.Metadata.Add("RS3_ASSEMBLY_VERSION", assembly_version);
 
 					XObjectElement xProject = SaveNonGeometricData(xDoc, new XObjectElement("RS3Project", typeof(RS3Project)), project);
-					xDoc.Save(tempLoc, xProject, ref log);
+					xDoc.Save(tempLoc, xProject, out log);
 
 					// Save geometry to separate file.
 					NodeWriter nodeWriter = new RS3NodeWriter(project);

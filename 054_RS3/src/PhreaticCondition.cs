@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using LORRAVIA;
-using LORRAVIA.RS3.TunnelTools;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using System.Windows.Media;

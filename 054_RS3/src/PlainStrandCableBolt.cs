@@ -1,6 +1,4 @@
 using LORRAVIA;
-using LORRAVIA.Unit;
-using LORRAVIA.Utilities;
 using System;
 using System.Collections.ObjectModel;
 
@@ -49,7 +47,7 @@ namespace RS3
             this.copyFrom(other);
         }
 
-        public override BoltType BoltType => BoltType.PlainStrandCable;
+        public override BoltType BoltType => BoltType.PLAIN_STRAND_CABLE;
 
         public override void copyFrom(Bolt temp)
         {
@@ -120,7 +118,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Borehole Diameter", "[0,inf)", UnitType.LENGTH, "BoreholeDiameter")]
+        [DisplayProperty("Borehole Diameter", "[0,inf)", Unit.UnitType.LENGTH, "BoreholeDiameter")]
         public double BoreholeDiameter
         {
             get
@@ -138,7 +136,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Cable Diameter", "[0,inf)", UnitType.LENGTH, "CableDiameter")]
+        [DisplayProperty("Cable Diameter", "[0,inf)", Unit.UnitType.LENGTH, "CableDiameter")]
         public double CableDiameter
         {
             get
@@ -172,7 +170,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Cable Modulus", "[0,inf)", UnitType.PRESSURE, "CableModulus")]
+        [DisplayProperty("Cable Modulus", "[0,inf)", Unit.UnitType.PRESSURE, "CableModulus")]
         public double CableModulus
         {
             get
@@ -190,7 +188,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Cable Peak", "[0,inf)", UnitType.FORCE, "CablePeak")]
+        [DisplayProperty("Cable Peak", "[0,inf)", Unit.UnitType.FORCE, "CablePeak")]
         public double CablePeak
         {
             get
@@ -230,7 +228,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Cable Peak", "[0,inf)", UnitType.FORCE, "ResidualCablePeak")]
+        [DisplayProperty("Residual Cable Peak", "[0,inf)", Unit.UnitType.FORCE, "ResidualCablePeak")]
         public double ResidualCablePeak
         {
             get
@@ -304,7 +302,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Pull Out Force", "[0,inf)", UnitType.FORCE, "Force")]
+        [DisplayProperty("Pull Out Force", "[0,inf)", Unit.UnitType.FORCE, "Force")]
         public double Force
         {
             get
@@ -343,7 +341,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Constant Shear Stiffness", "[0,inf)", UnitType.PRESSURE_PER_LENGTH, "Stiffness")]
+        [DisplayProperty("Constant Shear Stiffness", "[0,inf)", Unit.UnitType.PRESSURE_PER_LENGTH, "Stiffness")]
         public double Stiffness
         {
             get
@@ -502,29 +500,29 @@ namespace RS3
 
         public override void fromXML(XObjectElement xBoltType, XDocumentWithMetadata xDoc)
         {
-            this.BoreholeDiameter = xBoltType.Item<double>("PlainStrandCableBoreHoleDiameter", this._boreholeDiameter);
-            this.CableDiameter = xBoltType.Item<double>("PlainStrandCableCableDiameter", this._cableDiameter);
-            this.CableModulus = xBoltType.Item<double>("PlainStrandCableCableModulus", this._cableModulus);
-            this.CablePeak = xBoltType.Item<double>("PlainStrandCableCablePeak", this._cablePeak);
-            this.WaterCementRatio = xBoltType.Item<double>("PlainStrandCableWaterCementRatio", this._waterCementRatio);
-            this.ResidualCablePeak = xBoltType.Item<double>("PlainStrandCableResidualCablePeak", this._residualCablePeak);
-            this.IsJointShear = xBoltType.Item<bool>("PlainStrandCableIsJointShear", this._isJointShear);
-            this.IsAttachedFacePlates = xBoltType.Item<bool>("PlainStrandCableIsAttachedFacePlates", this._isAttachedFacePlates);
-            this.IsPullOutForce = xBoltType.Item<bool>("PlainStrandCableIsPullOutForce", this._isPullOutForce);
-            this.Force = xBoltType.Item<double>("PlainStrandCableForce", this._force);
-            this.IsConstantShearStiffness = xBoltType.Item<bool>("PlainStrandCableIsConstantShearStiffness", this._isConstantShearStiffness);
-            this.Stiffness = xBoltType.Item<double>("PlainStrandCableStiffness", this._stiffness);
+            this.BoreholeDiameter = xBoltType.Item("PlainStrandCableBoreHoleDiameter", this._boreholeDiameter);
+            this.CableDiameter = xBoltType.Item("PlainStrandCableCableDiameter", this._cableDiameter);
+            this.CableModulus = xBoltType.Item("PlainStrandCableCableModulus", this._cableModulus);
+            this.CablePeak = xBoltType.Item("PlainStrandCableCablePeak", this._cablePeak);
+            this.WaterCementRatio = xBoltType.Item("PlainStrandCableWaterCementRatio", this._waterCementRatio);
+            this.ResidualCablePeak = xBoltType.Item("PlainStrandCableResidualCablePeak", this._residualCablePeak);
+            this.IsJointShear = xBoltType.Item("PlainStrandCableIsJointShear", this._isJointShear);
+            this.IsAttachedFacePlates = xBoltType.Item("PlainStrandCableIsAttachedFacePlates", this._isAttachedFacePlates);
+            this.IsPullOutForce = xBoltType.Item("PlainStrandCableIsPullOutForce", this._isPullOutForce);
+            this.Force = xBoltType.Item("PlainStrandCableForce", this._force);
+            this.IsConstantShearStiffness = xBoltType.Item("PlainStrandCableIsConstantShearStiffness", this._isConstantShearStiffness);
+            this.Stiffness = xBoltType.Item("PlainStrandCableStiffness", this._stiffness);
             // The enum is stored as its integer value, so renumbering BulgeType members would
             // change what older files load as.
-            this.BulgeTypeIndex = (BulgeType)xBoltType.Item<int>("PlainStrandCableBulgeType", (int)this._bulgeTypeIndex);
-            this.HasBulge = xBoltType.Item<bool>("PlainStrandCableHasBulge", this._hasBulge);
-            this.CommonType = xBoltType.Item<string>("CommonType", this._commonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item<string>("CommonType", this._commonType);
-            this.ShortCommonType = xBoltType.Item<string>("ShortCommonType", this._shortCommonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item<string>("ShortCommonType", this._shortCommonType);
-            this.BondMaterial = xBoltType.Item<string>("BondMaterial", this._bondMaterial) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item<string>("BondMaterial", this._bondMaterial);
-            this.BondType = xBoltType.Item<string>("BondType", this._bondType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item<string>("BondType", this._bondType);
+            this.BulgeTypeIndex = (BulgeType)xBoltType.Item("PlainStrandCableBulgeType", (int)this._bulgeTypeIndex);
+            this.HasBulge = xBoltType.Item("PlainStrandCableHasBulge", this._hasBulge);
+            this.CommonType = xBoltType.Item("CommonType", this._commonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item("CommonType", this._commonType);
+            this.ShortCommonType = xBoltType.Item("ShortCommonType", this._shortCommonType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item("ShortCommonType", this._shortCommonType);
+            this.BondMaterial = xBoltType.Item("BondMaterial", this._bondMaterial) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item("BondMaterial", this._bondMaterial);
+            this.BondType = xBoltType.Item("BondType", this._bondType) == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? string.Empty : xBoltType.Item("BondType", this._bondType);
 
             // Bulge Percentages
-            int bulgePercentagesCount = xBoltType.Item<int>("BulgePercentagesCount", 0);
+            int bulgePercentagesCount = xBoltType.Item("BulgePercentagesCount", 0);
             // A missing BulgePercentages element leaves the list as it was, with nothing added.
             XObjectElement bulgePercentages = xBoltType.ObjectElement("BulgePercentages");
             if (bulgePercentages != null)

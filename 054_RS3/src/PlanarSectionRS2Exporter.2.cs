@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using LORRAVIA;
-using Dallatix.RFC;
 using Dallatix;
 using GeneralLib;
-using RStudio.Services.Utils;
 using RS2Interop;
 
 namespace RS3
@@ -667,8 +665,8 @@ namespace RS3
                 WriteAnisoLin(m);
                 WriteShansep(m);
                 WriteVerticalStressRatio(m);
-                // Saturated is written as 0, and every other behavior type as 1.
-                _fw.Item("iMaterialBehaviour", m.Hydraulic.MaterialBehaviorType == MaterialBehaviorType.SATURATED ? 0 : 1); // RS2 meaning is different than RS3 materialBehaviorType here
+                // Drained is written as 0, and undrained as 1.
+                _fw.Item("iMaterialBehaviour", m.Hydraulic.MaterialBehaviorType == MaterialData.MaterialBehaviorTypes.DRAINED ? 0 : 1); // RS2 meaning is different than RS3 materialBehaviorType here
                 WriteBarcelonaBasic(m);
                 WriteChSoil(m);
                 WriteCySoilDoubleYield(m);

@@ -123,7 +123,7 @@ namespace RS3
 		}
 		private void WriteManzariDafalias(MaterialData mat_prop)
 		{
-			ManzariAndDafaliasStrength strength = mat_prop.Strengths[MaterialStrengthType.MANZARI_AND_DAFALIAS] as Dallatix.ManzariAndDafaliasStrength;
+			ManzariAndDafaliasStrength strength = mat_prop.Strengths[MaterialStrengthType.MANZARI_AND_DAFALIAS] as ManzariAndDafaliasStrength;
 
 			_fw.Item("m_cs_m", strength.CriticalStateM);
 			_fw.Item("m_cs_c", strength.c);
@@ -144,7 +144,7 @@ namespace RS3
 		}
 		private void WriteBoundingSurfacePlasticity(MaterialData mat_prop)
 		{
-			BoundingSurfacePlasticityStrength strength = mat_prop.Strengths[MaterialStrengthType.BOUNDING_SURFACE_PLASTICITY] as Dallatix.BoundingSurfacePlasticityStrength;
+			BoundingSurfacePlasticityStrength strength = mat_prop.Strengths[MaterialStrengthType.BOUNDING_SURFACE_PLASTICITY] as BoundingSurfacePlasticityStrength;
 
 			_fw.Item("m_critical_friction_angle", strength.CriticalFrictionAngle);
 			_fw.Item("m_unloading_to_loading_modulus_ratio", strength.UnloadLoadPlasticModRatio);
@@ -189,7 +189,7 @@ namespace RS3
 		}
 		private void WriteSofteningHardeningModel(MaterialData mat_prop)
 		{
-			SofteningHardeningStrength strength = mat_prop.Strengths[MaterialStrengthType.SOFTENING_HARDENING_MODEL] as Dallatix.SofteningHardeningStrength;
+			SofteningHardeningStrength strength = mat_prop.Strengths[MaterialStrengthType.SOFTENING_HARDENING_MODEL] as SofteningHardeningStrength;
 
 			_fw.Item("m_soft_hard_cap_type", (int)strength.Cap);
 			// The flag is inverted: exponential caps write 0, tabular caps write 1. The same
@@ -292,10 +292,10 @@ namespace RS3
 			// All four stiffness entries are looked up, whatever type is active, because the
 			// non-linear formulas are read before the switch; each must be present or a cast gives
 			// null.
-			IsotropicStiffness isotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ISOTROPIC] as Dallatix.IsotropicStiffness;
-			TransverselyIsotropicStiffness transverslyIso = mat_prop.Stiffnesses[MaterialStiffnessType.TRANSVERSELY_ISOTROPIC] as Dallatix.TransverselyIsotropicStiffness;
-			OrthotropicStiffness orthotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ORTHOTROPIC] as Dallatix.OrthotropicStiffness;
-			NonLinearStiffness nonLinearIsotropic = mat_prop.Stiffnesses[MaterialStiffnessType.NON_LINEAR_ISOTROPIC] as Dallatix.NonLinearStiffness;
+			IsotropicStiffness isotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ISOTROPIC] as IsotropicStiffness;
+			TransverselyIsotropicStiffness transverslyIso = mat_prop.Stiffnesses[MaterialStiffnessType.TRANSVERSELY_ISOTROPIC] as TransverselyIsotropicStiffness;
+			OrthotropicStiffness orthotropic = mat_prop.Stiffnesses[MaterialStiffnessType.ORTHOTROPIC] as OrthotropicStiffness;
+			NonLinearStiffness nonLinearIsotropic = mat_prop.Stiffnesses[MaterialStiffnessType.NON_LINEAR_ISOTROPIC] as NonLinearStiffness;
 
 			StiffnessFormula1 f1 = nonLinearIsotropic.UnloadingData.Formulas[0] as StiffnessFormula1;
 			StiffnessFormula2 f2 = nonLinearIsotropic.UnloadingData.Formulas[1] as StiffnessFormula2;
@@ -478,7 +478,7 @@ namespace RS3
 		}
 		private void WriteBartonBandis(MaterialData mat_prop)
 		{
-			BartonBandisStrength strength = mat_prop.Strengths[MaterialStrengthType.BARTON_BANDIS] as Dallatix.BartonBandisStrength;
+			BartonBandisStrength strength = mat_prop.Strengths[MaterialStrengthType.BARTON_BANDIS] as BartonBandisStrength;
 
 			_fw.Item("m_phi_r", strength.PhiR);
 			_fw.Item("m_jrc", strength.JRC);
@@ -488,7 +488,7 @@ namespace RS3
 			// otherwise the Barton-Bandis dilation angle is written under the same key.
 			if (mat_prop.StrengthType == MaterialStrengthType.HYPERBOLIC)
 			{
-				HyperbolicStrength hyperbolic = mat_prop.Strengths[MaterialStrengthType.HYPERBOLIC] as Dallatix.HyperbolicStrength;
+				HyperbolicStrength hyperbolic = mat_prop.Strengths[MaterialStrengthType.HYPERBOLIC] as HyperbolicStrength;
 				_fw.Item("m_dilation_ratio", hyperbolic.DilationRatio);
 			}
 			else
@@ -500,7 +500,7 @@ namespace RS3
 		}
 		private void WritePowerCurve(MaterialData mat_prop)
 		{
-			PowerCurveStrength strength = mat_prop.Strengths[MaterialStrengthType.POWER_CURVE] as Dallatix.PowerCurveStrength;
+			PowerCurveStrength strength = mat_prop.Strengths[MaterialStrengthType.POWER_CURVE] as PowerCurveStrength;
 
 			_fw.Item("m_pc_a", strength.AParameter);
 			_fw.Item("m_pc_b", strength.BParameter);
@@ -626,7 +626,7 @@ namespace RS3
 			_fw.Item("chs_tensile", strength.TensileStrength);
 			_fw.Item("chs_dilation_angle", strength.DilationAngle);
 			// Any dilation option other than the enum default is written as 1.
-			_fw.Item("chs_dilation_option", strength.DilationOption != default(CHSoilStrength.CHSoilDilationOption) ? 1 : 0);
+			_fw.Item("chs_dilation_option", strength.DilationOption != default(eDilationOption) ? 1 : 0);
 			_fw.Item("chs_const_v_fric_angle", strength.ConstantVolumeFrictionAngle);
 		}
 

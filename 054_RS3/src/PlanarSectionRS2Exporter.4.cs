@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using LORRAVIA;
-using LORRAVIA.Geometry;
 
 namespace RS3
 {
@@ -24,7 +23,7 @@ namespace RS3
                 _fw.Item("cys_r_k", stiff.RK);
                 _fw.Item("cys_ref_pressure", stiff.ReferencePressure);
                 _fw.Item("cys_poisson", stiff.PoissonsRatio);
-                _fw.Item("cys_cap", (str.Cap) ? 1 : 0);
+                _fw.Item("cys_cap", (int)str.Cap);
                 _fw.Item("cys_alfa_cap", str.AlfaCap);
                 _fw.Item("cys_norm_consol_cap_pressure", str.CapPressureNormallyConsolidated);
                 _fw.Item("cys_fric_angle_failure", str.FrictionAngleFailure);
@@ -34,8 +33,8 @@ namespace RS3
                 _fw.Item("cys_beta", str.Beta);
                 _fw.Item("cys_tensile", str.TensileStrength);
                 _fw.Item("cys_dilation_angle", str.DilationAngle);
-                // Booleans are written as 1 or 0 in this format.
-                _fw.Item("cys_dilation_option", (str.DilationOption) ? 1 : 0);
+                // Two-valued options are written as 0 or 1 in this format.
+                _fw.Item("cys_dilation_option", (int)str.DilationOption);
                 _fw.Item("cys_const_v_fric_angle", str.ConstantVolumeFrictionAngle);
             }
             else
@@ -48,7 +47,7 @@ namespace RS3
                 _fw.Item("cys_r_k", stiff.RK);
                 _fw.Item("cys_ref_pressure", stiff.ReferencePressure);
                 _fw.Item("cys_poisson", stiff.PoissonsRatio);
-                _fw.Item("cys_cap", (str.Cap) ? 1 : 0);
+                _fw.Item("cys_cap", (int)str.Cap);
                 _fw.Item("cys_alfa_cap", str2.AlfaCap);
                 _fw.Item("cys_norm_consol_cap_pressure", str.CapPressureNormallyConsolidated);
                 _fw.Item("cys_fric_angle_failure", str.FrictionAngleFailure);
@@ -58,7 +57,7 @@ namespace RS3
                 _fw.Item("cys_beta", str.Beta);
                 _fw.Item("cys_tensile", str.TensileStrength);
                 _fw.Item("cys_dilation_angle", str.DilationAngle);
-                _fw.Item("cys_dilation_option", (str.DilationOption) ? 1 : 0);
+                _fw.Item("cys_dilation_option", (int)str.DilationOption);
                 _fw.Item("cys_const_v_fric_angle", str.ConstantVolumeFrictionAngle);
             }
             // end of switch
@@ -100,12 +99,12 @@ namespace RS3
             _fw.Item("hs_failure_ratio", str.FailureRatio);
             _fw.Item("hs_tensile", str.TensileStrength);
             _fw.Item("hs_dilation_angle", str.DilationAngle);
-            _fw.Item("hs_dilation_option", (str.DilationOption) ? 1 : 0);
-            _fw.Item("hs_dilatancy", (str.DilatancyCutoff) ? 1 : 0);
+            _fw.Item("hs_dilation_option", (int)str.DilationOption);
+            _fw.Item("hs_dilatancy", (int)str.DilatancyCutoff);
             _fw.Item("hs_e_0", str.E0);
             _fw.Item("hs_e_max", str.EMax);
             _fw.Item("hs_k0_norm_consol", str.K0NormalConsolidation);
-            _fw.Item("hs_init_consol", (str.InitialConsolidationCondition) ? 1 : 0);
+            _fw.Item("hs_init_consol", (int)str.InitialConsolidationCondition);
             _fw.Item("hs_ocr_stress", str.OcrStress);
             _fw.Item("hs_init_mean_stress", str.InitialMeanStress);
 
@@ -134,7 +133,7 @@ namespace RS3
             _fw.Item("ss_lambda", str.Lambda);
             _fw.Item("ss_kappa", str.Kappa);
             _fw.Item("ss_k0_norm_consol", str.K0NormalConsolidation);
-            _fw.Item("ss_init_consol", (str.InitialConsolidationCondition) ? 1 : 0);
+            _fw.Item("ss_init_consol", (int)str.InitialConsolidationCondition);
             _fw.Item("ss_ocr_stress", str.OcrStress);
             _fw.Item("ss_init_mean_stress", str.InitialMeanStress);
         }
@@ -155,7 +154,7 @@ namespace RS3
             _fw.Item("ssc_lambda", str.Lambda);
             _fw.Item("ssc_kappa", str.Kappa);
             _fw.Item("ssc_k0_norm_consol", str.K0NormalConsolidation);
-            _fw.Item("ssc_init_consol", (str.InitialConsolidationCondition) ? 1 : 0);
+            _fw.Item("ssc_init_consol", (int)str.InitialConsolidationCondition);
             _fw.Item("ssc_ocr_stress", str.OcrStress);
             _fw.Item("ssc_init_mean_stress", str.InitialMeanStress);
             _fw.Item("ssc_mu", str.Mu);
@@ -195,7 +194,7 @@ namespace RS3
             // The target format numbers swelling formations from 1: enum value 0 is written as 1
             // and every other value as 2, so a third formation type would also come out as 2.
             _fw.Item("sr_swelling_form", ((int)str.SwellingFormation == 0) ? 1 : 2);
-            _fw.Item("sr_water_condition", (str.WaterCondition) ? 1 : 0);
+            _fw.Item("sr_water_condition", (int)str.WaterCondition);
             _fw.Item("sr_sigma_coupling", str.SigmaCoupling);
         }
 

@@ -1,8 +1,7 @@
-using Model;
 using LORRAVIA;
+using devDept.Geometry;
 using RFCCollections;
 using EvviVik;
-using RFCSupport;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -331,7 +330,7 @@ namespace RS3
                 pointDataFromGrid.Clear();
                 PWPPointSetData propData = (PWPPointSetData)pwpProp;
 
-                Interpolator pointInterpolator = new Interpolator(propData.Is3D, propData.Plane2D_type,
+                LORRAVIAInterpolation.Interpolator pointInterpolator = new LORRAVIAInterpolation.Interpolator(propData.Is3D, propData.Plane2D_type,
                                                     propData.InterpolationMethod, _project.RS3ModelGraph.BoxMin,
                                                     _project.RS3ModelGraph.BoxMax);
 
@@ -577,19 +576,19 @@ namespace RS3
                 // handler does not treat the work as stalled.
                 bw.LongActionHandler.KeepAlive(1000);
 
-                var interpoplc = new Interpolator(function.Is3D, function.Plane2D_type, function.InterpolationMethod, _project.RS3ModelGraph.BoxMin,
+                var interpoplc = new EvviVik.Interpolator(function.Is3D, function.Plane2D_type, function.InterpolationMethod, _project.RS3ModelGraph.BoxMin,
                                                     _project.RS3ModelGraph.BoxMax);
                 interpoplc.InitializeInterpolation(interpointlstc);
 
                 bw.LongActionHandler.KeepAlive(1000);
 
-                var interpopcu = new Interpolator(function.Is3D, function.Plane2D_type, function.InterpolationMethod, _project.RS3ModelGraph.BoxMin,
+                var interpopcu = new EvviVik.Interpolator(function.Is3D, function.Plane2D_type, function.InterpolationMethod, _project.RS3ModelGraph.BoxMin,
                                                     _project.RS3ModelGraph.BoxMax);
                 interpopcu.InitializeInterpolation(interpointlstcu);
 
                 bw.LongActionHandler.KeepAlive(1000);
 
-                var interpophi = new Interpolator(function.Is3D, function.Plane2D_type, function.InterpolationMethod, _project.RS3ModelGraph.BoxMin,
+                var interpophi = new EvviVik.Interpolator(function.Is3D, function.Plane2D_type, function.InterpolationMethod, _project.RS3ModelGraph.BoxMin,
                                                     _project.RS3ModelGraph.BoxMax);
                 interpophi.InitializeInterpolation(interpointlstphi);
 
@@ -722,9 +721,8 @@ namespace RS3
                 _fw.Item("correlation_flag", "no");
                 _fw.Item("correlation_value", -0.5);
 
-                // Type value 2 is written as 0 (c-phi); every other type is written as its own
-                // integer.
-                _fw.Item("strength type", ((int)item.DiscreteFunctionType == 2) ? 0 : (int)item.DiscreteFunctionType); // 0 - cphi, 1 - cu
+                // Undrained (cu) functions are written as 1, the others as 0 (c-phi).
+                _fw.Item("strength type", (item.DiscreteFunctionType == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_UNDRAINED) ? 1 : 0); // 0 - cphi, 1 - cu
                 _fw.Item("interpolation", (int)RFCInterpolationMethodToRS2Interpolation(item.InterpolationMethod));
                 _fw.Item("symbol_type", 1); // 1, square 
                 _fw.Item("fill interior", "yes");
@@ -767,9 +765,9 @@ namespace RS3
                     _fw.StartSection(string.Format("point {0}", i + 1));
                     _fw.Item("x", point.X);
                     _fw.Item("y", point.Y);
-                    // Drained functions write C into "coh"; every other type writes Cu into the
-                    // same field.
-                    _fw.Item("coh", item.DiscreteFunctionType == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_DRAINED ? point.C : point.Cu);
+                    // Undrained functions write Cu into "coh"; every other type writes C into the
+                    // same field, matching the strength type above.
+                    _fw.Item("coh", item.DiscreteFunctionType == DiscreteFunctionStrengthFunction.eDiscreteFunctionType.DF_UNDRAINED ? point.Cu : point.C);
                     _fw.Item("phi", point.Phi);
                     _fw.Item("mod", point.Modulus);
                     // Residual modulus is always 0 here, matching the "modulus_res" item above.

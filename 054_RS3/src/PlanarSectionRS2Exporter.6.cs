@@ -14,16 +14,11 @@ using CM2Util;
 using DevExpress.Utils;
 using EyeshotExtensions;
 using LORRAVIA;
-using RFCPlanar;
-using RFCStatusData;
-using RS3.InputData;
-using RS3.InputData.Boundaries;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
 using Matrix = devDept.Geometry.Matrix;
 using Point = System.Windows.Point;
 using Vector3D = devDept.Geometry.Vector3D;
-using RFCCAD3D;
 using devDept.Geometry;
 #endregion
 

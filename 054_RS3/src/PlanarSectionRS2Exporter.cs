@@ -14,7 +14,7 @@ namespace RS3
     {
         private string _filePath;
         private RS3Project _project;
-        private IReadOnlyDictionary<GeometryNode, List<PolygonWithHoles>> _geometryNodesWithContours;
+        private IDictionary<GeometryNode, List<PolygonWithHoles>> _geometryNodesWithContours;
         private SimpleFileWriter _fw;
         private SingleSectionData _sectionData;
 

@@ -1,4 +1,3 @@
-using CAMD;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;

@@ -111,15 +111,14 @@ namespace RS3
         }
 
         /// <summary>
-        /// Only angle and pressure fields are converted; the special formats tell the unit system
-        /// which formats need their own handling.
+        /// Only angle and pressure fields are converted.
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            _frictionAngle = Units.SpecialConversions(_frictionAngle, oldUnit, newUnit, Unit.UnitType.ANGLE, Specials.ANGLE_FORMAT_DEGS);
-            _cohesion = Units.SpecialConversions(_cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            _tensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            _dilationAngle = Units.SpecialConversions(_dilationAngle, oldUnit, newUnit, Unit.UnitType.ANGLE, Specials.ANGLE_FORMAT_DEGS);
+            _frictionAngle = Units.SpecialConversions(_frictionAngle, oldUnit, newUnit, Unit.UnitType.ANGLE);
+            _cohesion = Units.SpecialConversions(_cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            _tensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            _dilationAngle = Units.SpecialConversions(_dilationAngle, oldUnit, newUnit, Unit.UnitType.ANGLE);
         }
         #endregion
 

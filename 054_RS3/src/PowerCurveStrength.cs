@@ -131,12 +131,12 @@ namespace RS3
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            _cParameter = Units.SpecialConversions(_cParameter, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            _dParameter = Units.SpecialConversions(_dParameter, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            _waviness = Units.SpecialConversions(_waviness, oldUnit, newUnit, Unit.UnitType.ANGLE, Specials.ANGLE_FORMAT_DEGS);
-            _cParameterResidual = Units.SpecialConversions(_cParameterResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            _dParameterResidual = Units.SpecialConversions(_dParameterResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            _wavinessResidual = Units.SpecialConversions(_wavinessResidual, oldUnit, newUnit, Unit.UnitType.ANGLE, Specials.ANGLE_FORMAT_DEGS);
+            _cParameter = Units.SpecialConversions(_cParameter, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            _dParameter = Units.SpecialConversions(_dParameter, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            _waviness = Units.SpecialConversions(_waviness, oldUnit, newUnit, Unit.UnitType.ANGLE);
+            _cParameterResidual = Units.SpecialConversions(_cParameterResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            _dParameterResidual = Units.SpecialConversions(_dParameterResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            _wavinessResidual = Units.SpecialConversions(_wavinessResidual, oldUnit, newUnit, Unit.UnitType.ANGLE);
         }
         #endregion
 

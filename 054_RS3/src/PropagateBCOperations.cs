@@ -28,8 +28,8 @@ namespace RS3
         public PropagateBCOperations(RS3Project proj) : base("Propagate")
         {
             first_time = true;
-            Affects.Add("Mesh", affects: false);
-            Affects.Add("Results", affects: true);
+            Affects.Add("Mesh", false);
+            Affects.Add("Results", true);
 
             proj_ = proj;
 

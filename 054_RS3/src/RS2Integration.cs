@@ -186,7 +186,7 @@ namespace RS3
                     //create RS2 file here
 
                     //NOTE: SectionData geometry is a copy of original geometry. This gets the coordinates correctly.
-                    Dictionary<GeometryNode, List<PolygonWithHoles>> geom_bounds = _sectionData.GeometryTo2DContoursInWorldSpace();
+                    IDictionary<GeometryNode, List<PolygonWithHoles>> geom_bounds = _sectionData.GeometryTo2DContoursInWorldSpace();
                     //geom bounds can return valid obj but empty dictionary
 
                     //Export RS2 bounds as per total section region (including filling regions), NOT the raw section data!

@@ -1,5 +1,5 @@
 using BlockModel;
-using BlockModel.DataTypeNameSet;
+using static BlockModel.DataTypeNameSet;
 using System.Collections.Generic;
 
 namespace RS3

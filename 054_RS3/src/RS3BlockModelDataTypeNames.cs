@@ -1,5 +1,5 @@
 using BlockModel;
-using BlockModel.DataTypeNameSet;
+using static BlockModel.DataTypeNameSet;
 using System;
 
 namespace RS3

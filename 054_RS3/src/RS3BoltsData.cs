@@ -184,8 +184,8 @@ namespace RS3
         {
             return new List<BoltType>
             {
-                BoltType.EndAnchoredBolt,
-                BoltType.FullyBondedBolt,
+                BoltType.END_ANCHORED,
+                BoltType.FULLY_BONDED,
                 BoltType.PLAIN_STRAND_CABLE,
                 BoltType.SWELLEX_BOLT,
                 BoltType.TIEBACK_BOLT,
@@ -200,10 +200,10 @@ namespace RS3
             Bolt result = null;
             switch (type)
             {
-                case BoltType.EndAnchoredBolt:
+                case BoltType.END_ANCHORED:
                     result = new EndAnchoredBolt();
                     break;
-                case BoltType.FullyBondedBolt:
+                case BoltType.FULLY_BONDED:
                     result = new FullyBondedBolt();
                     break;
                 case LORRAVIA.BoltType.PLAIN_STRAND_CABLE:
@@ -241,7 +241,7 @@ namespace RS3
         {
             get
             {
-                var props = GetBoltByType(BoltType.EndAnchoredBolt);
+                var props = GetBoltByType(BoltType.END_ANCHORED);
                 if (props == null || !(props is EndAnchoredBolt))
                 {
                     return null;
@@ -254,7 +254,7 @@ namespace RS3
         {
             get
             {
-                var props = GetBoltByType(BoltType.FullyBondedBolt);
+                var props = GetBoltByType(BoltType.FULLY_BONDED);
                 if (props == null || !(props is FullyBondedBolt))
                 {
                     return null;

@@ -3,8 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using LORRAVIA;
-using RS2Interop;
-using RS3_StressTransformRS2_Interop_x64;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -25,6 +23,7 @@ namespace RS3
     RS3Project _proj;
     DFNApplicationSettings _dfn_settings;
     IReadOnlyList<DFNData> _dfn_data;
+    IList<DFNSetNode> _DFNSubTree;
     public ApplyDFNAction(RS3Project proj, DFNApplicationSettings dfn_args, IReadOnlyList<DFNData> dfn_data)
       : base("Apply DFN")
     {

@@ -1,7 +1,5 @@
 using LORRAVIA;
 using EvviVik;
-using RFCMath;
-using RFCParse;
 using System.ComponentModel;
 
 namespace RS3
@@ -9,7 +7,7 @@ namespace RS3
     /// <summary>
     /// This class defines a single normal stress/cohesion/friction angle point
     /// </summary>
-    public class RS3CohsesionFrictionPoints : PropertyChangedRaiser, IXMLConvertible, LORRAVIA.IO.CSV.IExportablePoint
+    public class RS3CohsesionFrictionPoints : PropertyChangedRaiser, IXMLConvertible, LORRAVIA.IExportablePoint
     {
         #region properties
 
@@ -130,11 +128,11 @@ namespace RS3
         /// </summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            Normal = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            ResidualCohesion = Units.SpecialConversions(ResidualCohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            FrictionAngle = Units.SpecialConversions(FrictionAngle, oldUnit, newUnit, Unit.UnitType.ANGLE, Specials.ANGLE_FORMAT_DEGS);
-            ResidualFrictionAngle = Units.SpecialConversions(ResidualFrictionAngle, oldUnit, newUnit, Unit.UnitType.ANGLE, Specials.ANGLE_FORMAT_DEGS);
+            Normal = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            ResidualCohesion = Units.SpecialConversions(ResidualCohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            FrictionAngle = Units.SpecialConversions(FrictionAngle, oldUnit, newUnit, Unit.UnitType.ANGLE);
+            ResidualFrictionAngle = Units.SpecialConversions(ResidualFrictionAngle, oldUnit, newUnit, Unit.UnitType.ANGLE);
         }
 
         public string GetExportFileName()

@@ -4,11 +4,8 @@ using EntityOperators;
 using LORRAVIA;
 using System.IO.Compression;
 using Tooler;
-using Tooler.OperationsManager;
 using devDept.Geometry;
 using Geom = devDept.Geometry;
-using BlockModelClass;
-using Dallatix.Scripting;
 
 namespace RS3
 {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 
 using LORRAVIA;
 using EvviVik;
-using RFCMath;
 
 namespace RS3
 {
@@ -270,8 +269,8 @@ namespace RS3
             base.ConvertToUnit(oldUnit, newUnit);
             // Goes through the setters, so a change event is raised when the converted value
             // differs.
-            TensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
-            TensileStrengthResidual = Units.SpecialConversions(TensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, Specials.PRESSURE_FORMAT_KPA);
+            TensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            TensileStrengthResidual = Units.SpecialConversions(TensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
         #endregion
     }

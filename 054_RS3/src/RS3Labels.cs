@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CSharpUtilities;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
@@ -200,6 +199,11 @@ public class TunnelSequenceNode : PrimitiveGeomNode
 }
 public partial class UserFrameNode : VisualizationNode, ICoordinateFrameSource
 {
+	/// <summary>
+	/// The user-defined coordinate frame this node shows and hands out.
+	/// </summary>
+	public UserDefinedCoordinateFrame UserDefinedFrame { get; private set; }
+
 	public UserFrameNode( string uid, string name, CAD3DGraph graph, Entity origin, Entity xAxis, Entity yAxis, Entity zAxis, UserDefinedCoordinateFrame frame ) : base( uid, name, new List<Entity>( ) { xAxis, yAxis, zAxis, origin }, null, graph )
 	{
 		UserDefinedFrame = frame;
@@ -218,6 +222,8 @@ public partial class UserFrameNode : VisualizationNode, ICoordinateFrameSource
 
 public partial class WickDrainGeometryNode : BoundaryApplicationGeometryNode
 {
+	private WickDrainAppProperties _wickDrainProps;
+
 	public WickDrainGeometryNode( string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> applied_geometry, WickDrainAppProperties property, bool initializeLater ) : base( uid, name, parent, applied_geometry, false, initializeLater )
 	{
 		FileLabel = "WickDrainGeometryNode";

@@ -27,7 +27,7 @@ namespace RS3
             // rely on the call having run the delegate before it returns.
             project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                loadedNode = new GWBCGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, notify: true);
+                loadedNode = new GWBCGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, true);
             }));
 
             // Entity data is attached outside the UI-thread call here, after the node exists. The
@@ -84,7 +84,7 @@ namespace RS3
             {
                 // The drain is created with propertyData[0] as its initial properties. The applied
                 // properties in the loop below then replace them.
-                loadedNode = new WickDrainGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, nodes[parent_name] as OperationNode, this.propertyData[0] as WickDrainAppProperties, notify: true);
+                loadedNode = new WickDrainGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, nodes[parent_name] as OperationNode, this.propertyData[0] as WickDrainAppProperties, true);
             }));
 
             GeometryNode.SetEntityData(cleanEntity, loadedNode);
@@ -128,7 +128,7 @@ namespace RS3
             LinerGeometryNode loadedNode = null;
             project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                loadedNode = new LinerGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, fliporientation, autorm, notify: true);
+                loadedNode = new LinerGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, fliporientation, autorm, true);
             }));
 
             GeometryNode.SetEntityData(cleanEntity, loadedNode);
@@ -191,7 +191,7 @@ namespace RS3
             {
                 loadedNode = new BoltGeometryNode(UID, Name, origEntity, cleanEntity,
                     entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, nodes[parent_name] as OperationNode,
-                startLocations, endLocations, boltToFace, notify: true);
+                startLocations, endLocations, boltToFace, true);
             }));
 
             GeometryNode.SetEntityData(cleanEntity, loadedNode);
@@ -240,7 +240,7 @@ namespace RS3
                 // through the constructor, together with the three lists.
                 loadedNode = new PFPGeometryNode(UID, Name, origEntity, cleanEntity,
                     entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, nodes[parent_name] as OperationNode,
-                pfpAppProps, startLocations, endLocations, pfpToFace, notify: true);
+                pfpAppProps, startLocations, endLocations, pfpToFace, true);
             }));
 
 
@@ -270,7 +270,7 @@ namespace RS3
             BeamGeometryNode loadedNode = null;
             project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                loadedNode = new BeamGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, nodes[parent_name] as OperationNode, beamAppProps, notify: true);
+                loadedNode = new BeamGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, nodes[parent_name] as OperationNode, beamAppProps, true);
             }));
 
             GeometryNode.SetEntityData(cleanEntity, loadedNode);
@@ -293,7 +293,7 @@ namespace RS3
             LoadGeometryNode loadedNode = null;
             project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                loadedNode = new LoadGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, notify: true);
+                loadedNode = new LoadGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, true);
             }));
 
             GeometryNode.SetEntityData(cleanEntity, loadedNode);
@@ -322,7 +322,7 @@ namespace RS3
             project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
                 // No parent is given. The read parent list is only returned to the caller.
-                loadedNode = new WaterSurfaceGeometryNode(UID, Name, origEntity, cleanEntity, label, parent: null, cad_project.GeomGraph, notify: true);
+                loadedNode = new WaterSurfaceGeometryNode(UID, Name, origEntity, cleanEntity, label, parent: null, cad_project.GeomGraph, true);
 
                 GeometryNode.SetEntityData(cleanEntity, loadedNode);
 
@@ -347,7 +347,7 @@ namespace RS3
             WaterSurfaceByLocationNode loadedNode = null;
             project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                loadedNode = new WaterSurfaceByLocationNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph, notify: true);
+                loadedNode = new WaterSurfaceByLocationNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph, true);
 
                 GeometryNode.SetEntityData(cleanEntity, loadedNode);
 
@@ -374,7 +374,7 @@ namespace RS3
             {
                 // The discharge section is created without a parent and is fully set up inside one
                 // UI-thread call.
-                loadedNode = new DischargeSectionGeometryNode(UID, Name, origEntity, cleanEntity, label, parent: null, cad_project.GeomGraph, notify: true);
+                loadedNode = new DischargeSectionGeometryNode(UID, Name, origEntity, cleanEntity, label, parent: null, cad_project.GeomGraph, true);
 
                 GeometryNode.SetEntityData(cleanEntity, loadedNode);
 
@@ -426,7 +426,7 @@ namespace RS3
             {
                 // This surface is a boundary-application node, but it is set up entirely on the UI
                 // thread, including the external-divided flag.
-                loadedNode = new PWPInterpolationSurfaceGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, notify: true);
+                loadedNode = new PWPInterpolationSurfaceGeometryNode(UID, Name, origEntity, cleanEntity, entityLevel, subEntitiesIdx, label, cad_project.GeomGraph, true);
 
                 GeometryNode.SetEntityData(cleanEntity, loadedNode);
 
@@ -458,7 +458,7 @@ namespace RS3
             {
                 // The node starts with empty isosurface data. The plotted type, value and colour
                 // are filled in below, once they have been read.
-                loadedNode = new IsosurfaceNode(UID, Name, label, cad_project.GeomGraph, notify: true, new RS3IsosurfaceData());
+                loadedNode = new IsosurfaceNode(UID, Name, label, cad_project.GeomGraph, true, new RS3IsosurfaceData());
 
                 GeometryNode.SetEntityData(cleanEntity, loadedNode);
 
@@ -505,7 +505,7 @@ namespace RS3
             {
                 // A yielded element set has no entity of its own in the constructor. The clean
                 // entity is linked to it right after construction, still on the UI thread.
-                loadedNode = new YieldedElementSet(UID, Name, label, cad_project.GeomGraph, notify: true);
+                loadedNode = new YieldedElementSet(UID, Name, label, cad_project.GeomGraph, true);
 
                 GeometryNode.SetEntityData(cleanEntity, loadedNode);
 

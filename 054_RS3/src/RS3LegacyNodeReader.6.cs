@@ -1,10 +1,6 @@
-using CM2;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
-using RS3.Export;
-using RS3.GEMMesh;
-using RS2Interop;
 using Serilog;
 using System;
 using System.Collections.Generic;

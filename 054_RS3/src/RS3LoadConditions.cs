@@ -365,7 +365,7 @@ namespace RS3
                             var indxs = new HashSet<int>() { t.V1, t.V2, t.V3 };
                             if (indxs.Contains(VertexIndexesOnWaterEdge[0]) && indxs.Contains(VertexIndexesOnWaterEdge[1]))
                             {
-                                LORRAVIA.Geometer.GetNormal(t, waterGeometry.Vertices, ref normal, true);
+                                LORRAVIA.Geometer.GetNormal(t, waterGeometry.Vertices, out normal, true);
 
 
                                 double wn_ = AngleBetween(normal);

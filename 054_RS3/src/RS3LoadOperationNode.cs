@@ -1,4 +1,4 @@
-using EyeshotExtension;
+using EyeshotExtensions;
 using System;
 using System.Collections.Generic;
 using LORRAVIA;
@@ -49,7 +49,7 @@ namespace RS3
 			var load = AppliedProperty as RS3LoadConditions;
 
 			//compute the magnitudes for coloring
-			GeomGraph.Magnitudes[UID] = (load.LoadTypeIndex == LORRAVIA.LoadConditions.LoadType.SPRING) ? 0.0 : load.greatestMagnitude(includeHydro: true);
+			GeomGraph.Magnitudes[UID] = (load.LoadTypeIndex == LORRAVIA.LoadConditions.LoadType.SPRING) ? 0.0 : load.greatestMagnitude();
 
 			foreach (var entity in AppliedGeometry)
 			{

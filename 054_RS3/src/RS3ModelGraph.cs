@@ -16,14 +16,9 @@ using CM2Util;
 using UnitParsingConverter;
 using System.Windows;
 using System.Windows.Media;
-using Results;
-using CASSGUI.Control.DataLoading;
-using CASSGUI.MeshAddition;
-using CASSGUI.ConfinementSurfaces;
+using static RS3.Results;
 using TunnelDesigner;
 using Tooler;
-using CASSGUI.GeometryTransformationTableLogic.DuplicationLogic;
-using CASSGUI.VolumeAddition;
 using DFN3DModel;
 using BlockModel;
 
@@ -2403,11 +2398,11 @@ namespace RS3
             log = "";
 
             Entity ent_in =
-                new Point(application_settings.ref_point.Clone() as Point3D);
+                new devDept.Eyeshot.Entities.Point(application_settings.ref_point.Clone() as Point3D);
             // The clean entity is the reference point shifted by the global offset, while the
             // original entity keeps the raw coordinates.
             Entity cln =
-                new Point(((application_settings.ref_point.Clone() as Point3D) - GlobalOffset));
+                new devDept.Eyeshot.Entities.Point(((application_settings.ref_point.Clone() as Point3D) - GlobalOffset));
             TunnelSequenceNode ent_out = RS3Proj.RS3ModelGraph.addTunnelSequence(ent_in, cln, ts.Name);
             // The tunnel sequence anchor point is hidden; only its operation's children are meant
             // to be seen.
@@ -2559,7 +2554,7 @@ namespace RS3
             var surface_mesh = surface.Sub?.Mesh?.Input;
             if (surface_mesh == null)
             {
-                surface_mesh = Geometer.ConvertToMesh(surface.CleanEntity, null, false, true);
+                surface_mesh = LORRAVIA.Geometer.ConvertToMesh(surface.CleanEntity, null, false, true);
             }
             GeodesicPatch gp = new GeodesicPatch(surface_mesh, surface.Sub?.FaceTree);
             // Degenerate triangles and unused vertices are stripped before the geodesic path is

@@ -49,7 +49,7 @@ namespace RS3
             // ExecOnGUI; the locals captured here must be fully read before this call.
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new BoreholeNode(UID, applied_borehole_prop, (cad_project.GeomGraph as RS3ModelGraph).BoreholeContainer);
+                node = new BoreholeNode(UID, applied_borehole_prop, (cad_project.GeomGraph as RS3ModelGraph).BoreholeContainer, true);
                 CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                 node.Role = CAD3DGraph.BOREHOLE_ROLE;
                 node.ApplyPropertyForAllStages(applied_borehole_prop);
@@ -78,7 +78,7 @@ namespace RS3
             PredividedExternalPieceNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new PredividedExternalPieceNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph);
+                node = new PredividedExternalPieceNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph, true);
                 GeometryNode.SetEntityData(cleanEntity, node);
                 CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                 node.Role = Role;
@@ -123,7 +123,7 @@ namespace RS3
             PlaneQueryNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new PlaneQueryNode(plane, UID, Name, label, cad_project.GeomGraph, resultMaterial);
+                node = new PlaneQueryNode(plane, UID, Name, label, cad_project.GeomGraph, resultMaterial, true);
                 GeometryNode.SetEntityData(cleanEntity, node);
                 CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                 node.Role = Role;
@@ -153,7 +153,7 @@ namespace RS3
             PolylineQueryNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new PolylineQueryNode(UID, Name, verts, sampleGenerationLocation, numSamples, cad_project.GeomGraph, resultMaterial, parameters: polylineParams);
+                node = new PolylineQueryNode(UID, Name, verts, sampleGenerationLocation, numSamples, cad_project.GeomGraph, resultMaterial, true, polylineParams);
                 GeometryNode.SetEntityData(cleanEntity, node);
                 CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                 node.Role = Role;
@@ -254,7 +254,7 @@ namespace RS3
                 int linerLayerIndex = this._shCurrentNodeObject.ReadInt32();
                 project.LongActionHandler.ExecOnGUI(() =>
                 {
-                    node = new EmbeddedLineQueryGeometryNode(UID, Name, cad_project.GeomGraph, verts, sampleGenerationLocation, numSamples, linerLayerIndex, (Results.Material)resultMaterial);
+                    node = new EmbeddedLineQueryGeometryNode(UID, Name, cad_project.GeomGraph, verts, sampleGenerationLocation, numSamples, linerLayerIndex, (Results.Material)resultMaterial, true);
                     GeometryNode.SetEntityData(cleanEntity, node);
                     CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                     node.Role = Role;
@@ -305,7 +305,7 @@ namespace RS3
 
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new EmbeddedMultisurfaceLineQueryNode(UID, Name, rs3_project.RS3ModelGraph, verts, sampleGenerationLocation, numSamples, linerLayerIndex, propertyDataID, (Results.Material)resultMaterial);
+                node = new EmbeddedMultisurfaceLineQueryNode(UID, Name, rs3_project.RS3ModelGraph, verts, sampleGenerationLocation, numSamples, linerLayerIndex, propertyDataID, (Results.Material)resultMaterial, true);
                 GeometryNode.SetEntityData(cleanEntity, node);
                 CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                 node.Role = Role;
@@ -342,7 +342,7 @@ namespace RS3
             FluidFlowQueryNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new FluidFlowQueryNode(UID, Name, verts, sampleGenerationLocation, numSamples, integrationMethod, useCustomStepSize, customStepSize, label, rs3_project.RS3ModelGraph);
+                node = new FluidFlowQueryNode(UID, Name, verts, sampleGenerationLocation, numSamples, integrationMethod, useCustomStepSize, customStepSize, label, rs3_project.RS3ModelGraph, true);
                 GeometryNode.SetEntityData(cleanEntity, node);
                 CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                 node.Role = Role;
@@ -375,7 +375,7 @@ namespace RS3
             StressRibbonQueryNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new StressRibbonQueryNode(UID, Name, verts, sampleGenerationLocation, numSamples, integrationMethod, useCustomStepSize, customStepSize, label, rs3_project.RS3ModelGraph);
+                node = new StressRibbonQueryNode(UID, Name, verts, sampleGenerationLocation, numSamples, integrationMethod, useCustomStepSize, customStepSize, label, rs3_project.RS3ModelGraph, true);
                 GeometryNode.SetEntityData(cleanEntity, node);
                 CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
                 node.Role = Role;
@@ -412,7 +412,7 @@ namespace RS3
                 {
                     cleanEntity = ((Solid)cleanEntity).ConvertToMesh();
                 }
-                node = new DisplacementGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph);
+                node = new DisplacementGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, true);
             });
 
             // Uses the possibly converted entity, since the lambda reassigned the captured
@@ -447,7 +447,7 @@ namespace RS3
                 {
                     cleanEntity = ((Solid)cleanEntity).ConvertToMesh();
                 }
-                node = new GWBCGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph);
+                node = new GWBCGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, true);
             });
 
             GeometryNode.SetEntityData(cleanEntity, node);
@@ -477,7 +477,7 @@ namespace RS3
             {
                 // Unlike the displacement and groundwater loaders, the solid is not converted to a
                 // mesh here.
-                node = new DynamicBCGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph);
+                node = new DynamicBCGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, true);
             });
 
             GeometryNode.SetEntityData(cleanEntity, node);
@@ -512,7 +512,7 @@ namespace RS3
                 // The first entry of propertyData is used as the initial wick drain properties;
                 // the cast gives null if that entry is another type, and an empty propertyData
                 // throws.
-                node = new WickDrainGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, parentWickNode: null, propertyData.ElementAt(0) as WickDrainAppProperties);
+                node = new WickDrainGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, null, propertyData.ElementAt(0) as WickDrainAppProperties, true);
             });
 
             GeometryNode.SetEntityData(cleanEntity, node);
@@ -557,7 +557,7 @@ namespace RS3
             LinerGeometryNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
             {
-                node = new LinerGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, fliporientation, autorm);
+                node = new LinerGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, fliporientation, autorm, true);
             });
 
             GeometryNode.SetEntityData(cleanEntity, node); //Usually done in node creation, but add in multisurface compatibility requiring a pre-constructed entity

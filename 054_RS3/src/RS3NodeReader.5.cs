@@ -57,7 +57,7 @@ namespace RS3
             // Nodes are created on the interface thread. The lambda assigns into the captured
             // local, so the node is used only after ExecOnGUI returns.
             project.LongActionHandler.ExecOnGUI(() =>
-                node = new BoltGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, null, startLocations, endLocations, boltToFace, loading_from_file: true));
+                node = new BoltGeometryNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, null, startLocations, endLocations, boltToFace, true));
 
             // The entity is linked back to its node before properties are applied.
             GeometryNode.SetEntityData(cleanEntity, node);
@@ -293,7 +293,7 @@ namespace RS3
 
             WP_LoadNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
-                node = new WP_LoadNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, loading_from_file: true));
+                node = new WP_LoadNode(UID, Name, origEntity, cleanEntity, appliedOn, subEntitiesIdx, label, cad_project.GeomGraph, true));
 
             GeometryNode.SetEntityData(cleanEntity, node);
             node.Role = Role;
@@ -337,11 +337,11 @@ namespace RS3
                 elementsize = _shCurrentNodeObject.ReadDouble();
                 project.LongActionHandler.ExecOnGUI(() =>
                 {
-                    settings = new MeshRefinementSettings(elementSize: elementsize,
-                                                          raio: 2.0,
-                                                          distributionType: 0,
-                                                          indicatorValue: -1,
-                                                          indicatorType: 0);
+                    settings = new MeshRefinementSettings(elementsize,
+                                                          2.0,
+                                                          0,
+                                                          -1,
+                                                          0);
                     cad_project.AddPropertyData(settings);
                     this.propertyData.Add(settings);
                 });
@@ -407,7 +407,7 @@ namespace RS3
             AnisotropicSurfaceByLocationNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
                 node = new AnisotropicSurfaceByLocationNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph,
-                                                           loading_from_file: true));
+                                                           true));
             GeometryNode.SetEntityData(cleanEntity, node);
             // The external-divided flag is restored on the node after it is built, not passed to
             // the constructor.
@@ -439,7 +439,7 @@ namespace RS3
 
             AnisotropicSurfaceGeometryNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
-                node = new AnisotropicSurfaceGeometryNode(UID, Name, origEntity, cleanEntity, label, null, cad_project.GeomGraph, loading_from_file: true));
+                node = new AnisotropicSurfaceGeometryNode(UID, Name, origEntity, cleanEntity, label, null, cad_project.GeomGraph, true));
             GeometryNode.SetEntityData(cleanEntity, node);
             CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
             node.Role = Role;
@@ -470,7 +470,7 @@ namespace RS3
 
             JointSurfaceGeometryNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
-                node = new JointSurfaceGeometryNode(UID, Name, Role, origEntity, cleanEntity, cad_project.GeomGraph, loading_from_file: true));
+                node = new JointSurfaceGeometryNode(UID, Name, Role, origEntity, cleanEntity, cad_project.GeomGraph, true));
             GeometryNode.SetEntityData(cleanEntity, node);
             CAD3DGraph.SetIsExternalDivided(node, isExternalDivided);
             node.Role = Role;
@@ -495,10 +495,10 @@ namespace RS3
             base.LoadCommonNodeData(out UID, out Name, out Role, out parents, out children);
 
             JointSurfaceOperationNode node = null;
-            // The joint surface operation is restored with no seed, logs, data or stats. Only its
+            // The joint surface operation is restored with no surfaces, property or stages. Only its
             // identity and graph link come from the file.
-            project.LongActionHandler.ExecOnGUI(() => node = new JointSurfaceOperationNode(UID, Name, seed: null,
-                                                              html_log: null, data: null, html_stats: null, g: cad_project.GeomGraph));
+            project.LongActionHandler.ExecOnGUI(() => node = new JointSurfaceOperationNode(UID, Name, null,
+                                                              null, null, null, cad_project.GeomGraph));
             if (Role == CAD3DGraph.CONSTRUCTION_ROLE)
                 Role = CAD3DGraph.OPERATION_ROLE;
             node.Role = Role;

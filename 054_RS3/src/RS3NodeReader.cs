@@ -9,7 +9,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA.StageFactors;
 using Tooler;
-using Tooler.Geometry;
 using System.Reflection;
 using System.Windows.Media.Effects;
 using System.Windows.Media;
@@ -564,7 +563,7 @@ namespace RS3
             Slide3DResultNode n = null;
             this.project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                n = new Slide3DResultNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph, selected: false, madeByUser: true);
+                n = new Slide3DResultNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph, false, true);
 
                 GeometryNode.SetEntityData(cleanEntity, n);
                 n.Role = Role;
@@ -608,7 +607,7 @@ namespace RS3
             SSRGeomNode n = null;
             this.project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                n = new SSRGeomNode(UID, Name, origEntity, cleanEntity, null, cad_project.GeomGraph);
+                n = new SSRGeomNode(UID, Name, origEntity, cleanEntity, null, cad_project.GeomGraph, true, null);
                 GeometryNode.SetEntityData(cleanEntity, n);
                 CAD3DGraph.SetIsExternalDivided(n, isExtDivided);
                 n.Role = Role;
@@ -657,7 +656,7 @@ namespace RS3
             SSRExcludeGeomNode n = null;
             this.project.LongActionHandler.ExecOnGUI(new Action(() =>
             {
-                n = new SSRExcludeGeomNode(UID, Name, origEntity, cleanEntity, null, cad_project.GeomGraph);
+                n = new SSRExcludeGeomNode(UID, Name, origEntity, cleanEntity, null, cad_project.GeomGraph, true, null);
                 GeometryNode.SetEntityData(cleanEntity, n);
                 CAD3DGraph.SetIsExternalDivided(n, isExtDivided);
                 n.Role = Role;

@@ -1,4 +1,3 @@
-using CADModel;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LORRAVIA;
@@ -634,7 +633,7 @@ namespace RS3
             CreateCommonGeometryNodeData(n);
             LORRAVIA.EyeshotBinWriter eWriter = new LORRAVIA.EyeshotBinWriter(_shDoc, _shCurrentNodeObject, project);
 
-            LORRAVIA.RFCEntityFactoryWriter.CreateXElementForPlane(n.Plane, _shCurrentNodeObject);
+            LORRAVIA.LORRAVIAEntityFactoryWriter.CreateXElementForPlane(n.Plane, _shCurrentNodeObject);
 
             _shCurrentNodeObject.Write(n.ResultsMaterial);
         }
@@ -642,7 +641,7 @@ namespace RS3
         void CreatePolylineQueryNode(LORRAVIA.PolylineQueryNode n)
         {
             CreateCommonGeometryNodeData(n);
-            LORRAVIA.RFCEntityFactoryWriter.CreateXElementForVertices(n.Outline, _shCurrentNodeObject);
+            LORRAVIA.LORRAVIAEntityFactoryWriter.CreateXElementForVertices(n.Outline, _shCurrentNodeObject);
 
             _shCurrentNodeObject.Write(n.ResultsMaterial);
 
@@ -656,7 +655,7 @@ namespace RS3
         void CreateEmbeddedLineQueryOperationNode(EmbeddedLineQueryOperationNode n)
         {
             CreateCommonNodeData(n);
-            LORRAVIA.RFCEntityFactoryWriter.CreateXElementForVertices(n.Vertices, _shCurrentNodeObject);
+            LORRAVIA.LORRAVIAEntityFactoryWriter.CreateXElementForVertices(n.Vertices, _shCurrentNodeObject);
             _shCurrentNodeObject.WriteEnum(n.SampleGenerationLocation);
             _shCurrentNodeObject.Write(n.NumSamples);
         }

@@ -17,17 +17,13 @@ using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 
 using LORRAVIA;
-using LORRAVIA.SolidData;
 using LORRAVIA.StageFactors;
 using CM2Interop;
-using RS3_StressTransformRS2_Interop_x64;
 using BlockModel;
 
 using Tooler;
 using TunnelDesigner;
 using DFN3DModel;
-using LORRAVIA.LocalEvaluation;
-using static LORRAVIA.Grid3D.GridUtil;
 using System.Runtime.CompilerServices;
 
 namespace RS3
@@ -1333,46 +1329,46 @@ namespace RS3
 
                 return show_prop;
             });
-            base.InitPropDataLib(base.PropertyLibrary, ref _materialsViewSource, ref view, filter, true);
+            base.InitPropDataLib(base.PropertyLibrary, out _materialsViewSource, out view, filter, true);
             MaterialsLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _linerViewSource, ref view, typeof(LinerLayerData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _linerViewSource, out view, typeof(LinerLayerData), true);
             LinerLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _liningViewSource, ref view, typeof(LiningData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _liningViewSource, out view, typeof(LiningData), true);
             LiningLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _interfaceViewSource, ref view, typeof(InterfaceData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _interfaceViewSource, out view, typeof(InterfaceData), true);
             InterfaceLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _boltPropsViewSource, ref view, typeof(RS3BoltData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _boltPropsViewSource, out view, typeof(RS3BoltData), true);
             BoltPropsLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _beamPropsViewSource, ref view, typeof(BeamData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _beamPropsViewSource, out view, typeof(BeamData), true);
             BeamPropsLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _pfpPropsViewSource, ref view, typeof(PFPData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _pfpPropsViewSource, out view, typeof(PFPData), true);
             PFPPropsLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _displacementViewSource, ref view, typeof(DisplacementData), false);
+            base.InitPropDataLib(base.PropertyLibrary, out _displacementViewSource, out view, typeof(DisplacementData), false);
             DisplacementLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _waterSurfaceByLocationPropsViewSource, ref view, typeof(WaterSurfaceByLocationData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _waterSurfaceByLocationPropsViewSource, out view, typeof(WaterSurfaceByLocationData), true);
             WaterByLocationPropsLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _anisotropicSurfaceByLocationPropsViewSource, ref view, typeof(AnisotropicSurfaceByLocationData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _anisotropicSurfaceByLocationPropsViewSource, out view, typeof(AnisotropicSurfaceByLocationData), true);
             AnisotropicSurfaceByLocationPropsLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _pwpPointSetPropsViewSource, ref view, typeof(PWPPointSetData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _pwpPointSetPropsViewSource, out view, typeof(PWPPointSetData), true);
             PWPPointSetPropsLibrary = view;
             Predicate<object> load_filter = new Predicate<object>(p =>
             {
                 // This view holds only ponded water loads.
                 return p is RS3LoadConditions && ((RS3LoadConditions)p).LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER;
             });
-            base.InitPropDataLib(base.PropertyLibrary, ref _waterInterpolationLoadPropsViewSource, ref view, load_filter, false);
+            base.InitPropDataLib(base.PropertyLibrary, out _waterInterpolationLoadPropsViewSource, out view, load_filter, false);
             WaterInterpolationLoadPropsLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _boreholePropsViewSource, ref view, typeof(BoreholeData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _boreholePropsViewSource, out view, typeof(BoreholeData), true);
             BoreholePropsLibrary = view;            
-            base.InitPropDataLib(base.PropertyLibrary, ref _gwbcViewSource, ref view, typeof(GWBCData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _gwbcViewSource, out view, typeof(GWBCData), true);
             GWBCLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _linerBCViewSource, ref view, typeof(LinerBCData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _linerBCViewSource, out view, typeof(LinerBCData), true);
             LinerBCLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _dynamicbcViewSource, ref view, typeof(DynamicBCData), false);
+            base.InitPropDataLib(base.PropertyLibrary, out _dynamicbcViewSource, out view, typeof(DynamicBCData), false);
             DynamicBCLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _dynamicLoadViewSource, ref view, typeof(DynamicLoadData), false);
+            base.InitPropDataLib(base.PropertyLibrary, out _dynamicLoadViewSource, out view, typeof(DynamicLoadData), false);
             DynamicLoadLibrary = view;
-            base.InitPropDataLib(base.PropertyLibrary, ref _sectionDataViewSource, ref view, typeof(SectionData), true);
+            base.InitPropDataLib(base.PropertyLibrary, out _sectionDataViewSource, out view, typeof(SectionData), true);
             SectionDataLibrary = view;
 
             
@@ -1851,7 +1847,7 @@ namespace RS3
         /// </summary>
         public void OnGWSettingMethodChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
-            if (args.Properties.ContainsKey(Helper.NameOf<GroundwaterSettings>(x => x.Method)))
+            if (args.Properties.ContainsKey(nameof(GroundwaterSettings.Method)))
             {
                 this.RaisePropertyChanged("isTimeOn");
             }
@@ -1862,7 +1858,7 @@ namespace RS3
         /// </summary>
         public void OnDynamicSettingEnabledChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
-            if (args.Properties.ContainsKey(Helper.NameOf<DynamicProperties>(x => x.is_dynamic_on)))
+            if (args.Properties.ContainsKey(nameof(DynamicProperties.is_dynamic_on)))
             {
                 this.RaisePropertyChanged("isTimeOn");
             }
@@ -2196,7 +2192,7 @@ namespace RS3
             var externalNodes = (this as RS3Project).RS3ModelGraph?.getExternalVolumeLeaves()?.Where(gn => !CAD3DGraph.CONSTRUCTION_ROLE.Equals((gn as CAD3DNode)?.Role));
             LORRAVIA.ExternalValidation.Error e = default;
             int badNode = default;
-            if(LORRAVIA.ExternalValidation.Check(externalNodes, ref e, ref badNode))
+            if(LORRAVIA.ExternalValidation.Check(externalNodes, out e, out badNode))
             {
                 return true;
             }

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using LORRAVIA;
 using System.Linq;
 using System.Xml.Linq;
-using RFCCore;
 using RFCCollections;
 using RS2InterOp;
 using Tooler;
 using CM2Interop;
 using Point = System.Drawing.Point;
-using RS2 = LORRAVIA.RS2;
 
 namespace RS3
 {

@@ -106,7 +106,7 @@ namespace RS3
         /// True for plastic, False for elastic
         /// </summary>
         [DisplayProperty("Material Type", "IsPlastic")]
-        [ComboProperty(typeof(eMaterialType))]
+        [ComboProperty(typeof(eIsPlasticMaterial))]
         [ResettingProperty]
         public virtual bool IsPlastic
         {

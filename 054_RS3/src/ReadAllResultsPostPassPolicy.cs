@@ -1,7 +1,6 @@
 using LORRAVIA;
 using System;
 using System.Collections.Generic;
-using TunnelDesignerModel;
 
 namespace RS3
 {

@@ -4,8 +4,6 @@ using devDept.Geometry;
 using EyeshotExtensions;
 using Serilog;
 
-using static Tooler.LogExtension;
-using static Tooler.LogLocation;
 
 namespace RS3
 {

@@ -187,7 +187,7 @@ namespace RS3
                             // - 1.
                             if (nodePair.Value == null)
                             {
-                                thisValue = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodePair.Key - 1, (ulong)dataType);
+                                thisValue = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodePair.Key - 1, (ulong)dataType, null, null);
                             }
                             else
                             {
@@ -196,7 +196,7 @@ namespace RS3
                             double otherValue;
                             if (otherDisp == null)
                             {
-                                otherValue = otherSet.OtherMaterialResults.Solids.getNodalValue((ulong)nodePair.Key - 1, (ulong)dataType);
+                                otherValue = otherSet.OtherMaterialResults.Solids.getNodalValue((ulong)nodePair.Key - 1, (ulong)dataType, null, null);
                             }
                             else
                             {
@@ -1198,7 +1198,7 @@ namespace RS3
                     double value = double.MaxValue;
                     if (nodePair.Value == null)
                     {
-                        value = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodePair.Key - 1, (ulong)solidNodeDataType);
+                        value = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodePair.Key - 1, (ulong)solidNodeDataType, null, null);
                     }
                     else
                     {
@@ -1292,11 +1292,11 @@ namespace RS3
                 {
                     disp = new Vector3D();
                     ResultsSolidsMetaData.SOLID_DATA_TYPES xNodeDataType = ResultsBeamsForepolesPilesMetaData.getSolidNodeDataType(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_DISPLACEMENT_X);
-                    disp.X = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)xNodeDataType);
+                    disp.X = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)xNodeDataType, null, null);
                     ResultsSolidsMetaData.SOLID_DATA_TYPES yNodeDataType = ResultsBeamsForepolesPilesMetaData.getSolidNodeDataType(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_DISPLACEMENT_Y);
-                    disp.Y = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)yNodeDataType);
+                    disp.Y = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)yNodeDataType, null, null);
                     ResultsSolidsMetaData.SOLID_DATA_TYPES zNodeDataType = ResultsBeamsForepolesPilesMetaData.getSolidNodeDataType(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.BEAM_DISPLACEMENT_Z);
-                    disp.Z = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)zNodeDataType);
+                    disp.Z = this.OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)zNodeDataType, null, null);
                 }
             }
             return disp;

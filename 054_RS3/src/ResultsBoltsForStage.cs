@@ -120,7 +120,7 @@ namespace RS3
 								// the same node, using the zero-based index nodeID - 1.
 								if (nodeIDandDisplacement.Value == (Vector3D)null)
 								{
-									thisDisplacement = OtherMaterialResults.Solids.getNodalValue((ulong)nodeIDandDisplacement.Key - 1, (ulong)soildNodeDataType);
+									thisDisplacement = OtherMaterialResults.Solids.getNodalValue((ulong)nodeIDandDisplacement.Key - 1, (ulong)soildNodeDataType, null, null);
 								}
 								else
 								{
@@ -129,7 +129,7 @@ namespace RS3
 								double otherSetDisplacement;
 								if (otherNodeDisplacement == (Vector3D)null)
 								{
-									otherSetDisplacement = otherSet.OtherMaterialResults.Solids.getNodalValue((ulong)nodeIDandDisplacement.Key - 1, (ulong)soildNodeDataType);
+									otherSetDisplacement = otherSet.OtherMaterialResults.Solids.getNodalValue((ulong)nodeIDandDisplacement.Key - 1, (ulong)soildNodeDataType, null, null);
 								}
 								else
 								{
@@ -1120,7 +1120,7 @@ namespace RS3
 					double displacement = double.MaxValue;
 					if (nodeIDandDisplacement.Value == (Vector3D)null)
 					{
-						displacement = OtherMaterialResults.Solids.getNodalValue((ulong)nodeIDandDisplacement.Key - 1, (ulong)solidNodeDataType);
+						displacement = OtherMaterialResults.Solids.getNodalValue((ulong)nodeIDandDisplacement.Key - 1, (ulong)solidNodeDataType, null, null);
 					}
 					else
 					{
@@ -1216,7 +1216,7 @@ namespace RS3
 						if (null == displacement)
 						{
 							var soildNodeDataType = ResultsBoltsMetaData.getSolidNodeDataType(realDataType);
-							res = OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)soildNodeDataType);
+							res = OtherMaterialResults.Solids.getNodalValue((ulong)nodeID - 1, (ulong)soildNodeDataType, null, null);
 						}
 						else
 						{

@@ -4,13 +4,11 @@ using System.Linq;
 
 
 using LORRAVIA;
-using Dallatix.Tooler;
+using Tooler;
 using System.Collections.ObjectModel;
 using devDept.Geometry;
 using Dallatix;
-using Results;
-using BlockModelSerializer;
-using RFCCache;
+using static RS3.Results;
 using static RS3.ResultsBoltsMetaData;
 
 namespace RS3
@@ -2189,7 +2187,7 @@ namespace RS3
         {
             // The file name is the results folder, then the bolt prefix, "-", the stage/SRF text
             // and ".rs3results". Only the prefix differs from the interface file name below.
-            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)ResultsManager.RESULTS_FILE_TYPES.BOLT] + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource) + ".rs3results";
+            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.BOLTS] + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource) + ".rs3results";
         }
 
         /// <summary>
@@ -2197,7 +2195,7 @@ namespace RS3
         /// </summary>
         public static string getResultsBoltInterfacesFilename(string baseFilename, Stage stage, SRFValue srf, IStagedProject stageSource, IReadOnlyDictionary<SRFValue, int> srfSource)
         {
-            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)ResultsManager.RESULTS_FILE_TYPES.BOLT_INTERFACE] + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource) + ".rs3results";
+            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.BOLTINTERFACES] + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource) + ".rs3results";
         }
     }
 

@@ -5,7 +5,6 @@ using System.Linq;
 
 using LORRAVIA;
 
-using CM = RFCCore.CoreModel;
 
 namespace RS3
 {
@@ -88,7 +87,7 @@ namespace RS3
                                 // loading includes body forces, either alone or together with the
                                 // field stress. With field-stress-only loading, v stays at the
                                 // marker.
-                                if (material.InitialConditions.InitialElementLoading == CM.InitialElementLoading.BODY_FORCE_ONLY || material.InitialConditions.InitialElementLoading == CM.InitialElementLoading.BOTH_FIELD_AND_BODY)
+                                if (material.InitialConditions.InitialElementLoading == InitialElementLoading.BODY_FORCE_ONLY || material.InitialConditions.InitialElementLoading == InitialElementLoading.BOTH_FIELD_AND_BODY)
                                 {
                                     // UnitWeightToUse takes no stage, so the same unit weight is
                                     // reported at every stage.
@@ -232,10 +231,10 @@ namespace RS3
                                 }
                                 break;
                             case Results.UserDataSolidVars.MV:
-                                // MV is reported only for fully transient groundwater in a
-                                // finite-element analysis. Steady-state transient groundwater or
+                                // MV is reported only for fully transient groundwater in an
+                                // uncoupled analysis. Steady-state transient groundwater or
                                 // any other analysis method returns the marker.
-                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED)
                                 {
                                     HydraulicData psm = material.Hydraulic;
 
@@ -245,9 +244,9 @@ namespace RS3
                                 break;
                             case Results.UserDataSolidVars.WC_SAT:
                                 // The saturated water content has the same fully-transient
-                                // finite-element requirement as MV, and additionally needs a
+                                // uncoupled requirement as MV, and additionally needs a
                                 // non-custom hydraulic model.
-                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement && !material.Hydraulic.Model.IsCustom)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED && !material.Hydraulic.Model.IsCustom)
                                 {
                                     v = material.Hydraulic.WCSatAtStage(this.CurrentStage);
                                 }
@@ -255,7 +254,7 @@ namespace RS3
                             case Results.UserDataSolidVars.WC_RES:
                                 // The residual water content follows exactly the same three
                                 // conditions as WC_SAT.
-                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == LORRAVIA.Analysis.FiniteElement && !material.Hydraulic.Model.IsCustom)
+                                if (Cache.Project.GWSetting.Method == GWMethod.GW_TRANSIENT && Cache.Project.AnalysisSetting.Method == AnalysisSettings.AnalysisMethod.UNCOUPLED && !material.Hydraulic.Model.IsCustom)
                                 {
                                     v = material.Hydraulic.WCResAtStage(this.CurrentStage);
                                 }
@@ -799,7 +798,7 @@ namespace RS3
                                     // method is steady-state FEA and the material's phreatic type
                                     // is piezometric heads, and also for a jointed strength.
                                     // Either condition leaves the marker.
-                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE && material.Hydraulic.Phreatic.Type == CM.GroundwaterType.PIEZO_HEADS) || strength.IsJointed))
+                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE && material.Hydraulic.Phreatic.Type == PhreaticCondition.WaterType.WATER_SURFACE) || strength.IsJointed))
                                     {
                                         // When it is reported, the value is taken at CurrentStage.
                                         v = strength.UnsaturatedShearStrengthPhiBAtStage(this.CurrentStage);
@@ -812,7 +811,7 @@ namespace RS3
                                 if (material.StrengthType == MaterialStrengthType.MOHR_COULOMB)
                                 {
                                     MohrCoulombStrength strength = (material.Strength as MohrCoulombStrength);
-                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE && material.Hydraulic.Phreatic.Type == CM.GroundwaterType.PIEZO_HEADS) || strength.IsJointed))
+                                    if (!((Cache.Project.GWSetting.Method == LORRAVIA.GWMethod.GW_STEADYSTATE && material.Hydraulic.Phreatic.Type == PhreaticCondition.WaterType.WATER_SURFACE) || strength.IsJointed))
                                     {
                                         v = strength.UnsaturatedShearStrengthAirEntryAtStage(this.CurrentStage);
                                     }
@@ -2023,27 +2022,27 @@ namespace RS3
                                 }
                                 break;
                             // The constant-volume friction angle is an input only when each
-                            // model's dilation option is CONSTANT_VOLUME.
+                            // model's dilation option combines it with the dilation angle.
                             case Results.UserDataSolidVars.CONST_VOL_FRIC_ANGLE:
                                 switch (material.StrengthType)
                                 {
                                     case MaterialStrengthType.CH_SOIL:
                                         var chStrength = material.Strength as CHSoilStrength;
-                                        if (chStrength.DilationOption == CHSoilStrength.CHSoilDilationOption.CONSTANT_VOLUME)
+                                        if (chStrength.DilationOption == eDilationOption.COMBINE_WITH_VOLUME_FRICTION_ANGLE)
                                         {
                                             v = chStrength.ConstantVolumeFrictionAngle;
                                         }
                                         break;
                                     case MaterialStrengthType.CY_SOIL:
                                         var cyStrength = material.Strength as CYSoilStrength;
-                                        if (cyStrength.DilationOption == CYSoilStrength.CYSoilDilationOption.CONSTANT_VOLUME)
+                                        if (cyStrength.DilationOption == eDilationOption.COMBINE_WITH_VOLUME_FRICTION_ANGLE)
                                         {
                                             v = cyStrength.ConstantVolumeFrictionAngle;
                                         }
                                         break;
                                     case MaterialStrengthType.DOUBLE_YIELD:
                                         var dyStrength = material.Strength as DoubleYieldStrength;
-                                        if (dyStrength.DilationOption == DoubleYieldStrength.DoubleYieldDilationOption.CONSTANT_VOLUME)
+                                        if (dyStrength.DilationOption == eDilationOption.COMBINE_WITH_VOLUME_FRICTION_ANGLE)
                                         {
                                             v = dyStrength.ConstantVolumeFrictionAngle;
                                         }
@@ -4345,7 +4344,7 @@ namespace RS3
                 // pointIndex is passed on unchanged, so the ulong.MaxValue centre marker reaches
                 // the results reader too. The centroid computed at the top is not used on this
                 // path. The enum value is cast to ulong to match the reader's index parameter.
-                v = Solids.getDataValue(elementID, pointIndex, (ulong)type, material, extraElastic);
+                v = Solids.getDataValue(elementID, pointIndex, (ulong)type, material, extraElastic, null, null);
             }
             // The result is either a value read or derived above, or the double.MaxValue marker
             // left by any branch that did not apply.

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using static LORRAVIA.RFCGeometryCalc;
 
 namespace RS3
 {

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using LORRAVIA;
-using Results;
+using static RS3.Results;
 using System.Linq;
 using System.Collections;
 using devDept.Geometry;
 using System.IO;
 using System.IO.Compression;
-using Dallatix.Collections;
 
 namespace RS3
 {
@@ -1156,7 +1155,7 @@ namespace RS3
         {
             // The name is built as the results folder, the liner-results prefix, a dash, the stage
             // or SRF text, then ".rs3results".
-            string ret = Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)DATA_SOURCE_ENUM.LINER_RESULTS_DATA];
+            string ret = Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.PLATES];
             ret += "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource);
             ret += ".rs3results";
 

@@ -1666,12 +1666,12 @@ namespace RS3
         /// what keeps the files of different stages apart.
         /// </summary>
         public static string getResultsSolidsFilename(string baseFilename, LORRAVIA.Stage stage, LORRAVIA.SRFValue srf, LORRAVIA.IStagedProject stageSource, IReadOnlyDictionary<LORRAVIA.SRFValue, int> srfSource) {
-            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)RESULTS_FILE_TYPES.SOLIDS]
+            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.SOLIDS]
                    + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource)
                    + ".rs3results";
         }
         public static string getResultsGroundwaterFilename(string baseFilename, LORRAVIA.Stage stage, LORRAVIA.SRFValue srf, LORRAVIA.IStagedProject stageSource, IReadOnlyDictionary<LORRAVIA.SRFValue, int> srfSource) {
-            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)RESULTS_FILE_TYPES.GROUNDWATER]
+            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.GW]
             + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource)
             + ".rs3results";
         }
@@ -1680,12 +1680,12 @@ namespace RS3
         /// for dynamic results.
         /// </summary>
         public static string getResultsTimeQueryFilename(string baseFilename, int stage_id) {
-            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)RESULTS_FILE_TYPES.TIME_QUERY]
+            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.DYNAMIC]
                 + "_" + stage_id.ToString() 
                 + ".rs3_dynamic_results";
         }
         public static string getResultsInterfacesFilename(string baseFilename, LORRAVIA.Stage stage, LORRAVIA.SRFValue srf, LORRAVIA.IStagedProject stageSource, IReadOnlyDictionary<LORRAVIA.SRFValue, int> srfSource) {
-            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)RESULTS_FILE_TYPES.INTERFACES] + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource)
+            return Results.getResultsFolderName(baseFilename) + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.INTERFACE] + "-" + Results.getResultsFilenameStageText(stage, srf, stageSource, srfSource)
             + ".rs3results";
         }
 
@@ -1695,12 +1695,12 @@ namespace RS3
         /// </summary>
         public static string getInterstageSolidRangesFilename(string baseFilename) {
             return Results.getResultsFolderName(baseFilename)
-                        + Results.RESULTS_FILE_PREFIXES[(int)RESULTS_FILE_TYPES.INTERSTAGE_SOLID_RANGES] + ".rs3results";
+                        + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.SOLIDS_ALL] + ".rs3results";
         }
            
         public static string getInterstageGroundwaterRangesFilename(string baseFilename) {
             return Results.getResultsFolderName(baseFilename)
-                        + Results.RESULTS_FILE_PREFIXES[(int)RESULTS_FILE_TYPES.INTERSTAGE_GW_RANGES] + ".rs3results";
+                        + Results.RESULTS_FILE_PREFIXES[(int)Results.FileTypes.GW_ALL] + ".rs3results";
         }
 
     }

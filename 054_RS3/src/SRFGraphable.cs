@@ -168,7 +168,7 @@ namespace RS3
 
         public GraphableDataValue getGraphableSampleValue(int sampleIndex)
         {
-            return new GraphableDataValue(FormatSource, SampleValues[sampleIndex].Y);
+            return new GraphableDataValue(FormatSource, SampleValues[sampleIndex].Y, GraphableDataValue.NON_STRING);
         }
 
         public int getGraphableTotalNumSamples()
@@ -192,7 +192,7 @@ namespace RS3
         public SSRGraphableSampleIdentifier(INumberFormatSource numberFormatSource, Units units, double maxTotalDisp, bool converged)
         {
             this.Units = units;
-            DataValue = new GraphableDataValue(numberFormatSource, maxTotalDisp);
+            DataValue = new GraphableDataValue(numberFormatSource, maxTotalDisp, GraphableDataValue.NON_STRING);
             Converged = converged;
         }
 

@@ -4,7 +4,6 @@ using LORRAVIA;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using static LORRAVIA.RFCEnums;
 
 #endregion
 

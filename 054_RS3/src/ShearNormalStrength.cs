@@ -2,7 +2,6 @@ using LORRAVIA;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static LORRAVIA.RFCEnums;
 
 
 namespace RS3
@@ -22,9 +21,9 @@ namespace RS3
 
         public ShearNormalStrength(MaterialData m) : base(m)
         {
-            // Calls the parameterless restoreDefaults from the base class, not the Units overload
-            // below.
-            restoreDefaults();
+            // No function is selected at first; the unit-dependent defaults come from
+            // restoreDefaults(Units) below.
+            SelectedFunctionID = String.Empty;
         }
 
         #endregion

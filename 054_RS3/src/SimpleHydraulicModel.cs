@@ -1,10 +1,6 @@
 using System.ComponentModel;
 using Newtonsoft.Json;
 using LORRAVIA;
-using LORRAVIA.DF;
-using LORRAVIA.RS3;
-using LORRAVIA.RS3.UI.Diagnostics;
-using LORRAVIA.RS3.stages;
 namespace RS3
 {
     /// <summary>

@@ -8,6 +8,13 @@ namespace RS3
     /// </summary>
     public class SoftSoilStiffness : MaterialStiffness
     {
+        /// <summary>
+        /// This model keeps no separate unloading data, so there is nothing to copy.
+        /// </summary>
+        public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
+        {
+        }
+
         private double _poissonsRatio;
         private double _pLimit;
 

@@ -569,7 +569,7 @@ namespace RS3
         #region Cone Hardening
 
         [DisplayProperty("Cone Hardening Type", "ConeIsHardening")]
-        [ComboProperty(typeof(eConeHardeningType), "Tabular")]
+        [ComboProperty(typeof(eCapHardeningType), "Tabular")]
         [ResettingProperty]
         [SubDialogProperty]
         public bool ConeIsHardening

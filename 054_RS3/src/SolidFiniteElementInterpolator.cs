@@ -1,8 +1,6 @@
 using LORRAVIA;
 using devDept.Geometry;
 using LORRAVIA.StageFactors;
-using DataContainerManaged;
-using BlockModelSerializerManaged;
 
 namespace RS3
 {

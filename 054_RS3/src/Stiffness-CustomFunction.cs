@@ -199,7 +199,7 @@ namespace RS3
             this.UseUnloading = xStiffness.Item("UseUnloading", this.UseUnloading);
             // Missing items keep their current values, so older files without unloading data load
             // with the unloading defaults.
-            this.UnloadingStiffness = xStiffness.Item<StagedUnloadingStiffnessData.UnloadingStiffnessType>("UnloadingStiffness", this.UnloadingStiffness);
+            this.UnloadingStiffness = xStiffness.Item<UnloadingStiffnessType>("UnloadingStiffness", this.UnloadingStiffness);
 
             //Read CustomFunctionStiffness stuff here
             _functionSource = (FunctionType)xStiffness.Item("FunctionSource", (int)FunctionType.P);
@@ -457,7 +457,7 @@ namespace RS3
     /// <summary>
     /// One row of the tabular definition: q, Young's modulus and Poisson's ratio.
     /// </summary>
-    public class CustomFunctionDataPoint : IXMLConvertible, LORRAVIA.IO.CSV.IExportablePoint
+    public class CustomFunctionDataPoint : IXMLConvertible, LORRAVIA.IExportablePoint
     {
         [ImportExportProperty("q", "Q"), DisplayName("q")]
         public double Q { get; set; }

@@ -4,9 +4,9 @@ using System.Linq;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using EntityOperators;
+using EntityOperators.Map;
 using LORRAVIA;
 
-using RFCScripting = Dallatix.RFCScripting;
 using Dallatix.RTree;
 
 using RFCCollections;
@@ -522,7 +522,7 @@ namespace RS3
                 Point3[] pts = new Point3[3] { p0, p1, p2 };
                 var plane = new Plane(p0, p1, p2);
 
-                if (!Geometry.Utility.LinePlaneIntersection(node, node + negative_gravity, plane.Equation, out Point3 intersec_pt))
+                if (!devDept.Geometry.Utility.LinePlaneIntersection(node, node + negative_gravity, plane.Equation, out Point3 intersec_pt))
                 { continue; }
 
                 var line_vec = new Vector3(node, intersec_pt);

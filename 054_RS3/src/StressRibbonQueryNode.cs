@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static LORRAVIA.FlowLineQueryNode;
-using TunnelDesignerModel.VisitorPattern;
 
 namespace RS3
 {
@@ -72,7 +71,7 @@ namespace RS3
             InitialElementID = ElementID;
             // A degenerate bounding volume (diagonal below epsilon) would also give
             // getMaxIterations a count near zero, so such a trace is rejected up front.
-            if (BoundingVolume.BoxMin.DistanceTo(BoundingVolume.BoxMax) < Constants.epsilon)
+            if (BoundingVolume.BoxMin.DistanceTo(BoundingVolume.BoxMax) < NumericConstants.UTILITYEPSILONCLONE)
                 return false;
             return true;
         }
@@ -149,7 +148,7 @@ namespace RS3
             RS3LocalEvaluationContext simEvalCtxt = (RS3LocalEvaluationContext)evaluationContext;
             int eid = ElementID;
             RS3Project proj = RS3Graph.RS3Proj;
-            LORRAVIA.IMesh3D mesh = proj.GetFEMesh;
+            IMesh3D mesh = proj.GetFEMesh;
             ResultsForStage results = proj.CachedResults.getResultsForStageAndSRF(false, null, simEvalCtxt.StageAndSRF.Stage, simEvalCtxt.StageAndSRF.SRF, null);
             if (results != null)
             {

@@ -504,7 +504,7 @@ namespace RS3
             {
                 // Non-mesh-conforming beams, or beams whose edges cannot be found, get no
                 // elements, though connectivity is still rebuilt below.
-                if (bd.MeshConforming && this._m3D.GetEdgesAndNormalsOn(bmgn, ref fnIDS_list, ref faceNormalsList, false))
+                if (bd.MeshConforming && this._m3D.GetEdgesAndNormalsOn(bmgn, out fnIDS_list, out faceNormalsList, false))
                 {
                     BeamElement.BeamElementType et = BeamElement.BeamElementType.MESHCONFORMING;
                     for (int f = 0; f < fnIDS_list.Count; f++)

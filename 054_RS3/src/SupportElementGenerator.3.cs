@@ -7,7 +7,6 @@ using devDept.Geometry;
 using System.ComponentModel.Design.Serialization;
 using System.Runtime.ConstrainedExecution;
 
-using BeamGen = System.Func<int, int, RS3.SupportElementGenerator.TrussType, devDept.Geometry.Point2D, devDept.Geometry.Point2D, RS3.BeamElement>;
 using System.Runtime.CompilerServices;
 
 namespace RS3

@@ -478,7 +478,7 @@ namespace RS3
                 if (getGeometryNode(eID, out gn))
                 {
                     LORRAVIA.Stage tmp = null;
-                    if (duration.IsVolumeExcavatedInDuration(gn, this._staged_project, ref tmp))
+                    if (duration.IsVolumeExcavatedInDuration(gn, this._staged_project, out tmp))
                     {
                         // The earliest removal stage among excavated elements is kept, never later
                         // than the duration's own removal stage.

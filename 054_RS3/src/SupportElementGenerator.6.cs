@@ -303,6 +303,8 @@ namespace RS3
             return mesh;
         }
 
+        private Mesh _facet_m3D;
+
         private Mesh _facet_mesh
         {
             // The facet mesh is built lazily on first use and then cached. If construction returns

@@ -4,7 +4,6 @@ using System.Linq;
 using devDept.Geometry;
 using devDept.Graphics;
 using System.ComponentModel;
-using RclStringCounter = LORRAVIA.UniqueStringCounter; // alias for backwards compatibility (where fields were of this type when serialized)
 using LORRAVIA;
 using Dallatix.RTree;
 using Serilog;

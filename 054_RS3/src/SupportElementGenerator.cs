@@ -4,8 +4,6 @@ namespace RS3
     using System;
     using System.Linq;
     using System.Collections.Generic;
-    using LORRAVIA.Undoer.CompositeCommands;
-    using LORRAVIA.PropertiesOperation;
 
     /// <summary>
     /// Converts 3-d model into elements and nodes for finite element analysis using

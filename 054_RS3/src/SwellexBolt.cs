@@ -1,8 +1,4 @@
 using LORRAVIA;
-using LORRAVIA.Commands;
-using LORRAVIA.Commands.Command;
-using LORRAVIA.Extensions;
-using LORRAVIA.ViewModels;
 
 namespace RS3
 {
@@ -71,7 +67,7 @@ namespace RS3
 
         public override BoltType BoltType
         {
-            get { return BoltType.Swellex; }
+            get { return BoltType.SWELLEX_BOLT; }
         }
 
         #endregion Properties
@@ -142,7 +138,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Tensile Capacity", range: "[0,inf)", unitType: Unit.UnitType.FORCE, bindingName: nameof(TensileCapacity))]
+        [DisplayProperty("Tensile Capacity", "[0,inf)", Unit.UnitType.FORCE, nameof(TensileCapacity))]
         public double TensileCapacity
         {
             get { return _tensileCapacity; }
@@ -157,7 +153,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Tributary Area", range: "[0,inf)", unitType: Unit.UnitType.AREA, bindingName: nameof(TributaryArea))]
+        [DisplayProperty("Tributary Area", "[0,inf)", Unit.UnitType.AREA, nameof(TributaryArea))]
         public double TributaryArea
         {
             get { return _tributaryArea; }
@@ -172,7 +168,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Bolt Modulus, E", range: "[0,inf)", unitType: Unit.UnitType.PRESSURE, bindingName: nameof(BoltModulus))]
+        [DisplayProperty("Bolt Modulus, E", "[0,inf)", Unit.UnitType.PRESSURE, nameof(BoltModulus))]
         public double BoltModulus
         {
             get { return _boltModulus; }
@@ -187,7 +183,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Bond Strength", range: "[0,inf)", unitType: Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, bindingName: nameof(BondStrength))]
+        [DisplayProperty("Bond Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(BondStrength))]
         public double BondStrength
         {
             get { return _bondStrength; }
@@ -202,7 +198,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Bond Shear Stiffness", range: "[0,inf)", unitType: Unit.UnitType.PRESSURE, bindingName: nameof(BondShearStiffness))]
+        [DisplayProperty("Bond Shear Stiffness", "[0,inf)", Unit.UnitType.PRESSURE, nameof(BondShearStiffness))]
         public double BondShearStiffness
         {
             get { return _bondShearStiffness; }
@@ -217,7 +213,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Residual Tensile Capacity", range: "[0,inf)", unitType: Unit.UnitType.PRESSURE, bindingName: nameof(ResidualTensileCapacity))]
+        [DisplayProperty("Residual Tensile Capacity", "[0,inf)", Unit.UnitType.PRESSURE, nameof(ResidualTensileCapacity))]
         public double ResidualTensileCapacity
         {
             get { return _residualTensileCapacity; }
@@ -232,7 +228,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Is Joint Shear", bindingName: nameof(IsJointShear))]
+        [DisplayProperty("Is Joint Shear", nameof(IsJointShear))]
         public bool IsJointShear
         {
             get { return _isJointShear; }
@@ -247,7 +243,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Attached Face Plates", bindingName: nameof(IsAttachedFacePlates))]
+        [DisplayProperty("Attached Face Plates", nameof(IsAttachedFacePlates))]
         public bool IsAttachedFacePlates
         {
             get { return _isAttachedFacePlates; }
@@ -283,7 +279,7 @@ namespace RS3
         /// <summary>
         /// Force is always saved, loaded and converted, even while IsPullOutForce is false.
         /// </summary>
-        [DisplayProperty(displayName: "Pull Out Force", range: "[0,inf)", unitType: Unit.UnitType.FORCE, bindingName: nameof(Force))]
+        [DisplayProperty("Pull Out Force", "[0,inf)", Unit.UnitType.FORCE, nameof(Force))]
         public double Force
         {
             get { return _force; }
@@ -298,7 +294,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Pre-Tensioning Force", range: "[0,inf)", unitType: Unit.UnitType.FORCE, bindingName: nameof(PreTensioningForce))]
+        [DisplayProperty("Pre-Tensioning Force", "[0,inf)", Unit.UnitType.FORCE, nameof(PreTensioningForce))]
         public double PreTensioningForce
         {
             get { return _preTensioningForce; }
@@ -313,7 +309,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty(displayName: "Constant Force in Installation", bindingName: nameof(IsConstantForce))]
+        [DisplayProperty("Constant Force in Installation", nameof(IsConstantForce))]
         public bool IsConstantForce
         {
             get { return _isConstantForce; }

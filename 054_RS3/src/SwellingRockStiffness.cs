@@ -9,6 +9,13 @@ namespace RS3
     /// </summary>
     public class SwellingRockStiffness : MaterialStiffness
     {
+        /// <summary>
+        /// This model keeps no separate unloading data, so there is nothing to copy.
+        /// </summary>
+        public override void CopyLoadingToUnloading(MaterialStiffness fileStiff)
+        {
+        }
+
         private LORRAVIA.PlanarDirection _beddingPlaneDef;
         private double _elasticModTangential;
         private double _elasticModNormal;

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using CMI;
 using LORRAVIA;
 using RFCCollections;
-using RFCCollections.Strings;
-using RFCCore;
 #if VECTORIZATION_CHECK
 using System.Numerics;
 #else
-using RFCCollections.Arrays;
-using RFCCollections.Arrays.Double;
 #endif
 
 namespace RS3
@@ -50,7 +45,7 @@ namespace RS3
             }
         }
 
-        public override void from_query_settings(IO.MeshDataStoreForLoading settings)
+        public override void from_query_settings(LORRAVIA.IO.MeshDataStoreForLoading settings)
         {
             base.from_query_settings(settings);
             var shDoc = new SerialHierarchicalDocumentWithMetadata();

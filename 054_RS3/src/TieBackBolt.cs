@@ -46,7 +46,7 @@ namespace RS3
         #endregion //constructors
         public override BoltType BoltType
         {
-            get { return BoltType.TIE_BACK_BOLT; }
+            get { return BoltType.TIEBACK_BOLT; }
         }
 
         /// <summary>

@@ -164,12 +164,12 @@ namespace RS3
             // whatever unloading values were already present.
             if (xDoc.getVersionMetadata("RS3_FILE_VERSION") >= 3.0)
             {
-                UnloadingData.ShearModulus = xStiffness.Item<double>("UnShearModulus", UnloadingData.ShearModulus);
-                UnloadingData.E1E3 = xStiffness.Item<double>("UnE1E3", UnloadingData.E1E3);
-                UnloadingData.E2 = xStiffness.Item<double>("UnE2", UnloadingData.E2);
+                UnloadingData.ShearModulus = xStiffness.Item("UnShearModulus", UnloadingData.ShearModulus);
+                UnloadingData.E1E3 = xStiffness.Item("UnE1E3", UnloadingData.E1E3);
+                UnloadingData.E2 = xStiffness.Item("UnE2", UnloadingData.E2);
                 UnloadingData.E2Direction = xStiffness.Item("UnE2Direction", UnloadingData.E2Direction);
-                UnloadingData.V12 = xStiffness.Item<double>("UnV12", UnloadingData.V12);
-                UnloadingData.V13 = xStiffness.Item<double>("UnV13", UnloadingData.V13);
+                UnloadingData.V12 = xStiffness.Item("UnV12", UnloadingData.V12);
+                UnloadingData.V13 = xStiffness.Item("UnV13", UnloadingData.V13);
             }
         }
 

@@ -6,7 +6,6 @@ using System.Linq;
 using BM = BlockModel;
 using TDM = TunnelDesigner;
 using TPM = TunnelProfiler;
-using CAD = CADModel;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
@@ -141,7 +140,7 @@ namespace RS3
             // there are contours or edge pairs; a single component with no edges leaves host.Sub
             // unchanged. edge_pairs is never assigned here, so PatchEdges is always null.
             if (component_lookup.Count > 1 || (points != null && points.Any()) || (edge_pairs != null && edge_pairs.Any())) {
-                host.Sub = new SubEntityList(host, false, component_lookup, userDefined: new UserDefinedEdges {
+                host.Sub = new SubEntityList(host, false, component_lookup, udes: new UserDefinedEdges {
                     PatchContours = points,
                     PatchEdges = edge_pairs != null ? (from edge in edge_pairs
                                    where edge != null

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TunnelProfilerModel;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using static LORRAVIA.StageFactors;
+using LORRAVIA.StageFactors;
 
 namespace RS3
 {
@@ -88,6 +88,18 @@ namespace RS3
         public static Tuple<CompositeCurve, CompositeCurve> OrientProfileAsCompositeCurve(TunnelProfileModel _profile, LORRAVIA.LinearDirection orientation_, Point3D start_point, Point3D translation)
         {
             return null;
+        }
+
+        /// <summary>
+        /// The profile is drawn in the XY plane with Y up. This returns a copy turned a quarter turn
+        /// about the X axis, so the profile stands in the XZ plane facing +Y, as OrientEntity
+        /// expects; the profile's own curve is not changed.
+        /// </summary>
+        public static Entity ConvertCurveEntity(Entity e)
+        {
+            Entity re_val = (e.Clone() as Entity);
+            re_val.Rotate(Math.PI / 2, Vector3D.AxisX, Point3D.Origin);
+            return re_val;
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using TunnelDesigner;
 
 using Point3D = devDept.Geometry.Point3D;
-using RS2Interop;
 
 namespace RS3
 {

@@ -45,7 +45,7 @@ public partial class TunnelTests
     /// Return list of created tunnnels
     /// </summary>
     /// <returns></returns>
-    public List<TunnelModel> GetResults()
+    public List<TunnelDesignModel> GetResults()
     {
         // Returns the live list, not a copy, so it is null until Run2 runs, and Run2 replaces it
         // on each call.
@@ -72,7 +72,7 @@ public partial class TunnelTests
     {
         // A fresh list per run, so results from an earlier Run2 are dropped rather than appended
         // to.
-        tunnel_library = new List<TunnelModel>();
+        tunnel_library = new List<TunnelDesignModel>();
        
         // Index 1 is the second entry of the profile list built in the constructor.
         var profile = tunnel_props[1];
@@ -81,12 +81,12 @@ public partial class TunnelTests
         var path_b = ReadPath(@"P:\! temp\UserA\UserB\comments\s_b.txt");
         // The start and end depths of each pair meet at 75, so the two parts cover 0 to 100 of the
         // path with no gap; only the first part of each path gets the sector.
-        BuildPath(profile, path_a, 0, 75, 25, TunnelBCApplication.BC1Sector, BCSType.RectangularBC);
-        // The default enum value is never BC1Sector, so BuildPath skips addSector for the second
-        // part, unless BC1Sector happens to be the enum's zero value.
-        BuildPath(profile, path_a, 75, 100, 25, default(TunnelBCApplication), BCSType.RectangularBC);
-        BuildPath(profile, path_b, 0, 75, 25, TunnelBCApplication.BC1Sector, BCSType.RectangularBC);
-        BuildPath(profile, path_b, 75, 100, 25, default(TunnelBCApplication), BCSType.RectangularBC);
+        BuildPath(profile, path_a, 0, 75, 25, TunnelBCApplication.Side, BCSType.Load);
+        // The default enum value is never Side, so BuildPath skips addSector for the second
+        // part, unless Side happens to be the enum's zero value.
+        BuildPath(profile, path_a, 75, 100, 25, default(TunnelBCApplication), BCSType.Load);
+        BuildPath(profile, path_b, 0, 75, 25, TunnelBCApplication.Side, BCSType.Load);
+        BuildPath(profile, path_b, 75, 100, 25, default(TunnelBCApplication), BCSType.Load);
     }
 
 
@@ -103,8 +103,8 @@ public partial class TunnelTests
     /// <param name="kind"></param>
     public void BuildPath(TunnelProfilerModel.ProfileProperties profile, ICurve path,
                                     double start, double end, double segment,
-                                     TunnelBCApplication put_on = TunnelBCApplication.BC1Sector,
-                                     BCSType kind = BCSType.RectangularBC)
+                                     TunnelBCApplication put_on = TunnelBCApplication.Side,
+                                     BCSType kind = BCSType.Load)
     {
         var profile_rotate = 0.0;
         var profile_plunge = 0.0;
@@ -118,13 +118,10 @@ public partial class TunnelTests
         // profile before it is swept.
         var profile_pos = System.Tuple.Create(Math.PI / 2, new Vector3D(1, 0, 0),
                                                     new Point3D(profile.CenterX, profile.CenterY));
-        // This local hides the field of the same name; it holds the project's tunnel property
-        // data, not the profile list.
-        var tunnel_props = RS3.TunnelSequenceNode.GetTunnelPropertyData(_Proj);
         
         var new_profile = new TunnelProfileDefinition(profile, profile_pos, start_end);
         var center = new Point3D(profile.CenterX, profile.CenterY, 0);
-        var tunnel = new TunnelModel(_Proj, _Proj.Units, tunnel_props, "Tunnel1");
+        var tunnel = new TunnelDesignModel(_Proj, "Tunnel1", System.Windows.Media.Colors.Red);
         tunnel.Profile.InitializeWithProfileDefinition(new_profile, center);
 
         string message;
@@ -133,13 +130,13 @@ public partial class TunnelTests
         tunnel.Profile.CreateMaterialRegions(out message);
         tunnel.Materials.SetMaterialSections();
 
-        var data_type = PathDataType.Points;
+        var data_type = PathDataType.COORD;
         var line_smoothing = 0.001;
 
         // The cast to Entity throws if the path is not an Entity; ReadPath returns a regenerated
         // spline, so its Vertices are populated.
         tunnel.Geometry.SweepProfileDataPath(path, (path as Entity).Vertices, Vector3D.AxisZ,
-                                             PathSmoothingType.NotSmoothed,
+                                             PathSmoothingType.NONE,
                                         line_smoothing, "", data_type);
 
         var materials = tunnel.Materials;
@@ -158,9 +155,9 @@ public partial class TunnelTests
         materials.MaterialSequences[0].SequenceGeometry();
 
         // The support collection must exist before addSector runs, since a sector is placed on it.
-        tunnel.AddSequenceModel(new BCSCollectionModel("Supports", tunnel, SequenceType.SupportSequence));
+        tunnel.AddSequenceModel(new TestCollectionModel("Supports", tunnel, TunnelDesigner.SequenceType.SUPPORTS));
         var supports = tunnel.Supports;
-        if (put_on == TunnelBCApplication.BC1Sector)
+        if (put_on == TunnelBCApplication.Side)
         {
             addSector(tunnel, kind);
         }
@@ -254,14 +251,23 @@ public partial class TunnelTests
         // Uses the first material in the library; First throws if the library is empty.
         var prim = _Proj.GeomGraph.addPrimitive(box, box.Clone() as Entity,
                                                         "External", "Geology",
-                                                _Proj.MaterialsLibrary.Cast<RS3.MaterialData>().ToList().First<RS3.MaterialData>());
+                                                _Proj.MaterialsLibrary.Cast<RS3.MaterialData>().ToList().First<RS3.MaterialData>(), true, false);
        
        
         _Proj.GeomGraph.setExternal(prim);
     }
 
 
+    /// <summary>
+    /// Adds a blank boundary condition sector of the given kind on the tunnel sides to its
+    /// supports.
+    /// </summary>
+    private void addSector(TunnelDesignModel tunnel, BCSType kind)
+    {
+        tunnel.Supports.AddBlank(TunnelBCApplication.Side, kind);
+    }
+
     private List<ProfileProperties> tunnel_props;
-    private List<TunnelModel> tunnel_library;
+    private List<TunnelDesignModel> tunnel_library;
 
 }

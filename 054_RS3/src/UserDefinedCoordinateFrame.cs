@@ -96,7 +96,7 @@ namespace RS3
         /// </summary>
         public double[,] GetRoundedMatrixAtDecimalAccuracy(double[,] originalmatrix, int matrixDimension = 3)
         {
-            double[,] RoundedMatrix = LORRAVIA.ObjectExtension.ObjectExtension.Copy(originalmatrix);
+            double[,] RoundedMatrix = (double[,])originalmatrix.Clone();
             for (int i = 0; i < matrixDimension; i++)
             {
                 for (int j = 0; j < matrixDimension; j++)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LORRAVIA;
-using RFCCollections.Strings;
-using RFCCore;
 
 namespace RS3
 {

@@ -1,7 +1,5 @@
 using LORRAVIA;
 using RFCCollections;
-using RFCCollections.Strings;
-using RFCCore;
 
 namespace RS3
 {

@@ -2,8 +2,6 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using LORRAVIA;
 using LORRAVIA.IO.CSV;
-using LORRAVIA.RS3;
-using LORRAVIA.RS3.UI.Diagnostics;
 namespace RS3
 {
     /// <summary>

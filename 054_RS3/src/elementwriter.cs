@@ -149,7 +149,7 @@ namespace RS3
             {
                 // Stops at the first element with no geometry node, so an unmapped element makes
                 // the whole set fail.
-                if (!FEMesh.GetGeometryNodeOfSolidElement(eid, uID2GN, ref gn))
+                if (!FEMesh.GetGeometryNodeOfSolidElement(eid, uID2GN, out gn))
                 {
                     return false;
                 }
@@ -177,7 +177,7 @@ namespace RS3
             {
                 // Elements with no geometry node are skipped here, unlike allElementsHaveMaterial;
                 // an empty list gives false.
-                if (FEMesh.GetGeometryNodeOfSolidElement(eid, uID2GN, ref gn))
+                if (FEMesh.GetGeometryNodeOfSolidElement(eid, uID2GN, out gn))
                 {
                     var material = getMaterial(gn, s);
                     if (material != null && !(material is ExcavationMaterial) )
@@ -212,7 +212,7 @@ namespace RS3
             GeometryNode gn = null;
             foreach (var eid in eids)
             {
-                if (!FEMesh.GetGeometryNodeOfSolidElement(eid, uID2GN, ref gn))
+                if (!FEMesh.GetGeometryNodeOfSolidElement(eid, uID2GN, out gn))
                 {
                     // One unmapped element makes the whole result AFTER_LAST, dropping stages
                     // already found.

@@ -6,6 +6,7 @@ namespace RS3
 {
     partial class JointTractionTopography
     {
+        public readonly devDept.Eyeshot.Entities.Mesh Mesh;
         public readonly RTree<int> RTree;
         public readonly double Z; //represents a z above the surface
 

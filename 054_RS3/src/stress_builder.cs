@@ -1,10 +1,7 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using EntityOperators.LinqChain;
 using EntityOperators.Map;
-using EntityOperators.Partition;
-using EntityOperators.Search;
 using LORRAVIA;
 using Dallatix.RTree;
 using Serilog;
@@ -619,7 +616,7 @@ namespace RS3
                 var tri = mesh.Triangles[mt];
 
                 Vector3 vec = default(Vector3);
-                if (LORRAVIAIntersection.ray_triangle(start_vec, negative_gravity.to_vector3(), mesh.Vertices[tri.V1].to_vector3(), mesh.Vertices[tri.V2].to_vector3(), mesh.Vertices[tri.V3].to_vector3(), ref vec))
+                if (LORRAVIAIntersection.ray_triangle(start_vec, negative_gravity.to_vector3(), mesh.Vertices[tri.V1].to_vector3(), mesh.Vertices[tri.V2].to_vector3(), mesh.Vertices[tri.V3].to_vector3(), out vec))
                 {
                     var dist = vec.distance(start_vec);
                     if (dist < min_distance)

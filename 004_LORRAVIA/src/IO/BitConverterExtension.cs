@@ -142,7 +142,7 @@ namespace LORRAVIA.IO {
     /// Reads the layout written by GetBytes(List&lt;List&lt;int&gt;&gt;), an int count of items
     /// followed by that many ints. For example, two items {7,8} give 4+8 = 12 bytes.
     /// </summary>
-    public static IEnumerable<List<int>> ToArrayOfInt32Arrays( byte[] bytes ) {
+    public static IEnumerable<List<int>> ToArrayOfInt32Arrays( this byte[] bytes ) {
       if( bytes == null ) {
         throw new ArgumentNullException( nameof( bytes ) );
       }

@@ -8,7 +8,6 @@ using LORRAVIA.IO;
 using System.ComponentModel;
 using EntityOperators.Map;
 
-using static EntityOperators.Map.KeyedHashsetNormalizerUtil;
 using System.Reflection;
 using System.Diagnostics;
 
@@ -198,7 +197,7 @@ namespace Examine3.IO
 
                         return;
                     }));
-                });
+                }, null);
 
             }
 
@@ -246,7 +245,7 @@ namespace Examine3.IO
         {
             // The three entries are removed first so the new ones replace them. Other entries,
             // such as "display", stay in the archive.
-            archive.files -= new string[] { ProjectKey, GeometryKey, MeshKey };
+            archive.remove_files(ProjectKey, GeometryKey, MeshKey);
 
             Persister.RemoveGarbage(project);
 

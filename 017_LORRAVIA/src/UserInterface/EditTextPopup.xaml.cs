@@ -30,9 +30,9 @@ namespace LORRAVIA.UserInterface
             }
             
         }
-        public string get_new_ent_name()
+        public string new_ent_name
         {
-            return this.new_name;
+            get { return this.new_name; }
         }
 
 

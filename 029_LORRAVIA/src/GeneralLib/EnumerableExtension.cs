@@ -19,5 +19,42 @@ namespace GeneralLib
             }
             return elseValue;
         }
+
+        /// <summary>
+        /// The elements in consecutive chunks of <paramref name="size"/> (the last one may be
+        /// shorter); an empty source gives no chunk.
+        /// </summary>
+        public static IEnumerable<IEnumerable<T>> Split<T>(this IEnumerable<T> source, int size)
+        {
+            if (size < 1)
+            {
+                throw new ArgumentOutOfRangeException(nameof(size));
+            }
+            var chunk = new List<T>();
+            foreach (T item in source)
+            {
+                chunk.Add(item);
+                if (chunk.Count == size)
+                {
+                    yield return chunk;
+                    chunk = new List<T>();
+                }
+            }
+            if (chunk.Count > 0)
+            {
+                yield return chunk;
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on every element, in order.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (T item in source)
+            {
+                action(item);
+            }
+        }
     }
 }

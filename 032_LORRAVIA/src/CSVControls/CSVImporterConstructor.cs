@@ -84,9 +84,10 @@ namespace LORRAVIA.CSVControls
             dataGridControlVM = new DataGridControlVM(columnNames);
 
             ReadPreviewRows();
-            set_csv_parser_spin_controls(dataGridControlVM.NumOfColumns);
-
+            // Listening first lets a derived importer move the start row while it assigns the
+            // columns (e.g. below the header row it finds).
             csvParserControlVM.PropertyChanged += OnParserSettingsChanged;
+            set_csv_parser_spin_controls(dataGridControlVM.NumOfColumns);
         }
 
         #endregion

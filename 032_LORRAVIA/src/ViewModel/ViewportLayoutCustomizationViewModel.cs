@@ -542,7 +542,7 @@ namespace LORRAVIA.ViewModel
             {
                 // multiple 3D viewports
                 var viewport = _layout.add_viewport3d();
-                viewport.toolbar = ButtonType.None;
+                viewport.set_toolbar(ButtonType.None);
                 viewport.ToolBar.Visible = false;
                 viewport.ViewCubeIcon.Visible = false;
                 viewport.CoordinateSystemIcon.Visible = true;
@@ -841,7 +841,7 @@ namespace LORRAVIA.ViewModel
 
             protected override void _on_attached()
             {
-                var overlay = viewport_layout.OverlayDrawerList.overlay_drawer;
+                var overlay = viewport_layout.OverlayDrawerList.get_overlay_drawer<TextOverlayDrawer>();
 
                 for (int i = 0; i < viewport_layout.Viewports.Count; i++)
                 {
@@ -942,7 +942,7 @@ namespace LORRAVIA.ViewModel
                 // takes priority there.
                 if (viewport_layout.mouse_viewport_index != selected_viewport) {
                     if (_viewport_index_to_hovering_text
-                        .Get(viewport_layout.mouse_viewport_index, null!) is { } hovering_text)
+                        .Get(viewport_layout.mouse_viewport_index) is { } hovering_text)
                         hovering_text.visible = true;
                 }
 

@@ -140,7 +140,7 @@ namespace Eyeshot3DView
 
                 if (icon != null)
                 {
-                    btn = new Render.LORRAVIAToolBarButton(kind, tooltip, style);
+                    btn = new Render.RFCToolBarButton(kind, tooltip, style);
                     btn.Image = icon.ToBitmap();
                 }
 
@@ -266,9 +266,9 @@ namespace Eyeshot3DView
         /// </summary>
         public void ChangeTheme(ThemeControl.eThemeModes themeMode)
         {
-            EditIconPath(normal_icons, "Normal", ThemeControl.eThemeModes.Dark == themeMode);
-            EditIconPath(hover_icons, "Hover", ThemeControl.eThemeModes.Dark == themeMode);
-            EditIconPath(selected_icons, "Selected", ThemeControl.eThemeModes.Dark == themeMode);
+            EditIconPath(normal_icons, "Normal", ThemeControl.eThemeModes.DARK_THEME == themeMode);
+            EditIconPath(hover_icons, "Hover", ThemeControl.eThemeModes.DARK_THEME == themeMode);
+            EditIconPath(selected_icons, "Selected", ThemeControl.eThemeModes.DARK_THEME == themeMode);
 
             EditOneViewportColor(viewCubeIcon1, coordinateSystemIcon1, toolBar1, 0);
             EditOneViewportColor(viewCubeIcon2, coordinateSystemIcon2, toolBar2, 1);

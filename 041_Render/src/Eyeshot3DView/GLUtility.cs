@@ -1,6 +1,4 @@
 using OpenGL;
-using LORRAVIA.Persistence;
-using LORRAVIA.Data;
 using LORRAVIA.UserInterface;
 using System.Windows.Forms;
 using devDept.Geometry;

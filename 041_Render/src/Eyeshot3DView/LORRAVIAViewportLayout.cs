@@ -14,6 +14,8 @@ using ComponentModel = System.ComponentModel;
 using System.Diagnostics;
 using System.ComponentModel;
 using Scenes;
+using Point = System.Drawing.Point;
+using MouseButtons = System.Windows.Forms.MouseButtons;
 namespace Eyeshot3DView
 {
 	public class LORRAVIAViewportLayout : Render.BaseViewportLayout, IHasSceneSettings
@@ -88,10 +90,10 @@ namespace Eyeshot3DView
 		public LORRAVIAViewportLayout()
 		{
 			Layout = new Render.GridLayout(2, 2);
-			Layout[0, 0] = 0;
-			Layout[0, 1] = 1;
-			Layout[1, 0] = 2;
-			Layout[1, 1] = 3;
+			Layout.set_item(0, 0, 0);
+			Layout.set_item(1, 0, 1);
+			Layout.set_item(2, 1, 0);
+			Layout.set_item(3, 1, 1);
 
 			// By default the following actions are disabled
 			ActionList.add<Render.ActivateViewportUnderMouse>(false);

@@ -6,7 +6,6 @@ using devDept.Eyeshot;
 using devDept.Geometry;
 using devDept.Graphics;
 using OpenGL;
-using LORRAVIA.UserInterface.Render;
 
 namespace Eyeshot3DView
 {

@@ -234,7 +234,7 @@ namespace Eyeshot3DView
                 screenPoint.X = viewport.Location.X + (int)(ot.pt_percentage.X * viewport.Size.Width);
                 screenPoint.Y = viewport.Location.Y + (int)(ot.pt_percentage.Y * viewport.Size.Height);
             }
-            else if (ot.OverlayPositionType == OverlayElement.PositionType.OFFSET_FROM_VIEWPORT_LOCATION)
+            else if (ot.OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
             {
                 bool left = (ot.viewportAlignment == System.Drawing.ContentAlignment.TopLeft || ot.viewportAlignment == System.Drawing.ContentAlignment.MiddleLeft || ot.viewportAlignment == System.Drawing.ContentAlignment.BottomLeft);
                 bool center = (ot.viewportAlignment == System.Drawing.ContentAlignment.TopCenter || ot.viewportAlignment == System.Drawing.ContentAlignment.MiddleCenter || ot.viewportAlignment == System.Drawing.ContentAlignment.BottomCenter);
@@ -334,7 +334,7 @@ namespace Eyeshot3DView
             {
                 foreach (OverlayImage overlayImage in images)
                 {
-                    if (overlayImage.OverlayPositionType == OverlayElement.PositionType.OFFSET_FROM_VIEWPORT_LOCATION)
+                    if (overlayImage.OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
                     {
                         overlayImage.pt.X = 0;
                         overlayImage.pt.Y = 0;
@@ -345,7 +345,7 @@ namespace Eyeshot3DView
             // 20 and the third moves down 40.
             for (int i = 0; i < images.Count();i++)
                 {
-                if (images[i].visible && images[i].image != null && images[i].OverlayPositionType == OverlayElement.PositionType.OFFSET_FROM_VIEWPORT_LOCATION)
+                if (images[i].visible && images[i].image != null && images[i].OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
                 {
                     //Account for starting point of the images in the Y position.
                     int offset = images[i].Height;
@@ -386,7 +386,7 @@ namespace Eyeshot3DView
                 screenPoint.X = viewport.Location.X + (int)(oi.pt_percentage.X * viewport.Size.Width);
                 screenPoint.Y = viewport.Location.Y + (int)(oi.pt_percentage.Y * viewport.Size.Height);
             }
-            else if (oi.OverlayPositionType == OverlayElement.PositionType.OFFSET_FROM_VIEWPORT_LOCATION)
+            else if (oi.OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
             {
                 bool left = (oi.viewportAlignment == System.Drawing.ContentAlignment.TopLeft || oi.viewportAlignment == System.Drawing.ContentAlignment.MiddleLeft || oi.viewportAlignment == System.Drawing.ContentAlignment.BottomLeft);
                 bool center = (oi.viewportAlignment == System.Drawing.ContentAlignment.TopCenter || oi.viewportAlignment == System.Drawing.ContentAlignment.MiddleCenter || oi.viewportAlignment == System.Drawing.ContentAlignment.BottomCenter);
@@ -474,7 +474,7 @@ namespace Eyeshot3DView
             oi.screenPoint = screenPoint;
             if (InsideViewports(screenPoint, oi.ViewportIndex) && is_draw_right_viewport)
             {
-                if (oi.OverlayPositionType == OverlayElement.PositionType.OFFSET_FROM_VIEWPORT_LOCATION)
+                if (oi.OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
                 {
                     screenPoint = GetFinalScreenPoint(oi, screenPoint);
                 }

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LORRAVIA.Persistence;
-using LORRAVIA.Data;
 using LORRAVIA.UserInterface;
 using System.Drawing;
 using System.Windows.Forms;
 using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Graphics;
-using LORRAVIA.EyeshotExtension;
 
 namespace Eyeshot3DView
 {

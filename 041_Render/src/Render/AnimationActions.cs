@@ -455,7 +455,7 @@ namespace Render
 			q_ = rotations_[currentFrame];
 			// The matrix is refilled each frame so CustomMoveTo uses the orientation of the
 			// current frame.
-			q_.ToMatrix(ref rotMatrix);
+			q_.ToMatrix(out rotMatrix);
 		}
 
 		public override void CustomMoveTo(DrawParams data)

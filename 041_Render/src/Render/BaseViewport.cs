@@ -21,7 +21,7 @@ namespace Render
         {
             // Toggle buttons built here raise ToolBarButtonPressed with their kind, so the owner
             // handles pan, rotate and zoom window itself.
-            LORRAVIAToolBarButton button = new(button_type, name, ToolBarButton.styleType.ToggleButton);
+            RFCToolBarButton button = new(button_type, name, ToolBarButton.styleType.ToggleButton);
             button.Click += (sender, args) =>
             {
                 ToolBarButtonPressed?.Invoke(button, button_type);
@@ -38,7 +38,7 @@ namespace Render
         {
             foreach (object button in ToolBar.Buttons)
             {
-                if (button is not LORRAVIAToolBarButton toolbar_button)
+                if (button is not RFCToolBarButton toolbar_button)
                     continue;
 
                 switch (toolbar_button.kind)

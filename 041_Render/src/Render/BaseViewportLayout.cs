@@ -14,6 +14,7 @@ using devDept.Graphics;
 using Point = System.Drawing.Point;
 using Color = System.Drawing.Color;
 using Font = System.Drawing.Font;
+using MouseButtons = System.Windows.Forms.MouseButtons;
 
 
 namespace Render
@@ -330,6 +331,12 @@ namespace Render
                 stride, bpp, selectionBox, firstOnly);
         }
 
+        /// <summary>
+        /// Set by a tool that handles mouse drags in the layout itself (the section tool drags out a
+        /// section line), so that the viewport's own drag handling (rotate, pan, zoom) is not wanted.
+        /// The mouse events are still raised.
+        /// </summary>
+        public bool DisableEyeshotMouseDragHandler { get; set; } = false;
         public bool simple_drawing_enabled {get; set;} = false;
 
         public bool ShowEdgesDuringManipulation {get;set;} = false;
@@ -441,7 +448,7 @@ namespace Render
             {
                 foreach (var btn in obj.ToolBar.Buttons)
                 {
-                    var btnCustom = btn as LORRAVIAToolBarButton;
+                    var btnCustom = btn as RFCToolBarButton;
                     if (btnCustom == null)
                         continue;
                     var state = false;

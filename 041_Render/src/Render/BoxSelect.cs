@@ -6,7 +6,6 @@ using devDept.Eyeshot;
 using devDept.Geometry;
 
 using LORRAVIA;
-using SceneManager;
 
 using Point = System.Drawing.Point;
 
@@ -52,7 +51,7 @@ namespace Render
         {
             if (!enabled) return;
             if (!_common_selection_conditions(args)) return;
-            if (viewport_layout.Selection.region_draw_mode != Selection.RegionDrawMode.Rect) return;
+            if (viewport_layout.Selection.region_draw_mode != Selection.RegionDrawMode.Rectangle) return;
             if (viewport_layout.ActionMode != actionType.None) return;
 
             // Mouse moves only arm the selection here. Every event that is not a button event

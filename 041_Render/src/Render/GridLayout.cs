@@ -266,36 +266,36 @@ namespace Render
         {
             LORRAVIA.IO.BitBuilder bb = new LORRAVIA.IO.BitBuilder();
 
-            bb.@int += _dividers_h.Length;
+            bb.add_int(_dividers_h.Length);
             foreach (double divider in _dividers_h)
             {
-                bb.@double += divider;
+                bb.add_double(divider);
             }
 
-            bb.@int += _dividers_v.Length;
+            bb.add_int(_dividers_v.Length);
             foreach (double divider in _dividers_v)
             {
-                bb.@double += divider;
+                bb.add_double(divider);
             }
 
             // The flag is true when the array is null, so that null can be told apart from empty
             // on read.
-            bb.@bool += _cached_dividers_h == null;
-            bb.@int += _cached_dividers_h?.Length ?? 0;
+            bb.add_bool(_cached_dividers_h == null);
+            bb.add_int(_cached_dividers_h?.Length ?? 0);
             foreach (double divider in _cached_dividers_h ?? Array.Empty<double>())
             {
-                bb.@double += divider;
+                bb.add_double(divider);
             }
 
-            bb.@bool += _cached_dividers_v == null;
-            bb.@int += _cached_dividers_v?.Length ?? 0;
+            bb.add_bool(_cached_dividers_v == null);
+            bb.add_int(_cached_dividers_v?.Length ?? 0);
             foreach (double divider in _cached_dividers_v ?? Array.Empty<double>())
             {
-                bb.@double += divider;
+                bb.add_double(divider);
             }
 
-            bb.@int += _items.GetLength(0);
-            bb.@int += _items.GetLength(1);
+            bb.add_int(_items.GetLength(0));
+            bb.add_int(_items.GetLength(1));
             for (int row = 0; row < _items.GetLength(0); row++)
             {
                 for (int col = 0; col < _items.GetLength(1); col++)
@@ -303,10 +303,10 @@ namespace Render
                     Cell cell = _items[row, col];
                     // Empty cells still write id, span_h and span_w so that every cell takes the
                     // same number of fields.
-                    bb.@bool += !cell.id.HasValue;
-                    bb.@int += cell.id ?? 0;
-                    bb.@int += cell.span_h;
-                    bb.@int += cell.span_w;
+                    bb.add_bool(!cell.id.HasValue);
+                    bb.add_int(cell.id ?? 0);
+                    bb.add_int(cell.span_h);
+                    bb.add_int(cell.span_w);
                 }
             }
 
@@ -320,38 +320,38 @@ namespace Render
         public void deserialize(byte[] bytes)
         {
             LORRAVIA.IO.BitReader br = new LORRAVIA.IO.BitReader(bytes);
-            int h_count = br.@int;
+            int h_count = br.get_int();
             _dividers_h = new double[h_count];
             for (int i = 0; i < h_count; i++)
             {
-                _dividers_h[i] = br.@double;
+                _dividers_h[i] = br.get_double();
             }
-            int v_count = br.@int;
+            int v_count = br.get_int();
             _dividers_v= new double[v_count];
             for (int i = 0; i < v_count; i++)
             {
-                _dividers_v[i] = br.@double;
+                _dividers_v[i] = br.get_double();
             }
-            bool isEmpty = br.@bool;
-            int count_h_cached = br.@int;
+            bool isEmpty = br.get_bool();
+            int count_h_cached = br.get_int();
             _cached_dividers_h = new double[count_h_cached];
             for (int i = 0; i < count_h_cached; i++)
             {
-                _cached_dividers_h[i] = br.@double;
+                _cached_dividers_h[i] = br.get_double();
             }
             if(isEmpty)
                 _cached_dividers_h = null;
-            bool isEmptyV = br.@bool;
-            int count_v_cached = br.@int;
+            bool isEmptyV = br.get_bool();
+            int count_v_cached = br.get_int();
             _cached_dividers_v = new double[count_v_cached];
             for (int i = 0; i < count_v_cached; i++)
             {
-                _cached_dividers_v[i] = br.@double;
+                _cached_dividers_v[i] = br.get_double();
             }
             if (isEmptyV)
                 _cached_dividers_v = null;
-            int rows = br.@int;
-            int cols = br.@int;
+            int rows = br.get_int();
+            int cols = br.get_int();
             this._items = new Cell[rows, cols];
 
             for (int row = 0; row < rows; row++)
@@ -359,10 +359,10 @@ namespace Render
                 for (int col = 0; col < cols; col++)
                 {
                     // All fields are read even for empty cells to stay aligned with the stream.
-                    bool isEmptyX = br.@bool;
-                    int id = br.@int;
-                    int spanH = br.@int;
-                    int spanW = br.@int;
+                    bool isEmptyX = br.get_bool();
+                    int id = br.get_int();
+                    int spanH = br.get_int();
+                    int spanW = br.get_int();
                     if (!isEmptyX)
                         _items[row, col] = new Cell()
                         {

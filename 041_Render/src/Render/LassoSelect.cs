@@ -10,7 +10,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using LORRAVIA;
-using SceneManager;
 
 using Point = System.Drawing.Point;
 
@@ -143,8 +142,8 @@ namespace Render
                         // follow narrow it back down to the lasso.
                         Selection.BoxSelect(rectangle,
                             viewport_layout.Selection.isForceRemoveFromSelection
-                                ? SelectionBehaviour.Remove
-                                : SelectionBehaviour.Set,
+                                ? SelectionBehaviour.UNSET
+                                : SelectionBehaviour.SET,
                             viewport_layout, active_pieces);
 
                         // WorldToScreen gives Y counted from the bottom, while the lasso points
@@ -217,10 +216,10 @@ namespace Render
 
                         // The pieces outside the lasso are passed here to be taken out of the
                         // selection that the box select just made.
-                        active_pieces.select(deselecting, sender: sender);
+                        active_pieces.select(deselecting, false, sender);
 
-                        if (viewport_layout.Selection.get_selection_behaviour() != SelectionBehaviour.Set)
-                            active_pieces.modifyGeometrySelectionWithHit(viewport_layout.Selection.get_selection_behaviour(), hitboxes, sender: sender);
+                        if (viewport_layout.Selection.get_selection_behaviour() != SelectionBehaviour.SET)
+                            active_pieces.modifyGeometrySelectionWithHit(viewport_layout.Selection.get_selection_behaviour(), hitboxes, sender);
 
                         viewport_layout.Invalidate();
 

@@ -75,9 +75,9 @@ namespace Render
             //사각형 뷰포트 내부 그리기
             if (viewport_layout.inside_viewport(screenPoint, image.ViewportIndex) && is_draw_right_viewport)
             {
-                // Content alignment only applies to NONE images; PERCENTAGE points are used as the
+                // Content alignment only applies to ALIGNMENT images; PERCENTAGE points are used as the
                 // image's corner as they stand.
-                if (image.OverlayPositionType == OverlayElement.PositionType.NONE)
+                if (image.OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
                 {
                     screenPoint = _get_final_screen_point(image, screenPoint);
                 }
@@ -89,7 +89,7 @@ namespace Render
         }
 
         /// <summary>
-        /// Stacks visible NONE-positioned images that share viewport index, viewport alignment and
+        /// Stacks visible ALIGNMENT-positioned images that share viewport index, viewport alignment and
         /// content alignment, so later images in the list are pushed clear of earlier ones. Pass
         /// reset_offsets false only when pt already holds a fresh baseline, or offsets add up on
         /// every call.
@@ -100,9 +100,9 @@ namespace Render
             {
                 foreach (OverlayImage overlayImage in images)
                 {
-                    if (overlayImage.OverlayPositionType == OverlayElement.PositionType.NONE)
+                    if (overlayImage.OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
                     {
-                        // Only NONE images are reset; PERCENTAGE images ignore pt, so their
+                        // Only ALIGNMENT images are reset; PERCENTAGE images ignore pt, so their
                         // offsets are left alone.
                         overlayImage.pt.X = overlayImage.pt.Y = 0;
                     }
@@ -114,7 +114,7 @@ namespace Render
             // up at offsets 0, 20 and 40.
             for (int i = 0; i < images.Count(); i++)
             {
-                if (images[i].visible && images[i].image != null && images[i].OverlayPositionType == OverlayElement.PositionType.NONE)
+                if (images[i].visible && images[i].image != null && images[i].OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
                 {
                     int imageHeight = images[i].Height;
 
@@ -165,7 +165,7 @@ namespace Render
                 point.X = viewport.Location.X + (int)(oi.pt_percentage.X * viewport.Size.Width);
                 point.Y = viewport.Location.Y + (int)(oi.pt_percentage.Y * viewport.Size.Height);
             }
-            else if (oi.OverlayPositionType == OverlayElement.PositionType.NONE)
+            else if (oi.OverlayPositionType == OverlayElement.PositionType.ALIGNMENT)
             {
                 bool is_viewport_left = oi.viewportAlignment == ContentAlignment.TopLeft || oi.viewportAlignment == ContentAlignment.MiddleLeft || oi.viewportAlignment == ContentAlignment.BottomLeft;
                 bool is_viewport_center = oi.viewportAlignment == ContentAlignment.TopCenter || oi.viewportAlignment == ContentAlignment.MiddleCenter || oi.viewportAlignment == ContentAlignment.BottomCenter;

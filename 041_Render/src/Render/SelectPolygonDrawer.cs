@@ -7,6 +7,7 @@ namespace Render
     using OpenGL;
     using System.Drawing;
     using System.Linq;
+    using LORRAVIA;
     using System.Windows.Forms;
 
     public class SelectPolygonDrawer : IViewportLayoutOverlayDrawer

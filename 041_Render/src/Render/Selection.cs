@@ -34,27 +34,27 @@ namespace Render
             bool shift = Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Shift);
 
             // Alt with Shift or Ctrl removes, and this check comes before the plain Ctrl and Shift
-            // cases. With no modifier held, isForceRemoveFromSelection turns the default Replace
-            // into Remove.
+            // cases. With no modifier held, isForceRemoveFromSelection turns the default SET
+            // into UNSET.
             if (alt && (shift || ctrl))
             {
-                return LORRAVIA.SelectionBehaviour.Remove;
+                return LORRAVIA.SelectionBehaviour.UNSET;
             }
             else if (ctrl)
             {
-                return LORRAVIA.SelectionBehaviour.Toggle;
+                return LORRAVIA.SelectionBehaviour.TOGGLE;
             }
             else if (shift)
             {
-                return LORRAVIA.SelectionBehaviour.Add;
+                return LORRAVIA.SelectionBehaviour.COMPONENT;
             }
 
             if (!isForceRemoveFromSelection)
             {
-                return LORRAVIA.SelectionBehaviour.Replace;
+                return LORRAVIA.SelectionBehaviour.SET;
             }
             else
-                return LORRAVIA.SelectionBehaviour.Remove;
+                return LORRAVIA.SelectionBehaviour.UNSET;
         }
 
         /// <summary>
@@ -67,11 +67,11 @@ namespace Render
             if(active_viewport == null || ap == null) { return; }
 
             var active_filter = ap.EntityLevelSelectionFilter;
-            if(active_filter == LORRAVIA.EntityLevel.Object)
+            if(active_filter == LORRAVIA.EntityLevel.ENTITY)
             {
                 active_viewport.Selection.SwitchToEntitySelectMode();
             }
-            else if(active_filter == LORRAVIA.EntityLevel.MeshFace || active_filter == LORRAVIA.EntityLevel.MeshEdge || active_filter == LORRAVIA.EntityLevel.MeshVertex || active_filter == LORRAVIA.EntityLevel.Mesh)
+            else if(active_filter == LORRAVIA.EntityLevel.FACE || active_filter == LORRAVIA.EntityLevel.EDGE || active_filter == LORRAVIA.EntityLevel.VERTEX || active_filter == LORRAVIA.EntityLevel.ANY)
             {
                 active_viewport.Selection.SwitchToSubSelectMode();
             }
@@ -84,15 +84,15 @@ namespace Render
             // below.
             active_viewport.ProcessSelectionVisibleOnly(rect, false, false, new SelectionChangedEventArgs(active_viewport), true, false);
 
-            if (behaviour == LORRAVIA.SelectionBehaviour.Replace)
+            if (behaviour == LORRAVIA.SelectionBehaviour.SET)
             {
-                // Replace clears only after the pick, so the pick runs against the current scene
+                // SET clears only after the pick, so the pick runs against the current scene
                 // state.
                 ap.ClearSelection(active_viewport);
             }
 
             List<LORRAVIA.ISelectableEntityModel> model_hits = new List<LORRAVIA.ISelectableEntityModel>();
-            if(active_filter == LORRAVIA.EntityLevel.Object)
+            if(active_filter == LORRAVIA.EntityLevel.ENTITY)
             {
                 if(active_viewport.Selection.SelectedEntityBuffer != null)
                 {
@@ -111,33 +111,33 @@ namespace Render
             }
             else
             {
-                if(active_filter == LORRAVIA.EntityLevel.MeshFace || active_filter == LORRAVIA.EntityLevel.Mesh)
+                if(active_filter == LORRAVIA.EntityLevel.FACE || active_filter == LORRAVIA.EntityLevel.ANY)
                 {
                     foreach(var batch in active_viewport.Selection.SelectedFaceBuffer)
                     {
                         if(batch.Item1 is LORRAVIA.IGeometryNode node && batch.Item2 != null)
                         {
-                            model_hits.AddRange(batch.Item2.Select(id => new LORRAVIA.EntityPiece(node.GeometryNode, LORRAVIA.EntityLevel.MeshFace, id)));
+                            model_hits.AddRange(batch.Item2.Select(id => new LORRAVIA.EntityPiece(node.GeometryNode, LORRAVIA.EntityLevel.FACE, id)));
                         }
                     }
                 }
-                if (active_filter == LORRAVIA.EntityLevel.MeshEdge || active_filter == LORRAVIA.EntityLevel.Mesh)
+                if (active_filter == LORRAVIA.EntityLevel.EDGE || active_filter == LORRAVIA.EntityLevel.ANY)
                 {
                     foreach (var batch in active_viewport.Selection.SelectedEdgeBuffer)
                     {
                         if (batch.Item1 is LORRAVIA.IGeometryNode node && batch.Item2 != null)
                         {
-                            model_hits.AddRange(batch.Item2.Select(id => new LORRAVIA.EntityPiece(node.GeometryNode, LORRAVIA.EntityLevel.MeshEdge, id)));
+                            model_hits.AddRange(batch.Item2.Select(id => new LORRAVIA.EntityPiece(node.GeometryNode, LORRAVIA.EntityLevel.EDGE, id)));
                         }
                     }
                 }
-                if(active_filter == LORRAVIA.EntityLevel.MeshVertex || active_filter == LORRAVIA.EntityLevel.Mesh)
+                if(active_filter == LORRAVIA.EntityLevel.VERTEX || active_filter == LORRAVIA.EntityLevel.ANY)
                 {
                     foreach (var batch in active_viewport.Selection.SelectedVertBuffer)
                     {
                         if (batch.Item1 is LORRAVIA.IGeometryNode node && batch.Item2 != null)
                         {
-                            model_hits.AddRange(batch.Item2.Select(id => new LORRAVIA.EntityPiece(node.GeometryNode, LORRAVIA.EntityLevel.MeshVertex, id)));
+                            model_hits.AddRange(batch.Item2.Select(id => new LORRAVIA.EntityPiece(node.GeometryNode, LORRAVIA.EntityLevel.VERTEX, id)));
                         }
                     }
                 }

@@ -42,9 +42,9 @@ namespace Render
                 point.Y = port.Location.Y + (int)(ot.pt_percentage.Y * port.Size.Height);
 
             }
-            else if (ot.OverlayPositionType == Eyeshot3DView.OverlayElement.PositionType.PIXELS)
+            else if (ot.OverlayPositionType == Eyeshot3DView.OverlayElement.PositionType.ALIGNMENT)
             {
-                // PIXELS anchors to an edge or centre of the viewport chosen by the alignment,
+                // ALIGNMENT anchors to an edge or centre of the viewport chosen by the alignment,
                 // then adds ot.pt as a pixel offset.
                 bool isLeft =
                     ot.viewportAlignment == System.Drawing.ContentAlignment.TopLeft ||

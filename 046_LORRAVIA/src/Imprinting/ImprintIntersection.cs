@@ -62,17 +62,17 @@ namespace LORRAVIA.Imprinting
                 colorToIndexMap.Add(i, i);
             }
 
-            IntersectSettings settings = new IntersectSettings(IntersectSettings.Mode.A)
+            IntersectSettings settings = new IntersectSettings(IntersectSettings.Mode.Once)
             {
-                ToleranceOption = IntersectSettings.ToleranceOptions.AbsoluteTolerance,
+                ToleranceOption = IntersectSettings.ToleranceOptions.Custom,
                 Tol = tol
             };
 
             KeyedHashset<int, int> trianglesAfterMergeToBeIntersected = null;
             IList<int> triTriInt = null;
             int runValue1 = 0, runValue2 = 0;
-            if (!Intersect.Run(mergedTriangles, ref mergedTriangles, mergedVertices, ref mergedVertices, colorToIndexMap, ref trianglesAfterMergeToBeIntersected, settings,
-                ref triTriInt, ref runValue1, ref runValue2, (Messenger)null, false))
+            if (!Intersect.Run(mergedTriangles, out mergedTriangles, mergedVertices, out mergedVertices, colorToIndexMap, out trianglesAfterMergeToBeIntersected, settings,
+                out triTriInt, out runValue1, out runValue2, (Messenger)null, false))
                 return false;
 
             IntersectedMesh etchersOnly = IntersectedMesh.CreateIntersectedMesh(mergedTriangles, mergedVertices, trianglesAfterMergeToBeIntersected, target.Triangles, true);

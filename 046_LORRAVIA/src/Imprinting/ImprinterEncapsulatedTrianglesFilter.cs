@@ -107,9 +107,9 @@ namespace LORRAVIA.Imprinting
             private void FindSideness(Mesh imprinterMesh, Point3D[] queryPts)
             {
                 FastWindingNumber fwn = new FastWindingNumber();
-                // Topology.OpenMesh is passed because imprinters may be open surfaces; any of the
+                // Topology.Open is passed because imprinters may be open surfaces; any of the
                 // three steps failing throws.
-                if (!fwn.Initialize(imprinterMesh.Triangles, imprinterMesh.Vertices, Topology.OpenMesh) ||
+                if (!fwn.Initialize(imprinterMesh.Triangles, imprinterMesh.Vertices, Topology.Open) ||
                     !fwn.Run(queryPts) ||
                     !fwn.Sidedness(out _sideness))
                 {

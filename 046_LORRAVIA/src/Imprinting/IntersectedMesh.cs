@@ -53,7 +53,7 @@ namespace LORRAVIA.Imprinting
             }
             // Dropping unused vertices renumbers them, so vertex indices differ between the
             // exclusive and inclusive meshes and must be matched by position.
-            Filter.FilterOutUnusedVertices(subTriangles, vertices, out var filteredTriangles, out var filteredVertices);
+            Filter.FilterOutUnusedVertices(subTriangles, vertices, out var filteredTriangles, out var filteredVertices, out _);
             return new IntersectedMesh(new Mesh(filteredVertices, filteredTriangles), newToOldTriangleMap, colorToIndexMap, convertedColorToIndexMap);
         }
     }

@@ -84,6 +84,31 @@ namespace Dallatix.RTree
         }
 
         /// <summary>
+        /// Items whose boxes the plane passes through, touching included.
+        /// </summary>
+        public List<T> Intersects(RTreePlane plane)
+        {
+            var result = new List<T>();
+            var stack = new Stack<Node<T>>();
+            if (_root.Bounds != null && plane.intersects(_root.Bounds))
+                stack.Push(_root);
+            while (stack.Count > 0)
+            {
+                Node<T> node = stack.Pop();
+                foreach (var e in node.Entries)
+                {
+                    if (!plane.intersects(e.Rect))
+                        continue;
+                    if (node.IsLeaf)
+                        result.Add(e.Item);
+                    else
+                        stack.Push(e.Child);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Items whose boxes lie wholly inside r.
         /// </summary>
         public List<T> Contains(Rectangle r)

@@ -42,6 +42,26 @@ namespace Dallatix.RTree
 
         internal Rectangle copy() => new Rectangle(min, max);
 
+        /// <summary>
+        /// A copy grown on every side by the tolerance times the larger of 1 and the box's
+        /// greatest coordinate, so boxes that only touch this one are found by a search with it.
+        /// </summary>
+        public Rectangle swell(double tolerance = 1e-6)
+        {
+            double scale = 1.0;
+            for (int d = 0; d < DIMENSIONS; d++)
+                scale = Math.Max(scale, Math.Max(Math.Abs(min[d]), Math.Abs(max[d])));
+            double grow = tolerance * scale;
+            var lo = new double[DIMENSIONS];
+            var hi = new double[DIMENSIONS];
+            for (int d = 0; d < DIMENSIONS; d++)
+            {
+                lo[d] = min[d] - grow;
+                hi[d] = max[d] + grow;
+            }
+            return new Rectangle(lo, hi);
+        }
+
         internal bool intersects(Rectangle r)
         {
             for (int d = 0; d < DIMENSIONS; d++)

@@ -112,10 +112,7 @@ namespace RS3.IO
                         }
                     }
 
-                    // The property data is taken from the project after its non-geometry data is
-                    // read, so that read must come first.
-                    TunnelPropertyData tunnel_data = TunnelSequenceNode.GetTunnelPropertyData(project);
-                    TunnelIO.LoadTunnelsIntoProject<RS3Project>(project, tunnel_data, "", tunnel_entity_file, tunnel_design_file);
+                    TunnelIO.LoadDesignsIntoProject(project, "", tunnel_entity_file, tunnel_design_file);
                 }
                 #endregion
 
@@ -245,7 +242,7 @@ namespace RS3.IO
                 {
                     var sceneList = SceneSettingsSerializer.Deserialize(sceneFileName);
 
-                    project.SetSceneModelList(sceneList);
+                    project.SetSceneModelList(sceneList, null);
                 }
                 #endregion
 
@@ -257,7 +254,7 @@ namespace RS3.IO
                 project.IsComputeFileValid = Persister.LoadComputeFileValidFlag(System.IO.Path.ChangeExtension(project.Location, "rs3compute"));
                 #endregion
 
-                project.notifyAfterLoad(ref load_imprint_version_msg);
+                project.notifyAfterLoad(out load_imprint_version_msg);
                 project.HasProblematicProperties(out string prob_prop_msg);
                 // A newline is inserted only when msg already holds text, so a clean load gives
                 // just the problematic-property text.
@@ -387,7 +384,7 @@ namespace RS3.IO
                     Enumerable.Empty<VersionTableEntry>()
                     .Append(new VersionTableEntry() { label = "RS3_FILE_VERSION", number = 4 })
                     .Append(new VersionTableEntry() { label = "RS3_GEOMETRY_NODE_VERSION_LABEL", number = 1.006 })
-                    .Append(new VersionTableEntry() { label = "EYESHOT_VERSION_LABEL", number = LORRAVIAPersisterConstants.eyeshot_version_major_and_minor })
+                    .Append(new VersionTableEntry() { label = "EYESHOT_VERSION_LABEL", number = LORRAVIAPersisterConstants.get_eyeshot_version_major_and_minor() })
                     .Append(new VersionTableEntry() { label = "RFC_CAD_MODEL_VERSION_LABEL", number = 3 })
                     .Append(new VersionTableEntry() { label = "RFC_SUBENTITY_VERSION_LABEL", number = 1.006 })
                     .Append(new VersionTableEntry() { label = "RFC_LOAD_VERSION_LABEL", number = 1.002 })
@@ -432,7 +429,7 @@ namespace RS3.IO
         {
             // DFN keys are not removed here, so an emptied DFN library leaves its earlier entries
             // in the archive.
-            archive.files -= new string[] { ProjectKey, TunnelDesignKey, TunnelEntityKey, GeometryKey, BlockModelKey, BlockModelNewKey };
+            archive.remove_files(ProjectKey, TunnelDesignKey, TunnelEntityKey, GeometryKey, BlockModelKey, BlockModelNewKey);
             archive.database.erase_table(FileIO.Versions_TableName);
             archive.database.create_table<VersionTableEntry>(FileIO.Versions_TableName);
 
@@ -477,7 +474,7 @@ namespace RS3.IO
             #endregion
 
             #region save tunnel design library
-            List<ToolData> tunnel_design_library = project.TunnelDesignLibrary.Cast<ToolData>().ToList();
+            List<PropertyData> tunnel_design_library = project.TunnelDesignLibrary.Cast<PropertyData>().ToList();
             if (tunnel_design_library != null && tunnel_design_library.Any())
             {
                 string tunnel_design_file = Path.GetTempFileName();

@@ -45,7 +45,7 @@ namespace RS3.IO
             background_worker?.ReportProgress(10, $"Writing mesh meta data...");
             _save_mesh_meta(database, graph);
 
-            archiver.arbitrary_value_table -= "mesh_data";
+            archiver.remove_arbitrary_value_table("mesh_data");
             archiver.create_key_value_storage("mesh_data");
 
             background_worker?.ReportProgress(20, $"Writing mesh settings...");
@@ -129,7 +129,7 @@ namespace RS3.IO
                     _load_support_data(archiver, node.UID, mesh_data_store);
                     background_worker?.ReportProgress(60, $"Loading quality data...");
                     _load_quality_data(archiver.database, node.UID, mesh_data_store);
-                    archiver.get_value_from_storage("mesh_data", $"mesh/{node.UID}/min_height", b => BitConverter.ToDouble(b, 0), ref min_height);
+                    archiver.get_value_from_storage("mesh_data", $"mesh/{node.UID}/min_height", b => BitConverter.ToDouble(b, 0), out min_height);
                     mesh_data_store.min_height = min_height;
 
                     Mesher3D mesh = null;
@@ -174,7 +174,7 @@ namespace RS3.IO
         public static void remove_mesh_related_tables(Archiver archive)
         {
             var database = archive.database;
-            foreach (var name in database.table_names)
+            foreach (var name in database.get_table_names())
                 if (name.StartsWith("mesh"))
                     database.erase_table(name);
         }
@@ -274,18 +274,18 @@ namespace RS3.IO
             var merging_arrays_path = $"mesh/{uid}/nodes";
             archiver.get_raw_value_from_storage("mesh_data", merging_arrays_path, out byte[] all_bytes);
             BitReader reader = new BitReader(all_bytes);
-            settings.nodes = ToPointEnumerable(reader.bytes).ToArray();
+            settings.nodes = ToPointEnumerable(reader.get_bytes()).ToArray();
             // occurs less times than nodes, so different file
             var v2n_path = $"mesh/{uid}/vertex_id_to_node_id";
             archiver.get_raw_value_from_storage("mesh_data", v2n_path, out byte[] v2n_bytes);
             var v2n_reader = new BitReader(v2n_bytes);
-            var count = v2n_reader.@int;
+            var count = v2n_reader.get_int();
             settings.vertex_id_to_node_id = new Dictionary<(string uid, int element_id), int>(count);
             for (int i = 0; i < count; ++i)
             {
-                var key_uid = v2n_reader.@string;
-                var key_id = v2n_reader.@int;
-                var value = v2n_reader.@int;
+                var key_uid = v2n_reader.get_string();
+                var key_id = v2n_reader.get_int();
+                var value = v2n_reader.get_int();
                 settings.vertex_id_to_node_id[(key_uid, key_id)] = value;
             }
 
@@ -293,24 +293,24 @@ namespace RS3.IO
             var p2n_path = $"mesh/{uid}/point_to_node_idx";
             archiver.get_raw_value_from_storage("mesh_data", p2n_path, out byte[] p2n_bytes);
             var p2n_reader = new BitReader(p2n_bytes);
-            var count2 = p2n_reader.@int;
+            var count2 = p2n_reader.get_int();
             settings.point_to_node_idx = new Dictionary<Point3D, int>(count2);
             for (int i = 0; i < count2; ++i)
             {
-                var key = new Point3D(p2n_reader.@double, p2n_reader.@double, p2n_reader.@double);
-                var value = p2n_reader.@int;//idx
+                var key = new Point3D(p2n_reader.get_double(), p2n_reader.get_double(), p2n_reader.get_double());
+                var value = p2n_reader.get_int();//idx
                 settings.point_to_node_idx[key] = value;
             }
 
             var n2e_path = $"mesh/{uid}/node_id_to_edge_ids";
             archiver.get_raw_value_from_storage("mesh_data", n2e_path, out byte[] n2e_bytes);
             var n2e_reader = new BitReader(n2e_bytes);
-            var count3 = n2e_reader.@int;
+            var count3 = n2e_reader.get_int();
             settings.node_id_to_edge_ids = new Dictionary<int, List<int>>(count3);
             for (int i = 0; i < count3; ++i)
             {
-                var key = n2e_reader.@int;
-                var value = n2e_reader.bytes;
+                var key = n2e_reader.get_int();
+                var value = n2e_reader.get_bytes();
                 settings.node_id_to_edge_ids[key] = value.ToInt32Array().ToList();
             }
         }
@@ -320,36 +320,36 @@ namespace RS3.IO
             BitBuilder builder = new BitBuilder();
             var merging_arrays_path = $"mesh/{uid}/nodes";
 
-            builder.bytes += GetBytes(mesher.Nodes);
+            builder.add_bytes(GetBytes(mesher.Nodes));
             archiver.add_key_value_to_storage("mesh_data", merging_arrays_path, builder.flush());
 
             var v2n_path = $"mesh/{uid}/vertex_id_to_node_id";
-            builder.@int += mesher.VertexID_To_NodeID.Count;
+            builder.add_int(mesher.VertexID_To_NodeID.Count);
             foreach (var kvp in mesher.VertexID_To_NodeID)
             {
-                builder.@string += kvp.Key.uid;
-                builder.@int += kvp.Key.element_id;
-                builder.@int += kvp.Value;
+                builder.add_string(kvp.Key.uid);
+                builder.add_int(kvp.Key.Item2);
+                builder.add_int(kvp.Value);
             }
             archiver.add_key_value_to_storage("mesh_data", v2n_path, builder.flush());
 
             var p2n_path = $"mesh/{uid}/point_to_node_idx";
-            builder.@int += mesher.Vertex_To_NodeIdx.Count;
+            builder.add_int(mesher.Vertex_To_NodeIdx.Count);
             foreach (var kvp in mesher.Vertex_To_NodeIdx)
             {
-                builder.@double += kvp.Key.X;
-                builder.@double += kvp.Key.Y;
-                builder.@double += kvp.Key.Z;
-                builder.@int += kvp.Value;
+                builder.add_double(kvp.Key.X);
+                builder.add_double(kvp.Key.Y);
+                builder.add_double(kvp.Key.Z);
+                builder.add_int(kvp.Value);
             }
             archiver.add_key_value_to_storage("mesh_data", p2n_path, builder.flush());
 
             var n2e_path = $"mesh/{uid}/node_id_to_edge_ids";
-            builder.@int += mesher.NodeID_To_EdgeID.Count;
+            builder.add_int(mesher.NodeID_To_EdgeID.Count);
             foreach (var kvp in mesher.NodeID_To_EdgeID)
             {
-                builder.@int += kvp.Key;
-                builder.bytes += BitConverterExtension.GetBytes(kvp.Value);
+                builder.add_int(kvp.Key);
+                builder.add_bytes(BitConverterExtension.GetBytes(kvp.Value));
             }
             archiver.add_key_value_to_storage("mesh_data", n2e_path, builder.flush());
         }
@@ -360,18 +360,18 @@ namespace RS3.IO
             var elements_path = $"mesh/{uid}/elements";
             archiver.get_raw_value_from_storage("mesh_data", elements_path, out byte[] element_bytes);
             BitReader reader = new BitReader(element_bytes);
-            int count = reader.@int;
+            int count = reader.get_int();
             settings.elements = new List<List<int>>(count);
             for (int i = 0; i < count; ++i)
-                settings.elements.Add(reader.bytes.ToInt32Array().ToList());
+                settings.elements.Add(reader.get_bytes().ToInt32Array().ToList());
 
             var elements_q_path = $"mesh/{uid}/elementsq";
             archiver.get_raw_value_from_storage("mesh_data", elements_q_path, out byte[] element_q_bytes);
             BitReader reader_q = new BitReader(element_q_bytes);
-            int count_q = reader_q.@int;
+            int count_q = reader_q.get_int();
             settings.elementsq = new List<(double minx, double miny, double minz, double maxx, double maxy, double maxz, int key)>(count_q);
             for (int i = 0; i < count_q; ++i)
-                settings.elementsq.Add((reader_q.@double, reader_q.@double, reader_q.@double, reader_q.@double, reader_q.@double, reader_q.@double, reader_q.@int));
+                settings.elementsq.Add((reader_q.get_double(), reader_q.get_double(), reader_q.get_double(), reader_q.get_double(), reader_q.get_double(), reader_q.get_double(), reader_q.get_int()));
         }
 
         private static void _save_mesh_elements(
@@ -380,29 +380,29 @@ namespace RS3.IO
             var elements_path = $"mesh/{uid}/elements";
             BitBuilder builder = new BitBuilder();
 
-            builder.@int += mesher.Elements.Count;
+            builder.add_int(mesher.Elements.Count);
             foreach (var element in mesher.Elements)
-                builder.bytes += BitConverterExtension.GetBytes(element);
+                builder.add_bytes(BitConverterExtension.GetBytes(element));
             archiver.add_key_value_to_storage("mesh_data", elements_path, builder.flush());
 
             var intersected = mesher.ElementsQ.Intersects(mesher.ElementsQ.getBounds());
             var nodes = mesher.Nodes;
             
             var elements_q_path = $"mesh/{uid}/elementsq";
-            builder.@int += intersected.Count;
+            builder.add_int(intersected.Count);
             for (int i = 0; i < intersected.Count; ++i)
             {
                 var q_ids = mesher.Elements[i];
                 Utility.ComputeBoundingBox(
                     new List<Point3D> { nodes[q_ids[0]], nodes[q_ids[1]], nodes[q_ids[2]], nodes[q_ids[3]] },
                     out Point3D min, out Point3D max);
-                builder.@double += min.X;
-                builder.@double += min.Y;
-                builder.@double += min.Z;
-                builder.@double += max.X;
-                builder.@double += max.Y;
-                builder.@double += max.Z;
-                builder.@int += i;
+                builder.add_double(min.X);
+                builder.add_double(min.Y);
+                builder.add_double(min.Z);
+                builder.add_double(max.X);
+                builder.add_double(max.Y);
+                builder.add_double(max.Z);
+                builder.add_int(i);
             }
             archiver.add_key_value_to_storage("mesh_data", elements_q_path, builder.flush());
         }
@@ -413,11 +413,11 @@ namespace RS3.IO
             var eid2uids_path = $"mesh/{uid}/eid2uids";
             archiver.get_raw_value_from_storage("mesh_data", eid2uids_path, out byte[] eid2uids_bytes);
             var reader = new BitReader(eid2uids_bytes);
-            var count = reader.@int;
+            var count = reader.get_int();
             settings.edge_id_to_uid = new Dictionary<int, string>(count);
             for (int i = 0; i < count; ++i)
             {
-                settings.edge_id_to_uid[reader.@int] = reader.@string;
+                settings.edge_id_to_uid[reader.get_int()] = reader.get_string();
             }
         }
 
@@ -425,11 +425,11 @@ namespace RS3.IO
         {
             var builder = new BitBuilder();
             var eid2uids_path = $"mesh/{uid}/eid2uids";
-            builder.@int += mesher.ElementID_To_GeometryUID.Count;
+            builder.add_int(mesher.ElementID_To_GeometryUID.Count);
             foreach (var kvp in mesher.ElementID_To_GeometryUID)
             {
-                builder.@int += kvp.Key;
-                builder.@string += kvp.Value;
+                builder.add_int(kvp.Key);
+                builder.add_string(kvp.Value);
             }
             archiver.add_key_value_to_storage("mesh_data", eid2uids_path, builder.flush());
         }
@@ -440,12 +440,12 @@ namespace RS3.IO
             var uid2eids_path = $"mesh/{uid}/uid2eids";
             archiver.get_raw_value_from_storage("mesh_data", uid2eids_path, out byte[] uid2eids_bytes);
             var reader = new BitReader(uid2eids_bytes);
-            var count = reader.@int;
+            var count = reader.get_int();
             settings.uid_to_edge_id = new Dictionary<string, HashSet<int>>(count);
             for (int i = 0; i < count; ++i)
             {
-                var key = reader.@string;
-                var bytes = reader.bytes;
+                var key = reader.get_string();
+                var bytes = reader.get_bytes();
                 settings.uid_to_edge_id[key] = bytes.ToInt32Array().ToHashSet();
             }
         }
@@ -454,11 +454,11 @@ namespace RS3.IO
         {
             var builder = new BitBuilder();
             var uid2eids_path = $"mesh/{uid}/uid2eids";
-            builder.@int += mesher.GeometryUID_To_ElementIDs.Count;
+            builder.add_int(mesher.GeometryUID_To_ElementIDs.Count);
             foreach (var kvp in mesher.GeometryUID_To_ElementIDs)
             {
-                builder.@string += kvp.Key;
-                builder.bytes += BitConverterExtension.GetBytes(kvp.Value);
+                builder.add_string(kvp.Key);
+                builder.add_bytes(BitConverterExtension.GetBytes(kvp.Value));
             }
             archiver.add_key_value_to_storage("mesh_data", uid2eids_path, builder.flush());
         }
@@ -469,41 +469,41 @@ namespace RS3.IO
             var adj_elem_path = $"mesh/{uid}/adj_elements";
             archiver.get_raw_value_from_storage("mesh_data", adj_elem_path, out byte[] adj_elem_bytes);
             var reader = new BitReader(adj_elem_bytes);
-            var count = reader.@int;
+            var count = reader.get_int();
 #pragma warning disable CS0618 // Type or member is obsolete
             settings.face_nodeid_to_adj_elementids = new Dictionary<List<int>, List<int>>(count, new Mesher3D.IntOrderEqualityComparer());
 #pragma warning restore CS0618 // Type or member is obsolete
             for (int i = 0; i < count; ++i)
             {
-                var nodes = reader.bytes.ToInt32Array().ToList();
-                var elems = reader.bytes.ToInt32Array().ToList();
+                var nodes = reader.get_bytes().ToInt32Array().ToList();
+                var elems = reader.get_bytes().ToInt32Array().ToList();
                 settings.face_nodeid_to_adj_elementids[nodes] = elems;
             }
 
             var face_id_2_face_node_ids = $"mesh/{uid}/face_id_2_face_node_ids";
             archiver.get_raw_value_from_storage("mesh_data", face_id_2_face_node_ids, out byte[] face_id_2_face_node_ids_bytes);
             var reader_ft = new BitReader(face_id_2_face_node_ids_bytes);
-            var count2 = reader_ft.@int;
+            var count2 = reader_ft.get_int();
             settings.face_id_to_face_node_ids = new Dictionary<(string uid, int element_id), List<List<int>>>(count2);
             for (int i = 0; i < count2; ++i)
             {
-                var key_uid = reader_ft.@string;
-                var key_id = reader_ft.@int;
-                settings.face_id_to_face_node_ids[(key_uid, key_id)] = reader_ft.bytes.ToArrayOfInt32Arrays().ToList();
+                var key_uid = reader_ft.get_string();
+                var key_id = reader_ft.get_int();
+                settings.face_id_to_face_node_ids[(key_uid, key_id)] = reader_ft.get_bytes().ToArrayOfInt32Arrays().ToList();
             }
 
 
             var adj_face_path = $"mesh/{uid}/edge_node_ids_to_adj_face_node_ids";
             archiver.get_raw_value_from_storage("mesh_data", adj_face_path, out byte[] adj_face_bytes);
             var adj_face_reader = new BitReader(adj_face_bytes);
-            var count3 = adj_face_reader.@int;
+            var count3 = adj_face_reader.get_int();
 #pragma warning disable CS0618 // Type or member is obsolete
             settings.edge_node_ids_to_adj_face_node_ids = new Dictionary<List<int>, List<List<int>>>(count3, new Mesher3D.IntOrderEqualityComparer());
 #pragma warning restore CS0618 // Type or member is obsolete
             for (int i = 0; i < count3; ++i)
             {
-                var edge_node_ids = adj_face_reader.bytes.ToInt32Array().ToList();
-                var face_node_idss = adj_face_reader.bytes.ToArrayOfInt32Arrays().ToList();
+                var edge_node_ids = adj_face_reader.get_bytes().ToInt32Array().ToList();
+                var face_node_idss = adj_face_reader.get_bytes().ToArrayOfInt32Arrays().ToList();
                 settings.edge_node_ids_to_adj_face_node_ids[edge_node_ids] = face_node_idss;
             }
         }
@@ -515,35 +515,35 @@ namespace RS3.IO
             // adjacent elements
             // face node ids -> adjacent element ids
             var face_nodeids_to_elem_path = $"mesh/{uid}/adj_elements";
-            builder.@int += mesher.FaceNodeIDs_To_AdjElementIDs.Count;
+            builder.add_int(mesher.FaceNodeIDs_To_AdjElementIDs.Count);
             foreach (var kvp in mesher.FaceNodeIDs_To_AdjElementIDs)
             {
                 byte[] k_bytes = BitConverterExtension.GetBytes(kvp.Key);
                 byte[] v_bytes = BitConverterExtension.GetBytes(kvp.Value);
-                builder.bytes += k_bytes;
-                builder.bytes += v_bytes;
+                builder.add_bytes(k_bytes);
+                builder.add_bytes(v_bytes);
             }
             archiver.add_key_value_to_storage("mesh_data", face_nodeids_to_elem_path, builder.flush());
 
             var face_id_2_face_node_ids = $"mesh/{uid}/face_id_2_face_node_ids";
-            builder.@int += mesher.FaceID_To_FaceNodeIDs.Count;
+            builder.add_int(mesher.FaceID_To_FaceNodeIDs.Count);
             foreach (var kvp in mesher.FaceID_To_FaceNodeIDs)
             {
-                builder.@string += kvp.Key.uid;
-                builder.@int += kvp.Key.element_id;
-                builder.bytes += BitConverterExtension.GetBytes(kvp.Value);
+                builder.add_string(kvp.Key.uid);
+                builder.add_int(kvp.Key.Item2);
+                builder.add_bytes(BitConverterExtension.GetBytes(kvp.Value));
             }
             archiver.add_key_value_to_storage("mesh_data", face_id_2_face_node_ids, builder.flush());
 
             // this is needed because some edges might have multiple face_node_ids
             var adj_face_path = $"mesh/{uid}/edge_node_ids_to_adj_face_node_ids";
-            builder.@int += mesher.EdgeNodeIDs_To_AdjFaceNodeIDs.Count;
+            builder.add_int(mesher.EdgeNodeIDs_To_AdjFaceNodeIDs.Count);
             foreach (var kvp in mesher.EdgeNodeIDs_To_AdjFaceNodeIDs)
             {
                 byte[] k_bytes = BitConverterExtension.GetBytes(kvp.Key);
                 byte[] v_bytes = BitConverterExtension.GetBytes(kvp.Value);
-                builder.bytes += k_bytes;
-                builder.bytes += v_bytes;
+                builder.add_bytes(k_bytes);
+                builder.add_bytes(v_bytes);
             }
             archiver.add_key_value_to_storage("mesh_data", adj_face_path, builder.flush());
         }
@@ -554,13 +554,13 @@ namespace RS3.IO
             var edge_path = $"mesh/{uid}/edge_id_to_edge_node_ids";
             archiver.get_raw_value_from_storage("mesh_data", edge_path, out byte[] edge_bytes);
             var reader = new BitReader(edge_bytes);
-            var count = reader.@int;
+            var count = reader.get_int();
             settings.edge_id_to_edge_node_ids = new Dictionary<(string uid, int element_id), List<List<int>>>(count);
             for (int i = 0; i < count; ++i)
             {
-                var key_uid = reader.@string;
-                var key_id = reader.@int;
-                var values = reader.bytes.ToArrayOfInt32Arrays().ToList();
+                var key_uid = reader.get_string();
+                var key_id = reader.get_int();
+                var values = reader.get_bytes().ToArrayOfInt32Arrays().ToList();
                 settings.edge_id_to_edge_node_ids[(key_uid, key_id)] = values;
             }
         }
@@ -570,12 +570,12 @@ namespace RS3.IO
             var builder = new BitBuilder();
 
             var face_id_2_face_node_ids = $"mesh/{uid}/edge_id_to_edge_node_ids";
-            builder.@int += mesher.EdgeID_To_EdgeNodeIDs.Count;
+            builder.add_int(mesher.EdgeID_To_EdgeNodeIDs.Count);
             foreach (var kvp in mesher.EdgeID_To_EdgeNodeIDs)
             {
-                builder.@string += kvp.Key.uid;
-                builder.@int += kvp.Key.element_id;
-                builder.bytes += BitConverterExtension.GetBytes(kvp.Value);
+                builder.add_string(kvp.Key.uid);
+                builder.add_int(kvp.Key.Item2);
+                builder.add_bytes(BitConverterExtension.GetBytes(kvp.Value));
             }
             archiver.add_key_value_to_storage("mesh_data", face_id_2_face_node_ids, builder.flush());
         }

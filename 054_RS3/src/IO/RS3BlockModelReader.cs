@@ -111,7 +111,7 @@ namespace RS3.IO
                         {
                             // Only the first block-type material becomes the master material; the
                             // loop stops once one is found.
-                            if (obj.BlockType == BlockType.BLOCK)
+                            if (obj.BlockType == MaterialData.BlockModelType.CHILD)
                             {
                                 obj.SetAsBlockModelMasterMaterial();
                                 break;

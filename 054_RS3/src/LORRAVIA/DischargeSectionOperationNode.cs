@@ -3,8 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using LORRAVIA;
-using RS2Interop;
-using RS3_StressTransformRS2_Interop_x64;
 using Serilog;
 using System;
 using System.Linq;

@@ -54,6 +54,29 @@ namespace devDept.Eyeshot.Entities
             BoxMax = (Point3D)another.BoxMax?.Clone();
         }
 
+        /// <summary>The entity's compiled graphics buffers, which derived entities fill and draw.</summary>
+        protected EntityGraphicsData drawData = new EntityGraphicsData();
+
+        /// <summary>Copies the attributes of another entity (colour, layer, line weight and type, material,
+        /// visibility, selectability, user data and group), not its vertices.</summary>
+        public void CopyAttributes(Entity another)
+        {
+            Color = another.Color;
+            ColorMethod = another.ColorMethod;
+            LayerName = another.LayerName;
+            LineWeight = another.LineWeight;
+            LineWeightMethod = another.LineWeightMethod;
+            LineTypeName = another.LineTypeName;
+            LineTypeMethod = another.LineTypeMethod;
+            LineTypeScale = another.LineTypeScale;
+            MaterialName = another.MaterialName;
+            Visible = another.Visible;
+            Selectable = another.Selectable;
+            EntityData = another.EntityData;
+            GroupIndex = another.GroupIndex;
+            AutodeskProperties = another.AutodeskProperties;
+        }
+
         #region Attributes
 
         public Color Color { get; set; }

@@ -29,6 +29,12 @@ namespace devDept.Eyeshot.Entities
         /// <summary>The segment between two points given in the plane's coordinates.</summary>
         public Line(Plane plane, Point2D start, Point2D end) : this(plane.PointAt(start.X, start.Y), plane.PointAt(end.X, end.Y)) { }
 
+        /// <summary>The segment between the points (x1, y1) and (x2, y2) of the plane.</summary>
+        public Line(Plane plane, double x1, double y1, double x2, double y2) : this(plane.PointAt(x1, y1), plane.PointAt(x2, y2)) { }
+
+        /// <summary>Deserialization constructor; serialization is a plain stand-in here, so nothing is read and the line is the zero segment at the origin.</summary>
+        protected Line(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : this() { }
+
         /// <summary>Copy constructor.</summary>
         public Line(Line another) : base(another) { }
 

@@ -137,6 +137,9 @@ namespace devDept.Eyeshot.Entities
             return !ContourList.Skip(1).Any(h => InPolygon(p, h));
         }
 
+        /// <summary>Whether the point, given in the plane's coordinates, is inside the outline and outside every hole.</summary>
+        public bool IsPointInside(Point2D point) => IsPointInside(Plane.PointAt(point));
+
         /// <summary>Whether the point is within the tolerance of a contour.</summary>
         public bool IsPointOnContour(Point3D point, double tolerance)
         {

@@ -156,11 +156,12 @@ namespace devDept.Eyeshot.Entities
             return true;
         }
 
-        /// <summary>The parameters of the point on the surface (within the tolerance), and the surface point found.</summary>
-        public bool PointInversion(Point3D point, double tolerance, out double u, out double v, out Point3D onSurface)
+        /// <summary>The parameters of the point on the surface (within the tolerance), also as a (u, v) pair.</summary>
+        public bool PointInversion(Point3D point, double tolerance, out double u, out double v, out Vector2D uv)
         {
             Project(point, out u, out v);
-            onSurface = Evaluate(u, v);
+            uv = new Vector2D(u, v);
+            Point3D onSurface = Evaluate(u, v);
             return onSurface.DistanceTo(point) <= Math.Max(tolerance, 1e-9 * Math.Max(1, point.DistanceTo(Point3D.Origin)));
         }
 

@@ -57,6 +57,13 @@ namespace devDept.Eyeshot
                 Add(entity, layerName);
         }
 
+        /// <summary>Adds the entities, each with the given colour of its own.</summary>
+        public void AddRange(IEnumerable<Entity> entities, Color color)
+        {
+            foreach (Entity entity in entities)
+                Add(entity, color);
+        }
+
         #endregion
 
         #region Bounding box

@@ -315,6 +315,12 @@ namespace devDept.Eyeshot
             return new Point3D(0, 0, 0);
         }
 
+        /// <summary>Maps the world point (x, y, z) to the screen, as the overload above.</summary>
+        public Point3D WorldToScreen(double x, double y, double z)
+        {
+            return WorldToScreen(new Point3D(x, y, z));
+        }
+
         /// <summary>Maps a screen point to the world; with no depth buffer no point is found.</summary>
         public Point3D ScreenToWorld(System.Drawing.Point mousePosition)
         {
@@ -324,6 +330,12 @@ namespace devDept.Eyeshot
         public int GetEntityUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false)
         {
             return -1;
+        }
+
+        /// <summary>The indices of every entity under the mouse cursor; with no screen projection there are none.</summary>
+        public int[] GetAllEntitiesUnderMouseCursor(System.Drawing.Point mousePosition, bool selectableOnly = false)
+        {
+            return new int[0];
         }
 
         public int GetLabelUnderMouseCursor(System.Drawing.Point mousePosition)
@@ -358,6 +370,13 @@ namespace devDept.Eyeshot
             return false;
         }
 
+        /// <summary>The entity vertex nearest the mouse within the given distance in pixels; with no screen projection none is found.</summary>
+        public int FindClosestVertex(System.Drawing.Point mousePosition, float maxDistance, out Point3D vertex)
+        {
+            vertex = null;
+            return -1;
+        }
+
         protected virtual int[] GetVisibleEntitiesFromBackBuffer(Viewport viewport, byte[] rgbValues, int stride, int bpp, Rectangle selectionBox, bool firstOnly)
         {
             return new int[0];
@@ -378,7 +397,7 @@ namespace devDept.Eyeshot
         {
             for (int i = 0; i < Viewports.Count; i++)
             {
-                if (Viewports[i].GetViewFrame().Contains(mousePosition))
+                if (new Rectangle(Viewports[i].Location, Viewports[i].Size).Contains(mousePosition))
                     return i;
             }
             return -1;

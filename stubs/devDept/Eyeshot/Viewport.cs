@@ -82,10 +82,10 @@ namespace devDept.Eyeshot
 
         public bool ShowVertexIndices { get; set; }
 
-        /// <summary>The viewport's rectangle on its control.</summary>
-        public Rectangle GetViewFrame()
+        /// <summary>The viewport's rectangle on its control, as { x, y, width, height }.</summary>
+        public int[] GetViewFrame()
         {
-            return new Rectangle(Location, Size);
+            return new int[] { Location.X, Location.Y, Size.Width, Size.Height };
         }
 
         /// <summary>Asks for a repaint; nothing is painted here.</summary>
@@ -108,6 +108,11 @@ namespace devDept.Eyeshot
         {
         }
 
+        /// <summary>Fits the view to the given entities; there is no screen, so the camera stays as it is.</summary>
+        public void ZoomFit(IList<Entities.Entity> entities)
+        {
+        }
+
         public void SetView(viewType view)
         {
         }
@@ -121,6 +126,15 @@ namespace devDept.Eyeshot
         {
             Vector3D right = Vector3D.Cross(forward, up);
             Camera.Rotation = FrameToQuaternion(right, forward, up);
+        }
+
+        /// <summary>Turns the camera to look along forward (a unit vector), with +Z up unless the view runs along Z, where +Y is taken.</summary>
+        public void SetView(Vector3D forward, bool zoomFit, int margin, bool selectedOnly)
+        {
+            Vector3D up = System.Math.Abs(forward.Z) > 0.999999 ? Vector3D.AxisY : Vector3D.AxisZ;
+            Vector3D right = Vector3D.Cross(forward, up);
+            right.Normalize();
+            SetView(forward, Vector3D.Cross(right, forward), zoomFit, margin, selectedOnly);
         }
 
         /// <summary>Places the camera at location, looking at target.</summary>
@@ -195,6 +209,15 @@ namespace devDept.Eyeshot
         public Point3D WorldToScreen(Point3D point)
         {
             return new Point3D(0, 0, 0);
+        }
+
+        /// <summary>Maps world points to the screen, one for each; as for a single point, each maps to the screen origin.</summary>
+        public Point3D[] WorldToScreen(IList<Point3D> points)
+        {
+            var result = new Point3D[points.Count];
+            for (int i = 0; i < result.Length; i++)
+                result[i] = WorldToScreen(points[i]);
+            return result;
         }
 
         /// <summary>Intersects the screen ray with a plane; there is no screen, so no point is found.</summary>

@@ -18,6 +18,9 @@ namespace devDept.Geometry
             Y = y;
         }
 
+        /// <summary>The point of the first two coordinates of the array.</summary>
+        public Point2D(double[] xy) : this(xy[0], xy[1]) { }
+
         /// <summary>A new point at (0, 0) on each call, so callers may change it freely.</summary>
         public static Point2D Origin => new Point2D(0, 0);
 

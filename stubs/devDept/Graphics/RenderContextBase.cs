@@ -119,7 +119,7 @@ namespace devDept.Graphics
 
         public void SetProjectionMatrix(double[] projection) { }
 
-        public void SetViewport(Rectangle viewFrame, float minZ, float maxZ) { }
+        public void SetViewport(int[] viewFrame, float minZ, float maxZ) { }
 
         public void EnableLineStipple(bool enable) { }
 

@@ -113,6 +113,9 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
+        /// <summary>Whether a row gets the focus when the control is first shown.</summary>
+        public bool AllowInitiallyFocusedRow { get; set; } = true;
+
         /// <summary>The number of rows shown.</summary>
         public int VisibleRowCount
         {
@@ -215,6 +218,12 @@ namespace DevExpress.Xpf.Grid
         public int GetRowHandleByVisibleIndex(int visibleIndex)
         {
             return visibleIndex >= 0 && visibleIndex < VisibleRows.Count ? FindRow(VisibleRows[visibleIndex]) : int.MinValue;
+        }
+
+        /// <summary>The position of the row among the rows shown, or -1 when it is not shown.</summary>
+        public int GetRowVisibleIndexByHandle(int rowHandle)
+        {
+            return IsValidRowHandle(rowHandle) ? VisibleRows.IndexOf(_nodes[rowHandle].Content) : -1;
         }
 
         /// <summary>The handle of the row at the index of the data source (the top level of a tree).</summary>
