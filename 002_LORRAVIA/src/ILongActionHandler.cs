@@ -15,7 +15,7 @@ namespace LORRAVIA
         /// Returns the work's result as an object; the modeless form returns bool and reports
         /// through OnComplete.
         /// </summary>
-        object DoLongAction(DoWorkEventHandler DoWork, object arg);
+        object DoLongAction(DoWorkEventHandler DoWork, object arg = null);
         bool DoLongActionModeless(DoWorkEventHandler DoWork, object arg, EventHandler<RunWorkerCompletedEventArgs> OnComplete);
         bool ExecOnGUI(System.Delegate fn);
         Dispatcher GuiDispatcher {get;set;}

@@ -357,7 +357,7 @@ namespace EntityOperators
                 if (!TryGetValue(key, out values))
                 {
                     values = new HashSet<VALUE>();
-                    Add(key, values);
+                    base.Add(key, values);
                 }
                 values.Add(value);
             }
@@ -381,7 +381,7 @@ namespace EntityOperators
                 }
                 else
                 {
-                    Add(key, set);
+                    base.Add(key, set);
                 }
             }
             /// <summary>
@@ -396,7 +396,7 @@ namespace EntityOperators
                 HashSet<VALUE> values;
                 if (!TryGetValue(key, out values))
                 {
-                    Add(key, values = new HashSet<VALUE>());
+                    base.Add(key, values = new HashSet<VALUE>());
                 }
                 foreach (var v in set)
                 {
@@ -518,7 +518,7 @@ namespace EntityOperators
                 if (!TryGetValue(key, out values))
                 {
                     values = new List<VALUE>();
-                    Add(key, values);
+                    base.Add(key, values);
                 }
                 values.Add(value);
             }
@@ -539,7 +539,7 @@ namespace EntityOperators
                 }
                 else
                 {
-                    Add(key, set);
+                    base.Add(key, set);
                 }
             }
             /// <summary>
@@ -558,7 +558,7 @@ namespace EntityOperators
                 }
                 else
                 {
-                    Add(key, set.ToList());
+                    base.Add(key, set.ToList());
                 }
             }
             public KeyedList<VALUE, KEY> ReverseMap()

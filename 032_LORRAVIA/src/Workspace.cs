@@ -522,6 +522,11 @@ namespace LORRAVIA
         public PrintSettings PrintSettings { get; set; } = new PrintSettings();
 
         /// <summary>
+        /// The header and footer title blocks of printed pages, and their images.
+        /// </summary>
+        public TitleBlockSet TitleBlocks { get; set; } = new TitleBlockSet();
+
+        /// <summary>
         /// The commands that save and open projects.
         /// </summary>
         public PersistenceCommands persistence_commands { get; protected set; }

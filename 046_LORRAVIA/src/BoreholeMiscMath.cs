@@ -306,7 +306,7 @@ namespace LORRAVIA
         /// myeps 0 makes checkPointOnLine use a tolerance relative to the coordinate size. Fewer
         /// than three points always returns false.
         /// </summary>
-        public static bool insidePolygon(double x, double y, List<devDept.Geometry.Point2D> pts, int edgeflag, double myeps)
+        public static bool insidePolygon(double x, double y, List<devDept.Geometry.Point2D> pts, int edgeflag, double myeps = 0)
         {
             int fcounts, counts, jj;
             int n;

@@ -409,6 +409,21 @@ namespace LORRAVIA
             return ret;
         }
 
+        /// <summary>
+        /// Adds a node for a group of imported piles. The node applies the property for the
+        /// property's installation-to-removal stage range itself.
+        /// </summary>
+        public Piles.ImportedPileGeometryNode addImportedPilesGeometryNode(List<LineSegmentStructuralElementGeometry> segmentList, Piles.ImportedPileProperty property, PFPApplicationProperties pfpAppProps, string name)
+        {
+            string id = Guid.NewGuid().ToString();
+            string nm = NodeNames.AddOrMakeUniqueName(id, name);
+            Piles.ImportedPileGeometryNode ret = new Piles.ImportedPileGeometryNode(id, nm, this, segmentList, property, pfpAppProps);
+
+            this.NodesWritable.Add(ret);
+
+            return ret;
+        }
+
         #endregion // UserAPI
 
         #region External

@@ -76,7 +76,7 @@ namespace LORRAVIA
             _factoryDictionary.Add("CM2Util.ColouredMesh", entityFactory);
         }
 
-        public void WriteElements(Entity[] entities)
+        public void WriteElements(params Entity[] entities)
         {
             _shElementList = _shRootObject.beginWriteNewObject("EntityList");
             // The count includes null and unregistered entries, yet only registered types write an

@@ -113,7 +113,7 @@ namespace LORRAVIA
             IEnumerable<int> others = null;
             foreach (var id in uidx.Where(id => !MeshUtility.IsInvalid(id)))
                 if (uid2ign.TryGetValue(id.Item1, out var temp) && !(temp?.Sub?.MTtoFace is null)
-                    && temp.Sub.MTtoFace.GetForward(id.Item2, ref others))
+                    && temp.Sub.MTtoFace.GetForward(id.Item2, out others))
                         opfids.AddRange(others.Select(f => (uid: id.Item1, uidx: f)));
 
             return opfids;

@@ -12,7 +12,7 @@ namespace LORRAVIA
     /// <summary>
     /// Class that stores interface properties for rock joints
     /// </summary>
-    public class InterfaceData : PropertyData, IStageFactorContainer<InterfaceStageFactors>
+    public class InterfaceData : PropertyData, IStageFactorContainer<InterfaceStageFactors>, IRFCProperty
     {
 
         private bool _apply_pressure_using_piezo_surface = false;
@@ -62,7 +62,7 @@ namespace LORRAVIA
         /// so switching the joint type keeps each criterion's own settings instead of rebuilding
         /// them.
         /// </summary>
-        Interface[] _interfaceTypeList = new Interface[(int)InterfaceType.SIZE];
+        Interface[] _interfaceTypeList = new Interface[(int)InterfaceType.InterfaceTypeSize];
 
         InterfaceType _currentInterfaceType;
 
@@ -100,7 +100,7 @@ namespace LORRAVIA
 
             HasGroundWaterPorePressure = true;
             HasAdditionalPressure = false;
-            AdditionalPressure = units.convert_pressure(0);
+            AdditionalPressure = units.convert_pressure(0, 0);
             IsStaged = false;
             
             InitialJointDeformation = true;
@@ -424,9 +424,9 @@ namespace LORRAVIA
             get
             {
                 InterfaceType index = InterfaceTypeIndex;
-                // The SIZE value marks the end of the enum and has no slot in the array, so it
+                // The InterfaceTypeSize value marks the end of the enum and has no slot in the array, so it
                 // maps to null instead of reading past the end.
-                if(index >= InterfaceType.SIZE)
+                if(index >= InterfaceType.InterfaceTypeSize)
                     return null;
                 else
                     return _interfaceTypeList[(int)index];

@@ -647,7 +647,7 @@ namespace LORRAVIA
                             {
                                 devDept.Geometry.Utility.IntersectionBox(subMesh.BoxMin, subMesh.BoxMax, roi.BoxMin, roi.BoxMax, out toCheckMin, out toCheckMax);
                             }
-                            if (!((toCheckMin != null) && (toCheckMax != null) && EntityFinder.volumeContains(roi, subMesh, toCheckMin, toCheckMax, EntityFinder.IntersectionFilter.CROSSING_OR_CONTAINED)))
+                            if (!((toCheckMin != null) && (toCheckMax != null) && EntityFinder.volumeContains(roi, (devDept.Eyeshot.Entities.IFace)subMesh, toCheckMin, toCheckMax, EntityFinder.IntersectionFilter.CROSSING_OR_CONTAINED)))
                             {
                                 toRemove.Add(fold);
                             }
@@ -727,7 +727,7 @@ namespace LORRAVIA
                             {
                                 devDept.Geometry.Utility.IntersectionBox(subMesh.BoxMin, subMesh.BoxMax, roi.BoxMin, roi.BoxMax, out toCheckMin, out toCheckMax);
                             }
-                            if (!((toCheckMin != null) && (toCheckMax != null) && EntityFinder.volumeContains(roi, subMesh, toCheckMin, toCheckMax, EntityFinder.IntersectionFilter.CROSSING_OR_CONTAINED)))
+                            if (!((toCheckMin != null) && (toCheckMax != null) && EntityFinder.volumeContains(roi, (devDept.Eyeshot.Entities.IFace)subMesh, toCheckMin, toCheckMax, EntityFinder.IntersectionFilter.CROSSING_OR_CONTAINED)))
                             {
                                 toRemove.Add(s);
                             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
+using EntityOperators;
 using UnitParsingConverter;
 
 namespace LORRAVIA

@@ -421,7 +421,7 @@ namespace LORRAVIA
             List<Point3D> verts = [];
             LoadPointList(verts);
 
-            LinearPath linear_path_entity = new((ICollection<Point3D>)verts);
+            LinearPath linear_path_entity = new((IList<Point3D>)verts);
 
             LoadCommonData(linear_path_entity);
 

@@ -69,7 +69,7 @@ namespace LORRAVIA
             { tmp.Vertices.ToList() }, dir, out List<IndexTriangle> wall_mts, out List<Point3D> wall_pts, remesh);
             // Each contour gets its own copies of the points in extrusionWall, so welding is
             // needed to join them.
-            m = CleanMesh(wall_pts, wall_mts, true); // welding wall pts
+            m = wall_pts.CleanMesh(wall_mts, true); // welding wall pts
             return m != null;
         }
 
@@ -129,7 +129,7 @@ namespace LORRAVIA
                 // index, so cmp2mtid_buffer stays indexed by the order triangles were
                 // concatenated; triangles dropped by welding get no component.
                 if(oldTris2newTris.TryGetValue(i, out int oldtri_index) 
-                    && oldtri_index.IsValidIndex(cmp2mtid_buffer))
+                    && cmp2mtid_buffer.IsValidIndex(oldtri_index))
                     cmp2mtid.Add(cmp2mtid_buffer[oldtri_index], i);
             }
             // correct orientation based on cmp offset - assume 0 is wall
@@ -292,7 +292,7 @@ namespace LORRAVIA
             for (var i = 0; i < mts.Count; ++i)
             {
                 if (oldTris2newTris.TryGetValue(i, out int oldtri_index)
-                    && oldtri_index.IsValidIndex(cmp2mtid_buffer))
+                    && cmp2mtid_buffer.IsValidIndex(oldtri_index))
                     cmp2mtid.Add(cmp2mtid_buffer[oldtri_index], i);
             }
             // correct orientation based on cmp offset - assume 0 is wall
@@ -385,7 +385,7 @@ namespace LORRAVIA
                 // diagonal can never win because max_dim starts at 0.
                 if (bottom_left != null && top_right != null)
                 {
-                    double flat_dim = AbsDist(bottom_left, top_right);
+                    double flat_dim = CustomVector.AbsDist(bottom_left, top_right);
                     if (flat_dim > max_dim)
                     {
                         oc = i;
@@ -446,7 +446,7 @@ namespace LORRAVIA
             for (int i = 0; i < pts.Count - 1; ++i)
             {
                 Point3D pt1 = pts[i], pt2 = pts[i + 1];
-                if (!(AbsDist(pt1, pt2) < min_length))
+                if (!(CustomVector.AbsDist(pt1, pt2) < min_length))
                     degenerate_condition += 1;
             }
             if (degenerate_condition == 0)
@@ -471,7 +471,7 @@ namespace LORRAVIA
             omts = null;
             opts = null;
             // remove duplicated vertices
-            if (!CleanMesh(ipts, imts, out List<Point3D> tpts, out List<IndexTriangle> tmts, true))
+            if (!ipts.CleanMesh(imts, out List<Point3D> tpts, out List<IndexTriangle> tmts, true))
                 return false;
             // identify contour edges
             if (!tmts.GetContourEdges(out HashSet<(int, int)> hc))
@@ -491,7 +491,7 @@ namespace LORRAVIA
             if (!remesher.Run())
                 return false;
             // merge points again (including boundary ones as they are not necessarily optimized/on boundary)
-            return CleanMesh(remesher.OPts.ToArray(), remesher.OMTs.ToArray(), out opts, out omts, true);
+            return remesher.OPts.ToArray().CleanMesh(remesher.OMTs.ToArray(), out opts, out omts, true);
         }
 
         protected static void concatMTsAndPts(List<IndexTriangle> mts, List<Point3D> pts,

@@ -24,7 +24,7 @@ namespace LORRAVIA
         {
             read_point(reader, offset, out pt);
             reader.Read(out force);
-            reader.Read(ref mode);
+            reader.Read(out mode);
         }
 
         public static void read_point(BinIdxReader reader, Vector3D globalOffset, out Point3D pt)
@@ -96,14 +96,14 @@ namespace LORRAVIA
             if (bfd.Count > 0 && reader.SeekToSection("bolt force diagram"))
             {
                 int num_bolts = 0;
-                reader.Read(ref num_bolts);
+                reader.Read(out num_bolts);
                 if (num_bolts == bfd.Count)
                 {
                     for (int i = 0; i < num_bolts; ++i)
                     {
                         var pts = bfd[i].bfd;
                         int npts = 0;
-                        reader.Read(ref npts);
+                        reader.Read(out npts);
                         // Setting the capacity up front avoids regrowing the list for large point
                         // counts.
                         pts.Capacity = npts;
@@ -126,12 +126,12 @@ namespace LORRAVIA
             if (reader.SeekToSection("bolt ids"))
             {
                 int num_bolts = 0;
-                reader.Read(ref num_bolts);
+                reader.Read(out num_bolts);
                 bfd.Capacity = num_bolts;
                 for (int i = 0; i < num_bolts; ++i)
                 {
                     SingleBoltResult sbr = new SingleBoltResult();
-                    reader.Read(ref sbr.UID);
+                    reader.Read(out sbr.UID);
                     bfd.Add(sbr);
                 }
 

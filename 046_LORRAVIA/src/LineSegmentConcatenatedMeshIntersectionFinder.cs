@@ -232,7 +232,7 @@ namespace LORRAVIA
             Vector3 pt = default;
 
             // (1) Regular interior test.
-            if (LORRAVIAIntersection.ray_triangle(origin, dir, v0, v1, v2, ref pt, SegmentParamEpsilon))
+            if (LORRAVIAIntersection.ray_triangle(origin, dir, v0, v1, v2, out pt, SegmentParamEpsilon))
             {
                 // The ray runs forward without bound, so a hit beyond the end must be rejected
                 // here. For example, length 5 with a hit at n = 7 is dropped.
@@ -271,7 +271,7 @@ namespace LORRAVIA
             }
 
             // (3b) Fallback: assume-collinear.
-            if (LORRAVIAIntersection.ray_triangle_assume_collinear(origin, dir, v0, v1, v2, ref pt, SegmentParamEpsilon)
+            if (LORRAVIAIntersection.ray_triangle_assume_collinear(origin, dir, v0, v1, v2, out pt, SegmentParamEpsilon)
                 && SegmentParameterInRange(origin, dir, segmentLength, pt))
             {
                 intersection = pt.to_point3d();

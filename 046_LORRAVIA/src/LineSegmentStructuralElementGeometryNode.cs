@@ -47,7 +47,7 @@ namespace LORRAVIA
             Stage installStage,
             Stage removalStage,
             PropertyData propertyForStages)
-            : base(uid, name, parentEntity: null, referenceEntity: null, graph, isCollection: false, isCollectionChild: false)
+            : base(uid, name, origEnt: null, cleanEnt: null, graph, requiresSubEntities: false, initializeLater: false)
         {
             // The input is copied, so later changes to the caller's list do not reach this node.
             _geometryDataList = geometryDataList != null
@@ -65,7 +65,7 @@ namespace LORRAVIA
         /// </remarks>
         public override void ApplyPropertyForStages(PropertyData p, Stage startStage, Stage endStage)
         {
-            this.PreviewPropertyChange(this.APPLIED_PROPERTIES);
+            this.PreviewPropertyChange(APPLIED_PROPERTIES);
             // The old value is read before Clear so the change notification can report it.
             var oldPropVal = _appliedProperties[startStage];
             _appliedProperties.Clear();
@@ -85,7 +85,7 @@ namespace LORRAVIA
             {
                 { CAD3DNode.STARTING_STAGE_PROPERTY_CHANGE_CONTEXT_KEY, startStage }
             };
-            this.RaisePropertyChanged(this.APPLIED_PROPERTIES, oldPropVal, p, context);
+            this.RaisePropertyChanged(APPLIED_PROPERTIES, oldPropVal, p, context);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace LORRAVIA
             FileLabel = "MergeOperationNode";
             Geoms = gns;
             // Merging defaults to Poor quality, unlike remeshing, which defaults to Default.
-            GPA = gpa == null ? new GeomProcArgs(PartitionSettings.Quality.Poor) : gpa;
+            GPA = gpa == null ? new GeomProcArgs(PartitionSettings.Quality.Low) : gpa;
             _bw = bw;
         }
         override public bool perform()
@@ -78,7 +78,7 @@ namespace LORRAVIA
                 if (Geoms.Any(gn => gn != null)) { pg = Geoms.First(gn => gn != null); }
 
                 devDept.Eyeshot.Entities.Mesh em = new devDept.Eyeshot.Entities.Mesh(output_vs, output_ts);
-                DerivedGeometryNode np_gn = new DerivedGeometryNode(Guid.NewGuid().ToString(), NameUtility.AppendedName("merged w/", pg), null, em, null, GeomGraph, true, false);
+                DerivedGeometryNode np_gn = new DerivedGeometryNode(Guid.NewGuid().ToString(), NameUtility.AppendedName("merged w/", pg, null), null, em, null, GeomGraph, true, false);
                 if (pg != null)
                 {
                     np_gn.ApplyProperties(pg);

@@ -362,7 +362,7 @@ namespace LORRAVIA
                         {
                             // tmp is reused across iterations and is only read when GetForward
                             // returns true.
-                            if (new_parent.Sub.MTtoFace.GetForward(one, ref tmp))
+                            if (new_parent.Sub.MTtoFace.GetForward(one, out tmp))
                             {
                                 foreach (var tt in tmp)
                                 {

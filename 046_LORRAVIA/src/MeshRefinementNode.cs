@@ -35,7 +35,7 @@ namespace LORRAVIA
             MeshRefinementSettings settings,
             LabelModel label,
             CAD3DGraph graph)
-            : base(uid, name, origEnt, cleanEnt, label, graph)
+            : base(uid, name, origEnt, cleanEnt, label, graph, false, false)
         {
             this.FileLabel = "MeshRefinementNode";
             this.SetOnlyApplicableRole();

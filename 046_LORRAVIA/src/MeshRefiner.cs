@@ -255,7 +255,7 @@ namespace LORRAVIA
         /// </summary>
         public static List<Mesh> ConstructByShells(Entity e, double d, double s = 1.1)
         {
-            Mesh m = Geometer.ConvertToMesh(e, shell: true);
+            Mesh m = Geometer.ConvertToMesh(e);
             if (m == null)
             {
                 return null;

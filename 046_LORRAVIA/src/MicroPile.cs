@@ -17,7 +17,7 @@ namespace LORRAVIA
         /// Copy constructor
         /// </summary>
         /// <param name="other"></param>
-        public MicroPile(Bolt other) : base(other)
+        public MicroPile(Bolt other) : base()
         {
             // Does nothing unless other is also a MicroPile.
             copyFrom(other);

@@ -727,12 +727,12 @@ namespace LORRAVIA
 
 			switch (attr.TypeSelectorLocation)
 			{
-				case (SearchableSelectorLocation.Service):
+				case (SearchableSelectorLocation.InHoldingClass):
 					var serviceMeth = this.GetType().GetMethod(attr.TypeSelectorName);
 					// A service-side selector is invoked with a null target, so it must be a
 					// public static method on the service's runtime type.
 					return serviceMeth.Invoke(null, new[] { selectorParameter }) as Type;
-				case (SearchableSelectorLocation.Item):
+				case (SearchableSelectorLocation.InDeclaringClass):
 				default:
 					// Public static methods on the reflected type are tried first, then on the
 					// declaring type. If neither has the method, the result is null.
@@ -753,12 +753,12 @@ namespace LORRAVIA
 
 			switch (attr.ValueSelectorLocation)
 			{
-				case (SearchableSelectorLocation.Service):
+				case (SearchableSelectorLocation.InHoldingClass):
 					var serviceMeth = this.GetType().GetMethod(attr.ValueSelectorName);
 					// The value selector is invoked on the instance even when it is looked up on
 					// the service type.
 					return serviceMeth.Invoke(instance, new[] { selectorParameter });
-				case (SearchableSelectorLocation.Item):
+				case (SearchableSelectorLocation.InDeclaringClass):
 				default:
 					var instanceMeth = instance.GetType().GetMethod(attr.ValueSelectorName);
 					return instanceMeth.Invoke(instance, new[] { selectorParameter });

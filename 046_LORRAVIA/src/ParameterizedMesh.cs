@@ -493,11 +493,11 @@ namespace LORRAVIA
             if (p0 != null && p1 != null && rtree != null && mts != null && pts != null)
             {
                 // Make a mesh to use, then search the path geodesically
-                var mesh = RTreeUtility.CoincidentMTsAtPoint(
+                var mesh = MeshUtility.InsertVertices(RTreeUtility.CoincidentMTsAtPoint(
                     new[]
                     {
                         p0, p1
-                    }, rtree, pts, mts, false, 0.1, 6, false).InsertVertices(pts, mts);
+                    }, rtree, pts, mts, false, 0.1, 6, false), pts, mts);
 
                 if (mesh != null)
                 {

@@ -56,7 +56,7 @@ namespace LORRAVIA
 
                 if (Worker?.Result is AsyncActionArg args2)
                 {
-                    args2.ExitState = success ? ExitState.Success : args2.ExitState;
+                    args2.ExitState = success ? ExitState.Completed : args2.ExitState;
                 }
             }
             else

@@ -876,7 +876,7 @@ namespace LORRAVIA
                             Point3D pt = null;
                             // Entries that do not parse as three numbers are skipped and do not
                             // count as a change.
-                            if (vs.IsNumerical(ref xyz))
+                            if (vs.IsNumerical(out xyz))
                             {
                                 // An index past the end appends a vertex, which can also close the
                                 // polyline if it lands on the first one.

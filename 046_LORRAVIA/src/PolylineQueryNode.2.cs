@@ -104,7 +104,7 @@ namespace LORRAVIA
                     int resultMaterial,
                     bool initializeLater,
                     PolylineParameters polylineParams = null)
-            : base(uid, name, vertices, null, graph, resultMaterial, false, initializeLater)
+            : base(uid, name, vertices, (LabelModel)null, graph, resultMaterial, false, initializeLater)
         {
             FileLabel = "PolylineQueryNode";
 
@@ -691,11 +691,11 @@ namespace LORRAVIA
             if (SampleType.EVENLY_SPACED == settings.SampleGenerationLocation)
             {
                 IList<Tuple<double, Point3D>> evenlySpaced = getEvenlySpacedSampleLocations(settings);
-                // With the parametric metric only the evenly spaced points are returned; with
+                // With the path distance metric only the evenly spaced points are returned; with
                 // point distance the polyline vertices are merged in.
                 switch (settings.DistanceMetric)
                 {
-                    case DistanceMetric.PARAMETRIC:
+                    case DistanceMetric.PATH_DISTANCE:
                         {
                             toRtn = evenlySpaced;
                             break;

@@ -73,7 +73,7 @@ namespace LORRAVIA
 
         public override void restoreDefaults(Units units)
         {
-            this._totalHead = units.convert_length(0, Units.Input);
+            this._totalHead = units.convert_length(0, 0);
             // The default is the constant marker, so defaulted loads use TotalHead rather than a
             // node.
             this.attached_to_water_node_id = "<RS-PondedLoadCondition-Constant>";

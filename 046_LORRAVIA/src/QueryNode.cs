@@ -29,7 +29,7 @@ namespace LORRAVIA
         // Default constructor to initialize the QueryNode for graph import
         public QueryNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph, int resultMaterial, bool requiresSubEntities, bool initializeLater) :
             // for now we are just going to pass the cleaned entity.
-            this(uid, name, GeometryNode.getCleanEntityListFromOriginalOrClean(origEnt, cleanEnt, graph), null, graph, resultMaterial, requiresSubEntities, initializeLater)
+            this(uid, name, GeometryNode.getCleanEntityListFromOriginalOrClean(origEnt, cleanEnt, graph), (LabelModel)null, graph, resultMaterial, requiresSubEntities, initializeLater)
         {
         }
 

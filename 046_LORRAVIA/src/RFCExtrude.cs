@@ -78,7 +78,7 @@ namespace LORRAVIA
             clearChildren();
             string name = NameUtility.AppendedName(null, Profile, "extruded");
             var child = new DerivedGeometryNode(Guid.NewGuid().ToString(), name, null, result, this, GeomGraph,
-                compid2mtid: cmp2mtid);
+                components: cmp2mtid);
             child.Role = Profile.Role;
             child.ApplyProperties(Profile);
             addChild(child);

@@ -433,7 +433,7 @@ namespace LORRAVIA
             {
                 if (update_pt)
                     pt.UpdateCoordinates(pts[vtidx]);
-                return CoincidentGeometryType.GEOM_VERTICE;
+                return CoincidentGeometryType.ON_VERTEX;
             }
 
             var on_edge = MeshUtility.IsOnFaceEdge(pt, pts, assoc, out (int, int) edge, out Point3D edge_pt, tol);
@@ -441,7 +441,7 @@ namespace LORRAVIA
             {
                 if (update_pt)
                     pt.UpdateCoordinates(edge_pt);
-                return CoincidentGeometryType.GEOM_EDGE;
+                return CoincidentGeometryType.ON_EDGE;
             }
 
             // The face test is run over all of mts, not only over the triangles found at the
@@ -450,10 +450,10 @@ namespace LORRAVIA
             {
                 if (update_pt)
                     pt.UpdateCoordinates(proj);
-                return CoincidentGeometryType.GEOM_FACE;
+                return CoincidentGeometryType.ON_FACE;
             }
 
-            return CoincidentGeometryType.GEOM_GENERAL;
+            return CoincidentGeometryType.NONE;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace LORRAVIA
         }
 
         /// <inheritdoc/>
-        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Medium);
+        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Default);
         
         /// <inheritdoc/>
         public RFCBackgroundWorker Worker { get; set; }

@@ -36,7 +36,7 @@ namespace LORRAVIA
             if (rs == null) { return false; }
             List<Tuple<GeometryNode, devDept.Eyeshot.Entities.Mesh>> gn_ms = new List<Tuple<GeometryNode, devDept.Eyeshot.Entities.Mesh>>();
             var uc = GeomProcArgs.ProgressUpdateCallBack(_bw);
-            // Ts, Vs and c2o are passed by ref and are overwritten on every pass, so each mesh
+            // Ts, Vs and c2o are out arguments overwritten on every pass, so each mesh
             // must be built before the next iteration.
             List<IndexTriangle> Ts = null;
             List<Point3D> Vs = null;
@@ -55,7 +55,7 @@ namespace LORRAVIA
                     rs.SetMinH(fm.Vs);
                 else
                     rs.SetMinMaxH(fm.Vs);
-                if (!p.Retriangulate(ref Ts, ref Vs, ref c2o, uc, msg: GPA.Msg))
+                if (!p.Retriangulate(out Ts, out Vs, out c2o, uc, msg: GPA.Msg))
                 {
                     concat_msg(n);
                     continue;

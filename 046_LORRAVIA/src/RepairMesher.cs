@@ -35,7 +35,7 @@ namespace LORRAVIA
 			// A null or empty mtids, or FullRemesh, measures the whole mesh instead of a subset.
 			var mts = Settings.FullRemesh || mtids == null || mtids.Count == 0 ? IMTs :
 				IMTs.SubSet(mtids);
-			min_h = Metric.GetRemeshSize(Metric.LengthType.Average, mts, IPts,
+			min_h = Metric.GetRemeshSize(Metric.LengthType.Avg, mts, IPts,
 				Settings.MinH, msg);
 			// No upper bound is imposed here; only the minimum size comes from the measured
 			// average edge length.

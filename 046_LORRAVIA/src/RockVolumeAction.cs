@@ -34,7 +34,7 @@ namespace LORRAVIA
             igns = null;
             // The cropper must be a mesh whose triangles form exactly one connected set; no mesh,
             // or several parts, gives no splitter.
-            if (!(_cropper?.CleanEntity as Mesh)?.Triangles.FindDisjoint(out var conns) || conns.Count != 1)
+            if ((_cropper?.CleanEntity as Mesh)?.Triangles.FindDisjoint(out var conns) != true || conns.Count != 1)
             {
                 return false;
             }

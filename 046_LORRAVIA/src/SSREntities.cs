@@ -97,7 +97,7 @@ namespace LORRAVIA {
         /// </summary>
         public IStudyRegionNode GetNewNode() {
             var N = new SSRGeomNode(System.Guid.NewGuid().ToString(), this.Name, null, null, null, this.GeomGraph, false, null);
-            N.setCleanEntity(this.CleanEntity);
+            N.setCleanEntity(this.CleanEntity, false);
             return N;
         }
 
@@ -153,7 +153,7 @@ namespace LORRAVIA {
         /// </summary>
         public IStudyRegionNode GetNewNode() {
             var N = new SSRExcludeGeomNode(System.Guid.NewGuid().ToString(), this.Name, null, null, null, this.GeomGraph, false, null);
-            N.setCleanEntity(this.CleanEntity);
+            N.setCleanEntity(this.CleanEntity, false);
             return N;
         }
 

@@ -460,10 +460,10 @@ namespace LORRAVIA
 
             Func<PropertyData, bool> predicate = (appliedProperty) => FilterImpl(appliedProperty, sterm.PropertyPath, sterm.PropertyOperator, sterm.PropertyValue);
 
-            // The XOR makes a negated operator swap Any and All. With And mode and an operator
-            // such as NotEqual, the node passes when some stage's property is unequal, because no
-            // single property can satisfy the positive test in every stage.
-            if ((sterm.StageSearchMode == BooleanCombininatorType.And) ^ (sterm.PropertyOperator.HasValue && _comparisonStrategy.IsNegatory(sterm.PropertyOperator.Value)))
+            // The XOR makes a negated operator swap Any and All. In Any mode with an operator
+            // such as NotEqual, the node passes only when every stage's property is unequal, i.e.
+            // when no stage's property is equal.
+            if ((sterm.StageSearchMode == BooleanCombininatorType.Any) ^ (sterm.PropertyOperator.HasValue && _comparisonStrategy.IsNegatory(sterm.PropertyOperator.Value)))
             {
                 return candidateProperties.Any<PropertyData>(predicate);
             }

@@ -22,7 +22,7 @@ namespace LORRAVIA
         protected List<string> _cutGeometryNodeIDS;
 
         public SectionCutNode(string uid, string name, GuidePlane cutPlane, List<string> cutGeomNodeIDS, LabelModel label, CAD3DGraph graph)
-            : base(uid, name, null, null, label, graph)
+            : base(uid, name, null, null, label, graph, false, false)
         {
             FileLabel = "SectionCutNode";
             _cutPlane = cutPlane;

@@ -148,14 +148,11 @@ namespace LORRAVIA
                             {
                                 DerivedGeometryNode new_gn = new DerivedGeometryNode(uid: Guid.NewGuid().ToString(),
                                                                                             name: $"{this.ParentVolume.Name}{++suffix_i}",
-                                                                                            entity: null,
-                                                                                            input: cm,
-                                                                                            scalar: null,
+                                                                                            origEnt: null,
+                                                                                            cleanEnt: cm,
+                                                                                            parent: null,
                                                                                             graph: this.GeomGraph,
-                                                                                            valid: true,
-                                                                                            internalCopy: false,
-                                                                                            evalDepth: out_o_src[kvp.Key],
-                                                                                            updateEntities: null);
+                                                                                            components: out_o_src[kvp.Key]);
                                 new_gn.Role = this.ParentVolume.Role;
                                 new_gn.ApplyProperties(this.ParentVolume);
                                 new_gns.Add(new_gn);
@@ -213,7 +210,7 @@ namespace LORRAVIA
                                                                      "Cutters",
                                                                      cutter,
                                                                      this.ParentVolume.Role,
-                                                                     this.ParentVolume.AppliedProperties.OrderedStageValues().ToArray(), null, null, true);
+                                                                     this.ParentVolume.AppliedProperties.OrderedStageValues().ToArray(), null, null, true, false);
             // A single existing leaf must be the volume being segmented, so a looser volume change
             // of 0.5 is tolerated; with several leaves the tolerance stays at 0.001.
             GeometryDivider exd = GeomGraph.IsExternalGeometryLess ? new VirtualExternalDivider(GeomGraph, this._gpa, this._bw)
@@ -269,14 +266,11 @@ namespace LORRAVIA
 
                         DerivedGeometryNode new_gn = new DerivedGeometryNode(uid: Guid.NewGuid().ToString(),
                                                                                     name: $"{prefix_name}{++suffix_i}",
-                                                                                    entity: null,
-                                                                                    input: cm,
-                                                                                    scalar: null,
+                                                                                    origEnt: null,
+                                                                                    cleanEnt: cm,
+                                                                                    parent: null,
                                                                                     graph: this.GeomGraph,
-                                                                                    valid: true,
-                                                                                    internalCopy: false,
-                                                                                    evalDepth: out_o_src[did],
-                                                                                    updateEntities: null);
+                                                                                    components: out_o_src[did]);
                         new_gn.UpdateVolume(volume);
                         // Falls back to the parent's stage properties when the source leaf has no
                         // materials.
@@ -313,7 +307,7 @@ namespace LORRAVIA
             {
                 if (ic.IsClosedICurve())
                 {
-                    LinearPath lpath_ic = ic.ToLinearPath(check_cache: false);
+                    LinearPath lpath_ic = ic.ToLinearPath();
 
                     if (lpath_ic != null)
                     {//compute contour area if point inside or on it
@@ -383,7 +377,7 @@ namespace LORRAVIA
             errMsg = "";
             
             // The volume is meshed as closed so the boolean split yields closed pieces.
-            Mesh m = vol.ConvertToMesh(closed: true);
+            Mesh m = vol.ConvertToMesh();
             if (m == null) { return false; }
 
             //do normal cutting (just on bb)
@@ -393,7 +387,7 @@ namespace LORRAVIA
             }
 
             //generate sections
-            if (!CM2Util.Boolean.Split(m, cutters, ref segmented, gpa, pcb))
+            if (!CM2Util.Boolean.Split(m, cutters, out segmented, gpa, pcb))
             {
                 return false;
             }
@@ -566,7 +560,7 @@ namespace LORRAVIA
                                            double scalar = 1.0)
         {
             // Returns null when no cutter could be built.
-            if (!Cutters(vol.ConvertToMesh(closed: true), rail, ls, out List<Mesh> cutters, out string _, dir, check_pt, scalar))
+            if (!Cutters(vol.ConvertToMesh(), rail, ls, out List<Mesh> cutters, out string _, dir, check_pt, scalar))
             {
                 return null;
             }

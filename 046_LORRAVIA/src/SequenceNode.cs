@@ -50,7 +50,7 @@ namespace LORRAVIA
                 {
                     startRegion = Geometer.ConvertToRegion( node.Profile.Entity);
                     startPlane = new Plane(node.Profile.Center, startRegion.Plane.AxisZ);
-                    retVal = startRegion.Vertices() != null;
+                    retVal = startRegion.Vertices != null;
                     return retVal;
                 }
             }

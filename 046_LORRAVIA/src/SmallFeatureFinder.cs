@@ -405,7 +405,7 @@ namespace LORRAVIA
             }
             var toFixTris = insideTris.Select(ti => toOperateOn.Triangles[ti]).ToList();
 
-            var partSettings = new CM2Util.VolumeSkin.PartitionSettings(CM2Util.VolumeSkin.PartitionSettings.Quality.NORMAL, settings.IntersectSettings, settings.RemeshSettings, settings.VolumeMeshSettings, verbose: false);
+            var partSettings = new CM2Util.VolumeSkin.PartitionSettings(CM2Util.VolumeSkin.PartitionSettings.Quality.Default, settings.IntersectSettings, settings.RemeshSettings, settings.VolumeMeshSettings, enable_interrupt: false);
             partSettings.ISet.ToleranceOption = IntersectSettings.ToleranceOptions.Custom;
             // For example, a relative tolerance of 0.001 on a domain size of 100 gives an absolute
             // intersect tolerance of 0.3.

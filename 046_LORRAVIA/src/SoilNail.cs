@@ -345,15 +345,15 @@ namespace LORRAVIA
         public override void restoreDefaults(Units units)
         {
             this.ForceOrientation = BoltForceOrientation.PARALLEL;
-            this.TensileCapacity = units.convert_force(0.1);
-            this.PlateCapacity = units.convert_force(0.1);
+            this.TensileCapacity = units.convert_force(0.1, 4);
+            this.PlateCapacity = units.convert_force(0.1, 4);
             this.ShearCapacity = 0;
             this.CompressionCapacity = 0;
             this.UseShearCapacity = false;
             this.UseCompressionCapacity = false;
             // Converted as force per length here, while ConvertToUnit and the display attribute
             // treat BondStrength as pressure.
-            this.BondStrength = units.convert_force_per_length(0.05); ;
+            this.BondStrength = units.convert_force_per_length(0.05, 4); ;
             this.MaterialDependent = false;
             this.CommonType = String.Empty;
             this.ShortCommonType = String.Empty;

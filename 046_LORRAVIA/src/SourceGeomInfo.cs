@@ -14,6 +14,13 @@ namespace LORRAVIA
             Prop = pd;
             Materials = s2m;
         }
+        /// <summary>
+        /// The per-stage materials are the source node's own.
+        /// </summary>
+        public SourceGeomInfo(IGraphGeometryNode ign, PropertyData pd = null)
+            : this(ign, pd, ign?.Materials)
+        {
+        }
         public IGraphGeometryNode IGN { get; private set; }
         public PropertyData Prop { get; private set; }
         public IReadOnlyList<KeyValuePair<Stage, PropertyData>> Materials { get; private set; }

@@ -10,7 +10,7 @@ namespace LORRAVIA
     /// </summary>
     public class SplitGeomAction : UndoableAction, IAsyncAction, ICM2GeomProc
     {
-        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Original, null, null, null, false); 
+        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Default, null, null, null, false); 
 
         private CAD3DGraph _graph;
         private GeometryNode _volume;

@@ -296,7 +296,7 @@ namespace LORRAVIA
         public bool ConstructStage2HeadOfInterval()
         {
             return Proj.ConstructStage2HeadOfInterval(Stage2SolidJointer?.Keys,
-                                                      ref _stage2HeadOfInterval);
+                                                      out _stage2HeadOfInterval);
         }
 
         /// <summary>

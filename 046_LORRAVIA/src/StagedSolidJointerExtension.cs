@@ -78,7 +78,7 @@ namespace LORRAVIA
 			foreach (var nid in nids)
 			{
 				// One node without an active local JID discards the whole face.
-				if (!sj.GetActiveLocalJID(jid: nid, uid: uid, out var jn)) { return null; }
+				if (!sj.GetActiveLocalJID(nid: nid, uid: uid, out var jn)) { return null; }
 				jns.Add(jn);
 			}
 			return jns;
@@ -151,8 +151,8 @@ namespace LORRAVIA
 				// element-to-UID lookup.
 				if (!sej.HasNewJointNodes(stage)) { continue; }
 				var jes = sej.GetNewJointingInElements(stage);
-				if (jes == null || !jes.Any() || !sej.GetElementIDToJointerUIDs(s: stage, e2jMap: out var t2uidMap)) { continue; }
-				var sj = SolidJointer.Create(mesher: ssj.Mesher, graph: ssj.Graph, sjns: new KeyedList<int, SolidJointNode>(), elementID2UIDLookup: t2uidMap);
+				if (jes == null || !jes.Any() || !sej.GetElementIDToJointerUIDs(s: stage, tetid2uids: out var t2uidMap)) { continue; }
+				var sj = SolidJointer.Create(m: ssj.Mesher, g: ssj.Graph, nid2sjns: new KeyedList<int, SolidJointNode>(), tetid2uids: t2uidMap);
 				if (sj == null) { continue; } // suboptimal effort, may not be accounting for things that happened beyond this method
 				// --> Fill sj with NewJointNodes.
 				// Find NewNIDs used in this stage and for each of them find the set of eIDs.
@@ -175,8 +175,8 @@ namespace LORRAVIA
 				// --> create newJointNodes
 				foreach (var kv in nodeID2eIDsMap)
 				{
-					var jt = new SolidJointNode(kv.Key.nid, connectionIndex: -1, tetIDs: kv.Value);
-					jt.SetGlobalJID(kv.Key.jid);
+					var jt = new SolidJointNode(kv.Key.nid, init_jid: -1, tetids: kv.Value);
+					jt.SetGlobalJID(kv.Key.jid, null);
 					// Add is keyed by NID, so two pairs with the same nid and different jids reach
 					// Add with the same key.
 					sj.NID2SolidJointNodes.Add(jt.NID, jt);

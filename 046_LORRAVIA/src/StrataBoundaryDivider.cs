@@ -47,7 +47,7 @@ namespace LORRAVIA
             var entries = from ign in map.Spls
                           where ign is IStrataSurface && ign.Sub?.Mesh != null
                           select Tuple.Create(ign.Sub.Mesh.Input, ign.UID);
-            const WindingNumberBase.Topology top = WindingNumberBase.Topology.FAST_WINDING_NUMBER;
+            const WindingNumberBase.Topology top = WindingNumberBase.Topology.Open;
             if (!IGLUtil.WindingNumberBaseExtension.UID2WN<FastWindingNumber>(entries, out EntityOperators.Map.KeyedList<string, WindingNumberBase> uid2wns, top))
             {
                 return false;

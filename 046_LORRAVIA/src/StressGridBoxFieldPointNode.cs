@@ -255,10 +255,10 @@ namespace LORRAVIA
         }
         public Entity RefinementRegion => CleanEntity;
         /// <summary>
-        /// Fixed settings: automatic refinement -1, uniform refinement 4, with uniform
+        /// Fixed settings: no absolute element size (-1), relative element size 4, with uniform
         /// distribution.
         /// </summary>
-        public MeshRefinementSettings RefinementSettings => new MeshRefinementSettings(AutoRefine: -1, UniformRefinement: 4, MeshRefinementSettings.DistributionType.UNIFORM);
+        public MeshRefinementSettings RefinementSettings => new MeshRefinementSettings(absolute_size: -1, relative_size: 4, MeshRefinementSettings.DistributionType.UNIFORM);
         /// <summary>
         /// Refinement is applied only when RefineAroundStressGrid is set.
         /// </summary>

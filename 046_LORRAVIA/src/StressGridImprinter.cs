@@ -123,7 +123,7 @@ namespace LORRAVIA
             }
 
             // retrieve colored mesh of rmts
-            var mesh = ColouredMesh.Create(rmts, rpts, Colr2Idx.InverseMap(0).SubSet(faidxs, true), double.NaN);
+            var mesh = ColouredMesh.Create(rmts, rpts, CM2Util.Misc.SubSet(Colr2Idx.InverseMap(0), faidxs, true), double.NaN);
 
             // compute rmts' remesh
             if (!remeshRoutine(mesh, newEdgeConstraints, out var mesher))
@@ -173,7 +173,7 @@ namespace LORRAVIA
                 return false;
             }
 
-            var bSet = new BoundaryRemesherSettings(RemeshSettings.Mode.Default, RemeshSettings.FeaturePreservation.Medium)
+            var bSet = new BoundaryRemesherSettings(RemeshSettings.Mode.Full, RemeshSettings.FeaturePreservation.Medium)
             {
                 AutoResolution = _mSet.MeshElementSizeType == eElementSize.RELATIVE,
                 MinResolution = _mSet.RelativeMinElementSize,
@@ -205,7 +205,7 @@ namespace LORRAVIA
             remesher = new StressGridMesher(
                 ColouredMesh.Create(bRemesher.OMTs?.ToArray(), bRemesher.OPts?.ToArray(),
                     bRemesher.Colr2Idx?.InverseMap(0), double.NaN),
-                new RemeshSettings(RemeshSettings.Mode.Default, RemeshSettings.FeaturePreservation.Medium))
+                new RemeshSettings(RemeshSettings.Mode.Full, RemeshSettings.FeaturePreservation.Medium))
             {
                 // Edges whose vertices were removed during cleanup are dropped rather than
                 // remapped.

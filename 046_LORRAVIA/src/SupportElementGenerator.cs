@@ -880,8 +880,8 @@ namespace LORRAVIA
                 // removal at 5 and at 3 are ordered 5 first, then 3.
                 remakeList.Sort((g1, g2) =>
                {
-                   SolidElementJointer.get_stages(g1, out var start1, out var end1);
-                   SolidElementJointer.get_stages(g2, out var start2, out var end2);
+                   StageIntervals.get_stages(g1, out var start1, out var end1);
+                   StageIntervals.get_stages(g2, out var start2, out var end2);
                    if (_staged_project.lessThan(start1, start2))
                    {
                        return -1;
@@ -1291,7 +1291,7 @@ namespace LORRAVIA
                                 // on.
                                 var if_nIDs = new List<int>(i_nIDs);
                                 if_nIDs.AddRange(installing_nIDs);
-                                if (prop.IsInterfaceAttachedToLiner(layer_i))
+                                if (prop.IsInterfaceAttachedToLiner(layer_i, cInstallStage, cRemoveStage))
                                 {
                                     is_second_surface = false;
                                 }
@@ -2225,7 +2225,7 @@ namespace LORRAVIA
                         if_layer_n_stages.Item2.InstallationStage : duration.InstallationStage;
                     var removalStage = _staged_project.lessThan(if_layer_n_stages.Item2.RemovalStage, rm_stage) ?
                         if_layer_n_stages.Item2.RemovalStage : rm_stage;
-                    var crossingType = BoltCrossingElement.BoltCrossingType.ALONG_DIRECTION;
+                    var crossingType = BoltCrossingElement.BoltCrossingType.BCJ;
                     var linerUID = if_layer_n_stages.Item1.uID;
                     var linerBoltCnx = new BoltCrossingElement(
                                     crossingType,

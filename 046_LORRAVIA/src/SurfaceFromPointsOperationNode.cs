@@ -129,7 +129,7 @@ namespace LORRAVIA
                     {
                         return null;
                     }
-                    newGeom = points.Triangulate();
+                    newGeom = Geom.UtilityEx.Triangulate(points);
                 }
                 if (bw.CheckCancellationAndUpdateProgress(90, "cleaning surface"))
                 {
@@ -258,7 +258,7 @@ namespace LORRAVIA
 
             // Each bin holds every point that fell into it, and these are averaged into one
             // representative point per bin.
-            return bin_to_point.Values.Select(pt => pt.WhereInstanced().Average()).ToList();
+            return bin_to_point.Values.Select(pt => CustomVector.Average(pt.WhereInstanced())).ToList();
         }
 
         /// <summary>

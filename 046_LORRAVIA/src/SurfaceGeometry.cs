@@ -105,7 +105,7 @@ namespace LORRAVIA
             else
             {
                 // slow operation                                                              v - requires stitching
-                skin = Geometer.ConvertToMesh(CAD3DGraph.Legacy.ExternalShell(graph), input_must_be_conformal: false);
+                skin = Geometer.ConvertToMesh(CAD3DGraph.Legacy.ExternalShell(graph));
             }
             // In the non-conformal branch the legacy external shell is converted without a
             // conformity requirement. This is the slow path.

@@ -19,7 +19,7 @@ namespace LORRAVIA
         private CAD3DGraph graph;
 
         public SurfaceImprintOperationNode(List<GeometryNode> parents_, string name, CAD3DGraph graph_, Mesh imprinted_) :
-            base(guid: Guid.NewGuid().ToString(), name: name, graph: graph_)
+            base(uid: Guid.NewGuid().ToString(), name: name, graph: graph_)
         {
             parents = parents_;
             graph = graph_;
@@ -44,7 +44,7 @@ namespace LORRAVIA
             // Regenerated before wrapping so the child node sees up-to-date display data.
             imprinted.Regen(0.0);
 
-            var child = new DerivedGeometryNode(guid: Guid.NewGuid().ToString(), description: "", model: imprinted, shadowModel: imprinted, parent: this, graph: graph, shadow: true, isauxilarygeometry: false);
+            var child = new DerivedGeometryNode(uid: Guid.NewGuid().ToString(), name: "", origEnt: imprinted, cleanEnt: imprinted, parent: this, graph: graph, requiresSubEntities: true);
             // The child takes role, properties and name from parents[1], so at least two parents
             // are required, and the second is the one whose identity the imprinted result carries.
             child.Role = parents[1].Role;
@@ -64,12 +64,12 @@ namespace LORRAVIA
         /// instance.
         /// </summary>
         public SurfaceImprintGeometryNode(CAD3DGraph graph, OperationNode parent, Mesh imprinted) : base(
-            guid: Guid.NewGuid().ToString(),
-            description: "imprinted_node",
-            model: imprinted,
-            shadowModel: imprinted,
+            uid: Guid.NewGuid().ToString(),
+            name: "imprinted_node",
+            origEnt: imprinted,
+            cleanEnt: imprinted,
             graph: graph as CAD3DGraph,
-            shadow: true)
+            requiresSubEntities: true)
         {
             FileLabel = nameof(SurfaceImprintGeometryNode);
             NodeType += nameof(SurfaceImprintGeometryNode);

@@ -79,18 +79,17 @@ namespace LORRAVIA
                     Tol = 1e-12
                 };
 
-                if (!Intersect.RunHybrid(
-                    mts: IMTs,
+                if (!CM2Util.Intersect.RunHybrid(
+                    imts: IMTs,
                     out _xmts,
-                    pts: IPts,
+                    ipts: IPts,
                     out _xpts,
                     idx2colr: Idx2Colr,
                     colr2idx: out Colr2Idx,
                     settings,
                     out int _,
                     out int _,
-                    msg: msg,
-                    calcSoftConstraintEdges: false))
+                    msg: msg))
                 {
                     return false;
                 }

@@ -211,7 +211,7 @@ namespace LORRAVIA
 
                     List<Point3D> tpts = new List<Point3D>();
 
-                    if ( spec.Type == PatternSpecification.PatternType.Grid3D )
+                    if ( spec.Type == PatternSpecification.PatternType.GRID )
                     {
                         Vector3D U = dU * spec.HorizontalSpacing;
                         Vector3D V = dV * spec.VerticalSpacing;

@@ -455,7 +455,7 @@ namespace LORRAVIA
                 {
                     try
                     {
-                        var profile_as_mesh = Geometer.ConvertToMesh(profile, force_valid_mesh: true);
+                        var profile_as_mesh = Geometer.ConvertToMesh(profile);
                         if (profile_as_mesh == null)
                         {
                             return null;
@@ -484,7 +484,7 @@ namespace LORRAVIA
                 {
                     try
                     {
-                        var profile_as_mesh = Geometer.ConvertToMesh(profile, force_valid_mesh: true);
+                        var profile_as_mesh = Geometer.ConvertToMesh(profile);
                         if (profile_as_mesh == null)
                         {
                             return null;

@@ -71,7 +71,7 @@ namespace LORRAVIA {
         /// the per-triangle-corner coordinates the mapping produces.
         /// </summary>
         private static PointF[] PrepareTextureCoordinates(Mesh mesh) {
-            mesh.ApplyTextureMapping(textureMappingType.AxisFromBoundingBox);
+            mesh.ApplyTextureMapping(textureMappingType.AxisFromBoundingBox, 1, 1);
             var triCoords = TextureCoordinatesConverter.ConvertMeshTriangularTexCoordsToVertexTexCoords(
                 mesh,
                 mesh.TextureCoords);

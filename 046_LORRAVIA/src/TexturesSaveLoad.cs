@@ -28,7 +28,7 @@ namespace LORRAVIA
         {
             // The old table is removed and recreated so that textures deleted from the project do
             // not survive from a previous save.
-            archive.arbitrary_value_table -= TEXTURES_TABLE_NAME;
+            archive.remove_arbitrary_value_table(TEXTURES_TABLE_NAME);
             archive.create_key_value_storage(TEXTURES_TABLE_NAME);
             foreach (TextureModel texture in proj.Textures.GetAllTextures())
             {
@@ -227,7 +227,7 @@ namespace LORRAVIA
         {
             var nodeTextureModelToSaves = GetNodeTextureMappingModelsToSave(proj);
 
-            archive.arbitrary_value_table -= NODE_TEXTURE_MAPPING_MODELS_TABLE_NAME;
+            archive.remove_arbitrary_value_table(NODE_TEXTURE_MAPPING_MODELS_TABLE_NAME);
             archive.create_key_value_storage(NODE_TEXTURE_MAPPING_MODELS_TABLE_NAME);
             foreach (NodeTextureMappingModelSaveLoad model in nodeTextureModelToSaves)
             {
@@ -374,7 +374,7 @@ namespace LORRAVIA
         {
             List<NodeAppliedTexturesSaveLoad> nodeTextures = GetNodeAppiedTexturesToSave(proj);
 
-            archive.arbitrary_value_table -= NODE_APPLIED_TEXTURES_TABLE_NAME;
+            archive.remove_arbitrary_value_table(NODE_APPLIED_TEXTURES_TABLE_NAME);
             archive.create_key_value_storage(NODE_APPLIED_TEXTURES_TABLE_NAME);
             foreach (NodeAppliedTexturesSaveLoad tex in nodeTextures)
             {

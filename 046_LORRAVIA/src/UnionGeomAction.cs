@@ -12,7 +12,7 @@ namespace LORRAVIA
     /// </summary>
     public class UnionGeomAction : OptionalConformityAction, ICM2GeomProc
     {
-        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Original, null, null, null, false);
+        public GeomProcArgs GeomArgs { get; set; } = new GeomProcArgs(PartitionSettings.Quality.Default, null, null, null, false);
 
         /// <summary>
         /// Fixed at construction; Do and validate both read this list, so an empty or null list

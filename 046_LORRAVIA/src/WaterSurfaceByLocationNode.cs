@@ -72,7 +72,7 @@ namespace LORRAVIA
             // without a further transform.
             Role = CAD3DGraph.WATERSURFACE_ROLE;
             setCleanEntity(new_surf, true, true);
-            updateOriginalEntityFromClean(doTransformCleanEntity: false);
+            updateOriginalEntityFromClean(false);
         }
         
         new public string GroupRole => CAD3DGraph.WATER_GROUP_NAME;

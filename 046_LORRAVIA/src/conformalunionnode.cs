@@ -77,7 +77,7 @@ namespace LORRAVIA
                 cms.Add(cm);
             }
             // Every node must yield a coloured mesh; any miss fails the whole set.
-            if (cms.Count == gns.Count()) { return CM2Util.Boolean.Conformal.Union(cms, ref cms, pcb); }
+            if (cms.Count == gns.Count()) { return CM2Util.Boolean.Conformal.Union(cms, out cms, pcb); }
             return false;
         }
         /// <summary>

@@ -47,7 +47,7 @@ namespace LORRAVIA
                     if (!_parents.TryGetValue(item.Item3, out var _p)) { return false; }
                     var p = _p.Any(gn => gn != null) ? _p.First(gn => gn != null) : null;
                     var uid = Guid.NewGuid().ToString();
-                    var name = NameUtility.AppendedName("union w/", p);
+                    var name = NameUtility.AppendedName("union w/", p, null);
                     var real = GeomGraph.NodeNames.AddOrMakeUniqueName(uid, name);
                     var gn = new DerivedGeometryNode(uid, real, null, item.Item1, null, GeomGraph);
                     // A derived node copies properties and role from the first non-null parent;
@@ -93,11 +93,11 @@ namespace LORRAVIA
             // routine.
             if (vms.Any(vm => EntityOperators.MeshUtility.Edge.HasNonManifoldEdges(vm, false)))
             {
-                success = CM2Util.Boolean.NonManifoldUnion(vms, ref __ums, _gpa, GeomProcArgs.ProgressUpdateCallBack(_bw));
+                success = CM2Util.Boolean.NonManifoldUnion(vms, out __ums, _gpa, GeomProcArgs.ProgressUpdateCallBack(_bw));
             }
             else
             {
-                success = CM2Util.Boolean.Union(vms, ref __ums, _gpa, GeomProcArgs.ProgressUpdateCallBack(_bw));
+                success = CM2Util.Boolean.Union(vms, out __ums, _gpa, GeomProcArgs.ProgressUpdateCallBack(_bw));
             }
             if (!success || !__ums.Any()) { return false; }
             var uid = Guid.NewGuid().ToString();

@@ -17,7 +17,6 @@ namespace CADModelSpace
 	using Keyboard = System.Windows.Input.Keyboard;
 	using Key = System.Windows.Input.Key;
 	using devDept.Graphics;
-	using Tooler.Utils;
 	using System.Collections.Specialized;
 
 	/// <summary>

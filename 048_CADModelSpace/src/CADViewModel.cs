@@ -9,7 +9,6 @@ using System.Windows.Media;
 using DevExpress.Mvvm.UI;
 
 
-using Tooler.Utils;
 using LORRAVIA;
 
 using devDept.Geometry;

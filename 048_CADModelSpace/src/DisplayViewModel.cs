@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using Tooler.Utils;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
 using Environment = devDept.Eyeshot.Environment;

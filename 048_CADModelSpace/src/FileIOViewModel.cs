@@ -12,7 +12,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Tooler.Utils;
 
 namespace CADModelSpace
 {

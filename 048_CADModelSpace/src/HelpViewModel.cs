@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using Tooler;
-using Tooler.Utils;
 
 namespace CADModelSpace
 {

@@ -1,4 +1,3 @@
-using Tooler.Utils;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;

@@ -12,7 +12,6 @@ namespace CADModelSpace
 
 	using devDept.Geometry;
 
-	using Tooler.Utils;
 	using Tooler.ViewModels;
 
 	/// <summary>

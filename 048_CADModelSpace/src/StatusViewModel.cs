@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Tooler.Utils;
 using Entities = devDept.Eyeshot.Entities;
 using Labels = devDept.Eyeshot.Labels;
 

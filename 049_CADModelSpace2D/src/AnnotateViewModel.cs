@@ -10,7 +10,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using Tooler.Utils;
 
 namespace CADModelSpace2D
 {

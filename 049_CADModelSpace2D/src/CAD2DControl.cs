@@ -12,7 +12,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Tooler.Utils;
 
 namespace CADModelSpace2D
 {

@@ -1,5 +1,4 @@
 using CADModelSpace;
-using Tooler.Utils;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -5,7 +5,6 @@ using devDept.Geometry;
 using LORRAVIA;
 using System.Collections.Generic;
 using System.Linq;
-using Tooler.Utils;
 
 namespace CADModelSpace2D
 {

@@ -1,4 +1,3 @@
-using Tooler.Utils;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;

@@ -1,5 +1,4 @@
 using devDept.Eyeshot.Entities;
-using Tooler.Utils;
 using Tooler;
 using DFN3DModel;
 using Component = System.ComponentModel.Component;

@@ -8,7 +8,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 
-using Tooler.Utils;
 using LORRAVIA;
 using DevExpress.Xpf.Grid;
 using DFN3DModel;

@@ -15,7 +15,6 @@ using devDept.Eyeshot;
 using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using Tooler;
-using Tooler.Utils;
 using LORRAVIA;
 using DFN3DModel;
 

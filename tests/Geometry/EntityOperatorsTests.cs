@@ -148,13 +148,13 @@ namespace Tests.Geometry
         }
 
         [Fact]
-        public void FilterOutUnusedVertices_FailsWithoutAUsableTriangle()
+        public void FilterOutUnusedVertices_FailsWithoutATriangle()
         {
-            var pts = new List<Point3D> { new Point3D(0, 0, 0), new Point3D(1, 0, 0) };
-            var mts = new List<IndexTriangle> { new IndexTriangle(0, 1, 5) };
+            var pts = new List<Point3D> { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0) };
 
-            Assert.False(Filter.FilterOutUnusedVertices(mts, pts, out var omts, out _, out _));
+            Assert.False(Filter.FilterOutUnusedVertices(new List<IndexTriangle>(), pts, out var omts, out var opts, out _));
             Assert.Empty(omts);
+            Assert.Empty(opts);
         }
 
         [Fact]

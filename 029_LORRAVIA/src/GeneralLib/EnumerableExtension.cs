@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GeneralLib
 {
@@ -18,6 +19,31 @@ namespace GeneralLib
                 }
             }
             return elseValue;
+        }
+
+        /// <summary>
+        /// Whether the predicate holds for all elements (All) or for at least one (Any).
+        /// </summary>
+        public static bool BoolCombine<T>(this IEnumerable<T> source, BooleanCombininatorType combineType, Func<T, bool> predicate)
+        {
+            return combineType == BooleanCombininatorType.All ? source.All(predicate) : source.Any(predicate);
+        }
+
+        /// <summary>
+        /// The elements in order, each left out when it is nearly equal to one already taken.
+        /// </summary>
+        public static IEnumerable<T> DistinctAndNotNear<T>(this IEnumerable<T> source, INearEqualityComparer<T> comparer)
+        {
+            var taken = new List<T>();
+            foreach (T item in source)
+            {
+                if (taken.Any(t => comparer.NearlyEquals(t, item)))
+                {
+                    continue;
+                }
+                taken.Add(item);
+                yield return item;
+            }
         }
 
         /// <summary>

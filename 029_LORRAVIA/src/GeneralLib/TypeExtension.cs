@@ -30,6 +30,36 @@ namespace GeneralLib
         }
 
         /// <summary>
+        /// The integer and floating-point types and decimal, and their nullable forms.
+        /// </summary>
+        public static bool IsNumericType(this Type type)
+        {
+            Type underlying = Nullable.GetUnderlyingType(type);
+            if (underlying != null)
+            {
+                type = underlying;
+            }
+
+            switch (Type.GetTypeCode(type))
+            {
+                case TypeCode.Byte:
+                case TypeCode.SByte:
+                case TypeCode.Int16:
+                case TypeCode.UInt16:
+                case TypeCode.Int32:
+                case TypeCode.UInt32:
+                case TypeCode.Int64:
+                case TypeCode.UInt64:
+                case TypeCode.Single:
+                case TypeCode.Double:
+                case TypeCode.Decimal:
+                    return !type.IsEnum;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
         /// Strings, characters and numbers: values a user can type into a text box. Booleans and
         /// enums are not.
         /// </summary>

@@ -8,6 +8,7 @@ using CSharpFunctionalExtensions;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using Entity = devDept.Eyeshot.Entities.Entity;
 
 namespace OperationFrameworkWPFEyeshot.ViewModel
 {

@@ -7,6 +7,7 @@ using OperationFrameworkWPF.ViewModel.EditorViewModels;
 using CSharpFunctionalExtensions;
 
 using devDept.Eyeshot.Entities;
+using Entity = devDept.Eyeshot.Entities.Entity;
 using devDept.Eyeshot;
 
 namespace OperationFrameworkWPFEyeshot.ViewModel

@@ -184,7 +184,7 @@ namespace LORRAVIA.IO
         {
             if (!Archiver.is_valid_archive(path))
                 return;
-            using (Database database = Database.open_at(path))
+            using (Database database = Database.open_at(path, false))
             {
                 read_all_nodes(database, graph, delayed_notification);
             }
@@ -209,7 +209,7 @@ namespace LORRAVIA.IO
             if (graph == null)
                 return;
 
-            using (Database database = Database.open_at(location))
+            using (Database database = Database.open_at(location, false))
             {
                 read(database, graph, nodes_to_load, delayed_notification);
             }

@@ -31,8 +31,8 @@ namespace LORRAVIA.IO
         {
             List<Point4D> converted_coordinates = new List<Point4D>();
             CoordinateSystemFactory cs_fac = new CoordinateSystemFactory();
-            CoordinateSystem cs_from = cs_fac.CreateFromWkt(fromWKT);
-            CoordinateSystem cs_to = cs_fac.CreateFromWkt(toWKT);
+            ProjNet.CoordinateSystems.CoordinateSystem cs_from = cs_fac.CreateFromWkt(fromWKT);
+            ProjNet.CoordinateSystems.CoordinateSystem cs_to = cs_fac.CreateFromWkt(toWKT);
             CoordinateTransformationFactory ct_fac = new CoordinateTransformationFactory();
 
             foreach (Point4D coord in coordinates)

@@ -17,7 +17,10 @@ namespace LORRAVIA.IO.CSV
 
         public delegate void RowDataReader(DataRow row, string[] column_data, IReadOnlyList<int> target_columns);
 
-        public static IReadOnlyList<string> GetAllColumns(string file_path)
+        /// <summary>
+        /// The headers on line <paramref name="header_row"/> (counted from 1).
+        /// </summary>
+        public static IReadOnlyList<string> GetAllColumns(string file_path, int header_row = 1)
         {
             /**
             It gets headers from csv file.
@@ -29,6 +32,8 @@ namespace LORRAVIA.IO.CSV
             var file = new StreamReader(filestream, Encoding.Default);
             try
             {
+                for (int i = 1; i < header_row; i++)
+                    file.ReadLine();
                 // An empty file makes ReadLine return null; that is caught and logged.
                 headers = file.ReadLine().Split(Delimiters).ToList();
             }
@@ -45,10 +50,11 @@ namespace LORRAVIA.IO.CSV
         }
 
         /// <summary>
-        /// Skips the header line, then hands every following line to the reader callback to fill
-        /// one new row.
+        /// Skips the lines up to and including the header line <paramref name="header_row"/>
+        /// (counted from 1), then hands every following line to the reader callback to fill one
+        /// new row.
         /// </summary>
-        public static void LoadDataRows(string file_path, DataTable dt, IReadOnlyList<int> csv_target_columns, RowDataReader reader)
+        public static void LoadDataRows(string file_path, DataTable dt, IReadOnlyList<int> csv_target_columns, RowDataReader reader, int header_row = 1)
         {
             /**
             It loads data into the DataTable.
@@ -62,6 +68,8 @@ namespace LORRAVIA.IO.CSV
             try
             {
                 string line;
+                for (int i = 1; i < header_row; i++)
+                    file.ReadLine();
                 while ((line = file.ReadLine()) != null)
                 {
                     if (!first_line)
@@ -90,6 +98,26 @@ namespace LORRAVIA.IO.CSV
                 filestream.Close();
             }
             Console.WriteLine("Data loaded.");
+        }
+
+        /// <summary>
+        /// The cells of column <paramref name="column"/> (counted from 1) on the lines after the
+        /// header line <paramref name="header_row"/> (counted from 1); a line without that column
+        /// gives an empty cell.
+        /// </summary>
+        public static List<string> GetColumn(string file_path, int column, int header_row = 1)
+        {
+            var cells = new List<string>();
+            var dt = new DataTable();
+            dt.Columns.Add();
+            LoadDataRows(file_path, dt, new[] { column - 1 }, (row, column_data, target_columns) =>
+            {
+                int c = target_columns[0];
+                row[0] = c >= 0 && c < column_data.Length ? column_data[c] : "";
+            }, header_row);
+            foreach (DataRow row in dt.Rows)
+                cells.Add(row[0] as string ?? "");
+            return cells;
         }
     }
 }

@@ -27,8 +27,8 @@ namespace LORRAVIA.IO.Shapefiles.TreAltamira
         {
             // convert decimal degree lat/long to utm.
 
-            double lat_rad = Utility.DegToRad(lat);
-            double lng_rad = Utility.DegToRad(lng);
+            double lat_rad = devDept.Geometry.Utility.DegToRad(lat);
+            double lng_rad = devDept.Geometry.Utility.DegToRad(lng);
             double lngOrigin_rad = GetLongitudeOriginRadians(lat_rad, lng); // Longitude down the center of the UTM zone
 
             // Second eccentricity squared, about 0.006739 for this value.
@@ -96,9 +96,9 @@ namespace LORRAVIA.IO.Shapefiles.TreAltamira
 
         static double GetLongitudeOriginRadians(double latitude_radians, double longitude)
         {
-            long zone_number = GetZoneNumber(Utility.RadToDeg(latitude_radians), longitude); // Compute the ZONE NUMBER
+            long zone_number = GetZoneNumber(devDept.Geometry.Utility.RadToDeg(latitude_radians), longitude); // Compute the ZONE NUMBER
             // Central meridian of the zone in degrees: zone 32 gives 31*6-180+3 = 9.
-            return Utility.DegToRad((double)((zone_number - 1) * 6 - 180 + 3));
+            return devDept.Geometry.Utility.DegToRad((double)((zone_number - 1) * 6 - 180 + 3));
         }
     }
 
