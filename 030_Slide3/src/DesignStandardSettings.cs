@@ -43,7 +43,7 @@ namespace Slide3
         {
             // Throws if no standard is selected. The partial factors can be viewed whenever the
             // standard is editable or is an actual design type.
-            get { return _selectedDesignStandard.editable || _selectedDesignStandard.DesignType != DesignStandardType.None; }
+            get { return _selectedDesignStandard.editable || _selectedDesignStandard.DesignType != DesignStandardType.SLIDE_DESIGN_STANDARD_NONE; }
         }
         public bool AllowExportPartialFactors
         {
@@ -52,7 +52,7 @@ namespace Slide3
         public ObservableCollection<DesignStandard> DesignStandards { get; set; }
         public bool SingleFactor { get; set; } = true;
         public bool ApplyPermanentLoadingFactor { get; set; }
-        public bool DesignStandardInUse { get { return SelectedDesignStandard.DesignType != DesignStandardType.None; } }
+        public bool DesignStandardInUse { get { return SelectedDesignStandard.DesignType != DesignStandardType.SLIDE_DESIGN_STANDARD_NONE; } }
 
 
         /// <summary>
@@ -116,51 +116,42 @@ namespace Slide3
                     // holds more child elements than NumDesignStandards, types[number] throws.
                     switch (types[number])
                     {
-                        case DesignStandardType.Eurocode2017:
-                        case DesignStandardType.Eurocode2009:
-                        case DesignStandardType.Eurocode1995:
-                        case DesignStandardType.EurocodeUserDefined:
-                        case DesignStandardType.AustralianLimitState:
-                        case DesignStandardType.UserDefined:
-                        case DesignStandardType.EurocodeParameterized:
-                        case DesignStandardType.EurocodeParameterizedUserDefined:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D1C1:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D1C2:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D2:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D3:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_EUROCODE:
                             designStandard = new EurocodeDesignStandard();
                             designStandard.fromXML(item, xDoc);
                             break;
                         //~ these three own the same data structure.
-                        case DesignStandardType.BritishStandards:
-                        case DesignStandardType.BritishWorkingStress:
-                        case DesignStandardType.BritishUserDefined:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_BS8006_1995:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_BS8006_2010:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_BS8006:
                             designStandard = new BSDesignStandard();
                             designStandard.fromXML(item, xDoc);
                             break;
                         //~ AASHTO design standards
-                        case DesignStandardType.AASHTOLRFD2014:
-                        case DesignStandardType.AASHTOLRFD2017:
-                        case DesignStandardType.AASHTOUserDefined:
-                        case DesignStandardType.AASHTOLRFD2013:
-                        case DesignStandardType.AASHTOLRFD2020:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_AASHTO_2020_STRENGTH_1:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_AASHTO:
                             designStandard = new AASHTODesignStandard();
                             designStandard.fromXML(item, xDoc);
                             break;
                         //~ australian design standards
-                        case DesignStandardType.Australian2013:
-                        case DesignStandardType.Australian2009:
-                        case DesignStandardType.AustralianUserDefined:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_AS4678_2002_STRENGTH_A:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_AS4678:
                             designStandard = new AustralianDesignStandard();
                             designStandard.fromXML(item, xDoc);
                             break;
-                        case DesignStandardType.CanadianUserDefined:
-                        case DesignStandardType.Canadian2013:
-                        case DesignStandardType.Canadian2014:
-                        case DesignStandardType.Canadian2019:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_CANADIAN_2019:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_CANADIAN:
                             designStandard = new CanadianDesignStandard();
                             designStandard.fromXML(item, xDoc);
                             break;
                         // The base DesignStandard created above is kept only for None. If a type
                         // has no case here, it is added without calling fromXML, so its stored
                         // data is lost.
-                        case DesignStandardType.None:
+                        case DesignStandardType.SLIDE_DESIGN_STANDARD_NONE:
                             designStandard.fromXML(item, xDoc);
                             break;
                     }
@@ -210,43 +201,34 @@ namespace Slide3
                 // positions of every later standard against the saved type list.
                 switch (design.DesignType)
                 {
-                    case DesignStandardType.Eurocode2017:
-                    case DesignStandardType.Eurocode2009:
-                    case DesignStandardType.Eurocode1995:
-                    case DesignStandardType.EurocodeUserDefined:
-                    case DesignStandardType.AustralianLimitState:
-                    case DesignStandardType.UserDefined:
-                    case DesignStandardType.EurocodeParameterized:
-                    case DesignStandardType.EurocodeParameterizedUserDefined:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D1C1:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D1C2:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D2:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_EUROCODE7_D3:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_EUROCODE:
                         xElement.Add(design.toXML(new LORRAVIA.XObjectElement("Standard", typeof(EurocodeDesignStandard)), xDoc));
                         break;
                     //~ these three own the same data structure.
-                    case DesignStandardType.BritishStandards:
-                    case DesignStandardType.BritishWorkingStress:
-                    case DesignStandardType.BritishUserDefined:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_BS8006_1995:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_BS8006_2010:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_BS8006:
                         xElement.Add(design.toXML(new LORRAVIA.XObjectElement("Standard", typeof(BSDesignStandard)), xDoc));
                         break;
                     //~ AASHTO design standards
-                    case DesignStandardType.AASHTOLRFD2014:
-                    case DesignStandardType.AASHTOLRFD2017:
-                    case DesignStandardType.AASHTOUserDefined:
-                    case DesignStandardType.AASHTOLRFD2013:
-                    case DesignStandardType.AASHTOLRFD2020:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_AASHTO_2020_STRENGTH_1:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_AASHTO:
                         xElement.Add(design.toXML(new LORRAVIA.XObjectElement("Standard", typeof(AASHTODesignStandard)), xDoc));
                         break;
                     //~ australian design standards
-                    case DesignStandardType.Australian2013:
-                    case DesignStandardType.Australian2009:
-                    case DesignStandardType.AustralianUserDefined:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_AS4678_2002_STRENGTH_A:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_AS4678:
                         xElement.Add(design.toXML(new LORRAVIA.XObjectElement("Standard", typeof(AustralianDesignStandard)), xDoc));
                         break;
-                    case DesignStandardType.CanadianUserDefined:
-                    case DesignStandardType.Canadian2013:
-                    case DesignStandardType.Canadian2014:
-                    case DesignStandardType.Canadian2019:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_CANADIAN_2019:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_USER_DEFINED_CANADIAN:
                         xElement.Add(design.toXML(new LORRAVIA.XObjectElement("Standard", typeof(CanadianDesignStandard)), xDoc));
                         break;
-                    case DesignStandardType.None:
+                    case DesignStandardType.SLIDE_DESIGN_STANDARD_NONE:
                         xElement.Add(design.toXML(new LORRAVIA.XObjectElement("Standard", typeof(DesignStandard)), xDoc));
                         break;
                 }

@@ -382,7 +382,7 @@ namespace Slide3
         foreach(StatsDistribution stats_dist in materialDistributions)
         {
           // Properties with no distribution cannot match a sampled result, so they are left out.
-          if(stats_dist.dist != StatsDistribution.StatsDistributionType.NONE)
+          if(stats_dist.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
             projectDistributionsWithID.Add(new Tuple<StatsDistribution, string>(stats_dist, ((PropertyData)material).ID));
         }
       }
@@ -424,7 +424,7 @@ namespace Slide3
         List<StatsDistribution> materialDistributions = LORRAVIA.RFCStatsPropertyGetter.GetAllStatsProperties(material, p);
         foreach(StatsDistribution stats_dist in materialDistributions)
         {
-          if(stats_dist.dist != StatsDistribution.StatsDistributionType.NONE)
+          if(stats_dist.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
             projectDistributionsWithID.Add(new Tuple<StatsDistribution, string>(stats_dist, ((PropertyData)material).ID));
         }
       }
@@ -485,7 +485,7 @@ namespace Slide3
         // the best fit is lognormal.
         double prob_failure = this.get_prob_failure(1.0);
         StatsDistribution.StatsDistributionType best_fit = this.get_best_fit_distribution(SelectedDistributions);
-        bool is_lognormal = StatsDistribution.StatsDistributionType.LOG_NORMAL == best_fit;
+        bool is_lognormal = StatsDistribution.StatsDistributionType.STATISTICS_LOGNORMAL == best_fit;
         double reliability_index = get_reliability_index(is_lognormal);
         if(!include_pf_ri)
           str = string.Format("  (best fit={0} distribution)", LORRAVIA.EnumViewConverter.GetEnumDescription(best_fit));
@@ -533,17 +533,17 @@ namespace Slide3
         LORRAVIA.Statistics fs_stats = new LORRAVIA.Statistics(true, true, 10116); // Use International format for reading file
         List<double> fs_valid_data;
         get_valid_data(out fs_valid_data);
-        fs_stats.data += fs_valid_data;
+        fs_stats.add_data(fs_valid_data);
 
         if(fs_stats.num_data > 0)
         {
-          temp_val = string.Format("\n{0}, mean: {1:G6}", fs_kc_text, fs_stats.mean);
+          temp_val = string.Format("\n{0}, mean: {1:G6}", fs_kc_text, fs_stats.get_mean());
           val += temp_val;
-          temp_val = string.Format("\n{0}, standard deviation: {1:G6}", fs_kc_text, fs_stats.std_dev);
+          temp_val = string.Format("\n{0}, standard deviation: {1:G6}", fs_kc_text, fs_stats.get_std_dev());
           val += temp_val;
-          temp_val = string.Format("\n{0}, minimum: {1:G6}", fs_kc_text, fs_stats.min);
+          temp_val = string.Format("\n{0}, minimum: {1:G6}", fs_kc_text, fs_stats.get_min());
           val += temp_val;
-          temp_val = string.Format("\n{0}, maximum: {1:G6}", fs_kc_text, fs_stats.max);
+          temp_val = string.Format("\n{0}, maximum: {1:G6}", fs_kc_text, fs_stats.get_max());
           val += temp_val;
         }
         out_count_failed = 0;
@@ -576,7 +576,7 @@ namespace Slide3
           if(reliability_index != Double.MaxValue)
           {
             temp_val = string.Format("\nReliability index: {0:G6} (assuming normal distribution)", reliability_index);
-            if(StatsDistribution.StatsDistributionType.NORMAL == best_fit)
+            if(StatsDistribution.StatsDistributionType.STATISTICS_NORMAL == best_fit)
               temp_val += " * best fit = Normal";
             val += temp_val;
           }
@@ -584,12 +584,12 @@ namespace Slide3
           if(reliability_index != Double.MaxValue)
           {
             temp_val = string.Format("\n Reliability index: {0:G6} (assuming lognormal distribution)", reliability_index);
-            if(StatsDistribution.StatsDistributionType.LOG_NORMAL == best_fit)
+            if(StatsDistribution.StatsDistributionType.STATISTICS_LOGNORMAL == best_fit)
               temp_val += " * best fit = Lognormal";
             val += temp_val;
           }
 
-          if(StatsDistribution.StatsDistributionType.NORMAL != best_fit && StatsDistribution.StatsDistributionType.LOG_NORMAL != best_fit)
+          if(StatsDistribution.StatsDistributionType.STATISTICS_NORMAL != best_fit && StatsDistribution.StatsDistributionType.STATISTICS_LOGNORMAL != best_fit)
           {
             val += "\n* best fit = ";
             val += LORRAVIA.EnumViewConverter.GetEnumDescription(best_fit);
@@ -603,7 +603,7 @@ namespace Slide3
     public StatsDistribution.StatsDistributionType get_best_fit_distribution(Dictionary<StatsDistribution.StatsDistributionType, bool> selectedDistributions = null)
     {
       if(!this.m_fos_data)
-        return StatsDistribution.StatsDistributionType.NONE;
+        return StatsDistribution.StatsDistributionType.STATISTICS_NONE;
 
       if(m_data.Count > 0)
       {
@@ -617,7 +617,7 @@ namespace Slide3
         temp_stats.fit_distribution_to_data(ref dist, selectedDistributions);
         return dist.dist;
       }
-      return StatsDistribution.StatsDistributionType.NONE;
+      return StatsDistribution.StatsDistributionType.STATISTICS_NONE;
     }
 
     /// <summary>
@@ -637,8 +637,8 @@ namespace Slide3
           if(is_valid_sf(m_data.ElementAt(i)))
             temp_stats.add_data_point(m_data.ElementAt(i), false);
         }
-        double mean = temp_stats.mean;
-        double stdv = temp_stats.std_dev;
+        double mean = temp_stats.get_mean();
+        double stdv = temp_stats.get_std_dev();
         // The threshold is double machine epsilon; it guards against dividing by a zero spread or
         // taking ln of a zero mean.
         if(Math.Abs(mean) > 2.220446049250313e-16 && Math.Abs(stdv) > 2.220446049250313e-16)
@@ -722,7 +722,7 @@ namespace Slide3
           if(is_valid_sf(m_data.ElementAt(i)))
             temp_stats.add_data_point(m_data.ElementAt(i), false);
         }
-        return temp_stats.mean;
+        return temp_stats.get_mean();
       }
       return double.MaxValue;
     }

@@ -65,7 +65,7 @@ namespace Slide3
     /// <summary>
     /// Used to open files from Slide3 v1.0.4 and beyond
     /// </summary>
-    internal partial class Slide3BlockModelReader : BlockModelReader
+    internal partial class Slide3BlockModelReader : BlockModel.BlockModelReader
     {
         private readonly SlideProject _project;
 
@@ -368,7 +368,7 @@ namespace Slide3
         }
     }
 
-    internal class Slide3BlockModelWriter : BlockModelWriter
+    internal class Slide3BlockModelWriter : BlockModel.BlockModelWriter
     {
         private readonly SlideProject _slidePoj;
 

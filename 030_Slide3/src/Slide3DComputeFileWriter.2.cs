@@ -203,22 +203,22 @@ namespace Slide3
             string units = "";
             switch (analysis_settings.Units.Unit_System)
             {
-                case LORRAVIA.Units.UnitSystem.Metric:
+                case LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_MPA:
                     units = "MPa";
                     break;
-                case LORRAVIA.Units.UnitSystem.MetricKPa:
+                case LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_KPA:
                     units = "kPa";
                     break;
-                case LORRAVIA.Units.UnitSystem.MetricTonnes:
+                case LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_TONNES:
                     units = "tonnes/m2";
                     break;
-                case LORRAVIA.Units.UnitSystem.ImperialTons:
+                case LORRAVIA.Units.UnitSystem.LORRAVIA_IMPERIAL_TONS:
                     units = "tons/ft2";
                     break;
-                case LORRAVIA.Units.UnitSystem.ImperialKips:
+                case LORRAVIA.Units.UnitSystem.LORRAVIA_IMPERIAL_KSF:
                     units = "ksf";
                     break;
-                case LORRAVIA.Units.UnitSystem.ImperialPounds:
+                case LORRAVIA.Units.UnitSystem.LORRAVIA_IMPERIAL_PSF:
                     units = "psf";
                     break;
                 default:

@@ -48,9 +48,9 @@ namespace Slide3
 
 				foreach (var sp in distributions)
 				{
-					if (sp.dist == StatsDistribution.StatsDistributionType.NONE)
+					if (sp.dist == StatsDistribution.StatsDistributionType.STATISTICS_NONE)
 						continue;
-					if (do_response_surface && sp.dist == StatsDistribution.StatsDistributionType.UNIFORM)
+					if (do_response_surface && sp.dist == StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM)
 						continue;
 					// Each line carries the 1-based soil number and the soil GUID, so a reader can
 					// match by either.
@@ -64,9 +64,9 @@ namespace Slide3
 			{
 				foreach (var sp in RFCStatsPropertyGetter.GetAllStatsProperties(data, msp))
 				{
-					if (sp.dist == StatsDistribution.StatsDistributionType.NONE)
+					if (sp.dist == StatsDistribution.StatsDistributionType.STATISTICS_NONE)
 						continue;
-					if (do_response_surface && sp.dist == StatsDistribution.StatsDistributionType.UNIFORM)
+					if (do_response_surface && sp.dist == StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM)
 						continue;
 
 					string info_str = string.Format("\tanchorid: anchor{0} prop: {1} dist: {2} mean: {3} stdv: {4} min: {5} max: {6} anchorguid: {7}",
@@ -77,9 +77,9 @@ namespace Slide3
 
 			foreach (var sd in RFCStatsPropertyGetter.GetAllStatsProperties(project.SeismicLoad, msp))
 			{
-				if (sd.dist == StatsDistribution.StatsDistributionType.NONE)
+				if (sd.dist == StatsDistribution.StatsDistributionType.STATISTICS_NONE)
 					continue;
-				if (do_response_surface && sd.dist == StatsDistribution.StatsDistributionType.UNIFORM)
+				if (do_response_surface && sd.dist == StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM)
 					continue;
 
 				// There is a single seismic load, so its id is the fixed word "seismic" with no

@@ -119,7 +119,7 @@ namespace Slide3
 				{
 					// Distributions marked STATS_NOT_SELECTED are not random variables and get no
 					// chart.
-					if (stats.dist != StatsDistribution.StatsDistributionType.STATS_NOT_SELECTED)
+					if (stats.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
 					{
 						var stat = new DataTypeSlideStatsDimension(proj, stats, prop);
 						retVal.Add(stat);
@@ -138,7 +138,7 @@ namespace Slide3
 				var sss = RFCStatsPropertyGetter.GetAllStatsProperties(prop, proj);
 				foreach (StatsDistribution stats in sss)
 				{
-					if (stats.dist != StatsDistribution.StatsDistributionType.STATS_NOT_SELECTED)
+					if (stats.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
 					{
 						var stat = new DataTypeSlideStatsDimension(proj, stats, prop);
 						retVal.Add(stat);
@@ -148,7 +148,7 @@ namespace Slide3
 
 			foreach (StatsDistribution stats in RFCStatsPropertyGetter.GetAllStatsProperties(proj.SeismicLoad, proj))
 			{
-				if (stats.dist != StatsDistribution.StatsDistributionType.STATS_NOT_SELECTED)
+				if (stats.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
 				{
 					// Seismic load has no property object, so a placeholder name and ID stand in
 					// for PropData, which Label and matching need to be non-null.

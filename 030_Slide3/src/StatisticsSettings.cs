@@ -213,7 +213,7 @@ namespace Slide3
                     var actual_props = LORRAVIA.RFCStatsPropertyGetter.GetAllStatsProperties(mat, proj);
                     foreach (var stat_prop in actual_props)
                     {
-                        if (stat_prop.dist != LORRAVIA.StatsDistribution.StatsDistributionType.NONE)
+                        if (stat_prop.dist != LORRAVIA.StatsDistribution.StatsDistributionType.STATISTICS_NONE)
                         {
                             anyStatsDefined = true;
                             // This break leaves only the inner property loop. The DefineByCOV
@@ -235,7 +235,7 @@ namespace Slide3
                     var actual_props = LORRAVIA.RFCStatsPropertyGetter.GetAllStatsProperties(bolt, proj);
                     foreach (var stat_prop in actual_props)
                     {
-                        if (stat_prop.dist != LORRAVIA.StatsDistribution.StatsDistributionType.NONE)
+                        if (stat_prop.dist != LORRAVIA.StatsDistribution.StatsDistributionType.STATISTICS_NONE)
                         {
                             anyStatsDefined = true;
                             break;
@@ -251,7 +251,7 @@ namespace Slide3
             //~ seismic load
             foreach (var stat_prop in LORRAVIA.RFCStatsPropertyGetter.GetAllStatsProperties(proj.SeismicLoad, proj))
             {
-                if (stat_prop.dist != LORRAVIA.StatsDistribution.StatsDistributionType.NONE)
+                if (stat_prop.dist != LORRAVIA.StatsDistribution.StatsDistributionType.STATISTICS_NONE)
                 {
                     anyStatsDefined = true;
                     break;

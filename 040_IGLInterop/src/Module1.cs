@@ -63,4 +63,38 @@ internal unsafe partial class Module1
     {
         IGL_Backend.WindingNumber.Clear(p0);
     }
+
+    /// <summary>
+    /// The module's operator new, which the wrappers of 040, 043 and 045 allocate their native
+    /// objects with: p0 zeroed bytes on the process heap, or null when none are left. Memory from
+    /// here is released through delete.
+    /// </summary>
+    internal static void* @new(ulong p0)
+    {
+        try
+        {
+            void* block = (void*)System.Runtime.InteropServices.Marshal.AllocHGlobal((System.IntPtr)(long)p0);
+            for (ulong i = 0; i < p0; i++)
+            {
+                ((byte*)block)[i] = 0;
+            }
+            return block;
+        }
+        catch (System.OutOfMemoryException)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// The module's sized operator delete: frees a block that new gave (p1, its size, is not
+    /// needed for that). Null is left as it is.
+    /// </summary>
+    internal static void delete(void* p0, ulong p1)
+    {
+        if (p0 != null)
+        {
+            System.Runtime.InteropServices.Marshal.FreeHGlobal((System.IntPtr)p0);
+        }
+    }
 }

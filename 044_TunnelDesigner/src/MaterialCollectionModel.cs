@@ -1,4 +1,3 @@
-using GeometryAlgorithms;
 using devDept.Eyeshot.Entities;
 using LORRAVIA;
 using devDept.Geometry;

@@ -1,8 +1,6 @@
-using CADModel.Materials;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using GeometryAlgorithms;
 using LORRAVIA;
 using System;
 using System.Collections.Generic;

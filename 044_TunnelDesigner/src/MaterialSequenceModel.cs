@@ -1,8 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using GeometryAlgorithms;
 using LORRAVIA;
-using LORRAVIA.StagedProject;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -668,7 +666,7 @@ namespace TunnelDesigner
                 // Stage of the excavation for segment i. Example: interval 3, offset 2 gives
                 // stages 2, 5, 8 for segments 0, 1, 2.
                 int sId = StageInterval * i + StageOffset;
-                if (MaterialSequenceType == MaterialAssignmentSequenceType.SINGLE_EXCAVATION)
+                if (MaterialSequenceType == MaterialAssignmentSequenceType.SEQUENTIAL)
                 {
                     s.Add(sId, CADStagedProject.ExcavatedMaterialOb().ID);
                 }

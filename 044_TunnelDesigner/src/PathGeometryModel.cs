@@ -449,12 +449,12 @@ namespace TunnelDesigner
             var err_1 = L2ErrorEstimate(opt_1, path_pts, 10);
             var err_2 = L2ErrorEstimate(opt_2, path_pts, 10);
 
-            // A tie goes to ARC_SPLINE, because only a strictly smaller cubic-spline error selects
-            // CUBIC_SPLINE. Keep stype and the returned curve on the same test so they always
+            // A tie goes to ROUNDED_CORNERS, because only a strictly smaller cubic-spline error selects
+            // SPLINE. Keep stype and the returned curve on the same test so they always
             // agree.
             stype = (err_1 < err_2) ?
-                PathSmoothingType.CUBIC_SPLINE :
-                PathSmoothingType.ARC_SPLINE;
+                PathSmoothingType.SPLINE :
+                PathSmoothingType.ROUNDED_CORNERS;
 
             return (err_1 < err_2) ? opt_1 : opt_2;
         }

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA;
 using System.Drawing;
-using GeometryAlgorithms;
 using System;
 using devDept.Geometry;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace TunnelDesigner
 {

@@ -9,9 +9,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Serialization;
 using System.Xml.Serialization;
 using LORRAVIA;
-using CADModel.Materials;
-using GeometryAlgorithms.RobustFractions;
-using CADModel.Validation;
 
 namespace TunnelDesigner
 {

@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using GeometryAlgorithms;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using devDept.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TunnelDesigner.Forms;
 using TunnelDesigner.Model;
 using LORRAVIA;
 
@@ -13,7 +12,7 @@ using LORRAVIA;
 
 namespace TunnelDesigner
 {
-    public class TestSequenceModel : LORRAVIA.SequenceModel
+    public class TestSequenceModel : SequenceModel
     {
         #region SPECIFICS
         public bool ApplicationDefined { get; set; }
@@ -212,8 +211,8 @@ namespace TunnelDesigner
             liner_prop = Aux.GetLinerProperties(CADStagedProject).First() as LORRAVIA.LiningData;
             beam_prop = Aux.GetBeamProperties(CADStagedProject).First() as LORRAVIA.BeamData;
 
-            load_prop = new DesignerLoadConditions(CADStagedProject, "Load", LORRAVIA.LoadConditions.LoadAttachmentType.Predefined);
-            load_prop.LoadTypeIndex = LORRAVIA.LoadConditions.LoadType.Uniform;
+            load_prop = new DesignerLoadConditions(CADStagedProject, "Load", LORRAVIA.LoadConditions.LoadAttachmentType.SOLID);
+            load_prop.LoadTypeIndex = LORRAVIA.LoadConditions.LoadType.UNIFORM;
             load_prop.UniformLoad.Magnitude = 1;
             // Unrealated stuff
             ent_type_ = BCSType.Load;
@@ -223,10 +222,10 @@ namespace TunnelDesigner
             double max_dist = 100000;
             offset_end = max_dist;
             linear_direction = new LinearDirection();
-            linear_direction.DirectionType = LinearDirectionType.BottomToTop;
+            linear_direction.DirectionType = LinearDirectionType.LINEAR_DIRECTION_NORMAL;
             bolt_application_prop = new BoltApplicationProperties();
             bolt_application_prop.Length = 3;
-            bolt_application_prop.Orientation = LineElementProperty.OrientationType.Fixed;
+            bolt_application_prop.Orientation = LineElementProperty.OrientationType.NORMAL;
             bolt_application_prop.HorizontalSpacing = 3;
             bolt_application_prop.VerticalSpacing = 3;
             bolt_application_prop.HorizontalOffset = 0;
@@ -1186,11 +1185,11 @@ namespace TunnelDesigner
             // orientations below may invert it.
             bool drilled_outilne_is_clockwise = !bo.IsOrientedClockwise(curve_2d, _Tunnel.Profile.Outer2DCenter);
 
-            if (_Tunnel.Path.PathType == TunnelPathType.SWEEP)
+            if (_Tunnel.Path.PathType == TunnelPathType.DATA || _Tunnel.Path.PathType == TunnelPathType.PLANAR_DRAW)
             {
                 try
                 {
-                    if (_Tunnel.Path.PathType == TunnelPathType.SWEEP)
+                    if (_Tunnel.Path.PathType == TunnelPathType.DATA || _Tunnel.Path.PathType == TunnelPathType.PLANAR_DRAW)
                     {
                         // Uses uprotected API, might fail, adversarial W&C could result in wrong orientation
                         Entity curve_2d_ = (curve_2d as Entity).Clone() as Entity;
@@ -1253,7 +1252,7 @@ namespace TunnelDesigner
             // A negative parameter for one vertical spacing along the 2D curve marks the reversed
             // case handled by flipping the normals; sweep paths never use it.
             bool only_west = start_t < 0;
-            if (_Tunnel.Path.PathType == TunnelPathType.SWEEP)
+            if (_Tunnel.Path.PathType == TunnelPathType.DATA || _Tunnel.Path.PathType == TunnelPathType.PLANAR_DRAW)
             {
                 only_west = false;
             }
@@ -1464,12 +1463,12 @@ namespace TunnelDesigner
             // orientations below may invert it.
             bool drilled_outilne_is_clockwise = !bo.IsOrientedClockwise(curve_2d, _Tunnel.Profile.Outer2DCenter);
 
-            if (_Tunnel.Path.PathType == TunnelPathType.SWEEP)
+            if (_Tunnel.Path.PathType == TunnelPathType.DATA || _Tunnel.Path.PathType == TunnelPathType.PLANAR_DRAW)
             {
                 // Custom orientation could flip profile orientation
                 try
                 {
-                    if (_Tunnel.Path.PathType == TunnelPathType.SWEEP)
+                    if (_Tunnel.Path.PathType == TunnelPathType.DATA || _Tunnel.Path.PathType == TunnelPathType.PLANAR_DRAW)
                     {
                         Entity curve_2d_ = (curve_2d as Entity).Clone() as Entity;
                         Plane profile_plane = _Tunnel.Profile.GetProfilePlane();
@@ -1508,7 +1507,7 @@ namespace TunnelDesigner
             bool only_west = start_t < 0;
             // A negative parameter for one vertical spacing along the 2D curve marks the reversed
             // case handled by flipping the normals; sweep paths never use it.
-            if (_Tunnel.Path.PathType == TunnelPathType.SWEEP)
+            if (_Tunnel.Path.PathType == TunnelPathType.DATA || _Tunnel.Path.PathType == TunnelPathType.PLANAR_DRAW)
             {
                 only_west = false;
             }

@@ -1,4 +1,3 @@
-using GeometryAlgorithms;
 using LORRAVIA;
 using System;
 using System.Drawing;

@@ -17,6 +17,7 @@ namespace CADModelSpace
 	using Keyboard = System.Windows.Input.Keyboard;
 	using Key = System.Windows.Input.Key;
 	using devDept.Graphics;
+	using Tooler.Utils;
 	using System.Collections.Specialized;
 
 	/// <summary>

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using DevExpress.Mvvm.UI;
 
 
+using Tooler.Utils;
 using LORRAVIA;
 
 using devDept.Geometry;

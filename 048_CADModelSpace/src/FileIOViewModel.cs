@@ -12,6 +12,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
+using Tooler.Utils;
 
 namespace CADModelSpace
 {

@@ -5,6 +5,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using Tooler;
+using Tooler.Utils;
+using LORRAVIA;
 
 namespace CADModelSpace
 {

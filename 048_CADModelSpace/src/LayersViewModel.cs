@@ -1,3 +1,4 @@
+using Tooler.Utils;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;

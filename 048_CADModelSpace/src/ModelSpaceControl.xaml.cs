@@ -12,7 +12,8 @@ namespace CADModelSpace
 
 	using devDept.Geometry;
 
-	using Tooler.ViewModels;
+	using Tooler.Utils;
+	using LORRAVIA;
 
 	/// <summary>
 	/// A custom CAD Control User Control that uses DevExpress docking framework to render a CAD Control(EyeShot).

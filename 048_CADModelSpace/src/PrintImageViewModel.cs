@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
+using Tooler.Utils;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Win32;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using devDept.Eyeshot.Entities;
 using LORRAVIA;
+using Tooler.Utils;
 using DevExpress.Xpf.Docking;
 using devDept.Eyeshot;
 

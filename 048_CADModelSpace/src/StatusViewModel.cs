@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Tooler.Utils;
 using Entities = devDept.Eyeshot.Entities;
 using Labels = devDept.Eyeshot.Labels;
 
@@ -20,7 +21,7 @@ namespace CADModelSpace
     public class StatusBarData
     {
         public StatusBarData(string msg = "", string tooltip = "",
-            string entryMsg = "", object entryValue = null, Unit.UnitType units = Unit.UnitType.rfc_unitless,
+            string entryMsg = "", object entryValue = null, Unit.UnitType units = Unit.UnitType.UNITLESS,
             EventHandler<RectangularNumericalData> entryDone = null,
             EventHandler<RectangularNumericalData> editCmd = null)
         {
@@ -145,7 +146,7 @@ namespace CADModelSpace
         /// For unit parsing of user coordinates
         /// </summary>
         private Units UnitSystem { get; set; } = new Units();
-        private Unit.UnitType _UnitType = Unit.UnitType.rfc_length;
+        private Unit.UnitType _UnitType = Unit.UnitType.LENGTH;
         private string _UnitText = "";
         #endregion
         #region Constructors
@@ -168,7 +169,7 @@ namespace CADModelSpace
             _CurrentStatusData = StatusBarData.Idle;
             _EntitiesVM.SelectedItemsChanged += OnEntitySelectionChanged;
             _LayersVM.ActiveLayerChanged += ActiveLayerChanged;
-            UnitText = Units.GetUnitString(_UnitType, UnitSystem, Units.LabelLength.Abbreviated);
+            UnitText = Units.GetUnitString(_UnitType, UnitSystem, Units.LabelLength.SHORT);
             SetReady();
             RaisePropertyChanged("StatusViewModel.Initialize");
         }
@@ -259,13 +260,13 @@ namespace CADModelSpace
         public Unit.UnitType UnitType
         {
             get => _UnitType;
-            set { if (_UnitType != value) { _UnitType = value; UnitText = Units.GetUnitString(_UnitType, UnitSystem, Units.LabelLength.Abbreviated); RaisePropertyChanged("UnitType"); } }
+            set { if (_UnitType != value) { _UnitType = value; UnitText = Units.GetUnitString(_UnitType, UnitSystem, Units.LabelLength.SHORT); RaisePropertyChanged("UnitType"); } }
         }
         public string UnitText
         {
             // Unitless entries show no unit text; other types wrap the abbreviation in
             // parentheses.
-            get => _UnitType == Unit.UnitType.rfc_unitless ? "" : "(" + _UnitText + ")";
+            get => _UnitType == Unit.UnitType.UNITLESS ? "" : "(" + _UnitText + ")";
             set { if (_UnitText != value) { _UnitText = value; RaisePropertyChanged("UnitText"); } }
         }
         public RelayCommand EnterKeyCommand
@@ -364,7 +365,7 @@ namespace CADModelSpace
             NumberSelectedEntities = _EntitiesVM.NumberSelectedEntities;
             EntryDescriptor = "Coords: ";
             Entry = "";
-            UnitType = Unit.UnitType.rfc_length;
+            UnitType = Unit.UnitType.LENGTH;
             // Relies on Initialize having set _CADMV and _EntitiesVM; both are used here without a
             // null check.
             _CADMV.MouseLocationChanged += IdleMouseLocationChanged;
@@ -398,6 +399,16 @@ namespace CADModelSpace
         {
             Point3D pt = e.GetPoint3D();
             _CADMV.SetCentreView(pt);
+        }
+        /// <summary>
+        /// Shows the world point under the mouse in the entry box, in the form Enter reads back
+        /// ("x, y, z"), so the idle entry always starts from the current location.
+        /// </summary>
+        private void IdleMouseLocationChanged(object sender, Point3D pt)
+        {
+            if (pt == null)
+                return;
+            Entry = string.Format("{0:0.###}, {1:0.###}, {2:0.###}", pt.X, pt.Y, pt.Z);
         }
         /// <summary>
         /// Edits the first selected entity if it is a curve: numbers its vertices in the view,

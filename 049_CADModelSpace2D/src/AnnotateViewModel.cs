@@ -10,6 +10,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 using System.Windows;
+using Tooler.Utils;
 
 namespace CADModelSpace2D
 {

@@ -12,6 +12,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using Tooler.Utils;
 
 namespace CADModelSpace2D
 {

@@ -12,6 +12,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
 using LORRAVIA;
+using Tooler.Utils;
 using System.ComponentModel;
 using devDept.Eyeshot.Translators;
 using CADModelSpace;

@@ -1,4 +1,5 @@
 using CADModelSpace;
+using Tooler.Utils;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

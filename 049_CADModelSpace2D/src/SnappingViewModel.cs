@@ -5,6 +5,7 @@ using devDept.Geometry;
 using LORRAVIA;
 using System.Collections.Generic;
 using System.Linq;
+using Tooler.Utils;
 
 namespace CADModelSpace2D
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using Tooler.Utils;
 
 namespace CADModelSpace2D
 {

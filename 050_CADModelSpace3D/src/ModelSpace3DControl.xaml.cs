@@ -1,3 +1,4 @@
+using Tooler.Utils;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;

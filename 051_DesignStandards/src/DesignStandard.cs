@@ -1,5 +1,6 @@
 using LORRAVIA;
 using System;
+using System.Collections.Generic;
 
 namespace DesignStandards
 {
@@ -29,7 +30,7 @@ namespace DesignStandards
         /// Only the user-defined types can be edited. The fixed Eurocode 7 and BS8006 sets, and
         /// NONE, are read-only.
         /// </summary>
-        public bool editable
+        public virtual bool editable
         {
             get
             {
@@ -170,6 +171,48 @@ namespace DesignStandards
             xDesignStandardData.Item( "SeismicCoefficient", SeismicCoefficient );
 
             return xDesignStandardData;
+        }
+
+        /// <summary>
+        /// Copies the current shared factors into a new standard with a fresh GUID. The AASHTO
+        /// and AS4678 standards return a user-defined copy of their own type.
+        /// </summary>
+        public virtual DesignStandard CreateNewUserDefined()
+        {
+            return new DesignStandard( Name, EffectiveCohesion, UndrainedStrength, MaterialShearStrength, EarthResistance, TensilePlateStrength,
+                AnchorageShearStrength, CompressiveStrength, BondStrength, SeismicCoefficient, "" );
+        }
+
+        /// <summary>
+        /// The rows of the partial-factor table. The base standard (None) has no rows; the AASHTO
+        /// and AS4678 standards list theirs.
+        /// </summary>
+        public virtual List<PartialFactor> GetPartialFactors()
+        {
+            return new List<PartialFactor>();
+        }
+
+        /// <summary>
+        /// Reads the factors back from the rows of GetPartialFactors by position. The base
+        /// standard has no rows, so nothing is read.
+        /// </summary>
+        public virtual void SetPartialFactors( List<PartialFactor> factors )
+        {
+        }
+
+        /// <summary>
+        /// The 18-slot export layout (load factors, material factors, reinforcement, seismic);
+        /// the base standard fills the shared factors and 1 for the slots it has no factor for.
+        /// </summary>
+        public virtual List<double> GetPartialFactorValuesForExport()
+        {
+            return new List<double>
+            {
+                1, 1, 1, 1,
+                EffectiveCohesion, 1, UndrainedStrength, 1, MaterialShearStrength, EarthResistance,
+                TensilePlateStrength, AnchorageShearStrength, CompressiveStrength, BondStrength, SeismicCoefficient,
+                1, 1, 1
+            };
         }
     }
 }

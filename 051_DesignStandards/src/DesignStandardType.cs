@@ -32,6 +32,20 @@ namespace DesignStandards
         /// entries. New entries should take new numbers rather than renumbering existing ones.
         /// </summary>
         [DescriptionWithFileLabel("BS 8006: 2010 Section 7 - Reinforced Slopes", "BS2010")]
-        SLIDE_DESIGN_STANDARD_BS8006_2010 = 8
+        SLIDE_DESIGN_STANDARD_BS8006_2010 = 8,
+        [DescriptionWithFileLabel("AASHTO LRFD 2020 - Strength I", "AASHTO2020Strength1")]
+        SLIDE_DESIGN_STANDARD_AASHTO_2020_STRENGTH_1 = 9,
+        [DescriptionWithFileLabel("AASHTO LRFD (User Defined)", "AASHTOUserDefined")]
+        SLIDE_DESIGN_STANDARD_USER_DEFINED_AASHTO = 10,
+        [DescriptionWithFileLabel("AS 4678: 2002 - Strength A", "AS4678StrengthA")]
+        SLIDE_DESIGN_STANDARD_AS4678_2002_STRENGTH_A = 11,
+        [DescriptionWithFileLabel("AS 4678 (User Defined)", "AS4678UserDefined")]
+        SLIDE_DESIGN_STANDARD_USER_DEFINED_AS4678 = 12,
+        [DescriptionWithFileLabel("Canadian Highway Bridge Design Code 2019", "Canadian2019")]
+        SLIDE_DESIGN_STANDARD_CANADIAN_2019 = 13,
+        [DescriptionWithFileLabel("Canadian Highway Bridge Design Code (User Defined)", "CanadianUserDefined")]
+        SLIDE_DESIGN_STANDARD_USER_DEFINED_CANADIAN = 14,
+        [DescriptionWithFileLabel("Custom", "Custom")]
+        CUSTOM = 15
     }
 }

@@ -15,6 +15,9 @@ namespace DesignStandards
         public double VariableFavourable { get; set; } = 1.0; // Variable Actions Favourable
         public double CoefficientShearingResistance { get; set; } = 1.0; // Coefficient On Shearing Resistance
         public double WeightDensity { get; set; } = 1.0; // Weight Density
+        public double ConsequenceFactorResistance { get; set; } = 1.0; // Consequence Factor On Resistance
+        public double ConsequenceFactorMaterial { get; set; } = 1.0; // Consequence Factor On Material
+        public double ConsequenceFactorLoad { get; set; } = 1.0; // Consequence Factor On Loads
 
         /// <summary>
         /// The default type is D1C1, which the base editable check treats as read-only.
@@ -54,6 +57,9 @@ namespace DesignStandards
             this.VariableFavourable = other.VariableFavourable;
             this.CoefficientShearingResistance = other.CoefficientShearingResistance;
             this.WeightDensity = other.WeightDensity;
+            this.ConsequenceFactorResistance = other.ConsequenceFactorResistance;
+            this.ConsequenceFactorMaterial = other.ConsequenceFactorMaterial;
+            this.ConsequenceFactorLoad = other.ConsequenceFactorLoad;
         }
 
         /// <summary>
@@ -71,6 +77,9 @@ namespace DesignStandards
             this.VariableFavourable = xDesignStandardData.Item( nameof( VariableFavourable ), this.VariableFavourable );
             this.CoefficientShearingResistance = xDesignStandardData.Item( "CoefficientShearingResistance", this.CoefficientShearingResistance );
             this.WeightDensity = xDesignStandardData.Item( "WeightDensity", this.WeightDensity );
+            this.ConsequenceFactorResistance = xDesignStandardData.Item( "ConsequenceFactorResistance", this.ConsequenceFactorResistance );
+            this.ConsequenceFactorMaterial = xDesignStandardData.Item( "ConsequenceFactorMaterial", this.ConsequenceFactorMaterial );
+            this.ConsequenceFactorLoad = xDesignStandardData.Item( "ConsequenceFactorLoad", this.ConsequenceFactorLoad );
         }
 
         public override XObjectElement toXML( XObjectElement xDesignStandardData, XDocumentWithMetadata xDoc )
@@ -83,6 +92,9 @@ namespace DesignStandards
             xDesignStandardData.Item( "VariableFavourable", this.VariableFavourable );
             xDesignStandardData.Item( "CoefficientShearingResistance", this.CoefficientShearingResistance );
             xDesignStandardData.Item( "WeightDensity", this.WeightDensity );
+            xDesignStandardData.Item( "ConsequenceFactorResistance", this.ConsequenceFactorResistance );
+            xDesignStandardData.Item( "ConsequenceFactorMaterial", this.ConsequenceFactorMaterial );
+            xDesignStandardData.Item( "ConsequenceFactorLoad", this.ConsequenceFactorLoad );
 
             return xDesignStandardData;
         }

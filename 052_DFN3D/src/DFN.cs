@@ -1,4 +1,5 @@
 using devDept.Eyeshot.Entities;
+using Tooler.Utils;
 using Tooler;
 using DFN3DModel;
 using Component = System.ComponentModel.Component;

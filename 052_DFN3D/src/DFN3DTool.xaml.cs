@@ -8,6 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 
+using Tooler.Utils;
 using LORRAVIA;
 using DevExpress.Xpf.Grid;
 using DFN3DModel;

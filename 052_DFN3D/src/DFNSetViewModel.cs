@@ -15,6 +15,7 @@ using devDept.Eyeshot;
 using Environment = System.Environment;
 using devDept.Eyeshot.Entities;
 using Tooler;
+using Tooler.Utils;
 using LORRAVIA;
 using DFN3DModel;
 

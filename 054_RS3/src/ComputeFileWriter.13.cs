@@ -218,6 +218,38 @@ namespace RS3
             return writer.get_solid_materials(p.Stages.First(), out numMaterials, out numLiners);
         }
 
+        /// <summary>
+        /// Tells, for each mesh element, whether the compute file gives it the extra elastic copy of
+        /// its material: the SSR elastic copy, or the elastic copy of a plastic study region. The
+        /// same rules as write_mesh are applied, to the material of the first stage.
+        /// </summary>
+        /// <param name="p">Current project with a finite element mesh.</param>
+        /// <returns>One flag per element, indexed by zero-based element ID.</returns>
+        public static bool[] GetExtraElasticElements(RS3Project p)
+        {
+            var writer = new ComputeFileWriter(null, p);
+            writer.initialize_anisotropic_function_dictionary();
+            writer.initialize_node_lists();
+            writer.initialize_used_properties(false, true);
+
+            IMesh3D mesh = writer.femsh;
+            var extraElastic = new bool[mesh.Elements.Count];
+            for (int i = 0; i < mesh.Elements.Count; i++)
+            {
+                if (!mesh.ElementID_To_GeometryUID.ContainsKey(i))
+                    continue;
+                var mat_applied = (p.RS3ModelGraph.getNodeFromID(mesh.GetGeometryNodeUID(i)) as GeometryNode)?.AppliedProperties[p.Stages.First()] as MaterialData;
+                var mat = mat_applied == null ? null : writer.usedSolidMaterials.Find(a => (a.ID == mat_applied.ID));
+                if (mat == null)
+                    continue;
+                // Block-model elements keep their material and only get the elastic flag, so they
+                // are not counted as using a copy.
+                extraElastic[i] = (writer.use_SSR_Elastic_Material(mat, mesh, i) && !mat.IsBlockModel)
+                    || writer._PlasticStudyRegion.UseElasticMaterial(mat, i, out _);
+            }
+            return extraElastic;
+        }
+
         private static System.Collections.Generic.IReadOnlyList<MaterialData> get_used_solid_materials(RS3Project p, bool isResults = false)
         {
             //Solids

@@ -9,9 +9,9 @@ using static TDModelSpace2D.AuxMaterial;
 
 namespace TDModelSpace2D
 {
-    public class AuxTD
+    public static class AuxTD
     {
-	    public static ICurve ToXY(ICurve c)
+	    public static ICurve ToXY(this ICurve c)
 	    {
         return ToXY(c, Point3D.Origin);
       }
@@ -22,7 +22,7 @@ namespace TDModelSpace2D
       /// curve is not planar within 1e-6 or when any step throws. The curve is transformed in place
       /// when it is an Entity, so the caller's object is changed.
       /// </summary>
-      public static ICurve ToXY(ICurve c, Point3D originXY)
+      public static ICurve ToXY(this ICurve c, Point3D originXY)
 	    {
         
         try
@@ -54,7 +54,7 @@ namespace TDModelSpace2D
       }
 
 
-		public static IList<ICurve> ToXY(IList<ICurve> cs)
+		public static IList<ICurve> ToXY(this IList<ICurve> cs)
 		{
 			return ToXY(cs, Point3D.Origin);
 		}
@@ -62,7 +62,7 @@ namespace TDModelSpace2D
 		/// Returns an empty list, never null, when the set is not coplanar or anything throws.
 		/// Layer names are copied onto the flattened curves.
 		/// </summary>
-		public static IList<ICurve> ToXY(IList<ICurve> cs, Point3D originXY)
+		public static IList<ICurve> ToXY(this IList<ICurve> cs, Point3D originXY)
     {
         try
         {
@@ -429,7 +429,7 @@ namespace TDModelSpace2D
 		/// normal. A normal parallel to Z would make U zero, which is why the axis cases are
 		/// checked first.
 		/// </summary>
-		public static bool TryGetPlaneZUp(ICurve c, double tol, out Plane pln, out Vector3D dr)
+		public static bool TryGetPlaneZUp(this ICurve c, double tol, out Plane pln, out Vector3D dr)
 		{
 			pln = null;
 			dr = new Vector3D(0, 0, 0);

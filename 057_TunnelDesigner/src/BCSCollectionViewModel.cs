@@ -6,13 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Timers;
 using System.Windows.Controls;
-using TunnelDesigner.ToolTips;
-using TunnelDesigner.Supports;
-using TunnelDesigner.Tests;
-using TunnelDesigner.Tunnels;
-using TunnelDesigner.UserControlDialogs;
-using static TunnelDesigner.Tunnel;
-using static TunnelDesigner.Tunnels.TunnelViewModel;
 
 namespace TunnelDesigner
 {
@@ -24,9 +17,9 @@ namespace TunnelDesigner
 	{
 		public Boolean isAdded = false;
 
-		private BCSCollectionModel _TestCollectionModel;
+		private TestCollectionModel _TestCollectionModel;
 
-		public BCSCollectionViewModel(BCSCollectionModel l, object parentVM) : base(l, parentVM)
+		public BCSCollectionViewModel(TestCollectionModel l, object parentVM) : base(l, parentVM)
 		{
 			application_mode = TunnelBCApplication.DEFAULT;
 			bc_entity_type = BCSType.BCS;

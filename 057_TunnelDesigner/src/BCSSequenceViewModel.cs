@@ -21,11 +21,11 @@ namespace TunnelDesigner
 {
     /// <summary>
     /// View model for one support sequence (bolt, liner, beam or load); nearly every member
-    /// forwards to the wrapped BCSSequenceModel.
+    /// forwards to the wrapped TestSequenceModel.
     /// </summary>
     class BCSSequenceViewModel : SequenceViewModel
     {
-        private BCSSequenceModel _BCSSequenceModel;
+        private TestSequenceModel _BCSSequenceModel;
 
         public ObservableCollection<double> di_;
 
@@ -808,7 +808,7 @@ namespace TunnelDesigner
         /// The property collections are copies of the library items at construction; items added to
         /// the library later do not appear here.
         /// </summary>
-        public BCSSequenceViewModel(BCSSequenceModel m,object parentVM) :base(m,parentVM)
+        public BCSSequenceViewModel(TestSequenceModel m,object parentVM) :base(m,parentVM)
         {
             _BCSSequenceModel = m;
 
@@ -903,7 +903,7 @@ namespace TunnelDesigner
                 e.PropertyName.Contains("DrawPlaneOrientationPropertyChanged"))
             {
 
-                ((this._SequenceModel as BCSSequenceModel))?.InvalidateInflated();
+                ((this._SequenceModel as TestSequenceModel))?.InvalidateInflated();
             }
         }
 
@@ -1207,7 +1207,7 @@ namespace TunnelDesigner
 
         public override void CleanUp()
         {
-            (this._SequenceModel as BCSSequenceModel)?.CleanUp();
+            (this._SequenceModel as TestSequenceModel)?.CleanUp();
 
         }
 

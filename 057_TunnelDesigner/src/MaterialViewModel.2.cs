@@ -6,8 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using devDept.Geometry;
-using LORRAVIA.Models;
-using LORRAVIA.Utils;
 using LORRAVIA;
 using Tooler;
 

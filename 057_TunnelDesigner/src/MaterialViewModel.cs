@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using TunnelDesignerModel;
 using LORRAVIA;
 
 namespace TunnelDesigner

@@ -28,7 +28,6 @@ using Tooler;
 using DevExpress.Xpf.Spreadsheet;
 using System.Xml.Linq;
 using System.IO;
-using CADModel;
 using CADModelSpace;
 using TDModelSpace2D;
 using TunnelDesigner;
@@ -36,13 +35,9 @@ using Geometer = TunnelDesigner.Geometer;
 using DevExpress.Xpf.Grid;
 using System.Data.SqlClient;
 using DevExpress.Xpf.Editors;
-using RFCCore.Annotations;
-using RFCCore.CustomAttributes;
 using TDModelSpace3D;
 using UnitParsingConverter;
 using DevExpress.Xpf.Charts;
-using LORRAVIA.AuxData;
-using Tooler.Common;
 
 namespace TunnelDesigner
 {

@@ -8,13 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using TunnelDesigner.ComboItemSource;
-using TunnelDesigner.Supports;
-using TunnelDesigner.Tests;
-using TunnelDesigner.Tunnels;
-using TunnelDesigner.UserControlDialogs;
-using static TunnelDesigner.Tunnel;
-using static TunnelDesigner.Tunnels.TunnelViewModel;
 
 namespace TunnelDesigner
 {

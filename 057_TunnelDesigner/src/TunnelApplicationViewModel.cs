@@ -11,14 +11,14 @@ namespace TunnelDesigner
     internal class TunnelApplicationViewModel : PropertyChangedRaiser
     {
         private IStagedProject _Project { get; set; }
-        private TunnelModel _SelectedTunnel;
+        private TunnelDesignModel _SelectedTunnel;
         private Color _Colour;
 
         /// <summary>
         /// The reference point starts at the global offset, then UpdateRefPoint replaces it with
         /// the selected tunnel's start point or the origin.
         /// </summary>
-        public TunnelApplicationViewModel(IStagedProject proj, Vector3D globalOffset, IList<TunnelModel> ts, Stage inStage, Stage rmStage)
+        public TunnelApplicationViewModel(IStagedProject proj, Vector3D globalOffset, IList<TunnelDesignModel> ts, Stage inStage, Stage rmStage)
         {
             this._Project = proj;
             this.GlobalOffset = globalOffset;
@@ -26,7 +26,7 @@ namespace TunnelDesigner
             this.Y = this.GlobalOffset.Y;
             this.Z = this.GlobalOffset.Z;
             this.Orientation = new LinearDirection(0, 0);
-            ObservableCollection<TunnelModel> ts_ol = new ObservableCollection<TunnelModel>(ts);
+            ObservableCollection<TunnelDesignModel> ts_ol = new ObservableCollection<TunnelDesignModel>(ts);
             TunnelItems = ts_ol;
             var inStages = proj.Stages.ToList();
             InstallStages = new ReadOnlyObservableCollection<Stage>(new ObservableCollection<Stage>(inStages));
@@ -82,7 +82,7 @@ namespace TunnelDesigner
                 }
             }
         }
-        public TunnelModel SelectedTunnel
+        public TunnelDesignModel SelectedTunnel
         {
             get
             {
@@ -170,7 +170,7 @@ namespace TunnelDesigner
         public Stage SelectedInstallStage { get; set; }
         public Stage SelectedRemoveStage { get; set; }
         public bool UseExistingStages { get; set; }
-        public ObservableCollection<TunnelModel> TunnelItems { get; private set; }
+        public ObservableCollection<TunnelDesignModel> TunnelItems { get; private set; }
 
         public ReadOnlyObservableCollection<Stage> InstallStages { get; private set; }
         public ObservableCollection<Stage> RemoveStages { get; private set; }
@@ -192,7 +192,7 @@ namespace TunnelDesigner
             RemoveStages.Add(Stage.AFTER_LAST);
         }
 
-        public void UpdateTunnelItems(IReadOnlyList<TunnelModel> ts)
+        public void UpdateTunnelItems(IReadOnlyList<TunnelDesignModel> ts)
         {
             TunnelItems.Clear();
             foreach (var t in ts)
@@ -203,7 +203,7 @@ namespace TunnelDesigner
         /// <summary>
         /// Matches by ID, not reference, so an equal tunnel from a reloaded list is still found.
         /// </summary>
-        public bool TryGetTunnel(TunnelModel t, out TunnelModel s)
+        public bool TryGetTunnel(TunnelDesignModel t, out TunnelDesignModel s)
         {
             foreach (var t2 in TunnelItems)
             {

@@ -19,7 +19,7 @@ namespace TunnelDesigner
         /// mode the name, colour, orientation and reference point are copied from the saved
         /// settings.
         /// </summary>
-        public TunnelDesignApplicationDialog(Window parent, IStagedProject proj, devDept.Geometry.Vector3D global_offset, IList<TunnelModel> ts, TunnelApplicationSettings _app_settings, bool _is_edit,
+        public TunnelDesignApplicationDialog(Window parent, IStagedProject proj, devDept.Geometry.Vector3D global_offset, IList<TunnelDesignModel> ts, TunnelApplicationSettings _app_settings, bool _is_edit,
             EventHandler<TunnelToolArgs> e, EventHandler<Point3DFromViewArgs> p) : base(parent)
         {
             AppSettings = _app_settings;
@@ -72,7 +72,7 @@ namespace TunnelDesigner
         #endregion
 
         #region Publics
-        public TunnelModel SelectedTunnel => this._VM.SelectedTunnel;
+        public TunnelDesignModel SelectedTunnel => this._VM.SelectedTunnel;
 
         public TunnelApplicationSettings AppSettings
         {
@@ -206,7 +206,7 @@ namespace TunnelDesigner
                 }
                 if (args.SelectedTunnel != null)
                 {
-                    if (_VM.TryGetTunnel(args.SelectedTunnel, out TunnelModel t))
+                    if (_VM.TryGetTunnel(args.SelectedTunnel, out TunnelDesignModel t))
                     {
                         // Selects the instance from the view model list so it matches a combo box
                         // item; in add mode the reference point is recalculated for the new

@@ -54,7 +54,7 @@ namespace TunnelDesigner
 
 
         public TunnelDesignerTool(Window parent, StagedProject proj,
-            devDept.Geometry.Vector3D globalOffset, TunnelPropertyData props, IList<TunnelModel> tunnellib,
+            devDept.Geometry.Vector3D globalOffset, TunnelPropertyData props, IList<TunnelDesignModel> tunnellib,
             TunnelToolArgs args, string help_url = "")
             : base(parent)
         {
@@ -151,7 +151,7 @@ namespace TunnelDesigner
 
         public event EventHandler EditBeamPropertyEvent;
 
-        public IReadOnlyList<TunnelModel> UpdatedTunnelDesigns
+        public IReadOnlyList<TunnelDesignModel> UpdatedTunnelDesigns
         {
             get
             {
@@ -161,7 +161,7 @@ namespace TunnelDesigner
             }
         }
 
-        public IReadOnlyList<TunnelModel> ExplicityUpdateAndGetTunnelDesigns()
+        public IReadOnlyList<TunnelDesignModel> ExplicityUpdateAndGetTunnelDesigns()
         {
             // Pushes pending edits into the library first, so the snapshot reflects them.
             _VM.UpdateTunnelLibrary();

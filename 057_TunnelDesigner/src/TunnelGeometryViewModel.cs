@@ -10,15 +10,12 @@ using System.Windows;
 using System.Collections;
 using Microsoft.Win32;
 
-using CADModel;
 using W = CADModelSpace;
 
-using TunnelModel;
 
 using Tooler.Utils;
 
 using Path = System.IO.Path;
-using LORRAVIA.CADProject.Infrastructure;
 
 namespace TunnelDesigner
 {

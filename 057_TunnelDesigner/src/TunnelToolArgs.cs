@@ -23,7 +23,7 @@ namespace TunnelDesigner
         /// Initialize event args for editing a tunnel
         /// </summary>
         /// <param name="t">Currently selected/edited tunnel</param>
-        public TunnelToolArgs(TunnelModel t)
+        public TunnelToolArgs(TunnelDesignModel t)
         {
             // The library stays null so IsTunnelLibraryChanged is false unless the handler assigns
             // an updated list.
@@ -34,7 +34,7 @@ namespace TunnelDesigner
         /// <summary>
         ///     The selected tunnel, null when none is selected.
         /// </summary>
-        public TunnelModel SelectedTunnel { get; set; } 
+        public TunnelDesignModel SelectedTunnel { get; set; } 
 
         /// <summary>
         ///     true when the tunnel library has been updated
@@ -44,7 +44,7 @@ namespace TunnelDesigner
         /// <summary>
         ///     Updated library, null if tunnel library has not been updated
         /// </summary>
-        public IReadOnlyList<TunnelModel> UpdatedTunnelLibrary { get; set; }
+        public IReadOnlyList<TunnelDesignModel> UpdatedTunnelLibrary { get; set; }
 
         /// <summary>
         ///     true when an existing tunnel is being edited, false when a tunnel is being added

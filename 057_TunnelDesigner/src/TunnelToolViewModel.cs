@@ -5,9 +5,7 @@ using System.Linq;
 using devDept.Geometry;
 
 using LORRAVIA;
-using LORRAVIA.UIUtil;
 
-using TunnelModel;
 using TunnelProfilerModel;
 
 using System.IO;
@@ -16,9 +14,7 @@ using System.ComponentModel;
 using System.Collections;
 using System.Collections.ObjectModel;
 
-using CADModel;
 using System.Data;
-using Tooler.IO.Excel;
 
 namespace TunnelDesigner
 {
@@ -54,7 +50,7 @@ namespace TunnelDesigner
         #endregion
 
         #region Constructors
-        public TunnelToolViewModel(StagedProject proj, TunnelPropertyData props, IList<TunnelModel.TunnelModel> tunnellib)
+        public TunnelToolViewModel(StagedProject proj, TunnelPropertyData props, IList<TunnelDesignModel> tunnellib)
         {
             Proj = proj;
             TunnelLibrary = tunnellib;
@@ -84,7 +80,7 @@ namespace TunnelDesigner
 
         public TunnelPropertyData PropertyLibrary { get; private set; }
         public ObservableCollection<PropertyData> MaterialPropertyData { get; private set; }
-        public IList<TunnelModel.TunnelModel> TunnelLibrary { get; private set; }
+        public IList<TunnelDesignModel> TunnelLibrary { get; private set; }
 
         public object ActiveSequence
         {
@@ -174,7 +170,7 @@ namespace TunnelDesigner
         }
         public void AddNewDesign()
         {
-            TunnelModel.TunnelModel tm = new TunnelModel.TunnelModel(Proj, Units, PropertyLibrary, "New Tunnel");
+            TunnelDesignModel tm = new TunnelDesignModel(Proj, Units, PropertyLibrary, "New Tunnel");
 
             // The name is made unique against all known names and then registered under the new
             // ID, so later copies see it as taken.
@@ -237,7 +233,7 @@ namespace TunnelDesigner
             }
             return false;
         }
-        public void Paste(TunnelModel.TunnelModel model, TunnelViewModel view)
+        public void Paste(TunnelDesignModel model, TunnelViewModel view)
         {
             //in the following situation we are replacing the view's model with a new model that is coppied from the cut/copied tunnel
             //the view replaces model instance - however, we must copy its ID so that the previous session model can be updated
@@ -257,7 +253,7 @@ namespace TunnelDesigner
             int index = TunnelItems.IndexOf(twm);
             _DesignID2ViewModel.Remove(view.TunnelM.ID);
 
-            TunnelModel.TunnelModel copyModel = new TunnelModel.TunnelModel(model, clone: false);
+            TunnelDesignModel copyModel = new TunnelDesignModel(model, clone: false);
             // The copy takes the target's ID, so map keys, the slot in TunnelItems and the library
             // entry keep matching.
             copyModel.CloneID(view.TunnelM);
@@ -293,8 +289,8 @@ namespace TunnelDesigner
         {
             if (_ActiveTunnelDesign == null || _ActiveTunnelDesign.TunnelM == null) { return; }
 
-            TunnelModel.TunnelModel tm = _ActiveTunnelDesign.TunnelM;
-            TunnelModel.TunnelModel duplicate = new TunnelModel.TunnelModel(tm, false);
+            TunnelDesignModel tm = _ActiveTunnelDesign.TunnelM;
+            TunnelDesignModel duplicate = new TunnelDesignModel(tm, false);
 
 
             string name = Tooler.Utils.Namer.TryGetUniqueName(_TNLNames, duplicate.Name + " Copy", 5000);
@@ -391,7 +387,7 @@ namespace TunnelDesigner
                 {
                     // Cloning separates the stored library entry from the working model that is
                     // still being edited.
-                    TunnelModel.TunnelModel tm = new TunnelModel.TunnelModel(tvm.TunnelM, true);
+                    TunnelDesignModel tm = new TunnelDesignModel(tvm.TunnelM, true);
                     TunnelLibrary.Add(tm);
                 }
             }
@@ -519,11 +515,11 @@ namespace TunnelDesigner
             _TNLNames = new NameUtility();
 
             List<TunnelViewModel> tnlsvm = new List<TunnelViewModel>(TunnelLibrary.Count);
-            foreach (TunnelModel.TunnelModel tm in TunnelLibrary)
+            foreach (TunnelDesignModel tm in TunnelLibrary)
             {
                 // Each design is edited on a clone, so the library stays unchanged until one of
                 // the update methods writes it back.
-                TunnelModel.TunnelModel tmc = new TunnelModel.TunnelModel(tm, true);
+                TunnelDesignModel tmc = new TunnelDesignModel(tm, true);
                 tmc.SetPropertyLibrary(PropertyLibrary);
                 TunnelViewModel tsvm = new TunnelViewModel(tmc);
                 tsvm.PropertyChanged += OnTunnelPropertyChanged;

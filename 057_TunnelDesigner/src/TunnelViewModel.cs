@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Tooler.Utils;
-using TunnelDesignerModel;
 using LORRAVIA;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
@@ -21,7 +20,7 @@ namespace TunnelDesigner
         public const string UpdateSequencesPre = "UpdateSequencesPre";
         public const string UpdateSequencesPost = "UpdateSequencesPost";
 
-        public TunnelViewModel(TunnelModel ts)
+        public TunnelViewModel(TunnelDesignModel ts)
         {
             _TunnelModel = ts;
             Sequences = new ObservableCollection<SequenceViewModel>();
@@ -71,7 +70,7 @@ namespace TunnelDesigner
         public SequenceViewModel Displacement { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.DISPLACEMENT); } }
         public BCSCollectionViewModel Test { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.TEST) as BCSCollectionViewModel; } }
 
-        public TunnelModel TunnelM { get { return _TunnelModel; } }
+        public TunnelDesignModel TunnelM { get { return _TunnelModel; } }
 
         public void RemoveSequence(SequenceViewModel t)
         {
@@ -166,9 +165,9 @@ namespace TunnelDesigner
         {
             // Paste is offered only when the clipboard holds a different tunnel, so a tunnel can
             // never be pasted onto itself.
-            if (!(parameter is TunnelDesignerTool) || !((parameter as TunnelDesignerTool).CopyPasteClipboard is TunnelModel)) return false;
+            if (!(parameter is TunnelDesignerTool) || !((parameter as TunnelDesignerTool).CopyPasteClipboard is TunnelDesignModel)) return false;
 
-            var p = (parameter as TunnelDesignerTool).CopyPasteClipboard as TunnelModel;
+            var p = (parameter as TunnelDesignerTool).CopyPasteClipboard as TunnelDesignModel;
             return p != _TunnelModel;
         }
         private void OnPaste(object parameter)
@@ -177,7 +176,7 @@ namespace TunnelDesigner
             var p = ts.CopyPasteClipboard;
             // After the copy, the sweep data gets its own file while keeping the path. Stale
             // profile error hints from the source are dropped.
-            _TunnelModel.CopyTunnel(p as TunnelModel);
+            _TunnelModel.CopyTunnel(p as TunnelDesignModel);
             _TunnelModel?.Path?.SweepDataParameters?.CloneFileNotPath();
             _TunnelModel?.Profile?.ErrorHints.Clear();
 
@@ -224,7 +223,7 @@ namespace TunnelDesigner
             // A parameter that is not a SequenceType is ignored silently.
             if (parameter.GetType() != typeof(SequenceType)) return; 
             SequenceType type = (SequenceType)parameter;
-            BCSCollectionModel bsm = new BCSCollectionModel(type.GetDescription(), _TunnelModel, type);
+            TestCollectionModel bsm = new TestCollectionModel(type.GetDescription(), _TunnelModel, type);
             _TunnelModel.AddSequenceModel(bsm);
             var m = new BCSCollectionViewModel(bsm, this);
             m.PropertyChangedExtended += TestPropertyChangedExtended;
@@ -411,7 +410,7 @@ namespace TunnelDesigner
 
         #region Private Functions
 
-        private TunnelModel _TunnelModel { get; set; }
+        private TunnelDesignModel _TunnelModel { get; set; }
         private void Initialize()
         {
             CopySVG = CADModelSpace.AuxVisualElements.GetSVGRelativeURI("CADModelSpace", "Icons/ContextMenu", "right-click-copy.svg");
@@ -429,7 +428,7 @@ namespace TunnelDesigner
             foreach (var sequence in _TunnelModel.Sequences)
             {
                 SequenceViewModel vm = null;
-                if (sequence is TunnelDesignerModel.TunnelGeometryModel)
+                if (sequence is TunnelGeometryModel)
                 {
                     Geometry = new TunnelGeometryViewModel(sequence as TunnelGeometryModel, this);
                     Geometry.PropertyChangedExtended += GeometryPropertyChanged;
@@ -447,9 +446,9 @@ namespace TunnelDesigner
                         vm.PropertyChangedExtended += MaterialsPropertyChanged;
                     }
                 }
-                else if (sequence is BCSCollectionModel)
+                else if (sequence is TestCollectionModel)
                 {
-                    vm = new BCSCollectionViewModel(sequence as BCSCollectionModel, this);
+                    vm = new BCSCollectionViewModel(sequence as TestCollectionModel, this);
                     vm.PropertyChangedExtended += TestPropertyChangedExtended;
                     (vm as BCSCollectionViewModel).Subscribe();
                 }

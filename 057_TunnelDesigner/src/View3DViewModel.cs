@@ -9,7 +9,6 @@ using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 
 using LORRAVIA;
-using LORRAVIA.Utilities;
 using TunnelDesigner.Model;
 using LayerType = TDModelSpace2D.LayerType;
 
@@ -1182,7 +1181,7 @@ namespace TunnelDesigner
             Point3D oc_center = (outer_curve.BoxMax + outer_curve.BoxMin) / 2;
             path.Regen(tol);
             List<Point3D> all_points = path.Vertices.ToList();
-            TunnelModel tunnel_m = vm.TunnelVM.TunnelM;
+            TunnelDesignModel tunnel_m = vm.TunnelVM.TunnelM;
             global_dir.Normalize();
             double a = global_dir.X;
             double b = global_dir.Y;

@@ -256,7 +256,7 @@ namespace Slide3.IO
             Persister.RemoveGarbage(project);
 
             // These entries are dropped from the file list before being rewritten below.
-            archive.files -= new string[]{ProjectKey, GeometryNodeDataKey, BlockModelKey};
+            archive.remove_files(ProjectKey, GeometryNodeDataKey, BlockModelKey);
 
             project.LongActionHandler.SetupLongAction("Saving File");
             project.LongActionHandler.DoLongAction(

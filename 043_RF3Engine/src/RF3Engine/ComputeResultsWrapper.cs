@@ -9,7 +9,7 @@ namespace RF3Engine
     /// Holds per-rock results and an overall status, built in memory, from native results or from a
     /// file.
     /// </summary>
-    public abstract class ComputeResultsWrapper<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> : IDisposable
+    public abstract partial class ComputeResultsWrapper<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> : IDisposable
     {
         /// <summary>
         /// Every constructor starts the status at Success.

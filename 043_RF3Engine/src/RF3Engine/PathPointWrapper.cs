@@ -1,4 +1,5 @@
 using std;
+using System;
 
 namespace RF3Engine
 {
@@ -7,6 +8,50 @@ namespace RF3Engine
         stdWrappers.PathPointHandle nativeType;
 
         public readonly GeometryFactory<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> geomFactory;
+
+        /// <summary>
+        /// Wraps a native path point; the wrapper owns it from now on.
+        /// </summary>
+        public unsafe PathPointWrapper(PathPoint* nativePoint, GeometryFactory<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> _geomFactory)
+        {
+            nativeType = new stdWrappers.PathPointHandle(nativePoint);
+            geomFactory = _geomFactory;
+        }
+
+        /// <summary>
+        /// The time of the point since the rock set off.
+        /// </summary>
+        public unsafe double time
+        {
+            get { return nativeType.op_MemberSelection()->time; }
+        }
+
+        /// <summary>
+        /// The rock's position, velocity and angular velocity at the point, read from the native
+        /// point on each call.
+        /// </summary>
+        public unsafe Vector3DType x
+        {
+            get { return BuildVector(&nativeType.op_MemberSelection()->x); }
+        }
+
+        public unsafe Vector3DType v
+        {
+            get { return BuildVector(&nativeType.op_MemberSelection()->v); }
+        }
+
+        public unsafe Vector3DType w
+        {
+            get { return BuildVector(&nativeType.op_MemberSelection()->w); }
+        }
+
+        private unsafe Vector3DType BuildVector(DPoint3D* nativeVector)
+        {
+            DPoint3DValueWrapper value = new DPoint3DValueWrapper();
+            DPoint3DValueWrapper.fromNativeMarshalCopy(nativeVector, ref value);
+            GC.KeepAlive(this);
+            return geomFactory.GenericVector3DBuilder(value.x, value.y, value.z);
+        }
 
         /// <summary>
         /// Casts between the wrapper enum and the native enum, so both must keep the same
@@ -19,10 +64,17 @@ namespace RF3Engine
         }
 
         /// <summary>
-        /// The setter discards the value; rotation cannot be set through this property.
+        /// The rock's rotation at the point. The setter discards the value; rotation cannot be set
+        /// through this property.
         /// </summary>
-        public QuaternionType q
+        public unsafe QuaternionType q
         {
+            get {
+                double* nativeRotation = nativeType.op_MemberSelection()->q;
+                QuaternionType ret = geomFactory.GenericQuaternionBuilder(nativeRotation[0], nativeRotation[1], nativeRotation[2], nativeRotation[3]);
+                GC.KeepAlive(this);
+                return ret;
+            }
             set{
             }
         }

@@ -15,6 +15,21 @@ namespace RF3Engine
 
         public readonly GeometryFactory<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> geomFactory;
 
+        /// <summary>
+        /// The seeder the rock started from (its node's UID); set by whoever builds the result.
+        /// </summary>
+        public string seeder_id;
+
+        protected PathResultWrapper(GeometryFactory<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> _geomFactory)
+        {
+            geomFactory = _geomFactory;
+        }
+
+        /// <summary>
+        /// The rock of the path; a rock seeded from more than one seeder has a path for each.
+        /// </summary>
+        public abstract int rock_id { get; }
+
         //gets
         public abstract double GetMass();
 

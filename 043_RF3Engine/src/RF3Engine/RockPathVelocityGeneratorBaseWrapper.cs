@@ -1,4 +1,3 @@
-using RF3PathTracing.RW;
 using std;
 
 namespace RF3Engine

@@ -110,9 +110,11 @@ public unsafe struct RF3Mesh
 {
     /// <summary>
     /// Size must equal the native object's size, since arrays and pointers of this type are stepped
-    /// by it; a wrong value shifts every element after the first.
+    /// by it; a wrong value shifts every element after the first. The triangles are three vertex
+    /// indices each, triangle after triangle.
     /// </summary>
-    private unsafe long nativeType;
+    public ulong triangle_count;
+    public int* triangles;
 }
 
 /// <summary>Native 2D polygon.</summary>
@@ -126,7 +128,10 @@ internal struct RF3Polygon2D
 [StructLayout(LayoutKind.Sequential, Size = 40)]
 public unsafe struct BarrierImpactData
 {
-    private long nativeType;
+    /// <summary>
+    /// The index of the path point at which the rock met the barrier.
+    /// </summary>
+    public ulong path_point_index;
 }
 
 /// <summary> Native rigid body impactor rock.</summary>
@@ -161,14 +166,38 @@ public unsafe struct RigidBody
 [StructLayout(LayoutKind.Sequential, Size = 344)]
 public unsafe struct RBPathResult
 {
-    private long nativeType;
+    /// <summary>
+    /// The rock, its mass and volume, the gravity it fell under, its inertia tensor (row by row)
+    /// and its state at the start of the path (rotation as x, y, z, w).
+    /// </summary>
+    public int rock_id;
+    public double rock_mass;
+    public double rock_volume;
+    public double gravity;
+    public fixed double rock_inertia[9];
+    public DPoint3D start_rock_position;
+    public DPoint3D start_rock_velocity;
+    public DPoint3D start_rock_omega;
+    public fixed double start_rock_rotation[4];
 }
 
 /// <summary> Wrapper for LM data</summary>
 [StructLayout(LayoutKind.Sequential, Size = 488)]
 public unsafe struct LMPathResult
 {
-    private long nativeType;
+    /// <summary>
+    /// The rock, its mass, density and moment of inertia, the gravity it fell under and its state
+    /// at the start of the path (rotation as x, y, z, w).
+    /// </summary>
+    public int rock_id;
+    public double mass;
+    public double density;
+    public double rock_inertia;
+    public double gravity;
+    public DPoint3D start_rock_position;
+    public DPoint3D start_rock_velocity;
+    public DPoint3D start_rock_omega;
+    public fixed double start_rock_rotation[4];
 }
 
 /// <summary> Represents a point of a path.</summary>
@@ -176,16 +205,25 @@ public unsafe struct LMPathResult
 public unsafe struct PathPoint
 {
     /// <summary>
-    /// The one declared field is named time, but only Size decides the layout the native side sees.
+    /// The time of the point, the rock's position x, velocity v and angular velocity w, its
+    /// rotation q (x, y, z, w) and the tracing state there.
     /// </summary>
-    private long time;
+    public double time;
+    public DPoint3D x;
+    public DPoint3D v;
+    public DPoint3D w;
+    public fixed double q[4];
+    public RF3PathTracing.RB.PathTracingState state;
 }
 
 /// <summary>Native interpolated path.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 72)]
 public struct InterpolatedPath
 {
-    private long nativeType;
+    /// <summary>
+    /// Why the path ended.
+    /// </summary>
+    public RF3Engine.PathEndReason end_reason;
 }
 
 /// <summary>Native 3D point.</summary>
@@ -386,7 +424,11 @@ namespace RF3Engine
     }
 
     /// <summary> A velocity generator which samples compass directions from a trend and a plunge distribution.</summary>
-    public class CompassSeederVelocityGenerator<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> : RockPathVelocityGeneratorBaseWrapper
+    /// <remarks>
+    /// Abstract: its GetNativeType, which fills the engine's native velocity iterator, is not in
+    /// the source.
+    /// </remarks>
+    public abstract class CompassSeederVelocityGenerator<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> : RockPathVelocityGeneratorBaseWrapper
     {
         private readonly GeometryFactory<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> geomFactory = default;
         /// <summary>
@@ -428,7 +470,11 @@ namespace RF3Engine
     }
 
     /// <summary> A velocity generator which generates a vector with the user-specified direction.</summary>
-    public class VectorSeederVelocityGenerator<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> : RockPathVelocityGeneratorBaseWrapper
+    /// <remarks>
+    /// Abstract: its GetNativeType, which fills the engine's native velocity iterator, is not in
+    /// the source.
+    /// </remarks>
+    public abstract class VectorSeederVelocityGenerator<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> : RockPathVelocityGeneratorBaseWrapper
     {
         private readonly GeometryFactory<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> geomFactory = default;
         /// <summary>

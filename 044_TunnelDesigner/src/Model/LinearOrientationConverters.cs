@@ -26,19 +26,19 @@ namespace TunnelDesigner.Model
             Vector3D res = new Vector3D(v.X, v.Y, v.Z);
             switch (dir.DirectionType)
             {
-                case LinearDirectionType.Vector:
+                case LinearDirectionType.LINEAR_DIRECTION_VECTOR:
                     res = new Vector3D(v.X, v.Y, v.Z);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.XPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_X:
                     res = new Vector3D(1, 0, 0);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.YPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y:
                     res = new Vector3D(0, 1, 0);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.ZPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z:
                     res = new Vector3D(0, 0, 1);
                     FlipVectorIfNeed(dir, ref res);
                     break;
@@ -64,21 +64,21 @@ namespace TunnelDesigner.Model
             Vector3D res = new Vector3D(v.X, v.Y, v.Z);
             switch (dir.DirectionType)
             {
-                case LinearDirectionType.Vector:
+                case LinearDirectionType.LINEAR_DIRECTION_VECTOR:
                     res = new Vector3D(v.X, v.Y, v.Z);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.XPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_X:
                     res = new Vector3D(1, 0, 0);
                     FlipVectorIfNeed(dir, ref res);
                     (res.Y, res.Z) = (res.Z, res.Y);
                     break;
-                case LinearDirectionType.YPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y:
                     res = new Vector3D(0, 1, 0);
                     FlipVectorIfNeed(dir, ref res);
                     (res.Y, res.Z) = (res.Z, res.Y);
                     break;
-                case LinearDirectionType.ZPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z:
                     res = new Vector3D(0, 0, 1);
                     FlipVectorIfNeed(dir, ref res);
                     (res.Y, res.Z) = (res.Z, res.Y);
@@ -104,19 +104,19 @@ namespace TunnelDesigner.Model
             Vector3D res = new Vector3D(v.X, v.Y, v.Z);
             switch (dir.DirectionType)
             {
-                case LinearDirectionType.Vector:
+                case LinearDirectionType.LINEAR_DIRECTION_VECTOR:
                     res = new Vector3D(v.X, v.Y, v.Z);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.XPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_X:
                     res = new Vector3D(-1, 0, 0);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.YPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y:
                     res = new Vector3D(0, -1, 0);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.ZPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z:
                     res = new Vector3D(0, 0, -1);
                     FlipVectorIfNeed(dir, ref res);
                     break;
@@ -141,21 +141,21 @@ namespace TunnelDesigner.Model
             Vector3D res = new Vector3D(v.X, v.Y, v.Z);
             switch (dir.DirectionType)
             {
-                case LinearDirectionType.Vector:
+                case LinearDirectionType.LINEAR_DIRECTION_VECTOR:
                     res = new Vector3D(v.X, v.Y, v.Z);
                     FlipVectorIfNeed(dir, ref res);
                     break;
-                case LinearDirectionType.XPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_X:
                     res = new Vector3D(-1, 0, 0);
                     FlipVectorIfNeed(dir, ref res);
                     (res.Y, res.Z) = (res.Z, res.Y);
                     break;
-                case LinearDirectionType.YPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Y:
                     res = new Vector3D(0, -1, 0);
                     FlipVectorIfNeed(dir, ref res);
                     (res.Y, res.Z) = (res.Z, res.Y);
                     break;
-                case LinearDirectionType.ZPlane:
+                case LinearDirectionType.LINEAR_DIRECTION_LOCAL_Z:
                     res = new Vector3D(0, 0, -1);
                     FlipVectorIfNeed(dir, ref res);
                     (res.Y, res.Z) = (res.Z, res.Y);

@@ -340,6 +340,12 @@ namespace devDept.Eyeshot.Entities
             return Interpolate(points, degree);
         }
 
+        /// <summary>A cubic curve through the points, given as any point type.</summary>
+        public static Curve CubicSplineInterpolation<T>(IList<T> points, bool closed) where T : Point3D
+        {
+            return CubicSplineInterpolation(points.Cast<Point3D>().ToList(), closed);
+        }
+
         /// <summary>A cubic curve through the points; closed repeats the first point at the end.</summary>
         public static Curve CubicSplineInterpolation(IList<Point3D> points, bool closed = false)
         {

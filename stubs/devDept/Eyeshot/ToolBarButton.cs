@@ -28,7 +28,16 @@ namespace devDept.Eyeshot
             Enabled = enabled;
         }
 
+        /// <summary>A button drawn from a WPF image (the WPF viewport's toolbar).</summary>
+        public ToolBarButton(System.Windows.Media.ImageSource image, string name, string toolTipText, styleType style, bool visible)
+            : this((Image)null, name, toolTipText, style, visible, true)
+        {
+            ImageSource = image;
+        }
+
         public event EventHandler Click;
+
+        public System.Windows.Media.ImageSource ImageSource { get; set; }
 
         public Image Image { get; set; }
 

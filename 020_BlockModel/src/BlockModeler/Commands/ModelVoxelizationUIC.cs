@@ -8,7 +8,7 @@ using static LORRAVIA.UICommandList;
 using devDept.Geometry;
 using BlockModel;
 using BlockModeler.ViewModel;
-using EyeshotExtension;
+using EyeshotExtensions;
 
 namespace BlockModeler.Commands
 {

@@ -1,0 +1,29 @@
+namespace stdWrappers
+{
+    public sealed partial class PathPointHandle
+    {
+        /// <summary>
+        /// Takes the native PathPoint over (allocated with
+        /// Module1.@new): the handle frees it when it is disposed or finalized.
+        /// </summary>
+        public unsafe PathPointHandle(PathPoint* native) {
+            pPtr = std.NativeHolder.Create<std.PathPointHolder>(native);
+        }
+
+        ~PathPointHandle() {
+            Dispose(false);
+        }
+
+        /// <summary>
+        /// Frees the native object and its holder; a second call finds nothing left to free.
+        /// </summary>
+        private unsafe void OnDispose() {
+            std.NativeHolder.Release(pPtr);
+            pPtr = null;
+        }
+
+        private void OnFinalize() {
+            OnDispose();
+        }
+    }
+}

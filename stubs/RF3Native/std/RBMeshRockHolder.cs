@@ -1,0 +1,9 @@
+// Stand-in for the native holder of a native rigid-body mesh rock (RF3 engine, native, not to be had): the object's
+// address in its one field (see NativeHolder).
+namespace std
+{
+    public unsafe struct RBMeshRockHolder
+    {
+        public void* target;
+    }
+}
