@@ -16,6 +16,11 @@ namespace LORRAVIA
         /// through OnComplete.
         /// </summary>
         object DoLongAction(DoWorkEventHandler DoWork, object arg = null);
+        /// <summary>
+        /// Runs the works one after the other as a single long action, each with the argument at
+        /// the same position in args.
+        /// </summary>
+        void DoLongActionsBulk(DoWorkEventHandler[] DoWorks, object[] args);
         bool DoLongActionModeless(DoWorkEventHandler DoWork, object arg, EventHandler<RunWorkerCompletedEventArgs> OnComplete);
         bool ExecOnGUI(System.Delegate fn);
         Dispatcher GuiDispatcher {get;set;}

@@ -57,7 +57,7 @@ namespace Slide3BlockModel
             meta.version = 1;
             meta.type = "Alpha";
 
-            var CS = new BlockModelCoordinateSystem();
+            var CS = new BlockModelSerializerManaged.BlockModelCoordinateSystem();
             CS.coordSystemMeta = new BlockTypeMeta();
 
             var coords = bm.Coordinates as BlockModelCoordinateSystemWithOffset;

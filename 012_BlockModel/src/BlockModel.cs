@@ -412,7 +412,7 @@ namespace BlockModel
             minDimensions = (min_dx, min_dy, min_dz);
             // With a grid centre at 5.0 and a box minimum at 4.2, the offset is 0.8;
             // WorldToBlockModelSpace adds it back.
-            var resultOffset = (bbMinCalc.px -bBoxMin.X, bbMinCalc.py - bBoxMin.Y, bbMinCalc.pz - bBoxMin.Z);
+            var resultOffset = (bbMinCalc.X -bBoxMin.X, bbMinCalc.Y - bBoxMin.Y, bbMinCalc.Z - bBoxMin.Z);
             return new BlockModelCoordinateSystemWithOffset(rad, (min_dx, min_dy, min_dz), resultOffset);
         }
 
@@ -491,7 +491,7 @@ namespace BlockModel
             var bbMinIndex = coordSys.WorldToIndex(bbMin);
             var bbMinCalc = coordSys.IndexToWorldPosition(bbMinIndex, NamedBlockPositions.Centeroid);
 
-            var resultOffset = (bbMinCalc.px - AAcoordMin.X, bbMinCalc.py - AAcoordMin.Y, bbMinCalc.pz - AAcoordMin.Z);
+            var resultOffset = (bbMinCalc.X - AAcoordMin.X, bbMinCalc.Y - AAcoordMin.Y, bbMinCalc.Z - AAcoordMin.Z);
             var blockModelCoordSystem = new BlockModelCoordinateSystemWithOffset(rad, (min_dx, min_dy, min_dz),resultOffset);
             return blockModelCoordSystem;
         }
@@ -705,7 +705,7 @@ namespace BlockModel
             get { return originOffset; }
         }
 
-        public override (double px, double py, double pz) BlockModelSpaceToWorldSpace(in (double px, double py, double pz) BlockModelSpace)
+        public override (double X, double Y, double Z) BlockModelSpaceToWorldSpace(in (double X, double Y, double Z) BlockModelSpace)
         {
             (double px, double py, double pz) = base.BlockModelSpaceToWorldSpace(in BlockModelSpace);
             // The offset is subtracted going to world space and added going back, so the two
@@ -713,9 +713,9 @@ namespace BlockModel
             return (px - originOffset.Item1, py - originOffset.Item2, pz - originOffset.Item3);
         }
 
-        public override (double px, double py, double pz) WorldToBlockModelSpace(in (double px, double py, double pz) worldSpace)
+        public override (double X, double Y, double Z) WorldToBlockModelSpace(in (double X, double Y, double Z) worldSpace)
         {
-            (double px, double py, double pz) toCalc = (worldSpace.px + originOffset.Item1, worldSpace.py + originOffset.Item2, worldSpace.pz + originOffset.Item3);
+            (double px, double py, double pz) toCalc = (worldSpace.X + originOffset.Item1, worldSpace.Y + originOffset.Item2, worldSpace.Z + originOffset.Item3);
             return base.WorldToBlockModelSpace(in toCalc);
         }
 

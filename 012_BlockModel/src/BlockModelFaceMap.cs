@@ -21,7 +21,7 @@ namespace BlockModel
             this.blocks = blocks;
         }
 
-        private NamedBlockFaces.NamedBlockFacesList GetFaceFromIndex(in (int ii, int ij, int ik) ind)
+        private NamedBlockFaces.NamedBlockFacesList GetFaceFromIndex(in (int i, int j, int k) ind)
         {
             var indInternal = ind;
             // An index not in blocksIndex always gives an empty list rather than a failure.
@@ -33,12 +33,12 @@ namespace BlockModel
             }
             return new NamedBlockFaces.NamedBlockFacesList(Array.Empty<NamedBlockFaces>());
         }
-        public NamedBlockFaces.NamedBlockFacesList GetValue(in (int ii, int ij, int ik) index)
+        public NamedBlockFaces.NamedBlockFacesList GetValue(in (int i, int j, int k) index)
         {
             return GetFaceFromIndex(in index);
         }
 
-        public IEnumerable<(int ii, int ij, int ik)> IndicesInQuery()
+        public IEnumerable<(int i, int j, int k)> IndicesInQuery()
         {
             // Candidate indices come from blocks, but exposure is tested against blocksIndex. The
             // two may be different queries.
@@ -46,29 +46,29 @@ namespace BlockModel
         }
 
 
-        public bool TryGetValue(in (int ii, int ij, int ik) index, out NamedBlockFaces.NamedBlockFacesList ret)
+        public bool TryGetValue(in (int i, int j, int k) index, out NamedBlockFaces.NamedBlockFacesList ret)
         {
             ret = GetFaceFromIndex(in index);
             return ret.Any();
         }
 
-        public bool IsIndexInQuery(in (int ii, int ij, int ik) index)
+        public bool IsIndexInQuery(in (int i, int j, int k) index)
         {
             var indInternal = index;
             return blocksIndex.IsIndexInQuery(in indInternal) && NamedBlockFaces.Faces.Where(x => !blocksIndex.IsIndexInQuery(x.GetIndexAdjacentToFace(indInternal))).Any();
         }
 
-        bool IValueHavingBlockModelQuery<NamedBlockFaces.NamedBlockFacesList>.TryGetValue(in (int ii, int ij, int ik) index, out NamedBlockFaces.NamedBlockFacesList ret)
+        bool IValueHavingBlockModelQuery<NamedBlockFaces.NamedBlockFacesList>.TryGetValue(in (int i, int j, int k) index, out NamedBlockFaces.NamedBlockFacesList ret)
         {
             return TryGetValue(in index, out ret);
         }
 
-        NamedBlockFaces.NamedBlockFacesList IValueHavingBlockModelQuery<NamedBlockFaces.NamedBlockFacesList>.GetValue(in (int ii, int ij, int ik) index)
+        NamedBlockFaces.NamedBlockFacesList IValueHavingBlockModelQuery<NamedBlockFaces.NamedBlockFacesList>.GetValue(in (int i, int j, int k) index)
         {
             return GetValue(in index);
         }
 
-        bool IIndexableBlockModelQuery.IsIndexInQuery(in (int ii, int ij, int ik) index)
+        bool IIndexableBlockModelQuery.IsIndexInQuery(in (int i, int j, int k) index)
         {
             return IsIndexInQuery(in index);
         }

@@ -34,7 +34,7 @@ namespace BlockModel
 
   public interface IBlockModelQuery
   {
-    IEnumerable<(int x, int y, int z)> IndicesInQuery();
+    IEnumerable<(int i, int j, int k)> IndicesInQuery();
   }
 
   public interface IIndexableBlockModelQuery
@@ -42,7 +42,7 @@ namespace BlockModel
     /// <summary>
     /// The index is passed by read-only reference to avoid copying the tuple.
     /// </summary>
-    bool IsIndexInQuery(in ValueTuple<int, int, int> index);
+    bool IsIndexInQuery(in (int i, int j, int k) index);
   }
 
   public interface IValueHavingBlockModelQuery<T>
@@ -50,14 +50,14 @@ namespace BlockModel
     /// <summary>
     /// Returns false instead of throwing when the index has no value.
     /// </summary>
-    bool TryGetValue(in ValueTuple<int, int, int> index, out T ret);
-    T GetValue(in ValueTuple<int, int, int> index);
+    bool TryGetValue(in (int i, int j, int k) index, out T ret);
+    T GetValue(in (int i, int j, int k) index);
   }
 
   // force query users to implement how to fix invalid index
   public interface IInvalidBlockQueryIndexFixable<T>
   {
-    bool TryFixInvalidBlockQueryIndex(IValueHavingBlockModelQuery<T> idMap, ValueTuple<int, int, int> index, out (int x, int y, int z) fixedIndex);
+    bool TryFixInvalidBlockQueryIndex(IValueHavingBlockModelQuery<T> idMap, (int i, int j, int k) index, out (int i, int j, int k) fixedIndex);
   }
 
   public interface IValueIterableBlockModelQuery<out T>
@@ -70,7 +70,7 @@ namespace BlockModel
     /// <summary>
     /// Item1 holds the minimum index and Item2 the maximum index on each axis.
     /// </summary>
-    Tuple<(int x, int y, int z), (int x, int y, int z)> GetBoundingMinMax();
+    Tuple<(int i, int j, int k), (int i, int j, int k)> GetBoundingMinMax();
   }
 
   public interface INumericPerMaterialQueryable

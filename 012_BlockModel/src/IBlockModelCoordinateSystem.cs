@@ -12,11 +12,11 @@ namespace BlockModel
 	/// </summary>
 	public interface IBlockModelCoordinateSystem
 	{
-		ValueTuple<double, double, double> WorldToBlockModelSpace(in ValueTuple<double,double,double> worldSpace);
-		ValueTuple<double, double, double> BlockModelSpaceToWorldSpace(in ValueTuple<double,double,double> BlockModelSpace);
+		(double X, double Y, double Z) WorldToBlockModelSpace(in (double X, double Y, double Z) worldSpace);
+		(double X, double Y, double Z) BlockModelSpaceToWorldSpace(in (double X, double Y, double Z) BlockModelSpace);
 		
-		ValueTuple<int, int, int> WorldToIndex(in ValueTuple<double, double, double> worldSpace);
-		ValueTuple<int, int, int> BlockModelSpaceToIndex(in ValueTuple<double, double, double> BlockModelSpace);
+		(int i, int j, int k) WorldToIndex(in (double X, double Y, double Z) worldSpace);
+		(int i, int j, int k) BlockModelSpaceToIndex(in (double X, double Y, double Z) BlockModelSpace);
 	}
 
 	public interface IBlockModelCoordinateSystemNamedWithNamedBlockPositions : IBlockModelCoordinateSystem
@@ -25,7 +25,7 @@ namespace BlockModel
 		/// The named position selects which point of the block is returned, such as a corner or the
 		/// centre.
 		/// </summary>
-		ValueTuple<double, double, double> IndexToWorldPosition(ValueTuple<int, int, int> ijk, in NamedBlockPositions position);
-		IEnumerable<ValueTuple<double, double, double>> IndexToWorldPositions(ValueTuple<int, int, int> ijk, IEnumerable<NamedBlockPositions> positions);
+		(double X, double Y, double Z) IndexToWorldPosition((int i, int j, int k) ijk, in NamedBlockPositions position);
+		IEnumerable<(double X, double Y, double Z)> IndexToWorldPositions((int i, int j, int k) ijk, IEnumerable<NamedBlockPositions> positions);
 	}
 }

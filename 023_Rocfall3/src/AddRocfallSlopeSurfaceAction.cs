@@ -126,7 +126,7 @@ namespace Rocfall3
                     GeometryNode parentGeometryNode = slopeOperationNode.getGeometryParentsOf(slopeSurface.UID).First() as GeometryNode;
 
                     LORRAVIA.TexturesApplyUtility.ApplyTextureFromParentIfApplicable(
-                        _proj, slopeSurface as GeometryNode, parentGeometryNode, ref material_setting,
+                        _proj, slopeSurface as GeometryNode, parentGeometryNode, out material_setting,
                         true); // apply only for matched textures filenames
                 }
             }

@@ -58,7 +58,7 @@ namespace Rocfall3
         /// <summary>
         /// Spinner range for the bin count is 1 to 10000; the value itself lives in Options.
         /// </summary>
-        [LORRAVIA.DisplayProperty("Number of Bins","[1,10000]",LORRAVIA.Unit.UnitType.NONE, "numberOfBins")]
+        [LORRAVIA.DisplayProperty("Number of Bins","[1,10000]",LORRAVIA.Unit.UnitType.UNITLESS, "numberOfBins")]
         [LORRAVIA.SpinnerProperty()]
         public int numberOfBins
             {
@@ -116,6 +116,24 @@ namespace Rocfall3
         public override bool IsResultTypeInput()
             {
             return false;
+            }
+
+        /// <summary>
+        /// The grid shows the number of bins.
+        /// </summary>
+        public override RFCPropertyTree buildTree(IStagedProject proj)
+            {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(numberOfBins));
+            return tree;
+            }
+
+        /// <summary>
+        /// The result the options chose for the barrier.
+        /// </summary>
+        public override Results.IResultType dataToPlot()
+            {
+            return Options.SelectedResultType;
             }
 
         #endregion

@@ -1,6 +1,5 @@
 using Rocfall3;
 using LORRAVIA;
-using LORRAVIA.FileReaders;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -520,6 +519,37 @@ namespace Rocfall3
                     RaisePropertyChanged("Capacity");
                 }
             }
+        }
+
+        /// <summary>
+        /// The grid shows the name and colour, the model type with either the chosen design from
+        /// the library (predefined) or the capacity (custom), the elongation when it is shown, and
+        /// the flip.
+        /// </summary>
+        public RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(Name));
+            tree.AddNodeToRoot(nameof(Colour));
+            tree.AddNodeToRoot(nameof(fenceModelTypeDialog));
+            if (IsPredefined)
+            {
+                tree.AddNodeToRoot(nameof(PredefinedBarrierDesign));
+                tree.AddNodeToRoot(nameof(BarrierLibraryLink));
+            }
+            tree.AddNodeToRoot(nameof(barrierCapacityType));
+            if (barrierCapacityType == BarrierCapacityType.CUSTOM)
+            {
+                tree.AddNodeToRoot(nameof(Capacity));
+            }
+            tree.AddNodeToRoot(nameof(IsShowElongation));
+            if (IsShowElongation)
+            {
+                tree.AddNodeToRoot(nameof(Elongation));
+                tree.AddNodeToRoot(nameof(ElongationColour));
+            }
+            tree.AddNodeToRoot(nameof(IsFlipped));
+            return tree;
         }
 
         public string DisplayNameOfType => "Barrier";

@@ -14,6 +14,11 @@ namespace Rocfall3
     /// </summary>
     public class BarrierNode : PrimitiveGeomNode, Results.IResultCollector
     {
+        /// <summary>
+        /// The label the node is saved under (the node reader's case for it).
+        /// </summary>
+        public const string FILELABEL = "BarrierNode";
+
         #region Constructors
         public BarrierNode(string uid, string name, Entity meshEntity, BarrierData propData, BarrierParameters parameters, OperationNode opNode, CAD3DGraph graph, bool initializeLater)
             : base(uid, name, meshEntity, null, graph, true, initializeLater, parameters)
@@ -109,7 +114,7 @@ namespace Rocfall3
                             indx--;
                         // With 10 points, a retained index is 8, point 8 is caught in the barrier
                         // and point 9 is the last bounce.
-                        if ((indx == path.PathPoints.Count - 2) && (path.PathPoints[indx].eventType == PathTracingStateWrapper.TRAJECTORY_EVENT_STARTED_GETTING_CAUGHT_IN_BARRIER) && path.PathPoints[indx + 1].eventType == PathTracingStateWrapper.LAST_TRAJECTORY_BOUNCING_EVENT)
+                        if ((indx == path.PathPoints.Count - 2) && (path.PathPoints[indx].eventType == PathTracingStateWrapper.BARRIER) && path.PathPoints[indx + 1].eventType == PathTracingStateWrapper.END)
                         {
                             isRetained = true;
                         }

@@ -70,8 +70,8 @@ namespace Rocfall3
                 }
             }
 
-            // Recomputed with force whether or not the add succeeded.
-            _graph.computeScaleFactors(forceRecompute: true);
+            // Recomputed whether or not the add succeeded.
+            _graph.computeScaleFactors(raise: true);
 
             return success;
         }
@@ -91,7 +91,7 @@ namespace Rocfall3
                 Log = "Failed to remove " + _barrierName;
             }
 
-            _graph.computeScaleFactors(forceRecompute: true);
+            _graph.computeScaleFactors(raise: true);
 
             return success;
         }

@@ -1,10 +1,9 @@
-using Results;
+using static Rocfall3.Results;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using LORRAVIA;
-using RFCResults;
 
 /*!
  * \file BarrierResultsContainer.cs

@@ -5,6 +5,7 @@ namespace Rocfall3
     using System.Linq;
     using LORRAVIA;
     using devDept.Geometry;
+    using static Rocfall3.Results;
 
     /// <summary>
     /// Object used to record the results of BarrierResults calculation
@@ -168,7 +169,7 @@ namespace Rocfall3
                             barrierResultsModel.BarrierImpactResults[i].Id));
                     else
                         bucketedResults[bucketIndices[i]].Add(new Tuple<double, int>(
-                            barrierResultsModel.BarrierImpactResults[i].Results[Options.SelectedResultType],
+                            barrierResultsModel.BarrierImpactResults[i].Results[(IResultType<double>)Options.SelectedResultType],
                             barrierResultsModel.BarrierImpactResults[i].Id));
                 }
             }
@@ -430,7 +431,7 @@ namespace Rocfall3
                 : true;
             resultTypeLabel = Options.SelectedOption.label;
             resultTypeUnit = Units.GetUnitString(Options.SelectedOption.unit, units,
-                Units.LabelLength.Full);
+                Units.LabelLength.LONG);
         }
 
         public ulong dataType { get; set; }
@@ -535,6 +536,14 @@ namespace Rocfall3
         public void disposeGraphableData()
         {
             return;
+        }
+
+        /// <summary>
+        /// Barrier results belong to no material: 0.
+        /// </summary>
+        public int NodeMaterial
+        {
+            get { return 0; }
         }
 
         private string name;

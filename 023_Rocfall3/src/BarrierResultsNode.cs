@@ -10,10 +10,9 @@ using devDept.Eyeshot.Entities;
 using devDept.Serialization;
 using devDept.Geometry;
 using System.Collections.Concurrent;
-using Results;
+using static Rocfall3.Results;
 using Vector3D = devDept.Geometry.Vector3D;
 using Point3D = devDept.Geometry.Point3D;
-using RFCResults;
 
 /*!
  * \file BarrierResultsNode.cs
@@ -57,7 +56,7 @@ namespace Rocfall3
 
         private readonly Rocfall3Project proj;
 
-        public BarrierResultsNode(string barrierNodeID_, BarrierResultsOptions options, string uid, string name, CAD3DGraph graph, bool initializeLater, Rocfall3Project p, List<Point3D> points): base(uid, name, null, null, graph, -1, true, initializeLater){
+        public BarrierResultsNode(string barrierNodeID_, BarrierResultsOptions options, string uid, string name, CAD3DGraph graph, bool initializeLater, Rocfall3Project p, List<Point3D> points): base(uid, name, (Entity)null, (Entity)null, graph, -1, true, initializeLater){
             barrierNodeID = barrierNodeID_;
             Options = options;
             proj = p;
@@ -71,7 +70,7 @@ namespace Rocfall3
         /// Restores a saved node and reuses the loaded results model instead of recomputing it.
         /// </summary>
         public BarrierResultsNode(BarrierResultsNodeData nodeData, string uid, string name, CAD3DGraph graph, bool initializeLater, Rocfall3Project p)
-        : base(uid, name, null, null, graph, -1, true, initializeLater)
+        : base(uid, name, (Entity)null, (Entity)null, graph, -1, true, initializeLater)
         {
             barrierNodeID = nodeData.barrierNodeID;
             Options = nodeData.Options;
@@ -122,15 +121,15 @@ namespace Rocfall3
                 BarrierResultsContainer container = new BarrierResultsContainer(ri, path.PathPoints[indices.First()].position);
 
                 // set impact velocity for bc
-                if (path.AnalysisType == AnalysisType.TwoD)
+                if (path.AnalysisType == Rocfall3ProjectSettings.RockfallAnalysisType.RIGID_BODY)
                 {
                     container.ImpactVelocity = path.PathPoints[indices.First()].velocity;
                 }
                 else
                 {
-                    // In 3D the velocity is taken one point before the hit, or two points for
-                    // files saved before version 1.009; the hit index must therefore be at least
-                    // k.
+                    // On a lumped-mass path (which starts with an added start point) the velocity
+                    // is taken one point before the hit, or two points for files saved before
+                    // version 1.009; the hit index must therefore be at least k.
                     int k = ((LORRAVIA.Project)(LORRAVIA.Workspace.This.ActiveProject as Rocfall3Project)).file_saved_version < 1.009 ? 2 : 1;
                     container.ImpactVelocity = path.PathPoints[indices.First() - k].velocity;
                 }
@@ -163,7 +162,7 @@ namespace Rocfall3
             foreach (BarrierResultsContainer result in BarrierImpactResults)
             {
                 //xprime and yprime are checkedpoint projected onto polyline
-                Bucket3DPolyLine.CheckPointOnPolyLine(result.Position, polyline_points, ref lineSeg, ref xprime, ref yprime, double.NaN);
+                Bucket3DPolyLine.CheckPointOnPolyLine(result.Position, polyline_points, out lineSeg, out xprime, out yprime, double.NaN);
                 result.ImpactHeight = yprime;
 
                 double impactAngle;
@@ -265,7 +264,7 @@ namespace Rocfall3
                             Point3D pointPlaneHeightIntersect = new Point3D();
                             wasIntersection = Geometer.linePlaneIntersection(path.PathPoints[j].position, path.PathPoints[j + 1].position,
                                 new Plane(polyline_points[i], polyline_points[i + 1], rotatedPointI),
-                                ref pointPlaneHeightIntersect);
+                                out pointPlaneHeightIntersect);
                             break;
                         }
                     }
@@ -319,7 +318,7 @@ namespace Rocfall3
             double x_prime = 0, y_prime = 0;
             for (i = 0; i < polyline_points.Count - 1; i++)
             {
-                if (Bucket3DPolyLine.CheckPoint3DOnLine(point, polyline_points[i], polyline_points[i + 1], ref x_prime, ref y_prime, myEpsilon))
+                if (Bucket3DPolyLine.CheckPoint3DOnLine(point, polyline_points[i], polyline_points[i + 1], out x_prime, out y_prime, myEpsilon))
                 {
                     //vector from point(i) to point(i+1)
                     Vector3D first_vector_3D = new Vector3D(

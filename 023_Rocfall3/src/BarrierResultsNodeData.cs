@@ -5,9 +5,8 @@ using System.Linq.Expressions;
 using System.IO.Compression;
 using System.Windows;
 using System.Windows.Threading;
-using System.Windows.Media.Media3D;
 using System.Windows.Controls;
-using Results;
+using static Rocfall3.Results;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
@@ -16,7 +15,6 @@ using devDept.Serialization;
 using devDept.Geometry;
 
 using LORRAVIA;
-using RFCResults;
 
 /*!
  * \file BarrierResultsNodeData.cs

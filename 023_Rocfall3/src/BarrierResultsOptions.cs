@@ -182,22 +182,22 @@ namespace Rocfall3
             /// The label strings double as file labels; changing one makes older project files load
             /// as Total Kinetic Energy.
             /// </summary>
-            public static readonly BarrierResultType TotalKineticEnergy = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_force_displacement, "Total Kinetic Energy");
-            public static readonly BarrierResultType TranslationalKineticEnergy = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_force_displacement, "Translational Kinetic Energy");
-            public static readonly BarrierResultType RotationalKineticEnergy = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_force_displacement, "Rotational Kinetic Energy");
-            public static readonly BarrierResultType TranslationalVelocity = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_velocity, "Translational Velocity");
-            public static readonly BarrierResultType RotationalVelocity = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_rotational_velocity, "Rotational Velocity");
-            public static readonly BarrierResultType ImpactHeight = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_length, "Impact Height");
-            public static readonly BarrierResultType ImpactAngle = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_angle, "Impact Angle");
+            public static readonly BarrierResultType TotalKineticEnergy = new BarrierResultType(LORRAVIA.Unit.UnitType.ENERGY, "Total Kinetic Energy");
+            public static readonly BarrierResultType TranslationalKineticEnergy = new BarrierResultType(LORRAVIA.Unit.UnitType.ENERGY, "Translational Kinetic Energy");
+            public static readonly BarrierResultType RotationalKineticEnergy = new BarrierResultType(LORRAVIA.Unit.UnitType.ENERGY, "Rotational Kinetic Energy");
+            public static readonly BarrierResultType TranslationalVelocity = new BarrierResultType(LORRAVIA.Unit.UnitType.LENGTH_PER_TIME, "Translational Velocity");
+            public static readonly BarrierResultType RotationalVelocity = new BarrierResultType(LORRAVIA.Unit.UnitType.ANGLE_PER_TIME, "Rotational Velocity");
+            public static readonly BarrierResultType ImpactHeight = new BarrierResultType(LORRAVIA.Unit.UnitType.LENGTH, "Impact Height");
+            public static readonly BarrierResultType ImpactAngle = new BarrierResultType(LORRAVIA.Unit.UnitType.ANGLE, "Impact Angle");
             /// <summary>
             /// This label reads "(Absolute)" while the matching BarrierDisplayOptions entry says
             /// "(Abs)"; the two sets of labels are separate and are not interchangeable when
             /// loading.
             /// </summary>
-            public static readonly BarrierResultType ImpactAngleAbs = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_angle, "Impact Angle (Absolute)");
-            public static readonly BarrierResultType HeightOverBarrier = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_length, "Height Over Barrier");
-            public static readonly BarrierResultType NumHits = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_none, "Number of Hits");
-            public static readonly BarrierResultType NumRocksOverBarrier = new BarrierResultType(LORRAVIA.Unit.UnitType.unit_none, "Number of Rocks Over Barrier");
+            public static readonly BarrierResultType ImpactAngleAbs = new BarrierResultType(LORRAVIA.Unit.UnitType.ANGLE, "Impact Angle (Absolute)");
+            public static readonly BarrierResultType HeightOverBarrier = new BarrierResultType(LORRAVIA.Unit.UnitType.LENGTH, "Height Over Barrier");
+            public static readonly BarrierResultType NumHits = new BarrierResultType(LORRAVIA.Unit.UnitType.UNITLESS, "Number of Hits");
+            public static readonly BarrierResultType NumRocksOverBarrier = new BarrierResultType(LORRAVIA.Unit.UnitType.UNITLESS, "Number of Rocks Over Barrier");
 
             /// <summary>
             /// Order here sets lookup order in getResultTypeByFileLabel; every instance must be

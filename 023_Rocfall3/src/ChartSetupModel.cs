@@ -1,4 +1,4 @@
-using Results;
+using static Rocfall3.Results;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,7 +135,7 @@ namespace Rocfall3
 
         public override string GetValueLabel(Units units)
         {
-            return string.Format("{0} ({1})", SelectedResultType.Name, Units.GetUnitString(SelectedResultType.UnitType, units, Units.LabelLength.ABBREVIATED));
+            return string.Format("{0} ({1})", SelectedResultType.Name, Units.GetUnitString(SelectedResultType.UnitType, units, Units.LabelLength.SHORT));
         }
 
         public override IResultType dataToPlot()
@@ -238,7 +238,7 @@ namespace Rocfall3
         {
             // SelectedResultType has no default here, so it must be chosen before the label is
             // built.
-            return string.Format("{0} on {1} ({2})", SelectedResultType.Name, SelectedCollector.CollectorName, Units.GetUnitString(SelectedResultType.UnitType, units, Units.LabelLength.ABBREVIATED));
+            return string.Format("{0} on {1} ({2})", SelectedResultType.Name, SelectedCollector.CollectorName, Units.GetUnitString(SelectedResultType.UnitType, units, Units.LabelLength.SHORT));
         }
 
         public override IResultType dataToPlot()
@@ -323,7 +323,7 @@ namespace Rocfall3
                     }
                     else
                     {
-                        return HistogramEvaluationContext.eFrequencyType.PercentFrequency;
+                        return HistogramEvaluationContext.eFrequencyType.Percentage;
                     }
                 }
                 else

@@ -1,4 +1,4 @@
-using Results;
+using static Rocfall3.Results;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -56,7 +56,7 @@ namespace Rocfall3
                 if (PropData != null && StatsData != null)
                 {
                     string name = StatsData.prop_name;
-                    string unit = Units.GetUnitString(StatsData.unitType, Proj.Units, Units.LabelLength.MEDIUM);
+                    string unit = Units.GetUnitString(StatsData.unitType, Proj.Units, Units.LabelLength.SHORT);
                     // The display attribute, when present, takes the place of the raw property
                     // name. A missing backing class leaves the raw name in use.
                     var p = StatsData.backing_class?.GetType().GetProperty(StatsData.prop_name);

@@ -8,7 +8,7 @@ using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Serialization;
 using System.Xml.Linq;
-using static LORRAVIA.Unit;
+using LORRAVIA.Unit;
 
 namespace Rocfall3
 {
@@ -40,10 +40,10 @@ namespace Rocfall3
 
             tree.AddNodeToRoot(nameof(max_steps_per_rock));
 
-            // The two velocity cutoffs are only offered in normal simulation mode. Switching modes
-            // does not rebuild the tree by itself, so the tree must be built again for the change
-            // to show.
-            if (EngineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.NORMAL_MODE)
+            // The two velocity cutoffs are only offered in the normal (lumped mass) simulation
+            // mode. Switching modes does not rebuild the tree by itself, so the tree must be built
+            // again for the change to show.
+            if (EngineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LumpedMass)
             {
                 tree.AddNodeToRoot(nameof(stopped_velocity_cutoff));
                 tree.AddNodeToRoot(nameof(normal_velocity_cutoff));
@@ -151,7 +151,7 @@ namespace Rocfall3
 
         // Property Grid stuff begins here
 
-        [DisplayPropertyAttribute("Maximum Steps per Rock", "[0,inf)", UnitType.NUMBER, "max_steps_per_rock")]
+        [DisplayPropertyAttribute("Maximum Steps per Rock", "[0,inf)", UnitType.UNITLESS, "max_steps_per_rock")]
         public int max_steps_per_rock
         {
             get { return _engineConditionsModel.max_steps_per_rock; }
@@ -164,7 +164,7 @@ namespace Rocfall3
         /// The range string and unit type are metadata for the grid. The setter does not enforce
         /// the range, so out-of-range values from code or a file reach the engine unchecked.
         /// </summary>
-        [DisplayPropertyAttribute("Stopped Velocity Cutoff", "[0,inf)", UnitType.PHYS_SPEED, nameof(stopped_velocity_cutoff))]
+        [DisplayPropertyAttribute("Stopped Velocity Cutoff", "[0,inf)", UnitType.LENGTH_PER_TIME, nameof(stopped_velocity_cutoff))]
         public Double stopped_velocity_cutoff
         {
             get { return _engineConditionsModel.stopped_vel_cutoff; }
@@ -174,7 +174,7 @@ namespace Rocfall3
         /// <summary>
         /// The lower bound of 0.00001 excludes zero, unlike the stopped cutoff, which allows it.
         /// </summary>
-        [DisplayPropertyAttribute("Normal Velocity Cutoff", "[0.00001,inf)", UnitType.PHYS_SPEED, nameof(normal_velocity_cutoff))]
+        [DisplayPropertyAttribute("Normal Velocity Cutoff", "[0.00001,inf)", UnitType.LENGTH_PER_TIME, nameof(normal_velocity_cutoff))]
         public Double normal_velocity_cutoff
         {
             get { return _engineConditionsModel.normal_vel_cutoff; }
@@ -196,7 +196,7 @@ namespace Rocfall3
         }
 
 
-        [DisplayPropertyAttribute("Initial Rock Projection", "[0,inf)", UnitType.NUMBER, "initial_rock_projection")]
+        [DisplayPropertyAttribute("Initial Rock Projection", "[0,inf)", UnitType.UNITLESS, "initial_rock_projection")]
         public bool initial_rock_projection
         {
             get { return _engineConditionsModel.b_initial_rock_projection; }
@@ -207,35 +207,35 @@ namespace Rocfall3
         /// The grid range of [0,inf) would reject negative gravity components, even though a
         /// downward pull needs a negative value on some axis.
         /// </summary>
-        [DisplayPropertyAttribute("X Gravity", "[0,inf)", UnitType.ACCEL, "g_x")]
+        [DisplayPropertyAttribute("X Gravity", "[0,inf)", UnitType.ACCELERATION, "g_x")]
         public double g_x
         {
             get { return _engineConditionsModel.g_x; }
             set { if (value != _engineConditionsModel.g_x) { _engineConditionsModel.g_x = value; RaisePropertyChanged(nameof(g_x)); } }
         }
 
-        [DisplayPropertyAttribute("Y Gravity", "[0,inf)", UnitType.ACCEL, "g_y")]
+        [DisplayPropertyAttribute("Y Gravity", "[0,inf)", UnitType.ACCELERATION, "g_y")]
         public double g_y
         {
             get { return _engineConditionsModel.g_y; }
             set { if (value != _engineConditionsModel.g_y) { _engineConditionsModel.g_y = value; RaisePropertyChanged(nameof(g_y)); } }
         }
 
-        [DisplayPropertyAttribute("Z Gravity", "[0,inf)", UnitType.ACCEL, "g_z")]
+        [DisplayPropertyAttribute("Z Gravity", "[0,inf)", UnitType.ACCELERATION, "g_z")]
         public double g_z
         {
             get { return _engineConditionsModel.g_z; }
             set { if (value != _engineConditionsModel.g_z) { _engineConditionsModel.g_z = value; RaisePropertyChanged(nameof(g_z)); } }
         }
 
-        [DisplayPropertyAttribute("Angular Drag Coefficient", "[0,inf)", UnitType.NUMBER, "angular_drag_coeff")]
+        [DisplayPropertyAttribute("Angular Drag Coefficient", "[0,inf)", UnitType.UNITLESS, "angular_drag_coeff")]
         public double angular_drag_coeff
         {
             get { return _engineConditionsModel.angular_drag_coeff; }
             set { if (value != _engineConditionsModel.angular_drag_coeff) { _engineConditionsModel.angular_drag_coeff = value; RaisePropertyChanged(nameof(angular_drag_coeff)); } }
         }
 
-        [DisplayPropertyAttribute("Contact Drag Coefficient", "[0,inf)", UnitType.NUMBER, "contact_drag_coeff")]
+        [DisplayPropertyAttribute("Contact Drag Coefficient", "[0,inf)", UnitType.UNITLESS, "contact_drag_coeff")]
         public double contact_drag_coeff
         {
             get { return _engineConditionsModel.contact_drag_coeff; }

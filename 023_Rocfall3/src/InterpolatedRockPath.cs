@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using Results;
+using static Rocfall3.Results;
 
 using RF3Engine;
 
@@ -220,7 +220,7 @@ namespace Rocfall3
 		}
 
 		/// <summary>
-		/// An LM path gets a FALLING start point at time 0 ahead of the events, which shifts every
+		/// An LM path gets an AIR start point at time 0 ahead of the events, which shifts every
 		/// later index by one. point_index starts at 1 on that basis.
 		/// </summary>
 		public static void BuildPathPoints(PathResultWrapper<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix> pathResult, List<PathPoint> pathPoints, List<int> resultIndexToInterpolatedIndex, double timeStep = 0.1)
@@ -242,7 +242,7 @@ namespace Rocfall3
 					pathResult.GetStartPosition().AsPoint,
 					pathResult.GetStartRotation(),
 					0.0,
-					PathTracingStateWrapper.FALLING,
+					PathTracingStateWrapper.AIR,
 					pathResult.GetStartOmega(),
 					pathResult.GetStartVelocity()));
 			}
@@ -277,7 +277,7 @@ namespace Rocfall3
 			List<PathPoint> result = new List<PathPoint>();
 			switch(currentRockEvent.state)
             {
-				case PathTracingStateWrapper.FALLING:
+				case PathTracingStateWrapper.AIR:
 					if (nextRockEvent != null)
 					{
 						double initTime = currentRockEvent.time;
@@ -296,13 +296,12 @@ namespace Rocfall3
 						result.Add(interPoint);
 					}
 					break;
-				case PathTracingStateWrapper.SLIDE_BACK:
-				case PathTracingStateWrapper.SLIDE_FRONT:
+				case PathTracingStateWrapper.CONTACT:
                     //for now assume immediate slide
                     PathPoint slidePoint = new PathPoint(currentRockEvent.x.AsPoint, currentRockEvent.q, currentRockEvent.time, currentRockEvent.state, currentRockEvent.w, currentRockEvent.v);
 					result.Add(slidePoint);
 					break;
-				case PathTracingStateWrapper.STOP:
+				case PathTracingStateWrapper.END:
 					PathPoint stopPoint = new PathPoint(currentRockEvent.x.AsPoint, currentRockEvent.q, currentRockEvent.time, currentRockEvent.state, currentRockEvent.w, currentRockEvent.v);
 					result.Add(stopPoint);
 					break;

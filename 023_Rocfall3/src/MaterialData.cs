@@ -93,7 +93,7 @@ namespace Rocfall3
             // The project may be null, so units may be null too, and initalize then returns before
             // the stats are built.
             initalize( project?.GetUnits( ) );
-            material_type = MaterialType.Normal;
+            material_type = MaterialType.STANDARD_MATERIAL;
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Rocfall3
             // With a null project, every stats property stays null, and the mean accessors and
             // copyProperties would then throw.
             initalize( project?.GetUnits( ) );
-            material_type = MaterialType.Normal;
+            material_type = MaterialType.STANDARD_MATERIAL;
         }
         /// <summary>
         /// Creates new instance of material data as a copy of another material data
@@ -235,7 +235,7 @@ namespace Rocfall3
             // Each missing item keeps the value already held, so defaults from the constructor
             // remain in place.
             base.fromXML( xMaterialData, xDoc );
-            this.material_type = xMaterialData.Item( "MaterialType", MaterialType.Normal );
+            this.material_type = xMaterialData.Item( "MaterialType", MaterialType.STANDARD_MATERIAL );
             IsForestDamping = xMaterialData.Item("IsForestDamping", IsForestDamping);
             ForestDampingHeight = xMaterialData.Item("ForestDampingHeight", ForestDampingHeight );
             DragCoefficient = xMaterialData.Item("DragCoefficient", DragCoefficient);
@@ -376,6 +376,59 @@ namespace Rocfall3
 
         #region Property tree
         /// <summary>
+        /// The name and colour, shown on every tab.
+        /// </summary>
+        private RFCPropertyTree buildCommonTree()
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(Name));
+            tree.AddNodeToRoot(nameof(Colour));
+            return tree;
+        }
+
+        /// <summary>
+        /// The contact properties of the analysis: restitutions and friction angle for a lumped
+        /// mass analysis; normal restitution, ground damping and dynamic and rolling friction for a
+        /// rigid body one. Then the vegetation damping and the statistics links.
+        /// </summary>
+        private RFCPropertyTree buildBasicContactsTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(IsFullyDamping));
+            tree.AddNodeToRoot(nameof(NormalRestitutionStats));
+            if (!(proj is Rocfall3Project projRF3) || projRF3.ProjectSettings.IsLumpMass)
+            {
+                tree.AddNodeToRoot(nameof(TangentialRestitutionStats));
+                tree.AddNodeToRoot(nameof(FrictionAngleStats));
+            }
+            else
+            {
+                tree.AddNodeToRoot(nameof(GroundDampingCoefficientStats));
+                tree.AddNodeToRoot(nameof(DynamicFrictionStats));
+                tree.AddNodeToRoot(nameof(RollingFrictionStats));
+            }
+            tree.AddNodeToRoot(nameof(IsForestDamping));
+            if (IsForestDamping)
+            {
+                tree.AddSubTreeToRoot(buildAdvancedTree(proj));
+            }
+            tree.AddNodeToRoot(nameof(TypicalValuesLink));
+            tree.AddNodeToRoot(nameof(AllStatsLink));
+            return tree;
+        }
+
+        /// <summary>
+        /// The vegetation damping values: its effective height and drag coefficient.
+        /// </summary>
+        private RFCPropertyTree buildAdvancedTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(ForestDampingHeight));
+            tree.AddNodeToRoot(nameof(DragCoefficient));
+            return tree;
+        }
+
+        /// <summary>
         /// Build property tree for UI property grid 
         /// </summary>
         public RFCPropertyTree buildMaterialPropertyGridTree(IStagedProject proj)
@@ -405,7 +458,7 @@ namespace Rocfall3
         [DisplayProperty("Lose all kinetic energy on contact", "IsFullyDamping")]
         public bool IsFullyDamping { get; set; }
 
-        [DisplayProperty("Normal Restitution", "[0,1]", Unit.UnitType.NONE, "NormalRestitutionStats")]
+        [DisplayProperty("Normal Restitution", "[0,1]", Unit.UnitType.UNITLESS, "NormalRestitutionStats")]
         [StatisticalProperty]
         public StatsDistribution NormalRestitutionStats { get; set; }
         /// <summary>
@@ -428,7 +481,7 @@ namespace Rocfall3
 
         public MaterialDataCommonType lastSelectedCommonType { get; set; }
 
-        [DisplayProperty("Tangential Restitution", "[0,1]", Unit.UnitType.NONE, "TangentialRestitutionStats")]
+        [DisplayProperty("Tangential Restitution", "[0,1]", Unit.UnitType.UNITLESS, "TangentialRestitutionStats")]
         [StatisticalProperty]
         public StatsDistribution TangentialRestitutionStats { get; set; }
         public double TangentialRestitution
@@ -460,7 +513,7 @@ namespace Rocfall3
             }
         }
 
-        [DisplayProperty("Ground Damping Coefficient", "[0,1000]", Unit.UnitType.NONE, "GroundDampingCoefficientStats")]
+        [DisplayProperty("Ground Damping Coefficient", "[0,1000]", Unit.UnitType.UNITLESS, "GroundDampingCoefficientStats")]
         [StatisticalProperty]
         public StatsDistribution GroundDampingCoefficientStats { get; set; }
         public double GroundDampingCoeff
@@ -477,7 +530,7 @@ namespace Rocfall3
         }
 
 
-        [DisplayProperty("Dynamic Friction", "[0,1]", Unit.UnitType.NONE, "DynamicFrictionStats")]
+        [DisplayProperty("Dynamic Friction", "[0,1]", Unit.UnitType.UNITLESS, "DynamicFrictionStats")]
         [StatisticalProperty]
         public StatsDistribution DynamicFrictionStats { get; set; }
         public double DynamicFriction
@@ -493,7 +546,7 @@ namespace Rocfall3
             }
         }
 
-        [DisplayProperty("Rolling Friction", "[0,1]", Unit.UnitType.NONE, "RollingFrictionStats")]
+        [DisplayProperty("Rolling Friction", "[0,1]", Unit.UnitType.UNITLESS, "RollingFrictionStats")]
         [StatisticalProperty]
         public StatsDistribution RollingFrictionStats { get; set; }
         public double RollingFriction

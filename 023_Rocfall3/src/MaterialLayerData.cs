@@ -1,6 +1,4 @@
-using Rocfall3.Controls;
 using LORRAVIA;
-using RFCApplication.Converters;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -161,5 +159,16 @@ namespace Rocfall3
 
         public bool isGroupedLayer { get; set; }
         #endregion
+
+        /// <summary>
+        /// The grid shows the layer's name and the material it is made of.
+        /// </summary>
+        public RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(Name));
+            tree.AddNodeToRoot(nameof(materialProperty));
+            return tree;
+        }
     }
 }

@@ -1,6 +1,4 @@
-using Rocfall3.Controls;
 using LORRAVIA;
-using RFCApplication.Converters;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -114,5 +112,15 @@ namespace Rocfall3
             }
         }
         #endregion
+
+        /// <summary>
+        /// The grid shows the region's name only; its shape is edited in the view.
+        /// </summary>
+        public RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(Name));
+            return tree;
+        }
     }
 }

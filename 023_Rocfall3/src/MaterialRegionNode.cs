@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using Rocfall3;
-using Rocfall3.Controls;
 using LORRAVIA;
 using System.Drawing;
 using System.Xml.Linq;

@@ -4,6 +4,7 @@ using devDept.Geometry;
 using System.Linq;
 
 using CM2Util;
+using static Rocfall3.Results;
 
 namespace Rocfall3
 {

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using RFGeometry.RockPaths;
 using static LORRAVIA.NodeReader;
 
 namespace Rocfall3
@@ -76,7 +75,7 @@ namespace Rocfall3
             return Path.ChangeExtension(projectFileLocation, PersisterConstants.ROCFALL3_GEOM_EXTENSION);
         }
 
-        protected static XObjectElement SaveStages(XObjectElement xStages, ReadOnlyObservableCollection<Stage> stages, XDocumentWithMetadata xDoc)
+        protected static XObjectElement SaveStages(XObjectElement xStages, IReadOnlyObservableCollection<Stage> stages, XDocumentWithMetadata xDoc)
         {
             foreach (Stage s in stages)
             {

@@ -47,12 +47,12 @@ namespace Rocfall3
             }
             else
             {
-                var value = RFCPropertyGeneratorModel.GetDataValueLookup(backingCLass, proj, eRFCPropertyTreeFilters.Leaf);
+                var value = RFCPropertyGeneratorModel.GetDataValueLookup(backingCLass, proj, eRFCPropertyTreeFilters.All);
                 Preferences.SaveRFCPropertyDefaults(backingCLass, proj, value, fileName, appDataPath, backingCLass.ToString());
             }
         }
     }
-    class Preferences : LORRAVIA.Preferences
+    class Preferences
     {
         public static void LoadRFCPropertyDefaults(IRFCProperty property, IStagedProject proj, Dictionary<string, object> settings, string fileName, string appDataPath, string headerString)
         {

@@ -1,6 +1,4 @@
 using LORRAVIA;
-using RFCCore;
-using RFCCore.Data;
 using System;
 using System.Linq;
 

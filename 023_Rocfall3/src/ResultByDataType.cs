@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using devDept.Geometry;
 using RF3Engine;
-using Results;
+using static Rocfall3.Results;
 using LORRAVIA;
 
 namespace Rocfall3

@@ -83,16 +83,16 @@ namespace Rocfall3
         /// triangles, quaternions and ResultsMatrix; result wrappers use it when reading files.
         /// </summary>
         public static readonly GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix> RF3EngineGeometryFactory = new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>(
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildPoint3D((X, Y, Z) => { return new Point3D(X, Y, Z); }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataPoint3D((in Point3D p, out double x, out double y, out double z) => { x = p.X; y = p.Y; z = p.Z; }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildVector3D((X, Y, Z) => { return new Vector3D(X, Y, Z); }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataVector3D((in Vector3D p, out double x, out double y, out double z) => { x = p.X; y = p.Y; z = p.Z; }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildTriangle((V1, V2, V3) => { return new IndexTriangle(V1, V2, V3); }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataTriangle((in IndexTriangle p, out int x, out int y, out int z) => { x = p.V1; y = p.V2; z = p.V3; }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildQuaternion((X, Y, Z, W) => { return new Quaternion(X, Y, Z, W); }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataQuaternion((in Quaternion p, out double x, out double y, out double z, out double w) => { x = p.X; y = p.Y; z = p.Z; w = p.W; }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildMatrix3x3((X1, Y1, Z1, X2, Y2, Z2, X3, Y3, Z3) => { return new ResultsMatrix(X1, Y1, Z1, X2, Y2, Z2, X3, Y3, Z3); }),
-            GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataMatrix3x3((in ResultsMatrix m, out double x1, out double y1, out double z1, out double x2, out double y2, out double z2, out double x3, out double y3, out double z3) => 
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildPoint3D((X, Y, Z) => { return new Point3D(X, Y, Z); }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataPoint3D((ref Point3D p, out double x, out double y, out double z) => { x = p.X; y = p.Y; z = p.Z; }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildVector3D((X, Y, Z) => { return new Vector3D(X, Y, Z); }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataVector3D((ref Vector3D p, out double x, out double y, out double z) => { x = p.X; y = p.Y; z = p.Z; }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildTriangle((V1, V2, V3) => { return new IndexTriangle(V1, V2, V3); }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataTriangle((ref IndexTriangle p, out int x, out int y, out int z) => { x = p.V1; y = p.V2; z = p.V3; }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildQuaternion((X, Y, Z, W) => { return new Quaternion(X, Y, Z, W); }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataQuaternion((ref Quaternion p, out double x, out double y, out double z, out double w) => { x = p.X; y = p.Y; z = p.Z; w = p.W; }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.BuildMatrix3x3((X1, Y1, Z1, X2, Y2, Z2, X3, Y3, Z3) => { return new ResultsMatrix(X1, Y1, Z1, X2, Y2, Z2, X3, Y3, Z3); }),
+            new GeometryFactory<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>.ExtractDataMatrix3x3((ref ResultsMatrix m, out double x1, out double y1, out double z1, out double x2, out double y2, out double z2, out double x3, out double y3, out double z3) => 
                     { 
                         x1 = m.X1; y1 = m.Y1; z1 = m.Z1;
                         x2 = m.X2; y2 = m.Y2; z2 = m.Z2;
@@ -110,19 +110,19 @@ namespace Rocfall3
         {
             switch (endReason)
             {
-                case PathEndReasonWrapper.ERROR:
+                case PathEndReasonWrapper.error:
                     return eUserFreindlyEndReason.Error;
 
-                case PathEndReasonWrapper.MAX_COMPUTE_STEPS_EXCEEDED:
+                case PathEndReasonWrapper.timeLimitReached:
                     return eUserFreindlyEndReason.MaxComputeSteps;
 
-                case PathEndReasonWrapper.MESH_EDGE:
+                case PathEndReasonWrapper.edgeModel:
                     return eUserFreindlyEndReason.EdgeModel;
 
-                case PathEndReasonWrapper.STOPPED:
+                case PathEndReasonWrapper.stopped:
                     return eUserFreindlyEndReason.Stopped;
 
-                case PathEndReasonWrapper.MESH_BARRIER:
+                case PathEndReasonWrapper.barrier:
                     return eUserFreindlyEndReason.HitBarrier;
                 default:
                     return eUserFreindlyEndReason.Error;
@@ -136,25 +136,25 @@ namespace Rocfall3
         {
             switch (pathState)
             {
-                case PathTracingStateWrapper.STATE_BARRIER_IMPACT:
+                case PathTracingStateWrapper.BARRIER:
                     return ePathTracingStateUserFriendly.BARRIER_IMPACT;
 
-                case PathTracingStateWrapper.STATE_END_ERROR:
+                case PathTracingStateWrapper.OUTOFBOUNDS:
                     return ePathTracingStateUserFriendly.END_ERROR;
 
-                case PathTracingStateWrapper.STATE_END_SUCCESSFUL:
+                case PathTracingStateWrapper.END:
                     return ePathTracingStateUserFriendly.END_SUCCESSFUL;
 
-                case PathTracingStateWrapper.STATE_PROJECTILE:
+                case PathTracingStateWrapper.AIR:
                     return ePathTracingStateUserFriendly.PROJECTILE;
 
-                case PathTracingStateWrapper.STATE_SLIDING:
+                case PathTracingStateWrapper.CONTACT:
                     return ePathTracingStateUserFriendly.SLIDING;
 
-                case PathTracingStateWrapper.STATE_SLOPE_IMPACT:
+                case PathTracingStateWrapper.IMPACT:
                     return ePathTracingStateUserFriendly.SLOPE_IMPACT;
 
-                case PathTracingStateWrapper.STATE_START:
+                case PathTracingStateWrapper.START:
                     return ePathTracingStateUserFriendly.START;
                 default:
                     return ePathTracingStateUserFriendly.END_ERROR;
@@ -168,8 +168,8 @@ namespace Rocfall3
         {
             switch (pathState)
             {
-                case PathTracingStateWrapper.STATE_SLOPE_IMPACT:
-                case PathTracingStateWrapper.STATE_BARRIER_IMPACT:
+                case PathTracingStateWrapper.IMPACT:
+                case PathTracingStateWrapper.BARRIER:
                     return true;
                 default:
                     return false;
@@ -180,7 +180,7 @@ namespace Rocfall3
         {
             switch (pathState)
             {
-                case PathTracingStateWrapper.STATE_SLIDING:
+                case PathTracingStateWrapper.CONTACT:
                     return true;
                 default:
                     return false;
@@ -264,7 +264,7 @@ namespace Rocfall3
                         data[i] = pathPoints[i].velocity.Length;
                     }
                     return data;
-                }, LORRAVIA.Unit.UnitType.LENGTH_OVER_TIME);
+                }, LORRAVIA.Unit.UnitType.LENGTH_PER_TIME);
 
             public static readonly IResultType<double> RotationalVelocity = new VaryingOverPathResultType<double>(
                 "Rotational Velocity",
@@ -280,7 +280,7 @@ namespace Rocfall3
                         data[i] = pathPoints[i].omega.Length.ToDegrees();
                     }
                     return data;
-                }, LORRAVIA.Unit.UnitType.ANGLE_OVER_TIME);
+                }, LORRAVIA.Unit.UnitType.ANGLE_PER_TIME);
 
             public static readonly IResultType<double> Mass = new ConstantOverPathResultType<double>(
                 "Mass",
@@ -296,7 +296,7 @@ namespace Rocfall3
                 (path) =>
                 {
                     return path.PathResult.GetStartVelocity().Length;
-                }, LORRAVIA.Unit.UnitType.LENGTH_OVER_TIME);
+                }, LORRAVIA.Unit.UnitType.LENGTH_PER_TIME);
 
             public static readonly IResultType<double> TranslationalKineticEnergy = new VaryingOverPathResultType<double>(
                 "Translational Kinetic Energy",
@@ -309,15 +309,15 @@ namespace Rocfall3
                     {
                         data[i] = pathPoints[i].GetTranslationalKineticEnergy(path.PathResult.GetMass());
 
-                        // For the two kPa metric unit systems the energy is divided by 1000, so
-                        // 2500 becomes 2.5; for the psf_ft_slug_s system it is divided by
-                        // 32.174105, and other systems are left unscaled.
-                        if (path.units.Unit_System == Units.UnitSystem.Metric_kPA_m_kg_s
-                        || path.units.Unit_System == Units.UnitSystem.Metric_kPA_mm_Mg_s)
+                        // For the two metric unit systems of a project (kPa and MPa) the energy is
+                        // divided by 1000, so 2500 becomes 2.5; for the psf system it is divided
+                        // by 32.174105, and other systems are left unscaled.
+                        if (path.units.Unit_System == Units.UnitSystem.LORRAVIA_METRIC_KPA
+                        || path.units.Unit_System == Units.UnitSystem.LORRAVIA_METRIC_MPA)
                         {
                             data[i] = data[i] / 1000.0;
                         }
-                        else if(path.units.Unit_System == Units.UnitSystem.Non_Metric_psf_ft_slug_s)
+                        else if(path.units.Unit_System == Units.UnitSystem.LORRAVIA_IMPERIAL_PSF)
                         {
                             data[i] = data[i] / 32.174105;
                         }
@@ -372,12 +372,12 @@ namespace Rocfall3
 
                         // This applies the same unit scaling as the translational energy, so the
                         // two can be added in the total.
-                        if (path.units.Unit_System == Units.UnitSystem.Metric_kPA_m_kg_s
-                        || path.units.Unit_System == Units.UnitSystem.Metric_kPA_mm_Mg_s)
+                        if (path.units.Unit_System == Units.UnitSystem.LORRAVIA_METRIC_KPA
+                        || path.units.Unit_System == Units.UnitSystem.LORRAVIA_METRIC_MPA)
                         {
                             data[i] = data[i] / 1000.0;
                         }
-                        else if (path.units.Unit_System == Units.UnitSystem.Non_Metric_psf_ft_slug_s)
+                        else if (path.units.Unit_System == Units.UnitSystem.LORRAVIA_IMPERIAL_PSF)
                         {
                             data[i] = data[i] / 32.174105;
                         }
@@ -553,7 +553,7 @@ namespace Rocfall3
                         output[i] = pathPoints[i].eventType.GetUserFreindlyEndReason();
                     }
                     return output;
-                }, LORRAVIA.Unit.UnitType.DIMENSIONLESS);
+                }, LORRAVIA.Unit.UnitType.UNITLESS);
 
             public static readonly IResultType<eUserFreindlyEndReason> EndReason = new ConstantOverPathResultType<eUserFreindlyEndReason>(
                 "End Reason",
@@ -561,7 +561,7 @@ namespace Rocfall3
                 (path) =>
                 {
                     return path.PathResult.path.end_reason.GetUserFreindlyEndReason();
-                }, LORRAVIA.Unit.UnitType.DIMENSIONLESS);
+                }, LORRAVIA.Unit.UnitType.UNITLESS);
 
             public static readonly IResultType<PathEndReasonWrapper> TestEndReasonDeveloper = new ConstantOverPathResultType<PathEndReasonWrapper>(
                 "End Reason Developer",
@@ -569,7 +569,7 @@ namespace Rocfall3
                 (path) =>
                 {
                     return path.PathResult.path.end_reason;
-                }, LORRAVIA.Unit.UnitType.DIMENSIONLESS);
+                }, LORRAVIA.Unit.UnitType.UNITLESS);
 
             public static readonly IResultType<double> InputDistribution = new VaryingOverPathResultType<double>(
                 "Endpoint Distance From",
@@ -881,7 +881,7 @@ namespace Rocfall3
                                 {
                                     return collector.IntersectResult(path, out _) ? eDidInteractWithCollector.Yes : eDidInteractWithCollector.No;
                                 },
-                        LORRAVIA.Unit.UnitType.DIMENSIONLESS)
+                        LORRAVIA.Unit.UnitType.UNITLESS)
                 {
                     Collector = collector;
                 }
@@ -907,7 +907,7 @@ namespace Rocfall3
                                 {
                                     return barrier.IntersectResultIsRetained(path, out var isRetained) ? (isRetained ? eDidInteractWithBarrier.Retained : eDidInteractWithBarrier.Passed) : eDidInteractWithBarrier.No;
                                 },
-                        LORRAVIA.Unit.UnitType.DIMENSIONLESS)
+                        LORRAVIA.Unit.UnitType.UNITLESS)
                 {
                     Barrier = barrier;
                 }
@@ -1258,7 +1258,7 @@ namespace Rocfall3
                     // The wrapper type must match the analysis type, because lumped-mass and
                     // rigid-body results are read by different wrappers; the saved version is
                     // passed on so the reader can handle older layouts.
-                    if (proj.ProjectSettings.AnalysisType == Rocfall3ProjectSettings.RockfallAnalysisType.LUMPED_MASS)
+                    if (proj.ProjectSettings.AnalysisType == Rocfall3ProjectSettings.RockfallAnalysisType.LUMP_MASS)
                     {
                         var cachedResult = new LMComputeResultsWrapper<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix>(filePath, RF3EngineGeometryFactory,proj.file_saved_version);
                         proj.CachedResults.Result = cachedResult;
@@ -1297,21 +1297,21 @@ namespace Rocfall3
             {
                 switch (pathState)
                 {
-                    case PathTracingStateWrapper.STATE_PROJECTILE:
+                    case PathTracingStateWrapper.AIR:
                         return "Projectile";
-                    case PathTracingStateWrapper.STATE_SLIDING:
+                    case PathTracingStateWrapper.CONTACT:
                         // Sliding is shown as "Contact", the same label used in
                         // ePathTracingStateUserFriendly.
                         return "Contact";
-                    case PathTracingStateWrapper.STATE_BARRIER_IMPACT:
+                    case PathTracingStateWrapper.BARRIER:
                         return "Barrier Impact";
-                    case PathTracingStateWrapper.STATE_END_ERROR:
+                    case PathTracingStateWrapper.OUTOFBOUNDS:
                         return "End Error";
-                    case PathTracingStateWrapper.STATE_END_SUCCESSFUL:
+                    case PathTracingStateWrapper.END:
                         return "End Successful";
-                    case PathTracingStateWrapper.STATE_SLOPE_IMPACT:
+                    case PathTracingStateWrapper.IMPACT:
                         return "Slope Impact";
-                    case PathTracingStateWrapper.STATE_START:
+                    case PathTracingStateWrapper.START:
                         return "Start";
                 }
             }

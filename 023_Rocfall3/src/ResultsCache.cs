@@ -4,9 +4,8 @@ using System.IO;
 using System.Linq;
 using devDept.Geometry;
 using RF3Engine;
-using Results;
+using static Rocfall3.Results;
 using LORRAVIA;
-using RFCApplication;
 
 namespace Rocfall3
 {
@@ -131,13 +130,12 @@ namespace Rocfall3
         /// <returns></returns>
         public List<ulong> getAllDataTypesForResultGroup(ResultGroup material)
         {
-            // Any group other than path or point returns null rather than an empty list, so
-            // callers must check for null.
+            // Any group other than the rocks (their paths and path points) returns null rather
+            // than an empty list, so callers must check for null.
             List<ulong> dataTypes = null;
             switch (material)
             {
-                case ResultGroup.RESULT_GROUP_PATH:
-                case ResultGroup.RESULT_GROUP_POINT:
+                case ResultGroup.ROCKS:
                     dataTypes = ResultsMetaData.getAllResultDataTypes();
                     break;
             }

@@ -240,13 +240,13 @@ namespace Rocfall3
 
                 // When the count is missing it defaults to 0, and the stored selection is then
                 // empty.
-                int numResultTypes = xElement["NumResultsTypes", 0];
+                int numResultTypes = xElement.Item("NumResultsTypes", 0);
                 XObjectElement xResultsToUseList = xElement.ObjectElement("ResultsToUse");
                 for(int i = 0; i < numResultTypes; ++i)
                 {
                     // A missing entry reads as DATA_TYPE_EXAMPLE_1, and the set drops any
                     // duplicate.
-                    var type = xResultsToUseList["result" + (i + 1).ToString(), RESULT_DATA_TYPES.DATA_TYPE_EXAMPLE_1];
+                    var type = xResultsToUseList.Item("result" + (i + 1).ToString(), RESULT_DATA_TYPES.DATA_TYPE_EXAMPLE_1);
                     TypesToUse.Add(type);
                 }
             }
@@ -254,14 +254,14 @@ namespace Rocfall3
 
         public override XObjectElement toXML(XObjectElement xElement, XDocumentWithMetadata xDoc)
         {
-            xElement["NumResultsTypes"] = TypesToUse.Count;
+            xElement.Item("NumResultsTypes", TypesToUse.Count);
             XObjectElement xResultsToUseList = new XObjectElement("ResultsToUse", typeof(ObservableHashSet<RESULT_DATA_TYPES>));
             int i = 1;
             foreach(var t in TypesToUse)
             {
                 // Keys are numbered from 1 to match fromXML. Their order follows the set's
                 // enumeration order.
-                xResultsToUseList["result" + (i++).ToString()] = t;
+                xResultsToUseList.Item("result" + (i++).ToString(), t);
             }
             xElement.Add(xResultsToUseList);
 

@@ -1,4 +1,4 @@
-using Results;
+using static Rocfall3.Results;
 using RF3Engine;
 using LORRAVIA;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace Rocfall3
         {
             // Only RESULTS_OK counts as available; any other status is treated the same as having
             // no results.
-            return res != null && res.resultsStatus == eResultStatus.RESULTS_OK;
+            return res != null && res.resultsStatus == eResultStatus.Success;
         }
 
         public void ReadResults(List<ComputedResults> resultsDestination)

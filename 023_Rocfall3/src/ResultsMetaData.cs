@@ -262,7 +262,7 @@ namespace Rocfall3
 
         public static string DataTypeUnits(ulong dataType, Units units,
                                             bool include_brackets = true,
-                                            Units.LabelLength label_length = Units.LabelLength.UNIT_SYMBOL)
+                                            Units.LabelLength label_length = Units.LabelLength.SHORT)
         {
             // Note that not all of these have units associated with them. But for display
             // purposes, it's good to show what units the results are being displayed as, such 

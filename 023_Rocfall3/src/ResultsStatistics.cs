@@ -151,9 +151,9 @@ namespace Rocfall3
             double.TryParse(vs[3], out val);
             // The file stores absolute min and max; they are kept as distances from the mean, e.g.
             // mean 10, min 7, max 15 gives 3 and 5.
-            prop_stats.relative_min = prop_stats.mean - val;
+            prop_stats.set_relative_min(prop_stats.mean - val);
             double.TryParse(vs[4], out val);
-            prop_stats.relative_max = val - prop_stats.mean;
+            prop_stats.set_relative_max(val - prop_stats.mean);
             currentLine++;
             while (string.IsNullOrWhiteSpace(resultsLines[currentLine]) && currentLine < resultsLines.Length)
                 currentLine++;
@@ -168,7 +168,7 @@ namespace Rocfall3
                 double.TryParse(vs[1], out val);
                 // Each parsed value goes through the += operator defined on the data member of the
                 // base class.
-                prop_stats.data += val;
+                prop_stats.add_data(val);
                 currentLine++;
             }
             rsm_data.prop_data.Add(prop_stats);
@@ -236,7 +236,7 @@ namespace Rocfall3
                 {
                     // Properties with no distribution are left out, so a result for them is never
                     // matched.
-                    if (stat.dist != LORRAVIA.StatsDistribution.StatsDistributionType.NONE)
+                    if (stat.dist != LORRAVIA.StatsDistribution.StatsDistributionType.STATISTICS_NONE)
                         v.Add(new System.Tuple<LORRAVIA.StatsDistribution, string>(stat, md.ID));
                 }
             }
@@ -246,10 +246,10 @@ namespace Rocfall3
                 foreach (var other_data in v)
                 {
                     // If several inputs match, the last one wins because the loop does not break.
-                    if (rsm_data.prop_guid.Equals(other_data.Item2) && IsStatsNameEquivalent(rsm_data.name, other_data.Item1.prop_name))
+                    if (rsm_data.get_prop_guid().Equals(other_data.Item2) && IsStatsNameEquivalent(rsm_data.get_name(), other_data.Item1.prop_name))
                     {
                         rsm_data.backing_class = other_data.Item1.backing_class;
-                        rsm_data.prop_name = rsm_data.name;
+                        rsm_data.prop_name = rsm_data.get_name();
                     }
                 }
             }

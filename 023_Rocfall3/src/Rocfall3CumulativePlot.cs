@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpf.Charts;
 using System.Windows;
-using CM2;
 using System.ComponentModel;
 
 namespace Rocfall3
@@ -72,7 +71,7 @@ namespace Rocfall3
             DataType = Rocfall3Charting.GetStatsPlotData(ChartSetupModel, Proj as Rocfall3Project);
             // Only relative frequency produces a percentage; every other frequency type plots
             // counts.
-            IsPercentage = ChartSetupModel.FrequencyType == HistogramEvaluationContext.eFrequencyType.eFrequencyTypeRelative;
+            IsPercentage = ChartSetupModel.FrequencyType == HistogramEvaluationContext.eFrequencyType.Relative;
         }
 
         public override bool ShouldCalcBinOffset(double minVal, double maxVal)
@@ -163,7 +162,7 @@ namespace Rocfall3
                     if (cdcm.SelectedSeeders.Any(seeder => seeder.UID == result.pathResult.seeder_id))
                     {
                         // Only the first element of the interpolated value is sampled.
-                        dim.sample_data.data +=(double) result.interpolatedData.GetType(cdcm.dataToPlot())[0];
+                        dim.sample_data.add_data((double) result.interpolatedData.GetType(cdcm.dataToPlot())[0]);
                     }
                 }
                 return dim;
@@ -200,7 +199,7 @@ namespace Rocfall3
                         // Null values are skipped, so the sample count can be lower than the
                         // number of results.
                         if (value != null)
-                            dim.sample_data.data += (double)value;
+                            dim.sample_data.add_data((double)value);
 
                         // Progress is an integer percentage, for example the 3rd of 8 results
                         // reports 37. There is no division by zero here, because the loop body
@@ -224,7 +223,7 @@ namespace Rocfall3
                 {
                     // Only dimensions that have a matching stored sample set are returned, and the
                     // first match wins.
-                    if (properties.prop_guid.Equals(d.PropData.ID))
+                    if (properties.get_prop_guid().Equals(d.PropData.ID))
                     {
                         d.sample_data = properties;
                         temp_return.Add(d);
@@ -250,7 +249,7 @@ namespace Rocfall3
                 {
                     // Properties with no distribution set are skipped because they have nothing to
                     // plot.
-                    if (sd.dist != StatsDistribution.StatsDistributionType.Unset)
+                    if (sd.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
                     {
                         DataTypeRocfall3StatsDimension d = new DataTypeRocfall3StatsDimension(projectPointer, new InputDistributionChartSetupModel(),sd,prop);
                         result.Add(d);
@@ -316,7 +315,7 @@ namespace Rocfall3
         /// </summary>
         /// <param name="dataType"></param>
         /// <returns></returns>
-        public static string chartingDataTypeUnits(Rocfall3LocalEvaluationContext.DataTypeDimension dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.MEDIUM)
+        public static string chartingDataTypeUnits(Rocfall3LocalEvaluationContext.DataTypeDimension dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.SHORT)
         {
             string final_result = null;
             //Are we using a default dataType?
@@ -390,7 +389,7 @@ namespace Rocfall3
             {
                 // The comparison is an exact string match on medium-length units without brackets,
                 // so unit_to_filter_by must use that same format. The units argument is not used.
-                if (d.getUnits(false, Units.LabelLength.MEDIUM) == unit_to_filter_by)
+                if (d.getUnits(false, Units.LabelLength.SHORT) == unit_to_filter_by)
 
                     matchingDataTypes.Add(d);
             }
@@ -403,7 +402,7 @@ namespace Rocfall3
         {
             foreach (Rocfall3LocalEvaluationContext.DataTypeDimension d in allDataTypes)
             {
-                if (d.getUnits(false, Units.LabelLength.MEDIUM) == unit_to_filter_by)
+                if (d.getUnits(false, Units.LabelLength.SHORT) == unit_to_filter_by)
 
                     matchingDataTypes.Add(d);
             }

@@ -111,7 +111,7 @@ namespace Rocfall3
             public string Label => Rocfall3Charting.chartingDataTypeToName(this, Rocfall3Proj.Units, true);
 
             public string getUnits(bool includeBrackets = false,
-                Units.LabelLength labelLength = Units.LabelLength.Abbreviated)
+                Units.LabelLength labelLength = Units.LabelLength.SHORT)
             {
                 return Results.DataTypeUnits(ResultsGroup, DataType, Rocfall3Proj.Units, includeBrackets, labelLength);
             }
@@ -219,9 +219,9 @@ namespace Rocfall3
                 data_y_values = new Rocfall3StatsSamples("barrier y data", String.Empty);
                 data_x_values = new Rocfall3StatsSamples("barrier x data", String.Empty);
                 for (int i = 0; i < mbcm.yValues.Count; i++)
-                    data_y_values.data += mbcm.yValues[i];
+                    data_y_values.add_data(mbcm.yValues[i]);
                 for (int i = 0; i < mbcm.xValues.Count; i++)
-                    data_x_values.data += mbcm.xValues[i];
+                    data_x_values.add_data(mbcm.xValues[i]);
             }
         }
     }

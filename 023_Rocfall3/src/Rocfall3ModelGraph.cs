@@ -919,7 +919,7 @@ namespace Rocfall3
             PlaneQueryNode node = new PlaneQueryNode(plane, Guid.NewGuid().ToString(), name, label, this, resultMaterial, initializeLater);
             // The plane is clipped to the bounding box of the boundary applications before the
             // node is added to the graph.
-            node.IntersectWithBoundingVolume(boundToBoundaryApplicationsBoundingBox: true);
+            node.IntersectWithBoundingVolume(computeTriangles: true);
             NodesWritable.Add(node);
             return node;
         }
@@ -940,7 +940,7 @@ namespace Rocfall3
         /// <returns></returns>
         public RocfallSlopeNode addRocfallSlopeNode(devDept.Eyeshot.Entities.Entity cleanEnt, devDept.Eyeshot.Entities.Entity origEnt, string name)
         {
-            RocfallSlopeNode slope = new RocfallSlopeNode(Guid.NewGuid().ToString(), name, cleanEnt, origEnt, this);
+            RocfallSlopeNode slope = new RocfallSlopeNode(Guid.NewGuid().ToString(), name, cleanEnt, origEnt, this, false);
             slope.Role = SLOPE_ROLE;
             NodesWritable.Add(slope);
             return slope;

@@ -122,7 +122,7 @@ namespace Rocfall3
       LORRAVIA.PredividedExternalPieceNode n = null;
       project.LongActionHandler.ExecOnGUI(new Action(() =>
       {
-        n = new LORRAVIA.PredividedExternalPieceNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph);
+        n = new LORRAVIA.PredividedExternalPieceNode(UID, Name, origEntity, cleanEntity, label, cad_project.GeomGraph, true);
 
         LORRAVIA.GeometryNode.SetEntityData(cleanEntity, n);
         LORRAVIA.CAD3DGraph.SetIsExternalDivided(n, isExternalDivided);
@@ -131,7 +131,7 @@ namespace Rocfall3
         {
           // Stage keys are indexed directly here, without the Contains check used by the other
           // loaders. NULL_UID means no property is assigned for that stage, so null is applied.
-          n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.CAD3DNode.NULL_UID ? null : propertyData[entry.Item2]);
+          n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.NodeReader.NULL_UID ? null : propertyData[entry.Item2]);
         }
         n.IsSelected = isSelected;
       }));
@@ -155,7 +155,7 @@ namespace Rocfall3
 
       project.LongActionHandler.ExecOnGUI(new Action(() =>
       {
-        n = new RocfallSlopeNode(UID, Name, cleanEntity, origEntity, cad_project.GeomGraph);
+        n = new RocfallSlopeNode(UID, Name, cleanEntity, origEntity, cad_project.GeomGraph, true);
         LORRAVIA.GeometryNode.SetEntityData(cleanEntity, n);
         n.Role = Role;
 
@@ -165,7 +165,7 @@ namespace Rocfall3
           // applied.
           if (stages.Contains(entry.Item1))
           {
-            n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.CAD3DNode.NULL_UID ? null : propertyData[entry.Item2]);
+            n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.NodeReader.NULL_UID ? null : propertyData[entry.Item2]);
           }
         }
         n.IsSelected = isSelected;
@@ -229,13 +229,13 @@ namespace Rocfall3
       {
         // The seeder is built from its parameters alone. Its stored entities, label, role and
         // selection state are read but not applied.
-        n = new SeederNode(UID, Name, null, seederParameters, null, cad_project.GeomGraph);
+        n = new SeederNode(UID, Name, null, seederParameters, null, cad_project.GeomGraph, true);
 
         foreach (var entry in appliedProperties)
         {
           if (stages.Contains(entry.Item1))
           {
-            n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.CAD3DNode.NULL_UID ? null : propertyData[entry.Item2]);
+            n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.NodeReader.NULL_UID ? null : propertyData[entry.Item2]);
           }
         }
       }));
@@ -263,13 +263,13 @@ namespace Rocfall3
       {
         // The barrier keeps the original entity rather than the cleaned one. Its role and
         // selection state are not applied.
-        n = new BarrierNode(UID, Name, origEntity, null, barrierParameters, null, cad_project.GeomGraph);
+        n = new BarrierNode(UID, Name, origEntity, null, barrierParameters, null, cad_project.GeomGraph, true);
 
         foreach (var entry in appliedProperties)
         {
           if (stages.Contains(entry.Item1))
           {
-            n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.CAD3DNode.NULL_UID ? null : propertyData[entry.Item2]);
+            n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.NodeReader.NULL_UID ? null : propertyData[entry.Item2]);
           }
         }
 
@@ -305,7 +305,7 @@ namespace Rocfall3
         n.Role = Role;
         foreach (var entry in appliedProperties)
         {
-          n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.CAD3DNode.NULL_UID ? null : propertyData[entry.Item2]);
+          n.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.NodeReader.NULL_UID ? null : propertyData[entry.Item2]);
         }
         n.IsSelected = isSelected;
       }));
@@ -339,7 +339,7 @@ namespace Rocfall3
         {
           if (stages.Contains(entry.Item1))
           {
-            newNode.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.CAD3DNode.NULL_UID ? null : propertyData[entry.Item2]);
+            newNode.ApplyProperty(stages[entry.Item1], entry.Item2 == LORRAVIA.NodeReader.NULL_UID ? null : propertyData[entry.Item2]);
           }
         }
         newNode.IsSelected = isSelected;

@@ -1,6 +1,4 @@
 using LORRAVIA;
-using LORRAVIA.FileReaders;
-using LORRAVIA.FileTypeReaders;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -94,7 +92,7 @@ namespace Rocfall3
                 // All node writing runs on the GUI thread through the long-action handler, so the
                 // loop must keep calling KeepAlive to stop the handler from treating the save as
                 // stalled.
-                bw.LongActionHandler.ExecOnGUI(delegate
+                bw.LongActionHandler.ExecOnGUI(new Action(delegate
                 {
                     for (int i = 0; i < project.GeomGraph.Nodes.Count; i++)
                     {
@@ -141,7 +139,7 @@ namespace Rocfall3
                         bw.ReportProgress(100);
                         bw.Result = true;
                     }
-                });
+                }));
             }
         }
 
@@ -175,7 +173,7 @@ namespace Rocfall3
 
             // Vertices are written first, then material, sample location and sample count; a
             // reader must consume them in this same order.
-            RFCEntityFactoryWriter.CreateXElementForVertices(n.Outline, _shCurrentNodeObject);
+            LORRAVIAEntityFactoryWriter.CreateXElementForVertices(n.Outline, _shCurrentNodeObject);
 
             _shCurrentNodeObject.Write(n.ResultsMaterial);
             // The location enum is stored as its integer value, so reordering that enum would

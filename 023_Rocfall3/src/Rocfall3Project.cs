@@ -30,7 +30,7 @@ namespace Rocfall3
             Rocfall3ModelGraph = new Rocfall3ModelGraph(this, longActionHandler, new GeometrySettings());
             _geomGraph = Rocfall3ModelGraph;
             Rocfall3ModelGraph.PropertyChangedExtended += OnGeometryNodeAppliedPropertyChanged;
-            _geomGraph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.Entity;
+            _geomGraph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.ENTITY;
             EmptyUndoRedoManager = new UndoRedoManager(this);
             if (createDefaultProperties)
             {
@@ -38,7 +38,7 @@ namespace Rocfall3
             }
             PreviewStageCollectionChange += OnPreviewStagesChange;
             ((INotifyCollectionChanged)Stages).CollectionChanged += OnStagesChanged;
-            Units.TimeUnit = Units.TimeUnits.Seconds;
+            Units.TimeUnit = Units.TimeUnits.SECONDS;
             ProjectSettings = new Rocfall3ProjectSettings(Units);
             ProjectSettings.io_defaults(true, this);
             _lastFileSaveTime = DateTime.Now;
@@ -62,7 +62,7 @@ namespace Rocfall3
             return CanSaveOrSaveAs();
         }
 
-        public override bool CanSaveOrSaveAs()
+        public bool CanSaveOrSaveAs()
         {
             // Saving is refused only when all three hold: the file was saved before version 1.009,
             // the graph has a RockPathsNode, and no compute has run this session. Returning false
@@ -120,7 +120,7 @@ namespace Rocfall3
             }
             // The one-second keep-alive is only passed to the long-action handler. This method
             // does not show what the handler does with it.
-            LongActionHandler.KeepAlive(keepAliveTimeLimit: 1000);
+            LongActionHandler.KeepAlive(refresh_internval: 1000);
         }
 
         public double GetElevationForLocation (Point3D l)
@@ -145,7 +145,7 @@ namespace Rocfall3
                 Entity entity = ps[2] as Entity;
 
                 if (PmG != null && entity != null)
-                    return new AddRocfallSlopeAction(PmG, "Slope", entity);
+                    return new AddRocfallSlopeAction(PmG, "Slope", entity, null);
             }
 
             return base.GetAppropriateAction(actionName: actionName, ps: ps);
@@ -484,23 +484,23 @@ namespace Rocfall3
                 }
                 return isDrivedMat ;
             };
-            InitPropDataLib(PropertyLibrary, ref _materialsViewSource, ref tempCol, isMat);
+            InitPropDataLib(PropertyLibrary, out _materialsViewSource, out tempCol, isMat, true);
             MaterialsLibrary = tempCol;
 
             // Initialize BarriersLibrary
             Predicate<object> isBar = (object p) => { return p as BarrierData != null; };
-            InitPropDataLib(PropertyLibrary, ref _barriersViewSource, ref tempCol, isBar);
+            InitPropDataLib(PropertyLibrary, out _barriersViewSource, out tempCol, isBar, true);
             BarriersLibrary = tempCol;
 
             // Initialize BarrierDesignsLibrary
             Predicate<object> isBarDesigns = (object p) => { return p is BarrierLibraryPropData ; };
-            InitPropDataLib(PropertyLibrary, ref _barrierDesignsLibraryViewSource, ref tempCol, isBarDesigns);
+            InitPropDataLib(PropertyLibrary, out _barrierDesignsLibraryViewSource, out tempCol, isBarDesigns, true);
             BarrierDesignsLibrary = tempCol;
 
             // Initialize RockTyps
             Predicate<object> isRockGroup = (object p) => { return p as RockGroupData != null; };
 
-            InitPropDataLib(PropertyLibrary, ref _rockTypesViewSource, ref tempCol, isRockGroup);
+            InitPropDataLib(PropertyLibrary, out _rockTypesViewSource, out tempCol, isRockGroup, true);
             RockTypesLibrary = tempCol;
 
             // initialize shapes
@@ -508,11 +508,11 @@ namespace Rocfall3
 
             //Initialize Seeders
             Predicate<object> isSeeder = (object p) => { return p as SeederData != null; };
-            InitPropDataLib(PropertyLibrary, ref _seedersViewSource, ref tempCol, isSeeder);
+            InitPropDataLib(PropertyLibrary, out _seedersViewSource, out tempCol, isSeeder, true);
             SeedersLibrary = tempCol;
 
             // Initialize section data
-            InitPropDataLib(PropertyLibrary, ref _sectionDataViewSource, ref tempCol, typeof(SectionData));
+            InitPropDataLib(PropertyLibrary, out _sectionDataViewSource, out tempCol, typeof(SectionData), true);
             SectionDataLibrary = tempCol;
         }
 
@@ -623,12 +623,12 @@ namespace Rocfall3
                     bedrock.restoreDefaults(Units);
                     // The arguments to set_all_values are mean, distribution and spread. Friction
                     // angle and damping are point values, so they use a spread of 0.
-                    bedrock.NormalRestitutionStats.set_all_values(0.35, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    bedrock.TangentialRestitutionStats.set_all_values(0.85, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    bedrock.DynamicFrictionStats.set_all_values(0.5, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    bedrock.RollingFrictionStats.set_all_values(0.15, StatsDistribution.StatsDistributionType.Uniform, 0.02);
-                    bedrock.FrictionAngleStats.set_all_values(30.0, StatsDistribution.StatsDistributionType.PointValue, 0);
-                    bedrock.GroundDampingCoefficientStats.set_all_values(0, StatsDistribution.StatsDistributionType.PointValue, 0);
+                    bedrock.NormalRestitutionStats.set_all_values(0.35, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    bedrock.TangentialRestitutionStats.set_all_values(0.85, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    bedrock.DynamicFrictionStats.set_all_values(0.5, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    bedrock.RollingFrictionStats.set_all_values(0.15, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.02);
+                    bedrock.FrictionAngleStats.set_all_values(30.0, StatsDistribution.StatsDistributionType.STATISTICS_NONE, 0);
+                    bedrock.GroundDampingCoefficientStats.set_all_values(0, StatsDistribution.StatsDistributionType.STATISTICS_NONE, 0);
                     _propertyLibrary.Add(bedrock);
                     // Bedrock is the default material for new projects. This matches
                     // AddPropertyData, which lets a real material replace a derived default.
@@ -637,23 +637,23 @@ namespace Rocfall3
                     //Talus Cover
                     MaterialData talus = new MaterialData(this, "Talus Cover", Color.FromRgb(109, 152, 134));
                     talus.restoreDefaults(Units);
-                    talus.NormalRestitutionStats.set_all_values(0.32, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    talus.TangentialRestitutionStats.set_all_values(0.8, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    talus.DynamicFrictionStats.set_all_values(0.5, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    talus.RollingFrictionStats.set_all_values(0.3, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    talus.FrictionAngleStats.set_all_values(30.0, StatsDistribution.StatsDistributionType.PointValue, 0);
-                    talus.GroundDampingCoefficientStats.set_all_values(0, StatsDistribution.StatsDistributionType.PointValue, 0);
+                    talus.NormalRestitutionStats.set_all_values(0.32, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    talus.TangentialRestitutionStats.set_all_values(0.8, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    talus.DynamicFrictionStats.set_all_values(0.5, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    talus.RollingFrictionStats.set_all_values(0.3, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    talus.FrictionAngleStats.set_all_values(30.0, StatsDistribution.StatsDistributionType.STATISTICS_NONE, 0);
+                    talus.GroundDampingCoefficientStats.set_all_values(0, StatsDistribution.StatsDistributionType.STATISTICS_NONE, 0);
                     _propertyLibrary.Add(talus);
 
                     //Asphalt
                     MaterialData asphalt = new MaterialData(this, "Asphalt", Color.FromRgb(154, 155, 148));
                     asphalt.restoreDefaults(Units);
-                    asphalt.NormalRestitutionStats.set_all_values(0.4, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    asphalt.TangentialRestitutionStats.set_all_values(0.9, StatsDistribution.StatsDistributionType.Uniform, 0.03);
-                    asphalt.DynamicFrictionStats.set_all_values(0.5, StatsDistribution.StatsDistributionType.Uniform, 0.04);
-                    asphalt.RollingFrictionStats.set_all_values(0.1, StatsDistribution.StatsDistributionType.Uniform, 0.01);
-                    asphalt.FrictionAngleStats.set_all_values(30.0, StatsDistribution.StatsDistributionType.PointValue, 0);
-                    asphalt.GroundDampingCoefficientStats.set_all_values(0, StatsDistribution.StatsDistributionType.PointValue, 0);
+                    asphalt.NormalRestitutionStats.set_all_values(0.4, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    asphalt.TangentialRestitutionStats.set_all_values(0.9, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.03);
+                    asphalt.DynamicFrictionStats.set_all_values(0.5, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.04);
+                    asphalt.RollingFrictionStats.set_all_values(0.1, StatsDistribution.StatsDistributionType.STATISTICS_UNIFORM, 0.01);
+                    asphalt.FrictionAngleStats.set_all_values(30.0, StatsDistribution.StatsDistributionType.STATISTICS_NONE, 0);
+                    asphalt.GroundDampingCoefficientStats.set_all_values(0, StatsDistribution.StatsDistributionType.STATISTICS_NONE, 0);
                     _propertyLibrary.Add(asphalt);
 
                     // Default barrier
@@ -842,7 +842,7 @@ namespace Rocfall3
 
                     UndoableAction act = new AddNodeAction(actionName: "Add Material Region View",
                                                             graph: proj.Rocfall3ModelGraph,
-                                                            addedNodes: zd);
+                                                            nodeToAdd: zd);
 
 
 
@@ -885,7 +885,7 @@ namespace Rocfall3
 
                 UndoableAction act = new AddNodeAction(actionName: "Add Auto Assigned Material Region View",
                                                         graph: proj.Rocfall3ModelGraph,
-                                                        addedNodes: zd);
+                                                        nodeToAdd: zd);
 
                 // Adding this node invalidates the compute, through DoPreActions.
                 act.Affects["Results"] = true;

@@ -10,7 +10,6 @@ using Vector = devDept.Geometry.Vector3D;
 
 using IRFCProperty = LORRAVIA.IRFCProperty;
 using UnitSystem = LORRAVIA.Units.UnitSystem;
-using RocSphere = RF3Engine.RFEngineSphere;
 
 using RF3Engine;
 
@@ -49,20 +48,20 @@ namespace Rocfall3
         /// </summary>
         public static UnitSystem rocfallUnitsToStandard(eRocfallUnits value)
         {
-            UnitSystem rc = UnitSystem.SI;
+            UnitSystem rc = UnitSystem.LORRAVIA_METRIC_KPA;
             switch (value)
             {
                 case (eRocfallUnits.RF_METRIC):
-                    rc = UnitSystem.SI;
+                    rc = UnitSystem.LORRAVIA_METRIC_KPA;
                     break;
                 case (eRocfallUnits.RF_IMPERIAL_FTLB):
-                    rc = UnitSystem.IMPERIAL_FTLB;
+                    rc = UnitSystem.LORRAVIA_IMPERIAL_PSF;
                     break;
                 case (eRocfallUnits.RF_IMPERIAL_POUNDALFT):
-                    rc = UnitSystem.IMPERIAL_POUNDALFT;
+                    rc = UnitSystem.LORRAVIA_IMPERIAL_KSF;
                     break;
                 default:
-                    rc = UnitSystem.SI;
+                    rc = UnitSystem.LORRAVIA_METRIC_KPA;
                     break;
             }
             return rc;
@@ -76,13 +75,13 @@ namespace Rocfall3
         {
             switch (value)
             {
-                case (UnitSystem.SI):
-                case (UnitSystem.SI11):
+                case (UnitSystem.LORRAVIA_METRIC_KPA):
+                case (UnitSystem.LORRAVIA_METRIC_MPA):
                     return eRocfallUnits.RF_METRIC;
-                case (UnitSystem.IMPERIAL_FTLB):
-                case (UnitSystem.IMPERIAL_FTLBTON):
+                case (UnitSystem.LORRAVIA_IMPERIAL_PSF):
+                case (UnitSystem.LORRAVIA_IMPERIAL_TONS):
                     return eRocfallUnits.RF_IMPERIAL_FTLB;
-                case (UnitSystem.IMPERIAL_POUNDALFT):
+                case (UnitSystem.LORRAVIA_IMPERIAL_KSF):
                     return eRocfallUnits.RF_IMPERIAL_POUNDALFT;
                 default:
                     return eRocfallUnits.RF_METRIC;
@@ -420,12 +419,12 @@ namespace Rocfall3
 
             return new List<PropertyListItemGroup>()
             {
-                new PropertyListItemGroup("Units", "AnnotationMeasure", "Rocfall3.UnitsUserControl, Rocfall3"),
-                new PropertyListItemGroup("Methods", "DocGear", "Rocfall3.AnalysisMethodsUserControl, Rocfall3"),
-                new PropertyListItemGroup("Statistics", "Chart", "Rocfall3.StatisticsSettingsUserControl, Rocfall3"),
+                new PropertyListItemGroup("Units", "AnnotationMeasure", "Rocfall3.UnitsUserControl, Rocfall3", null),
+                new PropertyListItemGroup("Methods", "DocGear", "Rocfall3.AnalysisMethodsUserControl, Rocfall3", null),
+                new PropertyListItemGroup("Statistics", "Chart", "Rocfall3.StatisticsSettingsUserControl, Rocfall3", null),
                 new PropertyListItemGroup("Solver Options", "Calculator", engineConditions, this.buildEngineConditionsTree,  false),
-                new PropertyListItemGroup("Geometry", "Cutsplit", "Rocfall3.GeometrySettingsUserControl, Rocfall3"),
-                new PropertyListItemGroup("Results", "ResultsProjectSettings", "Rocfall3.ResultsSettingsUserControl, Rocfall3")
+                new PropertyListItemGroup("Geometry", "Cutsplit", "Rocfall3.GeometrySettingsUserControl, Rocfall3", null),
+                new PropertyListItemGroup("Results", "ResultsProjectSettings", "Rocfall3.ResultsSettingsUserControl, Rocfall3", null)
             };
         }
 
@@ -564,8 +563,8 @@ namespace Rocfall3
         public void restore_defaults()
         {
             _engineConditionsModel.b_metric = Units.IsMetric;
-            _engineConditionsModel.max_steps_per_rock = _engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LUMP_MASS ? 20000 : 100000;
-            _engineConditionsModel.max_timestep = _engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LUMP_MASS ? 0.01 : 0.001;
+            _engineConditionsModel.max_steps_per_rock = _engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LumpedMass ? 20000 : 100000;
+            _engineConditionsModel.max_timestep = _engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LumpedMass ? 0.01 : 0.001;
             _engineConditionsModel.switch_velocity = -1E-9;
             _engineConditionsModel.b_use_scale_rn_vel = false;
             _engineConditionsModel.b_use_scale_rn_mass = false;
@@ -600,8 +599,8 @@ namespace Rocfall3
 
         void restore_analysis_type_dependent_defaults()
         {
-            _engineConditionsModel.max_steps_per_rock = (_engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LUMP_MASS) ? 20000 : 100000;
-            _engineConditionsModel.max_timestep = (_engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LUMP_MASS) ? 0.01 : 0.001;
+            _engineConditionsModel.max_steps_per_rock = (_engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LumpedMass) ? 20000 : 100000;
+            _engineConditionsModel.max_timestep = (_engineConditionsModel.simulationMode == RF3Engine.eSimulationModeWrapper.LumpedMass) ? 0.01 : 0.001;
         }
 
         public void setDefaultsForUnits()

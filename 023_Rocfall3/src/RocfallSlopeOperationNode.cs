@@ -46,7 +46,7 @@ namespace Rocfall3
                         MessageBox.Show("The selected slope geometry has triangles which could not be consistently oriented.");
                         return false;
                     }
-                    var grandchild = new RocfallSlopeNode(meshEntity, null, this, GeomGraph);
+                    var grandchild = new RocfallSlopeNode(meshEntity, null, this, GeomGraph, false);
                     // Only the first applied property is checked, and it is copied only when it is
                     // material data.
                     PropertyData mpd = parent.AppliedProperties.FirstOrDefault().Value;

@@ -16,13 +16,14 @@ namespace Rocfall3
             {
                 type = type_;
                 // Parsing uses the current culture, so a file written with '.' decimals can fail
-                // to parse under a ',' culture and the value ends up as NaN.
+                // to parse under a ',' culture and the value ends up as NaN. The values are in SI
+                // (kg/m3) and converted to the project's units unrounded (-1 decimals).
                 if (!double.TryParse(mean_, out mean))
                 {
                     mean = double.NaN;
                 }
                 else {
-                    mean = units.convert_density(mean, (int)StressStrainManager.ForceUnitSystemIndex.SI);
+                    mean = units.convert_density(mean, -1);
                 }
 
                 reference = reference_;
@@ -33,7 +34,7 @@ namespace Rocfall3
                 }
                 else
                 {
-                    stdev = units.convert_density(stdev, (int)StressStrainManager.ForceUnitSystemIndex.SI);
+                    stdev = units.convert_density(stdev, -1);
                 }
 
                 verification = verification_;
@@ -44,7 +45,7 @@ namespace Rocfall3
                 }
                 else
                 {
-                    min = units.convert_density(min, (int)StressStrainManager.ForceUnitSystemIndex.SI);
+                    min = units.convert_density(min, -1);
                 }
 
                 if (!double.TryParse(max_, out max))
@@ -53,7 +54,7 @@ namespace Rocfall3
                 }
                 else
                 {
-                    max = units.convert_density(max, (int)StressStrainManager.ForceUnitSystemIndex.SI);
+                    max = units.convert_density(max, -1);
                 }
             }
             catch (Exception e)
@@ -79,11 +80,11 @@ namespace Rocfall3
             }
             if (!Double.IsNaN(this.min))
             {
-                rgd.DensityStats.relative_min = this.min;
+                rgd.DensityStats.set_relative_min(this.min);
             }
             if (!Double.IsNaN(this.max))
             {
-                rgd.DensityStats.relative_max = this.max;
+                rgd.DensityStats.set_relative_max(this.max);
             }
         }
 

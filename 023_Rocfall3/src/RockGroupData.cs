@@ -122,11 +122,11 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
 
             MassStats = new StatsDistribution();
             // Defaults are given in SI (1000 mass, 2700 density) and converted into the project's
-            // unit system.
-            MassStats.set_all_values(units.convert_mass(1000.0, Unit.ePreferredUnitSystem.SI), StatsDistribution.StatsDistributionType.GAUSSIAN, 0.0, true);
+            // unit system, unrounded (-1 decimals).
+            MassStats.set_all_values(units.convert_mass(1000.0, -1), StatsDistribution.StatsDistributionType.STATISTICS_NORMAL, 0.0, true);
 
             DensityStats = new StatsDistribution();
-            DensityStats.set_all_values(units.convert_density(2700.0, Unit.ePreferredUnitSystem.SI), StatsDistribution.StatsDistributionType.GAUSSIAN, 0.0, true);
+            DensityStats.set_all_values(units.convert_density(2700.0, -1), StatsDistribution.StatsDistributionType.STATISTICS_NORMAL, 0.0, true);
 
             //Should only be one shape, rocklib only supports one shape type
             var id = ((StagedProject as Rocfall3Project).ProjectSettings.useSlidingSpheres) ? ShapeData.Icosphere32.ID : ShapeData.Sphere.ID;
@@ -412,6 +412,14 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
                     Name = value;
                 }
             }
+        }
+
+        /// <summary>
+        /// The group shows its name, shapes, mass and density (see BuildRockShapeSubTree).
+        /// </summary>
+        public RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            return BuildRockShapeSubTree(proj);
         }
     }
 }

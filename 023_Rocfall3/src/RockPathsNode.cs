@@ -13,7 +13,7 @@ namespace Rocfall3
         /// </summary>
         public const string NodeFileLabel = "SurfaceResultNode";
         public RockPathsNode(string uid, string name, CAD3DGraph graph, bool initializeLater) : 
-            base(uid, name, null, null, graph, -1, true, initializeLater)
+            base(uid, name, (Entity)null, (Entity)null, graph, -1, true, initializeLater)
         {
             Role = CAD3DGraph.RESULT_ROLE;
             FileLabel = NodeFileLabel;

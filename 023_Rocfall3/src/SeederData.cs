@@ -31,7 +31,7 @@ namespace Rocfall3
         public const string FILELABEL = "SeederProperty";
 
         private int _NumRocks;
-        [DisplayProperty("Number of Rocks", "[0,inf)", Unit.UnitType.dimensionless, nameof(NumRocks))]
+        [DisplayProperty("Number of Rocks", "[0,inf)", Unit.UnitType.UNITLESS, nameof(NumRocks))]
         public int NumRocks
         {
             get { return _NumRocks; }
@@ -51,7 +51,7 @@ namespace Rocfall3
             [DescriptionWithFileLabel("Per Rock Group", "PerRockType")] PER_ROCK_TYPE
         };
         private RockThrowType _RockThrowTypeSelection;
-        [DisplayProperty("Distribution", "[0,inf)", Unit.UnitType.dimensionless, nameof(RockThrowTypeSelection))]
+        [DisplayProperty("Distribution", "[0,inf)", Unit.UnitType.UNITLESS, nameof(RockThrowTypeSelection))]
         [ComboProperty(typeof(RockThrowType))]
         public RockThrowType RockThrowTypeSelection
         {
@@ -66,26 +66,26 @@ namespace Rocfall3
             }
         }
 
-        [DisplayProperty("Translational Velocity", "(-inf,inf)", Unit.UnitType.linear_velocity, nameof(TranslationalVelocityStats))]
+        [DisplayProperty("Translational Velocity", "(-inf,inf)", Unit.UnitType.LENGTH_PER_TIME, nameof(TranslationalVelocityStats))]
         [StatisticalProperty()]
         public StatsDistribution TranslationalVelocityStats { get; set; }
-        [DisplayProperty("Trend", "(-360,360)", Unit.UnitType.angle, nameof(TranslationalVelocityTrendStats))]
+        [DisplayProperty("Trend", "(-360,360)", Unit.UnitType.ANGLE, nameof(TranslationalVelocityTrendStats))]
         [StatisticalProperty()]
         public StatsDistribution TranslationalVelocityTrendStats { get; set; }
         /// <summary>
         /// These "InTable" properties give the same stats object under a table-specific label. They
         /// are getters only, so they change together with the property they point to.
         /// </summary>
-        [DisplayProperty("Translational Trend", "(-360,360)", Unit.UnitType.angle, nameof(TranslationalVelocityTrendStatsInTable))]
+        [DisplayProperty("Translational Trend", "(-360,360)", Unit.UnitType.ANGLE, nameof(TranslationalVelocityTrendStatsInTable))]
         [StatisticalProperty()]
         public StatsDistribution TranslationalVelocityTrendStatsInTable => TranslationalVelocityTrendStats;
-        [DisplayProperty("Plunge", "(-360,360)", Unit.UnitType.angle, nameof(TranslationalVelocityPlungeStats))]
+        [DisplayProperty("Plunge", "(-360,360)", Unit.UnitType.ANGLE, nameof(TranslationalVelocityPlungeStats))]
         [StatisticalProperty()]
         public StatsDistribution TranslationalVelocityPlungeStats { get; set; }
-        [DisplayProperty("Translational Plunge", "(-360,360)", Unit.UnitType.angle, nameof(TranslationalVelocityPlungeStatsInTable))]
+        [DisplayProperty("Translational Plunge", "(-360,360)", Unit.UnitType.ANGLE, nameof(TranslationalVelocityPlungeStatsInTable))]
         [StatisticalProperty()]
         public StatsDistribution TranslationalVelocityPlungeStatsInTable => TranslationalVelocityPlungeStats;
-        [DisplayProperty("Rotational Velocity", "(-inf,inf)", Unit.UnitType.angular_velocity, nameof(RotationalVelocityStats))]
+        [DisplayProperty("Rotational Velocity", "(-inf,inf)", Unit.UnitType.ANGLE_PER_TIME, nameof(RotationalVelocityStats))]
         [StatisticalProperty()]
         public StatsDistribution RotationalVelocityStats { get; set; }
 
@@ -121,16 +121,16 @@ namespace Rocfall3
         [DisplayProperty("Translational Vector", nameof(TranslationalVelocityVectorInTable))]
         public Vector3D TranslationalVelocityVectorInTable => _translationalVelocityVector;
 
-        [DisplayProperty("Trend", "(-360,360)", Unit.UnitType.angle, nameof(RotationalVelocityTrendStats))]
+        [DisplayProperty("Trend", "(-360,360)", Unit.UnitType.ANGLE, nameof(RotationalVelocityTrendStats))]
         [StatisticalProperty()]
         public StatsDistribution RotationalVelocityTrendStats { get; set; }
-        [DisplayProperty("Rotational Trend", "(-360,360)", Unit.UnitType.angle, nameof(RotationalVelocityTrendStatsInTable))]
+        [DisplayProperty("Rotational Trend", "(-360,360)", Unit.UnitType.ANGLE, nameof(RotationalVelocityTrendStatsInTable))]
         [StatisticalProperty()]
         public StatsDistribution RotationalVelocityTrendStatsInTable => RotationalVelocityTrendStats;
-        [DisplayProperty("Plunge", "(-360,360)", Unit.UnitType.angle, nameof(RotationalVelocityPlungeStats))]
+        [DisplayProperty("Plunge", "(-360,360)", Unit.UnitType.ANGLE, nameof(RotationalVelocityPlungeStats))]
         [StatisticalProperty()]
         public StatsDistribution RotationalVelocityPlungeStats { get; set; }
-        [DisplayProperty("Rotational Plunge", "(-360,360)", Unit.UnitType.angle, nameof(RotationalVelocityPlungeStatsInTable))]
+        [DisplayProperty("Rotational Plunge", "(-360,360)", Unit.UnitType.ANGLE, nameof(RotationalVelocityPlungeStatsInTable))]
         [StatisticalProperty()]
         public StatsDistribution RotationalVelocityPlungeStatsInTable => RotationalVelocityPlungeStats;
 
@@ -242,18 +242,18 @@ namespace Rocfall3
             
             NumRocks = 1;
             RockThrowTypeSelection = RockThrowType.OVERALL;
-            TranslationalVelocityOrientationDirection = LinearDirectionType.UP_DOWN_SLOPE_DIP_AND_TREND;
-            RotationalVelocityOrientationDirection = LinearDirectionType.UP_DOWN_SLOPE_DIP_AND_TREND;
+            TranslationalVelocityOrientationDirection = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
+            RotationalVelocityOrientationDirection = LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
 
             // Each launch stat starts as a constant 0, so a new seeder releases rocks with no
             // speed or spin until the user edits these values.
-            TranslationalVelocityStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.CONSTANT };
-            TranslationalVelocityTrendStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.CONSTANT };
-            TranslationalVelocityPlungeStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.CONSTANT };
+            TranslationalVelocityStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.STATISTICS_NONE };
+            TranslationalVelocityTrendStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.STATISTICS_NONE };
+            TranslationalVelocityPlungeStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.STATISTICS_NONE };
 
-            RotationalVelocityStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.CONSTANT };
-            RotationalVelocityTrendStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.CONSTANT };
-            RotationalVelocityPlungeStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.CONSTANT };
+            RotationalVelocityStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.STATISTICS_NONE };
+            RotationalVelocityTrendStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.STATISTICS_NONE };
+            RotationalVelocityPlungeStats = new StatsDistribution(0, true) { dist = StatsDistribution.StatsDistributionType.STATISTICS_NONE };
 
             RandomizeInitialRotation = true;
             initStatsMap();
@@ -302,13 +302,13 @@ namespace Rocfall3
                 TranslationalVelocityPlungeStats.CopyFrom(sp.TranslationalVelocityPlungeStats);
                 TranslationalVelocityTrendStats.CopyFrom(sp.TranslationalVelocityTrendStats);
                 TranslationalVelocityOrientationDirection = sp.TranslationalVelocityOrientationDirection;
-                TranslationalVelocityVector = sp.TranslationalVelocityVector.Copy();
+                TranslationalVelocityVector = new Vector3D(sp.TranslationalVelocityVector);
 
                 RotationalVelocityStats.CopyFrom(sp.RotationalVelocityStats);
                 RotationalVelocityPlungeStats.CopyFrom(sp.RotationalVelocityPlungeStats);
                 RotationalVelocityTrendStats.CopyFrom(sp.RotationalVelocityTrendStats);
                 RotationalVelocityOrientationDirection = sp.RotationalVelocityOrientationDirection;
-                RotationalVelocityVector = sp.RotationalVelocityVector.Copy();
+                RotationalVelocityVector = new Vector3D(sp.RotationalVelocityVector);
 
                 RandomizeInitialRotation = sp.RandomizeInitialRotation;
             }
@@ -456,6 +456,67 @@ namespace Rocfall3
             propStatsMap.Add(nameof(RotationalVelocityStats), RotationalVelocityStats);
             RotationalVelocityStats.prop_name = nameof(RotationalVelocityStats);
             RotationalVelocityStats.backing_class = this;
+        }
+
+        /// <summary>
+        /// The grid shows the name and colour, the launch velocities (speed, then the direction as
+        /// a vector or as trend and plunge, by the chosen orientation) and the rotation options.
+        /// </summary>
+        public RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(Name));
+            tree.AddNodeToRoot(nameof(Colour));
+
+            tree.AddNodeToRoot(nameof(TranslationalVelocityStats));
+            tree.AddNodeToRoot(nameof(TranslationalVelocityOrientationDirection));
+            if (TranslationalVelocityOrientationDirection == LinearDirectionType.LINEAR_DIRECTION_VECTOR)
+            {
+                tree.AddNodeToRoot(nameof(TranslationalVelocityVector));
+            }
+            else
+            {
+                tree.AddNodeToRoot(nameof(TranslationalVelocityTrendStats));
+                tree.AddNodeToRoot(nameof(TranslationalVelocityPlungeStats));
+            }
+
+            tree.AddNodeToRoot(nameof(RotationalVelocityStats));
+            tree.AddNodeToRoot(nameof(RotationalVelocityOrientationDirection));
+            if (RotationalVelocityOrientationDirection == LinearDirectionType.LINEAR_DIRECTION_VECTOR)
+            {
+                tree.AddNodeToRoot(nameof(RotationalVelocityVector));
+            }
+            else
+            {
+                tree.AddNodeToRoot(nameof(RotationalVelocityTrendStats));
+                tree.AddNodeToRoot(nameof(RotationalVelocityPlungeStats));
+            }
+            tree.AddNodeToRoot(nameof(RandomizeInitialRotation));
+            tree.AddNodeToRoot(nameof(AllStatsLink));
+            return tree;
+        }
+
+        /// <summary>
+        /// The table shows every launch value in one row, under the table labels of the direction
+        /// values (Translational Trend, Rotational Vector, ...).
+        /// </summary>
+        public RFCPropertyTree buildTable(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            tree.AddNodeToRoot(nameof(Name));
+            tree.AddNodeToRoot(nameof(Colour));
+            tree.AddNodeToRoot(nameof(TranslationalVelocityStats));
+            tree.AddNodeToRoot(nameof(TranslationalVelocityOrientationDirection));
+            tree.AddNodeToRoot(nameof(TranslationalVelocityVectorInTable));
+            tree.AddNodeToRoot(nameof(TranslationalVelocityTrendStatsInTable));
+            tree.AddNodeToRoot(nameof(TranslationalVelocityPlungeStatsInTable));
+            tree.AddNodeToRoot(nameof(RotationalVelocityStats));
+            tree.AddNodeToRoot(nameof(RotationalVelocityOrientationDirection));
+            tree.AddNodeToRoot(nameof(RotationalVelocityVectorInTable));
+            tree.AddNodeToRoot(nameof(RotationalVelocityTrendStatsInTable));
+            tree.AddNodeToRoot(nameof(RotationalVelocityPlungeStatsInTable));
+            tree.AddNodeToRoot(nameof(RandomizeInitialRotation));
+            return tree;
         }
 
         // build display tree for distribution of rocks thrown overall (once user has selected overall radio button)

@@ -1,12 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using Rocfall3.Analysis;
 using LORRAVIA;
-using RFCApplication;
-using RFCApplication.SubModel;
-using RFCCore;
-using RFCCore.Data;
-using RFU;
 using System.Linq;
 using System.Diagnostics.Tracing;
 using System.Security.Policy;

@@ -70,9 +70,9 @@ namespace Rocfall3
                 }
             }
 
-            // Scale factors are recomputed with force on success and failure alike, because the
+            // Scale factors are recomputed on success and failure alike, because the
             // node set may have changed.
-            _graph.computeScaleFactors(forceRecompute: true);
+            _graph.computeScaleFactors(raise: true);
 
             return success;
         }
@@ -92,7 +92,7 @@ namespace Rocfall3
                 Log = "Failed to remove " + _seederName;
             }
 
-            _graph.computeScaleFactors(forceRecompute: true);
+            _graph.computeScaleFactors(raise: true);
 
             return success;
         }

@@ -160,6 +160,18 @@ namespace Rocfall3
         }
 
         /// <summary>
+        /// The profile is drawn in the XY plane with Y up. This returns a copy turned a quarter turn
+        /// about the X axis, so the profile stands in the XZ plane facing +Y, as OrientEntity
+        /// expects; the profile's own curve is not changed.
+        /// </summary>
+        public static Entity ConvertCurveEntity(Entity e)
+        {
+            Entity re_val = (e.Clone() as Entity);
+            re_val.Rotate(Math.PI / 2, Vector3D.AxisX, Point3D.Origin);
+            return re_val;
+        }
+
+        /// <summary>
         /// Orients an entity and converts it from y_up to z_up
         /// https://help.eyeshot.com/flow-entity-rotations
         /// https://wiki.eyeshot.com/index.php/Rotation_and_Translation
@@ -224,7 +236,7 @@ namespace Rocfall3
 
                 // The outer path is passed even when it is null. A null result from addPrimitive
                 // fails the action.
-                PrimitiveGeomNode tunnelProfile = _graph.addPrimitive(oriented_profile_outer_curve, null, _profile.Parameters.Name + " Tunnel Profile", CAD3DGraph.EXCAVATION_ROLE, _appliedProperty, addToGraph: true);
+                PrimitiveGeomNode tunnelProfile = _graph.addPrimitive(oriented_profile_outer_curve, null, _profile.Parameters.Name + " Tunnel Profile", CAD3DGraph.EXCAVATION_ROLE, _appliedProperty, requiresSubEntities: true, initializeLater: false);
 
 
                 if (tunnelProfile == null)
@@ -243,7 +255,7 @@ namespace Rocfall3
                 // If the heading is null then it is okay
                 if (oriented_profile_top_heading != null && success)
                 {
-                    tunnelProfile = _graph.addPrimitive(oriented_profile_top_heading, null, _profile.Parameters.Name + " Tunnel Top Heading", CAD3DGraph.EXCAVATION_ROLE, _appliedProperty, addToGraph: true);
+                    tunnelProfile = _graph.addPrimitive(oriented_profile_top_heading, null, _profile.Parameters.Name + " Tunnel Top Heading", CAD3DGraph.EXCAVATION_ROLE, _appliedProperty, requiresSubEntities: true, initializeLater: false);
 
                     if (tunnelProfile == null)
                     {

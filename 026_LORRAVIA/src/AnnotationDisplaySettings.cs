@@ -236,7 +236,7 @@ namespace LORRAVIA
         /// The range and unit given to the editor apply only to editing through the property list.
         /// The setter itself accepts any double, including negative values.
         /// </summary>
-        [DisplayProperty("Thickness", "[0,inf)", Unit.UnitType.LONGDISTANCE, "lineThickness")]
+        [DisplayProperty("Thickness", "[0,inf)", Unit.UnitType.LENGTH, "lineThickness")]
         [SpinnerProperty]
         public double lineThickness
         {
@@ -724,7 +724,7 @@ namespace LORRAVIA
             }
         }
 
-        [DisplayProperty("Label Border Thickness", "[0,inf)", Unit.UnitType.LONGDISTANCE, "LabelBorderThickness")]
+        [DisplayProperty("Label Border Thickness", "[0,inf)", Unit.UnitType.LENGTH, "LabelBorderThickness")]
         [SpinnerProperty]
         public double LabelBorderThickness
         {

@@ -6,6 +6,24 @@ namespace LORRAVIA {
 /// XML items.
 /// </summary>
 public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCProperty {
+	/// <summary>
+	/// Where a material takes its water from.
+	/// </summary>
+	public enum GroundwaterMethod {
+		[DescriptionWithFileLabel("None", "None")]
+		NONE,
+		[DescriptionWithFileLabel("Water Surface", "WaterSurface")]
+		WATER_SURFACE,
+		[DescriptionWithFileLabel("Ru Coefficient", "RuCoefficient")]
+		RU_COEFFICIENT,
+		[DescriptionWithFileLabel("Grids", "Grids")]
+		GRIDS,
+		[DescriptionWithFileLabel("Piezometric Line", "PiezometricLine")]
+		PIEZOMETRIC_LINE,
+		[DescriptionWithFileLabel("Water Table Material Properties", "WTMaterialProperties")]
+		WT_MATERIAL_PROPERTIES
+	}
+
 	private GWMethod method_;
 	private bool PWPMethodByStage_;
 	private double PoreFluidWeight_;
@@ -99,9 +117,9 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	/// Only the three values that carry units are converted, each rounded to 3 places.
 	/// </summary>
 	public void ConvertToUnit( Units oldUnit, Units newUnit ) {
-		PoreFluidWeight		= Units.SpecialConversions( PoreFluidWeight,     oldUnit, newUnit, Unit.UnitType.UnitWeight, 3 );
-		fluid_bulk_modulus				= Units.SpecialConversions( fluid_bulk_modulus,          oldUnit, newUnit, Unit.UnitType.Pressure, 3   );
-		NegativePorePressureCutoff	    = Units.SpecialConversions( NegativePorePressureCutoff,     oldUnit, newUnit, Unit.UnitType.Pressure, 3   );
+		PoreFluidWeight		= Units.SpecialConversions( PoreFluidWeight,     oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3 );
+		fluid_bulk_modulus				= Units.SpecialConversions( fluid_bulk_modulus,          oldUnit, newUnit, Unit.UnitType.PRESSURE, 3   );
+		NegativePorePressureCutoff	    = Units.SpecialConversions( NegativePorePressureCutoff,     oldUnit, newUnit, Unit.UnitType.PRESSURE, 3   );
 	}
 	
 	public virtual void copyFrom( GroundwaterSettings other ) {
@@ -185,7 +203,7 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	[DisplayProperty( "Tolerance",	                "Tolerance" )]			public double Tolerance { get; set; }
 	[DisplayProperty( "Time Steps",	                "TimeSteps" )]			public int TimeSteps { get; set; }
 	
-	[DisplayProperty(                 "Pore Fluid Unit Weight", "[0,inf)", LORRAVIA.Unit.UnitType.UnitWeight, "PoreFluidWeight" )]	
+	[DisplayProperty(                 "Pore Fluid Unit Weight", "[0,inf)", LORRAVIA.Unit.UnitType.UNIT_WEIGHT, "PoreFluidWeight" )]	
 	public double PoreFluidWeight {
 		get=> PoreFluidWeight_;
 		set {
@@ -207,7 +225,7 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 		}
 	}
 
-	[DisplayProperty( "Negative Pore Pressure Cutoff", "(-inf,inf)", LORRAVIA.Unit.UnitType.Pressure, "NegativePorePressureCutoff" )]
+	[DisplayProperty( "Negative Pore Pressure Cutoff", "(-inf,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "NegativePorePressureCutoff" )]
 	public double NegativePorePressureCutoff {
 		get => _negativePorePressureCutoff;
 		set {
@@ -221,7 +239,7 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	bool is_auto_time_;
 	[DisplayProperty( "Use Auto Time Step",   "is_auto_time" )]  public bool is_auto_time { get => is_auto_time_; set {  if( value != is_auto_time_ ) {  is_auto_time_ = value; RaisePropertyChanged("is_auto_time" ); }    } }
 	[DisplayProperty( "Maximum Number of Iterations", "(0, inf)" )]	public int max_num_iterations { get; set; }
-	[DisplayProperty( "Fluid Bulk Modulus",   "(-inf,inf)", Unit.UnitType.UnitWeight, "fluid_bulk_modulus"  )]	
+	[DisplayProperty( "Fluid Bulk Modulus",   "(-inf,inf)", Unit.UnitType.UNIT_WEIGHT, "fluid_bulk_modulus"  )]	
 	public double fluid_bulk_modulus { get; set; }
 
 	[DisplayProperty("Add Fluid Body Force", "is_add_fluid_body_force")]	 public bool is_add_fluid_body_force { get; set; }

@@ -130,7 +130,7 @@ namespace LORRAVIA
         {
             return new List<CADNode>() { this };
         }
-        [DisplayProperty("Length", "[0,inf)", Unit.UnitType.Length, "Length")]
+        [DisplayProperty("Length", "[0,inf)", Unit.UnitType.LENGTH, "Length")]
         public double Length
         {
             get
@@ -140,7 +140,7 @@ namespace LORRAVIA
                 return 0;
             }
         }
-        [DisplayProperty("Area", "[0,inf)", Unit.UnitType.Length, "Area")]
+        [DisplayProperty("Area", "[0,inf)", Unit.UnitType.LENGTH, "Area")]
         public double Area
         {
             get

@@ -176,12 +176,12 @@ namespace Slide3
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             base.ConvertToUnit(oldUnit, newUnit);
-            Cohesion1 = Units.SpecialConversions(_cohesion1, oldUnit, newUnit, Unit.UnitType.STRESS, exp: 3);
-            Cohesion2 = Units.SpecialConversions(_cohesion2, oldUnit, newUnit, Unit.UnitType.STRESS, exp: 3);
+            Cohesion1 = Units.SpecialConversions(_cohesion1, oldUnit, newUnit, Unit.UnitType.PRESSURE, exp: 3);
+            Cohesion2 = Units.SpecialConversions(_cohesion2, oldUnit, newUnit, Unit.UnitType.PRESSURE, exp: 3);
         }
 
         [DisplayName("Cohesion 1"), SearchableProperty(true, true), StatisticalProperty]
-        [DisplayProperty("Cohesion 1", "[0,inf)", Unit.UnitType.STRESS, "Cohesion1")]
+        [DisplayProperty("Cohesion 1", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion1")]
         public double Cohesion1
         {
             get
@@ -219,7 +219,7 @@ namespace Slide3
         }
 
         [DisplayName("Cohesion 2"), SearchableProperty(true, true), StatisticalProperty]
-        [DisplayProperty("Cohesion 2", "[0,inf)", Unit.UnitType.STRESS, "Cohesion2")]
+        [DisplayProperty("Cohesion 2", "[0,inf)", Unit.UnitType.PRESSURE, "Cohesion2")]
         public double Cohesion2
         {
             get

@@ -82,8 +82,8 @@ namespace Slide3
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             // Phi is an angle, so it stays as it is; only the two pressure columns are converted.
-            Normal   = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.UT_Pressure);
-            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.UT_Pressure);
+            Normal   = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
         #endregion

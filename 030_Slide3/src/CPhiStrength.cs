@@ -77,10 +77,10 @@ namespace Slide3
             // project's library.
             if (sproj != null)
             {
-                int iStrengthNode = tree.AddNodeToRoot("Strength", LORRAVIA.eRFCPropertyTreeFilters.PROPERTY_TREE_FILTER_CHILD_DIALOG);
+                int iStrengthNode = tree.AddNodeToRoot("Strength", LORRAVIA.eRFCPropertyTreeFilters.DIALOG);
 
-                tree.AddNodeAsChild(iStrengthNode, "ProjCPhiFunctions", new LORRAVIA.RFCPropertyNotFilter(LORRAVIA.eRFCPropertyTreeFilters.PROPERTY_TREE_FILTER_CHILD_DIALOG));
-                tree.AddNodeAsChild(iStrengthNode, "isTensile", new LORRAVIA.RFCPropertyNotFilter(LORRAVIA.eRFCPropertyTreeFilters.PROPERTY_TREE_FILTER_CHILD_DIALOG));
+                tree.AddNodeAsChild(iStrengthNode, "ProjCPhiFunctions", new LORRAVIA.RFCPropertyNotFilter(LORRAVIA.eRFCPropertyTreeFilters.DIALOG));
+                tree.AddNodeAsChild(iStrengthNode, "isTensile", new LORRAVIA.RFCPropertyNotFilter(LORRAVIA.eRFCPropertyTreeFilters.DIALOG));
 
                 // Tensile strength is listed only when the tensile option is on.
                 if (isTensile)

@@ -80,7 +80,7 @@ namespace Slide3
 						if (PropData != null && StatsData != null)
 						{
 							String name = StatsData.prop_name;
-							String unit = LORRAVIA.Units.GetUnitString(StatsData.unitType, Proj.Units, LORRAVIA.Units.LabelLength.ABBREVIATED);
+							String unit = LORRAVIA.Units.GetUnitString(StatsData.unitType, Proj.Units, LORRAVIA.Units.LabelLength.SHORT);
 							// A DisplayProperty attribute on the backing property overrides the
 							// raw prop_name. If there is no backing class or no attribute, the raw
 							// name is used.

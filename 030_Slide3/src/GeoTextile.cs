@@ -421,7 +421,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Long Term Strength"), StatisticalProperty(), DisplayProperty("Max Long-Term Strength", "[0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(LongTermStrength)), SearchableProperty()]
+        [DisplayName("Long Term Strength"), StatisticalProperty(), DisplayProperty("Max Long-Term Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(LongTermStrength)), SearchableProperty()]
         public double LongTermStrength
         {
             get
@@ -439,7 +439,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Allowable Strength"), StatisticalProperty(), DisplayProperty("Max Allowable Tensile Strength", "[0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(AllowableStrength)), SearchableProperty()]
+        [DisplayName("Allowable Strength"), StatisticalProperty(), DisplayProperty("Max Allowable Tensile Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(AllowableStrength)), SearchableProperty()]
         public double AllowableStrength
         {
             get
@@ -462,7 +462,7 @@ namespace Slide3
         /// <summary>
         /// Stored as a percentage. The editor limits it to between 1 and 100.
         /// </summary>
-        [DisplayName("Strip Coverage"), StatisticalProperty, DisplayProperty("Strip Coverage", "[1, 100]", Unit.UnitType.PERCENTAGE, nameof(StripCoverage)), SearchableProperty()]
+        [DisplayName("Strip Coverage"), StatisticalProperty, DisplayProperty("Strip Coverage", "[1, 100]", Unit.UnitType.PERCENT, nameof(StripCoverage)), SearchableProperty()]
         public double StripCoverage
         {
             get
@@ -480,7 +480,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Maximum Tensile Strength"), StatisticalProperty, DisplayProperty("Maximum Tensile Strength", "[0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(TensileStrengthMax)), SearchableProperty]
+        [DisplayName("Maximum Tensile Strength"), StatisticalProperty, DisplayProperty("Maximum Tensile Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(TensileStrengthMax)), SearchableProperty]
         public double TensileStrengthMax
         {
             get
@@ -498,7 +498,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Minimum Tensile Strength"), StatisticalProperty, DisplayProperty("Minimum Tensile Strength", "[0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(TensileStrengthMin)), SearchableProperty]
+        [DisplayName("Minimum Tensile Strength"), StatisticalProperty, DisplayProperty("Minimum Tensile Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(TensileStrengthMin)), SearchableProperty]
         public double TensileStrengthMin
         {
             get
@@ -516,7 +516,7 @@ namespace Slide3
             }
         }
 
-        [DisplayProperty("Min Long-Term Strength", "[0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(LongTermStrengthMin)), StatisticalProperty()]
+        [DisplayProperty("Min Long-Term Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(LongTermStrengthMin)), StatisticalProperty()]
         public double LongTermStrengthMin
         {
             get
@@ -537,7 +537,7 @@ namespace Slide3
             }
         }
 
-        [DisplayProperty("Min Allowable Strength", "[0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(AllowableStrengthMin)), StatisticalProperty()]
+        [DisplayProperty("Min Allowable Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(AllowableStrengthMin)), StatisticalProperty()]
         public double AllowableStrengthMin
         {
             get
@@ -652,7 +652,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Connection Strength"), DisplayProperty("Connection Strength", "[0.0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(ConstantConnectionStrength)), SearchableProperty()]
+        [DisplayName("Connection Strength"), DisplayProperty("Connection Strength", "[0.0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(ConstantConnectionStrength)), SearchableProperty()]
         public double ConstantConnectionStrength
         {
             get
@@ -709,7 +709,7 @@ namespace Slide3
         /// <summary>
         /// The setter stores the given list without copying it and raises no property change.
         /// </summary>
-        [DisplayProperty("Depth-dependent Connection Strength", "[0.0,inf)", Unit.UnitType.FORCE_PER_WIDTH, nameof(depth_dependent_strengths)), SubDialogProperty()]
+        [DisplayProperty("Depth-dependent Connection Strength", "[0.0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, nameof(depth_dependent_strengths)), SubDialogProperty()]
         public List<DepthDependentPoint> depth_dependent_strengths
         {
             get
@@ -725,7 +725,7 @@ namespace Slide3
         /// <summary>
         /// The editor limits this value to between 0 and 1.
         /// </summary>
-        [DisplayName("Coefficient of Interaction"), DisplayProperty("Coefficient of Interaction", "[0.0,1.0]", Unit.UnitType.NONE, nameof(CoefficientOfInteraction)), SearchableProperty(), StatisticalProperty()]
+        [DisplayName("Coefficient of Interaction"), DisplayProperty("Coefficient of Interaction", "[0.0,1.0]", Unit.UnitType.UNITLESS, nameof(CoefficientOfInteraction)), SearchableProperty(), StatisticalProperty()]
         public double CoefficientOfInteraction
         {
             get
@@ -743,7 +743,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Friction Factor"), DisplayProperty("Friction Factor", "[0.0,inf)", Unit.UnitType.NONE, nameof(FrictionFactor)), SearchableProperty(), StatisticalProperty()]
+        [DisplayName("Friction Factor"), DisplayProperty("Friction Factor", "[0.0,inf)", Unit.UnitType.UNITLESS, nameof(FrictionFactor)), SearchableProperty(), StatisticalProperty()]
         public double FrictionFactor
         {
             get
@@ -779,7 +779,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Friction Factor at Top"), DisplayProperty("Friction Factor at Top", "[0.0,inf)", Unit.UnitType.NONE, nameof(FrictionFactorAtTop)), SearchableProperty(), StatisticalProperty()]
+        [DisplayName("Friction Factor at Top"), DisplayProperty("Friction Factor at Top", "[0.0,inf)", Unit.UnitType.UNITLESS, nameof(FrictionFactorAtTop)), SearchableProperty(), StatisticalProperty()]
         public double FrictionFactorAtTop
         {
             get
@@ -815,7 +815,7 @@ namespace Slide3
             }
         }
 
-        [DisplayName("Friction Factor at Reference Depth"), DisplayProperty("Friction Factor at Reference Depth", "[0.0,inf)", Unit.UnitType.NONE, nameof(FrictionFactorAtReferenceDepth)), SearchableProperty(), StatisticalProperty()]
+        [DisplayName("Friction Factor at Reference Depth"), DisplayProperty("Friction Factor at Reference Depth", "[0.0,inf)", Unit.UnitType.UNITLESS, nameof(FrictionFactorAtReferenceDepth)), SearchableProperty(), StatisticalProperty()]
         public double FrictionFactorAtReferenceDepth
         {
             get
@@ -1155,10 +1155,10 @@ namespace Slide3
             // Each value is converted from the old unit system to the new one with 3 as the last
             // argument. The setters raise a change only when the converted value differs.
             this.Adhesion = Units.SpecialConversions(this._adhesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            this.TensileStrengthMax = Units.SpecialConversions(this._tensileStrengthMax, oldUnit, newUnit, Unit.UnitType.FORCE_PER_WIDTH, 3);
-            this.TensileStrengthMin = Units.SpecialConversions(this._tensileStrengthMin, oldUnit, newUnit, Unit.UnitType.FORCE_PER_WIDTH, 3);
+            this.TensileStrengthMax = Units.SpecialConversions(this._tensileStrengthMax, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
+            this.TensileStrengthMin = Units.SpecialConversions(this._tensileStrengthMin, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
             this.Adhesion = Units.SpecialConversions(this._adhesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            this.ConstantConnectionStrength = Units.SpecialConversions(this._constantConnectionStrength, oldUnit, newUnit, Unit.UnitType.FORCE_PER_WIDTH, 3);
+            this.ConstantConnectionStrength = Units.SpecialConversions(this._constantConnectionStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
             this.ReferenceElevation = Units.SpecialConversions(this._referenceElevation, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
             this.MaterialUnitWeight = Units.SpecialConversions(this._matUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
             this.FrictionFactorReferenceElevation = Units.SpecialConversions(this._frictionFactorReferenceElevation, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);

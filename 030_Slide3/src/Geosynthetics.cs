@@ -13,16 +13,16 @@ namespace Slide3
 
 		public string ID { get; private set; }
 
-		[DisplayProperty("Vertical Spacing", "(0,inf)", LORRAVIA.Unit.UnitType.LENGTH1, "VerticalSpacing")]
+		[DisplayProperty("Vertical Spacing", "(0,inf)", LORRAVIA.Unit.UnitType.LENGTH, "VerticalSpacing")]
 		public double VerticalSpacing { get; set; } = 10;
 
-		[DisplayProperty("Length", "(0,inf)", LORRAVIA.Unit.UnitType.LENGTH1, "Length")]
+		[DisplayProperty("Length", "(0,inf)", LORRAVIA.Unit.UnitType.LENGTH, "Length")]
 		public double Length { get; set; } = 5;
 
-		[DisplayProperty("Width", "[0,inf)", LORRAVIA.Unit.UnitType.LENGTH1, "Width")]
+		[DisplayProperty("Width", "[0,inf)", LORRAVIA.Unit.UnitType.LENGTH, "Width")]
 		public double Width { get; set; } = 1;
 
-		[DisplayProperty("Num Layers", "[1,50)", LORRAVIA.Unit.UnitType.NONE_PLAIN, "NumLayers")]
+		[DisplayProperty("Num Layers", "[1,50)", LORRAVIA.Unit.UnitType.UNITLESS, "NumLayers")]
 		public int NumLayers { get; set; } = 1;
 
 		public List<GeosyntheticLayer> imported_layers { get; set; } = new List<GeosyntheticLayer>();
@@ -56,10 +56,10 @@ namespace Slide3
 			}
 		}
 
-		[DisplayProperty("X-Offset", "[0,inf)", LORRAVIA.Unit.UnitType.LENGTH1, "XOffset")]
+		[DisplayProperty("X-Offset", "[0,inf)", LORRAVIA.Unit.UnitType.LENGTH, "XOffset")]
 		public double XOffset { get; set; }
 
-		[DisplayProperty("Y-Offset", "[0,inf)", LORRAVIA.Unit.UnitType.LENGTH1, "YOffset")]
+		[DisplayProperty("Y-Offset", "[0,inf)", LORRAVIA.Unit.UnitType.LENGTH, "YOffset")]
 		public double YOffset { get; set; }
 
 		public string ImportedFilePath { get; set; } = "";
@@ -115,7 +115,7 @@ namespace Slide3
 		}
 
 		[SubDialogProperty]
-		[DisplayProperty("Number of Geosynthetics", "[0,inf)", LORRAVIA.Unit.UnitType.NONE_PLAIN, "NumImportedNodes")]
+		[DisplayProperty("Number of Geosynthetics", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "NumImportedNodes")]
 		[ReadOnly(true)]
 		public double NumImportedNodes
 		{
@@ -126,7 +126,7 @@ namespace Slide3
 			{ }
 		}
 
-		[DisplayProperty("Number of Geosynthetics", "[0,inf)", LORRAVIA.Unit.UnitType.NONE_PLAIN, "dummyRow")]
+		[DisplayProperty("Number of Geosynthetics", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "dummyRow")]
 		public double dummyRow
 		{
 			get => 0;

@@ -150,7 +150,7 @@ namespace Slide3
         }
 
         [DisplayName("Bond Strength")]
-        [DisplayProperty("Bond Strength", "[0,inf)", Unit.UnitType.FORCE_LENGTH, "BondStrength")]
+        [DisplayProperty("Bond Strength", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "BondStrength")]
         [SearchableProperty(true, true)]
         public double BondStrength
         {
@@ -348,7 +348,7 @@ namespace Slide3
 
             this.TensileCapacity = Units.SpecialConversions(this._tensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             this.PlateCapacity   = Units.SpecialConversions(this._plateCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
-            this.BondStrength    = Units.SpecialConversions(this._bondStrength, oldUnit, newUnit, Unit.UnitType.FORCE_LENGTH);
+            this.BondStrength    = Units.SpecialConversions(this._bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
             this.BondLength      = Units.SpecialConversions(this._bondLength, oldUnit, newUnit, Unit.UnitType.LENGTH);
         }
 

@@ -206,35 +206,35 @@ namespace Slide3
 		{
 			RFCPropertyTree tree = buildBasicTree(proj);
 
-			int bondNode = tree.AddNodeToRoot("Bond Length", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+			int bondNode = tree.AddNodeToRoot("Bond Length", eRFCPropertyTreeFilters.All);
 			if (this.UsePercentOfLength)
 			{
-				tree.AddNodeAsChild(bondNode, "PercentOfLength", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+				tree.AddNodeAsChild(bondNode, "PercentOfLength", eRFCPropertyTreeFilters.All);
 			}
 			else
 			{
-				tree.AddNodeAsChild(bondNode, "BondLength", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+				tree.AddNodeAsChild(bondNode, "BondLength", eRFCPropertyTreeFilters.All);
 			}
 
-			int capNode = tree.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(capNode, "TensileCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(capNode, "PlateCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+			int capNode = tree.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(capNode, "TensileCapacity", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(capNode, "PlateCapacity", eRFCPropertyTreeFilters.All);
 			if (this.UseShearCapacity)
 			{
-				tree.AddNodeAsChild(capNode, "ShearCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+				tree.AddNodeAsChild(capNode, "ShearCapacity", eRFCPropertyTreeFilters.All);
 			}
 			if (this.UseCompressionCapacity)
 			{
-				tree.AddNodeAsChild(capNode, "CompressionCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+				tree.AddNodeAsChild(capNode, "CompressionCapacity", eRFCPropertyTreeFilters.All);
 			}
 
-			int pulloutNode = tree.AddNodeToRoot("Pullout Strength", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(pulloutNode, "Adhesion", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(pulloutNode, "FrictionAngle", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(pulloutNode, "MaterialDependent", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			int otherNode = tree.AddNodeToRoot("Other Properties", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(otherNode, "ShearStrengthModel", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(otherNode, "GroutDiameter", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+			int pulloutNode = tree.AddNodeToRoot("Pullout Strength", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(pulloutNode, "Adhesion", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(pulloutNode, "FrictionAngle", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(pulloutNode, "MaterialDependent", eRFCPropertyTreeFilters.All);
+			int otherNode = tree.AddNodeToRoot("Other Properties", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(otherNode, "ShearStrengthModel", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(otherNode, "GroutDiameter", eRFCPropertyTreeFilters.All);
 			return tree;
 		}
 

@@ -160,7 +160,7 @@ namespace Slide3
         /// </summary>
         [DisplayName("Tensile Capacity")]
         [StatisticalProperty]
-        [DisplayProperty("Tensile Capacity", "[0,inf)", UnitType.Force, "TensileCapacity")]
+        [DisplayProperty("Tensile Capacity", "[0,inf)", UnitType.FORCE, "TensileCapacity")]
         [SearchableProperty(true, true)]
         public double TensileCapacity
         {
@@ -182,7 +182,7 @@ namespace Slide3
         /// </summary>
         [DisplayName("Head Assembly Capacity")]
         [StatisticalProperty]
-        [DisplayProperty("Head Assembly Capacity", "[0,inf)", UnitType.Force, "HeadAssemblyCapacity")]
+        [DisplayProperty("Head Assembly Capacity", "[0,inf)", UnitType.FORCE, "HeadAssemblyCapacity")]
         [SearchableProperty(true, true)]
         public double HeadAssemblyCapacity
         {
@@ -225,7 +225,7 @@ namespace Slide3
         [DisplayName("Compression Capacity")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Compression Capacity", "[0,inf)", UnitType.Force, "CompressionCapacity")]
+        [DisplayProperty("Compression Capacity", "[0,inf)", UnitType.FORCE, "CompressionCapacity")]
         public double CompressionCapacity
         {
             get { return _compressionCapacity; }
@@ -268,7 +268,7 @@ namespace Slide3
         [DisplayName("Shear Capacity")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Shear Capacity", "[0,inf)", UnitType.Force, "ShearCapacity")]
+        [DisplayProperty("Shear Capacity", "[0,inf)", UnitType.FORCE, "ShearCapacity")]
         public double ShearCapacity
         {
             get { return _shearCapacity; }
@@ -290,7 +290,7 @@ namespace Slide3
         [DisplayName("Shaft Diameter")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Shaft Diameter", "[0,inf)", UnitType.Length, "ShaftDiameter")]
+        [DisplayProperty("Shaft Diameter", "[0,inf)", UnitType.LENGTH, "ShaftDiameter")]
         public double ShaftDiameter
         {
             get { return _shaftDiameter; }
@@ -312,7 +312,7 @@ namespace Slide3
         [DisplayName("Shaft Width")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Shaft Width", "[0,inf)", UnitType.Length, "ShaftWidth")]
+        [DisplayProperty("Shaft Width", "[0,inf)", UnitType.LENGTH, "ShaftWidth")]
         public double ShaftWidth
         {
             get { return _shaftWidth; }
@@ -334,7 +334,7 @@ namespace Slide3
         [DisplayName("Helix Spacing")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Helix Spacing", "[0,inf)", UnitType.Length, "HelixSpacing")]
+        [DisplayProperty("Helix Spacing", "[0,inf)", UnitType.LENGTH, "HelixSpacing")]
         public double HelixSpacing
         {
             get { return _helixSpacing; }
@@ -356,7 +356,7 @@ namespace Slide3
         [DisplayName("Average Helix Diameter")]
         [StatisticalProperty]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Average Helix Diameter", "[0,inf)", UnitType.Length, "HelixDiameter")]
+        [DisplayProperty("Average Helix Diameter", "[0,inf)", UnitType.LENGTH, "HelixDiameter")]
         public double HelixDiameter
         {
             get { return _helixDiameter; }
@@ -399,7 +399,7 @@ namespace Slide3
         /// Number of Helices
         /// </summary>
         [DisplayName("Number of Helices")]
-        [DisplayProperty("Number of Helices", "[0,inf)", UnitType.Dimensionless, "NumberOfHelices")]
+        [DisplayProperty("Number of Helices", "[0,inf)", UnitType.UNITLESS, "NumberOfHelices")]
         public int NumberOfHelices
         {
             get { return _numberOfHelices; }
@@ -584,18 +584,18 @@ namespace Slide3
             // NumberOfHelices is a count and stays as it is.
             base.ConvertToUnit(oldUnit, newUnit);
 
-            TensileCapacity = Units.SpecialConversions(_tensile_capacity, oldUnit, newUnit, UnitType.Force);
-            HeadAssemblyCapacity = Units.SpecialConversions(_head_assembly_capacity, oldUnit, newUnit, UnitType.Force);
+            TensileCapacity = Units.SpecialConversions(_tensile_capacity, oldUnit, newUnit, UnitType.FORCE);
+            HeadAssemblyCapacity = Units.SpecialConversions(_head_assembly_capacity, oldUnit, newUnit, UnitType.FORCE);
 
-            ShearCapacity = Units.SpecialConversions(_shearCapacity, oldUnit, newUnit, UnitType.Force);
-            CompressionCapacity = Units.SpecialConversions(_compressionCapacity, oldUnit, newUnit, UnitType.Force);
+            ShearCapacity = Units.SpecialConversions(_shearCapacity, oldUnit, newUnit, UnitType.FORCE);
+            CompressionCapacity = Units.SpecialConversions(_compressionCapacity, oldUnit, newUnit, UnitType.FORCE);
 
-            ShaftWidth = Units.SpecialConversions(_shaftWidth, oldUnit, newUnit, UnitType.Length);
-            ShaftDiameter = Units.SpecialConversions(_shaftDiameter, oldUnit, newUnit, UnitType.Length);
-            HelixSpacing = Units.SpecialConversions(_helixSpacing, oldUnit, newUnit, UnitType.Length);
-            HelixDiameter = Units.SpecialConversions(_helixDiameter, oldUnit, newUnit, UnitType.Length);
+            ShaftWidth = Units.SpecialConversions(_shaftWidth, oldUnit, newUnit, UnitType.LENGTH);
+            ShaftDiameter = Units.SpecialConversions(_shaftDiameter, oldUnit, newUnit, UnitType.LENGTH);
+            HelixSpacing = Units.SpecialConversions(_helixSpacing, oldUnit, newUnit, UnitType.LENGTH);
+            HelixDiameter = Units.SpecialConversions(_helixDiameter, oldUnit, newUnit, UnitType.LENGTH);
 
-            Adhesion = Units.SpecialConversions(Adhesion, oldUnit, newUnit, UnitType.Pressure);
+            Adhesion = Units.SpecialConversions(Adhesion, oldUnit, newUnit, UnitType.PRESSURE);
         }
 
 

@@ -138,7 +138,7 @@ namespace Slide3
                 }
             }
         }
-        [DisplayProperty(displayName: "Outer Tube Yield Stress", range: "[0,inf)", unitType: UnitType.STRESS, variableName: "OuterTubeYieldStress")]
+        [DisplayProperty(displayName: "Outer Tube Yield Stress", range: "[0,inf)", unitType: UnitType.PRESSURE, variableName: "OuterTubeYieldStress")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
         public double OuterTubeYieldStress
@@ -155,7 +155,7 @@ namespace Slide3
             }
         }
 
-        [DisplayProperty(displayName: "Inner Bar Yield Stress", range: "[0,inf)", unitType: UnitType.STRESS, variableName: "InnerBarYieldStress")]
+        [DisplayProperty(displayName: "Inner Bar Yield Stress", range: "[0,inf)", unitType: UnitType.PRESSURE, variableName: "InnerBarYieldStress")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
         public double InnerBarYieldStress 
@@ -265,8 +265,8 @@ namespace Slide3
             OuterTubeOutsideDiameter = Units.SpecialConversions(_outerTubeOutsideDiameter, oldUnit, newUnit, UnitType.LENGTH);
             OuterTubeInsideDiameter = Units.SpecialConversions(_outerTubeInsideDiameter, oldUnit, newUnit, UnitType.LENGTH);
             InnerBarDiameter = Units.SpecialConversions(_innerBarDiameter, oldUnit, newUnit, UnitType.LENGTH);
-            OuterTubeYieldStress = Units.SpecialConversions(_outerTubeYieldStress, oldUnit, newUnit, UnitType.STRESS);
-            InnerBarYieldStress = Units.SpecialConversions(_innerBarYieldStress, oldUnit, newUnit, UnitType.STRESS);
+            OuterTubeYieldStress = Units.SpecialConversions(_outerTubeYieldStress, oldUnit, newUnit, UnitType.PRESSURE);
+            InnerBarYieldStress = Units.SpecialConversions(_innerBarYieldStress, oldUnit, newUnit, UnitType.PRESSURE);
         }
 
         #endregion Unit Conversions

@@ -173,9 +173,9 @@ namespace Slide3
 		public override RFCPropertyTree buildTree(IStagedProject proj)
 		{
 			RFCPropertyTree tree = base.buildTree(proj);
-			int capNode = tree.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(capNode, "PileShearStrength", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(capNode, "ForceDirection", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+			int capNode = tree.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(capNode, "PileShearStrength", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(capNode, "ForceDirection", eRFCPropertyTreeFilters.All);
 			return tree;
 		}
 	}

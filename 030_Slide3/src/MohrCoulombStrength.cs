@@ -155,8 +155,8 @@ namespace Slide3
                 // The Strength node uses the SENSITIVITY filter, and Cohesion and Phi appear under
                 // every filter.
                 int strengthNode = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.SENSITIVITY);
-                tree.AddNodeAsChild(strengthNode, nameof(Cohesion), eRFCPropertyTreeFilters.ALL);
-                tree.AddNodeAsChild(strengthNode, nameof(Phi), eRFCPropertyTreeFilters.ALL);
+                tree.AddNodeAsChild(strengthNode, nameof(Cohesion), eRFCPropertyTreeFilters.All);
+                tree.AddNodeAsChild(strengthNode, nameof(Phi), eRFCPropertyTreeFilters.All);
 
                 // isTensile is kept out of sensitivity views, because it is a switch and not a
                 // numeric parameter.
@@ -167,7 +167,7 @@ namespace Slide3
                 // built, so the tree must be rebuilt after isTensile changes.
                 if (isTensile)
                 {
-                    tree.AddNodeAsChild(strengthNode, nameof(TensileStrength), eRFCPropertyTreeFilters.ALL);
+                    tree.AddNodeAsChild(strengthNode, nameof(TensileStrength), eRFCPropertyTreeFilters.All);
                 }
             }
 

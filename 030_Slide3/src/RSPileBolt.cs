@@ -182,7 +182,7 @@ namespace Slide3
         /// The maximum soil displacement. This parameter is ignored when UseMaximumSoilDisplacement is false.
         /// </summary>
         [System.ComponentModel.DisplayName("Maximum Displacement")]
-        [DisplayProperty("Maximum Displacement", "(0,inf)", Unit.UnitType.TYPE_LINEAR_VERY_SMALL, "MaximumSoilDisplacement")]
+        [DisplayProperty("Maximum Displacement", "(0,inf)", Unit.UnitType.VERY_SMALL_LENGTH, "MaximumSoilDisplacement")]
         [SearchableProperty(true, true)]
         public double MaximumSoilDisplacement
         {
@@ -516,7 +516,7 @@ namespace Slide3
             // Conversion uses the very-small length unit type with 3 as the last argument, whereas
             // restoreDefaults uses 4.
             MaximumSoilDisplacement = Units.SpecialConversions(_maximumSoilDisplacement, oldUnit, newUnit,
-                                            LORRAVIA.Unit.UnitType.TYPE_LINEAR_VERY_SMALL, 3);
+                                            LORRAVIA.Unit.UnitType.VERY_SMALL_LENGTH, 3);
            
         }
 
@@ -533,19 +533,19 @@ namespace Slide3
             // The braces below only group the children of this node visually; they open no new
             // scope that matters.
             int bsid = ret.AddNodeToRoot("Batter and Ground Slope Modifiers",
-                                            LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                                            LORRAVIA.eRFCPropertyTreeFilters.NONE);
             {
-                ret.AddNodeAsChild(bsid, "ApplyBatter", LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                ret.AddNodeAsChild(bsid, "ApplyBatter", LORRAVIA.eRFCPropertyTreeFilters.NONE);
                 // The values location is shown only while batter is applied. Because the tree is
                 // rebuilt from the current state, flipping ApplyBatter changes which rows appear.
                 if (ApplyBatter)
                 {
-                    ret.AddNodeAsChild(bsid, "ValuesLocation", LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                    ret.AddNodeAsChild(bsid, "ValuesLocation", LORRAVIA.eRFCPropertyTreeFilters.NONE);
                 }
             }
             
             int softypeid = ret.AddNodeToRoot("Soil Displacement",
-                                            LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                                            LORRAVIA.eRFCPropertyTreeFilters.NONE);
             {
                 // This row is added with the read-only filter, so the grid displays the type
                 // without letting it be edited.
@@ -558,7 +558,7 @@ namespace Slide3
                 {
                     // The displacement value row appears only when a maximum displacement is in
                     // use.
-                    ret.AddNodeAsChild(softypeid, "MaximumSoilDisplacement", LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                    ret.AddNodeAsChild(softypeid, "MaximumSoilDisplacement", LORRAVIA.eRFCPropertyTreeFilters.NONE);
                 }
             }
 

@@ -63,9 +63,9 @@ namespace Slide3
         /// </summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            Depth = Units.SpecialConversions(Depth, oldUnit, newUnit, Unit.UnitType.SHORT_LENGTH, 3);
-            Elevation = Units.SpecialConversions(Elevation, oldUnit, newUnit, Unit.UnitType.SHORT_LENGTH, 3);
-            Pc = Units.SpecialConversions(Pc, oldUnit, newUnit, Unit.UnitType.MEDIUM_PRESSURE, 3);
+            Depth = Units.SpecialConversions(Depth, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_LENGTH, 3);
+            Elevation = Units.SpecialConversions(Elevation, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_LENGTH, 3);
+            Pc = Units.SpecialConversions(Pc, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
     }
 }

@@ -76,8 +76,8 @@ namespace Slide3
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             // Both columns are pressures, so both convert with the same unit type.
-            Normal = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.UT_Pressure);
-            Shear  = Units.SpecialConversions(Shear, oldUnit, newUnit, Unit.UnitType.UT_Pressure);
+            Normal = Units.SpecialConversions(Normal, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            Shear  = Units.SpecialConversions(Shear, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
         #endregion

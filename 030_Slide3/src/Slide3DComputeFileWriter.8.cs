@@ -78,13 +78,13 @@ namespace Slide3
                         }
                         // Only face loads build a TIN interpolator. Other levels keep the empty
                         // default one, which is only queried on the face path.
-                        if (gn.AppliedOn == EntityLevel.Face)
+                        if (gn.AppliedOn == EntityLevel.FACE)
                             _bcinterpolator = new BCInterpolator(vertexLoadDic);
                     }
 
                     switch (gn.AppliedOn)
                     {
-                        case EntityLevel.Face:
+                        case EntityLevel.FACE:
                             {
                                 List<List<Point3D>> facepts;
                                 List<List<IndexTriangle>> trilist;
@@ -193,7 +193,7 @@ namespace Slide3
                                 }
                                 break;
                             }
-                        case EntityLevel.Edge:
+                        case EntityLevel.EDGE:
                             {
                                 List<List<Point3D>> edgepts;
                                 List<Vector3D> normals;
@@ -290,7 +290,7 @@ namespace Slide3
 
                                 break;
                             }
-                        case EntityLevel.Vertex:
+                        case EntityLevel.VERTEX:
                             {
                                 List<Point3D> loadpts = new List<Point3D>();
                                 List<Vector3D> normals;
@@ -404,7 +404,7 @@ namespace Slide3
             foreach (EntityPiece ep in (gn.ParentOperation as PropertyApplicatorNode).SubEntityPieces)
             {
 
-                if (ep.EntityLevel == EntityLevel.Face)
+                if (ep.EntityLevel == EntityLevel.FACE)
                 {
                     // Pieces that do not convert to a mesh are skipped and get no normal, which
                     // keeps the lists aligned.
@@ -444,7 +444,7 @@ namespace Slide3
             {
                 EntityPiece ep = (gn.ParentOperation as PropertyApplicatorNode).SubEntityPieces[idx];
 
-                if (ep.EntityLevel == EntityLevel.Edge && ep.Entity != null && ep.Entity.Vertices != null)
+                if (ep.EntityLevel == EntityLevel.EDGE && ep.Entity != null && ep.Entity.Vertices != null)
                 {
                     List<Point3D> pt = new List<Point3D>();
                     foreach (Point3D p in ep.Entity.Vertices)
@@ -473,7 +473,7 @@ namespace Slide3
             {
                 EntityPiece ep = (gn.ParentOperation as PropertyApplicatorNode).SubEntityPieces[idx];
 
-                if (ep.EntityLevel == EntityLevel.Vertex && ep.Entity != null && ep.Entity.Vertices != null)
+                if (ep.EntityLevel == EntityLevel.VERTEX && ep.Entity != null && ep.Entity.Vertices != null)
                 {
                     pts.Add(ep.Entity.Vertices[0]);
                     normals.Add(ep.GetNormal(null, null));

@@ -303,7 +303,7 @@ namespace Slide3
             tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.Diagnostic);
             tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.Display, eRFCPropertyTreeFilters.Diagnostic));
             tree.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.Display);
-            tree.AddNodeToRoot("ActiveApplication", eRFCPropertyTreeFilters.Always);
+            tree.AddNodeToRoot("ActiveApplication", eRFCPropertyTreeFilters.All);
 
             var bolt = GetBoltByType(BoltType);
             // Throws if no bolt exists for the current type. Each optional group is added only
@@ -329,10 +329,10 @@ namespace Slide3
             // RS Pile bolts get a "Force Application" heading without orientation; every other
             // type gets the combined heading.
             if (bolt is RSPileBolt)
-                node = tree.AddNodeToRoot("Force Application", eRFCPropertyTreeFilters.Always);
+                node = tree.AddNodeToRoot("Force Application", eRFCPropertyTreeFilters.All);
             else
-                node = tree.AddNodeToRoot("Force Application and Orientation", eRFCPropertyTreeFilters.Always);
-            tree.AddNodeAsChild(node, "ActiveApplication", eRFCPropertyTreeFilters.Always);
+                node = tree.AddNodeToRoot("Force Application and Orientation", eRFCPropertyTreeFilters.All);
+            tree.AddNodeAsChild(node, "ActiveApplication", eRFCPropertyTreeFilters.All);
             tree.AddSubTreeToRoot(bolt.buildGeneralTree(proj, ActiveApplication));
 
 

@@ -225,7 +225,7 @@ namespace Slide3
 			{
 				if (units != null)
 				{
-					unit = chartingDataTypeUnits(dataType, units, true, LORRAVIA.Units.LabelLength.ABBREVIATED);
+					unit = chartingDataTypeUnits(dataType, units, true, LORRAVIA.Units.LabelLength.SHORT);
 
 					if (unit != "" && unit != null)
 						retVal += " " + unit;
@@ -235,7 +235,7 @@ namespace Slide3
 		}
 
 		public static String chartingDataTypeUnits(DataTypeDimension dataType, LORRAVIA.Units units, bool include_brackets = true,
-			LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.ABBREVIATED)
+			LORRAVIA.Units.LabelLength label_length = LORRAVIA.Units.LabelLength.SHORT)
 		{
 			String retVal = null;
 			if (dataType.DataType < ((ulong)SECONDARY_DATA_TYPE.SECONDARY_DATA_TYPE_BEGIN))
@@ -318,7 +318,7 @@ namespace Slide3
 			{
 				// Units are compared without brackets, so unit_to_filter_by must be the bare
 				// abbreviated string; the units parameter is not used.
-				if (dataType.getUnits(false, LORRAVIA.Units.LabelLength.ABBREVIATED) == unit_to_filter_by)
+				if (dataType.getUnits(false, LORRAVIA.Units.LabelLength.SHORT) == unit_to_filter_by)
 				{
 					matchingDataTypes.Add(dataType);
 				}
@@ -329,7 +329,7 @@ namespace Slide3
 		{
 			foreach (DataTypeDimension dataType in allDataTypes)
 			{
-				if (dataType.getUnits(false, LORRAVIA.Units.LabelLength.ABBREVIATED) == unit_to_filter_by)
+				if (dataType.getUnits(false, LORRAVIA.Units.LabelLength.SHORT) == unit_to_filter_by)
 				{
 					matchingDataTypes.Add(dataType);
 				}

@@ -142,7 +142,7 @@ namespace Slide3
         /// This is the grid's view of ConstantValue, shown as a force with the range [0, inf). It
         /// reads and writes the same field.
         /// </summary>
-        [DisplayProperty("Constant Value", "[0,inf)", Unit.UnitType.TYPE_FORCE, "ConstantValueDisplay")]
+        [DisplayProperty("Constant Value", "[0,inf)", Unit.UnitType.FORCE, "ConstantValueDisplay")]
         public double ConstantValueDisplay
         {
             get
@@ -207,20 +207,20 @@ namespace Slide3
         {
             var ret = new RFCPropertyTree(this);
             
-            ret.AddNodeToRoot(  "ConsiderCapacityType", eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+            ret.AddNodeToRoot(  "ConsiderCapacityType", eRFCPropertyTreeFilters.NONE);
 
             // The definition type and its value row appear only while the type is considered.
             // Which value row appears then depends on DefType.
             if (ConsiderCapacityType)
             {
-                ret.AddNodeToRoot(  "DefType", eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                ret.AddNodeToRoot(  "DefType", eRFCPropertyTreeFilters.NONE);
                 if (DefType == eDefinitionType.CONSTANT)
                 {
-                    ret.AddNodeToRoot("ConstantValueDisplay", eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                    ret.AddNodeToRoot("ConstantValueDisplay", eRFCPropertyTreeFilters.NONE);
                 }
                 else
                 {
-                    ret.AddNodeToRoot("FunctionValueDisplay", eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                    ret.AddNodeToRoot("FunctionValueDisplay", eRFCPropertyTreeFilters.NONE);
                 }
             }
 

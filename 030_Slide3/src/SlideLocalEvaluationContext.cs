@@ -180,7 +180,7 @@ namespace Slide3
       /// <param name="labelLength">      (Optional) Length of the label being requested. </param>
       /// <returns>   The units. </returns>
 
-      public string getUnits(bool includeBrackets = false, Units.LabelLength labelLength = Units.LabelLength.symbol)
+      public string getUnits(bool includeBrackets = false, Units.LabelLength labelLength = Units.LabelLength.SHORT)
       {
         return Results.DataTypeUnits(ResultsMaterial, DataType, ((Project)SlideProj).Units, includeBrackets, labelLength);
       }

@@ -411,7 +411,7 @@ namespace Slide3
             // Only the orientation is added beyond the base tree. The failure types are shown
             // through buildFailureTypeTree.
             ret.AddNodeToRoot("ForceOrientation",
-                                LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+                                LORRAVIA.eRFCPropertyTreeFilters.NONE);
 
             return ret;
         }
@@ -427,7 +427,7 @@ namespace Slide3
             // This calls the base class's buildTree directly, not this class's override, and then
             // adds the orientation row itself, so it gives the same rows as buildTree.
             RFCPropertyTree tree = base.buildTree(proj);
-            tree.AddNodeToRoot("ForceOrientation", LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_NONE);
+            tree.AddNodeToRoot("ForceOrientation", LORRAVIA.eRFCPropertyTreeFilters.NONE);
             return tree;
         }
 

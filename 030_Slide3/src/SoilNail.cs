@@ -150,7 +150,7 @@ namespace Slide3
 		}
 
 		[DisplayName("Bond Strength Material")]
-		[DisplayProperty("Pullout Strength", @"[0,inf)", Unit.UnitType.FORCE_PER_LENGTH, "BondStrengthMaterial"), SearchableProperty(true, true)]
+		[DisplayProperty("Pullout Strength", @"[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "BondStrengthMaterial"), SearchableProperty(true, true)]
 		public string BondStrengthMaterial
 		{
 			get
@@ -318,7 +318,7 @@ namespace Slide3
 			}
 		}
 
-		[DisplayProperty("Bond Strength", @"[0,inf)", Unit.UnitType.FORCE_PER_LENGTH, "BondStrength")]
+		[DisplayProperty("Bond Strength", @"[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "BondStrength")]
 		public double BondStrength
 		{
 			get
@@ -448,7 +448,7 @@ namespace Slide3
 			this.PlateCapacity = Units.SpecialConversions(this._plateCapacity, oldUnit, newUnit, Unit.UnitType.FORCE, 3);
 			this.ShearCapacity = Units.SpecialConversions(this._shearCapacity, oldUnit, newUnit, Unit.UnitType.FORCE, 3);
 			this.CompressionCapacity = Units.SpecialConversions(this._compressionCapacity, oldUnit, newUnit, Unit.UnitType.FORCE, 3);
-			this.BondStrength = Units.SpecialConversions(this._bondStrength, oldUnit, newUnit, Unit.UnitType.FORCE_PER_LENGTH, 3);
+			this.BondStrength = Units.SpecialConversions(this._bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
 		}
 
 		public override RFCPropertyTree buildTree(IStagedProject proj)
@@ -459,24 +459,24 @@ namespace Slide3
 			// and whitespace hide it.
 			if (!string.IsNullOrWhiteSpace(this.ShortCommonType))
 			{
-				int comTypeTree = tree.AddNodeToRoot("Selected Common Type", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-				tree.AddNodeAsChild(comTypeTree, "ShortCommonType", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+				int comTypeTree = tree.AddNodeToRoot("Selected Common Type", eRFCPropertyTreeFilters.All);
+				tree.AddNodeAsChild(comTypeTree, "ShortCommonType", eRFCPropertyTreeFilters.All);
 			}
-			int capNode = tree.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(capNode, "TensileCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(capNode, "PlateCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+			int capNode = tree.AddNodeToRoot("Capacity", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(capNode, "TensileCapacity", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(capNode, "PlateCapacity", eRFCPropertyTreeFilters.All);
 			if (this.UseShearCapacity)
 			{
-				tree.AddNodeAsChild(capNode, "ShearCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+				tree.AddNodeAsChild(capNode, "ShearCapacity", eRFCPropertyTreeFilters.All);
 			}
 			if (this.UseCompressionCapacity)
 			{
-				tree.AddNodeAsChild(capNode, "CompressionCapacity", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+				tree.AddNodeAsChild(capNode, "CompressionCapacity", eRFCPropertyTreeFilters.All);
 			}
 
-			int pulloutNode = tree.AddNodeToRoot("Pullout Strength", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(pulloutNode, "BondStrength", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
-			tree.AddNodeAsChild(pulloutNode, "MaterialDependent", eRFCPropertyTreeFilters.INCLUDE_ALWAYS);
+			int pulloutNode = tree.AddNodeToRoot("Pullout Strength", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(pulloutNode, "BondStrength", eRFCPropertyTreeFilters.All);
+			tree.AddNodeAsChild(pulloutNode, "MaterialDependent", eRFCPropertyTreeFilters.All);
 			return tree;
 		}
 	}

@@ -12,7 +12,7 @@ using System.Windows.Media;
 using System.Drawing;
 using System.Threading.Tasks;
 using DesignStandards;
-using Results;
+
 using EntityOperators.Map;
 using Solid = devDept.Eyeshot.Entities.Solid;
 using Point3D = devDept.Geometry.Point3D;

@@ -1,7 +1,7 @@
 namespace Slide3
 {
     using LORRAVIA;
-    using Results;
+
     using System;
     using System.Collections.Generic;
 
@@ -128,7 +128,7 @@ namespace Slide3
 
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Total Weight", "[0,inf)", Unit.UnitType.FORCE_PER_LENGTH2, "TotalWeight")]
+        [DisplayPropertyAttribute("Total Weight", "[0,inf)", Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, "TotalWeight")]
         public double TotalWeight
         {
             get => _surface_results.surf_metrics.total_weight;
@@ -183,12 +183,12 @@ namespace Slide3
         { get => _surface_results.total_resist_force.Y; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Total Resisting Moment About X Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "TotalResistMomentX")]
+        [DisplayPropertyAttribute("Total Resisting Moment About X Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "TotalResistMomentX")]
         public double TotalResistMomentX
         { get => _surface_results.total_resist_moment.X; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Total Resisting Moment About Y Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "TotalResistMomentY")]
+        [DisplayPropertyAttribute("Total Resisting Moment About Y Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "TotalResistMomentY")]
         public double TotalResistMomentY
         { get => _surface_results.total_resist_moment.Y; }
 
@@ -203,12 +203,12 @@ namespace Slide3
         { get => _surface_results.total_driving_force.Y; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Total Driving Moment About X Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "TotalDrivingMomentX")]
+        [DisplayPropertyAttribute("Total Driving Moment About X Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "TotalDrivingMomentX")]
         public double TotalDrivingMomentX
         { get => _surface_results.total_driving_moment.X; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Total Driving Moment About Y Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "TotalDrivingMomentY")]
+        [DisplayPropertyAttribute("Total Driving Moment About Y Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "TotalDrivingMomentY")]
         public double TotalDrivingMomentY
         { get => _surface_results.total_driving_moment.Y; }
 
@@ -223,12 +223,12 @@ namespace Slide3
         { get => _surface_results.active_support_force.Y; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Active Support Moment About X Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "ActiveSupportMomentX")]
+        [DisplayPropertyAttribute("Active Support Moment About X Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "ActiveSupportMomentX")]
         public double ActiveSupportMomentX
         { get => _surface_results.active_support_moment.X; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Active Support Moment About Y Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "ActiveSupportMomentY")]
+        [DisplayPropertyAttribute("Active Support Moment About Y Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "ActiveSupportMomentY")]
         public double ActiveSupportMomentY
         { get => _surface_results.active_support_moment.Y; }
 
@@ -243,12 +243,12 @@ namespace Slide3
         { get => _surface_results.passive_support_force.Y; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Passive Support Moment About X Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "PassiveSupportMomentX")]
+        [DisplayPropertyAttribute("Passive Support Moment About X Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "PassiveSupportMomentX")]
         public double PassiveSupportMomentX
         { get => _surface_results.passive_support_moment.X; }
 
         [SearchablePropertyAttribute(true, true)]
-        [DisplayPropertyAttribute("Passive Support Moment About Y Axis", "(-inf,inf)", Unit.UnitType.LENGTH_TIMES_FORCE, "PassiveSupportMomentY")]
+        [DisplayPropertyAttribute("Passive Support Moment About Y Axis", "(-inf,inf)", Unit.UnitType.ENERGY, "PassiveSupportMomentY")]
         public double PassiveSupportMomentY
         { get => _surface_results.passive_support_moment.Y; }
 
@@ -261,68 +261,68 @@ namespace Slide3
             RFCPropertyTree tree = new RFCPropertyTree(this);
             // The name node passes two filters, while the colour node passes one, so it is hidden
             // from the bottom-right view.
-            tree.AddNodeToRoot("Name", new RFCPropertyFilter(eRFCPropertyTreeFilters.hideFromBottomRight, eRFCPropertyTreeFilters.showEverywhere));
+            tree.AddNodeToRoot("Name", new RFCPropertyFilter(eRFCPropertyTreeFilters.hideFromBottomRight, eRFCPropertyTreeFilters.All));
             tree.AddNodeToRoot("Colour", eRFCPropertyTreeFilters.hideFromBottomRight);
-            tree.AddNodeToRoot("fos", eRFCPropertyTreeFilters.showEverywhere);
-            tree.AddNodeToRoot("RotationCenter", eRFCPropertyTreeFilters.showEverywhere);
-            tree.AddNodeToRoot("TotalVolume", eRFCPropertyTreeFilters.showEverywhere);
-            tree.AddNodeToRoot("TotalWeight", eRFCPropertyTreeFilters.showEverywhere);
-            tree.AddNodeToRoot("trend", eRFCPropertyTreeFilters.showEverywhere);
+            tree.AddNodeToRoot("fos", eRFCPropertyTreeFilters.All);
+            tree.AddNodeToRoot("RotationCenter", eRFCPropertyTreeFilters.All);
+            tree.AddNodeToRoot("TotalVolume", eRFCPropertyTreeFilters.All);
+            tree.AddNodeToRoot("TotalWeight", eRFCPropertyTreeFilters.All);
+            tree.AddNodeToRoot("trend", eRFCPropertyTreeFilters.All);
             // The lambda values are shown only for the GLE and Spencer methods. Other methods
             // leave them out.
             if (Method == AnalysisMethod.GLE || Method == AnalysisMethod.SPENCER) { 
-                tree.AddNodeToRoot("lambdax", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("lambday", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("lambdax", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("lambday", eRFCPropertyTreeFilters.All);
             }
 
             // A force or moment pair is shown only if it is not exactly (0,0). A pair with one
             // nonzero part still shows both parts.
             if (_surface_results.total_resist_force != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("TotalResistForceX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("TotalResistForceY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("TotalResistForceX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("TotalResistForceY", eRFCPropertyTreeFilters.All);
             }
 
             if (_surface_results.total_resist_moment != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("TotalResistMomentX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("TotalResistMomentY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("TotalResistMomentX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("TotalResistMomentY", eRFCPropertyTreeFilters.All);
             }
 
             if (_surface_results.total_driving_force != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("TotalDrivingForceX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("TotalDrivingForceY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("TotalDrivingForceX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("TotalDrivingForceY", eRFCPropertyTreeFilters.All);
             }
 
             if (_surface_results.total_driving_moment != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("TotalDrivingMomentX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("TotalDrivingMomentY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("TotalDrivingMomentX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("TotalDrivingMomentY", eRFCPropertyTreeFilters.All);
             }
 
             if (_surface_results.active_support_force != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("ActiveSupportForceX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("ActiveSupportForceY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("ActiveSupportForceX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("ActiveSupportForceY", eRFCPropertyTreeFilters.All);
             }
 
             if (_surface_results.active_support_moment != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("ActiveSupportMomentX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("ActiveSupportMomentY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("ActiveSupportMomentX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("ActiveSupportMomentY", eRFCPropertyTreeFilters.All);
             }
 
             if (_surface_results.passive_support_force != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("PassiveSupportForceX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("PassiveSupportForceY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("PassiveSupportForceX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("PassiveSupportForceY", eRFCPropertyTreeFilters.All);
             }
 
             if (_surface_results.passive_support_moment != devDept.Geometry.Point2D.Origin)
             {
-                tree.AddNodeToRoot("PassiveSupportMomentX", eRFCPropertyTreeFilters.showEverywhere);
-                tree.AddNodeToRoot("PassiveSupportMomentY", eRFCPropertyTreeFilters.showEverywhere);
+                tree.AddNodeToRoot("PassiveSupportMomentX", eRFCPropertyTreeFilters.All);
+                tree.AddNodeToRoot("PassiveSupportMomentY", eRFCPropertyTreeFilters.All);
             }
 
             return tree;

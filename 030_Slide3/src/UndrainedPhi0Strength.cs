@@ -84,7 +84,7 @@ namespace Slide3
         }
 
         [SearchableProperty()]
-        [DisplayProperty("Datum", "(-inf,inf)", Unit.UnitType.ELEV_OR_LENGTH, "Datum")]
+        [DisplayProperty("Datum", "(-inf,inf)", Unit.UnitType.LENGTH, "Datum")]
         public double Datum
         {
             get { return _datum; }
@@ -187,7 +187,7 @@ namespace Slide3
         [System.ComponentModel.DisplayName("Cohesion Change")]
         [SearchableProperty()]
         [StatisticalProperty()]
-        [DisplayProperty("Cohesion Change", "(-inf,inf)", Unit.UnitType.PRESSURE_LENGTH, "CohesionChange")]
+        [DisplayProperty("Cohesion Change", "(-inf,inf)", Unit.UnitType.PRESSURE_PER_LENGTH, "CohesionChange")]
         public double CohesionChange
         {
             get { return _cohesionChange; }
@@ -394,7 +394,7 @@ namespace Slide3
             RaisePropertyChanged("CohesionDatum");
 
             Cutoff = Units.SpecialConversions(_cutoff, oldUnit, newUnit, Unit.UnitType.PRESSURE);
-            Datum = Units.SpecialConversions(_datum, oldUnit, newUnit, Unit.UnitType.ELEV_OR_LENGTH);
+            Datum = Units.SpecialConversions(_datum, oldUnit, newUnit, Unit.UnitType.LENGTH);
             // Cohesion change is pressure per length, so it is converted as a unit weight, which
             // has the same dimensions.
             CohesionChange = Units.SpecialConversions(_cohesionChange, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT);

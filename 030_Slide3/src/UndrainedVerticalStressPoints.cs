@@ -72,8 +72,8 @@ namespace Slide3
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             // Both columns are pressures, so both convert with the same unit type.
-            VerticalStress  = Units.SpecialConversions(VerticalStress, oldUnit, newUnit, Unit.UnitType.UT_Pressure);
-            UndrainedStrength = Units.SpecialConversions(UndrainedStrength, oldUnit, newUnit, Unit.UnitType.UT_Pressure);
+            VerticalStress  = Units.SpecialConversions(VerticalStress, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            UndrainedStrength = Units.SpecialConversions(UndrainedStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
         #endregion

@@ -77,9 +77,9 @@ namespace Slide3
             // project's library.
             if (sproj != null)
             {
-                int iStrengthNode = tree.AddNodeToRoot("Strength", LORRAVIA.eRFCPropertyTreeFilters.PROPERTY_TREE_FILTER_CHILD_DIALOG);
+                int iStrengthNode = tree.AddNodeToRoot("Strength", LORRAVIA.eRFCPropertyTreeFilters.DIALOG);
 
-                tree.AddNodeAsChild(iStrengthNode, "ProjUndrainedVerticalStressFunctions", new LORRAVIA.RFCPropertyNotFilter(LORRAVIA.eRFCPropertyTreeFilters.PROPERTY_TREE_FILTER_CHILD_DIALOG));
+                tree.AddNodeAsChild(iStrengthNode, "ProjUndrainedVerticalStressFunctions", new LORRAVIA.RFCPropertyNotFilter(LORRAVIA.eRFCPropertyTreeFilters.DIALOG));
             }
 
             return tree;

@@ -180,8 +180,8 @@ namespace Slide3
         {
             // The distance converts as a short length and the capacity as a SHEAR type, both to 3
             // decimal places.
-            Distance = Units.SpecialConversions(Distance, oldUnit, newUnit, Unit.UnitType.SHORT_LENGTH, 3);
-            Capacity = Units.SpecialConversions(Capacity, oldUnit, newUnit, Unit.UnitType.SHEAR, 3);
+            Distance = Units.SpecialConversions(Distance, oldUnit, newUnit, Unit.UnitType.VERY_SMALL_LENGTH, 3);
+            Capacity = Units.SpecialConversions(Capacity, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
 
         }
 

@@ -1,7 +1,7 @@
 namespace Slide3
 {
     using LORRAVIA;
-    using Results;
+
     using System;
     using System.Collections.Generic;
     using System.Linq;

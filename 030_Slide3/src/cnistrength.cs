@@ -139,14 +139,14 @@ namespace Slide3
         {
             base.ConvertToUnit(oldUnit, newUnit);
             // Only the two stress quantities are converted. The coefficients a and n are unitless.
-            DirectTensileStrength = Units.SpecialConversions(_directTensileStrength, oldUnit, newUnit, Unit.UnitType.stress, 3);
-            UCS = Units.SpecialConversions(_ucs, oldUnit, newUnit, Unit.UnitType.stress, 3);
+            DirectTensileStrength = Units.SpecialConversions(_directTensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            UCS = Units.SpecialConversions(_ucs, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         /// <summary>
         /// Property for UCS
         /// </summary>
-        [DisplayName("UCS"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("UCS", "(0,inf)", Unit.UnitType.stress, "UCS")]
+        [DisplayName("UCS"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("UCS", "(0,inf)", Unit.UnitType.PRESSURE, "UCS")]
         public double UCS
         {
             get
@@ -167,7 +167,7 @@ namespace Slide3
         /// <summary>
         /// Property for Strength Magnitude Coefficient
         /// </summary>
-        [DisplayName("Strength magnitude coefficient a"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("Strength magnitude coefficient a", "[0,inf)", Unit.UnitType.plain, "StrengthMagnitudeCoefficient")]
+        [DisplayName("Strength magnitude coefficient a"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("Strength magnitude coefficient a", "[0,inf)", Unit.UnitType.UNITLESS, "StrengthMagnitudeCoefficient")]
         public double StrengthMagnitudeCoefficient
         {
             get
@@ -188,7 +188,7 @@ namespace Slide3
         /// <summary>
         /// Property for Curvature Coefficient
         /// </summary>
-        [DisplayName("Curvature coefficient n"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("Curvature coefficient n", "[0,inf)", Unit.UnitType.plain, "CurvatureCoefficient")]
+        [DisplayName("Curvature coefficient n"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("Curvature coefficient n", "[0,inf)", Unit.UnitType.UNITLESS, "CurvatureCoefficient")]
         public double CurvatureCoefficient
         {
             get
@@ -209,7 +209,7 @@ namespace Slide3
         /// <summary>
         /// Property for Direct Tensile Strength
         /// </summary>
-        [DisplayName("Direct tensile strength"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("Direct tensile strength", "[0,inf)", Unit.UnitType.stress, "DirectTensileStrength")]
+        [DisplayName("Direct tensile strength"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("Direct tensile strength", "[0,inf)", Unit.UnitType.PRESSURE, "DirectTensileStrength")]
         public double DirectTensileStrength
         {
             get

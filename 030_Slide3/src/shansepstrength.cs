@@ -241,8 +241,8 @@ namespace Slide3
             base.ConvertToUnit(oldUnit, newUnit);
             // A is converted as a strength quantity while MaxShear is converted as stress. S, m
             // and Constant are unitless, so they are left unchanged.
-            SHANSEP_a = Units.SpecialConversions(_shansep_a, oldUnit, newUnit, Unit.UnitType.strength, 3);
-            MaxShear = Units.SpecialConversions(_maxShear, oldUnit, newUnit, Unit.UnitType.stress, 3);
+            SHANSEP_a = Units.SpecialConversions(_shansep_a, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            MaxShear = Units.SpecialConversions(_maxShear, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             // Each row converts its own unit-bearing columns, such as depth, elevation or Pc.
             foreach (SHANSEPPoints each in _dataPoints)
             {
@@ -313,7 +313,7 @@ namespace Slide3
         /// <summary>
         /// Property for SHANSEP A
         /// </summary>
-        [DisplayName("A"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("A", "[0,inf)", Unit.UnitType.stress, "SHANSEP_a")]
+        [DisplayName("A"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("A", "[0,inf)", Unit.UnitType.PRESSURE, "SHANSEP_a")]
         public double SHANSEP_a
         {
             get
@@ -334,7 +334,7 @@ namespace Slide3
         /// <summary>
         /// Property for SHANSEP S
         /// </summary>
-        [DisplayName("S"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("S", "[0,inf)", Unit.UnitType.plain, "SHANSEP_s")]
+        [DisplayName("S"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("S", "[0,inf)", Unit.UnitType.UNITLESS, "SHANSEP_s")]
         public double SHANSEP_s
         {
             get
@@ -355,7 +355,7 @@ namespace Slide3
         /// <summary>
         /// Property for SHANSEP M
         /// </summary>
-        [DisplayName("m"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("m", "[0,inf)", Unit.UnitType.plain, "SHANSEP_m")]
+        [DisplayName("m"), SearchableProperty(true, true), StatisticalProperty, DisplayProperty("m", "[0,inf)", Unit.UnitType.UNITLESS, "SHANSEP_m")]
         public double SHANSEP_m
         {
             get
@@ -376,7 +376,7 @@ namespace Slide3
         /// <summary>
         /// Property for Max Shear Strength
         /// </summary>
-        [DisplayName("Max Shear"), SearchableProperty(true, true), DisplayProperty("Max Shear Strength", "[0,inf)", Unit.UnitType.stress, "MaxShear")]
+        [DisplayName("Max Shear"), SearchableProperty(true, true), DisplayProperty("Max Shear Strength", "[0,inf)", Unit.UnitType.PRESSURE, "MaxShear")]
         public double MaxShear
         {
             get

@@ -959,8 +959,7 @@ namespace LORRAVIA
 
 		public void UpdateBoltPropCollection()
 		{
-			// Inverted bolts are left out, so they cannot be picked for a pattern.
-			bolt_prop_collection.ClearAndAddRange(proj.PropertyLibrary.Where(i => i is BoltData && ((BoltData)i).BoltType != BoltType.Inverted).Cast<BoltData>());
+			bolt_prop_collection.ClearAndAddRange(proj.PropertyLibrary.Where(i => i is BoltData).Cast<BoltData>());
 		}
 
 		protected virtual bool initParams(BCApplicationWizardParameters bc_params, BoltApplicationProperties bolt_application_prop_, BoundaryApplicationDuration duration, BoltData bolt_prop_)
@@ -979,7 +978,7 @@ namespace LORRAVIA
 				applicationMode = BCGeometryApplicationMode.Box;
 				applicationDirection = BCGeometryApplicationDirection.Top;
 
-				// This assumes the library holds at least one non-inverted bolt property. First
+				// This assumes the library holds at least one bolt property. First
 				// throws if there is none.
 				selected_bolt_prop = bolt_prop_collection.First();
 
@@ -994,7 +993,7 @@ namespace LORRAVIA
 				params_ = new BCApplicationWizardParameters(bc_params);
 
 				// Editing needs the original bolt property to still be in the filtered list. First
-				// throws if it was removed or is Inverted.
+				// throws if it was removed.
 				selected_bolt_prop = bolt_prop_collection.Where(i => i.ID == bolt_prop_.ID).First();
 				bolt_application_prop = new BoltApplicationProperties(bolt_application_prop_);
 
@@ -1572,7 +1571,7 @@ namespace LORRAVIA
 			viewport_layout = new GeneralViewportLayout();
 			viewport = viewport_layout.add_viewport3d().as_nonrotatable_orthographic();
 
-			viewport.toolbar = LORRAVIA.UserInterface.ButtonType.FitAll;
+			viewport.set_toolbar(Render.ButtonType.ZoomFit);
 			viewport.face_xy_plane();
 
 			viewport_layout.LineTypes.Add("DashDot", new float[] { 5, -1.5f, 0.25f, -1.5f });

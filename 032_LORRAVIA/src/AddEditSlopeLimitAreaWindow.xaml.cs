@@ -54,16 +54,16 @@ namespace LORRAVIA
         public List<SlopeLimitData.SlopeLimitType> slopeLimitsTypeOptions { get; set; }
 
         /// <summary>
-        /// Sets up the add mode; a null type list falls back to Azimuth, XPlane and YPlane.
+        /// Sets up the add mode; a null type list falls back to inside, outside and intersecting.
         /// </summary>
         public void InitializeWindow(Window parent, int num_slope_limits, List<SlopeLimitData.SlopeLimitType> predefinedTypes, System.Func < SlopeLimitData, SlopeLimitData, bool > Validate = null)
         {
             if (predefinedTypes == null)
                 slopeLimitsTypeOptions = new List<SlopeLimitData.SlopeLimitType>
                 {
-                    SlopeLimitData.SlopeLimitType.Azimuth,
-                    SlopeLimitData.SlopeLimitType.XPlane,
-                    SlopeLimitData.SlopeLimitType.YPlane
+                    SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE,
+                    SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_OUTSIDE,
+                    SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INTERSECTING
                 };
             else
                 slopeLimitsTypeOptions = predefinedTypes;
@@ -76,7 +76,7 @@ namespace LORRAVIA
             editMode = false;
             num_existing_slope_limits = num_slope_limits;
             SlopeLimitsData = new List<SlopeLimitData>();
-            SlopeLimitsType = SlopeLimitData.SlopeLimitType.Azimuth;
+            SlopeLimitsType = SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE;
             ColorPicker.Color = SlopeLimitData.getSlopeLimitColor(SlopeLimitsType);
             // Default name counts from one past the existing limits, so with 2 existing it is
             // "Search Limit 3".
@@ -102,9 +102,9 @@ namespace LORRAVIA
             if (predefinedTypes == null)
                 slopeLimitsTypeOptions = new List<SlopeLimitData.SlopeLimitType>
                 {
-                    SlopeLimitData.SlopeLimitType.Azimuth,
-                    SlopeLimitData.SlopeLimitType.XPlane,
-                    SlopeLimitData.SlopeLimitType.YPlane
+                    SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE,
+                    SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_OUTSIDE,
+                    SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INTERSECTING
                 };
             else
                 slopeLimitsTypeOptions = predefinedTypes;

@@ -225,13 +225,13 @@ namespace LORRAVIA
                 {
                     // The gradient unit for faces is pressure per length, and for edges it is
                     // force per length squared. Vertices get no unit text.
-                    return "(" + _model.LoadPropertyData.StagedProject.GetUnits().pressure(Units.LabelLength.Int) +
-                        "/" + _model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.Int) + ")";
+                    return "(" + _model.LoadPropertyData.StagedProject.GetUnits().pressure(Units.LabelLength.SHORT) +
+                        "/" + _model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.SHORT) + ")";
                 }
                 else if (_appliedOn == EntityLevel.EDGE)
                 {
-                    return "(" + _model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.Int) +
-                        "/" + _model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.Int) + "2)";
+                    return "(" + _model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.SHORT) +
+                        "/" + _model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.SHORT) + "2)";
                 }
                 return "";
             }
@@ -274,24 +274,24 @@ namespace LORRAVIA
         {
             get
             {
-                Units.Units units = _model.LoadPropertyData.StagedProject.GetUnits();
+                Units units = _model.LoadPropertyData.StagedProject.GetUnits();
                 if (LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER)
                 {
-                    return "(" + units.length(Units.LabelLength.Int) + ")";
+                    return "(" + units.length(Units.LabelLength.SHORT) + ")";
                 }
                 else if (_appliedOn == EntityLevel.FACE)
                 {
                     if (LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                     {
-                        return "(" + units.pressure(Units.LabelLength.Int) + ")";
+                        return "(" + units.pressure(Units.LabelLength.SHORT) + ")";
                     }
-                    return "(" + units.force(Units.LabelLength.Int) + "/" + units.length(Units.LabelLength.Int) + "2)"; 
+                    return "(" + units.force(Units.LabelLength.SHORT) + "/" + units.length(Units.LabelLength.SHORT) + "2)"; 
                 }
                 else if (_appliedOn == EntityLevel.EDGE)
                 {
-                    return "(" + units.force(Units.LabelLength.Int) + "/" + units.length(Units.LabelLength.Int) + ")";
+                    return "(" + units.force(Units.LabelLength.SHORT) + "/" + units.length(Units.LabelLength.SHORT) + ")";
                 }
-                return "(" + units.force(Units.LabelLength.Int) + ")";
+                return "(" + units.force(Units.LabelLength.SHORT) + ")";
             }
         }
 
@@ -432,7 +432,7 @@ namespace LORRAVIA
             {
                 // The column header comes from the DisplayName attribute on
                 // LoadStageFactors.Stage. It throws if that attribute is removed.
-                return PropertyData.getActualDisplayName(typeof(LoadStageFactors).GetProperty("Stage").GetCustomAttribute<DisplayNameAttribute>().DisplayName);
+                return PropertyData.getActualDisplayName(typeof(LoadStageFactors).GetProperty("Stage").GetCustomAttribute<DisplayNameAttribute>().DisplayName, _model.LoadPropertyData.StagedProject.GetUnits());
             }
         }
 
@@ -449,7 +449,7 @@ namespace LORRAVIA
                 else
                 {
                     string name = typeof(LoadStageFactors).GetProperty("MagnitudeFactor").GetCustomAttribute<DisplayNameAttribute>().DisplayName;
-                    return PropertyData.getActualDisplayName(name);
+                    return PropertyData.getActualDisplayName(name, _model.LoadPropertyData.StagedProject.GetUnits());
                 }
             }
         }
@@ -946,9 +946,9 @@ namespace LORRAVIA
             var entityPieces = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.FACE).ToList();
             foreach (var piece in entityPieces)
             {
-                // face, bdry and region are passed by ref and reused. Each tuple takes whatever
-                // values getFaceGeometry leaves in them for that piece.
-                Geometer.getFaceGeometry(piece, ref face, ref bdry, ref region);
+                // face, bdry and region are reused. Each tuple takes the values getFaceGeometry
+                // gives for that piece.
+                Geometer.getFaceGeometry(piece, out face, out bdry, out region);
 
                 allFaceGeom.Add(new Tuple<Plane, List<ICurve>, devDept.Eyeshot.Entities.Region>(face, bdry, region));
                 normals.Add(GetNormal(piece, propData));
@@ -980,7 +980,7 @@ namespace LORRAVIA
                     else
                     {
                         var allCorners = Geometer.getEntityFromEntityPieces(_model.EditedSubents);
-                        Geom.Mesh mesh;
+                        devDept.Eyeshot.Entities.Mesh mesh;
                         foreach (var entity in allCorners)
                         {
                             mesh = Geometer.ConvertToMesh(entity.Item1);
@@ -1054,7 +1054,7 @@ namespace LORRAVIA
             if (_viewContext != null)
                 _viewContext.PropertyChanged -= PropertyChanged_PreviewLoad;
 
-            _model.Project.GeomGraph.NodeNames.Add(AddLoadToSelectedModel.GetDefaultPropertyName(LoadTypeIndex, _appliedOn));
+            _model.Project.GeomGraph.NodeNames.Add(_model.LoadPropertyData.ID, AddLoadToSelectedModel.GetDefaultPropertyName(LoadTypeIndex, _appliedOn));
             if (ApplyStageFactors)
             {
                 // Stage factors are copied into the load only when they are applied. Otherwise the

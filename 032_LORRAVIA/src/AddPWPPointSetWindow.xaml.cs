@@ -67,8 +67,8 @@ namespace LORRAVIA
             gw_list = new PropertyList();
 
             // The order of this list is the order shown in the combo box.
-            all3DMethods = EnumViewConverter.GetDisplayValues(typeof(LORRAVIAInterpolationType), new List<LORRAVIAInterpolationType>{LORRAVIAInterpolationType.RFC_NEAREST_NEIGH,LORRAVIAInterpolationType.RFC_INV_W_DIST, LORRAVIAInterpolationType.RFC_NAT_NEIGH, LORRAVIAInterpolationType.RFC_NAT_NATURAL, LORRAVIAInterpolationType.RFC_LINEAR_TRI });
-            all2DMethods = EnumViewConverter.GetDisplayValues(typeof(LORRAVIAInterpolationType), new List<LORRAVIAInterpolationType> { LORRAVIAInterpolationType.RFC_LINEAR_INTERP,LORRAVIAInterpolationType.RFC_NEAREST_NEIGH, LORRAVIAInterpolationType.RFC_INV_W_DIST,  LORRAVIAInterpolationType.RFC_NAT_NATURAL, LORRAVIAInterpolationType.RFC_LINEAR_TRI });
+            all3DMethods = EnumViewConverter.GetDisplayValues(typeof(LORRAVIAInterpolationType), new List<LORRAVIAInterpolationType>{LORRAVIAInterpolationType.HYBRID,LORRAVIAInterpolationType.INVERSE_DISTANCE_TO_POWER, LORRAVIAInterpolationType.THIN_PLATE_SPLINE, LORRAVIAInterpolationType.KRIGING, LORRAVIAInterpolationType.MODIFIED });
+            all2DMethods = EnumViewConverter.GetDisplayValues(typeof(LORRAVIAInterpolationType), new List<LORRAVIAInterpolationType> { LORRAVIAInterpolationType.MODIFIED,LORRAVIAInterpolationType.HYBRID, LORRAVIAInterpolationType.INVERSE_DISTANCE_TO_POWER,  LORRAVIAInterpolationType.KRIGING, LORRAVIAInterpolationType.THIN_PLATE_SPLINE });
 
             /* Properties library items copied to datagrid. */
             if (propsLibrary.IsEmpty)
@@ -100,9 +100,9 @@ namespace LORRAVIA
             // Each entry maps a column key to (header text, column index, flag). Index 3 is the
             // pressure column that UpdateColumnHeader rewrites later.
             Dictionary<string, Tuple<string, int, bool>> headers = new Dictionary<string, Tuple<string, int, bool>>();
-            headers["X"] = new Tuple<string, int, bool>(string.Format("X ({0})", units.length(Units.LabelLength.LENGTH_RUN)), 0, true);
-            headers["Y"] = new Tuple<string, int, bool>(string.Format("Y ({0})", units.length(Units.LabelLength.LENGTH_RUN)), 1, true);
-            headers["Z"] = new Tuple<string, int, bool>(string.Format("Z ({0})", units.length(Units.LabelLength.LENGTH_RUN)), 2, true);
+            headers["X"] = new Tuple<string, int, bool>(string.Format("X ({0})", units.length(Units.LabelLength.SHORT)), 0, true);
+            headers["Y"] = new Tuple<string, int, bool>(string.Format("Y ({0})", units.length(Units.LabelLength.SHORT)), 1, true);
+            headers["Z"] = new Tuple<string, int, bool>(string.Format("Z ({0})", units.length(Units.LabelLength.SHORT)), 2, true);
             // The header depends on the set's pressure type: Pore Pressure uses pressure units,
             // while both head types use length units.
             headers["CommonValue"] = new Tuple<string, int, bool>(GetPressureHeaderName(gwListDisplayed[cur_set_indx]), 3, false);
@@ -146,14 +146,14 @@ namespace LORRAVIA
             }
             interpolationMethodComboBox.GetBindingExpression(ComboBox.ItemsSourceProperty).UpdateTarget();
             // A method that is not valid for the new dimension is replaced by the dimension's
-            // default: nearest neighbour for 3D, linear interpolation for 2D. Both defaults appear
-            // in their respective lists.
+            // default: hybrid for 3D, the modified (triangulation) method for 2D. Both defaults
+            // appear in their respective lists.
             if (cur == null || !Collection.Contains(cur))
             {
                 if (data.Is3D)
-                    data.InterpolationMethod = LORRAVIAInterpolationType.RFC_NEAREST_NEIGH;
+                    data.InterpolationMethod = LORRAVIAInterpolationType.HYBRID;
                 else
-                    data.InterpolationMethod = LORRAVIAInterpolationType.RFC_LINEAR_INTERP;
+                    data.InterpolationMethod = LORRAVIAInterpolationType.MODIFIED;
             }
         }
 
@@ -553,8 +553,8 @@ namespace LORRAVIA
 
                 // X is hidden in 2D unless the plane is ZX; Y is hidden unless it is ZY. Z is
                 // always shown.
-                dataGridUserControl.ShowHideColumn("X", data.Is3D || (!data.Is3D && data.Plane2D_type == Plane2DType.RFC_ZX_PLANE));
-                dataGridUserControl.ShowHideColumn("Y", data.Is3D || (!data.Is3D && data.Plane2D_type == Plane2DType.RFC_ZY_PLANE));
+                dataGridUserControl.ShowHideColumn("X", data.Is3D || (!data.Is3D && data.Plane2D_type == Plane2DType.XZ));
+                dataGridUserControl.ShowHideColumn("Y", data.Is3D || (!data.Is3D && data.Plane2D_type == Plane2DType.YZ));
                 dataGridUserControl.UpdateColumnHeader(GetPressureHeaderName(data), 3);
 
                 // The view model gets the same dimension, type and plane so its columns match what
@@ -567,12 +567,12 @@ namespace LORRAVIA
         {
             switch (data.Type)
             {
-                case PWPPointSetType.RFC_PORE_PRESSURE:
-                    return string.Format("Pore Pressure ({0})", units.pressure(Units.LabelLength.LENGTH_RUN));
-                case PWPPointSetType.RFC_PRESSURE_HEAD:
-                    return string.Format("Pressure Head ({0})", units.length(Units.LabelLength.LENGTH_RUN));
-                case PWPPointSetType.RFC_TOTAL_HEAD:
-                    return string.Format("Total Head ({0})", units.length(Units.LabelLength.LENGTH_RUN));
+                case PWPPointSetType.PorePressure:
+                    return string.Format("Pore Pressure ({0})", units.pressure(Units.LabelLength.SHORT));
+                case PWPPointSetType.PressureHead:
+                    return string.Format("Pressure Head ({0})", units.length(Units.LabelLength.SHORT));
+                case PWPPointSetType.TotalHead:
+                    return string.Format("Total Head ({0})", units.length(Units.LabelLength.SHORT));
                 default:
                     // An unknown type gives a header with no label.
                     return string.Empty;

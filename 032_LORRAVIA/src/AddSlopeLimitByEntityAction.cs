@@ -58,7 +58,7 @@ namespace LORRAVIA
                 _proj.AddPropertyData(_slopeLimitProperty);
                 
                 _newSlopeLimitOperation =
-                    _graph.addSlopeLimitEntity(_isParentTempGeometry ? _newGeometry : _parentEntity, _slopeLimitProperty, _isParentTempGeometry, ref log);
+                    _graph.addSlopeLimitEntity(_isParentTempGeometry ? _newGeometry : _parentEntity, _slopeLimitProperty, _isParentTempGeometry, out log);
 
                 ret = (_newSlopeLimitOperation != null);
             }

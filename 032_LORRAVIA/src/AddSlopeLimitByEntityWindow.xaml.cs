@@ -38,9 +38,9 @@ namespace LORRAVIA
         public AddSlopeLimitByEntityWindow(Window parent, IEnumerable<GeometryNode> entity_geometry, int num_slope_limits, List<SlopeLimitData.SlopeLimitType> predefinedTypes =null)
             : base(parent, true)
         {
-            // With no predefined list, three types are offered including Null.
+            // With no predefined list, all three types are offered.
             if (predefinedTypes == null)
-                slopeLimitsTypeOptions = new List<SlopeLimitData.SlopeLimitType>() { SlopeLimitData.SlopeLimitType.VerticalSlice, SlopeLimitData.SlopeLimitType.SlipSurfaceDepth, SlopeLimitData.SlopeLimitType.Null };
+                slopeLimitsTypeOptions = new List<SlopeLimitData.SlopeLimitType>() { SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE, SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_OUTSIDE, SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INTERSECTING };
             else
                 slopeLimitsTypeOptions = predefinedTypes; 
 
@@ -58,7 +58,7 @@ namespace LORRAVIA
             SlopeLimitsData = new List<SlopeLimitData>();
             this.SelectedEntities = new List<GeometryNode>();
             // Must be set before init_add, which picks the colour from this type.
-            this.SlopeLimitsType = SlopeLimitData.SlopeLimitType.VerticalSlice;
+            this.SlopeLimitsType = SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE;
             init_add();
 
             isInitializing = false;
@@ -71,7 +71,7 @@ namespace LORRAVIA
         public AddSlopeLimitByEntityWindow(Window parent, SlopeLimitData property, List<SlopeLimitData.SlopeLimitType> predefinedTypes = null ) : base(parent, true)
         {
              if (predefinedTypes == null)
-                slopeLimitsTypeOptions = new List<SlopeLimitData.SlopeLimitType>() { SlopeLimitData.SlopeLimitType.VerticalSlice, SlopeLimitData.SlopeLimitType.SlipSurfaceDepth, SlopeLimitData.SlopeLimitType.Null };
+                slopeLimitsTypeOptions = new List<SlopeLimitData.SlopeLimitType>() { SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE, SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_OUTSIDE, SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INTERSECTING };
             else
                 slopeLimitsTypeOptions = predefinedTypes;
 

@@ -63,7 +63,7 @@ namespace LORRAVIA
                 
                 _newSlopeLimitOperation =
                     _graph.addSlopeLimitNonProjectionSurface(_isParentTempGeometry ? _newGeometry : _parentSurface, 
-                        _slopeLimitProperty, _isParentTempGeometry, ref log);
+                        _slopeLimitProperty, _isParentTempGeometry, out log);
 
                 ret = (_newSlopeLimitOperation != null);
             }

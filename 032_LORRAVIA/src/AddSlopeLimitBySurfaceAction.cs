@@ -61,7 +61,7 @@ namespace LORRAVIA
             _proj.AddPropertyData(_slopeLimitProperty);
                 
             _newSlopeLimitOperation =
-                _graph.addSlopeLimitSurface(_isParentTempGeometry ? _newGeometry : _parentSurface, _slopeLimitProperty, _isParentTempGeometry, ref log);
+                _graph.addSlopeLimitSurface(_isParentTempGeometry ? _newGeometry : _parentSurface, _slopeLimitProperty, _isParentTempGeometry, out log);
 
             bool ret = (_newSlopeLimitOperation != null);
             if (ret)

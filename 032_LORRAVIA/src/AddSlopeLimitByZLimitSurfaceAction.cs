@@ -62,7 +62,7 @@ namespace LORRAVIA
                 
             _newSlopeLimitOperation =
                 _graph.addSlopeLimitZLimitedSurface(_isParentTempGeometry ? _newGeometry : _parentSurface, 
-                    _slopeLimitProperty, _isParentTempGeometry, ref log);
+                    _slopeLimitProperty, _isParentTempGeometry, out log);
 
             // The parent is hidden only on success.
             bool ret = (_newSlopeLimitOperation != null);

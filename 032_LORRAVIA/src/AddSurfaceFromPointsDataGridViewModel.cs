@@ -47,9 +47,9 @@ namespace LORRAVIA
 
         private void LoadIntoCurrentSetFromCSV(string fileName)
         {
-            string x_column_name = "X (" + units.length(Units.LabelLength.preferred) + ")";
-            string y_column_name = "Y (" + units.length(Units.LabelLength.preferred) + ")";
-            string z_column_name = "Z (" + units.length(Units.LabelLength.preferred) + ")";
+            string x_column_name = "X (" + units.length(Units.LabelLength.SHORT) + ")";
+            string y_column_name = "Y (" + units.length(Units.LabelLength.SHORT) + ")";
+            string z_column_name = "Z (" + units.length(Units.LabelLength.SHORT) + ")";
 
             CSVImporterConstructor ci = new CSVImporterConstructor(fileName,1, new string[] {x_column_name, y_column_name,z_column_name});
             ci.ValidationRules.Add( CSVImporterConstructor.DoubleOnlyRule);

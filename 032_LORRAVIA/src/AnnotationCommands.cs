@@ -32,8 +32,8 @@ namespace LORRAVIA
                 if (_drawAnnotationDimLengthCommand == null)
                 {
                     _drawAnnotationDimLengthCommand = new RelayCommand(
-                        p => OnDrawAnnotation(p, eAnnotationType.DimensionLength),
-                        p => CanDrawAnnotation(p, eAnnotationType.DimensionLength));
+                        p => OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_LENGTH),
+                        p => CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_LENGTH));
                 }
 
                 return _drawAnnotationDimLengthCommand;
@@ -48,8 +48,8 @@ namespace LORRAVIA
                 if (_drawAnnotationDimSmartCommand == null)
                 {
                     _drawAnnotationDimSmartCommand = new RelayCommand(
-                        p => OnDrawAnnotation(p, eAnnotationType.DimensionSmart),
-                        p => CanDrawAnnotation(p, eAnnotationType.DimensionSmart));
+                        p => OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_SMART),
+                        p => CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_SMART));
                 }
 
                 return _drawAnnotationDimSmartCommand;
@@ -80,8 +80,8 @@ namespace LORRAVIA
                 if (_drawAnnotationDimAngleCommand == null)
                 {
                     _drawAnnotationDimAngleCommand = new RelayCommand(
-                        p => OnDrawAnnotation(p, eAnnotationType.DimensionAngle),
-                        p => CanDrawAnnotation(p, eAnnotationType.DimensionAngle));
+                        p => OnDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_ANGLE),
+                        p => CanDrawAnnotation(p, eAnnotationType.ANNOTATION_DIM_ANGLE));
                 }
 
                 return _drawAnnotationDimAngleCommand;
@@ -96,8 +96,8 @@ namespace LORRAVIA
                 if (_drawAnnotationAxesCommand == null)
                 {
                     _drawAnnotationAxesCommand = new RelayCommand(
-                        p => OnDrawAnnotation(p, eAnnotationType.Axis),
-                        p => CanDrawAnnotation(p, eAnnotationType.Axis));
+                        p => OnDrawAnnotation(p, eAnnotationType.ANNOTATION_AXES),
+                        p => CanDrawAnnotation(p, eAnnotationType.ANNOTATION_AXES));
                 }
 
                 return _drawAnnotationAxesCommand;
@@ -112,8 +112,8 @@ namespace LORRAVIA
                 if (_drawAnnotationLabelCommand == null)
                 {
                     _drawAnnotationLabelCommand = new RelayCommand(
-                        p => OnDrawAnnotation(p, eAnnotationType.TextWithLeader),
-                        p => CanDrawAnnotation(p, eAnnotationType.TextWithLeader));
+                        p => OnDrawAnnotation(p, eAnnotationType.ANNOTATION_LABEL),
+                        p => CanDrawAnnotation(p, eAnnotationType.ANNOTATION_LABEL));
                 }
 
                 return _drawAnnotationLabelCommand;
@@ -128,8 +128,8 @@ namespace LORRAVIA
                 if (_drawAnnotationTextboxCommand == null)
                 {
                     _drawAnnotationTextboxCommand = new RelayCommand(
-                        p => OnDrawAnnotation(p, eAnnotationType.Text),
-                        p => CanDrawAnnotation(p, eAnnotationType.Text));
+                        p => OnDrawAnnotation(p, eAnnotationType.ANNOTATION_TEXT_BOX),
+                        p => CanDrawAnnotation(p, eAnnotationType.ANNOTATION_TEXT_BOX));
                 }
 
                 return _drawAnnotationTextboxCommand;
@@ -215,7 +215,7 @@ namespace LORRAVIA
                     proj.UndoRedoManager.DoAction(act);
 
                     // Create text window popup to insert text
-                    if (act.NewNode.Params.type == eAnnotationType.Text || act.NewNode.Params.type == eAnnotationType.TextWithLeader)
+                    if (act.NewNode.Params.type == eAnnotationType.ANNOTATION_TEXT_BOX || act.NewNode.Params.type == eAnnotationType.ANNOTATION_LABEL)
                     {
                         Annotation_TextWindow textInsertWindow = new Annotation_TextWindow(System.Windows.Application.Current.MainWindow);
                         AnnotationWithTextParameters newParams = act.NewNode.Params as AnnotationWithTextParameters;
@@ -241,7 +241,7 @@ namespace LORRAVIA
             } else if (args.PropertyName == "Enter Key")
             {
                 // Generate smart bounding box for certain types of annotations
-                if (geom_graph.GeometryDisplayControl.SelectedGeometry.Any() && annotation_pl._parameters.type == eAnnotationType.DimensionSmart)
+                if (geom_graph.GeometryDisplayControl.SelectedGeometry.Any() && annotation_pl._parameters.type == eAnnotationType.ANNOTATION_DIM_SMART)
                     annotation_pl.CreateSmartBoundingBox(geom_graph.GeometryDisplayControl.SelectedGeometry);
                 return;
             } else if (args.PropertyName == "Done")
@@ -334,7 +334,7 @@ namespace LORRAVIA
                 cadAttachment.MouseUp += polylineInteraction.OnMouseClick;
                 cadAttachment.KeyPress += polylineInteraction.OnKeyPress;
                 // While drawing, picks resolve at surface level.
-                geom_graph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.Surface;
+                geom_graph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.FACE;
             }
         }
 

@@ -129,11 +129,11 @@ namespace LORRAVIA
                     switch (AnnotationPolylineInstance._parameters.type)
                     {
                         case eAnnotationType.ANNOTATION_TEXT_BOX:
-                            AnnotationTextboxCreator textCreator = new AnnotationTextboxCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.properties.text);
+                            AnnotationTextboxCreator textCreator = new AnnotationTextboxCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, (AnnotationPolylineInstance._parameters as AnnotationWithTextParameters).text);
                             ret.AddRange(textCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             break;
                         case eAnnotationType.ANNOTATION_LABEL:
-                            AnnotationLabelCreator labelCreator = new AnnotationLabelCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.properties.text);
+                            AnnotationLabelCreator labelCreator = new AnnotationLabelCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, (AnnotationPolylineInstance._parameters as AnnotationWithTextParameters).text);
                             ret.AddRange(labelCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             break;
                         case eAnnotationType.ANNOTATION_ARROW:
@@ -141,24 +141,24 @@ namespace LORRAVIA
                             ret.AddRange(arrowCreator.createDrawingEntity());
                             break;
                         case eAnnotationType.ANNOTATION_DIM_LENGTH:
-                            AnnotationDimLengthCreator lengthCreator = new AnnotationDimLengthCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
+                            AnnotationDimLengthCreator lengthCreator = new AnnotationDimLengthCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, (AnnotationPolylineInstance._parameters as AnnotationWithTextParameters).text);
                             ret.AddRange(lengthCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             // Length, smart and axes dimensions produce their own geometry, so the
                             // raw pick path is not returned alongside them.
                             addPolyline = false;
                             break;
                         case eAnnotationType.ANNOTATION_DIM_ANGLE:
-                            AnnotationDimAngleCreator angleCreator = new AnnotationDimAngleCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
+                            AnnotationDimAngleCreator angleCreator = new AnnotationDimAngleCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, (AnnotationPolylineInstance._parameters as AnnotationWithTextParameters).text);
                             ret.AddRange(angleCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             break;
                         case eAnnotationType.ANNOTATION_DIM_SMART:
-                            AnnotationDimSmartCreator smartCreator = new AnnotationDimSmartCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
+                            AnnotationDimSmartCreator smartCreator = new AnnotationDimSmartCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, (AnnotationPolylineInstance._parameters as AnnotationWithTextParameters).text);
                             ret.AddRange(smartCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             addPolyline = false;
                             break;
                         case eAnnotationType.ANNOTATION_AXES:
                             addPolyline = false;
-                            AnnotationAxesCreator axesCreator = new AnnotationAxesCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, AnnotationPolylineInstance._parameters.text);
+                            AnnotationAxesCreator axesCreator = new AnnotationAxesCreator(CADContext, current_polyline, AnnotationPolylineInstance._parameters, (AnnotationPolylineInstance._parameters as AnnotationWithTextParameters).text);
                             ret.AddRange(axesCreator.createDrawingEntity(ref labs, AnnotationPolylineInstance._parameters));
                             break;
 

@@ -442,7 +442,7 @@ namespace LORRAVIA
             // Dip 90 with dip direction 180 gives a vertical plane. This matches the default XZ
             // orientation set up in the full constructor.
             PlanarDir = new PlanarDirection();
-            PlanarDir.DirectionType = PlanarDirectionType.DipDipDirection;
+            PlanarDir.DirectionType = PlanarDirectionType.DIP_DIRECTION_AND_DIP;
             PlanarDir.Dip = 90.0;
             PlanarDir.DipDirection = 180.0;
             // This subscription is taken off and put back around programmatic updates of
@@ -463,7 +463,7 @@ namespace LORRAVIA
             // with ScreenToPlane on Plane.XY, so it must stay orthographic and non-rotatable.
             _section_viewport = _section_viewport_layout.add_viewport3d().as_nonrotatable_orthographic();
             _section_viewport.face_xy_plane();
-            _section_viewport.toolbar = Render.ButtonType.SectionViewerToolbar;
+            _section_viewport.set_toolbar(Render.ButtonType.Pan | Render.ButtonType.Zoom | Render.ButtonType.ZoomFit | Render.ButtonType.ZoomWindow);
             _section_viewport_layout.MouseDown += OnMouseButtonClickedInViewport;
             _section_viewport_layout.MouseMove += OnMouseMovedInViewport;
 

@@ -112,7 +112,7 @@ namespace LORRAVIA
             }
             else if (polygon.IsChecked == true)
             {
-                mode = BCGeometryApplicationMode.CUSTOM;
+                mode = BCGeometryApplicationMode.Polyline;
             }
             else if (surface.IsChecked == true)
             {
@@ -137,13 +137,13 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Sets the mode to custom, and calls an update to the user interface.
+        /// Sets the mode to polygon, and calls an update to the user interface.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void Custom_Click(object sender, RoutedEventArgs e)
         {
-            mode = BCGeometryApplicationMode.CUSTOM;
+            mode = BCGeometryApplicationMode.Polyline;
             update_view();
         }
 

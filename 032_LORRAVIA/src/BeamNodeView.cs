@@ -17,6 +17,8 @@ namespace LORRAVIA
    /// </summary>
    public class BeamNodeView : BoundaryApplicationGeometryNodeView
    {
+      private static readonly Serilog.ILogger _logger = Serilog.Log.ForContext<BeamNodeView>();
+
       #region Constructors and Inherited Methods
 
       /// <summary>
@@ -370,8 +372,8 @@ namespace LORRAVIA
 
                Vector3D beam_vec = new Vector3D(vertex1, vertex2);
 
-               // INTERNAL_BEAM draws an I-beam; every other beam type draws a truss.
-               Mesh mesh = beam_data.BeamType == BeamType.INTERNAL_BEAM ?
+               // STANDARD draws an I-beam; every other beam type draws a truss.
+               Mesh mesh = beam_data.BeamType == BeamType.STANDARD ?
                   createSingleBeam(beam_vec, beam_height, beam_thickness, beam_extension) : createSingleTruss(beam_vec, beam_height, beam_extension);
 
                if (mesh == null)

@@ -14,6 +14,7 @@ using devDept.Geometry;
 using DevExpress.Mvvm.UI.Interactivity;
 using EntityOperators;
 using MathNet.Numerics.LinearAlgebra.Double;
+using BlockModel;
 
 #nullable enable
 

@@ -234,6 +234,20 @@ namespace LORRAVIA
 
         }
 
+        /// <summary>
+        /// The entities of bolt bidx: the bolt from its start location (with the bolt mapping
+        /// applied) along its direction, in the applied property's colour. A bolt with no
+        /// direction gives an empty list.
+        /// </summary>
+        protected List<Entity> construct_bolt(int bidx)
+        {
+            List<Entity> bolt_partitions = new List<Entity>();
+            Entity e = construct_bolt_simple(BoltNode.BoltAppProps, BoltNode.StartLocation(bidx), BoltNode.GetDirection(bidx),
+                _currentProperty, _projectViewContext?.ViewportLayout?.DefaultLayerName, false);
+            if (e != null) bolt_partitions.Add(e);
+            return bolt_partitions;
+        }
+
         protected void OnBeginSuppressedActions(object sender , PropertyChangedExtendedEventArgs args)
         {
             if (sender is CAD3DGraph && args.PropertyName == "BeginSuppressedActions")
@@ -251,7 +265,7 @@ namespace LORRAVIA
                 // single rebuild.
                 if (ignoreUpdateCount == 0)
                 {
-                    updateBoltView(new PropertyChangedExtendedEventArgs("EndSuppressedActions"));
+                    updateBoltView(new PropertyChangedExtendedEventArgs("EndSuppressedActions", null, null));
                 }
             }
         }
@@ -335,7 +349,7 @@ namespace LORRAVIA
 
             // Passes "ViewportLayout" so updateBoltView takes the full rebuild branch and pushes
             // the partitions into the viewport.
-            updateBoltView(new PropertyChangedExtendedEventArgs("ViewportLayout"));
+            updateBoltView(new PropertyChangedExtendedEventArgs("ViewportLayout", null, null));
 
         }
 
@@ -396,7 +410,7 @@ namespace LORRAVIA
                     // at once rebuilds the view several times.
                     if (o is GeometryNode && CAD3DGraph.IsGeometryRole((o as GeometryNode).Role))
                     {
-                        updateBoltView(new PropertyChangedExtendedEventArgs("NewExcavation"));
+                        updateBoltView(new PropertyChangedExtendedEventArgs("NewExcavation", null, null));
                     }
                 }
             }
@@ -407,7 +421,7 @@ namespace LORRAVIA
                 {
                     if (o is GeometryNode && CAD3DGraph.IsGeometryRole((o as GeometryNode).Role))
                     {
-                        updateBoltView(new PropertyChangedExtendedEventArgs("RmExcavation"));
+                        updateBoltView(new PropertyChangedExtendedEventArgs("RmExcavation", null, null));
                     }
                 }
             }
@@ -415,7 +429,7 @@ namespace LORRAVIA
             {
                 // A reset carries no item lists, so it is treated as new excavation and forces a
                 // full rebuild.
-                updateBoltView(new PropertyChangedExtendedEventArgs("NewExcavation"));
+                updateBoltView(new PropertyChangedExtendedEventArgs("NewExcavation", null, null));
             }
         }
 

@@ -59,10 +59,10 @@ namespace LORRAVIA
             var construct_points = new List<Point3D>(wizard_win.bolt_preview_points);
             var point_to_entity_piece = new Dictionary<int, int>();
 
-            // Any mode except PARAMETERIZED projects each preview point separately. The first face
+            // Any mode except UVParametrization projects each preview point separately. The first face
             // it hits wins, and a point that hits nothing keeps its position and gets no map
             // entry.
-            if (wizard_win.params_.bc_spacing_mode != BCGeometrySpacingMode.PARAMETERIZED)
+            if (wizard_win.params_.bc_spacing_mode != BCGeometrySpacingMode.UVParametrization)
             {
                 for (int i = 0; i < construct_points.Count; i++)
                 {
@@ -129,7 +129,7 @@ namespace LORRAVIA
                     }
                 }
 
-            }else if(wizard_win.params_.bc_spacing_mode == BCGeometrySpacingMode.PARAMETERIZED)
+            }else if(wizard_win.params_.bc_spacing_mode == BCGeometrySpacingMode.UVParametrization)
             {
 
                 // Counts how many of the two path endpoints landed on a face. Each endpoint loop
@@ -197,7 +197,7 @@ namespace LORRAVIA
                 var points = new List<Point3D>(){wizard_win.parametrization_start, wizard_win.parametrization_end};
 
                 var bolt_app = new BoltApplicationProperties();
-                bolt_app.Orientation = LineElementProperty.OrientationType.NUM;
+                bolt_app.Orientation = LineElementProperty.OrientationType.VECTOR;
                 bolt_app.vector = new Vector3D(0.0,0.0,1.0);
                 bolt_app.Length = 50.0;
                 bolt_app.AutoRemoveInExcavated = false;
@@ -230,7 +230,7 @@ namespace LORRAVIA
                 // The defaults above are replaced by the spacing the user entered in the wizard.
                 spec.HorizontalSpacing = wizard_win.bolt_application_prop.HorizontalSpacing;
                 spec.VerticalSpacing = wizard_win.bolt_application_prop.VerticalSpacing;
-                spec.Type = PatternSpecification.PatternType.NUM;
+                spec.Type = PatternSpecification.PatternType.PATH;
                 pattern_app.CreatePattern(spec);
 
 

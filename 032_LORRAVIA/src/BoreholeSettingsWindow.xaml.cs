@@ -102,8 +102,8 @@ namespace LORRAVIA
           
 
             //BOREHOLE SETTINGS
-            bhs.LayerPositionMode = elevationMode? BoreholeSettings.SoilLayerPositionType.Elevation: BoreholeSettings.SoilLayerPositionType.DEPTH;
-            bhs.OrientationMode = tpMode ? LinearDirectionType.TRUENORTH : LinearDirectionType.GRIDNORTH;
+            bhs.LayerPositionMode = elevationMode? BoreholeSettings.SoilLayerPositionType.Elevation: BoreholeSettings.SoilLayerPositionType.Thickness;
+            bhs.OrientationMode = tpMode ? LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE : LinearDirectionType.LINEAR_DIRECTION_VECTOR;
             bhs.InterpolationMode = this.interpolationMode;
             bhs.SurfaceResolution = this.resolutionMode;
             // Create new brushes so the saved settings do not share the brush objects this window
@@ -146,7 +146,7 @@ namespace LORRAVIA
         private void Load_BoreholeSettings()
         {
             elevationMode = bhs.LayerPositionMode == BoreholeSettings.SoilLayerPositionType.Elevation;
-            tpMode = bhs.OrientationMode == LinearDirectionType.TRUENORTH;
+            tpMode = bhs.OrientationMode == LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
             interpolationMode = bhs.InterpolationMode;
             resolutionMode = bhs.SurfaceResolution;
 

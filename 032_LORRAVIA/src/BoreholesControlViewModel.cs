@@ -54,9 +54,9 @@ namespace LORRAVIA
                     List<double> temp = new List<double>(length);
                     foreach (var borehole in holes)
                     {
-                        // In Depth mode a layer is stored by its bottom elevation. Otherwise it is
+                        // In Elevation mode a layer is stored by its bottom elevation. Otherwise it is
                         // stored by its thickness.
-                        if (settings.LayerPositionMode == BoreholeSettings.SoilLayerPositionType.Depth)
+                        if (settings.LayerPositionMode == BoreholeSettings.SoilLayerPositionType.Elevation)
                         {
                             temp.Add(borehole.BoreholeLayers[j].BottomElevation);
                         }
@@ -76,7 +76,7 @@ namespace LORRAVIA
                 List<double> temp = new List<double>(1);
                 foreach (var borehole in holes)
                 {
-                    if (settings.LayerPositionMode == BoreholeSettings.SoilLayerPositionType.Depth)
+                    if (settings.LayerPositionMode == BoreholeSettings.SoilLayerPositionType.Elevation)
                     {
                         temp.Add(-20);
                     }
@@ -301,47 +301,47 @@ namespace LORRAVIA
             {
                 case BoreholeIcon.IconType.Circle:
                     {
-                        Image = Glyph.drawCircle(12);
+                        Image = (System.Drawing.Bitmap)Glyph.drawCircle(12);
                         break;
                     }
                 case BoreholeIcon.IconType.DCross:
                     {
-                        Image = Glyph.drawDCrossSmall();
+                        Image = (System.Drawing.Bitmap)Glyph.drawDCrossSmall();
                         break;
                     }
                 case BoreholeIcon.IconType.Dot:
                     {
-                        Image = Glyph.drawDot();
+                        Image = (System.Drawing.Bitmap)Glyph.drawDot();
                         break;
                     }
                 case BoreholeIcon.IconType.Rhomb:
                     {
-                        Image = Glyph.drawRhombSmall();
+                        Image = (System.Drawing.Bitmap)Glyph.drawRhombSmall();
                         break;
                     }
                 case BoreholeIcon.IconType.Square:
                     {
-                        Image = Glyph.drawSquare(12);
+                        Image = (System.Drawing.Bitmap)Glyph.drawSquare(12);
                         break;
                     }
                 case BoreholeIcon.IconType.Target:
                     {
-                        Image = Glyph.drawTargetSmall();
+                        Image = (System.Drawing.Bitmap)Glyph.drawTargetSmall();
                         break;
                     }
                 case BoreholeIcon.IconType.TDown:
                     {
-                        Image = Glyph.drawTDownSmall();
+                        Image = (System.Drawing.Bitmap)Glyph.drawTDownSmall();
                         break;
                     }
                 case BoreholeIcon.IconType.TUp:
                     {
-                        Image = Glyph.drawTUpSmall();
+                        Image = (System.Drawing.Bitmap)Glyph.drawTUpSmall();
                         break;
                     }
                 case BoreholeIcon.IconType.VCross:
                     {
-                        Image = Glyph.drawVCrossSmall();
+                        Image = (System.Drawing.Bitmap)Glyph.drawVCrossSmall();
                         break;
                     }
             }
@@ -575,7 +575,7 @@ namespace LORRAVIA
         {
             if (e.PropertyName == "Name")
             {
-                text_labels.ForEach(s => LabelFactory.updateLabelText(s, CADContext.ViewportLayout, GeometryNode.Name));
+                text_labels.ForEach(s => LabelFactory.updateLabelText(s, CADContext.ViewportLayout, GeometryNode.Name, false));
                 RaisePropertyChanged("Name");
             }
         }

@@ -266,7 +266,7 @@ namespace LORRAVIA
             location_viewport = location_viewport_layout.add_viewport3d().as_nonrotatable_orthographic();
             location_winforms_host.Child = location_viewport_layout;
             location_viewport.face_xy_plane();
-            location_viewport.toolbar = ButtonType.binocular | ButtonType.Zoom | ButtonType.zoomExt;
+            location_viewport.set_toolbar(Render.ButtonType.MagnifyingGlass | Render.ButtonType.Zoom | Render.ButtonType.ZoomFit);
             location_viewport_layout.Layers.Add(new devDept.Eyeshot.Layer("second"));
             UpdateLocationEntities();
             ZoomInvariantPicture.MyFunc(location_viewport_layout);
@@ -277,7 +277,7 @@ namespace LORRAVIA
             orientation_viewport.make_orthographic();
             orientation_viewport.SetView(viewType.Trimetric);
             orientation_viewport.ViewCubeIcon.Visible = true;
-            orientation_viewport.toolbar = ButtonType.zoomExt;
+            orientation_viewport.set_toolbar(Render.ButtonType.ZoomFit);
             orientation_winforms_host.Child = orientation_viewport_layout;
             UpdateOrientationEntities();
 
@@ -350,24 +350,24 @@ namespace LORRAVIA
             double waterLevel = 0;
             switch (Current.gw_borehole_method)
             {
-                case BoreholeData.GWBoreholeMethod.bed_elevation:
+                case BoreholeData.GWBoreholeMethod.GW_BOREHOLE_DRY:
                     waterLevelVisible = false;
                     break;
 
-                case BoreholeData.GWBoreholeMethod.ground_elevation:
+                case BoreholeData.GWBoreholeMethod.GW_BOREHOLE_TOP:
                     waterLevel = 0;
                     waterLevelVisible = true;
                     break;
 
-                case BoreholeData.GWBoreholeMethod.water_elevation:
-                    // Water elevation draws the marker at the base of the column. Ground elevation
-                    // draws it at the top.
+                case BoreholeData.GWBoreholeMethod.GW_BOREHOLE_BOTTOM:
+                    // Bottom draws the marker at the base of the column. Top draws it at the
+                    // top.
                     waterLevel = -boreholeHeight;
                     waterLevelVisible = true;
                     break;
 
-                case BoreholeData.GWBoreholeMethod.depth_to_water:
-                    // With depth to water, the line is shown only when the water lies between the
+                case BoreholeData.GWBoreholeMethod.GW_BOREHOLE_ELEVATION:
+                    // With an elevation, the line is shown only when the water lies between the
                     // top and the bottom of the drawn layers. Example: top 100, total height 20,
                     // water 95 gives -5, drawn at -5 of -20.
                     if (Current.water_elevation - Current.TopElevation > 0 || Current.water_elevation - Current.TopElevation < -boreholeHeight)
@@ -433,7 +433,7 @@ namespace LORRAVIA
 
 
                 ZoomInvariantPicture picture = new ZoomInvariantPicture(
-                    new devDept.Eyeshot.Entities.Picture(Plane.ZX, 1, 1, image, false), soil_viewport_layout);
+                    new devDept.Eyeshot.Entities.Picture(Plane.ZX, 1, 1, (System.Drawing.Bitmap)image, false), soil_viewport_layout);
                 picture.Translate(new Vector3D(new Point3D(0, 0, 0.0), text2.AnchorPoint + new Point3D(-1.5,0, 0.5)));
 
                 Entity entity = picture;
@@ -570,10 +570,10 @@ namespace LORRAVIA
                 CanvasImages canvasImages = new CanvasImages(brush, brush);
                 switch (icon)
                 {
-                    case IconType.X:
+                    case IconType.Circle:
                         image = canvasImages.drawCircle(25);
                         break;
-                    case IconType.CROSS:
+                    case IconType.DCross:
                         image = canvasImages.drawDCross();
                         break;
                     case IconType.Dot:
@@ -602,7 +602,7 @@ namespace LORRAVIA
                 if (image != null)
                 {
                     var boreholePicture = new ZoomInvariantPicture(
-                        new devDept.Eyeshot.Entities.Picture(Plane.XY, 1, 1, image, false), location_viewport_layout);
+                        new devDept.Eyeshot.Entities.Picture(Plane.XY, 1, 1, (System.Drawing.Bitmap)image, false), location_viewport_layout);
                     // Shifting by half the 1x1 picture centres the icon on the borehole's XY.
                     var p = new Point3D(set.TopXCoord - 0.5, set.TopYCoord - 0.5, 0);
 
@@ -618,7 +618,7 @@ namespace LORRAVIA
                 {
                     currentBoreholeEntity = entity;
                     var boreholePicture = new ZoomInvariantPicture(
-                        new devDept.Eyeshot.Entities.Picture(Plane.XY, 1.4, 1.4, image, false), location_viewport_layout);
+                        new devDept.Eyeshot.Entities.Picture(Plane.XY, 1.4, 1.4, (System.Drawing.Bitmap)image, false), location_viewport_layout);
                     var p = new Point3D(set.TopXCoord - 0.7, set.TopYCoord - 0.7, 0);
 
                     boreholePicture.TransformBy(new Translation(new Vector3D(p.X, p.Y, p.Z)));

@@ -66,7 +66,7 @@ namespace LORRAVIA
             ViewOptions.PropertyChanged += ViewOptions_PropertyChanged;
             projectViewContext.PropertyChanged += ProjectViewContext_PropertyChanged;
             this.GeometryNode.PropertyChangedExtended += this.GeometryNode_PropertyChangedExtended;
-            ( ( CADModel.CAD3DProject.CAD3DNode )this.GeometryNode.ParentOperation ).GeomGraph.PropertyChangedExtended += ListenGraphChanged;
+            ( ( CAD3DNode )this.GeometryNode.ParentOperation ).GeomGraph.PropertyChangedExtended += ListenGraphChanged;
 
             applyPropertyColour();
             ConfigureTransparencyByRole();
@@ -116,7 +116,7 @@ namespace LORRAVIA
             labels.Clear();
             image_labels.Clear();
 
-            ( ( CADModel.CAD3DProject.CAD3DNode )this.GeometryNode.ParentOperation ).GeomGraph.PropertyChangedExtended -= ListenGraphChanged;
+            ( ( CAD3DNode )this.GeometryNode.ParentOperation ).GeomGraph.PropertyChangedExtended -= ListenGraphChanged;
 
             // This clears the list the entity also holds, so the entity's glyph points are emptied
             // as well.
@@ -129,7 +129,7 @@ namespace LORRAVIA
             Entity ret = null;
             var view_options = new ClosedEdgeViewOptions( context, selected_geometry );
 
-            if ( ( selected_geometry as BoundaryApplicationGeometryNode ).AppliedOn == EntityLevel.e_Edge )
+            if ( ( selected_geometry as BoundaryApplicationGeometryNode ).AppliedOn == EntityLevel.EDGE )
             {
                 ret = new BCEdgeView( context, selected_geometry, view_options );
             }

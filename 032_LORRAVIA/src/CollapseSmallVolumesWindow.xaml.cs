@@ -157,7 +157,7 @@ namespace LORRAVIA
             }
         }
 
-        public bool IsCumulativeDistribution { get { return this._dataModification == CollapseSmallVolumeSettings.eDataModifications.ACCUMULATION; } }
+        public bool IsCumulativeDistribution { get { return this._dataModification == CollapseSmallVolumeSettings.eDataModifications.CUMULATIVE_DISTRIBUTION; } }
         public bool IsHistogram { get { return this._chartType == eChartTypes.HISTOGRAM; } }
         public bool IsLinePlot { get { return this._chartType == eChartTypes.LINE_PLOT; } }
 
@@ -808,9 +808,9 @@ namespace LORRAVIA
 
         private void normalizeButtonClick( object sender, RoutedEventArgs e )
         {
-            this.DataModification = ( this._dataModification == CollapseSmallVolumeSettings.eDataModifications.NORMALIZATION ) ?
+            this.DataModification = ( this._dataModification == CollapseSmallVolumeSettings.eDataModifications.NORMALIZED ) ?
                 CollapseSmallVolumeSettings.eDataModifications.NONE :
-                CollapseSmallVolumeSettings.eDataModifications.NORMALIZATION;
+                CollapseSmallVolumeSettings.eDataModifications.NORMALIZED;
         }
 
         private void logarithmButtonClick( object sender, RoutedEventArgs e )
@@ -829,9 +829,9 @@ namespace LORRAVIA
 
         private void cumulativeDistributionButtonClick( object sender, RoutedEventArgs e )
         {
-            this.DataModification = ( this._dataModification == CollapseSmallVolumeSettings.eDataModifications.ACCUMULATION ) ?
+            this.DataModification = ( this._dataModification == CollapseSmallVolumeSettings.eDataModifications.CUMULATIVE_DISTRIBUTION ) ?
                 CollapseSmallVolumeSettings.eDataModifications.NONE :
-                CollapseSmallVolumeSettings.eDataModifications.ACCUMULATION;
+                CollapseSmallVolumeSettings.eDataModifications.CUMULATIVE_DISTRIBUTION;
         }
         private void histogramButtonClick( object sender, RoutedEventArgs e )
         {
@@ -883,7 +883,7 @@ namespace LORRAVIA
                 switch ( this.DataModification )
                 {
                     //NORM
-                    case CollapseSmallVolumeSettings.eDataModifications.NORMALIZATION:
+                    case CollapseSmallVolumeSettings.eDataModifications.NORMALIZED:
                         double maxValue = double.MinValue;
                         double minValue = double.MaxValue;
 
@@ -918,7 +918,7 @@ namespace LORRAVIA
                         }
                         break;
                     //ACCUMULATE
-                    case CollapseSmallVolumeSettings.eDataModifications.ACCUMULATION:
+                    case CollapseSmallVolumeSettings.eDataModifications.CUMULATIVE_DISTRIBUTION:
                         double total = 0;
                         foreach ( double d in volumes )
                         {

@@ -83,7 +83,7 @@ namespace LORRAVIA
                 // Only Canary files offer the .prj import option.
                 windowMilarex.AllowPRJImport = (_fileType == PointCloudDataFileType.Canary);
                 windowMilarex.ShowDialog();
-                if (windowMilarex.Result == CommonFormatImportWindow.ImportResult.IMPORT)
+                if (windowMilarex.Result == CommonFormatImportWindow.ImportResult.SUCCESS)
                 {
                     this._startDate = windowMilarex.BeginSelectedDateTime;
                     this._endDate = windowMilarex.EndSelectedDateTime;

@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using LORRAVIA.Contour;
+using EntityOperators.Map;
 
 namespace LORRAVIA
 {
@@ -27,7 +28,7 @@ namespace LORRAVIA
         protected string[] _triangleIndexToUID;
 
         public ContourPlaneNodeView(ContourPlaneNode planeNode, CADProjectViewContext viewContext, ILabelFactory labelFactory)
-          : base(planeNode, viewContext, viewContext, labelFactory, null)
+          : base(planeNode, viewContext, viewContext, labelFactory, (Entity)null)
         {
             _viewContext = viewContext;
             _planeNode = planeNode;
@@ -121,7 +122,7 @@ namespace LORRAVIA
 
                     switch (data.FixedPlaneDefinition)
                     {
-                        case ContourPlaneNodeData.eFixedPlaneDefinition.NORMAL_Z:
+                        case ContourPlaneNodeData.eFixedPlaneDefinition.XY_PLANE:
                             // A closed rectangle over the box corners at the fixed axis value; the
                             // first corner repeats to close the loop. For example, corners (0,0,0)
                             // and (10,20,5) with the value 3 span x 0 to 10 and y 0 to 20 at z 3.
@@ -134,7 +135,7 @@ namespace LORRAVIA
                     new Point3D(v0.X, v0.Y, data.NonFixedAxisValue)
                             };
                             break;
-                        case ContourPlaneNodeData.eFixedPlaneDefinition.NORMAL_Y:
+                        case ContourPlaneNodeData.eFixedPlaneDefinition.XZ_PLANE:
                             fixedUV = new List<Point3D>()
                             {
                     new Point3D(v0.X, data.NonFixedAxisValue, v0.Z),
@@ -144,7 +145,7 @@ namespace LORRAVIA
                     new Point3D(v0.X, data.NonFixedAxisValue, v0.Z)
                             };
                             break;
-                        case ContourPlaneNodeData.eFixedPlaneDefinition.NORMAL_X:
+                        case ContourPlaneNodeData.eFixedPlaneDefinition.YZ_PLANE:
                             fixedUV = new List<Point3D>()
                             {
                     new Point3D(data.NonFixedAxisValue, v0.Y, v0.Z),
@@ -188,7 +189,7 @@ namespace LORRAVIA
                     CM2Util.Misc.Concat(meshes, out triangles, out points, out nodesMap);
                     if (cancellationToken.NullSafeCancellationRequested())
                         return null;
-                    var mesh_settings = new cm2Wrapper.FieldPointMeshSettings();
+                    var mesh_settings = new FieldPointMeshSettings();
                     // Only X and Y spans are used, whatever the plane orientation; corners (0,0,0)
                     // and (10,20,5) give 20.
                     var max_length = Math.Max(Math.Abs(v1.X - v0.X), Math.Abs(v1.Y - v0.Y));

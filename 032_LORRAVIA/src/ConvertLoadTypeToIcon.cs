@@ -19,13 +19,13 @@ namespace LORRAVIA
             LoadConditions.LoadType l = (LoadConditions.LoadType)value;
             switch (l)
             {
-                case LoadConditions.LoadType.UniformStrip:
+                case LoadConditions.LoadType.UNIFORM:
                     icon_path = string.Format("../Icons/entities/uniform_load.ico");
                     break;
-                case LoadConditions.LoadType.Linear:
+                case LoadConditions.LoadType.NON_UNIFORM:
                     icon_path = string.Format("../Icons/entities/linear_load.ico");
                     break;
-                case LoadConditions.LoadType.Ponding:
+                case LoadConditions.LoadType.PONDED_WATER:
                     icon_path = string.Format("../Icons/entities/ponded_water_load.ico");
                     break;
                 default:

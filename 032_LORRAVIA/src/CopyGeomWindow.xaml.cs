@@ -714,19 +714,19 @@ namespace LORRAVIA
                 if(this._selectedEntities[0].EntityLevel == EntityLevel.EDGE)
                 {
                     validSelection = true;
-                } else if (this._selectedEntities[0].EntityLevel == EntityLevel.Piece)
+                } else if (this._selectedEntities[0].EntityLevel == EntityLevel.FACE)
                 {
                     validSelection = true;
                 }
             } else if (this._selectedEntities.Count == 2)
             {
-                if(this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point)
+                if(this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX)
                 {
                     validSelection = true;
                 }
             } else if (this._selectedEntities.Count == 3)
             {
-                if (this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point && this._selectedEntities[2].EntityLevel == EntityLevel.Point)
+                if (this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[2].EntityLevel == EntityLevel.VERTEX)
                 {
                     validSelection = true;
                 }
@@ -753,7 +753,7 @@ namespace LORRAVIA
                         second = edge.EndPoint;
                     }
                 }
-                else if (this._selectedEntities[0].EntityLevel == EntityLevel.Piece)
+                else if (this._selectedEntities[0].EntityLevel == EntityLevel.FACE)
                 {
                     first = this._selectedEntities[0].Center;
                     Vector3D normal = (this._selectedEntities[0] as EntityPiece).GetNormal();
@@ -766,7 +766,7 @@ namespace LORRAVIA
             }
             else if (this._selectedEntities.Count == 2)
             {
-                if(this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point)
+                if(this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX)
             {
                     // A selected item that is not an Eyeshot Point gives null here and ends in the
                     // "Invalid Selection!" branch.
@@ -776,7 +776,7 @@ namespace LORRAVIA
             }
             else if (this._selectedEntities.Count == 3)
             {
-                if(this._selectedEntities[0].EntityLevel == EntityLevel.Point && this._selectedEntities[1].EntityLevel == EntityLevel.Point && this._selectedEntities[2].EntityLevel == EntityLevel.Point)
+                if(this._selectedEntities[0].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[1].EntityLevel == EntityLevel.VERTEX && this._selectedEntities[2].EntityLevel == EntityLevel.VERTEX)
                 {
                     Point3D first3 = (this._selectedEntities[0].Entity as devDept.Eyeshot.Entities.Point)?.Position;
                     Point3D second3 = (this._selectedEntities[1].Entity as devDept.Eyeshot.Entities.Point)?.Position;

@@ -116,7 +116,7 @@ namespace LORRAVIA {
                 // Anything at or below double.MinValue is taken to mean no offset elevation could
                 // be found, and no volume is built.
                 if (zeroElevation > double.MinValue) {
-                    if (ExtrudeAndCutNode.ExtrudeAndCut(_surface, Vector3D.AxisZ, 0, zeroElevation, out Mesh extrudedSurface, out Map.KeyedHashset<int, int> edgeLoops, false)) {
+                    if (ExtrudeAndCutNode.ExtrudeAndCut(_surface, Vector3D.AxisZ, 0, zeroElevation, out Mesh extrudedSurface, out EntityOperators.Map.KeyedHashset<int, int> edgeLoops, false)) {
                         ret = extrudedSurface;
                     }
                 }

@@ -174,7 +174,7 @@ namespace LORRAVIA
         {
             NewList = new ObservableCollection<ObservableIndexedColour>();
             _newListDisplayed = new ObservableCollection<ObservableIndexedColour>();
-            _contourRange.getMinMaxFromSource(ref _min, ref _max);
+            _contourRange.getMinMaxFromSource(out _min, out _max);
             initializeNewSamples();
         }
         /// <summary>

@@ -247,7 +247,7 @@ namespace LORRAVIA
                     //make sure triangulation_simplifier knows it is complete on UI Thread owner Thread
                     simplifyArgs.OnComplete.Invoke(completeSender, new RunWorkerCompletedEventArgs(simplifyArgs, completeArgs.Error, completeArgs.Cancelled));
                 };
-                proj.LongActionHandler.SetupLongAction("Simplify Triangulation", allowProgress: true, allowCancel: true);
+                proj.LongActionHandler.SetupLongAction("Simplify Triangulation", is_finite: true, can_cancel: true);
                 // DoLongActionModeless returns at once, so the preview handler does not block the
                 // open window.
                 return proj.LongActionHandler.DoLongActionModeless(work, null, comp);

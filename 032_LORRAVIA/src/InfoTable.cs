@@ -761,7 +761,7 @@ namespace LORRAVIA
     /// </summary>
     public class PWPPointSetDataGridViewModel : GenericPlainPointsDataGridUserControlViewModel<InterpolationPoint>
     {
-        private EvviVik.Plane2DType plane_type;
+        private LORRAVIAInterpolation.Plane2DType plane_type;
         private Units _units;
         private PWPPointSetType function_type;
         private bool is3D;
@@ -779,7 +779,7 @@ namespace LORRAVIA
             var columns = new List<string>();
             if (!is3D)
             {
-                columns.Add(plane_type == EvviVik.Plane2DType.XZ_PLANE
+                columns.Add(plane_type == LORRAVIAInterpolation.Plane2DType.XZ
                     ? "X (" + _units.length(Units.LabelLength.SHORT) + ")"
                     : "Y (" + _units.length(Units.LabelLength.SHORT) + ")");
             }
@@ -848,8 +848,8 @@ namespace LORRAVIA
                     if (!is3D)
                     {
                         // For 2d definitions, the x or y coordinate are read from point[0] and point[1] is the z coord
-                        newPPPoint.X = plane_type == EvviVik.Plane2DType.XZ_PLANE ? point[0] : newPPPoint.X;
-                        newPPPoint.Y = plane_type == EvviVik.Plane2DType.YZ_PLANE ? point[0] : newPPPoint.Y;
+                        newPPPoint.X = plane_type == LORRAVIAInterpolation.Plane2DType.XZ ? point[0] : newPPPoint.X;
+                        newPPPoint.Y = plane_type == LORRAVIAInterpolation.Plane2DType.YZ ? point[0] : newPPPoint.Y;
                         if (isPWP)
                         {
                             newPPPoint.Z = point[1];
@@ -880,7 +880,7 @@ namespace LORRAVIA
         /// Must be called before LoadPointsFromFile, because the column layout and the way each
         /// point is parsed both depend on these values.
         /// </summary>
-        public void UpdateFunctionParameters(bool is_3d, PWPPointSetType type, EvviVik.Plane2DType plane)
+        public void UpdateFunctionParameters(bool is_3d, PWPPointSetType type, LORRAVIAInterpolation.Plane2DType plane)
         {
             is3D = is_3d;
             function_type = type;

@@ -63,6 +63,27 @@ namespace LORRAVIA
         }
 
         /// <summary>
+        /// Runs the works one after the other behind one progress window, each with the argument at
+        /// the same position in args; a cancelled action stops before the next work.
+        /// </summary>
+        public void DoLongActionsBulk(DoWorkEventHandler[] DoWorks, object[] args)
+        {
+            DoLongAction((sender, e) =>
+            {
+                var worker = sender as RFCBackgroundWorker;
+                for (int i = 0; i < DoWorks.Length; i++)
+                {
+                    if (worker != null && worker.CancellationPending)
+                    {
+                        e.Cancel = true;
+                        return;
+                    }
+                    DoWorks[i](sender, new DoWorkEventArgs(args[i]));
+                }
+            }, null);
+        }
+
+        /// <summary>
         /// Starts the work with arg as its argument behind a progress window and returns at once;
         /// OnComplete is called when it ends. False when the work could not be started.
         /// </summary>

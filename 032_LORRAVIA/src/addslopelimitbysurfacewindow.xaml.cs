@@ -32,14 +32,14 @@ namespace LORRAVIA {
             isInitializing = true;
             DataContext = viewModel;
             InitializeComponent();
-            userControlViewModel = new GenericBySurfaceDialogViewModel(proj.GeomGraph, surface_geometry, temp_geometry, connectExisting: true);
+            userControlViewModel = new GenericBySurfaceDialogViewModel(proj.GeomGraph, surface_geometry, temp_geometry, enable_colour: true);
             surfaceUserControl = new GenericBySurfaceUserControl(
                              viewModel: userControlViewModel,
                             num_slope_limits);
             UserControlPlaceholder.Children.Add(surfaceUserControl);
 
             // Initialize the colour
-            surfaceUserControl.init_add(SlopeLimitData.getSlopeLimitColor(SlopeLimitData.SlopeLimitType.AddToMetrics), "Slope Limit");
+            surfaceUserControl.init_add(SlopeLimitData.getSlopeLimitColor(SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE), "Slope Limit");
             isInitializing = false;
         }
 
@@ -56,7 +56,7 @@ namespace LORRAVIA {
             DataContext = viewModel;
             isInitializing = true;
             InitializeComponent();
-            userControlViewModel = new GenericBySurfaceDialogViewModel(proj.GeomGraph, selected_geometry, property, connectExisting: true);
+            userControlViewModel = new GenericBySurfaceDialogViewModel(proj.GeomGraph, selected_geometry, property, enable_colour: true);
             
             surfaceUserControl = new GenericBySurfaceUserControl(
                              viewModel: userControlViewModel, 0);
@@ -73,7 +73,7 @@ namespace LORRAVIA {
                 return;
             }
 
-            var prop_type = (SlopeLimitData.SlopeLimitType)new EnumStringConverter().ConvertBack(SlopeLimitTypeComboBox.SelectedValue as string, typeof(SlopeLimitData.SlopeLimitType), null, null);
+            var prop_type = (SlopeLimitData.SlopeLimitType)new EnumViewConverter().ConvertBack(SlopeLimitTypeComboBox.SelectedValue as string, typeof(SlopeLimitData.SlopeLimitType), null, null);
             surfaceUserControl.SetPropColour(SlopeLimitData.getSlopeLimitColor(prop_type));
         }
 

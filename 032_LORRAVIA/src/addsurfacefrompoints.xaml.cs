@@ -88,7 +88,7 @@ namespace LORRAVIA {
         /// <summary>
         /// Only these three methods are offered in the combo, not every enum value.
         /// </summary>
-        public Array validInterpolationTypes { get; } = EnumViewConverter.GetDisplayValues(typeof(SurfaceInterpolationMethod), new List<SurfaceInterpolationMethod> { SurfaceInterpolationMethod.TPS, SurfaceInterpolationMethod.Linear, SurfaceInterpolationMethod.Nearest });
+        public Array validInterpolationTypes { get; } = EnumViewConverter.GetDisplayValues(typeof(SurfaceInterpolationMethod), new List<SurfaceInterpolationMethod> { SurfaceInterpolationMethod.ThinPlateSpline, SurfaceInterpolationMethod.TINTriangulation, SurfaceInterpolationMethod.InverseDistance });
         bool _extrapolate = true;
         /// <summary>
         /// Read-only and always true; the window gives no way to turn extrapolation off.
@@ -243,9 +243,9 @@ namespace LORRAVIA {
 
             units = projectUnits;
             var columns = new Dictionary<string, Tuple<string, int, bool>> { // display text, initial width, readOnly flag
-                { "X", new Tuple<string, int, bool>($"X ({units.length(Units.LabelLength.Standard)})", 0, false)},
-                { "Y", new Tuple<string, int, bool>($"Y ({units.length(Units.LabelLength.Standard)})", 0, false)},
-                { "Z", new Tuple<string, int, bool>($"Z ({units.length(Units.LabelLength.Standard)})", 0, false)},
+                { "X", new Tuple<string, int, bool>($"X ({units.length(Units.LabelLength.SHORT)})", 0, false)},
+                { "Y", new Tuple<string, int, bool>($"Y ({units.length(Units.LabelLength.SHORT)})", 0, false)},
+                { "Z", new Tuple<string, int, bool>($"Z ({units.length(Units.LabelLength.SHORT)})", 0, false)},
         };
 
             // Must follow ResetPointsCollection, since Points.Count is used; e.g. 1000 input
@@ -254,7 +254,7 @@ namespace LORRAVIA {
             SimplificationParameters.GridSize = 1.0;
             SimplificationParameters.RandSamplingNumPointsToKeep = Points.Count / 2;
 
-            dataGridUserControlViewModel = new AddSurfaceFromPointsDataGridViewModel(columns, _dataPoints, isAdding: true, units, this);
+            dataGridUserControlViewModel = new AddSurfaceFromPointsDataGridViewModel(columns, _dataPoints, enable: true, units, this);
             dataGridUserControlViewModel.RefreshPlot += pointsChanged;
 
             InitializeComponent();
@@ -371,7 +371,7 @@ namespace LORRAVIA {
             err_msg = string.Empty;
 
             List<Geometry.Point3D> unique_list;
-            if (!Geometer.GetUniquePointsAndCheckMinimum(pts, out unique_list, minNumOfPoints: 3)) {
+            if (!Geometer.GetUniquePointsAndCheckMinimum(pts, out unique_list, minimum: 3)) {
                 err_msg = surface_name + " must have at least 3 unique points";
                 return false;
             }

@@ -546,7 +546,7 @@ namespace LORRAVIA {
 				UpdatePoints();
 
 				// make sure we don't add bad PRJ files
-				if (Reader.postProcessResult == CommonFormatReader.PostProcessPointsResults.PRJCheckFailed) {
+				if (Reader.postProcessResult == CommonFormatReader.PostProcessPointsResults.Fail) {
 					Reader.PRJFileName = "";
 					PRJFileName = "";
 				}

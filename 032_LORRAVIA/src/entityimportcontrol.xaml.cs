@@ -655,7 +655,7 @@ namespace LORRAVIA
         }
         public int UsedEntityIDs { get; private set; }
 
-        public void RestoreEntities(bool makePickedVisible, bool doUpdatePostProcessingData)
+        public void RestoreEntities(bool makePickedVisible = false, bool doUpdatePostProcessingData = false)
         {
             _vl.Entities.Clear();
             foreach (var ent_vm in import_model.ents)

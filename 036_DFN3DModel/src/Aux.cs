@@ -8,7 +8,7 @@ using Tooler;
 
 namespace DFN3DModel
 {
-    public class Aux
+    public static class Aux
     {
         public static void Unlock()
         {
@@ -84,7 +84,7 @@ namespace DFN3DModel
         /// The new mesh shares the source's vertex array, so changing a vertex in one changes it in
         /// the other. Only the triangles are rebuilt as plain IndexTriangle values.
         /// </summary>
-        internal static Mesh ToPlainMesh(Mesh m)
+        internal static Mesh ToPlainMesh(this Mesh m)
         {
             Mesh plainMesh = new(Mesh.natureType.Smooth);
             List<IndexTriangle> dummyTriangles = new(m.Triangles.Count());
@@ -133,7 +133,7 @@ namespace DFN3DModel
         /// Meshes are merged without welding, so shared vertices stay duplicated. Failing entities
         /// are skipped just as in ToBlockOfMesh.
         /// </summary>
-        internal static Mesh ToUnWeldMesh(IList<Entity> ents, Mesh.natureType type = Mesh.natureType.Smooth)
+        internal static Mesh ToUnWeldMesh(this IList<Entity> ents, Mesh.natureType type = Mesh.natureType.Smooth)
         {
             Mesh m = new Mesh(0, 0, type);
             foreach (Entity e in ents)

@@ -763,7 +763,7 @@ namespace DFN3DModel
                     {
                         // A rectangle reuses the triangulated corners. Other shapes are refitted
                         // inside the length1 × length2 extent.
-                        polygon_as_mesh = Shape == ShapeType.RECTANGLE ? polygon_as_mesh : FitShapeAsMesh(Shape, cp, plane, length1, length2);
+                        polygon_as_mesh = Shape == ShapeType.QUAD ? polygon_as_mesh : FitShapeAsMesh(Shape, cp, plane, length1, length2);
 
                         if (polygon_as_mesh.IsValid())
                             polygons_as_meshes.Add(polygon_as_mesh);
@@ -776,7 +776,7 @@ namespace DFN3DModel
 
                         if (!is_inside_outside.Item2)
                         {
-                            polygon_as_mesh = Shape == ShapeType.RECTANGLE ? polygon_as_mesh : FitShapeAsMesh(Shape, cp, plane, length1, length2);
+                            polygon_as_mesh = Shape == ShapeType.QUAD ? polygon_as_mesh : FitShapeAsMesh(Shape, cp, plane, length1, length2);
 
                             if (polygon_as_mesh.IsValid())
                             {

@@ -100,6 +100,27 @@ namespace DFN3DModel
             this._CrossJ2Color = color;
         }
 
+        /// <summary>
+        /// Which of the three joint sets share a property, since sets that share one are drawn as
+        /// one mesh: 1 all different, 2 bedding and cross joint 1 alike, 3 bedding and cross joint
+        /// 2 alike, 4 the two cross joints alike, 5 all alike; 0 while a set has no property.
+        /// </summary>
+        public int GetAppliedPropertyCombination()
+        {
+            if (String.IsNullOrEmpty(BeddingPropertyID) || String.IsNullOrEmpty(CrossJoint1PropertyID) || String.IsNullOrEmpty(CrossJoint2PropertyID))
+                return 0;
+
+            bool b_cj1 = BeddingPropertyID == CrossJoint1PropertyID;
+            bool b_cj2 = BeddingPropertyID == CrossJoint2PropertyID;
+            bool cj1_cj2 = CrossJoint1PropertyID == CrossJoint2PropertyID;
+
+            if (b_cj1 && b_cj2) return 5;
+            if (b_cj1) return 2;
+            if (b_cj2) return 3;
+            if (cj1_cj2) return 4;
+            return 1;
+        }
+
         #region Public Methods
         public override void UpdateProperties()
         {

@@ -107,6 +107,13 @@ namespace DFN3DModel
             }
             DFNToUse = _DFNID2DFNToUse[dfn.ID];
         }
+        /// <summary>
+        /// As Update, keeping the settings' name and colour.
+        /// </summary>
+        public void Update(DFNSetModel dfn, Point3D pt, Stage instage, Stage rmstage)
+        {
+            Update(Name, Colour, dfn, pt, instage, rmstage);
+        }
         public void UpdateEditedDFN(DFNSetModel dfn)
         {
             // Always replaces the working copy for this ID with a new copy of the edited set,

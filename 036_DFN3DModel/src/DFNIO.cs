@@ -169,7 +169,7 @@ namespace DFN3DModel
         {
             foreach (var dfn in LoadDFN(project, root_location, zip_ents, zip_props))
             {
-                project.AddToolData(dfn);
+                (project as RS3.IToolDataHolder)?.AddToolData(dfn);
             }
 
         }

@@ -51,6 +51,47 @@ namespace DFN3DModel
         }
 
         /// <summary>
+        /// As ImportDXFDWG, with each layer's meshes and block references moved by offset (from the
+        /// file's coordinates into the project's).
+        /// </summary>
+        public static bool ImportDXFDWG(string filename, Vector3D offset, ref IList<DXFDWGLayerData> lyr_dfn)
+        {
+            bool imported = ImportDXFDWG(filename, out lyr_dfn);
+            foreach (var layer in lyr_dfn)
+            {
+                foreach (var entity in layer.MeshEntities)
+                    entity.Translate(offset);
+                foreach (var reference in layer.Blocks.Values)
+                    reference.Translate(offset);
+            }
+            return imported;
+        }
+
+        /// <summary>
+        /// As ImportOBJ, with the DFNs moved by offset (from the file's coordinates into the
+        /// project's).
+        /// </summary>
+        public static bool ImportOBJ(string filename, Vector3D offset, ref IList<Entity> dfns)
+        {
+            bool imported = ImportOBJ(filename, out dfns);
+            foreach (var entity in dfns)
+                entity.Translate(offset);
+            return imported;
+        }
+
+        /// <summary>
+        /// As ImportSTL, with the DFNs moved by offset (from the file's coordinates into the
+        /// project's).
+        /// </summary>
+        public static bool ImportSTL(string filename, Vector3D offset, ref IList<Entity> dfns)
+        {
+            bool imported = ImportSTL(filename, out dfns);
+            foreach (var entity in dfns)
+                entity.Translate(offset);
+            return imported;
+        }
+
+        /// <summary>
         /// Returns false when the drawing is empty or any layer ends up with neither a mesh nor a
         /// block; lyr_dfn is then an empty list.
         /// </summary>

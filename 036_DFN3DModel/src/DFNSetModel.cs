@@ -63,6 +63,21 @@ namespace DFN3DModel
         {
             CloneData(d);
         }
+        /// <summary>
+        /// A copy; with cloneIDs it keeps the IDs of the set and of its DFNs, so it stands for the
+        /// same set (a working copy), otherwise every ID is new.
+        /// </summary>
+        public DFNSetModel(DFNSetModel d, bool cloneIDs) : this(d)
+        {
+            if (!cloneIDs)
+                return;
+
+            CloneID(d);
+            for (int i = 0; i < _DFNItems.Count && i < d._DFNItems.Count; i++)
+            {
+                _DFNItems[i].CloneID(d._DFNItems[i]);
+            }
+        }
 
         public void SetDFNProperty(string propID, System.Drawing.Color color)
         {

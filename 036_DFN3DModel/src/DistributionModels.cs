@@ -302,6 +302,22 @@ namespace DFN3DModel
 
         }
         /// <summary>
+        /// How far the lower bound lies below the mean (Mean - Min).
+        /// </summary>
+        public double RelMin { get { return Mean - Min; } }
+        /// <summary>
+        /// How far the upper bound lies above the mean (Max - Mean).
+        /// </summary>
+        public double RelMax { get { return Max - Mean; } }
+        /// <summary>
+        /// Sets the lower bound relMin below the mean.
+        /// </summary>
+        public void UpdateRelativeMin(double relMin) { UpdateMin(Mean - relMin); }
+        /// <summary>
+        /// Sets the upper bound relMax above the mean.
+        /// </summary>
+        public void UpdateRelativeMax(double relMax) { UpdateMax(Mean + relMax); }
+        /// <summary>
         /// Method to indicate the model is usable
         /// </summary>
         /// <returns></returns>
@@ -410,6 +426,22 @@ namespace DFN3DModel
         /// Update maximum value
         /// </summary>
         public void UpdateMax(double max) { U = new ContinuousUniform(U.LowerBound, max); }
+        /// <summary>
+        /// How far the lower bound lies below the mean (Mean - Min).
+        /// </summary>
+        public double RelMin { get { return Mean - Min; } }
+        /// <summary>
+        /// How far the upper bound lies above the mean (Max - Mean).
+        /// </summary>
+        public double RelMax { get { return Max - Mean; } }
+        /// <summary>
+        /// Sets the lower bound relMin below the mean.
+        /// </summary>
+        public void UpdateRelativeMin(double relMin) { UpdateMin(Mean - relMin); }
+        /// <summary>
+        /// Sets the upper bound relMax above the mean.
+        /// </summary>
+        public void UpdateRelativeMax(double relMax) { UpdateMax(Mean + relMax); }
         /// <summary>
         /// Check distribution is valid
         /// </summary>
@@ -543,6 +575,22 @@ namespace DFN3DModel
         {
             Max = max;
         }
+        /// <summary>
+        /// How far the lower bound lies below the mean (Mean - Min).
+        /// </summary>
+        public double RelMin { get { return Mean - Min; } }
+        /// <summary>
+        /// How far the upper bound lies above the mean (Max - Mean).
+        /// </summary>
+        public double RelMax { get { return Max - Mean; } }
+        /// <summary>
+        /// Sets the lower bound relMin below the mean.
+        /// </summary>
+        public void UpdateRelativeMin(double relMin) { UpdateMin(Mean - relMin); }
+        /// <summary>
+        /// Sets the upper bound relMax above the mean.
+        /// </summary>
+        public void UpdateRelativeMax(double relMax) { UpdateMax(Mean + relMax); }
         /// <summary>
         /// Check distribution is valid
         /// </summary>
@@ -702,6 +750,22 @@ namespace DFN3DModel
             Max = max;
         }
         /// <summary>
+        /// How far the lower bound lies below the mean (Mean - Min).
+        /// </summary>
+        public double RelMin { get { return Mean - Min; } }
+        /// <summary>
+        /// How far the upper bound lies above the mean (Max - Mean).
+        /// </summary>
+        public double RelMax { get { return Max - Mean; } }
+        /// <summary>
+        /// Sets the lower bound relMin below the mean.
+        /// </summary>
+        public void UpdateRelativeMin(double relMin) { UpdateMin(Mean - relMin); }
+        /// <summary>
+        /// Sets the upper bound relMax above the mean.
+        /// </summary>
+        public void UpdateRelativeMax(double relMax) { UpdateMax(Mean + relMax); }
+        /// <summary>
         /// Check distribution is valid
         /// </summary>
         public bool IsValid()
@@ -773,9 +837,61 @@ namespace DFN3DModel
     /// new normal or exponential model fail IsValid until they are set.
     /// </summary>
     public class UnivariateParameters { 
+        public UnivariateParameters() { }
+        /// <summary>
+        /// Parameters from a mean, a standard deviation and the bounds as offsets from the mean.
+        /// </summary>
+        public UnivariateParameters(double mean, double stdDev, double relMin, double relMax)
+        {
+            Mean = mean;
+            StdDev = stdDev;
+            Min = mean - relMin;
+            Max = mean + relMax;
+        }
         public double Mean { get; set; }
         public double StdDev { get; set; }
         public double Min { get; set; } = -1.0;
         public double Max { get; set; } = -1.0;
+        /// <summary>
+        /// How far the lower bound lies below the mean (Mean - Min).
+        /// </summary>
+        public double RelMin { get { return Mean - Min; } }
+        /// <summary>
+        /// How far the upper bound lies above the mean (Max - Mean).
+        /// </summary>
+        public double RelMax { get { return Max - Mean; } }
+
+        /// <summary>
+        /// A relative lower bound for a positive measurement (a length) of the given mean: not
+        /// negative, and below the mean so that the lower bound stays above zero (at most 0.999 of
+        /// the mean).
+        /// </summary>
+        public static double GetRelMinTruncated(double relMin, double mean)
+        {
+            return Math.Max(0.0, Math.Min(relMin, 0.999 * mean));
+        }
+        /// <summary>
+        /// A relative upper bound: not negative.
+        /// </summary>
+        public static double GetRelMaxTruncated(double relMax)
+        {
+            return Math.Max(0.0, relMax);
+        }
+        /// <summary>
+        /// A relative lower bound, not negative, that keeps the lower bound (mean - relMin) inside
+        /// the limits.
+        /// </summary>
+        public static double GetRelMinInLimits(double relMin, double mean, DoubleInterval limits)
+        {
+            return Math.Max(0.0, Math.Min(relMin, mean - limits.Min));
+        }
+        /// <summary>
+        /// A relative upper bound, not negative, that keeps the upper bound (mean + relMax) inside
+        /// the limits.
+        /// </summary>
+        public static double GetRelMaxInLimits(double relMax, double mean, DoubleInterval limits)
+        {
+            return Math.Max(0.0, Math.Min(relMax, limits.Max - mean));
+        }
     }
 }

@@ -18,6 +18,13 @@ namespace DFN3DModel
         void UpdateMin(double min);
         void UpdateMax(double max);
         /// <summary>
+        /// The bounds as offsets from the mean: Min = Mean - RelMin, Max = Mean + RelMax.
+        /// </summary>
+        double RelMin { get; }
+        double RelMax { get; }
+        void UpdateRelativeMin(double relMin);
+        void UpdateRelativeMax(double relMax);
+        /// <summary>
         /// Check this before sampling; the bounds must make sense together with the mean and the
         /// standard deviation.
         /// </summary>

@@ -77,6 +77,22 @@ namespace DFN3DModel
 			Max = max;
 		}
 
+		/// <summary>
+		/// How far the lower bound lies below the mean (Mean - Min).
+		/// </summary>
+		public double RelMin { get { return Mean - Min; } }
+		/// <summary>
+		/// How far the upper bound lies above the mean (Max - Mean).
+		/// </summary>
+		public double RelMax { get { return Max - Mean; } }
+		/// <summary>
+		/// Sets the lower bound relMin below the mean.
+		/// </summary>
+		public void UpdateRelativeMin(double relMin) { UpdateMin(Mean - relMin); }
+		/// <summary>
+		/// Sets the upper bound relMax above the mean.
+		/// </summary>
+		public void UpdateRelativeMax(double relMax) { UpdateMax(Mean + relMax); }
 		public bool IsValid()
 		{
 			// Bounds must be non-negative because log-normal samples are positive; Min not

@@ -716,7 +716,7 @@ namespace DFN3DModel
             // box.
             if (_ParentModel.ClipDFNsToBoundingBox == false)
             {
-              m = Shape == ShapeType.NONE ? m : FitShapeAsMesh(this.Shape, ics, pnz, dh, dw);
+              m = Shape == ShapeType.QUAD ? m : FitShapeAsMesh(this.Shape, ics, pnz, dh, dw);
 
               if (m.IsValid() == true)
               {
@@ -738,7 +738,7 @@ namespace DFN3DModel
             }
 
             // Adjust the mesh scale if it is a shape
-            m = Shape == ShapeType.NONE ? m : FitShapeAsMesh(this.Shape, ics, pnz, dh, dw);
+            m = Shape == ShapeType.QUAD ? m : FitShapeAsMesh(this.Shape, ics, pnz, dh, dw);
 
             if (m.IsValid() == false)
             {
@@ -839,7 +839,7 @@ namespace DFN3DModel
 
             if (_ParentModel.ClipDFNsToBoundingBox == false)
             {
-              m = Shape == ShapeType.NONE ? m : FitShapeAsMesh(Shape, ics, pnz, dh, dw);
+              m = Shape == ShapeType.QUAD ? m : FitShapeAsMesh(Shape, ics, pnz, dh, dw);
               if (m.IsValid() == true)
               {
                 polygons.Add(m);
@@ -856,7 +856,7 @@ namespace DFN3DModel
             }
 
             // Adjust the mesh scale if it is a shape
-            m = Shape == ShapeType.NONE ? m : FitShapeAsMesh(this.Shape, ics, pnz, dh, dw);
+            m = Shape == ShapeType.QUAD ? m : FitShapeAsMesh(this.Shape, ics, pnz, dh, dw);
 
             if (m.IsValid() == false)
             {

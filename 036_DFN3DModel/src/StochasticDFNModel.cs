@@ -153,6 +153,21 @@ namespace DFN3DModel
 			return (_ParentModel?.BoxMin != null) && (_ParentModel?.BoxMax != null);
 		}
 
+		/// <summary>
+		/// Whether the region the DFN was generated in covers the box from lower to upper; when it
+		/// does not, the DFN has to be regenerated rather than only updated.
+		/// </summary>
+		public bool DoExtentsSpan(Point3D lower, Point3D upper)
+		{
+			var min = _OuterBoxMin;
+			var max = _OuterBoxMax;
+			if (min == null || max == null || lower == null || upper == null)
+				return false;
+
+			return min.X <= lower.X && min.Y <= lower.Y && min.Z <= lower.Z
+				&& max.X >= upper.X && max.Y >= upper.Y && max.Z >= upper.Z;
+		}
+
 		protected void SetExtents()
 		{
 			// Clones keep later translation of the box from moving the parent's own bounding
@@ -374,8 +389,8 @@ namespace DFN3DModel
 		/// <returns>A new transformed shape</returns>
 		protected Region FitShape(ShapeType shape, Region r, double xlen, double ylen)
 		{
-			// RANDOM keeps the generated region untouched and skips the fitting.
-			if (shape == ShapeType.RANDOM)
+			// QUAD keeps the generated region untouched and skips the fitting.
+			if (shape == ShapeType.QUAD)
 				return r;
 
 			// for safety, ensure that the curve has algorithm elements 

@@ -1130,6 +1130,15 @@ namespace TunnelDesigner
             return 0.0;
         }
 
+        /// <summary>
+        /// The size of the smallest feature of the profile: the shortest edge estimate over all its
+        /// 2D curves. Smaller tolerances resolve every feature of the profile.
+        /// </summary>
+        public double MinGap
+        {
+            get { return Tooler.AuxICurve.MinEdgeLengthEstimate(GetAllCurves2D().ToList()); }
+        }
+
         public override void copyProperties(PropertyData other)
         {
             if (!(other is ProfileGeometryModel))

@@ -42,6 +42,13 @@ namespace TunnelDesigner
             copyProperties(other);      
         }
 
+        /// <summary>
+        /// A copy in the same project; with clone the copy keeps the design's ID.
+        /// </summary>
+        public TunnelDesignModel(TunnelDesignModel other, bool clone) : this(other, other.CADStagedProject, clone)
+        {
+        }
+
         public ICAD3DStagedProject CADStagedProject { get; private set; }
 
         public override void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
@@ -90,6 +97,7 @@ namespace TunnelDesigner
 
 
             isInUse = xData.Item("isInUse", isInUse);
+            SmallFeatureTol = xData.Item("SmallFeatureTol", SmallFeatureTol);
 
         }
 
@@ -120,6 +128,7 @@ namespace TunnelDesigner
 
 
             xData.Item("isInUse", isInUse);
+            xData.Item("SmallFeatureTol", SmallFeatureTol);
 
 
             return xData;
@@ -208,6 +217,8 @@ namespace TunnelDesigner
             SelectedGeometryNodes = new Dictionary<string, GeometryNode>(o.SelectedGeometryNodes);
 
             isInUse = o.isInUse;
+            SmallFeatureTol = o.SmallFeatureTol;
+            PropertyLibrary = o.PropertyLibrary;
 
         }
 
@@ -273,6 +284,36 @@ namespace TunnelDesigner
 
 
         public bool isInUse { get; set; }
+
+        /// <summary>
+        /// Faces and pieces of the support geometry closer than this to the excavation surface
+        /// count as lying on it when supports are applied.
+        /// </summary>
+        public double SmallFeatureTol { get; set; } = 0.01;
+
+        public Units Units { get { return CADStagedProject.Units; } }
+
+        /// <summary>
+        /// The properties the designer offers for this design; set by the designer, not saved.
+        /// </summary>
+        public TunnelPropertyData PropertyLibrary { get; private set; }
+
+        public void SetPropertyLibrary(TunnelPropertyData props) { PropertyLibrary = props; }
+
+        /// <summary>
+        /// Takes over the other design's ID, so this design replaces it in a library.
+        /// </summary>
+        public void CloneID(TunnelDesignModel other) { ID = other.ID; }
+
+        /// <summary>
+        /// Takes over the other design's name, colour and content.
+        /// </summary>
+        public void CopyTunnel(TunnelDesignModel other)
+        {
+            Name = other.Name;
+            Colour = other.Colour;
+            copyProperties(other);
+        }
 
         /// <summary>
         /// Empties the profile and path; since the geometry collection is always kept, the Geometry

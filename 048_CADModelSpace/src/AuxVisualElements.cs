@@ -2,10 +2,11 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 
-namespace Tooler.Utils
+namespace CADModelSpace
 {
     /// <summary>
-    /// Builds the locations of the icons that the model-space controls and tools show.
+    /// Visual helpers of the model-space controls and tools: the locations of the icons they show,
+    /// and a search of the visual tree.
     /// </summary>
     public static class AuxVisualElements
     {
@@ -33,7 +34,7 @@ namespace Tooler.Utils
         /// The first element of type <typeparamref name="T"/> below <paramref name="parent"/> in the
         /// visual tree (depth first), or null when there is none.
         /// </summary>
-        public static T FindVisualChild<T>(this DependencyObject parent) where T : DependencyObject
+        public static T FindVisualChild<T>(this DependencyObject parent) where T : class
         {
             if (parent == null)
                 return null;

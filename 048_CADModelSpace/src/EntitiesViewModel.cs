@@ -128,6 +128,21 @@ namespace CADModelSpace
             RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added));
         }
 
+        /// <summary>
+        /// Adds the entities on the layer, each drawn in the colour given.
+        /// </summary>
+        public void AddRange(IEnumerable<Entity> entities, string layerName, System.Drawing.Color colour)
+        {
+            var added = entities?.Where(entity => entity != null).ToList() ?? new List<Entity>();
+            foreach (Entity entity in added)
+            {
+                entity.LayerName = layerName;
+                entity.ColorMethod = colorMethodType.byEntity;
+                entity.Color = colour;
+            }
+            AddRange(added);
+        }
+
         public void Remove(Entity entity)
         {
             RemoveRange(new[] { entity });

@@ -4,7 +4,7 @@ using System.IO;
 namespace Tooler.Utils
 {
     /// <summary>
-    /// Small file helpers of the model-space tools.
+    /// Small file and number helpers of the model-space tools.
     /// </summary>
     public static class Misc
     {
@@ -17,6 +17,27 @@ namespace Tooler.Utils
             string ext = Path.GetExtension(fileName);
             return string.Equals(ext, ".dwg", StringComparison.OrdinalIgnoreCase)
                 || string.Equals(ext, ".dxf", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// <paramref name="d"/> rounded to <paramref name="n"/> decimal places; the tiny offset makes
+        /// a value a hair below a halfway point (2.675 stored as 2.67499...) round up.
+        /// </summary>
+        public static double RoundToDecimalPlaces(this double d, int n)
+        {
+            double power_of_10 = Math.Pow(10, n);
+            return Math.Round((d + 2.220446049250313E-16) * power_of_10) / power_of_10;
+        }
+
+        /// <summary>
+        /// <paramref name="d"/> rounded to <paramref name="digits"/> significant figures: 12345 to 2
+        /// gives 12000, 0.012345 to 2 gives 0.012.
+        /// </summary>
+        public static double RoundToSigFig(this double d, int digits)
+        {
+            if (d == 0.0) return 0.0;
+            var mul = Math.Pow(10, Math.Floor(Math.Log10(Math.Abs(d))) + 1);
+            return mul * Math.Round(d / mul, digits);
         }
     }
 }

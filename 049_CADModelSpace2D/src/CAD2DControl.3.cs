@@ -11,8 +11,6 @@ using static devDept.Eyeshot.Environment;
 
 using CADModelSpace;
 using Control = System.Windows.Controls.Control;
-using RFCCore.Extensions;
-using RFCCore.EventArguments;
 
 #pragma warning disable 1591 // disables XML Comment Warning
 

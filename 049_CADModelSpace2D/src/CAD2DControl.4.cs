@@ -613,20 +613,20 @@ namespace CADModelSpace2D
             {
                 // The flip-flag combinations are tried in the same order as for chamfer. Any
                 // exception from Fillet is swallowed, and the command data is cleared either way.
-                if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, false, false, true, true, ref filletArc))
+                if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, false, false, true, true, out filletArc))
                 {
                     AddEntity(filletArc, ActiveLayer.Name);
                 }
 
-                else if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, false, true, true, true, ref filletArc))
+                else if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, false, true, true, true, out filletArc))
                 {
                     AddEntity(filletArc, ActiveLayer.Name);
                 }
-                else if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, true, false, true, true, ref filletArc))
+                else if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, true, false, true, true, out filletArc))
                 {
                     AddEntity(filletArc, ActiveLayer.Name);
                 }
-                else if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, true, true, true, true, ref filletArc))
+                else if (devDept.Eyeshot.Entities.Curve.Fillet((devDept.Eyeshot.Entities.ICurve)entity1, (devDept.Eyeshot.Entities.ICurve)entity2, filletRadius, true, true, true, true, out filletArc))
                 {
                     AddEntity(filletArc, ActiveLayer.Name);
                 }

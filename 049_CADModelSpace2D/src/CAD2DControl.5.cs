@@ -13,7 +13,6 @@ using System.Drawing;
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Labels;
 
-using LORRAVIACore;
 using System.IO;
 using System.Text.RegularExpressions;
 using Environment = System.Environment;
@@ -358,7 +357,7 @@ namespace CADModelSpace2D
                     // The joining tolerance is one thousandth of the estimated shortest edge. For
                     // example, a shortest edge of 2 gives a tolerance of 0.002, which keeps the
                     // gap tolerance smaller than any real segment.
-                    var tol = Tooler.Utils.AuxICurve.MinEdgeLengthEstimate(ents) / 1000;
+                    var tol = Tooler.AuxICurve.MinEdgeLengthEstimate(ents) / 1000;
                     CompositeCurve compositeCrv = new CompositeCurve(ents);
                     compositeCrv.LayerName = ActiveLayer.Name;
                     compositeCrv.LineWeight = 2;

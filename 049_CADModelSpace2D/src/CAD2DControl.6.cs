@@ -8,11 +8,6 @@ using System.Drawing.Imaging;
 using System.Windows.Input;
 using System.Windows.Media;
 using DevExpress.Xpf.Core;
-using Tooler.Localization.Attributes;
-using Tooler.Localization.Translators;
-using Tooler.Localization.Tools;
-using Tooler.Logging;
-using Tooler.Logging.Attributes;
 using devDept.Eyeshot;
 using MouseButton = System.Windows.Input.MouseButton;
 using devDept.Eyeshot.Entities;
@@ -38,6 +33,34 @@ namespace CADModelSpace2D
         public double GridSnapStickyness { get; set; }
 
         public double ObjectSnapBaseLength { get; set; }
+
+        /// <summary>The object snaps near the cursor, from the last mouse move.</summary>
+        private SnapPoint[] _SnapPoints;
+
+        /// <summary>The snap last shown under the cursor; a click lands on it.</summary>
+        private SnapPoint _SnapPoint;
+
+        /// <summary>The snap the current overlay pass found.</summary>
+        private SnapPoint _Snap;
+
+        /// <summary>Whether the current position is on an object snap in this overlay pass.</summary>
+        private bool _CurrentlySnapping;
+
+        /// <summary>The grid snap tolerance from the last grid snap.</summary>
+        private double _SnapGridTol;
+
+        /// <summary>How close the cursor must come to the first point of a polygon to close it.</summary>
+        private double _SnapPolygonClosedTol;
+
+        /// <summary>
+        /// Squared-distance tolerances of the path selection, from the model size: _tol2D01 for
+        /// snapping onto a curve, _tol2D005 for telling two picked points apart.
+        /// </summary>
+        private double _tol2D01;
+        private double _tol2D005;
+
+        /// <summary>The point of the path selection under the cursor, on the model plane.</summary>
+        private Point3D _CurrLocationS2D;
 
         private SnapPoint FindClosestSnapPoint(SnapPoint[] snapPoints)
         {
@@ -380,7 +403,7 @@ namespace CADModelSpace2D
 
                         // The start, aux and last points define which part of the curve is drawn.
                         // The aux point tells the two possible arcs of a curve apart.
-                        ICurve[] subICurves = SubICurve.GetSubCurves(iCurve, cpt_0, cpt_m, cpt_n, true);
+                        IList<ICurve> subICurves = SubICurve.GetSubCurves(iCurve, cpt_0, cpt_m, cpt_n, true);
 
                         foreach (var subICurve in subICurves)
                         {

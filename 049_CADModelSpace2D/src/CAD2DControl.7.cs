@@ -152,7 +152,7 @@ namespace CADModelSpace2D
             int oldPB = PickBoxSize;
             PickBoxSize = 10;
             Transformation t = new Identity();
-            Entity ee = GetNestedEntity(mouseLocation, Entities, out t);
+            Entity ee = GetNestedEntity(mouseLocation, Entities, ref t);
             PickBoxSize = oldPB;
 
             List<SnapPoint> OSPoints = new List<SnapPoint>();

@@ -13,7 +13,6 @@ using devDept.Eyeshot.Entities;
 using static devDept.Eyeshot.Environment;
 
 using CADModelSpace;
-using RFCCore.Extensions;
 using Line = devDept.Eyeshot.Entities.Line;
 
 #pragma warning disable 1591 // disables XML Comment Warning

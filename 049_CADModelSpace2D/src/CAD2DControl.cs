@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Tooler.Utils;
+using Tooler;
 
 namespace CADModelSpace2D
 {
@@ -33,6 +34,10 @@ namespace CADModelSpace2D
         private string rmb = " ...";
         private EditMode _EditMode { get; set; } = EditMode.NONE;
         public double tangentsRadius = 10;
+        public bool lineTangents = false;
+        public bool circleTangents = false;
+        public bool trimTangent = false;
+        public bool flipTangent = false;
         public double filletRadius = 10;
         private double extensionLength = 500;
         private int[] _IdxsUnderMouse = new int[0];

@@ -294,7 +294,7 @@ namespace CADModelSpace2D
 
             // The idle hint is refreshed only when no 2D mode is active, so it does not overwrite
             // a tool's own prompt.
-            if (_CAD2DMV.Mode2D == CAD2DControl.ModeCAD2D.None)
+            if (_CAD2DMV.Mode2D == CAD2DControl.OperationMode2D.NONE)
             {
                 InvokeUpdateStatusBar(this, StatusBarData.Idle);
             }
@@ -722,13 +722,13 @@ namespace CADModelSpace2D
         #endregion
 
         #region STATUSBAR
-        private StatusBarData UndoStatusBar = new StatusBarData("Undo", String.Empty, string.Empty, null, UnitType.NONE, null, null);
-        private StatusBarData RedoStatusBar = new StatusBarData("Redo", String.Empty, string.Empty, null, UnitType.NONE, null, null);
+        private StatusBarData UndoStatusBar = new StatusBarData("Undo", String.Empty, string.Empty, null, Unit.UnitType.UNITLESS, null, null);
+        private StatusBarData RedoStatusBar = new StatusBarData("Redo", String.Empty, string.Empty, null, Unit.UnitType.UNITLESS, null, null);
 
-        private StatusBarData CopyStatusBar = new StatusBarData("Copy", String.Empty, string.Empty, null, UnitType.NONE, null, null);
-        private StatusBarData PasteStatusBar = new StatusBarData("Paste", String.Empty, string.Empty, null, UnitType.NONE, null, null);
-        private StatusBarData CutStatusBar = new StatusBarData("Cut", String.Empty, string.Empty, null, UnitType.NONE, null, null);
-        private StatusBarData DeleteStatusBar = new StatusBarData("Delete", String.Empty, string.Empty, null, UnitType.NONE, null, null);
+        private StatusBarData CopyStatusBar = new StatusBarData("Copy", String.Empty, string.Empty, null, Unit.UnitType.UNITLESS, null, null);
+        private StatusBarData PasteStatusBar = new StatusBarData("Paste", String.Empty, string.Empty, null, Unit.UnitType.UNITLESS, null, null);
+        private StatusBarData CutStatusBar = new StatusBarData("Cut", String.Empty, string.Empty, null, Unit.UnitType.UNITLESS, null, null);
+        private StatusBarData DeleteStatusBar = new StatusBarData("Delete", String.Empty, string.Empty, null, Unit.UnitType.UNITLESS, null, null);
         #endregion
 
 

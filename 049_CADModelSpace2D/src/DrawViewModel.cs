@@ -122,7 +122,7 @@ namespace CADModelSpace2D
 
             var helpText = "Click to add point on XY plane." + Environment.NewLine;
             StatusBarData sbData = new StatusBarData(
-                "Add Point", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                "Add Point", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -145,7 +145,7 @@ namespace CADModelSpace2D
 
             var helpText = "Click to add one point on XY plane." + Environment.NewLine;
             StatusBarData sbData = new StatusBarData(
-                "Add One Point", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                "Add One Point", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -177,7 +177,7 @@ namespace CADModelSpace2D
 
             var helpText = "Click two points to add line on XY plane." + Environment.NewLine;
             StatusBarData sbData = new StatusBarData(
-                "Add Line", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                "Add Line", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -200,7 +200,7 @@ namespace CADModelSpace2D
 
             var helpText = "Click to create polyline on XY plane." + Environment.NewLine;
             StatusBarData sbData = new StatusBarData(
-                "Add PolyLine", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, OnActivePolyLineDrawEditEvent);
+                "Add PolyLine", helpText, "Press Enter to add", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, OnActivePolyLineDrawEditEvent);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -246,10 +246,10 @@ namespace CADModelSpace2D
             }
         }
 
-        private Tooler.Utils.RelayCommand _CloseICurveCmd;
-        public Tooler.Utils.RelayCommand ClosePolyLineCommand
+        private LORRAVIA.RelayCommand _CloseICurveCmd;
+        public LORRAVIA.RelayCommand ClosePolyLineCommand
         => _CloseICurveCmd == null
-        ? _CloseICurveCmd = new Tooler.Utils.RelayCommand((p) => OnCloseICurveCmd(p), (p) => CanCloseICurveCmd(p))
+        ? _CloseICurveCmd = new LORRAVIA.RelayCommand((p) => OnCloseICurveCmd(p), (p) => CanCloseICurveCmd(p))
         : _CloseICurveCmd;
         /// <summary>
         /// Closing needs at least three points, as two points cannot form a closed shape.
@@ -278,7 +278,7 @@ namespace CADModelSpace2D
 
             var helpText = "Use grid tool to construct or import tabular data.";
             helpText += Environment.NewLine;
-            StatusBarData sbData = new StatusBarData("Add Tabular Data", helpText, "", null, LORRAVIA.Unit.UnitType.NA, null, null);
+            StatusBarData sbData = new StatusBarData("Add Tabular Data", helpText, "", null, LORRAVIA.Unit.UnitType.UNITLESS, null, null);
 
             _UpdateStatusBar?.Invoke(this, sbData);
 
@@ -358,7 +358,7 @@ namespace CADModelSpace2D
             OnPreDrawCommand();
 
             var helpText = "Click to create arc on XY plane." + Environment.NewLine;
-            StatusBarData sbData = new StatusBarData("Add Arc", helpText, "Centre:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+            StatusBarData sbData = new StatusBarData("Add Arc", helpText, "Centre:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -376,19 +376,19 @@ namespace CADModelSpace2D
             if (!pts.Any())
             {
                 var sbData =
-                    new StatusBarData("Add Arc", "", "Centre:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                    new StatusBarData("Add Arc", "", "Centre:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 1)
             {
                 var sbData =
                     new StatusBarData(
-                        "Add Arc", "", "Start Point:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                        "Add Arc", "", "Start Point:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 2)
             {
-                var sbData = new StatusBarData("Add Arc", "", "End (Point or Angle (deg)):", "0 0", LORRAVIA.Unit.UnitType.POINT,
+                var sbData = new StatusBarData("Add Arc", "", "End (Point or Angle (deg)):", "0 0", LORRAVIA.Unit.UnitType.LENGTH,
                     OnArcCoordOrDoubleEntry(pts), null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
@@ -434,7 +434,7 @@ namespace CADModelSpace2D
             OnPreDrawCommand();
 
             var helpText = "Click to create arc on XY plane." + Environment.NewLine;
-            StatusBarData sbData = new StatusBarData("Add Arc (3 Point)", helpText, "1st Point:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+            StatusBarData sbData = new StatusBarData("Add Arc (3 Point)", helpText, "1st Point:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -452,19 +452,19 @@ namespace CADModelSpace2D
             if (!pts.Any())
             {
                 var sbData =
-                    new StatusBarData("Add Arc (3 Point)", "", "Start Point:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                    new StatusBarData("Add Arc (3 Point)", "", "Start Point:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 1)
             {
                 var sbData =
                     new StatusBarData(
-                        "Add Arc (3 Point)", "", "Second Point:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                        "Add Arc (3 Point)", "", "Second Point:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 2)
             {
-                var sbData = new StatusBarData("Add Arc (3 Point)", "", "End Point:", "0 0", LORRAVIA.Unit.UnitType.POINT,
+                var sbData = new StatusBarData("Add Arc (3 Point)", "", "End Point:", "0 0", LORRAVIA.Unit.UnitType.LENGTH,
                     OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
@@ -484,7 +484,7 @@ namespace CADModelSpace2D
             OnPreDrawCommand();
 
             var helpText = "Click to create circle on XY plane." + Environment.NewLine;
-            StatusBarData sbData = new StatusBarData("Add Circle", helpText, "Centre:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+            StatusBarData sbData = new StatusBarData("Add Circle", helpText, "Centre:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -499,12 +499,12 @@ namespace CADModelSpace2D
             if (!pts.Any())
             {
                 var sbData =
-                    new StatusBarData("Add Circle", "", "Centre:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                    new StatusBarData("Add Circle", "", "Centre:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 1)
             {
-                var sbData = new StatusBarData("Add Circle", "", "Radius (Point or Value):", "0 0", LORRAVIA.Unit.UnitType.POINT,
+                var sbData = new StatusBarData("Add Circle", "", "Radius (Point or Value):", "0 0", LORRAVIA.Unit.UnitType.LENGTH,
                     OnCircleCoordOrDoubleEntry(pts), null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
@@ -543,7 +543,7 @@ namespace CADModelSpace2D
             OnPreDrawCommand();
 
             var helpText = "Click to create curve on XY plane." + Environment.NewLine;
-            StatusBarData sbData = new StatusBarData("Add Curve", helpText, "Point:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+            StatusBarData sbData = new StatusBarData("Add Curve", helpText, "Point:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -566,7 +566,7 @@ namespace CADModelSpace2D
             OnPreDrawCommand();
 
             var helpText = "Click to create ellipse on XY plane." + Environment.NewLine;
-            StatusBarData sbData = new StatusBarData("Add Ellipse", helpText, "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+            StatusBarData sbData = new StatusBarData("Add Ellipse", helpText, "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -584,18 +584,18 @@ namespace CADModelSpace2D
             if (!pts.Any())
             {
                 var sbData =
-                    new StatusBarData("Add Ellipse", "", "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                    new StatusBarData("Add Ellipse", "", "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 1)
             {
                 var sbData =
-                    new StatusBarData("Add Ellipse", "", "Focal 2:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                    new StatusBarData("Add Ellipse", "", "Focal 2:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 2)
             {
-                var sbData = new StatusBarData("Add Ellipse", "", "Co-Vertex (Point or Value):", "0 0", LORRAVIA.Unit.UnitType.POINT,
+                var sbData = new StatusBarData("Add Ellipse", "", "Co-Vertex (Point or Value):", "0 0", LORRAVIA.Unit.UnitType.LENGTH,
                     OnEllipseCoordOrDoubleEntry(pts), null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
@@ -640,7 +640,7 @@ namespace CADModelSpace2D
             OnPreDrawCommand();
 
             var helpText = "Click to create elliptical arc on XY plane." + Environment.NewLine;
-            StatusBarData sbData = new StatusBarData("Add Elliptical Arc", helpText, "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+            StatusBarData sbData = new StatusBarData("Add Elliptical Arc", helpText, "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
             _UpdateStatusBar?.Invoke(this, sbData);
 
             // Maintain mode and process point
@@ -658,31 +658,31 @@ namespace CADModelSpace2D
             if (!pts.Any())
             {
                 var sbData =
-                    new StatusBarData("Add Elliptical Arc", "", "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                    new StatusBarData("Add Elliptical Arc", "", "Focal 1:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 1)
             {
                 var sbData =
                     new StatusBarData(
-                        "Add Elliptical Arc", "", "Focal 2:", "0 0", LORRAVIA.Unit.UnitType.POINT, OnCoordEntry, null);
+                        "Add Elliptical Arc", "", "Focal 2:", "0 0", LORRAVIA.Unit.UnitType.LENGTH, OnCoordEntry, null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 2)
             {
-                var sbData = new StatusBarData("Add Elliptical Arc", "", "Co-Vertex (Point or Value):", "0 0", LORRAVIA.Unit.UnitType.POINT,
+                var sbData = new StatusBarData("Add Elliptical Arc", "", "Co-Vertex (Point or Value):", "0 0", LORRAVIA.Unit.UnitType.LENGTH,
                     OnEllipticalArcCoordOrDoubleEntry(pts), null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 3)
             {
-                var sbData = new StatusBarData("Add Elliptical Arc", "", "Start (Point or Angle (deg)):", "0 0", LORRAVIA.Unit.UnitType.POINT,
+                var sbData = new StatusBarData("Add Elliptical Arc", "", "Start (Point or Angle (deg)):", "0 0", LORRAVIA.Unit.UnitType.LENGTH,
                     OnEllipticalArcCoordOrDoubleEntry(pts), null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }
             else if (pts.Count == 4)
             {
-                var sbData = new StatusBarData("Add Elliptical Arc", "", "End (Point or Angle (deg)):", "0 0", LORRAVIA.Unit.UnitType.POINT,
+                var sbData = new StatusBarData("Add Elliptical Arc", "", "End (Point or Angle (deg)):", "0 0", LORRAVIA.Unit.UnitType.LENGTH,
                     OnEllipticalArcCoordOrDoubleEntry(pts), null);
                 _UpdateStatusBar?.Invoke(this, sbData);
             }

@@ -1,4 +1,5 @@
 using CADModelSpace;
+using LORRAVIA;
 using DevExpress.Xpf.Core;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -231,7 +232,7 @@ namespace CADModelSpace2D
                                               statusText,
                                               "Base Point:",
                                               "0 0",
-                                              LORRAVIA.Unit.UnitType.Length,
+                                              LORRAVIA.Unit.UnitType.LENGTH,
                                               OnCoordEntry,
                                               null);
             _UpdateStatusBar?.Invoke(this, statusBar);
@@ -259,7 +260,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Base Point:",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -272,7 +273,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "End Point:",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -297,7 +298,7 @@ namespace CADModelSpace2D
                                               statusText,
                                               "Centre of Rotation:",
                                               "0 0",
-                                              LORRAVIA.Unit.UnitType.Length,
+                                              LORRAVIA.Unit.UnitType.LENGTH,
                                               OnCoordEntry,
                                               null);
             _UpdateStatusBar?.Invoke(this, statusBar);
@@ -319,7 +320,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Centre of Rotation:",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -332,7 +333,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Start Point:",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -347,7 +348,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Rotation (Point or Angle (deg)):",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnRotateCoordOrDoubleEntry(pts),
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -404,7 +405,7 @@ namespace CADModelSpace2D
                                               statusText,
                                               "Centre:",
                                               "0 0",
-                                              LORRAVIA.Unit.UnitType.Length,
+                                              LORRAVIA.Unit.UnitType.LENGTH,
                                               OnCoordEntry,
                                               null);
             _UpdateStatusBar?.Invoke(this, statusBar);
@@ -428,7 +429,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Centre:",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -441,7 +442,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "First Ref. Point:",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -454,7 +455,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Scale (Point or value):",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnScaleCoordOrDoubleEntry(pts),
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -530,7 +531,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Offset (Coord or value):",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnOffsetCoordOrDoubleEntry(pts),
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -653,7 +654,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Axis (Point 1):",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);
@@ -666,7 +667,7 @@ namespace CADModelSpace2D
                                                             "",
                                                             "Axis (Point 2):",
                                                             "0 0",
-                                                            LORRAVIA.Unit.UnitType.Length,
+                                                            LORRAVIA.Unit.UnitType.LENGTH,
                                                             OnCoordEntry,
                                                             null);
                 _UpdateStatusBar?.Invoke(this, statusBar);

@@ -1,5 +1,6 @@
 using CADModelSpace;
 using Tooler.Utils;
+using LORRAVIA;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -89,7 +89,7 @@ namespace CADModelSpace2D
 			// Sets the 2D sub-curve mode, then puts the general operation mode to Idle so no other
 			// 3D operation stays active.
 			_CAD2DMV.SetOperationMode2D(CAD2DControl.OperationMode2D.SUBCURVESELECTION);
-			_CAD2DMV.SetOperationMode(CADControl.OperationMode.Idle);
+			_CAD2DMV.SetOperationMode(CADControl.OperationMode.IDLE);
 
 			var StatusBarTitle = "Sub-Curve Selection";
 			var StatusBarMessage = "Click and move  mouse to select path." + System.Environment.NewLine;

@@ -342,7 +342,7 @@ namespace CADModelSpace2D
 			{
 				// The unit text is wrapped in brackets for display; when the unit type is NONE it
 				// is hidden completely.
-				if (_UnitType != Unit.UnitType.NONE)
+				if (_UnitType != Unit.UnitType.UNITLESS)
 				{
 					return "(" + _UnitText + ")";
 				}

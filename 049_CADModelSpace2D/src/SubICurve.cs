@@ -4,6 +4,7 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Tooler.Utils;
+using Tooler;
 
 namespace CADModelSpace2D
 {

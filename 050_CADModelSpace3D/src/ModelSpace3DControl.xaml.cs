@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using CADModelSpace;
+using LORRAVIA;
 using devDept.Eyeshot.Entities;
 using System.Collections.Generic;
 using System.Windows.Media;

@@ -227,7 +227,7 @@ namespace CADModelSpace3D
         {
             // Normal mode plus hiding the X, Y and Z-rotation handles leaves only translation
             // along the plane normal.
-            _CAD3DMV.SetOperationMode(CADControl.OperationMode.Normal);
+            _CAD3DMV.SetOperationMode(CADControl.OperationMode.IDLE);
             _CAD3DMV.ObjectManipulator.StyleMode = (devDept.Eyeshot.ObjectManipulator.styleType)1;
             _CAD3DMV.ObjectManipulator.TranslateX.Visible = false;
             _CAD3DMV.ObjectManipulator.TranslateY.Visible = false;
@@ -270,7 +270,7 @@ namespace CADModelSpace3D
             _CAD3DMV.CompileUserInterfaceElements();
             _CAD3DMV.Invalidate();
             // Selection mode is restored last, after the manipulator is back to its default state.
-            _CAD3DMV.SetOperationMode(CADControl.OperationMode.BasicSelection);
+            _CAD3DMV.SetOperationMode(CADControl.OperationMode.SELECT);
         }
 
         #endregion

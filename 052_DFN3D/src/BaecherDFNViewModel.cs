@@ -1048,8 +1048,8 @@ namespace DFN3D
             _PropertyGridItems.RemoveRange(_FreqItems);
             _FreqItems.Clear();
 
-            if (FractureFreqType == FractureFrequencyType.ByDensityP30) _FreqItems.Add(new PropertyGridItem { PropertyName = "P30FractureDensity" });
-            else if (FractureFreqType == FractureFrequencyType.ByIntensityP32) _FreqItems.Add(new PropertyGridItem { PropertyName = "P32FractureIntensity" });
+            if (FractureFreqType == FractureFrequencyType.P30_FractureDensity) _FreqItems.Add(new PropertyGridItem { PropertyName = "P30FractureDensity" });
+            else if (FractureFreqType == FractureFrequencyType.P32_FractureIntensity) _FreqItems.Add(new PropertyGridItem { PropertyName = "P32FractureIntensity" });
 
             _PropertyGridItems.AddRange(_FreqItems);
         }
@@ -1061,7 +1061,7 @@ namespace DFN3D
         /// </summary>
         private void UpdateOrientationPropertyItems()
         {
-            if (OrientationDistType == OrientationDistributionType.Stochastic)
+            if (OrientationDistType == OrientationDistributionType.DIPDIPDIR)
             {
                 // _FisherItems is kept intact, so the same rows can be added back when the mode
                 // returns to Fisher.
@@ -1070,7 +1070,7 @@ namespace DFN3D
                 UpdateDipDirPropertyItems();
                 UpdateAnglePropertyItems();
             }
-            else if (OrientationDistType == OrientationDistributionType.Fisher)
+            else if (OrientationDistType == OrientationDistributionType.FISHER)
             {
                 // The Dip and DipDir lists are kept, not cleared. Their next rebuild is handled by
                 // UpdateStochasticPropertyGridItems.

@@ -5,7 +5,6 @@ using DFN3DModel;
 using Component = System.ComponentModel.Component;
 using CADModelSpace;
 using LORRAVIA;
-using RFCCore;
 using DevExpress.Xpf.Core;
 using System;
 using System.Collections.Generic;
@@ -196,7 +195,7 @@ namespace DFN3D
 
             // Only moves into or out of OpenAtFracture change the grid. A move between two other
             // end conditions leaves the open-at rows as they are.
-            if (old_val != EndConditionType.OpenAtFracture && new_val == EndConditionType.OpenAtFracture)
+            if (old_val != EndConditionType.OPEN_AT_CONTACTS && new_val == EndConditionType.OPEN_AT_CONTACTS)
             {
                 PropertyGridItem OpenAtSurfaceContact = new PropertyGridItem { PropertyName = "OpenAtSurfaceContact" };
                 PropertyGridItem OpenAtExternalContact = new PropertyGridItem { PropertyName = "OpenAtExternalContact" };
@@ -209,7 +208,7 @@ namespace DFN3D
 
                 _PropertyGridItems.AddRange(_EndConditionItems);
             }
-            else if (old_val == EndConditionType.OpenAtFracture && new_val != EndConditionType.OpenAtFracture)
+            else if (old_val == EndConditionType.OPEN_AT_CONTACTS && new_val != EndConditionType.OPEN_AT_CONTACTS)
             {
                 _PropertyGridItems.RemoveRange(_EndConditionItems);
                 // Clearing after removal means the next switch to OpenAtFracture adds exactly four

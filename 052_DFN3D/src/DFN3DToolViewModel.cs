@@ -16,10 +16,8 @@ using devDept.Geometry;
 using DevExpress.Xpf.Core;
 
 using LORRAVIA;
-using LORRAVIA.ImportExport.GeoJSONData;
 
 using Tooler;
-using Tooler.RFCAuxilliary;
 using Tooler.Utils;
 
 namespace DFN3D

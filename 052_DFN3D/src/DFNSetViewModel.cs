@@ -586,7 +586,7 @@ namespace DFN3D
                 if (dfn_vm is StochasticDFNViewModel) ((StochasticDFNViewModel)dfn_vm).DoPendingUpdate(true, bwk);
             }
 
-            _DFNSet.UpdateExtentDependentGeometry(_IsExtrapolate, bwk);
+            _DFNSet.UpdateExtentDependentGeometry(_IsExtrapolate);
         }
 
         #endregion

@@ -45,7 +45,7 @@ namespace DFN3D
 		{
 			// The view model asks for closing through the CloseProgressBar property. Every other
 			// change is forwarded as a ProgressChanged notification.
-			if (e.PropertyName == nameof(_VM.CloseProgressBar))
+			if (e.PropertyName == "CloseProgressBar")
 				this.Close();
 			else
 				NotifyPropertyChanged(nameof(_VM.ProgressChanged));

@@ -8,12 +8,12 @@ namespace DFN3D
 {
     internal interface IStochasticDFNVM
     {
-        Tooler.Utils.RelayCommand RegenerateCmd { get; }
+        LORRAVIA.RelayCommand RegenerateCmd { get; }
     }
 
     abstract class StochasticDFNViewModel : DFNViewModel, IStochasticDFNVM
     {
-        protected Tooler.Utils.RelayCommand _RegenerateCmd;
+        protected LORRAVIA.RelayCommand _RegenerateCmd;
 
         private StochasticDFNModel _DFNModel;
 
@@ -37,18 +37,30 @@ namespace DFN3D
             Initialize();
         }
 
+        /// <summary>
+        /// Makes the work units that run this DFN's update and regeneration in the background;
+        /// the set view model hears when each one is done or cancelled.
+        /// </summary>
+        private void Initialize()
+        {
+            _UpdateGeometry = new BackgroundWorkUnit(bwk => _DFNModel.UpdateGeometry(),
+                _parentVM.NotifyWorkComplete, _parentVM.NotifyWorkCancel, "Updating DFN ...");
+            _RefreshGeometry = new BackgroundWorkUnit(bwk => _DFNModel.RefreshGeometry(),
+                _parentVM.NotifyWorkComplete, _parentVM.NotifyWorkCancel, "Regenerating DFN ...");
+        }
+
         #region COMMANDS
         /// <summary>
         /// Regenerate the DFN geometry by re-sampling from the parameter distributions
         /// and the parameter values.
         /// </summary>
-        public Tooler.Utils.RelayCommand RegenerateCmd
+        public LORRAVIA.RelayCommand RegenerateCmd
         {
             get
             {
                 if (_RegenerateCmd == null)
                 {
-                    _RegenerateCmd = new Tooler.Utils.RelayCommand(
+                    _RegenerateCmd = new LORRAVIA.RelayCommand(
                         p => OnRegenerateCmd(p),
                         p => CanRegenerateCmd(p));
                 }
@@ -137,7 +149,7 @@ namespace DFN3D
                 RaisePropertyChanged(View3DViewModel.ActionType.DOBACKGROUNDWORK.GetDescription(), _UpdateGeometry);
             }
             else
-                _DFNModel.UpdateGeometry(bwk);
+                _DFNModel.UpdateGeometry();
         }
 
         //////////////////////////////////////////////////////////////////////////
@@ -160,7 +172,7 @@ namespace DFN3D
                 RaisePropertyChanged(View3DViewModel.ActionType.DOBACKGROUNDWORK.GetDescription(), _RefreshGeometry);
             }
             else
-                _DFNModel.RefreshGeometry(bwk);
+                _DFNModel.RefreshGeometry();
         }
 
         #region Distribution Parameters Input Errors
@@ -258,11 +270,11 @@ namespace DFN3D
             items.Add(new PropertyGridItem { EnumProperty = dist_name }); //distribution
             items.Add(new PropertyGridItem { PropertyName = mean_name }); //mean
 
-            if ((dtype == UnivariateDistributionType.Normal) ||
-                (dtype == UnivariateDistributionType.LogNormal))
+            if ((dtype == UnivariateDistributionType.NORMAL) ||
+                (dtype == UnivariateDistributionType.LOGNORMAL))
                 items.Add(new PropertyGridItem { PropertyName = stddev_name }); //standard deviation
 
-            if (dtype != UnivariateDistributionType.Fixed)
+            if (dtype != UnivariateDistributionType.NONE)
             {
                 items.Add(new PropertyGridItem { PropertyName = min_name }); //min
                 items.Add(new PropertyGridItem { PropertyName = max_name }); //max

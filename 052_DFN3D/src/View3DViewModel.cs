@@ -151,7 +151,7 @@ namespace DFN3D
 
             // Reads the active section before the geometry is rebuilt, so REFRESH3DVIEW and
             // CLEARVIEW can restore the same plane and position.
-            _MS.GetActiveSectionParameters(ref _SectionType, ref _SectionPosition);
+            _MS.GetActiveSectionParameters(out _SectionType, out _SectionPosition);
             switch ((ActionType)action)
             {
                 case ActionType.REFRESH3DVIEW:
@@ -185,7 +185,7 @@ namespace DFN3D
                     if (xy_section_isactive == null)
                         return;
 
-                    ChangeSectionView(AXISALIGNPLANETYPE.XYPLANE, xy_section_isactive.Value);
+                    ChangeSectionView(AXISALIGNPLANETYPE.XY, xy_section_isactive.Value);
                     _MS.Invalidate3DControl();
                     break;
                 case ActionType.YZSECTION:
@@ -193,7 +193,7 @@ namespace DFN3D
                     if (yz_section_isactive == null)
                         return;
 
-                    ChangeSectionView(AXISALIGNPLANETYPE.YZPLANE, yz_section_isactive.Value);
+                    ChangeSectionView(AXISALIGNPLANETYPE.YZ, yz_section_isactive.Value);
                     _MS.Invalidate3DControl();
                     break;
                 case ActionType.XZSECTION:
@@ -201,7 +201,7 @@ namespace DFN3D
                     if (xz_section_isactive == null)
                         return;
 
-                    ChangeSectionView(AXISALIGNPLANETYPE.XZPLANE, xz_section_isactive.Value);
+                    ChangeSectionView(AXISALIGNPLANETYPE.XZ, xz_section_isactive.Value);
                     _MS.Invalidate3DControl();
                     break;
 

@@ -8,7 +8,7 @@ namespace RS3
     /// <summary>
     /// Used to inquire RS3 Project object from RFC to be able to get information about block model functions
     /// </summary>
-    public class BlockModelInquirer : BlockModel.IPropertyDataInquirer, BlockModel.IFunctionInquirer, LORRAVIA.IPropertyDataInquirer, LORRAVIA.IFunctionInquirer
+    public class BlockModelInquirer : BlockModel.IPropertyDataInquirer, BlockModel.IFunctionInquirer
     {
         /// <summary>
         /// Fails for a non-RS3 project or when the function has neither an old nor a new block

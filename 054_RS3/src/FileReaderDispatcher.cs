@@ -37,7 +37,7 @@ namespace RS3
         /// </summary>
         /// <param name="bmHeader">Header of the block model file</param>
         /// <returns>The correct datahandlers for the file</returns>
-        public override List<BlockModelSerializerManaged.DimHandler> dispatchHandlers(BlockModelHeader bmHeader)
+        public override List<BlockModelSerializerManaged.DimHandler> dispatchHandlers(BlockModelSerializerManaged.BlockModelHeader bmHeader)
         {
             // Collects only names the RS3 name set recognises; unknown dimensions get no builder
             // and so no handler.

@@ -1,4 +1,6 @@
 using BlockModel;
+using BlockModelSerializerManaged;
+using BlockModelSerializerManaged.JSONParsable;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -70,7 +72,7 @@ namespace RS3
             };
             // Without the offset coordinate type, the scales, offsets and rotation stay at their
             // default values in the file.
-            var coord = new BlockModelCoordinateSystem()
+            var coord = new BlockModelSerializerManaged.BlockModelCoordinateSystem()
             {
                 coordSystemMeta = new BlockTypeMeta()
             };

@@ -6,5 +6,9 @@ namespace RS3
     /// </summary>
     public interface IToolDataHolder
     {
+        /// <summary>
+        /// Adds a design tool's data to the project's library; false when it could not be added.
+        /// </summary>
+        bool AddToolData(Tooler.ToolData toolData);
     }
 }

@@ -1141,7 +1141,7 @@ namespace LORRAVIA
                         node = new UnionNode(UID, Name, null, graph);
                         break;
                     case "LeanExternalSplitterNode":
-                        node = new LeanExternalSplitterNode(UID, Name, null, new IDNodeLightMap(), graph);
+                        node = new LeanExternalSplitterNode(UID, Name, null, new IDNodeLightMap(graph), graph);
                         break;
                     case "DifferenceNode":
                         node = new DifferenceNode(UID, Name, null, null, false, graph);

@@ -217,8 +217,7 @@ namespace RS3
                                             ReadNonGeometricData(xProject, project, xDoc);
                                             // Tunnels are loaded after the property library
                                             // because they use its properties.
-                                            TunnelDesigner.TunnelPropertyData tunnelPropertyData = TunnelSequenceNode.GetTunnelPropertyData(project);
-                                            TunnelDesigner.TunnelIO.LoadTunnelsIntoProject(project, tunnelPropertyData, proj_file_loc, tunnel_ents, tunnel_props);
+                                            TunnelDesigner.TunnelIO.LoadDesignsIntoProject(project, proj_file_loc, tunnel_ents, tunnel_props);
                                             XObjectElement.hadIssue = false;
 
                                             // Read node data
@@ -809,7 +808,7 @@ namespace RS3
 						(nodeWriter as RS3NodeWriter).SaveMeshNodes(meshFileLoc);
 					}
 
-					var tools = project.TunnelDesignLibrary.Cast<Tooler.ToolData>().ToList();
+					var tools = project.TunnelDesignLibrary.Cast<PropertyData>().ToList();
 					if (tools != null && tools.Any())
 					{
 						TunnelDesigner.TunnelIO.SaveDesign(tools, tempLoc);

@@ -443,8 +443,8 @@ namespace RS3
 			LORRAVIA.RevolveNode node = null;
 
 			project.LongActionHandler.ExecOnGUI(() => {
-				node = new LORRAVIA.RevolveNode(UID, Name, null, startAngle, deltaAngle, revolvingAxis, center,
-					slices, tolerance, cad_project.GeomGraph);
+				node = new LORRAVIA.RevolveNode(UID, Name, null, cad_project.GeomGraph, startAngle, deltaAngle, revolvingAxis, center,
+					slices, tolerance);
 			});
 
 			node.Role = Role;

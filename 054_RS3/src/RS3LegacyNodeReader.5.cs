@@ -17,6 +17,7 @@ namespace RS3
         private class PieceData
         {
             public string SuperEntityID;
+            public devDept.Eyeshot.Entities.Entity Piece;
             public EntityLevel Level;
 
             public PieceData()
@@ -553,7 +554,7 @@ namespace RS3
             project.LongActionHandler.ExecOnGUI(
                 (Action)delegate
                 {
-                    n = new DisplacementVectorsOperationNode(UID, Name, null, _result_material, cad_project.GeomGraph);
+                    n = new DisplacementVectorsOperationNode(UID, Name, (GeometryNode)null, _result_material, cad_project.GeomGraph);
                 }
             );
 
@@ -583,7 +584,7 @@ namespace RS3
             project.LongActionHandler.ExecOnGUI(
                 (Action)delegate
                 {
-                    n = new DeformationOperationNode(UID, Name, null, _result_material, cad_project.GeomGraph);
+                    n = new DeformationOperationNode(UID, Name, (GeometryNode)null, _result_material, cad_project.GeomGraph);
                 }
             );
 

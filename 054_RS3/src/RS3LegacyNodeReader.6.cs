@@ -54,8 +54,8 @@ namespace RS3
 
             // Yielded elements are drawn in a fixed red. byEntity makes the entity's own colour
             // win over its layer colour.
-            n.Color = System.Drawing.Color.Red;
-            n.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
+            cleanEntity.Color = System.Drawing.Color.Red;
+            cleanEntity.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
 
             CAD3DGraph.SetIsExternalDivided(n, isExternalDivided);
             n.Role = Role;
@@ -81,7 +81,7 @@ namespace RS3
 
             // Only the colour is set here. The colour method is left at whatever the node sets up
             // by itself.
-            n.Color = System.Drawing.Color.Red;
+            cleanEntity.Color = System.Drawing.Color.Red;
 
             CAD3DGraph.SetIsExternalDivided(n, isExternalDivided);
             n.Role = Role;

@@ -52,6 +52,11 @@ namespace RS3
         private const string LinerResultsName = "<liner results>";
         private const string InterfaceResultsName = "<interface results>";
         private const string JointResultsName = "<interface results>";
+        /// <summary>
+        /// The UID the contour plane imprint gives the parts of the plane outside every model
+        /// geometry (the plane's own piece); those parts are shown as excavated.
+        /// </summary>
+        private const string EXCAVATION_UID_IN_IMPRINTS_LOOKUP = "";
 
         private readonly IFunctionInquirer _inquirer;
 
@@ -2393,7 +2398,7 @@ namespace RS3
             else return true;
         }
 
-        public TunnelSequenceOperationNode addTunnelDesign(TunnelModel ts, TunnelApplicationSettings application_settings, out string log)
+        public TunnelSequenceOperationNode addTunnelDesign(TunnelDesignModel ts, TunnelApplicationSettings application_settings, out string log)
         {
             log = "";
 
@@ -2423,11 +2428,11 @@ namespace RS3
                 // The mapped operation nodes are removed and added again. This moves them to the
                 // end of the node list, after the children they depend on.
                 var op_to_mapping = n.getOperationToModel();
-                foreach (KeyValuePair<OperationNode, BCSSequenceModel> pair in op_to_mapping)
+                foreach (KeyValuePair<OperationNode, TestSequenceModel> pair in op_to_mapping)
                 {
                     NodesWritable.Remove(pair.Key);
                 }
-                foreach (KeyValuePair<OperationNode, BCSSequenceModel> pair in op_to_mapping)
+                foreach (KeyValuePair<OperationNode, TestSequenceModel> pair in op_to_mapping)
                 {
                     NodesWritable.Add(pair.Key);
                 }

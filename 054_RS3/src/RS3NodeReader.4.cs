@@ -25,7 +25,7 @@ namespace RS3
 
             TunnelSequenceOperationNode n = null;
 
-            TunnelDesigner.TunnelModel tunnel_model = null;
+            TunnelDesigner.TunnelDesignModel tunnel_model = null;
             TunnelDesigner.TunnelApplicationSettings app_data = new TunnelDesigner.TunnelApplicationSettings();
             Dictionary<String, String> operations_attached = new Dictionary<String, String>();
             Dictionary<string, ReapplicationFlat> operation_to_region = new Dictionary<string, ReapplicationFlat>();
@@ -85,11 +85,11 @@ namespace RS3
                 // The tunnel model is bound only when exactly one library entry has this ID; zero
                 // or duplicate matches leave tunnel_model null.
                 String prop_id = _shCurrentNodeObject.ReadString();
-                IEnumerable<ToolData> tool_data_list = rs3_project.TunnelDesignLibrary.Cast<ToolData>().Where(i => i.ID == prop_id);
+                IEnumerable<TunnelDesigner.TunnelDesignModel> tool_data_list = rs3_project.TunnelDesignLibrary.Where(i => i.ID == prop_id);
 
                 if (tool_data_list.Count() == 1)
                 {
-                    tunnel_model = tool_data_list.First() as TunnelDesigner.TunnelModel;  // the attached model
+                    tunnel_model = tool_data_list.First();  // the attached model
                 }
             }
 

@@ -206,7 +206,7 @@ namespace RS3
             int resultMaterial = _shCurrentNodeObject.ReadInt32(); // "Type"
             DisplacementVectorsOperationNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
-                node = new DisplacementVectorsOperationNode(UID, Name, null, resultMaterial, cad_project.GeomGraph));
+                node = new DisplacementVectorsOperationNode(UID, Name, (GeometryNode)null, resultMaterial, cad_project.GeomGraph));
             if (Role == CAD3DGraph.CONSTRUCTION_ROLE)
                 Role = CAD3DGraph.OPERATION_ROLE;
             node.Role = Role;
@@ -225,7 +225,7 @@ namespace RS3
 
             DeformationOperationNode node = null;
             project.LongActionHandler.ExecOnGUI(() =>
-                node = new DeformationOperationNode(UID, Name, null, resultMaterial, cad_project.GeomGraph));
+                node = new DeformationOperationNode(UID, Name, (GeometryNode)null, resultMaterial, cad_project.GeomGraph));
             if (Role == CAD3DGraph.CONSTRUCTION_ROLE)
                 Role = CAD3DGraph.OPERATION_ROLE;
             node.Role = Role;
@@ -251,7 +251,7 @@ namespace RS3
                 // LOAD type
                 resultMaterial = _shCurrentNodeObject.ReadInt32(); // "Type"
                 project.LongActionHandler.ExecOnGUI(() =>
-                    node = new DischargeVelocityOperationNode(UID, Name, null, resultMaterial, cad_project.GeomGraph));
+                    node = new DischargeVelocityOperationNode(UID, Name, (GeometryNode)null, resultMaterial, cad_project.GeomGraph));
                 node.Role = Role;
             }
             else

@@ -59,7 +59,7 @@ namespace RS3
         /// <summary>
         /// Tunnel designs keyed by their ID. Adding an ID that is already present is ignored.
         /// </summary>
-        private ID2ToolData<TunnelModel> TunnelID2Model; 
+        private PropertyList TunnelID2Model; 
         
         //DFN
         private ID2ToolData<DFNSetModel> DFNID2Model; 
@@ -97,7 +97,7 @@ namespace RS3
         {
             // The tool data stores are created before anything else, so the library getters never
             // return null.
-            TunnelID2Model = new ID2ToolData<TunnelModel>();
+            TunnelID2Model = new PropertyList();
             DFNID2Model = new ID2ToolData<DFNSetModel>();
             _resultsHideNoMaterialFlag = true;
             ProjectUserDefinedGeosyntheticFiles = new List<string>();
@@ -1652,7 +1652,7 @@ namespace RS3
 
         #region Tools Functions
 
-        public IReadOnlyList<TunnelModel> TunnelDesignLibrary { get { return TunnelID2Model; } }
+        public IReadOnlyList<TunnelDesignModel> TunnelDesignLibrary { get { return TunnelID2Model.Cast<TunnelDesignModel>().ToList(); } }
 
         public IReadOnlyList<DFNSetModel> DFNLibrary { get { return DFNID2Model; } }
 
@@ -1663,28 +1663,29 @@ namespace RS3
         /// </summary>
         public bool AddToolData(ToolData q)
         {
-            TunnelModel T = q as TunnelModel;
-            if (T != null)
+            DFNSetModel D = q as DFNSetModel;
+            if (D != null)
             {
-                if (!TunnelID2Model.Contains(T.ID))
+                if (!DFNID2Model.Contains(D.ID))
                 {
-                    TunnelID2Model.Add(T);
+                    DFNID2Model.Add(D);
                 }
             }
             else
             {
-                DFNSetModel D = q as DFNSetModel;
-                if (D != null)
-                {
-                    if (!DFNID2Model.Contains(D.ID))
-                    {
-                        DFNID2Model.Add(D);
-                    }
-                }
-                else
-                {
-                    return false;
-                }
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Adds a tunnel design; a duplicate ID is ignored but still returns true.
+        /// </summary>
+        public bool AddToolData(TunnelDesignModel T)
+        {
+            if (!TunnelID2Model.Contains(T.ID))
+            {
+                TunnelID2Model.Add(T);
             }
             return true;
         }
@@ -1694,43 +1695,35 @@ namespace RS3
         /// </summary>
         public bool RemoveToolData(ToolData q)
         {
-            TunnelModel T = q as TunnelModel;
-            if (T != null)
+            DFNSetModel D = q as DFNSetModel;
+            if (D != null)
             {
-                return TunnelID2Model.Remove(T.ID);
+                return DFNID2Model.Remove(D.ID);
             }
             else
             {
-                DFNSetModel D = q as DFNSetModel;
-                if (D != null)
-                {
-                    return DFNID2Model.Remove(D.ID);
-                }
-                else
-                {
-                    return false;
-                }
+                return false;
             }
+        }
+
+        /// <summary>
+        /// Returns false when the tunnel design's ID is not present.
+        /// </summary>
+        public bool RemoveToolData(TunnelDesignModel T)
+        {
+            return TunnelID2Model.Remove(T.ID);
         }
 
         public bool ReplaceToolData(ToolData q)
         {
-            TunnelModel T = q as TunnelModel;
-            if (T != null)
+            DFNSetModel D = q as DFNSetModel;
+            if (D != null)
             {
-                TunnelID2Model.Replace(T);
+                DFNID2Model.Replace(D);
             }
             else
             {
-                DFNSetModel D = q as DFNSetModel;
-                if (D != null)
-                {
-                    DFNID2Model.Replace(D);
-                }
-                else
-                {
-                    return false;
-                }
+                return false;
             }
             return true;
         }
@@ -1741,7 +1734,7 @@ namespace RS3
         /// </summary>
         public void ClearToolData(IReadOnlyCollection<ToolData> q)
         {
-            if (q is IReadOnlyList<TunnelModel>)
+            if (q is IReadOnlyList<TunnelDesignModel>)
             {
                 TunnelID2Model.Clear();
             }

@@ -524,7 +524,7 @@ namespace RS3
                                         currentBFPSectionElement = this.BeamsForepolesPilesResultsMetaData.getBFPSectionElementFromElementID(elementID);
 
                                         ResultsBeamsForepolesPilesMetaData.BFPIdentifier bfpIdentifier = currentBFPSectionElement.elementID.getBFPIdentifier();
-                                        ResultsBeamsForepolesPilesMetaData.BFP_ENTITY_DATA_TYPES bfpType = this.BeamsForepolesPilesResultsMetaData.getModelBFPType(bfpIdentifier);
+                                        ResultsBeamsForepolesPilesMetaData.BFP_TYPE bfpType = this.BeamsForepolesPilesResultsMetaData.getModelBFPType(bfpIdentifier);
 
                                         UInt16 failure = Convert.ToUInt16(splitLine[3]);
                                         // Dictionary.Add throws if the same element ID appears

@@ -408,7 +408,7 @@ namespace RS3
             CAD3DNode node = CachedResults.Project.GeomGraph.getNodeFromID(bfpID.Item1);
             if (node is BoundaryApplicationGeometryNode)
             {
-                appliedPropertyData = ((BoundaryApplicationGeometryNode)node).ParentOperation.AppliedProperty;
+                appliedPropertyData = ((PropertyApplicatorNode)((BoundaryApplicationGeometryNode)node).ParentOperation).AppliedProperty;
             }
 
             return appliedPropertyData;
@@ -469,7 +469,7 @@ namespace RS3
             if (node is BeamGeometryNode)
             {
                 segments = new List<Tuple<Point3D, Point3D>>();
-                BeamOperationNode bfpOpNode = ((BeamGeometryNode)node).ParentOperation;
+                BeamOperationNode bfpOpNode = (BeamOperationNode)((BeamGeometryNode)node).ParentOperation;
                 foreach (var subEntity in bfpOpNode.SubEntityPieces)
                 {
                     LinearPath line = (LinearPath)subEntity.Entity;

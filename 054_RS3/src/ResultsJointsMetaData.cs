@@ -243,7 +243,7 @@ namespace RS3
                 // Assumes the liner's parent operation applies LiningData and that Item4 is a
                 // valid index into its Composition, with an InterfaceData item at that position.
                 // If not, a cast or index exception is thrown.
-                retVal = (InterfaceData)((LiningData)((PropertyApplicatorNode<LiningData>)layerLinerGeomNode.ParentOperation).AppliedProperty).Composition[layerID.Item4].Item;
+                retVal = (InterfaceData)((LiningData)((LinerOperationNode)layerLinerGeomNode.ParentOperation).AppliedProperty).Composition[layerID.Item4].Item;
             }
             else
             {

@@ -79,9 +79,9 @@ namespace RS3
                 linerNodesToRegen.Sort((LinerGeometryNode g1, LinerGeometryNode g2) =>
                 {
                     Stage start1, end1;
-                    g1.get_stages(out start1, out end1);
+                    StageIntervals.get_stages(g1, out start1, out end1);
                     Stage start2, end2;
-                    g2.get_stages(out start2, out end2);
+                    StageIntervals.get_stages(g2, out start2, out end2);
 
                     // lessThan and lessThanOrEqual are used together to tell equal stages apart:
                     // "not lessThan but lessThanOrEqual" means the two stages are equal.

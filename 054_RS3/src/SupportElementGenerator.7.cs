@@ -28,7 +28,7 @@ namespace RS3
             }
 
             PFPData pfp_data = ((PFPOperationNode)pgn.ParentOperation).AppliedProperty as PFPData;
-            BoundaryApplicationDuration duration = pgn.ParentOperation.Duration;
+            BoundaryApplicationDuration duration = ((PFPOperationNode)pgn.ParentOperation).Duration;
 
             // Cached for efficiency
             var cached_face_tree_data = new Dictionary<ValueTuple<string, int>, Tuple<List<List<int>>, RTree<int>>>();
@@ -211,7 +211,7 @@ namespace RS3
             }
 
             PFPData pfp_data = ((PFPOperationNode) pgn.ParentOperation).AppliedProperty as PFPData;
-            BoundaryApplicationDuration duration = pgn.ParentOperation.Duration;
+            BoundaryApplicationDuration duration = ((PFPOperationNode)pgn.ParentOperation).Duration;
             if (pfp_data.Connection != ConnectionType.FREE)
             {
                 // Set up groupings

@@ -40,7 +40,7 @@ namespace RS3
         public TDM.TunnelApplicationSettings _application_data { get; private set; }
         public Dictionary<OperationNode, ReapplicationFlat> operation_to_region;
         public Dictionary<OperationNode, BeamAux> beam_subs;
-        public Dictionary<OperationNode, TDM.BCSSequenceModel> operation_to_model;
+        public Dictionary<OperationNode, TDM.TestSequenceModel> operation_to_model;
 
 
 
@@ -48,14 +48,14 @@ namespace RS3
         Dictionary<CAD3DNode, IList<IList<Point3D>>> edge_lookups = new Dictionary<CAD3DNode, IList<IList<Point3D>>>();
 
         HashSet<Tuple<string, int, Plane>> seen = new HashSet<Tuple<string, int, Plane>>();
-        HashSet<Tuple<TDM.BCSSequenceModel, Point3D>> seen_locations = new HashSet<Tuple<TDM.BCSSequenceModel, Point3D>>();
+        HashSet<Tuple<TDM.TestSequenceModel, Point3D>> seen_locations = new HashSet<Tuple<TDM.TestSequenceModel, Point3D>>();
         public TunnelApplicationDelegate(RS3Project proj, TDM.TunnelApplicationSettings application_data)
         {
             _proj = proj;
             _application_data = application_data;
             operation_to_region = new Dictionary<OperationNode, ReapplicationFlat>();
             beam_subs = new Dictionary<OperationNode, BeamAux>();
-            operation_to_model = new Dictionary<OperationNode, TDM.BCSSequenceModel>();
+            operation_to_model = new Dictionary<OperationNode, TDM.TestSequenceModel>();
         }
         /// <summary>
         /// True as soon as any vertex of sub_r lies inside r; overlap with no vertex of sub_r
@@ -84,7 +84,7 @@ namespace RS3
             }
             return true;
         }
-        private void DoOnePiecePrep(TDM.TunnelApplicationSettings global_application_data, TDM.TunnelModel tunnel_model, LORRAVIA.GeometryNode host, TDM.BCSSequenceModel one_bc_application, Plane plane, Plane plane2) {
+        private void DoOnePiecePrep(TDM.TunnelApplicationSettings global_application_data, TDM.TunnelDesignModel tunnel_model, LORRAVIA.GeometryNode host, TDM.TestSequenceModel one_bc_application, Plane plane, Plane plane2) {
             if (!(one_bc_application._bc_model is LORRAVIA.SectorBCModel)) {
                 return;
             }
@@ -118,7 +118,7 @@ namespace RS3
             // already gathered for this host by earlier applications.
             if (one_bc_application.ent_type_ == TDM.BCSType.None && one_bc_application._bc_model is LORRAVIA.SectorBCModel) {
                 sel_outer = one_bc_application._mesh_region.Cast<Region>().ToList();
-                BCPropagation.OrientWithGlobalTransformations(_proj.GeomGraph.GlobalOffset, ref sel_outer, global_application_data);
+                BCPropagation.OrientWithGlobalTransformations(_proj.GeomGraph.GlobalOffset, ref sel_outer, global_application_data, tunnel_model.SmallFeatureTol);
                 points = bcprop.GetEdges(host, sel_outer, new HashSet<IndexTriangle>(indexTriangle));
                 if (points.Count > 0) {
                     if (edge_lookups.ContainsKey(host)) {
@@ -322,7 +322,7 @@ namespace RS3
             }
         }
 
-        public void ConfigureBoltOrientation(TDM.BCSSequenceModel model, BoltApplicationProperties bolt_application_prop, LinearDirection ld, bool force_flip = false) {
+        public void ConfigureBoltOrientation(TDM.TestSequenceModel model, BoltApplicationProperties bolt_application_prop, LinearDirection ld, bool force_flip = false) {
             bolt_application_prop.VectorX = ld.X;
             bolt_application_prop.VectorY = ld.Y;
             bolt_application_prop.VectorZ = ld.Z;
@@ -378,7 +378,7 @@ namespace RS3
                 bolt_application_prop.FlipOrientation = !bolt_application_prop.FlipOrientation;
             }
         }
-        public void ConfigureLinerOrientation(TDM.BCSSequenceModel model, OperationNode op, LinearDirection ld) {
+        public void ConfigureLinerOrientation(TDM.TestSequenceModel model, OperationNode op, LinearDirection ld) {
             if (!(op is LinerOperationNode) || op.Children == null) {
                 return;
             }
@@ -392,7 +392,7 @@ namespace RS3
                 }
             }
         }
-        public void ConfigureLoadOrientation(TDM.BCSSequenceModel model, PropertyData prop, LinearDirection ld) {
+        public void ConfigureLoadOrientation(TDM.TestSequenceModel model, PropertyData prop, LinearDirection ld) {
             if (!(prop is LoadConditions)) {
                 return;
             }
@@ -436,7 +436,7 @@ namespace RS3
         }
 
 
-        private PropertyData GetProp(TDM.BCSSequenceModel model) {
+        private PropertyData GetProp(TDM.TestSequenceModel model) {
             PropertyData prop = null;
             switch (model.ent_type_) {
                 case TDM.BCSType.Bolt:
@@ -450,7 +450,7 @@ namespace RS3
                     // The stored load is replaced by a new uniform load that keeps only the
                     // uniform magnitude of model.load_prop; model.load_prop must be a
                     // LoadConditions or the cast throws.
-                    prop = new RS3LoadConditions(_proj, "Load") { LoadTypeIndex = LoadConditions.LoadType.UNIFORM, UniformLoad = { Magnitude = (prop as LoadConditions).UniformLoad.Magnitude } };
+                    prop = new RS3LoadConditions(_proj) { LoadTypeIndex = LoadConditions.LoadType.UNIFORM, UniformLoad = { Magnitude = (prop as LoadConditions).UniformLoad.Magnitude } };
                     break;
                 // Surface supports have no property and return null.
                 case TDM.BCSType.None:
@@ -467,12 +467,12 @@ namespace RS3
         /// supports that have a BC model and are applied. Supports with ByRegion sync only
         /// count for the material sequence whose index equals SyncRegion.
         /// </summary>
-        public static int GetMaxStageFromBC(TDM.TunnelModel _TunnelDesign) {
+        public static int GetMaxStageFromBC(TDM.TunnelDesignModel _TunnelDesign) {
             var result = 0;
-            List<TDM.BCSSequenceModel> bcss = new List<TDM.BCSSequenceModel>();
+            List<TDM.TestSequenceModel> bcss = new List<TDM.TestSequenceModel>();
             foreach (var x in _TunnelDesign.Sequences) {
                 foreach (var y in x.Sequences) {
-                    if (!(y is TDM.BCSSequenceModel z && z.application_mode_ != TDM.TunnelBCApplication.None && z._bc_model != null)) {
+                    if (!(y is TDM.TestSequenceModel z && z.application_mode_ != TDM.TunnelBCApplication.None && z._bc_model != null)) {
                         continue;
                     }
                     bcss.Add(z);
@@ -555,7 +555,7 @@ namespace RS3
         /// counts from the install stage. With InstallStage 1, RemoveStage 2, reference 0 and first
         /// staging stage 3, install is stage 4 and removal stage 6.
         /// </summary>
-        BoundaryApplicationDuration GetDuration(TDM.BCSSequenceModel model, int reference_stage, List<Tuple<int, string>> staging_bc) {
+        BoundaryApplicationDuration GetDuration(TDM.TestSequenceModel model, int reference_stage, List<Tuple<int, string>> staging_bc) {
 
             var instal_shift = GetInstallStage(staging_bc);
             var result = BoundaryApplicationDuration.AllStages;

@@ -18,7 +18,7 @@ namespace RS3
     /// </summary>
     public partial class TunnelSequenceOperationNode : OperationNode, IPropagatable
     {
-        private TunnelModel _TunnelDesign;
+        private TunnelDesignModel _TunnelDesign;
 
         private RS3Project _proj;
 
@@ -49,7 +49,7 @@ namespace RS3
         /// <summary>
         /// TunnelSequenceOperationNode Constructor
         /// </summary>
-        public TunnelSequenceOperationNode(string uid, string name, TunnelModel ts, CAD3DNode parent, RS3Project proj, TunnelApplicationSettings application_data) : base(uid, name, proj.RS3ModelGraph)
+        public TunnelSequenceOperationNode(string uid, string name, TunnelDesignModel ts, CAD3DNode parent, RS3Project proj, TunnelApplicationSettings application_data) : base(uid, name, proj.RS3ModelGraph)
         {
             NodeType += "TunnelSequenceOperationNode";
             FileLabel = "TunnelSequenceOperationNode";
@@ -68,7 +68,7 @@ namespace RS3
         /// Restores a node with its saved attachments; BuildDictionaries must run afterwards to
         /// turn the UID keys into live nodes.
         /// </summary>
-        public TunnelSequenceOperationNode(string uid, string name, TunnelModel ts, CAD3DNode parent, RS3Project proj, TunnelApplicationSettings application_data, Dictionary<string, string> app, Dictionary<string, ReapplicationFlat> reapp, Dictionary<string, BeamAuxRefs> beamsbs_, List<string> stages) : this(uid, name, ts, parent, proj, application_data)
+        public TunnelSequenceOperationNode(string uid, string name, TunnelDesignModel ts, CAD3DNode parent, RS3Project proj, TunnelApplicationSettings application_data, Dictionary<string, string> app, Dictionary<string, ReapplicationFlat> reapp, Dictionary<string, BeamAuxRefs> beamsbs_, List<string> stages) : this(uid, name, ts, parent, proj, application_data)
         {
             operations_attached = app;
             reapplications_attached = reapp;
@@ -97,14 +97,14 @@ namespace RS3
             RS3Project _proj = this._proj;
 
             //build base surface operations from file
-            tunnelApplicationHelpers.operation_to_model = new Dictionary<OperationNode, BCSSequenceModel>();
+            tunnelApplicationHelpers.operation_to_model = new Dictionary<OperationNode, TestSequenceModel>();
             foreach (var item in operations_attached)
             {
-                BCSSequenceModel BCS_asModel = null;
+                TestSequenceModel BCS_asModel = null;
 
                 // Only BCS collections are searched; a sequence ID that sits outside every
                 // collection is never matched.
-                List<SequenceModel> collections = _TunnelDesign?.Sequences?.Where(s => s is BCSCollectionModel)?.ToList(); //if sequence is a collection, first find collection
+                List<SequenceModel> collections = _TunnelDesign?.Sequences?.Where(s => s is TestCollectionModel)?.ToList(); //if sequence is a collection, first find collection
                 if (collections == null)
                     collections = new List<SequenceModel>();
                 // Takes the first collection holding the ID, then keeps only its entries with that
@@ -114,11 +114,11 @@ namespace RS3
                     .Where(k => k.ID == item.Value).ToList(); //filter list for tools (should be unique)
                 if (lsm == null)
                     lsm = new List<SequenceModel>();
-                // Exactly one match of type BCSSequenceModel is needed; duplicate IDs make the
+                // Exactly one match of type TestSequenceModel is needed; duplicate IDs make the
                 // entry be skipped.
-                if (lsm.Count() == 1 && lsm.First() is BCSSequenceModel)
+                if (lsm.Count() == 1 && lsm.First() is TestSequenceModel)
                 {
-                    BCS_asModel = lsm.First() as BCSSequenceModel;
+                    BCS_asModel = lsm.First() as TestSequenceModel;
 
                     OperationNode ON = null;
 
@@ -188,7 +188,7 @@ namespace RS3
             }
         }
 
-        public TunnelModel GetModel()
+        public TunnelDesignModel GetModel()
         {
             return _TunnelDesign;
         }
@@ -197,6 +197,35 @@ namespace RS3
         /// log string passed along by sub-operations of the calculation chain (BeamSupport, Bolting, WireMesh, etc.)
         /// </summary>
         public string Log { get; set; }
+
+        /// <summary>
+        /// Tessellates the meshable volumes (or their regions) of the tunnel design: one mesh per
+        /// piece, named "volume" or "volume: region", with the piece's region and sequence record
+        /// at the same index. A piece that gives no mesh is left out with its record.
+        /// </summary>
+        private void GetTessellatedEntities(TunnelDesignModel design, double tolerance, out IList<Mesh> meshes, out IList<string> names, out List<TunnelSequenceAuxilaryData> tsec)
+        {
+            meshes = new List<Mesh>();
+            names = new List<string>();
+            tsec = new List<TunnelSequenceAuxilaryData>();
+            if (design == null)
+            {
+                return;
+            }
+
+            design.GetMeshableGeometry(out var pieces, out var region_to_volume);
+            for (int i = 0; i < pieces.Count; i++)
+            {
+                Mesh mesh = LORRAVIA.Geometer.ConvertToMesh(pieces[i].Item1, tolerance);
+                if (mesh == null)
+                {
+                    continue;
+                }
+                meshes.Add(mesh);
+                names.Add(string.IsNullOrEmpty(pieces[i].Item4) ? pieces[i].Item3 : pieces[i].Item3 + ": " + pieces[i].Item4);
+                tsec.Add(region_to_volume[i]);
+            }
+        }
 
         /// <summary>
         /// should an external node be set in the project
@@ -411,9 +440,9 @@ namespace RS3
             return success;
         }
 
-        public TunnelModel GetTunnelPropertyCopy()
+        public TunnelDesignModel GetTunnelPropertyCopy()
         {
-            TunnelModel TunnelCopy = new TunnelModel(this._TunnelDesign, false);
+            TunnelDesignModel TunnelCopy = new TunnelDesignModel(this._TunnelDesign, false);
 
             string tunnelname = TunnelCopy.Name;
             TunnelCopy.Name = tunnelname;
@@ -421,9 +450,9 @@ namespace RS3
             return TunnelCopy;
         }
 
-        public ReadOnlyDictionary<OperationNode, BCSSequenceModel> getOperationToModel()
+        public ReadOnlyDictionary<OperationNode, TestSequenceModel> getOperationToModel()
         {
-            return new ReadOnlyDictionary<OperationNode, BCSSequenceModel>(tunnelApplicationHelpers.operation_to_model);
+            return new ReadOnlyDictionary<OperationNode, TestSequenceModel>(tunnelApplicationHelpers.operation_to_model);
         }
 
         public ReadOnlyDictionary<OperationNode, ReapplicationFlat> getOperationToRegion()
@@ -463,13 +492,13 @@ namespace RS3
     public class UpdateTunnelSequencesAction : UndoableAction
     {
         private RS3Project _proj;
-        private IReadOnlyList<TunnelModel> _newTunnelSequences;
-        private IList<TunnelModel> _oldTunnelSequences;
+        private IReadOnlyList<TunnelDesignModel> _newTunnelSequences;
+        private IList<TunnelDesignModel> _oldTunnelSequences;
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public UpdateTunnelSequencesAction(RS3Project proj, IReadOnlyList<TunnelModel> tunnelSeqs) : base("Define Tunnel Sequence")
+        public UpdateTunnelSequencesAction(RS3Project proj, IReadOnlyList<TunnelDesignModel> tunnelSeqs) : base("Define Tunnel Sequence")
         {
             _proj = proj;
             _newTunnelSequences = tunnelSeqs;
@@ -533,14 +562,14 @@ namespace RS3
         private RFCBackgroundWorker _bw;
         private RS3Project _proj;
 
-        private TunnelModel _selectedTS;
+        private TunnelDesignModel _selectedTS;
 
         private TunnelSequenceOperationNode _newTSOperation;
         private TunnelApplicationSettings _app_settings;
 
         public RFCBackgroundWorker Worker { get => _bw; set => _bw = value; }
 
-        public CreateTunnelSequenceAction(RS3Project proj, TunnelModel selectedTS, TunnelApplicationSettings app_settings) : base("Define Tunnel Sequence")
+        public CreateTunnelSequenceAction(RS3Project proj, TunnelDesignModel selectedTS, TunnelApplicationSettings app_settings) : base("Define Tunnel Sequence")
         {
             _proj = proj;
             _newTSOperation = null;

@@ -3,13 +3,10 @@ namespace TDModelSpace2D
     using System;
     using System.Linq;
     using System.Collections.Generic;
-    using Tooler.Extensions;
-    using Tooler.Utils;
+    using Tooler;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
     using LORRAVIA;
-    using p2dxy = Tooler.Point2DXY;
-    using pxy = Tooler.PointXY;
 
     /// <summary>
     /// Finds profile contours in a drawing: this program's own layers first, then any curves that

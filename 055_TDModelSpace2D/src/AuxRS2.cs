@@ -3,13 +3,10 @@ namespace TDModelSpace2D
     using System;
     using System.Linq;
     using System.Collections.Generic;
-    using Tooler.Extensions;
-    using Tooler.Utils;
+    using Tooler;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
     using LORRAVIA;
-    using p2dxy = Tooler.Point2DXY;
-    using pxy = Tooler.PointXY;
     /// <summary>
     /// Reads contours from an RS2 drawing by its layer names. Results are relabelled to this
     /// program's layers so later code treats them like its own contours.

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using System.Windows.Media;
 
@@ -45,19 +46,21 @@ namespace TDModelSpace2D
             AssociatedObject.Children.Add(Flyout);
 
             // A class handler sees mouse moves on every FrameworkElement, so the sender is
-            // filtered to CAD2DControl. It cannot be unregistered, so OnDetaching leaves it in
+            // filtered to the host of a CAD2DControl. It cannot be unregistered, so OnDetaching leaves it in
             // place.
             EventManager.RegisterClassHandler(typeof(FrameworkElement),
                                               UIElement.MouseMoveEvent,
                                               new MouseEventHandler((sender, e) =>
                                               {
-                                                  if(!(sender is CAD2DControl _34CADControl)) return;
+                                                  // The CAD2DControl is a WinForms control, so the
+                                                  // flyout is placed at the host that shows it.
+                                                  if(!(sender is WindowsFormsHost host) || !(host.Child is CAD2DControl _34CADControl)) return;
 
                                                   // Retargets only on a change, so the flyout follows
                                                   // whichever CAD2DControl the mouse is over.
-                                                  if(Flyout.PlacementTarget != _34CADControl)
+                                                  if(Flyout.PlacementTarget != host)
                                                   {
-                                                      Flyout.PlacementTarget = _34CADControl;
+                                                      Flyout.PlacementTarget = host;
                                                   }
 
                                                   // Prepare and modify Hint

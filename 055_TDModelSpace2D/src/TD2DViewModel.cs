@@ -17,8 +17,9 @@ using CADModelSpace2D;
 using LORRAVIA;
 
 
+using Tooler;
 using Tooler.Utils;
-using TunnelProfilerModel2;
+using TunnelProfilerModel;
 
 using Environment = System.Environment;
 
@@ -111,8 +112,8 @@ namespace TDModelSpace2D
             string descr = _SelectedVM == VMType.BCS_FACE ? VMType.BCS_FACE.GetDescription() : VMType.BCS_SIDE.GetDescription();
             if (_ToolContext == ToolContext.DO_BCS_SIDE)
             {
-                _CAD2DMV.SetOperationMode2D(OperationMode2D.POINTER);
-                _CAD2DMV.SetOperationMode(OperationMode.CAD_2D);
+                _CAD2DMV.SetOperationMode2D(OperationMode2D.NONE);
+                _CAD2DMV.SetOperationMode(CADControl.OperationMode.IDLE);
 
                 InvokeUpdateStatusBar(this, StatusBarData.Idle);
                 RestoreSelectionState();
@@ -125,8 +126,8 @@ namespace TDModelSpace2D
 
             if (_ToolContext == ToolContext.DO_BCS_FACE)
             {
-                _CAD2DMV.SetOperationMode2D(OperationMode2D.POINTER);
-                _CAD2DMV.SetOperationMode(OperationMode.CAD_2D);
+                _CAD2DMV.SetOperationMode2D(OperationMode2D.NONE);
+                _CAD2DMV.SetOperationMode(CADControl.OperationMode.IDLE);
 
                 InvokeUpdateStatusBar(this, StatusBarData.Idle);
                 RestoreSelectionState();
@@ -141,8 +142,8 @@ namespace TDModelSpace2D
             // _BCSSelection so step two can append the offset point.
             if (_ToolContext == ToolContext.DO_BCS_FACE_OFFSET1)
             {
-                _CAD2DMV.SetOperationMode2D(OperationMode2D.POINTER);
-                _CAD2DMV.SetOperationMode(OperationMode.CAD_2D);
+                _CAD2DMV.SetOperationMode2D(OperationMode2D.NONE);
+                _CAD2DMV.SetOperationMode(CADControl.OperationMode.IDLE);
 
                 InvokeUpdateStatusBar(this, StatusBarData.Idle);
                 RestoreSelectionState();
@@ -169,8 +170,8 @@ namespace TDModelSpace2D
                     _BCSSelection.Action = MSAction.CANCEL;
                 }
 
-                _CAD2DMV.SetOperationMode2D(OperationMode2D.POINTER);
-                _CAD2DMV.SetOperationMode(OperationMode.CAD_2D);
+                _CAD2DMV.SetOperationMode2D(OperationMode2D.NONE);
+                _CAD2DMV.SetOperationMode(CADControl.OperationMode.IDLE);
 
                 InvokeUpdateStatusBar(this, StatusBarData.Idle);
 
@@ -320,7 +321,7 @@ namespace TDModelSpace2D
                     bool isOK = AuxICurve.CanFormSingleOpenManifoldCurve(gs, out ICurve icurve);
                     PathChangedEventArgs cargs = new PathChangedEventArgs()
                     {
-                        Action = isOK ? MSAction.EDIT_DRAW : MSAction.CANCEL,
+                        Action = isOK ? MSAction.EDIT : MSAction.CANCEL,
                         Items = !isOK ? new List<Entity>() : new List<Entity>() { icurve as Entity }
                     };
 
@@ -1517,23 +1518,22 @@ namespace TDModelSpace2D
             {
                 switch (s)
                 {
-                    case objectSnapType.VERTEX:
+                    case objectSnapType.Vertex:
                         SnappingVM.IsVertexSnapOn = true;
                         break;
-                    case objectSnapType.EDGE:
+                    case objectSnapType.Edge:
                         SnappingVM.IsEdgeSnapOn = true;
                         break;
-                    // The NEAREST entry turns on the end snap.
-                    case objectSnapType.NEAREST:
+                    case objectSnapType.End:
                         SnappingVM.IsEndSnapOn = true;
                         break;
-                    case objectSnapType.MIDPOINT:
+                    case objectSnapType.Mid:
                         SnappingVM.IsMidSnapOn = true;
                         break;
-                    case objectSnapType.CENTRE:
+                    case objectSnapType.Center:
                         SnappingVM.IsCentreSnapOn = true;
                         break;
-                    case objectSnapType.QUAD:
+                    case objectSnapType.Quad:
                         SnappingVM.IsQuadSnapOn = true;
                         break;
                 }
@@ -1768,7 +1768,7 @@ namespace TDModelSpace2D
                 case ToolContext.DRAW_OUTER:
                     IsGeometryToolVisible = Visibility.Visible;
 
-                    var snap0 = new List<objectSnapType>() { objectSnapType.NEAREST };
+                    var snap0 = new List<objectSnapType>() { objectSnapType.End };
                     SetSnapObjectOptions(snap0);
 
                     // The existing outer and top-heading entities are backed up. Done and End
@@ -1792,13 +1792,13 @@ namespace TDModelSpace2D
                 case ToolContext.PROFILE:
                     IsGeometryToolVisible = Visibility.Visible;
 
-                    var snap = new List<objectSnapType>() { objectSnapType.EDGE, objectSnapType.VERTEX, objectSnapType.NEAREST };
+                    var snap = new List<objectSnapType>() { objectSnapType.Edge, objectSnapType.Vertex, objectSnapType.End };
                     SetSnapObjectOptions(snap);
                     break;
                 case ToolContext.DRAW_PATH_PT:
                     IsGeometryToolVisible = Visibility.Visible;
 
-                    var snap3 = new List<objectSnapType>() { objectSnapType.VERTEX, objectSnapType.EDGE };
+                    var snap3 = new List<objectSnapType>() { objectSnapType.Vertex, objectSnapType.Edge };
                     SetSnapObjectOptions(snap3);
 
                     // Point picking needs one click per command, so continuous draw is turned off
@@ -1811,7 +1811,7 @@ namespace TDModelSpace2D
                 case ToolContext.DRAW_PATH:
                     IsGeometryToolVisible = Visibility.Visible;
 
-                    var snap2 = new List<objectSnapType>() { objectSnapType.NEAREST };
+                    var snap2 = new List<objectSnapType>() { objectSnapType.End };
                     SetSnapObjectOptions(snap2);
 
                     // The current path entities are backed up. Cancelling DRAW_PATH removes only
@@ -1837,7 +1837,7 @@ namespace TDModelSpace2D
                 case ToolContext.EDIT_PATH:
                     IsGeometryToolVisible = Visibility.Visible;
 
-                    var snap4 = new List<objectSnapType>() { objectSnapType.NEAREST };
+                    var snap4 = new List<objectSnapType>() { objectSnapType.End };
                     SetSnapObjectOptions(snap4);
 
                     // EDIT_PATH keeps the continuous draw flag as it is, unlike DRAW_PATH.
@@ -1885,7 +1885,7 @@ namespace TDModelSpace2D
                 case ToolContext.DO_BCS_SIDE:
                     IsGeometryToolVisible = Visibility.Hidden;
 
-                    var snap7 = new List<objectSnapType>() { objectSnapType.VERTEX, objectSnapType.EDGE };
+                    var snap7 = new List<objectSnapType>() { objectSnapType.Vertex, objectSnapType.Edge };
                     SetSnapObjectOptions(snap7);
                     EnablePathSelection();
 
@@ -1901,7 +1901,7 @@ namespace TDModelSpace2D
                 case ToolContext.DO_BCS_FACE_OFFSET1:
                     IsGeometryToolVisible = Visibility.Hidden;
 
-                    var snap9 = new List<objectSnapType>() { objectSnapType.VERTEX, objectSnapType.EDGE };
+                    var snap9 = new List<objectSnapType>() { objectSnapType.Vertex, objectSnapType.Edge };
                     SetSnapObjectOptions(snap9);
 
                     EnableRegionSelection();
@@ -1910,7 +1910,7 @@ namespace TDModelSpace2D
                 case ToolContext.DO_BCS_FACE_OFFSET2:
                     IsGeometryToolVisible = Visibility.Hidden;
 
-                    var snap10 = new List<objectSnapType>() { objectSnapType.VERTEX, objectSnapType.EDGE };
+                    var snap10 = new List<objectSnapType>() { objectSnapType.Vertex, objectSnapType.Edge };
                     SetSnapObjectOptions(snap10);
 
                     DrawVM.PointCommand.Execute(null);
@@ -2042,8 +2042,8 @@ namespace TDModelSpace2D
         {
             _BCSSelection = null;
 
-            _CAD2DMV.SetOperationMode2D(OperationMode2D.REGION_SELECTION);
-            _CAD2DMV.SetOperationMode(OperationMode.CAD_2D);
+            _CAD2DMV.SetOperationMode2D(OperationMode2D.REGIONSELECTION);
+            _CAD2DMV.SetOperationMode(CADControl.OperationMode.IDLE);
 
             var statusmsg = "Click on regions to select." + Environment.NewLine;
             var statusBarData = new StatusBarData("Region Selection", statusmsg);
@@ -2100,8 +2100,8 @@ namespace TDModelSpace2D
                     // A polyline or through-points curve ends each stroke with a new-entities
                     // event. That event is treated as Done so the outer contour is validated as
                     // soon as the stroke ends.
-                    if (_CAD2DMV.GetDrawMode() == DrawMode.GENERIC_2D_POLYLINE ||
-                        _CAD2DMV.GetDrawMode() == DrawMode.GENERIC_2D_CURVE_THROUGH_POINTS ||
+                    if (_CAD2DMV.GetDrawMode() == DrawMode.POLYLINE ||
+                        _CAD2DMV.GetDrawMode() == DrawMode.CURVE ||
                         IsSinglePolyLineOrCurveOuterDone())
                     {
                         OnProfileDoneEvent(sender, e);
@@ -2302,7 +2302,7 @@ namespace TDModelSpace2D
         /// </summary>
         HintText GetOuterContourHint()
         {
-            HintText h = new HintText((int)HintText.HintType.CONSTRUCT_OUTER_CONTOUR) { Title = "Construct Outer Contour" };
+            HintText h = new HintText(301) { Title = "Construct Outer Contour" };
 
             string msg = "";
             msg += "The tunnel's outer contour must be defined first." + Environment.NewLine;

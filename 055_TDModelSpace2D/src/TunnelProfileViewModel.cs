@@ -20,7 +20,6 @@ using devDept.Graphics;
 
 using TunnelProfiler;
 using TunnelProfilerModel;
-using CADModelSpace.DataFront;
 
 using Environment = System.Environment;
 
@@ -188,11 +187,11 @@ namespace TDModelSpace2D
             StatusBarData STB = new StatusBarData("Tunnel Shape", strData);
             _UpdateStatusBar?.Invoke(this, STB);
 
-            _CAD2DMV.SetDrawMode(CAD2DControl.DrawMode.DEFINE);
+            _CAD2DMV.SetDrawMode(CAD2DControl.DrawMode.NONE);
 
-            // Modal dialog owned by the window that holds the CAD control; code after it runs only
+            // Modal dialog owned by the active window, the one that holds the CAD control; code after it runs only
             // once the dialog closes.
-            TunnelProfileWindow profWindow = new TunnelProfileWindow(Window.GetWindow(_CAD2DMV));
+            TunnelProfileWindow profWindow = new TunnelProfileWindow(Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive));
             bool? result = profWindow.ShowDialog();
 
             // A cancelled or closed dialog (false or null) still raises OnTunnelToolDone, with

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TDModelSpace2D;
-using Tooler.Utils;
+using LORRAVIA;
 
 namespace TDModelSpace3D
 {

@@ -119,7 +119,7 @@ namespace TDModelSpace3D
                     ClearTempEntities();
                     RemoveEntities(args.RemovedEntities);
                     return;
-                case EntityAction.MODIFY:
+                case EntityAction.REPLACE:
                     ClearTempEntities();
                     RemoveEntities(args.RemovedEntities);
                     AddEntities(args.AddedEntities);
@@ -128,11 +128,11 @@ namespace TDModelSpace3D
                     ClearTempEntities();
                     ReplaceLayers(args);
                     return;
-                case EntityAction.REMOVE_LAYER:
+                case EntityAction.REMOVE_LAYERS:
                     ClearTempEntities();
                     RemoveLayers(args);
                     return;
-                case EntityAction.ADD_TEMP:
+                case EntityAction.TEMP:
                     AddTempEntities(args.AddedEntities);
                     return;
                 case EntityAction.CLEAR_TEMP:
@@ -140,7 +140,7 @@ namespace TDModelSpace3D
                     return;
                 // Only CLEAR_ALL leaves the switch and reaches ClearView; every other case
                 // returns.
-                case EntityAction.CLEAR_ALL:
+                case EntityAction.CLEAR:
                     break;
                 default:
                     return;
@@ -162,7 +162,7 @@ namespace TDModelSpace3D
                 case LabelAction.REMOVE:
                     RemoveLabels(args.Labels);
                     break;
-                case LabelAction.UPDATE:
+                case LabelAction.REPLACE:
                     _CAD3DMV.Labels.Clear();
                     AddLabels(args.Labels);
                     break;
@@ -267,7 +267,7 @@ namespace TDModelSpace3D
             {
                 // Previews go on a dedicated layer so ClearPreviews can remove them all by
                 // removing that layer.
-                var lname = LayerType.HLBG_PRV.GetDescription();
+                var lname = LayerType.TUNNEL_PREVIEW.GetDescription();
                 var color = System.Windows.Media.Color.FromArgb(150, 206, 177, 128);
                 LayersVM.TryAddLayer(lname, color);
 
@@ -298,7 +298,7 @@ namespace TDModelSpace3D
         {
             try
             {
-                var lname = LayerType.HLBG_PRV.GetDescription();
+                var lname = LayerType.TUNNEL_PREVIEW.GetDescription();
                 var color = System.Windows.Media.Color.FromArgb(100, 135, 206, 250);
                 LayersVM.TryAddLayer(lname, color);
 
@@ -345,12 +345,12 @@ namespace TDModelSpace3D
         /// </summary>
         private void ClearPreviews()
         {
-            var lname = LayerType.HLBG_PRV.GetDescription();
+            var lname = LayerType.TUNNEL_PREVIEW.GetDescription();
             LayersVM.TryRemoveLayer(lname);
             _bIDToBlockRef.Clear();
             _CAD3DMV.Invalidate();
         }
-        private VMType _SelectedVM = VMType.NONE;
+        private VMType _SelectedVM = VMType.AUX;
         /// <summary>
         /// Must run after the entity and layer clears, because RestorePreview adds the preview
         /// layer and entities again.
@@ -380,9 +380,9 @@ namespace TDModelSpace3D
 
             // In the CALC view, the intersection layer is also removed here and is not put back by
             // this method.
-            if (_SelectedVM == VMType.CALC)
+            if (_SelectedVM == VMType.DYNAMIC)
             {
-                LayersVM.TryRemoveLayer(LayerType.PT_INTER.GetDescription());
+                LayersVM.TryRemoveLayer(LayerType.DYNAMIC.GetDescription());
             }
 
             AddEntities(args.AddedEntities);

@@ -21,8 +21,8 @@ namespace TunnelDesigner
 
 		public BCSCollectionViewModel(TestCollectionModel l, object parentVM) : base(l, parentVM)
 		{
-			application_mode = TunnelBCApplication.DEFAULT;
-			bc_entity_type = BCSType.BCS;
+			application_mode = TunnelBCApplication.None;
+			bc_entity_type = BCSType.None;
 
 			_TestCollectionModel = l;
 			Refresh();
@@ -64,7 +64,7 @@ namespace TunnelDesigner
 			// reset.
 			if (e.PropertyName.Contains("GeometryPropertyChanged:SequencePropertyChanged:UpdateInnerCurves"))
 			{
-				foreach(var s in _TestCollectionModel.BCSSequences)
+				foreach(var s in _TestCollectionModel.TestSequences)
 				{
 					s.RemoveSelf();
 				}
@@ -136,14 +136,14 @@ namespace TunnelDesigner
 		/// Arguments left at None fall back to this collection's own entity type and application
 		/// mode.
 		/// </summary>
-		public void RunAddNewMod(BCSType type_ = BCSType.None, TunnelBCApplication application_ = TunnelBCApplication.NONE)
+		public void RunAddNewMod(BCSType type_ = BCSType.None, TunnelBCApplication application_ = TunnelBCApplication.None)
 		{
 			BCSType type = bc_entity_type;
 			TunnelBCApplication application = application_mode;
 
 			if (type_ != BCSType.None)
 				type = type_;
-			if (application_ != TunnelBCApplication.NONE)
+			if (application_ != TunnelBCApplication.None)
 				application = application_;
 
 			_TestCollectionModel.AddBlank(application, type);
@@ -168,7 +168,7 @@ namespace TunnelDesigner
 				_TestCollectionModel.Sequences.Count == 0)
 				return;
 
-			foreach (var s in _TestCollectionModel.BCSSequences)
+			foreach (var s in _TestCollectionModel.TestSequences)
 			{
 				BCSSequenceViewModel vm = new BCSSequenceViewModel(s, this);
 				AddSequence(vm);

@@ -305,7 +305,7 @@ namespace TunnelDesigner
 
             get
             {
-                return _BCSSequenceModel.ent_type_ == BCSType.LINER;
+                return _BCSSequenceModel.ent_type_ == BCSType.Liner;
             }
         }
 
@@ -376,7 +376,7 @@ namespace TunnelDesigner
         {
             get
             {
-                return _BCSSequenceModel.ent_type_ == BCSType.BOLT;
+                return _BCSSequenceModel.ent_type_ == BCSType.Bolt;
             }
 
         }
@@ -385,7 +385,7 @@ namespace TunnelDesigner
         {
             get
             {
-                return _BCSSequenceModel.ent_type_ == BCSType.BEAM;
+                return _BCSSequenceModel.ent_type_ == BCSType.Beam;
             }
 
         }
@@ -406,7 +406,7 @@ namespace TunnelDesigner
         {
             get
             {
-                return _BCSSequenceModel.ent_type_ != BCSType.BEAM;
+                return _BCSSequenceModel.ent_type_ != BCSType.Beam;
             }
         }
 
@@ -415,7 +415,7 @@ namespace TunnelDesigner
 
             get
             {
-                return _BCSSequenceModel.ent_type_ == BCSType.LINER;
+                return _BCSSequenceModel.ent_type_ == BCSType.Liner;
             }
         }
 
@@ -423,7 +423,7 @@ namespace TunnelDesigner
         {
             get
             {
-                return _BCSSequenceModel.ent_type_ == BCSType.LOAD;
+                return _BCSSequenceModel.ent_type_ == BCSType.Load;
             }
         }
 
@@ -434,7 +434,7 @@ namespace TunnelDesigner
         {
             get
             {
-                return _BCSSequenceModel.ent_type_ == BCSType.BOLT || _BCSSequenceModel.ent_type_ == BCSType.LINER;
+                return _BCSSequenceModel.ent_type_ == BCSType.Bolt || _BCSSequenceModel.ent_type_ == BCSType.Liner;
             }
         }
 
@@ -488,7 +488,7 @@ namespace TunnelDesigner
 
             get
             {
-                if (((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).Axis == BeamAxis.AxisType.I_MIN)
+                if (((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).Axis == BeamAxis.AxisType.IMIN)
                 {
                     return "Imin Direction:";
                 }
@@ -563,7 +563,7 @@ namespace TunnelDesigner
         {
             get
             {
-                 return beam_application_prop.AxisDirection == BeamAxis.AxisDirectionType.TREND;
+                 return beam_application_prop.AxisDirection == BeamAxis.AxisDirectionType.TREND_PLUNGE;
 
             }
         }
@@ -642,7 +642,7 @@ namespace TunnelDesigner
                     // liner property.
                     if (value!=null && value != _BCSSequenceModel.liner_prop)
                     {
-                        _BCSSequenceModel.liner_prop = value;
+                        _BCSSequenceModel.liner_prop = value as LiningData;
 
                         RaisePropertyChanged("liner_prop");
 
@@ -667,7 +667,7 @@ namespace TunnelDesigner
                     // Null is ignored here too, keeping the previous beam property.
                     if (value != null && value != _BCSSequenceModel.beam_prop)
                     {
-                        _BCSSequenceModel.beam_prop = value;
+                        _BCSSequenceModel.beam_prop = value as BeamData;
 
                         RaisePropertyChanged("beam_prop");
 
@@ -692,7 +692,7 @@ namespace TunnelDesigner
                 // Null is ignored here too, keeping the previous bolt property.
                 if (value != null && value != _BCSSequenceModel.bolt_prop)
                 {
-                    _BCSSequenceModel.bolt_prop = value;
+                    _BCSSequenceModel.bolt_prop = value as BoltData;
 
                     RaisePropertyChanged("bolt_prop");
 
@@ -950,7 +950,7 @@ namespace TunnelDesigner
             // A support with no application mode defaults to Flat before listeners are told.
             if (this.application_mode== TunnelBCApplication.None)
             {
-                this.application_mode = TunnelBCApplication.Flat;
+                this.application_mode = TunnelBCApplication.Front;
             }
 
              RaisePropertyChanged("AddBCSupportEvent", -1, -1, SequenceViewModel.AuxChangeRaiserValues(this));
@@ -961,15 +961,15 @@ namespace TunnelDesigner
         public void OnAddBCSupport(TDModelSpace2D.SelectedItemsArgs args)
         {
             // Only additions are handled; removals and other actions are ignored.
-            if (args.Action != MSAction.Add)
+            if (args.Action != MSAction.DONE)
             {
                 return;
 
             }
-            if (this.application_mode == TunnelBCApplication.Flat)
+            if (this.application_mode == TunnelBCApplication.Front)
             {
                 // Flat bolts need a clicked point; other flat supports only need regions.
-                if (this.ent_type == BCSType.BOLT)
+                if (this.ent_type == BCSType.Bolt)
                 {
                     this.CommitFlatSupport(args );
                 }
@@ -1172,7 +1172,7 @@ namespace TunnelDesigner
 
             }
 
-            SupportApplicationData spad = new SupportApplicationData(TunnelBCApplication.Flat, ent_, ref_index,from,to);
+            SupportApplicationData spad = new SupportApplicationData(TunnelBCApplication.Front, ent_, ref_index,from,to);
             this._BCSSequenceModel.Consume(spad);
 
 

@@ -54,7 +54,7 @@ namespace TunnelDesigner
 
             // True only when a profile type other than Absent is chosen but not yet defined; a
             // null flag counts as not defined.
-            return ((test != OuterCurveType.Absent) && (!defined.GetValueOrDefault()));
+            return ((test != OuterCurveType.NONE) && (!defined.GetValueOrDefault()));
         }
 
         public object[] ConvertBack(object value, Type[] targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -92,7 +92,7 @@ namespace TunnelDesigner
                 return Visibility.Collapsed;
             }
             string val = value as string;
-            string desc = ProfileOrientationType.Custom.GetDescription();
+            string desc = ProfileOrientationType.TREND_PLUNGE.GetDescription();
             return (val == desc) ? Visibility.Visible : Visibility.Collapsed;
         }
 

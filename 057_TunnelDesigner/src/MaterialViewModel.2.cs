@@ -356,8 +356,8 @@ namespace TunnelDesigner
             // Parsing from the name gives the same value as the cast.
             MaterialAssignmentSequenceType typeval = (MaterialAssignmentSequenceType)Enum.Parse(value.GetType(), value.ToString());
             string s = typeval.GetDescription();
-            // True only for Backfill.
-            var res = typeval == MaterialAssignmentSequenceType.Backfill;
+            // True only for SINGLE_BACKFILL.
+            var res = typeval == MaterialAssignmentSequenceType.SINGLE_BACKFILL;
             return res;
         }
 

@@ -295,11 +295,11 @@ namespace TunnelDesigner
     {
         #region Fields
 
-        Tooler.Utils.RelayCommand _ApplyMaterialSequencingCmd;
-        Tooler.Utils.RelayCommand _SetMultipleBackfillCmd;
-        Tooler.Utils.RelayCommand _SetCustomSequencingCmd;
-        Tooler.Utils.RelayCommand _CopyCmd;
-        Tooler.Utils.RelayCommand _PasteCmd;
+        LORRAVIA.RelayCommand _ApplyMaterialSequencingCmd;
+        LORRAVIA.RelayCommand _SetMultipleBackfillCmd;
+        LORRAVIA.RelayCommand _SetCustomSequencingCmd;
+        LORRAVIA.RelayCommand _CopyCmd;
+        LORRAVIA.RelayCommand _PasteCmd;
 
         // Object
         MaterialSequenceModel _MaterialSequenceModel;
@@ -681,7 +681,7 @@ namespace TunnelDesigner
         #endregion
 
         #region Commands
-        public Tooler.Utils.RelayCommand ApplyMaterialSequencingCmd
+        public LORRAVIA.RelayCommand ApplyMaterialSequencingCmd
         {
             get
             {
@@ -689,7 +689,7 @@ namespace TunnelDesigner
                 // instance.
                 if (_ApplyMaterialSequencingCmd == null)
                 {
-                    _ApplyMaterialSequencingCmd = new Tooler.Utils.RelayCommand(p =>
+                    _ApplyMaterialSequencingCmd = new LORRAVIA.RelayCommand(p =>
                     { this.OnApplySequenceMaterial(p); }, p =>
                     { return this.CanApplySequenceMaterial(p); }
                     );
@@ -769,7 +769,7 @@ namespace TunnelDesigner
             // Model and view need to be different to allow selection
             if (_MaterialSequenceModel.MaterialSequenceType != this.MaterialSequenceType)
                 return true;
-            if (this.MaterialSequenceType == MaterialAssignmentSequenceType.SingleLayer)
+            if (this.MaterialSequenceType == MaterialAssignmentSequenceType.SEQUENTIAL)
             {
                 if (_MaterialSequenceModel.DefaultMaterial != this.DefaultMaterial
                     || Math.Abs(_MaterialSequenceModel.SequenceLength - this.SequenceLength) > 1E-09
@@ -778,7 +778,7 @@ namespace TunnelDesigner
                     return true;
             }
 
-            if (this.MaterialSequenceType == MaterialAssignmentSequenceType.CompositeLayer)
+            if (this.MaterialSequenceType == MaterialAssignmentSequenceType.SINGLE_BACKFILL)
             {
                 if (_MaterialSequenceModel.DefaultMaterial != this.DefaultMaterial
                     || Math.Abs(_MaterialSequenceModel.SequenceLength - this.SequenceLength) > 1E-09
@@ -793,13 +793,13 @@ namespace TunnelDesigner
             return false;
         }
 
-        public Tooler.Utils.RelayCommand SetMultipleBackfillCmd
+        public LORRAVIA.RelayCommand SetMultipleBackfillCmd
         {
             get
             {
                 if (_SetMultipleBackfillCmd == null)
                 {
-                    _SetMultipleBackfillCmd = new Tooler.Utils.RelayCommand(p =>
+                    _SetMultipleBackfillCmd = new LORRAVIA.RelayCommand(p =>
                     { this.OnSetMultipleBackfillCmd(p); }, p =>
                     { return this.CanSetMultipleBackfillCmd(p); }
                     );
@@ -822,13 +822,13 @@ namespace TunnelDesigner
 
         }
 
-        public Tooler.Utils.RelayCommand SetCustomSequencingCmd
+        public LORRAVIA.RelayCommand SetCustomSequencingCmd
         {
             get
             {
                 if (_SetCustomSequencingCmd == null)
                 {
-                    _SetCustomSequencingCmd = new Tooler.Utils.RelayCommand(p =>
+                    _SetCustomSequencingCmd = new LORRAVIA.RelayCommand(p =>
                     { this.OnSetCustomSequencingCmd(p); }, p =>
                     { return this.CanSetCustomSequencingCmd(p); }
                     );
@@ -854,13 +854,13 @@ namespace TunnelDesigner
 
         #region CopyCommand
 
-        public Tooler.Utils.RelayCommand CopyCmd
+        public LORRAVIA.RelayCommand CopyCmd
         {
             get
             {
                 if (_CopyCmd == null)
                 {
-                    _CopyCmd = new Tooler.Utils.RelayCommand(p =>
+                    _CopyCmd = new LORRAVIA.RelayCommand(p =>
                     { this.OnCopy(p); }, p =>
                     { return this.CanCopy(p); }
                     );
@@ -895,13 +895,13 @@ namespace TunnelDesigner
 
         #region PasteCommand
 
-        public Tooler.Utils.RelayCommand PasteCmd
+        public LORRAVIA.RelayCommand PasteCmd
         {
             get
             {
                 if (_PasteCmd == null)
                 {
-                    _PasteCmd = new Tooler.Utils.RelayCommand(p =>
+                    _PasteCmd = new LORRAVIA.RelayCommand(p =>
                     { this.OnPaste(p); }, p =>
                     { return this.CanPaste(p); }
                     );

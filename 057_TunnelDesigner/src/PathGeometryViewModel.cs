@@ -70,7 +70,7 @@ namespace TunnelDesigner
         /// <summary>
         /// Defines Path Geometry
         /// </summary>
-        public PathGeometryViewModel([NotNull] PathGeometryModel s, object parentVM) : base(s, parentVM)
+        public PathGeometryViewModel(PathGeometryModel s, object parentVM) : base(s, parentVM)
         {
             _PathModel = s;
             // The view model edits a clone of the model's draw plane orientation. The model copy
@@ -322,11 +322,11 @@ namespace TunnelDesigner
         {
             // Insert and Generate both finish a drawn path, and Delete clears it. Any other action
             // is treated as a cancel.
-            if (args.Action == TDModelSpace2D.MSAction.Insert || args.Action == TDModelSpace2D.MSAction.Generate)
+            if (args.Action == TDModelSpace2D.MSAction.DONE || args.Action == TDModelSpace2D.MSAction.EDIT)
             {
                 OnDrawPathDone(args);
             }
-            else if (args.Action == TDModelSpace2D.MSAction.Delete)
+            else if (args.Action == TDModelSpace2D.MSAction.DELETE_ALL)
             {
                 OnDrawPathDelete(args);
             }
@@ -376,7 +376,7 @@ namespace TunnelDesigner
             // All three conditions must hold: the property name contains the plane-definition
             // marker (substring match), the clone differs from the model's orientation, and the
             // path is a drawn path. Other path types ignore plane edits.
-            if (e.PropertyName.Contains("PlaneDefinitionChanged") && _PathModel.SweepDrawParameters.DrawPlaneOrientation.IsDifferent(_DrawPlaneOrientation) && _PathModel.PathType == TunnelPathType.SweepDraw)
+            if (e.PropertyName.Contains("PlaneDefinitionChanged") && _PathModel.SweepDrawParameters.DrawPlaneOrientation.IsDifferent(_DrawPlaneOrientation) && _PathModel.PathType == TunnelPathType.PLANAR_DRAW)
             {
                 Plane drawPlane = _PathModel.GetDrawPathPlane(_DrawPlaneOrientation);
                 _PathModel.SweepDrawParameters.SetDrawPlane(drawPlane, _DrawPlaneOrientation);
@@ -576,7 +576,7 @@ namespace TunnelDesigner
         {
             var tool = parameter as TunnelDesignerTool;
             var geometryVM = ParentViewModel as TunnelGeometryViewModel;
-            string projectDirectory = Alphaleonis.Win32.Filesystem.Path.GetDirectoryName((TunnelVM.TunnelM.Proj as Project)?.Location);
+            string projectDirectory = Alphaleonis.Win32.Filesystem.Path.GetDirectoryName((TunnelVM.TunnelM.CADStagedProject as Project)?.Location);
             // Default file is "<project folder>\<DesignID>.<default extension>".
             string defaultFileName = projectDirectory + Alphaleonis.Win32.Filesystem.Path.DirectorySeparatorChar + DesignID + "." + DataSheetWindow.GetDefaultFileExtension();
             // If no data file has been recorded yet, the default file for this design is deleted
@@ -626,7 +626,7 @@ namespace TunnelDesigner
                     }
                     double tolerance = Geometer.getTolerance(pts);
                     PathSmoothingType smoothType = default(PathSmoothingType);
-                    ICurve path = _PathModel.GetBestFitSmoothedPath(pts, tolerance, ref smoothType);
+                    ICurve path = _PathModel.GetBestFitSmoothedPath(pts, tolerance, out smoothType);
                     // The smoothed curve, not the raw points, is checked, because smoothing can
                     // introduce loops or closure.
                     if (!IsPathGeometryOK(path))
@@ -636,7 +636,7 @@ namespace TunnelDesigner
                         return;
                     }
                     Vector3D up = GetPathStartPointUp(path);
-                    geometryVM.SweepProfileDataPath(path, pts, up, smoothType, tolerance, pathFileName, PathDataType.Data);
+                    geometryVM.SweepProfileDataPath(path, pts, up, smoothType, tolerance, pathFileName, PathDataType.COORD);
                     return;
                 }
                 // Reached when the sheet is cancelled or nothing was selected.
@@ -750,7 +750,7 @@ namespace TunnelDesigner
                             }
                             double tolerance = Geometer.getTolerance(importedCurve);
                             PathSmoothingType smoothType = default(PathSmoothingType);
-                            ICurve path = _PathModel.GetBestFitSmoothedPath(pts, tolerance, ref smoothType);
+                            ICurve path = _PathModel.GetBestFitSmoothedPath(pts, tolerance, out smoothType);
                             if (!IsPathGeometryOK(path))
                             {
                                 DevExpress.Xpf.Core.DXMessageBox.Show("There are degeneracies in the defined path. Please check for self-intersections, overlapping sections, loops etc ...", "Path Problem", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -761,7 +761,7 @@ namespace TunnelDesigner
                             // Imported paths are swept with the tunnel model's brep tolerance.
                             // Data-sheet paths pass the tolerance derived from their points.
                             double brepTolerance = Aux.GetBrepTolerance(geometryVM?.TunnelVM?.TunnelM);
-                            geometryVM.SweepProfileDataPath(path, pts, up, smoothType, brepTolerance, fileName, PathDataType.Import);
+                            geometryVM.SweepProfileDataPath(path, pts, up, smoothType, brepTolerance, fileName, PathDataType.ODAFILETYPE);
                             return;
                         }
                     }
@@ -811,14 +811,14 @@ namespace TunnelDesigner
 
         private void OnDrawPath(object parameter)
         {
-            PathType = TunnelPathType.SweepDraw;
+            PathType = TunnelPathType.PLANAR_DRAW;
             DrawMode = true;
         }
 
         private void OnDrawPathDone(TDModelSpace2D.PathChangedEventArgs args)
         {
             var geometryVM = ParentViewModel as TunnelGeometryViewModel;
-            string layerName = EnumExtension.GetDescription(TDModelSpace2D.LayerType.Path);
+            string layerName = EnumExtension.GetDescription(TDModelSpace2D.LayerType.PATH);
             // At least one curve on the path layer with more than one vertex is needed. Otherwise
             // drawing ends and the path type selection is refreshed.
             if (args.Items == null || !args.Items.Any(e => e.LayerName == layerName && e is ICurve && e.Vertices.Count() > 1))
@@ -870,7 +870,7 @@ namespace TunnelDesigner
                 PathSmoothingType smoothType = default(PathSmoothingType);
                 // A drawn path is smoothed within the draw plane built from the edited
                 // orientation, not from the model's copy.
-                ICurve smoothedPath = _PathModel.GetSmoothedPlanarPath(drawPlane, pts, tolerance, ref smoothType);
+                ICurve smoothedPath = _PathModel.GetSmoothedPlanarPath(drawPlane, pts, tolerance, out smoothType);
                 Vector3D up = GetPathStartPointUp(smoothedPath);
                 double brepTolerance = Aux.GetBrepTolerance(TunnelVM?.TunnelM);
                 geometryVM.SweepProfileDrawPath(drawPlane, _DrawPlaneOrientation, smoothedPath, pts, up, smoothType, brepTolerance);
@@ -935,16 +935,16 @@ namespace TunnelDesigner
             }
             var tool = parameter as TunnelDesignerTool;
             var geometryVM = ParentViewModel as TunnelGeometryViewModel;
-            return tool.Mode != ActionMode.DRAW && geometryVM.Profile.CanConstructTunnel && geometryVM.Profile.BoxMin != null && geometryVM.Profile.BoxMax != null && PathType != TunnelPathType.None;
+            return tool.Mode != ActionMode.DRAW && geometryVM.Profile.CanConstructTunnel && geometryVM.Profile.BoxMin != null && geometryVM.Profile.BoxMax != null && PathType != TunnelPathType.NONE;
         }
 
         private void OnReversePath(object parameter)
         {
-            if (PathType == TunnelPathType.None)
+            if (PathType == TunnelPathType.NONE)
             {
                 return;
             }
-            if (PathType == TunnelPathType.Extrude)
+            if (PathType == TunnelPathType.EXTRUDE)
             {
                 // Reversing an extrusion negates the length and re-runs the extrusion. The field
                 // is set directly, so no ExtrudeLength change is raised. A zero length stays zero
@@ -953,7 +953,7 @@ namespace TunnelDesigner
                 OnExtrudeLength(null);
                 return;
             }
-            if (PathType == TunnelPathType.SweepData)
+            if (PathType == TunnelPathType.DATA)
             {
                 ICurve fullPath = _PathModel.FullPath;
                 IList<Point3D> originalPts = _PathModel.PathOriginalPts;
@@ -973,7 +973,7 @@ namespace TunnelDesigner
                 geometryVM.SweepProfileDataPath(fullPath, originalPts, up, smoothType, tolerance, filePath, dataType);
                 return;
             }
-            if (PathType == TunnelPathType.SweepDraw)
+            if (PathType == TunnelPathType.PLANAR_DRAW)
             {
                 Plane drawPlane = _PathModel.SweepDrawParameters.DrawPlane;
                 PlaneOrientation drawPlaneOrientation = _PathModel.SweepDrawParameters.DrawPlaneOrientation;

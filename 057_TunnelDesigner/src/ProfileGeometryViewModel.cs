@@ -397,15 +397,15 @@ namespace TunnelDesigner
                     OnSelectPathPointCancel(args);
                 }
             }
-            else if (args.Action == MSAction.DONE || args.Action == MSAction.CANCEL || args.Action == MSAction.CREATE)
+            else if (args.Action == MSAction.DONE || args.Action == MSAction.CANCEL || args.Action == MSAction.DELETE)
             {
                 UpdateProfileModel(args);
             }
-            else if (args.Action == MSAction.CLEAR)
+            else if (args.Action == MSAction.DELETE_ALL)
             {
                 this.TunnelVM.Clear();
             }
-            else if (args.Action == MSAction.REDRAW)
+            else if (args.Action == MSAction.NONE)
             {
                 RaisePropertyChanged("UpdateProfileCurves");
             }                                 
@@ -420,9 +420,9 @@ namespace TunnelDesigner
         {
             // 2D
             outer_curves = new List<ICurve>(entities.Count);
-            string OUTER_NAME = ((LayerType.OUTER_CURVE).GetDescription());
+            string OUTER_NAME = ((LayerType.OUTER_CURVES).GetDescription());
             topheading_curves = new List<ICurve>(entities.Count);
-            string TOPHEADING_NAME = ((LayerType.TOPHEADING_CURVE).GetDescription());
+            string TOPHEADING_NAME = ((LayerType.TOP_HEADING_CURVES).GetDescription());
             inner_curves = new List<ICurve>(entities.Count);
             string INNERS_NAME = ((LayerType.INNER_CURVES).GetDescription());
 
@@ -511,7 +511,7 @@ namespace TunnelDesigner
 
             // Get Oriention
             LinearDirection ldir = new LinearDirection();
-            ldir.DirectionType = LinearDirectionType.VECTOR;
+            ldir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
             ldir.Trend = 0;
             ldir.Plunge = 0;
 
@@ -555,15 +555,15 @@ namespace TunnelDesigner
                 // ProfileOrientation also resets trend and plunge through SetTrendPlunge.
                 if (args.ProfilePlane == Plane.XY)
                 {
-                    ProfileOrientation = ProfileOrientationType.PARALLEL;
+                    ProfileOrientation = ProfileOrientationType.XY;
                 }
                 else if (args.ProfilePlane == Plane.XZ)
                 {
-                    ProfileOrientation = ProfileOrientationType.PERPENDICULAR; 
+                    ProfileOrientation = ProfileOrientationType.XZ; 
                 }
                 else if (args.ProfilePlane == Plane.YZ)
                 {
-                    ProfileOrientation = ProfileOrientationType.RADIAL;
+                    ProfileOrientation = ProfileOrientationType.YZ;
                 }
                 else
                 {
@@ -579,7 +579,7 @@ namespace TunnelDesigner
                     // The computed angles are then written straight to the fields and pushed with
                     // an explicit CustomOrientationChanged, so the setters do not fire once per
                     // angle.
-                    ProfileOrientation = ProfileOrientationType.CUSTOM;
+                    ProfileOrientation = ProfileOrientationType.TREND_PLUNGE;
 
                     // The 90° offset turns the plane normal's trend into the trend convention used
                     // for the profile direction.
@@ -817,7 +817,7 @@ namespace TunnelDesigner
 
             // Get Orientation
             LinearDirection ldir = new LinearDirection();
-            ldir.DirectionType = LinearDirectionType.VECTOR;
+            ldir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
             ldir.Trend = 0;
             ldir.Plunge = 0;
 
@@ -868,7 +868,7 @@ namespace TunnelDesigner
                 // Get Orientaiton of Path
             
                 LinearDirection ldir = new LinearDirection();
-                ldir.DirectionType = LinearDirectionType.VECTOR;
+                ldir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
                 ldir.DegTrend = _Trend;
                 ldir.DegPlunge = _Plunge;
 
@@ -886,7 +886,7 @@ namespace TunnelDesigner
             else
             {
                 LinearDirection ldir = new LinearDirection();
-                ldir.DirectionType = LinearDirectionType.VECTOR;
+                ldir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
                 ldir.Trend = 0;
                 ldir.Plunge = 0;
 
@@ -956,7 +956,7 @@ namespace TunnelDesigner
         private void OnDrawProfileDone(TDModelSpace2D.ProfileChangedEventArgs args)
         {
             var entities = args.Items;
-            string OUTER_NAME = (LayerType.OUTER_CURVE).GetDescription();
+            string OUTER_NAME = (LayerType.OUTER_CURVES).GetDescription();
 
             // Neet to check if valid
             if (entities == null || !entities.Any( e => e.LayerName == OUTER_NAME && e is ICurve && e.Vertices.Any()))
@@ -1052,7 +1052,7 @@ namespace TunnelDesigner
                 // Get Orientaiton of Path
                
                 LinearDirection ldir = new LinearDirection();
-                ldir.DirectionType = LinearDirectionType.VECTOR;
+                ldir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
                 ldir.DegTrend = _Trend;
                 ldir.DegPlunge = _Plunge;
 
@@ -1069,7 +1069,7 @@ namespace TunnelDesigner
             else
             {
                 LinearDirection ldir = new LinearDirection();
-                ldir.DirectionType = LinearDirectionType.VECTOR;
+                ldir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
                 ldir.Trend = 0;
                 ldir.Plunge = 0;
 
@@ -1427,8 +1427,8 @@ namespace TunnelDesigner
                 if (ParentViewModel is TunnelGeometryViewModel)
                 {
                     PathGeometryViewModel pgvm = (ParentViewModel as TunnelGeometryViewModel)?.Path;
-                    if (pgvm != null && pgvm.PathType == TunnelPathType.ALIGNMENT_CURVES ||
-                        pgvm != null && pgvm.PathType == TunnelPathType.POLYTUBE)
+                    if (pgvm != null && pgvm.PathType == TunnelPathType.DATA ||
+                        pgvm != null && pgvm.PathType == TunnelPathType.SECTIONS)
                     {
                         return Visibility.Visible;
                     }
@@ -1527,7 +1527,7 @@ namespace TunnelDesigner
         {
             // Get Orientaiton of Path
             LinearDirection ldir = new LinearDirection();
-            ldir.DirectionType = LinearDirectionType.VECTOR;
+            ldir.DirectionType = LinearDirectionType.LINEAR_DIRECTION_VECTOR;
             ldir.DegTrend = _Trend;
             ldir.DegPlunge = _Plunge;          
             
@@ -1568,25 +1568,25 @@ namespace TunnelDesigner
         {
             switch (v)
             {
-                case ProfileOrientationType.PARALLEL:
+                case ProfileOrientationType.XY:
                     {
                         _Trend = 0;
                         _Plunge = -90;
                         break;
                     }
-                case ProfileOrientationType.PERPENDICULAR:
+                case ProfileOrientationType.XZ:
                     {
                         _Trend = 0;
                         _Plunge = 0;
                         break;
                     }
-                case ProfileOrientationType.RADIAL:
+                case ProfileOrientationType.YZ:
                     {
                         _Trend = 90;
                         _Plunge = 0;
                         break;
                     }
-                case ProfileOrientationType.CUSTOM:
+                case ProfileOrientationType.TREND_PLUNGE:
                     {
                         _Trend = 0;
                         _Plunge = 0;

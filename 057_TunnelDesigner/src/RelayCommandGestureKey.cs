@@ -2,7 +2,7 @@ using System;
 
 using System.Windows.Input;
 
-using Tooler.Utils;
+using LORRAVIA;
 
 namespace TunnelDesigner
 {

@@ -25,7 +25,7 @@ namespace TunnelDesigner
         public ReadOnlyObservableCollection<SequenceViewModel> Sequences { get; }
         public LORRAVIA.IStagedProject Proj
         {
-            get { return _SequenceModel.Proj; }
+            get { return _SequenceModel.CADStagedProject; }
         }
         public string Name
         {

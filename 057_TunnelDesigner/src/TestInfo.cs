@@ -224,9 +224,9 @@ namespace TunnelDesigner
 				// templates, and every other type uses the test row.
 				DataTemplate ret = null;
 				var type = (raw_model as BCSCollectionViewModel).Type;
-				if (type == SequenceType.Support)
+				if (type == SequenceType.SUPPORTS)
 					ret = testdev_resources["SupportRowTemplate"] as DataTemplate;
-				else if (type == SequenceType.Load)
+				else if (type == SequenceType.LOADS)
 					ret = testdev_resources["LoadRowTemplate"] as DataTemplate;
 				else
 					ret = testdev_resources["TestRowTemplate"] as DataTemplate;
@@ -240,7 +240,7 @@ namespace TunnelDesigner
 				var type = (raw_model as BCSSequenceViewModel).Type;
 				// Both branches load the same resource, so every sequence row currently gets the
 				// default boundary-condition row.
-				if (type == SequenceType.Support || type == SequenceType.Load)
+				if (type == SequenceType.SUPPORTS || type == SequenceType.LOADS)
 					ret = testdev_resources["DefaultBCRowTemplate"] as DataTemplate;
 				else
 					ret = testdev_resources["DefaultBCRowTemplate"] as DataTemplate;

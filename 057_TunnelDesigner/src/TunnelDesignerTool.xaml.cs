@@ -280,11 +280,11 @@ namespace TunnelDesigner
                 ? e.NewItem as SequenceViewModel : null;
 
             var s = new SelectedTunnelChangedEventArgs(
-                               stopSectionPreview: stopPreviewIn3d,
-                               startSectionPreview: startPreviewIn3d,
-                               stopSupportFormPreview: stopSupportPreviewIn3d,
-                               startSupportFormPreview: startSupportPreviewIn3d,
-                               viewUpdatesPaused:_VM.PauseViewUpdates);
+                               t_old: stopPreviewIn3d,
+                               t_new: startPreviewIn3d,
+                               s_old: stopSupportPreviewIn3d,
+                               s_new: startSupportPreviewIn3d,
+                               pause_view_updates:_VM.PauseViewUpdates);
 
             // Previews are attached after construction, so handlers see every design currently
             // marked for preview and not just the old and new one.
@@ -659,7 +659,7 @@ namespace TunnelDesigner
 
             // update cached items, so the dialog will reload from cache
             // with new items
-            _VM.SetSupportLibrary(BCSType.BOLT, args.NewPropertyLibrary);
+            _VM.SetSupportLibrary(BCSType.Bolt, args.NewPropertyLibrary);
 
             
             // did the user pick a new bolt UID?
@@ -712,7 +712,7 @@ namespace TunnelDesigner
 
             // update cached items, so the dialog will reload from cache
             // with new items
-            _VM.SetSupportLibrary(BCSType.LINING, args.NewPropertyLibrary);
+            _VM.SetSupportLibrary(BCSType.Liner, args.NewPropertyLibrary);
 
 
             // did the user pick a new lining UID?
@@ -764,7 +764,7 @@ namespace TunnelDesigner
 
             // update cached items, so the dialog will reload from cache
             // with new items
-            _VM.SetSupportLibrary(BCSType.BEAM, args.NewPropertyLibrary);
+            _VM.SetSupportLibrary(BCSType.Beam, args.NewPropertyLibrary);
 
 
             // did the user pick a new beam UID?

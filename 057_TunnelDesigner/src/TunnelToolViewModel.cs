@@ -170,7 +170,8 @@ namespace TunnelDesigner
         }
         public void AddNewDesign()
         {
-            TunnelDesignModel tm = new TunnelDesignModel(Proj, Units, PropertyLibrary, "New Tunnel");
+            TunnelDesignModel tm = new TunnelDesignModel(Proj as ICAD3DStagedProject, "New Tunnel", TunnelDesignModel.DEFAULT_COLOURS[0]);
+            tm.SetPropertyLibrary(PropertyLibrary);
 
             // The name is made unique against all known names and then registered under the new
             // ID, so later copies see it as taken.
@@ -412,13 +413,13 @@ namespace TunnelDesigner
 
             switch (support_type)
             {
-                case BCSType.bolt:
+                case BCSType.Bolt:
                     lib = PropertyLibrary.BoltLibrary;
                     break;
-                case BCSType.liner:
+                case BCSType.Liner:
                     lib = PropertyLibrary.LiningLibrary;
                     break;
-                case BCSType.beam:
+                case BCSType.Beam:
                     lib = PropertyLibrary.BeamLibrary;
                     break;
                 default:
@@ -449,13 +450,13 @@ namespace TunnelDesigner
 
                                 switch (support_type)
                                 {
-                                    case BCSType.bolt:
+                                    case BCSType.Bolt:
                                         suppColl = svm.bolt_prop_collection;
                                         break;
-                                    case BCSType.liner:
+                                    case BCSType.Liner:
                                         suppColl = svm.liner_prop_collection;
                                         break;
-                                    case BCSType.beam:
+                                    case BCSType.Beam:
                                         suppColl = svm.beam_prop_collection;
                                         break;
                                     default:
@@ -478,15 +479,15 @@ namespace TunnelDesigner
         
         bool IsSupportTypeOK(BCSType support_type, BCSSequenceViewModel svm)
         {
-            if (support_type == BCSType.bolt)
+            if (support_type == BCSType.Bolt)
             {
                 return svm.isBolt;
             }
-            if (support_type == BCSType.liner)
+            if (support_type == BCSType.Liner)
             {
                 return svm.isLiner;
             }
-            if (support_type == BCSType.beam)
+            if (support_type == BCSType.Beam)
             {
                 return svm.isBeam;
             }
@@ -593,14 +594,14 @@ namespace TunnelDesigner
             {
                 // The suffix in the event name picks the collection, so a new blank lining or
                 // support becomes the selection.
-                if (e.PropertyName.Contains(SequenceType.lining.GetDisplayName()))
+                if (e.PropertyName.Contains(SequenceType.LOADS.GetDisplayName()))
                 {
                     if (ActiveTunnelDesign.Load.Sequences.Count > 0)
                     {
                         ActiveSequence = ActiveTunnelDesign.Load.Sequences.Last();
                     }
                 }
-                if (e.PropertyName.Contains(SequenceType.support.GetDisplayName()))
+                if (e.PropertyName.Contains(SequenceType.SUPPORTS.GetDisplayName()))
                 {
                     if (ActiveTunnelDesign.Support.Sequences.Count > 0)
                     {
@@ -610,14 +611,14 @@ namespace TunnelDesigner
             }
             else if (e.PropertyName.Contains("AddedSupportCollection"))
             {
-                if (e.PropertyName.Contains(SequenceType.lining.GetDisplayName()))
+                if (e.PropertyName.Contains(SequenceType.LOADS.GetDisplayName()))
                 {
                     if (ActiveTunnelDesign.Load != null)
                     {
                         ActiveSequence = ActiveTunnelDesign.Load;
                     }
                 }
-                if (e.PropertyName.Contains(SequenceType.support.GetDisplayName()))
+                if (e.PropertyName.Contains(SequenceType.SUPPORTS.GetDisplayName()))
                 {
                     if (ActiveTunnelDesign.Support != null)
                     {

@@ -54,7 +54,7 @@ namespace TunnelDesigner
                 }
             }
         }
-        public IStagedProject Proj { get { return _TunnelModel.Proj; } }
+        public IStagedProject Proj { get { return _TunnelModel.CADStagedProject; } }
         public ObservableCollection<SequenceViewModel> Sequences { get; private set; }
         public TunnelGeometryViewModel Geometry { get; private set; }
         public ProfileGeometryViewModel Profile { get { return Geometry?.Profile; } }
@@ -63,11 +63,11 @@ namespace TunnelDesigner
         /// The accessors below return the first matching sequence, or null when none is listed.
         /// </summary>
         public MaterialCollectionViewModel Materials { get { return (Sequences.FirstOrDefault(s => s is MaterialCollectionViewModel)) as MaterialCollectionViewModel; } }
-        public BCSCollectionViewModel Support { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.SUPPORT) as BCSCollectionViewModel; } }
-        public BCSCollectionViewModel Load { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.LOAD) as BCSCollectionViewModel; } }
-        public SequenceViewModel Groundwater { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.GROUNDWATER); } }
+        public BCSCollectionViewModel Support { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.SUPPORTS) as BCSCollectionViewModel; } }
+        public BCSCollectionViewModel Load { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.LOADS) as BCSCollectionViewModel; } }
+        public SequenceViewModel Groundwater { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.GWBC); } }
         public SequenceViewModel Dynamic { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.DYNAMIC); } }
-        public SequenceViewModel Displacement { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.DISPLACEMENT); } }
+        public SequenceViewModel Displacement { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.DISPLACEMENTS); } }
         public BCSCollectionViewModel Test { get { return Sequences.FirstOrDefault(s => s.Type == SequenceType.TEST) as BCSCollectionViewModel; } }
 
         public TunnelDesignModel TunnelM { get { return _TunnelModel; } }
@@ -235,7 +235,7 @@ namespace TunnelDesigner
         
         public void InfusePathPoints()
         {
-            var args = new PropertyChangedExtendedEventArgs("Infusion");
+            var args = new PropertyChangedExtendedEventArgs("Infusion", -1, -1);
             // Nothing is reapplied if the path gained no points. The list is rebuilt only when
             // geometry, materials and path all reapply successfully. The test, support and load
             // results do not affect that decision.
@@ -295,7 +295,7 @@ namespace TunnelDesigner
                 } 
             } 
         }
-        public string LengthUnitText { get { return "(" + Units.GetUnitString(Unit.UnitType.LENGTH, _TunnelModel.Units, Units.LabelLength.ABBREVIATION) + ")"; } }
+        public string LengthUnitText { get { return "(" + Units.GetUnitString(Unit.UnitType.LENGTH, _TunnelModel.Units, Units.LabelLength.SHORT) + ")"; } }
         RelayCommandGestureKey _SmallFeatureTolCmd;
         public RelayCommandGestureKey SmallFeatureTolCmd
         {

@@ -116,7 +116,7 @@ namespace TunnelDesigner
             {
                 _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.CLEAR));
                 DrawDrawPath(true);
-                _MS.OnToolContextChange(ToolContext.EDITPATH);
+                _MS.OnToolContextChange(ToolContext.EDIT_PATH);
             }
         }
 
@@ -146,7 +146,7 @@ namespace TunnelDesigner
             {
                 _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.CLEAR));
                 DrawDrawPath(true);
-                _MS.OnToolContextChange(ToolContext.EDITPATH);
+                _MS.OnToolContextChange(ToolContext.EDIT_PATH);
             }
         }
         #endregion
@@ -203,7 +203,7 @@ namespace TunnelDesigner
                     result.Item2 = result_error.Item2;
                 }
 
-                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.UPDATE, result.Item1, new List<Entity>()));
+                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REPLACE_LAYERS, result.Item1, new List<Entity>()));
                 _MS.OnLabelsChange(new LabelActionArgs(LabelAction.ADD, result.Item2));
 
                 _MS.SetDefaultToolContext(ToVMType(_SelectedSQ));
@@ -237,7 +237,7 @@ namespace TunnelDesigner
             else if (e.PropertyName == ViewChange.TEMP2D.GetDescription() && e.NewValue is IList<Entity>)
             {
                 System.Collections.Generic.IList<Entity> list = e.NewValue as IList<Entity>;
-                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.TEMPORARY_ADD, list, new List<Entity>()));
+                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.TEMP, list, new List<Entity>()));
             }
             else if (e.PropertyName.Contains("SetProfileDefinition")
                 || e.PropertyName.Contains("UpdateProfileDefinition")
@@ -264,13 +264,13 @@ namespace TunnelDesigner
                             var clone = ent.Clone() as Entity;
 
                             SetReferenceLineStyle(clone);
-                            clone.LayerName = LayerType.REFERENCE_LIN.GetDescription();
+                            clone.LayerName = LayerType.AUX.GetDescription();
                             vs.Add(clone);
                         }
                         _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.ADD, vs, new List<Entity>()));
 
                     }
-                    _MS.OnToolContextChange(ToolContext.SETPROFILE);
+                    _MS.OnToolContextChange(ToolContext.DRAW_OUTER);
                     state = false;
                 }
                 else
@@ -287,7 +287,7 @@ namespace TunnelDesigner
                 var mat = GetMaterialEntities();
                 labs.AddRange(mat.Item2);
 
-                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.UPDATE, reps, new List<Entity>()));
+                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REPLACE_LAYERS, reps, new List<Entity>()));
                 _MS.OnLabelsChange(new LabelActionArgs(LabelAction.CLEAR));
                 _MS.OnLabelsChange(new LabelActionArgs(LabelAction.ADD, labs));
 
@@ -296,7 +296,7 @@ namespace TunnelDesigner
             {
                 if (_TD.Profile.DrawPointMode == true)
                 {
-                    _MS.OnToolContextChange(ToolContext.SETREFPT);
+                    _MS.OnToolContextChange(ToolContext.DRAW_PATH_PT);
                     state = false;
                 }
             }
@@ -310,7 +310,7 @@ namespace TunnelDesigner
 
             if (state)
             {
-                _MS.OnToolContextChange(_TD?.Profile?.IsOuterDefined == true ? ToolContext.OUTERDEFINED : ToolContext.SETPROFILE);
+                _MS.OnToolContextChange(_TD?.Profile?.IsOuterDefined == true ? ToolContext.PROFILE : ToolContext.DRAW_OUTER);
 
             }
         }
@@ -332,7 +332,7 @@ namespace TunnelDesigner
             else if (e.PropertyName == ViewChange.TEMP2D.GetDescription() && e.NewValue is IList<Entity>)
             {
                 System.Collections.Generic.IList<Entity> list = e.NewValue as IList<Entity>;
-                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.TEMPORARY_ADD, list, new List<Entity>()));
+                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.TEMP, list, new List<Entity>()));
             }
             else if (e.PropertyName.Contains("ExtrudeCmd")
                 || e.PropertyName.Contains("DataPathOptionCmd")
@@ -347,7 +347,7 @@ namespace TunnelDesigner
                 {
                     _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.CLEAR));
                     DrawDrawPath(true);
-                    _MS.OnToolContextChange(ToolContext.EDITPATH);
+                    _MS.OnToolContextChange(ToolContext.EDIT_PATH);
                     state = false;
                 }
             }
@@ -358,13 +358,13 @@ namespace TunnelDesigner
                     _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.CLEAR));
                     DrawDrawPath(false);
 
-                    _MS.OnToolContextChange(ToolContext.DRAWDATAPATH);
+                    _MS.OnToolContextChange(ToolContext.DRAW_PATH);
                     state = false;
                 }
                 else if (IsEditPathMode(_SelectedSQ))
                 {
                     DrawDrawPath(true);
-                    _MS.OnToolContextChange(ToolContext.EDITPATH);
+                    _MS.OnToolContextChange(ToolContext.EDIT_PATH);
                     state = false;
                 }
 
@@ -374,7 +374,7 @@ namespace TunnelDesigner
             else if (e.PropertyName.Contains("DrawPlaneOrientationPropertyChanged"))
             {
                 DrawDrawPath(true);
-                _MS.OnToolContextChange(ToolContext.EDITPATH);
+                _MS.OnToolContextChange(ToolContext.EDIT_PATH);
                 state = false;
             }
             else if (e.PropertyName.Contains("3D")
@@ -391,7 +391,7 @@ namespace TunnelDesigner
             }
 
             if (state)
-                _MS.OnToolContextChange(ToolContext.PATHDEFINED);
+                _MS.OnToolContextChange(ToolContext.PATH);
         }
         private void OnPathMSChanged(object sender, PathChangedEventArgs e)
         {
@@ -409,7 +409,7 @@ namespace TunnelDesigner
                 if (IsEditPathMode(_SelectedSQ))
                 {
                     DrawDrawPath(true);
-                    _MS.OnToolContextChange(ToolContext.EDITPATH);
+                    _MS.OnToolContextChange(ToolContext.EDIT_PATH);
                 }
                 else
                     DrawProfile();
@@ -434,27 +434,27 @@ namespace TunnelDesigner
         {
             if(e.PropertyName.Contains("AddBCSupportEvent"))
             {
-                _MS.OnToolContextChange(ToolContext.ONBCSSEL);
+                _MS.OnToolContextChange(ToolContext.BCS_VIEW);
 
                 object vm = e.PropertyChangeContext["VM"];
                 BCSSequenceViewModel bcs = vm as BCSSequenceViewModel;
                 // Without a sequence in the context the tool context stays on support selection.
                 if(bcs is not null)
                 {
-                    if(bcs.application_mode == TunnelBCApplication.EXTERNAL_LOAD)
+                    if(bcs.application_mode == TunnelBCApplication.Front)
                     {
-                        if(bcs.ent_type == BCSType.LOAD_LOCATION)
+                        if(bcs.ent_type == BCSType.Bolt)
                         {
-                            _MS.OnToolContextChange(ToolContext.EXTLOADOUTERDEFINED);
+                            _MS.OnToolContextChange(ToolContext.DO_BCS_FACE);
                         }
                         else
                         {
-                            _MS.OnToolContextChange(ToolContext.EXTLOADINNERDEFINED);
+                            _MS.OnToolContextChange(ToolContext.DO_BCS_FACE_OFFSET1);
                         }
                     }
                     else
                     {
-                        _MS.OnToolContextChange(ToolContext.INERTIASINERTDEFINED);
+                        _MS.OnToolContextChange(ToolContext.DO_BCS_SIDE);
                     }
                 }
             }
@@ -468,15 +468,15 @@ namespace TunnelDesigner
                 object vm = e.PropertyChangeContext["VM"];
                 BCSSequenceViewModel bcs = vm as BCSSequenceViewModel;
                 // Supports with no application mode are not redrawn.
-                if ((bcs is not null) && (bcs.application_mode != TunnelBCApplication.NONE))
+                if ((bcs is not null) && (bcs.application_mode != TunnelBCApplication.None))
                 {
                     DrawProfile(); //Refresh
 
                     List<Entity> ents = new List<Entity>();
                     ents.AddRange(BCSToEntities(bcs, out _));
 
-                    _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.UPDATE, ents, new List<Entity>()));
-                    _MS.OnToolContextChange(ToolContext.ONBCSSEL);
+                    _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REPLACE_LAYERS, ents, new List<Entity>()));
+                    _MS.OnToolContextChange(ToolContext.BCS_VIEW);
                 }
             }
             else if(e.PropertyName.Contains("RemoveSequence")
@@ -491,7 +491,7 @@ namespace TunnelDesigner
 
                     // Supports are removed by name, matching the layer name given to their
                     // symbols.
-                    _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE, new List<string>() { bcs.Name }));
+                    _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE_LAYERS, new List<string>() { bcs.Name }));
                 }
                 else if((vm is BCSCollectionViewModel))
                 {
@@ -500,7 +500,7 @@ namespace TunnelDesigner
                     IList<string> names = e.OldValue as IList<string>;
                     if(names is not null)
                     {
-                        _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE, names));
+                        _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE_LAYERS, names));
                     }
                 }
             }
@@ -514,8 +514,8 @@ namespace TunnelDesigner
             if(bcs is not null)
                 bcs.OnAddBCSupport(e);
 
-            if(e.Action == MSAction.REMOVE)
-                _MS.OnToolContextChange(ToolContext.REMOVESEL);
+            if(e.Action == MSAction.DELETE)
+                _MS.OnToolContextChange(ToolContext.BCS_VIEW);
         }
         #endregion
 
@@ -530,9 +530,9 @@ namespace TunnelDesigner
 
                 // The support layer and every named support are removed before the update, so
                 // symbols of deleted or renamed supports do not stay on screen.
-                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE, new List<string>() { LayerType.BCSS.GetDescription() })); //Remove the layer's entities to prevent entity leekage
-                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE, result.Item3)); //Remove all entities to prevent leekage
-                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.UPDATE, result.Item1, new List<Entity>()));
+                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE, new List<string>() { LayerType.AUX.GetDescription() })); //Remove the layer's entities to prevent entity leekage
+                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REMOVE_LAYERS, result.Item3)); //Remove all entities to prevent leekage
+                _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REPLACE_LAYERS, result.Item1, new List<Entity>()));
                 _MS.OnLabelsChange(new LabelActionArgs(LabelAction.CLEAR));
                 _MS.OnLabelsChange(new LabelActionArgs(LabelAction.ADD, result.Item2));
             }
@@ -561,7 +561,7 @@ namespace TunnelDesigner
             ents.AddRange(GetOuterCurveOn2DPlane(isEditMode));
             ents.AddRange(GetDrawPathEntities());
 
-            _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.UPDATE, ents, new List<Entity>()));
+            _MS.OnEntitiesChange(new EntityActionArgs(EntityAction.REPLACE_LAYERS, ents, new List<Entity>()));
         }
         #endregion
 
@@ -620,7 +620,7 @@ namespace TunnelDesigner
 
             string layer_name;
 
-            layer_name = LayerType.OUTER.GetDescription();
+            layer_name = LayerType.OUTER_CURVES.GetDescription();
             if (_TD?.Profile?.OuterCurve2D is ICurve c)
             {
                 Entity cc = c as Entity;
@@ -631,7 +631,7 @@ namespace TunnelDesigner
 
 
 
-            layer_name = LayerType.TOP_HEADING.GetDescription();
+            layer_name = LayerType.TOP_HEADING_CURVES.GetDescription();
             if (_TD?.Profile?.TopHeading2D is ICurve th)
             {
                 Entity tth = th as Entity;
@@ -642,7 +642,7 @@ namespace TunnelDesigner
             
             
             
-            layer_name = LayerType.INNER.GetDescription();
+            layer_name = LayerType.INNER_CURVES.GetDescription();
             if (_TD?.Profile?.InnerCurves2D is IReadOnlyList<ICurve> ics)
             {
                 if (ics.Any())
@@ -666,7 +666,7 @@ namespace TunnelDesigner
             if (_TD?.Profile == null) return ents;
 
 
-            string layer_name = LayerType.REF_POINTS.GetDescription();
+            string layer_name = LayerType.AUX.GetDescription();
 
             if (_TD?.Profile?.ReferencePt2D is Point3D pt)
             {
@@ -723,7 +723,7 @@ namespace TunnelDesigner
             if (_TD?.Profile?.PolygonalRegions2D?.Any() != true) return (ents, labs);
 
             string layer_name;
-            layer_name = LayerType.REGIONS.GetDescription();
+            layer_name = LayerType.EXCAVATIONS.GetDescription();
             for(int i=0;i<_TD.Profile.PolygonalRegions2D.Count;++i)
             {
                 var x = _TD.Profile.PolygonalRegions2D[i];
@@ -759,7 +759,7 @@ namespace TunnelDesigner
             List<Label> labs = new List<Label>();
 
             string layer_name;
-            layer_name = LayerType.REGIONS.GetDescription();
+            layer_name = LayerType.EXCAVATIONS.GetDescription();
 
             for (int i = 0; i < _TD.Materials.MaterialSequences.Count; ++i)
             {
@@ -825,7 +825,7 @@ namespace TunnelDesigner
                 if (_TD.Path.PathType != TunnelPathType.NONE)
                 {
                     // Only circular paths are treated as clockwise for this 2D to 3D placement.
-                    bool clockwise = (_TD.Path.PathType == TunnelPathType.CIRCULAR);
+                    bool clockwise = (_TD.Path.PathType == TunnelPathType.EXTRUDE);
                     PlaneOrientation orientation = _TD.Path.SweepDrawParameters.DrawPlaneOrientation;
                     Point3D new_center = isEditMode ? _TD.Path.Path.StartPoint.Clone() as Point3D : _TD.Profile.ReferencePt.Clone() as Point3D;
 
@@ -848,7 +848,7 @@ namespace TunnelDesigner
 
                 LinearPath line = new LinearPath(pts);
                 SetOuterCurveLineStyle(line);
-                line.LayerName = LayerType.OUTER.GetDescription();
+                line.LayerName = LayerType.OUTER_CURVES.GetDescription();
                 line.LineWeight = 4;
                 line.Selectable = false;
                 ents.Add(line);
@@ -867,7 +867,7 @@ namespace TunnelDesigner
 
             if (_TD?.Profile == null) return ents;
 
-            string layer_name = LayerType.REF_POINTS.GetDescription();
+            string layer_name = LayerType.AUX.GetDescription();
 
             if (_TD?.Profile?.ReferencePt is Point3D pt)
             {
@@ -922,11 +922,11 @@ namespace TunnelDesigner
 
 
 
-            if (_TD.Path.PathType == TunnelPathType.FROM_HORIZONTAL_CURVE)
+            if (_TD.Path.PathType == TunnelPathType.PLANAR_DRAW)
             {
                 Entity orje = (_TD.Path.Path as Entity).Clone() as Entity;
                 SetReferenceLineStyle(orje);
-                orje.LayerName = LayerType.REFERENCE_LIN.GetDescription();
+                orje.LayerName = LayerType.AUX.GetDescription();
 
 
 
@@ -982,7 +982,7 @@ namespace TunnelDesigner
             {
                 // Edit path mode needs a horizontal-curve path that still has its original points;
                 // an empty point list falls back to profile drawing.
-                return pathVM.PathType == TunnelPathType.FROM_HORIZONTAL_CURVE && pathVM.PathOriginalPts.Any();
+                return pathVM.PathType == TunnelPathType.PLANAR_DRAW && pathVM.PathOriginalPts.Any();
             }
             return false;
         }
@@ -998,7 +998,7 @@ namespace TunnelDesigner
             if (!vm.ApplicationDefined)
                 return ents;
 
-            if (vm.application_mode == TunnelBCApplication.EXTERNAL_LOAD)
+            if (vm.application_mode == TunnelBCApplication.Front)
             {
                 if (vm.isBolt)
                 {
@@ -1019,7 +1019,7 @@ namespace TunnelDesigner
                     ents.AddRange(node_view.entities);
                 }
             }
-            else if (vm.application_mode == TunnelBCApplication.INERTIA_INERT)
+            else if (vm.application_mode == TunnelBCApplication.Side)
             {
                 var boundary = vm.getBCBOUndary();
 
@@ -1256,7 +1256,7 @@ namespace TunnelDesigner
 
             public BoltNodeView(
                 string id, string lyrname,List<Entity> ents, Entity ent2, System.Drawing.Color color, BoltApplicationProperties bolt_app_prop, LinearDirection orientation, Point3D center)
-                : base(id, BCSType.LOAD_LOCATION, lyrname, new List<Entity>(), color)
+                : base(id, BCSType.Bolt, lyrname, new List<Entity>(), color)
             {
                 bolt_app_prop_ = bolt_app_prop;
                 center_ = center;
@@ -1408,7 +1408,7 @@ namespace TunnelDesigner
             }
             public LoadNodeView(
                 string id, string lyrname, Entity ent1, Entity ent2, LinearDirection orientation, Point3D center)
-                : base(id, BCSType.LOCATION, lyrname, new List<Entity>())
+                : base(id, BCSType.Load, lyrname, new List<Entity>())
             {
                 orientation_ = new LinearDirection(orientation);
                 center_ = center;
@@ -1435,7 +1435,7 @@ namespace TunnelDesigner
 
             public LinerSideNodeView(
                 string id, string lyrname, Entity ent, System.Drawing.Color color, LinearDirection orientation, Point3D center, double scale)
-                : base(id, BCSType.LINEAR_ELEMENT, lyrname, new List<Entity>() { ent }, color)
+                : base(id, BCSType.Liner, lyrname, new List<Entity>() { ent }, color)
             {
                 center_ = center;
                 orientation_ = orientation;
@@ -1513,7 +1513,7 @@ namespace TunnelDesigner
 
             public BeamSideNodeView(
                 string id, string lyrname, Entity ent, System.Drawing.Color color)
-                : base(id, BCSType.INERTIA_MEMBERS, lyrname, new List<Entity>() { ent }, color)
+                : base(id, BCSType.Beam, lyrname, new List<Entity>() { ent }, color)
             {
             }
             protected override void FillEntities(System.Collections.Generic.List<Entity> model_entities)

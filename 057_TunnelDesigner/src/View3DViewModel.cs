@@ -60,8 +60,8 @@ namespace TunnelDesigner
             // here.
             _MS.OnTunnelDesignChanged(es, new List<Label>(), vmtp, ss);
 
-            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
-            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
+            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
 
             _MS.ZoomFit();
         }
@@ -121,8 +121,8 @@ namespace TunnelDesigner
                    
             _MS.OnTunnelDesignChanged(es, new List<Label>(), vmtp, ss);
 
-            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
-            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
+            _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
 
             if (!e.Previews.Any())
             {
@@ -203,7 +203,7 @@ namespace TunnelDesigner
         {
             ClearPreviews();
 
-            var arg = new TDModelSpace3D.PreviewActionArgs(TDModelSpace3D.PreviewAction.Add);
+            var arg = new TDModelSpace3D.PreviewActionArgs(TDModelSpace3D.PreviewAction.ADD);
 
             foreach (TunnelViewModel t in tds)
             {
@@ -222,7 +222,7 @@ namespace TunnelDesigner
                     continue;
                 }
 
-                string lyrname = LayerType.PREVIEW.GetDescription();
+                string lyrname = LayerType.TUNNEL_PREVIEW.GetDescription();
 
                 var (blk, bbr, ids) = ToBlockAndLabels(t, lyrname);
 
@@ -240,7 +240,7 @@ namespace TunnelDesigner
 
         private void ClearPreviews()
         {
-            var arg = new TDModelSpace3D.PreviewActionArgs(TDModelSpace3D.PreviewAction.RemoveAll);
+            var arg = new TDModelSpace3D.PreviewActionArgs(TDModelSpace3D.PreviewAction.CLEAR);
             _MS.OnPreviewChange(arg);
         }       
 
@@ -253,10 +253,10 @@ namespace TunnelDesigner
                 e.PropertyName.Contains("AdvancedOptionsCmd")
                 )
             {
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
 
 
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
 
                 (List<Entity> es, List<string> ids) = ToEntities(_TD);
                 var ls = ToLabels(_TD);
@@ -266,16 +266,16 @@ namespace TunnelDesigner
                     (es, ls) = ToErrorEntitiesAndLabels(_TD);
                 }
 
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));
 
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
 
                 return;
             }
 
             if (e.PropertyName.Contains("ClearCmd"))
             {
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
                
                 return;
             }
@@ -285,14 +285,14 @@ namespace TunnelDesigner
         {
             if (e.PropertyName == ViewChange.CLEAR.GetDescription())
             {
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
 
                 return;
             }
 
             if (e.PropertyName == ViewChange.TEMP3D.GetDescription() && e.NewValue is IList<Entity> tmp_es)
             {
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.TempAdd, tmp_es, new List<Entity>()));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.TEMP, tmp_es, new List<Entity>()));
 
                 return;
             }
@@ -312,21 +312,21 @@ namespace TunnelDesigner
                 if (!_TD.HasError())
                 {
                     var (es, ids) = ToEntities(_TD);
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveID, new List<string> { LayerType.ERRORS.GetDescription() }));
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveID, ids));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REMOVE_LAYERS, new List<string> { LayerType.ERROR.GetDescription() }));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REMOVE_LAYERS, ids));
 
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));
 
                     var ls = ToLabels(_TD);
 
-                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
-                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
+                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
                 }
                 else
                 {
                     var (es, ls) = ToErrorEntitiesAndLabels(_TD);
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.Add, es, new List<Entity>()));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.ADD, es, new List<Entity>()));
                 }
 
                 return;
@@ -336,7 +336,7 @@ namespace TunnelDesigner
             {
                 // The reference point only moves visible geometry for drawn or file paths. If
                 // there are no path entities, the reference point marker is used instead.
-                if (_TD.Path.PathType == TunnelPathType.FromDrawing || _TD.Path.PathType == TunnelPathType.FromFile)
+                if (_TD.Path.PathType == TunnelPathType.PLANAR_DRAW || _TD.Path.PathType == TunnelPathType.DATA)
                 {                   
                     var es = new List<Entity>();
                     es.AddRange(GetPathEntities(_TD));
@@ -346,12 +346,12 @@ namespace TunnelDesigner
                         es.AddRange(GetPathPointEntity(_TD));
                     }
 
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));
 
                     var ls = ToLabels(_TD);
 
-                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
-                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
+                    _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
                 }
                 return;
             }           
@@ -371,11 +371,11 @@ namespace TunnelDesigner
         {
             if (e.PropertyName == ViewChange.CLEAR.GetDescription())
             {
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
 
                 (List<Entity> es, List<string> ids) = ToEntities(_TD);
                
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));
                 
                 return;
             }
@@ -393,16 +393,16 @@ namespace TunnelDesigner
                 e.PropertyName.Contains("DrawPlaneOrientationPropertyChanged"))
             {
                 
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
 
                 (List<Entity> es, List<string> ids) = ToEntities(_TD);
                 
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));
 
                 var ls = ToLabels(_TD);
 
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
 
                 return;
             }           
@@ -428,7 +428,7 @@ namespace TunnelDesigner
                 e.PropertyName.Contains("SweepProfileDataPath") ||
                 e.PropertyName.Contains("SweepProfileDrawPath"))
             {                
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
 
                 (List<Entity> es, List<string> ids) = ToEntities(_TD);
                 var ls = ToLabels(_TD);
@@ -440,10 +440,10 @@ namespace TunnelDesigner
                     (es, ls) = ToErrorEntitiesAndLabels(_TD);
                 }
 
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveID, ids));
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REMOVE_LAYERS, ids));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
 
                 return;
             }
@@ -454,18 +454,18 @@ namespace TunnelDesigner
                 // entities stay as they are.
                 if (_TD.Geometry.ErrorHints.IsEmpty())
                 {
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveID, new List<string> { LayerType.ERRORS.GetDescription() }));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REMOVE_LAYERS, new List<string> { LayerType.ERROR.GetDescription() }));
                     return;
                 }
 
                 var (es, ls) = ToErrorEntitiesAndLabels(_TD);
 
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveAll));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.CLEAR));
 
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.Add, es, new List<Entity>()));
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.ADD, es, new List<Entity>()));
 
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.RemoveAll));
-                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.Add, ls));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.CLEAR));
+                _MS.OnLabelsChange(new TDModelSpace2D.LabelActionArgs(TDModelSpace2D.LabelAction.ADD, ls));
                 
                 return;
             }            
@@ -482,7 +482,7 @@ namespace TunnelDesigner
             {
                 (List<Entity> es, List<string> ids) = ToEntities(_TD);
                 
-                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));                
+                _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));                
                 
                 return;
             }
@@ -508,11 +508,11 @@ namespace TunnelDesigner
                     // ApplyMe sequences are left as they are here. Other modes rebuild all
                     // entities after removing the old support IDs so that the new support replaces
                     // them.
-                    if (vm.application_mode != TunnelBCApplication.ApplyMe)
+                    if (vm.application_mode != TunnelBCApplication.None)
                     {
                         (List<Entity> es, List<string> ids) = ToEntities(_TD);
-                        _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveID, ids));
-                        _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.AddAndRemove, es, new List<Entity>()));
+                        _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REMOVE_LAYERS, ids));
+                        _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REPLACE, es, new List<Entity>()));
                         return;
                     }
 
@@ -529,7 +529,7 @@ namespace TunnelDesigner
                 var vm1 = obj as BCSSequenceViewModel;
                 if (vm1 != null)
                 {
-                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveID, new List<string> { vm1.Name }));
+                    _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REMOVE_LAYERS, new List<string> { vm1.Name }));
                     return;
                 }
                 var vm2 = obj as BCSCollectionViewModel;
@@ -539,7 +539,7 @@ namespace TunnelDesigner
                     // OldValue. Without that list nothing is removed.
                     if (e.OldValue is IList<string> ss)
                     {
-                        _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.RemoveID, ss));
+                        _MS.OnEntitiesChange(new TDModelSpace2D.EntityActionArgs(TDModelSpace2D.EntityAction.REMOVE_LAYERS, ss));
                     }
                     
                 }
@@ -563,7 +563,7 @@ namespace TunnelDesigner
             var ids = new List<string>(); /// <para> Keep track of the entities to select in the view controller </para>           
             
 
-            if (t?.Path != null && t?.Path?.PathType != TunnelPathType.FromFile)
+            if (t?.Path != null && t?.Path?.PathType != TunnelPathType.DATA)
             {            
                 es.AddRange(GetMaterialEntities(t));    /// <para>This dictionary just keeps track of the some entities to selected from the material viewmodel to the entity, so that can be selected later in this viewcontroller </para>
                 es.AddRange(GetPathEntities(t));
@@ -605,7 +605,7 @@ namespace TunnelDesigner
                 foreach (var p in ps)
                 {
                     var e = p.Clone() as Entity;                    
-                    e.LayerName = LayerType.ERRORS.GetDescription();
+                    e.LayerName = LayerType.ERROR.GetDescription();
                     es.Add(e);
                 }
                                
@@ -640,7 +640,7 @@ namespace TunnelDesigner
         private List<Label> ToLabels(TunnelViewModel t)
         {
             var ls = new List<Label>();
-            if (t?.Path != null && t?.Path?.PathType != TunnelPathType.FromFile)
+            if (t?.Path != null && t?.Path?.PathType != TunnelPathType.DATA)
             {
                 ls.AddRange(GetPathLabels());
             }
@@ -685,17 +685,17 @@ namespace TunnelDesigner
                 if (e == t.Profile.OuterCurve)
                 {                    
                     SetOuterCurveLineStyle(e);
-                    e.LayerName = LayerType.OUTERCURVE.GetDescription();                    
+                    e.LayerName = LayerType.OUTER_CURVES.GetDescription();                    
                 }
                 else if (e == t.Profile.TopHeading)
                 {                   
                     SetTopHeadingLineStyle(e);
-                    e.LayerName = LayerType.TOPHEADING.GetDescription();                    
+                    e.LayerName = LayerType.TOP_HEADING_CURVES.GetDescription();                    
                 }
                 else
                 {                    
                     SetInnerCurveLineStyle(e);
-                    e.LayerName = LayerType.INNERCURVE.GetDescription();                    
+                    e.LayerName = LayerType.INNER_CURVES.GetDescription();                    
                 }
             }
 
@@ -711,7 +711,7 @@ namespace TunnelDesigner
                 return es;
             }
 
-            string lyrname = LayerType.REFERENCEPOINT.GetDescription();
+            string lyrname = LayerType.AUX.GetDescription();
 
             if (t?.Profile?.ReferencePt != null)
             {
@@ -760,7 +760,7 @@ namespace TunnelDesigner
                 return list;
             }
 
-            string lyrname = LayerType.SECTIONS.GetDescription();
+            string lyrname = LayerType.EXCAVATIONS.GetDescription();
 
             list = new List<Entity>(t.Profile.PolygonalRegions.Count);
 
@@ -768,7 +768,7 @@ namespace TunnelDesigner
             {
                 if (section?.DefaultMaterial is MaterialProperty m)
                 {
-                    var c = m.Colour.DefaultTransparency();
+                    var c = Aux.DefaultTransparency(m.Colour);
 
                     var r = section.Polygon.Clone() as devDept.Eyeshot.Entities.Region;
 
@@ -807,7 +807,7 @@ namespace TunnelDesigner
 
             es = new List<Entity>(count);
 
-            var lyrname = LayerType.SECTIONS.GetDescription();
+            var lyrname = LayerType.EXCAVATIONS.GetDescription();
 
             foreach (var mseq in t.Materials.MaterialSequences)
             {
@@ -910,7 +910,7 @@ namespace TunnelDesigner
                 return es;
             }
             
-            if (t.Path.PathType != TunnelPathType.FromFile)
+            if (t.Path.PathType != TunnelPathType.DATA)
             {
                 (t.Path.Path as Entity).Color = System.Drawing.Color.Black;
                 (t.Path.Path as Entity).ColorMethod = colorMethodType.byEntity;
@@ -957,7 +957,7 @@ namespace TunnelDesigner
                 return labels;
             }
 
-            if (_TD.Path.PathType != TunnelPathType.FromFile)
+            if (_TD.Path.PathType != TunnelPathType.DATA)
             {
                 var path = (_TD.Path.Path as Entity);
                 var one = (path as ICurve)?.StartPoint.Clone() as Point3D;
@@ -984,7 +984,7 @@ namespace TunnelDesigner
                 return labels;
             }
 
-            string lyrname = LayerType.REFERENCEPOINT.GetDescription();
+            string lyrname = LayerType.AUX.GetDescription();
 
             if (_TD?.Profile?.ReferencePt != null)
             {
@@ -1034,7 +1034,7 @@ namespace TunnelDesigner
             {
                 return ens;
             }
-            if (_TD.Path.PathType == TunnelPathType.FromFile)
+            if (_TD.Path.PathType == TunnelPathType.DATA)
             {
                 return ens;
             }
@@ -1046,7 +1046,7 @@ namespace TunnelDesigner
                 case BCSType.Bolt:
                     color = vm.bolt_prop.Colour.ConvertColour();
                     break;
-                case BCSType.Lining:
+                case BCSType.Liner:
                     color = vm.liner_prop.Colour.ConvertColour();
                     break;
                 case BCSType.Beam:
@@ -1054,12 +1054,12 @@ namespace TunnelDesigner
                     break;
                 case BCSType.Load:
                     break;
-                case BCSType.Line:
+                case BCSType.None:
                     break;
             }
             // Beams get faces only in transverse mesh mode. Line types, and any mode other than
             // these two, produce no entities.
-            if (vm.application_mode == TunnelBCApplication.ApplyInflatedGeo)
+            if (vm.application_mode == TunnelBCApplication.Side)
             {
                 switch (vm.ent_type)
                 {
@@ -1068,7 +1068,7 @@ namespace TunnelDesigner
                         ens.AddRange(piece.entities);
                         break;
                     case BCSType.Bolt:
-                    case BCSType.Lining:
+                    case BCSType.Liner:
                         var piece4 = new BCSurfaceMeshView(vm.ent_type, vm.ID, lyrname, MakeBCView(vm.bc_model, vm), color);
                         ens.AddRange(piece4.entities);
                         break;
@@ -1076,7 +1076,7 @@ namespace TunnelDesigner
                         break;
                 }
             }
-            else if (vm.application_mode == TunnelBCApplication.ApplyTransverseMesh)
+            else if (vm.application_mode == TunnelBCApplication.Front)
             {
                 switch (vm.ent_type)
                 {
@@ -1086,7 +1086,7 @@ namespace TunnelDesigner
                         break;
                     case BCSType.Bolt:
                     case BCSType.Beam:
-                    case BCSType.Lining:
+                    case BCSType.Liner:
                         var piece4 = new BCSurfaceMeshView(vm.ent_type, vm.ID, lyrname, MakeBCView(vm.bc_model, vm), color);
                         ens.AddRange(piece4.entities);
                         break;
@@ -1109,7 +1109,7 @@ namespace TunnelDesigner
         {
             var es = new List<Entity>();
 
-            if (t?.Path != null && t?.Path?.PathType != TunnelPathType.FromFile)
+            if (t?.Path != null && t?.Path?.PathType != TunnelPathType.DATA)
             {
                 es.AddRange(GetMaterialEntities(t));    /// <para>This dictionary just keeps track of the some entities to selected from the material viewmodel to the entity, so that can be selected later in this viewcontroller </para>
                 /// <para>THERE ARE NO PATH ENTITIES TO SHOW IN THIS VIEW CONTROLLER </para>
@@ -1199,7 +1199,7 @@ namespace TunnelDesigner
                 (path as ICurve).ClosestPointTo(pt, out param);
                 var normal = (path as ICurve).TangentAt(param);
                 var profile_pt = (pt as Point2D).Clone() as Point3D;
-                var need_mirror = tunnel_m.Path.PathType == TunnelPathType.FromDrawing;
+                var need_mirror = tunnel_m.Path.PathType == TunnelPathType.PLANAR_DRAW;
                 var to_world = Aux.From2DTo3D(center, profile_pt, normal, need_mirror, null);
 
                 var to_world2 = to_world * profile_lift;
@@ -1378,7 +1378,7 @@ namespace TunnelDesigner
         }
         private void BuildSurfaceMesh(IBCModel sector_model, BCSSequenceViewModel vm, ref List<Entity> view3d_entities)
         {
-            if (_TD.Path.PathType == TunnelPathType.FromFile)
+            if (_TD.Path.PathType == TunnelPathType.DATA)
             {
                 return;
             }
@@ -1399,7 +1399,7 @@ namespace TunnelDesigner
             Entity path_pro = null;
             //handle the view difference between 3d path and 2d path
             var get_world = new BrepOperations();
-            var need_mirror_vec = _TD.Path.PathType == TunnelPathType.FromDrawing;
+            var need_mirror_vec = _TD.Path.PathType == TunnelPathType.PLANAR_DRAW;
             var sec_rotate = Aux.From2DTo3D(_TD.Profile.ReferencePt, path.StartPoint,
                 path.StartTangent, need_mirror_vec);
             var section_lift_transf = _TD.Profile.GetProfileTransformation();
@@ -1578,7 +1578,7 @@ namespace TunnelDesigner
             {
                 return;
             }
-            if (vm.ent_type == BCSType.Lining)
+            if (vm.ent_type == BCSType.Liner)
             {
                 return;
             }
@@ -1680,8 +1680,8 @@ namespace TunnelDesigner
                         region.FlipNormal();
                     }
                     var preview = vm.GetPreview3D(vm.TunnelVM.Profile.ReferencePt, pnt, normal, region, one_preview);
-                    var direction_ = region.Plane.Equation;
-                    if (vm.linear_direction.DirectionType != LinearDirectionType.Plane)
+                    Vector3D direction_ = region.Plane.Equation;
+                    if (vm.linear_direction.DirectionType != LinearDirectionType.LINEAR_DIRECTION_NORMAL)
                     {
                         direction_ = vm.linear_direction.Vector;
                     }

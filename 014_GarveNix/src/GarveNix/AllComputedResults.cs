@@ -1,4 +1,3 @@
-using LORRAVIA.GraphicsControl;
 
 namespace GarveNix {
     /// <summary>

@@ -3,12 +3,9 @@ using System.Linq;
 using BlockGenerator;
 using JointGenerator;
 using Alphaleonis.Win32.Filesystem;
-using BlockResults_FileIO;
-using KinematicEngineFileIO;
+using KinematicEngine.FileIO;
 using JointBlock_Model;
 using System.Xml.Serialization;
-using SpecialAlgorithms;
-using ModelGraph;
 using System.Windows;
 
 namespace GarveNix

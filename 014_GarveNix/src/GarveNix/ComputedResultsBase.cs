@@ -10,12 +10,10 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
 using LORRAVIA;
-using LORRAVIA.Misc;
 
 using JointBlock_Model;
 using JointBlock_Model.Model;
 using JointBlock_Model.Model.Results;
-using UnitValue = LORRAVIA.BaseDataTypes.UnitValue<LORRAVIA.BaseDataTypes.Units.DimensionDatabase.Dimension>;
 
 using KinematicEngine;
 using BlockGenerator;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Results;
+using static GarveNix.Results;
 using LORRAVIA;
 using JointBlock_Model.Model.Results;
 
@@ -50,7 +50,7 @@ namespace GarveNix
                 }
             }
 
-            public string getUnits( bool includeBrackets = false, LORRAVIA.Units.LabelLength labelLength = LORRAVIA.Units.LabelLength.Intermediate )
+            public string getUnits( bool includeBrackets = false, LORRAVIA.Units.LabelLength labelLength = LORRAVIA.Units.LabelLength.LONG )
             {
                 return Results.DataTypeUnits(ResultsGroup, DataType, GarveNixProj.Units, includeBrackets, labelLength);
             }
@@ -285,7 +285,7 @@ namespace GarveNix
                                         {
                                             StatsSamples samples = c_res != null ?
                                                 c_res.StatisticalBlockResults?.GetSamples(blockDef?.BlockID, resultType.EngineName) : null;
-                                            if (samples?.num_samples > 0)
+                                            if (samples?.get_num_samples() > 0)
                                             {
                                                 if (!added_num_samples)
                                                 {
@@ -296,10 +296,10 @@ namespace GarveNix
                                                     // Blocks that are skipped, or that are small, still
                                                     // count toward the total. Example: 50 IDs with 200
                                                     // samples each give 10000.
-                                                    stat_samples.data_count = allBlockIDs.Count * samples.num_samples;
+                                                    stat_samples.set_data_count(allBlockIDs.Count * samples.get_num_samples());
                                                     added_num_samples = true;
                                                 }
-                                                stat_samples.data_range += samples.all_data;
+                                                stat_samples.get_all_data().AddRange(samples.get_all_data());
                                             }
                                         }
                                     }
@@ -360,7 +360,7 @@ namespace GarveNix
                     case GarveNixCharting.STATS_CHARTING_TYPE.STATS_PLOT_RESULT_TYPE:
                         // The units are omitted, together with their brackets, when the unit
                         // string is blank.
-                        string units = LORRAVIA.Units.GetUnitString(resultType.UnitType, Proj.Units, LORRAVIA.Units.LabelLength.Intermediate);
+                        string units = LORRAVIA.Units.GetUnitString(resultType.UnitType, Proj.Units, LORRAVIA.Units.LabelLength.LONG);
                         if (string.IsNullOrWhiteSpace(units))
                         {
                             return string.Format("{0}",
@@ -375,7 +375,7 @@ namespace GarveNix
                         if (PropData != null && StatsData != null)
                         {
                             string displayStr = StatsData.prop_name;
-                            string stats_units = LORRAVIA.Units.GetUnitString(StatsData.unitType, Proj.Units, LORRAVIA.Units.LabelLength.Intermediate);
+                            string stats_units = LORRAVIA.Units.GetUnitString(StatsData.unitType, Proj.Units, LORRAVIA.Units.LabelLength.LONG);
                             // When the backing property carries a DisplayPropertyAttribute, its
                             // display string replaces the raw property name in the label.
                             PropertyInfo pi = StatsData.backing_class?.GetType().GetProperty(StatsData.prop_name);
@@ -586,9 +586,9 @@ namespace GarveNix
 
         private static StatsSamples createCorrectedScatterSamples(DataTypeGarveNixStatsDimension inputVariableDataType, DataTypeGarveNixStatsDimension resultDataType)
         {
-            StatsSamples stats_samples = new StatsSamples(inputVariableDataType.samples.name);
-            int num_input_values = inputVariableDataType.samples.num_samples;
-            int num_result_values = resultDataType.samples.num_samples;
+            StatsSamples stats_samples = new StatsSamples(inputVariableDataType.get_samples().get_name_raw());
+            int num_input_values = inputVariableDataType.get_samples().get_num_samples();
+            int num_result_values = resultDataType.get_samples().get_num_samples();
 
             // An input variable holds one value per sample, while a result holds values across all
             // blocks, so the input samples are repeated to line up with the result. Example: 100
@@ -598,10 +598,10 @@ namespace GarveNix
             if (num_input_values > 0 && num_result_values > 0)
             {
                 int num_iterations = num_result_values / num_input_values;
-                stats_samples.data_count = num_input_values * num_iterations;
+                stats_samples.set_data_count(num_input_values * num_iterations);
                 for (int i = 0; i < num_iterations; ++i)
                 {
-                    stats_samples.data_range += inputVariableDataType.samples.all_data;
+                    stats_samples.get_all_data().AddRange(inputVariableDataType.get_samples().get_all_data());
                 }
             }
 
@@ -621,7 +621,7 @@ namespace GarveNix
             }
             else
             {
-                return DataType.samples;
+                return DataType.get_samples();
             }
         }
 
@@ -635,7 +635,7 @@ namespace GarveNix
             }
             else
             {
-                return DataType2.samples;
+                return DataType2.get_samples();
             }
         }
 
@@ -679,20 +679,20 @@ namespace GarveNix
 
             // With no filters, or with highlighting turned off, no sample counts as passing, so
             // nothing gets highlighted.
-            if (sample_filters.filters.Count == 0 ||
+            if (sample_filters.get_filters().Count == 0 ||
                 bHighlightData == false)
             {
                 return false;
             }
 
             // iterate through each filter
-            foreach (SampleFilter filter in sample_filters.filters)
+            foreach (SampleFilter filter in sample_filters.get_filters())
             {
                 foreach (DataTypeStatsDimension dim in all_dimensions)
                 {
                     if (dim == filter.stats_dim)
                     {
-                        double value = dim.samples.get_data(sampleIndex);
+                        double value = dim.get_samples().get_data(sampleIndex);
 
                         if (bMustPassAllFilters)
                         {

@@ -1,6 +1,5 @@
 using JointBlock_Model.Model.Results;
 using System.Collections.Generic;
-using BlockKinematicEngine.Kinematics;
 using BlockKinematicEngine.Statistics;
 using LORRAVIA;
 using System.Linq;
@@ -162,7 +161,7 @@ namespace GarveNix
         /// <param name="dataType"></param>
         /// <param name="units"></param>
         /// <returns></returns>
-        public static string chartingDataTypeUnits(GarveNixLocalEvaluationContext.DataTypeDimension dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.MEDIUM)
+        public static string chartingDataTypeUnits(GarveNixLocalEvaluationContext.DataTypeDimension dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.LONG)
         {
             string retString = null;
 
@@ -231,7 +230,7 @@ namespace GarveNix
         {
             foreach (var dataType in allDataTypes)
             {
-                if (dataType.getUnits(false, Units.LabelLength.MEDIUM) == unit_to_filter_by)
+                if (dataType.getUnits(false, Units.LabelLength.LONG) == unit_to_filter_by)
                 {
                     matchingDataTypes.Add(dataType);
                 }
@@ -246,7 +245,7 @@ namespace GarveNix
         {
             foreach (var dataType in allDataTypes)
             {
-                if (dataType.getUnits(false, Units.LabelLength.MEDIUM) == unit_to_filter_by)
+                if (dataType.getUnits(false, Units.LabelLength.LONG) == unit_to_filter_by)
                 {
                     matchingDataTypes.Add(dataType);
                 }
@@ -297,7 +296,7 @@ namespace GarveNix
                         property.input_sample_data = new GarveNixStatsSamples(stats, false, propName, propName, ownerName);
                         // The input's distribution settings are copied onto the samples so that
                         // the plot can overlay the assumed distribution.
-                        property.input_sample_data.set_all_values(property.StatsData.mean, property.StatsData.dist, property.StatsData.stdv, property.StatsData.relative_min, property.StatsData.relative_max);
+                        property.input_sample_data.set_all_values(property.StatsData.mean, property.StatsData.dist, property.StatsData.stdv, property.StatsData.get_relative_min(), property.StatsData.get_relative_max());
                         list.Add(property);
                     }
                 }
@@ -327,7 +326,7 @@ namespace GarveNix
                     {
                         // Properties with no distribution set are fixed values and have no
                         // distribution to plot.
-                        if (stats.dist != StatsDistribution.StatsDistributionType.UNSPECIFIED)
+                        if (stats.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
                         {
                             DataTypeGarveNixStatsDimension newDim = new DataTypeGarveNixStatsDimension(garveNixProject, stats, statsProp as PropertyData);
                             dataTypes.Add(newDim);

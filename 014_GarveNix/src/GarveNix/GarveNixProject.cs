@@ -22,7 +22,7 @@ namespace GarveNix
 		/// <summary>
 		/// Manager for determining which nodes need recomputing during undo / redo operations. Only for joints.
 		/// </summary>
-		JointsNodeMeshRecomputationManager _meshRecomputationManager;
+		JointsNodeMeshRecomputationManager _meshRecomputationManager = new JointsNodeMeshRecomputationManager();
 
 		public JointsNodeMeshRecomputationManager MeshRecomputationManager
 		{
@@ -60,7 +60,7 @@ namespace GarveNix
 			GarveNixModelGraph = new GarveNixModelGraph(this, longActionHandler, new GeometrySettings());
 			_geomGraph = GarveNixModelGraph;
 			GarveNixModelGraph.PropertyChangedExtended += OnGeometryNodeAppliedPropertyChanged;
-			_geomGraph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.Node;
+			_geomGraph.GeometryDisplayControl.EntityLevelSelectionFilter = EntityLevel.ENTITY;
 
 			EmptyUndoRedoManager = new UndoRedoManager(this);
 
@@ -169,7 +169,7 @@ namespace GarveNix
             base.notifyAfterLoad(out log);
             ((SeismicLoading)SeismicLoad).IsDormant = false;
             _usedProperties.Refresh();
-            foreach (var gn in GeomGraph.GeometryNodes)
+            foreach (GeometryNode gn in GeomGraph.GeometryNodes)
             {
                 if (gn.Sub != null)
                 {
@@ -823,7 +823,7 @@ namespace GarveNix
         /// <returns></returns>
         public override bool IsMaterialUsed(PropertyData prop, Stage s)
         {
-            foreach(var gn in GarveNixModelGraph.GeometryNodes)
+            foreach(GeometryNode gn in GarveNixModelGraph.GeometryNodes)
             {
                 if(gn.AppliedProperties[s] == prop)
                 {
@@ -933,23 +933,23 @@ namespace GarveNix
                 }
                 return b;
             };
-            InitPropDataLib(PropertyLibrary, ref _materialsViewSource, ref view, filterFunc, true);
+            InitPropDataLib(PropertyLibrary, out _materialsViewSource, out view, filterFunc, true);
             MaterialsLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _shotcretePropertyViewSource, ref view, typeof(ShotcreteData), true);
+            InitPropDataLib(PropertyLibrary, out _shotcretePropertyViewSource, out view, typeof(ShotcreteData), true);
             ShotcretePropertiesLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _jointPropertyViewSource, ref view, typeof(JointData), true);
+            InitPropDataLib(PropertyLibrary, out _jointPropertyViewSource, out view, typeof(JointData), true);
             JointPropertiesLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _syntheticJointPropertyViewSource, ref view, typeof(SyntheticJointData), true);
+            InitPropDataLib(PropertyLibrary, out _syntheticJointPropertyViewSource, out view, typeof(SyntheticJointData), true);
             SyntheticJointPropertiesLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _boltPropertyViewSource, ref view, typeof(BlockJointBoltData), true);
+            InitPropDataLib(PropertyLibrary, out _boltPropertyViewSource, out view, typeof(BlockJointBoltData), true);
             BoltPropertiesLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _sectionDataViewSource, ref view, typeof(SectionData), true);
+            InitPropDataLib(PropertyLibrary, out _sectionDataViewSource, out view, typeof(SectionData), true);
             SectionDataLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _pwpPointSetPropsViewSource, ref view, typeof(PWPPointSetData), true);
+            InitPropDataLib(PropertyLibrary, out _pwpPointSetPropsViewSource, out view, typeof(PWPPointSetData), true);
             PWPPointSetPropsLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _waterSurfaceByLocationPropsViewSource, ref view, typeof(WaterSurfaceByLocationData), false);
+            InitPropDataLib(PropertyLibrary, out _waterSurfaceByLocationPropsViewSource, out view, typeof(WaterSurfaceByLocationData), false);
             WaterByLocationPropsLibrary = view;
-            InitPropDataLib(PropertyLibrary, ref _boreholePropsViewSource, ref view, typeof(BoreholeData), true);
+            InitPropDataLib(PropertyLibrary, out _boreholePropsViewSource, out view, typeof(BoreholeData), true);
             BoreholePropsLibrary = view;
         }
 
@@ -957,7 +957,7 @@ namespace GarveNix
 
         static bool IsSyntheticJointDataInUse(SyntheticJointData sjd, CAD3DGraph GeomGraph)
         {
-            foreach (var gn in GeomGraph.GeometryNodes)
+            foreach (GeometryNode gn in GeomGraph.GeometryNodes)
             {
                 if (gn.AppliedProperties.OrderedValues().Any(prop => prop != null && sjd.ID.Equals(prop.ID)))
                     return true;
@@ -984,7 +984,7 @@ namespace GarveNix
             {
                 if (p is PropertyData)
                 {
-                    foreach (var gn in GeomGraph.GeometryNodes)
+                    foreach (GeometryNode gn in GeomGraph.GeometryNodes)
                     {
                         if (p is JointData jd)
                         {
@@ -1354,7 +1354,7 @@ namespace GarveNix
                 return null;
 
             PhreaticCondition pcond = null;
-            if (matData.groundwaterMethod == GroundwaterSettings.GroundwaterMethod.Phreatic)
+            if (matData.groundwaterMethod == GroundwaterSettings.GroundwaterMethod.WATER_SURFACE)
             {
                 pcond = matData.Hydraulic.Phreatic;
             }

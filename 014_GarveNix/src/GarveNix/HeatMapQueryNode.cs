@@ -59,7 +59,7 @@ namespace GarveNix
 
                 newShell.Scale(point3D, 1.01);
 
-                setCleanEntity(newShell);
+                setCleanEntity(newShell, false);
 
                 updateOriginalEntityFromClean(false);
             }

@@ -9,7 +9,7 @@ namespace GarveNix
         /// null until a plot is used.
         /// </summary>
         public ExportBlocksModel exportBlockModel { get; set; } = new ExportBlocksModel();
-        public EntityLevel lastEntityLevel { get; set; } = EntityLevel.Default;
+        public EntityLevel lastEntityLevel { get; set; } = EntityLevel.ENTITY;
         public string lastExportFileExtension { get; set; } = "rsgeomobj";
         public GarveNixHistogramEvaluationContext last_histogram_data { get; set; }
         public GarveNixCumulativeEvaluationContext last_cumulative_data { get; set; }

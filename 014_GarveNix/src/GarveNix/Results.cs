@@ -63,7 +63,7 @@ namespace GarveNix
         /// Always returns an empty string, so primary result types get no unit label in charts or
         /// headers.
         /// </summary>
-        public static string DataTypeUnits(ResultGroup material, ulong dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.MEDIUM)
+        public static string DataTypeUnits(ResultGroup material, ulong dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.LONG)
         {
             string retString = "";
 
@@ -76,14 +76,14 @@ namespace GarveNix
         /// </summary>
         public static Tuple<string, Unit.UnitType> AREA_HEADER = new Tuple<string, Unit.UnitType>("Area", Unit.UnitType.AREA);
         public static Tuple<string, Unit.UnitType> NORMAL_FORCE_HEADER = new Tuple<string, Unit.UnitType>("Normal Force", Unit.UnitType.FORCE);
-        public static Tuple<string, Unit.UnitType> SHEAR_STRENGTH_HEADER = new Tuple<string, Unit.UnitType>("Shear Strength", Unit.UnitType.SIGMA);
-        public static Tuple<string, Unit.UnitType> SHEAR_STRENGTH_WAVINESS_HEADER = new Tuple<string, Unit.UnitType>("Shear Strength (Waviness)", Unit.UnitType.SIGMA);
+        public static Tuple<string, Unit.UnitType> SHEAR_STRENGTH_HEADER = new Tuple<string, Unit.UnitType>("Shear Strength", Unit.UnitType.PRESSURE);
+        public static Tuple<string, Unit.UnitType> SHEAR_STRENGTH_WAVINESS_HEADER = new Tuple<string, Unit.UnitType>("Shear Strength (Waviness)", Unit.UnitType.PRESSURE);
         public static Tuple<string, Unit.UnitType> TRACE_LENGTH_HEADER = new Tuple<string, Unit.UnitType>("Trace Length", Unit.UnitType.LENGTH);
         public static Tuple<string, Unit.UnitType> PERSISTENCE_HEADER = new Tuple<string, Unit.UnitType>("Persistence", Unit.UnitType.LENGTH);
-        public static Tuple<string, Unit.UnitType> WATER_PRESSURE_HEADER = new Tuple<string, Unit.UnitType>("Water Pressure", Unit.UnitType.SIGMA);
-        public static Tuple<string, Unit.UnitType> DIP_DIRECTION_HEADER = new Tuple<string, Unit.UnitType>("Dip Direction", Unit.UnitType.ROTATION);
-        public static Tuple<string, Unit.UnitType> DIP_DIRECTION_SHORT_HEADER = new Tuple<string, Unit.UnitType>("Dip Dir", Unit.UnitType.ROTATION);
-        public static Tuple<string, Unit.UnitType> DIP_HEADER = new Tuple<string, Unit.UnitType>("Dip", Unit.UnitType.ROTATION);
+        public static Tuple<string, Unit.UnitType> WATER_PRESSURE_HEADER = new Tuple<string, Unit.UnitType>("Water Pressure", Unit.UnitType.PRESSURE);
+        public static Tuple<string, Unit.UnitType> DIP_DIRECTION_HEADER = new Tuple<string, Unit.UnitType>("Dip Direction", Unit.UnitType.ANGLE);
+        public static Tuple<string, Unit.UnitType> DIP_DIRECTION_SHORT_HEADER = new Tuple<string, Unit.UnitType>("Dip Dir", Unit.UnitType.ANGLE);
+        public static Tuple<string, Unit.UnitType> DIP_HEADER = new Tuple<string, Unit.UnitType>("Dip", Unit.UnitType.ANGLE);
 
         public static ResultGroup DEFAULT_RESULT_GROUP = ResultGroup.BLOCKS;
 
@@ -161,12 +161,12 @@ namespace GarveNix
             }
 
             //Per-Block INFORMATION
-            public static readonly IResultType<Color> RandomColor = new ConstantResultType<Color>("Random Color", "RandomColor", Unit.UnitType.ENGLISH_UNITS, p => p.RandomColor);
+            public static readonly IResultType<Color> RandomColor = new ConstantResultType<Color>("Random Color", "RandomColor", Unit.UnitType.UNITLESS, p => p.RandomColor);
             /// <summary>
             /// A block with no kinematic results gets double.MaxValue, which lands above the 0 to 5
             /// range and never below a design factor.
             /// </summary>
-            public static readonly IResultType<double> BlockFactorOfSafety = new CustomMinMaxConstantResultType<double>("Factor of Safety", "FactorOfSafety", Unit.UnitType.ENGLISH_UNITS,p => p.KinematicBlockResults?.FactorOfSafety ?? double.MaxValue, MIN_FS_RANGE_VAL, MAX_FS_RANGE_VAL);
+            public static readonly IResultType<double> BlockFactorOfSafety = new CustomMinMaxConstantResultType<double>("Factor of Safety", "FactorOfSafety", Unit.UnitType.UNITLESS,p => p.KinematicBlockResults?.FactorOfSafety ?? double.MaxValue, MIN_FS_RANGE_VAL, MAX_FS_RANGE_VAL);
             public static readonly IResultType<double> BlockWeight = new ConstantResultType<double>("Weight", "Weight", Unit.UnitType.FORCE, p => p.KinematicBlockResults?.Weight ?? 0);
             public static readonly IResultType<double> BlockVolume = new ConstantResultType<double>("Volume", "Volume", Unit.UnitType.VOLUME, p => p.KinematicBlockResults?.Volume ?? 0);
             public static readonly IResultType<double> BlockDrivingForce = new ConstantResultType<double>("Driving Force", "DrivingForce", Unit.UnitType.FORCE, p => p.KinematicBlockResults?.DrivingForce ?? 0);
@@ -175,33 +175,33 @@ namespace GarveNix
             /// The failure mode is the number of sliding joints. For example, 2 joints gives 2, and
             /// a block with none or no results gives 0.
             /// </summary>
-            public static readonly IResultType<int> BlockFailureMode = new ConstantResultType<int>("Failure Mode", "SlidingJoints", Unit.UnitType.ENGLISH_UNITS, p => p.KinematicBlockResults?.SlidingJoints?.Length ?? 0);
+            public static readonly IResultType<int> BlockFailureMode = new ConstantResultType<int>("Failure Mode", "SlidingJoints", Unit.UnitType.UNITLESS, p => p.KinematicBlockResults?.SlidingJoints?.Length ?? 0);
             public static readonly IResultType<Vector3D> BlockSlidingDirection = new ConstantResultType<Vector3D>("Sliding Direction", "SlidingDirection", Unit.UnitType.LENGTH, p => p.KinematicBlockResults?.SlidingDirection ?? new Vector3D(0,0,0));
-            public static readonly IResultType<double> BlockRequiredSupportPressure = new ConstantResultType<double>("Required Support Pressure", "RequiredSupportPressure", Unit.UnitType.SIGMA, p => p.KinematicBlockResults?.RequiredSupportPressure ?? 0);
+            public static readonly IResultType<double> BlockRequiredSupportPressure = new ConstantResultType<double>("Required Support Pressure", "RequiredSupportPressure", Unit.UnitType.PRESSURE, p => p.KinematicBlockResults?.RequiredSupportPressure ?? 0);
             public static readonly IResultType<double> BlockFailedDepth = new ConstantResultType<double>("Failure Depth", "FailedDepth", Unit.UnitType.LENGTH, p => p.KinematicBlockResults?.FailedDepth ?? 0);
             public static readonly IResultType<double> BlockSlopeFaceArea = new ConstantResultType<double>("Slope Face Area", "FreeFaceArea", Unit.UnitType.AREA, p => p.KinematicBlockResults?.FreeFaceArea ?? 0);
-            public static readonly IResultType<int> FailureIteration = new ConstantResultType<int>("Failure Iteration", "FailureIteration", Unit.UnitType.ENGLISH_UNITS, p => p.KinematicBlockResults?.FailureIteration ?? 0);
+            public static readonly IResultType<int> FailureIteration = new ConstantResultType<int>("Failure Iteration", "FailureIteration", Unit.UnitType.UNITLESS, p => p.KinematicBlockResults?.FailureIteration ?? 0);
             /// <summary>
             /// Probability of failure is a fraction in 0 to 1, not a percentage.
             /// </summary>
-            public static readonly IResultType<double> ProbabilityOfFailure = new CustomMinMaxConstantResultType<double>("Probability Of Failure", "ProbabilityOfFailure", Unit.UnitType.ENGLISH_UNITS, p => p.KinematicBlockResults?.ProbabilityOfFailure ?? 0, MIN_PROB_FAILURE_RANGE_VAL, MAX_PROB_FAILURE_RANGE_VAL);
+            public static readonly IResultType<double> ProbabilityOfFailure = new CustomMinMaxConstantResultType<double>("Probability Of Failure", "ProbabilityOfFailure", Unit.UnitType.UNITLESS, p => p.KinematicBlockResults?.ProbabilityOfFailure ?? 0, MIN_PROB_FAILURE_RANGE_VAL, MAX_PROB_FAILURE_RANGE_VAL);
 
             //Summary Information
-            public static readonly IResultType<double> BlockMinFactorOfSafety = new CustomMinMaxConstantResultType<double>("Min. Factor of Safety", "FactorOfSafety", Unit.UnitType.ENGLISH_UNITS, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "FactorOfSafety"), MIN_FS_RANGE_VAL, MAX_FS_RANGE_VAL);
+            public static readonly IResultType<double> BlockMinFactorOfSafety = new CustomMinMaxConstantResultType<double>("Min. Factor of Safety", "FactorOfSafety", Unit.UnitType.UNITLESS, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "FactorOfSafety"), MIN_FS_RANGE_VAL, MAX_FS_RANGE_VAL);
             /// <summary>
             /// Each summary type asks the stats for the extreme value of the field its engine name
             /// gives. The string must match the field that the engine records.
             /// </summary>
             public static readonly IResultType<double> BlockMaxWeight = new ConstantResultType<double>("Max. Weight", "Weight", Unit.UnitType.FORCE, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "Weight"));
-            public static readonly IResultType<double> BlockMaxRequiredSupportPressure = new ConstantResultType<double>("Max. Support Pressure", "RequiredSupportPressure", Unit.UnitType.SIGMA, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "RequiredSupportPressure"));
+            public static readonly IResultType<double> BlockMaxRequiredSupportPressure = new ConstantResultType<double>("Max. Support Pressure", "RequiredSupportPressure", Unit.UnitType.PRESSURE, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "RequiredSupportPressure"));
             public static readonly IResultType<double> BlockMaxFailedDepth = new ConstantResultType<double>("Max. Failure Depth", "FailedDepth", Unit.UnitType.LENGTH, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "FailedDepth"));
 
             /// <summary>
             /// These counts come out as doubles so they share the numeric display path with the
             /// other summary types.
             /// </summary>
-            public static readonly IResultType<double> TotalFailed = new ConstantResultType<double>("Total Failed", "IsFailing", Unit.UnitType.ENGLISH_UNITS, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetNumFailing(p.BlockID));
-            public static readonly IResultType<double> TotalRemovable = new ConstantResultType<double>("Total Removable", "IsRemovable", Unit.UnitType.ENGLISH_UNITS, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetNumRemovable(p.BlockID));
+            public static readonly IResultType<double> TotalFailed = new ConstantResultType<double>("Total Failed", "IsFailing", Unit.UnitType.UNITLESS, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetNumFailing(p.BlockID));
+            public static readonly IResultType<double> TotalRemovable = new ConstantResultType<double>("Total Removable", "IsRemovable", Unit.UnitType.UNITLESS, p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetNumRemovable(p.BlockID));
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using devDept.Eyeshot;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using System.IO.Compression;
-using CM2Util.FileIO;
 using BlockGenerator;
 using RFCCollections;
 using EntityOperators.Map;

@@ -47,18 +47,18 @@ namespace GarveNix
                     if (material_water_assignment.selected_water.Type == PhreaticCondition.WaterType.DefaultWater)
                     {
                         material_water_assignment.material.WaterGridID = material_water_assignment.selected_water.UID;
-                        material_water_assignment.material.groundwaterMethod = GroundwaterSettings.GroundwaterMethod.WaterOption_Default;
+                        material_water_assignment.material.groundwaterMethod = GroundwaterSettings.GroundwaterMethod.GRIDS;
                     }
                     else if (material_water_assignment.selected_water.Type == PhreaticCondition.WaterType.NoWater)
                     {
-                        material_water_assignment.material.groundwaterMethod = GroundwaterSettings.GroundwaterMethod.WaterOption_NoWater;
+                        material_water_assignment.material.groundwaterMethod = GroundwaterSettings.GroundwaterMethod.NONE;
                     }
                     else
                     {
                         // Any type other than default or no water is treated as a water surface,
                         // so its UID goes to WaterSurfaceID.
                         material_water_assignment.material.WaterSurfaceID = material_water_assignment.selected_water.UID;
-                        material_water_assignment.material.groundwaterMethod = GroundwaterSettings.GroundwaterMethod.WaterOption_WaterSurface;
+                        material_water_assignment.material.groundwaterMethod = GroundwaterSettings.GroundwaterMethod.WATER_SURFACE;
 
                     }
                 }

@@ -1,20 +1,13 @@
 using System.Linq;
 using System.Collections.Generic;
-using KinematicEngineFileIO;
-using BlockResults_FileIO;
-using Settings = JointBlock_Model.Model.Results.Settings;
-using EventAnalysis;
+using KinematicEngine.FileIO;
 using BlockGenerator;
 using JointGenerator;
-using DDConvert;
 using CM2Util;
 using System.Xml.Serialization;
 using Alphaleonis.Win32.Filesystem;
-using RatingManagers;
 using JointBlock_Model;
 using KinematicEngine;
-using Dsi.Kinematics;
-using Dsi;
 using BlockKinematicEngine;
 using RFCCollections;
 

@@ -82,5 +82,18 @@ namespace Tooler
         {
             return tooldata.ID;
         }
+
+        /// <summary>
+        /// Puts tooldata in the place of the stored item with the same ID; false when there is none.
+        /// </summary>
+        public bool Replace(T tooldata)
+        {
+            if (!Contains(tooldata.ID))
+            {
+                return false;
+            }
+            SetItem(IndexOf(this[tooldata.ID]), tooldata);
+            return true;
+        }
     }
 }

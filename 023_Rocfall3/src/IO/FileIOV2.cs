@@ -77,7 +77,7 @@ namespace Rocfall3.IO
             Rocfall3Project project = null;
             // The project is built before the existence check, so a missing file still throws a
             // LoadException rather than returning null.
-            project = new Rocfall3Project(location, is_empty: false, clear_file_asyc: false, longActionHandler: longActionHandler);
+            project = new Rocfall3Project(location, tempLoc: false, createDefaultProperties: false, longActionHandler: longActionHandler);
             project.Title = project.getDefaultTitle();
 
             if (!Alphaleonis.Win32.Filesystem.File.Exists(location))
@@ -86,7 +86,7 @@ namespace Rocfall3.IO
 
             }
 
-            using (var archive = Archiver.open_at(location, create_if_not_exists: false))
+            using (var archive = Archiver.open_at(location, overwrite: false))
             {
                 // Step 2:
                 //      Read Then Update File Version Number
@@ -351,7 +351,7 @@ namespace Rocfall3.IO
         public static void _save_transaction(Archiver archive, Rocfall3Project project)
         {
             // overwrite existing...
-            archive.files -= new string[] { ProjectKey, GeometryKey, MeshKey };
+            archive.remove_files(ProjectKey, GeometryKey, MeshKey);
             // Old entries are removed first so stale geometry or mesh data never survives a save.
             Persister.RemoveGarbage(project);
 
@@ -374,7 +374,7 @@ namespace Rocfall3.IO
 
                 if (!xdoc.Save(tempFile, xproj, out var meta_error))
                 {
-                    throw new SaveException(meta_error);
+                    throw new LORRAVIA.IOCore.SaveException(meta_error);
                 }
                 archive.create_file_from_file(ProjectKey, tempFile);
                 File.Delete(tempFile);

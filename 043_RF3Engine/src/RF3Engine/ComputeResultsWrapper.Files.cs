@@ -47,12 +47,7 @@ namespace RF3Engine
                 WriteVector(writer, point.x);
                 WriteVector(writer, point.v);
                 WriteVector(writer, point.w);
-                QuaternionType q = point.q;
-                geomFactory.GenericQuaternionDataExtracter(ref q, out double qx, out double qy, out double qz, out double qw);
-                writer.Write(qx);
-                writer.Write(qy);
-                writer.Write(qz);
-                writer.Write(qw);
+                WriteQuaternion(writer, point.q);
                 writer.Write((int)point.state);
             }
             writer.Write(path.barrier_id_str_to_events_map.Count);
@@ -84,10 +79,7 @@ namespace RF3Engine
                 ReadVector(reader, &nativePoint->x);
                 ReadVector(reader, &nativePoint->v);
                 ReadVector(reader, &nativePoint->w);
-                for (int c = 0; c < 4; c++)
-                {
-                    nativePoint->q[c] = reader.ReadDouble();
-                }
+                ReadQuaternion(reader, nativePoint->q);
                 nativePoint->state = (RF3PathTracing.RB.PathTracingState)reader.ReadInt32();
                 path._pathPoints.Add(new PathPointWrapper<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type>(nativePoint, geomFactory));
             }

@@ -24,6 +24,11 @@ namespace RF3Engine
             get { return nativeType.op_MemberSelection()->rock_mass; }
         }
 
+        public unsafe double rock_volume
+        {
+            get { return nativeType.op_MemberSelection()->rock_volume; }
+        }
+
         /// <summary>
         /// The rock's inertia tensor, row by row.
         /// </summary>

@@ -4,7 +4,7 @@ using System;
 
 namespace TunnelDesigner.Model
 {
-    public class LinearOrientationConverters
+    public static class LinearOrientationConverters
     {
         /// <summary>
         /// Reverses the vector in place when FlipDirection is set.
@@ -21,7 +21,7 @@ namespace TunnelDesigner.Model
         /// The Vector case uses the given v, the axis cases use unit axes, and any other type takes
         /// dir's own X, Y, Z without the flip.
         /// </summary>
-        public static Vector3D ConverVectorBolt(LinearDirection dir, Vector3D v)
+        public static Vector3D ConverVectorBolt(this LinearDirection dir, Vector3D v)
         {
             Vector3D res = new Vector3D(v.X, v.Y, v.Z);
             switch (dir.DirectionType)
@@ -99,7 +99,7 @@ namespace TunnelDesigner.Model
         /// Load directions point opposite to bolt directions: axis cases give negative unit axes
         /// and the default case negates dir.
         /// </summary>
-        public static Vector3D ConverVectorLoad(LinearDirection dir, Vector3D v)
+        public static Vector3D ConverVectorLoad(this LinearDirection dir, Vector3D v)
         {
             Vector3D res = new Vector3D(v.X, v.Y, v.Z);
             switch (dir.DirectionType)

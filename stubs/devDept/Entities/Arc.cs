@@ -87,6 +87,9 @@ namespace devDept.Eyeshot.Entities
         /// <summary>The point halfway along the arc.</summary>
         public Point3D MidPoint => PointAt((_start + _end) / 2);
 
+        /// <summary>The angle the arc sweeps, in degrees.</summary>
+        public double AngleInDegrees => (_end - _start) * 180.0 / Math.PI;
+
         /// <summary>Turns the arc round: the plane flips and the angles are mirrored.</summary>
         public override void Reverse()
         {

@@ -355,7 +355,7 @@ namespace devDept.Eyeshot.Entities
             return Interpolate(list, 3);
         }
 
-        /// <summary>The points where the two curves meet (within the tolerance).</summary>
+        /// <summary>The points where the two curves meet (within the tolerance), each an InterPoint with its parameter on both curves.</summary>
         public static Point3D[] Intersection(ICurve first, ICurve second, double tolerance = 1e-6)
         {
             Point3D[] a = Polyline(first), b = Polyline(second);
@@ -390,7 +390,7 @@ namespace devDept.Eyeshot.Entities
                     if (first.PointAt(ta).DistanceTo(second.PointAt(tb)) > tolerance)
                         continue;
                     if (found.All(f => f.DistanceTo(p) > tolerance))
-                        found.Add(p);
+                        found.Add(new InterPoint(p, ta, tb));
                 }
             }
             return found.ToArray();

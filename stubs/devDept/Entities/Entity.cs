@@ -419,6 +419,14 @@ namespace devDept.Eyeshot.Entities
             return true;
         }
 
+        /// <summary>Whether the entity's bounding sphere (about its box centre) is in the frustum.</summary>
+        public bool IsInFrustum(FrustumParams data)
+        {
+            if (BoxMin == null || BoxMax == null)
+                return IsInFrustum(data, null, 0);
+            return IsInFrustum(data, (BoxMin + BoxMax) / 2, BoxMin.DistanceTo(BoxMax) / 2);
+        }
+
         protected virtual bool InsideOrCrossingFrustum(FrustumParams data)
         {
             return true;

@@ -109,6 +109,24 @@ namespace devDept.Eyeshot.Entities
             return mesh;
         }
 
+        /// <summary>The region's triangulation as a mesh of the given mesh type.</summary>
+        public T ConvertToMesh<T>(double chordalErr = 0, Mesh.natureType nature = Mesh.natureType.Plain) where T : Mesh, new()
+        {
+            var source = ConvertToMesh(chordalErr, nature);
+            var mesh = new T
+            {
+                MeshNature = nature,
+                Vertices = source.Vertices,
+                Triangles = source.Triangles,
+                Normals = source.Normals,
+                Color = Color,
+                ColorMethod = ColorMethod,
+                LayerName = LayerName
+            };
+            mesh.UpdateBoundingBox(null);
+            return mesh;
+        }
+
         public Mesh[] GetPolygonMeshes() => new[] { ConvertToMesh() };
 
         public ICurve[] Section(Plane plane, double tolerance) => ConvertToMesh().Section(plane, tolerance);

@@ -371,7 +371,7 @@ namespace devDept.Eyeshot
         }
 
         /// <summary>The entity vertex nearest the mouse within the given distance in pixels; with no screen projection none is found.</summary>
-        public int FindClosestVertex(System.Drawing.Point mousePosition, float maxDistance, out Point3D vertex)
+        public int FindClosestVertex(System.Drawing.Point mousePosition, double maxDistance, out Point3D vertex)
         {
             vertex = null;
             return -1;

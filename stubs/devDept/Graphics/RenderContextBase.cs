@@ -153,6 +153,9 @@ namespace devDept.Graphics
 
         public void DrawLine(Point3D p1, Point3D p2) { }
 
+        /// <summary>A line between two screen points.</summary>
+        public void DrawLine(Point2D p1, Point2D p2) { }
+
         public void DrawLines(IList<Point3D> points) { }
 
         public void DrawLines(IList<Point3D> points, float[] colors) { }
@@ -160,6 +163,9 @@ namespace devDept.Graphics
         public void DrawLines(IList<Point3D> points, IList<Color> colors) { }
 
         public void DrawLineStrip(IList<Point3D> points) { }
+
+        /// <summary>A polyline through screen points.</summary>
+        public void DrawLineStrip(IEnumerable<Point2D> points) { }
 
     public void DrawLineLoop(IList<Point3D> points) { }
 

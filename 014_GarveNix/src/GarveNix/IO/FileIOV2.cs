@@ -341,7 +341,7 @@ namespace GarveNix.IO
         {
             // The project, geometry and mesh entries are removed from the archive first so that
             // each save replaces them; the mesh entry is never written back.
-            archive.files -= new[] { ProjectKey, GeometryKey, MeshKey };
+            archive.remove_files(ProjectKey, GeometryKey, MeshKey);
             Persister.RemoveGarbage(project);
 
             string tempFiles = Path.GetTempFileName();
@@ -366,7 +366,7 @@ namespace GarveNix.IO
                     projElement = Persister.SaveNonGeometricData(metaData, projElement, project);
 
                     if (!metaData.Save(tempFiles, projElement, out var error))
-                        throw new SaveException(error);
+                        throw new LORRAVIA.IOCore.SaveException(error);
 
                     //Save metadata on its own file
                     archive.create_file_from_file(ProjectKey, tempFiles);

@@ -1,0 +1,19 @@
+using System.Windows.Media;
+using LORRAVIA;
+
+namespace JointBlock_Model
+{
+    /// <summary>
+    /// A bolt property of the jointed block model.
+    /// </summary>
+    public class BlockJointBoltData : BoltData
+    {
+        public BlockJointBoltData(IStagedProject project, string name, Color colour) : base(project, name, colour)
+        {
+        }
+
+        public BlockJointBoltData(IStagedProject project) : base(project)
+        {
+        }
+    }
+}

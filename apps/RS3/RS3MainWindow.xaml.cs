@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Eyeshot3DView;
+using LORRAVIA;
+
+namespace RS3
+{
+    /// <summary>
+    /// The main window of RS3: the menu, the visibility panes and the active document's viewport.
+    /// </summary>
+    public partial class RS3MainWindow : MainWindow3D
+    {
+        /// <summary>
+        /// Each document view keeps its own viewport host, so switching documents keeps their
+        /// viewports.
+        /// </summary>
+        private readonly Dictionary<DocumentViewModel, EyeshotWinformsHost> _hosts = new Dictionary<DocumentViewModel, EyeshotWinformsHost>();
+
+        public RS3MainWindow(RS3Workspace workspace)
+        {
+            InitializeComponent();
+            MenuItemList = new MenuItemModelList();
+            DataContext = workspace;
+            workspace.PropertyChanged += (sender, args) =>
+            {
+                if (args.PropertyName == nameof(Workspace.ActiveDocumentView))
+                {
+                    ShowDocumentView(workspace.ActiveDocumentView);
+                }
+            };
+        }
+
+        private void ShowDocumentView(DocumentViewModel view)
+        {
+            if (view != null && !_hosts.ContainsKey(view))
+            {
+                _hosts.Add(view, new EyeshotWinformsHost { DocViewModel = (IEyeshotContainer)view, Child = new EyeshotUserControl() });
+            }
+            DocumentArea.Content = view == null ? null : _hosts[view];
+        }
+    }
+}

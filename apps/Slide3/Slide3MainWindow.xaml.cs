@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Eyeshot3DView;
+using LORRAVIA;
+
+namespace Slide3
+{
+    /// <summary>
+    /// The main window of Slide3: the menu, the visibility panes and the active document's viewport.
+    /// </summary>
+    public partial class Slide3MainWindow : MainWindow3D
+    {
+        /// <summary>
+        /// Each document view keeps its own viewport host, so switching documents keeps their
+        /// viewports.
+        /// </summary>
+        private readonly Dictionary<DocumentViewModel, EyeshotWinformsHost> _hosts = new Dictionary<DocumentViewModel, EyeshotWinformsHost>();
+
+        public Slide3MainWindow(Slide3Workspace workspace)
+        {
+            InitializeComponent();
+            MenuItemList = new MenuItemModelList();
+            DataContext = workspace;
+            workspace.PropertyChanged += (sender, args) =>
+            {
+                if (args.PropertyName == nameof(Workspace.ActiveDocumentView))
+                {
+                    ShowDocumentView(workspace.ActiveDocumentView);
+                }
+            };
+        }
+
+        private void ShowDocumentView(DocumentViewModel view)
+        {
+            if (view != null && !_hosts.ContainsKey(view))
+            {
+                _hosts.Add(view, new EyeshotWinformsHost { DocViewModel = (IEyeshotContainer)view, Child = new EyeshotUserControl() });
+            }
+            DocumentArea.Content = view == null ? null : _hosts[view];
+        }
+    }
+}
