@@ -731,6 +731,31 @@ namespace LORRAVIA
             if (_columnToMethod == null) return;
             _columnToMethod.Add((col, del));
         }
+        /// <summary>
+        /// Assigns a described column: its number and the method that writes its value.
+        /// </summary>
+        protected void assignColumnToUpdateMethod(AssignedColumn column)
+        {
+            assignColumnToUpdateMethod(column.Column, column.Method);
+        }
+        /// <summary>
+        /// A column of the file and the method that writes its value into a result. What the
+        /// column's text must be is told by the marker interfaces the column class takes.
+        /// </summary>
+        protected class AssignedColumn
+        {
+            public AssignedColumn(int column, updateValue method)
+            {
+                Column = column;
+                Method = method;
+            }
+            public int Column { get; }
+            public updateValue Method { get; }
+        }
+        /// <summary>Marks a column whose text must be a number.</summary>
+        protected interface IMustBeDouble { }
+        /// <summary>Marks a column that must not be empty.</summary>
+        protected interface IMustNotBeEmpty { }
     }
     public class ReadCSVDataAsText : AsyncCSVReader<string[]>
     {

@@ -264,12 +264,12 @@ namespace BlockModel
 
 
         //these are the block model column validators
-        public class MandatoryDoubleAssignedColumn : AssignedColumn, IMustBeDouble, IMustNotBeEmpty
+        protected class MandatoryDoubleAssignedColumn : AssignedColumn, IMustBeDouble, IMustNotBeEmpty
         {
             public MandatoryDoubleAssignedColumn(int col_num, updateValue update) : base(col_num, update) { }
         }
 
-        public class OptionalDoubleAssignedColumn : AssignedColumn,IMustBeDouble {
+        protected class OptionalDoubleAssignedColumn : AssignedColumn,IMustBeDouble {
             public OptionalDoubleAssignedColumn(int col_num, updateValue update) : base(col_num, update) { }
         }
     }

@@ -1,4 +1,3 @@
-using CM2.Utilities;
 using System;
 using System.Collections.Generic;
 

@@ -28,9 +28,9 @@ namespace BlockModel
             {
                 // The three nodes must match the property names given in the DisplayProperty
                 // attributes above.
-                tree.AddNodeToRoot("Mean", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.HIDE));
-                tree.AddNodeToRoot("Min", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.HIDE));
-                tree.AddNodeToRoot("Max", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.HIDE));
+                tree.AddNodeToRoot("Mean", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
+                tree.AddNodeToRoot("Min", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
+                tree.AddNodeToRoot("Max", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
             }
 
             return tree;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CM2Util;
 using EntityOperators;
-using EntityOperators.EntityOperation.Intersection;
-using EntityOperators.EntityOperation.Intersection.EntityPairings;
 using devDept.Geometry;
 using devDept.Eyeshot;
 using System;
@@ -61,7 +59,7 @@ namespace BlockModel
             int[] vertexMap = null;
             if (!MeshUtility.CleanMesh(pts, tris, ref pts, ref tris))
                 return null;
-            if (!Filter.FilterOutUnusedVertices(tris, pts, ref tris, ref pts, ref vertexMap))
+            if (!Filter.FilterOutUnusedVertices(tris, pts, out tris, out pts, out vertexMap))
                 return null;
             // Inset faces leave gaps between blocks, so the surface is rebuilt by tetrahedral
             // meshing.
@@ -72,7 +70,7 @@ namespace BlockModel
 
             if (retriangulate)
             {
-                RemeshSettings s = new RemeshSettings(RemeshSettings.Mode.Retriangulate, RemeshSettings.FeaturePreservation.Sharp);
+                RemeshSettings s = new RemeshSettings(RemeshSettings.Mode.Full, RemeshSettings.FeaturePreservation.High);
                 PatchAngleLimitBreaker canniotest = new PatchAngleLimitBreaker(tris, pts, s);
                 if (s.AutoResolution)
                 {
@@ -85,7 +83,7 @@ namespace BlockModel
                     s.SetMinMaxH(pts, 1.414);
                 }
                 EntityOperators.Map.KeyedHashset<int, int> patches = null;
-                if (!canniotest.Retriangulate(ref tris, ref pts, ref patches, null, null))
+                if (!canniotest.Retriangulate(out tris, out pts, out patches, null, null))
                     return null;
             }
 
@@ -98,10 +96,10 @@ namespace BlockModel
         /// </summary>
         private static Tuple<List<Point3D>, List<IndexTriangle>> FillHoles(IList<Point3D> ps, IList<IndexTriangle> tris, LORRAVIA.RFCBackgroundWorker bw = null)
         {
-            LORRAVIA.GeomProcArgs a = new LORRAVIA.GeomProcArgs(VolumeSkin.PartitionSettings.Quality.Medium);
+            LORRAVIA.GeomProcArgs a = new LORRAVIA.GeomProcArgs(VolumeSkin.PartitionSettings.Quality.Default);
             var pcb = LORRAVIA.GeomProcArgs.ProgressUpdateCallBack(bw);
             CM2Util.Misc.Concat(Enumerable.Repeat(new Tuple<IList<IndexTriangle>, IList<Point3D>>(tris, ps), 1), out List<IndexTriangle> closedTris, out List<Point3D> closedPts, out var closedIdx2Col);
-            if (!Repair.BasicCleanUp(closedTris, ref closedTris, closedPts, ref closedPts, closedIdx2Col, ref closedIdx2Col, a.Msg))
+            if (!Repair.BasicCleanUp(closedTris, out closedTris, closedPts, out closedPts, closedIdx2Col, out closedIdx2Col, a.Msg))
                 return null;
 
             //Translate to a sensible location
@@ -134,7 +132,7 @@ namespace BlockModel
             Point3D dummypt = null;
             foreach (var d in domainIndices)
             {
-                var retri = CM2Util.Boolean.ProcessDomains(d.Value, ref newidx, outPts, ref newpts, ref dummypt);
+                var retri = CM2Util.Boolean.ProcessDomains(d.Value, out newidx, outPts, out newpts, out dummypt);
                 if (retri && domainMaxVol.TryGetValue(d.Key, out var mvol))
                 {
                     finalIdx = newidx;

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Reflection;
 using LORRAVIA;
 using LORRAVIA.IO.CSV;
-using Model.Entities;
-using Model.Interfaces;
 using devDept.Geometry;
 
 namespace BlockModel
@@ -274,7 +272,7 @@ namespace BlockModel
                     var minmax = BlockModelNew.GetBoundingMinMax();
                     var min_corner = minmax.Item1;
                     // Index bounds are inclusive, so min 3 and max 7 give 5 blocks.
-                    return minmax.Item2.x - min_corner.x + 1;
+                    return minmax.Item2.Item1 - min_corner.Item1 + 1;
                 }
                 return 0;
             }
@@ -289,7 +287,7 @@ namespace BlockModel
                 {
                     var minmax = BlockModelNew.GetBoundingMinMax();
                     var min_corner = minmax.Item1;
-                    return minmax.Item2.y - min_corner.y + 1;
+                    return minmax.Item2.Item2 - min_corner.Item2 + 1;
                 }
                 return 0;
             }
@@ -304,7 +302,7 @@ namespace BlockModel
                 {
                     var minmax = BlockModelNew.GetBoundingMinMax();
                     var min_corner = minmax.Item1;
-                    return minmax.Item2.z - min_corner.z + 1;
+                    return minmax.Item2.Item3 - min_corner.Item3 + 1;
                 }
                 return 0;
             }
@@ -463,7 +461,7 @@ namespace BlockModel
                 ret.AddNodeAsChild(root_block_info, "NumMaterials");
                 if (MatDataList != null)
                 {
-                    ret.AddNodeAsChild(root_block_info, "ShowMaterials", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.HIDE));
+                    ret.AddNodeAsChild(root_block_info, "ShowMaterials", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
                     if (ShowMaterials)
                     {
                         foreach (MaterialProperty mat in MatDataList)
@@ -484,7 +482,7 @@ namespace BlockModel
 
                     if (dtype is StatsHavingBlockModelDataTypeTest test)
                     {
-                        int root_snowdata = ret.AddNodeAsChild(root_block_info, test.DataName.Name, new RFCPropertyNotFilter(eRFCPropertyTreeFilters.HIDE));
+                        int root_snowdata = ret.AddNodeAsChild(root_block_info, test.DataName.Name, new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
                         BlockModelDimensionRFCProp dim_stats = new BlockModelDimensionRFCProp(test);
                         ret.AddSubTreeAsChild(root_snowdata, dim_stats.buildTree(proj));
                     }
@@ -548,7 +546,7 @@ namespace BlockModel
             var coords = new BlockModelCoordinateSystem(_parameters.RotationInXY, (_parameters.MinBlockSizeI, _parameters.MinBlockSizeJ, _parameters.MinBlockSizeK));
             var my_i_j = coords.WorldToIndex(_parameters.MinCentroid);
             var coord_at_world_min = coords.IndexToWorldPosition(my_i_j, NamedBlockPositions.Centeroid);
-            var offset = (coord_at_world_min.x - _parameters.MinCentroid.x, coord_at_world_min.y - _parameters.MinCentroid.y, coord_at_world_min.z - _parameters.MinCentroid.z);
+            var offset = (coord_at_world_min.X - _parameters.MinCentroid.x, coord_at_world_min.Y - _parameters.MinCentroid.y, coord_at_world_min.Z - _parameters.MinCentroid.z);
             return new BlockModelCoordinateSystemWithOffset(_parameters.RotationInXY, (_parameters.MinBlockSizeI, _parameters.MinBlockSizeJ, _parameters.MinBlockSizeK), offset);
         }
 

@@ -124,7 +124,7 @@ namespace BlockModel
         public double Mean => DataType!.mean();
         public double Min => DataType!.min();
         public double Max => DataType!.max();
-        public string InfoString => $"{(this as IStringProvidingDataProvider).BlockParameterInfoString}";
+        public string InfoString => $"{this.BlockParameterInfoString}";
     }
 
     public class BlockModelDataTypeNames : DataTypeNameSet

@@ -21,7 +21,7 @@ namespace BlockModel
             if (proj != null)
             {
                 // The material node is added only when a project is given.
-                tree.AddNodeToRoot("Mat", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.HIDE));
+                tree.AddNodeToRoot("Mat", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
             }
 
             return tree;

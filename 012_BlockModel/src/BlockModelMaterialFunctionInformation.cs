@@ -1,8 +1,6 @@
 using LORRAVIA.PropertyDefinitions;
-using LORRAVIA.AnalysisTypes;
 using System.Collections;
 using System.Collections.Generic;
-using utility;
 
 namespace BlockModel
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System;
 
 using LORRAVIA.PropertyDefinitions;
-using LORRAVIA.AnalysisTypes;
 using LORRAVIA.Serialization;
 
 namespace BlockModel
@@ -78,7 +77,7 @@ namespace BlockModel
             var metadata = new List<MetaData>
             {
                 new DescriptionMeta() { name = name },
-                new BlockModelProviderMeta(() => BlockModelHelperFunctions.TryGetDataTypeFromBlockModelTypeNames<double>(bmFuncObtainer(), dtName)),
+                new BlockModelProviderMeta(() => BlockModelHelperFunctions.TryGetDataTypeFromBlockModelTypeNames(bmFuncObtainer(), dtName)),
                 new BlockModelParamExistsMeta()
                 {
                     disabled = disabled,

@@ -48,8 +48,8 @@ namespace BlockModel
             var pt = pts.First();
             var pt1 = pts1.First();
 
-            bmin = new devDept.Geometry.Point3D(pt.x, pt.y, pt.z);
-            bmax = new devDept.Geometry.Point3D(pt1.x, pt1.y, pt1.z);
+            bmin = new devDept.Geometry.Point3D(pt.X, pt.Y, pt.Z);
+            bmax = new devDept.Geometry.Point3D(pt1.X, pt1.Y, pt1.Z);
 
 
             return true;

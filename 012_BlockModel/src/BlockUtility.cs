@@ -61,7 +61,7 @@ namespace BlockModel
 
             // Points are matched after rounding to the given number of decimals, so tiny floating
             // differences between neighbouring blocks still match.
-            var comparer = new Point3DComparer(decimals, Point3DComparer.ComparisonMethod.XYZ);
+            var comparer = new Point3DComparer(decimals, Point3DComparer.ComparisonMethod.ByDelta);
 
             //tag any repeating points with the block - we'll strip the 'inner' faces.
             map = new Dictionary<Point3D, Facing>(blocks.Count(), comparer);
@@ -236,7 +236,7 @@ namespace BlockModel
             // Duplicate corners shared between blocks are merged, then vertices no longer
             // referenced by any triangle are dropped.
             if (!MeshUtility.CleanMesh(points, tris, ref points, ref tris, true)) return false;
-            if (!EntityOperators.Filter.FilterOutUnusedVertices(tris, points, ref tris, ref points, ref oldpts)) return false;
+            if (!EntityOperators.Filter.FilterOutUnusedVertices(tris, points, out tris, out points, out oldpts)) return false;
 
 
             KeyedHashset<int, int> boundaryEdges = default;
@@ -245,8 +245,8 @@ namespace BlockModel
 
 
                 settings0 = new CM2Util.RemeshSettings(
-                CM2Util.RemeshSettings.Mode.ConstantGradation,
-                CM2Util.RemeshSettings.FeaturePreservation.Balanced);
+                CM2Util.RemeshSettings.Mode.Partial,
+                CM2Util.RemeshSettings.FeaturePreservation.Medium);
 
 
 
@@ -260,7 +260,7 @@ namespace BlockModel
                     settings0.SetMinH(points);
                 else settings0.SetMinMaxH(points, 1.414);
 
-                if (!CM2Util.RemeshExtension.Retriangulate(splitter, ref tris, ref points, ref boundaryEdges, null, null)) return false;
+                if (!CM2Util.RemeshExtension.Retriangulate(splitter, out tris, out points, out boundaryEdges, null, null)) return false;
 
             }
 

@@ -70,7 +70,7 @@ namespace BlockModel
 			// cannot be built, is dropped.
 			foreach (var pair in bm.MaterialToBlocks)
 			{
-				if (uid2geom.TryGetValue(pair.Key, out var geom) && BlockUtility.ConstructMesh(pair.Value, bm.Parameters as BlockModelParameters, out var mesh, setAllToOneColor:false))
+				if (uid2geom.TryGetValue(pair.Key, out var geom) && BlockUtility.ConstructMesh(pair.Value, bm.Parameters as BlockModelParameters, out var mesh))
 					list.Add(new VoxelizedMeshGeometry(mesh, pair.Key));
 			}
 

@@ -1,6 +1,5 @@
 using System;
 using LORRAVIA;
-using LORRAVIA.AnalysisTypes;
 using LORRAVIA.Serialization;
 using LORRAVIA.PropertyDefinitions;
 

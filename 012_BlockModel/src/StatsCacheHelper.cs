@@ -1,4 +1,3 @@
-using CM2.ProjectSerializer;
 using System;
 
 namespace BlockModel

@@ -46,7 +46,7 @@ namespace BlockModel
 				getGeoms(out external_pieces, out _);
 			}), _bw))
 			{
-				setState(ExitState.Aborted);
+				setState(ExitState.Cancelled);
 				//this is returning false if theres a user backout
 				return false;
 			}

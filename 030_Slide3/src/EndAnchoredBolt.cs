@@ -18,7 +18,7 @@ namespace Slide3
         private string _shortCommonType;
         private string _commonTypeTooltip;
 
-        public override BoltType BoltType => BoltType.EndAnchored;
+        public override BoltType BoltType => BoltType.END_ANCHORED;
 
         #region Display Properties
         [DisplayName("Anchor Capacity")]
@@ -120,7 +120,7 @@ namespace Slide3
         public override XObjectElement toXML(XObjectElement xBoltType, XDocumentWithMetadata xDoc)
         {
             // Bolt type name
-            xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.EndAnchored));
+            xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.END_ANCHORED));
 
             // The raw field is written in the current unit system. No conversion happens on save.
             xBoltType.Item("AnchorCapacity", this._anchorCapacity);

@@ -937,7 +937,7 @@ namespace Slide3
                 this.depth_dependent_strengths.Add(new DepthDependentPoint());
             }
 
-            this.ShearStrengthInputType = GeosyntheticShearStrengthInputType.CLASSIC_SOIL_SPEC_VALUES;
+            this.ShearStrengthInputType = GeosyntheticShearStrengthInputType.FRICTION_ANGLE_AND_COHESION;
             this.CoefficientOfInteraction = 0.67;
             this.FrictionFactorFunctionType = GeosyntheticFrictionFactorFunctionType.CONSTANT;
             this.FrictionFactor = 0.4;
@@ -1225,12 +1225,12 @@ namespace Slide3
             // Values for the other types are kept, saved and copied, but not shown.
             switch (this.ShearStrengthInputType)
             {
-                case GeosyntheticShearStrengthInputType.CLASSIC_SOIL_SPEC_VALUES:
+                case GeosyntheticShearStrengthInputType.FRICTION_ANGLE_AND_COHESION:
                     tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(ShearStrengthModel), eRFCPropertyTreeFilters.RESISTING);
                     tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(Adhesion), eRFCPropertyTreeFilters.RESISTING);
                     tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionAngle), eRFCPropertyTreeFilters.RESISTING);
                     break;
-                case GeosyntheticShearStrengthInputType.INTERACTION_COEFFICIENT:
+                case GeosyntheticShearStrengthInputType.COEFFICIENT_OF_INTERATION:
                     tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(CoefficientOfInteraction), eRFCPropertyTreeFilters.RESISTING);
                     break;
                 case GeosyntheticShearStrengthInputType.FRICTION_FACTOR:

@@ -36,7 +36,7 @@ namespace Slide3
             , _materialDependent
             , _usePercentOfLength;
 
-        public override BoltType BoltType => BoltType.GroutedTieback;
+        public override BoltType BoltType => BoltType.GROUTED_TIEBACK;
 
         #region Display Properties
         [DisplayName("Tensile Capacity")]
@@ -286,7 +286,7 @@ namespace Slide3
         public override XObjectElement toXML(XObjectElement xBoltType, XDocumentWithMetadata xDoc)
         {
             // Bolt type name
-            xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.GroutedTieback));
+            xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.GROUTED_TIEBACK));
 
             // Values are written in the current unit system without conversion. fromXML reads them
             // back as they are.

@@ -25,7 +25,7 @@ namespace Slide3
 		}
 		public override BoltType BoltType
 		{
-			get { return BoltType.GroutedTiebackWithFriction; }
+			get { return BoltType.GROUTED_TIEBACK_FRICTION; }
 		}
 
 		/// <summary>
@@ -161,7 +161,7 @@ namespace Slide3
 		public override XObjectElement toXML(XObjectElement xBoltType, XDocumentWithMetadata xDoc)
 		{
 			base.toXML(xBoltType, xDoc);
-			xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.GroutedTiebackWithFriction));
+			xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.GROUTED_TIEBACK_FRICTION));
 			xBoltType.Item("Adhesion", _adhesion);
 			xBoltType.Item("FrictionAngle", _frictionAngle);
 			xBoltType.Item("GroutDiameter", _groutDiameter);

@@ -1,5 +1,6 @@
 using LORRAVIA;
 using LORRAVIA.Unit;
+using Units = LORRAVIA.Units;
 using System;
 using System.ComponentModel;
 
@@ -58,7 +59,7 @@ namespace Slide3
         {
             // This value is fixed and is also written as "BoltTypeName" in toXML, which identifies
             // the bolt type when the file is read back.
-            get { return BoltType.HelicalAnchorBolt; }
+            get { return BoltType.HELICAL_ANCHOR; }
         }
 
 
@@ -441,7 +442,7 @@ namespace Slide3
         /// <param name="units"></param>
         public override void restoreDefaults(Units units)
         {
-            ForceOrientation = BoltForceOrientation.Tension;
+            ForceOrientation = BoltForceOrientation.PARALLEL;
             ShaftType = eHelicalShaftType.SHAFT_TYPE_ROUND;
 
             // The defaults are given in imperial units and converted into the project's units.
@@ -491,7 +492,7 @@ namespace Slide3
         {
             // Element names written here must match the keys read in fromXML, or saved values
             // silently fall back to the current defaults when loaded.
-            xBoltData.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.HelicalAnchorBolt));
+            xBoltData.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.HELICAL_ANCHOR));
             xBoltData.Item("ForceOrientation", EnumViewConverter.GetEnumFileLabel(_forceOrientation));
             xBoltData.Item("ShaftType", EnumViewConverter.GetEnumFileLabel(_shaftType));
 
@@ -529,7 +530,7 @@ namespace Slide3
         /// <param name="xDoc"></param>
         public override void fromXML(XObjectElement xBoltData, XDocumentWithMetadata xDoc)
         {
-            var enumset = BoltForceOrientation.Tension;
+            var enumset = BoltForceOrientation.PARALLEL;
             // A missing ForceOrientation element falls back to the file label of Tension, so the
             // lookup below always gets a label to resolve.
             string filelabel = xBoltData.Item("ForceOrientation", EnumViewConverter.GetEnumFileLabel(enumset));

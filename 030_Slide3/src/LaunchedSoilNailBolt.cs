@@ -1,5 +1,6 @@
 using LORRAVIA;
 using LORRAVIA.Unit;
+using Units = LORRAVIA.Units;
 using System;
 using System.ComponentModel;
 

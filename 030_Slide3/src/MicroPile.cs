@@ -26,7 +26,7 @@ namespace Slide3
 
 		public override BoltType BoltType
 		{
-			get { return BoltType.MicroPile; }
+			get { return BoltType.MICRO_PILE; }
 		}
 
 		/// <summary>
@@ -143,7 +143,7 @@ namespace Slide3
 		/// </summary>
 		public override XObjectElement toXML(XObjectElement xBoltType, XDocumentWithMetadata xDoc)
 		{
-			xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.MicroPile));
+			xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.MICRO_PILE));
 			xBoltType.Item("PileShearStrength", _pileShearStrength);
 			xBoltType.Item("ForceDirection", EnumViewConverter.GetEnumFileLabel(_forceDirection));
 			return xBoltType;

@@ -73,7 +73,7 @@ namespace Slide3
             MaterialID = xData.Item("MaterialID", MaterialID);
             Offset = xData.Item("Offset", Offset);
             // Items missing from older files keep their current values.
-            _isActive = xData.Item<bool>("IsActive", _isActive);
+            _isActive = xData.Item("IsActive", _isActive);
         }
 
         public override XObjectElement toXML(XObjectElement xData, XDocumentWithMetadata xDoc)

@@ -85,19 +85,19 @@ namespace Slide3 {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(EnumViewConverter.GetEnumDescription(filter.metric));
                 switch (filter.filter_type) {
-                    case SampleFilter.FilterType.GREATER_THAN:
+                    case SampleFilter.FilterType.FILTER_GREATER_THAN:
                         sb.AppendFormat(" > {0}", filter.min);
                         break;
-                    case SampleFilter.FilterType.GREATER_THAN_OR_EQUAL:
+                    case SampleFilter.FilterType.FILTER_GREATER_THAN_OR_EQUAL:
                         sb.AppendFormat(" >= {0}", filter.min);
                         break;
-                    case SampleFilter.FilterType.LESS_THAN:
+                    case SampleFilter.FilterType.FILTER_LESS_THAN:
                         sb.AppendFormat(" < {0}", filter.max);
                         break;
-                    case SampleFilter.FilterType.LESS_THAN_OR_EQUAL:
+                    case SampleFilter.FilterType.FILTER_LESS_THAN_OR_EQUAL:
                         sb.AppendFormat(" <= {0}", filter.max);
                         break;
-                    case SampleFilter.FilterType.IN_RANGE:
+                    case SampleFilter.FilterType.FILTER_RANGE:
                         sb.AppendFormat(" Min = {0}, Max = {1}", filter.min, filter.max);
                         break;
                 }

@@ -145,9 +145,9 @@ namespace Slide3
 							message += " fo_flag: " + ((int)beab.ForceOrientation).ToString();
 							break;
 						}
-					case BoltType.GEO_TEXTILE:
+					case BoltType.GEOTEXTILE:
 						{
-							GeoTextile baa = data.GetBoltByType(BoltType.GEO_TEXTILE) as GeoTextile;
+							GeoTextile baa = data.GetBoltByType(BoltType.GEOTEXTILE) as GeoTextile;
 							message += "type: 4";
 							message += " fa: " + (data.ActiveApplication ? "0" : "1");
 							message += " gg_override: " + (baa.IgnoreOtherPartialFactors ? "1" : "0");
@@ -175,9 +175,9 @@ namespace Slide3
 							message += " gg_ff_ref_depth: " + baa.FrictionFactorReferenceDepth;
 							break;
 						}
-					case BoltType.MICROPILE:
+					case BoltType.MICRO_PILE:
 						{
-							MicroPile baa = data.GetBoltByType(BoltType.MICROPILE) as MicroPile;
+							MicroPile baa = data.GetBoltByType(BoltType.MICRO_PILE) as MicroPile;
 							message += "type: 6";
 							message += " fa: " + (data.ActiveApplication ? "0" : "1");
 							message += " mpss: " + baa.PileShearStrength;
@@ -204,9 +204,9 @@ namespace Slide3
 							message += " fo_flag: " + ((int)beab.ForceOrientation).ToString();
 							break;
 						}
-					case BoltType.GROUTED_TIEBACK2:
+					case BoltType.GROUTED_TIEBACK_FRICTION:
 						{
-							GroutedTiebackWithFriction beab = data.GetBoltByType(BoltType.GROUTED_TIEBACK2) as GroutedTiebackWithFriction;
+							GroutedTiebackWithFriction beab = data.GetBoltByType(BoltType.GROUTED_TIEBACK_FRICTION) as GroutedTiebackWithFriction;
 							message += "type: 5";
 							message += " fa: " + (data.ActiveApplication ? "0" : "1");
 							// GroutedTiebackWithFriction is read through GroutedTieback for the
@@ -244,9 +244,9 @@ namespace Slide3
 							message += " fo_flag: " + ((int)beab.ForceOrientation).ToString();
 							break;
 						}
-					case BoltType.GROUTED_ELEMENT:
+					case BoltType.RSPILE:
 						{
-							RSPileBolt rspb = data.GetBoltByType(BoltType.GROUTED_ELEMENT) as RSPileBolt;
+							RSPileBolt rspb = data.GetBoltByType(BoltType.RSPILE) as RSPileBolt;
 							message += "type: 7";
 							message += " soil_disp: " + rspb.MaximumSoilDisplacement.ToString();
 							// "soil_type_disp" is the inverse of UseMaximumSoilDisplacement.
@@ -408,7 +408,7 @@ namespace Slide3
 
 				switch (anchor.BoltType)
 				{
-					case BoltType.GEO_TEXTILE:
+					case BoltType.GEOTEXTILE:
 						// A geotextile writes per-soil adhesion and friction here only when its
 						// shear strength is provided directly. The interaction and friction-factor
 						// sections cover the other two input types.
@@ -437,7 +437,7 @@ namespace Slide3
 						}
 						break;
 
-					case BoltType.GROUTED_TIEBACK2:
+					case BoltType.GROUTED_TIEBACK_FRICTION:
 					case BoltType.HELICAL_ANCHOR:
 						fw.WriteLine(message);
 						foreach (var aps in anchor.anchor_pullout_strengths)
@@ -485,7 +485,7 @@ namespace Slide3
 
 				switch (anchor.BoltType)
 				{
-					case BoltType.GEO_TEXTILE:
+					case BoltType.GEOTEXTILE:
 						if (anchor.GetGeoTextile.ShearStrengthInputType
 							== GeosyntheticShearStrengthInputType.USE_SKIN_FRICTION_PLUS_COH)
 						{
@@ -535,7 +535,7 @@ namespace Slide3
 
 				switch (anchor.BoltType)
 				{
-					case BoltType.GEO_TEXTILE:
+					case BoltType.GEOTEXTILE:
 						if (anchor.GetGeoTextile.ShearStrengthInputType
 							== GeosyntheticShearStrengthInputType.USE_FRIC_FACTOR_HANDLE)
 						{
@@ -581,7 +581,7 @@ namespace Slide3
 			{
 				int material_assignment_count = 0;
 
-				if (anchor.BoltType == BoltType.GROUTED_ELEMENT)
+				if (anchor.BoltType == BoltType.RSPILE)
 					material_assignment_count = anchor.GetRSPileBolt.RSPileMaterialAssignments.Count;
 
 				StringBuilder sb = new StringBuilder();

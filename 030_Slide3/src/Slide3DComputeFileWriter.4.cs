@@ -465,9 +465,9 @@ namespace Slide3
                 // Any LimitType not listed here leaves the type value empty.
                 switch (currSlc.LimitType) //convert 
                 {
-                    case SlopeLimitData.SlopeLimitType.INSIDE: tp = "inside"; break;
-                    case SlopeLimitData.SlopeLimitType.OUTSIDE: tp = "outside"; break;
-                    case SlopeLimitData.SlopeLimitType.INTERSECT: tp = "intersect"; break ;
+                    case SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INSIDE: tp = "inside"; break;
+                    case SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_OUTSIDE: tp = "outside"; break;
+                    case SlopeLimitData.SlopeLimitType.SLOPE_LIMIT_INTERSECTING: tp = "intersect"; break ;
                     
                 }
 

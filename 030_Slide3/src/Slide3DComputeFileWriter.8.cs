@@ -35,9 +35,9 @@ namespace Slide3
                 // tolerance, so mesh vertices that differ from the stored points by rounding still
                 // match.
                 Dictionary<Point3D, double> nonUniformLoad_Interpolated = new Dictionary<Point3D, double>(lc.NonUniformLoad.interpolated, new PointEqualityComparer(0.0001));
-                if (lc.LoadTypeIndex == LoadConditions.LoadType.Uniform
-                     || lc.LoadTypeIndex == LoadConditions.LoadType.NonUniformByVertextProperty
-                     || lc.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+                if (lc.LoadTypeIndex == LoadConditions.LoadType.UNIFORM
+                     || lc.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM
+                     || lc.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                 {
                     // The gravity direction is cloned before Negate so the project's setting is
                     // not changed. The negated vector points upward and is used to measure
@@ -46,7 +46,7 @@ namespace Slide3
                     gravityVector.Negate();
 
                     Point3D maxElevationPtOnLoadPoints = new Point3D(0, 0, 0);
-                    if (lc.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+                    if (lc.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                     {
                         ElevationLoad el = lc.Load as ElevationLoad;
                         maxElevationPtOnLoadPoints = LoadGeometryNode.getMaximumElevationPtOnLoadPoints(gravityVector, el.Points);
@@ -58,11 +58,11 @@ namespace Slide3
                     if (lc.Load is NonUniformLoad)
                     {
                         ObservableCollection<LoadPoint> loadpoints = new ObservableCollection<LoadPoint>();
-                        if (lc.LoadTypeIndex == LoadConditions.LoadType.NonUniformByVertextProperty)
+                        if (lc.LoadTypeIndex == LoadConditions.LoadType.NON_UNIFORM)
                         {
                             loadpoints = (lc.Load as NonUniformLoad).Points;
                         }
-                        else if (lc.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+                        else if (lc.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                         {
                             ElevationLoad el = lc.Load as ElevationLoad;
                             // Recomputed here for the elevation case, giving the same result as
@@ -123,7 +123,7 @@ namespace Slide3
                                         double fx = 0, fy = 0, fz = 0;
                                         switch (lc.LoadTypeIndex)
                                         {
-                                            case LoadConditions.LoadType.Uniform:
+                                            case LoadConditions.LoadType.UNIFORM:
                                                 UniformLoad ul = lc.Load as UniformLoad;
                                                 // Uniform loads give the same vector to all three
                                                 // nodes. The loop repeats it so each node gets its
@@ -136,7 +136,7 @@ namespace Slide3
                                                     strfaceframe.Append(" m" + (nn + 1).ToString() + ": " + fx.ToString() + "," + fy.ToString() + "," + fz.ToString());
                                                 }
                                                 break;
-                                            case LoadConditions.LoadType.NonUniformByVertextProperty:
+                                            case LoadConditions.LoadType.NON_UNIFORM:
                                                 NonUniformLoad nl = lc.Load as NonUniformLoad;
 
                                                 for (int nn = 0; nn < triidxt123.Count(); ++nn)
@@ -165,7 +165,7 @@ namespace Slide3
                                                     strfaceframe.Append(" m" + (nn + 1).ToString() + ": " + fx.ToString() + "," + fy.ToString() + "," + fz.ToString());
                                                 }
                                                 break;
-                                            case LoadConditions.LoadType.Elevation:
+                                            case LoadConditions.LoadType.ELEVATION:
                                                 ElevationLoad evl = lc.Load as ElevationLoad;
 
                                                 for (int nn = 0; nn < triidxt123.Count(); ++nn)
@@ -219,7 +219,7 @@ namespace Slide3
                                     double fx = 0, fy = 0, fz = 0;
                                     switch (lc.LoadTypeIndex)
                                     {
-                                        case LoadConditions.LoadType.Uniform:
+                                        case LoadConditions.LoadType.UNIFORM:
                                             {
                                                 UniformLoad ul = lc.Load as UniformLoad;
                                                 for (int nn = 0; nn < triidxt12.Count(); ++nn)
@@ -232,7 +232,7 @@ namespace Slide3
                                                 break;
                                             }
 
-                                        case LoadConditions.LoadType.NonUniformByVertextProperty:
+                                        case LoadConditions.LoadType.NON_UNIFORM:
                                             {
                                                 Point3D pt1Mag = eptA, pt2Mag = eptB;
                                                 // Edge loads read only the first two load points as
@@ -267,7 +267,7 @@ namespace Slide3
                                                 break;
                                             }
 
-                                        case LoadConditions.LoadType.Elevation:
+                                        case LoadConditions.LoadType.ELEVATION:
                                             {
                                                 ElevationLoad evl = lc.Load as ElevationLoad;
                                                 for (int nn = 0; nn < triidxt12.Count(); ++nn)
@@ -309,7 +309,7 @@ namespace Slide3
                                     strvertexframe.Append("\t\t\t" + (f + 1).ToString() + " vertices: [" + idx1 + "] ");
                                     switch (lc.LoadTypeIndex)
                                     {
-                                        case LoadConditions.LoadType.Uniform:
+                                        case LoadConditions.LoadType.UNIFORM:
                                             UniformLoad ul = lc.Load as UniformLoad;
 
                                             double fx = 0, fy = 0, fz = 0;
@@ -319,7 +319,7 @@ namespace Slide3
                                             strvertexframe.Append(" m1: " + fx.ToString() + "," + fy.ToString() + "," + fz.ToString());
 
                                             break;
-                                        case LoadConditions.LoadType.NonUniformByVertextProperty:
+                                        case LoadConditions.LoadType.NON_UNIFORM:
                                             NonUniformLoad nl = lc.Load as NonUniformLoad;
 
                                             double fx1 = 0, fy1 = 0, fz1 = 0;
@@ -327,7 +327,7 @@ namespace Slide3
                                             // written as zero force.
                                             strvertexframe.Append(" m1: " + fx1.ToString() + "," + fy1.ToString() + "," + fz1.ToString());
                                             break;
-                                        case LoadConditions.LoadType.Elevation:
+                                        case LoadConditions.LoadType.ELEVATION:
                                             ElevationLoad evl = lc.Load as ElevationLoad;
                                             // continue here skips to the next point, so that
                                             // point's trailing flags and newline are not written,

@@ -38,11 +38,11 @@ namespace Slide3
                 // Bolt properties are read from the first stage only; this assumes Stages is
                 // non-empty and that every node has an entry for that stage of type SlideBoltData.
                 var bolt_data = ( bgn.AppliedProperties[project.Stages[0]] ) as SlideBoltData;
-                if (bolt_data.BoltType == BoltType.Reinforcement_Element) { continue; }
+                if (bolt_data.BoltType == BoltType.GEOTEXTILE) { continue; }
                 // Material names are 1-based positions in usedAnchors: the first entry becomes
                 // anchor1.
                 var m = " material: anchor" + (usedAnchors.FindIndex(b => b.ID == bolt_data.ID) + 1).ToString();
-                bool is_rspile = bolt_data.BoltType == BoltType.RSPile;
+                bool is_rspile = bolt_data.BoltType == BoltType.RSPILE;
                 var rspr = bgn.SlideBoltAppProps.RSPileRotation;
 
                 //NOTE that we have merged centerline and geometry graphs, so each bgn has access to multiple rays...
@@ -72,13 +72,13 @@ namespace Slide3
                 if (bolt_data == null) { 
                     continue;
                 }
-                if (bolt_data.BoltType == BoltType.Reinforcement_Element) {
+                if (bolt_data.BoltType == BoltType.GEOTEXTILE) {
                     continue;
                 }
                 // FindIndex returns -1 when the ID is absent, so an unlisted bolt is written as
                 // material anchor0.
                 var m = " material: anchor" + (usedAnchors.FindIndex(b => b.ID == bolt_data.ID) + 1).ToString();
-                bool is_rspile = bolt_data.BoltType == BoltType.RSPile;
+                bool is_rspile = bolt_data.BoltType == BoltType.RSPILE;
                 foreach (ImportedBoltGeometryData geo_data in bgn.BoltGeometryDataList)
                 {
                     var pt1 = geo_data.Start + project.GeomGraph.GlobalOffset;

@@ -82,7 +82,7 @@ namespace Slide3
             {
                 // For a geotextile, a common type other than none, or custom manufacturer factors,
                 // takes priority over the design standard.
-                if (BoltType == BoltType.GeoTextile)
+                if (BoltType == BoltType.GEOTEXTILE)
                 {
                     // Throws if the geotextile bolt cannot be retrieved, because GetGeoTextile can
                     // return null.
@@ -118,7 +118,7 @@ namespace Slide3
                     // For a geotextile, active application uses the allowable strength as the
                     // maximum tensile strength and passive uses the long-term strength. Flipping
                     // the flag overwrites any value entered directly.
-                    if (BoltType == BoltType.GeoTextile)
+                    if (BoltType == BoltType.GEOTEXTILE)
                     {
                         GeoTextile g = GetBoltByType(BoltType) as GeoTextile;
                         g.TensileStrengthMax = _activeApplication == true ? g.AllowableStrength : g.LongTermStrength;
@@ -133,7 +133,7 @@ namespace Slide3
         }
         public override List<BoltType> DefaultBoltTypes()
         {
-            return new List<BoltType> { BoltType.EndAnchored, BoltType.GeoTextile, BoltType.GroutedTieback, BoltType.GroutedTiebackWithFriction, BoltType.MicroPile, BoltType.SoilNail, BoltType.RSPile, BoltType.LaunchedSoilNail, BoltType.HelicalAnchor, BoltType.UserDefined};
+            return new List<BoltType> { BoltType.END_ANCHORED, BoltType.GEOTEXTILE, BoltType.GROUTED_TIEBACK, BoltType.GROUTED_TIEBACK_FRICTION, BoltType.MICRO_PILE, BoltType.SOIL_NAIL, BoltType.RSPILE, BoltType.LAUNCHED_SOIL_NAIL, BoltType.HELICAL_ANCHOR, BoltType.USER_DEFINED};
         }
         /// <summary>
         /// Slide-specific bolt classes are built here; every other type falls back to the base
@@ -144,19 +144,19 @@ namespace Slide3
             Bolt bolt = null;
             switch (type)
             {
-                case BoltType.GeoTextile:
+                case BoltType.GEOTEXTILE:
                     bolt = new GeoTextile();
                     break;
-                case BoltType.RSPile:
+                case BoltType.RSPILE:
                     bolt = new RSPileBolt();
                     break;
-                case BoltType.LaunchedSoilNail:
+                case BoltType.LAUNCHED_SOIL_NAIL:
                     bolt = new LaunchedSoilNailBolt();
                     break;
-                case BoltType.HelicalAnchor:
+                case BoltType.HELICAL_ANCHOR:
                     bolt = new HelicalAnchorBolt();
                     break;
-                case BoltType.UserDefined:
+                case BoltType.USER_DEFINED:
                     bolt = new SlideUserDefinedBolt();
                     break;
                 default:
@@ -176,7 +176,7 @@ namespace Slide3
         {
             get
             {
-                var bolt = GetBoltByType(BoltType.GeoTextile);
+                var bolt = GetBoltByType(BoltType.GEOTEXTILE);
                 if (bolt == null || !(bolt is GeoTextile))
                     return null;
                 return bolt as GeoTextile;
@@ -192,7 +192,7 @@ namespace Slide3
         {
             get
             {
-                var bolt = GetBoltByType(BoltType.RSPile);
+                var bolt = GetBoltByType(BoltType.RSPILE);
                 if (bolt == null || !(bolt is RSPileBolt))
                     return null;
                 return bolt as RSPileBolt;
@@ -208,7 +208,7 @@ namespace Slide3
         {
             get
             {
-                var bolt = GetBoltByType(BoltType.LaunchedSoilNail);
+                var bolt = GetBoltByType(BoltType.LAUNCHED_SOIL_NAIL);
                 if (bolt == null || !(bolt is LaunchedSoilNailBolt))
                     return null;
                 return bolt as LaunchedSoilNailBolt;
@@ -224,7 +224,7 @@ namespace Slide3
         {
             get
             {
-                var bolt = GetBoltByType(BoltType.HelicalAnchor);
+                var bolt = GetBoltByType(BoltType.HELICAL_ANCHOR);
                 if (bolt == null || !(bolt is HelicalAnchorBolt))
                     return null;
                 return bolt as HelicalAnchorBolt;
@@ -240,7 +240,7 @@ namespace Slide3
         {
             get
             {
-                var bolt = GetBoltByType(BoltType.UserDefined);
+                var bolt = GetBoltByType(BoltType.USER_DEFINED);
                 if (bolt == null || !(bolt is SlideUserDefinedBolt))
                     return null;
                 return bolt as SlideUserDefinedBolt;
@@ -265,8 +265,8 @@ namespace Slide3
                 // Pull-out strength depends on the material for geotextile, grouted tieback with
                 // friction and helical anchor. Bond strength depends on it for soil nail and
                 // grouted tieback. Every other pairing gives false.
-                if ((bond_strengths == false && (BoltType == BoltType.GeoTextile || BoltType == BoltType.GroutedTiebackWithFriction || BoltType == BoltType.HelicalAnchor))
-                    || (bond_strengths && (BoltType == BoltType.SoilNail || BoltType == BoltType.GroutedTieback)))
+                if ((bond_strengths == false && (BoltType == BoltType.GEOTEXTILE || BoltType == BoltType.GROUTED_TIEBACK_FRICTION || BoltType == BoltType.HELICAL_ANCHOR))
+                    || (bond_strengths && (BoltType == BoltType.SOIL_NAIL || BoltType == BoltType.GROUTED_TIEBACK)))
                 {
                     result = (bolt as IMaterialDependent).MaterialDependent;
                 }
@@ -281,20 +281,20 @@ namespace Slide3
             {
                 // Throws if the geotextile bolt cannot be retrieved, because GetGeoTextile can
                 // return null here.
-                case BoltType.GeoTextile: return GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.TangentOfInterfaceFrictionAngle;
-                case BoltType.HelicalAnchor: return true;
+                case BoltType.GEOTEXTILE: return GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.TangentOfInterfaceFrictionAngle;
+                case BoltType.HELICAL_ANCHOR: return true;
                 default: return base.ShowAdhesionOrFrictionAngle();
             }
         }
 
         public bool ShowFrictionFactor()
         {
-            return BoltType == BoltType.GeoTextile && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.InterfaceFrictionFactor;
+            return BoltType == BoltType.GEOTEXTILE && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.InterfaceFrictionFactor;
         }
 
         public bool ShowCoefficientOfInteraction()
         {
-            return BoltType == BoltType.GeoTextile && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.CoefficientOfInteraction;
+            return BoltType == BoltType.GEOTEXTILE && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.CoefficientOfInteraction;
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
@@ -380,16 +380,16 @@ namespace Slide3
         /// </summary>
         static private Dictionary<BoltType, Type> BoltTypeToType = new Dictionary<BoltType, Type>
         {
-            {BoltType.EndAnchored, typeof(EndAnchoredBolt)},
-            {BoltType.GeoTextile, typeof(GeoTextile)},
-            {BoltType.SoilNail, typeof(SoilNail)},
-            {BoltType.GroutedTieback, typeof(GroutedTieback)},
-            {BoltType.GroutedTiebackWithFriction, typeof(GroutedTiebackWithFriction)},
-            {BoltType.RSPile, typeof(RSPileBolt)},
-            {BoltType.MicroPile, typeof(MicroPile)},
-            {BoltType.UserDefined, typeof(UserDefinedBolt)},
-            {BoltType.LaunchedSoilNail, typeof(LaunchedSoilNailBolt)},
-            {BoltType.HelicalAnchor,typeof(HelicalAnchorBolt)}
+            {BoltType.END_ANCHORED, typeof(EndAnchoredBolt)},
+            {BoltType.GEOTEXTILE, typeof(GeoTextile)},
+            {BoltType.SOIL_NAIL, typeof(SoilNail)},
+            {BoltType.GROUTED_TIEBACK, typeof(GroutedTieback)},
+            {BoltType.GROUTED_TIEBACK_FRICTION, typeof(GroutedTiebackWithFriction)},
+            {BoltType.RSPILE, typeof(RSPileBolt)},
+            {BoltType.MICRO_PILE, typeof(MicroPile)},
+            {BoltType.USER_DEFINED, typeof(UserDefinedBolt)},
+            {BoltType.LAUNCHED_SOIL_NAIL, typeof(LaunchedSoilNailBolt)},
+            {BoltType.HELICAL_ANCHOR,typeof(HelicalAnchorBolt)}
         };
         /// <summary>
         /// Returns null for a type with no entry, instead of throwing.

@@ -496,7 +496,7 @@ namespace Slide3
                     if (candidate == null)
                     return false;
                     else
-                    return candidate.BoltType == BoltType.GEOSYNTHETIC;
+                    return candidate.BoltType == BoltType.GEOTEXTILE;
                 }
                 else
                     return false;

@@ -204,7 +204,7 @@ namespace Slide3
         /// <param name="units">The units of the document at the time when the default is to be restored. This parameter is intended for correct default initialization of values with units.</param>
         public override void restoreDefaults(Units units)
         {
-            ForceOrientation = LORRAVIA.BoltForceOrientation.AXIAL;
+            ForceOrientation = LORRAVIA.BoltForceOrientation.PARALLEL;
 
             // Every type is reset first, which makes the bolt unconfigured. As a result,
             // ApplyFirstTimeDefaults below always applies the tensile starter curve.
@@ -272,7 +272,7 @@ namespace Slide3
         public override void fromXML(XObjectElement xBolts, XDocumentWithMetadata xDoc)
         {
             // If the file has no orientation, AXIAL is used, the same value restoreDefaults sets.
-            var orientation = LORRAVIA.BoltForceOrientation.AXIAL;
+            var orientation = LORRAVIA.BoltForceOrientation.PARALLEL;
             var forceOrientation = xBolts.Item("ForceOrientation", EnumViewConverter.GetEnumFileLabel(orientation));
             ForceOrientation = (LORRAVIA.BoltForceOrientation)EnumViewConverter.GetEnumValueFromFileLabel(typeof(LORRAVIA.BoltForceOrientation), forceOrientation);
 

@@ -41,7 +41,7 @@ namespace Slide3
 		}
 		public override BoltType BoltType
 		{
-			get { return BoltType.SoilNail; }
+			get { return BoltType.SOIL_NAIL; }
 		}
 
 		/// <summary>
@@ -393,7 +393,7 @@ namespace Slide3
 		/// </summary>
 		public override XObjectElement toXML(XObjectElement xBoltType, XDocumentWithMetadata xDoc)
 		{
-			xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.SoilNail));
+			xBoltType.Item("BoltTypeName", EnumViewConverter.GetEnumFileLabel(BoltType.SOIL_NAIL));
 			xBoltType.Item("TensileCapacity", _tensileCapacity);
 			xBoltType.Item("PlateCapacity", _plateCapacity);
 			xBoltType.Item("ShearCapacity", _shearCapacity);

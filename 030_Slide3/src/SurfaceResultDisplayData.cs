@@ -1,5 +1,4 @@
 using LORRAVIA;
-using LORRAVIA.Misc;
 using LORRAVIA.UserInterface;
 using Scenes;
 using System.ComponentModel;
@@ -594,25 +593,25 @@ namespace Slide3
             {
                 return;
             }
-            BishopDisplayColour = xSurfaceDisplayOptions.Item<Color>( "DisplayColor", BishopDisplayColour);
+            BishopDisplayColour = xSurfaceDisplayOptions.Item( "DisplayColor", BishopDisplayColour);
 
-            GLEDisplayColour = xSurfaceDisplayOptions.Item<Color>( "GLEDisplayColour", GLEDisplayColour);
-            JanbuDisplayColour = xSurfaceDisplayOptions.Item<Color>( "JanbuDisplayColour", JanbuDisplayColour);
-            SpencerDisplayColour = xSurfaceDisplayOptions.Item<Color>( "SpencerDisplayColour", SpencerDisplayColour);
+            GLEDisplayColour = xSurfaceDisplayOptions.Item( "GLEDisplayColour", GLEDisplayColour);
+            JanbuDisplayColour = xSurfaceDisplayOptions.Item( "JanbuDisplayColour", JanbuDisplayColour);
+            SpencerDisplayColour = xSurfaceDisplayOptions.Item( "SpencerDisplayColour", SpencerDisplayColour);
 
-            ShowFOSLabel = xSurfaceDisplayOptions.Item<bool>( "ShowFOSLabel", ShowFOSLabel);
-            ShowSlidingArrow = xSurfaceDisplayOptions.Item<bool>( nameof(ShowSlidingArrow), ShowSlidingArrow);
-            ShowLinesToCOR = xSurfaceDisplayOptions.Item<bool>( "ShowLinesToCOR", ShowLinesToCOR);
-            ShowColumnBaseGrid = xSurfaceDisplayOptions.Item<bool>( "ShowColumnBaseGrid", ShowColumnBaseGrid);
-            ModelOffset = xSurfaceDisplayOptions.Item<double>( "ModelOffset", ModelOffset);
-            DrawMaterialColors = xSurfaceDisplayOptions.Item<bool>( "DrawMaterialColors", DrawMaterialColors);
-            ExternalTransparency = xSurfaceDisplayOptions.Item<double>( "ExternalTransparency", ExternalTransparency);
-            InnerOutlineThickness = xSurfaceDisplayOptions.Item<double>( "InnerOutlineThickness", InnerOutlineThickness);
-            OuterOutlineThickness = xSurfaceDisplayOptions.Item<double>( "OuterOutlineThickness", OuterOutlineThickness);
-            DisplayAsInset = xSurfaceDisplayOptions.Item<bool>( "DisplayAsInset", DisplayAsInset);
+            ShowFOSLabel = xSurfaceDisplayOptions.Item( "ShowFOSLabel", ShowFOSLabel);
+            ShowSlidingArrow = xSurfaceDisplayOptions.Item( nameof(ShowSlidingArrow), ShowSlidingArrow);
+            ShowLinesToCOR = xSurfaceDisplayOptions.Item( "ShowLinesToCOR", ShowLinesToCOR);
+            ShowColumnBaseGrid = xSurfaceDisplayOptions.Item( "ShowColumnBaseGrid", ShowColumnBaseGrid);
+            ModelOffset = xSurfaceDisplayOptions.Item( "ModelOffset", ModelOffset);
+            DrawMaterialColors = xSurfaceDisplayOptions.Item( "DrawMaterialColors", DrawMaterialColors);
+            ExternalTransparency = xSurfaceDisplayOptions.Item( "ExternalTransparency", ExternalTransparency);
+            InnerOutlineThickness = xSurfaceDisplayOptions.Item( "InnerOutlineThickness", InnerOutlineThickness);
+            OuterOutlineThickness = xSurfaceDisplayOptions.Item( "OuterOutlineThickness", OuterOutlineThickness);
+            DisplayAsInset = xSurfaceDisplayOptions.Item( "DisplayAsInset", DisplayAsInset);
 
-            FOSFontTypeStr = xSurfaceDisplayOptions.Item<string>( "FOSFontTypeStr", FOSFontTypeStr);
-            FOSFontColor = xSurfaceDisplayOptions.Item<Color>( "FOSFontColor", FOSFontColor);
+            FOSFontTypeStr = xSurfaceDisplayOptions.Item( "FOSFontTypeStr", FOSFontTypeStr);
+            FOSFontColor = xSurfaceDisplayOptions.Item( "FOSFontColor", FOSFontColor);
             FOSFontSize = xSurfaceDisplayOptions.Item<FontSizeType>( "FOSFontSize", FOSFontSize);
 
             // Runs right after the font colour is loaded, so a saved default colour is adapted to
@@ -620,11 +619,11 @@ namespace Slide3
             update_font_colour();
 
             SlidingArrowSize = xSurfaceDisplayOptions.Item<FontSizeType>( "SlidingArrowSize", SlidingArrowSize);
-            SlidingArrowColour = xSurfaceDisplayOptions.Item<Color>( "SlidingArrowColour", SlidingArrowColour);
+            SlidingArrowColour = xSurfaceDisplayOptions.Item( "SlidingArrowColour", SlidingArrowColour);
 
-            HideFailureSurfaceTop = xSurfaceDisplayOptions.Item<bool>( "HideFailureSurfaceTop", HideFailureSurfaceTop);
-            HideRelatedExternalCut = xSurfaceDisplayOptions.Item<bool>( "HideRelatedExternalCut", HideRelatedExternalCut);
-            ShowBoltColumnForce = xSurfaceDisplayOptions.Item<bool>( "ShowBoltColumnForce", ShowBoltColumnForce);
+            HideFailureSurfaceTop = xSurfaceDisplayOptions.Item( "HideFailureSurfaceTop", HideFailureSurfaceTop);
+            HideRelatedExternalCut = xSurfaceDisplayOptions.Item( "HideRelatedExternalCut", HideRelatedExternalCut);
+            ShowBoltColumnForce = xSurfaceDisplayOptions.Item( "ShowBoltColumnForce", ShowBoltColumnForce);
         }
 
         /// <summary>

@@ -124,7 +124,7 @@ namespace Slide3
             SHANSEP_s = 0.4;
             SHANSEP_m = 0.8;
             Constant = 1.0;
-            stressHistoryType = eStressHistoryType.OCR;
+            stressHistoryType = eStressHistoryType.OVERCONSOLIDATION_RATIO;
             stressHistoryTypeMethod = eStressHistoryTypeMethod.None; //Default is None for stress history method
             MaterialStressDataPoints = new ObservableCollection<MaterialVerticalStressPoints>(); //Default is no data points for material at construction
             // Ten blank rows are seeded so the table opens with editable entries. The field is set
@@ -533,12 +533,12 @@ namespace Slide3
                 _allowedEntries.Clear();
                 // Only Elevation gives an elevation column. Every other method, including None,
                 // falls back to Depth.
-                if (_stressHistoryTypeMethod == eStressHistoryTypeMethod.Elevation)
+                if (_stressHistoryTypeMethod == eStressHistoryTypeMethod.ELEVATION)
                     _allowedEntries.AddDisplayNameToList(typeof(SHANSEPPoints), "Elevation");
                 else //Defaults depth to display next, unecessary based on current state
                     _allowedEntries.AddDisplayNameToList(typeof(SHANSEPPoints), "Depth");
                 // Any stress history type other than OCR selects the Pc column.
-                if (_stressHistoryType == eStressHistoryType.OCR) //Defaults OCR to display next, but available to change to preconsolidation
+                if (_stressHistoryType == eStressHistoryType.OVERCONSOLIDATION_RATIO) //Defaults OCR to display next, but available to change to preconsolidation
                     _allowedEntries.AddDisplayNameToList(typeof(SHANSEPPoints), "OverconsolidationRatio");
                 else
                     _allowedEntries.AddDisplayNameToList(typeof(SHANSEPPoints), "Pc");

@@ -866,6 +866,91 @@ namespace RS3
             CreateCommonGeometryNodeData(n);
         }
 
+        /// <summary>
+        /// Written in the order LoadTunnelSequenceOperationNode reads it: the placement settings and
+        /// the ID of the attached design, the overridden planes per operation, the attached
+        /// operations, the beam references with their regions, then the auxiliary stages.
+        /// </summary>
+        void CreateTunnelSequenceOperationNode(TunnelSequenceOperationNode n)
+        {
+            CreateCommonNodeData(n);
+
+            TunnelDesigner.TunnelApplicationSettings app_data = n.GetPlamentSettings();
+            _shCurrentNodeObject.Write(app_data.Name ?? "");
+            _shCurrentNodeObject.Write(app_data.Colour.R);
+            _shCurrentNodeObject.Write(app_data.Colour.G);
+            _shCurrentNodeObject.Write(app_data.Colour.B);
+            _shCurrentNodeObject.Write(app_data.placement.X);
+            _shCurrentNodeObject.Write(app_data.placement.Y);
+            _shCurrentNodeObject.Write(app_data.placement.Z);
+            _shCurrentNodeObject.Write(app_data.ref_point.X);
+            _shCurrentNodeObject.Write(app_data.ref_point.Y);
+            _shCurrentNodeObject.Write(app_data.ref_point.Z);
+            _shCurrentNodeObject.Write(app_data.orientation.DegTrend);
+            _shCurrentNodeObject.Write(app_data.orientation.DegPlunge);
+            _shCurrentNodeObject.WriteEnum(app_data.orientation.DirectionType);
+            _shCurrentNodeObject.Write(app_data.use_existing);
+            // A missing install stage is written as "<nostage>"; the reader falls back to the
+            // first stage for an unknown UID.
+            _shCurrentNodeObject.Write(string.IsNullOrEmpty(app_data.install_stage?.UID) ? "<nostage>" : app_data.install_stage.UID);
+            _shCurrentNodeObject.Write(n.GetModel()?.ID ?? "");
+
+            // tunnel operations to overridden planes
+            var operation_to_region = n.getOperationToRegion();
+            _shCurrentNodeObject.Write(operation_to_region.Count);
+            foreach (var kvp in operation_to_region)
+            {
+                _shCurrentNodeObject.Write(kvp.Key.UID);
+                _shCurrentNodeObject.Write(kvp.Value.region_id);
+                _shCurrentNodeObject.Write(kvp.Value.planes.Count);
+                foreach (devDept.Geometry.Plane plane in kvp.Value.planes)
+                {
+                    _shCurrentNodeObject.Write(plane.Origin.X);
+                    _shCurrentNodeObject.Write(plane.Origin.Y);
+                    _shCurrentNodeObject.Write(plane.Origin.Z);
+                    _shCurrentNodeObject.Write(plane.AxisZ.X);
+                    _shCurrentNodeObject.Write(plane.AxisZ.Y);
+                    _shCurrentNodeObject.Write(plane.AxisZ.Z);
+                }
+            }
+
+            // operations attached: the design sequence ID, then the operation node's UID
+            var operation_to_model = n.getOperationToModel();
+            _shCurrentNodeObject.Write(operation_to_model.Count);
+            foreach (var kvp in operation_to_model)
+            {
+                _shCurrentNodeObject.Write(kvp.Value.ID);
+                _shCurrentNodeObject.Write(kvp.Key.UID);
+            }
+
+            // tunnel beams: each entity reference as node UID, level, index, then the regions
+            var beam_faces = n.getBeamFaces();
+            _shCurrentNodeObject.Write(beam_faces.Count);
+            foreach (var kvp in beam_faces)
+            {
+                _shCurrentNodeObject.Write(kvp.Key.UID);
+                List<EntityPiece> ents = kvp.Value.ents ?? new List<EntityPiece>();
+                _shCurrentNodeObject.Write(ents.Count);
+                foreach (EntityPiece ep in ents)
+                {
+                    _shCurrentNodeObject.Write(ep.Node.UID);
+                    _shCurrentNodeObject.Write((int)ep.EntityLevel);
+                    _shCurrentNodeObject.Write(ep.RefID);
+                }
+                new LORRAVIA.EyeshotBinWriter(_shDoc, _shCurrentNodeObject, project).WriteElements((kvp.Value.surfs ?? new List<devDept.Eyeshot.Entities.Region>()).ToArray());
+            }
+
+            // stages the node added to the project
+            var aux = _shCurrentNodeObject.beginWriteNewObject("aux_stages");
+            IReadOnlyList<string> aux_stages = n.GetAuxiliaryStages();
+            aux.Write(aux_stages.Count);
+            foreach (string sid in aux_stages)
+            {
+                aux.Write(sid);
+            }
+            _shCurrentNodeObject.endWriteNewObject();
+        }
+
         void CreateDFNSetNode(DFNSetNode n)
         {
             CreateCommonGeometryNodeData(n);

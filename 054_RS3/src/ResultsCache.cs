@@ -25,7 +25,7 @@ namespace RS3
             _boltsResultsMetaData = new ResultsBoltsMetaData(this);
             _beamsForepolesPilesResultsMetaData = new ResultsBeamsForepolesPilesMetaData(this);
 
-            _stagedResults = new SortedDictionary<Stage, ResultsForStage>(new StageComparer(proj));
+            _stagedResults = new Dictionary<Stage, ResultsForStage>();
 
             // The NONE slot is always present at index 0, so SRF steps read from the results
             // folder are numbered from 1, as their results file names are.
@@ -232,7 +232,7 @@ namespace RS3
         #region Staged and SRF Results
 
         /// <summary>
-        /// Results read per stage, in stage order.
+        /// Results read per stage, in the order they were read.
         /// </summary>
         public IReadOnlyDictionary<Stage, ResultsForStage> StagedResults
         {
@@ -263,7 +263,7 @@ namespace RS3
             get { return _srfValueToIndex; }
         }
 
-        private SortedDictionary<Stage, ResultsForStage> _stagedResults;
+        private Dictionary<Stage, ResultsForStage> _stagedResults;
         private SortedDictionary<SRFValue, ResultsForStage> _srfResults;
         private List<SRFValue> _srfValues;
         private Dictionary<SRFValue, int> _srfValueToIndex;

@@ -4,7 +4,7 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using Dallatix.RTree;
 using IGLUtil;
 using BlockModel;
@@ -147,7 +147,7 @@ namespace LORRAVIA
                 {
                     // isInside is reused across meshes and refilled with the grid indices whose
                     // centroids lie inside this mesh.
-                    if (!item.WindingNumber!.PointsInside(_winding_number_queries!, ref isInside))
+                    if (!IsInsideVolumeCheckExtension.PointsInside(item.WindingNumber!, _winding_number_queries!, out isInside))
                     {
                         throw new MeshToBlockModelConversionException("Cannot determine the points inside the mesh");
                     }
@@ -255,7 +255,7 @@ namespace LORRAVIA
                     meshDataForBlockConversion.FaceTree = RTreeUtility.BuildTree(mesh.Triangles, mesh.Vertices);
                     // Open meshes count as a success without an inside test, since they take part
                     // in neither pass.
-                    success = !meshDataForBlockConversion.IsMeshClosed || mesh.Convert<IsInsideVolumeCheck>(ref meshDataForBlockConversion.WindingNumber);
+                    success = !meshDataForBlockConversion.IsMeshClosed || mesh.Convert<IsInsideVolumeCheck>(out meshDataForBlockConversion.WindingNumber);
                 }
                 catch (Exception)
                 {

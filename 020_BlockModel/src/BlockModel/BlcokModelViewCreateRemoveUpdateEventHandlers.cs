@@ -1,6 +1,5 @@
 using BlockModel;
 using LORRAVIA;
-using LORRAVIA.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using static BlockModel.BlockModelFunctionParameterEditorInquirer;

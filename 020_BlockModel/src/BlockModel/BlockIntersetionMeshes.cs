@@ -1,11 +1,9 @@
-using BlockModelAddinWithPipeline.BlockIntersectionModel;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EyeshotExtensions;
 using LORRAVIA;
-using LORRAVIA.Utility;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

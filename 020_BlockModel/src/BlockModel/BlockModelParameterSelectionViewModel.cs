@@ -9,7 +9,7 @@ namespace BlockModel
     using System.Windows.Media.Imaging;
     using LORRAVIA.CSVControls;
     using LORRAVIA.GenericViewModel;
-    using LORRAVIA.NumericExtensions;
+    using static LORRAVIA.NumericExtensions;
     using LORRAVIA.UserInterface;
     using devDept.Geometry;
 

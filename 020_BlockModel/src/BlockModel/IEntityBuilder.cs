@@ -1,6 +1,5 @@
 using devDept.Eyeshot.Entities;
 using LORRAVIA;
-using RFCApplication.Creator;
 
 namespace BlockModel
 {
