@@ -51,14 +51,20 @@ namespace LORRAVIA
                 location = dlg.FileName;
             }
 
+            // The program writers put the files kept beside the project file (results, compute
+            // flags) at project.Location, so the project takes its new location before it is
+            // written, and gets its old one back when the write fails.
+            string oldLocation = project.Location;
+            bool wasNewNoLocation = project.IsNewNoLocation;
+            project.Location = location;
             if (!SaveProject(project, location, optimizeForFileSize, out string log))
             {
+                project.Location = oldLocation;
+                project.IsNewNoLocation = wasNewNoLocation;
                 System.Windows.MessageBox.Show(Application.Current?.MainWindow, "Error saving " + location + (string.IsNullOrEmpty(log) ? "" : Environment.NewLine + Environment.NewLine + log));
                 return false;
             }
 
-            string oldLocation = project.Location;
-            project.Location = location;
             var (success, message) = project.SavePostProcess(oldLocation, location);
             if (!success)
             {

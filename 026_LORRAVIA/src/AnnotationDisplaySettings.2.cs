@@ -114,13 +114,13 @@ namespace LORRAVIA
         {
             base.fromXML(xElement, xDoc);
 
-            TextBoxBackgroundColor = xElement.Item<Color>("TextBoxBackgroundColor", TextBoxBackgroundColor);
-            TextBoxFontColor = xElement.Item<Color>("TextBoxFontColor", TextBoxFontColor);
-            TextBoxBorder = xElement.Item<Color>("TextBoxBorder", TextBoxBorder);
-            TextBoxBorderThickness = xElement.Item<double>("TextBoxBorderThickness", TextBoxBorderThickness);
-            TextBoxPadding = xElement.Item<double>("TextBoxPadding", TextBoxPadding);
-            TextBoxFont = xElement.Item<string>("TextBoxFont", TextBoxFont);
-            TextBoxFontSize = xElement.Item<double>("TextBoxFontSize", TextBoxFontSize);
+            TextBoxBackgroundColor = xElement.Item("TextBoxBackgroundColor", TextBoxBackgroundColor);
+            TextBoxFontColor = xElement.Item("TextBoxFontColor", TextBoxFontColor);
+            TextBoxBorder = xElement.Item("TextBoxBorder", TextBoxBorder);
+            TextBoxBorderThickness = xElement.Item("TextBoxBorderThickness", TextBoxBorderThickness);
+            TextBoxPadding = xElement.Item("TextBoxPadding", TextBoxPadding);
+            TextBoxFont = xElement.Item("TextBoxFont", TextBoxFont);
+            TextBoxFontSize = xElement.Item("TextBoxFontSize", TextBoxFontSize);
         }
 
         /// <summary>
@@ -318,15 +318,15 @@ namespace LORRAVIA
         {
             base.fromXML(xElement, xDoc);
 
-            PropertyTableBackgroundColor = xElement.Item<Color>("PropertyTableBackgroundColor", PropertyTableBackgroundColor);
-            PropertyTableHeaderBackgroundColor = xElement.Item<Color>("PropertyTableHeaderBackgroundColor", PropertyTableHeaderBackgroundColor);
-            PropertyTableFontColor = xElement.Item<Color>("PropertyTableFontColor", PropertyTableFontColor);
-            PropertyTableBorder = xElement.Item<Color>("PropertyTableBorder", PropertyTableBorder);
-            PropertyTableBorderThickness = xElement.Item<double>("PropertyTableBorderThickness", PropertyTableBorderThickness);
-            PropertyTablePadding = xElement.Item<double>("PropertyTablePadding", PropertyTablePadding);
+            PropertyTableBackgroundColor = xElement.Item("PropertyTableBackgroundColor", PropertyTableBackgroundColor);
+            PropertyTableHeaderBackgroundColor = xElement.Item("PropertyTableHeaderBackgroundColor", PropertyTableHeaderBackgroundColor);
+            PropertyTableFontColor = xElement.Item("PropertyTableFontColor", PropertyTableFontColor);
+            PropertyTableBorder = xElement.Item("PropertyTableBorder", PropertyTableBorder);
+            PropertyTableBorderThickness = xElement.Item("PropertyTableBorderThickness", PropertyTableBorderThickness);
+            PropertyTablePadding = xElement.Item("PropertyTablePadding", PropertyTablePadding);
             PropertyTableDock = xElement.Item<ePropertyTableDock>("PropertyTableDock", PropertyTableDock);
-            PropertyTableFont = xElement.Item<string>("PropertyTableFont", PropertyTableFont);
-            PropertyTableFontSize = xElement.Item<double>("PropertyTableFontSize", PropertyTableFontSize);
+            PropertyTableFont = xElement.Item("PropertyTableFont", PropertyTableFont);
+            PropertyTableFontSize = xElement.Item("PropertyTableFontSize", PropertyTableFontSize);
         }
 
         /// <summary>
@@ -457,8 +457,8 @@ namespace LORRAVIA
         public override void fromXML(XObjectElement xElement, XDocumentWithMetadata xDoc)
         {
             base.fromXML(xElement, xDoc);
-            AlphaBlendPercentage = xElement.Item<double>("AlphaBlendPercentage", AlphaBlendPercentage);
-            AlphaBlend = xElement.Item<bool>("AlphaBlend", AlphaBlend);
+            AlphaBlendPercentage = xElement.Item("AlphaBlendPercentage", AlphaBlendPercentage);
+            AlphaBlend = xElement.Item("AlphaBlend", AlphaBlend);
         }
 
         public override XObjectElement toXML(XObjectElement xElement, XDocumentWithMetadata xDoc)

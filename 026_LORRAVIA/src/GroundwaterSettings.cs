@@ -39,7 +39,7 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	/// in that case and keep whatever they held before.
 	/// </summary>
 	public void restoreDefaults(Units units) {
-		Method = GWMethod.Steady;
+		Method = GWMethod.GW_STEADYSTATE;
 		restoreDefaults_unitDependentValues( units );
 		Tolerance     = 0.001;
 		TimeSteps     = 1;
@@ -68,7 +68,7 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	}
 	
 	/// <summary>
-	/// The iteration fields are listed only for the Transient and Iterative methods, and the
+	/// The iteration fields are listed only for the Transient and Steady State methods, and the
 	/// PWP-by-stage option only for Transient.
 	/// </summary>
 	public RFCPropertyTree buildTree( IStagedProject proj ) {
@@ -79,7 +79,7 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 		if ( isTransient() ) {
 			node.AddNodeToRoot( "PWPMethodByStage", eRFCPropertyTreeFilters.NONE );
 		}
-		if ( isTransient() || Method == GWMethod.Iterative ) {
+		if ( isTransient() || Method == GWMethod.GW_STEADYSTATE ) {
 			node.AddNodeToRoot( "Tolerance", eRFCPropertyTreeFilters.NONE );
 			node.AddNodeToRoot( "TimeSteps", eRFCPropertyTreeFilters.NONE );
 			node.AddNodeToRoot( "is_auto_time", eRFCPropertyTreeFilters.NONE );
@@ -246,10 +246,10 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	[DisplayProperty("Scale Tolerance", "is_scale_tolerance")]	 public bool is_scale_tolerance { get; set; }
 	
 	/// <summary>
-	/// Hydraulic values can be defined for every method except Manual.
+	/// Hydraulic values can be defined for every method except the manual Phreatic Surfaces.
 	/// </summary>
-	public bool is_hydraulics_definable => Method != GWMethod.Manual;
+	public bool is_hydraulics_definable => Method != GWMethod.GW_SURFACES;
 	
-	public bool isTransient() { return Method == GWMethod.Transient; }
+	public bool isTransient() { return Method == GWMethod.GW_TRANSIENT; }
 }
 }

@@ -51,7 +51,7 @@ namespace LORRAVIA
                     old.CADProject.GeomGraph.Nodes.PreviewCollectionChanged -= viewmodel.OnGeomGraphNodesPreviewCollectionChanged;
                     old.CADProject.GeomGraph.Nodes.CollectionChanged -= viewmodel.OnGeomGraphNodesCollectionChanged;
                     old.CADProject.GeomGraph.GeometryDisplayControl.ActiveNodeList.PreviewCollectionChanged -= viewmodel.OnPreviewActiveNodeListCollectionChanged;
-                    old.CADProject.GeomGraph.GeometryDisplayControl.ActiveNodeList.CollectionChanged -= viewmodel.OnActiveNodeListCollectionChanged;
+                    ((INotifyCollectionChanged)old.CADProject.GeomGraph.GeometryDisplayControl.ActiveNodeList).CollectionChanged -= viewmodel.OnActiveNodeListCollectionChanged;
                     old.CADProject.GeomGraph.GeometryStagedSelection.SelectionChanged -= viewmodel.OnSelectionChangedHandleGeometryDisplay;
                     //old - applied property
                     old.CADProject.GeomGraph.GeometryStagedSelection.SelectionChanged -= viewmodel.OnSelectionChangedHandleAppliedPropertyEdit;
@@ -64,7 +64,7 @@ namespace LORRAVIA
                 {
                     new_context.PropertyChangedExtended += viewmodel.OnActiveProjectCurrentStageChanged;
                     //new - geomgraph property
-                    new_context.CADProject.GeomGraph.GeometryDisplayControl.ActiveNodeList.CollectionChanged += viewmodel.OnActiveNodeListCollectionChanged;
+                    ((INotifyCollectionChanged)new_context.CADProject.GeomGraph.GeometryDisplayControl.ActiveNodeList).CollectionChanged += viewmodel.OnActiveNodeListCollectionChanged;
                     new_context.CADProject.GeomGraph.GeometryDisplayControl.ActiveNodeList.PreviewCollectionChanged += viewmodel.OnPreviewActiveNodeListCollectionChanged;
                     new_context.CADProject.GeomGraph.Nodes.CollectionChanged += viewmodel.OnGeomGraphNodesCollectionChanged;
                     new_context.CADProject.GeomGraph.Nodes.PreviewCollectionChanged += viewmodel.OnGeomGraphNodesPreviewCollectionChanged;

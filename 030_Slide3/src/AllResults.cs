@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using BlockModel.Items;
 using LORRAVIA;
 
 using devDept.Eyeshot;

@@ -11,10 +11,48 @@ namespace Slide3
     /// </summary>
     public class AnalysisSettings : PropertyChangedRaiser, IXMLConvertible
     {
+        /// <summary>
+        /// Which slip surfaces the engine writes out: all, or only those below a factor of
+        /// safety, or only the lowest few, and for the minimum surfaces only converged ones.
+        /// </summary>
+        public class DataOutput
+        {
+            public bool output_data { get; set; }
+            public bool only_FS_below { get; set; }
+            public double FS_below { get; set; } = 1.5;
+            public bool only_lowest { get; set; }
+            public int num_lowest { get; set; } = 10;
+            public bool converged_only { get; set; } = true;
+
+            public void fromXML(XObjectElement x)
+            {
+                output_data = x.Item("output_data", output_data);
+                only_FS_below = x.Item("only_FS_below", only_FS_below);
+                FS_below = x.Item("FS_below", FS_below);
+                only_lowest = x.Item("only_lowest", only_lowest);
+                num_lowest = x.Item("num_lowest", num_lowest);
+                converged_only = x.Item("converged_only", converged_only);
+            }
+
+            public XObjectElement toXML(XObjectElement x)
+            {
+                x.Item("output_data", output_data);
+                x.Item("only_FS_below", only_FS_below);
+                x.Item("FS_below", FS_below);
+                x.Item("only_lowest", only_lowest);
+                x.Item("num_lowest", num_lowest);
+                x.Item("converged_only", converged_only);
+                return x;
+            }
+        }
+
         public AnalysisSettings(Units units)
         {
             Units = units;
         }
+
+        public DataOutput min_data_output { get; } = new DataOutput { output_data = true };
+        public DataOutput max_data_output { get; } = new DataOutput();
 
         public Units Units { get; private set; }
 
@@ -121,6 +159,12 @@ namespace Slide3
             is_symmetric_model = x.Item("is_symmetric_model", is_symmetric_model);
             symmetry_point1 = new Point3D(x.Item("symmetry_point1X", symmetry_point1.X), x.Item("symmetry_point1Y", symmetry_point1.Y), x.Item("symmetry_point1Z", symmetry_point1.Z));
             symmetry_point2 = new Point3D(x.Item("symmetry_point2X", symmetry_point2.X), x.Item("symmetry_point2Y", symmetry_point2.Y), x.Item("symmetry_point2Z", symmetry_point2.Z));
+            XObjectElement xMin = x.ObjectElement("min_data_output");
+            if (xMin != null)
+                min_data_output.fromXML(xMin);
+            XObjectElement xMax = x.ObjectElement("max_data_output");
+            if (xMax != null)
+                max_data_output.fromXML(xMax);
         }
 
         public XObjectElement toXML(XObjectElement x, XDocumentWithMetadata xDoc)
@@ -164,6 +208,8 @@ namespace Slide3
             x.Item("symmetry_point2X", symmetry_point2.X);
             x.Item("symmetry_point2Y", symmetry_point2.Y);
             x.Item("symmetry_point2Z", symmetry_point2.Z);
+            x.Add(min_data_output.toXML(new XObjectElement("min_data_output", typeof(DataOutput))));
+            x.Add(max_data_output.toXML(new XObjectElement("max_data_output", typeof(DataOutput))));
             return x;
         }
     }

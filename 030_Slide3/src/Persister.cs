@@ -184,8 +184,20 @@ namespace Slide3
                     case "Slide3.SurfaceResultsData":
                         propData = new SurfaceResultsData();
                         break;
-                    case "Slide3.TensionCrackByLocationData":
+                    case TensionCrackData.TENSION_CRACK_STRING:
+                        propData = new TensionCrackData();
+                        break;
+                    case TensionCrackByLocationData.TENSION_CRACK_BY_LOCATION_STRING:
                         propData = new TensionCrackByLocationData();
+                        break;
+                    case FocusSearchSettings.FOCUS_SEARCH_STRING:
+                        propData = new FocusSearchSettings();
+                        break;
+                    case WeakLayerSurfaceData.WEAK_LAYER_SURFACE_STRING:
+                        propData = new WeakLayerSurfaceData();
+                        break;
+                    case WeakLayerSurfaceByLocationData.WEAK_LAYER_SURFACE_BY_LOCATION_STRING:
+                        propData = new WeakLayerSurfaceByLocationData();
                         break;
                 }
 

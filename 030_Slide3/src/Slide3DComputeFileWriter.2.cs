@@ -1,11 +1,6 @@
-using Slide2Model;
-using SlideModel;
-using SlideMeshGeneration;
 using System;
-using RFCModel;
 using System.Diagnostics;
 using System.Reflection;
-using RFCDataStructures;
 
 namespace Slide3
 {

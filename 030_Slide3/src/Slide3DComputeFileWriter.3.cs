@@ -1,6 +1,3 @@
-using RFCCommon;
-using SlideModel;
-using Stage3;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +5,6 @@ using System.Text;
 
 using LORRAVIA;
 using System.Runtime.Remoting;
-using SLIDE_UnitConversion;
 
 using static LORRAVIA.RFCStatsPropertyGetter;
 using System.Runtime;

@@ -3,22 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using LORRAVIA;
 using devDept.Eyeshot.Entities;
-using CADModelParasolid;
-using UtilityRoutines;
 using devDept.Graphics;
 using devDept.Geometry;
 using devDept.Eyeshot.Translators;
 using Slide3BlockModel;
 using LinqDict = System.Collections.Generic.Dictionary<string, object>;
-using RFCUserInterface;
 using System.Windows;
-using SceneManager;
 using RFCCollections;
 using System.Windows.Interop;
-using LORRAVIA.UI.Colors;
-using SliceIO;
-using NativeBinaryArtifacts;
-using Range = LORRAVIA.Range;
 
 namespace Slide3
 {

@@ -10,8 +10,6 @@ using ObjectList = System.Collections.Generic.IEnumerable<object>;
 using System.Linq;
 using devDept.Eyeshot;
 
-using RFCData;
-using RFCGeometry;
 using LORRAVIA.Bolts;
 
 namespace Slide3

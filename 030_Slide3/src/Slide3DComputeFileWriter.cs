@@ -1,12 +1,10 @@
 using LORRAVIA;
 using RFCCollections;
-using RFCUserInterface;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using CollectionExtensions = LORRAVIA.CollectionExtensions;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 using Point = System.Drawing.Point;
 using Solid = devDept.Eyeshot.Entities.Solid;

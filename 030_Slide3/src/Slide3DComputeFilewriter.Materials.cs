@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using LORRAVIA;
+using PhreaticCondition = RS3.PhreaticCondition;
 using BlockModel;
 using static LORRAVIA.DiscreteFunctionStrengthFunction;
 

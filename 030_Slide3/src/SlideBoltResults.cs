@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using BlockModel.Items;
-using BlockModel.Main;
 
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;

@@ -1,5 +1,4 @@
 using System;
-using RFCUserInterface;
 
 namespace Slide3
 {

@@ -1,4 +1,3 @@
-using RFCUserInterface;
 
 namespace Slide3
 {

@@ -40,6 +40,43 @@ namespace Slide3
                 case SlopeLimitZLimitSurfaceNode.FILE_LABEL:
                     CreateCommonGeometryNodeData(node as GeometryNode);
                     return true;
+                // Tension crack and weak layer surfaces carry the common geometry node data; their
+                // operation nodes carry their common data, the ID of their property and whether
+                // their parent may be deleted.
+                case TensionCrackGeometryNode.FILE_LABEL:
+                case TensionCrackByLocationNode.FILE_LABEL:
+                case WeakLayerSurfaceGeometryNode.FILE_LABEL:
+                case WeakLayerSurfaceByLocationNode.FILE_LABEL:
+                    CreateCommonGeometryNodeData(node as GeometryNode);
+                    return true;
+                case "SlopeLimitOperationNode":
+                    SlopeLimitOperationNode sl = node as SlopeLimitOperationNode;
+                    CreateCommonNodeData(sl);
+                    _shCurrentNodeObject.Write(sl.SlopeLimitProperty?.ID ?? "");
+                    _shCurrentNodeObject.Write(sl.IsParentDeletable);
+                    return true;
+                // A focus search region carries the common geometry node data and the ID of its
+                // settings; the grid of a grid search is written without its entity.
+                case FocusSearchGeometryNode.FILE_LABEL:
+                    FocusSearchGeometryNode fs = node as FocusSearchGeometryNode;
+                    CreateCommonGeometryNodeData(fs);
+                    _shCurrentNodeObject.Write(fs.settings?.ID ?? "");
+                    return true;
+                case GridSearchGeometryNode.FILE_LABEL:
+                    CreateNoEntityGeometryNodeData(node as GeometryNode);
+                    return true;
+                case WeakLayerSurfaceOperationNode.FILE_LABEL:
+                    WeakLayerSurfaceOperationNode wl = node as WeakLayerSurfaceOperationNode;
+                    CreateCommonNodeData(wl);
+                    _shCurrentNodeObject.Write(wl.WeakLayerProperty?.ID ?? "");
+                    _shCurrentNodeObject.Write(wl.IsParentDeletable);
+                    return true;
+                case TensionCrackOperationNode.FILE_LABEL:
+                    TensionCrackOperationNode tc = node as TensionCrackOperationNode;
+                    CreateCommonNodeData(tc);
+                    _shCurrentNodeObject.Write(tc.TensionCrackProperty?.ID ?? "");
+                    _shCurrentNodeObject.Write(tc.IsParentDeletable);
+                    return true;
             }
             return false;
         }

@@ -132,13 +132,10 @@ namespace Slide3
 
         #region Block model
         /// <summary>
-        /// The block model strength function of the function library, through which materials
-        /// take parameters from the blocks.
+        /// The block model read with the project (the function library's block model function),
+        /// through which materials take parameters from the blocks; null when there is none.
         /// </summary>
-        public BlockModelFunctionData TempBlockModelStrengthFunction
-        {
-            get { return functionLibrary?.BlockModelFunction; }
-        }
+        public BlockModelFunctionData TempBlockModelStrengthFunction { get; set; }
 
         /// <summary>
         /// A material parameter can come from the block model only when the block model carries
@@ -304,6 +301,14 @@ namespace Slide3
                 .ToList();
         }
         #endregion Property libraries
+
+        /// <summary>
+        /// A slope analysis has no time: its stages carry no times.
+        /// </summary>
+        public bool isTimeOn()
+        {
+            return false;
+        }
 
         public override Units GetUnits()
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RFCCollections;
-using RFCUserInterface;
 using System.Linq;
 using System.Xml.Linq;
 

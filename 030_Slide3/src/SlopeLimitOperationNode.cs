@@ -21,6 +21,14 @@ namespace Slide3
         public string Log;
 
         /// <summary>
+        /// The slope limit property the child nodes carry; the node writer saves its ID.
+        /// </summary>
+        public LORRAVIA.PropertyData SlopeLimitProperty
+        {
+            get { return _slopeLimitProperty; }
+        }
+
+        /// <summary>
         /// Parent surface is linked at construction; use the other constructor when the parent is
         /// attached later.
         /// </summary>

@@ -4,7 +4,6 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Collections.Generic;
-using MaterialLib;
 using System.Linq;
 using LORRAVIA;
 using System;
@@ -17,7 +16,6 @@ using EntityOperators.Map;
 using Solid = devDept.Eyeshot.Entities.Solid;
 using Point3D = devDept.Geometry.Point3D;
 using Color = System.Drawing.Color;
-using EntityOperators.Core;
 
 namespace Slide3
 {

@@ -65,7 +65,7 @@ namespace LORRAVIA
         /// </summary>
         /// <param name="view">The view's opacity.</param>
         /// <returns>Converted input to an integer.</returns>
-        public static int ConvertedViewTransparency(GeometryNodeView view)
+        public static int ConvertedViewTransparency(this GeometryNodeView view)
         {
             // Truncates rather than rounds, so 0.5 gives 127; the result is clamped to 0 to 255.
             int v = (int)(view.Transparency * OPAQUE_VALUE);

@@ -145,10 +145,12 @@ namespace LORRAVIA
 
         /// <summary>
         /// Reads the next child object when it has the given label; otherwise nothing is read and
-        /// null is given.
+        /// null is given. A null label takes the next child whatever its label.
         /// </summary>
         public SerialHierarchicalObjectElement ReadObjectElement(string label)
         {
+            if (label == null)
+                return ReadObjectElement();
             if (getIsEndOfObject() || !ReadStringIfNext(label))
                 return null;
             return beginReadChild(label);

@@ -61,6 +61,8 @@ namespace CADModelSpace2D
 
                 case EditMode.CHAMFER:
 
+                case EditMode.TANGENTS:
+
                 case EditMode.EXPLODE:
                     _MouseDownMode = MouseDownMode.SELECT;
                     break;

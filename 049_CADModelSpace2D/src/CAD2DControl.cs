@@ -342,7 +342,7 @@ namespace CADModelSpace2D
             {
                 return;
             }
-            ObservableCollection<Grid> grids = ActiveViewport.Grids;
+            IList<Grid> grids = ActiveViewport.Grids;
             if (grids == null || !grids.Any())
             {
                 return;

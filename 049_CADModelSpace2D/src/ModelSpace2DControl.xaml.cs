@@ -86,7 +86,7 @@ namespace CADModelSpace2D
                 }
                 if (!Flyout.ActualIsOpen)
                 {
-                    Flyout.PlacementTarget = newFocus;
+                    Flyout.PlacementTarget = (UIElement)(object)newFocus;
                     Flyout.IsOpen = true;
                     Flyout.Content = "<empty>";
                 }

@@ -16,15 +16,23 @@ namespace GarveNix
     /// </summary>
     public class GarveNixModelGraph : CAD3DGraph
     {
+        readonly BoreholeContainer _boreholeContainer;
+
         public GarveNixModelGraph(GarveNixProject proj, ILongActionHandler longActionHandler, GeometrySettings settings)
             : base(proj, longActionHandler, settings)
         {
+            _boreholeContainer = new BoreholeContainer(this);
         }
 
         public GarveNixProject GarveNixProj
         {
             get { return (GarveNixProject)StagedProject; }
         }
+
+        /// <summary>
+        /// The boreholes and their settings, which the project saves with its settings.
+        /// </summary>
+        public override BoreholeContainer borehole_container { get => _boreholeContainer; }
 
         #region CAD3DGraph
         /// <summary>

@@ -2,7 +2,6 @@ using BlockModel;
 using LORRAVIA;
 using System.Collections.Generic;
 using System.Linq;
-using static BlockModel.BlockModelFunctionParameterEditorInquirer;
 
 namespace BlockModel
 {

@@ -209,7 +209,7 @@ namespace BlockModel
                 // The points come from the column assignments made in the previous step. This is
                 // built only when null, and Back from this step clears it.
                 block_model_params = new BlockModelParameterSelectionViewModel(
-                    BlockModelFunctionData.BlockModelDefineType.CONSTANT, 
+                    BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER, 
                     GetPointsFromCSV(), 
                     csv_constructor_vm.dataGridControlVM);
                     

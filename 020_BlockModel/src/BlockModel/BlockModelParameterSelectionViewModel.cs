@@ -7,6 +7,7 @@ namespace BlockModel
     using System.Reflection;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
+    using LORRAVIA;
     using LORRAVIA.CSVControls;
     using LORRAVIA.GenericViewModel;
     using static LORRAVIA.NumericExtensions;
@@ -45,11 +46,11 @@ namespace BlockModel
             get
             {
                 var path = "/BlockModeler;component/Icons/cancel.ico";
-                if (this._status == BlockModelParameters.eBlockModelVerificationStatus.allok)
+                if (this._status == BlockModelParameters.eBlockModelVerificationStatus.VERIFIED)
                 {
                     path = "/BlockModeler;component/Icons/Done.ico";
                 }
-                else if (this._status == BlockModelParameters.eBlockModelVerificationStatus.goodAllBest)
+                else if (this._status == BlockModelParameters.eBlockModelVerificationStatus.PARTIAL)
                 {
                     path = "/BlockModeler;component/Icons/exclamation_mark.ico";
                 }
@@ -193,7 +194,7 @@ namespace BlockModel
 
         public override string DefaultTitle => "Block Model Parameters";
 
-        private BlockModelParameters.eBlockModelVerificationStatus _status = BlockModelParameters.eBlockModelVerificationStatus.@default;
+        private BlockModelParameters.eBlockModelVerificationStatus _status = BlockModelParameters.eBlockModelVerificationStatus.WRONG;
         private BlockModelFunctionData.BlockModelDefineType _location_type;
         private int _rounding_decimals = 2;
         protected BlockModelParameters _parameters = new BlockModelParameters();
@@ -303,7 +304,7 @@ namespace BlockModel
             // corner comes out as (0, 0, 0).
             switch (this.LocationType)
             {
-                case BlockModelFunctionData.BlockModelDefineType.min_centroid_and_max_centroid:
+                case BlockModelFunctionData.BlockModelDefineType.CENTROIDS:
                     {
                         var min_centroid = new Point3D(this._parameters.MinCentroidX, this._parameters.MinCentroidY, this._parameters.MinCentroidZ);
                         var min_corner = min_centroid - (vi * this._parameters.MinBlockSizeI + vj * this._parameters.MinBlockSizeJ + vk * this._parameters.MinBlockSizeK) / 2;
@@ -317,7 +318,7 @@ namespace BlockModel
                     }
 
                     break;
-                case BlockModelFunctionData.BlockModelDefineType.min_corner_and_max_corner:
+                case BlockModelFunctionData.BlockModelDefineType.CORNERS:
                     {
                         var min_corner = new Point3D(this._parameters.MinCornerX, this._parameters.MinCornerY, this._parameters.MinCornerZ);
                         var min_centroid = min_corner + (vi * this._parameters.MinBlockSizeI + vj * this._parameters.MinBlockSizeJ + vk * this._parameters.MinBlockSizeK) / 2;
@@ -331,7 +332,7 @@ namespace BlockModel
                     }
 
                     break;
-                case BlockModelFunctionData.BlockModelDefineType.min_centroid_and_num_blocks:
+                case BlockModelFunctionData.BlockModelDefineType.SIZE_CENTROID:
                     {
                         var min_centroid = new Point3D(this._parameters.MinCentroidX, this._parameters.MinCentroidY, this._parameters.MinCentroidZ);
                         var min_corner = min_centroid - (vi * this._parameters.MinBlockSizeI + vj * this._parameters.MinBlockSizeJ + vk * this._parameters.MinBlockSizeK) / 2;
@@ -351,7 +352,7 @@ namespace BlockModel
                     }
 
                     break;
-                case BlockModelFunctionData.BlockModelDefineType.min_corner_and_num_blocks:
+                case BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER:
                 {
                     var min_corner = new Point3D(this._parameters.MinCornerX, this._parameters.MinCornerY, this._parameters.MinCornerZ);
                     var min_centroid = min_corner + (vi * this._parameters.MinBlockSizeI + vj * this._parameters.MinBlockSizeJ + vk * this._parameters.MinBlockSizeK) / 2;
@@ -395,30 +396,30 @@ namespace BlockModel
         {
             var map = new Dictionary<(BlockModelFunctionData.BlockModelDefineType, string), FieldInfo>()
             {
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_num_blocks, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksI))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_num_blocks, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksJ))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_num_blocks, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksK))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_num_blocks, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidX))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_num_blocks, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidY))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_num_blocks, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidZ))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_num_blocks, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksI))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_num_blocks, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksJ))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_num_blocks, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksK))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_num_blocks, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerX))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_num_blocks, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerY))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_num_blocks, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerZ))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_max_centroid, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidX))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_max_centroid, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidY))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_max_centroid, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidZ))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_max_centroid, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCentroidX))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_max_centroid, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCentroidY))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_centroid_and_max_centroid, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCentroidZ))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_max_corner, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerX))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_max_corner, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerY))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_max_corner, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerZ))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_max_corner, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCornerX))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_max_corner, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCornerY))},
-                {(BlockModelFunctionData.BlockModelDefineType.min_corner_and_max_corner, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCornerZ))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CENTROID, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksI))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CENTROID, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksJ))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CENTROID, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksK))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CENTROID, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidX))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CENTROID, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidY))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CENTROID, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidZ))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksI))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksJ))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.NumBlocksK))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerX))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerY))},
+                {(BlockModelFunctionData.BlockModelDefineType.SIZE_CORNER, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerZ))},
+                {(BlockModelFunctionData.BlockModelDefineType.CENTROIDS, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidX))},
+                {(BlockModelFunctionData.BlockModelDefineType.CENTROIDS, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidY))},
+                {(BlockModelFunctionData.BlockModelDefineType.CENTROIDS, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCentroidZ))},
+                {(BlockModelFunctionData.BlockModelDefineType.CENTROIDS, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCentroidX))},
+                {(BlockModelFunctionData.BlockModelDefineType.CENTROIDS, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCentroidY))},
+                {(BlockModelFunctionData.BlockModelDefineType.CENTROIDS, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCentroidZ))},
+                {(BlockModelFunctionData.BlockModelDefineType.CORNERS, "Value2_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerX))},
+                {(BlockModelFunctionData.BlockModelDefineType.CORNERS, "Value2_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerY))},
+                {(BlockModelFunctionData.BlockModelDefineType.CORNERS, "Value2_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MinCornerZ))},
+                {(BlockModelFunctionData.BlockModelDefineType.CORNERS, "Value3_X"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCornerX))},
+                {(BlockModelFunctionData.BlockModelDefineType.CORNERS, "Value3_Y"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCornerY))},
+                {(BlockModelFunctionData.BlockModelDefineType.CORNERS, "Value3_Z"), typeof(BlockModelParameters).GetField(nameof(BlockModelParameters.MaxCornerZ))},
             };
 
             this._value_to_parameter_map = map;
@@ -475,7 +476,7 @@ namespace BlockModel
 
             // The tolerance is half the smallest block size. Sizes 10, 5 and 2 give a margin of 1.
             var min_block_size = min((this._parameters.MinBlockSizeI, this._parameters.MinBlockSizeJ, this._parameters.MinBlockSizeK)) / 2;
-            var result = this._parameters.Validate(this.points.Select(block => (block.X, block.Y, block.Z)), out var verification_message, out var status, error_margin: min_block_size);
+            var result = this._parameters.Validate(this.points.Select(block => (block.X, block.Y, block.Z)), out var verification_message, out var status, eps: min_block_size);
             // The status is stored before the message is set, because the message setter also
             // raises IconSource, and the icon is chosen from the status.
             this._status = status;

@@ -43,7 +43,7 @@ namespace BlockModel
         /// the node subscriptions are removed again in detach.
         /// </summary>
         public BlockModelView(GeometryNode selected_geometry, CADProjectViewContext context, ILabelFactory labelFactory, IPropertyDataInquirer inquirer)
-            : base(selected_geometry, context, context, labelFactory, null, true)
+            : base(selected_geometry, context, context, labelFactory, (devDept.Eyeshot.Entities.Entity)null, true)
         {
             _inquirer = inquirer;
             ViewOptions = new BlockModelViewOptions();
@@ -344,7 +344,7 @@ namespace BlockModel
         /// </summary>
         protected override void OnGeometryNodePropertyChanged( object sender, PropertyChangedExtendedEventArgs args)
         { 
-            if (args.PropertyName == nameof(BlockModelNode.Transparency))
+            if (args.PropertyName == TRANSPARENCY)
             {
                 this.applyPropertyColour();
                 return;
@@ -359,7 +359,7 @@ namespace BlockModel
 
         private void OnGeometryViewPropertyChanged(object sender, PropertyChangedExtendedEventArgs args)
         {
-            if (args.PropertyName == nameof(GeometryView.Transparency))
+            if (args.PropertyName == TRANSPARENCY)
             {
                 this.applyPropertyColour();
             }

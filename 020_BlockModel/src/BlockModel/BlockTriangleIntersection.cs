@@ -66,8 +66,8 @@ namespace BlockModel
                     coords.IndexToWorldPosition(block, x.Item2)
                 )).Select(x => new
             {
-                _p1 = new Vector3(x.Item1.x, x.Item1.y, x.Item1.z),
-                _p2 = new Vector3(x.Item2.x, x.Item2.y, x.Item2.z),
+                _p1 = new Vector3(x.Item1.X, x.Item1.Y, x.Item1.Z),
+                _p2 = new Vector3(x.Item2.X, x.Item2.Y, x.Item2.Z),
             }).ToArray();
 
             // A degenerate triangle has no usable normal, so null is returned instead of an empty
@@ -159,7 +159,7 @@ namespace BlockModel
 
             // Find intersection points of block and triangle in order to add found intersection points to `intersections`
             var bmFaces = new List<Triangle>();
-            foreach (var blockTriangle in BaseBlock.GetTriangles(BlockType.Normal))
+            foreach (var blockTriangle in BaseBlock.GetTriangles())
             {
                 bmFaces.Add(new Triangle(blockVertices[blockTriangle.V1], blockVertices[blockTriangle.V2],
                     blockVertices[blockTriangle.V3]));

@@ -67,8 +67,7 @@ namespace BlockModel
             // is already set.
             externalView.SetRenderer(
                 new MeshRenderMode(DefaultMeshRenderer.DefaultRenderMode),
-                new DefaultMeshRenderer(),
-                forceRendering: true);
+                new DefaultMeshRenderer());
 
             externalView.AllowEntityLevelUnmatchInSelection = false;
         }

@@ -1,5 +1,6 @@
 using LORRAVIA;
 using LORRAVIA.Vector.XYZ;
+using BlockModeler.ViewModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;

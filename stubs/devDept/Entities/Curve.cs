@@ -174,8 +174,8 @@ namespace devDept.Eyeshot.Entities
         public virtual void Reverse()
         {
             double a = KnotVector[0], b = KnotVector[KnotVector.Length - 1];
-            KnotVector = KnotVector.Reverse().Select(k => a + b - k).ToArray();
-            ControlPoints = ControlPoints.Reverse().ToArray();
+            KnotVector = Enumerable.Reverse(KnotVector).Select(k => a + b - k).ToArray();
+            ControlPoints = Enumerable.Reverse(ControlPoints).ToArray();
             if (Vertices != null)
                 Array.Reverse(Vertices);
         }

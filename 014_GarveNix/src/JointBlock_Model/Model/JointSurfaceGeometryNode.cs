@@ -4,9 +4,10 @@ using LORRAVIA;
 namespace JointBlock_Model.Model
 {
     /// <summary>
-    /// A joint drawn by the user as a surface, with the joint property it takes.
+    /// A joint drawn by the user as a surface, with the joint property it takes. The surface is
+    /// read at once when a project opens: the results' joints are matched to it while it loads.
     /// </summary>
-    public class JointSurfaceGeometryNode : GeometryNode
+    public class JointSurfaceGeometryNode : GeometryNode, LORRAVIA.DataModel.IAmRequiredImmediately
     {
         public const string NodeFileLabel = "JointSurfaceGeometryNode";
 

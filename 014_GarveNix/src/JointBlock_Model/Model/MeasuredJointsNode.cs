@@ -8,9 +8,10 @@ namespace JointBlock_Model.Model
 {
     /// <summary>
     /// The measured joints of the model: one joint mesh per measured joint of its data, in the
-    /// data's order.
+    /// data's order. The meshes are read at once when a project opens: the results' joints are
+    /// matched to them while it loads.
     /// </summary>
-    public class MeasuredJointsNode : GeometryNode, IJointsNodeCanRecomputeMeshInterface
+    public class MeasuredJointsNode : GeometryNode, IJointsNodeCanRecomputeMeshInterface, LORRAVIA.DataModel.IAmRequiredImmediately
     {
         public const string NodeFileLabel = "MeasuredJointsNode";
 

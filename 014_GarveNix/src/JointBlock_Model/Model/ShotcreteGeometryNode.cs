@@ -15,5 +15,14 @@ namespace JointBlock_Model.Model
         {
             FileLabel = "ShotcreteGeometryNode";
         }
+
+        /// <summary>
+        /// A shotcrete node read from a file; it is linked to its shotcrete operation afterwards.
+        /// </summary>
+        public ShotcreteGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel appliedOn, List<int> idx, LabelModel label, CAD3DGraph graph, bool initializeLater)
+            : base(uid, name, origEntity, cleanEntity, appliedOn, idx, label, graph, true, initializeLater)
+        {
+            FileLabel = "ShotcreteGeometryNode";
+        }
     }
 }

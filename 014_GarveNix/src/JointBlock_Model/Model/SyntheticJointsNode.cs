@@ -7,9 +7,10 @@ namespace JointBlock_Model.Model
 {
     /// <summary>
     /// A synthetic joint set: its property, where it is generated, and one joint mesh per
-    /// generated joint.
+    /// generated joint. The meshes are read at once when a project opens: the results' joints
+    /// are matched to them while it loads.
     /// </summary>
-    public class SyntheticJointsNode : GeometryNode, IJointsNodeCanRecomputeMeshInterface
+    public class SyntheticJointsNode : GeometryNode, IJointsNodeCanRecomputeMeshInterface, LORRAVIA.DataModel.IAmRequiredImmediately
     {
         public const string NodeFileLabel = "SyntheticJointsNode";
 

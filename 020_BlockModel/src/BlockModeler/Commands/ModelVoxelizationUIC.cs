@@ -107,7 +107,7 @@ namespace BlockModeler.Commands
                     // Reuses the preview result when the dialog has one, so accepting after a
                     // preview does not voxelize again.
                     var functions = viewModel.CachedResultOfVoxelization ?? voxelization_previewer.GenerateAndColourVoxelizedGeometries();
-                    var action = new VoxelizeExternalAction(GeomGraph, functions);
+                    var action = new global::BlockModel.VoxelizeExternalAction(GeomGraph, functions);
                     // Going through UndoRedo makes the voxelization undoable. A false return means
                     // nothing was applied, so the action's log is shown.
                     var did_action = UndoRedo.DoAction(action);

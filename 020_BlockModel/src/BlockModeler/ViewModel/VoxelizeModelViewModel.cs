@@ -314,7 +314,7 @@ namespace BlockModeler.ViewModel
             // Set view
             var viewport = viewport_layout.add_viewport3d();
 
-            viewport.toolbar = ButtonType.all;
+            viewport.set_toolbar(ButtonType.Home | ButtonType.Pan | ButtonType.Rotate | ButtonType.Zoom | ButtonType.ZoomFit | ButtonType.ZoomWindow | ButtonType.MagnifyingGlass);
             viewport.ToolBar.Position = devDept.Eyeshot.ToolBar.positionType.VerticalBottomRight;
 
             viewport.OriginSymbol.Visible = true;
