@@ -834,6 +834,16 @@ namespace Slide3
         {
             return "";
         }
+
+        /// <summary>
+        /// The block model parameters as CSV text, then the header of the block rows.
+        /// </summary>
+        public void WriteCSVString(StreamWriter sw)
+        {
+            if (Parameters != null)
+                sw.Write(Parameters.CreateCSVString());
+            sw.WriteLine("x,y,z,dx,dy,dz,material");
+        }
         #endregion
     }
 }

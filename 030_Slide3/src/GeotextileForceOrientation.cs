@@ -12,19 +12,19 @@ namespace Slide3
     {
         [DescriptionWithFileLabel(
             description: "Parallel to Reinforcement",
-            file_label: "ParallelToReinforcement")]
+            label: "ParallelToReinforcement")]
         PARALLEL,
         [DescriptionWithFileLabel(
             description: "Tangent to Slip Surface",
-            file_label: "TangentToSlipSurface")]
+            label: "TangentToSlipSurface")]
         TANGENT,
         [DescriptionWithFileLabel(
             description: "Bisector of Parallel and Tangent",
-            file_label: "Bisector")]
+            label: "Bisector")]
         BISECTOR,
         [DescriptionWithFileLabel(
             description: "Perpendicular to Support",
-            file_label: "PerpendiculartoSupport")]
+            label: "PerpendiculartoSupport")]
         PERPENDICULAR
     }
 }

@@ -51,7 +51,7 @@ namespace Slide3
         [ComboProperty(typeof(eLaunchedSoilNailResistanceType))]
         [SearchableProperty(true, true)]
         [ResettingProperty]
-        [DisplayProperty(displayName: "Resistance Type", variableName: "ResistanceType")]
+        [DisplayProperty(propertyName: "Resistance Type", propertyID: "ResistanceType")]
         public eLaunchedSoilNailResistanceType ResistanceType
         {
             get { return _resistanceType; }
@@ -71,7 +71,7 @@ namespace Slide3
 
         [DisplayName("Bond Strength")]
         [StatisticalProperty]
-        [DisplayProperty(displayName: "Bond Strength", range: "[0,inf)", unitType: UnitType.PRESSURE, variableName: "BondStrength")]
+        [DisplayProperty(propertyName: "Bond Strength", propertyRangeString: "[0,inf)", propertyUnit: UnitType.PRESSURE, propertyID: "BondStrength")]
         [SearchableProperty(true, true)]
         public double BondStrength
         {
@@ -89,7 +89,7 @@ namespace Slide3
 
         [DisplayName("Outer Tube Outside Diameter")]
         [StatisticalProperty]
-        [DisplayProperty(displayName: "Outer Tube Outside Diameter", range: "(0,inf)", unitType: UnitType.LENGTH, variableName: "OuterTubeOutsideDiameter")]
+        [DisplayProperty(propertyName: "Outer Tube Outside Diameter", propertyRangeString: "(0,inf)", propertyUnit: UnitType.LENGTH, propertyID: "OuterTubeOutsideDiameter")]
         [SearchableProperty(true, true)]
         public double OuterTubeOutsideDiameter
         {
@@ -107,7 +107,7 @@ namespace Slide3
 
         [DisplayName("Outer Tube Inside Diameter")]
         [StatisticalProperty]
-        [DisplayProperty(displayName: "Outer Tube Inside Diameter", range: "(0,inf)", unitType: UnitType.LENGTH, variableName: "OuterTubeInsideDiameter")]
+        [DisplayProperty(propertyName: "Outer Tube Inside Diameter", propertyRangeString: "(0,inf)", propertyUnit: UnitType.LENGTH, propertyID: "OuterTubeInsideDiameter")]
         [SearchableProperty(true, true)]
         public double OuterTubeInsideDiameter
         {
@@ -124,7 +124,7 @@ namespace Slide3
         }
         [DisplayName("Inner Bar Diameter")]
         [StatisticalProperty]
-        [DisplayProperty(displayName: "Inner Bar Diameter", range: "(0,inf)", unitType: UnitType.LENGTH, variableName: "InnerBarDiameter")]
+        [DisplayProperty(propertyName: "Inner Bar Diameter", propertyRangeString: "(0,inf)", propertyUnit: UnitType.LENGTH, propertyID: "InnerBarDiameter")]
         [SearchableProperty(true, true)]
         public double InnerBarDiameter
         {
@@ -139,7 +139,7 @@ namespace Slide3
                 }
             }
         }
-        [DisplayProperty(displayName: "Outer Tube Yield Stress", range: "[0,inf)", unitType: UnitType.PRESSURE, variableName: "OuterTubeYieldStress")]
+        [DisplayProperty(propertyName: "Outer Tube Yield Stress", propertyRangeString: "[0,inf)", propertyUnit: UnitType.PRESSURE, propertyID: "OuterTubeYieldStress")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
         public double OuterTubeYieldStress
@@ -156,7 +156,7 @@ namespace Slide3
             }
         }
 
-        [DisplayProperty(displayName: "Inner Bar Yield Stress", range: "[0,inf)", unitType: UnitType.PRESSURE, variableName: "InnerBarYieldStress")]
+        [DisplayProperty(propertyName: "Inner Bar Yield Stress", propertyRangeString: "[0,inf)", propertyUnit: UnitType.PRESSURE, propertyID: "InnerBarYieldStress")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
         public double InnerBarYieldStress 
@@ -189,12 +189,12 @@ namespace Slide3
         public override void restoreDefaults(Units units)
         {
             ResistanceType = eLaunchedSoilNailResistanceType.TENSILE_SHEAR;
-            BondStrength = units.convert_pressure(0.05);
-            OuterTubeOutsideDiameter = units.convert_length(0.04);
-            OuterTubeInsideDiameter = units.convert_length(0.03);
-            InnerBarDiameter = units.convert_length(0.02);
-            OuterTubeYieldStress = units.convert_pressure(200.0);
-            InnerBarYieldStress = units.convert_pressure(500.0);
+            BondStrength = units.convert_pressure(0.05, 4);
+            OuterTubeOutsideDiameter = units.convert_length(0.04, 4);
+            OuterTubeInsideDiameter = units.convert_length(0.03, 4);
+            InnerBarDiameter = units.convert_length(0.02, 4);
+            OuterTubeYieldStress = units.convert_pressure(200.0, 4);
+            InnerBarYieldStress = units.convert_pressure(500.0, 4);
             // Common type labels are cleared so a reset bolt is not shown as a named common type.
             CommonType = string.Empty;
             ShortCommonType = string.Empty;

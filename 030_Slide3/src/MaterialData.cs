@@ -29,6 +29,18 @@ namespace Slide3
         }
 
         /// <summary>
+        /// The cohesion types offered where a datum can't be given: constant, or growing with
+        /// depth. The values match CohesionType.
+        /// </summary>
+        public enum CohesionTypeLimited
+        {
+            [DescriptionWithFileLabel("Constant", "Constant")]
+            CONSTANT = CohesionType.CONSTANT,
+            [DescriptionWithFileLabel("Depth", "Depth")]
+            DEPTH = CohesionType.DEPTH
+        }
+
+        /// <summary>
         /// How the pore pressure below a water surface is corrected: by the factor computed from
         /// the inclination of the water surface, or by a value the user gives.
         /// </summary>

@@ -366,18 +366,18 @@ namespace Slide3
                     RaisePropertyChanged("SeismicType", oldValue, value);
                     if (_seismicType == SeismicOrientationType.TREND_PLUNGE)
                     {
-                        Orientation.DirectionType = LORRAVIA.LinearDirectionType.ORIENTED_LINEAR;
+                        Orientation.DirectionType = LORRAVIA.LinearDirectionType.LINEAR_DIRECTION_TREND_PLUNGE;
                     }
                     else if (_seismicType == SeismicOrientationType.VECTOR)
                     {
-                        Orientation.DirectionType = LORRAVIA.LinearDirectionType.UNORIENTED_LINEAR;
+                        Orientation.DirectionType = LORRAVIA.LinearDirectionType.LINEAR_DIRECTION_VECTOR;
                     }
                 }
             }
         }
 
         [LORRAVIA.StatisticalProperty]
-        [LORRAVIA.DisplayProperty("Horizontal Coefficient", "(-inf,inf)", unitType: LORRAVIA.Unit.UnitType.UNITLESS, fileLabel: "HorzCoefficient")]
+        [LORRAVIA.DisplayProperty("Horizontal Coefficient", "(-inf,inf)", propertyUnit: LORRAVIA.Unit.UnitType.UNITLESS, propertyID: "HorzCoefficient")]
         public double HorzCoefficient
         {
             get
@@ -396,7 +396,7 @@ namespace Slide3
         }
         
         [LORRAVIA.StatisticalProperty]
-        [LORRAVIA.DisplayProperty("Vertical Coefficient", "(-inf,inf)", unitType: LORRAVIA.Unit.UnitType.UNITLESS, fileLabel: "VertCoefficient")]
+        [LORRAVIA.DisplayProperty("Vertical Coefficient", "(-inf,inf)", propertyUnit: LORRAVIA.Unit.UnitType.UNITLESS, propertyID: "VertCoefficient")]
         public double VertCoefficient
         {
             get

@@ -10,15 +10,15 @@ namespace Slide3
     {
         [DescriptionWithFileLabel(
             description:"Constant", 
-            file_label:"Constant" )]
+            label:"Constant" )]
         CONSTANT,
         [DescriptionWithFileLabel(
             description: "Depth",
-            file_label: "Depth" )]
+            label: "Depth" )]
         DEPTH,
         [DescriptionWithFileLabel(
             description: "Elevation",
-            file_label: "Elevation" )]
+            label: "Elevation" )]
         ELEVATION
     }
 }

@@ -25,7 +25,19 @@ namespace Slide3
 
         public abstract strength internal_clone(MaterialData m);
 
-        public abstract RFCPropertyTree buildTree(IStagedProject proj);
+        /// <summary>
+        /// The models list their parameters under their own nodes; a model without parameters of
+        /// its own shows only the shared tension settings.
+        /// </summary>
+        public virtual RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = new RFCPropertyTree(this);
+            int i = tree.AddNodeToRoot("Strength");
+            tree.AddNodeAsChild(i, "isTensile");
+            if (isTensile)
+                tree.AddNodeAsChild(i, "TensileStrength");
+            return tree;
+        }
 
         /// <summary>
         /// The shear strength formula, as LaTeX, shown with the model.

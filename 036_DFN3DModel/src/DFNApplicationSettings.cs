@@ -25,6 +25,11 @@ namespace DFN3DModel
             = new Dictionary<string, string>();
         public IDictionary<string, string> ControlVolumesID2Name { get; private set; }
             = new Dictionary<string, string>();
+        /// <summary>
+        /// The control volumes the set is applied in, each with the material volumes it binds.
+        /// </summary>
+        public IReadOnlyList<ControlVolume> ControlVolumes { get; private set; }
+            = new List<ControlVolume>();
         public Point3D LocationSmCoords { get; private set; }
         public Stage InstallStage { get; private set; }
         public Stage RemoveStage { get; private set; }
@@ -73,6 +78,16 @@ namespace DFN3DModel
             // object share it.
             _DFNID2DFNToUse[dfn.ID] = DFNToUse;
         }
+        /// <summary>
+        /// Settings named after the set, with the material volumes (ID to name) and the control
+        /// volumes it is applied in.
+        /// </summary>
+        public DFNApplicationSettings(DFNSetModel dfn, Point3D place_pt, Stage instage, Stage rmstage,
+            IDictionary<string, string> mvol, IReadOnlyList<ControlVolume> cvols)
+            : this(dfn.Name, dfn, place_pt, instage, rmstage, mvol, new Dictionary<string, string>())
+        {
+            ControlVolumes = cvols;
+        }
         public DFNApplicationSettings(DFNApplicationSettings d)
         {
             Name = d.Name;
@@ -85,6 +100,7 @@ namespace DFN3DModel
             // the other.
             MaterialVolumesID2Name = d.MaterialVolumesID2Name;
             ControlVolumesID2Name = d.ControlVolumesID2Name;
+            ControlVolumes = d.ControlVolumes;
             // The map itself is new, but the working copies it holds are the same objects as in
             // the source.
             _DFNID2DFNToUse = new Dictionary<string,DFNSetModel>(d._DFNID2DFNToUse);

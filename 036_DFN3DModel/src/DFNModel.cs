@@ -15,6 +15,19 @@ namespace DFN3DModel
     /// </summary>
     public abstract class DFNModel : ToolData
     {
+        /// <summary>
+        /// The joint sets a DFN's geometry is made of: one set, or the bedding and the two
+        /// cross-joint sets of a cross-jointed DFN (each may carry its own property). A geometry
+        /// node made from a DFN lists the parts it holds; the values are stored in project files.
+        /// </summary>
+        public enum DFNPartType
+        {
+            Joints = 0,
+            Bedding = 1,
+            CrossJoint1 = 2,
+            CrossJoint2 = 3
+        }
+
         #region public properties
 
         /// <summary>

@@ -190,6 +190,14 @@ namespace DFN3DModel
         }
 
         /// <summary>
+        /// Turns clipping on and truncates the models to the set's current bounding box.
+        /// </summary>
+        public void DoClipToBoundingBox()
+        {
+            SetBoundingBox(BoxMin, BoxMax, true);
+        }
+
+        /// <summary>
         /// Returns 12 box edges: a closed bottom loop, a closed top loop, and four vertical edges
         /// that join matching corners.
         /// </summary>

@@ -799,6 +799,14 @@ namespace TunnelDesigner
         private int region_reference { get { return application_data._bc_model.region_ref;  } }
 
         public List<Point3D> locations { get; private set; }
+
+        /// <summary>
+        /// Sections of the support surface at every horizontal spacing along the tunnel path, as
+        /// regions (see get_3d_side_beam_inflated_regions); built anew on each read, so a caller may
+        /// move them.
+        /// </summary>
+        public List<Entity> _mesh_region { get { return get_3d_side_beam_inflated_regions(_Tunnel.Path.Path); } }
+
         /// <summary>
         /// Returns the first planar region of each material segment whose start depth lies within
         /// start..end, allowing 0.01 either side; -1 gives an empty list.

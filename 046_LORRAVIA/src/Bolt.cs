@@ -59,7 +59,7 @@ namespace LORRAVIA
         /// </summary>
         [DisplayName("Common Type"), DisplayProperty("Common Type", "CommonType")]
         [SearchableProperty(true, true)]
-        public string CommonType
+        public virtual string CommonType
         {
             get
             {
@@ -81,7 +81,7 @@ namespace LORRAVIA
         /// </summary>
         [DisplayName("Selected Manufacturer"), DisplayProperty("Selected Manufacturer", "ShortCommonType")]
         [SearchableProperty(true, true)]
-        public string ShortCommonType
+        public virtual string ShortCommonType
         {
             get
             {
@@ -131,6 +131,14 @@ namespace LORRAVIA
 
         /// <summary>Clones the bolt</summary>
         public abstract Bolt clone();
+
+        /// <summary>
+        /// Lets a bolt kind react when its bolt data switches to another bolt type; none does by
+        /// default.
+        /// </summary>
+        protected virtual void OnBoltTypeChange()
+        {
+        }
 
         /// <summary>
         ///  Restore defaults

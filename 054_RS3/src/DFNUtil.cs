@@ -456,7 +456,7 @@ namespace RS3
         /// <returns>
         /// true if successful; otherwise false and
         /// </returns>
-        protected static bool GetExtendedDFNData(DFNSetModel dfn_to_adapt,
+        public static bool GetExtendedDFNData(DFNSetModel dfn_to_adapt,
                                                  Point3D bmin, Point3D bmax, // at global coords
                                                  out IReadOnlyList<DFNData> dfnData,
                                                  ILongActionHandler wk,
@@ -479,13 +479,50 @@ namespace RS3
             wk.SetupLongAction("Extrapolating isosurface...", false, true, (s, e) => isExtrapolationCancelled = true);
             wk.DoLongAction((s, args) =>
             {
-                var w = s as RFCBackgroundWorker;
-                dfn_to_adapt.SetBoundingBox(bmin, bmax, doClipToBox, w);
+                dfn_to_adapt.SetBoundingBox(bmin, bmax, doClipToBox);
             }, null);
 
             // Read after the run, so it holds the entities made by SetBoundingBox.
-            dfnData = dfn_to_adapt.DFNEntities;
+            dfnData = GetDFNEntities(dfn_to_adapt);
             return !isExtrapolationCancelled;
+        }
+
+        /// <summary>
+        /// One DFNData for each tessellated entity of each DFN in the set (a cross-jointed DFN
+        /// gives one for each property its joint sets carry); both meshes are copies.
+        /// </summary>
+        private static IReadOnlyList<DFNData> GetDFNEntities(DFNSetModel dfn_set)
+        {
+            var flist = new List<DFNData>();
+            foreach (var dfn in dfn_set.DFNItems)
+            {
+                foreach (var e in dfn.GetTessellatedEntities())
+                {
+                    var id = new DFNToolModelID(dfn.DFNSetID, dfn.ID, GetDFNParts(dfn, e.Item2));
+                    flist.Add(new DFNData(id, dfn.Name, e.Item2, e.Item1.Clone() as Mesh, e.Item1.Clone() as Mesh));
+                }
+            }
+            return flist.AsReadOnly();
+        }
+
+        /// <summary>
+        /// The joint sets a mesh of the DFN holds: a cross-jointed DFN merges the sets that share
+        /// a property into one mesh, so these are the sets whose property is the mesh's.
+        /// </summary>
+        private static IReadOnlyList<DFNModel.DFNPartType> GetDFNParts(DFNModel dfn, string propID)
+        {
+            var parts = new List<DFNModel.DFNPartType>();
+            if (dfn is CrossJointedDFNModel cj)
+            {
+                if (cj.BeddingPropertyID == propID) parts.Add(DFNModel.DFNPartType.Bedding);
+                if (cj.CrossJoint1PropertyID == propID) parts.Add(DFNModel.DFNPartType.CrossJoint1);
+                if (cj.CrossJoint2PropertyID == propID) parts.Add(DFNModel.DFNPartType.CrossJoint2);
+            }
+            else
+            {
+                parts.Add(DFNModel.DFNPartType.Joints);
+            }
+            return parts;
         }
 
         /// <summary>

@@ -58,6 +58,174 @@ namespace RS3
             operation_to_model = new Dictionary<OperationNode, TDM.TestSequenceModel>();
         }
         /// <summary>
+        /// Applies the supports of the tunnel design to one tunnel piece, the piece_id-th of the
+        /// tessellation. Every defined sequence of the design's support collections counts when the
+        /// piece starts within its offsets: a side support goes on the piece's triangles inside its
+        /// sector, a face support on the piece's front face when it belongs to the piece's region.
+        /// All side supports first split the piece's faces at their boundaries, since a later split
+        /// would renumber the faces that operations already made hold. Stages count from the
+        /// tunnel's install stage and follow the piece's staging, or that of the same piece of the
+        /// sync region. Each operation is recorded with its sequence, the piece's region and its
+        /// front and back planes.
+        /// </summary>
+        public void ApplyBC(TunnelGeometryNode tsNode, int piece_id, TDM.TunnelDesignModel tunnel_model, bool is_pre_material_sequence_present, List<TDM.TunnelSequenceAuxilaryData> tsec) {
+            int region_id = tsec[piece_id].region_id_;
+            int sequence_id = tsec[piece_id].sequence_id_;
+            var regions = tunnel_model.Materials.MaterialSequences;
+            TDM.SequenceModel piece = is_pre_material_sequence_present ? regions[region_id].MaterialSequence[sequence_id] : (TDM.SequenceModel)regions[region_id];
+            double depth = is_pre_material_sequence_present ? regions[region_id].MaterialSequence[sequence_id].D0 : regions[region_id].TruncateStartDepth;
+
+            // The piece's front and back sections, placed like the piece itself.
+            List<Region> ends = piece.Planar3D.Select(e => e.Clone() as Region).ToList();
+            BCPropagation.OrientWithGlobalTransformations(_proj.GeomGraph.GlobalOffset, ref ends, _application_data, tunnel_model.SmallFeatureTol);
+            Plane front = ends.First().Plane;
+            Plane back = ends.Last().Plane;
+
+            // The offsets are tested on the piece's start depth with 0.01 either side, as the
+            // designer's preview does.
+            List<TDM.TestSequenceModel> models = tunnel_model.Sequences.OfType<TDM.TestCollectionModel>().SelectMany(c => c.TestSequences)
+                .Where(m => m.ApplicationDefined && m._bc_model != null && m.application_mode_ != TDM.TunnelBCApplication.None
+                    && !(depth < m.offset_start - 0.01) && !(depth > m.offset_end + 0.01)).ToList();
+            foreach (var model in models) {
+                DoOnePiecePrep(_application_data, tunnel_model, tsNode, model, front, back);
+            }
+
+            int reference_stage = _proj.getIndex(_application_data.install_stage);
+            BCPropagation bcprop = new BCPropagation();
+            List<GeometryNode> parents = new List<GeometryNode> { tsNode };
+            foreach (var model in models) {
+                PropertyData prop = GetProp(model);
+                bool is_side = model._bc_model is LORRAVIA.SectorBCModel;
+                // Surface supports have no property and only split the faces. A face support
+                // belongs to one region and goes once on a plane.
+                if (prop == null || (!is_side && (model._bc_model.region_ref != region_id
+                    || seen.Any(s => s.Item1 == model.ID && s.Item2 == region_id && isSamePlane(s.Item3, front))))) {
+                    continue;
+                }
+                if (!is_side) {
+                    seen.Add(Tuple.Create(model.ID, region_id, front));
+                }
+
+                // The faces were split above; this lookup is only a scratch copy.
+                KeyedHashset<int, int> no_split = new KeyedHashset<int, int>();
+                var triangles = new HashSet<IndexTriangle>(bcprop.GetTrianglesAndPointsOnModel(tsNode, model, tunnel_model.SmallFeatureTol,
+                    out List<Entity> on_model, tsNode.Sub.FaceToComponentMap, ref no_split, _application_data, front, back));
+                List<int> mtids = Enumerable.Range(0, tsNode.Sub.Mesh?.Ts?.Count ?? 0).Where(mt => triangles.Contains(tsNode.Sub.Mesh.Ts[mt])).ToList();
+                if (mtids.Count == 0) {
+                    continue;
+                }
+                List<EntityPiece> faces = tsNode.Sub.GetFaceEntityPiecesByMTIDs(mtids, true);
+
+                var sync = regions[model.syncMode == TDM.SyncMode.ByRegion ? model.SyncRegion : region_id].MaterialSequence;
+                var staging = sequence_id < sync.Count ? sync[sequence_id].Staging : new List<Tuple<int, string>>();
+                BoundaryApplicationDuration duration = GetDuration(model, reference_stage, staging);
+                // A face support goes with its face when the piece is excavated.
+                int excavated = GetRemoveStage(staging);
+                if (!is_side && model.IsAutoRemoveInExcavation && excavated != int.MaxValue && reference_stage + excavated < _proj.Stages.Count) {
+                    duration.RemovalStage = _proj.Stages[reference_stage + excavated];
+                }
+
+                List<OperationNode> ops = new List<OperationNode>();
+                switch (model.ent_type_) {
+                    case TDM.BCSType.Bolt: {
+                        // Side bolts are laid out over the whole support surface and kept where
+                        // they meet this piece; face bolts follow the designer's pattern on the
+                        // piece's front section, drilled along the path.
+                        List<Point3D> locations = new List<Point3D>();
+                        List<Vector3D> directions = new List<Vector3D>();
+                        if (is_side) {
+                            var side = model.get_3d_side_bolt_inflated_locations(tunnel_model.Path.Path, model.getBCBOUndary().First());
+                            locations = side.Item1;
+                            directions = side.Item2;
+                        } else {
+                            var ts = model.GetAllT(region_id, depth, depth);
+                            var sections = model.GetAllPlanes(region_id, depth, depth);
+                            for (int k = 0; k < ts.Count && k < sections.Count; k++) {
+                                Region section = sections[k].Clone() as Region;
+                                Vector3D tangent = tunnel_model.Path.Path.TangentAt(ts[k]);
+                                if (Vector3D.Dot(tangent, section.Plane.Equation) <= 0) {
+                                    section.FlipNormal();
+                                }
+                                foreach (Point3D p in model.GetPreview3D(tunnel_model.Profile.ReferencePt, tunnel_model.Path.Path.PointAt(ts[k]), tangent, section).Vertices) {
+                                    locations.Add(p);
+                                    directions.Add(section.Plane.Equation.Clone() as Vector3D);
+                                }
+                            }
+                        }
+                        ApplyGlobalTransformation(_proj.GeomGraph.GlobalOffset, ref locations, _application_data);
+                        ApplyGlobalTransformation(ref directions, _application_data);
+
+                        Mesh on_piece = on_model.First() as Mesh;
+                        var box = RealBoundingBox(on_piece);
+                        List<Point3D> pattern = new List<Point3D>();
+                        Dictionary<int, int> point_to_face = new Dictionary<int, int>();
+                        List<EntityPiece> bolt_faces = new List<EntityPiece>();
+                        for (int k = 0; k < locations.Count; k++) {
+                            var key = Tuple.Create(model, locations[k]);
+                            if (seen_locations.Contains(key) || !Utility.IsPointInside(locations[k], box.Item1, box.Item2, 0)) {
+                                continue;
+                            }
+                            int triangle_id = -1;
+                            var snap = SnapPointFaces(on_piece, directions[k], locations[k], ref triangle_id);
+                            if (!snap.Item1) {
+                                snap = SnapPointEdges(on_piece, directions[k], locations[k], ref triangle_id);
+                            }
+                            if (!snap.Item1) {
+                                continue;
+                            }
+                            // A bolt on the joint of two pieces goes on the first piece only.
+                            seen_locations.Add(key);
+                            EntityPiece face = tsNode.Sub.GetFaceEntityPiecesByMTIDs(new[] { mtids[triangle_id] }, true).First();
+                            if (!bolt_faces.Contains(face)) {
+                                bolt_faces.Add(face);
+                            }
+                            point_to_face[pattern.Count] = bolt_faces.IndexOf(face);
+                            pattern.Add(snap.Item3);
+                        }
+                        GetDisjointedPoints(bolt_faces, pattern, point_to_face, out var subs, out var points, out var dicts);
+                        var bolt_props = new BoltApplicationProperties(model.bolt_application_prop) { IsPattern = true, AutoRemoveInExcavated = model.IsAutoRemoveInExcavation };
+                        // Face bolts go into the piece, against its front face's normal.
+                        ConfigureBoltOrientation(model, bolt_props, model.linear_direction, !is_side);
+                        for (int k = 0; k < subs.Count; k++) {
+                            ops.Add(_proj.RS3ModelGraph.addBoltPatternToGraph(parents, subs[k], points[k], dicts[k], bolt_props, prop as RS3BoltData, duration));
+                        }
+                        break;
+                    }
+                    case TDM.BCSType.Beam: {
+                        // Beams run along the edges of the support's faces that lie on the beam
+                        // sections.
+                        List<Region> surfs = model.get_3d_side_beam_inflated_regions(tunnel_model.Path.Path).Cast<Region>().ToList();
+                        BCPropagation.OrientWithGlobalTransformations(_proj.GeomGraph.GlobalOffset, ref surfs, _application_data, tunnel_model.SmallFeatureTol);
+                        var face_edges = new HashSet<EntityPiece>(faces.SelectMany(f => tsNode.Sub.GetEdgesOnFace(f)));
+                        List<EntityPiece> edges = bcprop.GetEdgeSubents(tsNode, surfs).Where(face_edges.Contains).ToList();
+                        if (edges.Count > 0) {
+                            var beam = _proj.RS3ModelGraph.addBeamToGraph(parents, edges, new BeamApplicationProperties(model.beam_application_prop), model.beam_prop, duration);
+                            if (beam != null) {
+                                beam_subs[beam] = new BeamAux { ents = edges, surfs = surfs };
+                            }
+                            ops.Add(beam);
+                        }
+                        break;
+                    }
+                    case TDM.BCSType.Liner: {
+                        var liner = _proj.RS3ModelGraph.addLiningToGraph(parents, faces, prop as LiningData, duration);
+                        ConfigureLinerOrientation(model, liner, model.linear_direction);
+                        ops.Add(liner);
+                        break;
+                    }
+                    default:
+                        ConfigureLoadOrientation(model, prop, model.linear_direction);
+                        ops.Add(_proj.RS3ModelGraph.AddLoad(parents, faces, new List<EntityPiece>(), new List<EntityPiece>(), prop, duration,
+                            params_: new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.Surface }));
+                        break;
+                }
+                foreach (var op in ops.Where(o => o != null)) {
+                    operation_to_model[op] = model;
+                    operation_to_region[op] = new ReapplicationFlat(region_id, new List<Plane> { front, back });
+                }
+            }
+        }
+        /// <summary>
         /// True as soon as any vertex of sub_r lies inside r; overlap with no vertex of sub_r
         /// inside r is not detected.
         /// </summary>
