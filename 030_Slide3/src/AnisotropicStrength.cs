@@ -81,7 +81,7 @@ namespace Slide3
             dip.metaData = new System.Collections.Generic.List<MetaData>
             {
                 new DescriptionMeta { name = "Dip"},
-                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(BlockModelDataTypeNamesSingleton.Instance.Dip); }),
+                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip); }),
                 new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip, disabled); } },
                 new UseBlockModelParamMeta { useBlockModelParam = false } };
             Dip = dip;
@@ -94,7 +94,7 @@ namespace Slide3
             dipDirection.metaData = new System.Collections.Generic.List<MetaData>
             {
                 new DescriptionMeta { name = "Dip Direction"},
-                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(BlockModelDataTypeNamesSingleton.Instance.DipDirection); }),
+                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection); }),
                 new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection, disabled); } },
                 new UseBlockModelParamMeta { useBlockModelParam = false } };
             DipDirection = dipDirection;

@@ -132,7 +132,7 @@ namespace Slide3
                 {
                     SingleBoltResult sbr = new SingleBoltResult();
 
-                    reader.Read(ref sbr.UID); 
+                    reader.Read(out sbr.UID); 
 
                     bfd.Add(sbr);
                 }

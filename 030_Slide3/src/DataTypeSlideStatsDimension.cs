@@ -101,7 +101,7 @@ namespace Slide3
 						}
 						return "";
 				}
-				retVal += " - " + analysis_type.ToDisplayName();
+				retVal += " - " + analysis_type.GetEnumDescription();
 
 				return retVal;
 			}

@@ -6,14 +6,13 @@ namespace Slide3
 {
     /// <summary>
     /// A generalized anisotropic strength function of the function library: a base material and
-    /// the anisotropy points (orientation, or dip and dip direction, with A and B), each point
+    /// the anisotropy points (dip and dip direction with A and B), each point
     /// able to take its orientation from the block model.
     /// </summary>
     public class GeneralizedAnisotropicStrengthFunction : FunctionData, IXMLConvertible
     {
         private readonly SlideProject _proj;
         private DelayedObservableCollection<GeneralizedAnisotropicPoint> _dataPoints;
-        private eAnisotropyDefinition _anisotropyDefinition;
 
         /// <summary>
         /// A new function has a fresh UUID and one default point.
@@ -28,18 +27,16 @@ namespace Slide3
         public string BaseMaterialID { get; set; } = "";
         public string BaseMaterialName { get; set; } = "";
 
-        public eAnisotropyDefinition anisotropyDefinition
-        {
-            get { return _anisotropyDefinition; }
-            set
-            {
-                if (_anisotropyDefinition != value)
-                {
-                    _anisotropyDefinition = value;
-                    RaisePropertyChanged("anisotropyDefinition");
-                }
-            }
-        }
+        /// <summary>
+        /// Whether the points give dip and dip direction or take their orientation from a surface.
+        /// </summary>
+        public AnisotropyDefinition anisotropyDefinition { get; set; } = AnisotropyDefinition.DIP_DIPDIR;
+
+        /// <summary>
+        /// How the strength varies between the anisotropy directions; written to the compute file
+        /// as its value.
+        /// </summary>
+        public eAnisotropyMappingFunction anisotropyMappingFunction { get; set; } = eAnisotropyMappingFunction.MAPPING_A_B;
 
         public DelayedObservableCollection<GeneralizedAnisotropicPoint> DataPoints
         {
@@ -54,7 +51,6 @@ namespace Slide3
         public void restoreDefault()
         {
             _dataPoints = new DelayedObservableCollection<GeneralizedAnisotropicPoint>();
-            _anisotropyDefinition = eAnisotropyDefinition.DIP_DIPDIR;
             _dataPoints.Add(new SlideGeneralizedAnisotropicPoint(_proj));
         }
 
@@ -87,6 +83,8 @@ namespace Slide3
             BaseMaterialName = xFunctionDefinitions.Item("BaseMaterialName", BaseMaterialName);
             // Loaded points replace the defaults completely.
             _dataPoints = new DelayedObservableCollection<GeneralizedAnisotropicPoint>();
+            anisotropyDefinition = xFunctionDefinitions.Item("anisotropyDefinition", anisotropyDefinition);
+            anisotropyMappingFunction = xFunctionDefinitions.Item("anisotropyMappingFunction", anisotropyMappingFunction);
             var dataPointElement = xFunctionDefinitions.ObjectElement("DataPoints");
             if (dataPointElement != null && !dataPointElement.Equals(xFunctionDefinitions))
             {
@@ -97,8 +95,6 @@ namespace Slide3
                     _dataPoints.Add(p);
                 }
             }
-            string anisotropyDefinition_str = xFunctionDefinitions.Item("anisotropyDefinition", EnumViewConverter.GetEnumFileLabel(_anisotropyDefinition));
-            _anisotropyDefinition = (eAnisotropyDefinition)EnumViewConverter.GetEnumValueFromFileLabel(typeof(eAnisotropyDefinition), anisotropyDefinition_str);
         }
 
         public XObjectElement toXML(XObjectElement xFunctionDefinitions, XDocumentWithMetadata xDoc)
@@ -107,6 +103,8 @@ namespace Slide3
             xFunctionDefinitions.Item("Name", Name);
             xFunctionDefinitions.Item("BaseMaterialID", BaseMaterialID);
             xFunctionDefinitions.Item("BaseMaterialName", BaseMaterialName);
+            xFunctionDefinitions.Item("anisotropyDefinition", anisotropyDefinition);
+            xFunctionDefinitions.Item("anisotropyMappingFunction", anisotropyMappingFunction);
             xFunctionDefinitions.Add(new XObjectElement("DataPointsCount", typeof(int), DataPoints.Count));
             var dataPointElement = new XObjectElement("DataPoints", typeof(ObservableCollection<SlideGeneralizedAnisotropicPoint>), null);
             foreach (GeneralizedAnisotropicPoint p in DataPoints)
@@ -114,7 +112,6 @@ namespace Slide3
                 dataPointElement.Add(p.toXML(new XObjectElement("one_data_point", p.GetType()), xDoc));
             }
             xFunctionDefinitions.Add(dataPointElement);
-            xFunctionDefinitions.Item("anisotropyDefinition", EnumViewConverter.GetEnumFileLabel(_anisotropyDefinition));
             return xFunctionDefinitions;
         }
 

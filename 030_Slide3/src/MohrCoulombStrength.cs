@@ -52,7 +52,7 @@ namespace Slide3
                             new BlockModelProviderMeta(() =>
                                 (material.StagedProject as SlideProject).TempBlockModelStrengthFunction?.BlockModelNew
                                 ?.TryGetDataType<double>(
-                                    BlockModelDataTypeNames.Instance.Cohesion)),
+                                    Slide3BlockModelDataTypeNamesSingleton.Instance.Cohesion)),
                             new BlockModelParamExistsMeta()
                             {
                                 disabled = false,
@@ -80,7 +80,7 @@ namespace Slide3
                         new DescriptionMeta() {name = "Phi"},
                         new BlockModelProviderMeta(() =>
                             (material.StagedProject as SlideProject).TempBlockModelStrengthFunction?.BlockModelNew
-                            ?.TryGetDataType<double>(BlockModelDataTypeNames.Instance.Phi)),
+                            ?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.Phi)),
                         new BlockModelParamExistsMeta()
                         {
                             disabled = false,

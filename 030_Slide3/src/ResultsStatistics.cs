@@ -145,7 +145,7 @@ namespace Slide3
       {
         foreach(SlideStatsSamples stats_sample in stats_data.method_fs_data)
         {
-          if(stats_sample.name_raw.Equals(method.ToDisplayName()))
+          if(stats_sample.get_name_raw().Equals(method.GetEnumDescription()))
             return stats_sample;
         }
       }
@@ -158,7 +158,7 @@ namespace Slide3
       {
         foreach(SlideStatsSamples stats_sample in sensitivity_data.method_fs_data)
         {
-          if(stats_sample.name_raw.Equals(method.ToDisplayName()))
+          if(stats_sample.get_name_raw().Equals(method.GetEnumDescription()))
             return stats_sample;
         }
       }
@@ -262,13 +262,99 @@ namespace Slide3
       while(currentLine < resultsLines.Length && !string.IsNullOrWhiteSpace(resultsLines[currentLine]))
       {
         SlideStatsSamples statsSamples = new SlideStatsSamples(true, resultsLines[currentLine], "FS");
-        statsSamples.data_count = rsm_data.num_samples;
+        statsSamples.set_data_count(rsm_data.num_samples);
         rsm_data.method_fs_data.Add(statsSamples);
         ++currentLine;
       }
       return true;
     }
 
+
+    /// <summary>
+    /// Reads one random variable block: an id line (material or anchor id, property name,
+    /// property guid), blank lines, a skipped line, a five-field summary line (distribution file
+    /// label, mean, standard deviation, minimum, maximum), blank lines, a skipped line, then the
+    /// sample rows up to the next blank line or the end of the file.
+    /// </summary>
+    /// <param name="rsm_data"></param>
+    /// <param name="resultsLines">Lines from results file, passed by reference</param>
+    /// <param name="currentLine">The current line being looked at, passed by reference</param>
+    /// <returns>True if successful, false otherwise</returns>
+    protected static bool ReadRandomVariable(BaseResultsStatsMetaData rsm_data, ref string[] resultsLines, ref int currentLine)
+    {
+      ++currentLine;
+      string[] vs = resultsLines[currentLine].Split(ResultsStatistics.SEPERATOR);
+      if(vs.Length != 3)
+        return false;
+      string propname = vs[1].Trim();
+      string prop_guid = vs[2].Trim();
+      SlideStatsSamples prop_stats = new SlideStatsSamples(false, propname, "FS", prop_guid);
+      ++currentLine;
+      while(currentLine < resultsLines.Length && string.IsNullOrWhiteSpace(resultsLines[currentLine]))
+        ++currentLine;
+      // the summary line follows the skipped label line
+      ++currentLine;
+      if(currentLine >= resultsLines.Length)
+        return false;
+      vs = resultsLines[currentLine].Split(ResultsStatistics.SEPERATOR);
+      if(vs.Length != 5)
+        return false;
+      prop_stats.dist = (StatsDistribution.StatsDistributionType)EnumViewConverter.GetEnumValueFromFileLabel(typeof(StatsDistribution.StatsDistributionType), vs[0].Trim());
+      double val;
+      double.TryParse(vs[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
+      prop_stats.mean = val;
+      double.TryParse(vs[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
+      prop_stats.stdv = val;
+      // The file holds absolute extremes; they are kept relative to the mean.
+      double.TryParse(vs[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
+      prop_stats.set_relative_min(prop_stats.mean - val);
+      double.TryParse(vs[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
+      prop_stats.set_relative_max(val - prop_stats.mean);
+      ++currentLine;
+      while(currentLine < resultsLines.Length && string.IsNullOrWhiteSpace(resultsLines[currentLine]))
+        ++currentLine;
+      ++currentLine;
+      // the sample rows: sample number, value
+      while(currentLine < resultsLines.Length && !string.IsNullOrWhiteSpace(resultsLines[currentLine]))
+      {
+        vs = resultsLines[currentLine].Split(ResultsStatistics.SEPERATOR);
+        if(vs.Length < 2)
+          return false;
+        double.TryParse(vs[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
+        prop_stats.add_data(val);
+        ++currentLine;
+      }
+      rsm_data.prop_data.Add(prop_stats);
+      return true;
+    }
+
+    /// <summary>
+    /// Reads the factor of safety of every analysis method for each sample: one row per sample
+    /// (sample number, then one value per method, in the order of the analysis names read
+    /// before) up to the next blank line or the end of the file.
+    /// </summary>
+    /// <param name="rsm_data"></param>
+    /// <param name="resultsLines">Lines from results file, passed by reference</param>
+    /// <param name="currentLine">The current line being looked at, passed by reference</param>
+    /// <returns>True if successful, false otherwise</returns>
+    protected static bool ReadFSValues(BaseResultsStatsMetaData rsm_data, ref string[] resultsLines, ref int currentLine)
+    {
+      ++currentLine;
+      while(currentLine < resultsLines.Length && !string.IsNullOrWhiteSpace(resultsLines[currentLine]))
+      {
+        string[] vs = resultsLines[currentLine].Split(ResultsStatistics.SEPERATOR);
+        if(vs.Length < rsm_data.method_fs_data.Count + 1)
+          return false;
+        for(int i = 0; i < rsm_data.method_fs_data.Count; ++i)
+        {
+          double fs;
+          double.TryParse(vs[i + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fs);
+          rsm_data.method_fs_data[i].add_data(fs);
+        }
+        ++currentLine;
+      }
+      return true;
+    }
 
     /// <summary>
     /// Reads in the deterministic fs values for the current analysis
@@ -392,10 +478,10 @@ namespace Slide3
       {
         foreach(Tuple<StatsDistribution, string> project_stats_dist in projectDistributionsWithID)
         {
-          if(results_stats_dist.prop_guid.Equals(project_stats_dist.Item2) && IsStatsNameEquivalent(results_stats_dist.name, project_stats_dist.Item1.prop_name))
+          if(results_stats_dist.get_prop_guid().Equals(project_stats_dist.Item2) && IsStatsNameEquivalent(results_stats_dist.get_name(), project_stats_dist.Item1.prop_name))
           {
             ((StatsDistribution)results_stats_dist).backing_class = project_stats_dist.Item1.backing_class;
-            ((StatsDistribution)results_stats_dist).prop_name = results_stats_dist.name;
+            ((StatsDistribution)results_stats_dist).prop_name = results_stats_dist.get_name();
           }
         }
       }
@@ -434,10 +520,10 @@ namespace Slide3
       {
         foreach(Tuple<StatsDistribution, string> project_stats_dist in projectDistributionsWithID)
         {
-          if(results_stats_dist.prop_guid.Equals(project_stats_dist.Item2) && IsStatsNameEquivalent(results_stats_dist.name, project_stats_dist.Item1.prop_name))
+          if(results_stats_dist.get_prop_guid().Equals(project_stats_dist.Item2) && IsStatsNameEquivalent(results_stats_dist.get_name(), project_stats_dist.Item1.prop_name))
           {
             ((StatsDistribution)results_stats_dist).backing_class = project_stats_dist.Item1.backing_class;
-            ((StatsDistribution)results_stats_dist).prop_name = results_stats_dist.name;
+            ((StatsDistribution)results_stats_dist).prop_name = results_stats_dist.get_name();
           }
         }
       }

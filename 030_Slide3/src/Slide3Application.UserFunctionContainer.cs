@@ -84,8 +84,8 @@ namespace Slide3
                 double.TryParse(versionString, out version))
             {
                 if (version >= PersisterConstants.SLIDE3_BLOCK_MODEL_VERSION)
-                    return SetUpLongActionAndRead(read_block_models_in_bk_V2, ref log);
-                return SetUpLongActionAndRead(read_block_models_in_bk, ref log);
+                    return SetUpLongActionAndRead(read_block_models_in_bk_V2, out log);
+                return SetUpLongActionAndRead(read_block_models_in_bk, out log);
             }
 
             // A missing or unparsable version label means nothing is read and the load reports

@@ -448,8 +448,8 @@ namespace Slide3
             foreach (var n in slope_limits)
             {
                 SlopeLimitData currSlc = null;
-                if (!(n is LORRAVIA.SlopeLimitGeometryNode)) continue;
-                currSlc = (n as LORRAVIA.SlopeLimitGeometryNode).current_property;
+                if (!(n is SlopeLimitGeometryNode)) continue;
+                currSlc = (n as SlopeLimitGeometryNode).current_property;
 
                 if (!(n.CleanEntity is devDept.Eyeshot.Entities.Solid || n.CleanEntity is devDept.Eyeshot.Entities.Mesh || n.CleanEntity is devDept.Eyeshot.Entities.LinearPath))
                     continue;
@@ -478,7 +478,7 @@ namespace Slide3
                     fw.WriteLine("\t\t\tgeometry: projection");
                     // The projection must reduce to a LinearPath; anything else aborts the whole
                     // write.
-                    var final = LORRAVIA.SlopeLimitGeometryNode.construct_surface((n as LORRAVIA.SlopeLimitGeometryNode), true);
+                    var final = SlopeLimitGeometryNode.construct_surface((n as SlopeLimitGeometryNode), true);
                     if (!(final is devDept.Eyeshot.Entities.LinearPath))
                     {
                         throw new Exception("Error writing geometry.");
@@ -499,8 +499,8 @@ namespace Slide3
                     if (n.CleanEntity is devDept.Eyeshot.Entities.Mesh)
                     {
                         var trimesh = LORRAVIA.Geometer.ConvertToMesh(n.CleanEntity);
-                        fw.WriteLine("\t\t\tzmin: " + (n as LORRAVIA.SlopeLimitZLimitSurfaceNode).current_property.min_z);
-                        fw.WriteLine("\t\t\tzmax: " + (n as LORRAVIA.SlopeLimitZLimitSurfaceNode).current_property.max_z);
+                        fw.WriteLine("\t\t\tzmin: " + (n as SlopeLimitZLimitSurfaceNode).current_property.min_z);
+                        fw.WriteLine("\t\t\tzmax: " + (n as SlopeLimitZLimitSurfaceNode).current_property.max_z);
                         fw.WriteLine("\t\t\tnumtriangles: " + trimesh.Triangles.Count());
                         for (int i = 0; i < trimesh.Triangles.Count(); i++)
                         {
@@ -514,7 +514,7 @@ namespace Slide3
                             var v2 = trimesh.Vertices[tri.V3] + project.GeomGraph.GlobalOffset;
                             if (!pts_idx.ContainsKey(v0) || !pts_idx.ContainsKey(v1) || !pts_idx.ContainsKey(v2))
                             {
-                                throw new Exception("Error writing geometry. Could not find the parent geometry of slope limit " + (n as LORRAVIA.SlopeLimitZLimitSurfaceNode).current_property.Name);
+                                throw new Exception("Error writing geometry. Could not find the parent geometry of slope limit " + (n as SlopeLimitZLimitSurfaceNode).current_property.Name);
                             }
                             fw.WriteLine("\t\t\t\t" + (i + 1) + "  vertices: [" + (pts_idx[v0] + 1) + "," + (pts_idx[v1] + 1) + "," + (pts_idx[v2] + 1) + "]");
                         }
@@ -536,7 +536,7 @@ namespace Slide3
                             var v2 = trimesh.Vertices[tri.V3] + project.GeomGraph.GlobalOffset;
                             if (!pts_idx.ContainsKey(v0) || !pts_idx.ContainsKey(v1) || !pts_idx.ContainsKey(v2))
                             {
-                                throw new Exception("Error writing geometry. Could not find the parent geometry of slope limit " + (n as LORRAVIA.SlopeLimitNonProjectionSurfaceNode).current_property.Name);
+                                throw new Exception("Error writing geometry. Could not find the parent geometry of slope limit " + (n as SlopeLimitNonProjectionSurfaceNode).current_property.Name);
                             }
                             fw.WriteLine("\t\t\t\t" + (i + 1) + "  vertices: [" + (pts_idx[v0] + 1) + "," + (pts_idx[v1] + 1) + "," + (pts_idx[v2] + 1) + "]");
                         }
@@ -550,7 +550,7 @@ namespace Slide3
                         // The corners are ordered after the node's GeomGraph applies the global
                         // offset, so the box uses the same shifted coordinates as the other
                         // geometry.
-                        var orgm = (n as LORRAVIA.SlopeLimitAreaNode).GeomGraph.ApplyGlobalOffset(n.CleanEntity, true) as devDept.Eyeshot.Entities.Mesh;  
+                        var orgm = (n as SlopeLimitAreaNode).GeomGraph.ApplyGlobalOffset(n.CleanEntity, true) as devDept.Eyeshot.Entities.Mesh;  
                         var plist = orderVerticesForEngineBox(orgm); 
                         fw.WriteLine("\t\t\tnum_vertices: " + plist.Length);
                         for (int i = 0; i < plist.Length; i++)
@@ -577,7 +577,7 @@ namespace Slide3
                             var v2 = trimesh.Vertices[tri.V3] + project.GeomGraph.GlobalOffset;
                             if (!pts_idx.ContainsKey(v0) || !pts_idx.ContainsKey(v1) || !pts_idx.ContainsKey(v2))
                             {
-                                throw new Exception("Error writing geometry. Could not find the parent geometry of slope limit " + (n as LORRAVIA.SlopeLimitEntityNode).current_property.Name);
+                                throw new Exception("Error writing geometry. Could not find the parent geometry of slope limit " + (n as SlopeLimitEntityNode).current_property.Name);
                             }
                             fw.WriteLine("\t\t\t\t" + (i + 1) + "  vertices: [" + (pts_idx[v0] + 1) + "," + (pts_idx[v1] + 1) + "," + (pts_idx[v2] + 1) + "]");
                         }

@@ -91,7 +91,7 @@ namespace Slide3
                                 // PLANE, CURVE and POINT write coordinates directly instead of
                                 // vertex numbers. The offset is therefore applied to the entity
                                 // before reading its points.
-                                Mesh mesh = Geometer.ConvertToMesh(node.GeomGraph.ApplyGlobalOffset(node.CleanEntity));
+                                Mesh mesh = Geometer.ConvertToMesh(node.GeomGraph.ApplyGlobalOffset(node.CleanEntity, true));
                                 Vector3D n = new Vector3D();
                                 Plane pln = EntityOperators.Custom.GetPlane(mesh);
                                 // The normal is the first three coefficients of the plane
@@ -105,14 +105,14 @@ namespace Slide3
                         case FocusSearchSettings.GeometryType.CURVE:
                             if (node.CleanEntity is MultiLinearPath)
                             {
-                                var curve = node.GeomGraph.ApplyGlobalOffset(node.CleanEntity) as MultiLinearPath;
+                                var curve = node.GeomGraph.ApplyGlobalOffset(node.CleanEntity, true) as MultiLinearPath;
                                 // For a polyline, only its first and last points are written.
                                 fw.WriteLine("\tPoint1: " + curve.Points[0]);
                                 fw.WriteLine("\tPoint2: " + curve.Points[curve.Points.Count - 1]);
                             }
                             else if (node.CleanEntity is LinearPath)
                             {
-                                var curve = node.GeomGraph.ApplyGlobalOffset(node.CleanEntity) as LinearPath;
+                                var curve = node.GeomGraph.ApplyGlobalOffset(node.CleanEntity, true) as LinearPath;
                                 fw.WriteLine("\tPoint1: " + curve.StartPoint);
                                 fw.WriteLine("\tPoint2: " + curve.EndPoint);
                             }
@@ -120,7 +120,7 @@ namespace Slide3
                         case FocusSearchSettings.GeometryType.POINT:
                             if (node.CleanEntity is FastPointCloud)
                             {
-                                var fpt = node.GeomGraph.ApplyGlobalOffset(node.CleanEntity) as FastPointCloud;
+                                var fpt = node.GeomGraph.ApplyGlobalOffset(node.CleanEntity, true) as FastPointCloud;
                                 // More than two values must be present so that the three
                                 // coordinates read below exist.
                                 if (fpt != null && fpt.PointArray != null && fpt.PointArray.Count() > 2)

@@ -87,7 +87,7 @@ namespace Slide3 {
                 fw.WriteLine("\t\t\tnumpts: " + point_set.points.Count().ToString());
                 if (!point_set.Is3D) {
                     // A 2D set writes its second coordinate as z on the XZ plane, otherwise as y.
-                    bool XZ_plane = point_set.Plane2D_type == EvviVik.Plane2DType.XZ_PLANE;
+                    bool XZ_plane = point_set.Plane2D_type == LORRAVIAInterpolation.Plane2DType.XZ;
                     for (int j = 0; j < point_set.points.Count; ++j) {
                         string line = string.Format("\t\t\t\t{0} x: {1} {2}: {3} v: {4}", j + 1, point_set.points[j].X, XZ_plane ? "z" : "y", XZ_plane ? point_set.points[j].Z : point_set.points[j].Y, point_set.points[j].CommonValue);
                         fw.WriteLine(line);

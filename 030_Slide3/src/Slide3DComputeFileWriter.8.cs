@@ -156,7 +156,7 @@ namespace Slide3
                                                         fy = (nonUniformMagFinal * vec.Y);
                                                         fz = (nonUniformMagFinal * vec.Z);
                                                     }
-                                                    else if (_bcinterpolator.Interpolate_TINTriangulation(vv, ref nonUniformMagFinal, -1d))
+                                                    else if (_bcinterpolator.Interpolate_TINTriangulation(vv, out nonUniformMagFinal, -1d))
                                                     {
                                                         fx = (nonUniformMagFinal * vec.X);
                                                         fy = (nonUniformMagFinal * vec.Y);

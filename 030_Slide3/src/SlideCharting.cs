@@ -24,7 +24,7 @@ namespace Slide3
 					foreach (SlideStatsSamples method in proj.StatsResults.stats_data.method_fs_data)
 					{
 						// The result blocks are matched to methods by display name, ignoring case.
-						if (method.name_raw.Equals(at.ToDisplayName(), StringComparison.InvariantCultureIgnoreCase))
+						if (method.get_name_raw().Equals(at.GetEnumDescription(), StringComparison.InvariantCultureIgnoreCase))
 						{
 							newStat.sample_data = method;
 							retVal.Add(newStat);
@@ -41,9 +41,9 @@ namespace Slide3
 				{
 					// The property GUID must match and the stats name must be equivalent; the
 					// first match wins, and stats without results are dropped.
-					if (vals.prop_guid.Equals(stat.PropData.ID))
+					if (vals.get_prop_guid().Equals(stat.PropData.ID))
 					{
-						if (BaseResultsStatsMetaData.IsStatsNameEquivalent(vals.name, stat.StatsData.prop_name))
+						if (BaseResultsStatsMetaData.IsStatsNameEquivalent(vals.get_name(), stat.StatsData.prop_name))
 						{
 							stat.sample_data = vals;
 							retVal.Add(stat);
@@ -68,9 +68,9 @@ namespace Slide3
 			{
 				foreach (SlideStatsSamples vals in proj.StatsResults.sensitivity_data.prop_data)
 				{
-					if (vals.prop_guid.Equals(stat.PropData.ID))
+					if (vals.get_prop_guid().Equals(stat.PropData.ID))
 					{
-						if (BaseResultsStatsMetaData.IsStatsNameEquivalent(vals.name, stat.StatsData.prop_name))
+						if (BaseResultsStatsMetaData.IsStatsNameEquivalent(vals.get_name(), stat.StatsData.prop_name))
 						{
 							// A new sensitivity dimension is built rather than reusing stat, so
 							// the chart_type and the property link are carried over but

@@ -11,7 +11,7 @@ namespace Slide3
     /// load direction, pseudostatic strength options and per-stage factors. Horizontal and vertical
     /// coefficients are recorded in the statistics map for statistical analysis.
     /// </summary>
-    public class SlideSeismicLoading : LORRAVIA.SeismicLoading, LORRAVIA.IRFCStatsProperty
+    public class SlideSeismicLoading : LORRAVIA.SeismicLoading, LORRAVIA.IRFCStatsProperty, LORRAVIA.IRFCProperty
     {
         public enum SeismicOrientationType
         {

@@ -106,10 +106,10 @@ namespace RS3
                     seen.Add(Tuple.Create(model.ID, region_id, front));
                 }
 
-                // The faces were split above; this lookup is only a scratch copy.
+                // The faces were split above, so the components found here are thrown away.
                 KeyedHashset<int, int> no_split = new KeyedHashset<int, int>();
                 var triangles = new HashSet<IndexTriangle>(bcprop.GetTrianglesAndPointsOnModel(tsNode, model, tunnel_model.SmallFeatureTol,
-                    out List<Entity> on_model, tsNode.Sub.FaceToComponentMap, ref no_split, _application_data, front, back));
+                    out List<Entity> on_model, null, ref no_split, _application_data, front, back));
                 List<int> mtids = Enumerable.Range(0, tsNode.Sub.Mesh?.Ts?.Count ?? 0).Where(mt => triangles.Contains(tsNode.Sub.Mesh.Ts[mt])).ToList();
                 if (mtids.Count == 0) {
                     continue;

@@ -96,6 +96,38 @@ namespace LORRAVIA.UserInterface
                 SetValue(CanSingleClickEditProperty, value);
             }
         }
+
+        /// <summary>
+        /// Brush of the border drawn round each selected cell; it goes into an implicit
+        /// DataGridCell style of this grid (based on the current one), and null takes it out.
+        /// </summary>
+        public static readonly DependencyProperty SelectedItemBorderColorProperty = DependencyProperty.Register(
+            "SelectedItemBorderColor", typeof (Brush), typeof (LORRAVIADataGrid), new PropertyMetadata(null, OnSelectedItemBorderColorChanged));
+
+        public Brush SelectedItemBorderColor
+        {
+            get
+            {
+                return (Brush) GetValue(SelectedItemBorderColorProperty);
+            }
+            set
+            {
+                SetValue(SelectedItemBorderColorProperty, value);
+            }
+        }
+
+        private static void OnSelectedItemBorderColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var grid = (LORRAVIADataGrid) d;
+            grid.Resources.Remove(typeof (DataGridCell));
+            if (e.NewValue == null)
+                return;
+            var cellStyle = new Style(typeof (DataGridCell), grid.TryFindResource(typeof (DataGridCell)) as Style);
+            var selected = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
+            selected.Setters.Add(new Setter(BorderBrushProperty, e.NewValue));
+            cellStyle.Triggers.Add(selected);
+            grid.Resources[typeof (DataGridCell)] = cellStyle;
+        }
         
         /// <summary>
         /// True between BeginningEdit and CellEditEnding. Delete and the Up/Down keys act

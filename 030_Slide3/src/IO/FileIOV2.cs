@@ -40,7 +40,7 @@ namespace Slide3.IO
             project = new SlideProject(_location, false, false, longActionHandler);
             project.Title = project.getDefaultTitle();
 
-            using (LORRAVIA.IO.Archiver archive = LORRAVIA.IO.Archiver.open_at(_location))
+            using (LORRAVIA.IO.Archiver archive = LORRAVIA.IO.Archiver.open_at(_location, false))
             {
                 project.LongActionHandler.SetupLongAction("Reading File");
                 // All the reading runs through ExecOnGUI inside the long action. Setting project
@@ -130,9 +130,8 @@ namespace Slide3.IO
                             bw.LongActionHandler.KeepAlive(1000);
 
                             Slide3BlockModelReader bmr = new Slide3BlockModelReader(project);
-                            // log2 is passed by ref and may already hold the geometry reader's
-                            // log, so the block-model reader works with that value.
-                            bmr.ReadBlockModels(archive, ref log2);
+                            // The block-model reader's log replaces the geometry reader's in log2.
+                            bmr.ReadBlockModels(archive, out log2);
 
                             project.GeomGraph.GeometryDisplayControl.load_from_archive(project, SelectionGroupsKey, archive);
 
