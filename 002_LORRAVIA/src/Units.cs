@@ -1888,8 +1888,7 @@ namespace LORRAVIA
 
         #region Helpers
         /// <summary>
-        /// A single factor covers every system except MPa, which returns the input as is. So the
-        /// metric kPa and tonnes systems also get the factor applied, like the imperial ones.
+        /// The metric systems return the input as is; a single factor covers the imperial ones.
         /// </summary>
         public double mi_1_convert(double metric_MPA_value,
             int num_dec, double conversion_factor_mi)
@@ -1900,10 +1899,10 @@ namespace LORRAVIA
             switch (Unit_System)
             {
                 case UnitSystem.LORRAVIA_METRIC_MPA:
-                    ret = metric_MPA_value;
-                    break;
                 case UnitSystem.LORRAVIA_METRIC_KPA:
                 case UnitSystem.LORRAVIA_METRIC_TONNES:
+                    ret = metric_MPA_value;
+                    break;
                 case UnitSystem.LORRAVIA_IMPERIAL_TONS:
                 case UnitSystem.LORRAVIA_IMPERIAL_KSF:
                 case UnitSystem.LORRAVIA_IMPERIAL_PSF:

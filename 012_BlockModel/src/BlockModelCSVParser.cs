@@ -110,7 +110,9 @@ namespace BlockModel
                             var location = coords.WorldToIndex(pos);
 
                             // Data goes straight into the shared data type builders; the returned
-                            // block list stays empty.
+                            // block list stays empty. The batch tasks run side by side and the
+                            // builders are plain dictionaries, so one task writes at a time.
+                            lock (dataMapper)
                             foreach(var map in dataMapper){
                                 if(cols.ValidIndex(map.colIndex)){
                                     var data = cols[map.colIndex];

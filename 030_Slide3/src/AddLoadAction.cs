@@ -82,7 +82,7 @@ namespace Slide3
             {
                 // Child geometry is detached before the subtree leaves the graph, so nothing still
                 // points at the removed load.
-                geom.Remove();
+                geom.Call("Remove");
             }
 
             //remove from magnitudes

@@ -151,16 +151,16 @@ namespace Slide3
             RFCPropertyTree tree = new RFCPropertyTree(this);
             if (slideProj != null)
             {
-                int water_node = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.SEARCHABLE);
+                int water_node = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeAsChild(water_node, "Cohesion1", eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeAsChild(water_node, "Phi1", eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeAsChild(water_node, "Cohesion2", eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeAsChild(water_node, "Phi2", eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeAsChild(water_node, "Dip", eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeAsChild(water_node, "DipDirection", eRFCPropertyTreeFilters.NONE);
-                // isTensile is excluded from search. TensileStrength is listed only while tension
-                // is enabled.
-                tree.AddNodeAsChild(water_node, "isTensile", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.SEARCHABLE }));
+                // isTensile is kept out of every filtered view. TensileStrength is listed only while
+                // tension is enabled.
+                tree.AddNodeAsChild(water_node, "isTensile", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.NONE }));
                 if (this.isTensile)
                 {
                     tree.AddNodeAsChild(water_node, "TensileStrength", eRFCPropertyTreeFilters.NONE);
@@ -176,8 +176,8 @@ namespace Slide3
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             base.ConvertToUnit(oldUnit, newUnit);
-            Cohesion1 = Units.SpecialConversions(_cohesion1, oldUnit, newUnit, Unit.UnitType.PRESSURE, exp: 3);
-            Cohesion2 = Units.SpecialConversions(_cohesion2, oldUnit, newUnit, Unit.UnitType.PRESSURE, exp: 3);
+            Cohesion1 = Units.SpecialConversions(_cohesion1, oldUnit, newUnit, Unit.UnitType.PRESSURE, sig: 3);
+            Cohesion2 = Units.SpecialConversions(_cohesion2, oldUnit, newUnit, Unit.UnitType.PRESSURE, sig: 3);
         }
 
         [DisplayName("Cohesion 1"), SearchableProperty(true, true), StatisticalProperty]

@@ -899,7 +899,7 @@ namespace Slide3
             this.StripCoverage = 100.0;
             this.TensileStrengthMax = units.convert_force_per_length(0.04, 4);
             this.TensileStrengthMin = units.convert_force_per_length(0.04, 4);
-            this.ShearStrengthModel = BoltShearStrengthModel.ISOTROPIC;
+            this.ShearStrengthModel = BoltShearStrengthModel.LINEAR;
             this.ZeroStrengthInCompression = true;
 
             this.MaterialDependent = false;
@@ -926,7 +926,7 @@ namespace Slide3
             this.DefineCustomManufacturerFactors = false;
 
             this.ConstantConnectionStrength = units.convert_force_per_length(0.04, 4);
-            this.ConnectionStrengthInput = GeosyntheticConnectionStrengthInput.SHEAR_STRENGTH_FACTOR;
+            this.ConnectionStrengthInput = GeosyntheticConnectionStrengthInput.CONSTANT;
             this.MaterialUnitWeight = units.convert_unit_weight(0.02, 4);
             this.ReferenceElevation = 0.0;
             // The depth-dependent list is replaced, not cleared, so any list shared with another
@@ -1175,36 +1175,36 @@ namespace Slide3
         public override RFCPropertyTree buildGeneralTree(IStagedProject proj, bool active)
         {
             RFCPropertyTree mainTree = new RFCPropertyTree(this);
-            mainTree.AddNodeToRoot(nameof(ForceOrientation), eRFCPropertyTreeFilters.RESISTING);
+            mainTree.AddNodeToRoot(nameof(ForceOrientation), eRFCPropertyTreeFilters.NONE);
 
             //if short common type isn't null, whitespace, or none, display it
             if (!string.IsNullOrWhiteSpace(ShortCommonType) && ShortCommonType != "None")
-                mainTree.AddNodeToRoot(nameof(ShortCommonType), eRFCPropertyTreeFilters.DISTRIBUTION_CAPABLE);
+                mainTree.AddNodeToRoot(nameof(ShortCommonType), eRFCPropertyTreeFilters.NONE);
 
             //spacing
-            var parentNodeIndexSpacing = mainTree.AddNodeToRoot("Spacing", eRFCPropertyTreeFilters.RESISTING);
-            mainTree.AddNodeAsChild(parentNodeIndexSpacing, nameof(StripCoverage), eRFCPropertyTreeFilters.RESISTING);
+            var parentNodeIndexSpacing = mainTree.AddNodeToRoot("Spacing", eRFCPropertyTreeFilters.NONE);
+            mainTree.AddNodeAsChild(parentNodeIndexSpacing, nameof(StripCoverage), eRFCPropertyTreeFilters.NONE);
 
             //Tensile
-            var parentNodeIndexTensile = mainTree.AddNodeToRoot("Tensile", eRFCPropertyTreeFilters.RESISTING);
+            var parentNodeIndexTensile = mainTree.AddNodeToRoot("Tensile", eRFCPropertyTreeFilters.NONE);
 
             // When active is true, the Tensile group shows the allowable strength pair. Otherwise
             // it shows the long-term strength pair. Both minimum entries read the same shared
             // minimum field.
             if (active)
             {
-                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(AllowableStrength), eRFCPropertyTreeFilters.RESISTING);
-                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(AllowableStrengthMin), eRFCPropertyTreeFilters.RESISTING);
+                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(AllowableStrength), eRFCPropertyTreeFilters.NONE);
+                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(AllowableStrengthMin), eRFCPropertyTreeFilters.NONE);
             }
             else
             {
-                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(LongTermStrength), eRFCPropertyTreeFilters.RESISTING);
-                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(LongTermStrengthMin), eRFCPropertyTreeFilters.RESISTING);
+                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(LongTermStrength), eRFCPropertyTreeFilters.NONE);
+                mainTree.AddNodeAsChild(parentNodeIndexTensile, nameof(LongTermStrengthMin), eRFCPropertyTreeFilters.NONE);
             }
 
             //Behavior properties
-            var parentNodeIndexProperties = mainTree.AddNodeToRoot("Properties", eRFCPropertyTreeFilters.NEW_CATTEGORY);
-            mainTree.AddNodeAsChild(parentNodeIndexProperties, nameof(ZeroStrengthInCompression), eRFCPropertyTreeFilters.RESISTING);
+            var parentNodeIndexProperties = mainTree.AddNodeToRoot("Properties", eRFCPropertyTreeFilters.NONE);
+            mainTree.AddNodeAsChild(parentNodeIndexProperties, nameof(ZeroStrengthInCompression), eRFCPropertyTreeFilters.NONE);
             
             return mainTree;
         }
@@ -1219,35 +1219,35 @@ namespace Slide3
             RFCPropertyTree tree = new RFCPropertyTree(this);
 
             // Shear strength interface parameters:
-            var parentNodeIndexShearStrength = tree.AddNodeToRoot("Shear Strength of Interface", eRFCPropertyTreeFilters.RESISTING);
-            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(ShearStrengthInputType), eRFCPropertyTreeFilters.RESISTING);
+            var parentNodeIndexShearStrength = tree.AddNodeToRoot("Shear Strength of Interface", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(ShearStrengthInputType), eRFCPropertyTreeFilters.NONE);
             // Only the inputs that apply to the chosen shear strength input type are listed.
             // Values for the other types are kept, saved and copied, but not shown.
             switch (this.ShearStrengthInputType)
             {
                 case GeosyntheticShearStrengthInputType.FRICTION_ANGLE_AND_COHESION:
-                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(ShearStrengthModel), eRFCPropertyTreeFilters.RESISTING);
-                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(Adhesion), eRFCPropertyTreeFilters.RESISTING);
-                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionAngle), eRFCPropertyTreeFilters.RESISTING);
+                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(ShearStrengthModel), eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(Adhesion), eRFCPropertyTreeFilters.NONE);
+                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionAngle), eRFCPropertyTreeFilters.NONE);
                     break;
                 case GeosyntheticShearStrengthInputType.COEFFICIENT_OF_INTERATION:
-                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(CoefficientOfInteraction), eRFCPropertyTreeFilters.RESISTING);
+                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(CoefficientOfInteraction), eRFCPropertyTreeFilters.NONE);
                     break;
                 case GeosyntheticShearStrengthInputType.FRICTION_FACTOR:
-                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorFunctionType), eRFCPropertyTreeFilters.RESISTING);
+                    tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorFunctionType), eRFCPropertyTreeFilters.NONE);
                     switch (this.FrictionFactorFunctionType)
                     {
                         case GeosyntheticFrictionFactorFunctionType.CONSTANT:
-                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactor), eRFCPropertyTreeFilters.RESISTING);
+                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactor), eRFCPropertyTreeFilters.NONE);
                             break;
-                        // Any function type other than CONSTANT, including LINEAR and any unknown
+                        // Any function type other than CONSTANT, including FDEPTH and any unknown
                         // value, shows the four reference-point entries.
-                        case GeosyntheticFrictionFactorFunctionType.LINEAR:
+                        case GeosyntheticFrictionFactorFunctionType.FDEPTH:
                         default:
-                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorReferenceElevation), eRFCPropertyTreeFilters.RESISTING);
-                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorAtTop), eRFCPropertyTreeFilters.RESISTING);
-                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorReferenceDepth), eRFCPropertyTreeFilters.RESISTING);
-                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorAtReferenceDepth), eRFCPropertyTreeFilters.RESISTING);
+                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorReferenceElevation), eRFCPropertyTreeFilters.NONE);
+                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorAtTop), eRFCPropertyTreeFilters.NONE);
+                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorReferenceDepth), eRFCPropertyTreeFilters.NONE);
+                            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(FrictionFactorAtReferenceDepth), eRFCPropertyTreeFilters.NONE);
                             break;
                     }
                     break;
@@ -1255,16 +1255,16 @@ namespace Slide3
                     break;
             }
 
-            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(AnisoModel), eRFCPropertyTreeFilters.RESISTING);
+            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(AnisoModel), eRFCPropertyTreeFilters.NONE);
             // CriticalAngle is shown only for the two anisotropic models that use a critical
             // angle. For other models it is still stored and saved.
             if (AnisoModel == GeotextileAnistropicModel.CRITICAL_ANGLE
                 || AnisoModel == GeotextileAnistropicModel.LINEAR_CRITICAL_ANGLE)
             {
-                tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(CriticalAngle), eRFCPropertyTreeFilters.RESISTING);
+                tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(CriticalAngle), eRFCPropertyTreeFilters.NONE);
             }
 
-            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(MaterialDependent), eRFCPropertyTreeFilters.RESISTING);
+            tree.AddNodeAsChild(parentNodeIndexShearStrength, nameof(MaterialDependent), eRFCPropertyTreeFilters.NONE);
 
             return tree;
         }
@@ -1276,8 +1276,8 @@ namespace Slide3
         public RFCPropertyTree GetDesignFactorTree()
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
-            var parentIndex1 = tree.AddNodeToRoot("Design Factors", eRFCPropertyTreeFilters.RESISTING);
-            tree.AddNodeAsChild(parentIndex1, nameof(DefineCustomManufacturerFactors), eRFCPropertyTreeFilters.RESISTING);
+            var parentIndex1 = tree.AddNodeToRoot("Design Factors", eRFCPropertyTreeFilters.NONE);
+            tree.AddNodeAsChild(parentIndex1, nameof(DefineCustomManufacturerFactors), eRFCPropertyTreeFilters.NONE);
             return tree;
         }
         #endregion

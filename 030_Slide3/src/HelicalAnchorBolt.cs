@@ -445,15 +445,14 @@ namespace Slide3
             ForceOrientation = BoltForceOrientation.PARALLEL;
             ShaftType = eHelicalShaftType.SHAFT_TYPE_ROUND;
 
-            // The defaults are given in imperial units and converted into the project's units.
-            // Adhesion uses the ksi pressure system, while forces and lengths use the plain
-            // imperial system.
-            Adhesion = units.convert_pressure(0.005, Unit.eDefaultUnitSystems.IMPERIAL_KSI);
+            // The defaults are given in metric units (MPa, MN, m) and converted into the project's
+            // units to 4 decimals, as for the other bolt types.
+            Adhesion = units.convert_pressure(0.005, 4);
             // FrictionAngle is in degrees and is set without any unit conversion.
             FrictionAngle = 40.0;
 
-            TensileCapacity = units.convert_force(0.1, Unit.eDefaultUnitSystems.IMPERIAL);
-            HeadAssemblyCapacity = units.convert_force(0.1, Unit.eDefaultUnitSystems.IMPERIAL);
+            TensileCapacity = units.convert_force(0.1, 4);
+            HeadAssemblyCapacity = units.convert_force(0.1, 4);
 
             // Both override capacities start at zero with their Use flags off, so by default they
             // are neither shown nor applied.
@@ -463,10 +462,10 @@ namespace Slide3
 
             // ShaftDiameter and ShaftWidth get the same default, so switching the shaft type keeps
             // a sensible size.
-            ShaftDiameter = ShaftWidth = units.convert_length(0.1, Unit.eDefaultUnitSystems.IMPERIAL);
+            ShaftDiameter = ShaftWidth = units.convert_length(0.1, 4);
 
-            HelixSpacing = units.convert_length(.75, Unit.eDefaultUnitSystems.IMPERIAL);
-            HelixDiameter = units.convert_length(.25, Unit.eDefaultUnitSystems.IMPERIAL);
+            HelixSpacing = units.convert_length(.75, 4);
+            HelixDiameter = units.convert_length(.25, 4);
 
             MaterialDependent = false;
 
@@ -626,11 +625,11 @@ namespace Slide3
             else
                 T.AddNodeAsChild(tensile, "ShaftWidth");
 
-            // If either override is on, the group is filtered as active. Otherwise it is shown
-            // everywhere except for standalone bolts. The cast to RFCFilter gives both branches of
-            // the conditional the same type.
-            var ShearComp = T.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? (RFCFilter)new RFCPropertyFilter(eRFCPropertyTreeFilters.active) :
-                 new RFCPropertyNotFilter(eRFCPropertyTreeFilters.standalonebolt));
+            // If either override is on, the group appears in every view. Otherwise it is kept to
+            // the dialog, where the overrides are switched on. The cast to RFCFilter gives both
+            // branches of the conditional the same type.
+            var ShearComp = T.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? (RFCFilter)new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE) :
+                 new RFCPropertyNotFilter(eRFCPropertyTreeFilters.DIALOG));
 
             T.AddNodeAsChild(ShearComp, "UseShearCapacity");
             // The capacity values are only listed while their matching Use flag is on. The Use

@@ -116,6 +116,15 @@ namespace Slide3
             _strengths[MaterialStrengthType.SHANSEP] = new SHANSEPStrength(this);
             _strengths[MaterialStrengthType.UNDRAINED_VERTICAL_STRESS_FUNCTION] = new UndrainedVerticalStressStrength(this);
             _strengths[MaterialStrengthType.CNI] = new CNIStrength(this);
+            _strengths[MaterialStrengthType.GENERALIZED_HOEK_BROWN] = new GeneralizedHoekBrownStrength(this);
+            _strengths[MaterialStrengthType.VERTICAL_STRESS_RATIO] = new VerticalStressRatioStrength(this);
+            _strengths[MaterialStrengthType.BARTON_BANDIS] = new BartonBandisStrength(this);
+            _strengths[MaterialStrengthType.POWER_CURVE] = new PowerCurveStrength(this);
+            _strengths[MaterialStrengthType.HYPERBOLIC] = new HyperbolicStrength(this);
+            _strengths[MaterialStrengthType.DISCRETE_FUNCTION] = new DiscreteFunctionStrength(this);
+            _strengths[MaterialStrengthType.DRAINED_UNDRAINED] = new DrainedUndrainedStrength(this);
+            _strengths[MaterialStrengthType.GENERALIZED_ANISOTROPIC] = new GeneralizedAnisotropicStrength(this);
+            _strengths[MaterialStrengthType.BLOCK_MODEL] = new BlockModelStrength(this);
             FileLabel = "Material Property";
         }
         #endregion Constructors

@@ -152,16 +152,15 @@ namespace Slide3
 
             if (slideProj != null)
             {
-                // The Strength node uses the SENSITIVITY filter, and Cohesion and Phi appear under
-                // every filter.
-                int strengthNode = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.SENSITIVITY);
+                // The Strength node, Cohesion and Phi appear under every filter.
+                int strengthNode = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.NONE);
                 tree.AddNodeAsChild(strengthNode, nameof(Cohesion), eRFCPropertyTreeFilters.All);
                 tree.AddNodeAsChild(strengthNode, nameof(Phi), eRFCPropertyTreeFilters.All);
 
-                // isTensile is kept out of sensitivity views, because it is a switch and not a
+                // isTensile is kept out of every filtered view, because it is a switch and not a
                 // numeric parameter.
                 tree.AddNodeAsChild(strengthNode, "isTensile",
-                    new RFCPropertyNotFilter(eRFCPropertyTreeFilters.SENSITIVITY));
+                    new RFCPropertyNotFilter(eRFCPropertyTreeFilters.NONE));
 
                 // TensileStrength is listed only while tension is enabled at the time the tree is
                 // built, so the tree must be rebuilt after isTensile changes.

@@ -159,14 +159,40 @@ namespace Slide3
                         propData = new MaterialData(project);
                         (propData as MaterialData).restoreDefaults(project.Units);
                         break;
+                    case "Bolt Property":
                     case "Slide3.SlideBoltData":
                         propData = new SlideBoltData(project);
+                        (propData as SlideBoltData).restoreDefaults(project.Units);
                         break;
+                    case LoadConditions.FILELABEL:
                     case "Slide3.SlideLoadConditions":
                         propData = new SlideLoadConditions(project);
+                        (propData as SlideLoadConditions).restoreDefaults(project.Units);
                         break;
+                    case "Borehole Property":
                     case "LORRAVIA.BoreholeData":
                         propData = new BoreholeData();
+                        break;
+                    case AnisotropicSurfaceData.ANISOTROPIC_SURFACE_STRING:
+                        propData = new AnisotropicSurfaceData(project);
+                        break;
+                    case AnisotropicSurfaceData.ANISOTROPIC_SURFACE_BY_LOCATION_STRING:
+                        propData = new AnisotropicSurfaceByLocationData(project);
+                        break;
+                    case WaterSurfaceData.WATER_SURFACE_STRING:
+                        propData = new WaterSurfaceData();
+                        break;
+                    case WaterSurfaceByLocationData.WATER_SURFACE_BY_LOCATION_STRING:
+                        propData = new WaterSurfaceByLocationData();
+                        break;
+                    case "PWP Point Set":
+                        propData = new PWPPointSetData();
+                        break;
+                    case SingleSectionData.SINGLE_SECTION_DATA_STRING:
+                        propData = new SlideSingleSectionData();
+                        break;
+                    case MultiSectionData.MULTI_SECTION_DATA_STRING:
+                        propData = new MultiSectionData();
                         break;
                     case SlopeLimitData.SLOPE_LIMIT_STRING:
                     case "Slide3.SlopeLimitData":
@@ -198,6 +224,18 @@ namespace Slide3
                         break;
                     case WeakLayerSurfaceByLocationData.WEAK_LAYER_SURFACE_BY_LOCATION_STRING:
                         propData = new WeakLayerSurfaceByLocationData();
+                        break;
+                    case UserDefinedSphereData.USER_DEFINED_SPHERE_STRING:
+                        propData = new UserDefinedSphereData();
+                        break;
+                    case UserDefinedEllipsoidData.USER_DEFINED_ELLIPSOID_STRING:
+                        propData = new UserDefinedEllipsoidData();
+                        break;
+                    case UserDefinedInfPlanesData.USER_DEFINED_INF_PLANES_STRING:
+                        propData = new UserDefinedInfPlanesData();
+                        break;
+                    case UserDefinedNurbsData.USER_DEFINED_NURBS_STRING:
+                        propData = new UserDefinedNurbsData();
                         break;
                 }
 

@@ -547,12 +547,12 @@ namespace Slide3
             int softypeid = ret.AddNodeToRoot("Soil Displacement",
                                             LORRAVIA.eRFCPropertyTreeFilters.NONE);
             {
-                // This row is added with the read-only filter, so the grid displays the type
-                // without letting it be edited.
-                ret.AddNodeAsChild(softypeid, "SoilDisplacementType", LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_READONLY);
-                // The toggle row uses a not-read-only filter, so it is hidden whenever the tree is
-                // filtered to read-only items.
-                ret.AddNodeAsChild(softypeid, "UseMaximumSoilDisplacement", new LORRAVIA.RFCPropertyNotFilter(new LORRAVIA.eRFCPropertyTreeFilters[] { LORRAVIA.eRFCPropertyTreeFilters.TREE_FILTER_READONLY }));
+                // This row is added with the info viewer (read-only view) filter, so the grid
+                // displays the type without letting it be edited.
+                ret.AddNodeAsChild(softypeid, "SoilDisplacementType", LORRAVIA.eRFCPropertyTreeFilters.INFOVIEWER);
+                // The toggle row uses a not-info-viewer filter, so it is hidden whenever the tree is
+                // filtered to the read-only items.
+                ret.AddNodeAsChild(softypeid, "UseMaximumSoilDisplacement", new LORRAVIA.RFCPropertyNotFilter(new LORRAVIA.eRFCPropertyTreeFilters[] { LORRAVIA.eRFCPropertyTreeFilters.INFOVIEWER }));
 
                 if (UseMaximumSoilDisplacement)
                 {

@@ -58,9 +58,9 @@ namespace Slide3
             RFCPropertyTree tree = new RFCPropertyTree(this);
             if (slideProj != null)
             {
-                int water_node = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.SEARCHABLE);
-                tree.AddNodeAsChild(water_node, "ProjShearFunctions", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.SEARCHABLE }));
-                tree.AddNodeAsChild(water_node, "isTensile", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.SEARCHABLE }));
+                int water_node = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.NONE);
+                tree.AddNodeAsChild(water_node, "ProjShearFunctions", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.NONE }));
+                tree.AddNodeAsChild(water_node, "isTensile", new RFCPropertyNotFilter(new eRFCPropertyTreeFilters[] { eRFCPropertyTreeFilters.NONE }));
                 if (this.isTensile)
                 {
                     tree.AddNodeAsChild(water_node, "TensileStrength", eRFCPropertyTreeFilters.NONE);

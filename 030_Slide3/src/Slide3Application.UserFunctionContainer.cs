@@ -365,6 +365,31 @@ namespace Slide3
                     }
                 }
             }
+
+            /// <summary>
+            /// Builds a block model of the current format from a legacy one: the grid (rotation,
+            /// block size and origin) is fitted to the block centres and each block's material is
+            /// put at its grid index. Null when there are no blocks or no grid fits them.
+            /// </summary>
+            private static BlockModelNew ConvertOldToNew(BlockModelWithMaterial bmOld)
+            {
+                if (bmOld?.Blocks == null || bmOld.Blocks.Count == 0)
+                    return null;
+
+                List<devDept.Geometry.Point3D> centres = bmOld.Blocks
+                    .Select(b => new devDept.Geometry.Point3D(b.Location.X, b.Location.Y, b.Location.Z)).ToList();
+                BlockModelParameters parameters = bmOld.Parameters as BlockModelParameters ?? new BlockModelParameters();
+                if (!BlockModelCoordinateEstimator.Estimate(centres, ref parameters, out BlockModelCoordinateSystemWithOffset coords) || coords == null)
+                    return null;
+
+                var names = Slide3BlockModelDataTypeNamesSingleton.Instance;
+                var materialBuilder = new Slide3BlockModelDataTypeFactory(names).GetDataTypeBuilders(new[] { names.Material }).First();
+                foreach (MaterialBlock block in bmOld.Blocks)
+                {
+                    materialBuilder.AddData(block.Material, coords.WorldToIndex((block.Location.X, block.Location.Y, block.Location.Z)));
+                }
+                return new BlockModelNew(coords, new HashBasedIndexer(), new[] { materialBuilder.BuildDataType() });
+            }
         }
     }
 

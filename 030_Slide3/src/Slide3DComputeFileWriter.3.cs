@@ -118,7 +118,7 @@ namespace Slide3
 					message += "constant_value: " + ft.ConstantValue.ToString() + " ";
 					message += "num_points: " + ft.functionPoints.Count.ToString() + " ";
 					int pnt_ix = 0;
-					foreach (UserDefSupportPoints p in ft.functionPoints)
+					foreach (var p in ft.functionPoints)
 					{
 						message += "point: " + pnt_ix.ToString() + " distance: " + p.Distance.ToString() + " capacity: " + p.Capacity.ToString() + " ";
 						++pnt_ix;
@@ -296,7 +296,7 @@ namespace Slide3
 							message += " ha_shafttype: " + ((int)beab.ShaftType).ToString();
 							// The shaft dimension written is the diameter for a round shaft and
 							// the width for any other shaft type.
-							message += " ha_shaftdim: " + (beab.ShaftType == HelicalAnchorBolt.HelicalAnchorShaftType.ROUND ? beab.ShaftDiameter : beab.ShaftWidth).ToString();
+							message += " ha_shaftdim: " + (beab.ShaftType == eHelicalShaftType.SHAFT_TYPE_ROUND ? beab.ShaftDiameter : beab.ShaftWidth).ToString();
 							message += " shear_cap_flag: " + (beab.UseShearCapacity ? "1" : "0");
 							message += " shear_cap: " + beab.ShearCapacity.ToString();
 							message += " comp_cap_flag: " + (beab.UseCompressionCapacity ? "1" : "0");
@@ -409,7 +409,7 @@ namespace Slide3
 						// shear strength is provided directly. The interaction and friction-factor
 						// sections cover the other two input types.
 						if (anchor.GetGeoTextile.ShearStrengthInputType
-							== GeosyntheticShearStrengthInputType.PROVIDED_DIRECTLY)
+							== GeosyntheticShearStrengthInputType.FRICTION_ANGLE_AND_COHESION)
 						{
 							fw.WriteLine(message);
 							foreach (var aps in anchor.anchor_pullout_strengths)
@@ -483,7 +483,7 @@ namespace Slide3
 				{
 					case BoltType.GEOTEXTILE:
 						if (anchor.GetGeoTextile.ShearStrengthInputType
-							== GeosyntheticShearStrengthInputType.USE_SKIN_FRICTION_PLUS_COH)
+							== GeosyntheticShearStrengthInputType.COEFFICIENT_OF_INTERATION)
 						{
 							fw.WriteLine(message);
 							foreach (var aps in anchor.anchor_pullout_strengths)
@@ -533,7 +533,7 @@ namespace Slide3
 				{
 					case BoltType.GEOTEXTILE:
 						if (anchor.GetGeoTextile.ShearStrengthInputType
-							== GeosyntheticShearStrengthInputType.USE_FRIC_FACTOR_HANDLE)
+							== GeosyntheticShearStrengthInputType.FRICTION_FACTOR)
 						{
 							fw.WriteLine(message);
 							foreach (var aps in anchor.anchor_pullout_strengths)

@@ -530,16 +530,16 @@ namespace Slide3
                         func.DataPoints.Count, iFunc, (func.Is3D) ? 1 : 0, (int)func.DiscreteFunctionType,
                         engine_int_method);
                     fw.WriteLine(s);
-                    bool isStrength = func.DiscreteFunctionType == eDiscreteFunctionType.STRENGTH;
+                    bool isStrength = func.DiscreteFunctionType == eDiscreteFunctionType.DF_UNDRAINED;
                     if (func.Is3D == false)
                     {
                         // For 2D functions, only one horizontal coordinate is written. It is x
-                        // when x varies with y, otherwise y.
-                        bool bIsYplane = func.Plane2D_type == EvviVik.Plane2DType.X_VARIES_WITH_Y;
+                        // for a function in the XZ plane, otherwise y.
+                        bool bIsYplane = func.Plane2D_type == EvviVik.Plane2DType.XZ_PLANE;
 
                         for (int iPt = 0; iPt < func.DataPoints.Count; iPt++)
                         {
-                            // The coh column holds Cu for STRENGTH type functions and C for other
+                            // The coh column holds Cu for undrained functions and C for other
                             // types.
                             s = string.Format("\t{0}: {1} z: {2} coh: {3} phi: {4} gsi: {5} mi: {6} d: {7} ucs: {8}", bIsYplane ? "x" : "y",
                                 bIsYplane ? func.DataPoints[iPt].X : func.DataPoints[iPt].Y,
@@ -667,9 +667,9 @@ namespace Slide3
                         var sw = mat.Strength as SHANSEPStrength;
                         if (sw != null && sw.IsStressHistoryFunctionDefined())
                         {
-                            // Despite the name, isOCRvsDepth is true for OCR_VS_ELEVATION, and in
-                            // that case the x column holds Depth. Other methods write Elevation.
-                            bool isOCRvsDepth = sw.stressHistoryTypeMethod == eStressHistoryTypeMethod.OCR_VS_ELEVATION;
+                            // A depth-based stress history writes Depth in the x column; the other
+                            // methods write Elevation.
+                            bool isOCRvsDepth = sw.stressHistoryTypeMethod == eStressHistoryTypeMethod.DEPTH;
                             fw.WriteLine(s1 + " numdata: " + sw.DataPoints.Count.ToString());
                             for (int iPt = 0; iPt < sw.DataPoints.Count; iPt++)
                             {

@@ -281,7 +281,7 @@ namespace Slide3
             {
                 // Throws if the geotextile bolt cannot be retrieved, because GetGeoTextile can
                 // return null here.
-                case BoltType.GEOTEXTILE: return GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.TangentOfInterfaceFrictionAngle;
+                case BoltType.GEOTEXTILE: return GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.FRICTION_ANGLE_AND_COHESION;
                 case BoltType.HELICAL_ANCHOR: return true;
                 default: return base.ShowAdhesionOrFrictionAngle();
             }
@@ -289,20 +289,20 @@ namespace Slide3
 
         public bool ShowFrictionFactor()
         {
-            return BoltType == BoltType.GEOTEXTILE && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.InterfaceFrictionFactor;
+            return BoltType == BoltType.GEOTEXTILE && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.FRICTION_FACTOR;
         }
 
         public bool ShowCoefficientOfInteraction()
         {
-            return BoltType == BoltType.GEOTEXTILE && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.CoefficientOfInteraction;
+            return BoltType == BoltType.GEOTEXTILE && GetGeoTextile.ShearStrengthInputType == GeosyntheticShearStrengthInputType.COEFFICIENT_OF_INTERATION;
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
-            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.Diagnostic);
-            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.Display, eRFCPropertyTreeFilters.Diagnostic));
-            tree.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.Display);
+            tree.AddNodeToRoot("Name", eRFCPropertyTreeFilters.INFOVIEWER);
+            tree.AddNodeToRoot("Colour", new RFCPropertyFilter(eRFCPropertyTreeFilters.DIALOG, eRFCPropertyTreeFilters.INFOVIEWER));
+            tree.AddNodeToRoot("BoltType", eRFCPropertyTreeFilters.DIALOG);
             tree.AddNodeToRoot("ActiveApplication", eRFCPropertyTreeFilters.All);
 
             var bolt = GetBoltByType(BoltType);

@@ -540,9 +540,10 @@ namespace Slide3
 
                     bolt.Tensile.ConsiderCapacityType = true;
                     bolt.Tensile.DefType = SlideFailureType.eDefinitionType.FUNCTION;
-                    // The bolt is given the same data point object as the legacy support, not a
-                    // copy of it.
-                    bolt.Tensile.functionPoints = udSupport.DataPoints;
+                    // The bolt gets its own copy of the legacy support's points, as support
+                    // function points.
+                    bolt.Tensile.functionPoints = new DelayedObservableCollection<LORRAVIA.UserDefSupport.UserDefSupportPoints>(
+                        udSupport.DataPoints.Select(p => new LORRAVIA.UserDefSupport.UserDefSupportPoints { Distance = p.Distance, Capacity = p.Capacity }));
                 }
             }
         }

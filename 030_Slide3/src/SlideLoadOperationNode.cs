@@ -12,17 +12,10 @@ namespace Slide3
     /// </summary>
     public class SlideLoadOperationNode : LORRAVIA.LoadOperationNode
     {
-        public GeometryNode imprint_operand;
-        public List<GeometryNode> imprint_nodes;
-        public BCApplicationWizardParameters bc_application_parameters;
-
         public SlideLoadOperationNode(string uid, string name, IList<GeometryNode> geometryNodes, IList<EntityPiece> subEntities, LORRAVIA.PropertyData appliedProperty, BoundaryApplicationDuration duration, CAD3DGraph graph,
                                         GeometryNode imprint_operand_ = null, List<GeometryNode> imprint_nodes_ = null, BCApplicationWizardParameters params_ = null)
-            : base(uid, name, geometryNodes, subEntities, appliedProperty, duration, graph)
+            : base(uid, name, geometryNodes, subEntities, appliedProperty, duration, graph, imprint_operand_, imprint_nodes_, params_)
         {
-            imprint_operand = imprint_operand_;
-            imprint_nodes = imprint_nodes_;
-            bc_application_parameters = params_;
         }
 
         public override bool perform()

@@ -153,6 +153,27 @@ namespace Slide3
         }
 
         /// <summary>
+        /// Makes a user-defined results volume from the entities, named uniquely after name, with
+        /// the role and the property at every stage. It joins the graph's nodes when
+        /// addNodeToDatabase is set; otherwise the caller adds it.
+        /// </summary>
+        public Model.UserDefinedResultsVolumeNode addUserDefinedResultsVolume(devDept.Eyeshot.Entities.Entity origEnt, devDept.Eyeshot.Entities.Entity cleanEnt,
+            string name, string role, PropertyData appliedProperty, bool requiresSubEntities, bool initializeLater,
+            PrimitiveParameters parameters = null, bool addNodeToDatabase = true)
+        {
+            string uid = Guid.NewGuid().ToString();
+            string saneName = NodeNames.AddOrMakeUniqueName(uid, name);
+            var node = new Model.UserDefinedResultsVolumeNode(uid, saneName, origEnt, cleanEnt, this, requiresSubEntities, initializeLater, parameters);
+            node.Role = role;
+            node.ApplyPropertyForAllStages(appliedProperty);
+            if (addNodeToDatabase)
+            {
+                NodesWritable.Add(node);
+            }
+            return node;
+        }
+
+        /// <summary>
         /// Any change to the model invalidates the results of a slope analysis.
         /// </summary>
         public override void SetAffectsFlagsForCommonActions(UndoableAction action, object extra_param = null)

@@ -186,6 +186,9 @@ namespace Slide3
          case "SlideGeosyntheticNode":
             newn = LoadSlideGeosyntheticNode(out parents, out children);
             break;
+         case "UserDefinedResultsVolume":
+            newn = LoadUserDefinedResultsVolumeNode(out parents, out children);
+            break;
          // skipping, we do not want to read any of the dependent on mesh stuff
          case "BoltContourGeometryNode":
          case "PolylineQueryNode":
@@ -419,7 +422,7 @@ namespace Slide3
          if (nn.bc_application_parameters == null)
          {
             nn.bc_application_parameters = new BCApplicationWizardParameters();
-            nn.bc_application_parameters.mode = BCGeometryApplicationMode.CENTER; // better default than default ctr which is wp?
+            nn.bc_application_parameters.mode = BCGeometryApplicationMode.applyToAllStaticBoundaries; // references no geometry, like the apply-to-all modes
          }
          // Files older than bolt version 1.001 have no wizard parameters in the stream, so reading
          // them would consume bytes belonging to the next field; those files keep the default set
@@ -1100,6 +1103,53 @@ namespace Slide3
             }
          }
 
+         return n;
+      }
+
+      /// <summary>
+      /// A user-defined results volume is read in the primitive layout: the common geometry data
+      /// and then the object of its primitive parameters.
+      /// </summary>
+      private CAD3DNode LoadUserDefinedResultsVolumeNode(out List<string> parents, out List<string> children)
+      {
+         string UID;
+         string Name;
+         string Role;
+         Entity origEntity;
+         Entity cleanEntity;
+         LabelModel label;
+         bool isExternalDivided;
+         List<Tuple<string, string>> appliedProperties;
+         bool isSelected;
+         SubEntityList subEntityList;
+         LoadCommonGeometryNodeData(out UID,
+                                   out Name,
+                                   out Role,
+                                   out parents, out children,
+                                   out origEntity, out cleanEntity,
+                                   out label,
+                                   out isExternalDivided,
+                                   out appliedProperties,
+                                   out isSelected,
+                                   out subEntityList);
+         PrimitiveParameters parameters = load_primitive_parameters(_shCurrentNodeObject.ReadObjectElement());
+
+         Model.UserDefinedResultsVolumeNode n = null;
+         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         {
+            n = new Model.UserDefinedResultsVolumeNode(UID, Name, origEntity, cleanEntity, cad_project.GeomGraph, true, false, parameters);
+            GeometryNode.SetEntityData(cleanEntity, n);
+            CAD3DGraph.SetIsExternalDivided(n, isExternalDivided);
+            n.Role = Role;
+            foreach (Tuple<string, string> t in appliedProperties)
+            {
+               if (stages.Contains(t.Item1))
+               {
+                  n.ApplyProperty(stages[t.Item1], t.Item2 == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? null : propertyData[t.Item2]);
+               }
+            }
+            n.IsSelected = isSelected;
+         }));
          return n;
       }
 
@@ -1888,9 +1938,9 @@ namespace Slide3
                if (op != null)
                {
                   BCApplicationWizardParameters bc_app_parameters = op.bc_application_parameters;
-                  // In CENTER or NONE mode the operation references no geometry, so nothing is
+                  // In the apply-to-all modes the operation references no geometry, so nothing is
                   // hidden; continue moves on to the next node.
-                  if (bc_app_parameters.mode == BCGeometryApplicationMode.CENTER || bc_app_parameters.mode == BCGeometryApplicationMode.NONE)
+                  if (bc_app_parameters.mode == BCGeometryApplicationMode.applyToAllStaticBoundaries || bc_app_parameters.mode == BCGeometryApplicationMode.applyToAllDynamicBoundaries)
                   {
                      continue; // these two modes don't reference a geometry
                   }
@@ -1919,7 +1969,7 @@ namespace Slide3
                if (op != null)
                {
                   BCApplicationWizardParameters bc_app_parameters = op.bc_application_parameters;
-                  if (bc_app_parameters.mode == BCGeometryApplicationMode.CENTER || bc_app_parameters.mode == BCGeometryApplicationMode.NONE)
+                  if (bc_app_parameters.mode == BCGeometryApplicationMode.applyToAllStaticBoundaries || bc_app_parameters.mode == BCGeometryApplicationMode.applyToAllDynamicBoundaries)
                   {
                      continue; // these two modes don't reference a geometry
                   }

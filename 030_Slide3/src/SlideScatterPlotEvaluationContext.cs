@@ -23,7 +23,7 @@ namespace Slide3
 				return false;
 
 			bool dataMustPassAllFilters = sample_filters.GetDataMustPassAllFilters();
-			List<SampleFilter> filters = sample_filters.filters;
+			List<SampleFilter> filters = sample_filters.get_filters();
 
 			if (filters.Count == 0 || !this.bHighlightData)
 			{
@@ -36,7 +36,7 @@ namespace Slide3
 				{
 					if (data == filter.stats_dim)
 					{
-						double value = data.samples.get_data(sampleIndex);
+						double value = data.get_samples().get_data(sampleIndex);
 						if (dataMustPassAllFilters)
 						{
 							if (!filter.is_valid(value))

@@ -40,10 +40,10 @@ namespace Slide3
         {
             var ret = base.GenerateInitTypeDecorators(relevantAssemblies);
 
-            MaterialTypeDecorator = new TypeDecorator("Material", TypeDecoratorKind.Parent, GeneralLib.ReflectionExtension.FindAllDerivedTypes(typeof(MaterialData), relevantAssemblies, true));
+            MaterialTypeDecorator = new TypeDecorator("Material", TypeDecoratorKind.STAGED, GeneralLib.ReflectionExtension.FindAllDerivedTypes(typeof(MaterialData), relevantAssemblies, true));
 
-            SlipSurfacesTypeDecorator = new TypeDecorator("Slip Surfaces", TypeDecoratorKind.Parent, GeneralLib.ReflectionExtension.FindAllDerivedTypes(typeof(SlopeLimitData), relevantAssemblies,true));
-            BoltTypeDecorator = new TypeDecorator("Support", TypeDecoratorKind.Parent, GeneralLib.ReflectionExtension.FindAllDerivedTypes(typeof(SlideBoltData), relevantAssemblies, true));
+            SlipSurfacesTypeDecorator = new TypeDecorator("Slip Surfaces", TypeDecoratorKind.STAGED, GeneralLib.ReflectionExtension.FindAllDerivedTypes(typeof(SlopeLimitData), relevantAssemblies,true));
+            BoltTypeDecorator = new TypeDecorator("Support", TypeDecoratorKind.STAGED, GeneralLib.ReflectionExtension.FindAllDerivedTypes(typeof(SlideBoltData), relevantAssemblies, true));
             
             ret.Add(MaterialTypeDecorator);
             ret.Add(SlipSurfacesTypeDecorator);

@@ -15,7 +15,7 @@ namespace Slide3
             // types.
             NodeType = NodeType + "SlopeLimitArea";
             FileLabel = FILE_LABEL;
-            _pattern = LORRAVIA.StipplePattern.User;
+            _pattern = LORRAVIA.StipplePattern.SOLID;
             Role = LORRAVIA.CAD3DGraph.SLOPELIMITAREA_ROLE;
             _lineWeight = 2;
 

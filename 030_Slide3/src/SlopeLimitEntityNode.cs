@@ -16,7 +16,7 @@ namespace Slide3
             NodeType = "SlopeLimitEntity";
             FileLabel = FILE_LABEL;
             Role = LORRAVIA.CAD3DGraph.SLOPELIMITENTITY_ROLE;
-            _pattern = LORRAVIA.StipplePattern.User;
+            _pattern = LORRAVIA.StipplePattern.SOLID;
             _lineWeight = 2;
 
             // When a source node is given, its pattern and line weight replace the defaults of a

@@ -17,7 +17,7 @@ namespace Slide3
             NodeType = "SlopeLimitNonProjectionSurface";
             FileLabel = FILE_LABEL;
             Role = LORRAVIA.CAD3DGraph.SLOPELIMITNPSURFACE_ROLE;
-            _pattern = LORRAVIA.StipplePattern.User;
+            _pattern = LORRAVIA.StipplePattern.SOLID;
             _lineWeight = 2;
 
             // A source node, when given, overrides the default user pattern and line weight of 2.

@@ -16,7 +16,7 @@ namespace Slide3
             NodeType = "SlopeLimitZLimitSurface";
             FileLabel = FILE_LABEL;
             Role = LORRAVIA.CAD3DGraph.SLOPELIMITZSURFACE_ROLE;
-            _pattern = LORRAVIA.StipplePattern.User;
+            _pattern = LORRAVIA.StipplePattern.SOLID;
             _lineWeight = 2;
 
             // Copies pattern and line weight from a source node; otherwise the defaults are a user

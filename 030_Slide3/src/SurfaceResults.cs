@@ -261,8 +261,8 @@ namespace Slide3
             RFCPropertyTree tree = new RFCPropertyTree(this);
             // The name node passes two filters, while the colour node passes one, so it is hidden
             // from the bottom-right view.
-            tree.AddNodeToRoot("Name", new RFCPropertyFilter(eRFCPropertyTreeFilters.hideFromBottomRight, eRFCPropertyTreeFilters.All));
-            tree.AddNodeToRoot("Colour", eRFCPropertyTreeFilters.hideFromBottomRight);
+            tree.AddNodeToRoot("Name", new RFCPropertyFilter(eRFCPropertyTreeFilters.INFOVIEWER, eRFCPropertyTreeFilters.All));
+            tree.AddNodeToRoot("Colour", eRFCPropertyTreeFilters.INFOVIEWER);
             tree.AddNodeToRoot("fos", eRFCPropertyTreeFilters.All);
             tree.AddNodeToRoot("RotationCenter", eRFCPropertyTreeFilters.All);
             tree.AddNodeToRoot("TotalVolume", eRFCPropertyTreeFilters.All);

@@ -337,7 +337,7 @@ namespace Slide3
             {
                 int i = tree.AddNodeToRoot("Strength");
                 // Hidden from reporting trees, while still editable in the property grid.
-                tree.AddNodeAsChild(i, "cohesionType", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.Reporting));
+                tree.AddNodeAsChild(i, "cohesionType", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
                 switch (cohesionType)
                 {
                     case MaterialData.CohesionType.CONSTANT:
@@ -369,7 +369,7 @@ namespace Slide3
                     default:
                         break;
                 }
-                tree.AddNodeAsChild(i, "isTensile", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.Reporting));
+                tree.AddNodeAsChild(i, "isTensile", new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
                 if (isTensile)
                 {
                     tree.AddNodeAsChild(i, "TensileStrength");

@@ -118,7 +118,7 @@ namespace Slide3
             if (project != null)
             {
                 int n;
-                n = result.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.Standard);
+                n = result.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.NONE);
                 // These names must match the property names exactly, because the tree resolves
                 // nodes by property name.
                 result.AddNodeAsChild(n, "UCS");

@@ -125,7 +125,7 @@ namespace Slide3
             SHANSEP_m = 0.8;
             Constant = 1.0;
             stressHistoryType = eStressHistoryType.OVERCONSOLIDATION_RATIO;
-            stressHistoryTypeMethod = eStressHistoryTypeMethod.None; //Default is None for stress history method
+            stressHistoryTypeMethod = eStressHistoryTypeMethod.CONSTANT; //Default is a constant stress history
             MaterialStressDataPoints = new ObservableCollection<MaterialVerticalStressPoints>(); //Default is no data points for material at construction
             // Ten blank rows are seeded so the table opens with editable entries. The field is set
             // directly, so no DataPoints change notification is raised here.
@@ -260,9 +260,9 @@ namespace Slide3
         /// <returns>True if stress history type method is defined, false otherwise</returns>
         public bool IsStressHistoryFunctionDefined()
         {
-            // Any method other than None counts as defined. That includes Elevation and any
-            // depth-based choice.
-            return this.stressHistoryTypeMethod != eStressHistoryTypeMethod.None;
+            // Any method other than a constant stress history counts as defined: a function
+            // of depth or of elevation.
+            return this.stressHistoryTypeMethod != eStressHistoryTypeMethod.CONSTANT;
         }
 
         /// <summary>

@@ -158,8 +158,8 @@ namespace DFN3DModel
                     IUnivariateDistributionModel d = null;
                     // The placeholder arguments are overwritten by each model's own fromXML, so
                     // they only need to be valid constructor values. Exponential(0) takes the mean
-                    // of 0 or less path and yields rate 1. Labels that match no case, including
-                    // LogNormal because no model is built for it, are skipped silently.
+                    // of 0 or less path and yields rate 1; a log-normal needs a positive mean.
+                    // Labels that match no case are skipped silently.
                     switch (xItem.ValueType)
                     {
                         case "None":
@@ -175,7 +175,7 @@ namespace DFN3DModel
                             d = new ExponentialDistributionModel(0);
                             break;
                         case "LogNormal":
-                            d = new LogNormalDistributionModel(0, 0);
+                            d = new LogNormalDistributionModel(1, 0);
                             break;
                     }
                     if (d != null)

@@ -9,8 +9,10 @@ namespace LORRAVIA
     /// (a BinaryWriter string), the byte length of its content (Int64), then the content: plain
     /// values written in order (BinaryWriter layout, no type marks) and child objects in the same
     /// form. Values are read back in the order they were written; the length lets a reader find
-    /// the end of an object and skip what it does not read. Writing needs a seekable stream, since
-    /// the length is filled in when the object is closed.
+    /// the end of an object and skip a child object it does not read at all. A child read in part
+    /// is read on from where the reader stands, through itself or through its parent: the entity
+    /// reader takes the curves nested in a composite curve or region through the element list.
+    /// Writing needs a seekable stream, since the length is filled in when the object is closed.
     /// </summary>
     public class SerialHierarchicalObjectElement : ISerialHierarchicalObjectForWriting
     {
@@ -133,7 +135,7 @@ namespace LORRAVIA
 
         /// <summary>
         /// Reads the child object at the reader's position, or gives null at the end of this
-        /// object. A child read before and left unfinished is skipped first.
+        /// object. A child given before and not read at all is skipped first.
         /// </summary>
         public SerialHierarchicalObjectElement ReadObjectElement()
         {
@@ -165,15 +167,13 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Moves the reader past a child object that was read only in part, when the reader is
-        /// still inside it.
+        /// Moves the reader past the child object given last when nothing of it has been read.
         /// </summary>
         private void leaveReadChild()
         {
             if (_readChild == null)
                 return;
-            long position = _reader.BaseStream.Position;
-            if (position >= _readChild._start && position < _readChild._end)
+            if (_reader.BaseStream.Position == _readChild._start)
                 _reader.BaseStream.Seek(_readChild._end, SeekOrigin.Begin);
             _readChild = null;
         }

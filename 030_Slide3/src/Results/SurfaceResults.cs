@@ -44,6 +44,6 @@ namespace Slide3
         /// <summary>
         /// Force diagrams of the bolts the surface crosses; empty when no bolt contributes.
         /// </summary>
-        public List<SingleBoltResult> rspile_bfd = new List<SingleBoltResult>();
+        public List<LORRAVIA.SingleBoltResult> rspile_bfd = new List<LORRAVIA.SingleBoltResult>();
     }
 }

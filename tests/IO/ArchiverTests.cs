@@ -1,0 +1,138 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using LORRAVIA.IO;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Tests.IO
+{
+    /// <summary>
+    /// The project file of 004 (Archiver over Database, SQLite) as the persisters use it: files
+    /// written through serialize_overwrite (block models, Slide3's project) and key/value rows
+    /// (MeshIO's mesh data), read back after the file is opened again. The entry points that go
+    /// through AlphaFS (save_transaction_with_backup, create_file_from_file, is_valid_archive)
+    /// need the Win32 file API and do not run under Mono on Linux.
+    /// </summary>
+    public class ArchiverTests : IDisposable
+    {
+        private const string ProjectKey = "project";
+        private const string MeshTable = "mesh_data";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "tcore-archive-" + Guid.NewGuid().ToString("N"));
+
+        public ArchiverTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            SqliteConnection.ClearAllPools();
+            Directory.Delete(_folder, true);
+        }
+
+        private static void WriteFile(Archiver archive, string key, string text)
+        {
+            using (var content = new MemoryStream(Encoding.UTF8.GetBytes(text)))
+            using (var stream = archive.serialize_overwrite(key))
+            {
+                content.CopyTo(stream);
+            }
+        }
+
+        private static string ReadFile(Archiver archive, string key)
+        {
+            using (Stream stream = archive.deserialize(key))
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void SavedProject_ReadsBack()
+        {
+            string location = Path.Combine(_folder, "model.rs3v3");
+            byte[] settings = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+
+            using (Archiver archive = Archiver.open_at(location, true))
+            {
+                WriteFile(archive, ProjectKey, "<Project Name=\"Tunnel\"/>");
+                archive.remove_arbitrary_value_table(MeshTable);
+                archive.create_key_value_storage(MeshTable);
+                archive.add_key_value_to_storage(MeshTable, "mesh/uid-1/settings", settings);
+            }
+
+            using (Archiver archive = Archiver.open_at(location, false))
+            {
+                Assert.True(archive.file_exists(ProjectKey));
+                Assert.Equal("<Project Name=\"Tunnel\"/>", ReadFile(archive, ProjectKey));
+                Assert.True(archive.get_raw_value_from_storage(MeshTable, "mesh/uid-1/settings", out byte[] read));
+                Assert.Equal(settings, read);
+                Assert.False(archive.get_raw_value_from_storage(MeshTable, "mesh/uid-2/settings", out _));
+                Assert.Null(archive.deserialize("results"));
+            }
+        }
+
+        /// <summary>
+        /// Data at or over the batch size is stored in numbered parts; it reads back whole, and a
+        /// later, shorter value under the same key leaves none of the old parts behind.
+        /// </summary>
+        [Fact]
+        public void BatchedData_ReadsBackWhole_AndAReplacementLeavesNoOldParts()
+        {
+            string location = Path.Combine(_folder, "batched.rs3v3");
+            byte[] big = Enumerable.Range(0, 95).Select(i => (byte)(i * 7)).ToArray();
+            string text = string.Concat(Enumerable.Repeat("0123456789", 7)) + "end";
+
+            using (Archiver archive = Archiver.open_at(location, true))
+            {
+                archive.batch_size_in_bytes = 20;
+                archive.create_key_value_storage(MeshTable);
+                archive.add_key_value_to_storage(MeshTable, "nodes", big);
+                WriteFile(archive, ProjectKey, text);
+
+                Assert.True(archive.get_raw_value_from_storage(MeshTable, "nodes", out byte[] read));
+                Assert.Equal(big, read);
+                Assert.Equal(text, ReadFile(archive, ProjectKey));
+
+                archive.add_key_value_to_storage(MeshTable, "nodes", new byte[] { 1, 2, 3 });
+                WriteFile(archive, ProjectKey, "short");
+
+                Assert.True(archive.get_raw_value_from_storage(MeshTable, "nodes", out read));
+                Assert.Equal(new byte[] { 1, 2, 3 }, read);
+                Assert.Equal("short", ReadFile(archive, ProjectKey));
+            }
+        }
+
+        /// <summary>
+        /// A damaged file reports the database's error when it is opened; the persisters turn it
+        /// into their load message.
+        /// </summary>
+        [Fact]
+        public void DamagedFile_ReportsItsError()
+        {
+            string damaged = Path.Combine(_folder, "damaged.rs3v3");
+            using (Archiver archive = Archiver.open_at(damaged, true))
+            {
+                archive.create_key_value_storage(MeshTable);
+                archive.add_key_value_to_storage(MeshTable, "nodes", Encoding.UTF8.GetBytes(new string('x', 20000)));
+            }
+            SqliteConnection.ClearAllPools();
+            byte[] bytes = File.ReadAllBytes(damaged);
+            for (int i = 100; i < bytes.Length; i++)
+                bytes[i] = 0xEE;
+            File.WriteAllBytes(damaged, bytes);
+            string notArchive = Path.Combine(_folder, "legacy.rs3v3");
+            File.WriteAllText(notArchive, "<?xml version=\"1.0\"?><Project>" + new string(' ', 200) + "</Project>");
+
+            var damagedError = Assert.ThrowsAny<SqliteException>(() => Archiver.open_at(damaged, false).Dispose());
+            var notArchiveError = Assert.ThrowsAny<SqliteException>(() => Archiver.open_at(notArchive, false).Dispose());
+
+            Assert.Contains("malformed", damagedError.Message);
+            Assert.Contains("not a database", notArchiveError.Message);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Xml.Linq;
+using LORRAVIA;
+using RS3;
+using Xunit;
+
+namespace Tests.RS3
+{
+    /// <summary>
+    /// What of 054's project, compute file and results can run without a project: RS3Project has
+    /// WPF fields, so it cannot be built under Mono, and with it go FileIO's load and save,
+    /// CreateMeshAction, ComputeFileWriter.SaveComputeFile and the ResultsCache reads (they all
+    /// start from the project). Tested here are the compute file's element lines and element type
+    /// codes, which the section writers write every element with, and the version rule of the
+    /// persister for project entries of the old XML format. The archive under FileIO is tested in
+    /// tests/IO.
+    /// </summary>
+    public class RS3ComputeFileAndPersisterTests
+    {
+        [Fact]
+        public void ComputeFile_ElementLinesAreOneBased_AndTypeCodesFollowTheNodeCount()
+        {
+            // The section writers pass 0-based ids and the file's base (1).
+            Assert.Equal("5 nodes: [1,3,6]" + Environment.NewLine, 4.ChangeElement(new[] { 0, 2, 5 }, 1));
+            Assert.Equal("4 nodes: []" + Environment.NewLine, 4.ChangeElement(new int[0], 0));
+            Assert.Equal("", 4.ChangeElement(null, 1));
+
+            Assert.Equal("elements:", ComputeFileWriter.Sections.ELEMENTS.StringOf());
+            Assert.Equal("add elements:", ComputeFileWriter.Sections.ADD_ELEMENTS.StringOf());
+
+            // Plate elements (wick drain planes, liners) by node count, line elements likewise;
+            // any other count has no element type, and the writer skips the element.
+            var plates = new[] { 3, 4, 6, 8, 5 };
+            Assert.Equal(new[] { "T3", "Q4", "T6", "Q8", null }, Array.ConvertAll(plates, n => n.PlateType(out string code) ? code : null));
+            var lines = new[] { 2, 3, 4 };
+            Assert.Equal(new[] { "L2", "L3", null }, Array.ConvertAll(lines, n => n.LineType(out string code) ? code : null));
+        }
+
+        [Fact]
+        public void OldFormatProjectEntry_TakesItsVersionFromTheElement_Or2007()
+        {
+            var withVersion = new XObjectElement(XElement.Parse("<RS3Project><Version>3.012</Version></RS3Project>"));
+            var withoutVersion = new XObjectElement(XElement.Parse("<RS3Project><Title>Old</Title></RS3Project>"));
+
+            Assert.Equal(3.012, global::RS3.Persister.ReadOldFileVersion(withVersion));
+            Assert.Equal(2.007, global::RS3.Persister.ReadOldFileVersion(withoutVersion));
+        }
+    }
+}
