@@ -68,11 +68,13 @@ namespace LORRAVIA
 
         /// <summary>
         /// Drops vertices that lie on the line between their neighbours. Returns false when a
-        /// polygon would be left with fewer than 3 vertices; pts then holds nothing usable.
+        /// polygon would be left with fewer than 3 vertices; pts then holds nothing usable. Each
+        /// vertex is taken once (PointsForDrawing, without the closing vertex that Points repeats
+        /// for a polygon), since the neighbours wrap around below.
         /// </summary>
         public static bool get_simplified_polyline(Polyline2D poly_src, out List<LORRAVIA2DPoint> pts)
         {
-            int count = poly_src.Points.Count;
+            int count = poly_src.PointsForDrawing.Count;
             pts = new List<LORRAVIA2DPoint>(count);
             // Open polylines with fewer than 3 points are copied unchanged; a polygon this small
             // is rejected.
@@ -80,9 +82,9 @@ namespace LORRAVIA
             {
                 if (!poly_src.IsPolygon)
                 {
-                    for (int i = 0; i < poly_src.Points.Count; i++)
+                    for (int i = 0; i < poly_src.PointsForDrawing.Count; i++)
                     {
-                        pts.Add(poly_src.Points.ElementAt(i));
+                        pts.Add(poly_src.PointsForDrawing.ElementAt(i));
                     }
                     return true;
                 }
@@ -96,7 +98,7 @@ namespace LORRAVIA
             int remainingVertices = 0;
 
             int first_vertex_idx = 0;
-            int last_vertex_idx = CollectionUtil.UpperBound(poly_src.Points);
+            int last_vertex_idx = CollectionUtil.UpperBound(poly_src.PointsForDrawing);
 
             for (int i = 0; i < count; i++)
             {
@@ -113,9 +115,9 @@ namespace LORRAVIA
 
                 // For polygons the neighbours wrap around, so vertex 0 is compared with the last
                 // vertex and the last vertex with vertex 0.
-                var prevPt = (i == first_vertex_idx) ? poly_src.Points.ElementAt(last_vertex_idx) : poly_src.Points.ElementAt(i - 1);
-                var cPt = poly_src.Points.ElementAt(i);
-                var nPt = (i < last_vertex_idx) ? poly_src.Points.ElementAt(i + 1) : poly_src.Points.ElementAt(0);
+                var prevPt = (i == first_vertex_idx) ? poly_src.PointsForDrawing.ElementAt(last_vertex_idx) : poly_src.PointsForDrawing.ElementAt(i - 1);
+                var cPt = poly_src.PointsForDrawing.ElementAt(i);
+                var nPt = (i < last_vertex_idx) ? poly_src.PointsForDrawing.ElementAt(i + 1) : poly_src.PointsForDrawing.ElementAt(0);
 
                 double percent = double.NaN;
                 // When both neighbours are the same point there is no line to test against, so the
@@ -142,7 +144,7 @@ namespace LORRAVIA
             {
                 if (keepVertices[i])
                 {
-                    pts.Add(poly_src.Points.ElementAt(i));
+                    pts.Add(poly_src.PointsForDrawing.ElementAt(i));
                 }
             }
             return true;

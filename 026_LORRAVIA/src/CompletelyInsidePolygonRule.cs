@@ -83,8 +83,11 @@ namespace LORRAVIA {
                     CAD2DGeometryRuleHelpers.IntersectPolylines(new List<Polyline2D>() { subPolyTmp, periphPoly },
                                                   epsilon, out pvimOuter);
 
-                    var pbcVentNewPolyline = subPolyTmp.Points;
-                    var pbcPeriphNewPolyline = periphPoly.Points;
+                    // Each vertex once (no closing vertex): the loops below wrap to vertex 0
+                    // themselves, and a repeated vertex 0 would give a zero-length segment and
+                    // hide the outline edge that ends at it.
+                    var pbcVentNewPolyline = subPolyTmp.PointsForDrawing;
+                    var pbcPeriphNewPolyline = periphPoly.PointsForDrawing;
                     //each check relies on previous segment being checked as pass
                     //can be shown that if segment intersects, the segment on either side is guaranteed to be fail
                     //because our previous segment is check as pass by isomorphism (or "known" if first segment), are sufficient condition to detect all intersections is to only check for cases where previous segment passes

@@ -10,6 +10,7 @@ namespace Slide3
     /// Reads and writes the non-geometric part of a slope project (stages, property library,
     /// settings and function library) as the "project" entry of the project archive; the geometry
     /// nodes and the block models are written by SlideNodeWriter and Slide3BlockModelWriter.
+    /// Writes the engine's compute file too (SaveComputeFile).
     /// </summary>
     public class Persister : LORRAVIA.IOCore.Persister
     {
@@ -127,6 +128,31 @@ namespace Slide3
             xProject.Add(xFiles);
 
             return xProject;
+        }
+
+        /// <summary>
+        /// Writes the engine input for the project at loc (loc with the compute extension), then
+        /// its CRC, which results are matched against, and marks it valid. False with the message
+        /// in log when it can't be written.
+        /// </summary>
+        public static bool SaveComputeFile(SlideProject project, string loc, out string log)
+        {
+            log = null;
+            try
+            {
+                string computeFileLoc = System.IO.Path.ChangeExtension(loc, PersisterConstants.Slide_COMPUTE_EXTENSION);
+                new Slide3DComputeFileWriter(computeFileLoc, project).SaveSlide3ComputeFile();
+
+                SaveComputeFileCRC(computeFileLoc);
+                project.IsComputeFileValid = true;
+                SaveComputeFileValidFlag(computeFileLoc, true);
+            }
+            catch (Exception ex)
+            {
+                log = ex.Message;
+                return false;
+            }
+            return true;
         }
 
         protected static void ReadStages(XObjectElement xStages, SlideProject project, XDocumentWithMetadata xDoc)

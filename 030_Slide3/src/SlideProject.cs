@@ -125,9 +125,28 @@ namespace Slide3
 
         /// <summary>
         /// The lambda / factor of safety minima of the last GLE run, read from the results
+        /// folder; null when there are none.
+        /// </summary>
+        public List<LambdaFSData> LambdaFSResults { get; set; }
+
+        /// <summary>
+        /// Results are available when they were computed from the compute file beside the
+        /// project; then the lambda / factor of safety minima and, where the statistics settings
+        /// ask for them, the probabilistic and sensitivity samples are read from the results
         /// folder.
         /// </summary>
-        public List<LambdaFSData> LambdaFSResults { get; set; } = new List<LambdaFSData>();
+        public void CheckResultsAvailability()
+        {
+            ResultsAvailable = CachedResults.check_results_available();
+            if (!ResultsAvailable)
+                return;
+
+            LambdaFSResults = LambdaFSData.ReadLambdaFSResults(Location, SurfOptions.pswrm_is_multi_modal, out _, out List<LambdaFSData> lambdaFS) ? lambdaFS : null;
+            if (StatsSetting.is_probabilistic)
+                StatsResults.ReadStatisticsResults(out _);
+            if (StatsSetting.is_sensitivity)
+                StatsResults.ReadSensitivityResults(out _);
+        }
         #endregion Results
 
         #region Block model
@@ -170,7 +189,8 @@ namespace Slide3
 
         /// <summary>
         /// Loaded projects start with seismic loading and sub-entities dormant; they are woken
-        /// here once loading has finished.
+        /// here once loading has finished, and the results beside the project are checked and
+        /// read.
         /// </summary>
         public override void notifyAfterLoad(out string log)
         {
@@ -186,6 +206,8 @@ namespace Slide3
             }
 
             LongActionHandler.KeepAlive(1000);
+
+            CheckResultsAvailability();
         }
         #endregion Lifecycle
 

@@ -203,6 +203,7 @@ namespace Slide3
             method = x.Item("method", method);
             composite_surfaces = x.Item("composite_surfaces", composite_surfaces);
             FindMultipleFailureSurfaces = x.Item("FindMultipleFailureSurfaces", FindMultipleFailureSurfaces);
+            readDepthOfSearch(x);
             cuckoo_max_iterations = x.Item("cuckoo_max_iterations", cuckoo_max_iterations);
             cuckoo_num_nests = x.Item("cuckoo_num_nests", cuckoo_num_nests);
             cuckoo_random_seed = x.Item("cuckoo_random_seed", cuckoo_random_seed);
@@ -251,6 +252,21 @@ namespace Slide3
             weak_layer_extrapolate = x.Item("weak_layer_extrapolate", weak_layer_extrapolate);
         }
 
+        /// <summary>
+        /// The depth of search is found by its file label (an unknown one keeps the current);
+        /// the fixed presets ignore the parameters they don't let change.
+        /// </summary>
+        private void readDepthOfSearch(XObjectElement x)
+        {
+            string label = x.Item("SelectedDepthOfSearch", SelectedDepthOfSearch.FileLabel);
+            ITaperDepthOfSearch[] depths = { new CoarseDepthOfSearch(), new MediumDepthOfSearch(), new FineDepthOfSearch(), new UserDefinedDepthOfSearch() };
+            SelectedDepthOfSearch = System.Array.Find(depths, d => d.FileLabel == label) ?? SelectedDepthOfSearch;
+            SelectedDepthOfSearch.NumDisplayedSurfaces = x.Item("NumDisplayedSurfaces", SelectedDepthOfSearch.NumDisplayedSurfaces);
+            SelectedDepthOfSearch.NumberOfSearchTeams = x.Item("NumberOfSearchTeams", SelectedDepthOfSearch.NumberOfSearchTeams);
+            SelectedDepthOfSearch.NumberOfInitialSurfaces = x.Item("NumberOfInitialSurfaces", SelectedDepthOfSearch.NumberOfInitialSurfaces);
+            SelectedDepthOfSearch.SurfaceAlteringIterations = x.Item("SurfaceAlteringIterations", SelectedDepthOfSearch.SurfaceAlteringIterations);
+        }
+
         private static Point3D readPoint(XObjectElement x, string name, Point3D current)
         {
             return new Point3D(x.Item(name + "X", current.X), x.Item(name + "Y", current.Y), x.Item(name + "Z", current.Z));
@@ -270,6 +286,11 @@ namespace Slide3
             x.Item("method", method);
             x.Item("composite_surfaces", composite_surfaces);
             x.Item("FindMultipleFailureSurfaces", FindMultipleFailureSurfaces);
+            x.Item("SelectedDepthOfSearch", SelectedDepthOfSearch.FileLabel);
+            x.Item("NumDisplayedSurfaces", SelectedDepthOfSearch.NumDisplayedSurfaces);
+            x.Item("NumberOfSearchTeams", SelectedDepthOfSearch.NumberOfSearchTeams);
+            x.Item("NumberOfInitialSurfaces", SelectedDepthOfSearch.NumberOfInitialSurfaces);
+            x.Item("SurfaceAlteringIterations", SelectedDepthOfSearch.SurfaceAlteringIterations);
             x.Item("cuckoo_max_iterations", cuckoo_max_iterations);
             x.Item("cuckoo_num_nests", cuckoo_num_nests);
             x.Item("cuckoo_random_seed", cuckoo_random_seed);

@@ -72,6 +72,23 @@ namespace Tests.Geometry2D
             Assert.Empty(errors);
         }
 
+        /// <summary>
+        /// An excavation with two edges on the external boundary, one of them ending at the
+        /// external's first vertex: edges along the outline are allowed. Its first vertex is a
+        /// re-entrant corner next to the external's notch, so leaving that vertex out would make
+        /// an edge cut across the notch.
+        /// </summary>
+        [Fact]
+        public void ExcavationSharingEdgesWithTheExternal_Passes()
+        {
+            AddExternal(Polygon(0, 0, 10, 0, 10, 5, 5, 5, 5, 10, 0, 10));
+            ExcavationBoundaryNode pit = AddExcavation("Pit", Polygon(4, 4, 4, 9, 0, 9, 0, 0, 9, 0, 9, 4));
+            var errors = new List<RuleErrorMessage>();
+
+            Assert.True(_project.CheckRules(new List<CADNode> { pit }, errors));
+            Assert.Empty(errors);
+        }
+
         [Fact]
         public void VertexOutsideTheExternal_FailsAtThatVertex()
         {

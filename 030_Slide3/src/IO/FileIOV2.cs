@@ -138,6 +138,7 @@ namespace Slide3.IO
                             bw.LongActionHandler.KeepAlive(1000);
                             if (project != null)
                             {
+                                project.IsComputeFileValid = Persister.LoadComputeFileValidFlag(Alphaleonis.Win32.Filesystem.Path.ChangeExtension(_location, PersisterConstants.Slide_COMPUTE_EXTENSION));
                                 project.notifyAfterLoad(out log2);
                                 // ToList takes a snapshot, so creating function nodes cannot alter
                                 // the sequence being enumerated. FirstOrDefault passes null when
@@ -340,6 +341,8 @@ namespace Slide3.IO
 
                         // Marks the project as saved in format 3.0.
                         project.file_saved_version = 3.0;
+
+                        Persister.SaveComputeFileValidFlag(Alphaleonis.Win32.Filesystem.Path.ChangeExtension(project.Location, PersisterConstants.Slide_COMPUTE_EXTENSION), project.IsComputeFileValid);
 
                         // Non-persistent geometry is released only after everything has been
                         // written.

@@ -28,6 +28,27 @@ namespace Slide3
         }
 
         /// <summary>
+        /// Results are available when the CRC written beside the compute file and the one the
+        /// engine wrote into the results folder both exist, are neither 0 nor uint.MaxValue, and
+        /// are equal: the results were computed from the compute file as it is.
+        /// </summary>
+        public bool check_results_available()
+        {
+            uint computeCRC, engineCRC;
+            try
+            {
+                string baseFilename = Path.Combine(Path.GetDirectoryName(_project.Location), Path.GetFileNameWithoutExtension(_project.Location));
+                computeCRC = System.Convert.ToUInt32(File.ReadAllText(Path.ChangeExtension(_project.Location, PersisterConstants.Slide_COMPUTE_EXTENSION) + ".crc"));
+                engineCRC = System.Convert.ToUInt32(File.ReadAllText(Results.getResultsFolderName(baseFilename) + PersisterConstants.Slide_ENGINE_CRC_FILE));
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+            return computeCRC != 0 && computeCRC != uint.MaxValue && computeCRC == engineCRC;
+        }
+
+        /// <summary>
         /// Writes the stamp mesh of a method's slip surface into the results folder, so it need not
         /// be rebuilt when the project is opened again: "inset-METHOD.sl3p", or
         /// "inset-METHOD-INDEX.sl3p" for a multi-modal minimum (mmoIndex -1 for none). The file
