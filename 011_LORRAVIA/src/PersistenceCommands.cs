@@ -1,21 +1,46 @@
 using System;
 using System.Windows;
+using System.Windows.Input;
 
 namespace LORRAVIA
 {
     /// <summary>
-    /// Saving projects. Each program writes its own project file, so it supplies the file filter
-    /// and the writer; the steps around them (choosing the file, post-processing, marking the
-    /// project saved) are here.
+    /// Opening and saving projects. Each program writes its own project file, so it supplies the
+    /// file filter and the writer; the steps around them (choosing the file, post-processing,
+    /// marking the project saved) are here.
     /// </summary>
     public abstract class PersistenceCommands : CommandList
     {
+        private RelayCommand _openCommand, _saveCommand, _saveAsCommand;
+
         protected PersistenceCommands(Workspace ws) : base(ws)
         {
         }
 
         /// <summary>
-        /// The save dialog filter of the program's project files.
+        /// Opens a project file the user picks; a file that fails to open is reported.
+        /// </summary>
+        public ICommand OpenCommand => _openCommand ?? (_openCommand = new RelayCommand(p =>
+        {
+            var dlg = new Microsoft.Win32.OpenFileDialog { Filter = ProjectFileFilter };
+            if (dlg.ShowDialog() == true && !WorkspaceContext.OpenProject(dlg.FileName))
+            {
+                System.Windows.MessageBox.Show(Application.Current.MainWindow, "Failed to open " + dlg.FileName);
+            }
+        }));
+
+        /// <summary>
+        /// Saves the active project to its file (Save As when it has none).
+        /// </summary>
+        public ICommand SaveCommand => _saveCommand ?? (_saveCommand = new RelayCommand(p => Save(WorkspaceContext, WorkspaceContext.ActiveProject, false, false), p => WorkspaceContext.ActiveProject != null));
+
+        /// <summary>
+        /// Saves the active project to a file the user picks.
+        /// </summary>
+        public ICommand SaveAsCommand => _saveAsCommand ?? (_saveAsCommand = new RelayCommand(p => Save(WorkspaceContext, WorkspaceContext.ActiveProject, true, false), p => WorkspaceContext.ActiveProject != null));
+
+        /// <summary>
+        /// The open and save dialog filter of the program's project files.
         /// </summary>
         protected abstract string ProjectFileFilter { get; }
 

@@ -34,13 +34,6 @@ namespace Slide3
             FileLabel = FOCUS_SEARCH_STRING;
         }
 
-        public FocusSearchSettings(string name, Color colour, GeometryType type)
-            : base(name, colour, FOCUS_SEARCH_STRING)
-        {
-            FileLabel = FOCUS_SEARCH_STRING;
-            geometry_type = type;
-        }
-
         public GeometryType geometry_type { get; set; } = GeometryType.VOLUME;
         public bool IsTangent { get; set; }
 

@@ -23,12 +23,6 @@ namespace Slide3
             _selectedFunctionID = string.Empty;
         }
 
-        public void copyFrom(GeneralizedAnisotropicStrength temp)
-        {
-            // Copies only the function id; the base strength settings are left as they are.
-            _selectedFunctionID = temp._selectedFunctionID;
-        }
-
         public override strength internal_clone(MaterialData m)
         {
             // The clone gets the new material but shares the same function id, so both point at

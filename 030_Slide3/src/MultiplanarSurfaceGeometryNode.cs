@@ -24,13 +24,5 @@ namespace Slide3
             FileLabel = FILE_LABEL;
             Role = CAD3DGraph.MULTIPLANAR_ROLE;
         }
-
-        /// <summary>
-        /// The property of the first (only) stage; null when it is not a multiplanar surface.
-        /// </summary>
-        public MultiplanarSurfaceData current_property
-        {
-            get { return AppliedProperties[GeomGraph.StagedProject.Stages[0]] as MultiplanarSurfaceData; }
-        }
     }
 }

@@ -21,13 +21,5 @@ namespace Slide3
             if (grid != null)
                 ApplyPropertyForAllStages(grid);
         }
-
-        /// <summary>
-        /// The grid of the first (only) stage; null when none is applied.
-        /// </summary>
-        public NurbControlPointGridData Grid
-        {
-            get { return AppliedProperties[GeomGraph.StagedProject.Stages[0]] as NurbControlPointGridData; }
-        }
     }
 }

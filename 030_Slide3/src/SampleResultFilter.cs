@@ -8,14 +8,6 @@ namespace Slide3
     /// </summary>
     public class SampleResultFilter
     {
-        public SampleResultFilter(eSurfaceMetricType metric, SampleFilter.FilterType filter_type, double min, double max)
-        {
-            this.metric = metric;
-            this.filter_type = filter_type;
-            this.min = min;
-            this.max = max;
-        }
-
         public eSurfaceMetricType metric { get; set; }
         public SampleFilter.FilterType filter_type { get; set; }
         public double min { get; set; }

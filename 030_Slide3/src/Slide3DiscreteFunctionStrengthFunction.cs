@@ -13,8 +13,6 @@ namespace Slide3
     {
         public Slide3DiscreteFunctionStrengthFunction() : base() { }
 
-        public Slide3DiscreteFunctionStrengthFunction(string uuid) : base(uuid) { }
-
         /// <summary>
         /// A copy keeps the UUID and data of the other function.
         /// </summary>

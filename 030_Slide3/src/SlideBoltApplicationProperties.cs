@@ -24,18 +24,6 @@ namespace Slide3
         {
         }
 
-        public SlideBoltApplicationProperties(SlideBoltApplicationProperties other) : base(other)
-        {
-            if (other != null)
-            {
-                _rspileRotation = other.RSPileRotation;
-                _geoTextAnchoredSeg1 = other.GeoTextAnchoredSeg1;
-                _geoTextAnchoredSeg2 = other.GeoTextAnchoredSeg2;
-                _geoTextAnchoredSeg3 = other.GeoTextAnchoredSeg3;
-                _geoTextAnchoredSeg4 = other.GeoTextAnchoredSeg4;
-            }
-        }
-
         /// <summary>
         /// Rotation of an RSPile pile about its own axis, in degrees.
         /// </summary>

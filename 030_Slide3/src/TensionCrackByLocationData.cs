@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Windows.Media;
 using devDept.Geometry;
 using LORRAVIA;
 
@@ -13,11 +12,6 @@ namespace Slide3
         public const string TENSION_CRACK_BY_LOCATION_STRING = "Tension Crack By Location";
 
         public TensionCrackByLocationData()
-        {
-            FileLabel = TENSION_CRACK_BY_LOCATION_STRING;
-        }
-
-        public TensionCrackByLocationData(string name, Color colour) : base(name, colour)
         {
             FileLabel = TENSION_CRACK_BY_LOCATION_STRING;
         }

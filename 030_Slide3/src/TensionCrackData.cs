@@ -34,12 +34,6 @@ namespace Slide3
             FileLabel = TENSION_CRACK_STRING;
         }
 
-        public TensionCrackData(string name, Color colour)
-            : base(name, colour, TENSION_CRACK_STRING)
-        {
-            FileLabel = TENSION_CRACK_STRING;
-        }
-
         public TensionCrackWaterLevel WaterLevelType { get; set; } = TensionCrackWaterLevel.DRY;
         public double PercentFilled { get; set; }
         public double Depth { get; set; }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Windows.Media;
 using devDept.Geometry;
 using LORRAVIA;
 
@@ -13,11 +12,6 @@ namespace Slide3
         public const string WEAK_LAYER_SURFACE_BY_LOCATION_STRING = "Weak Layer Surface By Location";
 
         public WeakLayerSurfaceByLocationData()
-        {
-            FileLabel = WEAK_LAYER_SURFACE_BY_LOCATION_STRING;
-        }
-
-        public WeakLayerSurfaceByLocationData(string name, Color colour) : base(name, colour)
         {
             FileLabel = WEAK_LAYER_SURFACE_BY_LOCATION_STRING;
         }

@@ -17,12 +17,6 @@ namespace Slide3
             FileLabel = WEAK_LAYER_SURFACE_STRING;
         }
 
-        public WeakLayerSurfaceData(string name, Color colour)
-            : base(name, colour, WEAK_LAYER_SURFACE_STRING)
-        {
-            FileLabel = WEAK_LAYER_SURFACE_STRING;
-        }
-
         public string MaterialID { get; set; } = string.Empty;
         public bool Suppress { get; set; }
 

@@ -60,12 +60,6 @@ namespace LORRAVIA
             return true;
         }
 
-        public new void Clear()
-        {
-            base.Clear();
-            PushChange(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-        }
-
         /// <summary>
         /// Adds the items; one notification covers those that were not in the set yet.
         /// </summary>

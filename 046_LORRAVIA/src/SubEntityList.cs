@@ -922,18 +922,7 @@ namespace LORRAVIA
         /// </summary>
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            var data = shDoc?.ArbitraryData;
-            if (data == null || !data.ContainsKey("FirstItem"))
-                shObject.ReadInt32();
-            var blobs = new byte[5][];
-            for (int i = 0; i < blobs.Length; i++)
-            {
-                int length = shObject.ReadInt32();
-                blobs[i] = length > 0 ? shObject.ReadBytes(length) : null;
-            }
-            bool requires = !(data != null && data.TryGetValue("REQUIRES_SUBENTITIES", out var flag) && flag is bool b && !b);
-            if (requires)
-                set_map_blobs(blobs);
+            read_map_blobs(shObject.ReadInt32, shObject.ReadBytes, shDoc?.ArbitraryData);
         }
 
         /// <summary>
@@ -942,15 +931,24 @@ namespace LORRAVIA
         /// </summary>
         public void fromSerialObject(BinaryReader reader, double version, Dictionary<string, object> objMap)
         {
-            if (objMap == null || !objMap.ContainsKey("FirstItem"))
-                reader.ReadInt32();
+            read_map_blobs(reader.ReadInt32, reader.ReadBytes, objMap);
+        }
+
+        /// <summary>
+        /// Reads the face count unless <paramref name="flags"/> holds "FirstItem", then the five
+        /// map blobs, which "REQUIRES_SUBENTITIES" false drops.
+        /// </summary>
+        private void read_map_blobs(Func<int> readInt32, Func<int, byte[]> readBytes, Dictionary<string, object> flags)
+        {
+            if (flags == null || !flags.ContainsKey("FirstItem"))
+                readInt32();
             var blobs = new byte[5][];
             for (int i = 0; i < blobs.Length; i++)
             {
-                int length = reader.ReadInt32();
-                blobs[i] = length > 0 ? reader.ReadBytes(length) : null;
+                int length = readInt32();
+                blobs[i] = length > 0 ? readBytes(length) : null;
             }
-            bool requires = !(objMap != null && objMap.TryGetValue("REQUIRES_SUBENTITIES", out var flag) && flag is bool b && !b);
+            bool requires = !(flags != null && flags.TryGetValue("REQUIRES_SUBENTITIES", out var flag) && flag is bool b && !b);
             if (requires)
                 set_map_blobs(blobs);
         }

@@ -35,9 +35,7 @@ namespace Tooler.Utils
         /// </summary>
         public static double RoundToSigFig(this double d, int digits)
         {
-            if (d == 0.0) return 0.0;
-            var mul = Math.Pow(10, Math.Floor(Math.Log10(Math.Abs(d))) + 1);
-            return mul * Math.Round(d / mul, digits);
+            return RS3.AuxMisc.RoundToSigFig(d, digits);
         }
     }
 }

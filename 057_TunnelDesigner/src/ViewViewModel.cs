@@ -160,35 +160,17 @@ namespace TunnelDesigner
         #region Line Styles
         protected void SetOuterCurveLineStyle(Entity e)
         {
-            if (e == null)
-                return;
-
-            e.ColorMethod = colorMethodType.byEntity;
-            e.Color = Color.DarkRed;
-            e.LineWeight = 2;
-            e.LineWeightMethod = colorMethodType.byEntity;
+            SetLineStyle(e, Color.DarkRed, 2);
         }
 
         protected void SetTopHeadingLineStyle(Entity e)
         {
-            if (e == null)
-                return;
-
-            e.ColorMethod = colorMethodType.byEntity;
-            e.Color = Color.Blue;
-            e.LineWeight = 2;
-            e.LineWeightMethod = colorMethodType.byEntity;
+            SetLineStyle(e, Color.Blue, 2);
         }
 
         protected void SetInnerCurveLineStyle(Entity e)
         {
-            if (e == null)
-                return;
-
-            e.ColorMethod = colorMethodType.byEntity;
-            e.Color = Color.Black;
-            e.LineWeight = 1;
-            e.LineWeightMethod = colorMethodType.byEntity;
+            SetLineStyle(e, Color.Black, 1);
         }
 
         /// <summary>
@@ -212,12 +194,20 @@ namespace TunnelDesigner
 
         protected void SetLineRedBold(Entity e)
         {
+            SetLineStyle(e, Color.Red, 3);
+        }
+
+        /// <summary>
+        /// The entity drawn in its own colour and line weight.
+        /// </summary>
+        private static void SetLineStyle(Entity e, Color color, float lineWeight)
+        {
             if (e == null)
                 return;
 
             e.ColorMethod = colorMethodType.byEntity;
-            e.Color = Color.Red;
-            e.LineWeight = 3;
+            e.Color = color;
+            e.LineWeight = lineWeight;
             e.LineWeightMethod = colorMethodType.byEntity;
         }
 

@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Windows.Input;
 using LORRAVIA;
 using Examine3.IO;
@@ -11,7 +10,7 @@ namespace Examine3
     public class Examine3PersistenceCommands : PersistenceCommands
     {
         private int _newCount;
-        private RelayCommand _newCommand, _openCommand, _saveCommand, _saveAsCommand;
+        private RelayCommand _newCommand;
 
         public Examine3PersistenceCommands(Workspace ws) : base(ws)
         {
@@ -36,18 +35,5 @@ namespace Examine3
             project.Title = name;
             WorkspaceContext.AddProject(project);
         }));
-
-        public ICommand OpenCommand => _openCommand ?? (_openCommand = new RelayCommand(p =>
-        {
-            var dlg = new Microsoft.Win32.OpenFileDialog { Filter = ProjectFileFilter };
-            if (dlg.ShowDialog() == true && !WorkspaceContext.OpenProject(dlg.FileName))
-            {
-                System.Windows.MessageBox.Show(Application.Current.MainWindow, "Failed to open " + dlg.FileName);
-            }
-        }));
-
-        public ICommand SaveCommand => _saveCommand ?? (_saveCommand = new RelayCommand(p => Save(WorkspaceContext, WorkspaceContext.ActiveProject, false, false), p => WorkspaceContext.ActiveProject != null));
-
-        public ICommand SaveAsCommand => _saveAsCommand ?? (_saveAsCommand = new RelayCommand(p => Save(WorkspaceContext, WorkspaceContext.ActiveProject, true, false), p => WorkspaceContext.ActiveProject != null));
     }
 }

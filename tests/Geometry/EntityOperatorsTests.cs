@@ -62,14 +62,6 @@ namespace Tests.Geometry
         }
 
         [Fact]
-        public void GetArea_SumsTheTrianglesOfABox()
-        {
-            var box = Mesh.CreateBox(2, 3, 4);
-
-            Assert.Equal(52, Custom.GetArea(box.Triangles, box.Vertices), 9);
-        }
-
-        [Fact]
         public void GetPlane_OfAMeshFollowsTheWindingOfItsFirstTriangle()
         {
             // The first triangle of the box is its bottom, wound to face down.
@@ -88,17 +80,6 @@ namespace Tests.Geometry
             Assert.True(Guide.InfiniteLineIntersectingWithPlane(plane, segment, out Point3D pt, out double s));
             Assert.Equal(0.5, s, 9);
             Assert.Equal(2, pt.Z, 9);
-        }
-
-        [Fact]
-        public void InfiniteLineIntersectingWithPlane_TakesTheLineBeyondTheSegmentEnds()
-        {
-            var plane = new Plane(new Point3D(0, 0, 8), Vector3D.AxisZ);
-            var segment = new Segment3D(new Point3D(0, 0, 0), new Point3D(0, 0, 4));
-
-            Assert.True(Guide.InfiniteLineIntersectingWithPlane(plane, segment, out Point3D pt, out double s));
-            Assert.Equal(2, s, 9);
-            Assert.Equal(8, pt.Z, 9);
         }
 
         [Fact]

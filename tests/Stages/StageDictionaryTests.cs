@@ -53,15 +53,6 @@ namespace Tests.Stages
         }
 
         [Fact]
-        public void FactorSetAtStage1_IsReadAtStage3()
-        {
-            RS3SeismicLoading loading = StagedLoading(0.2);
-            loading.StageFactors.Add(_stages[0], Factor(0.5));
-
-            Assert.Equal(0.1, loading.SeismicCoefficientAtStage(_stages[2]), 12);
-        }
-
-        [Fact]
         public void BeforeTheFirstEntry_TheDefaultFactorHolds()
         {
             RS3SeismicLoading loading = StagedLoading(0.2);

@@ -30,11 +30,6 @@ namespace GarveNix
             }
         }
 
-        public bool get_fos_data()
-        {
-            return m_fos_data;
-        }
-
         public override bool is_valid_data(int index)
         {
             return !m_fos_data || get_data(index) >= 0;

@@ -30,11 +30,6 @@ namespace JointBlock_Model
             }
         }
 
-        public void copyFrom(StatisticsSettings other)
-        {
-            samplingMethod = other.samplingMethod;
-        }
-
         public void fromXML(XObjectElement xStatsSettings, XDocumentWithMetadata xDoc)
         {
             if (xStatsSettings == null)

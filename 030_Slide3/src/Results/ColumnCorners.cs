@@ -12,13 +12,5 @@ namespace Slide3
         public double Zsurf;
 
         public ColumnCorners() { }
-
-        public ColumnCorners(double x, double y, double zbase, double zsurf)
-        {
-            X = x;
-            Y = y;
-            Zbase = zbase;
-            Zsurf = zsurf;
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using devDept.Geometry;
 using LORRAVIA;
 
 namespace Slide3
@@ -29,15 +28,6 @@ namespace Slide3
         {
             string folder = StringExtension.ReplaceTrailingSpaceWithUnderscore(baseFilename);
             return folder + Path.DirectorySeparatorChar;
-        }
-
-        /// <summary>
-        /// Reads a point stored relative to the model's global offset and moves it back into model
-        /// coordinates.
-        /// </summary>
-        public static void read_point(BinIdxReader reader, Vector3D offset, out Point3D pt)
-        {
-            LORRAVIA.BFDPoint.read_point(reader, offset, out pt);
         }
 
         /// <summary>

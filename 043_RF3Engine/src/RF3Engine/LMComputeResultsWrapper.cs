@@ -11,12 +11,6 @@ namespace RF3Engine
     {
         private const string FILE_KIND = "LumpedMass";
 
-        public LMComputeResultsWrapper(GeometryFactory<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type> _geomFactory)
-            : base(_geomFactory)
-        {
-            results = new List<PathResultWrapper<Point3DType, Vector3DType, TriangleType, QuaternionType, Matrix3x3Type>>();
-        }
-
         /// <summary>
         /// Reads the results file. Every file version from the rigid body addition on has this
         /// layout; a file of rigid-body results is refused.

@@ -2,14 +2,6 @@ namespace stdWrappers
 {
     public sealed partial class MaterialRegionHandle
     {
-        /// <summary>
-        /// Takes the native RF3MaterialRegion over (allocated with
-        /// Module1.@new): the handle frees it when it is disposed or finalized.
-        /// </summary>
-        public unsafe MaterialRegionHandle(RF3MaterialRegion* native) {
-            pPtr = std.NativeHolder.Create<std.MaterialRegionHolder>(native);
-        }
-
         ~MaterialRegionHandle() {
             Dispose(false);
         }

@@ -2,14 +2,6 @@ namespace stdWrappers
 {
     public sealed partial class MeshHandle
     {
-        /// <summary>
-        /// Takes the native RF3Mesh over (allocated with
-        /// Module1.@new): the handle frees it when it is disposed or finalized.
-        /// </summary>
-        public unsafe MeshHandle(RF3Mesh* native) {
-            pPtr = std.NativeHolder.Create<std.MeshHolder>(native);
-        }
-
         ~MeshHandle() {
             Dispose(false);
         }

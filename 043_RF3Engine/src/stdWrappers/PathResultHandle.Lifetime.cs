@@ -2,14 +2,6 @@ namespace stdWrappers
 {
     public sealed partial class PathResultHandle
     {
-        /// <summary>
-        /// Takes the native RF3Engine::PathResult over (allocated with
-        /// Module1.@new): the handle frees it when it is disposed or finalized.
-        /// </summary>
-        public unsafe PathResultHandle(PathResult* native) {
-            pPtr = std.NativeHolder.Create<std.PathResultHolder>(native);
-        }
-
         ~PathResultHandle() {
             Dispose(false);
         }

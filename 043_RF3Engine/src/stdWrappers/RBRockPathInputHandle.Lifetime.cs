@@ -2,14 +2,6 @@ namespace stdWrappers
 {
     public sealed partial class RBRockPathInputHandle
     {
-        /// <summary>
-        /// Takes the native RF3PathTracing::RB::RBRockPathInput over (allocated with
-        /// Module1.@new): the handle frees it when it is disposed or finalized.
-        /// </summary>
-        public unsafe RBRockPathInputHandle(RF3PathTracing.RB.RBRockPathInput* native) {
-            pPtr = std.NativeHolder.Create<std.RBRockPathInputHolder>(native);
-        }
-
         ~RBRockPathInputHandle() {
             Dispose(false);
         }

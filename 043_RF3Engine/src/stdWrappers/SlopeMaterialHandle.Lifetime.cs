@@ -2,14 +2,6 @@ namespace stdWrappers
 {
     public sealed partial class SlopeMaterialHandle
     {
-        /// <summary>
-        /// Takes the native RF3SlopeMaterial over (allocated with
-        /// Module1.@new): the handle frees it when it is disposed or finalized.
-        /// </summary>
-        public unsafe SlopeMaterialHandle(RF3SlopeMaterial* native) {
-            pPtr = std.NativeHolder.Create<std.SlopeMaterialHolder>(native);
-        }
-
         ~SlopeMaterialHandle() {
             Dispose(false);
         }

@@ -2,14 +2,6 @@ namespace stdWrappers
 {
     public sealed partial class SspHandle
     {
-        /// <summary>
-        /// Takes the native SSP over (allocated with
-        /// Module1.@new): the handle frees it when it is disposed or finalized.
-        /// </summary>
-        public unsafe SspHandle(SSP* native) {
-            pPtr = std.NativeHolder.Create<std.SspHolder>(native);
-        }
-
         ~SspHandle() {
             Dispose(false);
         }

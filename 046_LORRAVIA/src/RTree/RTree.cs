@@ -45,7 +45,7 @@ namespace Dallatix.RTree
             var comparer = EqualityComparer<T>.Default;
             Node<T> leaf = null;
             Node<T>.Entry found = null;
-            visit(r, (node, e) =>
+            visit(r.intersects, (node, e) =>
             {
                 if (comparer.Equals(e.Item, item))
                 {
@@ -79,7 +79,7 @@ namespace Dallatix.RTree
         public List<T> Intersects(Rectangle r)
         {
             var result = new List<T>();
-            visit(r, (node, e) => { result.Add(e.Item); return true; });
+            visit(r.intersects, (node, e) => { result.Add(e.Item); return true; });
             return result;
         }
 
@@ -89,22 +89,7 @@ namespace Dallatix.RTree
         public List<T> Intersects(RTreePlane plane)
         {
             var result = new List<T>();
-            var stack = new Stack<Node<T>>();
-            if (_root.Bounds != null && plane.intersects(_root.Bounds))
-                stack.Push(_root);
-            while (stack.Count > 0)
-            {
-                Node<T> node = stack.Pop();
-                foreach (var e in node.Entries)
-                {
-                    if (!plane.intersects(e.Rect))
-                        continue;
-                    if (node.IsLeaf)
-                        result.Add(e.Item);
-                    else
-                        stack.Push(e.Child);
-                }
-            }
+            visit(plane.intersects, (node, e) => { result.Add(e.Item); return true; });
             return result;
         }
 
@@ -114,7 +99,7 @@ namespace Dallatix.RTree
         public List<T> Contains(Rectangle r)
         {
             var result = new List<T>();
-            visit(r, (node, e) =>
+            visit(r.intersects, (node, e) =>
             {
                 if (r.contains(e.Rect))
                     result.Add(e.Item);
@@ -129,23 +114,7 @@ namespace Dallatix.RTree
         public List<T> Nearest(Point p, double furthestDistance)
         {
             var found = new List<(double dist, T item)>();
-            var stack = new Stack<Node<T>>();
-            if (_root.Bounds != null)
-                stack.Push(_root);
-            while (stack.Count > 0)
-            {
-                Node<T> node = stack.Pop();
-                foreach (var e in node.Entries)
-                {
-                    double dist = e.Rect.distance(p);
-                    if (dist > furthestDistance)
-                        continue;
-                    if (node.IsLeaf)
-                        found.Add((dist, e.Item));
-                    else
-                        stack.Push(e.Child);
-                }
-            }
+            visit(rect => rect.distance(p) <= furthestDistance, (node, e) => { found.Add((e.Rect.distance(p), e.Item)); return true; });
             return found.OrderBy(f => f.dist).Select(f => f.item).ToList();
         }
 
@@ -155,7 +124,7 @@ namespace Dallatix.RTree
         public int Search(Rectangle r, Func<T, bool> filter)
         {
             int accepted = 0;
-            visit(r, (node, e) =>
+            visit(r.intersects, (node, e) =>
             {
                 if (filter(e.Item))
                     accepted++;
@@ -173,19 +142,20 @@ namespace Dallatix.RTree
         }
 
         /// <summary>
-        /// Calls the action for each leaf entry whose box meets r until it returns false.
+        /// Calls the action for each leaf entry whose box, and whose nodes' boxes, pass the test,
+        /// until it returns false.
         /// </summary>
-        private void visit(Rectangle r, Func<Node<T>, Node<T>.Entry, bool> action)
+        private void visit(Func<Rectangle, bool> meets, Func<Node<T>, Node<T>.Entry, bool> action)
         {
             var stack = new Stack<Node<T>>();
-            if (_root.Bounds != null && _root.Bounds.intersects(r))
+            if (_root.Bounds != null && meets(_root.Bounds))
                 stack.Push(_root);
             while (stack.Count > 0)
             {
                 Node<T> node = stack.Pop();
                 foreach (var e in node.Entries)
                 {
-                    if (!e.Rect.intersects(r))
+                    if (!meets(e.Rect))
                         continue;
                     if (!node.IsLeaf)
                         stack.Push(e.Child);

@@ -100,8 +100,6 @@ namespace JointBlock_Model.Model
             return nodes;
         }
 
-        public string CurrentActionID => _currentActionID;
-
         /// <summary>
         /// Records the geometry node that now holds the joints node's meshes in the graph.
         /// </summary>
