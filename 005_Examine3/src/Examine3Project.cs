@@ -86,6 +86,7 @@ namespace Examine3
             }
 
             InitializeProperties(createDefaultProperties);
+            ResultsToUse = new ResultsDataTypesSettings();
             CachedResults = new ResultsCache(this);
 
             this.PropertyChangedExtended2 += OnActiveOperationChanged2;

@@ -43,6 +43,7 @@ namespace Rocfall3
             ProjectSettings.io_defaults(true, this);
             _lastFileSaveTime = DateTime.Now;
             InitializeProperties(createDefaultProperties);
+            ResultsToUse = new ResultsDataTypesSettings();
             CachedResults = new ResultsCache(Units);
             StatsResults = new ResultsStatistics(this);
             string tempDirectory = TemporaryPersistence.getTemporaryDirectory();

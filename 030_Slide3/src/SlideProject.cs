@@ -233,6 +233,34 @@ namespace Slide3
                     return UndoRedoManager;
             }
         }
+
+        /// <summary>
+        /// An edit of the external drops the cached external shell. An edit that changes the
+        /// results (every common action of the slope's graph, see
+        /// SlideModelGraph.SetAffectsFlagsForCommonActions) marks the compute file out of date
+        /// before it runs; undoing the edit takes that back.
+        /// </summary>
+        public override void DoPreActions(UndoableAction action)
+        {
+            GeomGraph?.InvalidateExternalShell(action);
+
+            if (action.Affects.TryGetValue(AFFECTS_RESULTS, out bool affectsResults) && affectsResults)
+            {
+                UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.INVALID);
+            }
+        }
+
+        /// <summary>
+        /// After an edit that states its effect on the results, derived nodes take the groups of
+        /// their parents again.
+        /// </summary>
+        public override void DoPostActions(UndoableAction action)
+        {
+            if (action.Affects.ContainsKey(AFFECTS_RESULTS))
+            {
+                TryInheritForAllDerivedNodes();
+            }
+        }
         #endregion Undo/Redo
 
         #region Property libraries
@@ -322,7 +350,59 @@ namespace Slide3
                 .Concat(BoltPropsLibrary.Cast<PropertyData>())
                 .ToList();
         }
+
+        /// <summary>
+        /// Returns true only when the property was newly added; an ID already in the library is
+        /// ignored. The first material added becomes the default of new geometry, and so does any
+        /// material added while the current default is missing or derived.
+        /// </summary>
+        public override bool AddPropertyData(PropertyData data)
+        {
+            if (_propertyLibrary.Contains(data.ID))
+                return false;
+
+            if (data is MaterialData)
+            {
+                MaterialData currentDefault = SlideModelGraph.GetCurrentDefaultProperty() as MaterialData;
+                if (!_propertyLibrary.OfType<MaterialData>().Any() || currentDefault == null || currentDefault.isDerivedMaterial)
+                {
+                    SlideModelGraph.DefaultPropertyData = data;
+                }
+            }
+            _propertyLibrary.Add(data);
+            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary);
+            RefreshAllPropertyLibraries();
+            return true;
+        }
+
+        /// <summary>
+        /// The slope's function library, which holds its block model (written and read with the
+        /// project by Slide3BlockModelWriter and Slide3BlockModelReader).
+        /// </summary>
+        public override FunctionLibrary GetFunctionLibrary()
+        {
+            return functionLibrary;
+        }
         #endregion Property libraries
+
+        #region Roles
+        /// <summary>
+        /// The roles a geometry node of a slope can take: construction and geology.
+        /// </summary>
+        public override List<string> GetApplicableRoles()
+        {
+            return new List<string>() { CAD3DGraph.CONSTRUCTION_ROLE, CAD3DGraph.GEOLOGY_ROLE };
+        }
+
+        /// <summary>
+        /// The surfaces a cutting plane shows beside the geology without taking a material: the
+        /// anisotropic and weak layer surfaces.
+        /// </summary>
+        public override List<string> GetApplicableCuttingPlaneSpecialLayers()
+        {
+            return new List<string>() { CAD3DGraph.ANISOTROPICSURFACE_ROLE, CAD3DGraph.WEAKLAYERSURFACE_ROLE };
+        }
+        #endregion Roles
 
         /// <summary>
         /// A slope analysis has no time: its stages carry no times.
