@@ -153,7 +153,7 @@ namespace LORRAVIA {
 
 
 		public virtual string GetContextIndependentIconPath() {
-			return "/IxlaLio;component/Icons/null.ico";
+			return "/ScientificComputing;component/Icons/null.ico";
 		}
 
 		/// <summary>

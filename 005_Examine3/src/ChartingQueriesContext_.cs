@@ -152,18 +152,18 @@ namespace Examine3
 			switch (local_dataType)
 			{
 				case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE - (ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE :
-					strIconPath = "/CADApplication;component/Icons/Entities/tool_measure.ico";
+					strIconPath = "/ScientificComputing;component/Icons/Entities/tool_measure.ico";
 					break;
 				case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_STAGES - (ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE:
-					strIconPath = "/CADApplication;component/Icons/Entities/tool_table.ico";
+					strIconPath = "/ScientificComputing;component/Icons/Entities/tool_table.ico";
 					break;
 				case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_TIME - (ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE:
-					strIconPath = "/RFCApplication;component/Icons/clock.ico";
+					strIconPath = "/ScientificComputing;component/Icons/clock.ico";
 					break;
 				case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_X_COORDINATE - (ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE:
 				case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_Y_COORDINATE - (ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE:
 				case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_Z_COORDINATE - (ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE:
-					strIconPath = "/CADApplication;component/Icons/axes.ico";
+					strIconPath = "/ScientificComputing;component/Icons/axes.ico";
 					break;
 				default:
 					break;

@@ -26,7 +26,7 @@ namespace Examine3
 
             if (isDerivedMaterial)
             {
-                ret = "/RFCApplication;component/Images/yellow_black.png";
+                ret = "/ScientificComputing;component/Images/yellow_black.png";
             }
             return ret;
         }

@@ -65,7 +65,7 @@ namespace LORRAVIA
                 // never returns blank.
                 if(string.IsNullOrWhiteSpace(_Icon))
                 {
-                    return "/LORRAVIAApplication;component/Icons/null.ico";
+                    return "/ScientificComputing;component/Icons/null.ico";
                 }
                 return _Icon; 
             }
@@ -131,7 +131,7 @@ namespace LORRAVIA
         public bool hasIcon
         {
             // The placeholder icon counts as no icon.
-            get { return !string.IsNullOrWhiteSpace(this.Icon) && !this.Icon.Equals("/LORRAVIAApplication;component/Icons/null.ico"); }
+            get { return !string.IsNullOrWhiteSpace(this.Icon) && !this.Icon.Equals("/ScientificComputing;component/Icons/null.ico"); }
         }
 
         public virtual IRFCProperty GetLORRAVIAProperty()

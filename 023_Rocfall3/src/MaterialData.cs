@@ -24,7 +24,7 @@ namespace Rocfall3
 
             if (isDerivedMaterial)
             {
-                textureImageUri = "/RFCApplication;component/Images/yellow_black.png";
+                textureImageUri = "/ScientificComputing;component/Images/yellow_black.png";
             }
             return textureImageUri;
         }

@@ -363,18 +363,18 @@ namespace Rocfall3
             switch ((SECONDARY_DATA_TYPE)dataType)
             {
                 case SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE:
-                    final_result = "/CADApplication;component/Icons/Entities/tool_measure.ico";
+                    final_result = "/ScientificComputing;component/Icons/Entities/tool_measure.ico";
                     break;
                 case SECONDARY_DATA_TYPE.PLOT_BY_STAGES:
-                    final_result = "/CADApplication;component/Icons/Entities/tool_table.ico";
+                    final_result = "/ScientificComputing;component/Icons/Entities/tool_table.ico";
                     break;
                 case SECONDARY_DATA_TYPE.PLOT_BY_TIME:
-                    final_result = "/RFCApplication;component/Icons/clock.ico";
+                    final_result = "/ScientificComputing;component/Icons/clock.ico";
                     break;
                 case SECONDARY_DATA_TYPE.PLOT_BY_X_COORDINATE:
                 case SECONDARY_DATA_TYPE.PLOT_BY_Y_COORDINATE:
                 case SECONDARY_DATA_TYPE.PLOT_BY_Z_COORDINATE:
-                    final_result = "/CADApplication;component/Icons/axes.ico";
+                    final_result = "/ScientificComputing;component/Icons/axes.ico";
                     break;
                 default:
                     break;

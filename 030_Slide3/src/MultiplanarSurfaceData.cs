@@ -113,7 +113,7 @@ namespace Slide3
 
         public override string GetContextIndependentIconPath()
         {
-            return "/RFCUserInterface;component/Icons/mag_glass.ico";
+            return "/ScientificComputing;component/Icons/mag_glass.ico";
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Slide3
         }
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/dot_grid.ico";
+            return "/ScientificComputing;component/Icons/dot_grid.ico";
         }
         private void initializeLists()
         {

@@ -288,18 +288,18 @@ namespace Slide3
 			switch (dataType)
 			{
 				case ((ulong)SECONDARY_DATA_TYPE.PLOT_BY_DISTANCE):
-					retVal = "/CADApplication;component/Icons/Entities/tool_measure.ico";
+					retVal = "/ScientificComputing;component/Icons/Entities/tool_measure.ico";
 					break;
 				case ((ulong)SECONDARY_DATA_TYPE.PLOT_BY_STAGES):
-					retVal = "/CADApplication;component/Icons/Entities/tool_table.ico";
+					retVal = "/ScientificComputing;component/Icons/Entities/tool_table.ico";
 					break;
 				case ((ulong)SECONDARY_DATA_TYPE.PLOT_BY_TIME):
-					retVal = "/RFCUserInterface;component/Icons/clock.ico";
+					retVal = "/ScientificComputing;component/Icons/clock.ico";
 					break;
 				case ((ulong)SECONDARY_DATA_TYPE.PLOT_BY_X_COORDINATE):
 				case ((ulong)SECONDARY_DATA_TYPE.PLOT_BY_Y_COORDINATE):
 				case ((ulong)SECONDARY_DATA_TYPE.PLOT_BY_Z_COORDINATE):
-					retVal = "/CADApplication;component/Icons/axes.ico";
+					retVal = "/ScientificComputing;component/Icons/axes.ico";
 					break;
 			}
 

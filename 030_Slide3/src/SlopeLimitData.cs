@@ -77,7 +77,7 @@ namespace Slide3
 
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/geometry/polygon.ico";
+            return "/ScientificComputing;component/Icons/geometry/polygon.ico";
         }
 
         /// <summary>

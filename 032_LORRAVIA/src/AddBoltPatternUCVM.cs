@@ -1679,7 +1679,7 @@ namespace LORRAVIA
 
 		protected System.Drawing.Bitmap GetIconFromProp()
 		{
-            string iconPath = "/CADApplication;component/Icons/target.ico";
+            string iconPath = "/ScientificComputing;component/Icons/target.ico";
             var target_icon = RFCApp.CurrentRFCApp.getBitmapDecoder(iconPath);
 			return AddBoltPatternUCVM.GetBitmap(target_icon.Frames.First());
 		}

@@ -470,7 +470,7 @@ namespace LORRAVIA
             planar_section_winforms_host.Child = _section_viewport_layout;
 
             // Load the assign material cursor
-            Uri resourceLocater = new Uri("pack://application:,,,/CADApplication;component/Icons/rfc_assign_material.cur");
+            Uri resourceLocater = new Uri("pack://application:,,,/ScientificComputing;component/Icons/rfc_assign_material.cur");
             // GetResourceStream returns null when the resource is missing, which would fail here
             // at construction time.
             _assignMatCursor = new System.Windows.Forms.Cursor(System.Windows.Application.GetResourceStream(resourceLocater).Stream);

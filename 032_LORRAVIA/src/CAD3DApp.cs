@@ -72,14 +72,14 @@ namespace LORRAVIA
 
             // Each call pairs a key with a light-theme path and a dark-theme path. For these
             // status buttons no dark-theme path is given.
-            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Unloaded", "/CADApplication;component/Icons/loaded_status_button/unloaded.ico", @"");
-            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Loaded", "/CADApplication;component/Icons/loaded_status_button/loaded.ico", @"");
-            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Caution", "/CADApplication;component/Icons/loaded_status_button/caution.ico", @"");
-            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Loading", "/CADApplication;component/Icons/loaded_status_button/loading.ico", @"");
+            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Unloaded", "/ScientificComputing;component/Icons/loaded_status_button/unloaded.ico", @"");
+            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Loaded", "/ScientificComputing;component/Icons/loaded_status_button/loaded.ico", @"");
+            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Caution", "/ScientificComputing;component/Icons/loaded_status_button/caution.ico", @"");
+            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("LoadedStatusButton_Loading", "/ScientificComputing;component/Icons/loaded_status_button/loading.ico", @"");
 
-            // The icon paths are pack resource paths into the CADApplication assembly. GetIconPath
+            // The icon paths are pack resource paths into the ScientificComputing assembly. GetIconPath
             // combines this folder with each relative file name.
-            string iconFolder = "/CADApplication;component/Icons/";
+            string iconFolder = "/ScientificComputing;component/Icons/";
 
             // SlopeLimitArbitrary is the only slope-limit key here with no dark-theme path.
             LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("SlopeLimitArbitrary", ThemeControl.GetIconPath(iconFolder, "slope_limit_arbitrary.ico"), @"");
@@ -128,9 +128,9 @@ namespace LORRAVIA
             LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("ImportSurfaceTable", ThemeControl.GetIconPath(iconFolder, @"geometry/import_surface_table.ico"), ThemeControl.GetIconPath(iconFolder, "geometry/darktheme/import_surface_table.ico"));
             // Import3VG uses the same absolute path for both themes, so its icon does not change
             // when the theme is switched.
-            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("Import3VG", "/CADApplication;component/Icons/geometry/import_3VG.ico", "/CADApplication;component/Icons/geometry/import_3VG.ico");
+            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("Import3VG", "/ScientificComputing;component/Icons/geometry/import_3VG.ico", "/ScientificComputing;component/Icons/geometry/import_3VG.ico");
             // ImportReutech also gives the same absolute path for both themes.
-            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("ImportReutech", "/CADApplication;component/Icons/geometry/import_Reutech.ico", "/CADApplication;component/Icons/geometry/import_Reutech.ico");
+            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("ImportReutech", "/ScientificComputing;component/Icons/geometry/import_Reutech.ico", "/ScientificComputing;component/Icons/geometry/import_Reutech.ico");
             LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("ImportGroundProbe", ThemeControl.GetIconPath(iconFolder, @"geometry/importgroundprobe.ico"), ThemeControl.GetIconPath(iconFolder, "geometry/darktheme/importgroundprobe.ico"));
             // The light and dark entries point at one file, and the file name here starts with a
             // capital letter.
@@ -143,7 +143,7 @@ namespace LORRAVIA
             LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("ImportPointCloudData", ThemeControl.GetIconPath(iconFolder, @"geometry/importpointclouddata.ico"), ThemeControl.GetIconPath(iconFolder, "geometry/darktheme/importpointclouddata.ico"));
             // This key uses one absolute path for both themes instead of going through
             // GetIconPath.
-            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("ImportTexturedGeometry", "/CADApplication;component/Icons/geometry/import_textured_geometry.ico", "/CADApplication;component/Icons/geometry/import_textured_geometry.ico");
+            LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("ImportTexturedGeometry", "/ScientificComputing;component/Icons/geometry/import_textured_geometry.ico", "/ScientificComputing;component/Icons/geometry/import_textured_geometry.ico");
             LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("Loft", ThemeControl.GetIconPath(iconFolder, "geometry/loft.ico"), ThemeControl.GetIconPath(iconFolder, "geometry/darktheme/loft.ico"));
             LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("Move", ThemeControl.GetIconPath(iconFolder, "geometry/move.ico"), ThemeControl.GetIconPath(iconFolder, "geometry/darktheme/move.ico"));
             LORRAVIA.UserInterface.ThemeControl.AddToIconDictionaries("MergeSurfaces", ThemeControl.GetIconPath(iconFolder, @"geometry/merge_surfaces.ico"), ThemeControl.GetIconPath(iconFolder, "geometry/darktheme/merge_surfaces.ico"));

@@ -553,7 +553,7 @@ namespace LORRAVIA
             vl.HiddenLines.SilhouettesDrawingMode = silhouettesDrawingType.None;
 
             // Add selected element material.
-            var image = System.Drawing.Image.FromStream(Application.GetResourceStream(new Uri("pack://application:,,,/CADApplication;component/Icons/face_select_texture.png")).Stream);
+            var image = System.Drawing.Image.FromStream(Application.GetResourceStream(new Uri("pack://application:,,,/ScientificComputing;component/Icons/face_select_texture.png")).Stream);
             var selectedFaceMaterial = new Material("selected_face", image);
             // Diffuse alpha 254 rather than 255 keeps the selected-face material just short of
             // fully opaque; ambient and specular alpha 0 leave only the textured diffuse visible.

@@ -99,7 +99,7 @@ namespace LORRAVIA
             // The cast throws if the value is not a ViewportLayoutType; layouts not listed below
             // get the custom icon.
             var type = (CADDisplaySettings.ViewportLayoutType)value;
-            string str = "pack://application:,,,/RFCUserInterface;component/Icons/Viewports/";
+            string str = "pack://application:,,,/ScientificComputing;component/Icons/Viewports/";
             switch (type)
             {
                 case CADDisplaySettings.ViewportLayoutType.TwoByTwo:

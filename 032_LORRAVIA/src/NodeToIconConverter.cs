@@ -17,7 +17,7 @@ namespace LORRAVIA
         /// </summary>
         public virtual object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string fullImagePath = "/CADApplication;component/Icons/null.ico";
+            string fullImagePath = "/ScientificComputing;component/Icons/null.ico";
 
             GeometryNode node = value as GeometryNode;
             if (node != null)
@@ -40,11 +40,11 @@ namespace LORRAVIA
                 }
                 else if (node.Role == CAD3DGraph.PREVIEW_ROLE || node.Role == CAD3DGraph.PREVIEW_ROLE_SELECTABLE)
                 {
-                    return "/CADApplication;component/Icons/geometry/geometry.ico";
+                    return "/ScientificComputing;component/Icons/geometry/geometry.ico";
                 }
                 else if (node.Role == CAD3DGraph.PROBLEM_ROLE)
                 {
-                    return "/LORRAVIAUserInterface;component/Icons/alert.ico";
+                    return "/ScientificComputing;component/Icons/alert.ico";
                 }
                 else if (node.Role == CAD3DGraph.ANNOTATION_ROLE)
                 {
@@ -55,7 +55,7 @@ namespace LORRAVIA
                     }
                     else if (node as TopographicNode != null)
                     {
-                        fullImagePath = "/CADApplication;component/Icons/Entities/tool_polygon.ico";
+                        fullImagePath = "/ScientificComputing;component/Icons/Entities/tool_polygon.ico";
                     }
                     
 

@@ -19,7 +19,7 @@ namespace LORRAVIA
         /// </summary>
         public virtual object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string fullImagePath = "/CADApplication;component/Icons/null.ico";
+            string fullImagePath = "/ScientificComputing;component/Icons/null.ico";
 
             // Only the first value is read; any further bound values are not used here.
             GeometryNode node = values[0] as GeometryNode;
@@ -47,12 +47,12 @@ namespace LORRAVIA
                 
                 else if (node.Role == CAD3DGraph.PREVIEW_ROLE || node.Role == CAD3DGraph.PREVIEW_ROLE_SELECTABLE )
                 {
-                    fullImagePath = "/CADApplication;component/Icons/geometry/geometry.ico";
+                    fullImagePath = "/ScientificComputing;component/Icons/geometry/geometry.ico";
                 }
 
                 else if (node.Role == CAD3DGraph.PROBLEM_ROLE)
                 {
-                    fullImagePath = "/LORRAVIAUserInterface;component/Icons/alert.ico";
+                    fullImagePath = "/ScientificComputing;component/Icons/alert.ico";
                 }
 
                 else if (node.Role == CAD3DGraph.ANNOTATION_ROLE)
@@ -64,7 +64,7 @@ namespace LORRAVIA
                     }
                     else if (node as TopographicNode != null)
                     {
-                        fullImagePath = "/CADApplication;component/Icons/Entities/tool_polygon.ico";
+                        fullImagePath = "/ScientificComputing;component/Icons/Entities/tool_polygon.ico";
                     }
 
                     
@@ -114,7 +114,7 @@ namespace LORRAVIA
         /// </summary>
         public static string GetImportedBoltDataIconPath()
         {
-            return "/CADApplication;component/Icons/Entities/imported_bolt.ico";
+            return "/ScientificComputing;component/Icons/Entities/imported_bolt.ico";
         }
     }
 }

@@ -16,7 +16,7 @@ namespace LORRAVIA
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Convert from PropertyData to icon Image
-            string fullImagePath = "/CADApplication;component/Icons/null.ico";
+            string fullImagePath = "/ScientificComputing;component/Icons/null.ico";
 
             PropertyData prop = value as PropertyData;
             if(prop != null)

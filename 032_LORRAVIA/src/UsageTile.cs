@@ -286,12 +286,12 @@ namespace LORRAVIA
         /// </summary>
         public static readonly List<TileContent> DataSource = new List<TileContent>
         {
-            new TileContent { Name = Name, Header = Header, ImgFile = "/CADApplication;component/Images/open_pit.png" },
-            new TileContent { Name = "Terrain", Header = Header, ImgFile = "/CADApplication;component/Images/open_pit.png" },
-            new TileContent { Name = "Pit Shell",Header = Header, ImgFile = "/CADApplication;component/Images/open_pit.png" },
-            new TileContent { Name = "Borehole\n     Surface", Header = Header, ImgFile = "/CADApplication;component/Images/open_pit.png" },
-            new TileContent { Name = "Slope", Header = Header, ImgFile = "/CADApplication;component/Images/open_pit.png" },
-            new TileContent { Name = "Material\n     Surface", Header = Header, ImgFile = "/CADApplication;component/Images/open_pit.png" },
+            new TileContent { Name = Name, Header = Header, ImgFile = "/ScientificComputing;component/Images/open_pit.png" },
+            new TileContent { Name = "Terrain", Header = Header, ImgFile = "/ScientificComputing;component/Images/open_pit.png" },
+            new TileContent { Name = "Pit Shell",Header = Header, ImgFile = "/ScientificComputing;component/Images/open_pit.png" },
+            new TileContent { Name = "Borehole\n     Surface", Header = Header, ImgFile = "/ScientificComputing;component/Images/open_pit.png" },
+            new TileContent { Name = "Slope", Header = Header, ImgFile = "/ScientificComputing;component/Images/open_pit.png" },
+            new TileContent { Name = "Material\n     Surface", Header = Header, ImgFile = "/ScientificComputing;component/Images/open_pit.png" },
         };
     }
 
@@ -326,10 +326,10 @@ namespace LORRAVIA
         public static readonly string Header = "Volume";
         public static readonly List<TileContent> DataSource = new List<TileContent>
         {
-            new TileContent { Name = Name, Header = Header, ImgFile = "/CADApplication;component/Images/cross_tunnel.png" },
-            new TileContent { Name = "Tunnel", Header = Header, ImgFile = "/CADApplication;component/Images/cross_tunnel.png"  },
-            new TileContent { Name = "Orebody",  Header = Header, ImgFile = "/CADApplication;component/Images/cross_tunnel.png"  },
-            new TileContent { Name = "Stope",  Header = Header, ImgFile = "/CADApplication;component/Images/cross_tunnel.png"  },
+            new TileContent { Name = Name, Header = Header, ImgFile = "/ScientificComputing;component/Images/cross_tunnel.png" },
+            new TileContent { Name = "Tunnel", Header = Header, ImgFile = "/ScientificComputing;component/Images/cross_tunnel.png"  },
+            new TileContent { Name = "Orebody",  Header = Header, ImgFile = "/ScientificComputing;component/Images/cross_tunnel.png"  },
+            new TileContent { Name = "Stope",  Header = Header, ImgFile = "/ScientificComputing;component/Images/cross_tunnel.png"  },
         };
     }
 

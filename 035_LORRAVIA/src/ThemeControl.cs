@@ -382,84 +382,84 @@ namespace LORRAVIA
             DarkModeIconDictionary = new Dictionary<string, string>();
 
             // An empty dark path makes the dark mode reuse the default icon path.
-            AddToIconDictionaries("Null", "/RFCApplication;component/Icons/null.ico", "");
-            AddToIconDictionaries("Cancel", "/RFCApplication;component/Icons/delete.ico", "/RFCApplication;component/Icons/delete.ico");
-            AddToIconDictionaries("Done", "/RFCApplication;component/Icons/check_mark.ico", "/RFCApplication;component/Icons/check_mark.ico");
-            AddToIconDictionaries("LoadedStatusButton_Unloaded", "/CADApplication;component/Icons/loaded_status_button/unloaded.ico", "");
-            AddToIconDictionaries("LoadedStatusButton_Loaded", "/CADApplication;component/Icons/loaded_status_button/loaded.ico", "");
-            AddToIconDictionaries("LoadedStatusButton_Caution", "/CADApplication;component/Icons/loaded_status_button/caution.ico", "");
-            AddToIconDictionaries("LoadedStatusButton_Loading", "/CADApplication;component/Icons/loaded_status_button/loading.ico", "");
-            AddToIconDictionaries("PlotHyd", "/RFCApplication;component/Icons/plot_hyd.ico", "/RFCApplication;component/Icons/darktheme/plot_hyd.ico");
-            AddToIconDictionaries("LockBW", "/RFCApplication;component/Icons/lock_bw.ico", "/RFCApplication;component/Icons/darktheme/lock_bw.ico");
-            AddToIconDictionaries("MagGlass", "/RFCApplication;component/Icons/mag_glass.ico", "/RFCApplication;component/Icons/darktheme/mag_glass.ico");
-            AddToIconDictionaries("MagGlassCheck", "/RFCApplication;component/Icons/mag_glass_check.ico", "/RFCApplication;component/Icons/darktheme/mag_glass_check.ico");
-            AddToIconDictionaries("SelectAll", "/RFCApplication;component/Icons/select_all.ico", "/RFCApplication;component/Icons/darktheme/select_all.ico");
-            AddToIconDictionaries("Selection", "/RFCApplication;component/Icons/selection.ico", "/RFCApplication;component/Icons/darktheme/selection.ico");
-            AddToIconDictionaries("SelectionChecked", "/RFCApplication;component/Icons/selection_checked.ico", "/RFCApplication;component/Icons/darktheme/selection_checked.ico");
-            AddToIconDictionaries("Gripper", "/RFCApplication;component/Icons/gripper.ico", "/RFCApplication;component/Icons/darktheme/gripper.ico");
-            AddToIconDictionaries("AppendRow", "/RFCApplication;component/Icons/append_row.ico", "/RFCApplication;component/Icons/darktheme/append_row.ico");
-            AddToIconDictionaries("CollapseAll", "/RFCApplication;component/Icons/collapse_all.ico", "/RFCApplication;component/Icons/darktheme/collapse_all.ico");
-            AddToIconDictionaries("CopyMultiple", "/RFCApplication;component/Icons/copy_multiple.ico", "/RFCApplication;component/Icons/darktheme/copy_multiple.ico");
-            AddToIconDictionaries("DialogSelectAll", "/RFCApplication;component/Icons/dialog_select_all.ico", "/RFCApplication;component/Icons/darktheme/dialog_select_all.ico");
-            AddToIconDictionaries("DialogDeselectAll", "/RFCApplication;component/Icons/dialog_deselect_all.ico", "/RFCApplication;component/Icons/darktheme/dialog_deselect_all.ico");
-            AddToIconDictionaries("Decimals", "/RFCApplication;component/Icons/decimals.ico", "/RFCApplication;component/Icons/darktheme/decimals.ico");
-            AddToIconDictionaries("ExpandAll", "/RFCApplication;component/Icons/expand_all.ico", "/RFCApplication;component/Icons/darktheme/expand_all.ico");
-            AddToIconDictionaries("ExportIcon", "/RFCApplication;component/Icons/export.ico", "/RFCApplication;component/Icons/darktheme/export.ico");
-            AddToIconDictionaries("Garbage", "/RFCApplication;component/Icons/garbage.ico", "/RFCApplication;component/Icons/darktheme/garbage.ico");
-            AddToIconDictionaries("GarbageBlue", "/RFCApplication;component/Icons/garbage_blue.ico", "/RFCApplication;component/Icons/darktheme/garbage_blue.ico");
-            AddToIconDictionaries("Help", "/RFCApplication;component/Icons/help.ico", "/RFCApplication;component/Icons/darktheme/help.ico");
-            AddToIconDictionaries("HamburgerMenu", "/RFCApplication;component/Icons/hamburger_menu.ico", "/RFCApplication;component/Icons/darktheme/hamburger_menu.ico");
-            AddToIconDictionaries("Information", "/RFCApplication;component/Icons/information.ico", "/RFCApplication;component/Icons/darktheme/information.ico");
-            AddToIconDictionaries("InsertRow", "/RFCApplication;component/Icons/insert_row.ico", "/RFCApplication;component/Icons/darktheme/insert_row.ico");
-            AddToIconDictionaries("InsertRowAfter", "/RFCApplication;component/Icons/insert_row_after.ico", "/RFCApplication;component/Icons/darktheme/insert_row_after.ico");
-            AddToIconDictionaries("InsertRowBefore", "/RFCApplication;component/Icons/insert_row_before.ico", "/RFCApplication;component/Icons/darktheme/insert_row_before.ico");
-            AddToIconDictionaries("ImportIcon", "/RFCApplication;component/Icons/import.ico", "/RFCApplication;component/Icons/darktheme/import.ico");
-            AddToIconDictionaries("Pencil", "/RFCApplication;component/Icons/pencil.ico", "/RFCApplication;component/Icons/darktheme/pencil.ico");
-            AddToIconDictionaries("Redo", "/RFCApplication;component/Icons/redo.ico", "/RFCApplication;component/Icons/darktheme/redo.ico");
-            AddToIconDictionaries("Refresh", "/RFCApplication;component/Icons/refresh.ico", "/RFCApplication;component/Icons/darktheme/refresh.ico");
-            AddToIconDictionaries("Repair", "/RFCApplication;component/Icons/repair.ico", "/RFCApplication;component/Icons/darktheme/repair.ico");
-            AddToIconDictionaries("TechnicalSupport", "/RFCApplication;component/Icons/technical_support.ico", "/RFCApplication;component/Icons/darktheme/technical_support.ico");
-            AddToIconDictionaries("Theme", "/RFCApplication;component/Icons/theme.ico", "/RFCApplication;component/Icons/darktheme/theme.ico");
-            AddToIconDictionaries("Undo", "/RFCApplication;component/Icons/undo.ico", "/RFCApplication;component/Icons/darktheme/undo.ico");
-            AddToIconDictionaries("UserData", "/RFCApplication;component/Icons/user_data.ico", "/RFCApplication;component/Icons/darktheme/user_data.ico");
-            AddToIconDictionaries("DialogAdd", "/RFCApplication;component/Icons/dialog/dialog_add.ico", "/RFCApplication;component/Icons/dialog/darktheme/dialog_add.ico");
-            AddToIconDictionaries("DialogClick", "/RFCApplication;component/Icons/dialog/click_select.ico", "/RFCApplication;component/Icons/dialog/darktheme/click_select_dark.ico");
-            AddToIconDictionaries("DialogCopy", "/RFCApplication;component/Icons/dialog/dialog_copy.ico", "/RFCApplication;component/Icons/dialog/darktheme/dialog_copy.ico");
-            AddToIconDictionaries("DialogDelete", "/RFCApplication;component/Icons/dialog/dialog_delete.ico", "/RFCApplication;component/Icons/dialog/darktheme/dialog_delete.ico");
-            AddToIconDictionaries("DialogFilter", "/RFCApplication;component/Icons/dialog/dialog_filter.ico", "/RFCApplication;component/Icons/dialog/darktheme/dialog_filter.ico");
-            AddToIconDictionaries("DialogFilterBlack", "/RFCApplication;component/Icons/dialog/dialog_filter_black.ico", "/RFCApplication;component/Icons/dialog/darktheme/dialog_filter_black.ico");
-            AddToIconDictionaries("DocGear", "/RFCApplication;component/Icons/file/doc_gear.ico", "/RFCApplication;component/Icons/file/darktheme/doc_gear.ico");
-            AddToIconDictionaries("FilterSlider", "/RFCApplication;component/Icons/dialog/filter_slider.ico", "/RFCApplication;component/Icons/dialog/darktheme/filter_slider.ico");
-            AddToIconDictionaries("Open", "/RFCApplication;component/Icons/file/open.ico", "/RFCApplication;component/Icons/file/darktheme/open.ico");
-            AddToIconDictionaries("Print", "/RFCApplication;component/Icons/file/print.ico", "/RFCApplication;component/Icons/file/darktheme/print.ico");
-            AddToIconDictionaries("Save", "/RFCApplication;component/Icons/file/save.ico", "/RFCApplication;component/Icons/file/darktheme/save.ico");
-            AddToIconDictionaries("SaveAs", "/RFCApplication;component/Icons/file/save_as.ico", "/RFCApplication;component/Icons/file/darktheme/save_as.ico");
-            AddToIconDictionaries("DisplayOptionsGeneral", "/RFCApplication;component/Icons/display_options.ico", "/RFCApplication;component/Icons/display_options.ico");
-            AddToIconDictionaries("ReportGenerator", "/RFCApplication;component/Icons/info_viewer.ico", "/RFCApplication;component/Icons/info_viewer.ico");
-            AddToIconDictionaries("AddWaterSurface", "/RFCApplication;component/Icons/Groundwater/add_water_surface.ico", "/RFCApplication;component/Icons/Groundwater/darktheme/add_water_surface.ico");
-            AddToIconDictionaries("AddWaterSurfaceByLocation", "/RFCApplication;component/Icons/Groundwater/add_water_surface_by_locations.ico", "/RFCApplication;component/Icons/Groundwater/darktheme/add_water_surface_by_locations.ico");
-            AddToIconDictionaries("XZCountourPlane", "/RFCApplication;component/Icons/results/XZ_contour_plane.ico", "/RFCApplication;component/Icons/results/darktheme/XZ_contour_plane.ico");
-            AddToIconDictionaries("XYCountourPlane", "/RFCApplication;component/Icons/results/XY_contour_plane.ico", "/RFCApplication;component/Icons/results/darktheme/XY_contour_plane.ico");
-            AddToIconDictionaries("YZCountourPlane", "/RFCApplication;component/Icons/results/YZ_contour_plane.ico", "/RFCApplication;component/Icons/results/darktheme/YZ_contour_plane.ico");
-            AddToIconDictionaries("DisplayOptions", "/RFCApplication;component/Icons/display_options.ico", "");
-            AddToIconDictionaries("Gear", "/RFCApplication;component/Icons/gear.ico", "");
+            AddToIconDictionaries("Null", "/ScientificComputing;component/Icons/null.ico", "");
+            AddToIconDictionaries("Cancel", "/ScientificComputing;component/Icons/delete.ico", "/ScientificComputing;component/Icons/delete.ico");
+            AddToIconDictionaries("Done", "/ScientificComputing;component/Icons/check_mark.ico", "/ScientificComputing;component/Icons/check_mark.ico");
+            AddToIconDictionaries("LoadedStatusButton_Unloaded", "/ScientificComputing;component/Icons/loaded_status_button/unloaded.ico", "");
+            AddToIconDictionaries("LoadedStatusButton_Loaded", "/ScientificComputing;component/Icons/loaded_status_button/loaded.ico", "");
+            AddToIconDictionaries("LoadedStatusButton_Caution", "/ScientificComputing;component/Icons/loaded_status_button/caution.ico", "");
+            AddToIconDictionaries("LoadedStatusButton_Loading", "/ScientificComputing;component/Icons/loaded_status_button/loading.ico", "");
+            AddToIconDictionaries("PlotHyd", "/ScientificComputing;component/Icons/plot_hyd.ico", "/ScientificComputing;component/Icons/darktheme/plot_hyd.ico");
+            AddToIconDictionaries("LockBW", "/ScientificComputing;component/Icons/lock_bw.ico", "/ScientificComputing;component/Icons/darktheme/lock_bw.ico");
+            AddToIconDictionaries("MagGlass", "/ScientificComputing;component/Icons/mag_glass.ico", "/ScientificComputing;component/Icons/darktheme/mag_glass.ico");
+            AddToIconDictionaries("MagGlassCheck", "/ScientificComputing;component/Icons/mag_glass_check.ico", "/ScientificComputing;component/Icons/darktheme/mag_glass_check.ico");
+            AddToIconDictionaries("SelectAll", "/ScientificComputing;component/Icons/select_all.ico", "/ScientificComputing;component/Icons/darktheme/select_all.ico");
+            AddToIconDictionaries("Selection", "/ScientificComputing;component/Icons/selection.ico", "/ScientificComputing;component/Icons/darktheme/selection.ico");
+            AddToIconDictionaries("SelectionChecked", "/ScientificComputing;component/Icons/selection_checked.ico", "/ScientificComputing;component/Icons/darktheme/selection_checked.ico");
+            AddToIconDictionaries("Gripper", "/ScientificComputing;component/Icons/gripper.ico", "/ScientificComputing;component/Icons/darktheme/gripper.ico");
+            AddToIconDictionaries("AppendRow", "/ScientificComputing;component/Icons/append_row.ico", "/ScientificComputing;component/Icons/darktheme/append_row.ico");
+            AddToIconDictionaries("CollapseAll", "/ScientificComputing;component/Icons/collapse_all.ico", "/ScientificComputing;component/Icons/darktheme/collapse_all.ico");
+            AddToIconDictionaries("CopyMultiple", "/ScientificComputing;component/Icons/copy_multiple.ico", "/ScientificComputing;component/Icons/darktheme/copy_multiple.ico");
+            AddToIconDictionaries("DialogSelectAll", "/ScientificComputing;component/Icons/dialog_select_all.ico", "/ScientificComputing;component/Icons/darktheme/dialog_select_all.ico");
+            AddToIconDictionaries("DialogDeselectAll", "/ScientificComputing;component/Icons/dialog_deselect_all.ico", "/ScientificComputing;component/Icons/darktheme/dialog_deselect_all.ico");
+            AddToIconDictionaries("Decimals", "/ScientificComputing;component/Icons/decimals.ico", "/ScientificComputing;component/Icons/darktheme/decimals.ico");
+            AddToIconDictionaries("ExpandAll", "/ScientificComputing;component/Icons/expand_all.ico", "/ScientificComputing;component/Icons/darktheme/expand_all.ico");
+            AddToIconDictionaries("ExportIcon", "/ScientificComputing;component/Icons/export.ico", "/ScientificComputing;component/Icons/darktheme/export.ico");
+            AddToIconDictionaries("Garbage", "/ScientificComputing;component/Icons/garbage.ico", "/ScientificComputing;component/Icons/darktheme/garbage.ico");
+            AddToIconDictionaries("GarbageBlue", "/ScientificComputing;component/Icons/garbage_blue.ico", "/ScientificComputing;component/Icons/darktheme/garbage_blue.ico");
+            AddToIconDictionaries("Help", "/ScientificComputing;component/Icons/help.ico", "/ScientificComputing;component/Icons/darktheme/help.ico");
+            AddToIconDictionaries("HamburgerMenu", "/ScientificComputing;component/Icons/hamburger_menu.ico", "/ScientificComputing;component/Icons/darktheme/hamburger_menu.ico");
+            AddToIconDictionaries("Information", "/ScientificComputing;component/Icons/information.ico", "/ScientificComputing;component/Icons/darktheme/information.ico");
+            AddToIconDictionaries("InsertRow", "/ScientificComputing;component/Icons/insert_row.ico", "/ScientificComputing;component/Icons/darktheme/insert_row.ico");
+            AddToIconDictionaries("InsertRowAfter", "/ScientificComputing;component/Icons/insert_row_after.ico", "/ScientificComputing;component/Icons/darktheme/insert_row_after.ico");
+            AddToIconDictionaries("InsertRowBefore", "/ScientificComputing;component/Icons/insert_row_before.ico", "/ScientificComputing;component/Icons/darktheme/insert_row_before.ico");
+            AddToIconDictionaries("ImportIcon", "/ScientificComputing;component/Icons/import.ico", "/ScientificComputing;component/Icons/darktheme/import.ico");
+            AddToIconDictionaries("Pencil", "/ScientificComputing;component/Icons/pencil.ico", "/ScientificComputing;component/Icons/darktheme/pencil.ico");
+            AddToIconDictionaries("Redo", "/ScientificComputing;component/Icons/redo.ico", "/ScientificComputing;component/Icons/darktheme/redo.ico");
+            AddToIconDictionaries("Refresh", "/ScientificComputing;component/Icons/refresh.ico", "/ScientificComputing;component/Icons/darktheme/refresh.ico");
+            AddToIconDictionaries("Repair", "/ScientificComputing;component/Icons/repair.ico", "/ScientificComputing;component/Icons/darktheme/repair.ico");
+            AddToIconDictionaries("TechnicalSupport", "/ScientificComputing;component/Icons/technical_support.ico", "/ScientificComputing;component/Icons/darktheme/technical_support.ico");
+            AddToIconDictionaries("Theme", "/ScientificComputing;component/Icons/theme.ico", "/ScientificComputing;component/Icons/darktheme/theme.ico");
+            AddToIconDictionaries("Undo", "/ScientificComputing;component/Icons/undo.ico", "/ScientificComputing;component/Icons/darktheme/undo.ico");
+            AddToIconDictionaries("UserData", "/ScientificComputing;component/Icons/user_data.ico", "/ScientificComputing;component/Icons/darktheme/user_data.ico");
+            AddToIconDictionaries("DialogAdd", "/ScientificComputing;component/Icons/dialog/dialog_add.ico", "/ScientificComputing;component/Icons/dialog/darktheme/dialog_add.ico");
+            AddToIconDictionaries("DialogClick", "/ScientificComputing;component/Icons/dialog/click_select.ico", "/ScientificComputing;component/Icons/dialog/darktheme/click_select_dark.ico");
+            AddToIconDictionaries("DialogCopy", "/ScientificComputing;component/Icons/dialog/dialog_copy.ico", "/ScientificComputing;component/Icons/dialog/darktheme/dialog_copy.ico");
+            AddToIconDictionaries("DialogDelete", "/ScientificComputing;component/Icons/dialog/dialog_delete.ico", "/ScientificComputing;component/Icons/dialog/darktheme/dialog_delete.ico");
+            AddToIconDictionaries("DialogFilter", "/ScientificComputing;component/Icons/dialog/dialog_filter.ico", "/ScientificComputing;component/Icons/dialog/darktheme/dialog_filter.ico");
+            AddToIconDictionaries("DialogFilterBlack", "/ScientificComputing;component/Icons/dialog/dialog_filter_black.ico", "/ScientificComputing;component/Icons/dialog/darktheme/dialog_filter_black.ico");
+            AddToIconDictionaries("DocGear", "/ScientificComputing;component/Icons/file/doc_gear.ico", "/ScientificComputing;component/Icons/file/darktheme/doc_gear.ico");
+            AddToIconDictionaries("FilterSlider", "/ScientificComputing;component/Icons/dialog/filter_slider.ico", "/ScientificComputing;component/Icons/dialog/darktheme/filter_slider.ico");
+            AddToIconDictionaries("Open", "/ScientificComputing;component/Icons/file/open.ico", "/ScientificComputing;component/Icons/file/darktheme/open.ico");
+            AddToIconDictionaries("Print", "/ScientificComputing;component/Icons/file/print.ico", "/ScientificComputing;component/Icons/file/darktheme/print.ico");
+            AddToIconDictionaries("Save", "/ScientificComputing;component/Icons/file/save.ico", "/ScientificComputing;component/Icons/file/darktheme/save.ico");
+            AddToIconDictionaries("SaveAs", "/ScientificComputing;component/Icons/file/save_as.ico", "/ScientificComputing;component/Icons/file/darktheme/save_as.ico");
+            AddToIconDictionaries("DisplayOptionsGeneral", "/ScientificComputing;component/Icons/display_options.ico", "/ScientificComputing;component/Icons/display_options.ico");
+            AddToIconDictionaries("ReportGenerator", "/ScientificComputing;component/Icons/info_viewer.ico", "/ScientificComputing;component/Icons/info_viewer.ico");
+            AddToIconDictionaries("AddWaterSurface", "/ScientificComputing;component/Icons/Groundwater/add_water_surface.ico", "/ScientificComputing;component/Icons/Groundwater/darktheme/add_water_surface.ico");
+            AddToIconDictionaries("AddWaterSurfaceByLocation", "/ScientificComputing;component/Icons/Groundwater/add_water_surface_by_locations.ico", "/ScientificComputing;component/Icons/Groundwater/darktheme/add_water_surface_by_locations.ico");
+            AddToIconDictionaries("XZCountourPlane", "/ScientificComputing;component/Icons/results/XZ_contour_plane.ico", "/ScientificComputing;component/Icons/results/darktheme/XZ_contour_plane.ico");
+            AddToIconDictionaries("XYCountourPlane", "/ScientificComputing;component/Icons/results/XY_contour_plane.ico", "/ScientificComputing;component/Icons/results/darktheme/XY_contour_plane.ico");
+            AddToIconDictionaries("YZCountourPlane", "/ScientificComputing;component/Icons/results/YZ_contour_plane.ico", "/ScientificComputing;component/Icons/results/darktheme/YZ_contour_plane.ico");
+            AddToIconDictionaries("DisplayOptions", "/ScientificComputing;component/Icons/display_options.ico", "");
+            AddToIconDictionaries("Gear", "/ScientificComputing;component/Icons/gear.ico", "");
 
-            AddToIconDictionaries("GammaLetterA", "/DesignStandards;component/Icons/gamma_letter_a.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_a.ico");
-            AddToIconDictionaries("GammaLetterC'", "/DesignStandards;component/Icons/gamma_letter_c'.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_c'.ico");
-            AddToIconDictionaries("GammaLetterC", "/DesignStandards;component/Icons/gamma_letter_c.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_c.ico");
-            AddToIconDictionaries("GammaLetterCu", "/DesignStandards;component/Icons/gamma_letter_cu.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_cu.ico");
-            AddToIconDictionaries("GammaLetterQ", "/DesignStandards;component/Icons/gamma_letter_ǫ.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_ǫ.ico");
-            AddToIconDictionaries("GammaLetterTheta", "/DesignStandards;component/Icons/gamma_letter_ø.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_ø.ico");
-            AddToIconDictionaries("GammaLetterRe", "/DesignStandards;component/Icons/gamma_letter_R;e.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_R;e.ico");
-            AddToIconDictionaries("GammaLetterY", "/DesignStandards;component/Icons/gamma_letter_y.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_y.ico");
-            AddToIconDictionaries("GammaLetterG", "/DesignStandards;component/Icons/gamma_letter_G.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_G.ico");
-            AddToIconDictionaries("FLetterF", "/DesignStandards;component/Icons/f_letter_f.ico", "/DesignStandards;component/Icons/darktheme/f_letter_f.ico");
-            AddToIconDictionaries("FLetterFs", "/DesignStandards;component/Icons/f_letter_fs.ico", "/DesignStandards;component/Icons/darktheme/f_letter_fs.ico");
-            AddToIconDictionaries("FLetterM", "/DesignStandards;component/Icons/f_letter_m.ico", "/DesignStandards;component/Icons/darktheme/f_letter_m.ico");
-            AddToIconDictionaries("FLetterMs", "/DesignStandards;component/Icons/f_letter_ms.ico", "/DesignStandards;component/Icons/darktheme/f_letter_ms.ico");
-            AddToIconDictionaries("FLetterQ", "/DesignStandards;component/Icons/f_letter_q.ico", "/DesignStandards;component/Icons/darktheme/f_letter_q.ico");
-            AddToIconDictionaries("FLetterS", "/DesignStandards;component/Icons/f_letter_s.ico", "/DesignStandards;component/Icons/darktheme/f_letter_s.ico");
-            AddToIconDictionaries("ChiLetter", "/DesignStandards;component/Icons/chi_letter.ico", "/DesignStandards;component/Icons/darktheme/chi_letter.ico");
+            AddToIconDictionaries("GammaLetterA", "/ScientificComputing;component/Icons/gamma_letter_a.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_a.ico");
+            AddToIconDictionaries("GammaLetterC'", "/ScientificComputing;component/Icons/gamma_letter_c'.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_c'.ico");
+            AddToIconDictionaries("GammaLetterC", "/ScientificComputing;component/Icons/gamma_letter_c.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_c.ico");
+            AddToIconDictionaries("GammaLetterCu", "/ScientificComputing;component/Icons/gamma_letter_cu.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_cu.ico");
+            AddToIconDictionaries("GammaLetterQ", "/ScientificComputing;component/Icons/gamma_letter_ǫ.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_ǫ.ico");
+            AddToIconDictionaries("GammaLetterTheta", "/ScientificComputing;component/Icons/gamma_letter_ø.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_ø.ico");
+            AddToIconDictionaries("GammaLetterRe", "/ScientificComputing;component/Icons/gamma_letter_R;e.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_R;e.ico");
+            AddToIconDictionaries("GammaLetterY", "/ScientificComputing;component/Icons/gamma_letter_y.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_y.ico");
+            AddToIconDictionaries("GammaLetterG", "/ScientificComputing;component/Icons/gamma_letter_G.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_G.ico");
+            AddToIconDictionaries("FLetterF", "/ScientificComputing;component/Icons/f_letter_f.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_f.ico");
+            AddToIconDictionaries("FLetterFs", "/ScientificComputing;component/Icons/f_letter_fs.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_fs.ico");
+            AddToIconDictionaries("FLetterM", "/ScientificComputing;component/Icons/f_letter_m.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_m.ico");
+            AddToIconDictionaries("FLetterMs", "/ScientificComputing;component/Icons/f_letter_ms.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_ms.ico");
+            AddToIconDictionaries("FLetterQ", "/ScientificComputing;component/Icons/f_letter_q.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_q.ico");
+            AddToIconDictionaries("FLetterS", "/ScientificComputing;component/Icons/f_letter_s.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_s.ico");
+            AddToIconDictionaries("ChiLetter", "/ScientificComputing;component/Icons/chi_letter.ico", "/ScientificComputing;component/Icons/darktheme/chi_letter.ico");
 
 
 
@@ -495,8 +495,8 @@ namespace LORRAVIA
 
                 // GetIconPath only joins two strings, so the folder must end with "/". For
                 // example, the folder plus "zoom_all.ico" gives
-                // "/CADApplication;component/Icons/zoom_all.ico".
-                string icon_main_folder = "/CADApplication;component/Icons/";
+                // "/ScientificComputing;component/Icons/zoom_all.ico".
+                string icon_main_folder = "/ScientificComputing;component/Icons/";
                 AddToIconDictionaries("ZoomAll", GetIconPath(icon_main_folder, "zoom_all.ico"), GetIconPath(icon_main_folder, "darktheme/zoom_all.ico"));
                 AddToIconDictionaries("Reorient", GetIconPath(icon_main_folder, "geometry/reorient.ico"), GetIconPath(icon_main_folder, "geometry/darktheme/reorient.ico"));
                 AddToIconDictionaries("ToOrigin", GetIconPath(icon_main_folder, "geometry/toorigin.ico"), GetIconPath(icon_main_folder, "geometry/darktheme/toorigin.ico"));
@@ -532,8 +532,8 @@ namespace LORRAVIA
                 AddToIconDictionaries("HideConstructGeom", GetIconPath(icon_main_folder, "geometry/hide_construct_geom.ico"), GetIconPath(icon_main_folder, "geometry/darktheme/hide_construct_geom.ico"));
                 AddToIconDictionaries("ImportSurface", GetIconPath(icon_main_folder, "geometry/import_surface.ico"), GetIconPath(icon_main_folder, "geometry/darktheme/import_surface.ico"));
                 AddToIconDictionaries("ImportSurfaceTable", GetIconPath(icon_main_folder, "geometry/import_surface_table.ico"), GetIconPath(icon_main_folder, "geometry/darktheme/import_surface_table.ico"));
-                AddToIconDictionaries("Import3VG", "/CADApplication;component/Icons/geometry/import_3VG.ico", "/CADApplication;component/Icons/geometry/import_3VG.ico");
-                AddToIconDictionaries("ImportReutech", "/CADApplication;component/Icons/geometry/import_Reutech.ico", "/CADApplication;component/Icons/geometry/import_Reutech.ico");
+                AddToIconDictionaries("Import3VG", "/ScientificComputing;component/Icons/geometry/import_3VG.ico", "/ScientificComputing;component/Icons/geometry/import_3VG.ico");
+                AddToIconDictionaries("ImportReutech", "/ScientificComputing;component/Icons/geometry/import_Reutech.ico", "/ScientificComputing;component/Icons/geometry/import_Reutech.ico");
                 AddToIconDictionaries("ImportGroundProbe", GetIconPath(icon_main_folder, "geometry/importgroundprobe.ico"), GetIconPath(icon_main_folder, "geometry/darktheme/importgroundprobe.ico"));
                 AddToIconDictionaries("ImportMilarex", GetIconPath(icon_main_folder, "geometry/Import_milarex.ico"), GetIconPath(icon_main_folder, "geometry/Import_milarex.ico"));
                 AddToIconDictionaries("ImportPointCloudData", GetIconPath(icon_main_folder, "geometry/importpointclouddata.ico"), GetIconPath(icon_main_folder, "geometry/darktheme/importpointclouddata.ico"));
@@ -610,7 +610,7 @@ namespace LORRAVIA
             }
             if (isCad2DApplication)
             {
-                string icon_main_folder = "/CAD2DApplication;component/Icons/";
+                string icon_main_folder = "/ScientificComputing;component/Icons/";
                 AddToIconDictionaries("ZoomIn", GetIconPath(icon_main_folder, "zoom_in.ico"), GetIconPath(icon_main_folder, "darktheme/zoom_in.ico"));
                 AddToIconDictionaries("ZoomOut", GetIconPath(icon_main_folder, "zoom_out.ico"), GetIconPath(icon_main_folder, "darktheme/zoom_out.ico"));
                 AddToIconDictionaries("ZoomAll", GetIconPath(icon_main_folder, "zoom_all.ico"), GetIconPath(icon_main_folder, "darktheme/zoom_all.ico"));
@@ -654,7 +654,7 @@ namespace LORRAVIA
 
                 // Switches back to the shared application's icon folder for the remaining 2D
                 // entry.
-                icon_main_folder = "/RFCApplication;component/Icons/";
+                icon_main_folder = "/ScientificComputing;component/Icons/";
                 AddToIconDictionaries("DotsMenu", GetIconPath(icon_main_folder, "dots_menu.ico"), "");
             }
 
@@ -677,7 +677,7 @@ namespace LORRAVIA
             }
 
             // Cursors
-            string custom_cursor_folder = "pack://application:,,,/RFCApplication;component/Cursors/";
+            string custom_cursor_folder = "pack://application:,,,/ScientificComputing;component/Cursors/";
             DefaultModeCursorDictionary = new Dictionary<string, Cursor>();
             DarkModeCursorDictionary = new Dictionary<string, Cursor>();
             

@@ -194,7 +194,7 @@ namespace LORRAVIA
                 if (style_ == null)
                 {
                     rd_ = new System.Windows.ResourceDictionary();
-                    var myResourceDictionaryUri = new Uri("/GarviNor;component/view/controlsstyling.xaml", UriKind.Relative);
+                    var myResourceDictionaryUri = new Uri("/ScientificComputing;component/view/controlsstyling.xaml", UriKind.Relative);
                     rd_.Source = myResourceDictionaryUri;
                     style_ = rd_["LORRAVIAValidatedTextBox"] as System.Windows.Style;
                 }

@@ -67,7 +67,7 @@ namespace LORRAVIA
 
         public override string GetContextIndependentIconPath()
         {
-            return "/RFCUserInterface;component/Icons/anisotropicregion.ico";
+            return "/ScientificComputing;component/Icons/anisotropicregion.ico";
         }
         public override object Clone()
         {

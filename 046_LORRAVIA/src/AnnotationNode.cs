@@ -165,7 +165,7 @@ namespace LORRAVIA
         /// </summary>
         public string GetContextIndependentIconPath()
         {
-            string path = @"/CADApplication;component/Icons/Entities/";
+            string path = @"/ScientificComputing;component/Icons/Entities/";
 
             switch (_type)
             {

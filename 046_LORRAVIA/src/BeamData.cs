@@ -118,7 +118,7 @@ namespace LORRAVIA {
 
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/Entities/beam.ico";
+            return "/ScientificComputing;component/Icons/Entities/beam.ico";
         }
 
         private string FileLabelString {

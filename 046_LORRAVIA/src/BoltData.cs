@@ -99,7 +99,7 @@ namespace LORRAVIA
         /// <returns>path of the bolt icon</returns>
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/Entities/bolt.ico";
+            return "/ScientificComputing;component/Icons/Entities/bolt.ico";
         }
 
         //--------------------------------------------------------------------------------------------------------------

@@ -262,7 +262,7 @@ public class BoreholeData : PropertyData, IRFCProperty
 
     public override string GetContextIndependentIconPath()
     {
-        return "/CADApplication;component/Icons/Entities/borehole.ico";
+        return "/ScientificComputing;component/Icons/Entities/borehole.ico";
     }
 
     public WaterSurfaceData water_settings

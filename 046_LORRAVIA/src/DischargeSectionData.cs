@@ -39,7 +39,7 @@ namespace LORRAVIA
 
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/Entities/discharge_section.ico";
+            return "/ScientificComputing;component/Icons/Entities/discharge_section.ico";
         }
 
         #endregion

@@ -360,10 +360,10 @@ namespace LORRAVIA
             switch (this.Displacement?.Preset)
             {
                 case DisplacementType.RESTRAIN_NORMAL:
-                    icon_path += @"/CADApplication;component/Icons/displacements/restrain_normal.ico";
+                    icon_path += @"/ScientificComputing;component/Icons/displacements/restrain_normal.ico";
                     break;
                 default:
-                    icon_path += @"/CADApplication;component/Icons/displacements/restraint.ico";
+                    icon_path += @"/ScientificComputing;component/Icons/displacements/restraint.ico";
                     break;
             }
             return icon_path;

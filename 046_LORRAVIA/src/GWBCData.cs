@@ -427,41 +427,41 @@ namespace LORRAVIA
             switch (this.type)
             {
                 case GWBCType.None:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_zero_flow_none.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_zero_flow_none.ico";
                     break;
 
                 case GWBCType.PorePressure:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_pore_pressure.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_pore_pressure.ico";
                     break;
 
                 case GWBCType.PressureHead:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_pressure_head.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_pressure_head.ico";
                     break;
 
                 case GWBCType.TotalHead:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_total_head.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_total_head.ico";
                     break;
 
                 case GWBCType.ZeroPressure:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_pzero_total_head.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_pzero_total_head.ico";
                     break;
 
                 case GWBCType.Unknown:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_undefined_old.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_undefined_old.ico";
                     break;
                 case GWBCType.UnknownElementFormulation:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_undefined.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_undefined.ico";
                     break;
 
                 case GWBCType.NodalFlowRate:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_flow.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_flow.ico";
                     break;
 
                 case GWBCType.VerticalInfiltration:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_verti.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_verti.ico";
                     break;
                 case GWBCType.NormalInfiltration:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_normal_discharge.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_normal_discharge.ico";
                     break;
                 case GWBCType.Transient:
                     path = Transient.GetIconPath();
@@ -718,25 +718,25 @@ namespace LORRAVIA
                 switch (this.sub_type)
                 {
                     case GWBCType.None:
-                        path = "/CADApplication;component/Icons/GroundWater/bc_zero_flow_none.ico";
+                        path = "/ScientificComputing;component/Icons/GroundWater/bc_zero_flow_none.ico";
                         break;
                     case GWBCType.TotalHead:
-                        path = "/CADApplication;component/Icons/GroundWater/bc_total.ico";
+                        path = "/ScientificComputing;component/Icons/GroundWater/bc_total.ico";
                         break;
                     case GWBCType.NodalFlowRate:
-                        path = "/CADApplication;component/Icons/GroundWater/bc_flow1.ico";
+                        path = "/ScientificComputing;component/Icons/GroundWater/bc_flow1.ico";
                         break;
                     case GWBCType.PorePressure:
-                        path = "/CADApplication;component/Icons/GroundWater/bc_pore_pressure_transient.ico";
+                        path = "/ScientificComputing;component/Icons/GroundWater/bc_pore_pressure_transient.ico";
                         break;
                     case GWBCType.PressureHead:
-                        path = "/CADApplication;component/Icons/GroundWater/bc_pressure_head_transient.ico";
+                        path = "/ScientificComputing;component/Icons/GroundWater/bc_pressure_head_transient.ico";
                         break;
                     case GWBCType.VerticalInfiltration:
-                        path = "/CADApplication;component/Icons/GroundWater/bc_vertical_trans.ico";
+                        path = "/ScientificComputing;component/Icons/GroundWater/bc_vertical_trans.ico";
                         break;
                     case GWBCType.NormalInfiltration:
-                        path = "/CADApplication;component/Icons/GroundWater/bc_normal_trans.ico";
+                        path = "/ScientificComputing;component/Icons/GroundWater/bc_normal_trans.ico";
                         break;
                 }
                 return path;

@@ -78,10 +78,10 @@ namespace LORRAVIA
             switch (type)
             {
                 case LinerBCType.None:
-                    toReturn = "/CADApplication;component/Icons/Liners/open_liner.ico";
+                    toReturn = "/ScientificComputing;component/Icons/Liners/open_liner.ico";
                     break;
                 case LinerBCType.ClosedEdge:
-                    toReturn = "/CADApplication;component/Icons/Liners/closed_liner.ico";
+                    toReturn = "/ScientificComputing;component/Icons/Liners/closed_liner.ico";
                     break;
             }
             return toReturn;

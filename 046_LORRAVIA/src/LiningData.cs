@@ -70,7 +70,7 @@ namespace LORRAVIA
 
         public override string GetContextIndependentIconPath()
         {
-            return @"/CADApplication;component/Icons/Entities/liner.ico";
+            return @"/ScientificComputing;component/Icons/Entities/liner.ico";
         }
 
         public virtual void OnPreviewStagesChange(object sender, NotifyCollectionChangedEventArgs args)

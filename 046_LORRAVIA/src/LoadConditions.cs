@@ -92,7 +92,7 @@ namespace LORRAVIA
         public static double BLEND_STEP_SIZE { get { return 1; } }
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/Entities/traction.ico";
+            return "/ScientificComputing;component/Icons/Entities/traction.ico";
         }
 
         public LoadConditions(IStagedProject project, string name, LoadAttachmentType attachment) : base(name, DEFAULT_COLOURS[0], "Load", project)

@@ -125,7 +125,7 @@ namespace LORRAVIA
 
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/Entities/pile.ico";
+            return "/ScientificComputing;component/Icons/Entities/pile.ico";
         }
 
 

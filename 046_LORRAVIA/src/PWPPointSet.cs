@@ -224,7 +224,7 @@ namespace LORRAVIA
 
         public override string GetContextIndependentIconPath()
         {
-            return "/CADApplication;component/Icons/Entities/pwp_pointset.ico";
+            return "/ScientificComputing;component/Icons/Entities/pwp_pointset.ico";
         }
 
         /// <summary>

@@ -321,7 +321,7 @@ namespace LORRAVIA {
 
 		// Identification of coloured display symbol
 		public override string GetContextIndependentIconPath() {
-			return "/CADApplication;component/Icons/geometry/polygon.ico";
+			return "/ScientificComputing;component/Icons/geometry/polygon.ico";
 		}
 
 		[DisplayName("Slope Limit Type")]

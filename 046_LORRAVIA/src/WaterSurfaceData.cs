@@ -104,13 +104,13 @@ namespace LORRAVIA
             // The piezometric and drawdown sub-types share one icon; any unknown sub-type gets the
             // null icon.
             if (role_sub_type == CAD3DGraph.WATERTABLE_ROLE)
-                return "/LORRAVIAUserInterface;component/Icons/Groundwater/water_surface.ico";
+                return "/ScientificComputing;component/Icons/Groundwater/water_surface.ico";
             else if (role_sub_type == CAD3DGraph.PIEZOSURFACE_ROLE)
-                return "/LORRAVIAUserInterface;component/Icons/Groundwater/add_water_surface.ico";
+                return "/ScientificComputing;component/Icons/Groundwater/add_water_surface.ico";
             else if (role_sub_type == CAD3DGraph.DRAWDOWNSURFACE_ROLE)
-                return "/LORRAVIAUserInterface;component/Icons/Groundwater/add_water_surface.ico";
+                return "/ScientificComputing;component/Icons/Groundwater/add_water_surface.ico";
             else
-                return "/LORRAVIACore;component/Icons/null.ico";
+                return "/ScientificComputing;component/Icons/null.ico";
         }
 
     }

@@ -178,8 +178,8 @@ namespace DesignStandards
 					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.MAT_SHEAR_STRENGTH), MaterialShearStrength, LORRAVIA.UserInterface.ThemeControl.CurrentIconDictionary["Phi"], true),
 					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.REINFORCEMENT_HEADER)),
 					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.TENSILE_STRENGTH), TensilePlateStrength, LORRAVIA.UserInterface.ThemeControl.CurrentIconDictionary["PhiLetterT"], true),
-					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.SHEAR_STRENGTH), AnchorageShearStrength, "/RFCUserInterface;component/Icons/null.ico", true),
-					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.COMPRESSIVE_STRENGTH), CompressiveStrength, "/RFCUserInterface;component/Icons/null.ico", true),
+					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.SHEAR_STRENGTH), AnchorageShearStrength, "/ScientificComputing;component/Icons/null.ico", true),
+					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.COMPRESSIVE_STRENGTH), CompressiveStrength, "/ScientificComputing;component/Icons/null.ico", true),
 					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.BOND_STRENGTH), BondStrength, LORRAVIA.UserInterface.ThemeControl.CurrentIconDictionary["PhiLetterP"], true),
 					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.SEISMIC_HEADER)),
 					new PartialFactor(EnumViewConverter.GetEnumDescription(eAASHTORows.SEISMIC_COEFFICIENT), SeismicCoefficient, LORRAVIA.UserInterface.ThemeControl.CurrentIconDictionary["GammaLetterPEQ"], true)

@@ -10,7 +10,7 @@ namespace DesignStandards
     /// </summary>
     public class DataGridPartialFactorItem : PropertyChangedRaiser
     {
-        public const string NULL_ICON = "/RFCUserInterface;component/Icons/null.ico";
+        public const string NULL_ICON = "/ScientificComputing;component/Icons/null.ico";
         public string Title { get; set; }
         public double Value { get; set; }
         public string IconPath { get; set; }
@@ -24,8 +24,8 @@ namespace DesignStandards
                 {
                     return NULL_ICON;
                 }
-                if (IsMultiply == false) { return "/DesignStandards;component/Icons/divide.ico"; }
-                return "/DesignStandards;component/Icons/multiply.ico";
+                if (IsMultiply == false) { return "/ScientificComputing;component/Icons/divide.ico"; }
+                return "/ScientificComputing;component/Icons/multiply.ico";
             }
         }
         public bool IsHeader { get; set; }

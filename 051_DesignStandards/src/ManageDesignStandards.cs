@@ -364,22 +364,22 @@ namespace DesignStandards
             // repeated calls from CreateDatagridItems harmless.
             if (!ThemeControl.CurrentIconDictionary.TryGetValue("GammaLetterA", out string _))
             {
-                ThemeControl.AddToIconDictionaries("GammaLetterA", "/DesignStandards;component/Icons/gamma_letter_a.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_a.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterC'", "/DesignStandards;component/Icons/gamma_letter_c'.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_c'.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterC", "/DesignStandards;component/Icons/gamma_letter_c.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_c.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterCu", "/DesignStandards;component/Icons/gamma_letter_cu.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_cu.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterQ", "/DesignStandards;component/Icons/gamma_letter_ǫ.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_ǫ.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterTheta", "/DesignStandards;component/Icons/gamma_letter_ø.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_ø.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterRe", "/DesignStandards;component/Icons/gamma_letter_R;e.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_R;e.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterY", "/DesignStandards;component/Icons/gamma_letter_y.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_y.ico");
-                ThemeControl.AddToIconDictionaries("GammaLetterG", "/DesignStandards;component/Icons/gamma_letter_G.ico", "/DesignStandards;component/Icons/darktheme/gamma_letter_G.ico");
-                ThemeControl.AddToIconDictionaries("FLetterF", "/DesignStandards;component/Icons/f_letter_f.ico", "/DesignStandards;component/Icons/darktheme/f_letter_f.ico");
-                ThemeControl.AddToIconDictionaries("FLetterFs", "/DesignStandards;component/Icons/f_letter_fs.ico", "/DesignStandards;component/Icons/darktheme/f_letter_fs.ico");
-                ThemeControl.AddToIconDictionaries("FLetterM", "/DesignStandards;component/Icons/f_letter_m.ico", "/DesignStandards;component/Icons/darktheme/f_letter_m.ico");
-                ThemeControl.AddToIconDictionaries("FLetterMs", "/DesignStandards;component/Icons/f_letter_ms.ico", "/DesignStandards;component/Icons/darktheme/f_letter_ms.ico"); 
-                ThemeControl.AddToIconDictionaries("FLetterQ", "/DesignStandards;component/Icons/f_letter_q.ico", "/DesignStandards;component/Icons/darktheme/f_letter_q.ico");
-                ThemeControl.AddToIconDictionaries("FLetterS", "/DesignStandards;component/Icons/f_letter_s.ico", "/DesignStandards;component/Icons/darktheme/f_letter_s.ico");
-                ThemeControl.AddToIconDictionaries("ChiLetter", "/DesignStandards;component/Icons/chi_letter.ico", "/DesignStandards;component/Icons/darktheme/chi_letter.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterA", "/ScientificComputing;component/Icons/gamma_letter_a.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_a.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterC'", "/ScientificComputing;component/Icons/gamma_letter_c'.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_c'.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterC", "/ScientificComputing;component/Icons/gamma_letter_c.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_c.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterCu", "/ScientificComputing;component/Icons/gamma_letter_cu.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_cu.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterQ", "/ScientificComputing;component/Icons/gamma_letter_ǫ.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_ǫ.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterTheta", "/ScientificComputing;component/Icons/gamma_letter_ø.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_ø.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterRe", "/ScientificComputing;component/Icons/gamma_letter_R;e.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_R;e.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterY", "/ScientificComputing;component/Icons/gamma_letter_y.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_y.ico");
+                ThemeControl.AddToIconDictionaries("GammaLetterG", "/ScientificComputing;component/Icons/gamma_letter_G.ico", "/ScientificComputing;component/Icons/darktheme/gamma_letter_G.ico");
+                ThemeControl.AddToIconDictionaries("FLetterF", "/ScientificComputing;component/Icons/f_letter_f.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_f.ico");
+                ThemeControl.AddToIconDictionaries("FLetterFs", "/ScientificComputing;component/Icons/f_letter_fs.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_fs.ico");
+                ThemeControl.AddToIconDictionaries("FLetterM", "/ScientificComputing;component/Icons/f_letter_m.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_m.ico");
+                ThemeControl.AddToIconDictionaries("FLetterMs", "/ScientificComputing;component/Icons/f_letter_ms.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_ms.ico"); 
+                ThemeControl.AddToIconDictionaries("FLetterQ", "/ScientificComputing;component/Icons/f_letter_q.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_q.ico");
+                ThemeControl.AddToIconDictionaries("FLetterS", "/ScientificComputing;component/Icons/f_letter_s.ico", "/ScientificComputing;component/Icons/darktheme/f_letter_s.ico");
+                ThemeControl.AddToIconDictionaries("ChiLetter", "/ScientificComputing;component/Icons/chi_letter.ico", "/ScientificComputing;component/Icons/darktheme/chi_letter.ico");
             }
         }
 
@@ -475,7 +475,7 @@ namespace DesignStandards
                 // their order here must stay the same for both.
                 items.Add(new DataGridPartialFactorItem(EnumViewConverter.GetEnumDescription(eBSRows.MAT_SHEAR_STRENGTH),
                                                     design.MaterialShearStrength,
-                                                    "/RFCUserInterface;component/Icons/null.ico", false));
+                                                    "/ScientificComputing;component/Icons/null.ico", false));
 
             // The Eurocode index is 12 and the BS index is 14. Both come right after the material
             // shear strength row.
@@ -517,7 +517,7 @@ namespace DesignStandards
             items.Add(new DataGridPartialFactorItem(EnumViewConverter.GetEnumDescription(eBSRows.SEISMIC_HEADER)));
             items.Add(new DataGridPartialFactorItem(EnumViewConverter.GetEnumDescription(eBSRows.SEISMIC_COEFFICIENT),
                                                     design.SeismicCoefficient,
-                                                    "/RFCUserInterface;component/Icons/null.ico", true));
+                                                    "/ScientificComputing;component/Icons/null.ico", true));
             
             return items;
         }

@@ -27,7 +27,7 @@ namespace DesignStandards
 		{
 			Title = title;
 			Value = 0.0;
-			IconName = "/RFCUserInterface;component/Icons/null.ico";
+			IconName = "/ScientificComputing;component/Icons/null.ico";
 			IsHeader = true;
 			IsMultiply = true;
 		}

@@ -262,22 +262,22 @@ namespace RS3
             switch (type)
             {
                 case DynamicBCType.None:
-                    path = "/CADApplication;component/Icons/GroundWater/bc_zero_flow_none.ico";
+                    path = "/ScientificComputing;component/Icons/GroundWater/bc_zero_flow_none.ico";
                     break;
                 case DynamicBCType.Absorb:
-                    path = "/CADApplication;component/Icons/dynamic/dynamic_bc_absorb.ico";
+                    path = "/ScientificComputing;component/Icons/dynamic/dynamic_bc_absorb.ico";
                     break;
                 case DynamicBCType.Transmit:
-                    path = "/CADApplication;component/Icons/dynamic/dynamic_bc_transmit.ico";
+                    path = "/ScientificComputing;component/Icons/dynamic/dynamic_bc_transmit.ico";
                     break;
                 case DynamicBCType.Damper:
-                    path = "/CADApplication;component/Icons/dynamic/dynamic_bc_damper.ico";
+                    path = "/ScientificComputing;component/Icons/dynamic/dynamic_bc_damper.ico";
                     break;
                 case DynamicBCType.NodalMass:
-                    path = "/CADApplication;component/Icons/dynamic/dynamic_bc_mass.ico";
+                    path = "/ScientificComputing;component/Icons/dynamic/dynamic_bc_mass.ico";
                     break;
                 case DynamicBCType.HydroMass:
-                    path = "/CADApplication;component/Icons/dynamic/dynamic_bc_hydro.ico";
+                    path = "/ScientificComputing;component/Icons/dynamic/dynamic_bc_hydro.ico";
                     break;
             }
 

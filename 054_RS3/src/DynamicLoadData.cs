@@ -196,23 +196,23 @@ namespace RS3
             switch (type)
             {
                 case DynamicLoadType.LineForce:
-                Icon_path = "/CADApplication;component/Icons/dynamic/dynamic_load.ico";
+                Icon_path = "/ScientificComputing;component/Icons/dynamic/dynamic_load.ico";
                 break;
 
                 case DynamicLoadType.DistributedForce:
-                Icon_path = "/CADApplication;component/Icons/dynamic/dynamic_load.ico";
+                Icon_path = "/ScientificComputing;component/Icons/dynamic/dynamic_load.ico";
                 break;
 
                 case DynamicLoadType.Displacement:
-                Icon_path = "/CADApplication;component/Icons/dynamic/dynamic_load.ico";
+                Icon_path = "/ScientificComputing;component/Icons/dynamic/dynamic_load.ico";
                 break;
 
                 case DynamicLoadType.Velocity:
-                Icon_path = "/CADApplication;component/Icons/dynamic/dynamic_load.ico";
+                Icon_path = "/ScientificComputing;component/Icons/dynamic/dynamic_load.ico";
                 break;
 
                 case DynamicLoadType.Acceleration:
-                Icon_path = "/CADApplication;component/Icons/dynamic/dynamic_load.ico";
+                Icon_path = "/ScientificComputing;component/Icons/dynamic/dynamic_load.ico";
                 break;
             }
             return Icon_path;

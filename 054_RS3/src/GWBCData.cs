@@ -268,19 +268,19 @@ namespace RS3 {
                 var _name = "";
                 switch (sub_type) {
                     case GWBCType.None:
-                        _name = "/CADApplication;component/Icons/GroundWater/bc_zero_flow_none.ico"; break;
+                        _name = "/ScientificComputing;component/Icons/GroundWater/bc_zero_flow_none.ico"; break;
                     case GWBCType.TotalHead:
-                        _name = "/CADApplication;component/Icons/GroundWater/bc_total.ico"; break;
+                        _name = "/ScientificComputing;component/Icons/GroundWater/bc_total.ico"; break;
                     case GWBCType.NodalFlowRate:
-                        _name = "/CADApplication;component/Icons/GroundWater/bc_flow1.ico"; break;
+                        _name = "/ScientificComputing;component/Icons/GroundWater/bc_flow1.ico"; break;
                     case GWBCType.PorePressure:
-                        _name = "/CADApplication;component/Icons/GroundWater/bc_pore_pressure_transient.ico"; break;
+                        _name = "/ScientificComputing;component/Icons/GroundWater/bc_pore_pressure_transient.ico"; break;
                     case GWBCType.PressureHead:
-                        _name = "/CADApplication;component/Icons/GroundWater/bc_pressure_head_transient.ico"; break;
+                        _name = "/ScientificComputing;component/Icons/GroundWater/bc_pressure_head_transient.ico"; break;
                     case GWBCType.VerticalInfiltration:
-                        _name = "/CADApplication;component/Icons/GroundWater/bc_vertical_trans.ico"; break;
+                        _name = "/ScientificComputing;component/Icons/GroundWater/bc_vertical_trans.ico"; break;
                     case GWBCType.NormalInfiltration:
-                        _name = "/CADApplication;component/Icons/GroundWater/bc_normal_trans.ico"; break;
+                        _name = "/ScientificComputing;component/Icons/GroundWater/bc_normal_trans.ico"; break;
                 }
                 return _name;
             }
@@ -408,25 +408,25 @@ namespace RS3 {
             var _name = "";
             switch (type) {
                 case GWBCType.None:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_zero_flow_none.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_zero_flow_none.ico"; break;
                 case GWBCType.PorePressure:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_pore_pressure.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_pore_pressure.ico"; break;
                 case GWBCType.PressureHead:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_pressure_head.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_pressure_head.ico"; break;
                 case GWBCType.TotalHead:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_total_head.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_total_head.ico"; break;
                 case GWBCType.ZeroPressure:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_pzero_total_head.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_pzero_total_head.ico"; break;
                 case GWBCType.Unknown:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_undefined_old.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_undefined_old.ico"; break;
                 case GWBCType.UnknownElementFormulation:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_undefined.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_undefined.ico"; break;
                 case GWBCType.NodalFlowRate:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_flow.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_flow.ico"; break;
                 case GWBCType.VerticalInfiltration:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_verti.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_verti.ico"; break;
                 case GWBCType.NormalInfiltration:
-                    _name = "/CADApplication;component/Icons/GroundWater/bc_normal_discharge.ico"; break;
+                    _name = "/ScientificComputing;component/Icons/GroundWater/bc_normal_discharge.ico"; break;
                 case GWBCType.Transient:
                     _name = Transient.GetIconPath(); break;
             }

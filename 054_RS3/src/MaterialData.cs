@@ -112,7 +112,7 @@ namespace RS3
             string packURI = null;
             if (this.isDerivedMaterial)
             {
-                packURI = @"/RFCApplication;component/Images/yellow_black.png";
+                packURI = @"/ScientificComputing;component/Images/yellow_black.png";
             }
             return packURI;
         }

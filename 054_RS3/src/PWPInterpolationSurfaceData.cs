@@ -93,7 +93,7 @@ namespace RS3
 
         public override string GetContextIndependentIconPath()
         {
-            return "/RFCUserInterface;component/Icons/Groundwater/add_water_surface.ico";
+            return "/ScientificComputing;component/Icons/Groundwater/add_water_surface.ico";
         }
     }
 }

@@ -131,7 +131,7 @@ namespace RS3
         {
             if (LoadTypeIndex == LoadType.PONDED_WATER)
             {
-                return "/CADApplication;component/Icons/entities/ponded_water_load.ico";
+                return "/ScientificComputing;component/Icons/entities/ponded_water_load.ico";
             }
             else if (LoadTypeIndex == LoadConditions.LoadType.SPRING)
             {

@@ -43,7 +43,7 @@ namespace TDModelSpace2D
 			// darker than full brightness.
 			System.Drawing.Color clr = System.Drawing.Color.White;
 			int num_diffuse = 200;
-			Bitmap img = getImageOnce("/TDModelSpace2D;component/Icons/"+file_name);
+			Bitmap img = getImageOnce("/ScientificComputing;component/Icons/"+file_name);
 			devDept.Graphics.Material mat = new devDept.Graphics.Material(material_name, img)
 			{
 				Ambient = System.Drawing.Color.FromArgb(254, clr.R / 2, clr.G / 2, clr.B / 2),

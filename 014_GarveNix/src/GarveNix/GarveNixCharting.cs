@@ -213,7 +213,7 @@ namespace GarveNix
                     case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_X_COORDINATE:
                     case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_Y_COORDINATE:
                     case (ulong)SECONDARY_DATA_TYPE.PLOT_BY_Z_COORDINATE:
-                        retString = "/CADApplication;component/Icons/axes.ico";
+                        retString = "/ScientificComputing;component/Icons/axes.ico";
                         break;
                 }
 

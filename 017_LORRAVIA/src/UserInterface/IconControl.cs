@@ -126,7 +126,7 @@ namespace LORRAVIA.UserInterface
 
             if (result == null)
             {
-                _cachedImageBitmaps.TryGetValue("/rfccore;component/icons/null.ico", out result);
+                _cachedImageBitmaps.TryGetValue("/ScientificComputing;component/icons/null.ico", out result);
             }
             return result;
         }

@@ -12,7 +12,7 @@ namespace LORRAVIA.UserInterface
         {
             // This path is only used by a type missing from the switch, and it is passed to
             // GetIconFromDictionary like the names below it.
-            var output = "/RenriRia;component/Icons/null.ico";
+            var output = "/ScientificComputing;component/Icons/null.ico";
             // The unboxing cast throws if the value is null or not this enum type.
             switch ((StatsDistribution.StatsDistributionType)value)
             {

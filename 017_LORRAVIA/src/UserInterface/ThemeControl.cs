@@ -468,215 +468,215 @@ namespace LORRAVIA.UserInterface
             DefaultModeIconDictionary = new Dictionary<string, string>();
             DarkModeIconDictionary = new Dictionary<string, string>();
             // An empty dark path falls back to the default path inside AddToIconDictionaries.
-            AddToIconDictionaries("AppIcon", "/RFCUserInterface;component/Icons/null.ico", "");
-            AddToIconDictionaries("Null", "/RFCUserInterface;component/Icons/null.ico", "");
-            AddToIconDictionaries("Cancel", "/RFCUserInterface;component/Icons/delete.ico",
-                                            "/RFCUserInterface;component/Icons/delete.ico");
-            AddToIconDictionaries("Done", "/RFCUserInterface;component/Icons/check_mark.ico",
-                                          "/RFCUserInterface;component/Icons/check_mark.ico");
-            AddToIconDictionaries("Pan_Normal_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/pan.ico",
-                                                               "/RFCUserInterface;component/Icons/eyeshot/darktheme/pan.ico");
-            AddToIconDictionaries("Pan_Hover_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/pan-hover.ico",
-                                                              "/RFCUserInterface;component/Icons/eyeshot/darktheme/pan-hover.ico");
-            AddToIconDictionaries("Pan_Selected_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/pan-selected.ico",
-                                                                 "/RFCUserInterface;component/Icons/eyeshot/darktheme/pan-selected.ico");
-            AddToIconDictionaries("Rotate_Normal_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/rotate.ico",
-                                                                  "/RFCUserInterface;component/Icons/eyeshot/darktheme/rotate.ico");
-            AddToIconDictionaries("Rotate_Hover_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/rotate-hover.ico",
-                                                                 "/RFCUserInterface;component/Icons/eyeshot/darktheme/rotate-hover.ico");
-            AddToIconDictionaries("Rotate_Selected_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/rotate-selected.ico",
-                                                                "/RFCUserInterface;component/Icons/eyeshot/darktheme/rotate-selected.ico");
-            AddToIconDictionaries("Zoom_Normal_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoom.ico",
-                                                                "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoom.ico");
-            AddToIconDictionaries("Zoom_Hover_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoom-hover.ico",
-                                                               "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoom-hover.ico");
-            AddToIconDictionaries("Zoom_Selected_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoom-selected.ico",
-                                                                "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoom-selected.ico");
-            AddToIconDictionaries("ZoomFit_Normal_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoomfit.ico",
-                                                                   "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoomfit.ico");
-            AddToIconDictionaries("ZoomFit_Hover_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoomfit-hover.ico",
-                                                                  "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoomfit-hover.ico");
-            AddToIconDictionaries("ZoomFit_Selected_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoomfit-selected.ico",
-                                                                   "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoomfit-selected.ico");
-            AddToIconDictionaries("ZoomWindow_Normal_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoomwindow.ico",
-                                                                      "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoomwindow.ico");
-            AddToIconDictionaries("ZoomWindow_Hover_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoomwindow-hover.ico",
-                                                                     "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoomwindow-hover.ico");
-            AddToIconDictionaries("ZoomWindow_Selected_ViewportButton", "/RFCUserInterface;component/Icons/eyeshot/zoomwindow-selected.ico",
-                                                                      "/RFCUserInterface;component/Icons/eyeshot/darktheme/zoomwindow-selected.ico");
-            AddToIconDictionaries("PlotHyd", "/RFCUserInterface;component/Icons/plot_hyd.ico",
-                                             "/RFCUserInterface;component/Icons/darktheme/plot_hyd.ico");
-            AddToIconDictionaries("LockBW", "/RFCUserInterface;component/Icons/lock_bw.ico",
-                                            "/RFCUserInterface;component/Icons/darktheme/lock_bw.ico");
-            AddToIconDictionaries("MagGlass", "/RFCUserInterface;component/Icons/mag_glass.ico",
-                                              "/RFCUserInterface;component/Icons/darktheme/mag_glass.ico");
-            AddToIconDictionaries("MagGlassCheck", "/RFCUserInterface;component/Icons/mag_glass_check.ico",
-                                                   "/RFCUserInterface;component/Icons/darktheme/mag_glass_check.ico");
-            AddToIconDictionaries("SelectAll", "/RFCUserInterface;component/Icons/select_all.ico",
-                                               "/RFCUserInterface;component/Icons/darktheme/select_all.ico");
-            AddToIconDictionaries("Selection", "/RFCUserInterface;component/Icons/selection.ico",
-                                               "/RFCUserInterface;component/Icons/darktheme/selection.ico");
-            AddToIconDictionaries("SelectionChecked", "/RFCUserInterface;component/Icons/selection_checked.ico",
-                                                      "/RFCUserInterface;component/Icons/darktheme/selection_checked.ico");
-            AddToIconDictionaries("Gripper", "/RFCUserInterface;component/Icons/gripper.ico",
-                                             "/RFCUserInterface;component/Icons/darktheme/gripper.ico");
-            AddToIconDictionaries("AccordionCollapsed", "/RFCUserInterface;component/Icons/accordion_collapsed.ico",
-                                                        "/RFCUserInterface;component/Icons/darktheme/accordion_collapsed.ico");
-            AddToIconDictionaries("AccordionExpanded", "/RFCUserInterface;component/Icons/accordion_expanded.ico",
-                                                       "/RFCUserInterface;component/Icons/darktheme/accordion_expanded.ico");
-            AddToIconDictionaries("AppendRow", "/RFCUserInterface;component/Icons/append_row.ico",
-                                               "/RFCUserInterface;component/Icons/darktheme/append_row.ico");
-            AddToIconDictionaries("CollapseAll", "/RFCUserInterface;component/Icons/collapse_all.ico",
-                                                 "/RFCUserInterface;component/Icons/darktheme/collapse_all.ico");
-            AddToIconDictionaries("CopyMultiple", "/RFCUserInterface;component/Icons/copy_multiple.ico",
-                                                  "/RFCUserInterface;component/Icons/darktheme/copy_multiple.ico");
-            AddToIconDictionaries("DialogSelectAll", "/RFCUserInterface;component/Icons/dialog_select_all.ico",
-                                                     "/RFCUserInterface;component/Icons/darktheme/dialog_select_all.ico");
-            AddToIconDictionaries("DialogDeselectAll", "/RFCUserInterface;component/Icons/dialog_deselect_all.ico",
-                                                       "/RFCUserInterface;component/Icons/darktheme/dialog_deselect_all.ico");
-            AddToIconDictionaries("Decimals", "/RFCUserInterface;component/Icons/decimals.ico",
-                                              "/RFCUserInterface;component/Icons/darktheme/decimals.ico");
-            AddToIconDictionaries("ExpandAll", "/RFCUserInterface;component/Icons/expand_all.ico",
-                                               "/RFCUserInterface;component/Icons/darktheme/expand_all.ico");
-            AddToIconDictionaries("ExportIcon", "/RFCUserInterface;component/Icons/export.ico",
-                                                "/RFCUserInterface;component/Icons/darktheme/export.ico");
-            AddToIconDictionaries("Garbage", "/RFCUserInterface;component/Icons/garbage.ico",
-                                             "/RFCUserInterface;component/Icons/darktheme/garbage.ico");
-            AddToIconDictionaries("GarbageBlue", "/RFCUserInterface;component/Icons/garbage_blue.ico",
-                                                 "/RFCUserInterface;component/Icons/darktheme/garbage_blue.ico");
-            AddToIconDictionaries("Help", "/RFCUserInterface;component/Icons/help.ico",
-                                          "/RFCUserInterface;component/Icons/darktheme/help.ico");
-            AddToIconDictionaries("QuestionMark", "/RFCUserInterface;component/Icons/dialog/question_mark.ico",
-                                                  "/RFCUserInterface;component/Icons/dialog/darktheme/question_mark.ico");
-            AddToIconDictionaries("QuestionMarkWhite", "/RFCUserInterface;component/Icons/dialog/darktheme/question_mark.ico", "");
-            AddToIconDictionaries("HamburgerMenu", "/RFCUserInterface;component/Icons/hamburger_menu.ico",
-                                                   "/RFCUserInterface;component/Icons/darktheme/hamburger_menu.ico");
-            AddToIconDictionaries("Information", "/RFCUserInterface;component/Icons/information.ico",
-                                                 "/RFCUserInterface;component/Icons/darktheme/information.ico");
-            AddToIconDictionaries("InformationLight", "/RFCUserInterface;component/Icons/darktheme/information.ico",
-                                                      "/RFCUserInterface;component/Icons/darktheme/information.ico");
-            AddToIconDictionaries("InsertRow", "/RFCUserInterface;component/Icons/insert_row.ico",
-                                               "/RFCUserInterface;component/Icons/darktheme/insert_row.ico");
-            AddToIconDictionaries("InsertRowAfter", "/RFCUserInterface;component/Icons/insert_row_after.ico",
-                                                    "/RFCUserInterface;component/Icons/darktheme/insert_row_after.ico");
-            AddToIconDictionaries("InsertRowBefore", "/RFCUserInterface;component/Icons/insert_row_before.ico",
-                                                     "/RFCUserInterface;component/Icons/darktheme/insert_row_before.ico");
-            AddToIconDictionaries("ImportIcon", "/RFCUserInterface;component/Icons/import.ico",
-                                                "/RFCUserInterface;component/Icons/darktheme/import.ico");
-            AddToIconDictionaries("Paste", "/RFCUserInterface;component/Icons/paste.ico", "");
-            AddToIconDictionaries("Pencil", "/RFCUserInterface;component/Icons/pencil.ico",
-                                            "/RFCUserInterface;component/Icons/darktheme/pencil.ico");
-            AddToIconDictionaries("Redo", "/RFCUserInterface;component/Icons/redo.ico",
-                                          "/RFCUserInterface;component/Icons/darktheme/redo.ico");
-            AddToIconDictionaries("Refresh", "/RFCUserInterface;component/Icons/refresh.ico",
-                                             "/RFCUserInterface;component/Icons/darktheme/refresh.ico");
-            AddToIconDictionaries("Repair", "/RFCUserInterface;component/Icons/repair.ico",
-                                            "/RFCUserInterface;component/Icons/darktheme/repair.ico");
-            AddToIconDictionaries("TechnicalSupport", "/RFCUserInterface;component/Icons/technical_support.ico",
-                                                      "/RFCUserInterface;component/Icons/darktheme/technical_support.ico");
-            AddToIconDictionaries("RSInsight", "/RFCUserInterface;component/Icons/RSInsight.ico",
-                                               "/RFCUserInterface;component/Icons/RSInsight.ico");
-            AddToIconDictionaries("Theme", "/RFCUserInterface;component/Icons/theme.ico",
-                                           "/RFCUserInterface;component/Icons/darktheme/theme.ico");
-            AddToIconDictionaries("Undo", "/RFCUserInterface;component/Icons/undo.ico",
-                                          "/RFCUserInterface;component/Icons/darktheme/undo.ico");
-            AddToIconDictionaries("UserData", "/RFCUserInterface;component/Icons/user_data.ico",
-                                              "/RFCUserInterface;component/Icons/darktheme/user_data.ico");
-            AddToIconDictionaries("DialogAdd", "/RFCUserInterface;component/Icons/dialog/dialog_add.ico",
-                                               "/RFCUserInterface;component/Icons/dialog/darktheme/dialog_add.ico");
-            AddToIconDictionaries("DialogClick", "/RFCUserInterface;component/Icons/dialog/click_select.ico",
-                                                 "/RFCUserInterface;component/Icons/dialog/darktheme/click_select_dark.ico");
-            AddToIconDictionaries("DialogCopy", "/RFCUserInterface;component/Icons/dialog/dialog_copy.ico",
-                                                "/RFCUserInterface;component/Icons/dialog/darktheme/dialog_copy.ico");
-            AddToIconDictionaries("DialogDelete", "/RFCUserInterface;component/Icons/dialog/dialog_delete.ico",
-                                                  "/RFCUserInterface;component/Icons/dialog/darktheme/dialog_delete.ico");
-            AddToIconDictionaries("DialogFilter", "/RFCUserInterface;component/Icons/dialog/dialog_filter.ico",
-                                                  "/RFCUserInterface;component/Icons/dialog/darktheme/dialog_filter.ico");
-            AddToIconDictionaries("DialogFilterBlack", "/RFCUserInterface;component/Icons/dialog/dialog_filter_black.ico",
-                                                       "/RFCUserInterface;component/Icons/dialog/darktheme/dialog_filter_black.ico");
-            AddToIconDictionaries("DocGear", "/RFCUserInterface;component/Icons/file/doc_gear.ico",
-                                             "/RFCUserInterface;component/Icons/file/darktheme/doc_gear.ico");
-            AddToIconDictionaries("FilterSlider", "/RFCUserInterface;component/Icons/dialog/filter_slider.ico",
-                                                  "/RFCUserInterface;component/Icons/dialog/darktheme/filter_slider.ico");
-            AddToIconDictionaries("DialogDuplicate", "/RFCUserInterface;component/Icons/dialog_create_duplicate.ico",
-                                                     "/RFCUserInterface;component/Icons/darktheme/dialog_create_duplicate.ico");
-            AddToIconDictionaries("Open", "/RFCUserInterface;component/Icons/file/open.ico",
-                                          "/RFCUserInterface;component/Icons/file/darktheme/open.ico");
-            AddToIconDictionaries("Print", "/RFCUserInterface;component/Icons/file/print.ico",
-                                           "/RFCUserInterface;component/Icons/file/darktheme/print.ico");
-            AddToIconDictionaries("Save", "/RFCUserInterface;component/Icons/file/save.ico",
-                                          "/RFCUserInterface;component/Icons/file/darktheme/save.ico");
-            AddToIconDictionaries("SaveAs", "/RFCUserInterface;component/Icons/file/save_as.ico",
-                                            "/RFCUserInterface;component/Icons/file/darktheme/save_as.ico");
-            AddToIconDictionaries("DisplayOptionsGeneral", "/RFCUserInterface;component/Icons/display_options.ico",
-                                                           "/RFCUserInterface;component/Icons/display_options.ico");
-            AddToIconDictionaries("ReportGenerator", "/RFCUserInterface;component/Icons/info_viewer.ico",
-                                                     "/RFCUserInterface;component/Icons/info_viewer.ico");
-            AddToIconDictionaries("AddWaterSurface", "/RFCUserInterface;component/Icons/Groundwater/add_water_surface.ico",
-                                                     "/RFCUserInterface;component/Icons/Groundwater/darktheme/add_water_surface.ico");
-            AddToIconDictionaries("AddWaterSurfaceByLocation", "/RFCUserInterface;component/Icons/Groundwater/add_water_surface_by_locations.ico",
-                                                     "/RFCUserInterface;component/Icons/Groundwater/darktheme/add_water_surface_by_locations.ico");
-            AddToIconDictionaries("XZCountourPlane", "/RFCUserInterface;component/Icons/results/XZ_contour_plane.ico",
-                                                     "/RFCUserInterface;component/Icons/results/darktheme/XZ_contour_plane.ico");
-            AddToIconDictionaries("XYCountourPlane", "/RFCUserInterface;component/Icons/results/XY_contour_plane.ico",
-                                                     "/RFCUserInterface;component/Icons/results/darktheme/XY_contour_plane.ico");
-            AddToIconDictionaries("YZCountourPlane", "/RFCUserInterface;component/Icons/results/YZ_contour_plane.ico",
-                                                     "/RFCUserInterface;component/Icons/results/darktheme/YZ_contour_plane.ico");
-            AddToIconDictionaries("DisplayOptions", "/RFCUserInterface;component/Icons/display_options.ico",
+            AddToIconDictionaries("AppIcon", "/ScientificComputing;component/Icons/null.ico", "");
+            AddToIconDictionaries("Null", "/ScientificComputing;component/Icons/null.ico", "");
+            AddToIconDictionaries("Cancel", "/ScientificComputing;component/Icons/delete.ico",
+                                            "/ScientificComputing;component/Icons/delete.ico");
+            AddToIconDictionaries("Done", "/ScientificComputing;component/Icons/check_mark.ico",
+                                          "/ScientificComputing;component/Icons/check_mark.ico");
+            AddToIconDictionaries("Pan_Normal_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/pan.ico",
+                                                               "/ScientificComputing;component/Icons/eyeshot/darktheme/pan.ico");
+            AddToIconDictionaries("Pan_Hover_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/pan-hover.ico",
+                                                              "/ScientificComputing;component/Icons/eyeshot/darktheme/pan-hover.ico");
+            AddToIconDictionaries("Pan_Selected_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/pan-selected.ico",
+                                                                 "/ScientificComputing;component/Icons/eyeshot/darktheme/pan-selected.ico");
+            AddToIconDictionaries("Rotate_Normal_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/rotate.ico",
+                                                                  "/ScientificComputing;component/Icons/eyeshot/darktheme/rotate.ico");
+            AddToIconDictionaries("Rotate_Hover_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/rotate-hover.ico",
+                                                                 "/ScientificComputing;component/Icons/eyeshot/darktheme/rotate-hover.ico");
+            AddToIconDictionaries("Rotate_Selected_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/rotate-selected.ico",
+                                                                "/ScientificComputing;component/Icons/eyeshot/darktheme/rotate-selected.ico");
+            AddToIconDictionaries("Zoom_Normal_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoom.ico",
+                                                                "/ScientificComputing;component/Icons/eyeshot/darktheme/zoom.ico");
+            AddToIconDictionaries("Zoom_Hover_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoom-hover.ico",
+                                                               "/ScientificComputing;component/Icons/eyeshot/darktheme/zoom-hover.ico");
+            AddToIconDictionaries("Zoom_Selected_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoom-selected.ico",
+                                                                "/ScientificComputing;component/Icons/eyeshot/darktheme/zoom-selected.ico");
+            AddToIconDictionaries("ZoomFit_Normal_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoomfit.ico",
+                                                                   "/ScientificComputing;component/Icons/eyeshot/darktheme/zoomfit.ico");
+            AddToIconDictionaries("ZoomFit_Hover_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoomfit-hover.ico",
+                                                                  "/ScientificComputing;component/Icons/eyeshot/darktheme/zoomfit-hover.ico");
+            AddToIconDictionaries("ZoomFit_Selected_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoomfit-selected.ico",
+                                                                   "/ScientificComputing;component/Icons/eyeshot/darktheme/zoomfit-selected.ico");
+            AddToIconDictionaries("ZoomWindow_Normal_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoomwindow.ico",
+                                                                      "/ScientificComputing;component/Icons/eyeshot/darktheme/zoomwindow.ico");
+            AddToIconDictionaries("ZoomWindow_Hover_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoomwindow-hover.ico",
+                                                                     "/ScientificComputing;component/Icons/eyeshot/darktheme/zoomwindow-hover.ico");
+            AddToIconDictionaries("ZoomWindow_Selected_ViewportButton", "/ScientificComputing;component/Icons/eyeshot/zoomwindow-selected.ico",
+                                                                      "/ScientificComputing;component/Icons/eyeshot/darktheme/zoomwindow-selected.ico");
+            AddToIconDictionaries("PlotHyd", "/ScientificComputing;component/Icons/plot_hyd.ico",
+                                             "/ScientificComputing;component/Icons/darktheme/plot_hyd.ico");
+            AddToIconDictionaries("LockBW", "/ScientificComputing;component/Icons/lock_bw.ico",
+                                            "/ScientificComputing;component/Icons/darktheme/lock_bw.ico");
+            AddToIconDictionaries("MagGlass", "/ScientificComputing;component/Icons/mag_glass.ico",
+                                              "/ScientificComputing;component/Icons/darktheme/mag_glass.ico");
+            AddToIconDictionaries("MagGlassCheck", "/ScientificComputing;component/Icons/mag_glass_check.ico",
+                                                   "/ScientificComputing;component/Icons/darktheme/mag_glass_check.ico");
+            AddToIconDictionaries("SelectAll", "/ScientificComputing;component/Icons/select_all.ico",
+                                               "/ScientificComputing;component/Icons/darktheme/select_all.ico");
+            AddToIconDictionaries("Selection", "/ScientificComputing;component/Icons/selection.ico",
+                                               "/ScientificComputing;component/Icons/darktheme/selection.ico");
+            AddToIconDictionaries("SelectionChecked", "/ScientificComputing;component/Icons/selection_checked.ico",
+                                                      "/ScientificComputing;component/Icons/darktheme/selection_checked.ico");
+            AddToIconDictionaries("Gripper", "/ScientificComputing;component/Icons/gripper.ico",
+                                             "/ScientificComputing;component/Icons/darktheme/gripper.ico");
+            AddToIconDictionaries("AccordionCollapsed", "/ScientificComputing;component/Icons/accordion_collapsed.ico",
+                                                        "/ScientificComputing;component/Icons/darktheme/accordion_collapsed.ico");
+            AddToIconDictionaries("AccordionExpanded", "/ScientificComputing;component/Icons/accordion_expanded.ico",
+                                                       "/ScientificComputing;component/Icons/darktheme/accordion_expanded.ico");
+            AddToIconDictionaries("AppendRow", "/ScientificComputing;component/Icons/append_row.ico",
+                                               "/ScientificComputing;component/Icons/darktheme/append_row.ico");
+            AddToIconDictionaries("CollapseAll", "/ScientificComputing;component/Icons/collapse_all.ico",
+                                                 "/ScientificComputing;component/Icons/darktheme/collapse_all.ico");
+            AddToIconDictionaries("CopyMultiple", "/ScientificComputing;component/Icons/copy_multiple.ico",
+                                                  "/ScientificComputing;component/Icons/darktheme/copy_multiple.ico");
+            AddToIconDictionaries("DialogSelectAll", "/ScientificComputing;component/Icons/dialog_select_all.ico",
+                                                     "/ScientificComputing;component/Icons/darktheme/dialog_select_all.ico");
+            AddToIconDictionaries("DialogDeselectAll", "/ScientificComputing;component/Icons/dialog_deselect_all.ico",
+                                                       "/ScientificComputing;component/Icons/darktheme/dialog_deselect_all.ico");
+            AddToIconDictionaries("Decimals", "/ScientificComputing;component/Icons/decimals.ico",
+                                              "/ScientificComputing;component/Icons/darktheme/decimals.ico");
+            AddToIconDictionaries("ExpandAll", "/ScientificComputing;component/Icons/expand_all.ico",
+                                               "/ScientificComputing;component/Icons/darktheme/expand_all.ico");
+            AddToIconDictionaries("ExportIcon", "/ScientificComputing;component/Icons/export.ico",
+                                                "/ScientificComputing;component/Icons/darktheme/export.ico");
+            AddToIconDictionaries("Garbage", "/ScientificComputing;component/Icons/garbage.ico",
+                                             "/ScientificComputing;component/Icons/darktheme/garbage.ico");
+            AddToIconDictionaries("GarbageBlue", "/ScientificComputing;component/Icons/garbage_blue.ico",
+                                                 "/ScientificComputing;component/Icons/darktheme/garbage_blue.ico");
+            AddToIconDictionaries("Help", "/ScientificComputing;component/Icons/help.ico",
+                                          "/ScientificComputing;component/Icons/darktheme/help.ico");
+            AddToIconDictionaries("QuestionMark", "/ScientificComputing;component/Icons/dialog/question_mark.ico",
+                                                  "/ScientificComputing;component/Icons/dialog/darktheme/question_mark.ico");
+            AddToIconDictionaries("QuestionMarkWhite", "/ScientificComputing;component/Icons/dialog/darktheme/question_mark.ico", "");
+            AddToIconDictionaries("HamburgerMenu", "/ScientificComputing;component/Icons/hamburger_menu.ico",
+                                                   "/ScientificComputing;component/Icons/darktheme/hamburger_menu.ico");
+            AddToIconDictionaries("Information", "/ScientificComputing;component/Icons/information.ico",
+                                                 "/ScientificComputing;component/Icons/darktheme/information.ico");
+            AddToIconDictionaries("InformationLight", "/ScientificComputing;component/Icons/darktheme/information.ico",
+                                                      "/ScientificComputing;component/Icons/darktheme/information.ico");
+            AddToIconDictionaries("InsertRow", "/ScientificComputing;component/Icons/insert_row.ico",
+                                               "/ScientificComputing;component/Icons/darktheme/insert_row.ico");
+            AddToIconDictionaries("InsertRowAfter", "/ScientificComputing;component/Icons/insert_row_after.ico",
+                                                    "/ScientificComputing;component/Icons/darktheme/insert_row_after.ico");
+            AddToIconDictionaries("InsertRowBefore", "/ScientificComputing;component/Icons/insert_row_before.ico",
+                                                     "/ScientificComputing;component/Icons/darktheme/insert_row_before.ico");
+            AddToIconDictionaries("ImportIcon", "/ScientificComputing;component/Icons/import.ico",
+                                                "/ScientificComputing;component/Icons/darktheme/import.ico");
+            AddToIconDictionaries("Paste", "/ScientificComputing;component/Icons/paste.ico", "");
+            AddToIconDictionaries("Pencil", "/ScientificComputing;component/Icons/pencil.ico",
+                                            "/ScientificComputing;component/Icons/darktheme/pencil.ico");
+            AddToIconDictionaries("Redo", "/ScientificComputing;component/Icons/redo.ico",
+                                          "/ScientificComputing;component/Icons/darktheme/redo.ico");
+            AddToIconDictionaries("Refresh", "/ScientificComputing;component/Icons/refresh.ico",
+                                             "/ScientificComputing;component/Icons/darktheme/refresh.ico");
+            AddToIconDictionaries("Repair", "/ScientificComputing;component/Icons/repair.ico",
+                                            "/ScientificComputing;component/Icons/darktheme/repair.ico");
+            AddToIconDictionaries("TechnicalSupport", "/ScientificComputing;component/Icons/technical_support.ico",
+                                                      "/ScientificComputing;component/Icons/darktheme/technical_support.ico");
+            AddToIconDictionaries("RSInsight", "/ScientificComputing;component/Icons/RSInsight.ico",
+                                               "/ScientificComputing;component/Icons/RSInsight.ico");
+            AddToIconDictionaries("Theme", "/ScientificComputing;component/Icons/theme.ico",
+                                           "/ScientificComputing;component/Icons/darktheme/theme.ico");
+            AddToIconDictionaries("Undo", "/ScientificComputing;component/Icons/undo.ico",
+                                          "/ScientificComputing;component/Icons/darktheme/undo.ico");
+            AddToIconDictionaries("UserData", "/ScientificComputing;component/Icons/user_data.ico",
+                                              "/ScientificComputing;component/Icons/darktheme/user_data.ico");
+            AddToIconDictionaries("DialogAdd", "/ScientificComputing;component/Icons/dialog/dialog_add.ico",
+                                               "/ScientificComputing;component/Icons/dialog/darktheme/dialog_add.ico");
+            AddToIconDictionaries("DialogClick", "/ScientificComputing;component/Icons/dialog/click_select.ico",
+                                                 "/ScientificComputing;component/Icons/dialog/darktheme/click_select_dark.ico");
+            AddToIconDictionaries("DialogCopy", "/ScientificComputing;component/Icons/dialog/dialog_copy.ico",
+                                                "/ScientificComputing;component/Icons/dialog/darktheme/dialog_copy.ico");
+            AddToIconDictionaries("DialogDelete", "/ScientificComputing;component/Icons/dialog/dialog_delete.ico",
+                                                  "/ScientificComputing;component/Icons/dialog/darktheme/dialog_delete.ico");
+            AddToIconDictionaries("DialogFilter", "/ScientificComputing;component/Icons/dialog/dialog_filter.ico",
+                                                  "/ScientificComputing;component/Icons/dialog/darktheme/dialog_filter.ico");
+            AddToIconDictionaries("DialogFilterBlack", "/ScientificComputing;component/Icons/dialog/dialog_filter_black.ico",
+                                                       "/ScientificComputing;component/Icons/dialog/darktheme/dialog_filter_black.ico");
+            AddToIconDictionaries("DocGear", "/ScientificComputing;component/Icons/file/doc_gear.ico",
+                                             "/ScientificComputing;component/Icons/file/darktheme/doc_gear.ico");
+            AddToIconDictionaries("FilterSlider", "/ScientificComputing;component/Icons/dialog/filter_slider.ico",
+                                                  "/ScientificComputing;component/Icons/dialog/darktheme/filter_slider.ico");
+            AddToIconDictionaries("DialogDuplicate", "/ScientificComputing;component/Icons/dialog_create_duplicate.ico",
+                                                     "/ScientificComputing;component/Icons/darktheme/dialog_create_duplicate.ico");
+            AddToIconDictionaries("Open", "/ScientificComputing;component/Icons/file/open.ico",
+                                          "/ScientificComputing;component/Icons/file/darktheme/open.ico");
+            AddToIconDictionaries("Print", "/ScientificComputing;component/Icons/file/print.ico",
+                                           "/ScientificComputing;component/Icons/file/darktheme/print.ico");
+            AddToIconDictionaries("Save", "/ScientificComputing;component/Icons/file/save.ico",
+                                          "/ScientificComputing;component/Icons/file/darktheme/save.ico");
+            AddToIconDictionaries("SaveAs", "/ScientificComputing;component/Icons/file/save_as.ico",
+                                            "/ScientificComputing;component/Icons/file/darktheme/save_as.ico");
+            AddToIconDictionaries("DisplayOptionsGeneral", "/ScientificComputing;component/Icons/display_options.ico",
+                                                           "/ScientificComputing;component/Icons/display_options.ico");
+            AddToIconDictionaries("ReportGenerator", "/ScientificComputing;component/Icons/info_viewer.ico",
+                                                     "/ScientificComputing;component/Icons/info_viewer.ico");
+            AddToIconDictionaries("AddWaterSurface", "/ScientificComputing;component/Icons/Groundwater/add_water_surface.ico",
+                                                     "/ScientificComputing;component/Icons/Groundwater/darktheme/add_water_surface.ico");
+            AddToIconDictionaries("AddWaterSurfaceByLocation", "/ScientificComputing;component/Icons/Groundwater/add_water_surface_by_locations.ico",
+                                                     "/ScientificComputing;component/Icons/Groundwater/darktheme/add_water_surface_by_locations.ico");
+            AddToIconDictionaries("XZCountourPlane", "/ScientificComputing;component/Icons/results/XZ_contour_plane.ico",
+                                                     "/ScientificComputing;component/Icons/results/darktheme/XZ_contour_plane.ico");
+            AddToIconDictionaries("XYCountourPlane", "/ScientificComputing;component/Icons/results/XY_contour_plane.ico",
+                                                     "/ScientificComputing;component/Icons/results/darktheme/XY_contour_plane.ico");
+            AddToIconDictionaries("YZCountourPlane", "/ScientificComputing;component/Icons/results/YZ_contour_plane.ico",
+                                                     "/ScientificComputing;component/Icons/results/darktheme/YZ_contour_plane.ico");
+            AddToIconDictionaries("DisplayOptions", "/ScientificComputing;component/Icons/display_options.ico",
                                                     "");
-            AddToIconDictionaries("ProjectSettings", "/RFCUserInterface;component/Icons/project_settings.ico",
+            AddToIconDictionaries("ProjectSettings", "/ScientificComputing;component/Icons/project_settings.ico",
                                                      "");
-            AddToIconDictionaries("Gear", "/RFCUserInterface;component/Icons/gear.ico",
+            AddToIconDictionaries("Gear", "/ScientificComputing;component/Icons/gear.ico",
                                           "");
-            AddToIconDictionaries("PickList", "/RFCUserInterface;component/Icons/value_picker.ico",
+            AddToIconDictionaries("PickList", "/ScientificComputing;component/Icons/value_picker.ico",
                                               "");
-            AddToIconDictionaries("Calculator", "/RFCUserInterface;component/Icons/compute.ico",
+            AddToIconDictionaries("Calculator", "/ScientificComputing;component/Icons/compute.ico",
                                               "");
-            AddToIconDictionaries("Play", "/RFCUserInterface;component/Icons/play.ico",
-                                              "/RFCUserInterface;component/Icons/darktheme/play.ico");
-            AddToIconDictionaries("Pause", "/RFCUserInterface;component/Icons/pause.ico",
-                                              "/RFCUserInterface;component/Icons/darktheme/pause.ico");
-            AddToIconDictionaries("SkipBack", "/RFCUserInterface;component/Icons/skipback.ico",
-                                              "/RFCUserInterface;component/Icons/darktheme/skipback.ico");
-            AddToIconDictionaries("SkipForward", "/RFCUserInterface;component/Icons/skipforward.ico",
-                                              "/RFCUserInterface;component/Icons/darktheme/skipforward.ico");
-            AddToIconDictionaries("GSICalculator", "/RFCUserInterface;component/Icons/gsi.ico",
+            AddToIconDictionaries("Play", "/ScientificComputing;component/Icons/play.ico",
+                                              "/ScientificComputing;component/Icons/darktheme/play.ico");
+            AddToIconDictionaries("Pause", "/ScientificComputing;component/Icons/pause.ico",
+                                              "/ScientificComputing;component/Icons/darktheme/pause.ico");
+            AddToIconDictionaries("SkipBack", "/ScientificComputing;component/Icons/skipback.ico",
+                                              "/ScientificComputing;component/Icons/darktheme/skipback.ico");
+            AddToIconDictionaries("SkipForward", "/ScientificComputing;component/Icons/skipforward.ico",
+                                              "/ScientificComputing;component/Icons/darktheme/skipforward.ico");
+            AddToIconDictionaries("GSICalculator", "/ScientificComputing;component/Icons/gsi.ico",
                                                    "");
-            AddToIconDictionaries("Alert", "/RFCUserInterface;component/Icons/alert.ico", "");
-            AddToIconDictionaries("Chart", "/RFCUserInterface;component/Icons/chart.ico", "");
-            AddToIconDictionaries("Histogram", "/RFCUserInterface;component/Icons/histogram_plot.ico",
-                                               "/RFCUserInterface;component/Icons/darktheme/histogram_plot.ico");
-            AddToIconDictionaries("Cumulative", "/RFCUserInterface;component/Icons/cumulative_plot.ico",
-                                                "/RFCUserInterface;component/Icons/darktheme/cumulative_plot.ico");
-            AddToIconDictionaries("ScatterPlot", "/RFCUserInterface;component/Icons/scatter_plot.ico",
-                                                "/RFCUserInterface;component/Icons/darktheme/scatter_plot.ico");
-            AddToIconDictionaries("InputDistribution", "/RFCUserInterface;component/Icons/input_distribution.ico",
-                                                "/RFCUserInterface;component/Icons/darktheme/input_distribution.ico");
-            AddToIconDictionaries("BestFitDistribution", "/RFCUserInterface;component/Icons/bestfit_distribution.ico",
-                                                "/RFCUserInterface;component/Icons/darktheme/bestfit_distribution.ico");
-            AddToIconDictionaries("RelativeFrequency", "/RFCUserInterface;component/Icons/input_distribution.ico",
-                                                      "/RFCUserInterface;component/Icons/darktheme/relative_frequency.ico");
-            AddToIconDictionaries("Symmetry", "/RFCUserInterface;component/Icons/symmetry.ico", "");
-            AddToIconDictionaries("GWBC", "/RFCUserInterface;component/Icons/Groundwater/gwbc.ico", "");
+            AddToIconDictionaries("Alert", "/ScientificComputing;component/Icons/alert.ico", "");
+            AddToIconDictionaries("Chart", "/ScientificComputing;component/Icons/chart.ico", "");
+            AddToIconDictionaries("Histogram", "/ScientificComputing;component/Icons/histogram_plot.ico",
+                                               "/ScientificComputing;component/Icons/darktheme/histogram_plot.ico");
+            AddToIconDictionaries("Cumulative", "/ScientificComputing;component/Icons/cumulative_plot.ico",
+                                                "/ScientificComputing;component/Icons/darktheme/cumulative_plot.ico");
+            AddToIconDictionaries("ScatterPlot", "/ScientificComputing;component/Icons/scatter_plot.ico",
+                                                "/ScientificComputing;component/Icons/darktheme/scatter_plot.ico");
+            AddToIconDictionaries("InputDistribution", "/ScientificComputing;component/Icons/input_distribution.ico",
+                                                "/ScientificComputing;component/Icons/darktheme/input_distribution.ico");
+            AddToIconDictionaries("BestFitDistribution", "/ScientificComputing;component/Icons/bestfit_distribution.ico",
+                                                "/ScientificComputing;component/Icons/darktheme/bestfit_distribution.ico");
+            AddToIconDictionaries("RelativeFrequency", "/ScientificComputing;component/Icons/input_distribution.ico",
+                                                      "/ScientificComputing;component/Icons/darktheme/relative_frequency.ico");
+            AddToIconDictionaries("Symmetry", "/ScientificComputing;component/Icons/symmetry.ico", "");
+            AddToIconDictionaries("GWBC", "/ScientificComputing;component/Icons/Groundwater/gwbc.ico", "");
 
-            AddToIconDictionaries("distNone", "/RFCUserInterface;component/Icons/distributions/dist_none.ico",
-                                              "/RFCUserInterface;component/Icons/distributions/darktheme/dist_none.ico");
-            AddToIconDictionaries("distExponential", "/RFCUserInterface;component/Icons/distributions/dist_exponential.ico",
-                                                     "/RFCUserInterface;component/Icons/distributions/darktheme/dist_exponential.ico");
-            AddToIconDictionaries("distBeta", "/RFCUserInterface;component/Icons/distributions/dist_beta.ico",
-                                              "/RFCUserInterface;component/Icons/distributions/darktheme/dist_beta.ico");
-            AddToIconDictionaries("distGamma", "/RFCUserInterface;component/Icons/distributions/dist_gamma.ico",
-                                               "/RFCUserInterface;component/Icons/distributions/darktheme/dist_gamma.ico");
-            AddToIconDictionaries("distLognormal", "/RFCUserInterface;component/Icons/distributions/dist_lognormal.ico",
-                                                   "/RFCUserInterface;component/Icons/distributions/darktheme/dist_lognormal.ico");
-            AddToIconDictionaries("distNormal", "/RFCUserInterface;component/Icons/distributions/dist_normal.ico",
-                                                "/RFCUserInterface;component/Icons/distributions/darktheme/dist_normal.ico");
-            AddToIconDictionaries("distTriangular", "/RFCUserInterface;component/Icons/distributions/dist_triangular.ico",
-                                                    "/RFCUserInterface;component/Icons/distributions/darktheme/dist_triangular.ico");
-            AddToIconDictionaries("distUniform", "/RFCUserInterface;component/Icons/distributions/dist_uniform.ico",
-                                                 "/RFCUserInterface;component/Icons/distributions/darktheme/dist_uniform.ico");
+            AddToIconDictionaries("distNone", "/ScientificComputing;component/Icons/distributions/dist_none.ico",
+                                              "/ScientificComputing;component/Icons/distributions/darktheme/dist_none.ico");
+            AddToIconDictionaries("distExponential", "/ScientificComputing;component/Icons/distributions/dist_exponential.ico",
+                                                     "/ScientificComputing;component/Icons/distributions/darktheme/dist_exponential.ico");
+            AddToIconDictionaries("distBeta", "/ScientificComputing;component/Icons/distributions/dist_beta.ico",
+                                              "/ScientificComputing;component/Icons/distributions/darktheme/dist_beta.ico");
+            AddToIconDictionaries("distGamma", "/ScientificComputing;component/Icons/distributions/dist_gamma.ico",
+                                               "/ScientificComputing;component/Icons/distributions/darktheme/dist_gamma.ico");
+            AddToIconDictionaries("distLognormal", "/ScientificComputing;component/Icons/distributions/dist_lognormal.ico",
+                                                   "/ScientificComputing;component/Icons/distributions/darktheme/dist_lognormal.ico");
+            AddToIconDictionaries("distNormal", "/ScientificComputing;component/Icons/distributions/dist_normal.ico",
+                                                "/ScientificComputing;component/Icons/distributions/darktheme/dist_normal.ico");
+            AddToIconDictionaries("distTriangular", "/ScientificComputing;component/Icons/distributions/dist_triangular.ico",
+                                                    "/ScientificComputing;component/Icons/distributions/darktheme/dist_triangular.ico");
+            AddToIconDictionaries("distUniform", "/ScientificComputing;component/Icons/distributions/dist_uniform.ico",
+                                                 "/ScientificComputing;component/Icons/distributions/darktheme/dist_uniform.ico");
 
-            string app_path = "/RFCUserInterface;component/Icons/";
+            string app_path = "/ScientificComputing;component/Icons/";
             AddToIconDictionaries("DotsMenu", GetIconPath(app_path, "dots_menu.ico"), "");
 
             // The default mode value is 80 and the dark mode value is 30. ChangeTheme copies
@@ -694,7 +694,7 @@ namespace LORRAVIA.UserInterface
 
             // The full pack URI is needed because AddToCursorDictionaries builds an absolute Uri
             // from it.
-            string app_path_cursor = @"pack://application:,,,/RFCUserInterface;component/Cursors/";
+            string app_path_cursor = @"pack://application:,,,/ScientificComputing;component/Cursors/";
             DefaultModeCursorDictionary = new Dictionary<string, Cursor>();
             DarkModeCursorDictionary = new Dictionary<string, Cursor>();
             AddToCursorDictionaries("Pickbox", app_path_cursor, "pickbox.cur", "");

@@ -45,14 +45,14 @@ namespace BlockModel
         {
             get
             {
-                var path = "/BlockModeler;component/Icons/cancel.ico";
+                var path = "/ScientificComputing;component/Icons/cancel.ico";
                 if (this._status == BlockModelParameters.eBlockModelVerificationStatus.VERIFIED)
                 {
-                    path = "/BlockModeler;component/Icons/Done.ico";
+                    path = "/ScientificComputing;component/Icons/Done.ico";
                 }
                 else if (this._status == BlockModelParameters.eBlockModelVerificationStatus.PARTIAL)
                 {
-                    path = "/BlockModeler;component/Icons/exclamation_mark.ico";
+                    path = "/ScientificComputing;component/Icons/exclamation_mark.ico";
                 }
 
                 var decoder = IconControl.getBitmapDecoder(path);

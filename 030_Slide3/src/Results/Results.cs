@@ -67,7 +67,7 @@ namespace Slide3
 
         public static string predefinedDataTypeToIcon(Material material, ulong dataType)
         {
-            return material == Material.BOLTS ? "/CADApplication;component/Icons/Entities/bolt.ico" : "/Slide3/Icons/results/results.ico";
+            return material == Material.BOLTS ? "/ScientificComputing;component/Icons/Entities/bolt.ico" : "/Slide3/Icons/results/results.ico";
         }
     }
 }

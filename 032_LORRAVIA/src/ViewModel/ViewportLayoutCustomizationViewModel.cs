@@ -659,9 +659,9 @@ namespace LORRAVIA.ViewModel
 
         private void _add_entities(BaseViewportLayout layout)
         {
-            // This expects a suzanne.obj resource inside the CADApplication assembly;
+            // This expects a suzanne.obj resource inside the ScientificComputing assembly;
             // GetResourceStream throws or returns null if the resource is not found.
-            var file = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/CADApplication;component/Resources" + "/suzanne.obj")).Stream;
+            var file = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/ScientificComputing;component/Resources" + "/suzanne.obj")).Stream;
             ReadOBJ reader = new ReadOBJ(file, Mesh.edgeStyleType.Sharp);
             reader.DoWork();
 

@@ -81,7 +81,7 @@ namespace Eyeshot3DView
         /// </summary>
         private void EditIconPath(Dictionary<Render.ButtonType, string> Icons, string Type, bool DarkMode)
         {
-            string path_prefix = "pack://application:,,,/LORRAVIAUserInterface;component/Icons/eyeshot/";
+            string path_prefix = "pack://application:,,,/ScientificComputing;component/Icons/eyeshot/";
 
             if (DarkMode)
             {

@@ -110,10 +110,10 @@ namespace Eyeshot3DView
 
 			// https://eyeshot.zendesk.com/hc/en-us/articles/4405598945041-Mouse-Over-Highlight
 			this.PreviousMouseMoveLocation = new Point(int.MaxValue, int.MaxValue);
-			Uri uri = new Uri("pack://application:,,,/Eyeshot3DView;component/Icons/crossing.cur");
+			Uri uri = new Uri("pack://application:,,,/ScientificComputing;component/Icons/crossing.cur");
 			line_crossing = new Cursor((System.IO.Stream)System.Windows.Application.GetResourceStream(uri).Stream);
 
-			Uri uri2 = new Uri("pack://application:,,,/Eyeshot3DView;component/Icons/circle.cur");
+			Uri uri2 = new Uri("pack://application:,,,/ScientificComputing;component/Icons/circle.cur");
 			surface_crossing = new Cursor((System.IO.Stream)System.Windows.Application.GetResourceStream(uri2).Stream);
 			_invalidationTimer = new System.Windows.Forms.Timer();
 			_invalidationTimer.Interval = 50;

@@ -51,7 +51,7 @@ namespace Render
         {
             var constructionAmbientColor = System.Drawing.Color.White;
             System.Drawing.Color constructionDiffuseColor = ThemeControl.GetViewportColor("ConstructionMaterialColor");
-            var constructionMaterialImage = "/RFCApplication;component/Images/lines_construction.png";
+            var constructionMaterialImage = "/ScientificComputing;component/Images/lines_construction.png";
             InitNonTransparentTextureByCategory("construction_material", constructionAmbientColor, constructionDiffuseColor, constructionMaterialImage);
             InitNonTransparentTextureByCategory("selected_construction_material", ColourManagement.SELECTED_COLOUR, constructionDiffuseColor, constructionMaterialImage);
             InitNonTransparentTextureByCategory("highlighted_construction_material", ColourManagement.HIGHLIGHT_COLOUR, constructionDiffuseColor, constructionMaterialImage);
@@ -64,7 +64,7 @@ namespace Render
             // Alpha of the base excavation material. The per-step variants below set their own
             // alpha, so this only affects the material that is not stored.
             int excavationTransparency = 125;
-            var dotsPictureTexture = "/RFCApplication;component/Images/dots_excavation.png";
+            var dotsPictureTexture = "/ScientificComputing;component/Images/dots_excavation.png";
             InitTranslucentTexturesByCategory("excavation_material", excavationAmbientColor, excavationDiffuseColor, excavationTransparency, dotsPictureTexture);
             InitTranslucentTexturesByCategory("selected_excavation_material", ColourManagement.SELECTED_COLOUR, excavationDiffuseColor, excavationTransparency, dotsPictureTexture);
             InitTranslucentTexturesByCategory("highlighted_excavation_material", ColourManagement.HIGHLIGHT_COLOUR, excavationDiffuseColor, excavationTransparency, dotsPictureTexture);
@@ -72,7 +72,7 @@ namespace Render
             const int DERIVED_MATERIAL_OPAQUE = 125;
             var derivedMaterialAmbientColor = System.Drawing.Color.White;
             var derivedMaterialDiffuseColor = System.Drawing.Color.White;
-            var derivedMaterialTexture = "/RFCApplication;component/Images/yellow_black.png";
+            var derivedMaterialTexture = "/ScientificComputing;component/Images/yellow_black.png";
             InitTranslucentTexturesByCategory("derive_material", derivedMaterialAmbientColor, derivedMaterialDiffuseColor, DERIVED_MATERIAL_OPAQUE, derivedMaterialTexture);
             InitTranslucentTexturesByCategory("selected_derive_material", ColourManagement.SELECTED_COLOUR, derivedMaterialDiffuseColor, DERIVED_MATERIAL_OPAQUE, derivedMaterialTexture);
             InitTranslucentTexturesByCategory("highlighted_derive_material", ColourManagement.HIGHLIGHT_COLOUR, derivedMaterialDiffuseColor, DERIVED_MATERIAL_OPAQUE, derivedMaterialTexture);
