@@ -32,7 +32,8 @@ namespace CADModelSpace
 
         /// <summary>
         /// The first element of type <typeparamref name="T"/> below <paramref name="parent"/> in the
-        /// visual tree (depth first), or null when there is none.
+        /// visual tree (depth first), or null when there is none. The WinForms control a
+        /// WindowsFormsHost hosts (as the CAD controls are) counts as that host's child.
         /// </summary>
         public static T FindVisualChild<T>(this DependencyObject parent) where T : class
         {
@@ -45,6 +46,8 @@ namespace CADModelSpace
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
                 if (child is T found)
                     return found;
+                if (child is System.Windows.Forms.Integration.WindowsFormsHost host && host.Child is T hosted)
+                    return hosted;
 
                 T descendant = FindVisualChild<T>(child);
                 if (descendant != null)
