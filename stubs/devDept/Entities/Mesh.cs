@@ -181,6 +181,13 @@ namespace devDept.Eyeshot.Entities
             UpdateBoundingBox(null);
         }
 
+        /// <summary>Appends the meshes of a face entity (a triangle or a quad), then optionally welds.</summary>
+        public void MergeWith(IFace other, bool weld)
+        {
+            foreach (Mesh mesh in other.GetPolygonMeshes())
+                MergeWith(mesh, weld);
+        }
+
         /// <summary>Merges vertices with equal coordinates into one and re-indexes the triangles; unused vertices go.</summary>
         public void Weld()
         {
