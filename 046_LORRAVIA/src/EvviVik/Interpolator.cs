@@ -51,7 +51,10 @@ namespace EvviVik
                     return RFCInterpolationTypeCLI.InterpolationType2DManaged.kriging;
                 case (RFCInterpolationType.HardysMultiQuadratic):
                     return RFCInterpolationTypeCLI.InterpolationType2DManaged.multiquadric;
-                // Any method without a 2D equivalent, such as inverse distance, falls back to
+                // The 2D set's inverse distance is its power law.
+                case RFCInterpolationType.InverseDistance:
+                    return RFCInterpolationTypeCLI.InterpolationType2DManaged.power_law;
+                // Any method without a 2D equivalent, such as thin-plate spline, falls back to
                 // nearest neighbour without notice.
                 default:
                     return RFCInterpolationTypeCLI.InterpolationType2DManaged.nearest_neighbour;

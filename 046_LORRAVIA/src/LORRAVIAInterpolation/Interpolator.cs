@@ -1,54 +1,34 @@
-using System.Collections.Generic;
 using devDept.Geometry;
-using LORRAVIA;
+using EvviVik;
 
 namespace LORRAVIAInterpolation
 {
     /// <summary>
-    /// The managed entry to the native interpolation library: set up for 2D or 3D data in a
-    /// plane, a method and the model bounds, initialised with the measured points, then queried
-    /// point by point. The native library is not part of this source, so initialisation reports
-    /// failure and callers fall back to their "no value" result.
+    /// The pore-pressure point sets' interpolator: 046's EvviVik.Interpolator, built from a point
+    /// set's dimension, plane and method, initialised with its measured points
+    /// (InitializeInterpolation of a list of InterpolationPoint), then queried point by point
+    /// (InterpolateAtPoint).
     /// </summary>
-    public class Interpolator
+    public class Interpolator : EvviVik.Interpolator
     {
+        /// <summary>
+        /// The interpolator's method for each LORRAVIAInterpolationType, in the order of its members.
+        /// </summary>
+        private static readonly RFCInterpolationType[] Methods =
+        {
+            RFCInterpolationType.HybridAuto, RFCInterpolationType.ThinPlateSpline, RFCInterpolationType.LocalTPS,
+            RFCInterpolationType.ModifiedChugh, RFCInterpolationType.Kriging, RFCInterpolationType.InverseDistance,
+            RFCInterpolationType.HardysMultiQuadratic, RFCInterpolationType.RBFGaussian
+        };
+
+        /// <summary>
+        /// XZ and YZ have the numbers of EvviVik's XZ_PLANE and YZ_PLANE; XY_VALUES is neither, so a
+        /// 2D set in it is read along X and Y.
+        /// </summary>
         public Interpolator(bool is3D, Plane2DType plane2D, LORRAVIAInterpolationType method,
             Point3D minPoint, Point3D maxPoint)
+            : base(is3D, (EvviVik.Plane2DType)plane2D, Methods[(int)method], minPoint, maxPoint)
         {
-            Is3D = is3D;
-            Plane2D = plane2D;
-            Method = method;
-            MinPoint = minPoint;
-            MaxPoint = maxPoint;
-        }
-
-        public bool Is3D { get; }
-
-        public Plane2DType Plane2D { get; }
-
-        public LORRAVIAInterpolationType Method { get; }
-
-        public Point3D MinPoint { get; }
-
-        public Point3D MaxPoint { get; }
-
-        /// <summary>
-        /// Hands the measured points to the native library. Returns false: the library is not
-        /// available in this build.
-        /// </summary>
-        public bool InitializeInterpolation(List<InterpolationPoint> points)
-        {
-            return false;
-        }
-
-        /// <summary>
-        /// The interpolated value at <paramref name="pt"/>; only valid after a successful
-        /// initialisation, which this build never has, so it gives double.MaxValue, the callers'
-        /// "no value".
-        /// </summary>
-        public double InterpolateAtPoint(Point3D pt)
-        {
-            return double.MaxValue;
         }
     }
 }

@@ -1446,6 +1446,10 @@ namespace devDept.Eyeshot.Entities
                 for (int i = 0; i < r.Count; i++)
                 {
                     Point2D a = pts[r[i]], b = pts[r[(i + 1) % r.Count]];
+                    // Nor may the bridge pass through a vertex (as from a hole's corner across the hole).
+                    double length = Point2D.DistanceSquared(from, to), along = (a.X - from.X) * (to.X - from.X) + (a.Y - from.Y) * (to.Y - from.Y);
+                    if (a != from && a != to && Math.Abs(Cross(from, to, a)) <= 1e-9 * length && along > 0 && along < length)
+                        return false;
                     if (a == from || b == from || a == to || b == to)
                         continue;
                     if (Cross(from, to, a) * Cross(from, to, b) < 0 && Cross(a, b, from) * Cross(a, b, to) < 0)

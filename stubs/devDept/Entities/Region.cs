@@ -1,11 +1,14 @@
 // Stand-in for devDept.Eyeshot.Entities.Region (outside library not served by any registry): a flat area bounded
 // by closed contours in a plane (the first contour the outline, the others holes). Its triangulation, point tests,
-// offsets, extrusions and the simple shapes are worked out here; the region booleans, sweeps and conversion to
-// solids or surfaces are plain stand-ins that give no result.
+// offsets, extrusions and the simple shapes are worked out here; the region booleans and the splitting by curves
+// hand on to NetTopologySuite in the region's plane; sweeps, trimming and conversion to solids or surfaces are
+// plain stand-ins that give no result.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
+using NTS = NetTopologySuite.Geometries;
+using NetTopologySuite.Operation.Polygonize;
 
 namespace devDept.Eyeshot.Entities
 {
@@ -277,8 +280,19 @@ namespace devDept.Eyeshot.Entities
 
         #region Stand-ins for solid modelling
 
-        /// <summary>Splitting regions by curves is not part of this stand-in: no region comes back.</summary>
-        public Region[] PlanarRegions(IEnumerable<ICurve> dividers) => new Region[0];
+        /// <summary>
+        /// The regions into which the curves divide this one: NetTopologySuite's polygonizer over the contours and
+        /// the curves in the region's plane, keeping the pieces inside the region.
+        /// </summary>
+        public Region[] PlanarRegions(IEnumerable<ICurve> dividers)
+        {
+            var lines = ContourList.Select(c => Coordinates(c, Plane, true)).Concat(dividers.Select(c => Coordinates(c, Plane, false)))
+                .Select(points => (NTS.Geometry)Factory.CreateLineString(points));
+            var polygonizer = new Polygonizer();
+            polygonizer.Add(Factory.BuildGeometry(lines.ToList()).Union());
+            NTS.Polygon area = ToPolygon(this, Plane);
+            return polygonizer.GetPolygons().Cast<NTS.Polygon>().Where(p => area.Contains(p.InteriorPoint)).Select(p => FromPolygon(p, Plane)).ToArray();
+        }
 
         /// <summary>Surface modelling is not part of this stand-in: no surface comes back.</summary>
         public Surface ConvertToSurface() => null;
@@ -299,14 +313,49 @@ namespace devDept.Eyeshot.Entities
         /// <summary>Sweeping is not part of this stand-in: no mesh comes back.</summary>
         public Mesh SweepAsMesh(ICurve rail, double tolerance, sweepMethodType method, Mesh.natureType nature) => null;
 
-        /// <summary>Region booleans are not part of this stand-in: no region comes back.</summary>
-        public static Region[] Union(Region first, Region second) => new Region[0];
+        /// <summary>The union of the regions, in the first one's plane (NetTopologySuite's overlay).</summary>
+        public static Region[] Union(Region first, Region second) => Overlay(first, second, (a, b) => a.Union(b));
 
-        /// <summary>Region booleans are not part of this stand-in: no region comes back.</summary>
-        public static Region[] Difference(Region first, Region second) => new Region[0];
+        /// <summary>The first region less the second, in the first one's plane (NetTopologySuite's overlay).</summary>
+        public static Region[] Difference(Region first, Region second) => Overlay(first, second, (a, b) => a.Difference(b));
 
-        /// <summary>Region booleans are not part of this stand-in: no region comes back.</summary>
-        public static Region[] Intersection(Region first, Region second) => new Region[0];
+        /// <summary>The common part of the regions, in the first one's plane (NetTopologySuite's overlay).</summary>
+        public static Region[] Intersection(Region first, Region second) => Overlay(first, second, (a, b) => a.Intersection(b));
+
+        private static readonly NTS.GeometryFactory Factory = new NTS.GeometryFactory();
+
+        /// <summary>One region for each polygon of the overlay of the regions mapped into the first one's plane.</summary>
+        private static Region[] Overlay(Region first, Region second, Func<NTS.Geometry, NTS.Geometry, NTS.Geometry> operation)
+        {
+            NTS.Geometry result = operation(ToPolygon(first, first.Plane), ToPolygon(second, first.Plane));
+            return Enumerable.Range(0, result.NumGeometries).Select(result.GetGeometryN).OfType<NTS.Polygon>()
+                .Where(p => !p.IsEmpty).Select(p => FromPolygon(p, first.Plane)).ToArray();
+        }
+
+        /// <summary>The region in the plane's coordinates: the first contour the shell, the others holes.</summary>
+        private static NTS.Polygon ToPolygon(Region region, Plane plane)
+        {
+            var rings = region.ContourList.Where(c => Ring(c).Count >= 3).Select(c => Factory.CreateLinearRing(Coordinates(c, plane, true))).ToArray();
+            return rings.Length == 0 ? Factory.CreatePolygon() : Factory.CreatePolygon(rings[0], rings.Skip(1).ToArray());
+        }
+
+        /// <summary>The curve's points in the plane's coordinates, closed when asked.</summary>
+        private static NTS.Coordinate[] Coordinates(ICurve curve, Plane plane, bool closed)
+        {
+            var points = (closed ? Ring(curve) : Curve.Polyline(curve).ToList()).Select(p => plane.Project(p)).Select(p => new NTS.Coordinate(p.X, p.Y)).ToList();
+            if (closed)
+                points.Add(points[0].Copy());
+            return points.ToArray();
+        }
+
+        /// <summary>The polygon back in the plane, its outline counter-clockwise and its holes clockwise.</summary>
+        private static Region FromPolygon(NTS.Polygon polygon, Plane plane)
+        {
+            var rings = new[] { polygon.ExteriorRing }.Concat(polygon.InteriorRings);
+            var region = new Region(rings.Select(r => (ICurve)new LinearPath(plane, r.Coordinates.Select(c => new Point2D(c.X, c.Y)).ToList())).ToList(), plane);
+            region.SortAndOrient();
+            return region;
+        }
 
         /// <summary>Trimming regions by curves is not part of this stand-in: it always fails.</summary>
         public static bool Trim(Region region, IList<ICurve> cutters, out Region[] pieces)
