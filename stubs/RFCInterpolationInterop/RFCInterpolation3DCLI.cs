@@ -1,6 +1,7 @@
 // Stand-in for RFCInterpolation3DCLI, the native engine's interpolator in space (not to be had):
-// inverse distance, multiquadric and kriging interpolate for real (ScatteredInterpolation); for the
-// other methods (hybrid among them) setting up the data reports failure.
+// inverse distance, multiquadric and kriging interpolate for real (ScatteredInterpolation); hybrid,
+// whose native blend is not to be had, is ordinary kriging, the method the suite's own interpolator
+// puts in its place on a plane section; for the other methods setting up the data reports failure.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,7 @@ namespace RFCInterpolationInterop
             {
                 case RFCInterpolationTypeCLI.InterpolationType3DManaged.inverse_distance: _interpolation = new ScatteredInterpolation(ScatteredInterpolation.Method.InverseDistance); break;
                 case RFCInterpolationTypeCLI.InterpolationType3DManaged.multiquadric: _interpolation = new ScatteredInterpolation(ScatteredInterpolation.Method.Multiquadric); break;
+                case RFCInterpolationTypeCLI.InterpolationType3DManaged.hybrid:
                 case RFCInterpolationTypeCLI.InterpolationType3DManaged.kriging: _interpolation = new ScatteredInterpolation(ScatteredInterpolation.Method.Kriging); break;
                 default: _interpolation = new ScatteredInterpolation(null); break;
             }

@@ -68,14 +68,14 @@ namespace Tests.Interpolation
         }
 
         [Fact]
-        public void Hybrid_IsRefusedInABox_ButAFlatBoxTakesKriging_AndAnInvertedBoxIsRefused()
+        public void Hybrid_InterpolatesInABox_AFlatBoxTakesKriging_AndAnInvertedBoxIsRefused()
         {
             var points = new[] { new InterpolationPoint(0, 0, 5, 1), new InterpolationPoint(10, 0, 5, 3),
                 new InterpolationPoint(0, 10, 5, 5), new InterpolationPoint(10, 10, 5, 7) };
 
-            // The 3D hybrid method is not computed: the context stays not ready and gives no value.
-            var hybrid = new Interpolator(true, Plane2DType.XY_VALUES, LORRAVIAInterpolationType.HYBRID, BoxMin, BoxMax);
-            Assert.False(hybrid.InitializeInterpolation(points.ToList()));
+            // Hybrid, the point sets' default, and the methods that fall back to it give values in a box.
+            var hybrid = Ready(true, Plane2DType.XY_VALUES, LORRAVIAInterpolationType.THIN_PLATE_SPLINE, points, BoxMin, BoxMax);
+            Assert.Equal(3, hybrid.InterpolateAtPoint(new Point3D(10, 0, 5)), 9);
 
             // A box with no height is a plane section: hybrid is swapped for ordinary kriging.
             var flat = Ready(true, Plane2DType.XY_VALUES, LORRAVIAInterpolationType.HYBRID, points, new Point3D(0, 0, 5), new Point3D(10, 10, 5));
