@@ -89,6 +89,12 @@ namespace LORRAVIA
                 System.Windows.MessageBox.Show(Application.Current?.MainWindow, "Error saving " + location + (string.IsNullOrEmpty(log) ? "" : Environment.NewLine + Environment.NewLine + log));
                 return false;
             }
+            // The workspace keeps each open project under its location: from now on the new one.
+            if (oldLocation != project.Location && workspace.ProjectsViews.TryGetValue(oldLocation ?? "", out var views) && views.Item1 == project)
+            {
+                workspace.ProjectsViews.Remove(oldLocation ?? "");
+                workspace.ProjectsViews[project.Location] = views;
+            }
 
             var (success, message) = project.SavePostProcess(oldLocation, location);
             if (!success)

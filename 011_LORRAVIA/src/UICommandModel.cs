@@ -1,3 +1,4 @@
+using System.Windows.Input;
 using System.Windows.Media;
 using LORRAVIA.UserInterface;
 
@@ -19,6 +20,30 @@ namespace LORRAVIA
             get { return _transientMessage; }
             set { _set_field_and_notify_if_changed(ref _transientMessage, value); }
         }
+
+        /// <summary>
+        /// The name the command is shown with.
+        /// </summary>
+        public string Caption { get; set; }
+
+        /// <summary>
+        /// The key of the command's icon in the theme's icon dictionaries; null for none.
+        /// </summary>
+        public string IconKey { get; set; }
+
+        /// <summary>
+        /// The icon of IconKey in the current theme (read again when a theme change rebuilds the
+        /// menus); null without an icon key.
+        /// </summary>
+        public ImageSource Glyph
+        {
+            get { return string.IsNullOrEmpty(IconKey) ? null : GetImageSourceFromIcon(Workspace.iconControl.GetIconFromDictionary(IconKey)); }
+        }
+
+        /// <summary>
+        /// The command the model sends; null for a model that only names a submenu.
+        /// </summary>
+        public ICommand Command { get; set; }
 
         /// <summary>
         /// The image of an icon file at the given size (see IconControl.GetImageSourceFromIcon).

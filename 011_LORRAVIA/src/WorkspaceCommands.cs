@@ -561,6 +561,15 @@ namespace LORRAVIA
 		{
 		}
 
+		/// <summary>
+		/// The arranging and layout commands work on the main window's dock layout, which only
+		/// the 2D main window has; the 3D main windows show one document view at a time.
+		/// </summary>
+		private static bool HasDockLayout
+		{
+			get { return Application.Current?.MainWindow is CAD2DMainWindow; }
+		}
+
 		#region DocumentWindows
 
 		RelayCommand _newWindowCommand;
@@ -577,7 +586,7 @@ namespace LORRAVIA
 		private bool CanNewWindow(object parameter)
 		{
 			bool canExecute = false;
-			CAD2DProject cadProj;
+			Project cadProj;
 			if (GetCommandParameterActiveObject(true, parameter, out cadProj))
 				canExecute = cadProj.ActiveOperation == OperationMode.Idle;
 			return canExecute;
@@ -589,7 +598,7 @@ namespace LORRAVIA
 		/// </summary>
 		private void OnNewWindow(object parameter)
 		{
-			CAD2DProject cadProj;
+			Project cadProj;
 			GetCommandParameterActiveObject(false, parameter, out cadProj);
 			if (!this.WorkspaceContext.NewDocumentView(cadProj))
 				MessageBox.Show("Failed to create window for " + cadProj.Title);
@@ -611,7 +620,7 @@ namespace LORRAVIA
 
 		private bool CanCascadeWindows(object parameter)
 		{
-			return true;
+			return HasDockLayout;
 		}
 
 		/// <summary>
@@ -641,7 +650,7 @@ namespace LORRAVIA
 
 		private bool CanTileVerticallyWindows(object parameter)
 		{
-			return true;
+			return HasDockLayout;
 		}
 
 		/// <summary>
@@ -671,7 +680,7 @@ namespace LORRAVIA
 
 		private bool CanTileHorizontallyWindows(object parameter)
 		{
-			return true;
+			return HasDockLayout;
 		}
 
 		private void OnTileHorizontallyWindows(object parameter)
@@ -698,7 +707,7 @@ namespace LORRAVIA
 
 		private bool CanResetAllWindows(object parameter)
 		{
-			return true;
+			return HasDockLayout;
 		}
 
 		private void OnResetAllWindows(object parameter)
@@ -724,7 +733,7 @@ namespace LORRAVIA
 
 		private bool CanSaveLayout(object parameter)
 		{
-			return true;
+			return HasDockLayout;
 		}
 
 		private void OnSaveLayout(object parameter)
@@ -746,7 +755,7 @@ namespace LORRAVIA
 
 		private bool CanLoadLayout(object parameter)
 		{
-			return true;
+			return HasDockLayout;
 		}
 
 		private void OnLoadLayout(object parameter)
@@ -768,7 +777,7 @@ namespace LORRAVIA
 
 		private bool CanDefaultsLayout(object parameter)
 		{
-			return true;
+			return HasDockLayout;
 		}
 
 		private void OnDefaultsLayout(object parameter)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using DevExpress.Xpf.Bars;
 using System.Windows.Input;
 using DevExpress.Xpf.LayoutControl;
@@ -238,6 +240,25 @@ namespace LORRAVIA
             }
         }
 
+        /// <summary>
+        /// Imports the geometry files the user picks into the active project (ImportGeometries).
+        /// </summary>
+        public ICommand ImportGeometriesCommand
+        {
+            get
+            {
+                return _importGeometriesCommand ?? (_importGeometriesCommand = new RelayCommand(p =>
+                {
+                    var dialog = GeomFileDiaglog.getOpenGeomFileDialog();
+                    if (dialog.ShowDialog() == true)
+                    {
+                        ImportGeometries(dialog.FileNames);
+                    }
+                }, p => ActiveCADProject != null));
+            }
+        }
+        private ICommand _importGeometriesCommand;
+
         public void ImportGeometries(IEnumerable<string> files_geom)
         {
             var entsVec_strs = EntityImportControl.GetGeometriesFromChosenFile(files_geom);
@@ -306,6 +327,7 @@ namespace LORRAVIA
         {
             base.CreateToolViewPanes();
             createEntitiesPropertiesView();
+            CreateEntityVisibilityViewFromPropertyGroupView(_propertyGroupViewModel);
             _selectView = new SelectViewModel(this);
             _selectView.CloseEvent += OnViewClosing;                // need to save off the open/closed status of the view
         }
@@ -322,13 +344,174 @@ namespace LORRAVIA
                     },
                     (param) =>
                     {
-                        // return whether button is enabled here.
-                        return true;
+                        // Groups are defined on the active 3D document's selection.
+                        return ActiveCADDocumentViewModel != null;
                     });
                 }
                 return this._defineGroupsCommand;
             }
         }
+
+        #region Main window menus
+
+        /// <summary>
+        /// The icon keys CAD3DApp.InitializeThemes registers, by the name of the command they show.
+        /// </summary>
+        private static readonly Dictionary<string, string> _commandIconKeys = new Dictionary<string, string>
+        {
+            { nameof(PrimitiveGeometryCommands.PrimitiveBoxCommand), "PrimitiveCube" },
+            { nameof(PrimitiveGeometryCommands.PrimitiveCylinderCommand), "PrimitiveCylinder" },
+            { nameof(PrimitiveGeometryCommands.PrimitiveConeCommand), "PrimitiveCone" },
+            { nameof(PrimitiveGeometryCommands.PrimitiveSphereCommand), "PrimitiveBall" },
+            { nameof(PrimitiveGeometryCommands.PrimitivePlaneCommand), "PrimitivePlane" },
+            { nameof(PrimitiveGeometryCommands.PrimitiveEllipsoidCommand), "PolylineEllipsoid" },
+            { nameof(PrimitiveGeometryCommands.CreateSurfaceFromSelectedCommand), "AddSurfaceFromSelectedFaces" },
+            { nameof(GeometryCommands.ExtrudeGeomCommand), "Extrude" },
+            { nameof(GeometryCommands.LoftGeomCommand), "Loft" },
+            { nameof(GeometryCommands.RevolveGeomCommand), "Revolve" },
+            { nameof(GeometryCommands.RotateGeomCommand), "Rotate" },
+            { nameof(GeometryCommands.ScaleGeomCommand), "Scale" },
+            { nameof(GeometryCommands.TranslateGeomCommand), "Move" },
+            { nameof(GeometryCommands.FreehandManipulationCommand), "TransformFreehand" },
+            { nameof(GeometryCommands.ExtractBoundingCurveGeomCommand), "ExtractBoundingCurve" },
+            { nameof(GeometryCommands.UnionGeomCommand), "3DBooleanTools" },
+            { nameof(GeometryCommands.DifferenceGeomCommand), "3DBooleanTools" },
+            { nameof(GeometryCommands.IntersectionGeomCommand), "3DBooleanTools" },
+            { nameof(GeometryCommands.SplitGeomCommand), "Cutsplit" },
+            { nameof(GeometryCommands.CollapseSmallVolumesCommand), "CollapseSmallVolumes" },
+            { nameof(GeometryCommands.RemeshCommand), "Remesh" },
+            { nameof(GeometryCommands.SimplifyTriangulationCommand), "SimplifyTriangulation" },
+            { nameof(GeometryCommands.MergeCommand), "MergeSurfaces" },
+            { nameof(GeometryCommands.CreateVolumeCommand), "CreateVolumes" },
+            { nameof(GeometryCommands.ConvexHullCommand), "ConvexHull" },
+            { nameof(GeometryCommands.ShrinkWrapCommand), "ShrinkWrap" },
+            { nameof(GeometryCommands.SplitDisjointSurfaceCommand), "UngroupDisjoint" },
+            { nameof(GeometryCommands.SplitNonManifoldSurfaceCommand), "UngroupNonManifold" },
+            { nameof(GeometryCommands.AddSurfaceByLocation), "AddSurfaceFromPoints" },
+            { nameof(GeometryCommands.AddSurfaceFromExisting), "AddSurfaceFromExistingPoints" },
+            { nameof(GeometryCommands.AddSurfaceFromExistingContours), "AddSurfaceFromExistingContours" },
+            { nameof(GeometryCommands.CreateExternalCommand), "CreateExternal" },
+            { nameof(GeometryCommands.SetExternalCommand), "SetExternal" },
+            { nameof(GeometryCommands.ClearExternalCommand), "ClearExternal" },
+            { nameof(GeometryCommands.PartitionExternalCommand), "DivideAll" },
+            { nameof(GeometryCommands.SegmenterCommand), "Segmenter" },
+            { nameof(AnnotationCommands.DrawAnnotationDimLengthCommand), "AnnotationMeasure" },
+            { nameof(AnnotationCommands.DrawAnnotationDimAngleCommand), "AnnotateMeasureAngle" },
+            { nameof(AnnotationCommands.DrawAnnotationArrowCommand), "ToolArrow" },
+            { nameof(ImportGeometriesCommand), "ImportSurface" },
+        };
+
+        /// <summary>
+        /// The menus of the main window: File (the persistence commands and Import Geometries),
+        /// one menu a command list the workspace creates with an item a command of the list, Edit
+        /// (the workspace's and the window's commands on the selection) and, where the program's
+        /// model has them, Analysis with Mesh and Compute.
+        /// </summary>
+        public MenuItemModelList CreateMainWindowMenuItems(MainWindow3D window)
+        {
+            MenuItemModel file = CreateCommandListMenu("File", persistence_commands);
+            file.Items.Add(CreateCommandMenuItem(nameof(ImportGeometriesCommand), ImportGeometriesCommand));
+            var menus = new MenuItemModelList
+            {
+                file,
+                CreateMenu("Edit", new[] { CreateCommandMenuItem(nameof(DefineGroupsCommand), DefineGroupsCommand), CreateCommandMenuItem(nameof(window.DeleteSelectedNodesCommand), window.DeleteSelectedNodesCommand) }),
+                CreateCommandListMenu("Geometry", _geometryCommandList),
+                CreateCommandListMenu("Primitives", _primitiveGeometryCommandList),
+                CreateCommandListMenu("Polylines", _polyline_command_list),
+                CreateCommandListMenu("Sweep", _sweep_command_list),
+                CreateCommandListMenu("Annotation", _annotationCommandList),
+                CreateCommandListMenu("Window", _windowCommandList),
+            };
+            MenuItemModel analysis = CreateMenu("Analysis", new[] { CreateCommandMenuItem(nameof(MeshCommand), MeshCommand), CreateCommandMenuItem(nameof(ComputeCommand), ComputeCommand) }.Where(item => item.ButtonUICommand.Command != null));
+            if (analysis.Items.Any())
+            {
+                menus.Insert(menus.Count - 1, analysis);
+            }
+            return menus;
+        }
+
+        /// <summary>
+        /// A menu with an item for each public command (ICommand property) of the command list, in
+        /// the order the list declares them.
+        /// </summary>
+        private static MenuItemModel CreateCommandListMenu(string caption, object commandList)
+        {
+            return CreateMenu(caption, commandList.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(property => typeof(ICommand).IsAssignableFrom(property.PropertyType) && property.GetIndexParameters().Length == 0)
+                .Select(property => CreateCommandMenuItem(property.Name, (ICommand)property.GetValue(commandList))));
+        }
+
+        /// <summary>
+        /// A menu opening the items.
+        /// </summary>
+        private static MenuItemModel CreateMenu(string caption, IEnumerable<MenuItemModel> items)
+        {
+            var menu = new MenuItemModel { ButtonUICommand = new UICommandModel { Caption = caption } };
+            foreach (MenuItemModel item in items)
+            {
+                menu.Items.Add(item);
+            }
+            return menu;
+        }
+
+        /// <summary>
+        /// An item sending the command, shown with a caption made from the command's name
+        /// (PrimitiveBoxCommand gives "Primitive Box") and the icon CAD3DApp registers for it, if
+        /// any. Its command model can show a check, as the commands that toggle an operation set
+        /// on their sender.
+        /// </summary>
+        private static MenuItemModel CreateCommandMenuItem(string name, ICommand command)
+        {
+            _commandIconKeys.TryGetValue(name, out string iconKey);
+            string caption = Regex.Replace(Regex.Replace(name, "Command$", ""), "(?<=[a-z0-9])(?=[A-Z])", " ");
+            return new MenuItemModel { ButtonUICommand = new CheckableUICommandModel { Caption = caption, IconKey = iconKey, Command = command } };
+        }
+
+        /// <summary>
+        /// Meshes the active project's model; null where the program's model has no mesh.
+        /// </summary>
+        public virtual ICommand MeshCommand
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// Writes the active project's compute file; null where the program's model has none.
+        /// </summary>
+        public virtual ICommand ComputeCommand
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// A program's writer of the compute file of its project at the project's location; false
+        /// when it is not written, with what the writer reports in log.
+        /// </summary>
+        protected delegate bool SaveComputeFile<TProject>(TProject project, string location, out string log);
+
+        /// <summary>
+        /// A Compute command: saves the active project (asking for a file when it has none), then
+        /// writes its compute file beside it with the program's writer, and shows what the writer
+        /// reports. Enabled while a project of the program is active and idle.
+        /// </summary>
+        protected ICommand CreateComputeCommand<TProject>(SaveComputeFile<TProject> saveComputeFile) where TProject : Project
+        {
+            return new RelayCommand(p =>
+            {
+                var project = (TProject)ActiveProject;
+                if (!persistence_commands.Save(this, project, false, false))
+                {
+                    return;
+                }
+                bool written = saveComputeFile(project, project.Location, out string log);
+                if (!written || !string.IsNullOrEmpty(log))
+                {
+                    MessageBox.Show(Application.Current.MainWindow, (written ? "" : "The compute file was not written.\n\n") + log, "Compute");
+                }
+            }, p => ActiveProject is TProject project && project.ActiveOperation == "Idle");
+        }
+
+        #endregion
 
         #region Getters and Setters
 

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Media;
 using DevExpress.Xpf.Grid;
 using System.Windows.Ink;
 using System.Windows.Threading;
@@ -46,6 +48,39 @@ namespace LORRAVIA
         #endregion
 
         #region Protected and Internal Function
+
+        /// <summary>
+        /// Shows the menu model in the menu and keeps it as MenuItemList: an item for each
+        /// MenuItemModel, with the caption, icon, command and check of its command model and its
+        /// own items as a submenu; a menu with neither command nor items is disabled. The menu
+        /// follows the model, so replacing an item (as a theme change does) rebuilds it.
+        /// </summary>
+        protected void ShowMenuItems(ItemsControl menu, MenuItemModelList items)
+        {
+            var style = new Style(typeof(MenuItem));
+            style.Setters.Add(new Setter(HeaderedItemsControl.HeaderProperty, new Binding("ButtonUICommand.Caption")));
+            style.Setters.Add(new Setter(MenuItem.IconProperty, new Binding("ButtonUICommand.Glyph")));
+            style.Setters.Add(new Setter(MenuItem.CommandProperty, new Binding(nameof(MenuItemModel.Command))));
+            style.Setters.Add(new Setter(MenuItem.IsCheckedProperty, new Binding("ButtonUICommand.IsChecked") { Mode = BindingMode.OneWay }));
+            style.Setters.Add(new Setter(ItemsControl.ItemsSourceProperty, new Binding(nameof(MenuItemModel.Items))));
+            var empty = new MultiTrigger();
+            empty.Conditions.Add(new Condition(MenuItem.CommandProperty, null));
+            empty.Conditions.Add(new Condition(ItemsControl.HasItemsProperty, false));
+            empty.Setters.Add(new Setter(UIElement.IsEnabledProperty, false));
+            style.Triggers.Add(empty);
+
+            // The icons are images: each is shown as an Image of 16 by 16.
+            var image = new FrameworkElementFactory(typeof(Image));
+            image.SetBinding(Image.SourceProperty, new Binding());
+            image.SetValue(FrameworkElement.WidthProperty, 16.0);
+            image.SetValue(FrameworkElement.HeightProperty, 16.0);
+            menu.Resources.Add(new DataTemplateKey(typeof(ImageSource)), new DataTemplate(typeof(ImageSource)) { VisualTree = image });
+
+            menu.ItemContainerStyle = style;
+            MenuItemList = items;
+            menu.ItemsSource = items;
+        }
+
         public override void webbrowser_initialized(object sender, EventArgs args)
         {
             // Only a log file view needs refreshing; any other active document view leaves the

@@ -18,7 +18,7 @@ namespace Examine3
         public Examine3MainWindow(Examine3Workspace workspace)
         {
             InitializeComponent();
-            MenuItemList = new MenuItemModelList();
+            ShowMenuItems(MainMenu, workspace.CreateMainWindowMenuItems(this));
             DataContext = workspace;
             workspace.PropertyChanged += (sender, args) =>
             {

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 using devDept.Eyeshot;
 using LORRAVIA;
 
@@ -11,6 +12,7 @@ namespace Examine3
     {
         private readonly ModelAwareToolbarTray _toolbars = new ModelAwareToolbarTray();
         private readonly RotateSettings _rotationDefaults = new RotateSettings();
+        private ICommand _meshCommand, _computeCommand;
 
         public Examine3Workspace(RFCApp app) : base(app)
         {
@@ -28,6 +30,22 @@ namespace Examine3
         public override ModelAwareToolbarTray GetMainWindowToolbars() => _toolbars;
 
         public override MenuItemModelList GetMainWindowMenuItems() => (Application.Current?.MainWindow as IMainWindow3D)?.MenuItemList;
+
+        /// <summary>
+        /// Meshes the active project's model in the background (Examine3Mesh.BeginConstructMesh);
+        /// the mesh's post-processing then writes the compute file to the temporary folder.
+        /// </summary>
+        public override ICommand MeshCommand => _meshCommand ?? (_meshCommand = new RelayCommand(
+            p => ((Examine3Project)ActiveProject).Examine3ModelGraph.SurfaceMesh.BeginConstructMesh(),
+            p => ActiveProject is Examine3Project project && project.ActiveOperation == "Idle"));
+
+        /// <summary>
+        /// Saves the active project and copies beside it the compute file the meshing wrote to the
+        /// temporary folder (Persister.SaveComputeFromTemp); with none written there yet, writes
+        /// it directly (Persister.SaveComputeFile).
+        /// </summary>
+        public override ICommand ComputeCommand => _computeCommand ?? (_computeCommand = CreateComputeCommand<Examine3Project>((Examine3Project project, string location, out string log) =>
+            Persister.SaveComputeFromTemp(project, location, out log) || (log == null && Persister.SaveComputeFile(project, location, out log))));
 
         protected override void SetRotationSettingsDefaults(RotateSettings value)
         {

@@ -18,7 +18,7 @@ namespace GarveNix
         public GarveNixMainWindow(GarveNixWorkspace workspace)
         {
             InitializeComponent();
-            MenuItemList = new MenuItemModelList();
+            ShowMenuItems(MainMenu, workspace.CreateMainWindowMenuItems(this));
             DataContext = workspace;
             workspace.PropertyChanged += (sender, args) =>
             {

@@ -18,7 +18,7 @@ namespace RS3
         public RS3MainWindow(RS3Workspace workspace)
         {
             InitializeComponent();
-            MenuItemList = new MenuItemModelList();
+            ShowMenuItems(MainMenu, workspace.CreateMainWindowMenuItems(this));
             DataContext = workspace;
             workspace.PropertyChanged += (sender, args) =>
             {

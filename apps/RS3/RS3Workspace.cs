@@ -1,4 +1,7 @@
+using System;
+using System.ComponentModel;
 using System.Windows;
+using System.Windows.Input;
 using devDept.Eyeshot;
 using LORRAVIA;
 
@@ -11,6 +14,7 @@ namespace RS3
     {
         private readonly ModelAwareToolbarTray _toolbars = new ModelAwareToolbarTray();
         private readonly RotateSettings _rotationDefaults = new RotateSettings();
+        private ICommand _meshCommand, _computeCommand;
 
         public RS3Workspace(RFCApp app) : base(app)
         {
@@ -28,6 +32,32 @@ namespace RS3
         public override ModelAwareToolbarTray GetMainWindowToolbars() => _toolbars;
 
         public override MenuItemModelList GetMainWindowMenuItems() => (Application.Current?.MainWindow as IMainWindow3D)?.MenuItemList;
+
+        /// <summary>
+        /// Meshes the active project's model in the background (CreateMeshAction with the
+        /// project's mesh settings, undoable); what the meshing reports is shown when it ends.
+        /// </summary>
+        public override ICommand MeshCommand => _meshCommand ?? (_meshCommand = new RelayCommand(p =>
+        {
+            var project = (RS3Project)ActiveProject;
+            var action = new CreateMeshAction(project, project.MeshSetting);
+            EventHandler<RunWorkerCompletedEventArgs> showLog = (sender, args) =>
+            {
+                if (!string.IsNullOrEmpty(action.Log))
+                {
+                    MessageBox.Show(Application.Current.MainWindow, action.Log, "Mesh");
+                }
+            };
+            if (!project.UndoRedoManager.DoActionAsync(action, project.LongActionHandler, showLog, action.GeomArgs.CancelHandler(), "Mesh the model", true, true))
+            {
+                MessageBox.Show(Application.Current.MainWindow, "The model was not meshed.", "Mesh");
+            }
+        }, p => ActiveProject is RS3Project project && project.ActiveOperation == "Idle"));
+
+        /// <summary>
+        /// Saves the active project and writes its compute file (Persister.SaveComputeFile).
+        /// </summary>
+        public override ICommand ComputeCommand => _computeCommand ?? (_computeCommand = CreateComputeCommand<RS3Project>(Persister.SaveComputeFile));
 
         protected override void SetRotationSettingsDefaults(RotateSettings value)
         {

@@ -18,7 +18,7 @@ namespace Rocfall3
         public Rocfall3MainWindow(Rocfall3Workspace workspace)
         {
             InitializeComponent();
-            MenuItemList = new MenuItemModelList();
+            ShowMenuItems(MainMenu, workspace.CreateMainWindowMenuItems(this));
             DataContext = workspace;
             workspace.PropertyChanged += (sender, args) =>
             {

@@ -18,7 +18,7 @@ namespace Slide3
         public Slide3MainWindow(Slide3Workspace workspace)
         {
             InitializeComponent();
-            MenuItemList = new MenuItemModelList();
+            ShowMenuItems(MainMenu, workspace.CreateMainWindowMenuItems(this));
             DataContext = workspace;
             workspace.PropertyChanged += (sender, args) =>
             {

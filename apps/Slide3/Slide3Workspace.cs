@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 using devDept.Eyeshot;
 using LORRAVIA;
 using Slide3.IO;
@@ -12,6 +13,7 @@ namespace Slide3
     {
         private readonly ModelAwareToolbarTray _toolbars = new ModelAwareToolbarTray();
         private readonly RotateSettings _rotationDefaults = new RotateSettings();
+        private ICommand _computeCommand;
 
         public Slide3Workspace(RFCApp app) : base(app)
         {
@@ -29,6 +31,11 @@ namespace Slide3
         public override ModelAwareToolbarTray GetMainWindowToolbars() => _toolbars;
 
         public override MenuItemModelList GetMainWindowMenuItems() => (Application.Current?.MainWindow as IMainWindow3D)?.MenuItemList;
+
+        /// <summary>
+        /// Saves the active project and writes its compute file (Persister.SaveComputeFile).
+        /// </summary>
+        public override ICommand ComputeCommand => _computeCommand ?? (_computeCommand = CreateComputeCommand<SlideProject>(Persister.SaveComputeFile));
 
         protected override void SetRotationSettingsDefaults(RotateSettings value)
         {
