@@ -64,6 +64,8 @@ namespace LORRAVIA
             UseNewContouringMethod = HardwareAccelerationEnabledOnStartup && ReadSetting(SETTING_NEW_CONTOURING_METHOD, false);
             _useSimpleTransparency = ReadSetting(SETTING_SIMPLE_TRANSPARENCY, false);
 
+            // The styles and menus that windows of every program find in the application.
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/ScientificComputing;component/View/ApplicationResources.xaml") });
             InitializeThemes();
             RegisterDialogs();
         }

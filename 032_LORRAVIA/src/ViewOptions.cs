@@ -90,7 +90,7 @@ namespace LORRAVIA
         {
             var viewOptionsTemplates = new ResourceDictionary();
             viewOptionsTemplates.Source =
-             new Uri("pack://application:,,,/CADApplication;component/View/ViewOptionsDataTemplates.xaml",
+             new Uri("pack://application:,,,/ScientificComputing;component/View/ViewOptionsDataTemplates.xaml",
              UriKind.RelativeOrAbsolute);
 
             AnnotationArrowTemplate = viewOptionsTemplates["ViewOptionsAnnotationArrowTemplate"] as DataTemplate;

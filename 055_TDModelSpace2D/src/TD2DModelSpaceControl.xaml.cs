@@ -307,7 +307,7 @@ namespace TDModelSpace2D
                 return;
             }
             _contentLoaded = true;
-            Uri resourceLocater = new Uri("/TDModelSpace2D;component/td2dmodelspacecontrol.xaml", UriKind.Relative);
+            Uri resourceLocater = new Uri("/ScientificComputing;component/td2dmodelspacecontrol.xaml", UriKind.Relative);
             Application.LoadComponent(this, resourceLocater);
         }
 

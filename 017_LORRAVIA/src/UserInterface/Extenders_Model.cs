@@ -26,7 +26,7 @@ namespace LORRAVIA.UserInterface
                 if (style_ == null)
                 {
                     rd_ = new ResourceDictionary();
-                    Uri uri = new Uri("pack://application:,,,/RenriRia;component/View/ControlsStyling.xaml");
+                    Uri uri = new Uri("pack://application:,,,/ScientificComputing;component/View/ControlsStyling.xaml");
                     rd_.Source = uri;
                     style_ = rd_["LORRAVIAComboBoxStyle"] as Style;
                 }
@@ -92,7 +92,7 @@ namespace LORRAVIA.UserInterface
                 if (style_ == null)
                 {
                     rd_ = new ResourceDictionary();
-                    Uri uri = new Uri("pack://application:,,,/RenriRia;component/view/controlsstyling.xaml");
+                    Uri uri = new Uri("pack://application:,,,/ScientificComputing;component/view/controlsstyling.xaml");
                     rd_.Source = uri;
                     style_ = rd_["LORRAVIAValidatedTextBox"] as Style;
                 }

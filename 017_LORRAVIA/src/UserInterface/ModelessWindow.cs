@@ -432,7 +432,7 @@ namespace LORRAVIA.UserInterface
 
             // The style is applied after handle creation, so it overrides any style set in XAML.
             ResourceDictionary dict = new ResourceDictionary();
-            dict.Source = new System.Uri("pack://application:,,,/RenriRia;component/View/ThemedWindowResourceDictionary.xaml");
+            dict.Source = new System.Uri("pack://application:,,,/ScientificComputing;component/View/ThemedWindowResourceDictionary.xaml");
             this.Resources.MergedDictionaries.Add(dict);
             this.Style = this.Resources["ThemedWindowLORRAVIAStyle"] as Style;
         }

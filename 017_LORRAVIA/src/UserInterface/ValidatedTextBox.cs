@@ -65,7 +65,7 @@ namespace LORRAVIA.UserInterface
                 {
                     rd_ = new ResourceDictionary();
                     Uri url = new Uri(
-                    "/RenriRia;component/view/controlsstyling.xaml", UriKind.Relative);
+                    "/ScientificComputing;component/view/controlsstyling.xaml", UriKind.Relative);
                     rd_.Source = url;
 
                     style_ = rd_["LORRAVIAValidatedTextBox"] as Style;
