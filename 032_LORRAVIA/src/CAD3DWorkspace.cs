@@ -395,6 +395,7 @@ namespace LORRAVIA
             { nameof(GeometryCommands.ClearExternalCommand), "ClearExternal" },
             { nameof(GeometryCommands.PartitionExternalCommand), "DivideAll" },
             { nameof(GeometryCommands.SegmenterCommand), "Segmenter" },
+            { nameof(SweepCommands.SweepGeomCommand), "Sweep" },
             { nameof(AnnotationCommands.DrawAnnotationDimLengthCommand), "AnnotationMeasure" },
             { nameof(AnnotationCommands.DrawAnnotationDimAngleCommand), "AnnotateMeasureAngle" },
             { nameof(AnnotationCommands.DrawAnnotationArrowCommand), "ToolArrow" },

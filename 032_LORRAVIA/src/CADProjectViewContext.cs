@@ -448,6 +448,10 @@ namespace LORRAVIA
             CAD3DProject.PropertyChanged += on_cad3dproject_property_changed;
 
             CAD3DProject.NodeGroupingChanged += ProcessChangesToNodeGroups;
+            // The project's views raise their mouse and key events on one hub attached to the
+            // project (CADViewInteractionEvents), to which the interactive commands subscribe.
+            if (CADViewInteractionAttachmentSource.GetInteractionEvents(CAD3DProject) == null)
+                CADViewInteractionAttachmentSource.SetInteractionEvents(CAD3DProject, new CADViewInteractionEvents());
             FunctionIDHasBeenConstructed = new Dictionary<string, bool>();
 
             if (RFCApp.CurrentRFCApp.UseNewContouringMethod)
