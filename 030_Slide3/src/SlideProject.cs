@@ -15,7 +15,7 @@ namespace Slide3
     /// groundwater, seismic, statistics and design standard settings, the function library and the
     /// results read back from the engine.
     /// </summary>
-    public class SlideProject : CAD3DProject
+    public class SlideProject : CAD3DProject, IBoltsPropLibrary
     {
         #region Project Properties
         public PersistentSlideProjectData PersistDocData;

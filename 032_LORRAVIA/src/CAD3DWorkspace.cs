@@ -35,6 +35,7 @@ namespace LORRAVIA
         protected PolylineCommands _polyline_command_list;                          // Polyline Commands
         protected GeometryCommands _geometryCommandList;
         protected WindowCommands _windowCommandList;                                // Window Commands
+        protected BoltCommands _boltCommandList;                                    // Bolt Commands, where the program's model has imported bolts
 
         /// <summary>
         /// The clean-history hint needs more nodes than this in the geometry graph.
@@ -399,6 +400,8 @@ namespace LORRAVIA
             { nameof(AnnotationCommands.DrawAnnotationDimLengthCommand), "AnnotationMeasure" },
             { nameof(AnnotationCommands.DrawAnnotationDimAngleCommand), "AnnotateMeasureAngle" },
             { nameof(AnnotationCommands.DrawAnnotationArrowCommand), "ToolArrow" },
+            { nameof(BoltCommands.SnapBoltsCommand), "SnapImportedBolt" },
+            { nameof(BoltCommands.RemoveInvalidBoltsCommand), "RemoveBolts" },
             { nameof(ImportGeometriesCommand), "ImportSurface" },
         };
 
@@ -423,6 +426,10 @@ namespace LORRAVIA
                 CreateCommandListMenu("Annotation", _annotationCommandList),
                 CreateCommandListMenu("Window", _windowCommandList),
             };
+            if (_boltCommandList != null)
+            {
+                menus.Insert(menus.Count - 1, CreateCommandListMenu("Bolts", _boltCommandList));
+            }
             MenuItemModel analysis = CreateMenu("Analysis", new[] { CreateCommandMenuItem(nameof(MeshCommand), MeshCommand), CreateCommandMenuItem(nameof(ComputeCommand), ComputeCommand) }.Where(item => item.ButtonUICommand.Command != null));
             if (analysis.Items.Any())
             {

@@ -20,6 +20,7 @@ namespace GarveNix
             _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new GarveNixGeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
+            _boltCommandList = new BoltCommands(this);
             persistence_commands = new GarveNixPersistenceCommands(this);
             DefaultsProvider = new DefaultsFileIO(app.get_app_string(eRFC_AppStrings.DEFAULTS_DIRECTORY_NAME));
         }

@@ -24,6 +24,7 @@ namespace RS3
             _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new RS3GeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
+            _boltCommandList = new BoltCommands(this);
             persistence_commands = new RS3PersistenceCommands(this);
         }
 

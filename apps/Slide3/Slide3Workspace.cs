@@ -23,6 +23,7 @@ namespace Slide3
             _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new Slide3GeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
+            _boltCommandList = new BoltCommands(this);
             persistence_commands = new Slide3PersistenceCommands(this);
         }
 

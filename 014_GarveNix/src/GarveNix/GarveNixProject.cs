@@ -17,7 +17,7 @@ using System.Windows;
 
 namespace GarveNix
 {
-	public class GarveNixProject : CAD3DProject, IAnalysisSettingsProvider, IBackgroundTaskFeedbackContainer, INotifyPropertyChanged, IPropertyProject, IMaterialsLibraryProvider, IPhreaticWaterProvider, IGeometrySettingsProvider
+	public class GarveNixProject : CAD3DProject, IAnalysisSettingsProvider, IBackgroundTaskFeedbackContainer, INotifyPropertyChanged, IPropertyProject, IMaterialsLibraryProvider, IPhreaticWaterProvider, IGeometrySettingsProvider, IBoltsPropLibrary
 	{
 		/// <summary>
 		/// Manager for determining which nodes need recomputing during undo / redo operations. Only for joints.
@@ -916,6 +916,7 @@ namespace GarveNix
         public ICollectionView JointPropertiesLibrary { get; private set; }
         public ICollectionView SyntheticJointPropertiesLibrary { get; private set; }
         public ICollectionView BoltPropertiesLibrary { get; private set; }
+        ICollectionView IBoltsPropLibrary.BoltPropsLibrary => BoltPropertiesLibrary;
         public ICollectionView SectionDataLibrary { get; private set; }
         public ICollectionView WaterByLocationPropsLibrary { get; private set; }
         public ICollectionView PWPPointSetPropsLibrary { get; private set; }
