@@ -117,8 +117,12 @@ namespace devDept.Eyeshot.Translators
         private static double Number(List<KeyValuePair<int, string>> record, int code, double fallback)
         {
             string text = Text(record, code);
-            if (text == null)
-                return fallback;
+            return text == null ? fallback : Parse(text);
+        }
+
+        /// <summary>The text as a number; NaN when it is no number.</summary>
+        private static double Parse(string text)
+        {
             return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : double.NaN;
         }
 
@@ -160,17 +164,16 @@ namespace devDept.Eyeshot.Translators
                     double elevation = Number(record, 38, 0), x = double.NaN;
                     foreach (KeyValuePair<int, string> pair in record.Where(p => p.Key == 10 || p.Key == 20 || p.Key == 42))
                     {
-                        var one = new List<KeyValuePair<int, string>> { pair };
                         if (pair.Key == 10)
-                            x = Number(one, 10, double.NaN);
+                            x = Parse(pair.Value);
                         else if (pair.Key == 20)
                         {
-                            points.Add(new Point3D(x, Number(one, 20, double.NaN), elevation));
+                            points.Add(new Point3D(x, Parse(pair.Value), elevation));
                             bulges.Add(0);
                             x = double.NaN;
                         }
                         else if (bulges.Count > 0)
-                            bulges[bulges.Count - 1] = Number(one, 42, double.NaN);
+                            bulges[bulges.Count - 1] = Parse(pair.Value);
                     }
                     return PathThrough(points, bulges, (flags & 1) != 0);
                 }
