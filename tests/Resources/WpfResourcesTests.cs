@@ -10,9 +10,9 @@ namespace Tests.Resources
 {
     /// <summary>
     /// The WPF resources of the product (ScientificComputing.g.resources) that a program loads by
-    /// pack URI at its start and at File > New, and the two theme dictionaries that every dialog
-    /// window and styled control loads. WPF finds a resource under its path below component/,
-    /// lower-cased, and a XAML page under its .baml name.
+    /// pack URI at its start and at File > New, and the pages the code loads by pack URI. WPF finds
+    /// a resource under its path below component/, lower-cased, and a XAML page under its .baml
+    /// name; WPF itself does not run here, so the tests read that stream.
     /// </summary>
     public class WpfResourcesTests
     {
@@ -20,7 +20,7 @@ namespace Tests.Resources
         /// Paths below pack://application:,,,/ScientificComputing;component/. Start: 017 ThemeControl's cursors (CAD3DApp.InitializeThemes). File > New: 041
         /// SystemDefeinedTextures' textures, LORRAVIAViewportLayout's cursors, BaseViewport's
         /// toolbar icons (four buttons, three states, default theme) and 032 CADDocumentViewModel's
-        /// selected-face texture. Dialogs: 017 ModelessWindow's and Extenders_Model's dictionaries.
+        /// selected-face texture.
         /// </summary>
         private static readonly string[] Loaded =
         {
@@ -32,7 +32,6 @@ namespace Tests.Resources
             "Icons/eyeshot/zoom.ico", "Icons/eyeshot/zoom-hover.ico", "Icons/eyeshot/zoom-selected.ico",
             "Icons/eyeshot/zoomwindow.ico", "Icons/eyeshot/zoomwindow-hover.ico", "Icons/eyeshot/zoomwindow-selected.ico",
             "Icons/face_select_texture.png",
-            "View/ThemedWindowResourceDictionary.xaml", "View/ControlsStyling.xaml",
         };
 
         /// <summary>The first bytes of a file of each kind: the ICO and CUR headers, the PNG signature.</summary>
@@ -43,8 +42,8 @@ namespace Tests.Resources
             { ".png", new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' } },
         };
 
-        [Fact]
-        public void StartAndFileNew_FindEveryResourceTheyLoad()
+        /// <summary>Each resource of the product by its name, with its first four bytes.</summary>
+        private static Dictionary<string, byte[]> ReadResources()
         {
             var resources = new Dictionary<string, byte[]>();
             var assembly = Assembly.Load("ScientificComputing");
@@ -57,11 +56,49 @@ namespace Tests.Resources
                     resources[(string)entry.Key] = head;
                 }
             }
+            return resources;
+        }
 
-            var names = Loaded.Select(p => p.ToLowerInvariant().Replace(".xaml", ".baml"));
+        [Fact]
+        public void StartAndFileNew_FindEveryResourceTheyLoad()
+        {
+            var resources = ReadResources();
+
+            var names = Loaded.Select(p => p.ToLowerInvariant());
             Assert.Empty(names.Where(n => !resources.ContainsKey(n)));
             foreach (var name in names.Where(n => Signature.ContainsKey(Path.GetExtension(n))))
                 Assert.Equal(Signature[Path.GetExtension(name)], resources[name]);
+        }
+
+        [Fact]
+        public void Each_page_loaded_by_pack_uri_is_a_baml_at_the_path_it_names()
+        {
+            string[] uris =
+            {
+                // 017 ModelessWindow.OnSourceInitialized.
+                "pack://application:,,,/ScientificComputing;component/View/ThemedWindowResourceDictionary.xaml",
+                // 017 AutoSizeComboBox and AutoSizeTextBox (Extenders_Model.cs), ValidatedTextBox.
+                "pack://application:,,,/ScientificComputing;component/View/ControlsStyling.xaml",
+                "pack://application:,,,/ScientificComputing;component/view/controlsstyling.xaml",
+                "/ScientificComputing;component/view/controlsstyling.xaml",
+                // 032 ViewOptionsDataTemplateSelector.
+                "pack://application:,,,/ScientificComputing;component/View/ViewOptionsDataTemplates.xaml",
+                // 032 RFCApp.App_Startup.
+                "pack://application:,,,/ScientificComputing;component/View/ApplicationResources.xaml",
+                // 055 TD2DModelSpaceControl.InitializeComponent.
+                "/ScientificComputing;component/td2dmodelspacecontrol.xaml",
+            };
+
+            var resources = ReadResources();
+
+            var missing = uris.Where(uri => !resources.ContainsKey(ResourceName(uri))).ToList();
+            Assert.Empty(missing);
+        }
+
+        private static string ResourceName(string uri)
+        {
+            string path = uri.Substring(uri.IndexOf(";component/") + ";component/".Length).ToLowerInvariant();
+            return path.Substring(0, path.Length - ".xaml".Length) + ".baml";
         }
     }
 }
