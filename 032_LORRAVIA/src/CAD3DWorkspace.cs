@@ -421,7 +421,6 @@ namespace LORRAVIA
                 CreateMenu("Edit", new[] { CreateCommandMenuItem(nameof(DefineGroupsCommand), DefineGroupsCommand), CreateCommandMenuItem(nameof(window.DeleteSelectedNodesCommand), window.DeleteSelectedNodesCommand) }),
                 CreateCommandListMenu("Geometry", _geometryCommandList),
                 CreateCommandListMenu("Primitives", _primitiveGeometryCommandList),
-                CreateCommandListMenu("Polylines", _polyline_command_list),
                 CreateCommandListMenu("Sweep", _sweep_command_list),
                 CreateCommandListMenu("Annotation", _annotationCommandList),
                 CreateCommandListMenu("Window", _windowCommandList),

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -44,21 +45,27 @@ namespace LORRAVIA
         /// <summary>
         /// Runs the work with arg as its argument and waits for it behind the progress window.
         /// Returns the work's result (the worker's Result when the work set it); null when the work
-        /// was cancelled or failed.
+        /// was cancelled. An exception thrown by the work is thrown again to the caller.
         /// </summary>
         public object DoLongAction(DoWorkEventHandler DoWork, object arg)
         {
             RFCBackgroundWorker worker = CreateWorker(DoWork);
             ProgressWindow window = new ProgressWindow(this, worker);
             object result = null;
+            Exception error = null;
             worker.RunWorkerCompleted += (sender, e) =>
             {
                 worker.CustomRunWorkerCompleted(e);
                 result = worker.Result;
+                error = e.Error;
                 window.CloseWhenDone();
             };
             window.Loaded += (sender, e) => worker.RunWorkerAsync(arg);
             window.ShowDialog();
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
             return result;
         }
 

@@ -19,7 +19,6 @@ namespace Examine3
             _sweep_command_list = new SweepCommands(this);
             _annotationCommandList = new AnnotationCommands(this);
             _primitiveGeometryCommandList = new PrimitiveGeometryCommands(this);
-            _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new Examine3GeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
             persistence_commands = new Examine3PersistenceCommands(this);

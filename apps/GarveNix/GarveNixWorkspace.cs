@@ -17,7 +17,6 @@ namespace GarveNix
             _sweep_command_list = new SweepCommands(this);
             _annotationCommandList = new AnnotationCommands(this);
             _primitiveGeometryCommandList = new PrimitiveGeometryCommands(this);
-            _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new GarveNixGeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
             _boltCommandList = new BoltCommands(this);

@@ -21,7 +21,6 @@ namespace RS3
             _sweep_command_list = new SweepCommands(this);
             _annotationCommandList = new AnnotationCommands(this);
             _primitiveGeometryCommandList = new PrimitiveGeometryCommands(this);
-            _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new RS3GeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
             _boltCommandList = new BoltCommands(this);
@@ -36,7 +35,8 @@ namespace RS3
 
         /// <summary>
         /// Meshes the active project's model in the background (CreateMeshAction with the
-        /// project's mesh settings, undoable); what the meshing reports is shown when it ends.
+        /// project's mesh settings, undoable), once the model has an external; what the meshing
+        /// reports is shown when it ends.
         /// </summary>
         public override ICommand MeshCommand => _meshCommand ?? (_meshCommand = new RelayCommand(p =>
         {
@@ -53,7 +53,7 @@ namespace RS3
             {
                 MessageBox.Show(Application.Current.MainWindow, "The model was not meshed.", "Mesh");
             }
-        }, p => ActiveProject is RS3Project project && project.ActiveOperation == "Idle"));
+        }, p => ActiveProject is RS3Project project && project.ActiveOperation == "Idle" && project.GeomGraph.External != null));
 
         /// <summary>
         /// Saves the active project and writes its compute file (Persister.SaveComputeFile).

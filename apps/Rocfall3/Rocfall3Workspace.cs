@@ -17,7 +17,6 @@ namespace Rocfall3
             _sweep_command_list = new SweepCommands(this);
             _annotationCommandList = new AnnotationCommands(this);
             _primitiveGeometryCommandList = new PrimitiveGeometryCommands(this);
-            _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new Rocfall3GeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
             persistence_commands = new Rocfall3PersistenceCommands(this);

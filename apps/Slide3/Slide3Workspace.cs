@@ -20,7 +20,6 @@ namespace Slide3
             _sweep_command_list = new SweepCommands(this);
             _annotationCommandList = new AnnotationCommands(this);
             _primitiveGeometryCommandList = new PrimitiveGeometryCommands(this);
-            _polyline_command_list = new PolylineCommands(this);
             _geometryCommandList = new Slide3GeometryCommands(this);
             _windowCommandList = new WindowCommands(this);
             _boltCommandList = new BoltCommands(this);

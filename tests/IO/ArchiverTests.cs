@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using LORRAVIA.IO;
 using Microsoft.Data.Sqlite;
@@ -29,7 +30,6 @@ namespace Tests.IO
 
         public void Dispose()
         {
-            SqliteConnection.ClearAllPools();
             Directory.Delete(_folder, true);
         }
 
@@ -76,6 +76,30 @@ namespace Tests.IO
             }
         }
 
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] target, int size);
+
+        /// <summary>
+        /// A saved archive holds no handle on its file once it is disposed, so the next save can
+        /// copy its backup over the file.
+        /// </summary>
+        [Fact]
+        public void SavedTwice_LeavesNoHandleOnTheFile()
+        {
+            string location = Path.Combine(_folder, "saved.rs3v3");
+            for (int save = 0; save < 2; save++)
+            {
+                using (Archiver archive = Archiver.open_at(location, save == 0))
+                {
+                    WriteFile(archive, ProjectKey, "<Project Save=\"" + save + "\"/>");
+                }
+            }
+
+            var target = new byte[4096];
+            var open = Directory.GetFiles("/proc/self/fd").Select(fd => Encoding.UTF8.GetString(target, 0, Math.Max(0, readlink(fd, target, target.Length))));
+            Assert.DoesNotContain(Path.GetFullPath(location), open);
+        }
+
         /// <summary>
         /// Data at or over the batch size is stored in numbered parts; it reads back whole, and a
         /// later, shorter value under the same key leaves none of the old parts behind.
@@ -120,7 +144,6 @@ namespace Tests.IO
                 archive.create_key_value_storage(MeshTable);
                 archive.add_key_value_to_storage(MeshTable, "nodes", Encoding.UTF8.GetBytes(new string('x', 20000)));
             }
-            SqliteConnection.ClearAllPools();
             byte[] bytes = File.ReadAllBytes(damaged);
             for (int i = 100; i < bytes.Length; i++)
                 bytes[i] = 0xEE;

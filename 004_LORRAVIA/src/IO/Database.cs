@@ -90,7 +90,9 @@ namespace LORRAVIA.IO
 			_connection = new SqliteConnection(new SqliteConnectionStringBuilder()
 			{
 				DataSource = path,
-				Mode = mode
+				Mode = mode,
+				// Closing the connection closes the file: the archiver copies over it after a save.
+				Pooling = false
 			}.ToString());
 
 			_tables = new Dictionary<string, (string[] names, int primary_key_index)>();
