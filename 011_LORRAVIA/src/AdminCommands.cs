@@ -197,12 +197,12 @@ namespace LORRAVIA
         /// </summary>
         protected virtual bool CanDoneContextMenuCommand(object parameter)
         {
-            return DoneMenuEventHandler != null;
+            return DoneMenuCommand.CanExecute(parameter);
         }
 
         protected virtual void OnDoneContextMenuCommand(object parameter)
         {
-            DoneMenuEventHandler?.Invoke(parameter, new DoneCancelMenuEventArgs(parameter));
+            DoneMenuCommand.Execute(parameter);
         }
 
         /// <summary>
@@ -210,12 +210,12 @@ namespace LORRAVIA
         /// </summary>
         protected virtual bool CanCancelContextMenuCommand(object parameter)
         {
-            return CancelMenuEventHandler != null;
+            return CancelMenuCommand.CanExecute(parameter);
         }
 
         protected virtual void OnCancelContextMenuCommand(object parameter)
         {
-            CancelMenuEventHandler?.Invoke(parameter, new DoneCancelMenuEventArgs(parameter));
+            CancelMenuCommand.Execute(parameter);
         }
 
         #endregion

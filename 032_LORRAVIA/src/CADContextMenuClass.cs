@@ -23,7 +23,7 @@ namespace LORRAVIA
             sb.Append( newMenu );
         }
 
-        protected static string get_operation_right_click_menu( CADDocumentViewModel cad_model )
+        public static string get_operation_right_click_menu( CADDocumentViewModel cad_model )
         {
             // Keys are compared as exact, case-sensitive operation names; an unknown operation
             // gives an empty string, which append_menu ignores.

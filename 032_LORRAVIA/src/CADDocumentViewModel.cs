@@ -606,6 +606,11 @@ namespace LORRAVIA
                     }
                 }
             }
+            else if (args.Button == System.Windows.Forms.MouseButtons.Right)
+            {
+                // The running operation's menu (Done, Cancel...); none while idle.
+                WorkspaceContext.show_context_menu(EyeshotContainer.EyeshotHost, CADContextMenuClass.get_operation_right_click_menu(this));
+            }
             // Mouse-up is always passed to CADViewInteractionEvents, whichever button it was and
             // whether or not the selection logic ran.
             CADViewInteractionEvents.RaiseMouseUp(CADProjectViewContext, args);

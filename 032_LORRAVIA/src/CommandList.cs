@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Input;
 
 namespace LORRAVIA
 {
@@ -39,6 +40,17 @@ namespace LORRAVIA
         /// Handlers of the context menu's Cancel item, added and removed like DoneMenuEventHandler.
         /// </summary>
         public static EventHandler<DoneCancelMenuEventArgs> CancelMenuEventHandler;
+
+        /// <summary>
+        /// The command of the context menus' Done item (resource DoneContextMenuViewParam): raises
+        /// DoneMenuEventHandler with the item's parameter; enabled while an operation listens.
+        /// </summary>
+        public static ICommand DoneMenuCommand { get; } = new RelayCommand(p => DoneMenuEventHandler?.Invoke(p, new DoneCancelMenuEventArgs(p)), p => DoneMenuEventHandler != null);
+
+        /// <summary>
+        /// The command of the Cancel item (resource CancelContextMenuViewParam), as DoneMenuCommand.
+        /// </summary>
+        public static ICommand CancelMenuCommand { get; } = new RelayCommand(p => CancelMenuEventHandler?.Invoke(p, new DoneCancelMenuEventArgs(p)), p => CancelMenuEventHandler != null);
 
         #endregion
 

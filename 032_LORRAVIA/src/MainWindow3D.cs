@@ -50,12 +50,22 @@ namespace LORRAVIA
         #region Protected and Internal Function
 
         /// <summary>
-        /// Shows the menu model in the menu and keeps it as MenuItemList: an item for each
-        /// MenuItemModel, with the caption, icon, command and check of its command model and its
-        /// own items as a submenu; a menu with neither command nor items is disabled. The menu
-        /// follows the model, so replacing an item (as a theme change does) rebuilds it.
+        /// Shows the menu model in the menu and keeps it as MenuItemList (see StyleMenuItems). The
+        /// menu follows the model, so replacing an item (as a theme change does) rebuilds it.
         /// </summary>
         protected void ShowMenuItems(ItemsControl menu, MenuItemModelList items)
+        {
+            StyleMenuItems(menu);
+            MenuItemList = items;
+            menu.ItemsSource = items;
+        }
+
+        /// <summary>
+        /// Shows each MenuItemModel of the menu (a main or context menu) as an item with the
+        /// caption, icon, command and check of its command model and its own items as a submenu;
+        /// a menu with neither command nor items is disabled.
+        /// </summary>
+        public static void StyleMenuItems(ItemsControl menu)
         {
             var style = new Style(typeof(MenuItem));
             style.Setters.Add(new Setter(HeaderedItemsControl.HeaderProperty, new Binding("ButtonUICommand.Caption")));
@@ -77,8 +87,6 @@ namespace LORRAVIA
             menu.Resources.Add(new DataTemplateKey(typeof(ImageSource)), new DataTemplate(typeof(ImageSource)) { VisualTree = image });
 
             menu.ItemContainerStyle = style;
-            MenuItemList = items;
-            menu.ItemsSource = items;
         }
 
         public override void webbrowser_initialized(object sender, EventArgs args)

@@ -417,7 +417,7 @@ namespace LORRAVIA
 
         /// <summary>
         /// Opens the named menus (see get_menu_item_model_list) as a context menu at the mouse over
-        /// the target.
+        /// the target, its items shown as the main menu's.
         /// </summary>
         public void show_context_menu(UIElement target, string menu_names)
         {
@@ -432,6 +432,7 @@ namespace LORRAVIA
                 PlacementTarget = target,
                 Placement = PlacementMode.MousePoint,
             };
+            MainWindow3D.StyleMenuItems(menu);
             menu.Opened += (sender, args) => IsPopupMenuOpen = true;
             menu.Closed += (sender, args) => IsPopupMenuOpen = false;
             menu.IsOpen = true;
