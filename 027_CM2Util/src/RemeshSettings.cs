@@ -318,6 +318,7 @@ namespace CM2Util
                 Configure(_fp);
                 RaisePropertyChanged("FP");
                 RaisePropertyChanged("PatchAngleTol");
+                RaisePropertyChanged("RelativeResolution");
             }
         }
 

@@ -339,7 +339,7 @@ namespace LORRAVIA
                         return;
                     }
 
-                    GeomProcArgs geom_args = new GeomProcArgs(PartitionSettings.Quality.Low, null, win.RSet, null, false);
+                    GeomProcArgs geom_args = new GeomProcArgs(PartitionSettings.Quality.Custom, null, win.RSet, null, false);
                     var a = new RemeshGeomAction(GeomGraph, gns) { GeomArgs = geom_args };
                     a.GeomArgs.EnableInterrupt(true);
                     EventHandler<RunWorkerCompletedEventArgs> action = (bw, e) => {
@@ -421,6 +421,8 @@ namespace LORRAVIA
                     }
 
                     GeomProcArgs geom_args = new GeomProcArgs(PartitionSettings.Quality.Low, win.ISet, null, null, false);
+                    // The Low preset sets its own tolerance option; the one the user chose is kept.
+                    geom_args.ISet.ToleranceOption = win.ISet.ToleranceOption;
                     var a = new MergeGeomAction(GeomGraph, gns) { GeomArgs = geom_args };
                     a.GeomArgs.EnableInterrupt(true);
                     EventHandler<RunWorkerCompletedEventArgs> action = (bw, e) => {

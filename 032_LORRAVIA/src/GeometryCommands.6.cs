@@ -240,15 +240,50 @@ namespace LORRAVIA
 
 
 
-            win.DataChanged += (sender, args) => { };
-
+            // The selected nodes are snapped, else the first eligible one, as Rotate fills its
+            // list; each stays selected while the window is open.
             var selGeomList = new ObservableIndexedItemCollection<ObservableIndexedGeometryNode>();
-            // Only the mouse hook, guide and active operation are restored on close; snap keeps no
-            // preview to end.
+            foreach (var g in greyedOut.Where(gn => gn.IsSelected).DefaultIfEmpty(greyedOut[0]).ToList())
+            {
+                g.IsSelected = true;
+                selGeomList.Add(new ObservableIndexedGeometryNode(g));
+            }
+
+            // Each completed pair of picks sets the window's Transform; the selection is previewed
+            // moved by it.
+            win.DataChanged += (sender, args) =>
+                geom_graph.TemporaryGeom.SetPreview(CAD3DGraph.getEntitiesWithData(selGeomList.Select(ni => TransformationNode.doTransform(ni.Node.CleanEntity, win.Transform))));
+
+            // The preview ends before the result is read, so it is cleared on cancel as well as on
+            // OK; only OK with a Transform applies the snap.
             win.Closing += (sender, args) =>
             {
+                geom_graph.TemporaryGeom.EndPreview();
                 events.MouseDown -= win.SetGeometry;
                 win.ConfigGuide(false);
+                if (win.ModelessResult)
+                {
+                    // A null Transform means no snap was computed, so no action is queued.
+                    if (win.Transform == null)
+                    {
+                        MessageBox.Show("Error snapping nearby objects");
+                    }
+                    else
+                    {
+                        var act = new TransformGeomAction(geom_graph, win.Transform, selGeomList, null);
+                        if (proj.UndoRedoManager.DoAction(act))
+                        {
+                            foreach (var item in selGeomList)
+                            {
+                                item.Node.IsSelected = false;
+                            }
+                        }
+                        else
+                        {
+                            MessageBox.Show("Error snapping " + selGeomList.Count.ToString() + " objects\n\n" + act.Log);
+                        }
+                    }
+                }
                 proj.ActiveOperation = "";
             };
             win.Show();

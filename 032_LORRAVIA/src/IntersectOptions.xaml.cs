@@ -11,9 +11,17 @@ namespace LORRAVIA
     /// </summary>
     public partial class IntersectOptions : UserControl, INotifyPropertyChanged
     {
+        /// <summary>
+        /// The option and the custom flag read ISet, so both are raised when it is set, by the
+        /// window's binding as well as by Configure.
+        /// </summary>
         public static readonly DependencyProperty SettingsDataProperty =
            DependencyProperty.Register("ISet", typeof(CM2Util.IntersectSettings),
-           typeof(IntersectOptions), null);
+           typeof(IntersectOptions), new PropertyMetadata((d, e) =>
+           {
+               ((IntersectOptions)d).NotifyPropertyChanged("LocalToleranceOption");
+               ((IntersectOptions)d).NotifyPropertyChanged("IsToleranceCustom");
+           }));
 
         public static readonly DependencyProperty UnitDataProperty =
            DependencyProperty.Register("Unit", typeof(Units),

@@ -67,6 +67,8 @@ namespace LORRAVIA
         {
             EntityLevel pntsCategory = this.pieces[0].Item1.EntityLevel;
             EntityLevel planeSlice = this.pieces[1].Item1.EntityLevel;
+            // The snap moves the selection from the first picked point to the second.
+            Transform = new Translation(new Vector3D(this.pieces[0].Item2, this.pieces[1].Item2));
         }
 
         public void SetGeometry(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -76,7 +78,8 @@ namespace LORRAVIA
                 var piece = _guide.GuidePiece as EntityPiece;
                 if (piece != null && _guide.GuidePoint != null)
                 {
-                    set_piece(piece, _guide.GuidePoint);
+                    // The guide updates its one point in place, so each pick keeps a copy.
+                    set_piece(piece, (Point3D)_guide.GuidePoint.Clone());
                 }
             }
             // The capture check runs on every click. Once two picks exist, listeners are notified
