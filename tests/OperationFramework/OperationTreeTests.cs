@@ -1,11 +1,14 @@
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using CSharpFunctionalExtensions;
 using OperationFramework;
 using OperationFramework.FunctionalErrorHandling;
 using OperationFramework.OperationConstructors;
 using OperationFramework.OperationDescriptors;
 using OperationFramework.OperationImplementations;
+using OperationFrameworkWPF.ViewModel;
+using OperationFrameworkWPF.ViewModel.EditorViewModels;
 using Xunit;
 
 namespace Tests.OperationFramework
@@ -15,16 +18,19 @@ namespace Tests.OperationFramework
         private static OperationInOutDescriptorImpl<T> InOut<T>(string name, OperationValueTypeDescriptor<T> type) =>
             new OperationInOutDescriptorImpl<T>(name, type);
 
+        private static DescriptionWithFuncPairHelper<double, double> Doubler(OperationInOutDescriptorImpl<double> xIn, OperationInOutDescriptorImpl<double> doubledOut) =>
+            new DescriptionWithFuncPairHelper<double, double>(
+                new OperationDescriptor<OperationInOutDescriptorSet<double>, OperationInOutDescriptorSet<double>>(
+                    "Double", new OperationInOutDescriptorSet<double>(xIn), new OperationInOutDescriptorSet<double>(doubledOut)),
+                (double x) => 2 * x);
+
         [Fact]
         public void Run_FeedsOutputOfOneOperationIntoTheNext()
         {
             var real = CommonValueTypeDescriptors.RealValueDescription;
             var xIn = InOut("x", real); var doubledOut = InOut("doubled", real);
             var aIn = InOut("a", real); var bIn = InOut("b", real); var sumOut = InOut("sum", real);
-            var doubler = new DescriptionWithFuncPairHelper<double, double>(
-                new OperationDescriptor<OperationInOutDescriptorSet<double>, OperationInOutDescriptorSet<double>>(
-                    "Double", new OperationInOutDescriptorSet<double>(xIn), new OperationInOutDescriptorSet<double>(doubledOut)),
-                (double x) => 2 * x);
+            var doubler = Doubler(xIn, doubledOut);
             var adder = new DescriptionWithFuncPairHelper<double, double, double>(
                 new OperationDescriptor<OperationInOutDescriptorSet<double, double>, OperationInOutDescriptorSet<double>>(
                     "Add", new OperationInOutDescriptorSet<double, double>(aIn, bIn), new OperationInOutDescriptorSet<double>(sumOut)),
@@ -71,6 +77,29 @@ namespace Tests.OperationFramework
             Assert.True(result.IsFailure);
             Assert.Same(CommonErrors.DirectoryNotFoundError, result.Error.OwningDescription);
             Assert.Equal("Directory Not Found", result.Error.OwningDescription.ErrorTitle);
+        }
+
+        [Fact]
+        public async Task TreeViewModel_EditedInputRunsIntoTheOutputEditor()
+        {
+            var real = CommonValueTypeDescriptors.RealValueDescription;
+            var tree = new OperationTree();
+            tree.AddOperation(Doubler(InOut("x", real), InOut("doubled", real)));
+            var vm = new OperationFlattenedTreeViewModel(tree, new StandardEditorViewModelDispatch()) { AutoRun = false };
+            var input = Assert.IsType<DoubleEditorViewModel>(vm.Inputs.Single());
+
+            // The text a TextBox hands on: invalid text is an error and clears the value.
+            input.EditValue = "abc";
+            Assert.True(input.HasErrors);
+            Assert.Null(input.EditValue);
+            input.EditValue = "3";
+            Assert.False(input.HasErrors);
+
+            Assert.True(vm.RunTree.CanExecute());
+            await vm.RunTree.ExecuteAsync();
+
+            Assert.Equal(6.0, vm.Outputs.Single().EditValue);
+            Assert.True(vm.IsComplete);
         }
     }
 }
