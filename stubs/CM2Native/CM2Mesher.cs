@@ -1,7 +1,9 @@
 // Stand-in for the native CM2 meshers (remesher, tetrahedral mesher, intersector) behind the CM2
 // wrappers (native meshing kernel, not to be had): it keeps the settings and the index and
 // coordinate arrays set on it, keyed by the wrapper's setting and data numbers, and gives them
-// back. A run meshes nothing: it clears the arrays, so no mesh comes out, and reports the error
+// back. A remesh gives the surface back unchanged: its arrays already hold the input where the
+// wrapper reads the output, and no error is reported. A run of the tetrahedral mesher or the
+// intersector meshes nothing: it clears the arrays, so no mesh comes out, and reports the error
 // NOT_AVAILABLE.
 using System.Collections.Generic;
 using System.Linq;
@@ -103,6 +105,16 @@ namespace CM2Native
         public double GetMeasure(int data)
         {
             return 0;
+        }
+
+        /// <summary>
+        /// Remeshes the surface that was set. The native remesher is not available: the surface is
+        /// given back as it was given (its arrays are the ones read as the output), with no error.
+        /// </summary>
+        public void Remesh()
+        {
+            Error = 0;
+            Warning = 0;
         }
 
         /// <summary>

@@ -12,9 +12,9 @@ namespace Tests.Examine3
     /// <summary>
     /// 005's mesh classes and its results file headers. The project (Examine3Project, with WPF
     /// fields) cannot be built under Mono, so the model graph's meshing is taken from the point it
-    /// hands the surfaces to Examine3Mesher (Examine3ModelGraph.CreateSurfaceMesh): the native
-    /// remesher is a stand-in that meshes nothing, so what is tested is that the user's mesh
-    /// settings reach the remesher and that its failure comes back as a failed mesh.
+    /// hands the surfaces to Examine3Mesher (Examine3ModelGraph.CreateSurfaceMesh): what is tested
+    /// is that the user's mesh settings reach the remesher and that a failed remesh (the box here
+    /// has no colour map, so its patch edges are not found) comes back as a failed mesh.
     /// </summary>
     public class Examine3MeshTests
     {
@@ -81,7 +81,7 @@ namespace Tests.Examine3
             Assert.Equal(new[] { 40.0, 200 }, new[] { relativeUsed.MinResolution, relativeUsed.MaxResolution });
             Assert.True(relativeUsed.AutoResolution);
 
-            // The remesh produced nothing: the mesher says so, and the graph then keeps no mesh.
+            // The remesh failed: the mesher says so, and the graph then keeps no mesh.
             Assert.False(absoluteMeshed);
             Assert.False(relativeMeshed);
         }

@@ -132,7 +132,7 @@ namespace CM2Interop {
 			_mesher.GetCoordinates((int)data, values);
 		}
 		public void Run() {
-			_mesher.Run();
+			_mesher.Remesh();
 		}
 		/// <summary>
 		/// The error code of the last run; 0 when there was none.

@@ -1,8 +1,8 @@
 // Stand-in for devDept.Eyeshot.Entities.Mesh (outside library not served by any registry): a triangle mesh: its
 // vertices, index triangles, normals and texture coordinates, with the mesh operations the suite calls worked out
 // on that data (welding, merging, normals, orientation, ray and segment tests, plane sections and cuts, connected
-// parts, volume) and the primitive builders (box, sphere, cylinder, cone, torus, spring, arrow, planar faces).
-// Texture and material mapping, solid conversion and drawing are plain stand-ins.
+// parts, volume) and the primitive builders (box, sphere, cylinder, cone, torus, spring, arrow, planar faces); as a
+// solid it is its triangles as one portion. Texture and material mapping and drawing are plain stand-ins.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -588,8 +588,9 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>
-        /// The free boundary of the mesh as loops of vertex indices, each in the direction its triangles walk it;
-        /// with closeLoops each loop ends with its first index again.
+        /// The free boundary of the mesh as loops of vertex indices, each in the direction its triangles walk it and
+        /// ending with its first index again (the extrusion walls read a loop so closed as closed; the flag is not
+        /// used by this stand-in).
         /// </summary>
         public List<List<int>> FindContours(bool closeLoops)
         {
@@ -621,8 +622,7 @@ namespace devDept.Eyeshot.Entities
                     loop.Add(to);
                     current = to;
                 }
-                if (closeLoops)
-                    loop.Add(start);
+                loop.Add(start);
                 loops.Add(loop);
             }
             return loops;
@@ -881,10 +881,12 @@ namespace devDept.Eyeshot.Entities
             MaterialName = materialName;
         }
 
-        /// <summary>Solid modelling is not part of this stand-in: no solid comes back.</summary>
+        /// <summary>The mesh as a solid: its triangles, on copies of its vertices, as the solid's one portion, with vertex normals.</summary>
         public Solid ConvertToSolid(double tolerance = 0)
         {
-            return null;
+            var portion = new Solid.Portion(Vertices.Select(p => (Point3D)p.Clone()).ToArray(), Triangles, 0);
+            portion.UpdateNormals();
+            return new Solid(false, null, new[] { portion });
         }
 
         #endregion
