@@ -413,7 +413,12 @@ namespace LORRAVIA
 
         protected virtual void GetGeometryNodeAndHitEntity(LORRAVIAViewportLayout vl, Point mouseLocation)
         {
-
+            // The piece under the mouse, narrowed to the face, edge or vertex the selection filter
+            // allows, becomes the guide's piece (and so the hit node and piece).
+            var ap = CADProj.GeomGraph.GeometryDisplayControl;
+            var piece = CADProjectViewContext.UpdateCurrent(vl, mouseLocation, ap, out var pieces);
+            CADProjectViewContext.GuideView.GetNewEntityPiece(CADProjectViewContext.GeometryToViewedGeometry, pieces, ap.EntityLevelSelectionFilter, mouseLocation, ref piece);
+            ap.Guide.GuidePiece = piece;
         }
 
         protected virtual void OnEyeshotViewportSelectionChanged(object sender, EventArgs args)

@@ -109,6 +109,7 @@ namespace LORRAVIA
             _planeControls.XYPlane_button.Click += new RoutedEventHandler(PresetPlaneButtonClicked);
             _planeControls.YZPlane_button.Click += new RoutedEventHandler(PresetPlaneButtonClicked);
             _planeControls.ZXPlane_button.Click += new RoutedEventHandler(PresetPlaneButtonClicked);
+            _planeControls.OnResizeAction = OnResize;
                         
             // Both maps must exist before the loop below and before EnableControl or the close
             // handler run, or they hit a null map.

@@ -236,6 +236,7 @@ namespace LORRAVIA
                     this._method = value;
                     this.Sphere = LORRAVIA.ViewModel.SphereHelperCommands.CreateSphere(this, this.Center, this.Radius);
 
+                    this.NotifyPropertyChanged("Method");
                     this.OnDataChanged(this, new EventArgs());
                 }
             }
@@ -312,8 +313,8 @@ namespace LORRAVIA
             if ((sender as UserInterface.LORRAVIASpinEdit) == null)
                 return;
 
-            // The change is NewValue minus OldValue, both cast as decimal; a null old value would
-            // make that cast fail.
+            // The change is NewValue minus OldValue, both cast as decimal; the XAML starts the
+            // centre edits at a decimal 0, so the old value is never null.
             double change = (double)((decimal)args.NewValue - (decimal)args.OldValue);
 
             if (sender.Equals(this.centerX))
