@@ -177,6 +177,10 @@ namespace DFN3D
                 || !IsCAD3DViewInitialized)
                 return;
 
+            // The view model takes the new selection before the steps below read its active set
+            // and DFN (the tree's binding would pass it on only after this handler).
+            _VM.ActiveDFN = e.NewItem;
+
             DFNSetViewModel oldVM = _VM.GetDFNSetFrom(e.OldItem);
             DFNSetViewModel activeVM = _VM.GetDFNSetFrom(e.NewItem);
 
@@ -560,5 +564,18 @@ namespace DFN3D
         public DataTemplate StochasticDFNTemplate { get; set; }
         public DataTemplate SimpleTemplate { get; set; }
 
+        /// <summary>
+        /// The template for a set, an imported DFN, a stochastic DFN, or anything else.
+        /// </summary>
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            if (item is DFNSetViewModel)
+                return DFNSetTemplate;
+            if (item is ImportDFNViewModel)
+                return ImportDFNTemplate;
+            if (item is StochasticDFNViewModel)
+                return StochasticDFNTemplate;
+            return SimpleTemplate;
+        }
     }
 }

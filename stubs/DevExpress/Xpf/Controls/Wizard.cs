@@ -1,8 +1,8 @@
 // Stand-in for DevExpress.Xpf.Controls.Wizard (outside library not served by any registry):
-// shows one page at a time with Back, Next, Finish and Cancel buttons. Each button raises its
-// event first, while SelectedIndex still names the current page; a handler that sets Cancel
-// keeps the wizard where it is. Otherwise Back/Next move one page and Finish/Cancel close the
-// wizard's window.
+// shows one page at a time with Back, Next, Finish and Cancel buttons (no Back on the first page,
+// no Next on the last, Finish only where the page shows it). Each button raises its event first,
+// while SelectedIndex still names the current page; a handler that sets Cancel keeps the wizard
+// where it is. Otherwise Back/Next move one page and Finish/Cancel close the wizard's window.
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -46,8 +46,8 @@ namespace DevExpress.Xpf.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            Hook("PART_Back", () => { if (Raise(Back) && SelectedIndex > 0) SelectedIndex--; });
-            Hook("PART_Next", () => { if (Raise(Next) && SelectedIndex < Items.Count - 1) SelectedIndex++; });
+            Hook("PART_Back", () => { if (SelectedIndex > 0 && Raise(Back)) SelectedIndex--; });
+            Hook("PART_Next", () => { if (SelectedIndex < Items.Count - 1 && Raise(Next)) SelectedIndex++; });
             Hook("PART_Finish", () => { if (Raise(Finish)) Window.GetWindow(this)?.Close(); });
             Hook("PART_Cancel", () => { if (Raise(Cancel)) Window.GetWindow(this)?.Close(); });
             ShowPage();
@@ -75,8 +75,18 @@ namespace DevExpress.Xpf.Controls
 
         private void ShowPage()
         {
+            object current = SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
             if (GetTemplateChild("PART_Page") is ContentPresenter page)
-                page.Content = SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
+                page.Content = current;
+            Show("PART_Back", SelectedIndex > 0);
+            Show("PART_Next", SelectedIndex < Items.Count - 1);
+            Show("PART_Finish", (current as WizardPage)?.ShowFinish ?? true);
+        }
+
+        private void Show(string name, bool visible)
+        {
+            if (GetTemplateChild(name) is Button button)
+                button.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress.Xpf.Controls.WizardPage (outside library not served by any registry):
-// one page of a Wizard.
+// one page of a Wizard; the wizard shows its Finish button on the page only when ShowFinish is set.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -11,5 +11,7 @@ namespace DevExpress.Xpf.Controls
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(WizardPage), new FrameworkPropertyMetadata(typeof(ContentControl)));
         }
+
+        public bool ShowFinish { get; set; }
     }
 }
