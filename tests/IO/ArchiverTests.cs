@@ -92,6 +92,9 @@ namespace Tests.IO
                 using (Archiver archive = Archiver.open_at(location, save == 0))
                 {
                     WriteFile(archive, ProjectKey, "<Project Save=\"" + save + "\"/>");
+                    // A collection during the save, as a large save has: the commands it collects
+                    // leave their statements to the finalizer.
+                    GC.Collect();
                 }
             }
 

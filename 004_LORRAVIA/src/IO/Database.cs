@@ -660,6 +660,9 @@ namespace LORRAVIA.IO
 			bool ok = false;
 			try
 			{
+				// The statements of commands already collected are finalized first: until then
+				// SQLite keeps the file open after the connection closes.
+				GC.WaitForPendingFinalizers();
 				_connection.Dispose();
 				ok = true;
 			}
