@@ -12,5 +12,22 @@ namespace TunnelDesigner
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Adds a blank support of the type and application chosen on the collection's tab.
+        /// </summary>
+        private void AddSupportClick(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as BCSCollectionViewModel)?.RunAddNewMod();
+        }
+
+        /// <summary>
+        /// Starts picking where the support goes in the 2D view; the view hands the pick to the
+        /// selected support sequence.
+        /// </summary>
+        private void ApplySupportClick(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as BCSSequenceViewModel)?.AddBCSupportEvent(sender);
+        }
     }
 }

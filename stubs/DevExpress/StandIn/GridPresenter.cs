@@ -110,6 +110,10 @@ namespace DevExpress.StandIn
             base.OnSelectionChanged(e);
             if (_control == null || _syncing)
                 return;
+            // Rows taken off the screen while still in the data (the rows shown again, a node
+            // collapsed) stay selected in the control; ShowRows selects them again.
+            if (e.AddedItems.Count == 0 && e.RemovedItems.Cast<object>().All(item => !Items.Contains(item) && _control.FindRow(item) != int.MinValue))
+                return;
             _syncing = true;
             try { _control.SelectedItems = SelectedItems.Cast<object>().ToList(); }
             finally { _syncing = false; }

@@ -45,6 +45,7 @@ namespace DevExpress.Xpf.Grid
         private readonly Dictionary<object, TreeListNode> _nodeByContent = new Dictionary<object, TreeListNode>();
         private readonly ObservableCollection<object> _selectedItems = new ObservableCollection<object>();
         private INotifyCollectionChanged _observedSource;
+        private readonly List<INotifyCollectionChanged> _observedChildren = new List<INotifyCollectionChanged>();
         private int _dataUpdateLocks;
         private int _selectionLocks;
         private bool _selectionChangedPending;
@@ -327,6 +328,9 @@ namespace DevExpress.Xpf.Grid
         private void BuildNodes()
         {
             var expanded = new HashSet<object>(_nodes.Where(n => n.IsExpanded).Select(n => n.Content));
+            foreach (var children in _observedChildren)
+                children.CollectionChanged -= OnSourceCollectionChanged;
+            _observedChildren.Clear();
             _nodes.Clear();
             _nodeByContent.Clear();
             RootNodes.Clear();
@@ -375,6 +379,12 @@ namespace DevExpress.Xpf.Grid
             if (view != null && depth < 64)
             {
                 var children = view.GetChildren(item, this);
+                if (children is INotifyCollectionChanged observed)
+                {
+                    // A row's children that come and go show at once, like the rows of the source.
+                    observed.CollectionChanged += OnSourceCollectionChanged;
+                    _observedChildren.Add(observed);
+                }
                 if (children != null)
                 {
                     foreach (var child in children.Cast<object>())
