@@ -8,7 +8,7 @@ namespace CADModelSpace
     public partial class DisplayView : UserControl
     {
         /// <summary>
-        /// Holds the lighting toggle, which starts off.
+        /// The lighting toggle and the show, turbo, pan and rotate options of its DisplayViewModel.
         /// </summary>
         public DisplayView()
         {

@@ -8,7 +8,8 @@ namespace CADModelSpace
     public partial class FileIOView : UserControl
     {
         /// <summary>
-        /// Hosts file action controls; the layout has no children yet.
+        /// The open, save, import and export buttons of its FileIOViewModel, each handing its window to
+        /// the command as the owner of the file dialog.
         /// </summary>
         public FileIOView()
         {

@@ -8,7 +8,7 @@ namespace CADModelSpace
     public partial class LayersView : UserControl
     {
         /// <summary>
-        /// Tree of layers; the grid builds the hierarchy from ID and ParentID.
+        /// Tree of layers; each layer's Items are its child rows.
         /// </summary>
         public LayersView()
         {

@@ -8,7 +8,8 @@ namespace CADModelSpace
     public partial class SelectionView : UserControl
     {
         /// <summary>
-        /// Two toggles: selection starts on and highlight starts off.
+        /// The selection and highlight toggles, the kinds of geometry picked and the selection commands
+        /// of its SelectionViewModel.
         /// </summary>
         public SelectionView()
         {

@@ -8,7 +8,8 @@ namespace CADModelSpace
     public partial class StatusView : UserControl
     {
         /// <summary>
-        /// Hosts status output; the layout has no children yet.
+        /// The status message, active layer, selection count and coordinate entry of its
+        /// StatusViewModel; Enter in the entry box and the Edit button run its commands.
         /// </summary>
         public StatusView()
         {

@@ -39,7 +39,8 @@ namespace CADModelSpace2D
                 DXMessageBox.Show("Unexpected error. Can not initialize CAD 2D Control.", "Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            // The search starts at the first layout item, the panel hosting CAD2DControl in XAML.
+            // The search starts at the first layout item, the panel of CAD2DVM (first in DockViews),
+            // whose CAD2DView hosts the CAD2DControl.
             CAD2DControl cad2DControl = AuxVisualElements.FindVisualChild<CAD2DControl>(ModelGroup.Items.First());
             if (cad2DControl == null || _ModelSpace2DVM == null || _ModelSpace2DVM.CAD2DVM == null)
             {

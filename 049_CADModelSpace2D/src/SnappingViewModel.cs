@@ -44,6 +44,10 @@ namespace CADModelSpace2D
         public void Initialize(CAD2DControl cadMV)
 		{
 			_CAD2DMV = cadMV;
+			// The control snaps with the panel's stickyness from the start; the setters pass on
+			// later changes, and those of the grid and object snap switches.
+			_CAD2DMV.GridSnapStickyness = _GridSnapStickyness;
+			_CAD2DMV.ObjectSnapStickyness = _ObjectSnapStickyness;
 
 			// Label is set once from the default length unit; later changes come through UnitType.
 			UnitText = LORRAVIA.Units.GetUnitString(_UnitType, Units, LORRAVIA.Units.LabelLength.SHORT);
@@ -126,6 +130,7 @@ namespace CADModelSpace2D
 				if (_IsGridSnapOn != value)
 				{
 					_IsGridSnapOn = value;
+					_CAD2DMV.GridSnapOn = value;
 					RaisePropertyChanged(nameof(IsGridSnapOn));
 				}
 			}
@@ -143,6 +148,7 @@ namespace CADModelSpace2D
 				if (_GridSnapStickyness != value)
 				{
 					_GridSnapStickyness = value;
+					_CAD2DMV.GridSnapStickyness = value;
 					RaisePropertyChanged(nameof(GridSnapStickyness));
 				}
 			}
@@ -176,6 +182,7 @@ namespace CADModelSpace2D
 				if (_IsObjectSnapOn != value)
 				{
 					_IsObjectSnapOn = value;
+					_CAD2DMV.ObjectSnapOn = value;
 					RaisePropertyChanged(nameof(IsObjectSnapOn));
 				}
 			}
@@ -309,6 +316,7 @@ namespace CADModelSpace2D
 				if (_ObjectSnapStickyness != value)
 				{
 					_ObjectSnapStickyness = value;
+					_CAD2DMV.ObjectSnapStickyness = value;
 					RaisePropertyChanged(nameof(ObjectSnapStickyness));
 				}
 			}

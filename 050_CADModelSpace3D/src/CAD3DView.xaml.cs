@@ -11,8 +11,8 @@ namespace CADModelSpace3D
     public partial class CAD3DView : UserControl
     {
         /// <summary>
-        /// InitializeComponent loads the XAML-defined empty Grid; removing it leaves the control
-        /// without its declared content.
+        /// InitializeComponent loads the XAML: the CAD3DControl in a WindowsFormsHost, whose finished
+        /// and cancelled work units go to the CAD3DViewModel's commands.
         /// </summary>
         public CAD3DView()
         {

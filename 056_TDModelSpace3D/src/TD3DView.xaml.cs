@@ -8,7 +8,7 @@ namespace TDModelSpace3D
     public partial class TD3DView : UserControl
     {
         /// <summary>
-        /// Empty placeholder view with no bindings or logic of its own.
+        /// The view of the TD3DViewModel in the model group: the CAD3DView of its CAD3DControl.
         /// </summary>
         public TD3DView()
         {

@@ -87,6 +87,9 @@ namespace Tests.Resources
                 "pack://application:,,,/ScientificComputing;component/View/ApplicationResources.xaml",
                 // 055 TD2DModelSpaceControl.InitializeComponent.
                 "/ScientificComputing;component/td2dmodelspacecontrol.xaml",
+                // The model-space controls' DockViews templates (048-050, 055, 056 merge them).
+                "/ScientificComputing;component/CADModelSpace/DockViewTemplates.xaml",
+                "/ScientificComputing;component/CADModelSpace2D/DockView2DTemplates.xaml",
             };
 
             var resources = ReadResources();

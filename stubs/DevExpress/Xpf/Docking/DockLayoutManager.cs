@@ -1,7 +1,9 @@
 // Stand-in for DevExpress.Xpf.Docking.DockLayoutManager (outside library not served by any
 // registry): shows its LayoutRoot with the AutoHideGroups along their sides, and floats the
-// FloatGroups in windows of their own; DockController moves panels between the groups.
+// FloatGroups in windows of their own; DockController moves panels between the groups. Each item
+// of ItemsSource is shown in a panel of the group its IMVVMDockingProperties.TargetName names.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -10,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Xml;
 using System.Xml.Linq;
@@ -23,7 +26,14 @@ namespace DevExpress.Xpf.Docking
             nameof(LayoutRoot), typeof(LayoutGroup), typeof(DockLayoutManager),
             new PropertyMetadata(null, (d, e) => ((DockLayoutManager)d).ArrangeGroups()));
 
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            nameof(ItemsSource), typeof(IEnumerable), typeof(DockLayoutManager),
+            new PropertyMetadata(null, (d, e) => ((DockLayoutManager)d).OnItemsSourceChanged(e.OldValue as INotifyCollectionChanged)));
+
         private readonly DockPanel _panel = new DockPanel();
+
+        /// <summary>The panel made for each item of ItemsSource.</summary>
+        private readonly Dictionary<object, LayoutPanel> _itemPanels = new Dictionary<object, LayoutPanel>();
 
         static DockLayoutManager()
         {
@@ -44,6 +54,13 @@ namespace DevExpress.Xpf.Docking
         {
             get { return (LayoutGroup)GetValue(LayoutRootProperty); }
             set { SetValue(LayoutRootProperty, value); }
+        }
+
+        /// <summary>The view models shown in panels, each in the group its TargetName names.</summary>
+        public IEnumerable ItemsSource
+        {
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
         }
 
         public ObservableCollection<AutoHideGroup> AutoHideGroups { get; }
@@ -184,6 +201,55 @@ namespace DevExpress.Xpf.Docking
         /// <summary>Hides the auto-hide panel shown over the layout; here they always stay docked.</summary>
         public void Collapse(bool animation)
         {
+        }
+
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            PlaceItems();
+        }
+
+        private void OnItemsSourceChanged(INotifyCollectionChanged oldSource)
+        {
+            if (oldSource != null)
+                oldSource.CollectionChanged -= OnItemsSourceCollectionChanged;
+            if (ItemsSource is INotifyCollectionChanged source)
+                source.CollectionChanged += OnItemsSourceCollectionChanged;
+            PlaceItems();
+        }
+
+        private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            PlaceItems();
+        }
+
+        /// <summary>
+        /// Drops the panels of items gone from ItemsSource, and once the layout is read (its groups
+        /// named) gives each new item a panel at the end of the group its TargetName names, in the
+        /// order of ItemsSource. The panel shows the item through the DataTemplate of its type and
+        /// takes its Caption. An item naming no group of the layout is not shown.
+        /// </summary>
+        private void PlaceItems()
+        {
+            var items = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            foreach (var gone in _itemPanels.Keys.Except(items).ToList())
+            {
+                _itemPanels[gone].Group?.Items.Remove(_itemPanels[gone]);
+                _itemPanels.Remove(gone);
+            }
+            if (!IsInitialized)
+                return;
+            var groups = GetItems().OfType<LayoutGroup>().Where(g => !string.IsNullOrEmpty(g.Name)).ToList();
+            foreach (var item in items.Where(i => !_itemPanels.ContainsKey(i)))
+            {
+                var group = groups.FirstOrDefault(g => g.Name == (item as IMVVMDockingProperties)?.TargetName);
+                if (group == null)
+                    continue;
+                var panel = new LayoutPanel { DataContext = item, Content = item };
+                panel.SetBinding(BaseLayoutItem.CaptionProperty, new Binding("Caption"));
+                _itemPanels[item] = panel;
+                group.Items.Add(panel);
+            }
         }
 
         private void ArrangeGroups()

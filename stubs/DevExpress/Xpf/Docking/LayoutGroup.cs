@@ -46,7 +46,8 @@ namespace DevExpress.Xpf.Docking
             ArrangeItems();
         }
 
-        private void ArrangeItems()
+        /// <summary>Shows the items; called whenever they or the orientation change.</summary>
+        protected virtual void ArrangeItems()
         {
             _panel.Children.Clear();
             foreach (var item in Items)

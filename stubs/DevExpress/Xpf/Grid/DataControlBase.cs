@@ -30,6 +30,14 @@ namespace DevExpress.Xpf.Grid
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) => ((DataControlBase)d).OnSelectedItemChanged(e.OldValue, e.NewValue)));
 
+        /// <summary>
+        /// A list bound to the selection: the rows the user selects are written into it, and the
+        /// rows put into it are selected (without a selection-changed event).
+        /// </summary>
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(
+            nameof(SelectedItems), typeof(IList), typeof(DataControlBase),
+            new PropertyMetadata(null, (d, e) => ((DataControlBase)d).OnBoundSelectionChanged(e.OldValue, e.NewValue)));
+
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register(
             nameof(CurrentItem), typeof(object), typeof(DataControlBase),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -45,6 +53,9 @@ namespace DevExpress.Xpf.Grid
         private readonly Dictionary<object, TreeListNode> _nodeByContent = new Dictionary<object, TreeListNode>();
         private readonly ObservableCollection<object> _selectedItems = new ObservableCollection<object>();
         private INotifyCollectionChanged _observedSource;
+        private readonly List<INotifyCollectionChanged> _observedChildren = new List<INotifyCollectionChanged>();
+        private bool _selectingFromBound;
+        private bool _writingToBound;
         private int _dataUpdateLocks;
         private int _selectionLocks;
         private bool _selectionChangedPending;
@@ -327,6 +338,9 @@ namespace DevExpress.Xpf.Grid
         private void BuildNodes()
         {
             var expanded = new HashSet<object>(_nodes.Where(n => n.IsExpanded).Select(n => n.Content));
+            foreach (var children in _observedChildren)
+                children.CollectionChanged -= OnSourceCollectionChanged;
+            _observedChildren.Clear();
             _nodes.Clear();
             _nodeByContent.Clear();
             RootNodes.Clear();
@@ -375,6 +389,11 @@ namespace DevExpress.Xpf.Grid
             if (view != null && depth < 64)
             {
                 var children = view.GetChildren(item, this);
+                if (children is INotifyCollectionChanged observed)
+                {
+                    observed.CollectionChanged += OnSourceCollectionChanged;
+                    _observedChildren.Add(observed);
+                }
                 if (children != null)
                 {
                     foreach (var child in children.Cast<object>())
@@ -506,7 +525,42 @@ namespace DevExpress.Xpf.Grid
             }
             finally { _syncingSelection = false; }
             ViewCore?.OnSelectionChanged();
+            if (_selectingFromBound)
+                return;
+            if (GetValue(SelectedItemsProperty) is IList bound)
+            {
+                _writingToBound = true;
+                try
+                {
+                    bound.Clear();
+                    foreach (var item in _selectedItems)
+                        bound.Add(item);
+                }
+                finally { _writingToBound = false; }
+            }
             RaiseSelectionChanged();
+        }
+
+        private void OnBoundSelectionChanged(object oldValue, object newValue)
+        {
+            if (oldValue is INotifyCollectionChanged oldList)
+                oldList.CollectionChanged -= OnBoundSelectionCollectionChanged;
+            if (newValue is INotifyCollectionChanged newList)
+                newList.CollectionChanged += OnBoundSelectionCollectionChanged;
+            SelectFromBound();
+        }
+
+        private void OnBoundSelectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (!_writingToBound)
+                SelectFromBound();
+        }
+
+        private void SelectFromBound()
+        {
+            _selectingFromBound = true;
+            try { SelectedItems = ((IList)GetValue(SelectedItemsProperty))?.Cast<object>().Distinct().ToList(); }
+            finally { _selectingFromBound = false; }
         }
 
         private void OnSelectedItemChanged(object oldValue, object newValue)
