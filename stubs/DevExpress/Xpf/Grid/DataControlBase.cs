@@ -30,6 +30,14 @@ namespace DevExpress.Xpf.Grid
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) => ((DataControlBase)d).OnSelectedItemChanged(e.OldValue, e.NewValue)));
 
+        /// <summary>
+        /// A list bound to the selection: the rows the user selects are written into it, and the
+        /// rows put into it are selected (without a selection-changed event).
+        /// </summary>
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(
+            nameof(SelectedItems), typeof(IList), typeof(DataControlBase),
+            new PropertyMetadata(null, (d, e) => ((DataControlBase)d).OnBoundSelectionChanged(e.OldValue, e.NewValue)));
+
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register(
             nameof(CurrentItem), typeof(object), typeof(DataControlBase),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -46,6 +54,8 @@ namespace DevExpress.Xpf.Grid
         private readonly ObservableCollection<object> _selectedItems = new ObservableCollection<object>();
         private INotifyCollectionChanged _observedSource;
         private readonly List<INotifyCollectionChanged> _observedChildren = new List<INotifyCollectionChanged>();
+        private bool _selectingFromBound;
+        private bool _writingToBound;
         private int _dataUpdateLocks;
         private int _selectionLocks;
         private bool _selectionChangedPending;
@@ -516,7 +526,42 @@ namespace DevExpress.Xpf.Grid
             }
             finally { _syncingSelection = false; }
             ViewCore?.OnSelectionChanged();
+            if (_selectingFromBound)
+                return;
+            if (GetValue(SelectedItemsProperty) is IList bound)
+            {
+                _writingToBound = true;
+                try
+                {
+                    bound.Clear();
+                    foreach (var item in _selectedItems)
+                        bound.Add(item);
+                }
+                finally { _writingToBound = false; }
+            }
             RaiseSelectionChanged();
+        }
+
+        private void OnBoundSelectionChanged(object oldValue, object newValue)
+        {
+            if (oldValue is INotifyCollectionChanged oldList)
+                oldList.CollectionChanged -= OnBoundSelectionCollectionChanged;
+            if (newValue is INotifyCollectionChanged newList)
+                newList.CollectionChanged += OnBoundSelectionCollectionChanged;
+            SelectFromBound();
+        }
+
+        private void OnBoundSelectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (!_writingToBound)
+                SelectFromBound();
+        }
+
+        private void SelectFromBound()
+        {
+            _selectingFromBound = true;
+            try { SelectedItems = ((IList)GetValue(SelectedItemsProperty))?.Cast<object>().Distinct().ToList(); }
+            finally { _selectingFromBound = false; }
         }
 
         private void OnSelectedItemChanged(object oldValue, object newValue)
