@@ -98,10 +98,10 @@ namespace devDept.Eyeshot
         public Vector3D ViewNormal => Rotate(0, -1, 0);
 
         /// <summary>The camera's up direction.</summary>
-        private Vector3D Up => Rotate(0, 0, 1);
+        internal Vector3D Up => Rotate(0, 0, 1);
 
         /// <summary>The camera's right direction.</summary>
-        private Vector3D Right => Rotate(1, 0, 0);
+        internal Vector3D Right => Rotate(1, 0, 0);
 
         /// <summary>The near clipping plane: Near in front of the camera, facing the camera.</summary>
         public Plane NearPlane => PlaneAt(Near);

@@ -1,13 +1,15 @@
 // Stand-in for devDept.Eyeshot.Environment (outside library not served by any registry): the base of the
 // viewport controls, a WinForms control that holds the scene (entities, layers, blocks, materials, line types,
-// labels, viewports) as plain state. It has no graphics device: it draws nothing, every screen query finds
-// nothing, and work units run synchronously when started. The WPF edition's mouse and key hooks and size
-// properties are kept as members so callers written against either edition compile.
+// labels, viewports) as plain state. It has no graphics device: it draws nothing, a screen point is taken onto
+// a plane through the active camera but every other screen query finds nothing, and work units run
+// synchronously when started. The WPF edition's mouse and key hooks and size properties are kept as members so
+// callers written against either edition compile; its WinForms mouse and key events are handed to those hooks.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using Input = System.Windows.Input;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;
 using devDept.Geometry;
@@ -15,7 +17,7 @@ using devDept.Graphics;
 
 namespace devDept.Eyeshot
 {
-    public abstract class Environment : UserControl
+    public abstract class Environment : UserControl, System.ComponentModel.ISupportInitialize
     {
         #region Nested types
 
@@ -184,16 +186,21 @@ namespace devDept.Eyeshot
         {
         }
 
+        /// <summary>Adds the default viewport when none has been added.</summary>
         public void InitializeViewports()
         {
+            if (Viewports.Count == 0)
+                Viewports.Add(new Viewport());
         }
 
         public void BeginInit()
         {
         }
 
+        /// <summary>Ends the initialisation (from code or XAML): a control given no viewport gets the default one.</summary>
         public void EndInit()
         {
+            InitializeViewports();
         }
 
         #endregion
@@ -208,12 +215,15 @@ namespace devDept.Eyeshot
         {
         }
 
+        /// <summary>Turns the active viewport's camera to the view.</summary>
         public void SetView(viewType view)
         {
+            ActiveViewport.SetView(view);
         }
 
         public void SetView(viewType view, bool zoomFit, bool animate)
         {
+            ActiveViewport.SetView(view);
         }
 
         public void ZoomOut(int amount)
@@ -294,13 +304,23 @@ namespace devDept.Eyeshot
 
         #endregion
 
-        #region Screen queries (there is no screen: nothing is found)
+        #region Screen queries (nothing is drawn: only a plane is found)
 
-        /// <summary>Intersects the screen ray with a plane; there is no camera on screen, so no point is found.</summary>
+        /// <summary>Intersects the ray through the screen point (pixels from the control's top left) with a plane. The active
+        /// camera looks at its target through the control's centre, its view there Frame.Y high (orthographic, rays along the
+        /// view direction) or 2 Distance tan(FieldOfView / 2) high (perspective, rays from the camera). No point when the ray
+        /// runs along the plane.</summary>
         public bool ScreenToPlane(System.Drawing.Point mousePosition, Plane plane, out Point3D point)
         {
-            point = null;
-            return false;
+            Camera camera = ActiveViewport.Camera;
+            bool orthographic = camera.ProjectionMode == projectionType.Orthographic;
+            double pixel = (orthographic ? camera.Frame.Y : 2 * camera.Distance * Math.Tan(camera.FieldOfView * Math.PI / 360)) / Math.Max(1, ClientSize.Height);
+            Point3D onView = camera.Target + camera.Right * ((mousePosition.X - ClientSize.Width / 2.0) * pixel) + camera.Up * ((ClientSize.Height / 2.0 - mousePosition.Y) * pixel);
+            Point3D from = orthographic ? onView : camera.Location;
+            Vector3D direction = orthographic ? -camera.ViewNormal : new Vector3D(from, onView);
+            double along = Vector3D.Dot(direction, plane.AxisZ);
+            point = along == 0 ? null : from + direction * (Vector3D.Dot(new Vector3D(from, plane.Origin), plane.AxisZ) / along);
+            return point != null;
         }
 
         /// <summary>Intersects the screen ray with the plane of the given equation, as the overload above.</summary>
@@ -514,6 +534,42 @@ namespace devDept.Eyeshot
         protected virtual void OnKeyDown(System.Windows.Input.KeyEventArgs e)
         {
         }
+
+        /// <summary>Raises the WinForms event, then the WPF hook with the button pressed.</summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            OnMouseDown(new Input.MouseButtonEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount, WpfButton(e.Button)));
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            OnMouseUp(new Input.MouseButtonEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount, WpfButton(e.Button)));
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            OnMouseMove(new Input.MouseEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount));
+        }
+
+        protected override void OnMouseWheel(MouseEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            OnMouseWheel(new Input.MouseWheelEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount, e.Delta));
+        }
+
+        /// <summary>Raises the WinForms event, then the WPF hook with the key, reported by the window WPF takes keyboard input from.</summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            OnKeyDown(new Input.KeyEventArgs(Input.Keyboard.PrimaryDevice, Input.Keyboard.PrimaryDevice.ActiveSource, System.Environment.TickCount, Input.KeyInterop.KeyFromVirtualKey((int)e.KeyCode)));
+        }
+
+        /// <summary>The WPF mouse button of the WinForms one: the button of the same name.</summary>
+        private static Input.MouseButton WpfButton(System.Windows.Forms.MouseButtons button) =>
+            (Input.MouseButton)Enum.Parse(typeof(Input.MouseButton), button.ToString());
 
         #endregion
     }

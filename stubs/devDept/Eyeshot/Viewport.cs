@@ -113,12 +113,25 @@ namespace devDept.Eyeshot
         {
         }
 
+        /// <summary>Turns the camera to a view along an axis (top, bottom, front, rear or back, left, right); the other views leave it as it is.</summary>
         public void SetView(viewType view)
         {
+            switch (view)
+            {
+                case viewType.Top: SetView(-Vector3D.AxisZ, false, 0, false); break;
+                case viewType.Bottom: SetView(Vector3D.AxisZ, false, 0, false); break;
+                case viewType.Front: SetView(Vector3D.AxisY, false, 0, false); break;
+                case viewType.Rear:
+                case viewType.Back: SetView(-Vector3D.AxisY, false, 0, false); break;
+                case viewType.Left: SetView(Vector3D.AxisX, false, 0, false); break;
+                case viewType.Right: SetView(-Vector3D.AxisX, false, 0, false); break;
+            }
         }
 
+        /// <summary>Turns the camera as SetView(view) does; nothing is drawn, so there is nothing to fit or animate.</summary>
         public void SetView(viewType view, bool zoomFit, bool animate)
         {
+            SetView(view);
         }
 
         /// <summary>Turns the camera to look along forward with the given up direction (both unit vectors), keeping its target and distance.</summary>
