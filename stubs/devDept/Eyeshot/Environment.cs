@@ -560,11 +560,14 @@ namespace devDept.Eyeshot
             OnMouseWheel(new Input.MouseWheelEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount, e.Delta));
         }
 
-        /// <summary>Raises the WinForms event, then the WPF hook with the key, reported by the window WPF takes keyboard input from.</summary>
+        /// <summary>Raises the WinForms event, then the WPF hook with the key, reported by the window WPF takes keyboard input from
+        /// (none while WPF has no window with keyboard input, since its key events need one).</summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            OnKeyDown(new Input.KeyEventArgs(Input.Keyboard.PrimaryDevice, Input.Keyboard.PrimaryDevice.ActiveSource, System.Environment.TickCount, Input.KeyInterop.KeyFromVirtualKey((int)e.KeyCode)));
+            var source = Input.Keyboard.PrimaryDevice.ActiveSource;
+            if (source != null)
+                OnKeyDown(new Input.KeyEventArgs(Input.Keyboard.PrimaryDevice, source, System.Environment.TickCount, Input.KeyInterop.KeyFromVirtualKey((int)e.KeyCode)));
         }
 
         /// <summary>The WPF mouse button of the WinForms one: the button of the same name.</summary>
