@@ -22,80 +22,80 @@ namespace LORRAVIA
         public double startAngleVal
         {
             get { return _startAngle; }
-            set { _startAngle = value; }
+            set { _startAngle = value; NotifyPropertyChanged(); }
         }
         private double _deltaAngle;
         public double deltaAngleVal
         {
             get { return _deltaAngle; }
-            set { _deltaAngle = value; }
+            set { _deltaAngle = value; NotifyPropertyChanged(); }
         }
         private int _slices;
         public int slicesVal
         {
             get { return _slices; }
-            set { _slices = value; }
+            set { _slices = value; NotifyPropertyChanged(); }
         }
         private double _tolerance;
         public double toleranceVal
         {
             get { return _tolerance; }
-            set { _tolerance = value; }
+            set { _tolerance = value; NotifyPropertyChanged(); }
         }
 
         private double _startX;
         public double startXVal
         {
             get { return _startX; }
-            set { _startX = value; }
+            set { _startX = value; NotifyPropertyChanged(); }
         }
         private double _startY;
         public double startYVal
         {
             get { return _startY; }
-            set { _startY = value; }
+            set { _startY = value; NotifyPropertyChanged(); }
         }
         private double _startZ;
         public double startZVal
         {
             get { return _startZ; }
-            set { _startZ = value; }
+            set { _startZ = value; NotifyPropertyChanged(); }
         }
         private double _endX;
         public double endXVal
         {
             get { return _endX; }
-            set { _endX = value; }
+            set { _endX = value; NotifyPropertyChanged(); }
         }
         private double _endY;
         public double endYVal
         {
             get { return _endY; }
-            set { _endY = value; }
+            set { _endY = value; NotifyPropertyChanged(); }
         }
         private double _endZ;
         public double endZVal
         {
             get { return _endZ; }
-            set { _endZ = value; }
+            set { _endZ = value; NotifyPropertyChanged(); }
         }
         private double _originX;
         public double originXVal
         {
             get { return _originX; }
-            set { _originX = value; }
+            set { _originX = value; NotifyPropertyChanged(); }
         }
         private double _originY;
         public double originYVal
         {
             get { return _originY; }
-            set { _originY = value; }
+            set { _originY = value; NotifyPropertyChanged(); }
         }
         private double _originZ;
         public double originZVal
         {
             get { return _originZ; }
-            set { _originZ = value; }
+            set { _originZ = value; NotifyPropertyChanged(); }
         }
 
         public EventHandler DataChanged;
@@ -110,8 +110,6 @@ namespace LORRAVIA
             this.DataContext = this;
             InitializeComponent();
 
-            // These setters raise no change notification, so later code-side assignments (as in
-            // OnSelectionChanged) reach the spin edits only if the binding rereads them.
             startAngleVal = 0.0;
             deltaAngleVal = 180.0;
             slicesVal = 60;
@@ -264,6 +262,19 @@ namespace LORRAVIA
             {
                 this.DataChanged(this, args);
             }
+        }
+
+        /// <summary>
+        /// Takes the origin and axis fields as OnDataChanged does (raising no preview) before the
+        /// window closes; in Choose mode the axis picked from the selection stands.
+        /// </summary>
+        public override void Okay()
+        {
+            if (Choose_button.IsChecked != true)
+            {
+                OnDataChanged(this, new RoutedPropertyChangedEventArgs<object>(null, null));
+            }
+            base.Okay();
         }
 
         /// <summary>
