@@ -21,10 +21,9 @@ namespace Rocfall3
         }
 
         /// <summary>
-        /// The suite has no boundary-constrained mesher (its native module is not in the source);
-        /// the callers take null as no mesher.
+        /// The 2D boundary-constrained mesher that builds surfaces from contours.
         /// </summary>
-        protected override IV1BCMesher GetV1BCMesher() => null;
+        protected override IV1BCMesher GetV1BCMesher() => new V1BCMesher();
 
         protected override bool CanManipulateGeometryOfNode(GeometryNode n) => CAD3DGraph.IsGeometryRole(n.Role);
 
