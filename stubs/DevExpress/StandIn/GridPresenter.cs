@@ -105,18 +105,6 @@ namespace DevExpress.StandIn
             finally { _syncing = false; }
         }
 
-        /// <summary>
-        /// The rows shown again after the control rebuilt them drop out of the DataGrid's selection
-        /// for a moment; the control keeps its selection, which ShowRows then shows again.
-        /// </summary>
-        protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
-        {
-            bool syncing = _syncing;
-            _syncing = true;
-            try { base.OnItemsChanged(e); }
-            finally { _syncing = syncing; }
-        }
-
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);

@@ -223,7 +223,7 @@ namespace devDept.Eyeshot
 
         public void SetView(viewType view, bool zoomFit, bool animate)
         {
-            ActiveViewport.SetView(view);
+            SetView(view);
         }
 
         public void ZoomOut(int amount)
