@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.Xpf.Editors.SpinEdit (outside library not served by any registry):
 // a number editor; Value (decimal) and the edit value follow each other, the arrow keys step by
 // Increment, MinValue/MaxValue bound the value when set, and IsFloatValue false keeps it whole.
+// A typed or stepped value keeps the number type the edit value holds (decimal when it holds none).
 using System;
 using System.Globalization;
 using System.Windows;
@@ -80,7 +81,24 @@ namespace DevExpress.Xpf.Editors
             decimal number;
             bool valid = decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out number);
             value = number;
-            return valid;
+            if (!valid)
+                return false;
+            try { value = InEditValueType(number); }
+            catch (OverflowException) { return false; }
+            return true;
+        }
+
+        /// <summary>
+        /// The value in the number type the edit value holds (a double bound from a double property
+        /// stays a double, an int an int), so a two-way binding writes back what its property takes;
+        /// decimal while the edit value holds no number.
+        /// </summary>
+        private object InEditValueType(decimal value)
+        {
+            TypeCode type = Convert.GetTypeCode(EditValue);
+            if (type < TypeCode.SByte || type >= TypeCode.Decimal)
+                return value;
+            return Convert.ChangeType(value, type, CultureInfo.CurrentCulture);
         }
 
         protected override string FormatEditValue(object value)
@@ -93,7 +111,7 @@ namespace DevExpress.Xpf.Editors
             if (_syncingValue)
                 return;
             _syncingValue = true;
-            try { EditValue = value; }
+            try { EditValue = InEditValueType(value); }
             finally { _syncingValue = false; }
         }
 
