@@ -78,6 +78,12 @@ namespace DevExpress.Xpf.PropertyGrid
                 if (definition == null)
                     continue;
                 definition.DataContext = item;
+                // WPF attaches the template's {Binding} of a definition with no parent only at its
+                // later data-binding pass, so Path is still null here: its binding is set again
+                // with the item as Source, which WPF evaluates at once.
+                Binding pathBinding = BindingOperations.GetBinding(definition, PropertyDefinition.PathProperty);
+                if (pathBinding != null)
+                    BindingOperations.SetBinding(definition, PropertyDefinition.PathProperty, new Binding { Path = pathBinding.Path, Source = item });
                 PropertyDescriptor property = definition.Path == null ? null : properties[definition.Path];
                 if (property != null)
                     Items.Add(MakeRow(definition, property));
