@@ -3,7 +3,8 @@
 // labels, viewports) as plain state. It has no graphics device: it draws nothing, a screen point is taken onto
 // a plane through the active camera but every other screen query finds nothing, and work units run
 // synchronously when started. The WPF edition's mouse and key hooks and size properties are kept as members so
-// callers written against either edition compile; its WinForms mouse and key events are handed to those hooks.
+// callers written against either edition compile; its WinForms mouse and key events are handed to those hooks,
+// and a right click they leave unhandled opens the context menu of the WPF element that hosts the control.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -542,10 +543,48 @@ namespace devDept.Eyeshot
             OnMouseDown(new Input.MouseButtonEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount, WpfButton(e.Button)));
         }
 
+        /// <summary>Raises the WinForms event, then the WPF hook with the button released (as WPF's mouse-up event, so the hook
+        /// may mark it handled); a right button left unhandled opens the host's context menu, as on a WPF element.</summary>
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
-            OnMouseUp(new Input.MouseButtonEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount, WpfButton(e.Button)));
+            var args = new Input.MouseButtonEventArgs(Input.Mouse.PrimaryDevice, System.Environment.TickCount, WpfButton(e.Button)) { RoutedEvent = Input.Mouse.MouseUpEvent };
+            OnMouseUp(args);
+            if (e.Button == System.Windows.Forms.MouseButtons.Right && !args.Handled)
+                OpenHostContextMenu();
+        }
+
+        /// <summary>Finds the WindowsFormsHost that holds this control in WPF's windows and opens the nearest context menu from
+        /// it up the element tree, at the mouse over the element it is set on; none where no element up the tree has one.</summary>
+        private void OpenHostContextMenu()
+        {
+            foreach (System.Windows.PresentationSource source in System.Windows.PresentationSource.CurrentSources)
+            {
+                var elements = new Stack<System.Windows.DependencyObject>();
+                if (source.RootVisual != null)
+                    elements.Push(source.RootVisual);
+                while (elements.Count > 0)
+                {
+                    System.Windows.DependencyObject element = elements.Pop();
+                    Control child = (element as System.Windows.Forms.Integration.WindowsFormsHost)?.Child;
+                    if (child == this || child != null && child.Contains(this))
+                    {
+                        for (System.Windows.DependencyObject owner = element; owner != null; owner = System.Windows.Media.VisualTreeHelper.GetParent(owner))
+                        {
+                            System.Windows.Controls.ContextMenu menu = System.Windows.Controls.ContextMenuService.GetContextMenu(owner);
+                            if (menu != null)
+                            {
+                                menu.PlacementTarget = owner as System.Windows.UIElement;
+                                menu.IsOpen = true;
+                                return;
+                            }
+                        }
+                        return;
+                    }
+                    for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
+                        elements.Push(System.Windows.Media.VisualTreeHelper.GetChild(element, i));
+                }
+            }
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
