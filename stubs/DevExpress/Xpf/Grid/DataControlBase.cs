@@ -31,8 +31,9 @@ namespace DevExpress.Xpf.Grid
                 (d, e) => ((DataControlBase)d).OnSelectedItemChanged(e.OldValue, e.NewValue)));
 
         /// <summary>
-        /// A list bound to the selection: the rows the user selects are written into it, and the
-        /// rows put into it are selected (without a selection-changed event).
+        /// The selected rows: the control's own list of them, or a list bound to the selection,
+        /// into which the rows the user selects are written and whose rows put into it are
+        /// selected (without a selection-changed event).
         /// </summary>
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(
             nameof(SelectedItems), typeof(IList), typeof(DataControlBase),
@@ -72,6 +73,7 @@ namespace DevExpress.Xpf.Grid
             RootNodes = new List<TreeListNode>();
             VisibleRows = new ObservableCollection<object>();
             _selectedItems.CollectionChanged += OnSelectedItemsChanged;
+            SetCurrentValue(SelectedItemsProperty, _selectedItems);
         }
 
         #region Properties
@@ -521,14 +523,17 @@ namespace DevExpress.Xpf.Grid
             _syncingSelection = true;
             try
             {
-                SelectedItem = _selectedItems.Count > 0 ? _selectedItems[0] : null;
+                // A selected row removed from the data stays the selected item until the selection
+                // changes next, which reports it as the old item.
+                if (_selectedItems.Count > 0 || FindRow(SelectedItem) != int.MinValue)
+                    SelectedItem = _selectedItems.Count > 0 ? _selectedItems[0] : null;
                 CurrentItem = SelectedItem;
             }
             finally { _syncingSelection = false; }
             ViewCore?.OnSelectionChanged();
             if (_selectingFromBound)
                 return;
-            if (GetValue(SelectedItemsProperty) is IList bound)
+            if (GetValue(SelectedItemsProperty) is IList bound && bound != _selectedItems)
             {
                 _writingToBound = true;
                 try
@@ -546,6 +551,8 @@ namespace DevExpress.Xpf.Grid
         {
             if (oldValue is INotifyCollectionChanged oldList)
                 oldList.CollectionChanged -= OnBoundSelectionCollectionChanged;
+            if (newValue == _selectedItems)
+                return;
             if (newValue is INotifyCollectionChanged newList)
                 newList.CollectionChanged += OnBoundSelectionCollectionChanged;
             SelectFromBound();

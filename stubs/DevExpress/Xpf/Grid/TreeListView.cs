@@ -23,15 +23,43 @@ namespace DevExpress.Xpf.Grid
 
         public bool AutoWidth { get; set; }
 
-        public string ChildNodesPath { get; set; }
+        // The settings below say how the rows' nodes are found: setting one builds the rows again
+        // (XAML sets them once the view is already the control's), keeping the selection.
+        private string _childNodesPath;
+        private IChildNodesSelector _childNodesSelector;
+        private string _keyFieldName;
+        private string _parentFieldName;
+        private TreeDerivationMode _treeDerivationMode;
 
-        public IChildNodesSelector ChildNodesSelector { get; set; }
+        public string ChildNodesPath
+        {
+            get { return _childNodesPath; }
+            set { _childNodesPath = value; DataControl?.RefreshData(); }
+        }
 
-        public string KeyFieldName { get; set; }
+        public IChildNodesSelector ChildNodesSelector
+        {
+            get { return _childNodesSelector; }
+            set { _childNodesSelector = value; DataControl?.RefreshData(); }
+        }
 
-        public string ParentFieldName { get; set; }
+        public string KeyFieldName
+        {
+            get { return _keyFieldName; }
+            set { _keyFieldName = value; DataControl?.RefreshData(); }
+        }
 
-        public TreeDerivationMode TreeDerivationMode { get; set; }
+        public string ParentFieldName
+        {
+            get { return _parentFieldName; }
+            set { _parentFieldName = value; DataControl?.RefreshData(); }
+        }
+
+        public TreeDerivationMode TreeDerivationMode
+        {
+            get { return _treeDerivationMode; }
+            set { _treeDerivationMode = value; DataControl?.RefreshData(); }
+        }
 
         public KeyboardRowNavigationStyle KeyboardRowNavigationStyle { get; set; }
 
