@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -119,7 +120,8 @@ namespace LORRAVIA
 
         /// <summary>
         /// Runs fn (which takes no arguments) on the user interface thread. A fn returning nothing
-        /// or true counts as success.
+        /// or true counts as success. An exception thrown by fn is thrown again, as thrown, to the
+        /// caller (a long action's work then ends with it).
         /// </summary>
         public bool ExecOnGUI(Delegate fn)
         {
@@ -127,7 +129,15 @@ namespace LORRAVIA
             {
                 return false;
             }
-            object result = GuiDispatcher.CheckAccess() ? fn.DynamicInvoke() : GuiDispatcher.Invoke(fn);
+            object result = null;
+            try
+            {
+                result = GuiDispatcher.Invoke(new Func<object>(() => fn.DynamicInvoke()));
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
             return result == null || (result is bool success && success);
         }
 
