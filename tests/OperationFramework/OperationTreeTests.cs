@@ -100,6 +100,16 @@ namespace Tests.OperationFramework
 
             Assert.Equal(6.0, vm.Outputs.Single().EditValue);
             Assert.True(vm.IsComplete);
+
+            // Ticking Auto run runs the tree; from then on each edit runs it by itself.
+            vm.AutoRun = true;
+            await vm.TreeRunTaskViewModel.Task;
+            for (int x = 4; x <= 9; x++)
+            {
+                input.EditValue = x.ToString();
+                await vm.TreeRunTaskViewModel.Task;
+                Assert.Equal(2.0 * x, vm.Outputs.Single().EditValue);
+            }
         }
     }
 }

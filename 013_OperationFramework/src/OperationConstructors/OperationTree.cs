@@ -457,8 +457,8 @@ namespace OperationFramework.OperationConstructors
                 set
                 {
                     _value = value;
-                    ParameterChanged?.Invoke();
                     PropegateValueChange();
+                    ParameterChanged?.Invoke();
                 }
             }
 
