@@ -333,7 +333,12 @@ namespace DevExpress.Xpf.Grid
 
         private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            int selectedIndex = VisibleRows.IndexOf(SelectedItem);
             RefreshData();
+            // A selected row removed from the data passes the selection to the row shown in its
+            // place, else to the last row; the change reports the removed row as the old item.
+            if (selectedIndex >= 0 && FindRow(SelectedItem) == int.MinValue)
+                SelectedItem = VisibleRows.Count > 0 ? VisibleRows[Math.Min(selectedIndex, VisibleRows.Count - 1)] : null;
         }
 
         /// <summary>Builds the nodes of the rows; the view says how a row's children are found.</summary>
@@ -523,8 +528,8 @@ namespace DevExpress.Xpf.Grid
             _syncingSelection = true;
             try
             {
-                // A selected row removed from the data stays the selected item until the selection
-                // changes next, which reports it as the old item.
+                // A selected row removed from the data stays the selected item until the data change
+                // that removed it passes the selection on, which reports it as the old item.
                 if (_selectedItems.Count > 0 || FindRow(SelectedItem) != int.MinValue)
                     SelectedItem = _selectedItems.Count > 0 ? _selectedItems[0] : null;
                 CurrentItem = SelectedItem;
