@@ -2,9 +2,9 @@
 // wrappers (native meshing kernel, not to be had): it keeps the settings and the index and
 // coordinate arrays set on it, keyed by the wrapper's setting and data numbers, and gives them
 // back. A remesh gives the surface back unchanged: its arrays already hold the input where the
-// wrapper reads the output, and no error is reported. A run of the tetrahedral mesher or the
-// intersector meshes nothing: it clears the arrays, so no mesh comes out, and reports the error
-// NOT_AVAILABLE.
+// wrapper reads the output, the face colour maps it fills say each output face is its input face,
+// and no error is reported. A run of the tetrahedral mesher or the intersector meshes nothing: it
+// clears the arrays, so no mesh comes out, and reports the error NOT_AVAILABLE.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -110,9 +110,16 @@ namespace CM2Native
         /// <summary>
         /// Remeshes the surface that was set. The native remesher is not available: the surface is
         /// given back as it was given (its arrays are the ones read as the output), with no error.
+        /// Each output face is its input face, so the colour maps are filled to say so: input face
+        /// i gets colour i (inputFaceColours, one a triangle of the cells) and output face i
+        /// carries colour i (outputFaceColours).
         /// </summary>
-        public void Remesh()
+        public void Remesh(int cells, int inputFaceColours, int outputFaceColours)
         {
+            _indices.TryGetValue(cells, out var held);
+            var colours = Enumerable.Range(0, held == null ? 0 : held.Count / 3).Select(face => (uint)face).ToList();
+            _indices[inputFaceColours] = colours;
+            _indices[outputFaceColours] = colours.ToList();
             Error = 0;
             Warning = 0;
         }

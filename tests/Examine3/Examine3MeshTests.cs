@@ -13,8 +13,9 @@ namespace Tests.Examine3
     /// 005's mesh classes and its results file headers. The project (Examine3Project, with WPF
     /// fields) cannot be built under Mono, so the model graph's meshing is taken from the point it
     /// hands the surfaces to Examine3Mesher (Examine3ModelGraph.CreateSurfaceMesh): what is tested
-    /// is that the user's mesh settings reach the remesher and that a failed remesh (the box here
-    /// has no colour map, so its patch edges are not found) comes back as a failed mesh.
+    /// is that the user's mesh settings reach the remesher, that a failed remesh (the box here
+    /// has no colour map, so its patch edges are not found) comes back as a failed mesh, and that
+    /// one box external comes back as a mesh whose triangles keep their faces' colours.
     /// </summary>
     public class Examine3MeshTests
     {
@@ -84,6 +85,33 @@ namespace Tests.Examine3
             // The remesh failed: the mesher says so, and the graph then keeps no mesh.
             Assert.False(absoluteMeshed);
             Assert.False(relativeMeshed);
+        }
+
+        [Fact]
+        public void Mesher_OneBoxExternal_GivesItsMeshWithEachTriangleOnItsFace()
+        {
+            // One box external as the graph hands it over (Examine3ModelGraph.CreateSurfaceMesh):
+            // a single part whose colours are its six faces, two triangles each.
+            Mesh box = Mesh.CreateBox(4, 3, 2);
+            var faces = new EntityOperators.Map.KeyedHashset<int, int>();
+            for (int triangle = 0; triangle < box.Triangles.Length; triangle++)
+                faces.Add(triangle, triangle / 2);
+            ColouredMesh surfaces = ColouredMesh.Create(box.Triangles, box.Vertices, faces);
+            var mesher = new Examine3Mesher(new List<IMeshRefinement>(), new Examine3MeshSettings(eMeshDensity.LOW));
+            var remeshSettings = new BoundaryRemesherSettings(RemeshSettings.Mode.Full, RemeshSettings.FeaturePreservation.High)
+            {
+                Remesher = new CM2Interop.CM2RemeshCLI(),
+                OptimLevel = 10,
+                ShapeQuality = 1.0,
+            };
+
+            Assert.True(mesher.RefineBoundaries(surfaces, remeshSettings, out BoundaryRemesher refined, -1.0 * Misc.GetBoundingBoxCentre(surfaces.Vertices)));
+            ColouredMesh merged = ColouredMesh.Create(refined.OMTs?.ToArray(), refined.OPts?.ToArray(), refined.Colr2Idx?.InverseMap(0));
+
+            // The graph traces each triangle through its colour to the face it came from.
+            Assert.Equal(12, merged.Triangles.Length);
+            Assert.NotNull(merged.Idx2Colr);
+            Assert.Equal(new[] { 2, 2, 2, 2, 2, 2 }, Enumerable.Range(0, 6).Select(face => merged.Idx2Colr.Count(kv => kv.Value.Contains(face))).ToArray());
         }
 
         [Fact]

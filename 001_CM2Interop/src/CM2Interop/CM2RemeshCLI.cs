@@ -132,7 +132,7 @@ namespace CM2Interop {
 			_mesher.GetCoordinates((int)data, values);
 		}
 		public void Run() {
-			_mesher.Remesh();
+			_mesher.Remesh((int)MeshDef.IN_SCELL, (int)MeshDef.OUT_R2MC, (int)MeshDef.OUT_RMC);
 		}
 		/// <summary>
 		/// The error code of the last run; 0 when there was none.
