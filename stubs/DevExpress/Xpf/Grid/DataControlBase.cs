@@ -335,9 +335,10 @@ namespace DevExpress.Xpf.Grid
         {
             int selectedIndex = VisibleRows.IndexOf(SelectedItem);
             RefreshData();
-            // A selected row removed from the data passes the selection to the row shown in its
-            // place, else to the last row; the change reports the removed row as the old item.
-            if (selectedIndex >= 0 && FindRow(SelectedItem) == int.MinValue)
+            // Where the selection is the focused row (one row at a time), a selected row removed
+            // from the data passes the focus and selection to the row shown in its place, else to
+            // the last row; the change reports the removed row as the old item.
+            if (SelectionMode == MultiSelectMode.None && selectedIndex >= 0 && FindRow(SelectedItem) == int.MinValue)
                 SelectedItem = VisibleRows.Count > 0 ? VisibleRows[Math.Min(selectedIndex, VisibleRows.Count - 1)] : null;
         }
 
