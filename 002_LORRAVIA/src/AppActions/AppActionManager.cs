@@ -519,7 +519,7 @@ namespace LORRAVIA.AppActions
             else
             {
                 // NOTE: handles cases when the action succeeds partially, and cannot be pseudo-re-done (e.g. creating an item).
-                _restoreAppState(_timeline.Last.UID);
+                _restoreAppState(_timeline.AtStart ? _appStateDatabase?.BaseState : _timeline.Last.UID.ToString());
             }
             return success;
         }
@@ -548,7 +548,7 @@ namespace LORRAVIA.AppActions
                 var success = _onRedo(_timeline.At(i));
                 if (success == false)
                 {
-                    _restoreAppState(_timeline.Last.UID);
+                    _restoreAppState(_timeline.AtStart ? _appStateDatabase?.BaseState : _timeline.Last.UID.ToString());
                     return;
                 }
             }
@@ -574,7 +574,7 @@ namespace LORRAVIA.AppActions
                 _dispatchTimelineChanged();
             }
             else
-                await _restoreAppStateAsync(_timeline.Last.UID).Continue();
+                await _restoreAppStateAsync(_timeline.AtStart ? _appStateDatabase?.BaseState : _timeline.Last.UID.ToString()).Continue();
             return success;
         }
     }
