@@ -12,12 +12,12 @@ namespace LORRAVIA
     public class Benchmark : Stopwatch
     {
         private string _event_name;
-        private Dictionary<string, HashSet<long>> _event_time;
+        private Dictionary<string, List<long>> _event_time;
 
         public Benchmark() : base()
         {
             _event_name = "";
-            _event_time = new Dictionary<string, HashSet<long>>();
+            _event_time = new Dictionary<string, List<long>>();
         }
 
         private void start_event(string event_name = "")
@@ -46,17 +46,18 @@ namespace LORRAVIA
 
         public string Report(bool show_window=false, bool total_time_only=false)
         {
-            this.Stop();
+            if (this.IsRunning)
+                this.Stop();
             string result = "";
             if (_event_time != null)
             {
                 double total_time = 0.0;
-                foreach (KeyValuePair<string, HashSet<long>> kvp in _event_time)
+                foreach (KeyValuePair<string, List<long>> kvp in _event_time)
                 {
                     string key = kvp.Key;
                     if (key != null)
                     {
-                        HashSet<long> times = kvp.Value;
+                        List<long> times = kvp.Value;
                         if (times != null)
                         {
                             // Converts milliseconds to seconds: 1500 and 250 ms give 1.75.
@@ -82,9 +83,9 @@ namespace LORRAVIA
 
         public void AddEventTime(string key, long value)
         {
-            if (!_event_time.TryGetValue(key, out HashSet<long> values))
+            if (!_event_time.TryGetValue(key, out List<long> values))
             {
-                values = new HashSet<long>();
+                values = new List<long>();
                 _event_time.Add(key, values);
             }
             values.Add(value);
