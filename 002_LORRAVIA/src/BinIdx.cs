@@ -468,6 +468,8 @@ namespace LORRAVIA
         protected bool read_idx_signature()
         {
             var idx_sig = idx_reader.ReadLine();
+            m_debug_mode = false;
+            m_is_zip = false;
             if (idx_sig == IDX_SIGNATURE)
             {
                 return true;
