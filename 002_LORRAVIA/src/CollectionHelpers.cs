@@ -45,7 +45,7 @@ namespace LORRAVIA
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
@@ -66,7 +66,7 @@ namespace LORRAVIA
             }
             catch (Exception)
             {
-
+                throw;
             }
             finally
             {
