@@ -875,7 +875,7 @@ namespace LORRAVIA
 
         /// <summary>
         /// Returns -2 for the sentinel values, -1 when no band holds the value, and otherwise the
-        /// band index. A value above the top is mapped to the second-to-last band, and a value
+        /// band index. A value above the top is mapped to the last band, and a value
         /// below the bottom to band 0.
         /// </summary>
         public override int getIntervalIndexForValue(double value)
@@ -897,7 +897,7 @@ namespace LORRAVIA
                 {
                     if (_allowGreaterThanMax && value > this.SamplesGeneric.Last().GetMax())
                     {
-                        value_index_interval = _samples.Count - 2;
+                        value_index_interval = _samples.Count - 1;
                     }
                     else if (_allowLessThanMin && value < _samples.First().GetMin())
                     {
@@ -971,7 +971,7 @@ namespace LORRAVIA
 
         /// <summary>
         /// Sorts this stage's data in place, so the order of ThisStageDistr.data changes. It then
-        /// counts values per band in one pass. A value equal to a band's min is not counted.
+        /// counts values per band in one pass. A value equal to a band's min is counted in that band.
         /// </summary>
         public override IEnumerable<int> BuildDensity()
         {
@@ -992,7 +992,7 @@ namespace LORRAVIA
                         j = k;
                         break;
                     }
-                    count += value > sample.GetMin() ? 1 : 0;
+                    count += value >= sample.GetMin() ? 1 : 0;
                 }
                 counts.Add(count);
             }
