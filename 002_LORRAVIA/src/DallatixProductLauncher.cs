@@ -226,7 +226,7 @@ namespace LORRAVIA
         private static string GetDallatixProductInstallPath(string productName, int productVersion)
         {
             // Versions are written with one decimal, so 11 gives the key suffix "11.0".
-            return GetDallatixProductInstallPath(productName, productVersion.ToString("F1"));
+            return GetDallatixProductInstallPath(productName, productVersion.ToString("F1", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public static class RegistryConstants
