@@ -12,8 +12,8 @@ namespace LORRAVIA
     // are batched and dispatched by a DispatcherTimer on the thread that created it.
     /*
      *  Insertions, moves, removals, replacements and clears are queued as change notifications
-     *  while the timer keeps being restarted. Once the timer ticks, either the queued
-     *  notifications are raised one by one, or, if a reset is queued or many changes
+     *  while the timer keeps being restarted. Once the timer ticks, either a single queued
+     *  notification is raised, or, if a reset is queued or more than one change
      *  arrived, a single reset notification is raised instead.
      *  
      *  AddRange, RemoveRange and ClearAndAddRange suspend the queued notifications while
@@ -145,8 +145,8 @@ namespace LORRAVIA
         /// Notifies of the GUI updates queued into the collection.
         /// 
         /// If a reset is queued or the collection is empty, a single reset event is dispatched.
-        /// For small numbers of changes, the queued changes are dispatched in order. For large
-        /// numbers of changes, a reset event is dispatched instead.
+        /// A single change on a large enough collection is dispatched as is. For more than one
+        /// change, a reset event is dispatched instead.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -179,15 +179,15 @@ namespace LORRAVIA
             {
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
-            // Otherwise, if a small number of events have arrived, send them all. Else send a reset event.
+            // Otherwise, if a single event has arrived on a large enough collection, send it. Else send a reset event.
             // 5% of the full data set is an arbitrary threshold.
             else
             {
-                // Ratio of queued changes to items plus changes, e.g. 4 changes on 96 items gives
-                // 4/100 = 0.04, below 0.05, so they are sent one by one; 5 changes on 95 items
-                // gives 0.05 and a reset.
+                // Only one queued change matches the current state of the collection, so it is sent
+                // when its ratio to items plus changes is below 0.05, e.g. 1 change on 99 items gives
+                // 1/100 = 0.01; several changes, or 1 change on 19 items (0.05), give a reset.
                 int totalCount = Count + _delayedChanges.Count;
-                if (((double)_delayedChanges.Count) / totalCount < 0.05)
+                if (_delayedChanges.Count == 1 && ((double)_delayedChanges.Count) / totalCount < 0.05)
                 {
                     while (_delayedChanges.Count != 0)
                     {
