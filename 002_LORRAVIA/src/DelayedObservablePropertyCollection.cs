@@ -54,12 +54,24 @@ namespace LORRAVIA
                 InitializeTimer(0.5);
             }
 
+            foreach (T item in Items)
+            {
+                if (item != null)
+                    item.PropertyChanged += DelayCollectionPropertyChangedHandler;
+            }
+
             CollectionChanged += DelayedCollectionChangedHandler;
         }
 
         public DelayedObservablePropertyCollection(IEnumerable<T> otherCollection, double delayTime) : base(otherCollection)
         {
             InitializeTimer(delayTime);
+
+            foreach (T item in Items)
+            {
+                if (item != null)
+                    item.PropertyChanged += DelayCollectionPropertyChangedHandler;
+            }
 
             CollectionChanged += DelayedCollectionChangedHandler;
         }
