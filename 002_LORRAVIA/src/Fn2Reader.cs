@@ -115,9 +115,9 @@ namespace LORRAVIA
         {
             char[] delimiters = new char[] { ' ' };
             string[] l = line.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
-            // The split tokens are value, unit, value, unit, so indices 1 and 3 pick the two
+            // The split tokens are value, unit, value, unit, so indices 0 and 2 pick the two
             // values from a line laid out as in the header comment.
-            return new Tuple<double, double>(Convert.ToDouble(l[1]), Convert.ToDouble(l[3]));
+            return new Tuple<double, double>(Convert.ToDouble(l[0]), Convert.ToDouble(l[2]));
         }
 
         public class IllFormedFN2FileException : Exception
