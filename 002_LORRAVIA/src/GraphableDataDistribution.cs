@@ -63,7 +63,7 @@ namespace LORRAVIA
         /// </summary>
         public void get_valid_data(ref List<double> data_out)
         {
-            data_out.Capacity = m_data.Count;
+            data_out.Capacity = data_out.Count + m_data.Count;
 
             for (int i = 0; i < m_data.Count; ++i)
             {
