@@ -185,8 +185,12 @@ namespace LORRAVIA
             var n = p1.cross(p2);
             var p3 = point - v0;
             // Dividing by n·n gives barycentric weights. A degenerate triangle gives denom 0 and
-            // NaN weights; every NaN comparison is false, so the test returns true.
+            // is treated as containing no point.
             var denom = n.dot(n);
+            if (denom == 0)
+            {
+                return false;
+            }
 
             //alpha
             var alpha = p1.cross(p3).dot(n) / denom;
@@ -422,8 +426,8 @@ namespace LORRAVIA
             //referenced http://geomalgorithms.com/a07-_distance.html
 
             Vector3 a1 = ray_origin;
-            // da is 100 times the unit direction, so s in [0,1] spans 100 units of ray. sc is only
-            // clamped to at least 0 when the edge case applies, and can exceed 1.
+            // da is 100 times the unit direction, so s in [0,1] spans 100 units of ray. sc is
+            // clamped to at least 0, and can exceed 1.
             Vector3 da = (ray_origin + 100 * ray_direction_normalized) - a1;
 
             //segment
@@ -457,7 +461,14 @@ namespace LORRAVIA
             double tN = (a * e - b * d);
 
             // Clamps the segment parameter to [0,1] and re-solves the ray parameter for that
-            // endpoint, following the segment-segment case with only the segment side clamped.
+            // endpoint, following the segment-segment case with the ray side clamped at its origin.
+            if (sN < 0.0)
+            {            // sc < 0 => the ray origin is the closest ray point
+                sN = 0.0;
+                tN = e;
+                tD = c;
+            }
+
             if (tN < 0.0)
             {            // tc < 0 => the t=0 edge is visible
                 tN = 0.0;
