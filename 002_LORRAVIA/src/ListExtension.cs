@@ -6,12 +6,12 @@ namespace LORRAVIA
     {
         /// <summary>
         /// Appends Capacity items and ignores items already there, e.g. a new List&lt;int&gt;(4)
-        /// becomes 4 copies of value; Capacity may grow during the loop, since it is read again
-        /// each pass.
+        /// becomes 4 copies of value; Capacity is read once before the loop, so growth during
+        /// the loop is ignored.
         /// </summary>
         public static List<T> InitializeUpToCapacity<T>(this List<T> list, T value)
         {
-            for (int i = 0; i < list.Capacity; i++)
+            for (int i = 0, capacity = list.Capacity; i < capacity; i++)
             {
                 list.Add(value);
             }
@@ -20,7 +20,7 @@ namespace LORRAVIA
 
         public static List<T> InitializeUpToCapacity<T>(this List<T> list)
         {
-            for (int i = 0; i < list.Capacity; i++)
+            for (int i = 0, capacity = list.Capacity; i < capacity; i++)
             {
                 list.Add(default(T));
             }
