@@ -36,7 +36,7 @@ namespace LORRAVIA
 
         public string DisplayNameOfType { get { return "Material"; } }
         public bool isDerivedMaterial { get { return material_type == MaterialType.DERIVED_MATERIAL; }
-                                        set { material_type = MaterialType.DERIVED_MATERIAL; } }
+                                        set { if (value) material_type = MaterialType.DERIVED_MATERIAL; else if (material_type == MaterialType.DERIVED_MATERIAL) material_type = MaterialType.STANDARD_MATERIAL; } }
 
         public MaterialProperty(string name, Color colour, string propertyType, IStagedProject project) : base(name, colour, propertyType, project)
         { material_type = MaterialType.STANDARD_MATERIAL; }
