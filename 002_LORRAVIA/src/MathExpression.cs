@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using muParserNET;
 
 namespace LORRAVIA
@@ -33,8 +34,8 @@ namespace LORRAVIA
             //mup uses pi symbol to specify size of some arrays
             if (trimedExpression.Contains("pi"))
             {
-                // This replaces every "pi" substring, including inside longer names.
-                trimedExpression = trimedExpression.Replace("pi", "_pi");
+                // This replaces "pi" only where it stands as a whole name.
+                trimedExpression = Regex.Replace(trimedExpression, @"\bpi\b", "_pi");
             }
 
             _muExpr.Expr = trimedExpression;
