@@ -189,14 +189,18 @@ namespace LORRAVIA
         /// </summary>
         public int UpdateName(string guid, string name)
         {
-            // An unknown name is stored for the guid but not added to _name2count, and 0 is
-            // returned. A known name returns its bumped count. The guid's previous name keeps its
+            // An unknown name is stored for the guid and recorded in _name2count with a count of 1,
+            // and 0 is returned. A known name returns its bumped count. The guid's previous name keeps its
             // count.
             var exists = Exists(name);
 
             if (exists)
             {
                 _name2count[name]++;
+            }
+            else
+            {
+                _name2count[name] = 1;
             }
 
             _guid2names[guid] = name;
