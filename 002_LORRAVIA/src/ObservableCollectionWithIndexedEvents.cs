@@ -23,7 +23,7 @@ namespace LORRAVIA
         internal List<ListIndexedItemChangedEvent> indexed_item_changed_events = new List<ListIndexedItemChangedEvent>();
         /// <summary>
         /// CollectionChanged is not hooked here; the *BySender methods call on_collection_changed
-        /// themselves before changing the list.
+        /// themselves, before changing the list except for Replace, which reports after it.
         /// </summary>
         public ObservableCollectionWithIndexedEvents()
         {
@@ -126,10 +126,11 @@ namespace LORRAVIA
 
             if (input != null)
             {
-                // Only items actually present are removed below, but the whole input is reported.
-                List<T> existing = input.Where(v => base.Contains(v)).ToList();
+                // Only items actually present are reported and removed, last index first, so
+                // receivers removing by pre-change index hit the right rows.
+                List<T> existing = input.Where(v => base.Contains(v)).OrderByDescending(v => base.IndexOf(v)).ToList();
 
-                NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, input);
+                NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, existing);
 
                 // Broadcasts before removal, because receivers find each item by its index in this
                 // list, which is still intact.
@@ -169,8 +170,6 @@ namespace LORRAVIA
 
                 NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, (System.Collections.IList)input, (System.Collections.IList)oldItems);
 
-                on_collection_changed(_sender, args);
-
                 foreach (var item in input)
                 {
                     int ix = item.IndexOfItem;
@@ -183,6 +182,8 @@ namespace LORRAVIA
                         base.Add(item);
                     }
                 }
+
+                on_collection_changed(_sender, args);
             }
 
             _sender = null;
@@ -361,8 +362,8 @@ namespace LORRAVIA
             for (int i = 0; i < n; i++)
             {
                 ObservableVertex3DText xyz = new ObservableVertex3DText();
-                // The container is set before Insert, so the row belongs to this table whoever
-                // adds it later.
+                // Insert does not set the container, so it is set here; a collection that later
+                // reports the row as added or replaced takes it over.
                 xyz.setContainer(this);
 
                 Insert(start_index, xyz);
