@@ -13,12 +13,12 @@ namespace LORRAVIA
     {
         internal IObservableIndexedItemCollection _container;
         /// <summary>
-        /// The first container wins. Later calls are ignored, so IndexOfItem always looks in that
-        /// first collection.
+        /// The latest container wins, so IndexOfItem always looks in the collection the item was
+        /// last added to.
         /// </summary>
         internal void setContainer(IObservableIndexedItemCollection cont)
         {
-            if (_container == null)
+            if (_container != cont)
             {
                 _container = cont;
             }
@@ -98,8 +98,7 @@ namespace LORRAVIA
         // ICloneable as it is a ValueClass
         public Object Clone()
         {
-            // Shallow copy: the clone keeps the same _container, and setContainer will not replace
-            // it.
+            // Shallow copy: the clone keeps the same _container until a collection sets its own.
             return this.MemberwiseClone();
         }
     }
@@ -113,6 +112,15 @@ namespace LORRAVIA
         public ObservableIndexedItemCollection()
         {
             this.CollectionChanged += AfterCollectionChanged;
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (var item in this)
+            {
+                item.PropertyChangedExtended -= OnItemChanged;
+            }
+            base.ClearItems();
         }
 
         private void AfterCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
