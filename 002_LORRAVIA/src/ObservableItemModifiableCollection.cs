@@ -48,7 +48,7 @@ namespace LORRAVIA
         public ObservableItemModifiableCollection(IEnumerable<T> collection) : base(collection)
         {
             InitializeHandlers();
-            foreach (var item in collection)
+            foreach (var item in this.Items)
             {
                 item.PropertyChanged += _itemPropertyChangedEventHandler;
             }
@@ -68,7 +68,7 @@ namespace LORRAVIA
             // reported to collection observers.
             if (s.ShouldFireReplaceChange())
             {
-                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, sender));
+                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, sender, sender, IndexOf((T)sender)));
             }
         }
 
