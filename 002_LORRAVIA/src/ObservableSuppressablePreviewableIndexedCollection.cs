@@ -39,6 +39,7 @@ namespace LORRAVIA
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -63,6 +64,7 @@ namespace LORRAVIA
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
