@@ -79,7 +79,7 @@ namespace LORRAVIA
                         string[] parseLine = null;
                         if (!isSeismic) {
                             // With NumColumns fixed, a line that splits into more fields than
-                            // NumColumns overflows parseLine and throws.
+                            // NumColumns keeps only its first NumColumns fields.
                             if (NumColumns != -1)
                                 parseLine = new string[NumColumns];
                             else
@@ -100,6 +100,8 @@ namespace LORRAVIA
                         if (parseLine != null) {
                             var count = 0;
                             foreach (var value in split) {
+                                if (count >= parseLine.Length)
+                                    break;
                                 parseLine[count] = value.Trim();
                                 count++;
                             }
