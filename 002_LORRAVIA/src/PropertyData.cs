@@ -309,9 +309,9 @@ namespace LORRAVIA {
 					case ("%pressure"):
 						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.PRESSURE, unit);
 						break;
-					// Unit weight is formatted with the PRESSURE unit type, not WEIGHT.
+					// Unit weight is formatted with the UNIT_WEIGHT unit type.
 					case ("%unitweight"):
-						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.PRESSURE, unit);
+						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.UNIT_WEIGHT, unit);
 						break;
 					case ("%length"):
 						name = Units.GetStringWithUnit(body, LORRAVIA.Unit.UnitType.LENGTH, unit);
