@@ -108,11 +108,21 @@ namespace LORRAVIA
         //uses an existing node as the root of the tree
         public RFCPropertyTree(RFCTreeNode newRootNode)
         {
-            // nextNodeID stays 0 here, so new IDs can collide with IDs already in the given node
-            // tree.
+            // nextNodeID starts past the highest ID already in the given node tree.
+            nextNodeID = newRootNode == null ? 0 : GetMaxNodeID(newRootNode) + 1;
             rootNode = newRootNode;
             currentNode = rootNode;
             treeFilter = 0;
+        }
+
+        private static int GetMaxNodeID(RFCTreeNode node)
+        {
+            int maxID = node.nodeID;
+            foreach (RFCTreeNode child in node.children)
+            {
+                maxID = Math.Max(maxID, GetMaxNodeID(child));
+            }
+            return maxID;
         }
 
         //internal use only
