@@ -174,7 +174,17 @@ namespace LORRAVIA
             /// </summary>
             private bool TryAcquireFreeList(int millisecondsTimeout)
             {
-                return SpinWait.SpinUntil(new Func<bool>(_tryAcquireFreeList), millisecondsTimeout);
+                SpinWait spin = new SpinWait();
+                int start = Environment.TickCount;
+                while (!_tryAcquireFreeList())
+                {
+                    if (millisecondsTimeout != Timeout.Infinite && unchecked(Environment.TickCount - start) >= millisecondsTimeout)
+                    {
+                        return false;
+                    }
+                    spin.SpinOnce();
+                }
+                return true;
             }
             /// <summary>
             /// A plain write to the volatile flag releases the lock. Only the thread that acquired
