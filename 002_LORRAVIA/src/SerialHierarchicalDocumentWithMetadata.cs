@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Media;
 using File = Alphaleonis.Win32.Filesystem.File;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 
 namespace LORRAVIA
 {
@@ -48,9 +49,9 @@ namespace LORRAVIA
         public bool addVersionMetadata(string label, double version, string formatString = "F3")
         {
             bool result = false;
-            // Stored as text, so precision is fixed by formatString; with "F3", 2.007 is stored as
-            // "2.007" and 2.0074 as "2.007".
-            string version_string = version.ToString(formatString);
+            // Stored as text in the invariant culture, so precision is fixed by formatString; with
+            // "F3", 2.007 is stored as "2.007" and 2.0074 as "2.007".
+            string version_string = version.ToString(formatString, CultureInfo.InvariantCulture);
             // An existing label is never overwritten, so the first version recorded for a label
             // wins.
             if (!Metadata.ContainsKey(label))
@@ -71,10 +72,11 @@ namespace LORRAVIA
             {
                 try
                 {
-                    // Parsing uses the current culture, so text written under a different decimal
-                    // separator may fail or misparse; failure gives NaN, the same as a missing
-                    // label.
-                    result = Convert.ToDouble(version_val);
+                    // Parsing uses the invariant culture without group separators, then the
+                    // current culture for text written by older files; failure gives NaN, the
+                    // same as a missing label.
+                    if (!double.TryParse(version_val, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+                        result = double.Parse(version_val, NumberStyles.Float, CultureInfo.CurrentCulture);
                 }
                 catch (Exception)
                 {
