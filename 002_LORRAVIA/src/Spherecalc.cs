@@ -188,7 +188,7 @@ namespace LORRAVIA
         };
 
         /// <summary>
-        /// Centroids of the 20 icosahedron faces, taken from the same vertex triples as
+        /// Centroids of the 20 icosahedron faces, scaled onto the unit sphere and taken from the same vertex triples as
         /// icosahedron[0] to [19], used as dodecahedron vertices. Field initializers cannot use
         /// instance members, so TriangleCentroid and the points it reads must be static.
         /// </summary>
@@ -301,6 +301,8 @@ namespace LORRAVIA
                 npoly = icosahedron.Length,
                 poly = icosahedron
             };
+            // The faces above are listed with the opposite winding to the other bases.
+            FlipObject(ico);
 
             dodecahedron[0] = new triangle(D1, D13, D5, 0.0);
             dodecahedron[1] = new triangle(D1, D5, D2, 0.0);
@@ -320,9 +322,9 @@ namespace LORRAVIA
             dodecahedron[15] = new triangle(D7, D8, D18, 0.0);
             dodecahedron[16] = new triangle(D7, D18, D17, 0.0);
             dodecahedron[17] = new triangle(D10, D17, D18, 0.0);
-            dodecahedron[18] = new triangle(D19, D20, D12, 0.0);
-            dodecahedron[19] = new triangle(D19, D8, D20, 0.0);
-            dodecahedron[20] = new triangle(D19, D7, D8, 0.0);
+            dodecahedron[18] = new triangle(D12, D20, D19, 0.0);
+            dodecahedron[19] = new triangle(D20, D8, D19, 0.0);
+            dodecahedron[20] = new triangle(D8, D7, D19, 0.0);
             dodecahedron[21] = new triangle(D15, D16, D11, 0.0);
             dodecahedron[22] = new triangle(D15, D6, D16, 0.0);
             dodecahedron[23] = new triangle(D15, D5, D6, 0.0);
@@ -389,10 +391,11 @@ namespace LORRAVIA
                 obj = ico;
             else if (shape == 3)
                 obj = dod;
-            // FlipObject changes the stored base triangles in place. With unchanged settings,
-            // successive calls therefore alternate the winding.
+            // FlipObject changes the stored base triangles in place. They are flipped back once
+            // the vertices have been collected.
             if (clockwise)
                 FlipObject(obj);
+            sphere baseObj = obj;
 
 
             // The recursion procedure
@@ -425,6 +428,8 @@ namespace LORRAVIA
             // Neighbouring triangles make their own copies of each shared midpoint, so vertices
             // are merged here.
             CollectVertices(obj);
+            if (clockwise)
+                FlipObject(baseObj);
         }
 
 
@@ -436,7 +441,8 @@ namespace LORRAVIA
             double x = (a.x + b.x + c.x) / 3.0;
             double y = (a.y + b.y + c.y) / 3.0;
             double z = (a.z + b.z + c.z) / 3.0;
-            return new point() { x = x, y = y, z = z };
+            double len = Math.Sqrt(x * x + y * y + z * z);
+            return new point() { x = x / len, y = y / len, z = z / len };
         }
 
         // Return a normalized version of the supplied point
