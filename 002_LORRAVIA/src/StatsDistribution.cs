@@ -111,6 +111,8 @@ bool stdv3X = true)
         {
             // CopyFrom reads and writes scores; this constructor skips initalize, so CopyFrom
             // creates the array when it is null.
+            this.rangeMin = double.NaN;
+            this.rangeMax = double.NaN;
             this.CopyFrom(src);
         }
 
