@@ -433,6 +433,7 @@ namespace LORRAVIA
             DataType = other.DataType;
             _cumulativeProbDim = new DataTypeStatsDimension(other._cumulativeProbDim);
             number_of_bins = other.number_of_bins;
+            IsPercentage = other.IsPercentage;
         }      
 
         public virtual bool  ShouldCalcBinOffset(double minVal, double maxVal)
