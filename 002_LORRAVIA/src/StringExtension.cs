@@ -29,8 +29,8 @@ namespace LORRAVIA
         /// </summary>
         public static string RemovePrecedingSpace(this string str)
         {
-            // Null, empty and one-character input all give an empty string.
-            if (String.IsNullOrEmpty(str) || str.Length < 2)
+            // Null or empty input gives an empty string, never null.
+            if (String.IsNullOrEmpty(str))
             {
                 return String.Empty;
             }
