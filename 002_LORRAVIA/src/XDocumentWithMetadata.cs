@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.IO;
+using System.Globalization;
 
 namespace LORRAVIA
 {
@@ -22,7 +23,7 @@ namespace LORRAVIA
         {
             bool success = false;
 
-            string value = version.ToString(formatString);
+            string value = version.ToString(formatString, CultureInfo.InvariantCulture);
             if ( !this.Metadata.ContainsKey( label ) )
             {
                 this.Metadata.Add(label, value);
@@ -33,7 +34,8 @@ namespace LORRAVIA
         }
         /// <summary>
         /// Returns NaN when the label is missing or its value cannot be parsed. Parsing uses the
-        /// current culture.
+        /// invariant culture without group separators, then the current culture for text written
+        /// by older files.
         /// </summary>
         public double getVersionMetadata( string label )
         {
@@ -44,7 +46,8 @@ namespace LORRAVIA
             {
                 try
                 {
-                    version = Convert.ToDouble(value);
+                    if ( !double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out version) )
+                        version = double.Parse(value, NumberStyles.Float, CultureInfo.CurrentCulture);
                 }
                 catch (Exception)
                 {
