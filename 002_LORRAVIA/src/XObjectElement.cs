@@ -93,7 +93,7 @@ namespace LORRAVIA
                 // Only FormatException is caught; an out-of-range value makes Convert throw
                 // OverflowException, which propagates to the caller.
                 try {
-                    return Convert.ToDouble(element.Value);
+                    return Convert.ToDouble(element.Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch (FormatException) {
                     return default_val;
