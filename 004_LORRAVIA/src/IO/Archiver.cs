@@ -253,9 +253,9 @@ namespace LORRAVIA.IO
             // Any old rows for this key, whether one or many, are removed first so that stale
             // parts are never mixed with the new value.
             database.remove_entries_by_value(formatted_table_name, "key", key);
-            // Values of batch_size_in_bytes or more are split into several rows under the same
-            // key, each holding a part index and a chunk; smaller values go in as one raw row.
-            if (bytes.Length < batch_size_in_bytes)
+            // Values larger than batch_size_in_bytes are split into several rows under the same
+            // key, each holding a part index and a chunk; other values go in as one raw row.
+            if (bytes.Length <= batch_size_in_bytes)
             {
                 var key_value = new KeyValueStorageV12 {key = key, value = bytes};
                 database.add_table_entries(formatted_table_name, key_value);
@@ -350,7 +350,7 @@ namespace LORRAVIA.IO
         {
             if (!File.Exists(file_location))
                 return;
-            using var file = File.Open(file_location, FileMode.Open);
+            using var file = File.Open(file_location, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             using var to = serialize_overwrite(file_key);
             file.CopyTo(to);
         }
@@ -358,7 +358,7 @@ namespace LORRAVIA.IO
         public void extract_file(string key, string extraction_location)
         {
             using var from = deserialize(key);
-            using var to = File.OpenWrite(extraction_location);
+            using var to = File.Create(extraction_location);
             from.CopyTo(to);
         }
         
