@@ -130,10 +130,8 @@ namespace LORRAVIA.IO {
       if( bytes == null ) {
         throw new ArgumentNullException( nameof( bytes ) );
       }
-      // A negative length means read to the end of the array, counted from index 0 rather than
-      // from start_index, so a nonzero start_index with the default length reads past the array
-      // end and throws.
-      length_in_bytes = length_in_bytes < 0 ? bytes.Length : length_in_bytes;
+      // A negative length means read to the end of the array, counted from start_index.
+      length_in_bytes = length_in_bytes < 0 ? bytes.Length - start_index : length_in_bytes;
       for( var i = 0; i < length_in_bytes; i += 4 ) {
         yield return BitConverter.ToInt32( bytes, start_index + i );
       }
