@@ -112,7 +112,7 @@ namespace LORRAVIA.IO
 					{
 						string[] parts = creationCommand.Split(TableNameSplitter, StringSplitOptions.RemoveEmptyEntries);
 
-						string name = parts[1];
+						string name = reader.GetString(0).Split(TableNameSplitter, StringSplitOptions.RemoveEmptyEntries)[1];
 						string columns = parts[2];
                         string[] column_definitions = columns.Split(ColumnsNameListSplitter)[1]
                             .Split(CommaSplitter, StringSplitOptions.RemoveEmptyEntries);
@@ -331,7 +331,7 @@ namespace LORRAVIA.IO
 					foreach (var instance in instances)
 					{
 						for (int i = 0; i < orderedColumnNames.Length; i++)
-							command.Parameters[i].Value = membersGetters[i](instance);
+							command.Parameters[i].Value = _get_member_value(columnMembers[i], instance);
 						
 						command.ExecuteNonQuery();
 					}
@@ -473,11 +473,12 @@ namespace LORRAVIA.IO
 			foreach (var lookup_key in lookup_keys)
 			{
 				parameter.Value = lookup_key;
-				var reader = command.ExecuteReader();
-
-				if (reader.HasRows)
-					foreach(var container in _read_containers<TContainer>(reader))
-						yield return container;
+				using (var reader = command.ExecuteReader())
+				{
+					if (reader.HasRows)
+						foreach(var container in _read_containers<TContainer>(reader))
+							yield return container;
+				}
 			}
 		}
 
@@ -526,6 +527,8 @@ namespace LORRAVIA.IO
 				object returnValue = command.ExecuteScalar();
 				if (returnValue != null && returnValue is TTableKey returnKey)
 					yield return returnKey;
+				else if (returnValue is long && typeof(TTableKey).IsPrimitive)
+					yield return (TTableKey)Convert.ChangeType(returnValue, typeof(TTableKey));
 			}
 		}
 
@@ -547,7 +550,7 @@ namespace LORRAVIA.IO
 
 				if (typeof(TContainer).IsPrimitive || typeof(TContainer) == typeof(string) || typeof(TContainer) == typeof(byte[]))
 					while(reader.Read())
-						yield return (TContainer)reader.GetValue(0);
+						yield return (TContainer)Convert.ChangeType(reader.GetValue(0), typeof(TContainer));
 				else
 				{
 					MemberInfo[] members = _get_column_members<TContainer>();
@@ -633,7 +636,7 @@ namespace LORRAVIA.IO
 			else if (member_type == typeof(byte[]))
 				value = reader.GetValue(ordinal);
 			else if (member_type.IsPrimitive)
-				value = reader.GetValue(ordinal);
+				value = Convert.ChangeType(reader.GetValue(ordinal), member_type);
 			else if ((member_type.IsArray && member_type.GetElementType().IsValueType) || (member_type.IsValueType && !member_type.IsPrimitive))
 			{
 				using (Stream valueStream = reader.GetStream(ordinal))
