@@ -50,6 +50,10 @@ namespace LORRAVIA.IOCore
                 catch (Exception ex)
                 {
                     _ = ex.Message;
+                    using var invalid_writer = new StreamWriter(File.Create(valid_file));
+                    invalid_writer.Write(valid.ToString());
+                    invalid_writer.Close();
+                    return;
                 }
 
                 var crc_file = compute_file + ".crc";
