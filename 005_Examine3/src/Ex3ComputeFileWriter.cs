@@ -336,7 +336,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -353,7 +353,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -368,7 +368,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -395,7 +395,7 @@ namespace Examine3
                 {
                     if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                     {
-                        fw.Close();
+                        sd.endSave(false);
                         return;
                     }
 
@@ -413,7 +413,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -439,7 +439,7 @@ namespace Examine3
                 {
                     if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                     {
-                        fw.Close();
+                        sd.endSave(false);
                         return;
                     }
 
@@ -457,7 +457,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -475,7 +475,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -491,7 +491,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -506,7 +506,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -530,7 +530,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -546,7 +546,7 @@ namespace Examine3
             {
                 if (_preppedComputeFile.CancellationToken.NullSafeCancellationRequested())
                 {
-                    fw.Close();
+                    sd.endSave(false);
                     return;
                 }
 
@@ -1030,9 +1030,10 @@ namespace Examine3
                     }
 
                     this.NotifyOfStepChange(i_el, numElements);
-                    // An element whose inner zone maps to no merged zone gets -1 here, and the +1
-                    // below turns that into zone_id 0.
+                    // An element whose inner zone maps to no merged zone gets -1 here, which is
+                    // then mapped to the last merged zone (air).
                     int merged_zone_ind = _preppedComputeFile.IndexOfMergedZoneFromOriginal(el.zi); // -1 -> last index (air)
+                    if (merged_zone_ind == -1) merged_zone_ind = _preppedComputeFile.MergedZones.Count - 1;
 
                     string str1 = i_el + " type: ";
                     if (el.bimat)
@@ -1325,10 +1326,9 @@ namespace Examine3
 
                 int first_zone_ind = merged_zone_ids[i][0];
                 bool last_zone_had_mat = true;
-                // For stage 1 (index 0) and stage 2 (index 1) the previous stage is assumed to
-                // have had material. So a zone that is empty at stage 1 is reported deleted there.
-                // At stage 2, a zone that was already empty at stage 1 is reported deleted again.
-                if (stg_ind > 1)
+                // For stage 1 (index 0) the previous stage is assumed to have had material. So a
+                // zone that is empty at stage 1 is reported deleted there.
+                if (stg_ind > 0)
                 {
                     string mat_last_id = _originalZones[first_zone_ind].staged_mat_id[proj.Stages[stg_ind - 1]];
                     last_zone_had_mat = (mat_last_id == "" || mat_last_id == proj.ExcavatedMaterialOb().ID) ? false : true;
