@@ -104,6 +104,10 @@ namespace Examine3
         /// </summary>
         public List<IndexTriangle> GetElementsForFace(string volumeUID, int faceID)
         {
+            if (FID2Tris == null)
+            {
+                return new List<IndexTriangle>();
+            }
             foreach (KeyValuePair<(string UID, int fid), HashSet<(int, int, int)>> kv in FID2Tris)
             {
                 if (kv.Key.UID == volumeUID &&
@@ -1115,7 +1119,7 @@ namespace Examine3
             var side3 = new Vector3D(v2, v3);
             var angle1 = side1.angle_to(side2);
             var angle2 = side2.angle_to(side3);
-            var angle3 = side1.angle_to(side3);
+            var angle3 = new Vector3D(v2, v1).angle_to(side3);
             min_angle = min(angle1, angle2, angle3);
             max_angle = max(angle1, angle2, angle3);
             return !double.IsNaN(min_angle) && !double.IsNaN(max_angle);
