@@ -95,8 +95,8 @@ namespace Examine3
             children = new List<string>();
             newn = null;
 
-            // When the base reader recognises the type, its skipNode result is returned as the
-            // "handled" value. So a base-read node that is not skipped reports false here.
+            // When the base reader recognises the type, the node is reported as handled and its
+            // skipNode result is passed through to the caller.
             if (base.ReadNode(nodeType, out newn, out skipNode, out parents, out children, readArgs))
             {
                 // Applied properties are archived right after reading, for base-read nodes as well
@@ -104,7 +104,7 @@ namespace Examine3
                 if (newn != null && newn is LORRAVIA.GeometryNode)
                     (newn as LORRAVIA.GeometryNode).AppliedProperties.Arxive();
 
-                return skipNode;
+                return true;
             }
 
             // From here on this reader owns the node. Unknown type names fall to the default case
