@@ -348,9 +348,8 @@ namespace Examine3
             _shCurrentNodeObject.endWriteNewObject();
 
             var JointMeshNodes = _shCurrentNodeObject.beginWriteNewObject(jointNode.JointMeshNodes is null ? NULL_LABEL : MESH_NODES_LABEL);            
-            // Whether the node mesh is written depends on the triangles, while its label depends
-            // on the nodes themselves, so the label and the content can disagree.
-            if (jointNode.JointMeshTriangles is not null)
+            // Whether the node mesh is written and its label both depend on the nodes themselves.
+            if (jointNode.JointMeshNodes is not null)
                 jointNode.JointMeshNodes.toSerialObject(JointMeshNodes, _shDoc);
             _shCurrentNodeObject.endWriteNewObject();
             writeTriangleIndexToUIDs(jointNode.TriangleIndexToUID);
