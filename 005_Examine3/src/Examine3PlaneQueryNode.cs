@@ -61,6 +61,10 @@ namespace Examine3
 		/// </param>
 		public override void IntersectWithBoundingVolume( bool isQueryNodeDependentOnOtherQueryNodes )
         {
+            _triangleIndexToUID.Clear();
+            _allVertices.Clear();
+            _allTriangles.Clear();
+
             foreach (var bn in GeomGraph.Nodes.Where(gn => gn is StressGridBoxFieldPointNode).Cast<StressGridBoxFieldPointNode>().ToList())
             {
 
@@ -81,8 +85,8 @@ namespace Examine3
 
                 ICurve[] cuts = meshbox.Section(_originalplane);// result is already transformed
 
-                // A box the plane misses adds nothing, so its earlier entries in the three
-                // dictionaries stay as they were.
+                // A box the plane misses adds nothing, so it has no entries in the three
+                // dictionaries for this run.
                 if (cuts.Length > 0)
                 {
                     _outline = Geometer.connectEdges(cuts);
