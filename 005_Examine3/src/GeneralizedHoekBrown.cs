@@ -48,7 +48,8 @@ namespace Examine3
         return new GeneralizedHoekBrownStrength(m)
         {   _intactCompressiveStrength = this.IntactCompressiveStrength, 
             _mbParameter = this.MbParameter, _aParameter = this.AParameter, _sParameter = this.SParameter, 
-            _gsiParameters = this._gsiParameters.clone()
+            _gsiParameters = this._gsiParameters.clone(),
+            _usingGSI_MI_D_Calc = this._usingGSI_MI_D_Calc
         };
     }
 
@@ -65,6 +66,7 @@ namespace Examine3
     {
         base.toXML(xStrength, xDoc);
         xStrength.Item("AParameter", this._aParameter);
+        xStrength.Item("UsingGSI_MI_D_Calc", this._usingGSI_MI_D_Calc);
         // a is written as a plain item and the GSI set as a nested element; fromXML reads both
         // back under the same names.
         xStrength.Add(_gsiParameters.toXML(new XObjectElement("GSIParameters", typeof(GSIParameters)), xDoc));
@@ -78,6 +80,7 @@ namespace Examine3
         // A file without an AParameter item keeps the current a, and a file without a
         // GSIParameters element keeps the current GSI set.
         _aParameter = xStrength.Item("AParameter", _aParameter);
+        _usingGSI_MI_D_Calc = xStrength.Item("UsingGSI_MI_D_Calc", _usingGSI_MI_D_Calc);
         var tempElement = xStrength.ObjectElement("GSIParameters");
         if (tempElement != null)
         {
