@@ -43,7 +43,7 @@ namespace Examine3.IO
         public static Examine3Project load(string location, ILongActionHandler long_action_handler, out string log, NodeReader.SupplementaryData supplementary_data, bool full_load = false)
         {
             // log stays null on success. When null is returned, log holds the LoadException
-            // message, or stays null if some other exception type was caught.
+            // message, or a description of any other exception type that was caught.
             log = null;
             try
             {
@@ -53,7 +53,7 @@ namespace Examine3.IO
             {
                 log = e.Message;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // It's meant to be a programming mistake that we
                 // did not anticipated anything here and let it blow up outside.
@@ -62,6 +62,8 @@ namespace Examine3.IO
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("Find out where the exception was thrown, and use LoadException instead.");
                 sb.AppendLine("This is to make sure we are aware of the exceptions being caught.");
+                sb.AppendLine(e.Message);
+                log = sb.ToString();
             }
             return null;
         }
