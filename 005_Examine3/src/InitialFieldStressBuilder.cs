@@ -142,7 +142,7 @@ namespace Examine3
             for (int j = 0; j < stress_nodes.Count(); j++)
             {
                 NotifyOfStepChange(j, stress_nodes.Count());
-                foreach (NodeData node_data in stress_nodes[j])
+                foreach (NodeData node_data in stress_nodes[j] ?? new List<NodeData>())
                 {
                     if (_cancellationToken.NullSafeCancellationRequested())
                     {
@@ -190,7 +190,7 @@ namespace Examine3
             for (int j = 0; j < stress_nodes.Count(); j++)
             {
                 NotifyOfStepChange(j, stress_nodes.Count());
-                foreach (NodeData node_data in stress_nodes[j])
+                foreach (NodeData node_data in stress_nodes[j] ?? new List<NodeData>())
                 {
                     if (_cancellationToken.NullSafeCancellationRequested())
                     {
