@@ -330,7 +330,7 @@ namespace Examine3
         /// Setting it will trigger a PropertyChanged event
         /// </summary>
         [DisplayProperty("Elastic Type", "StiffnessType")]
-        [ComboProperty(typeof(MaterialStrengthType))]
+        [ComboProperty(typeof(MaterialStiffnessType))]
         [ResettingProperty]
         public MaterialStiffnessType StiffnessType
         {
