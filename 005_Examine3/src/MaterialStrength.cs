@@ -25,8 +25,8 @@ namespace Examine3 {
         };
 
         public virtual void copyFrom(MaterialStrength s, bool usePeak = true) {
-            // Only re-points the owning material; subclasses copy their own values.
-            if(s != null)
+            // Only sets the owning material when none is set yet; subclasses copy their own values.
+            if(s != null && material == null)
                 material = s.material;
         }
 
@@ -109,6 +109,16 @@ namespace Examine3 {
                 FrictionAngle = FrictionAngle,
                 Cohesion = Cohesion
             };
+        }
+
+        public override void copyFrom(MaterialStrength s, bool usePeak = true) {
+            base.copyFrom(s, usePeak);
+            var mc = s as MohrCoulombStrength;
+            if(mc != null && usePeak) {
+                TensileStrength = mc.TensileStrength;
+                FrictionAngle = mc.FrictionAngle;
+                Cohesion = mc.Cohesion;
+            }
         }
 
         public override void restoreDefaults(Units units) {
