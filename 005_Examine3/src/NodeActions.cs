@@ -309,8 +309,12 @@ namespace Examine3
             angle = Vector3D.AngleBetween(ort, new Vector3D(0, 1, 0));
 
             // The rotation axis is perpendicular to both +Y and the direction. For a direction
-            // along +Y the cross product is zero and the axis is degenerate.
+            // along the Y axis the cross product is zero, so the vertical Z axis is used instead.
             ort = Vector3D.Cross(new Vector3D(0, 1, 0), ort);
+            if (ort.Length < 1e-9)
+            {
+                ort = new Vector3D(0, 0, 1);
+            }
             re_val.Rotate(angle, ort, start_point);
             // Rotation pivots on start_point, then the shift moves start_point onto translation,
             // so translation is an absolute target point, not an offset.
