@@ -216,8 +216,15 @@ namespace Examine3
                                                 bw.LongActionHandler.KeepAlive(1000);
                                             }
                                         }
-                                        catch (Exception)
+                                        catch (Exception ex)
                                         {
+                                            var read_err = $"Could not read \"{orig_file_loc}\"" +
+                                                $"\n\nSystem returned the following error:\n{ex.Message}";
+                                            if (String.IsNullOrEmpty(longActionLog))
+                                                longActionLog = read_err;
+                                            else
+                                                longActionLog += Environment.NewLine + read_err;
+                                            project = null;
                                         }
                                     }
                                 }
