@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using devDept.Geometry;
 using LORRAVIA;
@@ -44,7 +45,7 @@ namespace Examine3
             if (_resultsToUse.TypesToUse.Contains(dataType))
             {
                 double value;
-                if (double.TryParse(valueLabel, out value))
+                if (double.TryParse(valueLabel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                 {
                     if (!value.IsNaN())
                     {
