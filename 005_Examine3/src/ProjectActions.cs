@@ -208,7 +208,7 @@ namespace Examine3
 
         /// <summary>
         /// Restores the replaced load and its hidden parents. The magnitude is rewritten under
-        /// _newNode's UID using _newNode's load rather than the old load's.
+        /// the old load's UID using the old load's own conditions.
         /// </summary>
         private bool ReinstallPrevLoad(LORRAVIA.LoadOperationNode old_load)
         {
@@ -222,9 +222,9 @@ namespace Examine3
 
             var success = _project.Examine3ModelGraph.addExistingNode(old_load);
 
-            var new_load = _newNode.AppliedLoadProperty;
+            var old_props = ((Examine3LoadOperationNode)old_load).AppliedLoadProperty;
 
-            _project.Examine3ModelGraph.Magnitudes[_newNode.UID] = new_load.greatestMagnitude();
+            _project.Examine3ModelGraph.Magnitudes[old_load.UID] = old_props.greatestMagnitude();
 
             _project.Examine3ModelGraph.computeScaleFactors();
 
