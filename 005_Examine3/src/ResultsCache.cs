@@ -250,7 +250,7 @@ namespace Examine3
 					var result = nodalResult.Value.GetResult(dataType);
 					// A node with no counterpart in the reference stage keeps its absolute value
 					// rather than being dropped.
-					if ((rStage != null) && (nodeResultsReference.ContainsKey(nodalResult.Key)))
+					if ((nodeResultsReference != null) && (nodeResultsReference.ContainsKey(nodalResult.Key)))
 					{
 						result -= nodeResultsReference[nodalResult.Key].GetResult(dataType);
 					}
@@ -274,7 +274,7 @@ namespace Examine3
 				foreach (var nodalResult in nodeResults)
 				{
 					var result = nodalResult.Value.GetResult(dataType);
-					if ((rStage != null) && (nodeResultsReference.ContainsKey(nodalResult.Key)))
+					if ((nodeResultsReference != null) && (nodeResultsReference.ContainsKey(nodalResult.Key)))
 					{
 						result -= nodeResultsReference[nodalResult.Key].GetResult(dataType);
 					}
@@ -1540,6 +1540,7 @@ namespace Examine3
 				stagesSet.Add(stage);
 				var toReadArgs = new Tuple<SortedStageSet, HashSet<ulong>>(stagesSet, requiredSolidTypes);
 				readAllResults(false, toReadArgs, propertyChangeContext, false);
+				StagedResults.TryGetValue(stage, out resultsForStage);
 				resultsReadForStage = true;
 			}
 
