@@ -132,6 +132,8 @@ namespace Examine3
             _fieldPointResults = new List<Tuple<int, FieldPointNodalResult>>();
             bool parsing = true;
             // The ID column is required, because every row is keyed by it.
+            if (_contentTypeMap == null)
+                return false;
             int nodeIDIndex = _contentTypeMap.IndexOf(FIELD_POINT_FILE_CONTENTS.NODE_ID);
             if (nodeIDIndex < 0)
                 return false;
@@ -697,8 +699,8 @@ namespace Examine3
         #endregion initialization
 
         /// <summary>
-        /// The ID and Yielded columns are consumed without storing a value. Every other column is
-        /// stored under its solid data type.
+        /// The ID, Yielded, DD and unrecognised columns are consumed without storing a value. Every
+        /// other column is stored under its solid data type.
         /// </summary>
         public bool SetResultValueFromFileLabel(FIELD_POINT_FILE_CONTENTS fileContent, string valueLabel)
         {
@@ -706,6 +708,10 @@ namespace Examine3
             {
                 case FIELD_POINT_FILE_CONTENTS.NODE_YIELDED:
                 case FIELD_POINT_FILE_CONTENTS.NODE_ID:
+                case FIELD_POINT_FILE_CONTENTS.UNKNOWN_X:
+                case FIELD_POINT_FILE_CONTENTS.UNKNOWN_Y:
+                case FIELD_POINT_FILE_CONTENTS.UNKNOWN_Z:
+                case FIELD_POINT_FILE_CONTENTS.UNDEFINED:
                     return true;
             }
             //else it is a results value                                //if you add new results add it to idComponentsTripletResults for sorting/writing to file map
