@@ -79,6 +79,8 @@ namespace Examine3
                     totals.data += fieldPointData.GetAllData();
                 }
 
+                totals.recalculate();
+
                 // With no values at all the entry stays as the empty stats added above.
                 if (totals.num_data > 0)
                 {
