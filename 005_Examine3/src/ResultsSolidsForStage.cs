@@ -463,8 +463,9 @@ namespace Examine3
                             {
                                 currentAllResultsPerNode[rawResultPair.Key] = rawResultPair.Value.GetResult((SOLID_DATA_TYPES)dataType);
                             }
-                            // The reference stage's raw joint data is read whenever this stage has
-                            // any, so it must not be null at that point.
+                            // The reference stage's raw joint data is null when its read failed;
+                            // its values then count as missing.
+                            if (referenceResultsSolids._rawJointAndGroundSurfaceData != null)
                             foreach (var rawResultPair in referenceResultsSolids._rawJointAndGroundSurfaceData)
                             {
                                 referenceAllResultsPerNode[rawResultPair.Key] = rawResultPair.Value.GetResult((SOLID_DATA_TYPES)dataType);
