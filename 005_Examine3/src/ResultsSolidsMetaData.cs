@@ -17,7 +17,7 @@ namespace Examine3
         { STRESSES, DISPLACEMENTS, STRENGTH_FACTOR, JOINT_DATA, USERS };
 
         /// <summary>
-        /// The capacity is only a preallocation hint. The list holds the four categories in the
+        /// The capacity is only a preallocation hint. The list holds the five categories in the
         /// order they are displayed.
         /// </summary>
         public static readonly IReadOnlyList<SOLID_DATA_CATEGORIES> SOLID_CATEGORY_DISPLAY_ORDER = new List<SOLID_DATA_CATEGORIES>((int)EnumUtil<SOLID_DATA_CATEGORIES>.Count)
@@ -25,6 +25,7 @@ namespace Examine3
             SOLID_DATA_CATEGORIES.STRESSES,
             SOLID_DATA_CATEGORIES.DISPLACEMENTS,
             SOLID_DATA_CATEGORIES.STRENGTH_FACTOR,
+            SOLID_DATA_CATEGORIES.JOINT_DATA,
             SOLID_DATA_CATEGORIES.USERS,
         };
 
