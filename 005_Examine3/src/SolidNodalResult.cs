@@ -59,15 +59,16 @@ namespace Examine3
                     JointYielded = boolVal.Value;
                 }
                     break;
-                // Every content type not listed elsewhere falls through to here, including
-                // UNDEFINED, which maps to SIGMA_1 below, so an unknown column would be written as
-                // SIGMA_1 if setResultValue accepts it.
+                // Every content type not listed elsewhere falls through to here. UNDEFINED is
+                // listed with the ignored columns below, so an unknown column is never written as
+                // SIGMA_1.
                 default:
                     SOLID_DATA_TYPES dType = GetDataTypeFromFileContentType(fileContent);
                     return setResultValue(dType, valueLabel);
                 // These columns are read but not stored on this result; returning true keeps the
                 // parse of the row going.
                 case SOLID_FILE_CONTENTS.NODE_ID:
+                case SOLID_FILE_CONTENTS.UNDEFINED:
                 case SOLID_FILE_CONTENTS.UNKNOWN_X:
                 case SOLID_FILE_CONTENTS.UNKNOWN_Y:
                 case SOLID_FILE_CONTENTS.UNKNOWN_Z:
