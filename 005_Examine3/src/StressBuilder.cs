@@ -569,7 +569,7 @@ namespace Examine3
             {
                 Debug.Assert((Math.Abs(p_int[0].Z - p_int[1].Z) < m_abs_small_toler));
                 Point3D v0 = Volumes[v].vt(t, first_index);
-                Point3D v1 = Volumes[v].vt(t, (first_index + 1) % 3);
+                Point3D v1 = p_int[1];
                 Debug.Assert(v0 != null && v1 != null);
                 if (v0 != null && v1 != null)
                 {
