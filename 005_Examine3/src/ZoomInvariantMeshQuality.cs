@@ -112,9 +112,9 @@ namespace Examine3
             else
             {
                 // Perspective views scale only the world axis that appears on screen for a view
-                // along a main axis; oblique views keep a factor of 1. A zero delta gives an
-                // infinite factor.
-                if (deltaX < MinimumSize)
+                // along a main axis; oblique views keep a factor of 1. A zero delta leaves that
+                // axis unscaled.
+                if (deltaX < MinimumSize && deltaX > 0)
                 {
                     ratio = MinimumSize / deltaX;
                     // Camera direction is left direction.
@@ -134,7 +134,7 @@ namespace Examine3
                     }
                 }
 
-                if (deltaY < MinimumSize)
+                if (deltaY < MinimumSize && deltaY > 0)
                 {
                     ratio = MinimumSize / deltaY;
                     // Camera direction is left direction.
