@@ -33,7 +33,7 @@ namespace EntityOperators
             base.Stop();
 
             // Stop always records the current event, even when nothing was running. Report calls
-            // Stop, so it adds an entry under the current name.
+            // Stop only while an event is running.
             _event_time.Add(_event_name, ElapsedMilliseconds);
 
             _event_name = "";
@@ -54,7 +54,10 @@ namespace EntityOperators
         }
         public string Report(bool show_window = false, bool total_time_only = false)
         {
-            Stop();
+            if (this.IsRunning)
+            {
+                Stop();
+            }
 
             string report = "";
 
