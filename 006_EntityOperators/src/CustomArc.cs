@@ -280,10 +280,10 @@ namespace EntityOperators
                     }
                     else if (discretization_parameters.Item2 > 0)
                     {
-                        // Segment count is sweep/(2π)·radius/chord, which is arc length divided by
-                        // 2π, not by chord length. For example, a half circle (π) of radius 10
-                        // with chord 1 gives 5. The result is clamped to at least 2 below.
-                        n_segments = (int)Math.Round(Math.Abs(end_angle - start_angle) / (2 * Math.PI) * radius / (discretization_parameters.Item2));
+                        // Segment count is sweep·radius/chord, which is arc length divided by
+                        // chord length. For example, a half circle (π) of radius 10
+                        // with chord 1 gives 31. The result is clamped to at least 2 below.
+                        n_segments = (int)Math.Round(Math.Abs(end_angle - start_angle) * radius / (discretization_parameters.Item2));
                     }
                 }
 
