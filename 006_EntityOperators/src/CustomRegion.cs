@@ -115,7 +115,7 @@ namespace EntityOperators
             Queue<Region> to_process = new Queue<Region>();
             
 
-            // Returns true as soon as one divider yields pieces. Later dividers are then applied
+            // Returns true as soon as one divider yields two or more pieces. Later dividers are then applied
             // only to those pieces, not to this region.
             bool divided(Region to_divide)
             {
@@ -128,7 +128,7 @@ namespace EntityOperators
                 {
                     List<Region> subregion = DivideRegion(to_divide, divider);
 
-                    if (subregion != null && subregion.Count > 0)
+                    if (subregion != null && subregion.Count > 1)
                     {
 
                         foreach (Region new_region in subregion)
@@ -151,10 +151,10 @@ namespace EntityOperators
             {
                 Region next = to_process.Dequeue();
 
-                // The region is added only when it was divided, so a region that no divider cuts
-                // is not added, including the input itself. The pieces it produced are queued and
+                // The region is added only when it was not divided, so only the final pieces that
+                // no divider cuts are returned. The pieces a divided region produced are queued and
                 // handled in later passes.
-                if(divided(next))
+                if(!divided(next))
                 {
                     output.Add(next);
                 }
