@@ -59,7 +59,7 @@ namespace EntityOperators
 			foreach (int v in v2v.Where(v => v != -1))
 			{
 				Point3D pt = ipts[v];
-				if (pt == null) { continue; }
+				if (pt == null) { v2v[v] = -1; continue; }
 				// Rewriting v2v[v] while enumerating is fine because new indices never exceed old
 				// ones and each slot is read before it is rewritten.
 				v2v[v] = index++;
@@ -69,7 +69,7 @@ namespace EntityOperators
 			omts = new List<IndexTriangle>();
 			foreach (IndexTriangle mt in imts)
 			{
-				if (mt == null) { continue; }
+				if (mt == null || !ipts.IsValidIndex(mt.V1, mt.V2, mt.V3)) { continue; }
 				int new_v1 = v2v[mt.V1];
 				int new_v2 = v2v[mt.V2];
 				int new_v3 = v2v[mt.V3];
@@ -108,15 +108,15 @@ namespace EntityOperators
 			{
 				int old_id = ids[i];
 				Point3D pt = ipts[old_id];
-				if (pt == null) { continue; }
-				// Uses the loop position i, so a null point that is skipped leaves a gap in the
+				if (pt == null) { v2v[old_id] = -1; continue; }
+				// Uses the count of kept points, so a null point that is skipped leaves no gap in the
 				// numbering.
-				v2v[old_id] = i;
+				v2v[old_id] = opts.Count;
 				opts.Add(pt);
 			}
 
 			otets = new List<(int, int, int, int)>();
-			foreach ((int a, int b, int c, int d) in itets.Where(tet => !tet.IsInvalid()))
+			foreach ((int a, int b, int c, int d) in itets.Where(tet => !tet.IsInvalid() && ipts.IsValidIndex(tet.Item1, tet.Item2, tet.Item3, tet.Item4)))
 			{
 				int new_v1 = v2v[a];
 				int new_v2 = v2v[b];
