@@ -37,8 +37,13 @@ namespace EntityOperators
 				}
 			}
 
-			// Distinct drops only exactly equal parameters, and tol is never used.
-			List<Point3D> output = lp_pts.Distinct().OrderBy(t => t).Select(t => lp.PointAt(t)).ToList();
+			// Parameters within tol of the previously kept parameter are dropped.
+			List<double> kept = new List<double>();
+			foreach (double t in lp_pts.OrderBy(t => t))
+			{
+				if (kept.Count == 0 || t - kept[kept.Count - 1] > tol) { kept.Add(t); }
+			}
+			List<Point3D> output = kept.Select(t => lp.PointAt(t)).ToList();
 			output.Add(output[0]); // close contour
 			return output;
 		}
