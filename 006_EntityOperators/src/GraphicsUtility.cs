@@ -246,13 +246,13 @@ namespace EntityOperators {
         /// <param name="vs">edge points</param>
         /// <returns></returns>
         public static VBOParams CreateVBOForEdges(Point3D[] vs) {
-			// The points are read as one connected strip, so n points make n-1 segments.
+			// The points are read in pairs, so n points make n/2 separate segments.
 			if (vs == null) {
 				return null;
 			}
 			var vbo_param = new VBOParams();
 			vbo_param.vertices = convert_float_to_array(vs);
-			vbo_param.primitiveMode = primitiveType.LineStrip;
+			vbo_param.primitiveMode = primitiveType.Lines;
 			return vbo_param;
 		}
 
