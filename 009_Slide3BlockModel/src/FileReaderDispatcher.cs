@@ -67,9 +67,9 @@ namespace Slide3BlockModel
                     }
                     else
                     {
-                        // Ids index straight into the list, so every non-negative id must be below
-                        // matMap's count; ids 0 and 2 with only two entries would throw.
-                        materialIDinvmap = new List<string>(new string[matMap.Count()]);
+                        // Ids index straight into the list, so it is sized to hold the largest
+                        // non-negative id.
+                        materialIDinvmap = new List<string>(new string[matMap.Keys.Where(k => k >= 0).Select(k => k + 1).DefaultIfEmpty(0).Max()]);
                         foreach (var kvp in matMap)
                         {
                             if (kvp.Key >= 0)
@@ -79,10 +79,8 @@ namespace Slide3BlockModel
                             }
                         }
 
-                        // Gaps left by negative or unused ids are removed, which shifts later
-                        // names down; after that the list position matches the id only when the
-                        // ids ran 0..n-1 without gaps.
-                        materialIDinvmap.RemoveAll(s => s == null);
+                        // Gaps left by unused ids stay empty, so the list position always
+                        // matches the id.
                     }
                 }
 
