@@ -23,16 +23,14 @@ namespace Slide3BlockModel
                 var d = dt as IValueHavingBlockModelQuery<string>;
                 if (d != null) {
                     if (dt.DataName == DataNameSet.Material) {
-                        var aa = new List<string>(new string[materialIDRemapper.Count]);
-                        // Each non-negative id has to be smaller than the map's count, otherwise
-                        // the indexed store throws; negative ids are left out of the reverse
-                        // table.
+                        var aa = new List<string>(new string[materialIDRemapper.Values.Where(v => v >= 0).DefaultIfEmpty((short)-1).Max() + 1]);
+                        // The reverse table is sized by the largest non-negative id; negative ids
+                        // are left out of the reverse table.
                         foreach (var r in materialIDRemapper) if (r.Value>= 0){
                                 aa[r.Value] = r.Key;
                             }
-                        // Removing unfilled slots shifts later names, so the reverse list agrees
-                        // with the ids only when they run 0..n-1 without gaps.
-                        aa.RemoveAll(s => s == null);
+                        // Unfilled slots get an empty name so every later name stays at its own id.
+                        for (int i = 0; i < aa.Count; i++) if (aa[i] == null) aa[i] = string.Empty;
                         a.Add(new dimensionInt16StringRemapped(d, aa, materialIDRemapper, (string)dt.DataName));
                     }
                     else
