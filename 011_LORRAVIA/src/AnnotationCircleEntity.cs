@@ -50,8 +50,9 @@ namespace LORRAVIA
 
 		public override List<EntityIntersectionContext> Crosses(LORRAVIA2DRect rect, bool insideOnly)
 		{
-			// Indexes the first two points before any count check, so a polyline with fewer than
-			// two points throws here rather than reaching the guarded block below.
+			// A polyline with fewer than two points has no ellipse, so only the base results apply.
+			if (_polyline.PointsForDrawing.Count < 2)
+				return base.Crosses(rect, insideOnly);
 			LORRAVIA2DRect boundingRect = new LORRAVIA2DRect(_polyline.PointsForDrawing[0], _polyline.PointsForDrawing[1]);
 			LORRAVIACrossingBox crosser = new LORRAVIACrossingBox(rect, insideOnly);
 
@@ -190,7 +191,9 @@ namespace LORRAVIA
 		/// </summary>
 		public override List<EntityIntersectionContext> Crosses(LORRAVIA2DRect rect, bool insideOnly)
 		{
-			// Like the circle, assumes at least two points and throws otherwise.
+			// Like the circle, needs at least two points; otherwise only the base results apply.
+			if (_polyline.PointsForDrawing.Count < 2)
+				return base.Crosses(rect, insideOnly);
 			LORRAVIA2DRect boundingRect = new LORRAVIA2DRect(_polyline.PointsForDrawing[0], _polyline.PointsForDrawing[1]);
 			LORRAVIACrossingBox crosser = new LORRAVIACrossingBox(rect, insideOnly);
 
