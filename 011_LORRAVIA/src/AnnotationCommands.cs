@@ -511,14 +511,16 @@ namespace LORRAVIA
 
             if (selectedNodes.Any())
             {
-                // Every selected node is cast to CAD2DGeometryNode, and the line below casts it to
-                // AnnotationPolylineNode. A selected node of another type throws.
+                // Every selected node is cast to CAD2DGeometryNode. Nodes that are not an
+                // AnnotationPolylineNode are skipped.
                 foreach (CAD2DGeometryNode node in selectedNodes)
                 {
+                    if (!(node is AnnotationPolylineNode annotationNode))
+                        continue;
                     foreach (var view in pvc.ViewModelContainer.GetNodeViews(node))
                     {
                         view.entDisplaySettings?.copy_settings(
-                            pvc.DisplaySettings.GetAnnotationDefaultSettings((node as AnnotationPolylineNode).annotation_type));
+                            pvc.DisplaySettings.GetAnnotationDefaultSettings(annotationNode.annotation_type));
                     }
                 }
             }
@@ -574,9 +576,9 @@ namespace LORRAVIA
                     settings = views.First().entDisplaySettings;    
             }
             
-            // The cast to AnnotationPolylineNode throws if the selected node's type does not
-            // derive from it.
-            List<AnnotationPolylineNode> nodes = pvc.CAD2DProject.Database.GetNodes(x => x.GetType() == nodeType).Cast<AnnotationPolylineNode>().ToList();
+            // Only nodes deriving from AnnotationPolylineNode are kept. If the selected node's
+            // type does not derive from it, nothing is applied.
+            List<AnnotationPolylineNode> nodes = pvc.CAD2DProject.Database.GetNodes(x => x.GetType() == nodeType).OfType<AnnotationPolylineNode>().ToList();
             if (nodes.Count > 0) 
             {
                 ApplyDisplaySettingsToAllAction a = new ApplyDisplaySettingsToAllAction(nodes, settings as AnnotationDisplaySettings);
