@@ -253,6 +253,13 @@ namespace LORRAVIA
 
 						Point text_pt_first = new Point((pOffStart.X + pOffIntersection.X) / 2.0, (pOffStart.Y + pOffIntersection.Y) / 2.0);
 						Point text_pt_second = new Point((pOffEnd.X + pOffIntersection.X) / 2.0, (pOffEnd.Y + pOffIntersection.Y) / 2.0);
+						// The run label belongs on the horizontal leg; when the start leg is vertical, swap the positions.
+						if (Math.Abs(offIntersection.X - offStart.X) < Math.Abs(offIntersection.Y - offStart.Y))
+						{
+							Point swapPt = text_pt_first;
+							text_pt_first = text_pt_second;
+							text_pt_second = swapPt;
+						}
 
 						// The labels are drawn only when both the run and the rise strings come
 						// back.
