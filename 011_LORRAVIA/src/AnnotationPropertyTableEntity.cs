@@ -135,6 +135,19 @@ namespace LORRAVIA
 			infoGrid = data;
 		}
 
+		private static bool IsValidColor(string value)
+		{
+			try
+			{
+				System.Windows.Media.ColorConverter.ConvertFromString(value);
+				return true;
+			}
+			catch (FormatException)
+			{
+				return false;
+			}
+		}
+
 		private AnnotationPropertyTableDisplaySettings.ePropertyTableDock dockPosition;
 		public override void DrawEntity(System.Windows.Media.DrawingContext context, DBTransform transform)
 		{
@@ -207,9 +220,9 @@ namespace LORRAVIA
 							System.Windows.Media.Color? colVal = null;
 							FormattedText formattedText = null;
 							// Values shaped like "#AARRGGBB" (nine characters starting with '#')
-							// are parsed as colours; ConvertFromString throws on an invalid one of
-							// that length.
-							if (cellValue.Length == "#B54D4DFF".Length && cellValue.StartsWith("#"))
+							// are parsed as colours; an invalid one of that length is drawn as
+							// text.
+							if (cellValue.Length == "#B54D4DFF".Length && cellValue.StartsWith("#") && IsValidColor(cellValue))
 							{
 								colVal = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(cellValue);
 
@@ -295,7 +308,7 @@ namespace LORRAVIA
 						//look for the max width of the text
 						for (int i = 0; i < allCells.Count; i++)
 						{
-							if (allCells[i][maxColWidth].formatText.Width > maxFormattedTextWidth)
+							if (maxColWidth < allCells[i].Count && allCells[i][maxColWidth].formatText.Width > maxFormattedTextWidth)
 							{
 								maxFormattedTextWidth = allCells[i][maxColWidth].formatText.Width;
 								maxFormattedColWidth = i;
