@@ -38,9 +38,9 @@ namespace LORRAVIA
 			{
 				ics.Add(new EntityIntersectionContext(this));
 			}
-			else if (!isFilled)
+			else if (!isFilled && _polyline.PointsForDrawing.Count >= 2)
 			{
-				// This needs two drawing points and throws with fewer.
+				// This needs two drawing points; with fewer only the base results apply.
 				IList<LORRAVIA2DPoint> vertices = GetCrossPointsAsRectangle(_polyline.PointsForDrawing[0], _polyline.PointsForDrawing[1]);
 				ics.AddRange(LORRAVIA2DPolylineEntity.Crosses(vertices, vertices, rect, insideOnly, this));
 			}
