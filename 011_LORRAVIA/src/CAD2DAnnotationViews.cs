@@ -298,7 +298,9 @@ namespace LORRAVIA
                             int col_index = columnHeaders.IndexOf(dpa.displayString);
                             if (col_index >= 0) {
                                 var pi = p.nodeValue.GetType().GetProperty(dpa.displayString);
-                                AddLabel(row_index, col_index, property, pi);
+                                if (pi != null) {
+                                    AddLabel(row_index, col_index, property, pi);
+                                }
                             }
                         }
                         AddDataToGrid(propertyTree, p.nodeValue, row_index, columnHeaders);
