@@ -110,16 +110,16 @@ namespace LORRAVIA
             {
                 if (_defineGroupsCommand == null)
                 {
-                    // Built once and cached; it can always execute, so it throws when there is no
-                    // active CAD document view.
+                    // Built once and cached; it can execute only when there is an active CAD
+                    // document view.
                     _defineGroupsCommand = new RelayCommand(
                     param =>
                     {
-                        ActiveCADDocumentViewModel.DefineGroups();
+                        ActiveCADDocumentViewModel?.DefineGroups();
                     },
                     param =>
                     {
-                        return true;
+                        return ActiveCADDocumentViewModel != null;
                     }
                     );
                     return _defineGroupsCommand;
@@ -323,6 +323,11 @@ namespace LORRAVIA
             foreach (BaseLayoutItem window in doc_windows)
             {
                 DocumentPanel panel = window as DocumentPanel;
+
+                if (panel == null)
+                {
+                    continue;
+                }
 
                 FloatGroup group = dockManager.DockController.Float(panel);
 
