@@ -18,7 +18,15 @@ namespace LORRAVIA
 
         // This front end editor is somewhat specifically bound to LORRAVIA2DComparable
         public static readonly DependencyProperty CoordinateProperty =
-            DependencyProperty.Register(nameof(Coordinate), typeof(LORRAVIA2DComparable), typeof(CoordinateEditor), null);
+            DependencyProperty.Register(nameof(Coordinate), typeof(LORRAVIA2DComparable), typeof(CoordinateEditor), new PropertyMetadata(null, OnCoordinateChanged));
+
+        private static void OnCoordinateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var editor = (CoordinateEditor)d;
+            editor.NotifyPropertyChanged(nameof(Coordinate));
+            editor.NotifyPropertyChanged(nameof(CoordinateX));
+            editor.NotifyPropertyChanged(nameof(CoordinateY));
+        }
 
         public static readonly DependencyProperty IsVectorProperty =
             DependencyProperty.Register(nameof(IsVector), typeof(bool), typeof(CoordinateEditor), new PropertyMetadata(false));
@@ -49,8 +57,8 @@ namespace LORRAVIA
             get => GetValue(CoordinateProperty) as LORRAVIA2DComparable;
             set {
                 SetValue(CoordinateProperty, value);
-                // Change events are raised only through this setter; SetValue from
-                // SetCoordinateValue or a binding raises none for Coordinate, CoordinateX or
+                // Change events are also raised by the property-changed callback, so SetValue from
+                // SetCoordinateValue or a binding raises them for Coordinate, CoordinateX and
                 // CoordinateY.
                 NotifyPropertyChanged(nameof(Coordinate));
                 NotifyPropertyChanged(nameof(CoordinateX));
