@@ -126,7 +126,10 @@ namespace LORRAVIA
                     }
                     if (!foundIt)
                     {
-                        newDefinedGroups.Add(g);
+                        // A deleted group that nodes still point back to is restored as that same
+                        // instance, so the node assignments match the defined groups.
+                        GroupModel original = this._replacedGrouping.Values.SelectMany(d => d.Values).FirstOrDefault(o => o != null && o.GUID == g.GUID);
+                        newDefinedGroups.Add(original ?? g);
                     }
                 }
                 this._proj.DefinedGroups = new System.Collections.ObjectModel.ObservableCollection<GroupModel>(newDefinedGroups);
