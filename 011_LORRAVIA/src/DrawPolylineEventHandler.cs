@@ -129,6 +129,10 @@ namespace LORRAVIA
                 if (helper != null)
                 {
                     arcCircleHelper = helper;
+                    if (arcCircleHelper is CircleHelper)
+                    {
+                        _constructingPolyline.SetIsPolygon(true);
+                    }
                     _constructingPolyline.StartConstructingFromBuilder(arcCircleHelper);
                     return true;
                 }
