@@ -52,11 +52,10 @@ namespace LORRAVIA
         /// <param name="applicableTypes"></param>
         public void Add(ModelTreeItemInfo value, params System.Type[] applicableTypes)
         {
-            // If an equal info is already stored, the whole call is skipped, types included. A
-            // type already present with a different info makes Dictionary.Add throw.
-            if(!_dict.ContainsValue(value))
+            // Each type is added only if it is not already stored; existing entries are kept.
+            foreach( Type t in applicableTypes)
             {
-                foreach( Type t in applicableTypes)
+                if(!_dict.ContainsKey(t))
                 {
                     _dict.Add(t, value);
                 }
