@@ -285,9 +285,8 @@ namespace LORRAVIA
 
                 foreach (object o in removed)
                 {
-                    // Only geometry nodes are removed here; other removed node types keep their
-                    // tree items.
-                    CAD2DGeometryNode item = o as CAD2DGeometryNode;
+                    // Every removed node loses its items under both its type and its group.
+                    CADNode item = o as CADNode;
                     if (item != null)
                     {
                         item.PropertyChangedExtended -= CADNode_PropertyChangedExtended;
@@ -356,12 +355,11 @@ namespace LORRAVIA
                 // the same view does nothing.
                 if ((_viewContext == null || !ReferenceEquals(_viewContext, _workspace?.ActiveDocumentView?.ProjectViewContext)))
                 {
+                    // Listeners are removed before proj and _viewContext take the new values,
+                    // so the database and library events are removed from the project being left.
+                    disconnect_listeners();
                     proj = _workspace.ActiveProject as ICAD2DStagedProject;
                     _viewContext = _workspace?.ActiveDocumentView?.ProjectViewContext as CAD2DProjectViewContext;
-                    // Listeners are removed only after proj and _viewContext hold the new values,
-                    // so the database and library events are removed from the new project rather
-                    // than the one being left.
-                    disconnect_listeners();
                     recreate_items();
                 }
             }
