@@ -95,7 +95,7 @@ namespace LORRAVIA
             if
             (((clickAction = (action as MouseClickAction)) != null) &&
                 clickAction.mb == MouseButton.Left &&
-                clickAction.mb_state == MouseButtonState.Pressed)
+                clickAction.mb_state == MouseButtonState.Released)
             {
                 
                 // A point application has only its first point, so that point is moved. Any other
@@ -117,7 +117,7 @@ namespace LORRAVIA
         public override void HandleMouseMove(System.Windows.Point pt)
         {
             base.HandleMouseMove(pt);
-            // Preview only happens before the click. After the press is recorded, mouse moves no
+            // Preview only happens before the click. After the release is recorded, mouse moves no
             // longer change the edited point.
             if (!events.Any())
             {
