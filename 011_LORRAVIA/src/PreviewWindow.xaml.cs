@@ -180,6 +180,7 @@ namespace LORRAVIA
 
             // The document is opened read-only from the temp file; it stays open as previous_doc
             // until ReleaseXPSDoc runs.
+            ReleaseXPSDoc();
             XpsDocument doc = new XpsDocument(new XPSDocumentCreator(_ws.TempPersist).SaveAsXps(flow_doc.doc, paper_size, printDocumentSettings.page_margins, true), FileAccess.Read);
             this.previous_doc = doc;
             Viewer.Document = previous_doc.GetFixedDocumentSequence();
