@@ -187,8 +187,8 @@ namespace LORRAVIA
 
 			// one from the project, and one from the tree
 			selectedItems.Clear();
-			// Keys are positions in _treeItemsSelection, not in selectedItems. Items with no
-			// property are skipped, so the two can drift apart once one is skipped.
+			// Keys are positions in selectedItems. Items with no property are skipped, so these
+			// can differ from positions in _treeItemsSelection.
 			selectedItemIndexToTreeItem.Clear();
 
             for(int i = 0; i < _treeItemsSelection.Count; ++i)
@@ -216,7 +216,7 @@ namespace LORRAVIA
 					{
 						selectedItems.Add(item);
 					}
-					selectedItemIndexToTreeItem.Add(i, mti);
+					selectedItemIndexToTreeItem.Add(selectedItems.Count - 1, mti);
 				}
 
 
@@ -263,7 +263,7 @@ namespace LORRAVIA
 				if (item is IRFCPropertyTypeBuilder treeObj)
 				{
                     // Builders get a tree for the type of their tree item, looked up by index i,
-                    // which assumes selectedItems and the tree selection still line up.
+                    // the item's position in selectedItems.
                     trees.Add(treeObj.getTreeForType(selectedItemIndexToTreeItem[i].GetItemType()));
                 }
                 else
@@ -502,11 +502,17 @@ namespace LORRAVIA
 				ViewContext = _workspace.ActiveDocumentView?.ProjectViewContext as CAD2DProjectViewContext;
 
 				//  CONNECT
+				_treeItemsSelection.Clear();
+				_groupingItems.Clear();
 				if (ViewContext != null)
 				{
 					ViewContext.Selection.NodeSelectionChanged += OnNodeSelectionChanged;
+					OnNodeSelectionChanged(this);
 				}
-				RefreshSelectedProperties();
+				else
+				{
+					RefreshSelectedProperties();
+				}
 			}
 		}
 
