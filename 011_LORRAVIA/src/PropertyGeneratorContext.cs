@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Xml.Linq;
 
@@ -41,7 +42,7 @@ namespace LORRAVIA
 		public override string GetString()
 		{
 			var coordinate = CoordinateValue;
-			return String.Format("({0:g6},{1:g6})", coordinate.X, coordinate.Y);
+			return String.Format(CultureInfo.InvariantCulture, "({0:g6},{1:g6})", coordinate.X, coordinate.Y);
 		}
 
 		/// <summary>
@@ -58,7 +59,7 @@ namespace LORRAVIA
 			string Xstring = newValue.Substring(iPOpen + 1, iPComma - iPOpen - 1);
 			string Ystring = newValue.Substring(iPComma + 1, iPClose - iPComma - 1);
 			double res1, res2;
-			if (Double.TryParse(Xstring, out res1) && Double.TryParse(Ystring, out res2))
+			if (Double.TryParse(Xstring, NumberStyles.Float, CultureInfo.InvariantCulture, out res1) && Double.TryParse(Ystring, NumberStyles.Float, CultureInfo.InvariantCulture, out res2))
 			{
 				// The property's declared type decides which type is created. A vector property
 				// must not receive a point.
