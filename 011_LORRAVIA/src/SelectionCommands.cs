@@ -30,8 +30,9 @@ namespace LORRAVIA
             var viewContext = Workspace.This?.ActiveDocumentView?.ProjectViewContext as CAD2DProjectViewContext;
             // The non-short-circuiting | makes SetCheckedAllPossibleUIModels run every time, so
             // the check state stays in sync whatever the sender result.
-            return GetCommandParameterSender(true, parameter, out IUICommandWidget commandModel)
-                    | SetCheckedAllPossibleUIModels(parameter, commandModel, viewContext?.viewContext.SearchInsideOnly);
+            return (GetCommandParameterSender(true, parameter, out IUICommandWidget commandModel)
+                    | SetCheckedAllPossibleUIModels(parameter, commandModel, viewContext?.viewContext.SearchInsideOnly))
+                    && viewContext != null;
         }
 
         public void OnChangeSelectionPreference()
