@@ -38,9 +38,8 @@ namespace LORRAVIA
       int interval = Convert.ToInt32(this.numItems / 10);
       if(interval == 0)
       {
-        // Below ten items the step is -1, so the loop starts at 0 and runs downward; it then stops
-        // at once because the position check fails.
-        interval = -1;
+        // Below ten items the step is 1, so every item after the first is labelled.
+        interval = 1;
       }
 
 
