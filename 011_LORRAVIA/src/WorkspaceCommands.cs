@@ -332,7 +332,9 @@ namespace LORRAVIA
 
 		public void OnDrawBoundsRect(object parameter)
 		{
-			CAD2DProjectViewContext projectViewContext = Workspace.This.ActiveDocumentView.ProjectViewContext as CAD2DProjectViewContext;
+			CAD2DProjectViewContext projectViewContext = Workspace.This?.ActiveDocumentView?.ProjectViewContext as CAD2DProjectViewContext;
+			if (projectViewContext == null)
+				return;
 			projectViewContext.DisplaySettings.DrawBoundsRect = !projectViewContext.DisplaySettings.DrawBoundsRect;
 		}
 
@@ -364,6 +366,8 @@ namespace LORRAVIA
 		public void OnShowBoundaryIntersections(object parameter)
 		{
 			CAD2DProjectViewContext projectViewContext = Workspace.This?.ActiveDocumentView?.ProjectViewContext as CAD2DProjectViewContext;
+			if (projectViewContext == null)
+				return;
 			projectViewContext.viewContext.ShowBoundaryIntersections = !projectViewContext.viewContext.ShowBoundaryIntersections;
 		}
 		RelayCommand _showGroupingCommand;
