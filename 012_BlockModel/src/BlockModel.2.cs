@@ -91,25 +91,26 @@ namespace BlockModel
 
         /// <summary>
         /// Renames data types by position, in the order the values enumerate. Returns false when
-        /// there are fewer existing types than new keys.
+        /// the number of existing types differs from the number of new keys.
         /// </summary>
         public bool UpdateDataTypeKeys(IReadOnlyList<DataTypeNameSet.DataTypeName> newKeys, Dictionary<DataTypeNameSet.DataTypeName, BlockModelDataType> extraDataTypes = null)
         {
             var templist = new List<BlockModelDataType>(DataTypes.Values);
             var tempkeyslist = new List<DataTypeNameSet.DataTypeName>(DataTypes.Keys);
 
-            // More existing types than keys is allowed by this check but then fails at newKeys[i]
-            // with an index error.
-            if (templist.Count < newKeys.Count)
+            // Each existing type needs exactly one new key.
+            if (templist.Count != newKeys.Count)
             {
                 return false;
+            }
+            foreach(var k in tempkeyslist){
+                this.DataTypes.Remove(k);
             }
             for (int i = 0; i < templist.Count; ++i)
             {
                 var dt = templist[i];
                 dt.DataName = newKeys[i];
-                // New keys are added before the old ones are removed, so a new key equal to any
-                // current key throws on Add.
+                // The old keys are removed first, so a new key may equal any current key.
                 this.DataTypes.Add(newKeys[i],dt);
             }
             var numExtra=0;
@@ -120,9 +121,6 @@ namespace BlockModel
                 }
             }
 
-            foreach(var k in tempkeyslist){
-                this.DataTypes.Remove(k);
-            }
             // Extra types are left out of the count, e.g. 3 renamed plus 2 extra gives 5 entries
             // and succeeds when newKeys has 3.
             if(DataTypes.Count-numExtra==newKeys.Count){
