@@ -171,11 +171,10 @@ namespace BlockModel
 
             foreach (var axis in axes)
             {
-                // Only the first axis whose length is over the tolerance breaks the loop, but the
-                // angle is always taken from axes[0].
+                // The angle is taken from the first axis whose length is over the tolerance.
                 if (!(CustomVector.AbsDist(axis.AsPoint, Point2D.Origin) < is_zero_tolerance))
                 {
-                    rad = new Vector3D(axes[0].X, axes[0].Y, 0.0).AngleInXY;
+                    rad = new Vector3D(axis.X, axis.Y, 0.0).AngleInXY;
                     break;
                 }
             }
@@ -529,7 +528,7 @@ namespace BlockModel
             {
                 if (!(CustomVector.AbsDist(axis.AsPoint, Point2D.Origin) < is_zero_tolerance))
                 {
-                    rad = new Vector3D(axes[0].X, axes[0].Y, 0).AngleInXY;
+                    rad = new Vector3D(axis.X, axis.Y, 0).AngleInXY;
                     break;
                 }
             }
