@@ -88,6 +88,9 @@ namespace BlockModel
                 }
             }
 
+            if (testPts.Any(tp => tp.m_closest_index < 0))
+                return false;
+
             // Compute local distances for axes at each test point
             for (int ictest = 0; ictest < numTestPts; ictest++)
             {
@@ -252,6 +255,8 @@ namespace BlockModel
 
             // The average spacing per axis becomes the block size in I, J and K.
             tmpDist /= numPtsTmp;
+            if (tmpDist.X >= double.MaxValue || tmpDist.Y >= double.MaxValue || tmpDist.Z >= double.MaxValue)
+                return false;
             param.MinBlockSizeI = tmpDist.X;
             param.MinBlockSizeJ = tmpDist.Y;
             param.MinBlockSizeK = tmpDist.Z;
