@@ -52,7 +52,7 @@ namespace BlockModel
                     // relies on GetFaceCorners returning four corners in an order where 1 and 2
                     // are opposite.
                     tris.Add(new devDept.Geometry.IndexTriangle(i, i + 1, i + 2));
-                    tris.Add(new devDept.Geometry.IndexTriangle(i + 1, i + 2, i + 3));
+                    tris.Add(new devDept.Geometry.IndexTriangle(i + 2, i + 1, i + 3));
                 }
             }
 
@@ -65,7 +65,10 @@ namespace BlockModel
             // meshing.
             if (insetRatio != 0)
             {
-                (pts, tris) = FillHoles(pts, tris, bw);
+                var filled = FillHoles(pts, tris, bw);
+                if (filled == null)
+                    return null;
+                (pts, tris) = filled;
             }
 
             if (retriangulate)
