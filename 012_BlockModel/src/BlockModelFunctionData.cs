@@ -331,7 +331,7 @@ namespace BlockModel
         [SearchableProperty(true, true)]
         [ReadOnly(true)]
         [DisplayProperty("Max Corner (X, Y, Z)", "MaxCornerDisplay")]
-        public string MaxCornerDisplay => $"({_max_corner.X:g6},{_max_corner.Y:g6},{_max_corner.Z:g6})";
+        public string MaxCornerDisplay => $"({MaxCorner.X:g6},{MaxCorner.Y:g6},{MaxCorner.Z:g6})";
 
         [BlockModelParameter]
         public Point3D MaxCorner
@@ -349,7 +349,7 @@ namespace BlockModel
         [SearchableProperty(true, true)]
         [ReadOnly(true)]
         [DisplayProperty("Min Centroid (X, Y, Z)", "MinCentroidDisplay")]
-        public string MinCentroidDisplay => $"({_min_centroid.X:g6},{_min_centroid.Y:g6},{_min_centroid.Z:g6})";
+        public string MinCentroidDisplay => $"({MinCentroid.X:g6},{MinCentroid.Y:g6},{MinCentroid.Z:g6})";
 
         [BlockModelParameter]
         public Point3D MinCentroid
@@ -367,17 +367,16 @@ namespace BlockModel
         [SearchableProperty(true, true)]
         [ReadOnly(true)]
         [DisplayProperty("Max Centroid (X, Y, Z)", "MaxCentroidDisplay")]
-        public string MaxCentroidDisplay => $"({_max_centroid.X:g6},{_max_centroid.Y:g6},{_max_centroid.Z:g6})";
+        public string MaxCentroidDisplay => $"({MaxCentroid.X:g6},{MaxCentroid.Y:g6},{MaxCentroid.Z:g6})";
 
         [BlockModelParameter]
         public Point3D MaxCentroid
         {
             get
             {
-                // Note that this reads the Min centroid values of Parameters.
-                _max_centroid.X = (Parameters != null) ? Parameters.MinCentroidX : 0;
-                _max_centroid.Y = (Parameters != null) ? Parameters.MinCentroidY : 0;
-                _max_centroid.Z = (Parameters != null) ? Parameters.MinCentroidZ : 0;
+                _max_centroid.X = (Parameters != null) ? Parameters.MaxCentroidX : 0;
+                _max_centroid.Y = (Parameters != null) ? Parameters.MaxCentroidY : 0;
+                _max_centroid.Z = (Parameters != null) ? Parameters.MaxCentroidZ : 0;
                 return _max_centroid;
             }
         }
