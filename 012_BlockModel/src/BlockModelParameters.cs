@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 namespace BlockModel
 {
@@ -427,8 +428,8 @@ namespace BlockModel
             /// <returns></returns>
             public string CreateCSVString()
             {
-                // Values use the current culture's ToString, so decimal separators may be commas,
-                // which clash with the CSV delimiter.
+                // Decimal values use the invariant culture, so decimal separators are always points
+                // and do not clash with the CSV delimiter.
                 var sb = new System.Text.StringBuilder();
 
                 sb.AppendFormat("{0}\n", string.Join(",", new[] { "NumBlocks", "RotationInXY", "MinBlockSizeI", "MinBlockSizeJ", "MinBlockSizeK", "ModelSizeI", "ModelSizeJ", "ModelSizeK" }));
@@ -439,13 +440,13 @@ namespace BlockModel
                 sb.AppendFormat("{0}\n", string.Join(",", new[]
                 {
         NumBlocks.ToString(),
-        RotationInXY.ToString(),
-        MinBlockSizeI.ToString(),
-        MinBlockSizeJ.ToString(),
-        MinBlockSizeK.ToString(),
-        ModelSizeI.ToString(),
-        ModelSizeJ.ToString(),
-        ModelSizeK.ToString()
+        RotationInXY.ToString(CultureInfo.InvariantCulture),
+        MinBlockSizeI.ToString(CultureInfo.InvariantCulture),
+        MinBlockSizeJ.ToString(CultureInfo.InvariantCulture),
+        MinBlockSizeK.ToString(CultureInfo.InvariantCulture),
+        ModelSizeI.ToString(CultureInfo.InvariantCulture),
+        ModelSizeJ.ToString(CultureInfo.InvariantCulture),
+        ModelSizeK.ToString(CultureInfo.InvariantCulture)
     }));
 
 
@@ -462,12 +463,12 @@ namespace BlockModel
         NumBlocksI.ToString(),
         NumBlocksJ.ToString(),
         NumBlocksK.ToString(),
-        MinCentroidX.ToString(),
-        MinCentroidY.ToString(),
-        MinCentroidZ.ToString(),
-        MaxCentroidX.ToString(),
-        MaxCentroidY.ToString(),
-        MaxCentroidZ.ToString()
+        MinCentroidX.ToString(CultureInfo.InvariantCulture),
+        MinCentroidY.ToString(CultureInfo.InvariantCulture),
+        MinCentroidZ.ToString(CultureInfo.InvariantCulture),
+        MaxCentroidX.ToString(CultureInfo.InvariantCulture),
+        MaxCentroidY.ToString(CultureInfo.InvariantCulture),
+        MaxCentroidZ.ToString(CultureInfo.InvariantCulture)
     }));
 
 
@@ -483,12 +484,12 @@ namespace BlockModel
 
                 sb.AppendFormat("{0}\n", string.Join(",", new[]
                 {
-       MinCornerX.ToString(),
-        MinCornerY.ToString(),
-        MinCornerZ.ToString(),
-        MaxCornerX.ToString(),
-        MaxCornerY.ToString(),
-        MaxCornerZ.ToString()
+       MinCornerX.ToString(CultureInfo.InvariantCulture),
+        MinCornerY.ToString(CultureInfo.InvariantCulture),
+        MinCornerZ.ToString(CultureInfo.InvariantCulture),
+        MaxCornerX.ToString(CultureInfo.InvariantCulture),
+        MaxCornerY.ToString(CultureInfo.InvariantCulture),
+        MaxCornerZ.ToString(CultureInfo.InvariantCulture)
     }));
 
 
