@@ -17,9 +17,9 @@ namespace BlockModel
         public StatsCacheHelper(IValueIterableBlockModelQuery<double> internalQuery, bool initOnCreation = false)
         {
             this.internalQuery = internalQuery;
-            // Passing initOnCreation as true marks the stats as computed without computing them,
-            // so the getters return 0 until the fields are set some other way.
-            initialized = initOnCreation;
+            // Passing initOnCreation as true computes the stats immediately.
+            if (initOnCreation)
+                Compute();
         }
 
         private void Compute()
