@@ -701,7 +701,7 @@ namespace GarveNix {
 			// 2) add version information
 			if(shoResults != null) {
 				// If the file could not be started, nothing is written, but endSave still runs and
-				// the method returns true.
+				// the method returns false.
 				shd.addVersionMetadata("GARVENIX_RESULT_VERSION", 1.001, "F3");
 
 				// 3) write the binary data
@@ -712,7 +712,7 @@ namespace GarveNix {
 			// 4) Close the file
 			shd.endSave(false);
 
-			return true;
+			return shoResults != null;
 		}
 	}
 }
