@@ -72,10 +72,10 @@ namespace GarveNix
             // Stages are read first; ReadStages keeps only the first stage element.
             ReadStages(xProject.ObjectElement("Stages"), project, xDoc);
 
-            // The read time replaces the stored save time, both in the XML element and on the
-            // project.
+            // The stored save time is read onto the project; the read time is used only when none
+            // is stored.
             long last_save_time = System.DateTime.Now.ToFileTime();
-            xProject.Item("LastSaveTime", last_save_time);
+            last_save_time = xProject.Item("LastSaveTime", last_save_time);
             project.LastFileSaveTime = System.DateTime.FromFileTime(last_save_time);
 
             //***Property Library MUST COME BEFORE the Settings getting read***
