@@ -1243,7 +1243,7 @@ namespace Milarex.AccountServices
     {
       if(string.IsNullOrEmpty(downloadUri))
       {
-        return null;
+        return Task.FromResult<string?>(null);
       }
 
       return Task.Factory.StartNew(() =>
@@ -1267,7 +1267,7 @@ namespace Milarex.AccountServices
     {
       if (string.IsNullOrEmpty(parameters.DownloadUri))
       {
-        return null;
+        return Task.FromResult<string?>(null);
       }
 
       return Task.Factory.StartNew(() =>
@@ -2437,18 +2437,27 @@ namespace Milarex.AccountServices
     /// <returns>The result of the service task.</returns>
     private T CallServiceTaskWithFailureRecovery<T>(Func<T> serviceTask, string methodName)
     {
-      // This wrapper does not wait for a connect or reconnect in progress before calling, unlike
-      // the void variant. Recovery happens only through HandleServiceTaskException after a call
-      // has failed.
+      // Like the void variant, this wrapper waits for a connect or reconnect in progress before
+      // each call and reconnects itself if still disconnected. Failed calls are handled through
+      // HandleServiceTaskException.
       int retryCount = 0;
       T returnValue = default(T)!;
 
       bool complete = false;
-      // The loop ends only on success or when HandleServiceTaskException throws. Since every
+      // The loop ends only on success or when an exception is thrown. Since every
       // failure increments retryCount, a call runs at most MaximumCallRetryCount + 1 times: 11
       // with the default of 10.
       while (!complete)
       {
+        if (!WaitForBrokerConnectionComplete())
+        {
+          // Try to reconnect if the connection has dropped.
+          if (!ReconnectToBroker())
+          {
+            ThrowFatalTaskException("The broker is unavailable and could not be connected to.", brokerConnectionFailure: true);
+          }
+        }
+
         try
         {
           // Perform the call to the service task.
