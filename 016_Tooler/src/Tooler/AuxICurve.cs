@@ -170,7 +170,7 @@ namespace Tooler
 
                 // Each pass of the while loop attaches at most one segment, so count plus one
                 // passes bound the loop; segments that never touch the chain are left behind
-                // without failing the check.
+                // and fail the check.
                 int Limit = individualCurves.Count() + 1;
                 var ConnectedCurveList = new List<ICurve> { individualCurves.First() };
                 individualCurves.RemoveAt(0);
@@ -204,6 +204,8 @@ namespace Tooler
                         }
                     }
                 }
+                if (individualCurves.Any())
+                    return false;
                 CompositeCurve ccc = (contour as Entity).Clone() as CompositeCurve;
                 bool intersecting = IsSelfIntersectingICurve(ccc);
                 bool closed = ccc.IsClosed;
