@@ -40,9 +40,8 @@ namespace GeneralLib.Windows
 
             f = child_ =>
             {
-                // Only a FrameworkContentElement yields a parent here; for any other element the
-                // walk ends at once and the result is null.
-                var parent = (child_ as FrameworkContentElement)?.Parent;
+                // Follows logical parents; the walk ends with null when no logical parent remains.
+                var parent = LogicalTreeHelper.GetParent(child_);
                 if (parent == null)
                 {
                     return Trampoline.ReturnResult<DependencyObject, T>(null);
