@@ -55,7 +55,8 @@ namespace LORRAVIA.UserInterface
                 {
                     // The cells presenter appears only once the row has been laid out, so the row
                     // and column are scrolled into view before looking again.
-                    grid.ScrollIntoView(row, grid.Columns[column]);
+                    grid.ScrollIntoView(row.Item, grid.Columns[column]);
+                    grid.UpdateLayout();
                     presenter = GetVisualChild<DataGridCellsPresenter>(row);
                 }
                 return (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
