@@ -188,6 +188,8 @@ namespace LORRAVIA.UserInterface
                     // Reached with an empty list when the last multi-cell selection was cleared
                     // and then a single cell was edited.
                     if (OldSelectedCells.Count == 0) return;
+                    // A cancelled edit is not copied to the other rows.
+                    if (e.EditAction == DataGridEditAction.Cancel) return;
                     // Every entry shares the same column by this point, so the first entry stands
                     // for all of them.
                     int indexInComboList = OldSelectedCells[0].Item2;//hardcoded to only select the first one.
@@ -498,7 +500,7 @@ namespace LORRAVIA.UserInterface
                                 else
                                 {
                                     try
-                                    { newVal = b.Converter.ConvertBack(val, pi.GetType(), b.ConverterParameter, b.ConverterCulture); }
+                                    { newVal = b.Converter.ConvertBack(val, pi.PropertyType, b.ConverterParameter, b.ConverterCulture); }
                                     catch (Exception)
                                     { continue; }
                                 }
@@ -600,7 +602,7 @@ namespace LORRAVIA.UserInterface
                         {
                             try
                             {
-                                newVal = b.Converter.ConvertBack(val, pi.GetType(), b.ConverterParameter, b.ConverterCulture);
+                                newVal = b.Converter.ConvertBack(val, pi.PropertyType, b.ConverterParameter, b.ConverterCulture);
                             }
                             catch (Exception)
                             {
@@ -651,8 +653,9 @@ namespace LORRAVIA.UserInterface
             var firstProperty = propertyName.Substring(0, propertyName.IndexOf('.'));
             var rest = propertyName.Substring(propertyName.IndexOf('.') + 1);
 
-            // Throws when an intermediate property is missing or its value is null.
-            var newitem = item.GetType().GetProperty(firstProperty).GetValue(item);
+            // Returns null when an intermediate property is missing or its value is null.
+            var newitem = item.GetType().GetProperty(firstProperty)?.GetValue(item);
+            if (newitem == null) return null;
             return GetPropertyInfoFromBindingRecursive(newitem, rest);
         }
         /// <summary>
