@@ -535,10 +535,10 @@ namespace LORRAVIA.UserInterface
                             continue;
                         }
 
-                        // Assumes every data-bound property is a plain BindingExpression; other
-                        // binding kinds would make be null here.
+                        // Only plain BindingExpressions are checked; other binding kinds make be
+                        // null and are skipped.
                         var be = localProperty.Value as BindingExpression;
-                        if (be.ParentBinding.ValidationRules.Count <= 0)
+                        if (!(be?.ParentBinding?.ValidationRules.Count > 0))
                         {
                             continue;
                         }
