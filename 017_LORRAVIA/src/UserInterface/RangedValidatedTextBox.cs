@@ -271,6 +271,8 @@ namespace LORRAVIA.UserInterface
             binding.Mode = Mode;
             binding.UpdateSourceTrigger = UpdateSourceTrigger;
             binding.IsAsync = IsAsync;
+            binding.ValidatesOnDataErrors = ValidatesOnDataErrors;
+            binding.ValidatesOnExceptions = ValidatesOnExceptions;
 
             if (IsFloat)
             {
