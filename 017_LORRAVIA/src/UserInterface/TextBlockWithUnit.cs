@@ -21,9 +21,10 @@ namespace LORRAVIA.UserInterface
 
         private void TextBlockWithUnit_Loaded(object sender, EventArgs args)
         {
-            // The text as loaded is kept as the template. Text itself gets overwritten with the
+            // The text as first loaded is kept as the template. Text itself gets overwritten with the
             // filled-in string, so every refresh must start from original_text, not Text.
-            original_text = Text;
+            if (string.IsNullOrWhiteSpace(original_text))
+                original_text = Text;
             ObtainUnit();
         }
 
