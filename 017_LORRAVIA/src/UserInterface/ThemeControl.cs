@@ -689,7 +689,7 @@ namespace LORRAVIA.UserInterface
             CurrentModePenDictionary = DefaultModePenDictionary;
             CurrentModeThemeNameDictionary = DefaultModeThemeNameDictionary;
             CurrentModelTransparency = DefaultModeModelTransparency;
-            // This is the only place CurrentIconDictionary is assigned.
+            // ChangeTheme reassigns CurrentIconDictionary to follow the selected mode.
             CurrentIconDictionary = DefaultModeIconDictionary;
 
             // The full pack URI is needed because AddToCursorDictionaries builds an absolute Uri
@@ -728,8 +728,7 @@ namespace LORRAVIA.UserInterface
                 CurrentModePenDictionary = DarkModePenDictionary;
                 CurrentModeThemeNameDictionary = DarkModeThemeNameDictionary;
                 CurrentModelTransparency = DarkModeModelTransparency;
-                // CurrentIconDictionary is not reassigned here. It stays on whatever
-                // InitializeThemes set, so icon lookups through it do not follow a theme change.
+                CurrentIconDictionary = DarkModeIconDictionary;
                 CurrentModeCursorDictionary = DarkModeCursorDictionary;
                 // This is a Color, not a brush, and it is set directly rather than taken from the
                 // colour dictionary. The values match ProgramHighlightBoxColor in each mode, so
@@ -743,6 +742,7 @@ namespace LORRAVIA.UserInterface
                 CurrentModePenDictionary = DefaultModePenDictionary;
                 CurrentModeThemeNameDictionary = DefaultModeThemeNameDictionary;
                 CurrentModelTransparency = DefaultModeModelTransparency;
+                CurrentIconDictionary = DefaultModeIconDictionary;
                 CurrentModeCursorDictionary = DefaultModeCursorDictionary;
                 Application.Current.Resources["RFCHighlightColor"] = Color.FromRgb(255, 250, 205);
             }
