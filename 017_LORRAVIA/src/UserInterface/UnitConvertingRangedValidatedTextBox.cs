@@ -15,7 +15,7 @@ namespace LORRAVIA.UserInterface
         public string Range
         {
             get { return (string)GetValue(RangeProperty); }
-            // Only assignments through this wrapper clear the validation rules; XAML and bindings
+            // Only assignments through this wrapper rebuild the Text binding; XAML and bindings
             // set the dependency property directly and skip this code.
             set
             {
@@ -23,7 +23,7 @@ namespace LORRAVIA.UserInterface
                 Binding binding = BindingOperations.GetBinding(this, TextProperty);
                 if (binding != null)
                 {
-                    binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
@@ -42,7 +42,7 @@ namespace LORRAVIA.UserInterface
                 Binding binding = BindingOperations.GetBinding(this, TextProperty);
                 if (binding != null)
                 {
-                    binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
@@ -58,7 +58,7 @@ namespace LORRAVIA.UserInterface
                 Binding binding = BindingOperations.GetBinding(this, TextProperty);
                 if (binding != null)
                 {
-                    binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
@@ -74,7 +74,7 @@ namespace LORRAVIA.UserInterface
                 Binding binding = BindingOperations.GetBinding(this, TextProperty);
                 if (binding != null)
                 {
-                    binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
@@ -177,6 +177,37 @@ namespace LORRAVIA.UserInterface
             newBinding.ValidationRules.Insert(0, MakeValidationRule());
         }
 
+        protected void RebuildBinding(Binding oldBinding)
+        {
+            if (!_bindingCreated)
+            {
+                return;
+            }
+
+            Binding newBinding = new Binding(oldBinding.Path.Path);
+            if (oldBinding.RelativeSource != null)
+            {
+                newBinding.RelativeSource = oldBinding.RelativeSource;
+            }
+            else if (oldBinding.Source != null)
+            {
+                newBinding.Source = oldBinding.Source;
+            }
+            else if (oldBinding.ElementName != null)
+            {
+                newBinding.ElementName = oldBinding.ElementName;
+            }
+            newBinding.ConverterCulture = oldBinding.ConverterCulture;
+            newBinding.ConverterParameter = oldBinding.ConverterParameter;
+            newBinding.Converter = this.MakeValueConverter();
+            newBinding.Mode = oldBinding.Mode;
+            newBinding.IsAsync = oldBinding.IsAsync;
+            newBinding.UpdateSourceTrigger = oldBinding.UpdateSourceTrigger;
+            newBinding.Delay = oldBinding.Delay;
+            newBinding.ValidationRules.Insert(0, MakeValidationRule());
+            this.SetBinding(TextProperty, newBinding);
+        }
+
         private void TextBox_Focused(object sender, System.EventArgs e)
         {
 	      this.SelectAll();
@@ -217,7 +248,8 @@ namespace LORRAVIA.UserInterface
 
         /// <summary>
         /// Virtual so subclasses supply their own converter and rule. Both read the properties when
-        /// called, so property changes made after the binding is built do not reach them.
+        /// called, so property changes made after the binding is built reach them only through the
+        /// property wrappers, which rebuild the binding.
         /// </summary>
         protected virtual IValueConverter MakeValueConverter()
         {
