@@ -24,7 +24,7 @@ namespace LORRAVIA.UserInterface
                 Binding binding = BindingOperations.GetBinding(this, TextProperty);
                 if (binding != null)
                 {
-                    binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
