@@ -34,14 +34,18 @@ namespace LORRAVIA.UserInterface
                 return (TextBoxValidationMode)GetValue(ValidationModeProperty);
             }
             // This setter runs only when the property is set from code; XAML and bindings call
-            // SetValue directly and skip the rule clearing.
+            // SetValue directly and skip the rule replacement.
             set
             {
                 SetValue(ValidationModeProperty, value);
                 Binding old_binding = BindingOperations.GetBinding(this, TextProperty);
-                // Clearing the rules removes the DefaultRule for the old mode, but no rule for the
-                // new mode is added here.
-                if(old_binding!=null) old_binding.ValidationRules.Clear();
+                // The DefaultRule for the old mode is replaced by one for the new mode; other rules stay.
+                if(old_binding!=null)
+                {
+                    for (int i = old_binding.ValidationRules.Count - 1; i >= 0; i--)
+                        if (old_binding.ValidationRules[i] is DefaultRule) old_binding.ValidationRules.RemoveAt(i);
+                    old_binding.ValidationRules.Insert(0, new DefaultRule(value));
+                }
             }
         }
 
@@ -117,6 +121,10 @@ namespace LORRAVIA.UserInterface
             newBinding.Mode = oldBinding.Mode;
             newBinding.IsAsync = oldBinding.IsAsync;
             newBinding.UpdateSourceTrigger = oldBinding.UpdateSourceTrigger;
+            newBinding.ValidatesOnDataErrors = oldBinding.ValidatesOnDataErrors;
+            newBinding.ValidatesOnExceptions = oldBinding.ValidatesOnExceptions;
+            foreach (ValidationRule rule in oldBinding.ValidationRules)
+                newBinding.ValidationRules.Add(rule);
 
             SetBinding(TextProperty, newBinding);
 
