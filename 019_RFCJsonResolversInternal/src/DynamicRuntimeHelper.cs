@@ -474,6 +474,13 @@ namespace RFCJson.Resolvers.Internal
       private readonly IJsonFormatter<TBase> _baseFormatter;
       private readonly IDynamicObjectResolver _innerResolver;
       private readonly IDynamicRuntimeObjectResolver _selfResolver;
+      private readonly ConcurrentDictionary<TypeUID, IJsonFormatter<TBase>> _ownFormatterCache = new ConcurrentDictionary<TypeUID, IJsonFormatter<TBase>>();
+
+      private static IJsonFormatter<TBase> _createRuntimeFormatter(TypeUID tid, FormatterFactoryArgs args)
+      {
+        var target = (IJsonFormatter)args.GetSourceResolver(tid).GetFormatterDynamic(tid.ToType());
+        return RuntimeFormatter<TBase>.Create(tid, target, args.Methods);
+      }
 
       private IJsonFormatter<TBase> GetRuntimeFormatter(ref JsonReader reader, IJsonFormatterResolver userResolver)
       {
@@ -560,21 +567,14 @@ namespace RFCJson.Resolvers.Internal
         // The key is the type alone, so the userResolver that first builds a type's entry fixes
         // whether the ignore resolver supplies it. The factory is static and takes its inputs
         // through args, so it captures no state.
-        return (IJsonFormatter<TBase>)_selfResolver.RuntimeFormatterCache.GetOrAdd
+        var factoryArgs = new FormatterFactoryArgs(methods, _innerResolver, userResolver);
+        return _selfResolver.RuntimeFormatterCache.GetOrAdd
         (
           typeID,
-          static (tid, args) =>
-          {
-            var target =
-              (IJsonFormatter)
-              args
-                .GetSourceResolver(tid)
-                .GetFormatterDynamic(tid.ToType());
-
-            return RuntimeFormatter<TBase>.Create(tid, target, args.Methods);
-          },
-          new FormatterFactoryArgs(methods, _innerResolver, userResolver)
-        );
+          static (tid, args) => _createRuntimeFormatter(tid, args),
+          factoryArgs
+        ) as IJsonFormatter<TBase>
+        ?? _ownFormatterCache.GetOrAdd(typeID, _createRuntimeFormatter, factoryArgs);
       }
 
       public DynamicRuntimeObjectFormatter(
