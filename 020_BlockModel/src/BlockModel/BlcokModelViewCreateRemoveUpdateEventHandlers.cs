@@ -143,9 +143,9 @@ namespace BlockModel
             // Only the first node with the block model role is checked; any others are left as
             // they are.
             var bmNode = graph.Nodes.FirstOrDefault(n => n.Role == CAD3DGraph.BLOCK_MODEL);
-            // The node is removed only when its UID differs from the property's material function
+            // The node is removed only when its UID matches the property's material function
             // ID.
-            if(bmNode is not null && bmNode.UID != id)
+            if(bmNode is not null && bmNode.UID == id)
             {
                 ((IBlockModelGraph)graph).RemoveBlockModelNode(bmNode.UID);
             }
