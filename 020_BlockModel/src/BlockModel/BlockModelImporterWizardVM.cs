@@ -513,7 +513,8 @@ namespace BlockModel
                             
 
                             // A row is dropped when any of X, Y or Z fails to parse.
-                            if (double.TryParse(values[xInd], out var x) &&
+                            if (values.Length > Math.Max(xInd, Math.Max(yInd, zInd)) &&
+                                double.TryParse(values[xInd], out var x) &&
                                 double.TryParse(values[yInd], out var y) &&
                                 double.TryParse(values[zInd], out var z))
                             {
