@@ -256,7 +256,8 @@ namespace BlockModel
             var vk = new Vector3D(this._parameters.VectorK.Item1, this._parameters.VectorK.Item2, this._parameters.VectorK.Item3);
 
             // The span between the min and max centroids is projected onto each axis and divided
-            // by that axis's block size. Counts round half away from zero, so 2.5 becomes 3. A
+            // by that axis's block size, and one block is added for the min centroid's own block.
+            // Counts round half away from zero, so 2.5 becomes 3. A
             // zero block size gives an infinite or NaN quotient before the int cast.
             void update_number_of_blocks(Point3D min_centroid, Point3D max_centroid)
             {
@@ -266,9 +267,9 @@ namespace BlockModel
                 var number_of_blocks_y = Vector3D.Dot(block_size, vj);
                 var number_of_blocks_z = Vector3D.Dot(block_size, vk);
 
-                this._parameters.NumBlocksI = (int)Math.Round(number_of_blocks_x / this._parameters.MinBlockSizeI, MidpointRounding.AwayFromZero);
-                this._parameters.NumBlocksJ = (int)Math.Round(number_of_blocks_y / this._parameters.MinBlockSizeJ, MidpointRounding.AwayFromZero);
-                this._parameters.NumBlocksK = (int)Math.Round(number_of_blocks_z / this._parameters.MinBlockSizeK, MidpointRounding.AwayFromZero);
+                this._parameters.NumBlocksI = (int)Math.Round(number_of_blocks_x / this._parameters.MinBlockSizeI, MidpointRounding.AwayFromZero) + 1;
+                this._parameters.NumBlocksJ = (int)Math.Round(number_of_blocks_y / this._parameters.MinBlockSizeJ, MidpointRounding.AwayFromZero) + 1;
+                this._parameters.NumBlocksK = (int)Math.Round(number_of_blocks_z / this._parameters.MinBlockSizeK, MidpointRounding.AwayFromZero) + 1;
             }
 
             void update_min_corner(Point3D bm)
