@@ -406,7 +406,7 @@ namespace BlockModel
         // for adapting to new block model system:
 
         // should be true if any model with blocks is loaded
-        public bool ContainsBlocks => _blockModelNew.IndicesInQuery().Any();
+        public bool ContainsBlocks => _blockModelNew?.IndicesInQuery()?.Any() ?? false;
 
         // all these can be used because they have the same interface in BlockModelNew and BlockModel
         [BlockModelParameter]
@@ -499,7 +499,7 @@ namespace BlockModel
         [SearchableProperty(true, true)]
         [System.ComponentModel.ReadOnly(true)]
         [DisplayProperty("Max Corner (X, Y, Z)", "MaxCornerDisplay")]
-        public string MaxCornerDisplay { get { return string.Format("({0:g6},{1:g6},{2:g6})", _max_corner.X, _max_corner.Y, _max_corner.Z); } }
+        public string MaxCornerDisplay { get { return string.Format("({0:g6},{1:g6},{2:g6})", MaxCorner.X, MaxCorner.Y, MaxCorner.Z); } }
         [BlockModelParameter]
         public Point3D MaxCorner
         {
@@ -515,7 +515,7 @@ namespace BlockModel
         [SearchableProperty(true, true)]
         [System.ComponentModel.ReadOnly(true)]
         [DisplayProperty("Min Centroid (X, Y, Z)", "MinCentroidDisplay")]
-        public string MinCentroidDisplay { get { return string.Format("({0:g6},{1:g6},{2:g6})", _min_centroid.X, _min_centroid.Y, _min_centroid.Z); } }
+        public string MinCentroidDisplay { get { return string.Format("({0:g6},{1:g6},{2:g6})", MinCentroid.X, MinCentroid.Y, MinCentroid.Z); } }
         [BlockModelParameter]
         public Point3D MinCentroid
         {
@@ -532,7 +532,7 @@ namespace BlockModel
         [SearchableProperty(true, true)]
         [System.ComponentModel.ReadOnly(true)]
         [DisplayProperty("Max Centroid (X, Y, Z)", "MaxCentroidDisplay")]
-        public string MaxCentroidDisplay { get { return string.Format("({0:g6},{1:g6},{2:g6})", _max_centroid.X, _max_centroid.Y, _max_centroid.Z); } }
+        public string MaxCentroidDisplay { get { return string.Format("({0:g6},{1:g6},{2:g6})", MaxCentroid.X, MaxCentroid.Y, MaxCentroid.Z); } }
         [BlockModelParameter]
         public Point3D MaxCentroid
         {
