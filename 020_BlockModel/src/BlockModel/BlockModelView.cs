@@ -311,6 +311,11 @@ namespace BlockModel
                 return;
             }
 
+            if (ViewedGeometryList != null && ViewedGeometryList.Any())
+            {
+                ((IList<Entity>)((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Entities).RemoveRange(((IEnumerable<GeometryComponentViewModel>)this.ViewedGeometryList).Select<GeometryComponentViewModel, Entity>((Func<GeometryComponentViewModel, Entity>)(c => c?.Entity)).WhereInstanced<Entity>());
+            }
+
             this.setViewedGeometryEntityList(this._entitiesOfMaterials.Values);
 
             // Re-evaluated after the rebuild so the spinner follows the method that was actually
