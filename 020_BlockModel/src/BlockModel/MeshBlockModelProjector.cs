@@ -81,7 +81,7 @@ namespace BlockModel
                     }
 
                     var meshByMaterial = m.Value;
-                    meshByMaterial.ColorMethod = colorMethodType.byLayer;
+                    meshByMaterial.ColorMethod = colorMethodType.byEntity;
                     meshByMaterial.Color = ConvertMediaColorToDrawingColor(prop.Colour);
                     meshByMaterial.EntityData = prop;
                     meshByMaterial.Translate(backToMeshSpace);
@@ -103,8 +103,12 @@ namespace BlockModel
                 return ProjectionResult.MakeFailureResult(msg);
             }
             
-            // If every material was skipped, the list is empty and MakeSuccessResult throws. That
-            // exception is outside the try block.
+            // If every material was skipped, the list is empty and MakeSuccessResult would throw,
+            // so a failure result is returned instead.
+            if (entities.Count == 0)
+            {
+                return ProjectionResult.MakeFailureResult("No material meshes were produced by block model projection.");
+            }
             return ProjectionResult.MakeSuccessResult(entities);
         }
 
