@@ -53,7 +53,7 @@ namespace BlockModeler
                     // The colour comes from the node's properties for the stage given at
                     // construction.
                     item.Mesh.Color = ColourManagement.ConvertColour(node.AppliedProperties[_stage].Colour);
-                    item.Mesh.ColorMethod = colorMethodType.byLayer;
+                    item.Mesh.ColorMethod = colorMethodType.byEntity;
                     yield return item;
                 }
             }
