@@ -277,12 +277,14 @@ namespace LORRAVIA
             var _normal = new devDept.Geometry.Vector3D(to, from);
 
             //reorder if v_mid is more clock wise
+            var s1 = v1;
+            var s2 = v2;
             if (IsClockwise(v1, v_mid))
-                SwapVectors(ref v1, ref v2);
+                SwapVectors(ref s1, ref s2);
 
             var angle = (Math.Atan2(_normal.Y, _normal.X) * 180 / Math.PI) % 360;
-            var angle_l = (Math.Atan2(v1.Y, v1.X) * 180 / Math.PI) % 360;
-            var angle_r = (Math.Atan2(v2.Y, v2.X) * 180 / Math.PI) % 360;
+            var angle_l = (Math.Atan2(s1.Y, s1.X) * 180 / Math.PI) % 360;
+            var angle_r = (Math.Atan2(s2.Y, s2.X) * 180 / Math.PI) % 360;
             var angle_mid = Math.Atan2(v_mid.Y, v_mid.X) * 180 / Math.PI % 360;
 
             angle = normalize_angle(angle);
