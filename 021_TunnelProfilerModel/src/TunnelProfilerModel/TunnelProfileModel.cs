@@ -461,9 +461,9 @@ namespace TunnelProfilerModel
                 }
 
 
-                // Rotation and explicit closing happen only with a single highest point; with a
-                // flat top the order is left as assembled and the loop is not closed again.
-                if (lowest.Count == 1)
+                // Rotation and explicit closing start at the first highest point; with a flat top
+                // the first of the tied points is used.
+                if (lowest.Count > 0)
                 {
                     //Permutate list so that highest coordinate is first
                     List<Point3D> permutated = new List<Point3D>(samples.Count);
