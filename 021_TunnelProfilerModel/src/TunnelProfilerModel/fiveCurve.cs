@@ -139,7 +139,7 @@ namespace TunnelProfilerModel
 
             double lav5 = Math.Acos((sideHaunch * sideHaunch + lav4 * lav4 - invHaunch * invHaunch)/((2 * sideHaunch) * lav4));
 
-            double lav6 = azimuth(Props.CenterX - SidewallTX, lCenterY - Props.CenterY) - lav5;
+            double lav6 = azimuth(Props.CenterX - SidewallTX, lCenterY - lsideCenterY) - lav5;
 
             // Shoulder centre on the crown side. Its mirror about CenterX gives the centre on the
             // other side, so the profile is symmetric.
@@ -427,15 +427,13 @@ namespace TunnelProfilerModel
             }
         }
         /// <summary>
-        /// Atan2 already gives an azimuth from +Y. This shifts it by π when dY &lt; 0, or by 2π in
-        /// the upper-left quadrant, so results lie outside (-π, π].
+        /// Atan2 already gives an azimuth from +Y. This shifts it by 2π in the upper-left
+        /// quadrant, so results there lie outside (-π, π].
         /// </summary>
         public static double azimuth(double dX, double dY)
         {
             double Az = Math.Atan2(dX, dY);
-            if (dY < 0)
-                Az += Math.PI;
-            else if (dX < 0 && dY > 0)
+            if (dX < 0 && dY > 0)
                 Az += 2 * Math.PI;
             return Az;
         }
