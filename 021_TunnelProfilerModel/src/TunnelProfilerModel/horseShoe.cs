@@ -236,6 +236,19 @@ namespace TunnelProfilerModel
 
             double lSideA1 = hTopHeadingX[20] - hTopHeadingX[0];
 
+            // A dish below double epsilon gives a flat top heading.
+            if (Math.Abs(invertDish) < 2.220446049250313E-16)
+            {
+                centreY = hTopHeadingY[0];
+
+                for (int li = 1; li < 20; li++)
+                {
+                    hTopHeadingX[li] = hTopHeadingX[0] + lSideA1 * li / 20;
+                    hTopHeadingY[li] = hTopHeadingY[0];
+                }
+                return;
+            }
+
             double lR = (lSideA1 * lSideA1 / 4 + invertDish * invertDish) / (2 * invertDish);
 
             centreY = hTopHeadingY[0] - invertDish + lR;
