@@ -71,8 +71,8 @@ namespace Rocfall3
             }
 
             string nonDeletionMessage = "Cannot delete the Terrain node since it is a parent of the Slope node";
-            // The terrain is locked against deletion even when creation failed. Undo does not
-            // clear this lock, while ClearRocfallSlopeSurfaceAction does.
+            // The terrain is locked against deletion even when creation failed. Undo clears
+            // this lock, as ClearRocfallSlopeSurfaceAction does.
             CAD3DGraph.SetIsNonDeletablePiece(_parentSurface, true);
             CAD3DGraph.SetNonDeletableMessage(_parentSurface, nonDeletionMessage);
 
@@ -105,6 +105,8 @@ namespace Rocfall3
             if (success)
             {
                 _parentSurface.IsVisibleOverride = true;
+                CAD3DGraph.SetIsNonDeletablePiece(_parentSurface, false);
+                CAD3DGraph.SetNonDeletableMessage(_parentSurface, "");
             }
 
             return success;
