@@ -122,9 +122,8 @@ namespace Rocfall3
                 for (int j = 0; j < GridWidth; j++)
                 {
                     int sourceClusterIndex = ClusterIndexGrid[i][j];
-                    // An index outside 0..MatNumToMatID.Count-1 is written as -1. Example: with 3
-                    // material IDs, a cluster index of 5 is written as -1.
-                    shObject.Write(sourceClusterIndex < 0 || sourceClusterIndex >= MatNumToMatID.Count ? -1 : sourceClusterIndex);
+                    // A negative index is written as -1.
+                    shObject.Write(sourceClusterIndex < 0 ? -1 : sourceClusterIndex);
                 }
             }
         }
@@ -148,13 +147,8 @@ namespace Rocfall3
                 for (int j = 0; j < numCols; j++)
                 {
                     int clusterIndex = shObject.ReadInt32();
-                    // A -1 entry is dropped rather than stored. That row comes back shorter than
-                    // numCols and later columns move left, so after loading, row lengths can
-                    // differ from GridWidth.
-                    if (clusterIndex != -1)
-                    {
-                        ClusterIndexGrid[i].Add(clusterIndex);
-                    }
+                    // A -1 entry is stored as is, so every row keeps numCols entries in place.
+                    ClusterIndexGrid[i].Add(clusterIndex);
                 }
             }
         }
@@ -175,9 +169,8 @@ namespace Rocfall3
             {
                 int index = vp.Key;
                 int matNum = vp.Value;
-                // A key is kept only if it falls in 0..Count-1. Example: keys {0, 5} in a map of 2
-                // write 5 as -1, and that pair is skipped on reading.
-                shObject.Write(index < 0 || index >= ClusterIdxToMatNum.Count ? -1 : index);
+                // A negative key is written as -1, and that pair is skipped on reading.
+                shObject.Write(index < 0 ? -1 : index);
                 shObject.Write(matNum < 0 ? -1 : matNum);
             }
         }
@@ -222,7 +215,7 @@ namespace Rocfall3
             {
                 int index = vp.Key;
                 string matID = vp.Value;
-                shObject.Write(index < 0 || index >= MatNumToMatID.Count ? -1 : index);
+                shObject.Write(index < 0 ? -1 : index);
                 // A null or empty ID is written as the marker, and on reading the pair is dropped
                 // instead of being restored as empty.
                 shObject.Write((string.IsNullOrEmpty(matID) ? "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" : matID));
@@ -284,11 +277,8 @@ namespace Rocfall3
             for (int i = 0; i < idCount; i++)
             {
                 string matID = shObject.ReadString();
-                // Marker entries are dropped, so the positions of any later IDs move down by one.
-                if (matID != "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}")
-                {
-                    AssignedMatID.Add(matID);
-                }
+                // Marker entries come back as null, so later IDs keep their positions.
+                AssignedMatID.Add(matID != "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? matID : null);
             }
         }
 
@@ -315,7 +305,7 @@ namespace Rocfall3
 
                 // Color channels are bytes, so the range checks always pass. Only the key check
                 // can write -1.
-                shObject.Write(index < 0 || index >= AvgColors.Count ? -1 : index);
+                shObject.Write(index < 0 ? -1 : index);
                 shObject.Write((a >= 0 && a <= 255) ? a : -1);
                 shObject.Write((r >= 0 && r <= 255) ? r : -1);
                 shObject.Write((g >= 0 && g <= 255) ? g : -1);
