@@ -695,7 +695,7 @@ namespace Rocfall3
                 }
             }
         }
-        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.FORCE, "MEL_ResidualHeight")]
+        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.PERCENT, "MEL_ResidualHeight")]
         [ToggleReadOnly("IsNotUserDefined")]
         public double MEL_ResidualHeight
         {
@@ -746,7 +746,7 @@ namespace Rocfall3
                 }
             }
         }
-        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.FORCE, "SEL_ResidualHeight")]
+        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.PERCENT, "SEL_ResidualHeight")]
         [ToggleReadOnly("IsNotUserDefined")]
         public double SEL_ResidualHeight
         {
@@ -772,7 +772,7 @@ namespace Rocfall3
         [ReadOnly(true)]
         public string SEL_ElongationNA { get { return NOTAPPLICABLE; } }
 
-        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.FORCE, "SEL_ResidualHeightNA")]
+        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.PERCENT, "SEL_ResidualHeightNA")]
         [ReadOnly(true)]
         public string SEL_ResidualHeightNA { get { return NOTAPPLICABLE; } }
 
@@ -784,7 +784,7 @@ namespace Rocfall3
         [ReadOnly(true)]
         public string MEL_ElongationNA { get { return NOTAPPLICABLE; } }
 
-        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.FORCE, "MEL_ResidualHeightNA")]
+        [DisplayProperty("Residual Height", "[0,1000]", Unit.UnitType.PERCENT, "MEL_ResidualHeightNA")]
         [ReadOnly(true)]
         public string MEL_ResidualHeightNA { get { return NOTAPPLICABLE; } }
 
