@@ -231,7 +231,7 @@ namespace Rocfall3
                         else
                         {
                             valuesPos.Sort();
-                            int baseIndex = Math.Max(1, (int) Math.Floor(percentileFrac * valuesPos.Count));
+                            int baseIndex = Math.Min(valuesPos.Count - 1, Math.Max(1, (int) Math.Floor(percentileFrac * valuesPos.Count)));
                             double rem = percentileFrac * valuesPos.Count - baseIndex;
                             double percentileVal = valuesPos[baseIndex - 1] + rem * (valuesPos[baseIndex] - valuesPos[
                                                                                          baseIndex - 1]);
@@ -261,7 +261,7 @@ namespace Rocfall3
                             // higher percentiles move toward the more negative angles.
                             valuesNeg = valuesNeg.OrderByDescending(c => c).ToList();
 
-                            int baseIndex = Math.Max(1, (int) Math.Floor(percentileFrac * valuesNeg.Count));
+                            int baseIndex = Math.Min(valuesNeg.Count - 1, Math.Max(1, (int) Math.Floor(percentileFrac * valuesNeg.Count)));
                             double rem = percentileFrac * valuesNeg.Count - baseIndex;
                             double percentileVal = valuesNeg[baseIndex - 1] +
                                                    rem * (valuesNeg[baseIndex] - valuesNeg[baseIndex - 1]);
@@ -328,7 +328,7 @@ namespace Rocfall3
                         else
                         {
                             values.Sort();
-                            int baseIndex = Math.Max(1, (int) Math.Floor(percentileFrac * values.Count));
+                            int baseIndex = Math.Min(values.Count - 1, Math.Max(1, (int) Math.Floor(percentileFrac * values.Count)));
                             double rem = percentileFrac * values.Count - baseIndex;
                             double percentileVal = values[baseIndex - 1] +
                                                    rem * (values[baseIndex] - values[baseIndex - 1]);
@@ -381,7 +381,7 @@ namespace Rocfall3
                         else
                         {
                             values.Sort();
-                            int baseIndex = Math.Max(1,(int) Math.Floor(percentileFrac * values.Count));
+                            int baseIndex = Math.Min(values.Count - 1, Math.Max(1,(int) Math.Floor(percentileFrac * values.Count)));
                             double rem = percentileFrac * values.Count - baseIndex;
                             double percentileVal = values[baseIndex - 1] +
                                                    rem * (values[baseIndex] - values[baseIndex - 1]);
