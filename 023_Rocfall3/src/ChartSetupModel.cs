@@ -236,8 +236,8 @@ namespace Rocfall3
 
         public override string GetValueLabel(Units units)
         {
-            // SelectedResultType has no default here, so it must be chosen before the label is
-            // built.
+            // SelectedResultType starts as the first listed result type until the user picks
+            // another.
             return string.Format("{0} on {1} ({2})", SelectedResultType.Name, SelectedCollector.CollectorName, Units.GetUnitString(SelectedResultType.UnitType, units, Units.LabelLength.SHORT));
         }
 
@@ -295,7 +295,7 @@ namespace Rocfall3
             }
             set { } // Ignore. See http://stackoverflow.com/questions/501368/binding-a-list-property-to-a-combo-using-expression-trees-is-causing-a-null-sou
         }
-        public IResultType SelectedResultType { get; set; }
+        public IResultType SelectedResultType { get; set; } = ResultType.TotalKineticEnergy;
         [DisplayProperty("Cumulative Plot", "IsCumulative")]
         [ResettingProperty]
         public bool IsCumulative { get; set; }
