@@ -221,7 +221,7 @@ namespace Rocfall3
 
 		/// <summary>
 		/// An LM path gets an AIR start point at time 0 ahead of the events, which shifts every
-		/// later index by one. point_index starts at 1 on that basis.
+		/// later index by one. point_index starts at the number of points already added.
 		/// </summary>
 		public static void BuildPathPoints(PathResultWrapper<Point3D, Vector3D, IndexTriangle, Quaternion, ResultsMatrix> pathResult, List<PathPoint> pathPoints, List<int> resultIndexToInterpolatedIndex, double timeStep = 0.1)
 		{
@@ -249,7 +249,7 @@ namespace Rocfall3
 
 			double lastSlideTime = -1;
 
-			int point_index = 1;
+			int point_index = pathPoints.Count;
 			for (int eventIndex = 0; eventIndex < resultsQueueCount; eventIndex++)
 			{
 				var currentRockEvent = resultsQueue[eventIndex];
@@ -261,8 +261,8 @@ namespace Rocfall3
 
 				var interpolatedEvents = GetPointsFromEvent(currentRockEvent, prevRockEvent, nextRockEvent, currentRockEvent.w, ref lastSlideTime, timeStep, pathResult.GetGravity());
 				
-				// Example: if the events produce 1, 1 and 2 points, the entries are 1, 2 and 3,
-				// the running start of each event.
+				// Example: if the events of an LM path produce 1, 1 and 2 points, the entries are
+				// 1, 2 and 3, the running start of each event.
 				resultIndexToInterpolatedIndex.Add(point_index);
 				point_index += interpolatedEvents.Count;
 
