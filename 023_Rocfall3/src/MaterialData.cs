@@ -241,8 +241,8 @@ namespace Rocfall3
             DragCoefficient = xMaterialData.Item("DragCoefficient", DragCoefficient);
 
 
-            // These assignments replace the stats objects with new ones, so propStatsMap entries
-            // and their backing_class links still point to the earlier objects.
+            // Item loads the saved values into the stats object it is given and returns that
+            // object, so propStatsMap entries and their backing_class links stay valid.
             NormalRestitutionStats = xMaterialData.Item( "NormalRestitutionStats", NormalRestitutionStats );
             TangentialRestitutionStats = xMaterialData.Item( "TangentialRestitutionStats", TangentialRestitutionStats );
 
@@ -252,9 +252,25 @@ namespace Rocfall3
             RollingFrictionStats = xMaterialData.Item( "RollingFrictionStats", RollingFrictionStats ) ;
             double version = xDoc.getVersionMetadata("ROCFALL3_FILE_VERSION");
             // Files before version 1.006 have no ground damping entry and reuse the tangential
-            // restitution stats. That is the same object, so changing one also changes the other.
-            GroundDampingCoefficientStats = version < 1.006 ? TangentialRestitutionStats : xMaterialData.Item( "GroundDampingCoefficientStats", GroundDampingCoefficientStats );
+            // restitution stats values, copied into the ground damping stats object.
+            GroundDampingCoefficientStats = copyStatsInto( GroundDampingCoefficientStats, version < 1.006 ? TangentialRestitutionStats : xMaterialData.Item( "GroundDampingCoefficientStats", GroundDampingCoefficientStats ) );
             IsFullyDamping = xMaterialData.Item( "IsFullyDamping", IsFullyDamping );
+        }
+
+        /// <summary>
+        /// Copies source values into target and keeps target with its own prop_name, or returns
+        /// source when there is no target
+        /// </summary>
+        private static StatsDistribution copyStatsInto( StatsDistribution target, StatsDistribution source )
+        {
+            if( target == null || source == null || ReferenceEquals( target, source ) )
+            {
+                return source;
+            }
+            string prop_name = target.prop_name;
+            target.CopyFrom( source );
+            target.prop_name = prop_name;
+            return target;
         }
         /// <summary>
         /// Convert material data to XML
