@@ -175,9 +175,9 @@ namespace Rocfall3
                 try
                 {
                     readerMaterialCommonTypes.GetDataFromFile(linesResults);
-                    // A single bad number makes double.Parse throw, which ends the load. The rows
-                    // already added are kept, but if GetDataFromFile itself throws, populated_list
-                    // stays null.
+                    // A single bad number makes double.Parse throw, which ends the load. Any
+                    // failure is traced; the rows already added are kept, and a failed read
+                    // leaves populated_list empty.
                     populated_list = new List<MaterialDataCommonType>(linesResults.Count);
 
                     for (int i = 0; i < linesResults.Count; i++)
@@ -202,7 +202,12 @@ namespace Rocfall3
                 }
                 catch (Exception ex)
                 {
-                    // Do nothing
+                    // Report the failure and keep the library usable with the presets read so far.
+                    System.Diagnostics.Trace.TraceError("Could not load contact property presets from " + path + ": " + ex);
+                    if (populated_list == null)
+                    {
+                        populated_list = new List<MaterialDataCommonType>();
+                    }
                 }
             }
         }
