@@ -24,10 +24,10 @@ namespace Rocfall3
         public Point3D IY { get; private set; }
         public Point3D IZ { get; private set; }
         /// <summary>
-        /// Takes the last event in the dictionary's enumeration order. With no events it reads
-        /// .position from a default entry whose value is null, and that throws.
+        /// Takes the last event in the dictionary's enumeration order. With no events it returns
+        /// the start position.
         /// </summary>
-        public Point3D endPosition => events.LastOrDefault().Value.position;
+        public Point3D endPosition => events.Count == 0 ? startPosition : events.LastOrDefault().Value.position;
 
 
         #region Constructors
