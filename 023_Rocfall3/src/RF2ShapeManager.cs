@@ -104,8 +104,10 @@ namespace Rocfall3
 
             switch ((eRF2ShapeType)rf2_shape)
             {
-                //Functions are outside of spherical icosphere world so these are the closest mappings.
                 case eRF2ShapeType.SHAPE_SPHERE:
+                    return ShapeData.Sphere.ID;
+
+                //Functions are outside of spherical icosphere world so these are the closest mappings.
                 case eRF2ShapeType.SHAPE_CIRCLE:
                 case eRF2ShapeType.SHAPE_FAT_OVAL:
                 case eRF2ShapeType.SHAPE_OVAL:
