@@ -24,6 +24,7 @@ namespace Rocfall3
             // dictionary stays null.
             if (other.BestFitDistributions != null)
                 BestFitDistributions = new Dictionary<StatsDistribution.StatsDistributionType, bool>(other.BestFitDistributions);
+            ChartSetupModel = other.ChartSetupModel;
         }
 
         public ChartSetupModel ChartSetupModel { get; set; }
