@@ -627,6 +627,7 @@ namespace Rocfall3
             {
                 defineZMethod = sp.defineZMethod;
                 heightAboveSurface = sp.heightAboveSurface;
+                constantElevation = sp.constantElevation;
             }
         }
     }
