@@ -256,12 +256,13 @@ namespace Rocfall3
             foreach (Point3D vertex in points)
             {
                 Point3D pt = vertex - centroid;
-                // Normalize() works on the vector view of pt, so each vertex is pushed onto the
-                // unit sphere before scaling; the result is a sphere-like shell of radius scale,
+                // Normalize() works on dir, a vector copy of pt, so each vertex is pushed onto
+                // the unit sphere before scaling; the result is a sphere-like shell of radius scale,
                 // not a uniform scale of the input shape. A corner at (1,1,1) with scale 2 ends
                 // near (1.155,1.155,1.155), length 2.
-                pt.AsVector.Normalize();
-                scaledPoints.Add(pt * scale);
+                Vector3D dir = pt.AsVector;
+                dir.Normalize();
+                scaledPoints.Add(new Point3D(dir.X * scale, dir.Y * scale, dir.Z * scale));
             }
             // The triangle array is reused as given and only the vertex positions change, so
             // vertex order must stay the same for the indices to keep pointing at the right
