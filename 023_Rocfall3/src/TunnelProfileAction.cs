@@ -206,6 +206,12 @@ namespace Rocfall3
             // Rotation axis perpendicular to the Y axis and the trajectory
             temp_orientation_ = Vector3D.Cross(new Vector3D(0.0, 1.0, 0.0), temp_orientation_);
 
+            // Parallel to the Y axis gives no cross product, so rotate about the Z axis instead
+            if (temp_orientation_.Length == 0)
+            {
+                temp_orientation_ = new Vector3D(0.0, 0.0, 1.0);
+            }
+
             // https://help.eyeshot.com/flow-entity-rotations
             // https://wiki.eyeshot.com/index.php/Rotation_and_Translation
             e_temp.Rotate(angle, temp_orientation_, start_point);
