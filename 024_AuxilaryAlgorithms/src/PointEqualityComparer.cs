@@ -5,8 +5,8 @@ using devDept.Geometry;
 namespace AuxilaryAlgorithms
 {
     /// <summary>
-    /// Equality is decided by hash alone, so points whose coordinates round to the same six
-    /// decimals always match, and distinct points can match when their hashes collide.
+    /// Equality compares coordinates rounded to six decimals, so points whose coordinates round
+    /// to the same six decimals always match.
     /// </summary>
     public sealed class PointEqualityComparer : IEqualityComparer<Point3D>
     {
@@ -18,7 +18,9 @@ namespace AuxilaryAlgorithms
 
         public bool Equals(Point3D x, Point3D y)
         {
-            return GetHashCode(x) == GetHashCode(y);
+            return Math.Round(x.X + 1E3, 6) == Math.Round(y.X + 1E3, 6)
+                && Math.Round(x.Y + 4E3, 6) == Math.Round(y.Y + 4E3, 6)
+                && Math.Round(x.Z + 8E3, 6) == Math.Round(y.Z + 8E3, 6);
         }
 
         public int GetHashCode(Point3D pt)
