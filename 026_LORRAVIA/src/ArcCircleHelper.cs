@@ -114,6 +114,10 @@ namespace LORRAVIA
                 // A popped point that equals the start point is skipped, and the next one is used.
                 if (pt.IsEqualTo(definitionPoints[0]))
                 {
+                    if (redo_pts.Count == 0)
+                    {
+                        return false;
+                    }
                     pt = redo_pts.Pop();
                 }
                 if (definitionPoints.Count > 2)
