@@ -331,7 +331,7 @@ namespace LORRAVIA
 
                                     // Reaching a range end closes the piece, and the same vertex
                                     // begins the next piece so the two pieces stay joined.
-                                    if (isIndexAtEndOfSegmentRange(currentPiece.Item2, currentIndex))
+                                    if (attachment is BoundaryVertexAttachment && isIndexAtEndOfSegmentRange(currentPiece.Item2, currentIndex))
                                     {
                                         completeCurrentPiece();
                                         currentPiece = new Tuple<Polyline2DNode, int, List<BoundaryPointAttachment>>(attachmentNode,
