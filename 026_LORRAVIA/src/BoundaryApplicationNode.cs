@@ -61,6 +61,8 @@ public abstract class BoundaryApplicationNode : CAD2DGeometryNode, ICloneable	{
 				_database = cadProject.Database;
 				ApplicationDefinition.RelinkProject( cadProject );
 			}
+
+			setupListeners();
 		}
 
 		/// <summary>
