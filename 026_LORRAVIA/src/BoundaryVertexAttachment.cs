@@ -92,7 +92,7 @@ namespace LORRAVIA
                 {
                     if (attachmentOnSegment.PercentDistanceAlongSegment.IsEqualTo(1))
                     {
-                        return attachmentOnSegment.Segment.Item2 == _vertex.Item2 + 1;
+                        return attachmentOnSegment.Segment.Item2 + 1 == _vertex.Item2;
                     }
                     if (attachmentOnSegment.PercentDistanceAlongSegment.IsEqualTo(0))
                     {
