@@ -35,7 +35,7 @@ namespace LORRAVIA
         private void StartSearch()
         {
             _access.Wait();
-            _searchingThreads++;
+            Interlocked.Increment(ref _searchingThreads);
             _access.Release();
         }
         private void EndSearch()
@@ -103,13 +103,15 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Copies the collection without the search counter, so it is not coordinated with
+        /// Copies the collection under the search counter, so it is coordinated with
         /// modifications.
         /// </summary>
         public List<CADNode> GetAllNodes()
         {
+            StartSearch();
             List<CADNode> nodes = new List<CADNode>();
             nodes.AddRange(_nodes);
+            EndSearch();
             return nodes;
         }
 
@@ -214,13 +216,13 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Where is deferred, so the predicate runs when the caller enumerates, after the search
-        /// has already ended.
+        /// The predicate runs while the search is active, and the matches are returned as a
+        /// list.
         /// </summary>
         public IEnumerable<CADNode> GetNodes(Func<CADNode, bool> predicate)
         {
             StartSearch();
-            var valid_nodes = _nodes.Where(predicate);
+            var valid_nodes = _nodes.Where(predicate).ToList();
             EndSearch();
             return valid_nodes;
         }
