@@ -168,15 +168,17 @@ namespace LORRAVIA
                 }
             }
 
-            // For a polygon, the first point is compared with the second-to-last remaining point,
-            // and the last point is dropped when they match.
-            if (polyline2D.IsPolygon && newPts.First().IsEqualTo(newPts[newPts.Count - 2], eps))
+            // For a polygon, the first point is compared with the last remaining point,
+            // and the last point is dropped when they match: Points ends with the closing
+            // vertex (the first point again), so that one or a last vertex equal to the first.
+            if (polyline2D.IsPolygon && newPts.Count > 1 && newPts.First().IsEqualTo(newPts[newPts.Count - 1], eps))
             {
                 newPts.RemoveLast();
             }
 
-            // The polyline is replaced only when something was removed.
-            if (newPts.Count != points.Count)
+            // The polyline is replaced only when something was removed; a polygon's closing
+            // vertex is not one of its vertices.
+            if (newPts.Count != points.Count - (polyline2D.IsPolygon ? 1 : 0))
             {
                 polyline2D.SetNewPolyline(newPts);
             }
