@@ -68,6 +68,8 @@ namespace LORRAVIA {
                         subPolyTmp = new LORRAVIA2DPolyline(simplifiedPoints, subPolyTmp.IsPolygon);
                         CAD2DGeometryRuleHelpers.RemoveDuplicateVertices(subPolyTmp, epsilon);
                         (subPolyTmp as LORRAVIA2DPolyline).OrderVertices();
+                    } else {
+                        subPolyTmp = new LORRAVIA2DPolyline(subPolyTmp.Points, subPolyTmp.IsPolygon);
                     }
 
                     // The outline is copied before de-duplication and reordering so the primary
