@@ -293,7 +293,7 @@ namespace LORRAVIA
 				{
 					// For a polygon the count already includes the closing vertex, so 3 means only
 					// two entered points.
-					return GetNumVertices() > 2;
+					return GetNumVertices() > 3;
 				}
 			}
 			return false;
