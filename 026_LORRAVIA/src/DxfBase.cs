@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using AlphaFS = Alphaleonis.Win32.Filesystem;
 using System.Windows.Documents.DocumentStructures;
@@ -108,7 +109,7 @@ namespace LORRAVIA
             // The file stays open until CloseFile is called. Reading needs line peeking (LWScan)
             // and rewinding (DxfPositionEntities).
             reader = new PeekingStreamReader(
-                Alphaleonis.Win32.Filesystem.File.Open(fileName, FileMode.Open));
+                Alphaleonis.Win32.Filesystem.File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
         }
 
         public void CloseFile()
@@ -179,14 +180,14 @@ namespace LORRAVIA
 
         /// <summary>
         /// Compares only the first numChars characters. If either string is shorter than that, the
-        /// result is -1, so two such names never count as equal. With numChars 8, the layers "0"
-        /// and "0" do not match, while "OUTLINE_A" and "OUTLINE_B" do match.
+        /// whole strings are compared. With numChars 8, the layers "0" and "0" match, and
+        /// "OUTLINE_A" and "OUTLINE_B" also match.
         /// </summary>
         protected int stringCompare(string str1, string str2, int numChars)
         {
             if (str1.Length < numChars || str2.Length < numChars)
             {
-                return -1;
+                return str1.CompareTo(str2);
             }
 
             return str1.Substring(0, numChars).CompareTo(str2.Substring(0, numChars));
@@ -553,7 +554,7 @@ namespace LORRAVIA
         {
             try
             {
-                val = double.Parse(str);
+                val = double.Parse(str, CultureInfo.InvariantCulture);
                 return true;
             }
             catch
@@ -829,6 +830,11 @@ namespace LORRAVIA
                     /* Its possible that there are no points associated with the polyline
                    but the polyline would still be closed */
                     f = Dxfposition(out double bulge1);
+                    if (f == 0)
+                    {
+                        POLYFLAG = 0;
+                        return 0;
+                    }
                     if (f == VERTEX)
                     {
                         x2 = Scancoord(10, ref color);
@@ -841,9 +847,9 @@ namespace LORRAVIA
                     Dxfreadline_y = y2;
                     Dxfreadline_xa = x1; // first point
                     Dxfreadline_ya = y1;
-                    // Only a positive bulge is turned into an arc. Zero or negative bulges leave
+                    // Any non-zero bulge is turned into an arc. A zero bulge leaves
                     // the segment straight.
-                    if (bulge1 > 0)
+                    if (bulge1 != 0)
                     {
                         /* Points were kept, so a polyline should be created there */
                         CreateBulgePolyline(x1, y1, x2, y2, bulge1);
@@ -886,7 +892,7 @@ namespace LORRAVIA
                         y1 = Dxfreadline_y;
                         Dxfreadline_x = x2;
                         Dxfreadline_y = y2;
-                        if (bulge1 > 0)
+                        if (bulge1 != 0)
                         {
                             /* Points were kept, so a polyline should be created there */
                             CreateBulgePolyline(x1, y1, x2, y2, bulge1);
@@ -910,7 +916,7 @@ namespace LORRAVIA
                             y2 = Dxfreadline_ya;
 
                             /* Points were kept, so a polyline should be created there */
-                            if (bulge1 > 0)
+                            if (bulge1 != 0)
                             {
                                 CreateBulgePolyline(x1, y1, x2, y2, bulge1);
                                 this.LWlayer = layer;
@@ -930,6 +936,11 @@ namespace LORRAVIA
                                                      ref color);
                             return retval;
                         }
+                    }
+                    else if (f == 0)
+                    {
+                        POLYFLAG = 0;
+                        return 0;
                     }
                 }
 
@@ -1245,7 +1256,11 @@ namespace LORRAVIA
             {
                 // A group code line that does not parse gives int.MaxValue and does not stop the
                 // loop. Only a real 0, or the -1 that...
-                PeekReadString(out str2);
+                if (!PeekReadString(out str2))
+                {
+                    readOn = false;
+                    continue;
+                }
                 scanf_int(str2, out code);
                 if (code == 0)
                 {
@@ -1278,7 +1293,7 @@ namespace LORRAVIA
                             LORRAVIA2DPoint p1 = new LORRAVIA2DPoint(), p2;
                             p2 = new LORRAVIA2DPoint();
                             int ptIndex = LWpts.UpperBound<LORRAVIA2DPoint>();
-                            if (ptIndex >= 1)
+                            if (ptIndex >= 0)
                             {
                                 p1.Set(LWpts[ptIndex].X, LWpts[ptIndex].Y);
                                 p2.Set(_x, _y);
