@@ -90,6 +90,7 @@ namespace LORRAVIA
             {
                 lineColor = otherPoly.lineColor;
                 lineThickness = otherPoly.lineThickness;
+                showVertexLabels = otherPoly.showVertexLabels;
             }
         }
 
