@@ -141,13 +141,13 @@ namespace LORRAVIA {
                 //flag objects to keep
                 for (int o = 0; o < m_Overlaps.Count; ++o) {
                     SingleOverlap pOverlap = m_Overlaps[o];
-                    foreach (var ent in pOverlap.arEnt) {
+                    for (int k = 0; k < pOverlap.arEnt.Count; ++k) {
+                        var ent = pOverlap.arEnt[k];
                         if (!nodeToSelectedSegmentsLookup.ContainsKey(ent)) {
                             nodeToSelectedSegmentsLookup.Add(ent, new HashSet<int>());
                         }
-                        // All segment indices of the overlap are added to every node in it, so a
-                        // node can receive an index that belongs to another node's segment.
-                        nodeToSelectedSegmentsLookup[ent].AddRange(pOverlap.arSegment);
+                        // Each node receives only the segment index recorded for it in this overlap.
+                        nodeToSelectedSegmentsLookup[ent].Add(pOverlap.arSegment[k]);
                     }
                 }
             }
@@ -269,7 +269,7 @@ namespace LORRAVIA {
                                 top <= extents.Top) {
                                 for (int v1 = 0; v1 < vertices1.Count; ++v1) {
                                     // Don't look at first vertex in open polylines
-                                    if (v1 != 0 || pE.Polyline.IsPolygon) {
+                                    if (v1 != 0 || pE1.Polyline.IsPolygon) {
                                         int prevVert1Ind = v1 == 0 ? vertices1.UpperBound() : v1 - 1;
 
                                         // Overlap between different nodes is found from recorded
@@ -354,9 +354,9 @@ namespace LORRAVIA {
                         createNewPoly();
                     }
 
-                    // The original node is removed only if at least one piece was made. If every
-                    // segment is selected, no piece is made and the node stays.
-                    delete[i] = new_resulting_polys.Count != old_num_results;
+                    // The original node is removed; any pieces made replace it. If every
+                    // segment is selected, no piece is made and the node is removed as well.
+                    delete[i] = true;
                 }
             }
 
