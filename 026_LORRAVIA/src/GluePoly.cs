@@ -122,6 +122,7 @@ namespace LORRAVIA
             // This list is shared with the source, not copied, so both instances see later segment
             // additions.
             _modelSegments = other._modelSegments;
+            _segmentsForFirstPoint = other._segmentsForFirstPoint == null ? null : new List<PolylineSegment>(other._segmentsForFirstPoint);
         }
 
         /// <summary>
@@ -205,7 +206,7 @@ namespace LORRAVIA
             // at the snapped point.
             _segmentsForFirstPoint = new List<PolylineSegment>(_modelSegments);
             
-            if(!startPointIsOnVertex)
+            if(!startPointIsOnVertex && intersectedSegment != null)
             {
                 _segmentsForFirstPoint.Remove(intersectedSegment);
                 _segmentsForFirstPoint.Add(
