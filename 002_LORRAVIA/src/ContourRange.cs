@@ -1196,9 +1196,9 @@ namespace LORRAVIA
                         break;
                     }
 
-                    // The comparison is strict, so a value equal to the band min is not added to
-                    // this band's total.
-                    if (num > v.GetMin())
+                    // A value equal to the band min is added to this band's total; the value
+                    // that ended the previous band starts this one.
+                    if (num >= v.GetMin())
                     {
                         ++bandTotal;
                     }
