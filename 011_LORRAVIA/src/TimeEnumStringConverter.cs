@@ -12,7 +12,7 @@ namespace LORRAVIA
         {
             // A value with no description attribute falls back to its lower-cased name, for
             // example "Time (days)".
-            var descriptions = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var descriptions = (DescriptionAttribute[])value.GetType().GetField(value.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (descriptions != null && descriptions.Length > 0)
             { 
                return "Time (" + descriptions[0].Description.ToLower() + ")";
