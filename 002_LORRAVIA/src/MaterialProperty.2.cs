@@ -33,9 +33,8 @@ namespace LORRAVIA
         public bool isDerivedMaterial
         {
             get { return material_type == MaterialType.DERIVED_MATERIAL; }
-            // The assigned value is ignored: setting false still marks the material as derived,
-            // and no setter here restores STANDARD_MATERIAL.
-            set { material_type = MaterialType.DERIVED_MATERIAL; }
+            // Setting false turns a derived material back into a standard one; other kinds stay.
+            set { if (value) material_type = MaterialType.DERIVED_MATERIAL; else if (material_type == MaterialType.DERIVED_MATERIAL) material_type = MaterialType.STANDARD_MATERIAL; }
         }
 
         public MaterialProperty(string name, Color colour, string propertyType, IStagedProject project)
