@@ -149,7 +149,7 @@ namespace LORRAVIA
         public ObservableVertex2DText(string x, string y, IObservableIndexedItemCollection container)
             :this(x, y)
         {
-            // The container is fixed here; setContainer ignores any later collection.
+            // The container is set here; a collection that adopts the item later replaces it.
             setContainer(container);
         }
 
