@@ -531,7 +531,7 @@ namespace RS3
                 {
                     // Values are appended, not assigned, so loading into a bolt that already holds
                     // percentages adds to the existing entries.
-                    this.BulgePercentages.Add(Convert.ToDouble(item.Value));
+                    this.BulgePercentages.Add(Convert.ToDouble(item.Value, System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
         }
