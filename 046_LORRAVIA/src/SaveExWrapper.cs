@@ -40,15 +40,15 @@ namespace LORRAVIA
         }
         /// <summary>
         /// Does nothing when the compute file is absent. True writes the ".valid" marker. False
-        /// deletes the compute file and everything that sits beside it.
+        /// deletes the compute file and everything that sits beside it, or writes a false marker
+        /// when the compute file cannot be deleted.
         /// </summary>
         public static void SaveComputeFileValidFlag(string compute_file, bool valid)
         {
             if (File.Exists(compute_file))
             {
                 string valid_flag_loc = compute_file + ".valid";
-                // Only a true flag is ever written to disk, so a marker that is present always
-                // reads back as true.
+                // A false flag is written to disk only when the compute file cannot be deleted.
                 if (valid)
                 {
                     using (StreamWriter sw = new StreamWriter(File.Create(valid_flag_loc)))
@@ -67,6 +67,13 @@ namespace LORRAVIA
                         catch (System.Exception e)
                         {
                             string message = e.Message;
+                            // the compute file stays, so mark it invalid
+                            using (StreamWriter sw = new StreamWriter(File.Create(valid_flag_loc)))
+                            {
+                                sw.Write(valid.ToString());
+                                sw.Close();
+                            }
+                            return;
                         }
                         // delete crc file
                         string crc_file_loc = compute_file + ".crc";
