@@ -38,8 +38,8 @@ namespace Rocfall3.IO
         // Load 
         public static Rocfall3.Rocfall3Project load(string location, ILongActionHandler long_action_handler, out string log, LORRAVIA.NodeReader.SupplementaryData supplementary_data, bool skipMeshLoading = false)
         {
-            // Null project on failure; log holds the LoadException message, or stays null for any
-            // other exception.
+            // Null project on failure; log holds the LoadException message, or a description of
+            // any other exception.
             log = null;
             try
             {
@@ -50,11 +50,13 @@ namespace Rocfall3.IO
             {
                 log = e.Message; // just retrieve the message.
             }
-            catch (Exception)
+            catch (Exception e)
             {
                  StringBuilder sb = new StringBuilder();
                 sb.AppendLine("Find out where the exception was thrown, and use LoadException instead.");
                 sb.AppendLine("This is to make sure we are aware of the exceptions being caught.");
+                sb.AppendLine(e.Message);
+                log = sb.ToString();
             }
             return null;
         }
