@@ -26,7 +26,7 @@ namespace GarveNix.IO
         
         /// <summary>
         /// Returns null whenever loading fails. A LoadException leaves its message in log, while
-        /// any other exception leaves log null.
+        /// any other exception leaves a description of it.
         /// </summary>
         public static GarveNixProject load(string location, ILongActionHandler long_action_handler, IDefaultsIO defaultsProvider, out string log,
             NodeReader.SupplementaryData supplementary_data, bool skipMeshLoading = false )
@@ -48,6 +48,8 @@ namespace GarveNix.IO
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("Find out where the exception was thrown, and use LoadException instead.");
                 sb.AppendLine("This is to make sure we are aware of the exceptions being caught.");
+                sb.AppendLine(ex.Message);
+                log = sb.ToString();
             }
 
             return null;
