@@ -1271,7 +1271,7 @@ namespace RS3
         #region STIFFNESS
 
         [LORRAVIA.DisplayProperty("Elastic Type", "StiffnessType")]
-        [LORRAVIA.ComboProperty(typeof(MaterialStrengthType))]
+        [LORRAVIA.ComboProperty(typeof(MaterialStiffnessType))]
         [LORRAVIA.ResettingProperty]
         public MaterialStiffnessType StiffnessType
         {
