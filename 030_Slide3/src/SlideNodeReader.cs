@@ -36,9 +36,9 @@ namespace Slide3
          parents = new List<string>();
          children = new List<string>();
          newn = null;
-         // The base reader gets first refusal on every node type; when it recognises one, its own
-         // skip decision is returned, so the Slide-specific cases below are only reached for types
-         // the base does not handle.
+         // The base reader gets first refusal on every node type; when it recognises one, the node
+         // is reported as handled, so the Slide-specific cases below are only reached for types the
+         // base does not handle.
          if (base.ReadNode(nodeType, out newn, out skipNode, out parents, out children, readArgs))
          {
             if (newn is GeometryNode)
@@ -46,9 +46,7 @@ namespace Slide3
                // by default all nodes are not arxived, no setter on IsArxived
                (newn as GeometryNode).AppliedProperties.Arxive();
             }
-            // Returns skipNode rather than true, so a base-handled node that the base chose not to
-            // skip reports false to the caller.
-            return skipNode;
+            return true;
          }
          else
          {
