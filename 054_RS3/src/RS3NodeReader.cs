@@ -138,9 +138,8 @@ namespace RS3
         }
 
         /// <summary>
-        /// Returns skipNode when the base reader recognised the type. Otherwise it returns true,
-        /// with skipNode set for types that are read past without building a node, including
-        /// unknown types.
+        /// Returns true, with skipNode set for types that are read past without building a node,
+        /// including unknown types.
         /// </summary>
         protected override bool ReadNode(string nodeType, out CAD3DNode newn, out bool skipNode, out List<string> parents, out List<string> children, GeometryNodesReadArgs readArgs)
         {
@@ -155,7 +154,7 @@ namespace RS3
                 {
                     entity.AppliedProperties.Arxive();
                 }
-                return skipNode;
+                return true;
             }
             skipNode = false;
             switch (nodeType)
