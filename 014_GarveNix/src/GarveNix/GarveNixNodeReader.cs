@@ -32,7 +32,7 @@ namespace GarveNix
             if (base.ReadNode(nodeType, out newn, out skipNode, out parents, out children, readArgs))
             {
                 (newn as GeometryNode)?.AppliedProperties.Arxive();
-                return skipNode;
+                return true;
             }
 
             skipNode = false;
