@@ -36,7 +36,7 @@ namespace Rocfall3
       // switch below. The out values set above are overwritten by that call.
       if (base.ReadNode(nodeType, out newn, out skipNode, out parents, out children, readArgs) == true)
       {
-        // The base reader recognised this node type. Its own skip decision is returned, and any
+        // The base reader recognised this node type, so it is reported as handled, and any
         // geometry node it built has its applied properties archived, as below.
         if (newn != null)
         {
@@ -45,7 +45,7 @@ namespace Rocfall3
             (newn as LORRAVIA.GeometryNode).AppliedProperties.Arxive();
           }
         }
-        return skipNode;
+        return true;
       }
 
       skipNode = false;
