@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CM2Util;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 using Examine3;
 using LORRAVIA;
 using Xunit;
@@ -112,6 +114,23 @@ namespace Tests.Examine3
             Assert.Equal(12, merged.Triangles.Length);
             Assert.NotNull(merged.Idx2Colr);
             Assert.Equal(new[] { 2, 2, 2, 2, 2, 2 }, Enumerable.Range(0, 6).Select(face => merged.Idx2Colr.Count(kv => kv.Value.Contains(face))).ToArray());
+        }
+
+        /// <summary>The mesh quality check's angle measure (ComputeMeshQuality).</summary>
+        private class QualityCheck : Examine3Mesh
+        {
+            private QualityCheck() : base(null) { }
+
+            public static bool Angles(Point3D v1, Point3D v2, Point3D v3, out double min, out double max) => getAngles(v1, v2, v3, out min, out max);
+        }
+
+        [Fact]
+        public void MeshQuality_RightTriangle_HasInteriorAngles45To90()
+        {
+            Assert.True(QualityCheck.Angles(new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0), out double min, out double max));
+
+            Assert.Equal(45.0, min * 180 / Math.PI, 6);
+            Assert.Equal(90.0, max * 180 / Math.PI, 6);
         }
 
         [Fact]

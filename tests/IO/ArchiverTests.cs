@@ -135,6 +135,50 @@ namespace Tests.IO
         }
 
         /// <summary>
+        /// A value of exactly the batch size is one row, and it reads back without a part header.
+        /// </summary>
+        [Fact]
+        public void ValueOfExactlyTheBatchSize_ReadsBackAsWritten()
+        {
+            string location = Path.Combine(_folder, "exact.rs3v3");
+            byte[] value = Enumerable.Range(0, 20).Select(i => (byte)(i + 1)).ToArray();
+
+            using (Archiver archive = Archiver.open_at(location, true))
+            {
+                archive.batch_size_in_bytes = 20;
+                archive.create_key_value_storage(MeshTable);
+                archive.add_key_value_to_storage(MeshTable, "nodes", value);
+
+                Assert.True(archive.get_raw_value_from_storage(MeshTable, "nodes", out byte[] read));
+                Assert.Equal(value, read);
+            }
+        }
+
+        /// <summary>
+        /// A lookup of several keys, the first of which has no rows, still finds the rows of the
+        /// others (as the entity reader looks up its face maps).
+        /// </summary>
+        [Fact]
+        public void LookupOfSeveralKeys_PastAMissingOne_FindsTheRest()
+        {
+            using (Database database = Database.open_at(Path.Combine(_folder, "rows.db"), true))
+            {
+                database.create_table<Row>("rows");
+                database.add_table_entries("rows", new Row { uid = "a", part = 1 }, new Row { uid = "b", part = 2 });
+
+                var found = database.get_values_by_column<Row, string>("rows", "uid", "missing", "b", "a").Select(r => r.part).ToArray();
+
+                Assert.Equal(new[] { 2, 1 }, found);
+            }
+        }
+
+        public class Row
+        {
+            public string uid;
+            public int part;
+        }
+
+        /// <summary>
         /// A damaged file reports the database's error when it is opened; the persisters turn it
         /// into their load message.
         /// </summary>
