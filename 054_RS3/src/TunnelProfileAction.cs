@@ -121,9 +121,13 @@ namespace RS3
             // The angle from +Y to the direction; for example, direction (1,0,0) gives 90 degrees
             // about axis Y x X = (0,0,-1).
             angle = Vector3D.AngleBetween(cross, new Vector3D(0, 1, 0));
-            // When the direction is parallel to +Y this cross product is the zero vector, so the
-            // rotation axis is degenerate.
+            // When the direction is parallel to the Y axis this cross product is the zero vector,
+            // so the vertical Z axis is used instead.
             cross = Vector3D.Cross(new Vector3D(0, 1, 0), cross);
+            if (cross.Length < 1e-9)
+            {
+                cross = new Vector3D(0, 0, 1);
+            }
 
             new_e.Rotate(angle, cross, start_point);
 
