@@ -294,9 +294,14 @@ namespace RS3
                                                 bw.LongActionHandler.KeepAlive(1000);
                                             }
                                         }
-                                        catch (Exception)
+                                        catch (Exception ex)
                                         {
-
+                                            // Appended, so a version warning or compatibility
+                                            // log written earlier is kept.
+                                            string read_err = string.Format("Could not read \"{0}\"\n\nSystem returned the following " +
+                                                "error:\n{1}", orig_file_loc, ex.Message);
+                                            longActionLog = string.IsNullOrEmpty(longActionLog) ? read_err : longActionLog + Environment.NewLine + read_err;
+                                            project = null;
                                         }
                                     }
                                 }
