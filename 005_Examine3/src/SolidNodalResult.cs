@@ -1,3 +1,4 @@
+using System.Globalization;
 using LORRAVIA;
 
 namespace Examine3
@@ -26,7 +27,7 @@ namespace Examine3
                 {
                     // A coordinate that fails to parse or parses to NaN is rejected rather than
                     // stored, so a node never ends up with a NaN location.
-                    if (!double.TryParse(valueLabel, out double resultValue))
+                    if (!double.TryParse(valueLabel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double resultValue))
                         return false;
                     if (resultValue.IsNaN())
                         return false;
