@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Alphaleonis.Win32.Filesystem;
 using System.Linq;
 using LORRAVIA;
@@ -101,7 +102,7 @@ namespace Examine3
                 switch (label)
                 {
                     case "Examine3 Results Version":
-                        if (!double.TryParse(value, out version))
+                        if (!double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out version))
                             return false;
                         break;
                     case "Results Order":
