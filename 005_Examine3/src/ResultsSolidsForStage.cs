@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -144,7 +145,7 @@ namespace Examine3
                 {
                     case "Examine3 Results Version":
                         {
-                            if (!Double.TryParse(theValue, out fileVersion))
+                            if (!Double.TryParse(theValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fileVersion))
                                 return false;
                             else
                                 break;
