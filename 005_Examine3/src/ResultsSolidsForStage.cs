@@ -170,6 +170,9 @@ namespace Examine3
                         break;
                 }
             }
+            // Without a Results Order line no data line can be read.
+            if (_contentTypeMap == null)
+                return false;
             _rawJointAndGroundSurfaceData = new Dictionary<int, SolidNodalResult>();
             int groundSurfaceIndexStart = lastSolidNodeIndex + 1;
             int groundSurfaceBasedJointResultsIndexStart = lastJointNodeIndex + 1;
