@@ -152,5 +152,41 @@ namespace Tests.Examine3
                 SOLID_FILE_CONTENTS.SIGMA_XX, SOLID_FILE_CONTENTS.DISPLACEMENT_X, SOLID_FILE_CONTENTS.UNDEFINED,
             }, columns.ToArray());
         }
+
+        [Fact]
+        public void ResultValues_AreReadAsDotDecimals_UnderACommaDecimalCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var node = new SolidNodalResult(new ResultsDataTypesSettings(new[] { SOLID_DATA_TYPES.SIGMA_1 }));
+
+                Assert.True(node.SetResultValueFromFileLabel(SOLID_FILE_CONTENTS.NODE_X, "2.5"));
+                Assert.True(node.SetResultValueFromFileLabel(SOLID_FILE_CONTENTS.SIGMA_1, "-12.75"));
+
+                Assert.Equal(new[] { 2.5, -12.75 }, new[] { node.Results[SOLID_DATA_TYPES.LOC_X], node.Results[SOLID_DATA_TYPES.SIGMA_1] });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ResultColumns_AnUnknownOrDDColumnLeavesSigma1Alone()
+        {
+            var settings = new ResultsDataTypesSettings(new[] { SOLID_DATA_TYPES.SIGMA_1 });
+            var node = new SolidNodalResult(settings);
+            var fieldPoint = new FieldPointNodalResult(settings);
+            node.SetResultValueFromFileLabel(SOLID_FILE_CONTENTS.SIGMA_1, "7");
+            fieldPoint.SetResultValueFromFileLabel(FIELD_POINT_FILE_CONTENTS.SIGMA_1, "7");
+
+            // A column after S1 whose label is not known, or a DD column of a field point file.
+            node.SetResultValueFromFileLabel(SOLID_FILE_CONTENTS.UNDEFINED, "99");
+            fieldPoint.SetResultValueFromFileLabel(FIELD_POINT_FILE_CONTENTS.UNKNOWN_X, "99");
+
+            Assert.Equal(new[] { 7.0, 7.0 }, new[] { node.Results[SOLID_DATA_TYPES.SIGMA_1], fieldPoint.Results[SOLID_DATA_TYPES.SIGMA_1] });
+        }
     }
 }
