@@ -139,6 +139,26 @@ namespace Tests.Geometry
         }
 
         [Fact]
+        public void FilterOutUnusedVertices_DropsTrianglesOnANullOrMissingPoint()
+        {
+            var pts = new List<Point3D> { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0), null };
+            var mts = new List<IndexTriangle> { new IndexTriangle(0, 1, 2), new IndexTriangle(1, 2, 3), new IndexTriangle(0, 1, 9) };
+
+            Assert.True(Filter.FilterOutUnusedVertices(mts, pts, out var omts, out var opts, out int[] v2v));
+            Assert.Equal(new[] { 0, 1, 2, -1 }, v2v);
+            Assert.Equal(new IndexTriangle(0, 1, 2), omts.Single());
+        }
+
+        [Fact]
+        public void DiscretizedArc_ByChordLength_GivesArcLengthOverChordSegments()
+        {
+            // A half circle of radius 10 is 31.4 long, so chords of 1 make 31 segments.
+            List<Point3D> pts = CustomArc.DiscretizedArc(new Point3D(10, 0, 0), new Point3D(0, 10, 0), new Point3D(-10, 0, 0), Plane.XY, new System.Tuple<int, double>(0, 1.0));
+
+            Assert.Equal(32, pts.Count);
+        }
+
+        [Fact]
         public void RemoveColinearPolylineEdges_DropsRepeatsAndStraightThroughVertices()
         {
             var path = new LinearPath(new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(1, 0, 0),
