@@ -44,14 +44,14 @@ namespace LORRAVIA
         public override bool ProcessEvent(UIEventAction action)
         {
             MouseClickAction clickAction;
-            // The point is placed on the press, but IsValidAction only counts the release as an
-            // event. A single click therefore both places and counts.
+            // The point is placed on the release, the click that MouseEventHandler records and
+            // IsValidAction counts, so a single click both places and counts.
             if 
             (((clickAction = ( action as MouseClickAction)) != null) &&
                 clickAction.mb == MouseButton.Left &&
-                clickAction.mb_state == MouseButtonState.Pressed)
+                clickAction.mb_state == MouseButtonState.Released)
             {
-                // No recorded events means this press starts the application. Any later press sets
+                // No recorded events means this release starts the application. Any later one sets
                 // the far end.
                 if (!events.Any())
                 {
