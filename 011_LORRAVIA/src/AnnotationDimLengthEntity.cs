@@ -66,6 +66,9 @@ namespace LORRAVIA
 		/// <returns>Returns any intersection contexts that cross a region of interest.</returns>
 		public override List<EntityIntersectionContext> Crosses(LORRAVIA2DRect rect, bool insideOnly)
 		{
+			// A polyline with fewer than two points has no measured segment, so only the base results apply.
+			if (_polyline.Points.Count < 2)
+				return base.Crosses(rect, insideOnly);
 			LORRAVIA2DPoint offStart = null;
 			LORRAVIA2DPoint offEnd = null;
 			// With fewer than three drawing points both offset points stay null, so the hit shape
