@@ -343,8 +343,9 @@ namespace LORRAVIA
             // The single '|' is deliberate. Unlike '||', it always evaluates the right side, so
             // SetCheckedAllPossibleUIModels updates the checked state even when the left side is
             // already true.
-            return GetCommandParameterSenderAndActiveObject<CAD2DDocumentViewModel>(true, parameter, out IUICommandWidget sender, out CAD2DDocumentViewModel docView)
-                | SetCheckedAllPossibleUIModels(parameter, sender, action_is_active);
+            return (GetCommandParameterSenderAndActiveObject<CAD2DDocumentViewModel>(true, parameter, out IUICommandWidget sender, out CAD2DDocumentViewModel docView)
+                | SetCheckedAllPossibleUIModels(parameter, sender, action_is_active))
+                && Workspace.This?.ActiveDocumentView?.ProjectViewContext is CAD2DProjectViewContext;
         }
         /// <summary>
         /// Starts an interactive draw operation for the given annotation type. Image and text box
