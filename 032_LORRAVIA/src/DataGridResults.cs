@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using System.Windows.Controls;
 using System.Windows;
@@ -71,7 +72,7 @@ namespace LORRAVIA
         public override string GetString()
         {
             devDept.Geometry.Point3D value = CoordinateValue;
-            return String.Format("({0:g6},{1:g6},{2:g6})", value.X, value.Y, value.Z);
+            return String.Format(CultureInfo.InvariantCulture, "({0:g6},{1:g6},{2:g6})", value.X, value.Y, value.Z);
         }
 
         /// <summary>
@@ -92,11 +93,11 @@ namespace LORRAVIA
             string sSecond = newValue.Substring(indexEndFirst + 1, indexStartSecond - indexEndFirst - 1);
             string sThird = newValue.Substring(indexStartSecond + 1, indexEndSecond - indexStartSecond - 1);
 
-            // Parses with the current culture. If any part fails, the value stays as it was and
-            // nothing is reported.
-            if (double.TryParse(sFirst, out double first)
-                && double.TryParse(sSecond, out double second)
-                && double.TryParse(sThird, out double third))
+            // Parses with the invariant culture, as GetString writes it. If any part fails, the
+            // value stays as it was and nothing is reported.
+            if (double.TryParse(sFirst, NumberStyles.Float, CultureInfo.InvariantCulture, out double first)
+                && double.TryParse(sSecond, NumberStyles.Float, CultureInfo.InvariantCulture, out double second)
+                && double.TryParse(sThird, NumberStyles.Float, CultureInfo.InvariantCulture, out double third))
             {
                 // Both branches assign a point; the CoordinateValue setter does the conversion to
                 // a vector.
