@@ -347,10 +347,7 @@ namespace Slide3
         {
             get
             {
-                // Reads the cached field rather than MaxCorner, so this shows the last values that
-                // MaxCorner filled in and zeros if MaxCorner has never been read. The same applies
-                // to the centroid display strings.
-                return $"({_max_corner.X:g6},{_max_corner.Y:g6},{_max_corner.Z:g6})";
+                return $"({MaxCorner.X:g6},{MaxCorner.Y:g6},{MaxCorner.Z:g6})";
             }
         }
 
@@ -382,7 +379,7 @@ namespace Slide3
         {
             get
             {
-                return $"({_min_centroid.X:g6},{_min_centroid.Y:g6},{_min_centroid.Z:g6})";
+                return $"({MinCentroid.X:g6},{MinCentroid.Y:g6},{MinCentroid.Z:g6})";
             }
         }
 
@@ -413,7 +410,7 @@ namespace Slide3
         {
             get
             {
-                return $"({_max_centroid.X:g6},{_max_centroid.Y:g6},{_max_centroid.Z:g6})";
+                return $"({MaxCentroid.X:g6},{MaxCentroid.Y:g6},{MaxCentroid.Z:g6})";
             }
         }
 
@@ -425,10 +422,9 @@ namespace Slide3
         {
             get
             {
-                // These lines read the Min centroid parameters.
-                _max_centroid.X = Parameters != null ? Parameters.MinCentroidX : 0.0;
-                _max_centroid.Y = Parameters != null ? Parameters.MinCentroidY : 0.0;
-                _max_centroid.Z = Parameters != null ? Parameters.MinCentroidZ : 0.0;
+                _max_centroid.X = Parameters != null ? Parameters.MaxCentroidX : 0.0;
+                _max_centroid.Y = Parameters != null ? Parameters.MaxCentroidY : 0.0;
+                _max_centroid.Z = Parameters != null ? Parameters.MaxCentroidZ : 0.0;
                 return _max_centroid;
             }
         }
