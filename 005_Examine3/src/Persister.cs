@@ -328,7 +328,7 @@ namespace Examine3
             ReadStages(xProject.ObjectElement("Stages"), project, xDoc);
 
             long curr_val = DateTime.Now.ToFileTime();
-            xProject.Item("LastSaveTime", curr_val);
+            curr_val = xProject.Item("LastSaveTime", curr_val);
             project.LastFileSaveTime = DateTime.FromFileTime(curr_val);
 
             ReadPropertyLibrary(xProject.ObjectElement("PropertyLibrary"), project, xDoc);
