@@ -103,10 +103,10 @@ namespace Rocfall3
 
             ReadStages(xProject.ObjectElement("Stages"), project, xDoc);
 
-            // The stored LastSaveTime is overwritten with the current time as the file is read, so
-            // LastFileSaveTime records the load moment, not the one in the file.
+            // The stored LastSaveTime is read onto the project; the current time is used only when
+            // none is stored.
             var ft = DateTime.Now.ToFileTime();
-            xProject.Item("LastSaveTime", ft);
+            ft = xProject.Item("LastSaveTime", ft);
             project.LastFileSaveTime = DateTime.FromFileTime(ft);
 
             // The property library is loaded before the layers, because a layer resolves its
