@@ -528,10 +528,10 @@ namespace RS3
                 project,
                 xDoc);
 
-            // The load time is written into the element and the project, so LastFileSaveTime
-            // reflects this open rather than the value stored in the file.
+            // The stored save time is read onto the project; the load time is used only when none
+            // is stored.
             long current_date_ui64 = DateTime.Now.ToFileTime();
-            xProject.Item("LastSaveTime", current_date_ui64);
+            current_date_ui64 = xProject.Item("LastSaveTime", current_date_ui64);
             project.LastFileSaveTime = DateTime.FromFileTime(current_date_ui64);
 
             ReadPropertyLibrary(xProject.ObjectElement("PropertyLibrary"),
