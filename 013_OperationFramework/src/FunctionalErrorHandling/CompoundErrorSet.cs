@@ -108,6 +108,6 @@ namespace OperationFramework.FunctionalErrorHandling
         /// The object-typed result is converted to TOutput before the typed chain runs, so the
         /// output checks see a TOutput value.
         /// </summary>
-        public Result<object, UserFacingError> GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun(() => toRun().ConvertResultToGeneric<TOutput>());
+        public Result<object, UserFacingError> GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun(() => toRun().ConvertResultToGeneric<TOutput>()).Map(value => (object)value);
     }
 }
