@@ -171,8 +171,7 @@ namespace LORRAVIA.UserInterface
             // Setting the flag stops the Loaded handler from rebuilding this binding later.
             _bindingCreated = true;
             Binding binding = new Binding(Path.Path);
-            // The StringFormat argument is ignored and g6 is always used; ValidatesOnDataErrors
-            // and ValidatesOnExceptions are not applied either.
+            // The StringFormat argument is ignored and g6 is always used.
             binding.StringFormat = "{0:g6}";
             /* This approach to making a binding explictly names all
              * independent parameters so as to allow more control over
@@ -189,6 +188,8 @@ namespace LORRAVIA.UserInterface
             binding.Mode = Mode;
             binding.UpdateSourceTrigger = UpdateSourceTrigger;
             binding.IsAsync = IsAsync;
+            binding.ValidatesOnDataErrors = ValidatesOnDataErrors;
+            binding.ValidatesOnExceptions = ValidatesOnExceptions;
             
             binding.ValidationRules.Insert(0, new DefaultRule(ValidationMode));
 
