@@ -241,6 +241,8 @@ namespace LORRAVIA.UserInterface
             newBinding.Mode = Mode;
             newBinding.UpdateSourceTrigger = UpdateSourceTrigger;
             newBinding.IsAsync = IsAsync;
+            newBinding.ValidatesOnDataErrors = ValidatesOnDataErrors;
+            newBinding.ValidatesOnExceptions = ValidatesOnExceptions;
             newBinding.ValidationRules.Insert(0, MakeValidationRule());
 
             return newBinding;
