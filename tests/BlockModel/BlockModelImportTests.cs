@@ -179,5 +179,22 @@ namespace Tests.BlockModel
         {
             Assert.False(BlockModelEstimator.Estimate(new List<Point3D>(), out _, 0.001));
         }
+
+        /// <summary>
+        /// One level of blocks gives no spacing in K, so the size cannot be estimated; the wizard
+        /// then asks for the parameters instead of taking an infinite block size.
+        /// </summary>
+        [Fact]
+        public void Estimate_of_a_single_level_fails()
+        {
+            var rows = Grid(4, 3, 1);
+            Assert.False(BlockModelEstimator.Estimate(rows.Select(r => r.centroid).ToList(), out _, 0.001));
+        }
+
+        [Fact]
+        public void Estimate_of_a_single_block_fails()
+        {
+            Assert.False(BlockModelEstimator.Estimate(new List<Point3D> { new Point3D(1, 2, 3) }, out _, 0.001));
+        }
     }
 }
