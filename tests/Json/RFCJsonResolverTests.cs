@@ -55,6 +55,29 @@ namespace Tests.Json
         public Dictionary<int, List<Tuple<double, string>>> Intersections => _intersections;
     }
 
+    /// <summary>
+    /// A [RuntimeType] base under another one: a square is written through either base.
+    /// </summary>
+    [RuntimeType]
+    public abstract class TestShape
+    {
+        [RFCJson.Serializable]
+        public double Area { get; set; }
+    }
+
+    [RuntimeType]
+    public class TestPolygon : TestShape
+    {
+        [RFCJson.Serializable]
+        public int Corners { get; set; }
+    }
+
+    public class TestSquare : TestPolygon
+    {
+        [RFCJson.Serializable]
+        public double Side { get; set; }
+    }
+
     public class RFCJsonResolverTests
     {
         private static string Write<T>(T value)
@@ -99,6 +122,17 @@ namespace Tests.Json
             Assert.Null(read.Loads[2]);
             Assert.Equal(0.5, read.Intersections[3][0].Item1);
             Assert.Equal("uid-1", read.Intersections[3][0].Item2);
+        }
+
+        [Fact]
+        public void SubtypeOfTwoRuntimeBases_IsWrittenThroughEither()
+        {
+            Write<TestShape>(new TestSquare { Side = 2, Corners = 4, Area = 4 });
+            string json = Write<TestPolygon>(new TestSquare { Side = 3, Corners = 4, Area = 9 });
+
+            var square = Assert.IsType<TestSquare>(Read<TestPolygon>(json));
+            Assert.Equal(3, square.Side);
+            Assert.Equal(9, square.Area);
         }
 
         [Fact]
