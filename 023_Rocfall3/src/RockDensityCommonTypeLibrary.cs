@@ -42,8 +42,7 @@ namespace Rocfall3
                 try
                 {
                     readerRockCommonTypes.GetDataFromFile(linesResults);
-                    // If the read throws, the error is swallowed and populated_list stays null.
-                    // GetTypeList and GetCommonType will then throw.
+                    // If the read throws, the error is traced and populated_list is left empty.
                     populated_list = new List<RockDensityCommonType>(linesResults.Count);
 
                     for (int i = 0; i < linesResults.Count; i++)
@@ -62,7 +61,12 @@ namespace Rocfall3
                 }
                 catch (Exception ex)
                 {
-                    // Do nothing
+                    // Report the failure and keep the library usable with the presets read so far.
+                    System.Diagnostics.Trace.TraceError("Could not load rock density presets from " + path + ": " + ex);
+                    if (populated_list == null)
+                    {
+                        populated_list = new List<RockDensityCommonType>();
+                    }
                 }
             }
         }
