@@ -401,8 +401,21 @@ namespace TunnelProfilerModel
 
             double lSideA1 = topHeadingX[20] - topHeadingX[0];
 
+            // A dish below double epsilon gives a flat top heading.
+            if (Math.Abs(invertDish) < 2.220446049250313E-16)
+            {
+                centreY = topHeadingY[0];
+
+                for (int li = 1; li < 20; li++)
+                {
+                    topHeadingX[li] = topHeadingX[0] + lSideA1 * li / 20;
+                    topHeadingY[li] = topHeadingY[0];
+                }
+                return;
+            }
+
             // Radius of a circle through both ends with sag invertDish, from r = (c²/4 + d²)/(2d).
-            // For example, chord 8 and dish 1 give (16 + 1)/2 = 8.5. A dish of 0 divides by zero.
+            // For example, chord 8 and dish 1 give (16 + 1)/2 = 8.5.
             double lR = (lSideA1 * lSideA1 / 4 + invertDish * invertDish)/(2 * invertDish);
 
             centreY = topHeadingY[0] - invertDish + lR;
