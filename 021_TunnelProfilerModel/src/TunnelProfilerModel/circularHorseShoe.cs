@@ -150,9 +150,9 @@ namespace TunnelProfilerModel
             }
         }
         /// <summary>
-        /// topHeadingIndex must point to a filled candidate. A zero invertDish divides by zero in
-        /// the radius calculation. The end points are mirrored about CenterX, and the 19 interior
-        /// points follow the dish arc between them.
+        /// topHeadingIndex must point to a filled candidate. The end points are mirrored about
+        /// CenterX, and the 19 interior points follow the dish arc between them, or a straight
+        /// line when invertDish is zero.
         /// </summary>
         public void createTopHeadCoord(int topHeadingIndex, double invertDish)
         {
@@ -162,6 +162,17 @@ namespace TunnelProfilerModel
             ciTopHeadingY[20] = ciTopHeadingY[0];
 
             double cx_ = (ciTopHeadingX[20] - ciTopHeadingX[0]);
+            // A dish below double epsilon gives a flat top heading.
+            if (Math.Abs(invertDish) < 2.220446049250313e-16)
+            {
+                centreY = ciTopHeadingY[0];
+                for (int i = 1; i < 20; i++)
+                {
+                    ciTopHeadingX[i] = ciTopHeadingX[0] + cx_ * i / 20;
+                    ciTopHeadingY[i] = ciTopHeadingY[0];
+                }
+                return;
+            }
             double rad = ((cx_ * cx_ / 4 + invertDish * invertDish) / (2 * invertDish));
             centreY = ciTopHeadingY[0] - invertDish + rad;
 
@@ -425,7 +436,7 @@ namespace TunnelProfilerModel
             }
         }
         /// <summary>
-        /// topHeadingIndex must be within 0 to 30. invertDish must be nonzero.
+        /// topHeadingIndex must be within 0 to 30. A zero invertDish gives a straight top heading.
         /// </summary>
         public void createTopHeadCoord(int topHeadingIndex, double invertDish)
         {
@@ -435,6 +446,17 @@ namespace TunnelProfilerModel
             chTopHeadingY[20] = chTopHeadingY[0];
 
             double cx_ = (chTopHeadingX[20] - chTopHeadingX[0]);
+            // A dish below double epsilon gives a flat top heading.
+            if (Math.Abs(invertDish) < 2.220446049250313e-16)
+            {
+                centreY = chTopHeadingY[0];
+                for (int i = 1; i < 20; i++)
+                {
+                    chTopHeadingX[i] = chTopHeadingX[0] + cx_ * i / 20;
+                    chTopHeadingY[i] = chTopHeadingY[0];
+                }
+                return;
+            }
             double rad = ((cx_ * cx_ / 4 + invertDish * invertDish) / (2 * invertDish));
             centreY = chTopHeadingY[0] - invertDish + rad;
             double[] theta = new double[21];
