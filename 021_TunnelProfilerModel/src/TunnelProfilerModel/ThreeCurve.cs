@@ -200,8 +200,19 @@ namespace TunnelProfilerModel
             tcTopHeadingY[tcTopHeadingY.Length - 1] = tcTopHeadingY[0];
 
             double h = tcTopHeadingX[tcTopHeadingX.Length - 1] - tcTopHeadingX[0];
+            // A dish below double epsilon gives a flat top heading.
+            if (Abs(invertDish) < 2.220446049250313E-16)
+            {
+                centreY = tcTopHeadingY[0];
+                for (int i = 1; i < tcTopHeadingX.Length - 1; i++)
+                {
+                    tcTopHeadingX[i] = tcTopHeadingX[0] + h * i / (tcTopHeadingX.Length - 1);
+                    tcTopHeadingY[i] = tcTopHeadingY[0];
+                }
+                return;
+            }
             // Radius of the dish arc through both ends with sag invertDish: r = (h²/4 + d²)/(2d);
-            // span 8 and dish 1 give r = 8.5. A zero dish divides by zero.
+            // span 8 and dish 1 give r = 8.5.
             double r2 = (((h * h) / 4) + (invertDish * invertDish)) / (2 * invertDish);
 
             centreY = tcTopHeadingY[0] - invertDish + r2;
