@@ -91,6 +91,46 @@ namespace Tests.Tunnels
         }
 
         [Fact]
+        public void Five_curve_with_the_sidewall_centres_below_the_crown_centre_stays_smooth()
+        {
+            // Crown radius 8 centred on (0, 0) and 12 high, so the invert lies at -4 and the
+            // sidewall arcs (radius 10) are centred 3 above it, below the crown centre.
+            var props = new FiveCurveProp { Height = 12, Crown = 8, Sidewall = 10, Shoulder = 3, Haunch = 2, SidewallAxis = 3 };
+            using (var model = new TunnelProfileModel())
+            {
+                model.useParameters(props, out string errMsg);
+
+                Assert.Equal("", errMsg);
+                var loop = model.OuterPoints;
+                // The arcs meet tangentially, so no corner of the outline turns sharply.
+                for (int i = 1; i + 1 < loop.Count; i++)
+                {
+                    double ax = loop[i].Item1 - loop[i - 1].Item1, ay = loop[i].Item2 - loop[i - 1].Item2;
+                    double bx = loop[i + 1].Item1 - loop[i].Item1, by = loop[i + 1].Item2 - loop[i].Item2;
+                    Assert.InRange(Math.Abs(Math.Atan2(ax * by - ay * bx, ax * bx + ay * by)), 0, Math.PI / 12);
+                }
+                Assert.True(SignedArea(loop) > 0);
+            }
+        }
+
+        [Fact]
+        public void Horseshoe_with_a_zero_dish_gives_a_straight_top_heading()
+        {
+            var props = new HorseshoeProp { ShowTop = true, topHeadElev = 20, topHeadDish = 0 };
+            using (var model = new TunnelProfileModel())
+            {
+                model.useParameters(props, out string errMsg);
+
+                Assert.Equal("", errMsg);
+                var top = model.TopHeadingPoints;
+                // Both ends on the crown circle, and every point at their height.
+                Assert.Equal(3.125, Math.Sqrt(top.First().Item1 * top.First().Item1 + top.First().Item2 * top.First().Item2), 9);
+                Assert.Equal(-top.First().Item1, top.Last().Item1, 9);
+                Assert.All(top, p => Assert.Equal(top.First().Item2, p.Item2, 9));
+            }
+        }
+
+        [Fact]
         public void Invalid_parameters_give_the_message_and_no_curves()
         {
             using (var model = new TunnelProfileModel())
