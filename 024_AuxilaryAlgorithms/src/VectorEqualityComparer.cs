@@ -5,8 +5,8 @@ using devDept.Geometry;
 namespace AuxilaryAlgorithms
 {
     /// <summary>
-    /// Equality is decided by hash alone, so vectors whose components round to the same six
-    /// decimals always match, and distinct vectors can match when their hashes collide.
+    /// Equality compares components rounded to six decimals, so vectors whose components round
+    /// to the same six decimals always match.
     /// </summary>
     public sealed class VectorEqualityComparer : IEqualityComparer<Vector3D>
     {
@@ -18,7 +18,9 @@ namespace AuxilaryAlgorithms
 
         public bool Equals(Vector3D x, Vector3D y)
         {
-            return GetHashCode(x) == GetHashCode(y);
+            return Math.Round(x.X + 1E3, 6) == Math.Round(y.X + 1E3, 6)
+                && Math.Round(x.Y + 4E3, 6) == Math.Round(y.Y + 4E3, 6)
+                && Math.Round(x.Z + 8E3, 6) == Math.Round(y.Z + 8E3, 6);
         }
 
         public int GetHashCode(Vector3D pt)
