@@ -21,9 +21,12 @@ namespace LORRAVIA
 
         public Boolean Equals(Point3D x, Point3D y)
         {
-            // Equality compares only the combined hash, so two points in different cells whose
-            // hashes collide also count as equal.
-            return GetHashCode(x) == GetHashCode(y);
+            // Equality compares the cells themselves, so two points in different cells whose
+            // hashes collide do not count as equal.
+            Double d = tolerance_;
+            return Math.Round((x.X + 1000.00) / d) == Math.Round((y.X + 1000.00) / d)
+                && Math.Round((x.Y + 4000.00) / d) == Math.Round((y.Y + 4000.00) / d)
+                && Math.Round((x.Z + 8000.00) / d) == Math.Round((y.Z + 8000.00) / d);
         }
 
         public Int32 GetHashCode(Point3D pt)
