@@ -119,5 +119,20 @@ namespace Tests.Geometry2D
             Assert.False(_project.CheckRules(new List<CADNode> { drift }, errors));
             Assert.Equal("Drift must be completely inside External", Assert.Single(errors).errorMessage);
         }
+
+        /// <summary>
+        /// A flat excavation (its vertices on one line, so it is not simplified) that cuts across
+        /// the notch: the check works on a copy and the node keeps its three vertices.
+        /// </summary>
+        [Fact]
+        public void FlatExcavationAcrossTheNotch_LeavesTheNodesPolylineUnchanged()
+        {
+            AddExternal(Polygon(0, 0, 10, 0, 10, 5, 5, 5, 5, 10, 0, 10));
+            ExcavationBoundaryNode slot = AddExcavation("Slot", Polygon(3, 8, 8, 3, 4, 7));
+
+            _project.CheckRules(new List<CADNode> { slot }, new List<RuleErrorMessage>());
+
+            Assert.Equal(3, slot.Polyline.PointsForDrawing.Count);
+        }
     }
 }
