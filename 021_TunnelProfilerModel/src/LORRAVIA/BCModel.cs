@@ -22,10 +22,10 @@ namespace LORRAVIA
 
         public bool Equals(double x, double y)
         {
-            return (GetHashCode(x) == GetHashCode(y));
+            return Math.Round(x / tolerance_) == Math.Round(y / tolerance_);
         }
         /// <summary>
-        ///  Equality of two values is decided by their hash codes.
+        ///  Values that are equal share their hash code.
         /// </summary>
         /// <param name="pt"></param>
         /// <returns>GetHashCode applied to the closest multiple of the tolerance </returns>
