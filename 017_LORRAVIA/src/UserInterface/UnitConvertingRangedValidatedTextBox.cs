@@ -126,7 +126,7 @@ namespace LORRAVIA.UserInterface
         }
 
         /// <summary>
-        /// Runs at most once per instance. Only the path, the source and the settings listed below
+        /// Runs at most once per instance. Only the path, the source and the settings RebuildBinding lists
         /// are copied. The XAML binding's own converter, StringFormat and validation rules are
         /// dropped.
         /// </summary>
@@ -148,33 +148,7 @@ namespace LORRAVIA.UserInterface
                 return;
             }
 
-            Binding newBinding = new Binding(oldBinding.Path.Path);
-
-            // Only one source kind is carried over, in this priority: RelativeSource, Source,
-            // ElementName. With none, the new binding uses the DataContext.
-            if (oldBinding.RelativeSource != null)
-            {
-                newBinding.RelativeSource = oldBinding.RelativeSource;
-            }
-            else if (oldBinding.Source != null)
-            {
-                newBinding.Source = oldBinding.Source;
-            }
-            else if (oldBinding.ElementName != null)
-            {
-                newBinding.ElementName = oldBinding.ElementName;
-            }
-
-            newBinding.ConverterCulture = oldBinding.ConverterCulture;
-            newBinding.ConverterParameter = oldBinding.ConverterParameter;
-            newBinding.Converter = this.MakeValueConverter();
-            newBinding.Mode = oldBinding.Mode;
-            newBinding.IsAsync = oldBinding.IsAsync;
-            newBinding.UpdateSourceTrigger = oldBinding.UpdateSourceTrigger;
-            newBinding.Delay = oldBinding.Delay;
-
-            this.SetBinding(TextProperty, newBinding);
-            newBinding.ValidationRules.Insert(0, MakeValidationRule());
+            RebuildBinding(oldBinding);
         }
 
         protected void RebuildBinding(Binding oldBinding)
@@ -185,6 +159,8 @@ namespace LORRAVIA.UserInterface
             }
 
             Binding newBinding = new Binding(oldBinding.Path.Path);
+            // Only one source kind is carried over, in this priority: RelativeSource, Source,
+            // ElementName. With none, the new binding uses the DataContext.
             if (oldBinding.RelativeSource != null)
             {
                 newBinding.RelativeSource = oldBinding.RelativeSource;
