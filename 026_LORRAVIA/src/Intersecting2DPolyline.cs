@@ -151,10 +151,10 @@ namespace LORRAVIA
         {
             base.CopyAssign(from);
             var otherPolyline = (Intersecting2DPolyline)from;
-            // References are shared, not copied, so later changes to either object's lists are
-            // seen by both.
-            _baseGeometry = otherPolyline._baseGeometry;
-            _intersectedPoints = otherPolyline._intersectedPoints;
+            // Lists are deep copied, so later changes to either object's lists are not seen by
+            // the other.
+            _baseGeometry = CollectionUtil.DeepClone(otherPolyline._baseGeometry);
+            _intersectedPoints = CollectionUtil.DeepCopyClone(otherPolyline._intersectedPoints);
         }
 
         /// <summary>
@@ -301,14 +301,16 @@ namespace LORRAVIA
             if (isClockwise && !counter_clock_wise || !isClockwise && counter_clock_wise) return;
             _baseGeometry.Reverse();
 
-            var upperBound = CollectionUtil.UpperBound(_baseGeometry);
+            int count = _baseGeometry.Count;
             var newIntersectionData = new Dictionary<int, List<Tuple<double, LORRAVIA2DPoint>>>();
             foreach (var pair in _intersectedPoints)
             {
-                // After reversal the segment keyed k becomes the segment starting at upperBound -
-                // k, assuming UpperBound gives the last index. The lists inside are not reversed,
-                // so their order along the segment stays as it was.
-                newIntersectionData[upperBound - pair.Key] = pair.Value;
+                // After reversal the segment keyed k becomes the segment starting at count - 2 - k,
+                // and a polygon's closing segment keeps the last key. The lists inside are
+                // reversed, and each distance is measured from the other end, so they follow the
+                // new direction along the segment.
+                var reversedIntersections = pair.Value.Select(t => Tuple.Create(1 - t.Item1, t.Item2)).Reverse().ToList();
+                newIntersectionData[(2 * count - 2 - pair.Key) % count] = reversedIntersections;
             }
             _intersectedPoints = newIntersectionData;
         }
