@@ -94,9 +94,9 @@ public class MagnitudeLoadDefinition : LoadDefinition
             Orientation = eLoadOrientation.NormalToBoundary;
             }
         /// <summary>
-        /// Only the orientation is set here; the magnitude and angle of the source are not copied.
+        /// The orientation is set here; the other values of the source are copied by the base constructors.
         /// </summary>
-        public InducedLoadDefinition(LoadDefinition other)
+        public InducedLoadDefinition(LoadDefinition other) : base(other)
         {
             Orientation = eLoadOrientation.NormalToBoundary;
         }
