@@ -581,7 +581,10 @@ namespace LORRAVIA
                     LORRAVIA2DPolyline polyline = new LORRAVIA2DPolyline(arPoints, true);
                     arPoints.Clear();
                     if (!BCGeometry.GetSimplifiedPolyline(ref polyline, arPoints))
-                        arPoints = polyline.Points;
+                    {
+                        arPoints.Clear();
+                        arPoints.AddRange(polyline.PointsForDrawing);
+                    }
 
                     /* get the region center and check to make sure its inside of the polygon */
                     BCGeometry.PolygonCentroid(polyline, ref ptRegionCenter);
@@ -930,8 +933,8 @@ namespace LORRAVIA
             }
         }
 
-        private int CheckAssignAttachedTriangle(int testP1, int testP2, int t1, int region_id,
-           List<Triangle> arTriList, List<int> arTriRegionID, 
+        private void CheckAssignAttachedTriangle(int testP1, int testP2, int t1, int region_id,
+           List<Triangle> arTriList, List<int> arTriRegionID, Stack<int> pending,
            List<Tuple<int, int>> Exterior_USet, 
            List<Tuple<int, int>> Interior_USet,
            List<Tuple<int, int>> Interface_USet)
@@ -943,18 +946,16 @@ namespace LORRAVIA
                 // into. Those points are taken to be the meshing frame, not model geometry.
                 if (T.P1 > 3 && T.P2 > 3 && T.P3 > 3 && !CheckLineSegment(testP1, testP2, Exterior_USet, Interior_USet, Interface_USet))
                 {
-                    return MarkAllTrianglesOfTheSameClosedRegion(t1, region_id, arTriList, arTriRegionID,
-                        Exterior_USet, Interior_USet, Interface_USet);
+                    arTriRegionID[t1] = region_id;
+                    pending.Push(t1);
                 }
             }
-
-            return 0;
         }
 
         /// <summary>
-        /// Recursive flood fill that gives region_id to every triangle reachable without crossing
+        /// Flood fill that gives region_id to every triangle reachable without crossing
         /// an exterior, interior or interface segment. It returns the number of triangles marked.
-        /// Recursion depth grows with region size, so a very large region can exhaust the stack.
+        /// Triangles still to be visited are kept on an explicit stack rather than the call stack.
         /// </summary>
         public int MarkAllTrianglesOfTheSameClosedRegion(int tri_id, int region_id,
                     List<Triangle> arTriList, List<int> arTriRegionID, 
@@ -962,24 +963,28 @@ namespace LORRAVIA
                     List<Tuple<int, int>> Interior_USet,
                     List<Tuple<int, int>> Interface_USet)
         {
-            Triangle T = arTriList[tri_id];
             int elem_count = 0;
+            Stack<int> pending = new Stack<int>();
 
             arTriRegionID[tri_id] = region_id;
-            elem_count++;
+            pending.Push(tri_id);
 
+            while (pending.Count > 0)
+            {
+                Triangle T = arTriList[pending.Pop()];
+                elem_count++;
 
-            // A negative neighbour id means there is no triangle across that edge. The caller
-            // checks for this through t1 >= 0.
-            this.AttachedTriangles(T, out int T12id, out int T23id, out int T31id);
+                // A negative neighbour id means there is no triangle across that edge. The caller
+                // checks for this through t1 >= 0.
+                this.AttachedTriangles(T, out int T12id, out int T23id, out int T31id);
 
-            elem_count += this.CheckAssignAttachedTriangle(T.P1, T.P2, T12id, region_id, arTriList, 
-                arTriRegionID, Exterior_USet, Interior_USet, Interface_USet);
-            elem_count += this.CheckAssignAttachedTriangle(T.P2, T.P3, T23id, region_id, arTriList, 
-                arTriRegionID, Exterior_USet, Interior_USet, Interface_USet);
-            elem_count += this.CheckAssignAttachedTriangle(T.P3, T.P1, T31id, region_id, arTriList, 
-                arTriRegionID, Exterior_USet, Interior_USet, Interface_USet);
-
+                this.CheckAssignAttachedTriangle(T.P1, T.P2, T12id, region_id, arTriList,
+                    arTriRegionID, pending, Exterior_USet, Interior_USet, Interface_USet);
+                this.CheckAssignAttachedTriangle(T.P2, T.P3, T23id, region_id, arTriList,
+                    arTriRegionID, pending, Exterior_USet, Interior_USet, Interface_USet);
+                this.CheckAssignAttachedTriangle(T.P3, T.P1, T31id, region_id, arTriList,
+                    arTriRegionID, pending, Exterior_USet, Interior_USet, Interface_USet);
+            }
 
             return elem_count;
         }
