@@ -33,7 +33,7 @@ namespace LORRAVIA
 		/// Each call moves one line further ahead. At end of stream a null is queued.
 		/// </summary>
 		public string PeekReadLine() {
-			string readLine = ReadLine();
+			string readLine = base.ReadLine();
 			_peeks.Enqueue( readLine );
 			return readLine;
 		}
