@@ -111,10 +111,10 @@ namespace LORRAVIA
         public bool Equals(TEdge other) { return this == other; }
 
         /// <summary>
-        /// The hash uses P and is_visited, not the vertex indices, so two edges that compare equal
-        /// can hash differently.
+        /// The hash uses the two vertex indices regardless of their order, so two edges that compare
+        /// equal hash the same.
         /// </summary>
-        public override int GetHashCode() { return (P.GetHashCode() + is_visited.GetHashCode()); }
+        public override int GetHashCode() { return (Math.Min(Head.V, Tail.V) * 31 + Math.Max(Head.V, Tail.V)); }
     }
 
     /// <summary>
