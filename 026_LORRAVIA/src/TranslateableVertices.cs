@@ -38,8 +38,8 @@ namespace LORRAVIA
         }
         /// <summary>
         /// Indices for a node already present are merged into its set, and a new node's set is
-        /// taken over by reference. The closing-vertex filter in initializeData is not applied
-        /// here.
+        /// taken over by reference. The closing-vertex filter in initializeData is applied to the
+        /// resulting set.
         /// </summary>
         public void AddVertices(Dictionary<Polyline2DNode, HashSet<int>> verticesToMove)
         {
@@ -54,6 +54,7 @@ namespace LORRAVIA
                     _verticesToMove[vertexEntry.Key] = vertexEntry.Value;
                 }
             }
+            initializeData(_verticesToMove);
         }
         public void Translate(LORRAVIA2DVector offset, bool showingIntersectedVertices)
         {
