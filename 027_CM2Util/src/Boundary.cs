@@ -387,7 +387,7 @@ namespace CM2Util
       {
          dms = null;
 
-         if (!FindDisjoint(ms, out id2m, out List<List<int>> d_ds))
+         if (!FindDisjoint(ms, out id2m, out List<List<int>> d_ds, permit_isolated))
          {
             return false;
          }
