@@ -37,7 +37,7 @@ namespace CM2Util
             if (other.Idx2Colr != null)
                 Idx2Colr = other.Idx2Colr.KeyValuePairClone();
             Volume = other.Volume;
-            if (other.Edges != null)
+            if (other.PatchEdges != null)
                 PatchEdges = other.PatchEdges?.
                     Where(edge => !edge.IsInvalid()).
                     Select(edge=>(edge.Item1,edge.Item2)).ToArray();
