@@ -345,19 +345,20 @@ namespace CM2Util
             }
 
             var idx = pat_fs.Select(f => (int)f);
+            KeyedHashset<int, int> i2c_o = Misc.IdxToColour(colr2idx);
 
-            // idx holds indices into the intersector's output mesh, but below it also selects from
-            // imts and from the caller's idx2colr. Both are in input indexing.
-            KeyedHashset<int, int> c2i_s = Misc.SubSet(idx2colr, idx, true);
+            // idx holds indices into the intersector's output mesh, so triangles, vertices and
+            // colours below are all taken from that output.
+            KeyedHashset<int, int> c2i_s = Misc.SubSet(i2c_o, idx, true);
             if (c2i_s == null)
             {
                 return false;
             }
 
-            List<IG.IndexTriangle> mini_mts = imts.SubSet(idx)?.ToList();
+            List<IG.IndexTriangle> mini_mts = omts.SubSet(idx)?.ToList();
             // Only vertices used by the extracted triangles are kept, which keeps the exact
             // engine's input small.
-            Filter.FilterOutUnusedVertices(mini_mts, ipts, out List<IG.IndexTriangle> i_mts, out List<IG.Point3D> i_pts, out var _);
+            Filter.FilterOutUnusedVertices(mini_mts, opts, out List<IG.IndexTriangle> i_mts, out List<IG.Point3D> i_pts, out var _);
             if (i_mts == null || i_mts.Count == 0 || i_pts == null || i_pts.Count == 0)
             {
                 return false;
@@ -378,15 +379,15 @@ namespace CM2Util
 
             // The complement of idx: the triangles that keep their geometry and are merged back
             // unchanged.
-            var idxP = Enumerable.Range(0, imts.Count).Except(idx);
+            var idxP = Enumerable.Range(0, omts.Count).Except(idx);
 
-            List<IG.IndexTriangle> imtsP = imts.SubSet(idxP)?.ToList();
+            List<IG.IndexTriangle> imtsP = omts.SubSet(idxP)?.ToList();
             if (imtsP == null)
             {
                 return false;
             }
 
-            KeyedHashset<int, int> c2i_sP = Misc.SubSet(idx2colr, idxP, true);
+            KeyedHashset<int, int> c2i_sP = Misc.SubSet(i2c_o, idxP, true);
             if(c2i_sP == null)
             {
                 return false;
@@ -401,7 +402,7 @@ namespace CM2Util
             // a combined colour map. Cleanup afterwards removes leftovers such as unused vertices.
             Misc.Concat(new List<Tuple<IList<IG.IndexTriangle>, IList<IG.Point3D>, KeyedHashset<int, int>>>
             {
-                new Tuple<IList<IG.IndexTriangle>, IList<IG.Point3D>, KeyedHashset<int, int>>(imtsP, ipts, c2i_sP),
+                new Tuple<IList<IG.IndexTriangle>, IList<IG.Point3D>, KeyedHashset<int, int>>(imtsP, opts, c2i_sP),
                 new Tuple<IList<IG.IndexTriangle>, IList<IG.Point3D>, KeyedHashset<int, int>>(omtsI, optsI, idx2colrG)
             }.ToArray(), out var mts_joint, out var pts_joint, out KeyedHashset<int, int> c2i_joint);
 
@@ -507,7 +508,7 @@ namespace CM2Util
         public static void DiscardUnresolved(IList<IG.IndexTriangle> imts, out List<IG.IndexTriangle> omts, KeyedHashset<int, int> c2id_in, out KeyedHashset<int, int> c2id_out, CM2IntersectCLI itr, Messenger msg)
         {
             omts = null; c2id_out = null;
-            if (imts == null || c2id_in == null || itr == null )
+            if (imts == null || itr == null )
             {
                 return;
             }
@@ -524,7 +525,7 @@ namespace CM2Util
             // entries are re-indexed to match.
             var reslv_inxs = Enumerable.Range(0,imts.Count).Except(pat_fs.Select(f => (int)f));
             omts = imts.SubSet(reslv_inxs);
-            c2id_out = Misc.ColourToIdx(Misc.SubSet(Misc.IdxToColour(c2id_in), reslv_inxs, true));
+            c2id_out = c2id_in == null ? null : Misc.ColourToIdx(Misc.SubSet(Misc.IdxToColour(c2id_in), reslv_inxs, true));
 
             msg?.Update("Discard unresolved... Number of Triangles changed from: " + imts.Count.ToString() + " => " + omts.Count.ToString() + "\n");
         }
@@ -546,7 +547,7 @@ namespace CM2Util
             {
                 return false;
             }
-            itr.Set(CM2IntersectCLI.Settings.BOL_set_to_get_intersecting_tris, false);
+            itr.Set(CM2IntersectCLI.Settings.BOL_set_to_get_intersecting_tris, true);
 
             // The run result may leave no resolved mesh. The check only looks at which triangles
             // were found intersecting.
