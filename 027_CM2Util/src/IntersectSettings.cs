@@ -191,12 +191,12 @@ namespace CM2Util
         {
             this.ToleranceOption = shObject.ReadEnum<ToleranceOptions>();
             this.Run = shObject.ReadBoolean();
-            // Tol is read before MinTol and MaxTol, so it is clamped against the limits already on
-            // this instance, not the stored ones; a stored Tol below the current MinTol comes back
-            // raised.
-            this.Tol = shObject.ReadDouble();
+            // Tol is stored before MinTol and MaxTol, so it is held until the stored limits are
+            // read and then clamped against them.
+            double tol = shObject.ReadDouble();
             this.MinTol = shObject.ReadDouble();
             this.MaxTol = shObject.ReadDouble();
+            this.Tol = tol;
             this.MaxIterations = shObject.ReadInt32();
             this.DiscardUnresolved = shObject.ReadBoolean();
             this.RequireSomeIntersection = shObject.ReadBoolean();
