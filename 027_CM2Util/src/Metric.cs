@@ -111,6 +111,7 @@ namespace CM2Util
 
         var l12 = 0.0; var l23 = 0.0; var l31 = 0.0; var p = 0.0; var a = 0.0;            
         var q = triangle_quality(t1, t2, t3, out l12, out l23, out l31, out p, out a);
+        if (double.IsNaN(q)) continue;
 
         ws += q;
 
