@@ -70,7 +70,7 @@ namespace CM2Util
                     v => v2v.IsValidIndex(v)).Select(
                         v=>v2v[v]);
             var vids = new List<int>();
-            foreach(var mt in submts.Where(mt=>mt!=null))
+            foreach(var mt in suby.Where(mt=>mt!=null))
             { vids.Add(mt.V1); vids.Add(mt.V2); vids.Add(mt.V3); }
             // Metrics are kept for the vertices the subset's triangles use, in ascending id order,
             // to line up with the vertex order left after unused vertices are filtered out.
@@ -289,7 +289,7 @@ namespace CM2Util
         public bool AllFacesConstrained =>
             IMTs != null && FaceConstraints != null &&
             FaceConstraints.Any() &&
-            FaceConstraints.Distinct().Sum() == Enumerable.Range(0, IMTs.Count).Sum();
+            FaceConstraints.Where(f => IMTs.IsValidIndex(f)).Distinct().Count() == IMTs.Count;
 
         protected virtual bool applyEdgeConstraints(IEnumerable<int> mtids = null)
         {
