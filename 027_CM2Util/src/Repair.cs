@@ -133,9 +133,9 @@ namespace CM2Util
                         }
                     }
 
-                    // beta follows the latest pass even when it got worse, so the next pass is
-                    // compared with the last one, not with the held best.
-                    beta = dbeta;
+                    // beta only follows a pass that improved on it, so the next pass is
+                    // compared with the held best.
+                    if (dbeta > beta) beta = dbeta;
                 }
 
                 // Stops after the retry limit even if btot is still nonzero; the best held result
