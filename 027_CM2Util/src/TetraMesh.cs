@@ -243,7 +243,7 @@ namespace CM2Util
           var ivers = (int)tmp_[i + 1];
           if (this._v2v.IsValidIndex(ivert, ivers))
           {
-            var edg = Edge.Ordered(ivert, ivers);
+            var edg = Edge.Ordered(this._v2v[ivert], this._v2v[ivers]);
             if (!edg.IsInvalid())
               edges.Add(edg);
           }
