@@ -77,18 +77,31 @@ namespace CM2Util
       ROI?.Translate(offset, -1);
       if (!RetriangulateAndIntersect(null, dbi))
       {
+        ROI?.Translate(offset, 1);
         return false;
       }
-      if (Misc.Abort(_pcb, 60, "Creating volumes...")) return false;
+      if (Misc.Abort(_pcb, 60, "Creating volumes..."))
+      {
+        ROI?.Translate(offset, 1);
+        return false;
+      }
       IList<IndexTriangle> mts = _omts;
       IList<Point3D> pts = _opts;
       KeyedHashset<int, int> idx2colr = Colr2Idx.InverseMap(0);
-      if (RemoveTriangleDelegate != null && !RemoveTriangleDelegate(_omts, _opts, idx2colr, out mts, out pts, out idx2colr)) return false;
+      if (RemoveTriangleDelegate != null && !RemoveTriangleDelegate(_omts, _opts, idx2colr, out mts, out pts, out idx2colr))
+      {
+        ROI?.Translate(offset, 1);
+        return false;
+      }
       TetraMesh tetraMesh = getTetraMesh(
         mts, pts, idx2colr, RemoveTriangleDelegate != null ? idx2colr.InverseMap(0) : Colr2Idx);
       // The tetra mesh is built from the retriangulated output (_omts, _opts), not the input, so
       // retriangulation must come first.
-      if (tetraMesh == null || !tetraMesh.Run(PSet, _pcb)) return false;
+      if (tetraMesh == null || !tetraMesh.Run(PSet, _pcb))
+      {
+        ROI?.Translate(offset, 1);
+        return false;
+      }
       tetraMesh.TranslateOPts(offset, 1);
       ROI?.Translate(offset, 1);
       if (Misc.Abort(_pcb, 90)) return false;
