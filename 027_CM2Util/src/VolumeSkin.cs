@@ -55,14 +55,18 @@ namespace CM2Util{
             TranslateIPts(offset, -1);
             ROI?.Translate(offset, -1);
 
-            // On an early return after this point the input points and ROI stay translated by
-            // -offset.
+            // On an early return after this point the input points and ROI are translated back by
+            // +offset.
             if (!trim(out var nmts, out var npts, out var nifcs, dbi)){
+                TranslateIPts(offset, 1);
+                ROI?.Translate(offset, 1);
                 return false;
             }
             
             var r = getRepairer(nmts, npts, nifcs, PSet, _pcb);
             if (r == null || !r.Run(msg)){
+                TranslateIPts(offset, 1);
+                ROI?.Translate(offset, 1);
                 return false;
             }
             // The repairer's output replaces the result, and its colour-to-index map becomes
