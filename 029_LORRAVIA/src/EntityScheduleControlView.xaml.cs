@@ -67,29 +67,29 @@ namespace LORRAVIA {
 					// opposite of each.
 					if((bool)e.NewValue) {
 						if(view.ReadLocalValue(AllowStageColumnsAutoFitProperty) == DependencyProperty.UnsetValue) {
-							view.AllowStageColumnsAutoFit = false;
+							view.SetCurrentValue(AllowStageColumnsAutoFitProperty, false);
 						}
 						if(view.ReadLocalValue(AllowHighlightCurrentStageProperty) == DependencyProperty.UnsetValue) {
-							view.AllowHighlightCurrentStage = true;
+							view.SetCurrentValue(AllowHighlightCurrentStageProperty, true);
 						}
 						if(view.ReadLocalValue(AllowStagedSelectionProperty) == DependencyProperty.UnsetValue) {
-							view.AllowStagedSelection = true;
+							view.SetCurrentValue(AllowStagedSelectionProperty, true);
 						}
 						if(view.ReadLocalValue(IsShowStageColumnsProperty) == DependencyProperty.UnsetValue) {
-							view.IsShowStageColumns = true;
+							view.SetCurrentValue(IsShowStageColumnsProperty, true);
 						}
 					} else {
 						if(view.ReadLocalValue(AllowStageColumnsAutoFitProperty) == DependencyProperty.UnsetValue) {
-							view.AllowStageColumnsAutoFit = true;
+							view.SetCurrentValue(AllowStageColumnsAutoFitProperty, true);
 						}
 						if(view.ReadLocalValue(AllowHighlightCurrentStageProperty) == DependencyProperty.UnsetValue) {
-							view.AllowHighlightCurrentStage = false;
+							view.SetCurrentValue(AllowHighlightCurrentStageProperty, false);
 						}
 						if(view.ReadLocalValue(AllowStagedSelectionProperty) == DependencyProperty.UnsetValue) {
-							view.AllowStagedSelection = false;
+							view.SetCurrentValue(AllowStagedSelectionProperty, false);
 						}
 						if(view.ReadLocalValue(IsShowStageColumnsProperty) == DependencyProperty.UnsetValue) {
-							view.IsShowStageColumns = false;
+							view.SetCurrentValue(IsShowStageColumnsProperty, false);
 						}
 					}
 				}
