@@ -146,10 +146,14 @@ namespace LORRAVIA
                 if (e.OldValue is EntityScheduleControlViewModel oldValue)
                 {
                     oldValue.PropertyChangedExtended -= view.OnViewModelPropertiesChanged;
+                    if (oldValue.Stages is INotifyCollectionChanged oldStages)
+                        oldStages.CollectionChanged -= view.OnViewModelStagesCollectionChanged;
                 }
                 if (e.NewValue is EntityScheduleControlViewModel newValue)
                 {
                     newValue.PropertyChangedExtended += view.OnViewModelPropertiesChanged;
+                    if (newValue.Stages is INotifyCollectionChanged newStages)
+                        newStages.CollectionChanged += view.OnViewModelStagesCollectionChanged;
                     view.RegenerateView();
                 }
             }
@@ -295,9 +299,9 @@ namespace LORRAVIA
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
-                    // For a DataAreaOutsideRows hit, RowHandle comes from the hit info and is not
-                    // a cell, and the entity is looked up from that handle.
-                    HandleClickEntity(hinfo);
+                    // A DataAreaOutsideRows hit is not on any row, so it is handled as a click on
+                    // empty space.
+                    HandleClickDataArea(hinfo);
                     e.Handled = true;
                 }
                 else
