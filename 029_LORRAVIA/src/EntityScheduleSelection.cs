@@ -130,11 +130,10 @@ namespace LORRAVIA
         /// <returns>tuple with old selection info.</returns>
         Tuple<IEnumerable<EntityViewModel>, IEnumerable<EntityStageViewModel>> ClearImpl()
         {
-            var oldSelection = GetFullySelectedEntities();
-            // The getters are lazy, but ClearImpl wraps them in a Tuple without enumerating them;
-            // when the event handler enumerates them after the Clear calls below, the dicts are
-            // already empty, so the Reset args yield nothing.
-            var oldGrid = GetStandaloneSelectedEntityStages();
+            IEnumerable<EntityViewModel> oldSelection = GetFullySelectedEntities().ToList();
+            // The getters are lazy, so their results are copied into lists here, before the Clear
+            // calls below empty the dicts.
+            IEnumerable<EntityStageViewModel> oldGrid = GetStandaloneSelectedEntityStages().ToList();
 
             _entitySelectionDict.Clear();
             _entityStageSelectionDict.Clear();
