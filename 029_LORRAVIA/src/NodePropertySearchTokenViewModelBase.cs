@@ -508,11 +508,14 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Needs an active project view context; with none this throws.
+        /// Needs an active project view context; with none the list is empty.
         /// </summary>
         public List<object> GetPossiblePropertyValues(SearchPath path)
         {
-            return GetUsedValues(path, SearchEditor.ActiveProjectViewContext.CADProject);
+            var context = SearchEditor.ActiveProjectViewContext;
+            if (context == null)
+                return new List<object>();
+            return GetUsedValues(path, context.CADProject);
         }
 
         protected virtual List<object> GetUsedValues(SearchPath path, ICAD3DProject cadProj)
