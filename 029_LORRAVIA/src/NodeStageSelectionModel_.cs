@@ -47,10 +47,10 @@ namespace LORRAVIA
 
 			// Snapshot before clearing, since both getters read the maps lazily and would be empty
 			// after Clear.
-			var removedNodes = GetFullySelectedNodes();
+			var removedNodes = GetFullySelectedNodes().ToList();
 			// The event arguments name the removed items, so they are materialised before the maps
 			// are emptied.
-			var removedNodeStages = GetAllSelectedNodeStages();
+			var removedNodeStages = GetAllSelectedNodeStages().ToList();
 
 			// Clear known selections.
 			_nodeSelectionDict.Clear();
@@ -170,16 +170,16 @@ namespace LORRAVIA
 			{
 				return false;
 			}
-			// A node key present in the node map, even with a false value, takes this branch and
-			// only clears its full selection; its per-stage entries are left untouched.
-			if(_nodeSelectionDict.ContainsKey(node))
+			// A fully selected node takes this branch and only clears its full selection; its
+			// per-stage entries are left untouched.
+			if(ContainsNode(node))
 			{
 				_nodeSelectionDict[node] = false;
 				return true;
 			}
 			else
 			{
-				// With no node entry, each stage of the project is removed separately, and the
+				// Otherwise, each stage of the project is removed separately, and the
 				// result is true if any stage entry was still selected.
 				bool changed = false;
 				// By contract, we have to explicitly remove every NodeStage from this node.
