@@ -308,6 +308,15 @@ namespace LORRAVIA
 			if (createdTokenIndex == -1)
 				return;
 
+			if (!string.IsNullOrEmpty(textToProcess))
+			{
+				// Text after the token stays in the document, right after the new token.
+				var createdContainer = this.TokenViewContainerCollection[createdTokenIndex];
+				this.BeginSuppressTextChangedHandling();
+				createdContainer.FindAncestor<Paragraph>().Inlines.InsertAfter(createdContainer, new Run(textToProcess));
+				this.EndSuppressTextChangedHandling();
+			}
+
 			// This is raised after the token is already in the document and in ItemsSource.
 			this.TokenCreating?.Invoke(this, new TokenOperationEventArgs(TokenOperationType.Create, -1, null, createdTokenIndex, token));
 
