@@ -41,22 +41,48 @@ namespace Slide3
                 Cohesion2 = Cohesion2,
                 Phi1 = Phi1,
                 Phi2 = Phi2,
-                Dip = Dip,
                 _dipStandardProvider = { Value = this._dipStandardProvider.Value }
             };
-            // Object initializers run before the next statement, so _dip already exists here. The
-            // block model flag lives in the metadata and is not carried over by assigning Dip, so
-            // it is copied separately.
+            // The clone gets its own Dip, bound to its own material. The block model flag lives in
+            // the metadata and is not carried over, so it is copied separately.
+            temp.Dip = temp.CreateDipProperty();
             temp._dip.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam = this._dip.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam;
             // DipDirection is assigned outside the initializer, so its metadata exists only from
             // this point. Its provider value and flag must be copied after this line.
-            temp.DipDirection = DipDirection;
+            temp.DipDirection = temp.CreateDipDirectionProperty();
 
             temp._dipDirectionStandardProvider.Value = this._dipDirectionStandardProvider.Value;
 
             temp._dipDirection.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam = this._dipDirection.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam;
 
             return temp;
+        }
+
+        private DynamicProperty<double> CreateDipProperty()
+        {
+            DynamicProperty<double> dip = new DynamicProperty<double>();
+            // The lambdas read the project lazily, so the block model can be loaded or replaced
+            // after the property is built. The null-conditionals make a missing block model give
+            // null instead of throwing.
+            dip.metaData = new System.Collections.Generic.List<MetaData>
+            {
+                new DescriptionMeta { name = "Dip"},
+                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip); }),
+                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip, disabled); } },
+                new UseBlockModelParamMeta { useBlockModelParam = false } };
+            return dip;
+        }
+
+        private DynamicProperty<double> CreateDipDirectionProperty()
+        {
+            DynamicProperty<double> dipDirection = new DynamicProperty<double>();
+            dipDirection.metaData = new System.Collections.Generic.List<MetaData>
+            {
+                new DescriptionMeta { name = "Dip Direction"},
+                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection); }),
+                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection, disabled); } },
+                new UseBlockModelParamMeta { useBlockModelParam = false } };
+            return dipDirection;
         }
 
         /// <summary>
@@ -74,30 +100,13 @@ namespace Slide3
             Phi1 = 35.0;
             Phi2 = 35.0;
 
-            DynamicProperty<double> dip = new DynamicProperty<double>();
-            // The lambdas read the project lazily, so the block model can be loaded or replaced
-            // after defaults are set. The null-conditionals make a missing block model give null
-            // instead of throwing.
-            dip.metaData = new System.Collections.Generic.List<MetaData>
-            {
-                new DescriptionMeta { name = "Dip"},
-                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip); }),
-                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip, disabled); } },
-                new UseBlockModelParamMeta { useBlockModelParam = false } };
-            Dip = dip;
+            Dip = CreateDipProperty();
             // The fixed default is set before the provider is attached, so Dip reads 0 at once
             // instead of an unset value.
             _dipStandardProvider.SetUnderDefaultContext(0);
             Dip.UpdatedProvider(_dipStandardProvider);
 
-            DynamicProperty<double> dipDirection = new DynamicProperty<double>();
-            dipDirection.metaData = new System.Collections.Generic.List<MetaData>
-            {
-                new DescriptionMeta { name = "Dip Direction"},
-                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection); }),
-                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection, disabled); } },
-                new UseBlockModelParamMeta { useBlockModelParam = false } };
-            DipDirection = dipDirection;
+            DipDirection = CreateDipDirectionProperty();
             _dipDirectionStandardProvider.SetUnderDefaultContext(0);
             DipDirection.UpdatedProvider(_dipDirectionStandardProvider);
         }
