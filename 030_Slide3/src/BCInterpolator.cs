@@ -53,7 +53,7 @@ namespace Slide3
             Vector3D myZ = new Vector3D(0, 0, 1);
             // - measure the angle between the plane normal and the Z axis
             // - if the plane is vertical, rotate the points about the axis perpendicular to both
-            if (Vector3D.Dot(myZ, normal) == 0)
+            if (Math.Abs(Vector3D.Dot(myZ, normal)) < Math.Sqrt(2.220446049250313e-16))
             {
                 this.isRotated = true;
 
@@ -114,7 +114,6 @@ namespace Slide3
             double EPSILON = (0 < epsilon) ? epsilon : Math.Sqrt(2.220446049250313e-16);
             // NOTE the mesh is derived from a projection, so the entity boxMin and entityBoxMax are computed 
             // from the 2D projection!
-            double topBottomEpsilon = this.triMesh.BoxMin.DistanceTo(this.triMesh.BoxMax);
 
             // bounding box precheck
             if ((this.triMesh.BoxMin.X - EPSILON <= testPt.X && testPt.X <= this.triMesh.BoxMax.X + EPSILON) &&
@@ -167,18 +166,19 @@ namespace Slide3
                                 // point might lie on an edge, check if its on any of the lines... 
                                 for (int j = 0; j < 3; j++)
                                 {
-                                    if (Utility.IsPointOnSegment(xyPrimeTestPt, xyPrimeTriPts[j], xyPrimeTriPts[(j + 1) % 3], topBottomEpsilon))
+                                    if (Utility.IsPointOnSegment(xyPrimeTestPt, xyPrimeTriPts[j], xyPrimeTriPts[(j + 1) % 3], EPSILON))
                                         {
                                             double[] vals = new double[] { point_to_value[triPts[j]], point_to_value[triPts[(j + 1) % 3]] };
                                             Point3D[] pts = new Point3D[] { triPts[j], triPts[(j + 1) % 3] };
                                             interpolatedValue = interpolateOnEdge(vals, pts, testPt);
                                             success = true;
-                                            // This break leaves only the edge loop; the triangle
-                                            // loop continues, so a later triangle can overwrite
-                                            // the result.
+                                            // This break leaves the edge loop; the triangle
+                                            // loop is left just after it.
                                             break;
                                         }
                                 }
+                                if (success)
+                                    break;
                             }
                         }
                     }
