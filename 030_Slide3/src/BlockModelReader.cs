@@ -99,6 +99,7 @@ namespace Slide3
             {
                 if (this._shRootObject.getIsEndOfObject())
                 {
+                    if (bw != null) { bw.Result = args.numModels == 0; }
                     return;
                 }
 
