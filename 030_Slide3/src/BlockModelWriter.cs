@@ -40,8 +40,7 @@ namespace Slide3
 
         public void SaveBlockModels(Stream stream) 
         {
-            // The count written in the header includes every function, even though the body may
-            // skip some of them.
+            // The count written in the header includes only the functions that the body writes.
             this.WriteHeader(stream);
             (this.project as LORRAVIA.Project).LongActionHandler.SetupLongAction("Writing block models", true, false, null);
             (this.project as LORRAVIA.Project).LongActionHandler.DoLongAction(WriteBody, null);
@@ -62,8 +61,12 @@ namespace Slide3
         {
             this._shDoc = new LORRAVIA.SerialHierarchicalDocumentWithMetadata();
             this._shRootObject = _shDoc.beginSave(stream, SLIDE_MODEL_BLOCK_MODEL_FILE_ROOT_LABEL, out log);
-            // The reader reads this Int32 as the number of objects that follow.
-            this._shRootObject.Write(project.functionLibrary.BlockModelFunctions.Count);
+            // The reader reads this Int32 as the number of objects that follow. The material lists
+            // are rebuilt first, as the body rebuilds them, so the count matches what it writes.
+            List<MaterialData> matLib = this.project.MaterialsLibrary.OfType<MaterialData>().ToList();
+            foreach (BlockModelStrengthFunction bm in this.project.functionLibrary.BlockModelFunctions)
+                bm?.CreateMaterialDictionary(matLib);
+            this._shRootObject.Write(project.functionLibrary.BlockModelFunctions.Count(bm => bm != null && bm.ContainsBlocks && bm.MatDataList != null && bm.MatDataList.Count >= 1));
 
             // The metadata key differs from the version label constant declared above.
             this._shDoc.addVersionMetadata("SLIDE3_BLOCK_MODEL_VERSION_LABEL", BlockModelWriter.SLIDE_MODEL_BLOCK_MODEL_FILE_VERSION, "F3");
