@@ -348,6 +348,8 @@ namespace Slide3
 
             this.TensileCapacity = Units.SpecialConversions(this._tensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             this.PlateCapacity   = Units.SpecialConversions(this._plateCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
+            this.ShearCapacity   = Units.SpecialConversions(this._shearCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
+            this.CompressionCapacity = Units.SpecialConversions(this._compressionCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             this.BondStrength    = Units.SpecialConversions(this._bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
             this.BondLength      = Units.SpecialConversions(this._bondLength, oldUnit, newUnit, Unit.UnitType.LENGTH);
         }
