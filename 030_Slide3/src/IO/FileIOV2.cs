@@ -20,8 +20,8 @@ namespace Slide3.IO
         /// <summary>
         /// Opens the archive at location and rebuilds a project from it. Returns null when the file
         /// does not exist, when the project entry cannot be read, or when geometry node reading
-        /// fails. Any exception thrown after the geometry step is swallowed, so a partly loaded
-        /// project can still be returned. log is always null on return.
+        /// fails. Any exception thrown after the geometry step is caught, so a partly loaded
+        /// project can still be returned; its text is then placed in log, which is otherwise null.
         /// </summary>
         public static SlideProject load(string location, LORRAVIA.ILongActionHandler longActionHandler,
             out string log, bool skipAllEntityLoading = false, LORRAVIA.NodeReader.SupplementaryData supplementaryData = null)
@@ -37,6 +37,7 @@ namespace Slide3.IO
             }
 
             SlideProject project = null;
+            string loadLog = null;
             project = new SlideProject(_location, false, false, longActionHandler);
             project.Title = project.getDefaultTitle();
 
@@ -194,13 +195,15 @@ namespace Slide3.IO
                                 project.SetSceneModelList(scenes, null);
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            loadLog = ex.Message;
                         }
                     });
                 }, null);
             }
 
+            log = loadLog;
             return project;
         }
 
