@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 
 using LORRAVIA;
 
@@ -181,7 +182,7 @@ namespace Slide3 {
                     return false;
                 // A field that does not parse is stored as 0 instead of failing the block; column
                 // 0 holds the iteration and is ignored.
-                double.TryParse(fields[1], out temp);
+                double.TryParse(fields[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp);
 
                 data.add_data(temp);
 
@@ -231,7 +232,7 @@ namespace Slide3 {
                 double tempData;  double tempForce; double tempMoment;
                 // Column 2 is stored as force and column 3 as moment; a value that does not parse
                 // becomes 0.
-                double.TryParse(fields[1], out tempData); double.TryParse(fields[2], out tempForce); double.TryParse(fields[3], out tempMoment);
+                double.TryParse(fields[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempData); double.TryParse(fields[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempForce); double.TryParse(fields[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempMoment);
 
                 data.add_data(tempData);
                 data.add_force_data(tempForce);
@@ -282,7 +283,7 @@ namespace Slide3 {
                 if (fields.Length < 3)
                     return false;
                 double tempData1; double tempData2;
-                double.TryParse(fields[1], out tempData1); double.TryParse(fields[2], out tempData2);
+                double.TryParse(fields[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempData1); double.TryParse(fields[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tempData2);
 
                 data.add_data(tempData1);
                 data.add_data2(tempData2);
