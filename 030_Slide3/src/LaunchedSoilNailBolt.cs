@@ -61,10 +61,8 @@ namespace Slide3
                 {
                     eLaunchedSoilNailResistanceType oldValue = _resistanceType;
                     _resistanceType = value;
-                    // The event name here is the field name "_resistanceType", unlike the other
-                    // setters, which pass the property name; listeners matching on
-                    // "ResistanceType" will not see this change.
-                    RaisePropertyChanged("_resistanceType", oldValue, value);
+                    // The event name here is the property name, like the other setters.
+                    RaisePropertyChanged("ResistanceType", oldValue, value);
                 }
             }
         }
