@@ -25,13 +25,13 @@ namespace Slide3
             // the clone's standard value leaves the source unchanged.
             var newMcs = new MohrCoulombStrength(m)
             {
-                Phi = Phi,
-                Cohesion = Cohesion,
                 _phiStandardProvider = {Value = _phiStandardProvider.Value},
                 _cohesionStandardProvider = {Value = _cohesionStandardProvider.Value}
             };
-            // The object initializer copies only the property references, so the block-model flag
-            // is set on newMcs's properties, which may be the same instances as this one's.
+            newMcs.Cohesion = newMcs.CreateCohesionProperty();
+            newMcs.Phi = newMcs.CreatePhiProperty();
+            // The clone has its own properties bound to its own material, and the block-model flag
+            // is copied onto them.
             newMcs.Phi.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam =
                 Phi.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam;
             newMcs.Cohesion.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam =
@@ -39,12 +39,11 @@ namespace Slide3
             return newMcs;
         }
 
-        public override void restoreDefaults(Units units)
+        private DynamicProperty<double> CreateCohesionProperty()
         {
-            base.restoreDefaults(units);
             // The lambdas cast StagedProject to SlideProject on each call, so they are only usable
             // while the material belongs to a SlideProject.
-            var cohesion = new DynamicProperty<double> {
+            return new DynamicProperty<double> {
                     metaData =
                         new List<MetaData>
                         {
@@ -64,15 +63,11 @@ namespace Slide3
 
                         }
                 };
-            // The property must be assigned before UpdatedProvider, because the getter reads
-            // _cohesion and its metadata.
-            Cohesion = cohesion;
+        }
 
-            // The default cohesion is 0.001 in the base pressure unit, converted into the
-            // project's units before it is stored.
-            _cohesionStandardProvider.SetUnderDefaultContext(units.convert_pressure(0.001, 4));
-            Cohesion.UpdatedProvider(_cohesionStandardProvider);
-            var phi = new DynamicProperty<double>()
+        private DynamicProperty<double> CreatePhiProperty()
+        {
+            return new DynamicProperty<double>()
             {
                 metaData =
                     new List<MetaData>
@@ -91,7 +86,20 @@ namespace Slide3
                         new UseBlockModelParamMeta() {useBlockModelParam = false}
                     }
             };
-            Phi = phi;
+        }
+
+        public override void restoreDefaults(Units units)
+        {
+            base.restoreDefaults(units);
+            // The property must be assigned before UpdatedProvider, because the getter reads
+            // _cohesion and its metadata.
+            Cohesion = CreateCohesionProperty();
+
+            // The default cohesion is 0.001 in the base pressure unit, converted into the
+            // project's units before it is stored.
+            _cohesionStandardProvider.SetUnderDefaultContext(units.convert_pressure(0.001, 4));
+            Cohesion.UpdatedProvider(_cohesionStandardProvider);
+            Phi = CreatePhiProperty();
 
             // The default friction angle is 35, inside the displayed range [0,90).
             _phiStandardProvider.SetUnderDefaultContext(35);
