@@ -71,7 +71,8 @@ namespace Slide3
             material_id = xMultiPlanarUnit.Item("material_id", material_id);
         }
         /// <summary>
-        /// Throws if material is null, because isDerivedMaterial is read without a check.
+        /// If material is null, the stored material_id is written instead, or an empty ID when there
+        /// is none.
         /// </summary>
         public XObjectElement toXML(XObjectElement xMultiPlanarUnit, XDocumentWithMetadata xDoc)
         {
@@ -82,10 +83,10 @@ namespace Slide3
             xMultiPlanarUnit.Item("is_checked_visible", is_checked_visible);
             // A derived material is written under a fixed marker instead of its own ID, so loading
             // it back gives "isDerivedMaterial" as the ID.
-            if (material.isDerivedMaterial)
+            if (material is not null && material.isDerivedMaterial)
                 xMultiPlanarUnit.Item("material_id", "isDerivedMaterial");
             else
-                xMultiPlanarUnit.Item("material_id", material.ID);
+                xMultiPlanarUnit.Item("material_id", material is not null ? material.ID : material_id ?? "");
 
             return xMultiPlanarUnit;
         }
