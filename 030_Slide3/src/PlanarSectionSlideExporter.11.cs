@@ -607,7 +607,11 @@ namespace Slide3
                 foreach (var p in lstStats)
                 {
                     if (p.dist != LORRAVIA.StatsDistribution.StatsDistributionType.NONE)
-                        ++cnt;
+                    {
+                        var prop_type = Slide3ToSlide2EnumStringConverter(mat.StrengthType, p.prop_name);
+                        if (prop_type != -1)
+                            ++cnt;
+                    }
                 }
             }
 
@@ -626,8 +630,8 @@ namespace Slide3
                     if (p.dist != LORRAVIA.StatsDistribution.StatsDistributionType.NONE)
                     {
                         var prop_type = Slide3ToSlide2EnumStringConverter(mat.StrengthType, p.prop_name);
-                        // Properties with no Slide2 code are still counted above but are not
-                        // written, so num can exceed the number of rows.
+                        // Properties with no Slide2 code are neither counted above nor
+                        // written, so num matches the number of rows.
                         if (prop_type != -1)
                         {
                             // The distribution enum is shifted by one for the file codes. The
