@@ -340,7 +340,7 @@ namespace Slide3
                 else
                     fileWriter.Write("0");
                 fileWriter.Write("        ");
-                fileWriter.Write(p.X.ToString() + "," + p.Y.ToString());
+                fileWriter.Write(p.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 if (i == externalBoundary.Count - 1)
                     fileWriter.Write("           0              0          1          0\n");
                 else
@@ -358,7 +358,7 @@ namespace Slide3
                     else
                         fileWriter.Write("0");
                     fileWriter.Write("        ");
-                    fileWriter.Write(p.X.ToString() + "," + p.Y.ToString());
+                    fileWriter.Write(p.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     if (i == ie.Count - 1)
                         fileWriter.Write("           0              0          1          0\n");
                     else
