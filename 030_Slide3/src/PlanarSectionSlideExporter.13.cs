@@ -43,7 +43,7 @@ namespace Slide3
                 // geometry nodes that passed the filter.
                 var result = _propertyContours
                     .Select(dict => dict)
-                    .ToDictionary(pair => pair.Key, pair => pair.Value);
+                    .ToDictionary(pair => pair.Key, pair => new List<PolygonWithHoles>(pair.Value));
 
                 foreach (var contour in nonBlockModelObjPolygons)
                 {
@@ -53,7 +53,7 @@ namespace Slide3
                     if (result.ContainsKey(contour.Item1))
                         result[contour.Item1].AddRange(contour.Item2);
                     else
-                        result.Add(contour.Item1, contour.Item2);
+                        result.Add(contour.Item1, new List<PolygonWithHoles>(contour.Item2));
                 }
 
                 return result;
@@ -117,14 +117,14 @@ namespace Slide3
 
                 bool IsExcludedMaterialData(MaterialData mat)
                 {
-                    // A null material is never excluded, so nodes without material data for the
-                    // stage pass the filter.
+                    // A null material is never excluded, so nodes whose property for the stage is
+                    // not material data pass the filter.
                     return mat != null && excludedMaterialTypes.Contains(mat.StrengthType);
                 }
 
                 bool IsNotExcludedMaterialData(KeyValuePair<GeometryNode, List<PolygonWithHoles>> pair)
                 {
-                    return !IsExcludedMaterialData(GetMaterialProps(pair.Key));
+                    return pair.Key.AppliedProperties.TryGetValue(stage, out _) && !IsExcludedMaterialData(GetMaterialProps(pair.Key));
                 }
 
                 (PropertyData, List<PolygonWithHoles>) GetMaterialPropsKeyAndRingsValue(KeyValuePair<GeometryNode, List<PolygonWithHoles>> pair) => (pair.Key.AppliedProperties[stage], pair.Value);
