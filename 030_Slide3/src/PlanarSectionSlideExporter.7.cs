@@ -204,12 +204,12 @@ namespace Slide3
                         boltInfo += "bs: " + Units.SpecialConversions(grouted_tieback.BondStrength, _project.Units, sourceUnits, Unit.UnitType.LINE_LOAD, 3) + " ";
                         // "bl:" reads differently depending on this flag. With the flag set it
                         // holds the percentage, unconverted. Otherwise it holds the bond length,
-                        // written without unit conversion.
+                        // converted to the target length units.
                         boltInfo += "bt: " + (grouted_tieback.UsePercentOfLength ? 1 : 0) + " ";         // 0 - set anchor length, 1 - use percent of slip surface depth
                         // Example: with UsePercentOfLength set and PercentOfLength 40, "bt: 1 bl:
-                        // 40" is written. With the flag clear, BondLength is written as stored, in
-                        // project units.
-                        boltInfo += "bl: " + (grouted_tieback.UsePercentOfLength ? grouted_tieback.PercentOfLength : grouted_tieback.BondLength) + " ";
+                        // 40" is written. With the flag clear, BondLength is written converted to
+                        // the target units.
+                        boltInfo += "bl: " + (grouted_tieback.UsePercentOfLength ? grouted_tieback.PercentOfLength : Units.SpecialConversions(grouted_tieback.BondLength, _project.Units, sourceUnits, Unit.UnitType.LENGTH, 3)) + " ";
                         boltInfo += "shear_cap_flag: " + (grouted_tieback.UseShearCapacity ? 1 : 0) + " ";
                         boltInfo += "shear_cap: " + Units.SpecialConversions(grouted_tieback.ShearCapacity, _project.Units, sourceUnits, Unit.UnitType.STRENGTH, 3) + " ";
                         boltInfo += "comp_cap_flag: " + (grouted_tieback.UseCompressionCapacity ? 1 : 0) + " ";
@@ -267,9 +267,9 @@ namespace Slide3
                         boltInfo += "cap: " + Units.SpecialConversions(grouted_tieback_with_friction.TensileCapacity, _project.Units, sourceUnits, Unit.UnitType.STRENGTH, 3) + " ";
                         boltInfo += "pc: " + Units.SpecialConversions(grouted_tieback_with_friction.PlateCapacity, _project.Units, sourceUnits, Unit.UnitType.STRENGTH, 3) + " ";
                         // Same bond-length rule as the plain grouted tieback: a percentage when
-                        // the flag is set, the stored length otherwise.
+                        // the flag is set, the converted length otherwise.
                         boltInfo += "bt: " + (grouted_tieback_with_friction.UsePercentOfLength ? 1 : 0) + " ";         // 0 - set anchor length, 1 - use percent of slip surface depth
-                        boltInfo += "bl: " + (grouted_tieback_with_friction.UsePercentOfLength ? grouted_tieback_with_friction.PercentOfLength : grouted_tieback_with_friction.BondLength) + " ";
+                        boltInfo += "bl: " + (grouted_tieback_with_friction.UsePercentOfLength ? grouted_tieback_with_friction.PercentOfLength : Units.SpecialConversions(grouted_tieback_with_friction.BondLength, _project.Units, sourceUnits, Unit.UnitType.LENGTH, 3)) + " ";
 
                         // interface
                         boltInfo += "po_type: " + (grouted_tieback_with_friction.MaterialDependent ? 1 : 0) + " ";     // 0 - use adhesion and friction angle inputs, 1 - used material define strength
@@ -359,9 +359,9 @@ namespace Slide3
                                 if (p.ConsiderCapacityType && p.DefType == SlideFailureType.eDefinitionType.FUNCTION && p.functionPoints.Count > 0)
                                 {
                                     // The name is the bolt name plus the failure-type string. A
-                                    // space in the bolt name is not replaced here, so it would
-                                    // split the token.
-                                    boltInfo += "name: " + bolt.Name + "_" + SlideUserDefinedBolt.eFailureTypeToString(p.FailureType) + " ";
+                                    // space in the bolt name is replaced by an underscore so it
+                                    // stays one token.
+                                    boltInfo += "name: " + bolt.Name.Replace(" ", "_") + "_" + SlideUserDefinedBolt.eFailureTypeToString(p.FailureType) + " ";
                                 }
                             }
 
