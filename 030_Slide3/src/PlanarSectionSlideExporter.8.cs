@@ -42,9 +42,12 @@ namespace Slide3
                     // The count line goes before its entries, so the reader knows how many index
                     // lines follow.
                     fileWriter.WriteLine("  num_mat_assign: " + numRSPileMatAssignments.ToString());
-                    foreach (int rspileMatIndex in boltPropsSlide.GetRSPileBolt.RSPileMaterialAssignments)
+                    if (numRSPileMatAssignments > 0)
                     {
-                        fileWriter.WriteLine("  " + rspileMatIndex.ToString());
+                        foreach (int rspileMatIndex in boltPropsSlide.GetRSPileBolt.RSPileMaterialAssignments)
+                        {
+                            fileWriter.WriteLine("  " + rspileMatIndex.ToString());
+                        }
                     }
                 }
                 fileWriter.RemoveOneIndent();
@@ -368,8 +371,9 @@ namespace Slide3
 
                         if (baseMaterial == null || slipMaterial == null)
                         {
-                            // This continue skips the materialIndex increment below, so later soil
-                            // numbers become one lower for each material skipped here.
+                            // The index still advances before skipping, so later soil numbers
+                            // keep matching export order.
+                            materialIndex++;
                             continue;
                         }
 
