@@ -31,10 +31,11 @@ namespace Slide3
         private double _rspileFileVersion;
         private eRSPileAnalysisMode _analysisMode;
         /// <summary>
-        /// This is null until restoreDefaults or a setter assigns a list. toXML, fromXML and
-        /// VerifyAndSetFileName all use it directly, so it must be non-null before they are called.
+        /// This starts as an empty list, so an instance built by the parameterless constructor has
+        /// one. toXML, fromXML and VerifyAndSetFileName all use it directly, so it must be non-null
+        /// before they are called.
         /// </summary>
-        private List<int> _rspileMaterialAssignments;
+        private List<int> _rspileMaterialAssignments = new List<int>();
         /// <summary>
         /// This field is not written by toXML, read by fromXML, or copied by copyFrom.
         /// </summary>
