@@ -67,6 +67,7 @@ namespace Slide3
     {
       stats_data.method_fs_data.Clear();
       stats_data.prop_data.Clear();
+      stats_data.method_fs_deterministic_mean_data.Clear();
       log = null;
       UpdateBaseFileName();
 
@@ -89,6 +90,7 @@ namespace Slide3
       {
         stats_response_data.method_fs_data.Clear();
         stats_response_data.prop_data.Clear();
+        stats_response_data.method_fs_deterministic_mean_data.Clear();
 
         fullFilename = ResultsStatisticsMetaData.getGlobalMinResponseFilename(_baseFileName);
         is_read = ReadGlobalMinStatistics(stats_response_data, fullFilename);
