@@ -22,6 +22,7 @@ namespace Slide3
     {
       pointValue.Clear();
       pointGeometry.Clear();
+      _summaryStats = null;
 
       // Returns false, leaving both collections empty, when the file has no "safety map" section.
       if(reader.SeekToSection("safety map"))
@@ -92,8 +93,8 @@ namespace Slide3
     }
 
     /// <summary>
-    /// Computed once and cached; read_data does not clear the cache, so stats from an earlier read
-    /// stay in use.
+    /// Computed once and cached; read_data clears the cache, so stats are recomputed after each
+    /// read.
     /// </summary>
     public SummaryStatistics GetSummaryStats()
     {
