@@ -258,7 +258,7 @@ namespace Slide3
 					case BoltType.USER_DEFINED:
 						{
 							SlideUserDefinedBolt udb = data.GetBoltByType(BoltType.USER_DEFINED) as SlideUserDefinedBolt;
-							message += "type: 8";
+							message += "type: 8 ";
 							// Unlike the other cases, these fields start with no leading space and
 							// end with a trailing space, which is the layout FailureTypeSaving
 							// continues. The five failure modes are always written in the order
