@@ -552,6 +552,10 @@ namespace Slide3
                         // geometry.
                         var orgm = (n as SlopeLimitAreaNode).GeomGraph.ApplyGlobalOffset(n.CleanEntity, true) as devDept.Eyeshot.Entities.Mesh;  
                         var plist = orderVerticesForEngineBox(orgm); 
+                        if (plist == null)
+                        {
+                            throw new Exception("Error writing geometry.");
+                        }
                         fw.WriteLine("\t\t\tnum_vertices: " + plist.Length);
                         for (int i = 0; i < plist.Length; i++)
                         {
