@@ -97,7 +97,8 @@ namespace Slide3
                                 // The normal is the first three coefficients of the plane
                                 // equation. It stays zero if no plane is found.
                                 if (pln != null) { n.X = pln.Equation.X; n.Y = pln.Equation.Y; n.Z = pln.Equation.Z; }
-                                fw.WriteLine("\tPoint: " + pln.Origin.X + ", " + pln.Origin.Y + ", " + pln.Origin.Z);
+                                Point3D o = pln != null ? pln.Origin : new Point3D();
+                                fw.WriteLine("\tPoint: " + o.X + ", " + o.Y + ", " + o.Z);
                                 fw.WriteLine("\tNormal: " + n.X + ", " + n.Y + ", " + n.Z);
                                 fw.WriteLine("\tIsTangent: " + (fd.IsTangent ? 1 : 0));
                             }
