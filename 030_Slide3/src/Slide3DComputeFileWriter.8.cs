@@ -170,9 +170,9 @@ namespace Slide3
 
                                                 for (int nn = 0; nn < triidxt123.Count(); ++nn)
                                                 {
-                                                    Point3D vv = trift123[nn];
-                                                    // Elevation magnitudes are taken at offset
-                                                    // coordinates, unlike the non-uniform lookup.
+                                                    Point3D vv = trift123[nn] - project.GeomGraph.GlobalOffset;
+                                                    // Elevation magnitudes are taken at coordinates
+                                                    // without the offset, like the non-uniform lookup.
                                                     double elevationMagniFinal = LoadGeometryNode.getElevationMagnitude(evl.TopElevationMagnitude, evl.DeltaElevationPerUnitLength, gravityVector, maxElevationPtOnLoadPoints, vv);
                                                     fx = (elevationMagniFinal * vec.X);
                                                     fy = (elevationMagniFinal * vec.Y);
@@ -272,7 +272,7 @@ namespace Slide3
                                                 ElevationLoad evl = lc.Load as ElevationLoad;
                                                 for (int nn = 0; nn < triidxt12.Count(); ++nn)
                                                 {
-                                                    Point3D vv = trift12[nn];
+                                                    Point3D vv = trift12[nn] - project.GeomGraph.GlobalOffset;
                                                     double elevationMagniFinal = LoadGeometryNode.getElevationMagnitude(evl.TopElevationMagnitude, evl.DeltaElevationPerUnitLength, gravityVector, maxElevationPtOnLoadPoints, vv);
                                                     fx = (elevationMagniFinal * vec.X);
                                                     fy = (elevationMagniFinal * vec.Y);
@@ -336,7 +336,7 @@ namespace Slide3
                                                 continue;
                                             if (pt == null)
                                                 continue;
-                                            Point3D vv = pt;
+                                            Point3D vv = pt - project.GeomGraph.GlobalOffset;
                                             double elevationMagniFinal = LoadGeometryNode.getElevationMagnitude(evl.TopElevationMagnitude, evl.DeltaElevationPerUnitLength, gravityVector, maxElevationPtOnLoadPoints, vv);
                                             double fxl = (elevationMagniFinal * vec.X);
                                             double fyl = (elevationMagniFinal * vec.Y);
