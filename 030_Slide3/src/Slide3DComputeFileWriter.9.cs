@@ -51,8 +51,8 @@ namespace Slide3
                     var pt1 = bgn.StartLocations[i] + project.GeomGraph.GlobalOffset;
                     var pt2 = bgn.GetEndLocation(i) + project.GeomGraph.GlobalOffset;
 
-					// Coordinates use the current culture's ToString, so the decimal separator
-					// follows the machine settings.
+					// Coordinates use the current culture's ToString, which Persister.SaveComputeFile
+					// sets to the invariant culture, so the decimal separator is a point everywhere.
 					var s = ray_index.ToString();
 					s = s + " x1: " + pt1.X.ToString() + " y1: " + pt1.Y.ToString() + " z1: " + pt1.Z.ToString();
 					s = s + " x2: " + pt2.X.ToString() + " y2: " + pt2.Y.ToString() + " z2: " + pt2.Z.ToString();
@@ -98,14 +98,15 @@ namespace Slide3
             fw.WriteLine("");
 
             fw.WriteLine("anchor UIDs:");
-            // The count covers every SlideBoltGeometryNode, including the Reinforcement_Element
-            // ones skipped in the anchors list, and leaves out imported bolts entirely.
-            int n_anchors = sbgn.Count;
+            // The count covers the SlideBoltGeometryNodes written in the anchors list, and
+            // leaves out imported bolts entirely.
+            int n_anchors = sbgn.Count(b => (b.AppliedProperties[project.Stages[0]] as SlideBoltData).BoltType != BoltType.GEOTEXTILE);
             fw.WriteLine(" num: " + n_anchors.ToString());
 
             int i_anchor = 1;
             foreach (SlideBoltGeometryNode bgn in sbgn)
             {
+                if ((bgn.AppliedProperties[project.Stages[0]] as SlideBoltData).BoltType == BoltType.GEOTEXTILE) { continue; }
                 // Each entry gives the number of rays the node contributed and its UID, matching
                 // the order in which native rays were numbered above.
                 fw.WriteLine(" " + i_anchor.ToString() + ": " + bgn.StartLocations.Count.ToString() + ", " + bgn.UID);
