@@ -398,11 +398,10 @@ namespace Slide3
                     var alternateStrengthMaterial = this.usedSolidMaterials.Find(matsoil => matsoil.ID == mat.AlternateMaterialID);
                     if (alternateStrengthMaterial != null && alternateStrengthMaterial != project.ExcavatedMaterialOb())
                     {
-                        // This index is 0-based, unlike the 1-based soil numbers above. A result
-                        // of 0 is rejected along with -1, so the first material is never written
-                        // as an alternate.
+                        // This index is 0-based, unlike the 1-based soil numbers above. Only a
+                        // result of -1 is rejected.
                         int soil_number = this.usedSolidMaterials.IndexOf(alternateStrengthMaterial);
-                        if (soil_number > 0)
+                        if (soil_number >= 0)
                         {
                             matString += " alternate_mat_index: " + soil_number.ToString();
                         }
