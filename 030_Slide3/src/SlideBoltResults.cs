@@ -17,11 +17,6 @@ namespace Slide3 {
         public void update_bolt_force_diagrams_for_specific_slip_surface(CAD3DGraph graph, SurfaceResults results) {
             List<SingleBoltResult> res = results.rspile_bfd;
 
-            // With no results the existing diagrams are left untouched, because clearing happens
-            // only inside the loop below.
-            if (results.rspile_bfd.Count == 0)
-                return;
-
             foreach (SlideBoltGeometryNode bolt_pattern in graph.Nodes.Where(x => x is SlideBoltGeometryNode).ToList()) {
                 
                 SlideBoltGeometryNode reinf_pattern = bolt_pattern as SlideBoltGeometryNode;
