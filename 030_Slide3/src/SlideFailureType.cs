@@ -92,7 +92,7 @@ namespace Slide3
                 {
                     var old = _defType;
                     _defType = value;
-                    RaisePropertyChanged("_defType", old, value);
+                    RaisePropertyChanged("DefType", old, value);
                 }                
             }
         }
