@@ -83,8 +83,6 @@ namespace Slide3
         /// </summary>
         public void restoreDefaults()
         {            
-            // Code that reads these fields directly, such as get_index_of_function, throws between
-            // this call and the next read through a property.
             _shearNormalFunctions = null;
             _cPhiFunctions = null;
             _discreteFunctions = null;
@@ -113,30 +111,30 @@ namespace Slide3
         /// </summary>
         public int get_index_of_function(string function_id, bool suppress_assert = false)
         {
-            // Reads the fields and not the properties, so after restoreDefaults this loop throws
-            // instead of rebuilding the list.
-            for (int i = 0; i < _shearNormalFunctions.Count; i++)
+            // Reads the properties and not the fields, so after restoreDefaults each list is
+            // rebuilt before the search.
+            for (int i = 0; i < ShearNormalFunctions.Count; i++)
             {
-                if (_shearNormalFunctions[i].UUID == function_id) return i;
+                if (ShearNormalFunctions[i].UUID == function_id) return i;
             }
-            for (int i = 0; i < _cPhiFunctions.Count; i++)
+            for (int i = 0; i < CPhiFunctions.Count; i++)
             {
-                if (_cPhiFunctions[i].UUID == function_id) return i;
+                if (CPhiFunctions[i].UUID == function_id) return i;
             }
-            for (int i = 0; i < _discreteFunctions.Count; i++)
+            for (int i = 0; i < DiscreteFunctions.Count; i++)
             {
-                if (_discreteFunctions[i].UUID == function_id) return i;
+                if (DiscreteFunctions[i].UUID == function_id) return i;
             }
-            for (int i = 0; i < _undrainedVerticalStressFunctions.Count; i++)
+            for (int i = 0; i < UndrainedVerticalStressFunctions.Count; i++)
             {
-                if (_undrainedVerticalStressFunctions[i].UUID == function_id) return i;
+                if (UndrainedVerticalStressFunctions[i].UUID == function_id) return i;
             }
-            for (int i = 0; i < _generalizedAnisotropicFunctions.Count; i++)
+            for (int i = 0; i < GeneralizedAnisotropicFunctions.Count; i++)
             {
-                if (_generalizedAnisotropicFunctions[i].UUID == function_id) return i;
+                if (GeneralizedAnisotropicFunctions[i].UUID == function_id) return i;
             }
             // There is a single block model entry, so a match always gives index 0.
-            if (_blockModelFunction.UUID == function_id) return 0;
+            if (BlockModelFunction.UUID == function_id) return 0;
 
             return -1;
         }
