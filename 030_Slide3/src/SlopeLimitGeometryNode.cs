@@ -118,7 +118,7 @@ namespace Slide3
             //create linear path. 
             LinearPath line = new LinearPath(coords);
 
-            var prop = node.AppliedProperties.First().Value as SlopeLimitData;
+            var prop = node.AppliedProperties.FirstOrDefault().Value as SlopeLimitData;
             if (prop != null)
             {
                 switch (prop.LimitType)
@@ -143,9 +143,9 @@ namespace Slide3
             // default colour.
             if (node.AppliedProperties.Count > 0)
                 line.Color = LORRAVIA.ColourManagement.ConvertColour(node.AppliedProperties.First().Value.Colour);
-            // Both line type and colour are set to follow the layer.
-            line.LineTypeMethod = colorMethodType.byLayer;
-            line.ColorMethod = colorMethodType.byLayer;
+            // Both line type and colour are taken from the entity itself.
+            line.LineTypeMethod = colorMethodType.byEntity;
+            line.ColorMethod = colorMethodType.byEntity;
             return line;
         }
     }
