@@ -97,9 +97,9 @@ namespace Slide3
         }
         else if (project.SurfOptions.pswrm_is_multi_modal && project.CachedResults.GlobalMinResultsMM.Any())
         {
-          // Count > MMO_Index treats the inner dictionaries as filled densely from 0; a key that
-          // is present still fails this test if lower indices are missing.
-          if (project.CachedResults.CutEntitiesMMO.ContainsKey(method) &&  project.CachedResults.CutEntitiesMMO[method].Count > MMO_Index && project.CachedResults.StampMeshesMMO.ContainsKey(method) && project.CachedResults.StampMeshesMMO[method].Count > MMO_Index)
+          // The inner dictionaries are keyed by mode index, so each index is looked up directly
+          // and may be present whether or not lower indices are cached.
+          if (project.CachedResults.CutEntitiesMMO.ContainsKey(method) &&  project.CachedResults.CutEntitiesMMO[method].ContainsKey(MMO_Index) && project.CachedResults.StampMeshesMMO.ContainsKey(method) && project.CachedResults.StampMeshesMMO[method].ContainsKey(MMO_Index))
             _external_cuts = project.CachedResults.CutEntitiesMMO[method][MMO_Index];
           else
           {
@@ -158,7 +158,7 @@ namespace Slide3
       // rows
       int cols = grid.Count();
       //columns
-      int rows = grid.Count();
+      int rows = cols > 0 ? grid[0].Count() : 0;
 
       double maxZTMP = vtm.Vertices.Max(pts => pts.Z);
       double minZTMP = vtm.Vertices.Min(pts => pts.Z);
@@ -320,7 +320,7 @@ namespace Slide3
       // rows
       int cols = grid.Count();
       //columns
-      int rows = grid.Count();
+      int rows = cols > 0 ? grid[0].Count() : 0;
 
       // arrays for neighbors in case they don't exist
       ColumnCorners[] tl = null;

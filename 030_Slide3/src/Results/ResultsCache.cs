@@ -9,8 +9,8 @@ namespace Slide3
     /// Results kept in memory once worked out, per analysis method: the geology pieces left after
     /// cutting away the sliding mass (CutEntities) and the stamp mesh of the slip surface
     /// (StampMeshes), and their multi-modal counterparts keyed by the index of the minimum
-    /// (CutEntitiesMMO, StampMeshesMMO, filled densely from 0). GlobalMinResultsMM holds the
-    /// surfaces of the multi-modal search.
+    /// (CutEntitiesMMO, StampMeshesMMO, each index stored when it is first worked out).
+    /// GlobalMinResultsMM holds the surfaces of the multi-modal search.
     /// </summary>
     public class ResultsCache : PropertyChangedRaiser
     {
