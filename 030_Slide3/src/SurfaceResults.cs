@@ -67,6 +67,8 @@ namespace Slide3
         public SurfaceResultsData(SurfaceResultsData w) : base(w.Name, w.Colour, w.PropertyType)
         {
             FileLabel = GetName();
+            _surface_results = w._surface_results;
+            _method = w._method;
         }
 
         /// <summary>
