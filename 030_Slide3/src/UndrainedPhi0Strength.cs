@@ -224,15 +224,15 @@ namespace Slide3
             }
         }
         /// <summary>
-        /// The Cohesion assignment passes on the source's DynamicProperty itself. The scalar and
-        /// the block-model flag are copied separately after it.
+        /// The clone gets its own Cohesion DynamicProperty and metadata. The scalar and the
+        /// block-model flag are copied separately after it.
         /// </summary>
         public override strength internal_clone(MaterialData m)
         {
             var s = new UndrainedPhi0Strength(m);
 
             s.cohesionType = cohesionType;
-            s.Cohesion = Cohesion;
+            s.Cohesion = s.NewCohesionProperty();
             s.IsCutoff = IsCutoff;
             s.Cutoff = Cutoff;
             s.CohesionChange = CohesionChange;
@@ -249,23 +249,28 @@ namespace Slide3
             return s;
         }
 
-        public override void restoreDefaults(Units units)
+        private DynamicProperty<double> NewCohesionProperty()
         {
-            base.restoreDefaults(units);
-
-            DynamicProperty<double> defaultCohesion = new DynamicProperty<double>();
+            DynamicProperty<double> p = new DynamicProperty<double>();
             // This metadata set is what Cohesion's getter, toXML, fromXML and clone rely on. Each
             // of them expects to find one entry of each kind here.
-            defaultCohesion.metaData = new System.Collections.Generic.List<MetaData>()
+            p.metaData = new System.Collections.Generic.List<MetaData>()
             {
                 new DescriptionMeta(){name = "Cohesion"},
                 new BlockModelProviderMeta(ResolveCohesionProvider),
                 new BlockModelParamExistsMeta(){disabled = false, blockModelParamExists = disabled => (material.StagedProject as SlideProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.Cohesion, disabled) },
                 new UseBlockModelParamMeta(){useBlockModelParam = false},
             };
+            return p;
+        }
+
+        public override void restoreDefaults(Units units)
+        {
+            base.restoreDefaults(units);
+
             // Assigned before the provider is set so that the rebinding on the next line applies
             // to the new property.
-            Cohesion = defaultCohesion;
+            Cohesion = NewCohesionProperty();
 
 
             // The default cohesion is 0.001 in the current pressure units, rounded to 4 places,
