@@ -68,7 +68,7 @@ namespace LORRAVIA
 
             Log = "";
 
-            // firstTime is never cleared in the shown code, so every Do takes the creation branch.
+            // firstTime is cleared after the first Do, so a redo takes the reuse branch.
             if (firstTime)
             {
                 for (int sl = 0; sl < autoSlopeLimits.Count; ++sl)
@@ -103,11 +103,19 @@ namespace LORRAVIA
 
                     autoLimit.NewNode = newSlopeLimit;
                 }
+
+                firstTime = false;
             }
             else
             {
                 for (int g = 0; g < autoSlopeLimits.Count; g++)
                 {
+                    // An item skipped on the first Do has no node to add back.
+                    if (autoSlopeLimits[g].NewNode == null)
+                    {
+                        continue;
+                    }
+
                     // ret takes the result of the last item only.
                     ret = _graph.addExistingNode(autoSlopeLimits[g].NewNode);
                     _project.AddPropertyData(autoSlopeLimits[g].appliedProperty);
