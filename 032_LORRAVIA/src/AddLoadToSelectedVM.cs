@@ -1029,6 +1029,8 @@ namespace LORRAVIA
         #endregion
         public void OnWindowClosed()
         {
+            if (_viewContext != null)
+                _viewContext.PropertyChanged -= PropertyChanged_PreviewLoad;
             _model.LoadStageFactorsSetting.PropertyChanged -= OnStageFactorsSettingPropertyChanged;
             foreach (var s in _model.LoadStageFactorsSetting.StageFactors)
             {
