@@ -54,6 +54,11 @@ namespace LORRAVIA
                 {
                     log = "Cannot create surface search limit from volume.";
 
+                    if (_isParentTempGeometry && _newGeometry != null)
+                    {
+                        _graph.removeSubTreeFromGraph(_newGeometry);
+                    }
+
                     Log = log;
 
                     return false;
