@@ -45,11 +45,17 @@ namespace LORRAVIA
                     CAD3DGraph.CONSTRUCTION_ROLE, null, false, false, null);
             }
 
-            // Volumes are rejected after the temporary copy was already added, and that copy is
-            // not removed on this path.
+            // Volumes are rejected after the temporary copy was already added, so that copy is
+            // removed on this path.
             if (Geometer.IsVolume(_isParentTempGeometry ? _newGeometry.CleanEntity : _parentSurface.CleanEntity))
             {
                 log = "Cannot create surface search limit from volume.";
+
+                if (_isParentTempGeometry)
+                {
+                    _graph.removeSubTreeFromGraph(_newGeometry);
+                    _newGeometry = null;
+                }
 
                 Log = log;
 
