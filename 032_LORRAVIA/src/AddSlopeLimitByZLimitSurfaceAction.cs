@@ -51,12 +51,18 @@ namespace LORRAVIA
             {
                 log = "Cannot create surface search limit from volume.";
 
+                if (_isParentTempGeometry && _newGeometry != null)
+                {
+                    _graph.removeSubTreeFromGraph(_newGeometry);
+                    _newGeometry = null;
+                }
+
                 Log = log;
 
                 return false;
             }
 
-            // The property is registered before the graph call and is not removed if the call
+            // The property is registered before the graph call and is removed again if the call
             // fails.
             _proj.AddPropertyData(_slopeLimitProperty);
                 
@@ -72,6 +78,15 @@ namespace LORRAVIA
                 if (_newGeometry != null)
                 {
                     _newGeometry.IsVisibleOverride = false;
+                }
+            }
+            else
+            {
+                _proj.RemovePropertyData(_slopeLimitProperty);
+                if (_isParentTempGeometry && _newGeometry != null)
+                {
+                    _graph.removeSubTreeFromGraph(_newGeometry);
+                    _newGeometry = null;
                 }
             }
         
