@@ -13,17 +13,21 @@ namespace LORRAVIA
     {
         private IStagedProject _project;
         private Stage _newStage;
-        public AddStageAction(IStagedProject proj, Stage s) : base("Add Stage (" + s.Name + ")" )
+        public AddStageAction(IStagedProject proj, Stage s) : this(proj, s, proj.Stages.Count)
+        {
+        }
+
+        internal AddStageAction(IStagedProject proj, Stage s, int index) : base("Add Stage (" + s.Name + ")" )
         {
 
             _project = proj;
             _newStage = s;
             Affects.Add("Mesh", false);
             Affects.Add("Results", true);
-            // The index is the stage count at construction time, which matches where addStage
-            // appends only if nothing else changes the stage list before Do runs.
+            // The index is the given insertion position (by default the stage count at construction time),
+            // which matches where addStage appends only if the stage list is as expected when Do runs.
             NotifyCollectionChangedEventArgs args =
-                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, _newStage,_project.Stages.Count);
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, _newStage,index);
             // Ideally we would have it so that 'any' of our project stages had an indirect dependence on the stages for the precached data of 
             // the 'project', ie if we then remove that stage we would need to discard the precached data.
             // But we can't really guerentee that as things stand currently, so we make some extra code paths for 'precached' actions that will
@@ -74,9 +78,10 @@ namespace LORRAVIA
     {
         public AddMultipleStagesAction(IStagedProject proj, List<Stage> stages) : base("Add Multiple Stages")
         {
+            int index = proj.Stages.Count;
             foreach (var s in stages)
             {
-                UndoableAction ua = new AddStageAction(proj, s);
+                UndoableAction ua = new AddStageAction(proj, s, index++);
                 PreActions.Add(ua);
             }
         }
