@@ -466,7 +466,10 @@ namespace LORRAVIA
             var param = (this.GeometryNode as AnnotationNode)?.Params;
             param?.ChangeTheme(ThemeControl.CurrentModeColorDictionary["ProgramTextColor"].Color,
                 ThemeControl.CurrentModeColorDictionary["ProgramTextBoxColor"].Color);
-            this.recreateAnnotationEntity(false);
+            if (this.CADContext.ViewportLayout != null)
+            {
+                this.recreateAnnotationEntity(false);
+            }
         }
         
         // Updates visibility Flags 
