@@ -117,8 +117,8 @@ namespace LORRAVIA
                 }
                 bool addPolyline = true;
                 List<Entity> ret = new List<Entity>();
-                // labs is filled by the creators through ref but is not stored back into labels
-                // here; only labels set through setLabels are re-added below.
+                // labs is filled by the creators through ref and then stored into labels, which
+                // are added back to the viewport below.
                 List<AnnotationLabelModel> labs = new List<AnnotationLabelModel>();
                 // current_polyline is rebuilt on each read, so the entity passed to a creator and
                 // the one added at the end are different instances.
@@ -164,6 +164,7 @@ namespace LORRAVIA
 
                     }
                 }
+                setLabels(labs);
                 labels.ForEach(s => LabelFactory.addLabelToViewportLayout(s, CADContext, StageContext));
                 // Uses the non-short-circuit &, so current_polyline is built a third time even
                 // when addPolyline is false.
