@@ -1244,6 +1244,8 @@ namespace LORRAVIA
         /// <param name="args">Arguments.</param>
         private void OnSliderMouseUp(object sender, MouseButtonEventArgs args)
         {
+            // Removed first, since a release that did not move the slider finds it still attached.
+            PlanarDir.PropertyChangedExtended -= OnPlanarDirectionChanged;
             PlanarDir.PropertyChangedExtended += OnPlanarDirectionChanged;
             RefreshCurves();
             NotifyPropertyChanged("SliderMouseUp");
@@ -1256,10 +1258,12 @@ namespace LORRAVIA
         /// <param name="args"></param>
         private void OnSliderKeyUp(object sender, System.Windows.Input.KeyEventArgs args)
         {
-            // Only arrow keys move this slider, so other key releases neither re-attach the
-            // handler nor rebuild.
-            if(args.Key == Key.Left || args.Key == Key.Right)
+            // Only arrow, page and home/end keys move this slider, so other key releases
+            // neither re-attach the handler nor rebuild.
+            if(args.Key == Key.Left || args.Key == Key.Right || args.Key == Key.Up || args.Key == Key.Down ||
+               args.Key == Key.PageUp || args.Key == Key.PageDown || args.Key == Key.Home || args.Key == Key.End)
             {
+                PlanarDir.PropertyChangedExtended -= OnPlanarDirectionChanged;
                 PlanarDir.PropertyChangedExtended += OnPlanarDirectionChanged;
                 RefreshCurves();
                 NotifyPropertyChanged("SliderKeyUp");
