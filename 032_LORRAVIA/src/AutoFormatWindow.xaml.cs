@@ -308,8 +308,9 @@ namespace LORRAVIA
 					_colourTable.Table.Add(colour);
 				}
 			}
-			// Set from the custom colour count whichever source is chosen.
-			_colourTable.SuggestedIntervalCount = _colourTable.SelectedCustomColours.Count;
+			// A custom table suits one interval per colour; an interpolating table suits any
+			// count, so it suggests none (0).
+			_colourTable.SuggestedIntervalCount = _colourTable.ColourSource.Equals(ColourTable.ColourTableSource.Interpolation) ? 0 : _colourTable.Table.Count;
 
 			if (_newTable)
             {
