@@ -14,8 +14,9 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Returns a bool when the first generic option is NewLoadViewOptions and a Visibility
-        /// otherwise, so the binding target must accept both types.
+        /// Returns the HasInterpolatedView of the first generic option when that is a
+        /// NewLoadViewOptions (Visible, or Hidden without an interpolated view), and
+        /// Visibility.Collapsed otherwise.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
