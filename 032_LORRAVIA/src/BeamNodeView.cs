@@ -80,7 +80,8 @@ namespace LORRAVIA
          Entity beam_mesh = construct_beam();
          ForceNewViewedGeometry(beam_mesh);
          createMaterialForGeometry();
-         setMaterialForColour(beam_mesh.Color);
+         if (beam_mesh != null)
+            setMaterialForColour(beam_mesh.Color);
       }
 
       public override void detach()
@@ -172,7 +173,7 @@ namespace LORRAVIA
 
             case "IsHighlighted":
             case "IsSelected":
-               if (_currentProperty != null)
+               if (_currentProperty != null && ViewedGeometry?.Entity != null)
                {
                   Color colour = ColourManagement.ConvertColour(_currentProperty.Colour);
                   // Selection wins over highlight; the base colour is used in translucent form
