@@ -231,12 +231,17 @@ namespace LORRAVIA
                 }
 
                 var node = GeometryNode as BlockModelNode;
+                if (ViewedGeometryList?.Any() == true)
+                {
+                    CADContext!.ViewportLayout.Entities.RemoveRange(ViewedGeometryList);
+                }
                 if (!BuildEntitiesFromBlockModel(node!.BlockModel, new_rendering_method, out _entitiesOfMaterials))
                 {
                     System.Windows.MessageBox.Show("Geometry entities creation failed.", "Error", System.Windows.MessageBoxButton.OK);
                     // On failure the viewed list is emptied so no stale entities from the previous
                     // method remain displayed.
                     ViewedGeometryList!.Clear();
+                    CADContext?.ViewportLayout.Invalidate();
                     return;
                 }
                 ViewedGeometryList = _entitiesOfMaterials!.Select(e => e.Entity).ToList();
