@@ -217,15 +217,47 @@ namespace LORRAVIA
                 // Points are shifted so the centroid sits at the origin, which is then used as the
                 // sort centre.
                 var adjacentPoints = rawPoints.Select(pt => new Point3D(pt.X - centerPt.X, pt.Y - centerPt.Y, pt.Z - centerPt.Z)).ToArray();
-                // The sorting plane comes from the first three shifted points; the angular order
-                // is only meaningful if they are not collinear.
-                Plane plane = new Plane(adjacentPoints[0], adjacentPoints[1], adjacentPoints[2]);
+                // The sorting plane comes from the three shifted points spanning the widest
+                // triangle, so collinear or repeated leading points do not flatten it.
+                Plane plane = GetSortingPlane(adjacentPoints);
 
                 // Sorts in place by angle around the centre within that plane, with ties broken by
                 // distance from the centre.
                 QuickSort(ref adjacentPoints, new Point3D(0, 0, 0), plane, 0, adjacentPoints.Length - 1);
 
                 return adjacentPoints.Select(pt => new Point3D(pt.X + centerPt.X, pt.Y + centerPt.Y, pt.Z + centerPt.Z)).ToArray();
+            }
+
+            private static Plane GetSortingPlane(Point3D[] points)
+            {
+                int far = 1;
+                for (int n = 2; n < points.Length; n++)
+                {
+                    if (points[0].DistanceTo(points[n]) > points[0].DistanceTo(points[far]))
+                    {
+                        far = n;
+                    }
+                }
+
+                var baseVector = new Vector3D(points[0], points[far]);
+                int third = far == 1 ? 2 : 1;
+                double bestArea = -1;
+                for (int n = 1; n < points.Length; n++)
+                {
+                    if (n == far)
+                    {
+                        continue;
+                    }
+
+                    double area = Vector3D.Cross(baseVector, new Vector3D(points[0], points[n])).Length;
+                    if (area > bestArea)
+                    {
+                        bestArea = area;
+                        third = n;
+                    }
+                }
+
+                return new Plane(points[0], points[far], points[third]);
             }
 
             private static void QuickSort(ref Point3D[] points, Point3D centerPt, Plane plane, int left, int right)
