@@ -218,7 +218,7 @@ namespace LORRAVIA {
                                 (trend, plunge, length) = GeometryDataConverter.ConvertFromStartEndPointsToStartTrendPlungeLength(startPoint.X, startPoint.Y, startPoint.Z, endPoint.X, endPoint.Y, endPoint.Z);
                                 // Values are joined with commas and no quoting, so a property name
                                 // that contains a comma shifts the columns for that row.
-                                txt = $"{newStartPoint.X},{newStartPoint.Y},{newStartPoint.Z},{trend},{plunge},{length},{boltGeomNode.BoltProperty.Name}";
+                                txt = FormattableString.Invariant($"{newStartPoint.X},{newStartPoint.Y},{newStartPoint.Z},{trend},{plunge},{length},{boltGeomNode.BoltProperty.Name}");
                                 sw.WriteLine(txt);
                             }
 
@@ -236,7 +236,7 @@ namespace LORRAVIA {
 
                                     (trend, plunge, length) = GeometryDataConverter.ConvertFromStartEndPointsToStartTrendPlungeLength(data.StartX, data.StartY, data.StartZ, data.EndX, data.EndY, data.EndZ);
 
-                                    txt += $"{newStartPoint.X},{newStartPoint.Y},{newStartPoint.Z},{trend},{plunge},{length},{impBoltGeomNode.BoltProperty.Name}";
+                                    txt += FormattableString.Invariant($"{newStartPoint.X},{newStartPoint.Y},{newStartPoint.Z},{trend},{plunge},{length},{impBoltGeomNode.BoltProperty.Name}");
                                     sw.WriteLine(txt);
                                 }
                             }
