@@ -48,9 +48,8 @@ namespace LORRAVIA
          if (result == null) return false;
 
          // Find reference -- maximum force on any face.
-         double maxForce = result.bfd.Select((pt) => pt.force).Max();
-         // An all-zero result counts as success with an empty diagram; an empty bfd list makes Max
-         // throw.
+         double maxForce = result.bfd.Select((pt) => pt.force).DefaultIfEmpty(0.0).Max();
+         // An all-zero or empty result counts as success with an empty diagram.
          if (maxForce.Equals(0.0)) return true;
 
          // Get the location of the bolt for drawing 
@@ -139,7 +138,7 @@ namespace LORRAVIA
          if (isBoltTypeBoltForceDiagramCompatible())
          {
             // Only the first start location is looked up here.
-            if (bfdgn.BoltForceDiagram.ContainsKey(BoltNode.StartLocations[0]))
+            if (BoltNode.StartLocations.Count > 0 && bfdgn.BoltForceDiagram.ContainsKey(BoltNode.StartLocations[0]))
             {
                SingleBoltResult result = bfdgn.BoltForceDiagram[BoltNode.StartLocations[0]];
 
