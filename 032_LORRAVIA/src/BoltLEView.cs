@@ -317,13 +317,16 @@ namespace LORRAVIA
 
             if (ViewOptions.SimpleRendering)
             {
-                // Simple rendering uses only the first start location and direction, so the node
-                // must have at least one start location or indexing throws.
+                // Simple rendering uses only the first start location and direction, so nothing
+                // is drawn when the node has no start location.
+                if (BoltNode.StartLocations != null && BoltNode.StartLocations.Any())
+                {
                 Entity e = construct_bolt_simple(BoltNode.BoltAppProps, BoltNode.StartLocations[0],
                         BoltNode.GetDirection(0),
                     _currentProperty, _projectViewContext?.ViewportLayout?.DefaultLayerName,
                     false);
                 if (e != null) bolt_partitions.Add(e);
+                }
             }
             else
             {
@@ -485,9 +488,12 @@ namespace LORRAVIA
                                 // As in Draw, only start location 0 is used for simple rendering,
                                 // and a null line from construct_bolt_simple is still added to the
                                 // list.
+                                if (BoltNode.StartLocations != null && BoltNode.StartLocations.Any())
+                                {
                                 addInViewedGeometryList(construct_bolt_simple(BoltNode.BoltAppProps, BoltNode.StartLocations[0],
                                     BoltNode.GetDirection(0),
                                     _currentProperty, _projectViewContext?.ViewportLayout?.DefaultLayerName, false));
+                                }
                             }
                             else
                             {
@@ -613,8 +619,8 @@ namespace LORRAVIA
 
         protected System.Drawing.Color originalColourFromRemoved(System.Drawing.Color removed)
         {
-            // The alpha here is defaultTransparency cast to int, so 1.0 becomes an alpha of 1.
-            return System.Drawing.Color.FromArgb((int)defaultTransparency, removed);
+            // The alpha here is defaultTransparency scaled to 0-255, so 1.0 becomes an alpha of 255.
+            return System.Drawing.Color.FromArgb((int)(defaultTransparency * 255), removed);
         }
         protected System.Drawing.Color removedColourFromOriginal(System.Drawing.Color original)
         {
