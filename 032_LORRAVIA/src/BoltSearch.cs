@@ -104,7 +104,10 @@ namespace LORRAVIA
                                                 // plane.
                                                 var reg = new Region(new LinearPath(new Point3D[] { vertices[t.V1], vertices[t.V2], vertices[t.V3], vertices[t.V1] }));
                                                 Point3D location;
-                                                Utility.LinePlaneIntersection(pt, pt + dir, reg.Plane.Equation, out location);
+                                                if (!Utility.LinePlaneIntersection(pt, pt + dir, reg.Plane.Equation, out location))
+                                                {
+                                                    continue;
+                                                }
                                                 if (reg.IsPointInside(location) || reg.IsPointOnContour(p_guess, is_point_inside_contour_eps))
                                                 {
                                                     pt.X = location.X;
