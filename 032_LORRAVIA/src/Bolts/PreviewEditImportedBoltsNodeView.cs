@@ -80,7 +80,7 @@ namespace LORRAVIA.Bolts
             if (args.PropertyName == nameof(_previewNode.PreviewProperty.ImportedBoltData))
             {
                 // the bolt's colour has changed
-                var vertexColors = Enumerable.Repeat(_previewNode.PreviewProperty.ImportedBoltData.Colour.ToDrawingColor(), _previewNode.BoltEntries.Count * 2).ToArray();
+                var vertexColors = PreviewBoltsCollectionEntityCreator.GetBoltsEntityLinesVertexColors(_previewNode.BoltEntries, _previewNode.PreviewProperty.ImportedBoltData.Colour.ToDrawingColor());
                 vertexColors.CopyTo(PreviewedBoltsEntity.VertexColors, 0);
                 PreviewedBoltsEntity.FinalizeDrawers();
                 applyPropertyColour();
