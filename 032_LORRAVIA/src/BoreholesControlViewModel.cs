@@ -519,10 +519,11 @@ namespace LORRAVIA
         /// </summary>
         protected void ViewOptions_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Here visibility comes only from the view options. updateViewedEntityVisibility also
-            // factors in node visibility.
-            bool nVis = ViewOptions.ShowLabel;
-            bool bVis = ViewOptions.ShowMarker;
+            // Visibility combines the view options with node visibility, as in
+            // updateViewedEntityVisibility.
+            bool isVisible = this.IsExplicitlyVisible || this.IsImplicitlyVisible;
+            bool nVis = isVisible && ViewOptions.ShowLabel;
+            bool bVis = isVisible && ViewOptions.ShowMarker;
 
             foreach (LeaderAndBoreholeImageModel ibm in image_labels)
             {
