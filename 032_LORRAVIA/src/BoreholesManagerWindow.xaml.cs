@@ -1157,9 +1157,9 @@ namespace LORRAVIA
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            DialogUtilities.CleanupWinformsViewport(ref thicknessWFH, orientation_viewport_layout);
-            DialogUtilities.CleanupWinformsViewport(ref location_winforms_host, soil_viewport_layout);
-            DialogUtilities.CleanupWinformsViewport(ref orientation_winforms_host, null);
+            DialogUtilities.CleanupWinformsViewport(ref thicknessWFH, soil_viewport_layout);
+            DialogUtilities.CleanupWinformsViewport(ref location_winforms_host, location_viewport_layout);
+            DialogUtilities.CleanupWinformsViewport(ref orientation_winforms_host, orientation_viewport_layout);
             
             BoreholesDataGrid.SelectionChanged -= BoreholesDataGrid_SelectionChanged;
             base.OnClosed(e);
