@@ -169,6 +169,8 @@ namespace LORRAVIA
             return false;
         }
 
+        private readonly HashSet<GeometryNodeView> _geometry_views_in_layout = new HashSet<GeometryNodeView>();
+
         public void OnGeometryViewsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
             if (EyeshotContainer.IsEyeshotHostLoaded)
@@ -181,11 +183,10 @@ namespace LORRAVIA
                 // Elements have been added to the collection
                 List<GeometryNodeView> new_geom = null;
                 // On Reset the event carries no item lists, so the whole sender collection is
-                // walked and treated as both newly added and removed; the removal pass then takes
-                // out what this pass just added, with the same views, labels and subscriptions.
+                // walked and views not yet in the layout are treated as newly added.
                 if (args.Action == NotifyCollectionChangedAction.Reset)
                 {
-                    new_geom = (sender as System.Collections.IEnumerable).Cast<GeometryNodeView>().ToList();
+                    new_geom = (sender as System.Collections.IEnumerable).Cast<GeometryNodeView>().Where(g => !_geometry_views_in_layout.Contains(g)).ToList();
                 }
                 else if (args.NewItems != null)
                 {
@@ -194,8 +195,7 @@ namespace LORRAVIA
                 if (new_geom != null)
                 {
                     // Entities already in the viewport layout are held in a set so that a view
-                    // sharing an entity with another view, or a Reset that re-announces every
-                    // view, never adds the same entity twice.
+                    // sharing an entity with another view never adds the same entity twice.
                     HashSet<Entity> e2 = new HashSet<Entity>(orig_entity_list);
                     // Entities are gathered into a set and added in one AddRange call on the
                     // default layer, so the entity list changes once per collection change rather
@@ -232,6 +232,7 @@ namespace LORRAVIA
                         // are mirrored in the layout; the removal pass must unsubscribe the same
                         // handler or the view keeps this view model alive.
                         geom.PropertyChangedExtended += OnGeometryNodeViewPropertyChanged;
+                        _geometry_views_in_layout.Add(geom);
                     }
 
                     // Entities are placed on the layout's default layer; entities added later by
@@ -241,11 +242,11 @@ namespace LORRAVIA
 
                 // Elements have been removed from the collection
                 List<GeometryNodeView> removed_geom = null;
-                // Like the add pass, a Reset sweeps every view in the sender, so handlers,
-                // sub-selectables, entities and labels for all current views are torn down here.
+                // On Reset, views in the layout that are no longer in the sender have their
+                // handlers, sub-selectables, entities and labels torn down here.
                 if (args.Action == NotifyCollectionChangedAction.Reset)
                 {
-                    removed_geom = (sender as System.Collections.IEnumerable).Cast<GeometryNodeView>().ToList();
+                    removed_geom = _geometry_views_in_layout.Except((sender as System.Collections.IEnumerable).Cast<GeometryNodeView>()).ToList();
                 }
                 else if (args.OldItems != null)
                 {
@@ -263,6 +264,7 @@ namespace LORRAVIA
 
                         //unsubscribe property changed handler
                         geom.PropertyChangedExtended -= OnGeometryNodeViewPropertyChanged;
+                        _geometry_views_in_layout.Remove(geom);
 
                         if (geom.ViewedGeometryList != null)
                         {
@@ -544,6 +546,7 @@ namespace LORRAVIA
                 // Views that already existed before the host loaded get the same property
                 // subscription that OnGeometryViewsCollectionChanged gives to views added later.
                 geom.PropertyChangedExtended += OnGeometryNodeViewPropertyChanged;
+                _geometry_views_in_layout.Add(geom);
             }
            
             vl_entityList.AddRange(entitiesToAdd, vl.DefaultLayerName);
