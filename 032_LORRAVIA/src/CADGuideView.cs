@@ -345,10 +345,11 @@ namespace LORRAVIA
                                         iview.EntityLevel == EntityLevel.EDGE && 
                                         iview.ViewIndependentNode == gn && 
                                         iview.ViewIndependentNode?.Sub != null)
-                                        .Select(ivew => ivew as EntityPiece);
+                                        .Select(ivew => ivew as EntityPiece)
+                                        .Where(pc => pc.ViewIndependentNode.Sub.GetEdgeSegment(pc.RefID) != null);
 
-            // Edges with no segment are filtered out, so idx can fail to line up with
-            // ipcs.ElementAt when some edge is missing.
+            // Edges with no segment are left out of ipcs as well, so idx lines up with
+            // ipcs.ElementAt.
             var idx = EntityOperators.Guide.NearestEdge(Context.ViewportLayout,
                                                         ipcs.Select(pc => pc.ViewIndependentNode.Sub.GetEdgeSegment(pc.RefID)).Where(l=>l != null).ToArray(), 
                                                         pt,
@@ -390,10 +391,11 @@ namespace LORRAVIA
         {
             if (gn == null || iviews == null) return null;
 
-            var ipcs = iviews.Where(iview => (iview is EntityPiece) && (iview.EntityLevel == EntityLevel.VERTEX) && (iview.ViewIndependentNode == gn)).Select(iview => iview as EntityPiece);
+            var ipcs = iviews.Where(iview => (iview is EntityPiece) && (iview.EntityLevel == EntityLevel.VERTEX) && (iview.ViewIndependentNode == gn)).Select(iview => iview as EntityPiece)
+                             .Where(pc => pc.ViewIndependentNode.Sub.GetVert(pc.RefID) != null);
 
-            // Vertices with no position are filtered out, so idx can fail to line up with ipcs in
-            // the same way.
+            // Vertices with no position are left out of ipcs as well, so idx lines up with ipcs
+            // in the same way.
             var idx = EntityOperators.Guide.NearestVertex(Context.ViewportLayout, 
                                                             ipcs.Select(pc => pc.ViewIndependentNode.Sub.GetVert(pc.RefID)).Where(l=>l != null).ToArray(), 
                                                             pt, 
