@@ -180,9 +180,12 @@ namespace LORRAVIA
         public static void ApplyShadingSettingsToMaterial(ref devDept.Graphics.Material mat, CADMaterialShadingSettings shade_settings, System.Drawing.Color colour, int alpha)
         {
             var hue = colour.GetHue();
-            var saturation = colour.GetSaturation() +
-                colour.GetSaturation() * (float)shade_settings.SaturationFactor;
-            var value = colour.GetBrightness() + colour.GetBrightness() * (float)shade_settings.BrightnessFactor;
+            var maxC = Math.Max(colour.R, Math.Max(colour.G, colour.B)) / 255f;
+            var minC = Math.Min(colour.R, Math.Min(colour.G, colour.B)) / 255f;
+            var hsvSaturation = maxC > 0 ? (maxC - minC) / maxC : 0f;
+            var saturation = hsvSaturation +
+                hsvSaturation * (float)shade_settings.SaturationFactor;
+            var value = maxC + maxC * (float)shade_settings.BrightnessFactor;
             int r, g, b;
             HsvToRgb(hue, saturation, value, out r, out g, out b);
                 System.Drawing.Color shadedColour = System.Drawing.Color.FromArgb(alpha, r, g, b);
