@@ -341,8 +341,8 @@ namespace LORRAVIA
                 return null;
             }
 
-            // The layout is assumed to have exactly five viewports. Fewer than five throws at
-            // Viewports[i] in the loop below.
+            // At most five viewports are captured. A layout with fewer leaves the remaining
+            // slots empty.
             Bitmap[] viewportScreenshots = new Bitmap[5];
 
             int _viewportHeight = ViewportLayout.Height;
@@ -352,7 +352,7 @@ namespace LORRAVIA
             // 1600 x 1200 bitmap, and each viewport is drawn at twice its location.
             double _scale = 2;
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 5 && i < ViewportLayout.Viewports.Count; i++)
             {
                 int _bitmapHeight = (int)(ViewportLayout.Viewports[i].Size.Height * _scale);
                 int _bitmapWidth = (int)(ViewportLayout.Viewports[i].Size.Width * _scale);
@@ -406,14 +406,24 @@ namespace LORRAVIA
                 }
             }
 
-            // GetHbitmap creates a GDI handle, and nothing here releases it.
-            System.Windows.Media.Imaging.BitmapSource convertedMap = Imaging.CreateBitmapSourceFromHBitmap(finalBitmap.GetHbitmap(),
+            // GetHbitmap creates a GDI handle, which is released once the bitmap source is built.
+            IntPtr hBitmap = finalBitmap.GetHbitmap();
+            System.Windows.Media.Imaging.BitmapSource convertedMap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                                                                                                            IntPtr.Zero,
                                                                                                            Int32Rect.Empty,
                                                                                                            BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            finalBitmap.Dispose();
+            foreach (Bitmap screenshot in viewportScreenshots)
+            {
+                screenshot?.Dispose();
+            }
 
             return convertedMap;
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         #endregion
 
@@ -561,9 +571,8 @@ namespace LORRAVIA
                 }
 
                 registerSelectionChangedContext(value, SELECTION_CHANGED_CONTEXT_CADVIEW);
-                // The event is invoked without a null check and throws NullReferenceException if
-                // nobody has subscribed.
-                ViewportLayoutChanged(this, new PropertyChangedExtendedEventArgs("ViewportLayout", oldLORRAVIALayout, value));
+                // The event is raised only when someone has subscribed.
+                ViewportLayoutChanged?.Invoke(this, new PropertyChangedExtendedEventArgs("ViewportLayout", oldLORRAVIALayout, value));
                 PostProcessViewportLayoutLoaded();
             }
         }
@@ -2104,10 +2113,9 @@ namespace LORRAVIA
 
             Func<GeometryNode, bool> validgn_del =  new Func<GeometryNode, bool>(gn => gn != null && !(gn is DiscardedGeometryNode));
 
-            // Every external leaf is assumed to have a view. A leaf without one throws
-            // KeyNotFoundException at the indexer.
+            // External leaves without a view are skipped.
             set_explicit_visibility_override(CADProject?.GeomGraph?.getExternalVolumeLeaves()?
-                                                        .Where(gn => validgn_del(gn))
+                                                        .Where(gn => validgn_del(gn) && GeometryToViewedGeometry.ContainsKey(gn))
                                                         .Select(gn => GeometryToViewedGeometry[gn]),
                                              value);
         }
