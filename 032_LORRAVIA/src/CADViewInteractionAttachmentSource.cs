@@ -9,7 +9,7 @@ namespace LORRAVIA
         /// </summary>
         public static CADViewInteractionEvents GetInteractionEvents(DependencyObject obj) { 
 
-            return obj.GetValue(InteractionEventsProperty) as CADViewInteractionEvents; 
+            return obj?.GetValue(InteractionEventsProperty) as CADViewInteractionEvents; 
         }
         public static void SetInteractionEvents(DependencyObject obj, CADViewInteractionEvents interactionEvents) { obj.SetValue(InteractionEventsProperty, interactionEvents); }
 
