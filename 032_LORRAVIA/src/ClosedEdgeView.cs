@@ -157,10 +157,9 @@ namespace LORRAVIA
                 // redrawn.
                 if ( old_val.ID == new_val.ID ) return;
 
-                // The constructor subscribes through PropertyChanged while this swap uses
-                // PropertyChangedExtended.
-                old_val.PropertyChangedExtended -= ListenPropertyChanged;
-                new_val.PropertyChangedExtended += ListenPropertyChanged;
+                // The constructor and this swap both subscribe through PropertyChanged.
+                old_val.PropertyChanged -= ListenPropertyChanged;
+                new_val.PropertyChanged += ListenPropertyChanged;
 
                 this.property = new_val;
                 updateView( args );
