@@ -175,7 +175,7 @@ namespace LORRAVIA.Commands_Events
             if (range.ThisStageDistr.num_data == 0 || cpolys.Count == 0) return false;
             Dictionary<System.Windows.Media.Color, int> colourMap = new Dictionary<System.Windows.Media.Color, int>();
             // First pass assigns strip indices in first-seen order. NO_DATA_COLOUR gets no slot,
-            // so polygons with that colour cannot be looked up in the second pass.
+            // so the second pass leaves polygons with that colour out.
             foreach (var c1 in cpolys.SelectMany(a => a))
             {
                 System.Windows.Media.Color c = range.getColourForIntervalIndex(c1.Key);
@@ -193,7 +193,8 @@ namespace LORRAVIA.Commands_Events
                 {
                     System.Windows.Media.Color c = range.getColourForIntervalIndex(c1.Key);
                     
-                    int cord = colourMap[c];
+                    int cord;
+                    if (!colourMap.TryGetValue(c, out cord)) continue;
                     for (int i = 0; i < c1.Value.Count; i++)
                     {
                         if(c1.Value[i].Vertices.Length<3)continue;
