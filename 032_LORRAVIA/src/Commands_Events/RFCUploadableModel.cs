@@ -79,14 +79,14 @@ namespace LORRAVIA.Commands_Events
         }
 
         /// <summary>
-        /// This overload sets the field directly, so model.material stays unset.
+        /// This overload wraps a single mesh and fills model.material through Mat.
         /// </summary>
         public RFCUploadableModel(Mesh m, Material mat)
         {
             model = new UploadableModel();
             model.geometry = new Geometry();
             Mesh = new Mesh[] { m };
-            this.mat = mat;
+            Mat = mat;
         }
 
         public int[] TrisToIntArray(Mesh m)
