@@ -131,7 +131,7 @@ namespace LORRAVIA.Commands_Events
             IPAddress ipAddress = ipHostInfo.AddressList[0];
             foreach (IPAddress ip in ipHostInfo.AddressList)
             {
-                if (!ip.IsIPv4MappedToIPv6 && !ip.IsIPv6LinkLocal && !ip.IsIPv6Multicast && !ip.IsIPv6SiteLocal && !ip.IsIPv6Teredo)
+                if (ip.AddressFamily == AddressFamily.InterNetwork && !ip.IsIPv4MappedToIPv6 && !ip.IsIPv6LinkLocal && !ip.IsIPv6Multicast && !ip.IsIPv6SiteLocal && !ip.IsIPv6Teredo)
                 {
                     ipAddress = ip;
                     break;
