@@ -24,6 +24,9 @@ namespace LORRAVIA.Contour
         private readonly BaseCompileFunction _compile_function;
         private readonly BaseDrawFunction _draw_function;
         private CADProjectViewContext _view_context;
+        // Set by CopyGDEs, whose graphics data the source renderer still draws, so the next
+        // UpdateContours replaces them without disposing them.
+        private bool _shares_gdes;
 
         public GDERenderer(CADProjectViewContext view_context, BaseCompileFunction compile_function, BaseDrawFunction draw_function)
         {
@@ -123,6 +126,7 @@ namespace LORRAVIA.Contour
             this._colr2_gde_outlines = new Dictionary<Tuple<byte, byte, byte>, EntityOperators.GDE>(other._colr2_gde_outlines);
             this._yield_colr2_gde = new Dictionary<Tuple<byte, byte, byte>, EntityOperators.GDE>(other._yield_colr2_gde);
             _view_context = other._view_context;
+            _shares_gdes = true;
         }
 
         /// <summary>
@@ -181,6 +185,7 @@ namespace LORRAVIA.Contour
                 return;
             }
 
+            if (!_shares_gdes) this.DisposeGDEs();
             this._colr2_gde.Clear();
             foreach (var mt in colTri)
             {
@@ -238,6 +243,12 @@ namespace LORRAVIA.Contour
         /// </summary>
         private void UpdateLineContours(ContourRange range, IReadOnlyDictionary<int, List<ContourPolygon>> contour_polygons)
         {
+            foreach (var outline_gde in this._colr2_gde_outlines.Values)
+            {
+                if (!_shares_gdes) outline_gde.Dispose();
+            }
+            this._colr2_gde_outlines.Clear();
+
             if (range == null || contour_polygons == null || range.ThisStageDistr.num_data == 0 || contour_polygons.Count == 0)
             {
                 return;
@@ -433,6 +444,7 @@ namespace LORRAVIA.Contour
             this.SetupColr2GDE(color_triangles, yield_triangles);
             this.CompileGDEs(triangles, vertices, normals);
             this.UpdateLineContours(range, contour_polygons);
+            _shares_gdes = false;
         }
 
         private Tuple<byte, byte, byte> MakeColourKey(Color c) => new Tuple<byte, byte, byte>(c.R, c.G, c.B);
