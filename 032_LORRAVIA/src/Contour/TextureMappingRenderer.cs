@@ -39,6 +39,7 @@ namespace LORRAVIA.Contour
     class TextureMappingRenderer : IContourRenderer
     {
         bool _prev_texture_1D_state;
+        bool _texture_created;
         Texture _texture;
         CustomShader _shader;
         BaseRenderFunction _base_render_func;
@@ -99,8 +100,12 @@ namespace LORRAVIA.Contour
                 allow_values_greater_than_max, allow_values_less_than_min))
                 throw new System.InvalidOperationException("Shader compilation failed.");
 
-            // Each Compile adds a texture reference, but Dispose releases only one.
-            _texture.CreateTexture(data.RenderContext);
+            // The texture reference is added once, matching the single release in Dispose.
+            if (!_texture_created)
+            {
+                _texture.CreateTexture(data.RenderContext);
+                _texture_created = true;
+            }
             VBOParamsTexture texture_vertices = GraphicsUtility.CreateVBOForTexturedTriangles(mesh.Triangles, mesh.Vertices, mesh.Normals, mesh.TextureCoords);
 
             // Valid buffers are updated in place. Otherwise new buffers are compiled.
