@@ -295,9 +295,13 @@ namespace LORRAVIA.Contour
         private void ClassfiyIndicesByValueValidity(IndexTriangle triangle, double[] values)
         {
             int[] triangle_indices = triangle.ToArray();
-            for (int i = 0; i < values.Length; ++i)
+            bool[] is_outer = values.Select(v => v < _range_min || v > _range_max || Double.IsNaN(v)).ToArray();
+            // Start at the middle corner when it is the lone one, so the cyclic order is kept.
+            int start = (is_outer[1] != is_outer[0] && is_outer[1] != is_outer[2]) ? 1 : 0;
+            for (int n = 0; n < values.Length; ++n)
             {
-                if (values[i] < _range_min || values[i] > _range_max || Double.IsNaN(values[i]))
+                int i = (n + start) % values.Length;
+                if (is_outer[i])
                     _outer_range_indices.Add(triangle_indices[i]);
                 else
                     _inner_range_indices.Add(triangle_indices[i]);
