@@ -98,8 +98,8 @@ namespace LORRAVIA
                 return null;
             if (stress_grid_box != null && grid_box_params != null)
             {
-                // The interpolator is used here before its null check further down.
-                interpolator.InitializeInterpolationForStage(stress_grid_box.UID, proj, viewContext.CurrentStage);
+                // The interpolator, when given, is initialized here; a null one returns null further down.
+                interpolator?.InitializeInterpolationForStage(stress_grid_box.UID, proj, viewContext.CurrentStage);
 
                 List<Point3D> mesh_points;
                 List<IndexTriangle> mesh_triangles;
