@@ -281,6 +281,8 @@ namespace LORRAVIA
                     this._selectedStressGridBoxIndex = value;
                     NotifyPropertyChanged("SelectedStressGridBoxIndex");
                     this.SetupUIValues();
+                    this.CreatePlaneToPreview();
+                    ProcessPlanarChange(false, this._updatePreviewAutomatically);
                     NotifyPropertyChanged("XZString");
                     NotifyPropertyChanged("XYString");
                     NotifyPropertyChanged("YZString");
@@ -901,6 +903,8 @@ namespace LORRAVIA
         protected void CreateHighResPreview(object sender, EventArgs args)
         {
             this._highResPreviewTimer.Stop();
+            RFCCancellationToken cancellationToken = new RFCCancellationToken();
+            this._highResCancellationToken = cancellationToken;
             Task.Run(() =>
             {
                 // A new high-resolution build waits for the previous one to finish, so at most one
@@ -913,17 +917,16 @@ namespace LORRAVIA
                 {
                     // Each build gets its own token. ProcessPlanarChange and Cancel signal
                     // whichever token is current.
-                    this._highResCancellationToken = new RFCCancellationToken();
                     string uid = this._stressGridBoxList[this._selectedStressGridBoxIndex].UID;
                     LORRAVIAContourMesh highResCM = ContourPlaneNodeView.ConstructContourPlane(
                         new ContourPlaneNodeData(this._fixedPlaneDefinition, this._currentSliderValue, uid),
                         this._viewContext, this._contourPlaneGraph, this._stressGridInterpolators[this._stressGridBoxList[this._selectedStressGridBoxIndex].UID],
                         null, this._dataType, this._stressGridBoxList[this._selectedStressGridBoxIndex].getTransformationMatrix(),
-                        this._highResCancellationToken);
+                        cancellationToken);
                     // The result is dropped if it was cancelled while being built, or if the user
                     // has switched to the general-plane tab, where this axis-aligned mesh does not
                     // apply.
-                    if (this._highResCancellationToken.NullSafeCancellationRequested() || this._isGeneralPlane)
+                    if (cancellationToken.NullSafeCancellationRequested() || this._isGeneralPlane)
                     {
                         return;
                     }
