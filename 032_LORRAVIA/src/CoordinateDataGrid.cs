@@ -98,13 +98,14 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Each move of the current cell empties SelectedCells, which the Ctrl+C and Ctrl+V
-        /// handlers read.
+        /// Each move of the current cell without Shift or Ctrl held empties SelectedCells, which
+        /// the Ctrl+C and Ctrl+V handlers read.
         /// </summary>
         protected override void OnCurrentCellChanged(EventArgs e)
         {
             base.OnCurrentCellChanged(e);
-            this.SelectedCells.Clear();
+            if ((Keyboard.Modifiers & (ModifierKeys.Shift | ModifierKeys.Control)) == 0)
+                this.SelectedCells.Clear();
         }
 
         protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
@@ -121,9 +122,8 @@ namespace LORRAVIA
                         return;
                     // Only the first parsed row, data[0], is used below.
                     List<string[]> data = LORRAVIADataGrid.parseClipboardData(clipboardtext);
-                    // Pastes only when the selection count is not exactly one. A count of zero
-                    // makes the loop run no times.
-                    if ((data != null) && (data.Count > 0) && (this.SelectedCells.Count != 1))
+                    // Pastes only when at least one cell is selected.
+                    if ((data != null) && (data.Count > 0) && (this.SelectedCells.Count > 0))
                     {
                         // The nth selected cell takes the nth field, stopping at the shorter of
                         // the two. For example, three selected cells and the fields "1.5","2" set
