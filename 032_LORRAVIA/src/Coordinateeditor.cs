@@ -40,11 +40,20 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Registered without a callback, so setting the value through SetValue or a binding raises
-        /// none of the Coordinate notifications.
+        /// Registered with a callback, so setting the value through SetValue or a binding raises
+        /// the Coordinate notifications.
         /// </summary>
         public static readonly DependencyProperty CoordinateProperty =
-            DependencyProperty.Register("Coordinate", typeof(Point3D), typeof(CoordinateEditor));
+            DependencyProperty.Register("Coordinate", typeof(Point3D), typeof(CoordinateEditor), new PropertyMetadata(null, OnCoordinateChanged));
+
+        private static void OnCoordinateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            CoordinateEditor editor = (CoordinateEditor)d;
+            editor.NotifyPropertyChanged("Coordinate");
+            editor.NotifyPropertyChanged("CoordinateX");
+            editor.NotifyPropertyChanged("CoordinateY");
+            editor.NotifyPropertyChanged("CoordinateZ");
+        }
 
         public bool IsVector
         {
@@ -87,8 +96,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Replaces the Point3D with a new instance instead of changing the existing one, and
-        /// raises no PropertyChanged.
+        /// Replaces the Point3D with a new instance instead of changing the existing one; the
+        /// PropertyChanged notifications come from the Coordinate property callback.
         /// </summary>
         protected void SetCoordinateValue(double X, double Y, double Z)
         {
