@@ -56,6 +56,7 @@ namespace LORRAVIA {
             // Runs before InitializeComponent and before any preview handler is attached, so the
             // first preview comes from OnWindowLoaded instead.
             ElevationVal = elevation;
+            _depthFromSurface = Math.Round(_surfaceMinZ - _elevationVal);
 
             InitializeComponent();
 
