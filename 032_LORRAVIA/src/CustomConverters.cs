@@ -55,9 +55,9 @@ namespace LORRAVIA
         {
             EyeshotWinformsHost host = null;
             var item = _dockManager.GetItems(); 
-            // Single throws unless exactly one document panel holds this view model, so the null
-            // check below never sees null from it.
-            var layoutDoc = _dockManager.GetItems().OfType<DevExpress.Xpf.Docking.DocumentPanel>().Single(ld => (ld.Content is IEyeshotContainer && (ld.Content as IEyeshotContainer).EyeshotContainer == viewModel));
+            // SingleOrDefault gives null when no document panel holds this view model, and throws
+            // if more than one does.
+            var layoutDoc = _dockManager.GetItems().OfType<DevExpress.Xpf.Docking.DocumentPanel>().SingleOrDefault(ld => (ld.Content is IEyeshotContainer && (ld.Content as IEyeshotContainer).EyeshotContainer == viewModel));
             if (layoutDoc != null)
             {
                 host = MainWindow.FindNameInVisualTree(layoutDoc, name) as EyeshotWinformsHost;
