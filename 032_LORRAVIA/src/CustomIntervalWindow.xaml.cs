@@ -304,7 +304,7 @@ namespace LORRAVIA
                 }
 
                 NewList.Add(lastCol);
-                _customIntervals.Add(lastCol.EndPoint);
+                _customIntervals.Add(lastCol.StartPoint);
             }
             else
             {
@@ -324,7 +324,7 @@ namespace LORRAVIA
                 lastCol.StartPoint = NewList.Last().EndPoint;
 
                 NewList.Add(lastCol);
-                _customIntervals.Add(lastCol.EndPoint);
+                _customIntervals.Add(lastCol.StartPoint);
 
             }
 
@@ -365,7 +365,7 @@ namespace LORRAVIA
                     if (cur_set.EndPoint >= _max)
                     {
                         NewList[current].EndPoint = _max;
-                        _customIntervals[current] = _max;
+                        _customIntervals[current] = NewList[current].StartPoint;
                         for (var i = current; i < NewList.Count - 1; i++)
                         {
                             NewList[i + 1].StartPoint = _max;
@@ -389,7 +389,15 @@ namespace LORRAVIA
                                      NewList[i].StartPoint)
                             {
                                 NewList[i].StartPoint = cur_set.EndPoint;
+                                _customIntervals[i] = cur_set.EndPoint;
                             }
+                        }
+
+                        var lastIndex = NewList.Count - 1;
+                        if (cur_set.EndPoint >= NewList[lastIndex].StartPoint)
+                        {
+                            NewList[lastIndex].StartPoint = cur_set.EndPoint;
+                            _customIntervals[lastIndex] = cur_set.EndPoint;
                         }
                     }
                 }
@@ -739,6 +747,11 @@ namespace LORRAVIA
                 {
                     NewList[index].StartPoint = NewList[index-1].EndPoint;
                     _customIntervals[index] = NewList[index].StartPoint;
+                }
+
+                if (index == NewList.Count && index > 0)
+                {
+                    NewList[index - 1].EndPoint = _max;
                 }
 
                 ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
