@@ -479,7 +479,7 @@ namespace LORRAVIA
             // Update the point size (#354)
             ColouredPointCloud.LineWeight = ViewOptions.LineWeight;
             // Refresh the display (#528)
-            this.setViewedGeometryEntity(ColouredPointCloud);
+            this.updateDrawMode();
             this.CADContext.ViewportLayout.Refresh();
         }
 
@@ -1055,6 +1055,10 @@ namespace LORRAVIA
             // For legend, include all the mesh's vertices even the filtered ones
             // For projectedSurfaces, they should not include the vertices outside of their filtering range
             var coloured_vertices = DigitalTerrainModelNode.getEntityForDataValuesWithFilter(this.OrigNode.getUnfilteredLocationsAndValues().ToList(), this.GeometryNode.GeomGraph.GlobalOffset, null, this.OrigNode.FilterMinMapValue, this.OrigNode.FilterMaxMapValue);
+            if (coloured_vertices == null)
+            {
+                return;
+            }
             // The vertices must be Point4D because W carries the map value through projection and
             // re-triangulation.
             IList<Point4D> legendVertices = coloured_vertices.Vertices.Cast<Point4D>().ToList();
