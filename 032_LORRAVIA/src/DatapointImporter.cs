@@ -473,7 +473,7 @@ namespace LORRAVIA
                         _startDate = startDate;
                         _endDate = endDate;
                     }
-                    else
+                    else if (startDate.HasValue && endDate.HasValue)
                     {
                         TimeSpan ts;
                         ts = _startDate.Value.Subtract(startDate.Value);
