@@ -84,8 +84,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// The block's entities are exported without the global offset or the reference's own
-        /// transform, so they keep block coordinates.
+        /// The block's entities are exported with the reference's own transform and the global
+        /// offset, so they are placed where the reference places them.
         /// </summary>
         static List<ExportableViewedGeometry> GetExportableGeometriesFromBlockReference(devDept.Eyeshot.Entities.BlockReference blockReference, CADProjectViewContext viewContext, EntityDataGeometryNodeWrapper wrappedData)
         {
@@ -96,7 +96,10 @@ namespace LORRAVIA
             var block = viewContext.ViewportLayout.Blocks[blockReference.BlockName];
             foreach (var blockEntity in block.Entities)
             {
-                var exportable = ExportableViewedGeometry.CreateExportableGeometry(blockEntity, viewContext.ViewportLayout.Materials, wrappedData, null);
+                // The block entity is cloned so that transforming it does not change the block.
+                var placedEntity = (Entity)blockEntity.Clone();
+                placedEntity.TransformBy(blockReference.Transformation);
+                var exportable = ExportableViewedGeometry.CreateExportableGeometry(placedEntity, viewContext.ViewportLayout.Materials, wrappedData, viewContext.CAD3DProject.GeomGraph.GlobalOffset);
 
                 viewGeometries.Add(exportable);
             }

@@ -67,7 +67,7 @@ namespace LORRAVIA
             // is never changed.
             var entityClone = entity.Clone() as Entity;
 
-            // A null offset means the entity is already in place; block parts are passed this way.
+            // A null offset means the entity is already in place.
             if (globalOffset != null)
             {
                 entityClone.Translate(globalOffset);
