@@ -140,10 +140,13 @@ namespace LORRAVIA
                             }
                         }
 
-                        // A group removed by Do no longer exists in the live list, so its snapshot
-                        // clone is put back instead.
+                        // A group removed by Do no longer exists in the live list, so the object the
+                        // restored node assignments point at is put back, or else its snapshot clone.
                         if (!found)
-                        { grouping.Add(originalGroup); }
+                        {
+                            var assignedGroup = _replacedGrouping.Values.SelectMany(d => d.Values).FirstOrDefault(g => g != null && g.GUID == originalGroup.GUID);
+                            grouping.Add(assignedGroup ?? originalGroup);
+                        }
                     }
 
                     foreach (var nodeGroupingChanges in _replacedGrouping)
