@@ -63,6 +63,10 @@ namespace LORRAVIA.Dependencies
                 {
                     _ = root.Add(kv.Key);
                 }
+                else
+                {
+                    _ = root.Remove(kv.Key);
+                }
 
             }
 
