@@ -423,8 +423,8 @@ namespace LORRAVIA
                 //Ok Button
                 var testStatus = nodesTextureStatus[node.UID];
                 // The confirmation is shown only when coordinates changed and more than one image
-                // texture is applied at this stage. Declining it leaves the dialog's preview
-                // applied, without an Undo.
+                // texture is applied at this stage. Declining it restores the original texture,
+                // as Cancel does.
                 if (!testStatus.OldTextureCoordinates.SequenceEqual(testStatus.NewTextureCoordinates))
                 {
                     if (node.AppliedImageTextures[projViewContext.CurrentStage].Count > 1)
@@ -433,6 +433,7 @@ namespace LORRAVIA
                             "Are you sure you to add new texture with the changed scale points?", "", MessageBoxButton.YesNo, MessageBoxImage.Question);
                         if (confirmDialogResult != MessageBoxResult.Yes)
                         {
+                            previewAction.Undo();//RESTORE
                             return;
                         }
                     }
