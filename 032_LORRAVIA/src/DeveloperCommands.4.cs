@@ -279,7 +279,7 @@ namespace LORRAVIA
                 }
                 // The list with more points becomes primary, and on equal counts the b list does.
                 // With counts 3 and 5, the 5-point list is primary.
-                bool flip = a.Count < b.Count;
+                bool flip = a.Count > b.Count;
                 p = flip ? a : b;
                 s = flip ? b : a;
                 return p != null && p.Count > 1 && s != null && s.Count > 1;
