@@ -45,9 +45,9 @@ namespace LORRAVIA {
                 string name = dlg.new_ent_name;
 
                 // The sequence is lazy, so parser runs on each enumeration. Any() below runs it
-                // once, and the caller runs it again. A parser that throws on an empty token (from
-                // "1, 2" or a doubled separator) throws here, not at the caller's first use.
-                value = name?.Split(new[] {DeveloperCommands.COMMA, ' '}).Select(parser);
+                // once, and the caller runs it again. Empty tokens (from "1, 2" or a doubled
+                // separator) are dropped. A parser that throws on a token throws here, not at the caller's first use.
+                value = name?.Split(new[] {DeveloperCommands.COMMA, ' '}, StringSplitOptions.RemoveEmptyEntries).Select(parser);
 
                 // If the text is null, value stays null and Any() throws ArgumentNullException
                 // instead of returning false.
@@ -220,6 +220,7 @@ namespace LORRAVIA {
                     MessageBox.Show("The scale point(s) has changed, it will change the geometry in other assigned textures. " +
                                     "Are you sure you to add new texture with the changed scale points?", "", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 {
+                    previewAction.Undo();
                     return;
                 }
 
