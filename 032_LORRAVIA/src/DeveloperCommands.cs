@@ -416,7 +416,7 @@ namespace LORRAVIA
 
             // Enabled only when the selection holds geometry nodes and at least one of them has a
             // view that accepts a texture in the current stage.
-            return (selected_nodes.Any() && GetApplicableGeometryNodeViews(selected_nodes, viewCtx).Any());
+            return (selected_nodes != null && selected_nodes.Any() && GetApplicableGeometryNodeViews(selected_nodes, viewCtx).Any());
         }
 
         /// <summary>
@@ -769,7 +769,7 @@ namespace LORRAVIA
                 addPreviewSurface = !outline_components.Any();
 
                 nodes = !addPreviewSurface
-                    ? cadProject.GeomGraph?.GeometryDisplayControl?.SelectedGeometry?.Where(iview => iview is GeometryNode).OfType<GeometryNode>()
+                    ? (IEnumerable<GeometryNode>)outline_components
                     : cadProject.GeomGraph.TemporaryGeom.GeometryPool;
             }
 
