@@ -15,7 +15,7 @@ namespace LORRAVIA
     public class DiscreteFunctionDataGridViewModel : GenericPlainPointsDataGridUserControlViewModel<DiscreteFunctionPoints>
     {
         /// <summary>
-        /// MIN_GSI and MAX_GSI also act as value limits for the CSV reader.
+        /// MIN_GSI and MAX_GSI give the valid GSI range.
         /// </summary>
         private const int ORIGINAL_PARTS_SIZE = 8, MAX_GSI = 100, MAX_MI = 50, MAX_D = 1, MIN_GSI = 0, HOEK_PARTS_SIZE = 16, DEFAULT_NUM_ROWS = 5;
 
@@ -319,16 +319,16 @@ namespace LORRAVIA
             {
                 points.Add(new DiscreteFunctionPoints
                 {
-                    X = Convert.ToDouble(parts[1]), // x/y point distance
-                    Y = Convert.ToDouble(parts[1]),
-                    Z = Convert.ToDouble(parts[3]),
-                    C = Convert.ToDouble(parts[5]),
-                    Cu = Convert.ToDouble(parts[5]),
-                    Phi = Convert.ToDouble(parts[7]),
-                    Gsi = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[9]) : 50, // GSI from hoek function
-                    Mi = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[11]) : 10, // rock/soil constant
-                    D = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[13]) : 0,
-                    UCS = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[15]) : 50000, // Uniaxial compressive strength
+                    X = Convert.ToDouble(parts[1], CultureInfo.InvariantCulture), // x/y point distance
+                    Y = Convert.ToDouble(parts[1], CultureInfo.InvariantCulture),
+                    Z = Convert.ToDouble(parts[3], CultureInfo.InvariantCulture),
+                    C = Convert.ToDouble(parts[5], CultureInfo.InvariantCulture),
+                    Cu = Convert.ToDouble(parts[5], CultureInfo.InvariantCulture),
+                    Phi = Convert.ToDouble(parts[7], CultureInfo.InvariantCulture),
+                    Gsi = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[9], CultureInfo.InvariantCulture) : 50, // GSI from hoek function
+                    Mi = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[11], CultureInfo.InvariantCulture) : 10, // rock/soil constant
+                    D = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[13], CultureInfo.InvariantCulture) : 0,
+                    UCS = parts.Count() == HOEK_PARTS_SIZE ? Convert.ToDouble(parts[15], CultureInfo.InvariantCulture) : 50000, // Uniaxial compressive strength
                 });
             }
         }
