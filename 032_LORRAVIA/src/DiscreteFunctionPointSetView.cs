@@ -434,6 +434,7 @@ namespace LORRAVIA
             // it is set.
             if (CRange != null)
             {
+                CRange.PropertyChangedExtended -= ListenContourRangePropertyChanged;
                 CRange.PropertyChangedExtended += ListenContourRangePropertyChanged;
             }
 
@@ -457,8 +458,11 @@ namespace LORRAVIA
 
             ViewOptions.PropertyChanged -= OnViewOptionPropertyChanged;
 
-            // Throws if CRange is null, for example when the first build failed.
-            NullifyContourRange();
+            // CRange is null when the first build failed or the data type was Unknown.
+            if (CRange != null)
+            {
+                NullifyContourRange();
+            }
         }
 
         #region On FunctionLibrary change helper methods
@@ -530,11 +534,11 @@ namespace LORRAVIA
                     if (CRange != null)
                     {
                         // Detaches the handler from the old range before it is replaced. The new
-                        // range built below gets no handler here; only the constructor and
-                        // UpdatePointCloudColours attach one.
+                        // range built below gets the handler attached right after it is created.
                         NullifyContourRange();
                     }
                     CRange = CreateContourRangeFromPointValues(point_values, contour_intervals, current_default);
+                    CRange.PropertyChangedExtended += ListenContourRangePropertyChanged;
                 }
 
                 // At this point we should have a new/generator contour range to either "build again" or update the existing points in the entity.
@@ -729,7 +733,7 @@ namespace LORRAVIA
         /// </summary>
         private void NullifyContourRange()
         {
-            // Throws if CRange is null; callers check for null before calling except in detach.
+            // Throws if CRange is null; callers check for null before calling.
             CRange.PropertyChangedExtended -= ListenContourRangePropertyChanged;
             CRange = null;
         }
