@@ -195,14 +195,16 @@ namespace LORRAVIA
                     else
                     {
                         // Both coordinate sets, the centre ball, the mesh and the manipulator
-                        // position move by the same vector to stay aligned.
+                        // position move by the same vector to stay aligned; in interactive mode
+                        // the mesh is moved instead when Object is read.
                         for (int i = 0; i < this.Coordinates.Count; i++)
                         {
                             this.Coordinates[i] += v;
                             this.UnRotatedCoordinates[i] += v;
                         }
                         DraggingObject.centerBall.Translate(v);
-                        this.UnRotated.Translate(v);
+                        if (!UsingInteractive)
+                            this.UnRotated.Translate(v);
                         this._vl.CustomObjectManipulator.Position = ObjectManipulatorUtility.Location(this.ObjectManipulator);
                     }
                 }
