@@ -282,7 +282,7 @@ namespace LORRAVIA
         {
             List<Point3D> res = null;
 
-            if (Coordinates != null && ObjectManipulator != null)
+            if (Coordinates != null && ObjectManipulator != null && _vl.CustomObjectManipulator.Rotation != null)
             {
                 Transformation unrotater = ObjectManipulatorUtility.Rotation(_vl.CustomObjectManipulator.Rotation.Clone() as Transformation, CentrePoint, true);
                 if (unrotater != null)
@@ -574,21 +574,7 @@ namespace LORRAVIA
         /// </summary>
         private void NormalPartProperties()
         {
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.Ball, _omPartTranslateBackup, true);
-
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.TranslateX, _omPartTranslateXBackup, true);
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.TranslateY, _omPartTranslateYBackup, true);
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.TranslateZ, _omPartTranslateZBackup, true);
-
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.RotateX, _omPartRotateXBackup, true);
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.RotateY, _omPartRotateYBackup, true);
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.RotateZ, _omPartRotateZBackup, true);
-
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.ScaleX, _omPartScaleXBackup, false, false);
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.ScaleY, _omPartScaleYBackup, false, false);
-            ObjectManipulatorUtility.SetProperty(ObjectManipulator?.ScaleZ, _omPartScaleZBackup, false, false);
-
-            _vl?.CompileUserInterfaceElements();
+            RestorePartProperties();
         }
 
         /// <summary>
@@ -678,8 +664,9 @@ namespace LORRAVIA
             if (ObjectManipulator != null)
             {
                 ObjectManipulator.Transformation = t != null ? (Transformation)t.Clone() : null;
-                // Copies the whole transformation, translation included, into the rotation slot.
+                // Copies the transformation into the rotation slot, without its translation.
                 _vl.CustomObjectManipulator.Rotation = (Transformation)ObjectManipulator.Transformation?.Clone();
+                ObjectManipulatorUtility.RemoveTranslation(_vl.CustomObjectManipulator.Rotation);
             }
         }
 
@@ -752,7 +739,7 @@ namespace LORRAVIA
                 {
                     // Assumes index is below numCoordinates; a larger value throws.
                     set_position(Coordinates[index]);
-                    if (_current_index == numCoordinates) { configure_part_properties(ActionType.RESIZE); }
+                    if (_current_index == numCoordinates || _current_index == -1) { configure_part_properties(ActionType.RESIZE); }
                 }
                 _current_index = index;
                 ObjectManipulator.Visible = true;
