@@ -16,8 +16,6 @@ namespace LORRAVIA
         public static DependencyProperty IsCheckedProperty;
         public static RoutedEvent TargetButtonClickEvent;
 
-        private bool? _isChecked;
-
         static DropDownButton()
         {
             // IsChecked binds two-way by default, so a binding written without a mode still writes
@@ -38,24 +36,33 @@ namespace LORRAVIA
         {
             get{
                 // Null is coerced to false on read, so this getter never returns null.
-                if (_isChecked == null)
+                var isChecked = (bool?)GetValue(IsCheckedProperty);
+                if (isChecked == null)
                 {
-                    _isChecked = false;
+                    isChecked = false;
                 }
-                return _isChecked;
+                return isChecked;
             }
             set
             {
                 Console.WriteLine(value);
-                _isChecked = value;
+                SetValue(IsCheckedProperty, value);
             }
         }
         [Localizability(LocalizationCategory.None, Readability = Readability.Unreadable)]
 
-        public object DropDownItem { get; set; }
+        public object DropDownItem
+        {
+            get { return GetValue(DropDownItemProperty); }
+            set { SetValue(DropDownItemProperty, value); }
+        }
         [Localizability(LocalizationCategory.None, Readability = Readability.Unreadable)]
 
-        public object TargetButtonContent { get; set; }
+        public object TargetButtonContent
+        {
+            get { return GetValue(TargetButtonContentProperty); }
+            set { SetValue(TargetButtonContentProperty, value); }
+        }
 
         public override void OnApplyTemplate()
         {
