@@ -91,24 +91,27 @@ namespace LORRAVIA
 
             double sum = 0;
             pt_generate_ref.ForEach(x => sum += x.Item1);
+            bool useLength = !(sum > 0);
+            if (useLength) { sum = 0; pt_generate_ref.ForEach(x => sum += x.Item2); }
 
             // Capped at 1, so short edge sets in a large scene get proportionally fewer glyphs
             // than the requested mean.
             double sceneFillingFactor = total_edge_length / maximumSceneSize;
             if (1 < sceneFillingFactor) sceneFillingFactor = 1;
-            double pt_generate = sceneFillingFactor * meanNumberOfGlyphsForEdges * sceneVolume/sum;
+            double pt_generate = sceneFillingFactor * meanNumberOfGlyphsForEdges / sum;
             bool create_pt = false;
             for (int i = 0; i < pt_generate_ref.Count; i++)
             {
                 var data = pt_generate_ref[i];
-                double Vpartition = data.Item1;
+                double Vpartition = useLength ? data.Item2 : data.Item1;
                 double line_length = data.Item2;
                 Point3D start_pt = data.Item3;
                 Vector3D line_vector = data.Item4;
 
-                // Expected count for this segment is its share of the summed weighted volume times
-                // the scaled glyph mean, drawn as a Poisson count.
-                int pt_on_selected_edge = (int)NumericalDataSet.generatePoisson(pt_generate * Vpartition / sceneVolume, r);
+                // Expected count for this segment is its share of the summed weighted volume (or of
+                // the summed length when all volumes are zero) times the scaled glyph mean, drawn as
+                // a Poisson count.
+                int pt_on_selected_edge = (int)NumericalDataSet.generatePoisson(pt_generate * Vpartition, r);
                 for (int j = 0; j < pt_on_selected_edge; j++)
                 {
                     // One random point per equal slice of the segment, so the j-th point falls in
