@@ -92,13 +92,15 @@ namespace LORRAVIA {
         /// </summary>
         public override void detach() {
             base.detach();
-            // Unlike the constructor, this assumes CADContext is not null.
-            CADContext.CADViewContext.RemoveViewportLegend(GeometryNode.UID.ToString());
-            CADContext.CADProject.GeomGraph.PropertyChangedExtended -= ListenGeomGraphChanged;
+            // As in the constructor, CADContext may be null.
+            if (CADContext != null) {
+                CADContext.CADViewContext.RemoveViewportLegend(GeometryNode.UID.ToString());
+                CADContext.CADProject.GeomGraph.PropertyChangedExtended -= ListenGeomGraphChanged;
+                CADContext.ViewportLayoutChanged -= ListenViewportLoaded;
+            }
             this.PropertyChangedExtended -= ListenNodePropertyChanged;
             ViewOptions.PropertyChangedExtended -= ListenNodePropertyChanged;
             CRange.PropertyChangedExtended -= ListenContourRangePropertyChanged;
-            CADContext.ViewportLayoutChanged -= ListenViewportLoaded;
         }
 
         protected void ListenGeomGraphChanged(object sender, PropertyChangedExtendedEventArgs args) {
