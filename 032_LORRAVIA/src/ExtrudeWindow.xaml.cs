@@ -32,7 +32,7 @@ namespace LORRAVIA
 
         // These properties are used to bind static vars to controls in the XAML window.
         public static DependencyProperty AllCurvesListProperty =
-            DependencyProperty.Register("AllCurvesList", typeof(ObservableCollection<GeometryNode>), typeof(ExtrudeWindow));
+            DependencyProperty.Register("GeomList", typeof(ObservableCollection<GeometryNode>), typeof(ExtrudeWindow));
 
         /// <summary>
         /// Returns whether to close the extruded volume
@@ -50,7 +50,7 @@ namespace LORRAVIA
         /// </summary>
         public ObservableCollection<GeometryNode> GeomList
         {
-            // Registered under the name "AllCurvesList" but exposed as GeomList; the XAML binds by
+            // Registered under the name "GeomList" to match this property; the XAML binds by
             // the CLR name GeomList through RelativeSource.
             get { return (ObservableCollection<GeometryNode>)GetValue(AllCurvesListProperty); }
             set { SetValue(AllCurvesListProperty, value); }
