@@ -87,10 +87,10 @@ namespace LORRAVIA
 
             var cr = csm.GetContourRange();
             // A max_vs of 2 or less, including the default -1, exports the polygons unsplit; any
-            // larger value splits at a fixed 65000, not at max_vs.
+            // larger value splits at max_vs.
             if(max_vs <= 2) return AddContourSurfaceMesh(exp, name, csm.ContourPolygons, cr);
 
-            return AddContourSurfaceMesh(exp, name, ContourSurfaceMesh.SplitContourPolygons(csm.ContourPolygons, cr, 65000), cr);
+            return AddContourSurfaceMesh(exp, name, ContourSurfaceMesh.SplitContourPolygons(csm.ContourPolygons, cr, max_vs), cr);
         }
 
         public static bool AddContourSurfaceMesh(FBXExporter exp, string name, IList<IReadOnlyDictionary<int, List<ContourPolygon>>> cpolys, ContourRange range)
