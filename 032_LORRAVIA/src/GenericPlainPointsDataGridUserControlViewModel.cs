@@ -101,10 +101,10 @@ namespace LORRAVIA
         /// </summary>
         public override void SavePointsToFile(string file_name)
         {
-            // The file_name argument is not used here.
+            // The file_name argument is passed on to the exporter.
             var exporter_point = from p in points.Cast<IExportablePoint>() select p as IExportablePoint;
             var file_exported = CSVFileExporter.ExportCSVList(exporter_point.ToList(),
-                                                 "",
+                                                 file_name,
                                                      null);
             if (file_exported)
             {

@@ -84,9 +84,10 @@ namespace LORRAVIA
         {
             if (c == null || !c.Any())
                 return false;
-            // An empty override means the file name is taken from the first point.
+            // An empty override means the file name is taken from the first point and the save
+            // dialog asks where to write; a name the user already chose is written to as it is.
             string fileName = override_filename == string.Empty? c.First().GetExportFileName(): override_filename;
-            if (!getFilePath(ref fileName))
+            if (override_filename == string.Empty && !getFilePath(ref fileName))
             {
                 return false;
             }
