@@ -68,10 +68,11 @@ namespace LORRAVIA
                     foreach (var bh in boreholes)
                     {
                         // Borehole data comes from the first stage; when any borehole has none,
-                        // the manager is not opened and ActiveOperation stays "EditBoreholes".
+                        // the manager is not opened and ActiveOperation is reset.
                         var bd = bh.AppliedProperties[proj.Stages.First()] as BoreholeData;
                         if (bd == null)
                         {
+                            proj.ActiveOperation = "";
                             return;
                         }
                         // The copies keep the original IDs, so edits are made on copies and can be
