@@ -250,7 +250,7 @@ namespace LORRAVIA
 
                     // The project to reset is taken from the result's container rather than
                     // captured at Execute time.
-                    SetProjectToIdle(res.Container as Project);
+                    SetProjectToIdle(res != null ? res.Container as Project : ICADProj as Project);
                 };
             }
 
