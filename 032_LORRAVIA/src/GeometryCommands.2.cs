@@ -138,6 +138,8 @@ namespace LORRAVIA
             {
                 normal = normal + n;
             }
+            if (normals.Count == 0 || (normal.X == 0 && normal.Y == 0 && normal.Z == 0))
+                return;
             normal = normal / normals.Count();
 
             // The angle runs from the mean normal to +Z. Rotating by it about the axis from the
@@ -351,8 +353,8 @@ namespace LORRAVIA
             if (geomOptions.Count == 0)
             {
                 MessageBox.Show("You need at least one non-zero volume for segmentation.");
-                // This early exit resets the operation to an empty string, not "Idle". The other
-                // commands test for "Idle", so they stay disabled after this exit.
+                // This early exit resets the operation; the setter stores an empty name as "Idle",
+                // so the other commands that test for "Idle" are enabled again.
                 pp.ActiveOperation = "";
                 return;
             }
