@@ -48,6 +48,7 @@ namespace LORRAVIA {
                     }
                 proj.ActiveOperation = "";
                 };
+            win.Show();
             }
 
         /// <summary>
