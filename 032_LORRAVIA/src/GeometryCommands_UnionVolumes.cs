@@ -36,13 +36,15 @@ namespace LORRAVIA {
                     foreach (ObservableIndexedGeometryNode item in args.OldItems) {
                         // Removed items lose their highlight and their handler, so a node that is
                         // no longer listed stops reacting to Node changes.
-                        item.Node.IsSelected = false;
+                        if (item.Node != null)
+                            item.Node.IsSelected = false;
                         item.PropertyChangedExtended -= excludeExternal;
                         }
                     }
                 if (args.NewItems != null) {
                     foreach (ObservableIndexedGeometryNode item in args.NewItems) {
-                        item.Node.IsSelected = true;
+                        if (item.Node != null)
+                            item.Node.IsSelected = true;
                         item.PropertyChangedExtended += excludeExternal;
                         }
                     }
