@@ -114,6 +114,11 @@ namespace LORRAVIA
                 hierarchicalDoc.addVersionMetadata("EYESHOT_FILE_WRITER_VERSION_LABEL", 1.005, "F3");
 
                 SerialHierarchicalObjectElement rootObject = hierarchicalDoc.beginSaveToFile(filePath, "ROCSCI_GEOM_OBJ_ROOT", out string errorMessage, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+                if (rootObject == null || !string.IsNullOrEmpty(errorMessage))
+                {
+                    log = errorMessage ?? "";
+                    return false;
+                }
                 EyeshotBinWriter stream = new EyeshotBinWriter(hierarchicalDoc, rootObject, null);
 
                 var ents = exportables.Select(e => e.Entity).ToArray();
@@ -769,7 +774,7 @@ namespace LORRAVIA
                                         // polygon with fewer values than vertices throws
                                         // IndexOutOfRangeException, which the IOException handler
                                         // below does not catch.
-                                        csvFile.WriteLine(v.X.ToString() + "," + v.Y.ToString() + "," + v.Z.ToString() + "," + poly.Values[i].ToString());
+                                        csvFile.WriteLine(v.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + v.Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + v.Z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + poly.Values[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
                                         pointDictionary.Add(p, poly.Values[i]);
                                     }
                                     i++;
@@ -826,7 +831,7 @@ namespace LORRAVIA
                                                 if (!pointDictionary.ContainsKey(p))
                                                 {
                                                     Point3D v = p + globalOffset;
-                                                    csvFile.WriteLine(v.X.ToString() + "," + v.Y.ToString() + "," + v.Z.ToString() + "," + poly.Values[i].ToString());
+                                                    csvFile.WriteLine(v.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + v.Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + v.Z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + poly.Values[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
                                                     pointDictionary.Add(p, poly.Values[i]);
                                                 }
                                                 i++;
