@@ -112,7 +112,7 @@ namespace LORRAVIA
         private double defaultEps;
         private double defaultMinPts;
         private List<Point4D> unfilteredPoints;
-        private List<Point4D> filteredPoints;
+        private List<Point4D> filteredPoints = new List<Point4D>();
         private Eyeshot.Model viewport;
         public bool IsImportingPoints = false;
         private int adjustRow;
@@ -209,7 +209,7 @@ namespace LORRAVIA
             unfilteredPoints = points;
 
             // Loading runs only when there are points; with a null or empty list filteredPoints
-            // stays unset.
+            // stays empty.
             if (points != null && points.Any())
             {
                 DoWorkEventArgs args = new DoWorkEventArgs(null);
@@ -242,6 +242,7 @@ namespace LORRAVIA
             TempMinRadarValue = n.minValue;
             TempMaxRadarValue = n.maxValue;
             CurrentEntityColor = n.CurrentColour;
+            ScaleFactor = n.ScaleFactor;
             PART_Editor.Color = n.CurrentColour;
             // The saved eps and minPts are kept as user choices and so override the computed
             // defaults.
@@ -566,8 +567,11 @@ namespace LORRAVIA
             }
 
             
-            chosenEps = defaultEps;
-            chosenMinPts = defaultMinPts;
+            if (!editing)
+            {
+                chosenEps = defaultEps;
+                chosenMinPts = defaultMinPts;
+            }
 
             //using these public variables for default values, can be changed
             clusteredPoints = ClusteredPoint.GetClusters(filteredPoints.ToArray(), currentEps, currentMinPts);
