@@ -193,8 +193,12 @@ namespace LORRAVIA
                 /// <param name="args"></param>
                 public void okayButton_Click(object sender, RoutedEventArgs args)
                 {
-                    // Runs the simplification first so ent holds the result on confirm; when
-                    // validation fails it returns without changing ent.
+                    // Validation runs first and returns without changing ent when it fails; the
+                    // simplification then runs so ent holds the result on confirm.
+                    if (!validateData())
+                    {
+                        return;
+                    }
                     updatePreview(null, null);
                     Okay();
                 }
