@@ -967,8 +967,14 @@ namespace LORRAVIA
             else
             {
                 serial.getVersionMetadata("ROCSCI_GEOM_OBJ_FILE_VERSION");
-                all_entities = new EyeshotBinReader(serial, root).LoadElements().ToList();
-                serial.endLoad(false);
+                try
+                {
+                    all_entities = new EyeshotBinReader(serial, root).LoadElements().ToList();
+                }
+                finally
+                {
+                    serial.endLoad(false);
+                }
             }
 
             return all_entities;
@@ -1700,6 +1706,11 @@ namespace LORRAVIA
                                 }
                             }
 
+                            if (meshList.Count == 0)
+                            {
+                                continue;
+                            }
+
                             // The first mesh collects all the others. Only the last merge passes
                             // true, so the extra merge work is done once at the end and not after
                             // every step.
@@ -1726,8 +1737,8 @@ namespace LORRAVIA
 
             if (fileExt == ".iges" || fileExt == ".igs")
             {
-                // IGES planar surfaces are meshed and merged into one mesh. All other entities are
-                // then dropped, and the mesh takes the first entity's layer.
+                // IGES planar surfaces are meshed and merged into one mesh. When there is one, all
+                // other entities are then dropped, and the mesh takes the first entity's layer.
                 var planes = new List<Mesh>();
                 for (int i = 0; i < entities.Count; i++)
                 {
@@ -1740,22 +1751,25 @@ namespace LORRAVIA
                     }
                 }
 
-                var nMesh = planes[0];
-                for (int k = 1; k < planes.Count; k++)
+                if (planes.Count > 0)
                 {
-                    if (k != planes.Count - 1)
+                    var nMesh = planes[0];
+                    for (int k = 1; k < planes.Count; k++)
                     {
-                        nMesh.MergeWith(planes[k], false, true);
+                        if (k != planes.Count - 1)
+                        {
+                            nMesh.MergeWith(planes[k], false, true);
+                        }
+                        else
+                        {
+                            nMesh.MergeWith(planes[k], true, true);
+                        }
                     }
-                    else
-                    {
-                        nMesh.MergeWith(planes[k], true, true);
-                    }
-                }
 
-                nMesh.LayerName = entities[0].LayerName;
-                entities.Clear();
-                entities.Add(nMesh);
+                    nMesh.LayerName = entities[0].LayerName;
+                    entities.Clear();
+                    entities.Add(nMesh);
+                }
             }
 
             if (fileExt == ".dxf" || fileExt == ".dwg")
@@ -1895,12 +1909,11 @@ namespace LORRAVIA
                     ((columns / step) * (rows / step))
                 );
 
-                // This loop starts at row and column 0, while the vertex selection above starts at
-                // minRow and minCol. When those minimums are not multiples of step, the corner
-                // lookups here do not land on the vertices chosen above.
-                for (int r = 0; r < rows; r += step)
+                // This loop starts at minRow and minCol, like the vertex selection above, so the
+                // corner lookups here land on the vertices chosen above.
+                for (int r = minRow; r < rows; r += step)
                 {
-                    for (int c = 0; c < columns; c += step)
+                    for (int c = minCol; c < columns; c += step)
                     {
                         (int, int) pixelA = (r, c);
                         (int, int) pixelB = (r, c + step);
@@ -1937,7 +1950,7 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Keeps curves, surfaces, meshes, solids, breps and point clouds that report as valid.
+        /// Keeps curves, surfaces, meshes, solids, breps, points and point clouds that report as valid.
         /// When asked to, it also groups loose points into per-layer point clouds.
         /// </summary>
         private List<Entity> GetImportableEntities(List<Entity> raw_entities)
@@ -1957,11 +1970,11 @@ namespace LORRAVIA
 
             foreach (var e in raw_entities)
             {
-                // Loose Point entities pass only when their type also matches one of these tests.
+                // Loose Point entities pass this test too.
                 // Triangle and Quad entities are left out here and are rebuilt as meshes later
                 // from raw_entities.
                 if (e is ICurve || e is Surface || e is Mesh || e is Solid || e is Brep || e is PointCloud ||
-                    e is FastPointCloud)
+                    e is FastPointCloud || e is devDept.Eyeshot.Entities.Point)
                 {
                     if (e.IsValid())
                     {
