@@ -262,7 +262,7 @@ namespace LORRAVIA
                         {
                             // Weight is taken from the entity's own value rather than the
                             // layer-wide setting before the weight is assigned.
-                            component.Entity.LineWeightMethod = colorMethodType.byLayer;
+                            component.Entity.LineWeightMethod = colorMethodType.byEntity;
                             // The guard checks this view's LineWeight, not the preview node's
                             // custom weight. A non-positive value falls back to 0.01 so curves
                             // stay drawable.
