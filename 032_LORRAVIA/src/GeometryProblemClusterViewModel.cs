@@ -45,6 +45,8 @@ namespace LORRAVIA
                         // EntityData points back here so viewport picks can find this cluster view
                         // model.
                         ViewedGeometry.EntityData = this;
+                        ViewedGeometry.Visible = _isVisible;
+                        ViewedGeometry.Selected = _isSelected;
                         ViewedGeometry.Regen(0);
                     }
                 }
@@ -66,10 +68,12 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    // The clone is rebuilt on every geometry change. The new entity starts with
-                    // its own default visibility and selection, not the flags stored here.
+                    // The clone is rebuilt on every geometry change. The new entity takes its
+                    // visibility and selection from the flags stored here.
                     ViewedGeometry = (Entity)_clusterData.Geometry.Clone();
                     ViewedGeometry.EntityData = this;
+                    ViewedGeometry.Visible = _isVisible;
+                    ViewedGeometry.Selected = _isSelected;
                     ViewedGeometry.Regen(0);
                 }
             }
