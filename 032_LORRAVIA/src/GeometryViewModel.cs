@@ -507,8 +507,11 @@ namespace LORRAVIA
 
             // Unhook event handlers.
             PropertyChangedExtended -= GeometryViewModel_PropertyChangedExtended;
-            CADContext.ViewportLayoutChanged -= OnCADContextChanged;
-            CADContext.PropertyChanged -= GeometryNodeView_PropertyChanged;
+            if (CADContext != null)
+            {
+                CADContext.ViewportLayoutChanged -= OnCADContextChanged;
+                CADContext.PropertyChanged -= GeometryNodeView_PropertyChanged;
+            }
             if (SelectionContext != null)
             {
                 SelectionContext.SelectionFinalized -= SelectionContext_SelectionFinalized;
@@ -522,6 +525,8 @@ namespace LORRAVIA
 
         protected virtual void disconnectFromViewportLayout()
         {
+            if (CADContext == null)
+                return;
             if (CADContext.ViewportLayout != null && ViewedGeometryList != null)
             {
                 for (int ii = 0; ii < ViewedGeometryList.Count; ii++)
@@ -1445,7 +1450,7 @@ namespace LORRAVIA
                     setMaterialForColour(colour, ColourManagement.OPAQUE);
 
                     // Update labels.
-                    foreach (var labelModel in LabelModels)
+                    foreach (var labelModel in LabelModels ?? Enumerable.Empty<LabelModel>())
                     {
                         LabelFactory.updateLabelColor(labelModel, CADContext.ViewportLayout, colour);
                     }
@@ -1470,7 +1475,7 @@ namespace LORRAVIA
                     setMaterialForColour(colour);
 
                     // Update labels.
-                    foreach (var labelModel in LabelModels)
+                    foreach (var labelModel in LabelModels ?? Enumerable.Empty<LabelModel>())
                     {
                         LabelFactory.updateLabelColor(labelModel, CADContext.ViewportLayout, colour);
                     }
