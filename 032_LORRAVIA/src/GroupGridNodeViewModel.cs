@@ -59,6 +59,7 @@ namespace LORRAVIA
                 geomView.PropertyChangedExtended -= OnGeometryNodeViewIsVisibleChanged;
             }
             StageViewContext.PropertyChangedExtended0 -= OnCurrentStageOrSRFChanged0;
+            CADProjectViewContext.unregisterSelectionChangedContext(this);
         }
 
         public GeometryNode Node { get; private set; }
@@ -251,7 +252,6 @@ namespace LORRAVIA
 					{
 						val = CADProjectViewContext.GeometryToViewedGeometry[node].IsExplicitlyVisible;
 					}
-                    val = node.IsSelected;
 				}
 				return val;
 			}
@@ -261,7 +261,7 @@ namespace LORRAVIA
 				if (Node != null)
 				{
 					GeometryNode node = Node;
-					if (CADProjectViewContext != null)
+					if (CADProjectViewContext != null && CADProjectViewContext.GeometryToViewedGeometry.ContainsKey(node))
 					{
 						bool isVis = CADProjectViewContext.GeometryToViewedGeometry[node].IsExplicitlyVisible;
 
