@@ -129,7 +129,8 @@ namespace LORRAVIA
                             new GroupSummaryObject("Ungrouped", Colors.Transparent, "")
                         };
 
-                        comboSummaries.AddRange(cadContext.CAD3DProject.DefinedGroups.Select(g => new GroupSummaryObject(g.GroupName, g.GroupColour, g.GUID)));
+                        if (cadContext.CAD3DProject.DefinedGroups != null)
+                            comboSummaries.AddRange(cadContext.CAD3DProject.DefinedGroups.Select(g => new GroupSummaryObject(g.GroupName, g.GroupColour, g.GUID)));
 
                         var viewNodes = selectedEntities.Select(sn => sn.ViewIndependentNode).ToList();
                         var firstGroup = viewNodes.First().NodeGrouping[stage];
@@ -161,7 +162,7 @@ namespace LORRAVIA
                             bool foundFirstGroupInSet = false;
                             // Starts at 1 to skip the "Ungrouped" entry.
                             int index = 1;
-                            foreach(var group in cadContext.CAD3DProject.DefinedGroups)
+                            foreach(var group in cadContext.CAD3DProject.DefinedGroups ?? Enumerable.Empty<GroupModel>())
                             {
                                 if (firstGroup.GUID == group.GUID)
                                 {
@@ -170,9 +171,9 @@ namespace LORRAVIA
                                 }
                                 index++;
                             }
-                            // A group not in DefinedGroups shows as "Ungrouped".
+                            // A group not in DefinedGroups leaves no item selected.
                             if (!foundFirstGroupInSet)
-                                selectedIndex = 0;
+                                selectedIndex = -1;
                         }
 
                         // Setting ItemsSource and SelectedIndex raises SelectionChanged;
