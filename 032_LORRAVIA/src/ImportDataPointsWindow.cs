@@ -39,7 +39,7 @@ namespace LORRAVIA
 		public void ReadFile(string filename)
 		{
 			//put entire text into a string so it can be saved to the file 
-			using (StreamReader fileI = new StreamReader(File.Open(filename, FileMode.Open)))
+			using (StreamReader fileI = new StreamReader(File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
 			{
 				// The whole text is kept as read so it can be saved back unchanged; the second
 				// pass below builds the rows.
@@ -47,7 +47,7 @@ namespace LORRAVIA
 			}
 			
 			//read each line and create an appropriate data target
-			using (StreamReader file = new StreamReader(File.Open(filename, FileMode.Open)))
+			using (StreamReader file = new StreamReader(File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
 			{
 				string line = "";
 				char[] delimiterChars = { ' ', '\t', ';', ',' };
