@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -27,6 +28,7 @@ namespace LORRAVIA {
         private int g_columns;
         public bool decimalChanged = false;
         public bool delimChanged = false;
+        private bool startChosen = false;
         public ObservableCollection<CloudCSVRow> datagrid {
             get { return _datagrid; }
             set { _datagrid = value; }
@@ -109,9 +111,11 @@ namespace LORRAVIA {
                 // ignores the change. Otherwise it would call parse_file again from inside
                 // parse_file.
                 initialized = false;
-                // The start line the parser detects overrides whatever the user typed. Every
-                // reparse moves the start back to the first data line after the headers.
-                StartIntBox.Value = parser.StartTableValue;
+                // The start line the parser detects is applied until the user chooses one. Later
+                // reparses keep the start line the user chose.
+                if(!startChosen) {
+                    StartIntBox.Value = parser.StartTableValue;
+                }
                 initialized = true;
                 IsParsedDataValid = true;
                 // These are kept as 1-based line numbers so the display loop can tell header lines
@@ -127,9 +131,10 @@ namespace LORRAVIA {
             foreach(string[] row in parser.Datagrid) {
                 // The row keeps its 1-based position in the parser output as its line number.
                 CloudCSVRow new_row = new CloudCSVRow(line);
-                foreach(string item in row) {
+                foreach(string field in row) {
+                    string item = field;
                     if(DecimalComma.IsSelected) {
-                        item.Replace(',', '.');
+                        item = item.Replace(',', '.');
                     }
                     // Null fields are dropped, so a row can end up with fewer entries in row_data
                     // than the delimiters suggest.
@@ -276,18 +281,20 @@ namespace LORRAVIA {
             lines_skipped = 0;
             // A value column is tested as a number only when g_columns says it is in use. Unused
             // columns count as valid, so a 3-column import never fails on data4 or data5.
+            // The text holds a point as its decimal separator by now, so it is read in the
+            // invariant culture.
             foreach(var row in full_datagrid) {
-                bool v1_valid = double.TryParse(row.data1, out row.v1);
+                bool v1_valid = double.TryParse(row.data1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v1);
                 bool v2_valid = true;
                 bool v3_valid = true;
                 bool v4_valid = true;
                 bool v5_valid = true;
                 bool v6_valid = true;
-                if(g_columns > 1) { v2_valid = double.TryParse(row.data2, out row.v2); }
-                if(g_columns > 2) { v3_valid = double.TryParse(row.data3, out row.v3); }
-                if(g_columns > 3) { v4_valid = double.TryParse(row.data4, out row.v4); }
-                if(g_columns > 4) { v5_valid = double.TryParse(row.data5, out row.v5); }
-                if(g_columns > 5) { v6_valid = double.TryParse(row.data6, out row.v6); }
+                if(g_columns > 1) { v2_valid = double.TryParse(row.data2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v2); }
+                if(g_columns > 2) { v3_valid = double.TryParse(row.data3, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v3); }
+                if(g_columns > 3) { v4_valid = double.TryParse(row.data4, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v4); }
+                if(g_columns > 4) { v5_valid = double.TryParse(row.data5, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v5); }
+                if(g_columns > 5) { v6_valid = double.TryParse(row.data6, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v6); }
                 // A row fails when any used column will not parse. That includes a column left
                 // null because the row was too short to be mapped.
                 if(!v1_valid || !v2_valid || !v3_valid || !v4_valid || !v5_valid || !v6_valid) {
@@ -365,10 +372,6 @@ namespace LORRAVIA {
                 return;
             }
 
-            // e.ToString() gives the event-args type name, not the selected item text. The combo
-            // box then receives a string that is not one of its items.
-            string selectedItem = e.ToString();
-            DecimalDelimeterBox.SelectedItem = selectedItem;
             decimalChanged = true;
 
             parse_file(g_columns);
@@ -379,8 +382,6 @@ namespace LORRAVIA {
                 return;
             }
 
-            string selectedItem = e.ToString();
-            DataDelimiterBox.SelectedItem = selectedItem;
             delimChanged = true;
 
             parse_file(g_columns);
@@ -430,7 +431,7 @@ namespace LORRAVIA {
             using(new WaitCursor()) {
                 /* preview of the file */
                 try {
-                    using(StreamReader fileReader = new StreamReader(Alphaleonis.Win32.Filesystem.File.Open(filename, FileMode.Open))) {
+                    using(StreamReader fileReader = new StreamReader(Alphaleonis.Win32.Filesystem.File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) {
                         string line = fileReader.ReadLine();
                         while(line != null) {
                             str_builder.Append("\t" + line_count.ToString() + "\t" + line + "\n");
@@ -512,7 +513,7 @@ namespace LORRAVIA {
                 // an unreadable later file is passed over.
                 for(int i = 0; i < f_name.Count(); i++) {
                     try {
-                        using(StreamReader sr = new StreamReader(Alphaleonis.Win32.Filesystem.File.Open(f_name[i], FileMode.Open))) {
+                        using(StreamReader sr = new StreamReader(Alphaleonis.Win32.Filesystem.File.Open(f_name[i], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) {
                             string line = sr.ReadLine();
                             while(line != null) {
                                 str_builder.Append("\t" + line_count.ToString() + "\t" + line + "\n");
@@ -713,6 +714,7 @@ namespace LORRAVIA {
             } else {
                 return;
             }
+            startChosen = true;
             parse_file(start_num);
         }
         /// <summary>
@@ -797,12 +799,12 @@ namespace LORRAVIA {
             // A failed parse leaves 0 in the field.
             foreach(var row in full_datagrid) {
 
-                double.TryParse(row.data1, out row.v1);
-                double.TryParse(row.data2, out row.v2);
-                double.TryParse(row.data3, out row.v3);
-                double.TryParse(row.data4, out row.v4);
-                double.TryParse(row.data5, out row.v5);
-                double.TryParse(row.data6, out row.v6);
+                double.TryParse(row.data1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v1);
+                double.TryParse(row.data2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v2);
+                double.TryParse(row.data3, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v3);
+                double.TryParse(row.data4, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v4);
+                double.TryParse(row.data5, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v5);
+                double.TryParse(row.data6, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out row.v6);
             }
 
             Okay();
