@@ -223,6 +223,10 @@ namespace LORRAVIA
                 // Setting a type cascades to its children only when the type's own value actually
                 // changes.
                 type.IsChecked = selectAll;
+                foreach (PropertyItem pd in type.Properties)
+                {
+                    pd.IsChecked = selectAll;
+                }
             }
 
         }
