@@ -37,7 +37,7 @@ namespace LORRAVIA
 
             if (file_ext == ".slide3dresobj")
             {
-                using (reader = new BinaryReader(File.Open(filePath, FileMode.Open)))
+                using (reader = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     // The leading double must be consumed so the entity reader starts at the right
                     // byte.
