@@ -299,11 +299,11 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
             foreach (var row in DataRows)
             {
                 var geom = LineSegmentFromRowParser.Parse(row, GeometryType);
-                // DisplayData is used, not SelectedData. A missing combo, as for stages on a
+                // SelectedData is used, not DisplayData. A missing combo, as for stages on a
                 // single-stage import, gives null.
-                object property = row.PropertyComboData?.DisplayData;
-                object installStage = row.InstallStageComboData?.DisplayData;
-                object removalStage = row.RemovalStageComboData?.DisplayData;
+                object property = row.PropertyComboData?.SelectedData;
+                object installStage = row.InstallStageComboData?.SelectedData;
+                object removalStage = row.RemovalStageComboData?.SelectedData;
                 ret.Add((geom, property, installStage, removalStage));
             }
 
