@@ -330,12 +330,9 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
 
 						var point = points[index];
 
-						// Rows with null geometry are left out of the append, so the preview list
-						// can end up shorter than the grid.
-						if (point?.Geometry != null)
-						{
-							geoms.Add(point.Geometry);
-						}
+						// Missing and invalid rows get a null entry, as in the row handler, so the
+						// preview list stays aligned with the grid.
+						geoms.Add(point != null && point.IsValid ? point.Geometry : null);
 					}
 
 					if (geoms.Count > 0)
