@@ -186,15 +186,21 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
 				UpdateGeometryTypeFromStep1();
 			}
 
-			// The step moves forward before the page is built; if building throws, false is
-			// returned but the step has already advanced.
+			// The step moves forward before the page is built; if building throws, the step is
+			// restored, the error is shown and false is returned.
 			_currentStep = step + 1;
 			try
 			{
 				UpdateWizardPageViewModel();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				_currentStep = step;
+				MessageBox.Show(
+					ex.Message,
+					"Error",
+					MessageBoxButton.OK,
+					MessageBoxImage.Error);
 				return false;
 			}
 
