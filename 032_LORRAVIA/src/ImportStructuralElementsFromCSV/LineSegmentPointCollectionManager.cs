@@ -137,6 +137,8 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
             if (!(e is LineSegmentPointsDataGridViewModel.NotifyPointCollectionChangedEventArgs args))
                 return;
 
+            int countBefore = _invalidRowCount;
+
             // Sync subscribe at new indices
             if (args.Action == NotifyCollectionChangedAction.Add)
             {
@@ -150,6 +152,8 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
                     {
                         point.PropertyChanged += OnPointPropertyChanged;
                         _indexLookup.Insert(index, point);
+                        if (!point.IsValid)
+                            _invalidRowCount++;
                     }
                 }
 
@@ -165,12 +169,19 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
                 {
                     var point = _indexLookup[index];
                     if (point != null)
+                    {
                         point.PropertyChanged -= OnPointPropertyChanged;
+                        if (!point.IsValid)
+                            _invalidRowCount = Math.Max(0, _invalidRowCount - 1);
+                    }
                     _indexLookup.RemoveAt(index);
                 }
 
                 RebuildIndexMap();
             }
+
+            if (_invalidRowCount != countBefore)
+                InvalidRowCountChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnPointPropertyChanged(object sender, PropertyChangedEventArgs e)
