@@ -208,13 +208,16 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
             // block the rebuild below.
             RemoveError(propertyName);
 
-            // Parse: update only the changed field, keep others from current _geometry
-            double startX = _geometry.StartX;
-            double startY = _geometry.StartY;
-            double startZ = _geometry.StartZ;
-            // Trend, plunge and length are re-derived from the current geometry, so an unchanged
-            // field keeps its value after a rebuild.
+            // Parse: update the changed field; others keep pending typed text, else current _geometry
+            double startX = PendingOrCurrent(_startX, _geometry.StartX, _offset.X);
+            double startY = PendingOrCurrent(_startY, _geometry.StartY, _offset.Y);
+            double startZ = PendingOrCurrent(_startZ, _geometry.StartZ, _offset.Z);
+            // Trend, plunge and length keep text typed but not yet applied, else are re-derived
+            // from the current geometry, so an unchanged field keeps its value after a rebuild.
             var (trend, plunge, length) = LineSegmentStructuralElementGeometryConverter.ToTrendPlungeLength(_geometry);
+            trend = PendingOrCurrent(_trend, trend, 0);
+            plunge = PendingOrCurrent(_plunge, plunge, 0);
+            length = PendingOrCurrent(_length, length, 0);
 
             switch (propertyName)
             {
@@ -287,6 +290,13 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
             OnPropertyChanged(nameof(Trend));
             OnPropertyChanged(nameof(Plunge));
             OnPropertyChanged(nameof(Length));
+        }
+
+        private static double PendingOrCurrent(string text, double current, double offset)
+        {
+            if (text != ToString(current + offset) && double.TryParse(text, out double parsed))
+                return parsed - offset;
+            return current;
         }
 
         private bool TryParseNumeric(string propertyName, string value, out double result)
