@@ -72,7 +72,12 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV
         public override object Clone()
         {
             // The constructor clones the vertices, so the copy shares no Point3D with this entity.
-            return new LineSegmentStructuralElementCollectionEntity(this.Vertices);
+            return new LineSegmentStructuralElementCollectionEntity(this);
+        }
+
+        private LineSegmentStructuralElementCollectionEntity(LineSegmentStructuralElementCollectionEntity another) : base(another)
+        {
+            Vertices = CloneVertices(another.Vertices);
         }
 
 
