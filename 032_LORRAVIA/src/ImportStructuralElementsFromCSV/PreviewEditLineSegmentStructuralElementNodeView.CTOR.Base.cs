@@ -264,6 +264,7 @@ namespace LORRAVIA.ImportStructuralElementsFromCSV {
                     // When segEnt is null only the colours change and the old vertices stay, which
                     // is enough because FinalizeDrawers skips the pair.
                     _previewedLineSegmentsEntity.UpdateSegmentByIndex(segEnt, idx);
+                    _previewedLineSegmentsEntity.UpdateBoundingBox(null);
 
                     if(segEnt != null)
                     {
