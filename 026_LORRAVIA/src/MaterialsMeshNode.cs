@@ -1030,42 +1030,47 @@ namespace LORRAVIA
            List<Tuple<int, int>> Interface_USet
             )
         {
-            Triangle T = arTriList[tri_id];
-            T.setStageDictionary(valid_materials);
+            Stack<int> pending = new Stack<int>();
             flags.Add(tri_id);
+            pending.Push(tri_id);
 
-            AttachedTriangles( T, out int T12id, out int T23id, out int T31id);
-
-            if (T12id >= 0 && !flags.Contains(T12id) )
+            while (pending.Count > 0)
             {
-                Triangle T1 = arTriList[T12id];
-                if (T1.P1 > 3 && T1.P2 > 3 && T1.P3 > 3 && !CheckLineSegment(T.P1, T.P2, Exterior_USet, Interior_USet, Interface_USet))
+                Triangle T = arTriList[pending.Pop()];
+                T.setStageDictionary(valid_materials);
+
+                AttachedTriangles( T, out int T12id, out int T23id, out int T31id);
+
+                if (T12id >= 0 && !flags.Contains(T12id) )
                 {
-                    this.PropagateAssignment(T12id, valid_materials, arTriList, flags,
-                        Exterior_USet, Interior_USet, Interface_USet);
+                    Triangle T1 = arTriList[T12id];
+                    if (T1.P1 > 3 && T1.P2 > 3 && T1.P3 > 3 && !CheckLineSegment(T.P1, T.P2, Exterior_USet, Interior_USet, Interface_USet))
+                    {
+                        flags.Add(T12id);
+                        pending.Push(T12id);
+                    }
+                }
+
+                if (T23id >= 0 && !flags.Contains(T23id) )
+                {
+                    Triangle T1 = arTriList[T23id];
+                    if (T1.P1 > 3 && T1.P2 > 3 && T1.P3 > 3 && !CheckLineSegment(T.P2, T.P3, Exterior_USet, Interior_USet, Interface_USet))
+                    {
+                        flags.Add(T23id);
+                        pending.Push(T23id);
+                    }
+                }
+
+                if (T31id >= 0 && !flags.Contains(T31id) )
+                {
+                    Triangle T1 = arTriList[T31id];
+                    if (T1.P1 > 3 && T1.P2 > 3 && T1.P3 > 3 && !CheckLineSegment(T.P3, T.P1, Exterior_USet, Interior_USet, Interface_USet))
+                    {
+                        flags.Add(T31id);
+                        pending.Push(T31id);
+                    }
                 }
             }
-
-            if (T23id >= 0 && !flags.Contains(T23id) )
-            {
-                Triangle T1 = arTriList[T23id];
-                if (T1.P1 > 3 && T1.P2 > 3 && T1.P3 > 3 && !CheckLineSegment(T.P2, T.P3, Exterior_USet, Interior_USet, Interface_USet))
-                {
-                    this.PropagateAssignment(T23id, valid_materials, arTriList, flags,
-                        Exterior_USet, Interior_USet, Interface_USet);
-                }
-            }
-
-            if (T31id >= 0 && !flags.Contains(T31id) )
-            {
-                Triangle T1 = arTriList[T31id];
-                if (T1.P1 > 3 && T1.P2 > 3 && T1.P3 > 3 && !CheckLineSegment(T.P3, T.P1, Exterior_USet, Interior_USet, Interface_USet))
-                {
-                    this.PropagateAssignment(T31id, valid_materials, arTriList, flags,
-                        Exterior_USet, Interior_USet, Interface_USet);
-                }
-            }
-
             
         }
         public void AssignFromAnotherMaterialsMesh(List<MaterialsOnlyMeshTriangle> arMaterials)
