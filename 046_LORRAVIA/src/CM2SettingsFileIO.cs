@@ -91,8 +91,7 @@ namespace LORRAVIA
         /// <param name="shObject">the serial hierarchical object element to write the intersect settings to</param>
         public static LORRAVIA.SerialHierarchicalObjectElement WriteIntersectSettings(CM2Util.IntersectSettings settings, LORRAVIA.SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            // The order here must match the object initializer in ReadIntersectSettings, which
-            // reads in the same sequence.
+            // The order here must match the reads in ReadIntersectSettings.
             shObject.WriteEnum(settings.ToleranceOption);
             shObject.Write(settings.Run);
             shObject.Write(settings.Tol);
@@ -111,20 +110,22 @@ namespace LORRAVIA
         /// <param name="shObject">the serial hierarchical object element to read the intersect settings from</param>
         public static CM2Util.IntersectSettings ReadIntersectSettings(LORRAVIA.SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            // Object initializer assignments run in source order, so the reads below happen in the
-            // same sequence as the writes; the Once mode passed to the constructor is not stored
-            // in the file.
-            return new CM2Util.IntersectSettings(CM2Util.IntersectSettings.Mode.Once)
+            // The reads below happen in the same sequence as the writes; the Once mode passed to
+            // the constructor is not stored in the file. Tol is stored before MinTol and MaxTol, so
+            // it is held until the stored limits are set and then clamped against them.
+            var settings = new CM2Util.IntersectSettings(CM2Util.IntersectSettings.Mode.Once)
             {
                 ToleranceOption = shObject.ReadEnum<CM2Util.IntersectSettings.ToleranceOptions>(),
-                Run = shObject.ReadBoolean(),
-                Tol = shObject.ReadDouble(),
-                MinTol = shObject.ReadDouble(),
-                MaxTol = shObject.ReadDouble(),
-                MaxIterations = shObject.ReadInt32(),
-                DiscardUnresolved = shObject.ReadBoolean(),
-                RequireSomeIntersection = shObject.ReadBoolean()
+                Run = shObject.ReadBoolean()
             };
+            double tol = shObject.ReadDouble();
+            settings.MinTol = shObject.ReadDouble();
+            settings.MaxTol = shObject.ReadDouble();
+            settings.Tol = tol;
+            settings.MaxIterations = shObject.ReadInt32();
+            settings.DiscardUnresolved = shObject.ReadBoolean();
+            settings.RequireSomeIntersection = shObject.ReadBoolean();
+            return settings;
         }
 
         /// <summary>
