@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LORRAVIA;
 using Xunit;
 
@@ -57,6 +58,32 @@ namespace Tests.Geometry2D
             clean.PolylineReset += sender => reset = true;
             CAD2DGeometryRuleHelpers.RemoveDuplicateVertices(clean, 1e-6);
             Assert.False(reset);
+        }
+
+        /// <summary>
+        /// Reversing a clockwise polygon keeps its intersection points on the segment they lie on,
+        /// in the new direction.
+        /// </summary>
+        [Fact]
+        public void OrderVertices_KeepsIntersectionsOnTheirSegment()
+        {
+            var polygon = new Intersecting2DPolyline(new List<LORRAVIA2DPoint>
+            {
+                new LORRAVIA2DPoint(0, 0), new LORRAVIA2DPoint(0, 4), new LORRAVIA2DPoint(4, 4), new LORRAVIA2DPoint(4, 0),
+            }, true);
+            polygon.AddIntersectionPointsPreSorted(new Dictionary<int, List<System.Tuple<double, LORRAVIA2DPoint>>>
+            {
+                [0] = new List<System.Tuple<double, LORRAVIA2DPoint>> { System.Tuple.Create(0.25, new LORRAVIA2DPoint(0, 1)), System.Tuple.Create(0.75, new LORRAVIA2DPoint(0, 3)) },
+            });
+
+            polygon.OrderVertices();
+
+            Assert.Equal(new[] { (4.0, 0.0), (4.0, 4.0), (0.0, 4.0), (0.0, 3.0), (0.0, 1.0), (0.0, 0.0) },
+                polygon.PointsForDrawing.Select(p => (p.X, p.Y)));
+            Dictionary<int, List<System.Tuple<double, LORRAVIA2DPoint>>> reordered = null;
+            polygon.IntersectionRemap += (sender, before, after) => reordered = before;
+            polygon.ClearIntersectedPoints();
+            Assert.Equal(new[] { 0.25, 0.75 }, reordered[2].Select(t => t.Item1));
         }
     }
 }
