@@ -1,3 +1,4 @@
+using System.IO;
 using CM2Util;
 using devDept.Geometry;
 using LORRAVIA;
@@ -6,7 +7,8 @@ using Xunit;
 namespace Tests.Geometry
 {
     /// <summary>
-    /// The tolerance of 027's intersection, derived from the mesh.
+    /// The tolerance of 027's intersection: derived from the mesh, and stored with the geometry
+    /// settings (046).
     /// </summary>
     public class IntersectToleranceTests
     {
@@ -22,6 +24,26 @@ namespace Tests.Geometry
             double tol = Metric.GetIntersectTolerance(IntersectSettings.ToleranceOptions.High, mts, pts, 0, 1e-9, double.MaxValue, 1);
 
             Assert.Equal(4.0, tol, 9);
+        }
+
+        [Fact]
+        public void SavedToleranceBelowTheDefaultMinimum_ReadsBack()
+        {
+            var saved = new GeometrySettings();
+            saved.IntersectSettings.MinTol = 1e-9;
+            saved.IntersectSettings.Tol = 1e-8;
+
+            var doc = new SerialHierarchicalDocumentWithMetadata();
+            doc.addVersionMetadata(PersisterConstants.CM2_SETTINGS_VERSION_LABEL, PersisterConstants.CM2_SETTINGS_VERSION, "F3");
+            var stream = new MemoryStream();
+            saved.toSerialObject(doc.beginSave(stream, "ROOT", out _), doc);
+            doc.endSave(true);
+            var read = new SerialHierarchicalDocumentWithMetadata();
+            var loaded = new GeometrySettings();
+            loaded.fromSerialObject(read.beginLoad(new MemoryStream(stream.ToArray()), "ROOT", out _), read);
+            read.endLoad(false);
+
+            Assert.Equal(1e-8, loaded.IntersectSettings.Tol);
         }
     }
 }
