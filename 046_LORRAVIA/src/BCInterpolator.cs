@@ -64,7 +64,7 @@ namespace LORRAVIA
             planeAxis.Normalize();
             Vector3D XYAxis = new Vector3D(0, 0, 1);
 
-            if (Vector3D.Dot(XYAxis, planeAxis) == 0)
+            if (Math.Abs(Vector3D.Dot(XYAxis, planeAxis)) < Math.Sqrt(2.220446049250313e-16))
             {
                 isRotated = true;
                 Vector3D axis = Vector3D.Cross(XYAxis, planeAxis);
@@ -101,7 +101,6 @@ namespace LORRAVIA
                 p.TransformBy(rotation);
 
             double eps = 0 < epsilon ? epsilon : Math.Sqrt(2.220446049250313e-16);
-            var maxHoleDiff = triMesh.BoxMin.DistanceTo(triMesh.BoxMax);
             if (triMesh.BoxMin.X - eps <= p.X && p.X <= triMesh.BoxMax.X + eps &&
                 triMesh.BoxMin.Y - eps <= p.Y && p.Y <= triMesh.BoxMax.Y + eps &&
                 triMesh.BoxMin.Z - eps <= p.Z && p.Z <= triMesh.BoxMax.Z + eps)
@@ -142,7 +141,7 @@ namespace LORRAVIA
                             // Determine if the point is on an edge
                             for (int v = 0; v < tri.Length; v++)
                             {
-                                if (Utility.IsPointOnSegment(projected, projectedTri[v], projectedTri[(v + 1) % tri.Length], maxHoleDiff))
+                                if (Utility.IsPointOnSegment(projected, projectedTri[v], projectedTri[(v + 1) % tri.Length], eps))
                                 {
                                     double[] vals = { point_to_value[tri[v]], point_to_value[tri[(v + 1) % tri.Length]] };
                                     Point3D[] pts = { tri[v], tri[(v + 1) % tri.Length] };
@@ -151,6 +150,8 @@ namespace LORRAVIA
                                     break;
                                 }
                             }
+                            if (canBeInterpolated)
+                                break;
                         }
                     }
                 }
