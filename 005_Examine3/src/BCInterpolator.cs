@@ -50,10 +50,10 @@ namespace Examine3
             Vector3D normal_ori = Utility.FitPlane(pts).AxisZ;
             normal_ori.Normalize();
             Vector3D normal_z = new Vector3D(0, 0, 1);
-            // Rotation only happens when the fitted plane normal is within about 2^-52 of
+            // Rotation only happens when the fitted plane normal is within about sqrt(2^-52) of
             // perpendicular to Z, meaning the points stand vertical. Any tilt beyond that is
             // triangulated unrotated.
-            if (Math.Abs(Vector3D.Dot(normal_z, normal_ori)) < Math.Pow(2, -52))
+            if (Math.Abs(Vector3D.Dot(normal_z, normal_ori)) < Math.Sqrt(Math.Pow(2, -52)))
             {
                 isRotated = true;
                 // Rotates about Z cross the normal, through the first point, by the angle between
@@ -96,10 +96,9 @@ namespace Examine3
             if (isRotated)
                 pt.TransformBy(rotation);
 
-            // A non-positive epsilon falls back to sqrt(2^-52), about 1.5e-8, used as both box
-            // padding and distance-to-plane tolerance.
+            // A non-positive epsilon falls back to sqrt(2^-52), about 1.5e-8, used as box
+            // padding, distance-to-plane and distance-to-edge tolerance.
             var ep = 0 < epsilon ? epsilon : Math.Sqrt(Math.Pow(2, -52));
-            var max_dist = triMesh.BoxMin.DistanceTo(triMesh.BoxMax);
             if (triMesh.BoxMin.X - ep <= pt.X && pt.X <= triMesh.BoxMax.X + ep &&
                 triMesh.BoxMin.Y - ep <= pt.Y && pt.Y <= triMesh.BoxMax.Y + ep &&
                 triMesh.BoxMin.Z - ep <= pt.Z && pt.Z <= triMesh.BoxMax.Z + ep)
@@ -140,17 +139,17 @@ namespace Examine3
                             {
                                 for (int e = 0; e < 3; ++e)
                                 {
-                                    if (Utility.IsPointOnSegment(projPt, projs[e], projs[(e + 1) % 3], max_dist))
+                                    if (Utility.IsPointOnSegment(projPt, projs[e], projs[(e + 1) % 3], ep))
                                     {
                                         double[] values = new double[] { point_to_value[pts[e]], point_to_value[pts[(e + 1) % 3]] };
                                         Point3D[] pts2 = new Point3D[] { pts[e], pts[(e + 1) % 3] };
                                         interpolatedValue = Interpolator.interpolateOnEdge(values, pts2, pt);
                                         result = true;
-                                        // This break leaves only the edge loop. The triangle loop
-                                        // continues, so a later triangle can overwrite the value.
                                         break;
                                     }
                                 }
+                                if (result)
+                                    break;
                             }
                         }
                     }
