@@ -372,7 +372,7 @@ namespace Slide3
       string[] valueLineEntries = resultsLines[currentLine].Split(ResultsStatistics.SEPERATOR);
       for(int i = 0; i < rsm_data.num_analysis_method; ++i)
       {
-        double.TryParse(valueLineEntries[i + 1], out fsValue);
+        double.TryParse(valueLineEntries[i + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fsValue);
         (rsm_data as ResultsStatisticsMetaData).method_fs_deterministic_mean_data.Add(fsValue);
       }
       ++currentLine;
