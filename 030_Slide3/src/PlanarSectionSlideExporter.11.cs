@@ -636,7 +636,7 @@ namespace Slide3
                         {
                             // The distribution enum is shifted by one for the file codes. The
                             // material index i is 0-based.
-                            fileWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5}, {6}", i, prop_type, (int)p.dist + 1, p.stdv, p.relative_min, p.relative_max, p.mean));
+                            fileWriter.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, {4}, {5}, {6}", i, prop_type, (int)p.dist + 1, p.stdv, p.relative_min, p.relative_max, p.mean));
                         }
                     }
                 }
@@ -687,7 +687,7 @@ namespace Slide3
                     {
                         var prop_type = Slide3ToSlide2BoltEnumStringConverter(bolt.BoltType, p.prop_name);
                         if (prop_type != -1)
-                            fileWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, {4}, {5}, {6}", i, prop_type, (int)p.dist + 1, p.stdv, p.relative_min, p.relative_max, p.mean));
+                            fileWriter.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, {4}, {5}, {6}", i, prop_type, (int)p.dist + 1, p.stdv, p.relative_min, p.relative_max, p.mean));
                     }
                 }
                 ++i;
@@ -707,8 +707,8 @@ namespace Slide3
             var horz = lstStats.Any(p => p.prop_name == "HorzCoefficient") == true ? lstStats.First(p => p.prop_name == "HorzCoefficient") : new LORRAVIA.StatsDistribution();
             var vert = lstStats.Any(p => p.prop_name == "VertCoefficient") == true ? lstStats.First(p => p.prop_name == "VertCoefficient") : new LORRAVIA.StatsDistribution();
 
-            fileWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, is_on: {4}", horz.dist == LORRAVIA.StatsDistribution.StatsDistributionType.NONE ? 2 : (int)horz.dist + 1, horz.stdv, horz.relative_min, horz.relative_max, lstStats.Any(p => p.prop_name == "HorzCoefficient" && p.isInUse) == true ? 1 : 0));
-            fileWriter.WriteLine(string.Format("{0}, {1}, {2}, {3}, is_on: {4}", vert.dist == LORRAVIA.StatsDistribution.StatsDistributionType.NONE ? 2 : (int)vert.dist + 1, vert.stdv, vert.relative_min, vert.relative_max, lstStats.Any(p => p.prop_name == "VertCoefficient" && p.isInUse) == true ? 1 : 0));
+            fileWriter.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, is_on: {4}", horz.dist == LORRAVIA.StatsDistribution.StatsDistributionType.NONE ? 2 : (int)horz.dist + 1, horz.stdv, horz.relative_min, horz.relative_max, lstStats.Any(p => p.prop_name == "HorzCoefficient" && p.isInUse) == true ? 1 : 0));
+            fileWriter.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}, is_on: {4}", vert.dist == LORRAVIA.StatsDistribution.StatsDistributionType.NONE ? 2 : (int)vert.dist + 1, vert.stdv, vert.relative_min, vert.relative_max, lstStats.Any(p => p.prop_name == "VertCoefficient" && p.isInUse) == true ? 1 : 0));
             fileWriter.WriteLine("0, 0.5"); //correlation matrix
             fileWriter.RemoveOneIndent();
             fileWriter.WriteLine("");
