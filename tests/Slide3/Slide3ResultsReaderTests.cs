@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using LambdaFSData = global::Slide3.LambdaFSData;
 using LambdaFSBestFitData = global::Slide3.LambdaFSBestFitData;
@@ -126,6 +128,29 @@ namespace Tests.Slide3
             Assert.False(LambdaFSData.ReadLambdaFSResults(Path.Combine(_folder, "unrun.slide3m2"), false, out string log, out series));
             Assert.Equal("Error reading stats results", log);
             Assert.Empty(series);
+        }
+
+        /// <summary>
+        /// The engine writes decimal points; on a machine whose culture writes decimal commas the
+        /// same values are read.
+        /// </summary>
+        [Fact]
+        public void LambdaFS_ReadsDecimalPointsUnderACommaCulture()
+        {
+            string path = Write("lambda_fos.sl3p", LambdaFile);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(LambdaFSData.ReadLambdaFSData(out List<LambdaFSData> series, false, path));
+                Assert.Equal(new[] { 0.25, 0.5, 0.0 }, series[0].data);
+                Assert.Equal(new[] { 3.3 }, ((LambdaFSRatioData)series[1]).moment_data);
+                Assert.Equal(new[] { 0.2, 0.4 }, ((LambdaFSBestFitData)series[2]).data2);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         #endregion
