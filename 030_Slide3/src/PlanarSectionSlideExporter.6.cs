@@ -747,7 +747,7 @@ namespace Slide3
                         {
                             // Each entry's name combines the bolt name and the failure type, so
                             // one bolt can give up to five entries.
-                            fileWriter.WriteLine(userDefinedSupportIndex + " " + "type: " + (int)SupportDataNames.eType.UDS + " " + "num: " + ft.functionPoints.Count + "  " + "name: " + bolt.Name + "_" + SlideUserDefinedBolt.eFailureTypeToString(ft.FailureType) + " ");
+                            fileWriter.WriteLine(userDefinedSupportIndex + " " + "type: " + (int)SupportDataNames.eType.UDS + " " + "num: " + ft.functionPoints.Count + "  " + "name: " + bolt.Name.Replace(" ", "_") + "_" + SlideUserDefinedBolt.eFailureTypeToString(ft.FailureType) + " ");
                             fileWriter.AddOneIndent();
                             fileWriter.AddOneIndent();
                             for (int i = 0; i < ft.functionPoints.Count; i++)
