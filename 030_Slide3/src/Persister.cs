@@ -138,9 +138,13 @@ namespace Slide3
         public static bool SaveComputeFile(SlideProject project, string loc, out string log)
         {
             log = null;
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
             try
             {
                 string computeFileLoc = System.IO.Path.ChangeExtension(loc, PersisterConstants.Slide_COMPUTE_EXTENSION);
+                // The engine reads numbers with a point as the decimal separator, so the file is
+                // written in the invariant culture whatever the machine's settings.
+                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
                 new Slide3DComputeFileWriter(computeFileLoc, project).SaveSlide3ComputeFile();
 
                 SaveComputeFileCRC(computeFileLoc);
@@ -151,6 +155,10 @@ namespace Slide3
             {
                 log = ex.Message;
                 return false;
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
             return true;
         }
