@@ -151,10 +151,9 @@ namespace LORRAVIA {
 				boundSlope.Color = ColourManagement.ConvertColour(node.AppliedProperties.GetFirstOfType<PropertyData>().Colour);
 			}
 			
-			// Both are set to byLayer, so the layer's line type and colour override the values
-			// assigned above when drawn.
-			boundSlope.LineTypeMethod = colorMethodType.byLayer;
-			boundSlope.ColorMethod = colorMethodType.byLayer;
+			// Both are taken from the entity itself, so the values assigned above are drawn.
+			boundSlope.LineTypeMethod = colorMethodType.byEntity;
+			boundSlope.ColorMethod = colorMethodType.byEntity;
 
 			return boundSlope;
 		}
