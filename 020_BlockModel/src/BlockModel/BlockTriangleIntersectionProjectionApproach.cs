@@ -203,17 +203,46 @@ namespace BlockModel
 
             /// <summary>
             /// Points are shifted so the centroid sits at the origin. Angles are then measured
-            /// around the origin in a plane through the first three shifted points, and the
+            /// around the origin in a plane through the three shifted points spanning the widest
+            /// triangle, so collinear or repeated leading points do not flatten it, and the
             /// centroid is added back afterwards. The caller guarantees at least three points.
             /// </summary>
             public static Point3D[] SortPointsClockwise(IEnumerable<Point3D> rawPoints)
             {
                 Point3D centerPt = GetCenterPoint(rawPoints);
                 Point3D[] shiftedPoints = rawPoints.Select(pt => new Point3D(pt.X - centerPt.X, pt.Y - centerPt.Y, pt.Z - centerPt.Z)).ToArray();
-                Plane plane = new Plane(shiftedPoints[0], shiftedPoints[1], shiftedPoints[2]);
+                Plane plane = GetSortingPlane(shiftedPoints);
 
                 QuickSort(ref shiftedPoints, new Point3D(0, 0, 0), plane, 0, shiftedPoints.Length - 1);
                 return shiftedPoints.Select(pt => new Point3D(pt.X + centerPt.X, pt.Y + centerPt.Y, pt.Z + centerPt.Z)).ToArray();
+            }
+
+            private static Plane GetSortingPlane(Point3D[] points)
+            {
+                int far = 1;
+                for (int n = 2; n < points.Length; n++)
+                {
+                    if (points[0].DistanceTo(points[n]) > points[0].DistanceTo(points[far]))
+                        far = n;
+                }
+
+                Vector3D baseVector = new Vector3D(points[0], points[far]);
+                int third = far == 1 ? 2 : 1;
+                double bestArea = -1;
+                for (int n = 1; n < points.Length; n++)
+                {
+                    if (n == far)
+                        continue;
+
+                    double area = Vector3D.Cross(baseVector, new Vector3D(points[0], points[n])).Length;
+                    if (area > bestArea)
+                    {
+                        bestArea = area;
+                        third = n;
+                    }
+                }
+
+                return new Plane(points[0], points[far], points[third]);
             }
 
             private static void QuickSort(ref Point3D[] points, Point3D centerPt, Plane plane, int left, int right)
