@@ -62,7 +62,7 @@ namespace LORRAVIA
                 return false;
             }
 
-            // The property is added before the graph call and stays added if the graph call
+            // The property is added before the graph call and is removed again if the graph call
             // returns null.
             _proj.AddPropertyData(_slopeLimitProperty);
                 
@@ -79,6 +79,15 @@ namespace LORRAVIA
                 }
                 // Only this action also selects the parent after a successful add.
                 _parentSurface.IsSelected = true;
+            }
+            else
+            {
+                _proj.RemovePropertyData(_slopeLimitProperty);
+                if (_isParentTempGeometry)
+                {
+                    _graph.removeSubTreeFromGraph(_newGeometry);
+                    _newGeometry = null;
+                }
             }
         
             Log = log;
