@@ -71,6 +71,16 @@ namespace LORRAVIA
                         _slopeLimitProperty, _isParentTempGeometry, out log);
 
                 ret = (_newSlopeLimitOperation != null);
+
+                // A failed graph call takes back the property and the construction copy.
+                if (!ret)
+                {
+                    _proj.RemovePropertyData(_slopeLimitProperty);
+                    if (_isParentTempGeometry && _newGeometry != null)
+                    {
+                        _graph.removeSubTreeFromGraph(_newGeometry);
+                    }
+                }
             }
             else
             {
