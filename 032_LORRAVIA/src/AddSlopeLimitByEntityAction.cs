@@ -61,6 +61,16 @@ namespace LORRAVIA
                     _graph.addSlopeLimitEntity(_isParentTempGeometry ? _newGeometry : _parentEntity, _slopeLimitProperty, _isParentTempGeometry, out log);
 
                 ret = (_newSlopeLimitOperation != null);
+
+                // A failed graph call takes back the property and the construction copy.
+                if (!ret)
+                {
+                    _proj.RemovePropertyData(_slopeLimitProperty);
+                    if (_isParentTempGeometry && _newGeometry != null)
+                    {
+                        _graph.removeSubTreeFromGraph(_newGeometry);
+                    }
+                }
             }
             else
             {
