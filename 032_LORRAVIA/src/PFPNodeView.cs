@@ -378,8 +378,8 @@ namespace LORRAVIA {
         }
 
         /// <summary>
-        /// A transparency of 1.0 is also the alpha that originalColourFromRemoved puts back, so the
-        /// restored colour is almost fully transparent rather than opaque.
+        /// A transparency of 1.0, scaled to 255, is also the alpha that originalColourFromRemoved
+        /// puts back, so the restored colour is opaque.
         /// </summary>
         protected override double defaultTransparency {
             get { return 1.0; }
@@ -403,7 +403,7 @@ namespace LORRAVIA {
         }
 
         protected System.Drawing.Color originalColourFromRemoved(System.Drawing.Color removed) {
-            return System.Drawing.Color.FromArgb((int)defaultTransparency, removed);
+            return System.Drawing.Color.FromArgb((int)(defaultTransparency * 255), removed);
         }
 
         public PFPGeometryNode PFPNode {
