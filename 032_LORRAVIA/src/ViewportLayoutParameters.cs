@@ -231,7 +231,7 @@ namespace LORRAVIA {
 
         /// <summary>
         /// Writes the same keys as CADLightSettings.toDictionary for the light at light_index. The
-        /// colour is stored as a boxed int from ToArgb, but the reader parses a string.
+        /// colour is stored as a boxed int from ToArgb, which the reader parses through its text.
         /// </summary>
         protected virtual void lightSettingsToDictionary(Dictionary<string, object> DisplaySettingsMap, int light_index) {
             LightTypeConverter lightTypeConverter = new LightTypeConverter();
@@ -278,7 +278,7 @@ namespace LORRAVIA {
             {
                 int colorCode;
                 if (DisplaySettingsMap.TryGetValue(prefix + "_Color", out value) &&
-                    Int32.TryParse(value as string, out colorCode)) {
+                    Int32.TryParse(Convert.ToString(value), out colorCode)) {
                     var col = System.Drawing.Color.FromArgb(colorCode);
                     lightSettings.Color = System.Windows.Media.Color.FromArgb(col.A, col.R, col.G, col.B);
                 }
