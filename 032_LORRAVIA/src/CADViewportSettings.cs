@@ -63,7 +63,7 @@ namespace LORRAVIA
             {
                 int colorCode;
                 if (DisplaySettingsMap.TryGetValue("Background_Color", out value) &&
-                    Int32.TryParse(value as string, out colorCode))
+                    Int32.TryParse(Convert.ToString(value), out colorCode))
                 {
                     var col = System.Drawing.Color.FromArgb(colorCode);
                     BackgroundColor = System.Windows.Media.Color.FromArgb(col.A, col.R, col.G, col.B);
