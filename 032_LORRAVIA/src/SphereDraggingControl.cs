@@ -175,15 +175,17 @@ namespace LORRAVIA
                     else
                     {
                         
-                        // Both coordinate sets, the grip ball and the mesh move together so
-                        // CentrePoint stays in step with the drawn sphere.
+                        // Both coordinate sets and the grip ball move, and the mesh with them outside
+                        // interactive mode, so CentrePoint stays in step with the drawn sphere.
                         for (int i = 0; i < Coordinates.Count; i++)
                         {
                             Coordinates[i] += transVector;
                             UnRotatedCoordinates[i] += transVector;
                         }
                         centerBall.Translate(transVector);
-                        sphere.Translate(transVector);
+                        // In interactive mode the mesh catches up when Object is read instead.
+                        if (UsingInteractive == false)
+                            sphere.Translate(transVector);
                         _vl.CustomObjectManipulator.Position = ObjectManipulatorUtility.Location(ObjectManipulator);
                     }
                 }
