@@ -112,7 +112,8 @@ namespace LORRAVIA
             base.disconnectListeners();
             this.GeometryNode.PropertyChangedExtended -= this.OnGeometryNodePropertyChanged;
             // This unhooks the context's shared listener as well as this view's own handler.
-            this.GeometryNode.PropertyChangedExtended -= this.CADContext.GeometryNodePropertyChangedEventListener.OnGeometryNodePropertyChanged;
+            if (this.CADContext != null)
+                this.GeometryNode.PropertyChangedExtended -= this.CADContext.GeometryNodePropertyChangedEventListener.OnGeometryNodePropertyChanged;
             // Applied properties can hold null slots, which are skipped when unhooking.
             foreach (PropertyData data in this.GeometryNode.AppliedProperties.OrderedValues())
             {
