@@ -50,6 +50,8 @@ namespace LORRAVIA
                         // EntityData points back to this view model, so a picked entity can be
                         // traced to its feature.
                         ViewedGeometry.EntityData = this;
+                        ViewedGeometry.Visible = _isVisible;
+                        ViewedGeometry.Selected = _isSelected;
                         // Regen(0) rebuilds the clone before display.
                         ViewedGeometry.Regen(0);
                     }
@@ -72,10 +74,12 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    // A fresh clone replaces the old one, so visibility and selection previously
-                    // set on the displayed entity are not carried over.
+                    // A fresh clone replaces the old one and takes its visibility and selection
+                    // from the flags stored here.
                     ViewedGeometry = (Entity)_featureData.Geometry.Clone();
                     ViewedGeometry.EntityData = this;
+                    ViewedGeometry.Visible = _isVisible;
+                    ViewedGeometry.Selected = _isSelected;
                     ViewedGeometry.Regen(0);
                 }
             }
