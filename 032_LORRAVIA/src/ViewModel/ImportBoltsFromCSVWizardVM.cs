@@ -169,7 +169,7 @@ namespace LORRAVIA.ViewModel
         #region Methods
         /// <summary>
         /// The import option is read from the first page only when leaving it. Any failure while
-        /// building the next page returns false, but the step has already moved forward.
+        /// building the next page is shown, the step is restored and false is returned.
         /// </summary>
         public bool Next(ImportBoltsFromCSVWizardSteps step)
         {
@@ -206,8 +206,10 @@ namespace LORRAVIA.ViewModel
             {
                 UpdateWizardPageViewModel();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _currentStep = step;
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
 
