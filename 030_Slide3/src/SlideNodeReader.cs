@@ -548,6 +548,8 @@ namespace Slide3
                         Mesh pathMesh = Mesh.CreatePlanar(new List<Point3D>() { primaryStart, primaryEnd, secondaryStart, secondaryEnd, primaryStart }, Mesh.natureType.Smooth);
                         return BuildGeosyntheticNode(UID, Name, Role, pathMesh, primaryStart, primaryEnd, secondaryStart, secondaryEnd, parentapp.GeoTextAnchoredSeg1, parentapp.GeoTextAnchoredSeg2, parentapp.GeoTextAnchoredSeg3, parentapp.GeoTextAnchoredSeg4, appliedProperties, isSelected);
                     }
+                    // We don't have the info we need to recreate the geosynthetic. Just quit.
+                    return null;
                 }
                 else if (startLocations.Count > 1 && endLocations.Count > 1)
                 {
