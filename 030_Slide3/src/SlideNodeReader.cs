@@ -556,7 +556,7 @@ namespace Slide3
                     // With at least two of each, the first two start and first two end points form
                     // the quadrilateral; any further points are ignored.
                     Mesh m = Mesh.CreatePlanar(new List<Point3D>() { startLocations[0], startLocations[1], endLocations[0], endLocations[1], startLocations[0] }, Mesh.natureType.Smooth);
-                    return BuildGeosyntheticNode(UID, Name, Role, m, startLocations[0], startLocations[1], endLocations[0], endLocations[1], parentapp.GeoTextAnchoredSeg1, parentapp.GeoTextAnchoredSeg2, parentapp.GeoTextAnchoredSeg3, parentapp.GeoTextAnchoredSeg4, appliedProperties, isSelected);
+                    return BuildGeosyntheticNode(UID, Name, Role, m, startLocations[0], startLocations[1], endLocations[0], endLocations[1], parentapp != null && parentapp.GeoTextAnchoredSeg1, parentapp != null && parentapp.GeoTextAnchoredSeg2, parentapp != null && parentapp.GeoTextAnchoredSeg3, parentapp != null && parentapp.GeoTextAnchoredSeg4, appliedProperties, isSelected);
                 }
                 else
                 {
