@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -114,6 +115,25 @@ namespace Tests.Import
             Assert.True(point.IsValid);
             ImportedBoltGeometryData moved = point.GeometryData.ImportedGeometryData;
             Assert.Equal(new[] { 2.0, 0, 0 }, new[] { moved.EndX, moved.EndY, moved.EndZ }, new Tolerance(1e-9));
+        }
+
+        [Fact]
+        public void EditedSegments_DeletingTheInvalidRowLeavesNoInvalidRows()
+        {
+            var geometries = new ObservableCollection<LineSegmentStructuralElementGeometry>
+            {
+                LineSegmentStructuralElementGeometry.FromStartTrendPlungeLength(0, 0, 0, 0, 0, 1),
+                LineSegmentStructuralElementGeometry.FromStartTrendPlungeLength(1, 0, 0, 0, 0, 1),
+            };
+            var manager = new LineSegmentPointCollectionManager(geometries, new devDept.Geometry.Vector3D(0, 0, 0), new Dictionary<string, Tuple<string, int, bool>>());
+            manager.SubscribeAll();
+            manager.DataGridViewModel.points[1].Trend = "north";
+            Assert.True(manager.HasInvalidRows);
+
+            // The edit step's OK stays refused while the manager counts an invalid row.
+            manager.DataGridViewModel.DeletePointsFromData(new HashSet<int> { 1 });
+
+            Assert.False(manager.HasInvalidRows);
         }
 
         private sealed class Tolerance : System.Collections.Generic.IEqualityComparer<double>
