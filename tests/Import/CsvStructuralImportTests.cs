@@ -136,6 +136,21 @@ namespace Tests.Import
             Assert.False(manager.HasInvalidRows);
         }
 
+        [Fact]
+        public void EditedSegment_TrendTypedWhileStartXIsBadIsKeptOnceStartXIsFixed()
+        {
+            // A segment of length 2 pointing north.
+            var point = new LineSegmentStartTrendPlungeLengthPoint(LineSegmentStructuralElementGeometry.FromStartTrendPlungeLength(0, 0, 0, 0, 0, 2), new devDept.Geometry.Vector3D(0, 0, 0));
+
+            point.StartX = "x";
+            point.Trend = "90";
+            point.StartX = "1";
+
+            Assert.True(point.IsValid);
+            Assert.Equal("90", point.Trend);
+            Assert.Equal(new[] { 3.0, 0, 0 }, new[] { point.Geometry.EndX, point.Geometry.EndY, point.Geometry.EndZ }, new Tolerance(1e-9));
+        }
+
         private sealed class Tolerance : System.Collections.Generic.IEqualityComparer<double>
         {
             private readonly double _tolerance;
