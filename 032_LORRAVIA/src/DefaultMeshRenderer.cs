@@ -93,8 +93,7 @@ namespace LORRAVIA
         /// </summary>
         private bool ViewUseSystemTexture(GeometryNodeView view, Stage stage)
         {
-            // The indexer throws if no property is applied at this stage, unlike the TryGetValue
-            // used for the colour lookup.
+            // The indexer gives the property in force at this stage, or null where none is applied.
             var matProp = view.GeometryNode.AppliedProperties[stage] as MaterialProperty;
             // Construction nodes and derived materials use predefined system textures instead of
             // colours.
