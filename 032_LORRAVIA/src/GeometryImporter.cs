@@ -68,7 +68,7 @@ namespace LORRAVIA
                 {
                     //Try loading as a legacy object
                     BinaryReader reader_io = null;
-                    using (reader_io = new BinaryReader(File.Open(filePath, FileMode.Open)))
+                    using (reader_io = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     {
                         // The version double is read only to move the stream past it. The legacy
                         // element reader expects to start right after it.
@@ -169,7 +169,7 @@ namespace LORRAVIA
             else if (fileExt == ".tin")
             {
                 StreamReader myReader = null;
-                using (myReader = new StreamReader(File.Open(filePath, FileMode.Open)))
+                using (myReader = new StreamReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     var separators = new[] { ' ', '\t', ',' };
                     var line = "";
@@ -774,7 +774,7 @@ namespace LORRAVIA
             Mesh new_mesh = null;
             if (file_path != null)
             {
-                using (StreamReader myReader = new StreamReader(File.Open(file_path, FileMode.Open)))
+                using (StreamReader myReader = new StreamReader(File.Open(file_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     char[] separators = { ' ', '\t', ',' };
                     var line = "";
@@ -896,7 +896,7 @@ namespace LORRAVIA
         private Mesh ReadTIN(string file_path)
         {
             StreamReader myReader = null;
-            using (myReader = new StreamReader(File.Open(file_path, FileMode.Open)))
+            using (myReader = new StreamReader(File.Open(file_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 var separators = new[] { ' ', '\t', ',' };
                 var line = "";
@@ -958,7 +958,7 @@ namespace LORRAVIA
             {
                 //Try loading as a legacy object
                 BinaryReader reader_io = null;
-                using (reader_io = new BinaryReader(File.Open(file_path, FileMode.Open)))
+                using (reader_io = new BinaryReader(File.Open(file_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     var fileVersion = reader_io.ReadDouble();
                     all_entities = new LegacyEyeshotBinReader(reader_io).LoadElements().ToList();
@@ -1013,7 +1013,7 @@ namespace LORRAVIA
                 {
                     //Try loading as a legacy object
                     BinaryReader reader_io = null;
-                    using (reader_io = new BinaryReader(File.Open(filePath, FileMode.Open)))
+                    using (reader_io = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     {
                         var fileVersion = reader_io.ReadDouble();
                         points = new LegacyEyeshotBinReader(reader_io).LoadElements();
@@ -1108,7 +1108,7 @@ namespace LORRAVIA
             else if (fileExt == ".tin")
             {
                 StreamReader myReader = null;
-                using (myReader = new StreamReader(File.Open(filePath, FileMode.Open)))
+                using (myReader = new StreamReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     var separators = new[] { ' ', '\t', ',' };
                     var line = "";
@@ -1513,7 +1513,7 @@ namespace LORRAVIA
                 if (root == null)
                 {
                     //Try loading as a legacy object
-                    using (reader_io = new BinaryReader(File.Open(filePath, FileMode.Open)))
+                    using (reader_io = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     {
                         reader_io.ReadDouble(); //Version number
                         LegacyEyeshotBinReader legacyReader = new LegacyEyeshotBinReader(reader_io);
