@@ -352,14 +352,15 @@ namespace LORRAVIA
                 using (StreamWriter objFile = new StreamWriter(Alphaleonis.Win32.Filesystem.File.Create(file_path)))
                 {
                     objFile.WriteLine("OFF");
+                    var inv = System.Globalization.CultureInfo.InvariantCulture;
                     // The header holds the vertex, face and edge counts; edges are always written
                     // as 0, and the edges argument is never used.
                     objFile.WriteLine(pts.Count.ToString() + " " + mts.Count.ToString() + " 0");
                     foreach(Point3D p in pts)
                     {
-                        // The numbers use the current culture; under a comma-decimal culture the
-                        // values would not read back as OFF.
-                        objFile.WriteLine(p.X.ToString() + " " + p.Y.ToString() + " " + p.Z.ToString());
+                        // The numbers use the invariant culture, so they read back as OFF under a
+                        // comma-decimal culture too.
+                        objFile.WriteLine(p.X.ToString(inv) + " " + p.Y.ToString(inv) + " " + p.Z.ToString(inv));
                     }
                     foreach(IndexTriangle mt in mts)
                     {
@@ -379,6 +380,7 @@ namespace LORRAVIA
             using (StreamWriter objFile = new StreamWriter(Alphaleonis.Win32.Filesystem.File.Create(filePath)))
             {
                 objFile.WriteLine("solid " + name);
+                var inv = System.Globalization.CultureInfo.InvariantCulture;
 
                 foreach (IndexTriangle indexTriangle in triangles)
                 {
@@ -390,12 +392,12 @@ namespace LORRAVIA
                     Vector3D normal = new Vector3D(v1, v2, v3);
                     normal.Normalize();
 
-                    // Current-culture number formatting applies here too, as in the OFF writer.
-                    objFile.WriteLine("\tfacet normal " + normal.X.ToString() + " " + normal.Y.ToString() + " " + normal.Z.ToString());
+                    // Invariant-culture number formatting applies here too, as in the OFF writer.
+                    objFile.WriteLine("\tfacet normal " + normal.X.ToString(inv) + " " + normal.Y.ToString(inv) + " " + normal.Z.ToString(inv));
                     objFile.WriteLine("\t\touter loop");
-                    objFile.WriteLine("\t\t\tvertex " + v1.X.ToString() + " " + v1.Y.ToString() + " " + v1.Z.ToString());
-                    objFile.WriteLine("\t\t\tvertex " + v2.X.ToString() + " " + v2.Y.ToString() + " " + v2.Z.ToString());
-                    objFile.WriteLine("\t\t\tvertex " + v3.X.ToString() + " " + v3.Y.ToString() + " " + v3.Z.ToString());
+                    objFile.WriteLine("\t\t\tvertex " + v1.X.ToString(inv) + " " + v1.Y.ToString(inv) + " " + v1.Z.ToString(inv));
+                    objFile.WriteLine("\t\t\tvertex " + v2.X.ToString(inv) + " " + v2.Y.ToString(inv) + " " + v2.Z.ToString(inv));
+                    objFile.WriteLine("\t\t\tvertex " + v3.X.ToString(inv) + " " + v3.Y.ToString(inv) + " " + v3.Z.ToString(inv));
                     objFile.WriteLine("\t\tendloop");
                     objFile.WriteLine("\tendfacet");
                 }
