@@ -576,6 +576,7 @@ namespace Examine3
 
             // if there's an error, set it to this, then read it back. It makes it accessible within the bw.LongActionHandler
             log = null;
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
 
             try
             {
@@ -585,6 +586,9 @@ namespace Examine3
                 // name.
                 string computeHelperFileLoc = EAlias.Path.ChangeExtension(loc, "ex3comphelper");
                 Ex3ComputeFileWriter CFwriter = new Ex3ComputeFileWriter(computeFileLoc, computeHelperFileLoc, project);
+                // The engine reads numbers with a point as the decimal separator, so the files are
+                // written in the invariant culture whatever the machine's settings.
+                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
                 CFwriter.SaveComputeFile(out log);
 
                 // Write the save information for solver results invalidation checks
@@ -614,6 +618,10 @@ namespace Examine3
                 }
 
                 log = "Error saving compute file.\n\n\"" + ex.Message + "\"\n" + szLineNumFromStack;
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
 
             return valid;
