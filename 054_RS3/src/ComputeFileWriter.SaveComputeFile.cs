@@ -113,8 +113,12 @@ namespace RS3
         public static ComputeFileWriterResult SaveComputeFile(string fileName, RS3Project project)
         {
             var writer = new ComputeFileWriter(fileName, project);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
             try
             {
+                // The engine reads numbers with a point as the decimal separator, so the file is
+                // written in the invariant culture whatever the machine's settings.
+                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
                 writer.write_compute_file();
                 writer.Result.Success = true;
             }
@@ -122,6 +126,10 @@ namespace RS3
             {
                 writer.Result.Success = false;
                 writer.Result.ErrorMessage = e.Message;
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
             return writer.Result;
         }
