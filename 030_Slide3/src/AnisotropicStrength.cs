@@ -45,11 +45,11 @@ namespace Slide3
             };
             // The clone gets its own Dip, bound to its own material. The block model flag lives in
             // the metadata and is not carried over, so it is copied separately.
-            temp.Dip = temp.CreateDipProperty();
+            temp.Dip = temp.CreateBlockModelProperty("Dip", Slide3BlockModelDataTypeNamesSingleton.Instance.Dip);
             temp._dip.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam = this._dip.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam;
             // DipDirection is assigned outside the initializer, so its metadata exists only from
             // this point. Its provider value and flag must be copied after this line.
-            temp.DipDirection = temp.CreateDipDirectionProperty();
+            temp.DipDirection = temp.CreateBlockModelProperty("Dip Direction", Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection);
 
             temp._dipDirectionStandardProvider.Value = this._dipDirectionStandardProvider.Value;
 
@@ -58,31 +58,19 @@ namespace Slide3
             return temp;
         }
 
-        private DynamicProperty<double> CreateDipProperty()
+        private DynamicProperty<double> CreateBlockModelProperty(string name, DataTypeNameSet.DataTypeName dataType)
         {
-            DynamicProperty<double> dip = new DynamicProperty<double>();
+            DynamicProperty<double> property = new DynamicProperty<double>();
             // The lambdas read the project lazily, so the block model can be loaded or replaced
             // after the property is built. The null-conditionals make a missing block model give
             // null instead of throwing.
-            dip.metaData = new System.Collections.Generic.List<MetaData>
+            property.metaData = new System.Collections.Generic.List<MetaData>
             {
-                new DescriptionMeta { name = "Dip"},
-                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip); }),
-                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.Dip, disabled); } },
+                new DescriptionMeta { name = name},
+                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(dataType); }),
+                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(dataType, disabled); } },
                 new UseBlockModelParamMeta { useBlockModelParam = false } };
-            return dip;
-        }
-
-        private DynamicProperty<double> CreateDipDirectionProperty()
-        {
-            DynamicProperty<double> dipDirection = new DynamicProperty<double>();
-            dipDirection.metaData = new System.Collections.Generic.List<MetaData>
-            {
-                new DescriptionMeta { name = "Dip Direction"},
-                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection); }),
-                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection, disabled); } },
-                new UseBlockModelParamMeta { useBlockModelParam = false } };
-            return dipDirection;
+            return property;
         }
 
         /// <summary>
@@ -100,13 +88,13 @@ namespace Slide3
             Phi1 = 35.0;
             Phi2 = 35.0;
 
-            Dip = CreateDipProperty();
+            Dip = CreateBlockModelProperty("Dip", Slide3BlockModelDataTypeNamesSingleton.Instance.Dip);
             // The fixed default is set before the provider is attached, so Dip reads 0 at once
             // instead of an unset value.
             _dipStandardProvider.SetUnderDefaultContext(0);
             Dip.UpdatedProvider(_dipStandardProvider);
 
-            DipDirection = CreateDipDirectionProperty();
+            DipDirection = CreateBlockModelProperty("Dip Direction", Slide3BlockModelDataTypeNamesSingleton.Instance.DipDirection);
             _dipDirectionStandardProvider.SetUnderDefaultContext(0);
             DipDirection.UpdatedProvider(_dipDirectionStandardProvider);
         }

@@ -28,8 +28,8 @@ namespace Slide3
                 _phiStandardProvider = {Value = _phiStandardProvider.Value},
                 _cohesionStandardProvider = {Value = _cohesionStandardProvider.Value}
             };
-            newMcs.Cohesion = newMcs.CreateCohesionProperty();
-            newMcs.Phi = newMcs.CreatePhiProperty();
+            newMcs.Cohesion = newMcs.CreateBlockModelProperty("Cohesion", Slide3BlockModelDataTypeNamesSingleton.Instance.Cohesion);
+            newMcs.Phi = newMcs.CreateBlockModelProperty("Phi", Slide3BlockModelDataTypeNamesSingleton.Instance.Phi);
             // The clone has its own properties bound to its own material, and the block-model flag
             // is copied onto them.
             newMcs.Phi.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam =
@@ -39,7 +39,7 @@ namespace Slide3
             return newMcs;
         }
 
-        private DynamicProperty<double> CreateCohesionProperty()
+        private DynamicProperty<double> CreateBlockModelProperty(string name, DataTypeNameSet.DataTypeName dataType)
         {
             // The lambdas cast StagedProject to SlideProject on each call, so they are only usable
             // while the material belongs to a SlideProject.
@@ -47,17 +47,15 @@ namespace Slide3
                     metaData =
                         new List<MetaData>
                         {
-                            new DescriptionMeta() {name = "Cohesion"},
+                            new DescriptionMeta() {name = name},
                             new BlockModelProviderMeta(() =>
                                 (material.StagedProject as SlideProject).TempBlockModelStrengthFunction?.BlockModelNew
-                                ?.TryGetDataType<double>(
-                                    Slide3BlockModelDataTypeNamesSingleton.Instance.Cohesion)),
+                                ?.TryGetDataType<double>(dataType)),
                             new BlockModelParamExistsMeta()
                             {
                                 disabled = false,
                                 blockModelParamExists = (bool disabled) =>
-                                    (material.StagedProject as SlideProject).IsBlockModelParameterEnabled(
-                                        Slide3BlockModelDataTypeNamesSingleton.Instance.Cohesion, disabled)
+                                    (material.StagedProject as SlideProject).IsBlockModelParameterEnabled(dataType, disabled)
                             },
                             new UseBlockModelParamMeta() {useBlockModelParam = false}
 
@@ -65,41 +63,18 @@ namespace Slide3
                 };
         }
 
-        private DynamicProperty<double> CreatePhiProperty()
-        {
-            return new DynamicProperty<double>()
-            {
-                metaData =
-                    new List<MetaData>
-                    {
-                        new DescriptionMeta() {name = "Phi"},
-                        new BlockModelProviderMeta(() =>
-                            (material.StagedProject as SlideProject).TempBlockModelStrengthFunction?.BlockModelNew
-                            ?.TryGetDataType<double>(Slide3BlockModelDataTypeNamesSingleton.Instance.Phi)),
-                        new BlockModelParamExistsMeta()
-                        {
-                            disabled = false,
-                            blockModelParamExists = (bool disabled) =>
-                                (material.StagedProject as SlideProject).IsBlockModelParameterEnabled(
-                                    Slide3BlockModelDataTypeNamesSingleton.Instance.Phi, disabled)
-                        },
-                        new UseBlockModelParamMeta() {useBlockModelParam = false}
-                    }
-            };
-        }
-
         public override void restoreDefaults(Units units)
         {
             base.restoreDefaults(units);
             // The property must be assigned before UpdatedProvider, because the getter reads
             // _cohesion and its metadata.
-            Cohesion = CreateCohesionProperty();
+            Cohesion = CreateBlockModelProperty("Cohesion", Slide3BlockModelDataTypeNamesSingleton.Instance.Cohesion);
 
             // The default cohesion is 0.001 in the base pressure unit, converted into the
             // project's units before it is stored.
             _cohesionStandardProvider.SetUnderDefaultContext(units.convert_pressure(0.001, 4));
             Cohesion.UpdatedProvider(_cohesionStandardProvider);
-            Phi = CreatePhiProperty();
+            Phi = CreateBlockModelProperty("Phi", Slide3BlockModelDataTypeNamesSingleton.Instance.Phi);
 
             // The default friction angle is 35, inside the displayed range [0,90).
             _phiStandardProvider.SetUnderDefaultContext(35);
