@@ -175,13 +175,19 @@ namespace LORRAVIA
         {
             // geometry is in the EyeShot control, we need to send it to the backend to make it the project geometry
                      
-            Mesh repairedTerrainMesh = Geometer.ConvertToMesh(getValidatedRepairedEntities().First().ent);
+            var validatedEntities = getValidatedRepairedEntities();
+            if (validatedEntities.Count == 0)
+            {
+                MessageBox.Show("No entities selected.");
+                return;
+            }
+            Mesh repairedTerrainMesh = Geometer.ConvertToMesh(validatedEntities.First().ent);
 
             // Scaling runs after the entity has been pulled out of the import view, where
-            // getValidatedRepairedEntities has already added the global offset. Because the scale
-            // centre is the origin, that offset is scaled along with the terrain in imperial
-            // projects.
-            ScaleTerrainMeshForImperialUnits(_proj.Units, repairedTerrainMesh, Point3D.Origin);
+            // getValidatedRepairedEntities has already added the global offset. The scale centre is
+            // the offset point, so only the terrain itself is scaled in imperial projects.
+            Vector3D scaleOffset = _proj.GeomGraph.GlobalOffset;
+            ScaleTerrainMeshForImperialUnits(_proj.Units, repairedTerrainMesh, new Point3D(scaleOffset.X, scaleOffset.Y, scaleOffset.Z));
 
             var action = new AddPrimitiveGeomAction(_proj.GeomGraph, "Terrain",null, null, repairedTerrainMesh, "Geology");
             
