@@ -322,7 +322,7 @@ namespace LORRAVIA
                             if (setColIndex >= 0)
                             {
                                 PropertyInfo pi = pn.nodeValue.GetType().GetProperty(attr.displayString);
-                                AddLabel(row_index, setColIndex, property, pi, draw_param);
+                                AddLabel(row_index, setColIndex, pn.nodeValue, pi, draw_param);
                             }
                         }
 
@@ -554,6 +554,7 @@ namespace LORRAVIA
                             // GenerateHeaderString must be mirrored in the stored header strings.
                             if (pi != null && header == GetStringForNode(pi, project.GetUnits()))
                             {
+                                parentProperty = pn.nodeValue;
                                 return pi;
                             }
                         }
@@ -632,7 +633,7 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    usedProps = filteredProps.ToList(); // Without overlay settings the table looks at the properties in general
+                    usedProps = filteredProps.Where(p => p != null).ToList(); // Without overlay settings the table looks at the properties in general
                 }
             }
             else
@@ -789,10 +790,9 @@ namespace LORRAVIA
                 columns.Add("Y (" + _units.length(Units.LabelLength.SHORT) + ")");
             }
 
-            // The name holds true for every case except a 3D file whose extension is exactly
-            // lowercase ".pwp". Only those files are read without a Z column. The comparison is
-            // case-sensitive, so ".PWP" still expects Z.
-            bool isPWP = Path.GetExtension(file_name) != ".pwp" || !is3D;
+            // The name holds true for every case except a 3D file whose extension is ".pwp" in
+            // any letter case. Only those files are read without a Z column.
+            bool isPWP = !string.Equals(Path.GetExtension(file_name), ".pwp", StringComparison.OrdinalIgnoreCase) || !is3D;
             if (isPWP)
             {
                 columns.Add("Z (" + _units.length(Units.LabelLength.SHORT) + ")");
