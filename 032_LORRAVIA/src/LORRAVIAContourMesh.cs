@@ -586,7 +586,7 @@ namespace LORRAVIA
                 foreach (var poly in polys)
                 {
                     var offset = getOffset(poly);
-                    gl.Begin(gl.GL_LINE_LOOP);
+                    gl.Begin(gl.GL_LINES);
                     // Only segments flagged as contour boundaries are drawn. The last vertex is
                     // reached only as the end point of the previous segment.
                     for (int i = 0; i < poly.Vertices.Length - 1; i++)
