@@ -164,10 +164,11 @@ namespace LORRAVIA
                     //The internal (as opposed to external) points were added by DiscretizePolylineExts, then we need to use those
                     //along with ourNewPoints to add the new interpolated colours that derive from RMS based on the original coordinate colours.
 
+                    int insertedSoFar = 0;
                     foreach (var internalMapping in mapping.GetInternalMapping())
                     {
                         int offset = 0;
-                        var currentPtIndex = internalMapping.Key;
+                        var currentPtIndex = internalMapping.Key + insertedSoFar;
                         var correspondingList = internalMapping.Value;
 
                         foreach (var pt in correspondingList)
@@ -178,6 +179,7 @@ namespace LORRAVIA
                             ourNewPoints.Insert(currentPtIndex + 1 + offset, computedPoint);
                             offset += 1;
                         }
+                        insertedSoFar += offset;
                     }
 
                     _legendInterpolatedPoints.AddRange(ourNewPoints);
