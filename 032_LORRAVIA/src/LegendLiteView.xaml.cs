@@ -77,8 +77,11 @@ namespace LORRAVIA
 
                 }
                 // One extra value for the top of the last band, so there is always one more value
-                // than colour. An empty sample list makes Last() throw.
-                values.Add(LegendContourRange.SamplesGeneric.Last().GetMax().ToString());
+                // than colour. An empty sample list adds no values.
+                if (LegendContourRange.SamplesGeneric.Count > 0)
+                {
+                    values.Add(LegendContourRange.SamplesGeneric.Last().GetMax().ToString());
+                }
             }
 
 
