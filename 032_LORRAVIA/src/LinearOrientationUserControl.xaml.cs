@@ -97,12 +97,15 @@ namespace LORRAVIA
             new_b.IsAsync = b.IsAsync;
             new_b.UpdateSourceTrigger = this.UpdateSourceTriggerType;
 
-            // The validation rules from the XAML binding are not copied, so after the swap the new
-            // binding has none of them, MandatoryRule included.
-            tb.SetBinding(TextBox.TextProperty, new_b);
+            // The validation rules from the XAML binding are copied, MandatoryRule included. The
+            // DefaultRule is left out, as one is added below.
+            foreach (ValidationRule rule in b.ValidationRules)
+                if (!(rule is UserInterface.DefaultRule))
+                    new_b.ValidationRules.Add(rule);
 
-            // Added after SetBinding is called on the binding now attached to the text box.
+            // Added before SetBinding, while the binding is not yet in use.
             new_b.ValidationRules.Insert(0, new UserInterface.DefaultRule(tb.ValidationMode));
+            tb.SetBinding(TextBox.TextProperty, new_b);
         }
 
         public void HideHeader()
@@ -132,9 +135,10 @@ namespace LORRAVIA
             }
             else if (Name == "Plunge" || Name == "Dip")
             {
-                // Double.Parse throws on text that is not a number instead of returning a failed
-                // result, and it uses the current culture, not cultureInfo.
-                Double plng = Double.Parse((String)value);
+                // Text that is not a number in cultureInfo gives a failed result.
+                Double plng;
+                if (!Double.TryParse((String)value, System.Globalization.NumberStyles.Float, cultureInfo, out plng))
+                    return new ValidationResult(false, "Value must be a number.");
                 //normalize plunge
                 plng = plng % 360;
                 if (plng < 0 || plng > 180)
