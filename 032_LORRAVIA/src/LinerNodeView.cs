@@ -241,7 +241,7 @@ namespace LORRAVIA
                             sm.ExtrudePlanar(liner_thickness * n);
                             sm.Translate(gap * n);
                             sm.Color = colour;
-                            sm.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byLayer;
+                            sm.ColorMethod = devDept.Eyeshot.Entities.colorMethodType.byEntity;
 
                             // Lets picking map a mesh back to this view.
                             sm.EntityData = this;
