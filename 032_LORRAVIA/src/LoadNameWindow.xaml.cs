@@ -46,10 +46,7 @@ namespace LORRAVIA
 
         private void Changed_Selection(object sender,SelectionChangedEventArgs args)
         {
-            if (Saved_View_List.SelectedItem != null)
-            {
-                OK_Button.IsEnabled = true;
-            }
+            OK_Button.IsEnabled = Saved_View_List.SelectedItem != null;
         }
     }
 }
