@@ -324,7 +324,7 @@ namespace LORRAVIA
             // Every entity takes the load colour, or the selection or highlight colour, and holds
             // this view in EntityData so picks can be traced back.
             load_block = new devDept.Eyeshot.Block(load_name);
-            foreach (var e in entities)
+            foreach (var e in entities ?? new List<Entity>())
             {
                 Color c = ColourManagement.ConvertColour(CurrentProperty.Colour);
                 if (GeometryNode.IsSelected || GeometryNode.IsHighlighted)
