@@ -161,7 +161,7 @@ namespace LORRAVIA
                     // delta 2, a point at Z 7 gets 5 + 2 * 3 = 11.
                     var sorted_selecteds = new List<LoadPoint>(selecteds.OrderByDescending(o => o.Z).ToList());
 
-                    var highest = sorted_selecteds.First().Point.Z;
+                    var highest = sorted_selecteds.Count > 0 ? sorted_selecteds.First().Point.Z : 0d;
 
                     //change the magnitude property of these load points...
                     for (var i = 0; i < sorted_selecteds.Count; ++i)
