@@ -76,9 +76,9 @@ namespace LORRAVIA
             if (pivots == null || tm == null || ipts == null) return false;
             tm.TetID2CorrectedDom = new List<(int TetID, int CorrDom)>();
             var dom2tet = tm.Dom2TetIDs;
-            // pivots must not be empty, since Max throws on an empty set. New ids start above the
-            // largest pivot, not above the largest domain.
-            int nextDom = pivots.Max() + 1;
+            // New ids start above the largest pivot and above the largest domain, so a split
+            // tetrahedron never takes the id of an existing domain.
+            int nextDom = pivots.Concat(dom2tet.Keys).Max() + 1;
             var q = tm.TetID2Q;
             // Throws KeyNotFoundException when ext_d is not a domain of tm.
             foreach (var t in dom2tet[ext_d])
