@@ -150,22 +150,22 @@ namespace LORRAVIA
 
 				foreach (Point3D currPt in resultPoints)
 				{
-					// Extends twice the model's X extent each way from the point, so the line
+					// Extends twice the model's bounding-box diagonal each way from the point, so the line
 					// crosses the whole bounding box before clipping.
-					Point3D new_pt_one = vecToDrawOut * (world_model_max.X - world_model_min.X) * 2 + currPt;
-					Point3D new_pt_two = -1 * vecToDrawOut * (world_model_max.X - world_model_min.X) * 2 + currPt;
+					Point3D new_pt_one = vecToDrawOut * Point3D.Distance(world_model_min, world_model_max) * 2 + currPt;
+					Point3D new_pt_two = -1 * vecToDrawOut * Point3D.Distance(world_model_min, world_model_max) * 2 + currPt;
 
 					var clipped_segment = Geometry2DHelper.ClipPolylineInRegion(new List<System.Windows.Point>()
 					{
-						new System.Windows.Point((int)new_pt_one.X, (int)new_pt_one.Y),
-						new System.Windows.Point((int)new_pt_two.X, (int)new_pt_two.Y)
+						new System.Windows.Point(new_pt_one.X, new_pt_one.Y),
+						new System.Windows.Point(new_pt_two.X, new_pt_two.Y)
 					}, new List<System.Windows.Point>()
 					{
-						new System.Windows.Point((int)world_model_min.X - 5, (int)world_model_min.Y - 5),
-						new System.Windows.Point((int)world_model_min.X - 5, (int)world_model_max.Y + 5),
-						new System.Windows.Point((int)world_model_max.X + 5, (int)world_model_max.Y + 5),
-						new System.Windows.Point((int)world_model_max.X + 5, (int)world_model_min.Y - 5),
-						new System.Windows.Point((int)world_model_min.X - 5, (int)world_model_min.Y - 5)
+						new System.Windows.Point(world_model_min.X, world_model_min.Y),
+						new System.Windows.Point(world_model_min.X, world_model_max.Y),
+						new System.Windows.Point(world_model_max.X, world_model_max.Y),
+						new System.Windows.Point(world_model_max.X, world_model_min.Y),
+						new System.Windows.Point(world_model_min.X, world_model_min.Y)
 					}, 0.00001);
 
 					if (clipped_segment.Count == 1 && clipped_segment[0].Count == 2)
@@ -195,10 +195,11 @@ namespace LORRAVIA
 			double spacing_to_use = segment_method == ePerSegmentMethods.NUMBER_OF_SECTIONS ? spacing_based_on_sections : spacing;
 
 			List<Point3D> points_drawn_on = get_points_along_line(line_pt_one, line_pt_two, spacing_to_use, include_first_point, include_last_point);
-			// The stepped point at or near the far end is dropped, so only n interior points
+			// The stepped point at or near the far end, when present, is dropped, so only n interior points
 			// remain. If the end point was requested, though, the dropped point is the end point
 			// itself.
-			if (segment_method == ePerSegmentMethods.NUMBER_OF_SECTIONS && points_drawn_on.Count > 0)
+			if (segment_method == ePerSegmentMethods.NUMBER_OF_SECTIONS && points_drawn_on.Count > 0
+				&& points_drawn_on.Count > num_sections + (include_first_point ? 1 : 0) + (include_last_point ? 1 : 0))
 			{
 				points_drawn_on.RemoveAt(points_drawn_on.Count - 1);
 			}
