@@ -83,13 +83,15 @@ namespace LORRAVIA
             if (args.OldValue != null)
             {
                 (args.OldValue as INotifyCollectionChanged).CollectionChanged -= currentControl.HandleNodeListPropertyChanged;
-                (args.OldValue as ReadOnlyDelayedObservableCollection<CAD3DNode>).PreviewCollectionChanged -= currentControl.PreviewNodeListPropertyChanged;
+                if (args.OldValue is ReadOnlyDelayedObservableCollection<CAD3DNode> oldDelayedList)
+                    oldDelayedList.PreviewCollectionChanged -= currentControl.PreviewNodeListPropertyChanged;
             }
 
             // New value changes the control's added handler to the new node list
             if (args.NewValue != null)
             {
-                (args.NewValue as ReadOnlyDelayedObservableCollection<CAD3DNode>).PreviewCollectionChanged += currentControl.PreviewNodeListPropertyChanged;
+                if (args.NewValue is ReadOnlyDelayedObservableCollection<CAD3DNode> newDelayedList)
+                    newDelayedList.PreviewCollectionChanged += currentControl.PreviewNodeListPropertyChanged;
                 (args.NewValue as INotifyCollectionChanged).CollectionChanged += currentControl.HandleNodeListPropertyChanged;
             }
 
