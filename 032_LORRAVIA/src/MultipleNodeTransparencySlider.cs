@@ -187,6 +187,31 @@ namespace LORRAVIA
 		public void HandleNodeListPropertyChanged(object? sender,
 									 NotifyCollectionChangedEventArgs args)
 		{
+			if (args.OldItems != null)
+			{
+				removeNodeViewPropertyChangedListener(CADProjectViewContext,
+					new ReadOnlyObservableCollection<CAD3DNode>(new ObservableCollection<CAD3DNode>(args.OldItems.OfType<CAD3DNode>())));
+			}
+
+			if (args.NewItems != null)
+			{
+				addNodeViewPropertyChangedListener(CADProjectViewContext,
+					new ReadOnlyObservableCollection<CAD3DNode>(new ObservableCollection<CAD3DNode>(args.NewItems.OfType<CAD3DNode>())));
+			}
+
+			// A reset carries no item lists, so the listener is taken off every view and put back
+			// on the views of the nodes now in the list.
+			if (args.Action == NotifyCollectionChangedAction.Reset
+				&& CADProjectViewContext != null)
+			{
+				foreach (var view in CADProjectViewContext.GeometryToViewedGeometry.Values)
+				{
+					view.PropertyChangedExtended -= OnCurrentViewNodeListViewPropertyChanged;
+				}
+
+				addNodeViewPropertyChangedListener(CADProjectViewContext, ActiveNodeList);
+			}
+
 			updateControlWithProperties();
 
 			updateControlIsEnabledWithProperties();
