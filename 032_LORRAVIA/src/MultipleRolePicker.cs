@@ -163,7 +163,7 @@ namespace LORRAVIA {
                 }
 
                 // When roles differ, the placeholder goes first so it can be shown as the
-                // selection; picking it later passes that text on as the role.
+                // selection; picking it later applies no role.
                 if (!isSameRole) assignableRoles.Insert(0, MULTIPLE_ASSIGNED_ROLE);
                 ItemsSource = assignableRoles;
                 if (isSameRole) SelectedItem = assignedRole;
@@ -192,7 +192,8 @@ namespace LORRAVIA {
 
         private void HandleSelectionChanged(object sender, SelectionChangedEventArgs args) {
             // Occurs when the user selects a new item.
-            if (!roleChanged || ActiveProjectViewContext == null) return;
+            if (!roleChanged || ActiveProjectViewContext == null
+                || MULTIPLE_ASSIGNED_ROLE.Equals(SelectedItem)) return;
 
             var nodes = ActiveNodeList.OfType<CAD3DNode>().ToList();
 
