@@ -166,6 +166,32 @@ namespace LORRAVIA
             }
         }
 
+        public NodeDeleteButton()
+        {
+            Loaded += OnButtonLoaded;
+            Unloaded += OnButtonUnloaded;
+        }
+
+        private void OnButtonLoaded(object sender, RoutedEventArgs e)
+        {
+            // Unloaded released every listener; each is removed first so that a load without an
+            // unload before it does not add a second one.
+            OnButtonUnloaded(sender, e);
+            addNodeIsExternalPieceChangedListener(Node);
+            addNodeViewPropertyChangedListener(ActiveProjectViewContext, Node);
+            if (ActiveProjectViewContext != null)
+                ActiveProjectViewContext.CAD3DProject.PropertyChangedExtended += OnProjectActiveOperationChanged;
+            updateIsEnabled();
+        }
+
+        private void OnButtonUnloaded(object sender, RoutedEventArgs e)
+        {
+            removeNodeIsExternalPieceChangedListener(Node);
+            removeNodeViewPropertyChangedListener(ActiveProjectViewContext, Node);
+            if (ActiveProjectViewContext != null)
+                ActiveProjectViewContext.CAD3DProject.PropertyChangedExtended -= OnProjectActiveOperationChanged;
+        }
+
         protected override void OnClick()
         {
             base.OnClick();
