@@ -164,10 +164,10 @@ namespace LORRAVIA
                     return System.Windows.Media.Color.FromRgb(1, 1, 1);
 
                 //if transparent properties, then just shows the loaded colour from background
-                if ((ActiveNode as GeometryNode)?.AppliedProperties.Count == 0)
+                if (!((ActiveNode as GeometryNode)?.AppliedProperties.Count > 0) || ActiveProjectViewContext == null)
                     return System.Windows.Media.Colors.Transparent;
                 // AppliedProperties is indexed by the current stage of the view context, so
-                // ActiveProjectViewContext must be set whenever the node has applied properties.
+                // without an ActiveProjectViewContext the colour is shown as transparent.
                 return (ActiveNode as GeometryNode).AppliedProperties[ActiveProjectViewContext.CurrentStage].Colour;
             }
         }
