@@ -486,11 +486,10 @@ namespace LORRAVIA
 						if (exPathStart != null && exPathNormal != null)
 						{
 							// The path starts at the profile shifted by the offset. It ends depth
-							// plus offset further on, so the offset is counted twice. For example,
-							// with offset 2 and depth 10 the start moves 2 along the direction and
-							// the end lies 12 beyond that start.
+							// further on. For example, with offset 2 and depth 10 the start moves
+							// 2 along the direction and the end lies 10 beyond that start.
 							exPathStart += exNode.Direction * exNode.Offset;
-							Point3D exPathEnd = exPathStart + exNode.Direction * (exNode.Depth + exNode.Offset);
+							Point3D exPathEnd = exPathStart + exNode.Direction * exNode.Depth;
 							Vector3D normalPlane = new Vector3D(exPathNormal.Equation.X, exPathNormal.Equation.Y, exPathNormal.Equation.Z);
 							railOptions.Insert(0, SegmentPath.Direction("Extrusion Path", exPathStart, exPathEnd, normalPlane));
 						}
@@ -553,15 +552,13 @@ namespace LORRAVIA
 
 				tsWin.Closing += (sender, args) =>
 				{
-					// On cancel the preview is neither ended nor detached here, and only
-					// ActiveOperation is reset.
+					// The preview is ended and its handler detached on both confirm and cancel.
+					geom_graph.TemporaryGeom.EndPreview();
+					tsWin.DataChanged -= preview_handler;
 					if (tsWin.ModelessResult)
 					{
 						var tunnel = tsWin.SelectedGeometry;
 						var railNode = tsWin.SelectedPath.PathNode;
-						geom_graph.TemporaryGeom.EndPreview();
-
-						tsWin.DataChanged -= preview_handler;
 
 						var segLengths = new List<double>(tsWin.SegmentLengths.Count);
 
@@ -737,18 +734,18 @@ namespace LORRAVIA
 							TParams.FromPoint = win.MoveFrom;
 							TParams.ToPoint = win.MoveTo;
 							Vector3D transVector = win.CurrentVector();
-							// With no translation vector, editAction stays null, so the DoAction
-							// call that follows gets null.
+							// With no translation vector, editAction stays null and no action
+							// is run.
 							if (transVector != null)
 							{
 								Transformation transf = new Transformation();
 								transf.Translation(transVector);
 								editAction = new EditTransformGeomAction(geom_graph, tNode, transf, TParams);
-							}
-							success = proj.UndoRedoManager.DoAction(editAction);
-							if (!success)
-							{
-								MessageBox.Show("Error editing translation of " + win.SelectedGeomList.Count + " objects\n\n" + editAction.Log);
+								success = proj.UndoRedoManager.DoAction(editAction);
+								if (!success)
+								{
+									MessageBox.Show("Error editing translation of " + win.SelectedGeomList.Count + " objects\n\n" + editAction.Log);
+								}
 							}
 						}
 						// This means it has succeeded
