@@ -535,16 +535,18 @@ namespace LORRAVIA
         {
             int X = point.X;
             int Y = point.Y;
-            // Sizes come from the viewport chosen before the click; with no viewport (-1) they are
+            // Sizes come from the chosen viewport; with no viewport (-1) they are
             // 0 and the percentage falls back to 0.
             float heightViewport = _overlaySettings.ViewportIndex < 0 ? 0 : vl.Viewports[_overlaySettings.ViewportIndex].Size.Height;
             float widthViewport = _overlaySettings.ViewportIndex < 0 ? 0 : vl.Viewports[_overlaySettings.ViewportIndex].Size.Width;
             // Calculate position relative to viewport if we're not maximized
             if (!(vl.ActionList.get<MaximizeViewport>()?.viewport_is_currently_maximized ?? false))
             {
-                // The viewport index moves to the clicked viewport, but the sizes above still
-                // belong to the old one.
+                // The viewport index moves to the clicked viewport, and the sizes are taken
+                // from it.
                 _overlaySettings.ViewportIndex = vl.LastClickedViewport;
+                heightViewport = _overlaySettings.ViewportIndex < 0 ? 0 : vl.Viewports[_overlaySettings.ViewportIndex].Size.Height;
+                widthViewport = _overlaySettings.ViewportIndex < 0 ? 0 : vl.Viewports[_overlaySettings.ViewportIndex].Size.Width;
                 System.Drawing.Point origin = _overlaySettings.ViewportIndex < 0 ? new System.Drawing.Point(0, 0) : vl.Viewports[_overlaySettings.ViewportIndex].Location;
                 X -= origin.X;
                 Y -= origin.Y;
