@@ -293,13 +293,16 @@ namespace LORRAVIA {
             // The rotation turns +Z onto the pile direction. If the direction is parallel to Z,
             // the cross product is zero.
             Vector3D rotation_vector = Vector3D.Cross(Z, pile_direction);
+            if (rotation_vector.IsZero) {
+                rotation_vector = new Vector3D(1, 0, 0);
+            }
             double rotation_angle = Geometer.getRotationAngle(Z, pile_direction);
             pile_piece.Rotate(rotation_angle, rotation_vector);
             pile_piece.Translate(location.X, location.Y, location.Z);
 
             Vector3D piledonorm = e.GetNormal(null, null);
             if (piledonorm == null) {
-                piledonorm = pile_direction;
+                piledonorm = new Vector3D(pile_direction.X, pile_direction.Y, pile_direction.Z);
             }
             // The face normal is turned to point against the pile so the cutting plane drops the
             // extension sticking out of the face and keeps the shaft.
