@@ -126,7 +126,7 @@ namespace LORRAVIA {
                 // the current start locations.
                 pattern.Entities.Clear();
                 foreach (var p in pfps) {
-                    System.Drawing.Color pile_colour = ColourManagement.ConvertColour(_currentProperty.Colour);
+                    System.Drawing.Color pile_colour = _currentProperty != null ? ColourManagement.ConvertColour(_currentProperty.Colour) : System.Drawing.Color.Black;
                     if (GeometryNode.IsSelected || GeometryNode.IsHighlighted) {
                         pile_colour = GeometryNode.IsSelected && GeometryNode.IsHighlighted ? ColourManagement.SELECTED_COLOUR_ENTITY :
                                         (GeometryNode.IsSelected ? ColourManagement.SELECTED_COLOUR_ENTITY : ColourManagement.HIGHLIGHT_COLOUR);
