@@ -87,9 +87,9 @@ namespace LORRAVIA
             // Coordinates are shifted by the graph's global offset before narrowing to float,
             // keeping large world coordinates precise; for example X 500123.4 with offset 500000
             // is stored as 123.4.
-            float glob_offset_x = (float)(this.GeometryNode.GeomGraph.GlobalOffset.X);
-            float glob_offset_y = (float)(this.GeometryNode.GeomGraph.GlobalOffset.Y);
-            float glob_offset_z = (float)(this.GeometryNode.GeomGraph.GlobalOffset.Z);
+            double glob_offset_x = (double)(this.GeometryNode.GeomGraph.GlobalOffset.X);
+            double glob_offset_y = (double)(this.GeometryNode.GeomGraph.GlobalOffset.Y);
+            double glob_offset_z = (double)(this.GeometryNode.GeomGraph.GlobalOffset.Z);
 
             // With no points both arrays are empty and an empty cloud is returned.
             float[] pt_coords = new float[POINT_RGB_OFFSET * pwp_data.points.Count];
@@ -98,9 +98,9 @@ namespace LORRAVIA
             for ( int i = 0; i < pwp_data.points.Count; ++i )
             {
                 var pt = pwp_data.points[i];
-                pt_coords[POINT_RGB_OFFSET * i] = (float)(pt.point.X) - glob_offset_x;
-                pt_coords[POINT_RGB_OFFSET * i + 1] = (float)(pt.point.Y) - glob_offset_y;
-                pt_coords[POINT_RGB_OFFSET * i + 2] = (float)(pt.point.Z) - glob_offset_z;
+                pt_coords[POINT_RGB_OFFSET * i] = (float)(pt.point.X - glob_offset_x);
+                pt_coords[POINT_RGB_OFFSET * i + 1] = (float)(pt.point.Y - glob_offset_y);
+                pt_coords[POINT_RGB_OFFSET * i + 2] = (float)(pt.point.Z - glob_offset_z);
                 SetColourByOffset(i * POINT_RGB_OFFSET, GetColour(pt.CommonValue, pwp_data.Colour), ref raw_rgb_colour_array);
             }
 
