@@ -98,9 +98,6 @@ namespace LORRAVIA
 
             Title = (_isEditMode ? "Edit " : "Create ") + _planeString;
             
-            // Set before ItemsSource is assigned further down, so the initial role is only
-            // selected if the combo already holds it as an item.
-            ComboRole = initialRole;
                       
             KeyEvents += OnKeyEvents;            
 
@@ -129,6 +126,7 @@ namespace LORRAVIA
             _planeControls.PlaneHeight.EditValueChanged += on_plane_size_changed;
 
             _planeControls.roleComboBox.ItemsSource = roles;
+            ComboRole = initialRole;
 
             // Undoes the subscriptions made here. It also detaches from _ui_control, so SetupPlane
             // must have been called before the window closes.
@@ -187,7 +185,7 @@ namespace LORRAVIA
 
         /// <summary>
         /// Returns the extent along the first in-plane axis and puts the second in width. Only an
-        /// exact AxisX/AxisY/AxisZ normal is measured. Any other normal returns 0 and leaves width
+        /// exact AxisX/AxisY/AxisZ normal is measured. Any other normal returns null and leaves width
         /// 0.
         /// </summary>
         public double? derive_length(Point3D minPoint, Point3D maxPoint, out double width)
@@ -211,7 +209,7 @@ namespace LORRAVIA
                     return maxPoint.Z - minPoint.Z;
                 }
             }
-            return width;
+            return null;
         }
 
         /// <summary>
@@ -385,9 +383,7 @@ namespace LORRAVIA
                 centerTransformed.TransformBy(transformation);
                 ControlOrigin = centerTransformed;
 
-                // Invert changes the manipulator's own transformation object. The normal is turned
-                // with the inverse of the move applied to the origin.
-                transformation.Invert();
+                // The normal is turned with the same move applied to the origin.
 
                 var normal = PlaneParameters.PlanarDirectionData.NormalDirection.Clone() as Vector3D;
                 normal.TransformBy(transformation);
