@@ -84,6 +84,7 @@ namespace LORRAVIA
             context.CADProject.GeomGraph.PropertyChanged -= GeomGraph_Changed;
             context.CADProject.KeyedPropertyLibrary.CollectionChanged -= KeyedPropertyLibrary_CollectionChanged;
             context.CADProject.GeomGraph.GeometryNodesCollectionChanged -= GeometryNodes_CollectionChanged ;
+            context.PropertyChanged -= Context_PropertyChanged;
             ParentNodeView.PropertyChanged -= ParentView_PropertyChanged;
         }
         public static float[] ColorToOpenGLFloatColor(System.Windows.Media.Color Color)
