@@ -45,7 +45,7 @@ namespace LORRAVIA
                 }
                 // Each coordinate is rounded to two decimals, for example 1.005, 2.349, 3 becomes
                 // "1 2.35 3".
-                return Math.Round(point3d.X, 2) + " " + Math.Round(point3d.Y, 2) + " " + Math.Round(point3d.Z, 2);
+                return Math.Round(point3d.X, 2).ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + Math.Round(point3d.Y, 2).ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + Math.Round(point3d.Z, 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -59,7 +59,7 @@ namespace LORRAVIA
                 {
                     point2d += (Point2D)Offset;
                 }
-                return Math.Round(point2d.X, 2) + " " + Math.Round(point2d.Y, 2);
+                return Math.Round(point2d.X, 2).ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + Math.Round(point2d.Y, 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -89,8 +89,8 @@ namespace LORRAVIA
             double[] pointDoubleArray = new double[pointNumberedDimension];
             for (int i = 0; i < pointNumberedDimension; i++)
             {
-                // TryParse uses the current thread culture, not the converter's culture argument.
-                if (!double.TryParse(pointValues[i], out pointDoubleArray[i]))
+                // TryParse uses the invariant culture, matching the text produced by Convert.
+                if (!double.TryParse(pointValues[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out pointDoubleArray[i]))
                 {
                     return null;
                 }
