@@ -130,7 +130,7 @@ namespace LORRAVIA
 
                 // Computes the geodesic segment from the previous vertex to the hovered one, only
                 // when both exist and differ; -1 means none.
-                if (GeodesicPolylineInstance.PreviousIndex != -1 && GeodesicPolylineInstance.CurrentIndex != GeodesicPolylineInstance.PreviousIndex)
+                if (GeodesicPolylineInstance.PreviousIndex != -1 && GeodesicPolylineInstance.CurrentIndex != -1 && GeodesicPolylineInstance.CurrentIndex != GeodesicPolylineInstance.PreviousIndex)
                 {
                     GeodesicPolylineInstance.RunGeodesic(GeodesicPolylineInstance.CurrentIndex, GeodesicPolylineInstance.PreviousIndex);
                     List<Point3D> editingPoints;
