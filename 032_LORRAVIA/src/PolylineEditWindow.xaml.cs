@@ -23,9 +23,14 @@ namespace LORRAVIA
     {
         /// <summary>
         /// Static, so it is shared by every instance; GetPolylineVertices sets it before the base
-        /// constructor runs, and Okay reads it to decide whether to reclose the line.
+        /// constructor runs, and the constructor copies it to _reclose and resets it.
         /// </summary>
         private static bool _is_closed = false;
+
+        /// <summary>
+        /// Per-window copy of _is_closed; Okay reads it to decide whether to reclose the line.
+        /// </summary>
+        private bool _reclose = false;
 
         private LORRAVIAViewportLayout _viewportlayout;
 
@@ -55,6 +60,9 @@ namespace LORRAVIA
             string customColumn1Header = "", string customColumn2Header = "", string customColumn3Header = "")
             : base(parent, offset, "Edit Polyline", vertices, is_planar, drawing_plane)
         {
+            _reclose = _is_closed;
+            _is_closed = false;
+
             // The header properties are set before InitializeComponent so the XAML bindings read
             // them when the columns are built.
             CustomColumn1Header = customColumn1Header;
@@ -156,7 +164,7 @@ namespace LORRAVIA
             
             // Points must be non-empty here, which the check in okayButtonHandler ensures before
             // it calls the base handler.
-            if (_is_closed && !Points[0].AreTheSame(Points[Points.Count - 1]))
+            if (_reclose && !Points[0].AreTheSame(Points[Points.Count - 1]))
                 Points.Add(Points[0]);
         }
 
