@@ -22,7 +22,7 @@ namespace LORRAVIA.PostProcess
             foreach (var other in items)
             {
                 // Does this item have any dependencies?
-                if (other is IDependency dependency)
+                if (other is IDependency dependency && dependency.Dependencies.Any())
                 {
                     // Register edges
                     foreach (var item in dependency.Dependencies)
