@@ -103,9 +103,10 @@ namespace LORRAVIA
             var xamlString = new MemoryStream();
             XamlWriter.Save(documentRange, xamlString);
             // The stream first receives XamlWriter output and then the package, and it is loaded
-            // from its current position. Reordering these writes or adding a rewind changes what
-            // Load reads.
+            // from the position where the package begins.
+            var packageStart = xamlString.Position;
             documentRange.Save(xamlString, DataFormats.XamlPackage);
+            xamlString.Position = packageStart;
             var range = new TextRange(newDoc.ContentEnd, newDoc.ContentEnd);
             range.Load(xamlString, DataFormats.XamlPackage);
             return newDoc;
@@ -129,7 +130,9 @@ namespace LORRAVIA
                 {
                     var long_side = Math.Max((double)dialog.PrintTicket.PageMediaSize.Height.Value, (double)dialog.PrintTicket.PageMediaSize.Width.Value);
                     var short_side = Math.Min((double)dialog.PrintTicket.PageMediaSize.Height.Value, (double)dialog.PrintTicket.PageMediaSize.Width.Value);
-                    dialog.PrintTicket.PageMediaSize = new PageMediaSize(dialog.PrintTicket.PageMediaSize.PageMediaSizeName.Value, long_side, short_side);
+                    dialog.PrintTicket.PageMediaSize = dialog.PrintTicket.PageMediaSize.PageMediaSizeName.HasValue
+                        ? new PageMediaSize(dialog.PrintTicket.PageMediaSize.PageMediaSizeName.Value, long_side, short_side)
+                        : new PageMediaSize(long_side, short_side);
                 }
 
                 doc.PageHeight = dialog.PrintableAreaHeight;
