@@ -156,7 +156,7 @@ namespace LORRAVIA {
 		/// handler.
 		/// </summary>
 		public void OnRadiusChanged(object sender, EditValueChangedEventArgs args) {
-			decimal newVal = (decimal)args.NewValue;
+			decimal newVal = args.NewValue == null ? decimal.Zero : (decimal)args.NewValue;
 
 			if(this.DataChanged != null) {
 				if(newVal.Equals(decimal.Zero)) {
