@@ -1151,7 +1151,10 @@ namespace LORRAVIA
                             ipc.Show(win.GetParams(), win.GlobalOffset);
                             ipc.Center();
                             // These handlers were first attached when the command started, and the
-                            // close handler removes each of them only once.
+                            // close handler removes each of them only once, so they are detached
+                            // here before being attached again.
+                            vl.ObjectManipulator.MouseDrag -= LORRAVIA.ViewModel.PlaneHelperCommands.OnDrag;
+                            vl.ObjectManipulator.MouseUp -= LORRAVIA.ViewModel.PlaneHelperCommands.OnUp;
                             vl.ObjectManipulator.MouseDrag += LORRAVIA.ViewModel.PlaneHelperCommands.OnDrag;
                             vl.ObjectManipulator.MouseUp += LORRAVIA.ViewModel.PlaneHelperCommands.OnUp;
                             geom_graph.TemporaryGeom.SetPreview(win.Preview, true, true, win.CreateUIObjectList());
