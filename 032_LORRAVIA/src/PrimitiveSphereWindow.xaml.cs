@@ -101,9 +101,15 @@ namespace LORRAVIA
 
                 if (C != value)
                 {
+                    this.centerX.EditValueChanged -= OnCenterSpinEditChanged;
+                    this.centerY.EditValueChanged -= OnCenterSpinEditChanged;
+                    this.centerZ.EditValueChanged -= OnCenterSpinEditChanged;
                     this.centerX.Value = (decimal)(value.X + this.GlobalOffset.X);
                     this.centerY.Value = (decimal)(value.Y + this.GlobalOffset.Y);
                     this.centerZ.Value = (decimal)(value.Z + this.GlobalOffset.Z);
+                    this.centerX.EditValueChanged += OnCenterSpinEditChanged;
+                    this.centerY.EditValueChanged += OnCenterSpinEditChanged;
+                    this.centerZ.EditValueChanged += OnCenterSpinEditChanged;
 
                     // Re-reads the centre after writing it, so the mesh moves by the change the
                     // spin edits actually accepted. For example, 1.0 to 3.5 on X moves the mesh by
@@ -115,14 +121,16 @@ namespace LORRAVIA
                         (double)this.centerZ.Value - this.GlobalOffset.Z
                     );
 
-                    // Writing the spin edits also raises OnCenterSpinEditChanged, which translates
-                    // the mesh as well.
+                    // The spin edits are written with OnCenterSpinEditChanged detached, so the
+                    // mesh is translated only here.
                     this.Sphere?.Translate
                     (
                         P.X - C.X,
                         P.Y - C.Y,
                         P.Z - C.Z
                     );
+
+                    this.OnDataChanged(this, new EventArgs());
                 }
             }
         }
@@ -160,7 +168,8 @@ namespace LORRAVIA
                         return;
                     }
 
-                    this.Sphere?.Scale(this.Center, value / oldRadius);
+                    if (this.DataChanged == null)
+                        this.Sphere?.Scale(this.Center, value / oldRadius);
                 }
             }
         }
