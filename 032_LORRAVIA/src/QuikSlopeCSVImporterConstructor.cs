@@ -107,6 +107,8 @@ namespace LORRAVIA
                 currentRowIndex++;
             }
 
+            sr.Dispose();
+
             //Set the start row to be the row after the headers row. (This is the first row that contains data)
             csvParserControlVM.StartRowValue = headersRowIndex + 1;
         }
