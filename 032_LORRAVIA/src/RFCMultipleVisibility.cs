@@ -145,7 +145,7 @@ namespace LORRAVIA
                                 }
                                 // Case already selected with a fresh selection: the clear above
                                 // unchecked it, so it is checked again.
-                                if (hi.Column != null && hi.Column.FieldName == "IsNodeSelected" && onSelectOrDilect && (bool)isChecked)
+                                if (onSelectOrDilect && (bool)isChecked)
                                 {
                                     ((GridControl)DataControl).SetCellValue(hi.RowHandle, selectCol, true);
                                 }
