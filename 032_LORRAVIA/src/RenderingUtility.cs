@@ -46,10 +46,14 @@ namespace LORRAVIA
         public static void SetMaterialForShading(CADProjectViewContext viewContext, Material material, Color colour, int transparency = -1)
         {
             CADDisplaySettings displaySettings = viewContext.DefaultDisplaySettings;
-            // Same fallback as the renderer, so the -1 default throws there too; pass an alpha
-            // from 0 to 255.
+            // Fallback when no display settings exist; the -1 default gives full opacity,
+            // otherwise pass an alpha from 0 to 255.
             if (displaySettings == null)
             {
+                if (transparency == -1)
+                {
+                    transparency = OPAQUE_VALUE;
+                }
                 material.Ambient = Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
                 material.Diffuse = Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
                 material.Specular = Color.FromArgb(transparency, 128, 128, 128);
