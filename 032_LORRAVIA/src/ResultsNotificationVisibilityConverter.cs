@@ -29,6 +29,10 @@ namespace LORRAVIA
             {
                 ViewModeModel viewModel = values[0] as ViewModeModel;
                 CAD3DProject proj = values[1] as CAD3DProject;
+                if (proj == null)
+                {
+                    return retVal;
+                }
                 // The third value must be a bool; null throws here.
                 bool hasNewResults = (bool)(values[2] as bool?);
 
