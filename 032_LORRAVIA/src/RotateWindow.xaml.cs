@@ -18,7 +18,7 @@ namespace LORRAVIA
     {
         /// <summary>
         /// Null when the constructor got no project or the project is not a Project; then point
-        /// picking only disables the window and nothing re-enables it.
+        /// picking leaves the window enabled and does nothing.
         /// </summary>
         private CADViewInteractionEvents _events;
         private ActivePieces _control;
@@ -365,9 +365,9 @@ namespace LORRAVIA
 
             // Following pattern used in peg tool.  Temporarily
             // disable window while doing mouse clicks.
-            IsEnabled = false;
+            IsEnabled = _events == null;
 
-            // The window is disabled even when there is no event source, and then no pick can
+            // The window stays enabled when there is no event source, since no pick could
             // re-enable it.
             if (_events != null) {
                 _events.MouseDown += OnSetAPoint;
@@ -379,7 +379,7 @@ namespace LORRAVIA
 
             // Following pattern used in peg tool.  Temporarily
             // disable window while doing mouse clicks.
-            IsEnabled = false;
+            IsEnabled = _events == null;
 
             _axisDefn.Clear();
 
