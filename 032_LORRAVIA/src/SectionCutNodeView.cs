@@ -33,7 +33,7 @@ namespace LORRAVIA
             {
                 // Both subscriptions must stay paired with the removals in detach, or this view
                 // keeps receiving events after it is gone.
-                StageContext.PropertyChangedExtended += ListenCADContextPropertyChanged;
+                CADContext.PropertyChangedExtended += ListenCADContextPropertyChanged;
 
                 // Reset entities shown in viewport when the viewport is reloaded
                 CADContext.ViewportLayoutChanged += ListenViewportLoaded;
@@ -52,7 +52,7 @@ namespace LORRAVIA
             base.detach();
             if (CADContext != null)
             {
-                StageContext.PropertyChangedExtended -= ListenCADContextPropertyChanged;
+                CADContext.PropertyChangedExtended -= ListenCADContextPropertyChanged;
 
                 // Reset entities shown in viewport when the viewport is reloaded
                 CADContext.ViewportLayoutChanged -= ListenViewportLoaded;
