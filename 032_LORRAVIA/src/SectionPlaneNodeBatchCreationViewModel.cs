@@ -150,6 +150,8 @@ namespace LORRAVIA
 					// Switching method drops any preview, grid points and layout lock from the
 					// previous method so nothing stale carries over.
 					model_preview_viewport_layout.ActionList.get<PreviewMultiPlaneAction>().disable();
+					model_preview_viewport_layout.ActionList.get<PreviewWorldMultiPlaneAction>().disable();
+					model_preview_viewport_layout.ActionList.get<PreviewWorldMultiPlaneAction>().set_output_points(new List<Tuple<Point3D, Point3D>>());
 					model_preview_viewport_layout.ActionList.get<MaximizeViewport>().unlock_layout();
 					dataGridUserControlViewModel.points = new DelayedObservableCollection<MultiSectionPoint>();
 					model_preview_viewport_layout.Focus();
