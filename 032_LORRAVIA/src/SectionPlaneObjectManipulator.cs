@@ -54,6 +54,7 @@ namespace LORRAVIA
             {
                 // Strike at drag start; the drag handler adds the handle's accumulated rotation to
                 // this value, so it must be captured before the first drag event.
+                if (view_model.currently_selected_section_data == null) { return; }
                 this._initial_section_strike_degrees = view_model.currently_selected_section_data.strike_degrees;
                 DragStarted?.Invoke(this, EventArgs.Empty);
             };
