@@ -1356,7 +1356,7 @@ namespace LORRAVIA
                                 child.copyProperties(childdata);
                                 SectionToolSingleTreeItem newItem = new SectionToolSingleTreeItem(multiTreeItem, child);
                                 multiTreeItem.Children.Add(newItem);
-                                if (sectionData == selected)
+                                if (childdata == selected)
                                 {
                                     SelectedItem = newItem;
                                 }
@@ -1370,7 +1370,8 @@ namespace LORRAVIA
                 // select the first item by default
                 if (SectionToolTreeItems.Count > 0)
                 {
-                    SelectedItem = SectionToolTreeItems[0];
+                    if (SelectedItem == null)
+                        SelectedItem = SectionToolTreeItems[0];
                 }
                 else
                 {
