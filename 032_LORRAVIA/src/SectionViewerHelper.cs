@@ -1031,8 +1031,8 @@ namespace LORRAVIA
             {
                 foreach (var pair in gnTo2DPaths)
                 {
-                    // A null property for the stage falls back to white. Outlines below read the
-                    // property without a null check.
+                    // A null property for the stage falls back to white, as it does for the
+                    // outlines below.
                     var prop = pair.Key.AppliedProperties[currentStage];
                     var mesh = CreateMeshFromContours(pair.Value);
                     if (mesh != null)
@@ -1086,7 +1086,7 @@ namespace LORRAVIA
                         || node.Role == CAD3DGraph.SURFACE_ROLE
                         || node.Role == CAD3DGraph.GEOSYNTHETIC_ROLE)
                     {
-                        color = prop.Colour.ToDrawingColor();
+                        color = prop != null ? prop.Colour.ToDrawingColor() : Color.White;
                     }
                     else if (node.Role == CAD3DGraph.RESULT_ROLE)
                     {
@@ -1098,7 +1098,7 @@ namespace LORRAVIA
                     }
                     else
                     {
-                        color = prop.Colour.ToDrawingColor();
+                        color = prop != null ? prop.Colour.ToDrawingColor() : Color.White;
                     }
 
                     foreach (var polyHoles in polyList)
@@ -1245,7 +1245,7 @@ namespace LORRAVIA
                     || gn.Role == CAD3DGraph.GEOSYNTHETIC_ROLE)
                 {
                     var prop = gn.AppliedProperties[currentStage];
-                    pathClone.Color = Color.FromArgb(prop.Colour.A, prop.Colour.R, prop.Colour.G, prop.Colour.B);
+                    pathClone.Color = prop != null ? Color.FromArgb(prop.Colour.A, prop.Colour.R, prop.Colour.G, prop.Colour.B) : Color.White;
                     // Surface-like, bolt and load curves are lifted to z = 1 so they draw above
                     // the section fill. Other solid outlines keep their default colour at z = 0.
                     pathClone.Translate(0, 0, 1);
@@ -1276,9 +1276,13 @@ namespace LORRAVIA
                     .Select(lst => lst.Select(p => new Point2D(p.X, p.Y)).ToArray())
                     .ToArray();
 
-                // Only boundaries with more than three points and different first and last points
-                // are triangulated. Explicitly closed or very short loops are skipped.
-                if (boundary.Count > 3 && boundary.First() != boundary.Last())
+                // Explicitly closed loops have their repeated last point dropped. Boundaries with at
+                // least three points are triangulated and shorter loops are skipped.
+                if (boundary.Count > 3 && boundary.First() == boundary.Last())
+                {
+                    boundary = boundary.Take(boundary.Count - 1).ToArray();
+                }
+                if (boundary.Count >= 3)
                 {
                     bool result = false;
                     Point2D[] outVertices = null;
