@@ -707,9 +707,10 @@ namespace LORRAVIA
             _maxVal = maxDot - minDot;
             // The backing fields are set directly so the CurVal setter does not call
             // OnSliderValueChanged and move the plane. CurVal is the distance from the rearmost
-            // box corner to the plane origin along the normal. For example, corner projections
+            // box corner to the plane origin along the normal, taken from the far end for the ZX
+            // preset. For example, corner projections
             // from -30 to 70 give MaxVal 100 and CurVal 30.
-            _curVal = -minDot;
+            _curVal = (last_selected_plane == PolylineTypeEnum.XZ_PLANE) ? (_maxVal + minDot) : -minDot;
             NotifyPropertyChanged("CurVal");
             NotifyPropertyChanged("MaxVal");
 
