@@ -250,7 +250,7 @@ namespace LORRAVIA
             var parsed = new List<ObservableIndexedGeometryNode>();
 
             // Rows are added before SurfaceList is set, so the collection handler does not see
-            // them. Their nodes are not marked selected by on_list_collection_changed.
+            // them. Their nodes are marked selected and subscribed after the assignment below.
             if(selSurfaceList != null && AllSurfaceList != null)
             {
                 foreach(var node in sel)
@@ -282,7 +282,10 @@ namespace LORRAVIA
 
             // Assigning the list after filling it attaches on_list_item_changed and
             // on_list_collection_changed from this point on.
+            var attach_surfaces = SurfaceList != selSurfaceList;
             SurfaceList = selSurfaceList;
+            if (attach_surfaces && selSurfaceList != null)
+                on_list_collection_changed(selSurfaceList, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 
             if (selPlaneList != null && AllPlaneList != null)
             {
@@ -298,7 +301,10 @@ namespace LORRAVIA
                 }
             }
 
+            var attach_planes = PlaneList != selPlaneList;
             PlaneList = selPlaneList;
+            if (attach_planes && selPlaneList != null)
+                on_list_collection_changed(selPlaneList, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
