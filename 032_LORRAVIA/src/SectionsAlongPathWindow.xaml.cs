@@ -109,6 +109,9 @@ namespace LORRAVIA
                 window.TotalPathLength = newPath.Curve.Length();
             }
 
+            // Clearing the cached vector makes the getter rebuild it from the new path.
+            window.CustomVector = null;
+
             if (window.SelectedPathChanged != null)
                 window.SelectedPathChanged(window, new PropertyChangedExtendedEventArgs("SelectedPath", args.OldValue, args.NewValue));
 
