@@ -256,6 +256,7 @@ namespace LORRAVIA
             set
             {
                 _segmentLength = value;
+                NotifyPropertyChanged("SegmentLength");
             }
         }
 
@@ -291,7 +292,7 @@ namespace LORRAVIA
                 selectedItem = SegmentLengths.Count - 1;
             // Unflipped, the insert position is capped at Count - 1 so the locked remainder
             // segment stays at the end.
-            SegmentLengths.Insert(Math.Min(selectedItem + 1, isFlipped() ? SegmentLengths.Count : SegmentLengths.Count - 1), new SegmentLength(0));
+            SegmentLengths.Insert(Math.Max(0, Math.Min(selectedItem + 1, isFlipped() ? SegmentLengths.Count : SegmentLengths.Count - 1)), new SegmentLength(0));
             SegmentLengthsGrid.Items.Refresh();
             UpdateLastSegment();
         }
