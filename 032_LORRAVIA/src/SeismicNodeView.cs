@@ -434,6 +434,10 @@ namespace LORRAVIA
         public void onContourRangeChanged()
         {
             // Update all components in viewport colours and legend (because both depend on CRange)
+            CRangeChanged = true;
+            RemoveEntitiesFromViewport();
+            buildColouredPointCloud();
+            CRangeChanged = false;
             var project = (Project)CADContext.CADProject;
             var args = new DoWorkEventArgs(null);
             project.LongActionHandler.SetupLongAction("Applying Contour Settings", true, false);
@@ -574,7 +578,12 @@ namespace LORRAVIA
 
             // Recreated from the current min and max; CRangeChanged forces the coloured vertices
             // to rebuild on next read.
+            if (CRange != null)
+            {
+                CRange.PropertyChangedExtended -= ListenContourRangePropertyChanged;
+            }
             CRange = new ContourRange(OrigNode.NodeData.minValue, OrigNode.NodeData.maxValue, initializeStatistics(), new ColourTable(ColourTable.BuiltInTable.Rainbow), "");
+            CRange.PropertyChangedExtended += ListenContourRangePropertyChanged;
             CRange.IntervalCount = 20;
 
             CRange.generateSampleLocations();
@@ -706,8 +715,12 @@ namespace LORRAVIA
                 // Spheres in the same order, so each sphere must correspond one-to-one with its
                 // cluster at the same index.
                 var avgValues = ClusteredPoint.getAvgValues(allClusters.ToArray());
+                if (!avgValues.Any())
+                {
+                    return;
+                }
                 // The cluster range spans only the cluster averages, independent of CRange; with
-                // no clusters Min() and Max() throw on the empty sequence.
+                // no clusters there is nothing to colour.
                 ClusterContourRange = new ContourRange(avgValues.Min(), avgValues.Max(), initializeStatistics(), new ColourTable(ColourTable.BuiltInTable.Rainbow), "");
                 ClusterContourRange.IntervalCount = 20;
                 ClusterContourRange.generateSampleLocations();
