@@ -17,9 +17,13 @@ namespace LORRAVIA
             _workspace = ws;
             (_workspace as Workspace).PersistentPropertyChangedExtended += this.OnActiveProjectChanged;
 
-            // The first project is stored without hooking its filter event; only a later
-            // ActiveProject change adds that handler.
+            // The first project's filter event is hooked here; a later ActiveProject change
+            // moves that handler.
             _project = _workspace.ActiveCADProject;
+            if (_project != null)
+            {
+                _project.GeomGraph.GeometryDisplayControl.PropertyChangedExtended += this.OnEntityLevelSelectionFilterChanged;
+            }
         }
 
         #region event handlers
