@@ -259,6 +259,9 @@ using LORRAVIA.UserInterface;
         /// </summary>
         public void OnAdvancedGridFilterChanged(object sender, RoutedEventArgs args) {
             // Just find out if we need to show selected, and update view model:
+            if(this.AdvancedViewModel == null) {
+                return;
+            }
             bool shouldShowSelectedOnly = findShowSelectedOnlyCriteriaInGridList();
             // Keeps the checkbox in step when the user edits the filter so that it adds or drops
             // the criterion.
