@@ -42,7 +42,7 @@ namespace LORRAVIA
 			// Starts in step with the component without calling back into it.
 			_isSelected = IndexedComponent.IsSelected;
 			_isVisible = IndexedComponent.IsExplicitlyVisible;
-			IndexedComponent.PropertyChanged += IndexedComponent_PropertyChanged;
+			System.Windows.WeakEventManager<IndexedComponentVMType, System.ComponentModel.PropertyChangedEventArgs>.AddHandler(IndexedComponent, nameof(IndexedComponent.PropertyChanged), IndexedComponent_PropertyChanged);
 		}
 
 		private void IndexedComponent_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
