@@ -68,6 +68,7 @@ namespace LORRAVIA
                 }
                 else
                 {
+                    is_edit = false;
                     // With no selection, the bounds are gathered from every geology and excavation
                     // leaf; a non-empty selection replaces that list entirely.
                     List<GeometryNode> selectable_surfaces = ViewContext.CAD3DProject.GeomGraph.getLeaves().Where(n=>n.Role == "Geology" || n.Role == CAD3DGraph.EXCAVATION_ROLE).Cast<GeometryNode>().ToList();
@@ -90,9 +91,9 @@ namespace LORRAVIA
                             {
                                 if (initial_corner0 == null)
                                 {
-                                    // The first corner found is kept by reference, and later X, Y
-                                    // and Z updates write into that same point object.
-                                    initial_corner0 = node_tmp.CleanEntity.BoxMin;
+                                    // The first corner found is copied, and later X, Y and Z
+                                    // updates write into that copy.
+                                    initial_corner0 = new Point3D(node_tmp.CleanEntity.BoxMin.X, node_tmp.CleanEntity.BoxMin.Y, node_tmp.CleanEntity.BoxMin.Z);
                                 }
                                 else
                                 {
@@ -108,7 +109,7 @@ namespace LORRAVIA
                             {
                                 if (initial_corner1 == null)
                                 {
-                                    initial_corner1 = node_tmp.CleanEntity.BoxMax;
+                                    initial_corner1 = new Point3D(node_tmp.CleanEntity.BoxMax.X, node_tmp.CleanEntity.BoxMax.Y, node_tmp.CleanEntity.BoxMax.Z);
                                 }
                                 else
                                 {
@@ -162,8 +163,8 @@ namespace LORRAVIA
                     // CloseBoxResizing always runs, even on cancel, so that the resize preview is
                     // torn down. Its outputs are used only when the dialog is accepted.
                     Entity final = BoxHelperCommands.CloseBoxResizing(win, win.Corner0, win.Corner1, out newParams);
-                    // A cancelled box dialog leaves ActiveOperation at "PrimitiveBox", because the
-                    // reset to "Idle" only happens inside the settings window's close handler.
+                    // A cancelled box dialog returns ActiveOperation to "Idle" here; on accept, the
+                    // reset to "Idle" happens inside the settings window's close handler.
                     if (win.ModelessResult)
                     {
                         project.ActiveOperation = SlopeLimitSettingsOperation;
@@ -271,6 +272,10 @@ namespace LORRAVIA
                                 project.ActiveOperation = "";
                             }
                         }
+                    }
+                    else
+                    {
+                        project.ActiveOperation = "Idle";
                     }
                 };
             }
