@@ -65,7 +65,7 @@ namespace LORRAVIA
                 mesh
                 , SLAViewOptions.Pattern
                 , SLAViewOptions.LineWeight
-                , slope_limit_data.Colour
+                , slope_limit_data?.Colour ?? mesh.Color.ToMediaColor()
             );
             newArea = stipple_entity;
 
