@@ -117,7 +117,7 @@ namespace LORRAVIA
                 // last read. InteractiveCenter must be set before the first read.
                 if (UsingInteractive)
                 {
-                    sphere.Translate(new Vector3D(InteractiveCenter, CentrePoint));
+                    sphere?.Translate(new Vector3D(InteractiveCenter, CentrePoint));
                     InteractiveCenter = new Point3D(CentrePoint.X, CentrePoint.Y, CentrePoint.Z);
                 }
                 return sphere;
@@ -185,7 +185,7 @@ namespace LORRAVIA
                         centerBall.Translate(transVector);
                         // In interactive mode the mesh catches up when Object is read instead.
                         if (UsingInteractive == false)
-                            sphere.Translate(transVector);
+                            sphere?.Translate(transVector);
                         _vl.CustomObjectManipulator.Position = ObjectManipulatorUtility.Location(ObjectManipulator);
                     }
                 }
