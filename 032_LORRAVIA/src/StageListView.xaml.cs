@@ -613,10 +613,10 @@ namespace LORRAVIA
             }
             else
             {
-                // The window starts about half its size before the hovered stage. For example,
-                // index 20 with 5 shown gives 17. A negative start near the left edge is clamped
+                // The window starts half its size before the hovered stage. For example,
+                // index 20 with 5 shown gives 18. A negative start near the left edge is clamped
                 // to 0 by the Skip below, so the window then begins at the first stage.
-                firstIndex = (int)(index - Math.Ceiling(numItemsToShow / 2.0f));
+                firstIndex = index - numItemsToShow / 2;
             }
 
             var newStages = (DataContext as StagedProjectViewContext).StagedProject.Stages
