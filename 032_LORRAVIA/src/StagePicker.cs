@@ -181,6 +181,7 @@ namespace LORRAVIA
             }
             _stageListViewModel.Clear();
             _stageToViewModel.Clear();
+            _stageListViewModelCache = null;
             foreach (Stage stage in ActiveProjectViewContext.StagedProject.Stages)
             {
                 var stageView = new StageViewModel(stage, ActiveProjectViewContext);
@@ -210,14 +211,15 @@ namespace LORRAVIA
                         var newItem = (Stage)args.NewItems[0];
                         var newStageView = new StageViewModel(newItem, ActiveProjectViewContext);
                         _stageToViewModel.Add(newItem, newStageView);
-                        // NewStartingIndex refers to the full stage list, so it only lines up
-                        // while no stages are hidden.
-                        _stageListViewModel.Insert(args.NewStartingIndex, newStageView);
+                        // NewStartingIndex refers to the full stage list, so the visible position
+                        // counts only the shown stages that come before it.
+                        _stageListViewModel.Insert(_stageListViewModel.Count(o => ActiveProjectViewContext.StagedProject.Stages.IndexOf(o.Stage) < args.NewStartingIndex), newStageView);
+                        _stageListViewModelCache?.Insert(args.NewStartingIndex, newStageView);
                         break;
                     case NotifyCollectionChangedAction.Remove:
                         var oldViewModel = (Stage)args.OldItems[0];
                         _stageToViewModel[oldViewModel].detach();
-                        _stageListViewModel.RemoveAt(args.OldStartingIndex);
+                        _stageListViewModel.Remove(_stageToViewModel[oldViewModel]);
                         StageViewModel result;
                         // Also drops the view model from the hidden-stage cache so it is not put
                         // back later.
