@@ -130,7 +130,7 @@ namespace LORRAVIA
                     // Other stages may still need their " (r)" suffix redrawn when the reference
                     // SRF value changes.
                     if (args.Properties.ContainsKey(ReferenceStageOrReferenceSRFValue))
-                        this.UpdateNameWithReferenceIndicator();
+                        this.UpdateNameWithReferenceIndicator(_viewModeName);
                 }
             }
         }
