@@ -112,11 +112,11 @@ namespace LORRAVIA
             PrimitiveBoxParameters boxParams = StressBoxNode.BoxParameters;
 
             // GridSpacing counts grid planes including both faces, hence the divide by count minus
-            // one: 5 planes across 0..8 give a step of 2 at 0, 2, 4, 6, 8. A spacing of 1 divides
-            // by zero.
-            double xDelta = (boxParams.Corner1.X - boxParams.Corner0.X) / (StressBoxNode.GridSpacingX - 1);
-            double yDelta = (boxParams.Corner1.Y - boxParams.Corner0.Y) / (StressBoxNode.GridSpacingY - 1);
-            double zDelta = (boxParams.Corner1.Z - boxParams.Corner0.Z) / (StressBoxNode.GridSpacingZ - 1);
+            // one: 5 planes across 0..8 give a step of 2 at 0, 2, 4, 6, 8. A spacing of 1 gives
+            // a single plane at the first corner.
+            double xDelta = (boxParams.Corner1.X - boxParams.Corner0.X) / Math.Max(1, StressBoxNode.GridSpacingX - 1);
+            double yDelta = (boxParams.Corner1.Y - boxParams.Corner0.Y) / Math.Max(1, StressBoxNode.GridSpacingY - 1);
+            double zDelta = (boxParams.Corner1.Z - boxParams.Corner0.Z) / Math.Max(1, StressBoxNode.GridSpacingZ - 1);
 
             double xSize = boxParams.Corner1.X - boxParams.Corner0.X;
             double ySize = boxParams.Corner1.Y - boxParams.Corner0.Y;
