@@ -158,7 +158,7 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Overwrite the contents at file_name with points. A failure to write is reported on the console.
+        /// Overwrite the contents at file_name with points. A failure to write is reported to the user in a message box.
         /// </summary>
         /// <param name="file_name">The target file to over write with the data.</param>
         public override void SavePointsToFile(string file_name)
@@ -178,10 +178,9 @@ namespace LORRAVIA
             }
             catch (Exception e)
             {
-                // The exception text is captured but only a fixed message goes to the console, so
-                // the cause is not shown to the user.
+                // The exception text is shown to the user together with a fixed message.
                 string msg = e.Message;
-                System.Console.WriteLine("Failed to save file.");
+                System.Windows.MessageBox.Show("Failed to save file." + Environment.NewLine + msg, "Warning");
             }
         }
 
