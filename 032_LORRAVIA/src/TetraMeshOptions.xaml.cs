@@ -63,7 +63,7 @@ namespace LORRAVIA
             get
             {
                 uint uiLevel = 3;
-                uint.TryParse(OptimLevelTextBox.Text, out uiLevel);
+                if (!uint.TryParse(OptimLevelTextBox.Text, out uiLevel)) { uiLevel = 3; }
 
                 if (uiLevel < 0)
                 {
@@ -95,7 +95,7 @@ namespace LORRAVIA
             get
             {
                 double dval = 0.5;
-                Double.TryParse(MaxGradationTextBox.Text, out dval);
+                if (!Double.TryParse(MaxGradationTextBox.Text, out dval)) { dval = 0.5; }
 
                 // A negative gradation reads as 0.0.
                 return dval < 0.0 ? 0.0 : dval;
@@ -116,7 +116,7 @@ namespace LORRAVIA
             get
             {
                 double dval = 0.6;
-                Double.TryParse(ShapeQualityWeightTextBox.Text, out dval);
+                if (!Double.TryParse(ShapeQualityWeightTextBox.Text, out dval)) { dval = 0.6; }
 
                 // The weight is kept within [0, 1], so 1.4 reads back as 1.0.
                 if (dval < 0.0)
