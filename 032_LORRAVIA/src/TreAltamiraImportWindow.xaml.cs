@@ -212,9 +212,8 @@ namespace LORRAVIA
             }
 
             PropertiesComboBox.SelectedIndex = 0;
-            // This holds the display text. A later selection change replaces it with the column
-            // name, so the two forms can differ until the user changes the selection.
-            SelectedProperty = PropertiesComboBox.SelectedItem.ToString();
+            // This holds the column name, the same form the selection handler sets.
+            SelectedProperty = UIDisplayUtility.GetDbfColumnNameByFullName(PropertiesComboBox.SelectedItem.ToString());
         }
 
         private void SetDatesSelectionEnabledState(bool enabled)
