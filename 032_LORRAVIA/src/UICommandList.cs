@@ -230,10 +230,10 @@ namespace LORRAVIA
         {
 
             /// <summary>
-            /// n_selections is not forwarded, so NSelections always stays -1 here and any non-empty
+            /// n_selections is passed on to NSelections; the default of -1 means any non-empty
             /// selection is enough.
             /// </summary>
-            protected ShowOnIdleWithSelectionUIC(Workspace context, string name = "", int n_selections = -1) : base(context, name)
+            protected ShowOnIdleWithSelectionUIC(Workspace context, string name = "", int n_selections = -1) : base(context, name, n_selections)
             {
             }
 
