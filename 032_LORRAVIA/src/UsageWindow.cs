@@ -15,6 +15,7 @@ namespace LORRAVIA
         public UsageWindow()
         {
             this.Closing += on_closing;
+            this.IsVisibleChanged += (s, e) => { if (this.IsVisible) this.Result = false; };
         }
         private bool _cancel = true;
 
