@@ -42,9 +42,13 @@ namespace LORRAVIA
                     {
                         if (vertex != null)
                         {
-                            // The cast requires every vertex of the source mesh to already be a
-                            // PointRGB; otherwise it throws InvalidCastException.
-                            vertices.Add((PointRGB)vertex.Clone());
+                            // Only vertices of the source mesh that are already PointRGB are
+                            // copied; plain points are skipped.
+                            PointRGB rgbVertex = vertex.Clone() as PointRGB;
+                            if (rgbVertex != null)
+                            {
+                                vertices.Add(rgbVertex);
+                            }
                         }
                     }
                 }
