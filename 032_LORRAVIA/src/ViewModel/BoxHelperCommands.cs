@@ -182,7 +182,7 @@ namespace LORRAVIA.ViewModel
 
                 cw.Show();
                 boxCtrl.Reset(vp, canRotate);
-                boxCtrl.Show(cw.Corner0, cw.Corner1);
+                boxCtrl.Show(cw.Corner0, cw.Corner1, prevRotation);
                 boxCtrl.Center();
 
                 // External boxes are always previewed and returned as meshes, whatever is passed
@@ -708,8 +708,7 @@ namespace LORRAVIA.ViewModel
         
         /// <summary>
         /// Rebuilds the preview from the open dialog's corners using the stored rotation. Handlers
-        /// are added again, so the caller has to make sure they are not already attached or they
-        /// will fire twice.
+        /// are removed and added again, so each stays attached only once.
         /// </summary>
         public static void ResetBoxPreview()
         {
@@ -762,6 +761,9 @@ namespace LORRAVIA.ViewModel
                 boxCtrl.Center();
                 graph.GeometryDisplayControl.ClearSelection(win);
                 graph.TemporaryGeom.SetPreview(toPreview, true);
+                manip.MouseDrag -= ObjectManipulatorMouseDrag;
+                manip.MouseUp -= ObjectManipulatorMouseUp;
+                manip.MouseDown -= ObjectManipulatorMouseDown;
                 manip.MouseDrag += ObjectManipulatorMouseDrag;
                 manip.MouseUp += ObjectManipulatorMouseUp;
                 manip.MouseDown += ObjectManipulatorMouseDown;
