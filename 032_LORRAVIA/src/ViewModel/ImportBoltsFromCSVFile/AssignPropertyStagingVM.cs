@@ -779,7 +779,7 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile
 
 			// If Stage data is valid, check whether the bolt property data was also valid.
 			// If it was valid and Previewer didn't contain the row, put the data into Previewer.
-			if (rowProp.IsBoltPropertyValid && !Previewer.Contains(rowIdx))
+			if (rowProp.IsBoltPropertyValid && rowProp.IsStageSettingsValid && !Previewer.Contains(rowIdx))
 			{
 				Previewer.AddNewBoltEntries(new[] { (rowIdx, boltData) });
 				DecrementInvalidRowsAndNotify();
