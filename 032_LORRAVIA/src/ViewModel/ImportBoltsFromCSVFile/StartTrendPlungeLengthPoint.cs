@@ -98,6 +98,7 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile {
 
             _isValid = true;
             GeometryData = new GeometryData(trend, plunge, length, importedBoltGeometryData);
+            _startPoint = new Vector3(GeometryData.ImportedGeometryData.StartX, GeometryData.ImportedGeometryData.StartY, GeometryData.ImportedGeometryData.StartZ);
         }
 
         /// <summary>
@@ -113,6 +114,7 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile {
 
             _isValid = true;
             GeometryData = new GeometryData(0, 0, 1, GetImportedBoltGeometryData(0,0,0,0,0,1));
+            _startPoint = new Vector3(GeometryData.ImportedGeometryData.StartX, GeometryData.ImportedGeometryData.StartY, GeometryData.ImportedGeometryData.StartZ);
         }
         #endregion
 
@@ -126,6 +128,7 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile {
         private string _plunge;
         private string _length;
         private bool _isValid;
+        private Vector3 _startPoint;
         #endregion
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -202,9 +205,9 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile {
         private void Validate(string propertyName, string value) {
             RemoveError(propertyName);
 
-            // The start point is read from the stored geometry, not from the text cells; edits to
-            // other cells only take effect if they passed validation.
-            Vector3 startPoint = new Vector3(GeometryData.ImportedGeometryData.StartX, GeometryData.ImportedGeometryData.StartY, GeometryData.ImportedGeometryData.StartZ);
+            // The start point is read from the last accepted start values, not from the text cells;
+            // edits to other cells only take effect if they passed validation.
+            Vector3 startPoint = _startPoint;
             switch (propertyName) {
                 case "StartX": {
                     if (!CheckNumeric(propertyName, value, out double startX)) {
@@ -261,6 +264,8 @@ namespace LORRAVIA.ViewModel.ImportBoltsFromCSVFile {
                     break;
                 }
             }
+
+            _startPoint = startPoint;
 
             // A single bad cell blocks rebuilding, so the geometry stays at the last fully valid
             // state.
