@@ -195,8 +195,11 @@ namespace LORRAVIA.ViewModel
                         OnEnterRotation?.Invoke(this, new TransformationEventArgs(manipulator.DoRotationByGivenDegree(userInput.NumberValue), rotated));
                         OnPreview?.Invoke(this, new TransformationEventArgs(manipulator.DoRotationByGivenDegree(userInput.NumberValue), rotated)); // event based design to notify new translation
                         savedAngle = userInput.NumberValue;
-                        // Each axis is rotated from its current value, so axes updated earlier in
-                        // the same session are rotated again by the full typed angle.
+                        // Each axis is rotated from its value at action start, so the axes always
+                        // reflect the full typed angle only once.
+                        shapeXAxis = new Geometry.Vector3D(this.initialXAxis.X, this.initialXAxis.Y, this.initialXAxis.Z);
+                        shapeYAxis = new Geometry.Vector3D(this.initialYAxis.X, this.initialYAxis.Y, this.initialYAxis.Z);
+                        shapeZAxis = new Geometry.Vector3D(this.initialZAxis.X, this.initialZAxis.Y, this.initialZAxis.Z);
                         shapeXAxis.TransformBy(manipulator.DoRotationByGivenDegree(userInput.NumberValue));
                         shapeYAxis.TransformBy(manipulator.DoRotationByGivenDegree(userInput.NumberValue));
                         shapeZAxis.TransformBy(manipulator.DoRotationByGivenDegree(userInput.NumberValue));
