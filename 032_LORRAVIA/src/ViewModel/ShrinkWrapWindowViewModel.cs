@@ -21,13 +21,15 @@ namespace LORRAVIA.ViewModel
         readonly Dictionary<string, string> _errors = new Dictionary<string, string>();
 
         /// <summary>
-        /// The setters run validation, so bad initial values are flagged at once. A zero value
-        /// equals the field default, skips the setter and is never flagged.
+        /// Initial values are validated directly, so bad initial values are flagged at once,
+        /// including a zero value that equals the field default.
         /// </summary>
         public ShrinkWrapWindowViewModel(double alpha, double offset, Action previewAction)
         {
-            Alpha = alpha;
-            Offset = offset;
+            _alpha = alpha;
+            ValidateAlpha(alpha);
+            _offset = offset;
+            ValidateOffset(offset);
             PreviewAction = previewAction;
         }
 
