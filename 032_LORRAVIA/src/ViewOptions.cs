@@ -177,7 +177,7 @@ namespace LORRAVIA
             }
             else if (item.ToString() == "BoltNodeView")
             {
-                return BoundaryAppliedNodeTemplate;
+                return BoltPatternTemplate;
             }
             else if (item.ToString() == "BoreholeNodeView")
             {
