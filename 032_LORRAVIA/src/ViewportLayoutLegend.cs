@@ -179,7 +179,7 @@ namespace LORRAVIA
                 maxUnitTextArgs.pos.X = minUnitTextArgs.pos.X + (int)(rectsBitmap.Width * 0.8);
 
 
-                minUnitTextArgs.pos.Y = maxUnitTextArgs.pos.Y= rectsDrawPos.Y;
+                minUnitTextArgs.pos.Y = maxUnitTextArgs.pos.Y= rectsDrawPos.Y + beyondRectsOffset;
                 // canvasEnd is the overall extent of the legend. The alignment shift below uses
                 // it, so it must be computed before any position is converted.
                 canvasEnd = new Point(valuesBitmap.Width, rectsDrawPos.Y + beyondRectsOffset + UNIT_TEXT_FONT.Height);
@@ -427,12 +427,12 @@ namespace LORRAVIA
                     case ViewportLegendDrawArgs.eLegendValueDisplayOptions.LEGEND_DISPLAY_LOW_HIGH_TEXT_LABELS:
                         if (i == 0)
                         {
-                            valText.Text = args.lowValueReplacementText;
+                            valText.Text = args.flipped ? args.highValueReplacementText : args.lowValueReplacementText;
                             c.Children.Add(valText);
                         }
                         else if (i == values.Count() - 1)
                         {
-                            valText.Text = args.highValueReplacementText;
+                            valText.Text = args.flipped ? args.lowValueReplacementText : args.highValueReplacementText;
                             c.Children.Add(valText);
                         }
                         break;
@@ -511,7 +511,7 @@ namespace LORRAVIA
             optimalLabelNum = unfilteredValues.Count() < optimalLabelNum ? unfilteredValues.Count() : optimalLabelNum;
             double rangeMin = unfilteredValues.First(), rangeMax = unfilteredValues.Last();
 
-            double optimalStepVal = (rangeMax - rangeMin) / optimalLabelNum;
+            double optimalStepVal = (rangeMax - rangeMin) / (optimalLabelNum - 1);
             List<double> resultValues = new List<double>(optimalLabelNum);
             resultValues.Add(rangeMin);
             // The first and last entries are added outside the loop. The loop adds only
