@@ -108,8 +108,8 @@ namespace LORRAVIA {
                 } else {
                     for (var i = 0; i < num_new_surfaces; i++) {
                         // Numbering continues after the existing count, e.g. 4 existing and 2 new
-                        // give "Search Limit 4" and "Search Limit 5".
-                        string new_surface_name = "Search Limit " + (surfaceUserControl.num_existing_surfaces + i);
+                        // give "Slope Limit 5" and "Slope Limit 6".
+                        string new_surface_name = "Slope Limit " + (surfaceUserControl.num_existing_surfaces + i + 1);
                         SlopeLimitData sld = new SlopeLimitData((DataContext as SlopeLimitSurfaceViewModel).sld);
                         sld.copyProperties((DataContext as SlopeLimitSurfaceViewModel).sld);
                         sld.Name = new_surface_name;
