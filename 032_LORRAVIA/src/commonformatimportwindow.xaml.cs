@@ -562,6 +562,7 @@ namespace LORRAVIA {
 			}
 			PRJFileName = "";
 			NotifyPropertyChanged("PRJFileName");
+			NotifyPropertyChanged("importPRJEnabled");
 
 			Reader.PRJFileName = PRJFileName;
 			UpdatePoints();
