@@ -64,9 +64,9 @@ namespace LORRAVIA
 
             if (control != null)
             {
-                // The transform helper is built only once both GlobalOffset and TransformedNode
-                // have had a chance to be set; whichever is set second creates it, and later
-                // changes to either value do not rebuild it.
+                // The transform helper is built once GlobalOffset is set; later GlobalOffset
+                // changes do not rebuild it, while a TransformedNode change rebuilds it with the
+                // new node.
                 if(control.GlobalOffset != null && control.Transform == null)
                     control.Transform = new TransfromEntitiesPreviewable(control._vl, control.GlobalOffset, control.TransformedNode);
             }
@@ -85,9 +85,9 @@ namespace LORRAVIA
 
             if (control != null)
             {
-                // Same rule as OnGlobalOffsetChanged: the helper is created only while Transform
-                // is still null.
-                if (control.GlobalOffset != null && control.Transform == null)
+                // Unlike OnGlobalOffsetChanged, a node change rebuilds the helper whenever
+                // GlobalOffset is set.
+                if (control.GlobalOffset != null)
                     control.Transform = new TransfromEntitiesPreviewable(control._vl, control.GlobalOffset, control.TransformedNode);
             }
         }
@@ -835,7 +835,7 @@ namespace LORRAVIA
         // Click event - Delete Files from the import window
         private void DeleteFile_Click(object sender, RoutedEventArgs e)
         {
-            if (!IsLoaded) return;
+            if (!IsLoaded || GroupGrid.SelectedItems == null) return;
             viewport_update = true;
 
             List<SelectionObj> selected = GroupGrid.SelectedItems.Cast<SelectionObj>().ToList();
@@ -1151,7 +1151,7 @@ namespace LORRAVIA
 
             foreach (var ent in import_model.ents) // filter them out from the import_model
                 if(ent.isPicked == false)
-                    ent.isVisible = ent.isVisible && !showJustPickedOnly; 
+                    ent.isVisible = !showJustPickedOnly; 
 
             viewport_update = true;
 
@@ -1381,10 +1381,10 @@ namespace LORRAVIA
 
         ~EntityImportControl()
         {
-            // The finalizer calls Dispose(true), so managed objects, including the viewport and
-            // the host, are touched from the finalizer thread; Dispose does not call
+            // The finalizer calls Dispose(false), so managed objects, including the viewport and
+            // the host, are not touched from the finalizer thread; Dispose does not call
             // GC.SuppressFinalize.
-            Dispose(true);
+            Dispose(false);
         }
 
         // Initialisation of the eyeshot viewport
