@@ -73,12 +73,13 @@ namespace LORRAVIA
             switch(e.KeyCode)
             {
                 case System.Windows.Forms.Keys.Return:
-                    ret = "Create Geometry";
                     // Focus moves to the window itself first so that any editor currently being
-                    // typed into loses focus and commits its value before Okay runs.
+                    // typed into loses focus and commits its value before the OK path runs.
                     FocusManager.SetFocusedElement(this, this);
-                    this.Okay();
-                    break;
+                    // The OK button path sets the result, tells listeners "Create Geometry" and
+                    // closes the window.
+                    this.okayButtonHandler(this, null);
+                    return;
                 case System.Windows.Forms.Keys.Escape:
                     ret = "Exit Drawing";
                     this.Cancel();
