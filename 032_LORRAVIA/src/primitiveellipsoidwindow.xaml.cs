@@ -83,8 +83,8 @@ namespace LORRAVIA
 
             set
             {
-                // The old centre is read before the editors are written, so the translation below
-                // is the real move and not zero.
+                // The old centre is read before the editors are written, so an unchanged centre
+                // writes nothing.
                 Point3D oldPoint = new Point3D((double)centerX.Value - GlobalOffset.X,
                         (double)centerY.Value - GlobalOffset.Y,
                         (double)centerZ.Value - GlobalOffset.Z);
@@ -95,15 +95,8 @@ namespace LORRAVIA
                     centerY.Value = (decimal)(value.Y + GlobalOffset.Y);
                     centerZ.Value = (decimal)(value.Z + GlobalOffset.Z);
 
-                    // The centre is read back from the editors instead of using value, so the mesh
-                    // moves by what the editors actually hold after the decimal conversion.
-                    Point3D currPoint = new Point3D((double)centerX.Value - GlobalOffset.X,
-                        (double)centerY.Value - GlobalOffset.Y,
-                        (double)centerZ.Value - GlobalOffset.Z);
-
                     // Writing each editor also raises OnCenterSpinEditChanged, which translates
-                    // the mesh by that axis's change.
-                    UnrotatedEllipsoid?.Translate(currPoint.X - oldPoint.X, currPoint.Y - oldPoint.Y, currPoint.Z - oldPoint.Z);
+                    // the mesh by that axis's change, so no further move is made here.
                 }
             }
         }
@@ -194,7 +187,9 @@ namespace LORRAVIA
                         // const error -> must regen
                         UnrotatedEllipsoid = EllipsoidHelperCommands.CreateUnRotatedEllipsoid(this, Center, Radii);
                     }
-                    else
+                    // With a DataChanged handler attached, the editor's change handler has already
+                    // scaled the mesh.
+                    else if (DataChanged == null)
                     {
                         EllipsoidHelperCommands.ScaleUnRotatedEllipsoid(this, oldRadii);
                     }
@@ -230,7 +225,7 @@ namespace LORRAVIA
                         // const error -> must regen
                         UnrotatedEllipsoid = EllipsoidHelperCommands.CreateUnRotatedEllipsoid(this, Center, Radii);
                     }
-                    else
+                    else if (DataChanged == null)
                     {
                         EllipsoidHelperCommands.ScaleUnRotatedEllipsoid(this, oldRadii);
                     }
@@ -266,7 +261,7 @@ namespace LORRAVIA
                         // const error -> must regen
                         UnrotatedEllipsoid = EllipsoidHelperCommands.CreateUnRotatedEllipsoid(this, Center, Radii);
                     }
-                    else
+                    else if (DataChanged == null)
                     {
                         EllipsoidHelperCommands.ScaleUnRotatedEllipsoid(this, oldRadii);
                     }
