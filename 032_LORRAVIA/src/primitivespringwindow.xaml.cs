@@ -173,8 +173,8 @@ namespace LORRAVIA {
         }
 
         public void OnRadiusChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs args) {
-            // The cast throws if the field is cleared and NewValue is null.
-            decimal value = (decimal)args.NewValue;
+            // A cleared field gives a null NewValue, which is handled like zero.
+            decimal value = args.NewValue == null ? 0M : (decimal)args.NewValue;
 
             if(DataChanged != null) {
                 // A zero radius only turns the field red and sends no DataChanged, so the preview
@@ -194,7 +194,7 @@ namespace LORRAVIA {
             }
         }
         public void OnWireRadiusChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs args) {
-            decimal value = (decimal)args.NewValue;
+            decimal value = args.NewValue == null ? 0M : (decimal)args.NewValue;
 
             if (DataChanged != null) {
                 if (value.Equals(0.00M)) {
@@ -211,7 +211,7 @@ namespace LORRAVIA {
         }
         public void OnTurnsChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs args) {
             // Zero turns is treated like a zero radius: flagged and not passed on to the preview.
-            decimal value = (decimal)args.NewValue;
+            decimal value = args.NewValue == null ? 0M : (decimal)args.NewValue;
 
             if (DataChanged != null) {
                 if (value.Equals(0.00M)) {
