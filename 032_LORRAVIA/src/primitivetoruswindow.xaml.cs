@@ -130,7 +130,7 @@ namespace LORRAVIA {
         }
 
         public void OnMajorRadiusChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs args) {
-            decimal value = (decimal)args.NewValue;
+            decimal value = args.NewValue == null ? 0.00M : (decimal)args.NewValue;
 
             if (DataChanged != null) {
                 // A zero major radius marks the field and holds back the preview update until a
@@ -148,8 +148,8 @@ namespace LORRAVIA {
             }
         }
         public void OnMinorRadiusChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs args) {
-            // The unboxing cast assumes the editor never reports a null value.
-            decimal value = (decimal)args.NewValue;
+            // A null value from the editor is read as zero.
+            decimal value = args.NewValue == null ? 0.00M : (decimal)args.NewValue;
 
             if (DataChanged != null) {
                 if (value.Equals(0.00M)) {
