@@ -46,6 +46,8 @@ namespace LORRAVIA
             // PSet when its value actually changes. Fast equals the field's default, so the
             // assignment changes nothing and skips the setter body.
             PSet = new GeomProcArgs(DivideAllQuality, null, null, null, false);
+            // Now that PSet exists, the requested quality is applied through the setter.
+            DivideAllQuality = initial;
 
             //Attach to settings changed: custom string changed, not value
             PSet.PropertyChanged += SettingsPropertyChanged;
