@@ -346,6 +346,7 @@ namespace LORRAVIA
             {
                 face.Selectable = false;
                 face.Regen(0);
+                viewport_layout.Entities.Remove(face);
                 viewport_layout.Entities.Add(face);
             }
         }
@@ -371,7 +372,7 @@ namespace LORRAVIA
                 for (int i = 0; i < draw_data.draw_pts.Count; i++)
                 {
 
-                    var textlabel = new TextLabelWithOffset(draw_data.draw_pts[0], value, myFont2, back, fontColour, new Point2D(0, 30));
+                    var textlabel = new TextLabelWithOffset(draw_data.draw_pts[i], value, myFont2, back, fontColour, new Point2D(0, 30));
                     textlabel.is_nodal = false;
                     textlabel.is_custom = true;
                     textlabel.Alignment = System.Drawing.ContentAlignment.MiddleCenter;
@@ -472,9 +473,9 @@ namespace LORRAVIA
                     var col2 = InterpolateColor(v2, min_val, max_val);
                     var col3 = InterpolateColor(v3, min_val, max_val);
 
-                    var red_total = col1.R + col2.R + col3.R;
-                    var green_total = col1.G + col2.G + col3.G;
-                    var blue_total = col1.B + col2.B + col3.B;
+                    var red_total = (col1.R + col2.R + col3.R) / 3;
+                    var green_total = (col1.G + col2.G + col3.G) / 3;
+                    var blue_total = (col1.B + col2.B + col3.B) / 3;
                     Utility.LimitRange(0, ref red_total, 255);
                     Utility.LimitRange(0, ref green_total, 255);
                     Utility.LimitRange(0, ref blue_total, 255);
