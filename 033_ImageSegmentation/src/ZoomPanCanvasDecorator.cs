@@ -74,9 +74,9 @@ namespace ImageSegmentation
             if (_child == null)
                 return;
 
-            // The centre is taken as the child's desired size offset by Position, which is the
+            // The centre is taken as half the child's desired size in child coordinates, which is the
             // point SetZoomRelative keeps fixed on screen.
-            var relative = new Point(Position.X + _child.DesiredSize.Width / 2, Position.Y + _child.DesiredSize.Height / 2);
+            var relative = new Point(_child.DesiredSize.Width / 2, _child.DesiredSize.Height / 2);
             SetZoomRelative(Zoom + amount, relative);
         }
 
@@ -85,7 +85,7 @@ namespace ImageSegmentation
             if (_child == null)
                 return;
 
-            var relative = new Point(Position.X + _child.DesiredSize.Width / 2, Position.Y + _child.DesiredSize.Height / 2);
+            var relative = new Point(_child.DesiredSize.Width / 2, _child.DesiredSize.Height / 2);
             SetZoomRelative(Zoom - amount, relative);
 		}
 
@@ -240,7 +240,7 @@ namespace ImageSegmentation
 			return (ScaleTransform)((TransformGroup)element.RenderTransform).Children.First(tr => tr is ScaleTransform);
 		}
 
-		private double _zoom;
+		private double _zoom = 1.0;
 		private Point _position;
 	}
 }
