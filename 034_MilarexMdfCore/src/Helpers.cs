@@ -34,7 +34,7 @@ namespace Milarex.Mdf.Core
                         byte[] valueBuffer = values[i].ToNullTerminatedUtf8();
                         GCHandle pinnedHandle = GCHandle.Alloc(valueBuffer, GCHandleType.Pinned);
                         pinnedHandles.Add(pinnedHandle);
-                        marshaledArray[i] = Marshal.UnsafeAddrOfPinnedArrayElement(valueBuffer, 0);
+                        marshaledArray[i] = valueBuffer == null ? IntPtr.Zero : Marshal.UnsafeAddrOfPinnedArrayElement(valueBuffer, 0);
                     }
                     success = true;
                 }
