@@ -3,8 +3,7 @@ using System.Runtime.InteropServices;
 namespace Milarex.Mdf.Core.NativeMethods
 {
 	/// <summary>
-	/// Loads mdf_system.dll and binds its exports, except ApplicationFeatureStrings, which this
-	/// constructor never binds.
+	/// Loads mdf_system.dll and binds its exports.
 	/// </summary>
 	internal class SystemDll : NativeDll
 	{
@@ -41,6 +40,7 @@ namespace Milarex.Mdf.Core.NativeMethods
 			systemApplicationVersionSuffix = Get<SystemApplicationVersionSuffix>("SystemApplicationVersionSuffix");
 			systemBranchVersion = Get<SystemBranchVersion>("SystemBranchVersion");
 			systemBuildId = Get<SystemBuildId>("SystemBuildId");
+			systemApplicationFeatureStrings = Get<SystemApplicationFeatureStrings>("SystemApplicationFeatureStrings");
 		}
 
 		internal SystemFlagInWorkbench FlagInWorkbench
@@ -114,8 +114,7 @@ namespace Milarex.Mdf.Core.NativeMethods
 		}
 
 		/// <summary>
-		/// The backing field is never assigned in this class, so this property returns null unless
-		/// it is set somewhere else.
+		/// The backing field is bound to the native export when this class is constructed.
 		/// </summary>
 		internal SystemApplicationFeatureStrings ApplicationFeatureStrings
 		{
