@@ -92,16 +92,18 @@ namespace Milarex.Mdf.Core
 			return new TranslatableText(NativeDlls.Translation.FromSerialisedString(Helpers.ToNullTerminatedUtf8(serialisedString)));
 		}
 
+		private static PluginPropertyQueryCallback s_propertyQueryCallback;
+
 		/// <summary>
 		/// Set global callbacks. We don't allow removing them, and will throw an exception if set more than once.
 		/// </summary>
 		/// <param name="propertyQueryCallback">Callback used to look up plugin property values for translatable strings.</param>
 		public static void SetCallbacks(PluginPropertyQueryCallback propertyQueryCallback)
 		{
-			// Only the function pointer is handed to native code, and nothing here keeps the
-			// delegate alive. The caller must hold a reference to it for as long as native code
-			// may call it, or the collector can reclaim it.
-			NativeDlls.Translation.SetCallbacks(Marshal.GetFunctionPointerForDelegate(propertyQueryCallback));
+			// Only the function pointer is handed to native code, so the delegate is held in a
+			// static field to keep it alive for as long as native code may call it.
+			s_propertyQueryCallback = propertyQueryCallback;
+			NativeDlls.Translation.SetCallbacks(Marshal.GetFunctionPointerForDelegate(s_propertyQueryCallback));
 		}
 
 		/// <summary>
