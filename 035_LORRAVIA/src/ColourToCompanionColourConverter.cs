@@ -124,7 +124,7 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    return Color.Multiply(color, 0.67f);
+                    return Color.FromArgb(color.A, (byte)(color.R * 0.67), (byte)(color.G * 0.67), (byte)(color.B * 0.67));
                 }
             }
             return Colors.Gray;
@@ -357,9 +357,9 @@ namespace LORRAVIA
                 if (result.H < 0)
                     result.H += 360;
             }
-            // Rounding can give H = 360; hsvToRGB then lands in its default case, which gives the
-            // same colour as hue 0.
-            result.H = Math.Round(result.H);
+            // Rounding can give H = 360; it is wrapped to 0 so hsvToRGB gives the same colour as
+            // hue 0.
+            result.H = Math.Round(result.H) % 360;
             result.S = Math.Round(result.S);
             result.V = Math.Round(v);
 
