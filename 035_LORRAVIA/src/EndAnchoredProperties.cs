@@ -23,11 +23,12 @@ namespace LORRAVIA
 
             try
             {
-                // The first line is the header row. Rows with fewer than 34 fields become null
-                // entries in the list, and the lookups below would then throw on them.
+                // The first line is the header row. Rows with fewer than 34 fields are
+                // left out of the list.
                 properties = File.ReadAllLines(anchoredpropertiesPath)
                                             .Skip(1)
                                             .Select(v => EndAnchoredPropertiesLibraryTemplate.fromCsv(v))
+                                            .Where(p => p != null)
                                             .ToList();
             }
             catch (IOException)
