@@ -55,9 +55,8 @@ namespace LORRAVIA
                 manufacturer = GetManufacturerList().First();
                 production_set = GetSetList(manufacturer).First();
                 type = GetTypeList(manufacturer, production_set).First();
-                // The recursion omits connections. If the fallback set is PARAWEB and no row has
-                // Connections equal to -1, it recurses without end.
-                return GetGUID(manufacturer, production_set, type);
+                // The fallback returns the first row of that type, whatever its connections.
+                return properties.Find(r => r.Manufacturer == manufacturer && r.ProductionSet == production_set && r.Type == type).GUID;
             }
             return check;
         }
