@@ -151,14 +151,14 @@ namespace LORRAVIA
             get { return (string)GetValue(RangeProperty); }
             set
             {
-                // Clearing the rules only drops the old validator. The converter and rule are
-                // rebuilt with the new value only when a binding is next created, because
-                // TextBox_Loaded runs once.
+                // Clearing the rules drops the old validator. Once the wrapping binding exists,
+                // the converter and rule are rebuilt with the new value.
                 SetValue(RangeProperty, value);
                 Binding binding = BindingOperations.GetBinding(this, TextBox.TextProperty);
                 if (binding != null)
                 {
                     binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
@@ -179,6 +179,7 @@ namespace LORRAVIA
                 if (binding != null)
                 {
                     binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
@@ -200,6 +201,7 @@ namespace LORRAVIA
                     if (binding != null)
                     {
                         binding.ValidationRules.Clear();
+                        RebuildBinding(binding);
                     }
                 }
             }
@@ -219,6 +221,7 @@ namespace LORRAVIA
                 if (binding != null)
                 {
                     binding.ValidationRules.Clear();
+                    RebuildBinding(binding);
                 }
             }
         }
@@ -296,8 +299,8 @@ namespace LORRAVIA
             newBinding.ConverterParameter = sourceBinding.ConverterParameter;
 
 
-            // Unit, type, range and backing class are read at this moment; later changes to them
-            // do not reach this converter.
+            // Unit, type, range and backing class are read at this moment; later changes through
+            // the property setters rebuild the binding.
             newBinding.Converter = new UnitConverterValueConverter(OutputUnit, ExpectedUnitType, Range, BackingClass);
 
 
@@ -319,6 +322,31 @@ namespace LORRAVIA
         private void TextBox_Focused(object sender, EventArgs e)
         {
             SelectAll();
+        }
+
+        private void RebuildBinding(Binding binding)
+        {
+            if (!_bindingCreated)
+                return;
+
+            Binding newBinding = new Binding(binding.Path.Path);
+            if (binding.RelativeSource != null)
+                newBinding.RelativeSource = binding.RelativeSource;
+            else if (binding.Source != null)
+                newBinding.Source = binding.Source;
+            else if (binding.ElementName != null)
+                newBinding.ElementName = binding.ElementName;
+            newBinding.ConverterCulture = binding.ConverterCulture;
+            newBinding.ConverterParameter = binding.ConverterParameter;
+            newBinding.Converter = new UnitConverterValueConverter(OutputUnit, ExpectedUnitType, Range, BackingClass);
+            newBinding.Mode = binding.Mode;
+            newBinding.IsAsync = binding.IsAsync;
+            newBinding.UpdateSourceTrigger = binding.UpdateSourceTrigger;
+
+            SetBinding(TextProperty, newBinding);
+
+            newBinding.ValidationRules.Insert(0,
+                   new UnitConverterValidationRule(OutputUnit, ExpectedUnitType, Range, BackingClass));
         }
 
         protected bool _bindingCreated = false;
