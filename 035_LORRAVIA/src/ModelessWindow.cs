@@ -24,7 +24,7 @@ namespace LORRAVIA {
         /// on Ctrl+C or Ctrl+X.
         /// </summary>
         public static readonly DependencyProperty ClipboardHasContentProperty = DependencyProperty.Register(
-            "ClipboardHasContent", typeof(bool), typeof(ModelessWindow), new PropertyMetadata(null)
+            "ClipboardHasContent", typeof(bool), typeof(ModelessWindow), new PropertyMetadata(false)
         );
         /// <summary>
         /// When true, both validity checks return true without pushing or refreshing any binding.
@@ -505,7 +505,7 @@ namespace LORRAVIA {
                             LocalValueEntry entry = localVals.Current;
                             if (BindingOperations.IsDataBound(obj, entry.Property)) {
                                 var bindingExpression = (entry.Value as BindingExpression);
-                                if (bindingExpression.ParentBinding.ValidationRules.Count > 0) {
+                                if (bindingExpression != null && bindingExpression.ParentBinding.ValidationRules.Count > 0) {
                                     var mode = bindingExpression.ParentBinding.Mode;
                                     // OneWay and OneTime bindings never write back, so the target
                                     // is refreshed instead. For other modes, UpdateSource runs the
@@ -568,7 +568,7 @@ namespace LORRAVIA {
                                 LocalValueEntry entry = localVals.Current;
                                 if (BindingOperations.IsDataBound(obj, entry.Property)) {
                                     var bindingExpression = (entry.Value as BindingExpression);
-                                    if (bindingExpression.ParentBinding.ValidationRules.Count > 0) {
+                                    if (bindingExpression != null && bindingExpression.ParentBinding.ValidationRules.Count > 0) {
                                         var mode = bindingExpression.ParentBinding.Mode;
                                         if (mode == BindingMode.OneWay || mode == BindingMode.OneTime) {
                                             bindingExpression.UpdateTarget();
