@@ -280,7 +280,15 @@ namespace LORRAVIA
                         PropertyInfo prop = null;
                         // Follows a dotted path such as "A.B" so the value is set on the object
                         // that owns the final property.
-                        var objProp = GetPropertyInfoFromBindingRecursive(item, path);
+                        Tuple<PropertyInfo, object> objProp;
+                        try
+                        {
+                            objProp = GetPropertyInfoFromBindingRecursive(item, path);
+                        }
+                        catch (Exception)
+                        {
+                            continue;
+                        }
                         if (objProp != null) {
                             prop = objProp.Item1;
                             item = objProp.Item2;
@@ -295,7 +303,8 @@ namespace LORRAVIA
                                 {
                                     // Values that cannot convert to the property type are skipped;
                                     // the other cells in the row are still pasted.
-                                    convertedValue = Convert.ChangeType(value, prop.PropertyType);
+                                    Type targetType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                                    convertedValue = targetType.IsEnum ? Enum.Parse(targetType, (string)value) : Convert.ChangeType(value, targetType);
                                 }
                                 catch (Exception)
                                 {
@@ -306,7 +315,7 @@ namespace LORRAVIA
                             {
                                 try
                                 {
-                                    convertedValue = binding.Converter.ConvertBack(value, prop.GetType(), binding.ConverterParameter, binding.ConverterCulture);
+                                    convertedValue = binding.Converter.ConvertBack(value, prop.PropertyType, binding.ConverterParameter, binding.ConverterCulture);
                                 }
                                 catch (Exception)
                                 {
@@ -482,7 +491,7 @@ namespace LORRAVIA
                             displayIndex = Math.Min(item.Column.DisplayIndex, displayIndex);
                         }
                         int newColIndex = header.DisplayIndex;
-                        if (displayIndex != newColIndex)
+                        if (displayIndex != int.MaxValue && displayIndex != newColIndex)
                         {
                             // Steps from the clicked column back toward the leftmost selected
                             // column, adding the columns in between but not either end. Errors
@@ -550,7 +559,7 @@ namespace LORRAVIA
                 // Left unhandled so the base grid selects the row.
                 e.Handled = false;
             }
-            else if (!Keyboard.IsKeyDown(Key.LeftShift) && !Keyboard.IsKeyDown(Key.RightShift))
+            else if (!Keyboard.IsKeyDown(Key.LeftShift) && !Keyboard.IsKeyDown(Key.RightShift) && !Keyboard.IsKeyDown(Key.LeftCtrl) && !Keyboard.IsKeyDown(Key.RightCtrl))
             {
                 // User clicked on a cell
                 var grid = this;
