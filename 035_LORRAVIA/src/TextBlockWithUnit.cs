@@ -6,10 +6,11 @@ namespace LORRAVIA
     public class TextBlockWithUnit : TextBlock
     {
         /// <summary>
-        /// Holds the text as it was at Loaded, so repeated calls rebuild from it instead of from
+        /// Holds the text as it was at the first Loaded, so repeated calls rebuild from it instead of from
         /// text that already has a unit.
         /// </summary>
         private string original_text = "";
+        private bool original_text_captured = false;
         public TextBlockWithUnit()
         {
             this.Loaded += TextBlockWithUnit_Loaded;
@@ -30,7 +31,11 @@ namespace LORRAVIA
         {
             // Text set after Loaded is not captured, and ObtainUnit then overwrites it from the
             // earlier text.
-            original_text = Text;
+            if (!original_text_captured)
+            {
+                original_text = Text;
+                original_text_captured = true;
+            }
             ObtainUnit();
         }
 
