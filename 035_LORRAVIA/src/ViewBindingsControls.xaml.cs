@@ -170,13 +170,19 @@ namespace LORRAVIA
             get { return (TextBoxValidationMode)GetValue(ValidationModeProperty); }
             set
             {
-                // Clearing the rules only drops the old DefaultRule; a new rule with this mode is
-                // added only when the binding is next built.
+                // The old DefaultRule is dropped; once the binding has been built, a rule with this
+                // mode takes its place.
                 SetValue(ValidationModeProperty, value);
                 Binding binding = BindingOperations.GetBinding(this, TextBox.TextProperty);
                 if (binding != null)
                 {
-                    binding.ValidationRules.Clear();
+                    for (int i = binding.ValidationRules.Count - 1; i >= 0; i--)
+                    {
+                        if (binding.ValidationRules[i] is DefaultRule)
+                            binding.ValidationRules.RemoveAt(i);
+                    }
+                    if (_bindingCreated)
+                        binding.ValidationRules.Insert(0, new DefaultRule(value));
                 }                
             }
         }       
@@ -249,10 +255,8 @@ namespace LORRAVIA
             // Create a new wrapping binding
 
             Binding newBinding = new Binding(sourceBinding.Path.Path);
-            // "g6" limits the shown value to six significant digits, so 3.14159265 reads as
-            // "3.14159". ConvertBack then writes the rounded value if the text is committed
-            // unchanged.
-            newBinding.StringFormat = "{0:g6}";
+            // "g" shows the value in general form without limiting it to six significant digits.
+            newBinding.StringFormat = "{0:g}";
 
             // Let the new binding inherit the appropriate sub-properties of
             // the original binding
@@ -273,6 +277,10 @@ namespace LORRAVIA
             newBinding.Mode = sourceBinding.Mode;
             newBinding.IsAsync = sourceBinding.IsAsync;
             newBinding.UpdateSourceTrigger = sourceBinding.UpdateSourceTrigger;
+            newBinding.ValidatesOnDataErrors = sourceBinding.ValidatesOnDataErrors;
+            newBinding.ValidatesOnExceptions = sourceBinding.ValidatesOnExceptions;
+            foreach (ValidationRule rule in sourceBinding.ValidationRules)
+                newBinding.ValidationRules.Add(rule);
 
             // Apply the new binding to this TextBox
 
@@ -290,7 +298,7 @@ namespace LORRAVIA
         protected bool _bindingCreated = false;
 
         /// <summary>
-        /// Forces "g6" as well and ignores the StringFormat passed in, along with the ValidatesOn
+        /// Forces "g" as well and ignores the StringFormat passed in, along with the ValidatesOn
         /// flags.
         /// </summary>
         public Binding CreateBindingForControl(PropertyPath Path, IValueConverter Converter, CultureInfo ConverterCulture,
@@ -300,7 +308,7 @@ namespace LORRAVIA
             _bindingCreated = true;
 
             Binding newBinding = new Binding(Path.Path);
-            newBinding.StringFormat = "{0:g6}";
+            newBinding.StringFormat = "{0:g}";
 
             if (RelativeSource != null)
                 newBinding.RelativeSource = RelativeSource;
