@@ -36,6 +36,8 @@ namespace DFN3DModel
             GetDFNPropertyFromID(proj, id, out prop);
             // The lookup result is ignored, so an unknown id gives the colour of the first
             // property.
+            if (prop == null)
+                return Color.Empty;
             return ColourManagement.ConvertColour(prop.Colour);
         }
 
