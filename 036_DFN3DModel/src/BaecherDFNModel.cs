@@ -313,10 +313,10 @@ namespace DFN3DModel
 
                 //3D Rotation Matrix to ORIENT the point on the spherical cap point to the mean dip direction...
                 //dd and d are the dip azimuth and dip to convert to spherical. First angle is ccw from vertical. Second angle is from 0 degrees (x-axis) in the ccw direction towards the vertical.
-                double phi = Utility.DegToRad(MeanDip + 180);
+                double phi = Utility.DegToRad(MeanDipDir + 180);
                 // Mean dip and dip direction are turned into the two rotation angles that carry
                 // the cap, which starts centred on +Z, onto the mean pole.
-                double theta = Utility.DegToRad(90 - MeanDipDir);
+                double theta = Utility.DegToRad(90 - MeanDip);
 
                 //Special Case when dip direction = 360 and not zero...
                 if (phi > TWO_PI)
@@ -386,7 +386,7 @@ namespace DFN3DModel
             this.DipDir_DM = this.fromXML_DistributionModel(xData, xDoc, "DipDir_DM");
             this.Angle_DM = this.fromXML_DistributionModel(xData, xDoc, "Angle_DM");
 
-            xData.Item("IsInitialLocationStochastic", this.IsInitialLocationStochastic);
+            this.IsInitialLocationStochastic = xData.Item("IsInitialLocationStochastic", this.IsInitialLocationStochastic);
 
             double x = xData.Item("InitialLocation_X", this.InitialLocation.X);
             double y = xData.Item("InitialLocation_Y", this.InitialLocation.Y);
@@ -521,8 +521,8 @@ namespace DFN3DModel
 
             this.InitialLocation = new Point3D(__other.InitialLocation.X, __other.InitialLocation.Y, __other.InitialLocation.Z);
 
-            // The source's _XYZ_DM must be set, since it is copied unconditionally.
-            this._XYZ_DM = new TriVariateUniformDistributionModel(__other._XYZ_DM);
+            // A source without _XYZ_DM leaves this instance without one as well.
+            this._XYZ_DM = __other._XYZ_DM == null ? null : new TriVariateUniformDistributionModel(__other._XYZ_DM);
 
             _Location_Samples.Clear();
 
