@@ -91,6 +91,7 @@ namespace DFN3DModel
         public DFNApplicationSettings(DFNApplicationSettings d)
         {
             Name = d.Name;
+            Colour = d.Colour;
             DFN = d.DFN; //this assumes that the DFNDefinition is deep-copied elsewhere
             DFNToUse = d.DFNToUse;
             LocationSmCoords = d.LocationSmCoords;
