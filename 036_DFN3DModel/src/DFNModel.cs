@@ -254,7 +254,7 @@ namespace DFN3DModel
         #region protected fields
         protected System.Drawing.Color _PropertyColor;
         protected DFNSetModel _ParentModel;
-        protected IList<Entity> _Geometry;
+        protected IList<Entity> _Geometry = new List<Entity>();
         protected int _NumberOfJoints;
         #endregion protected fields
         #region abstract methods
