@@ -777,6 +777,13 @@ namespace DFN3DModel
     {
       if (this.IsDimensionStochastic == false) return new List<Mesh>();
 
+      // Length samples are only drawn for finite patches, so they may still be missing when the
+      // model was sampled as infinite planes.
+      if (_Length2_Samples.Count < _Support_Regions.Count || _Length1_Samples.Count < _Support_Regions.Count)
+      {
+        this.ResampleLength2();
+      }
+
       var polygons = new List<Mesh>();
 
       for (int ki = 0; ki < _Support_Regions.Count; ki++)
