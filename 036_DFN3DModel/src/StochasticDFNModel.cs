@@ -365,16 +365,19 @@ namespace DFN3DModel
 			// Rotating Z by the angle between Z and the normal about their cross product can turn
 			// the wrong way depending on axis sign, which the check below catches.
 			var angle = Vector3D.AngleBetween(tgt, src);
-			// When the normal is parallel to Z the cross product is zero, so the axis is
-			// undefined.
-			T.Rotation(angle, Vector3D.Cross(src, tgt), ctr);
+			// When the normal is parallel to Z the cross product is zero, so the X axis is used
+			// as the rotation axis instead.
+			var axis = Vector3D.Cross(src, tgt);
+			if (axis.X == 0 && axis.Y == 0 && axis.Z == 0)
+				axis = Vector3D.AxisX;
+			T.Rotation(angle, axis, ctr);
 
 			var _check_src = tgt.Clone() as Vector3D;
 			_check_src.TransformBy(T);
 			if (!Vector3D.AreCoincident(_check_src, src, 0.0001)) {
 				// Rotation composes onto T, so the inverse turn undoes the first; the result is
 				// not rechecked after this.
-				T.Rotation(-angle, Vector3D.Cross(src, tgt), ctr);
+				T.Rotation(-angle, axis, ctr);
 			}
 			return T;
 		}
