@@ -250,7 +250,7 @@ namespace Eyeshot3DView
 			IsMouseDown = true;
 
 			//If user clicked right mouse button and ObjectManipulator is visible, don't call base.OnMouseDown
-			if (!_wasLastClickRightButton || !ObjectManipulator.Visible)
+			if (e.Button != MouseButtons.Right || !ObjectManipulator.Visible)
 			{
 				base.OnMouseDown(e);
 			}
@@ -463,11 +463,11 @@ namespace Eyeshot3DView
 				up_dir = getPerpendicularForPreferredDirection(new_right, Vector3D.AxisY, Vector3D.AxisX);
 				OrientViewport(Viewports[0], new_right, up_dir, true, 10, true);
 
-				Vector3D new_back = -1 * plane.AxisZ;
+				Vector3D new_back = -1 * plane.AxisX;
 				up_dir = getPerpendicularForPreferredDirection(new_back, Vector3D.AxisZ, Vector3D.AxisY); // North
 				OrientViewport(Viewports[1], new_back, up_dir, true, 10, true);
 
-				Vector3D new_top = -1 * plane.AxisZ;
+				Vector3D new_top = -1 * plane.AxisY;
 				up_dir = getPerpendicularForPreferredDirection(new_top, Vector3D.AxisZ, Vector3D.AxisY);
 				OrientViewport(Viewports[2], new_top, up_dir, true, 10, true);
 
