@@ -372,7 +372,7 @@ namespace Eyeshot3DView
             // Converts window coordinates, where y grows downward, into the OpenGL bottom-up
             // coordinates used for the strips.
             double y = Height - pt.Y;
-            gl.Color4d(1, 0, 0, 0);
+            gl.Color4d(1, 0, 0, 1);
             gl.Begin(gl.LINES);
             // A horizontal mark on the vertical ruler is drawn only when the cursor is outside the
             // horizontal strip.
