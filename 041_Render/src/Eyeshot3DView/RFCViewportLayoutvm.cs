@@ -103,12 +103,15 @@ namespace Eyeshot3DView
                         PropertyInfo[] attributes = vp.Camera.GetType().GetProperties();
                         foreach (Tuple<string, object> setting in childSetting.settings)
                         {
-                            // Enums were saved as strings, and only ProjectionMode is parsed back
-                            // to its enum here.
-                            if (setting.Item1.Equals("ProjectionMode"))
+                            // Enums were saved as strings and are parsed back to their enum here.
+                            // Read-only enums were saved too, and are skipped.
+                            PropertyInfo enumAttribute = attributes.FirstOrDefault(x => x.Name.Equals(setting.Item1));
+                            if (enumAttribute != null && enumAttribute.PropertyType.IsEnum)
                             {
-                                attributes.First(x => x.Name.Equals(setting.Item1))
-                                    .SetValue(vp.Camera, Enum.Parse(typeof(projectionType), setting.Item2.ToString()));
+                                if (enumAttribute.CanWrite)
+                                {
+                                    enumAttribute.SetValue(vp.Camera, Enum.Parse(enumAttribute.PropertyType, setting.Item2.ToString()));
+                                }
                             }
                             else if(setting.Item1.Equals("Height") || setting.Item1.Equals("Width"))
                             {
