@@ -221,13 +221,23 @@ namespace Eyeshot3DView
 
             OverlayGridDisplay.ViewportBoundary boundary = OverlayGridDisplay.ViewportBoundary.NONE;
 
+            // pos runs across the ruler: a y position for bottom/top arrows, so the vertical
+            // viewport edges apply, and an x position for left/right arrows, so the horizontal ones.
+            double min_bound = _yLower;
+            double max_bound = _yUpper;
+            if (GetLessThanMinBoundary() == OverlayGridDisplay.ViewportBoundary.LEFT)
+            {
+                min_bound = _xLeft;
+                max_bound = _xRight;
+            }
+
             // An arrow is drawn only when pos lies outside the boundary. Inside it, boundary stays
             // NONE and nothing is drawn.
-            if (pos < _boundary_min)
+            if (pos < min_bound)
             {
                 boundary = GetLessThanMinBoundary();
             }
-            else if (pos > _boundary_max)
+            else if (pos > max_bound)
             {
                 boundary = GetGreaterThanMaxBoundary();
             }
