@@ -746,7 +746,9 @@ namespace Render
             // runs before AnimationTimerTick. AnimationFrameNumber is read when the call is
             // queued.
             BeginInvoke(new Action(() => base.OnAnimationTimerTick(stateInfo)));
-            BeginInvoke(AnimationTimerTick, this, AnimationFrameNumber);
+            var handler = AnimationTimerTick;
+            if (handler != null)
+                BeginInvoke(handler, this, AnimationFrameNumber);
         }
     }
 
