@@ -68,7 +68,6 @@ namespace Render
             if (_original_layout is null)
             {
                 maximize_viewport(viewport_under_mouse);
-                Maximized?.Invoke(this, EventArgs.Empty);
             }
             else reset_to_original_layout();
         }
