@@ -39,6 +39,9 @@ namespace Render
                         {
                             OverlayImage overlay_image = new OverlayImage(_overlay_image.ID, _overlay_image.viewportAlignment, _overlay_image.contentAlignment, i);
                             overlay_image.image = _overlay_image.image;
+                            overlay_image.pt = _overlay_image.pt;
+                            overlay_image.OverlayPositionType = _overlay_image.OverlayPositionType;
+                            overlay_image.pt_percentage = _overlay_image.pt_percentage;
                             draw_list.Add(overlay_image);
                         }
                     }
