@@ -115,6 +115,7 @@ namespace Render
             gl.ColorMask(true, true, true, true);
             // Second pass draws colour only where the stencil bit is 1.
             gl.StencilFunc(gl.GL_EQUAL, 1, 1);
+            gl.StencilOp(gl.GL_KEEP, gl.GL_KEEP, gl.GL_ZERO);
 
             gl.Begin(gl.GL_TRIANGLES);
             for (int i = 1; i < arr.Length - 1; i++)

@@ -26,8 +26,10 @@ namespace OpenGL
         public const uint GL_ENABLE_BIT = 0x00002000;
         public const uint GL_STENCIL_BUFFER_BIT = 0x00000400;
 
+        public const uint GL_ZERO = 0x0000;
         public const uint GL_EQUAL = 0x0202;
         public const uint GL_ALWAYS = 0x0207;
+        public const uint GL_KEEP = 0x1E00;
         public const uint GL_REPLACE = 0x1E01;
         public const uint GL_INVERT = 0x150A;
 
