@@ -15,15 +15,21 @@ namespace Render
 
 		/// <summary>
 		/// Setting the pieces on an enabled action calls _on_enabled again to subscribe handlers
-		/// that were skipped without pieces; calling it twice with pieces subscribes them twice.
+		/// that were skipped without pieces, removing any already subscribed first; clearing them
+		/// on an enabled action removes the handlers.
 		/// </summary>
 		public void active_pieces_set (ActivePieces active_pieces)
 		{
 			_active_pieces = active_pieces;
 			if (_active_pieces is null)
+			{
+				if (enabled)
+					_on_disabled();
 				return;
+			}
 			if (!enabled)
 				return;
+			_on_disabled();
 			_on_enabled();
 		}
 		
