@@ -141,7 +141,7 @@ namespace Render
             // after creation.
             var textureDecoder = BitmapDecoder.Create(new Uri("pack://application:,,," + imageFile), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
             // Single throws unless the image has exactly one frame.
-            var source = textureDecoder.Frames.Single();
+            var source = new FormatConvertedBitmap(textureDecoder.Frames.Single(), System.Windows.Media.PixelFormats.Pbgra32, null, 0);
             var bitmap32Argb = new Bitmap(source.PixelWidth, source.PixelHeight, PixelFormat.Format32bppPArgb);
             var data = bitmap32Argb.LockBits(new Rectangle(
                   Point.Empty, bitmap32Argb.Size), ImageLockMode.WriteOnly, PixelFormat.Format32bppPArgb);
