@@ -26,7 +26,10 @@ namespace msclr.interop
         protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
             
             if (A_0) {
-                Module1.ReleaseHandle((void*)_ptr);
+                if (_ptr != null) {
+                    Module1.ReleaseHandle((void*)_ptr);
+                    _ptr = null;
+                }
                 GC.KeepAlive(this);
             }
             else {
