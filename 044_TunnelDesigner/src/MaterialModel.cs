@@ -42,8 +42,8 @@ namespace TunnelDesigner
         {
             FileLabel = "MaterialModel";
 
-            // Base copy constructor already ran copyProperties as a SequenceModel; this call
-            // copies the material fields as well.
+            // Base copy constructor already ran this class's copyProperties (a virtual call), so
+            // the material fields are set; this call copies the base fields once more.
             base.copyProperties(m);
         }
 
@@ -95,7 +95,7 @@ namespace TunnelDesigner
         {
             base.toXML(xData, xDoc);
 
-            xData.Item("DefaultMaterialID", _DefaultMaterialID);
+            xData.Item("DefaultMaterialID", Aux.ConverExcavationID(CADStagedProject, _DefaultMaterialID));
             xData.Item("D0", D0);
             xData.Item("D1", D1);
             xData.Item("MinD", MinD);
