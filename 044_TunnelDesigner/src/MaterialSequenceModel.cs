@@ -170,9 +170,9 @@ namespace TunnelDesigner
                 nodeList.Add(p.toXML(node, xDoc));
             }
             xData.Add(nodeList);
-            // Section and Section2D must be set before saving, or this dereferences null.
-            xData.Item("section_id", Section.ID);
-            xData.Item("section_id2d", Section2D.ID);
+            // A missing Section or Section2D is saved as an empty ID.
+            xData.Item("section_id", Section != null ? Section.ID : "");
+            xData.Item("section_id2d", Section2D != null ? Section2D.ID : "");
             return xData;
         }
         #endregion
