@@ -922,7 +922,7 @@ namespace TunnelDesigner
                 // that fails to project is left out rather than counted as an error.
                 if (path.Project(p, out double t1))
                 {
-                    pp = c.PointAt(t1);
+                    pp = path.PointAt(t1);
                     sum += Point3D.DistanceSquared(p, pp);
                 }
             }
