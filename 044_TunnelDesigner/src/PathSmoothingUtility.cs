@@ -46,15 +46,14 @@ namespace TunnelDesigner
                     else
                     {
                         var maxFilletRadius = FilletMaxRadius(c0, c1);
-                        // The reduced radius is stored back into fradius, so it also becomes the
-                        // starting radius for every later join, not just this pair. The 1.01
-                        // factor puts it 1% above the computed limit. For example, a limit of 2.0
-                        // with a nominal radius of 5.0 gives 2.02.
-                        fradius = 1.01 * Math.Min(maxFilletRadius, fradius_nominal);
-                        if (Curve.Fillet(c0, c1, fradius, false, false, true, true, out fillet) ||
-                            Curve.Fillet(c0, c1, fradius, false, true, true, true, out fillet) ||
-                            Curve.Fillet(c0, c1, fradius, true, false, true, true, out fillet) ||
-                            Curve.Fillet(c0, c1, fradius, true, true, true, true, out fillet))
+                        // The reduced radius applies to this pair only; later joins still start
+                        // from fradius. It is capped at the computed limit. For example, a limit
+                        // of 2.0 with a nominal radius of 5.0 gives 2.0.
+                        var retryRadius = Math.Min(maxFilletRadius, fradius_nominal);
+                        if (Curve.Fillet(c0, c1, retryRadius, false, false, true, true, out fillet) ||
+                            Curve.Fillet(c0, c1, retryRadius, false, true, true, true, out fillet) ||
+                            Curve.Fillet(c0, c1, retryRadius, true, false, true, true, out fillet) ||
+                            Curve.Fillet(c0, c1, retryRadius, true, true, true, true, out fillet))
                         {
                             finalCurves.Add(c0);
                             finalCurves.Add(fillet);
