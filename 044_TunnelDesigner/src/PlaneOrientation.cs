@@ -243,7 +243,7 @@ namespace TunnelDesigner
             switch (_directionType)
             {
                 case PlaneOrientationType.DIP_DIRECTION_AND_DIP:
-                    result = LinearDirection.toVector(_dipDirection, _dip);
+                    result = LinearDirection.toVector(_dipDirection * Math.PI / 180.0, (_dip - 90.0) * Math.PI / 180.0);
                     break;
                 case PlaneOrientationType.VECTOR:
                     result = _vector;
