@@ -104,7 +104,7 @@ namespace TunnelDesigner
             xData.Add(xName);
 
             // Missing points and vectors are filled in with zero values before writing, and this
-            // also replaces the model's own null members.
+            // also replaces the model's own null members, except the box, which stays null.
             if (_refPt2D == null)
             {
                 _refPt2D = new devDept.Geometry.Point3D();
@@ -113,13 +113,15 @@ namespace TunnelDesigner
             {
                 _refPt = new devDept.Geometry.Point3D();
             }
-            if (_boxMin == null)
+            var boxMin = _boxMin;
+            if (boxMin == null)
             {
-                _boxMin = new devDept.Geometry.Point3D();
+                boxMin = new devDept.Geometry.Point3D();
             }
-            if (_boxMax == null)
+            var boxMax = _boxMax;
+            if (boxMax == null)
             {
-                _boxMax = new devDept.Geometry.Point3D();
+                boxMax = new devDept.Geometry.Point3D();
             }
             if (Up2D == null)
             {
@@ -137,12 +139,12 @@ namespace TunnelDesigner
             xData.Item("_refPt.X", _refPt.X);
             xData.Item("_refPt.Y", _refPt.Y);
             xData.Item("_refPt.Z", _refPt.Z);
-            xData.Item("_boxMin.X", _boxMin.X);
-            xData.Item("_boxMin.Y", _boxMin.Y);
-            xData.Item("_boxMin.Z", _boxMin.Z);
-            xData.Item("_boxMax.X", _boxMax.X);
-            xData.Item("_boxMax.Y", _boxMax.Y);
-            xData.Item("_boxMax.Z", _boxMax.Z);
+            xData.Item("_boxMin.X", boxMin.X);
+            xData.Item("_boxMin.Y", boxMin.Y);
+            xData.Item("_boxMin.Z", boxMin.Z);
+            xData.Item("_boxMax.X", boxMax.X);
+            xData.Item("_boxMax.Y", boxMax.Y);
+            xData.Item("_boxMax.Z", boxMax.Z);
             xData.Item("Up2D.X", Up2D.X);
             xData.Item("Up2D.Y", Up2D.Y);
             xData.Item("Up2D.Z", Up2D.Z);
@@ -194,7 +196,7 @@ namespace TunnelDesigner
                 int count = 0;
                 foreach (var id in xInner2DIDs)
                 {
-                    xNextLevel.Add(id.toXML_(xNextLevel, xDoc, "inner" + count));
+                    id.toXML_(xNextLevel, xDoc, "inner" + count);
                     count++;
                 }
                 xEntityDataIDs.Add(xNextLevel);
@@ -399,10 +401,10 @@ namespace TunnelDesigner
                 if (xInner2DIDs != null)
                 {
                     int _inner2DCountInt = xInner2DIDs.Item("InnerCurves2DEntityIDCount", 0);
-                    // IDs are attached by index only when the loaded list is no longer than the
-                    // stored ID count. The indexer below relies on every index up to that count
+                    // IDs are attached by index only when the loaded list is at least as long as
+                    // the stored ID count. The indexer below relies on every index up to that count
                     // being present in _innerCurves2D.
-                    if (_innerCurves2D != null && _innerCurves2D.Count() <= _inner2DCountInt)
+                    if (_innerCurves2D != null && _innerCurves2D.Count() >= _inner2DCountInt)
                     {
                         for (int i = 0; i < _inner2DCountInt; i++)
                         {
