@@ -24,7 +24,6 @@ namespace TunnelDesigner
         /// </summary>
         public SequenceCollectionModel(MaterialCollectionModel m, object t) : base(m,t)
         {
-            copyProperties(m);     
         }
 
        
