@@ -68,10 +68,12 @@ namespace TunnelDesigner
                 return;
             base.copyProperties(other);
             var m = other as SupportSequenceModel;
-            // Copies duration and property so the two sequences never share them; m.property must
-            // not be null here.
-            duration = new BoundaryApplicationDuration(m.duration);
-            property = m.property.Clone() as PropertyData;
+            // Copies duration and property so the two sequences never share them; unset ones on
+            // the source are skipped.
+            if (m.duration != null)
+                duration = new BoundaryApplicationDuration(m.duration);
+            if (m.property != null)
+                property = m.property.Clone() as PropertyData;
             if (m.application_data != null)
                 application_data = m.application_data.Clone() as SupportApplicationData;
         }
