@@ -95,7 +95,7 @@ namespace TunnelDesigner
                     foreach (ProfileSection key in _Tunnel.Profile.PolygonalRegions)
                     {
                         // Old insertions under this ID are removed before adding, since Add would
-                        // throw on a duplicate key.
+                        // append to them.
                         _Tunnel.Geometry.ProfileInsertions.Remove(ID);
                         _Tunnel.Geometry.ProfileInsertionPoints.Remove(ID);
                     }
@@ -105,8 +105,8 @@ namespace TunnelDesigner
                         SectorBCModel sb = model as SectorBCModel;
                         if (sb != null)
                         {
-                            // Add runs once per region with the same key, so more than one region
-                            // or sector model throws on the second Add.
+                            // Add runs once per region with the same key; TunnelInsertion.Add appends
+                            // to the vectors already held under it, so every sector model is kept.
                             foreach (ProfileSection key in _Tunnel.Profile.PolygonalRegions)
                             {
                                 string nodeGuid = ID;
@@ -1771,7 +1771,7 @@ namespace TunnelDesigner
             var max = ent2d.BoxMax;
             locations = new List<Point3D>(1000);
 
-            double largest = Math.Max(max.X, max.Y);
+            double largest = Math.Max(Math.Max(Math.Abs(max.X), Math.Abs(max.Y)), Math.Max(Math.Abs(min.X), Math.Abs(min.Y)));
             Region support = new Region(Geometer.getBoundingCurvesManifold(ent2d as Mesh));
             Point2D[] actions = {
                     new Point2D(1, 1),
@@ -1847,8 +1847,9 @@ namespace TunnelDesigner
         /// <returns></returns>
         public Entity GetPreview()
         {
-            // Only -1 is checked; a reference past the region count throws on the indexer.
-            if (region_reference == -1)
+            // An unset or out-of-range reference gives no preview.
+            int region_count = _Tunnel?.Profile?.PolygonalRegions2D?.Count ?? 0;
+            if (region_reference == -1 || region_reference >= region_count)
             {
                 return null;
             }
@@ -1864,6 +1865,10 @@ namespace TunnelDesigner
         public List<Point3D> GetLocations()
         {
             var raw = GetPreview();
+            if (raw == null)
+            {
+                return new List<Point3D>();
+            }
             List<Point3D> adversarial_copy = raw.Vertices.ToList();
             return adversarial_copy;
         }
