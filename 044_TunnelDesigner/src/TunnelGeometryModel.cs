@@ -75,11 +75,11 @@ namespace TunnelDesigner
     {
       get
       {
-        // This returns false whenever the first material sequence is non-null. It returns the
-        // Geometry3D null test only when that first entry is null.
+        // This returns false when the first material sequence is missing or null. Otherwise it
+        // tells whether that first entry holds 3D geometry.
         if (_Tunnel == null || _Tunnel.Materials == null || !_Tunnel.Materials.MaterialSequences.Any() ||
-            _Tunnel.Materials.MaterialSequences.First() != null) { return false; }
-        else { return _Tunnel.Materials.MaterialSequences.First().Geometry3D == null; }
+            _Tunnel.Materials.MaterialSequences.First() == null) { return false; }
+        else { return _Tunnel.Materials.MaterialSequences.First().Geometry3D?.Any() == true; }
       }
     }
 
@@ -172,7 +172,11 @@ namespace TunnelDesigner
             Path.PathType == TunnelPathType.PLANAR_DRAW)
           {
             double ptol = Aux.GetBrepTolerance(_Tunnel);
-            SweepProfile(Path.Path, Path.Up, ptol, _ProfileInsertions.GetInsertion(), _ProfileInsertionPoints.GetInsertion());
+            if (!SweepProfile(Path.Path, Path.Up, ptol, _ProfileInsertions.GetInsertion(), _ProfileInsertionPoints.GetInsertion()))
+            {
+              msgs = GeometryType.PATH.GetDescription();
+              return false;
+            }
           }
           return true;
         }
