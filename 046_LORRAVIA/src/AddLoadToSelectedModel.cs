@@ -356,27 +356,31 @@ namespace LORRAVIA
 
             foreach (var load in loadingWithLocationDependency)
             {
+                // Cleared once per load, so the mesh nodes of every selected face are kept.
+                load.Points.Clear();
                 foreach (var ent in faces)
                 {
                     // Make a mesh from the entity
                     Mesh mesh = Geometer.ConvertToMesh(ent);
                     mesh.ComputeEdges();
 
-                    // Cleared per entity, so with several selected faces only the last face's mesh
-                    // nodes remain.
-                    load.Points.Clear();
-                    // Use all mesh nodes as collection points
+                    // This face's points start here; earlier faces' points keep their numbers.
+                    int first = load.Points.Count;
+                    // Use all mesh nodes as collection points; a node shared with an earlier face
+                    // is not added twice.
                     for (int i = 0; i < mesh.Vertices.Length; i++)
                     {
+                        if (load.Points.Any(lp => lp.Point == mesh.Vertices[i]))
+                            continue;
                         LoadPoint point = new LoadPoint(new Point3D(mesh.Vertices[i].X, mesh.Vertices[i].Y, mesh.Vertices[i].Z), 0.0)
                         {
-                            Index = LoadPropertyData.NonUniformLoad.Points.Count
+                            Index = load.Points.Count
                         };
                         load.Points.Add(point);
                     }
 
                     var edges = Geometer.getBoundingCurves(mesh);
-                    var edgeSize = 0;
+                    var edgeSize = first;
                     // Marks points already counted so a vertex shared by two bounding curves is
                     // numbered once.
                     bool[] processed = new bool[load.Points.Count];
@@ -385,7 +389,7 @@ namespace LORRAVIA
                         var vert = ((Entity)c).Vertices;
                         for (int i = 0; i < vert.Length; i++)
                         {
-                            for (int pointIndex = 0; pointIndex < load.Points.Count; pointIndex++)
+                            for (int pointIndex = first; pointIndex < load.Points.Count; pointIndex++)
                             {
                                 // Exact coordinate equality; a curve vertex that differs by
                                 // rounding is not marked as boundary.
@@ -402,7 +406,7 @@ namespace LORRAVIA
                     }
                     // Interior points are numbered after all boundary points, e.g. 4 boundary and
                     // 2 interior points give interior indices 4 and 5.
-                    for (int i = 0; i < load.Points.Count; i++)
+                    for (int i = first; i < load.Points.Count; i++)
                     {
                         if (!processed[i])
                         {
