@@ -59,7 +59,7 @@ namespace LORRAVIA
             {
                 if(    type == eAnnotationType.ANNOTATION_DIM_LENGTH || type == eAnnotationType.ANNOTATION_DIM_SMART 
                     || type == eAnnotationType.ANNOTATION_DIM_ANGLE || type == eAnnotationType.ANNOTATION_DIM_X
-                    || type == eAnnotationType.ANNOTATION_DIM_Y)
+                    || type == eAnnotationType.ANNOTATION_DIM_Y || type == eAnnotationType.ANNOTATION_DIM_Z)
                 {
                     polyline = new AnnotationPolylineNeverDrawn(this.Vertices);
                 }
