@@ -38,7 +38,7 @@ namespace LORRAVIA
             n_pts = 3;
             _method = method;
             // Stored in radians although the constructor parameter and the Angle setter take
-            // degrees. The getter returns radians, so get-then-set does not round-trip.
+            // degrees. The getter converts back to degrees.
             _angle = angle * Math.PI / 180.0;
 
             _segments = segments;
@@ -51,7 +51,7 @@ namespace LORRAVIA
         /// </summary>
         public double Angle
         {
-            get { return _angle; }
+            get { return _angle * 180.0 / Math.PI; }
             set
             {
                 _angle = value * Math.PI / 180.0;
@@ -102,7 +102,7 @@ namespace LORRAVIA
                     Geometry.Vector3D x = Vector3D.Subtract(Guide.ProjectedPoint3D(_polyline.DrawingPlane, temp_ctrl_pts[0], false), center);
                     _radius = x.Length;
                     x.Normalize();
-                    Geometry.Rotation r = new Geometry.Rotation(Angle / 2.0, (Geometry.Vector3D)_polyline.DrawingPlane.AxisZ);
+                    Geometry.Rotation r = new Geometry.Rotation(_angle / 2.0, (Geometry.Vector3D)_polyline.DrawingPlane.AxisZ);
                     x.TransformBy(r);
 
                     temp_ctrl_pts[1] = center + x * _radius;
