@@ -393,9 +393,9 @@ namespace LORRAVIA {
             this.translation = new Point3D(other.translation.X, other.translation.Y, other.translation.Z);
             this.rotation = new Point3D(other.rotation.X, other.rotation.Y, other.rotation.Z);
             this.projection_plane_direction = new Vector3D(other.projection_plane_direction.X, other.projection_plane_direction.Y, other.projection_plane_direction.Z);
-            // Assigned after view, so it can replace the copied view: Top for the two horizontal
-            // modes, Custom for an arbitrary plane.
-            this.bc_application_mode = other.bc_application_mode;
+            // Stored through the backing field, so the copied view and direction are kept as they
+            // are.
+            this.bc_application_mode_ = other.bc_application_mode;
             this.rotation_vec = new LinearDirection();
             this.rotation_vec.Vector = new Vector3D(other.rotation_vec.X, other.rotation_vec.Y, other.rotation_vec.Z);
             // geom_node_id and imprint_operand_node_id are not copied and stay null in the new
