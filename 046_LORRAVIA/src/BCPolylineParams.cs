@@ -192,8 +192,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Flat region from the full 3D points, with no placement applied. An empty list becomes a
-        /// single origin point, which also gets closed by the next step.
+        /// Flat region from the full 3D points, with no placement applied. An empty list returns a
+        /// 10 by 10 rectangle region, as getBlankEntity does.
         /// </summary>
         public Entity getBlank2DEntity()
         {
@@ -206,7 +206,7 @@ namespace LORRAVIA
             }
             if (pp.Count == 0)
             {
-                pp.Add(new Point3D(0, 0, 0));
+                return Region.CreateRectangle(10, 10, true);
             }
             if (pp.First() != pp.Last())
             {
@@ -215,7 +215,7 @@ namespace LORRAVIA
 
             var pplin = new LinearPath(pp);
 
-            // The test uses the original point count, so the substituted origin point is never
+            // The test uses the original point count, so paths with one point or fewer are never
             // reversed.
             if (this.points.Count > 1 && pplin.IsClosed && pplin.IsOrientedClockwise(plane))
             {
