@@ -45,11 +45,14 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Anchor fields are not copied, so a copy starts with is_custom_anchor false and a zero
-        /// anchor. The new collection holds the same BCPoint references as the source.
+        /// Anchor fields are copied along with the other values. The new collection holds the same
+        /// BCPoint references as the source.
         /// </summary>
         public BCRectangularParams(BCRectangularParams other)
         {
+            is_custom_anchor = other.is_custom_anchor;
+            anchor_x = other.anchor_x;
+            anchor_y = other.anchor_y;
             width = other.width;
             height = other.height;
             rotation = new Point3D(other.rotation.X, other.rotation.Y, other.rotation.Z);
