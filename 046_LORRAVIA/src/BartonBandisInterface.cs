@@ -266,9 +266,10 @@ namespace LORRAVIA
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            // JCS is not converted here, although it is labelled with the STRENGTH unit type.
-            // FrictionAngleResidual is passed through the PRESSURE conversion.
-            this.FrictionAngleResidual = Units.SpecialConversions(this._FrictionAngleResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            // JCS is converted as a pressure, matching its defaults in restoreDefaults.
+            // FrictionAngleResidual is passed through the ANGLE conversion.
+            this.JCS = Units.SpecialConversions(this._jcs, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            this.FrictionAngleResidual = Units.SpecialConversions(this._FrictionAngleResidual, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
             this.NormalStiffness = Units.SpecialConversions(this._normalStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             this.ShearStiffness = Units.SpecialConversions(this._shearStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
