@@ -358,7 +358,7 @@ namespace LORRAVIA {
         /// </summary>
         public bool IsElastic {
             get { return !_isPlasticMaterial; }
-            set { RaisePropertyChanged("IsPlasticMaterial"); }
+            set { IsPlasticMaterial = !value; }
         }
 
         public double ShearStrengthAtStage(Stage s) {
