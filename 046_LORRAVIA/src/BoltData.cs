@@ -285,7 +285,7 @@ namespace LORRAVIA
 
             // The copy is made by position, so both lists must have the same bolt types in the
             // same order and other's list must be at least as long.
-            for (int i = 0; i < _boltTypeList.Length; ++i)
+            for (int i = 0; _boltTypeList != null && i < _boltTypeList.Length; ++i)
             {
                 // Each bolt is cloned so that editing the copy leaves the source bolts unchanged.
                 _boltTypeList[i] = other_data._boltTypeList[i].clone();
