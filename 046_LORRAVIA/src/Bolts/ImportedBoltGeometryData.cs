@@ -162,8 +162,10 @@ namespace LORRAVIA.Bolts
 
         public static bool operator ==(ImportedBoltGeometryData b1, ImportedBoltGeometryData b2)
         {
-            // Endpoints are compared per axis within 1e-6, so reversed bolts are not equal. Null
-            // operands throw. Equals and GetHashCode are not overridden to match this operator.
+            // Endpoints are compared per axis within 1e-6, so reversed bolts are not equal. A null
+            // operand is equal only to null. Equals and GetHashCode are not overridden to match this operator.
+            if (ReferenceEquals(b1, b2)) return true;
+            if (ReferenceEquals(b1, null) || ReferenceEquals(b2, null)) return false;
             return Equals(b1.StartX, b2.StartX, 1e-6)
                 && Equals(b1.StartY, b2.StartY, 1e-6)
                 && Equals(b1.StartZ, b2.StartZ, 1e-6)
