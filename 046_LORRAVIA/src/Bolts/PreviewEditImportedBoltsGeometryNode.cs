@@ -41,12 +41,13 @@ namespace LORRAVIA.Bolts
         {
             BoltEntries.DisableHandleCollectionChanged();
             var beforeAppendCount = BoltEntries.Count;
-            BoltEntries.AddRange(newBoltEntries);
+            var newBoltEntriesList = newBoltEntries.ToList();
+            BoltEntries.AddRange(newBoltEntriesList);
             BoltEntries.EnableHandleCollectionChanged();
 
             // A single Add event covers the whole batch and starts at the old count, instead of
             // one event per item.
-            var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newBoltEntries, beforeAppendCount);
+            var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newBoltEntriesList, beforeAppendCount);
             BoltEntriesCollectionChanged?.Invoke(this.BoltEntries, e);
         }
 
