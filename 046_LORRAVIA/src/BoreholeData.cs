@@ -641,13 +641,14 @@ public class BoreholeData : PropertyData, IRFCProperty
         XObjectElement xObjElem_InterfaceList = xInterfaces.ObjectElement("InterfaceTypeList");
         if (xObjElem_InterfaceList != null)
         {
-            // Loaded layers are appended to the existing list without clearing it first, and they
-            // are not hooked to ChildChanged here.
+            // Loaded layers are appended to the existing list without clearing it first, and each
+            // is hooked to ChildChanged here.
             foreach (XObjectElement xone_interface in xObjElem_InterfaceList.ObjectElements())
             {
                 ObservableIndexedBoreholeLayer new_band = new ObservableIndexedBoreholeLayer();
                 new_band.fromXML(xone_interface, xDoc);
                 BoreholeLayers.Add(new_band);
+                new_band.PropertyChanged += ChildChanged;
             }
         }
 
@@ -656,9 +657,9 @@ public class BoreholeData : PropertyData, IRFCProperty
         Direction.fromXML(xInterfaces, xDoc);
         TopXCoord = xInterfaces.Item("top_location_x", TopXCoord);
         TopYCoord = xInterfaces.Item("top_location_y", TopYCoord);
-        // TopElevation is assigned after the layers are loaded, so any change from the current
-        // value also shifts the loaded layers by the same amount.
-        TopElevation = xInterfaces.Item("top_location_z", TopElevation);
+        // The top elevation is written directly after the layers are loaded, so the loaded
+        // layers keep their stored elevations.
+        topLocation_.Z = xInterfaces.Item("top_location_z", TopElevation);
 
         // If the file has no entry, the current method's file label is used as the default, so the
         // existing value is kept.
