@@ -146,7 +146,14 @@ namespace LORRAVIA
                 }
             }
             // Only reached when total thickness is positive, so at least one layer has positive
-            // thickness; if every cylinder creation fails, the merged mesh stays null here.
+            // thickness; if every cylinder creation fails, the merged mesh stays null here and the
+            // entity is left empty.
+            if (unionedMesh == null)
+            {
+                Vertices = new Point3D[0];
+                Triangles = new IndexTriangle[0];
+                return;
+            }
             unionedMesh.Weld();
 
             Vertices = unionedMesh.Vertices;
