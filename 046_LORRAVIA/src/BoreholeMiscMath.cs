@@ -28,10 +28,10 @@ namespace LORRAVIA
             // Law of cosines gives the angle at the start point between the segment and the line
             // to the point. Example: point (0,1,0) over segment (0,0,0)-(2,0,0) gives acos(0) = 90
             // degrees. A zero-length segment divides by zero and yields NaN.
-            double angle1 = Math.Acos((Math.Pow(other2.Length(), 2) - Math.Pow(other1.Length(), 2) - Math.Pow(line.Length(), 2)) / (-2 * other1.Length() * line.Length()));
+            double angle1 = Math.Acos(Math.Max(-1.0, Math.Min(1.0, (Math.Pow(other2.Length(), 2) - Math.Pow(other1.Length(), 2) - Math.Pow(line.Length(), 2)) / (-2 * other1.Length() * line.Length()))));
             // Angle at the end point. Both angles are needed because the foot of the perpendicular
             // lies inside the segment only when neither angle is obtuse.
-            double angle2 = Math.Acos((Math.Pow(other1.Length(), 2) - Math.Pow(other2.Length(), 2) - Math.Pow(line.Length(), 2)) / (-2 * other2.Length() * line.Length()));
+            double angle2 = Math.Acos(Math.Max(-1.0, Math.Min(1.0, (Math.Pow(other1.Length(), 2) - Math.Pow(other2.Length(), 2) - Math.Pow(line.Length(), 2)) / (-2 * other2.Length() * line.Length()))));
 
             // An angle of exactly 90 degrees falls to the endpoint branch, which gives the same
             // distance in that case.
