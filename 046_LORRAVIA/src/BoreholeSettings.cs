@@ -366,8 +366,10 @@ namespace LORRAVIA
             SurfaceResolution = (SurfaceResolutionType)EnumViewConverter.GetEnumValueFromFileLabel(typeof(SurfaceResolutionType), gmode);
             this.Exterior = new SolidColorBrush(xBoreholesSettings.Item("exterior", Exterior.Color));
             this.Interior = new SolidColorBrush(xBoreholesSettings.Item("interior", Interior.Color));
-            // The index is used unchecked, so a value of -1 or beyond 8 throws.
-            this.SelectedIcon = IconsList[xBoreholesSettings.Item("selectedIcon", 0)];
+            // An index outside the list falls back to the first icon.
+            int iconIndex = xBoreholesSettings.Item("selectedIcon", 0);
+            if (iconIndex < 0 || iconIndex >= IconsList.Count) iconIndex = 0;
+            this.SelectedIcon = IconsList[iconIndex];
             generate_top = xBoreholesSettings.Item("generate_top", generate_top);
             generate_bottom = xBoreholesSettings.Item("generate_bottom", generate_bottom);
             // Must run after the colours are read so the icons pick up the loaded brushes.
