@@ -265,6 +265,8 @@ namespace LORRAVIA
             if (IsDormant)
                 return;
             var parentOpNode = (ParentOperation as PropertyApplicatorNode);
+            if (parentOpNode == null)
+                return;
             var appliedProperty = parentOpNode.AppliedProperty;
             var parentOpNodeDuration = parentOpNode.Duration;
             if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
@@ -293,8 +295,8 @@ namespace LORRAVIA
                 return;
 
             var parentOpNode = (ParentOperation as PropertyApplicatorNode);
-            var appliedProperty = parentOpNode.AppliedProperty;
-            var parentOpNodeDuration = parentOpNode.Duration;
+            var appliedProperty = parentOpNode?.AppliedProperty;
+            var parentOpNodeDuration = parentOpNode?.Duration;
 
             var action = args.Action;
             switch (action)
