@@ -93,6 +93,8 @@ namespace LORRAVIA
                 split_support_view_solids.Add(newViewSolid);
             }
 
+            split_support_view_solids.Last().EntityData = list_of_linear_support_partition.Last().ExcavationStage;
+
             return split_support_view_solids;
         }
 
@@ -151,6 +153,7 @@ namespace LORRAVIA
                 {
                     var whole_segment = new LinearSupportPartition(0.0, 1.0, null, null, true, volume_excavation_stage);
 
+                    excavated_segments.Clear();
                     excavated_segments.Add(whole_segment);
 
                     return excavated_segments;
