@@ -516,7 +516,8 @@ namespace LORRAVIA
                 var met_type = m.Item2;
                 var met = m.Item3;
 
-                if (mesh.Vertices != null &&
+                if (mesh != null &&
+                    mesh.Vertices != null &&
                     mesh.Vertices.Any())
                 {
                     Point3D ll, ur;
