@@ -116,8 +116,7 @@ namespace LORRAVIA
 										new FrameworkPropertyMetadata(OnActiveNodeListChanged));
 		/// <summary>
 		/// Moves the collection and per-node Name subscriptions from the old list to the new one.
-		/// Both lists are expected to be ReadOnlyDelayedObservableCollection, since the preview
-		/// event is reached through that cast.
+		/// The preview event is hooked only on a ReadOnlyDelayedObservableCollection.
 		/// </summary>
 		static void OnActiveNodeListChanged(DependencyObject dependencyObject,
 									 DependencyPropertyChangedEventArgs args)
@@ -129,8 +128,9 @@ namespace LORRAVIA
 				(args.OldValue as INotifyCollectionChanged).CollectionChanged
 					-= edit_box.HandleNodeListPropertyChanged;
 
-				(args.OldValue as ReadOnlyDelayedObservableCollection<CAD3DNode>).PreviewCollectionChanged
-					-= edit_box.PreviewNodeListPropertyChanged;
+				if (args.OldValue is ReadOnlyDelayedObservableCollection<CAD3DNode> oldDelayedList)
+					oldDelayedList.PreviewCollectionChanged
+						-= edit_box.PreviewNodeListPropertyChanged;
 
 				var nodes = args.OldValue as ReadOnlyObservableCollection<CAD3DNode>;
 				foreach (var node in nodes)
@@ -143,8 +143,9 @@ namespace LORRAVIA
 			if (args.NewValue != null)
 			{
 
-				(args.NewValue as ReadOnlyDelayedObservableCollection<CAD3DNode>).PreviewCollectionChanged
-					+= edit_box.PreviewNodeListPropertyChanged;
+				if (args.NewValue is ReadOnlyDelayedObservableCollection<CAD3DNode> newDelayedList)
+					newDelayedList.PreviewCollectionChanged
+						+= edit_box.PreviewNodeListPropertyChanged;
 
 				(args.NewValue as INotifyCollectionChanged).CollectionChanged
 					+= edit_box.HandleNodeListPropertyChanged;
