@@ -63,11 +63,10 @@ namespace LORRAVIA
 
 					foreach (Point3D currPt in resultPoints)
 					{
-						// Division binds before subtraction, so the half-length is max.X -
-						// min.X/1.2. For example, min 100 and max 500 give 500 - 83.3 = 416.7
-						// either side of the point.
-						Point3D new_pt_one = vecToDrawOut * (screen_model_max.X - screen_model_min.X / 1.2) + currPt;
-						Point3D new_pt_two = -1 * vecToDrawOut * (screen_model_max.X - screen_model_min.X / 1.2) + currPt;
+						// Extends twice the model's bounding-box diagonal each way from the point,
+						// so the line crosses the whole bounding box before clipping.
+						Point3D new_pt_one = vecToDrawOut * Point3D.Distance(screen_model_min, screen_model_max) * 2 + currPt;
+						Point3D new_pt_two = -1 * vecToDrawOut * Point3D.Distance(screen_model_min, screen_model_max) * 2 + currPt;
 
 						// Coordinates are truncated to int before clipping against the bounds
 						// padded by 5 on every side. The closing point repeats the first to close
