@@ -232,9 +232,11 @@ namespace LORRAVIA
                 {
                     double max_side = System.Math.Max((double)dlg.PrintTicket.PageMediaSize.Height, (double)dlg.PrintTicket.PageMediaSize.Width);
                     double min_side = System.Math.Min((double)dlg.PrintTicket.PageMediaSize.Height, (double)dlg.PrintTicket.PageMediaSize.Width);
-                    dlg.PrintTicket.PageMediaSize = new System.Printing.PageMediaSize(
+                    dlg.PrintTicket.PageMediaSize = dlg.PrintTicket.PageMediaSize.PageMediaSizeName.HasValue
+                        ? new System.Printing.PageMediaSize(
                         (System.Printing.PageMediaSizeName)dlg.PrintTicket.PageMediaSize.PageMediaSizeName,
-                        max_side, min_side);
+                        max_side, min_side)
+                        : new System.Printing.PageMediaSize(max_side, min_side);
                 }
 
                 PrintQueue pq = dlg.PrintQueue;
