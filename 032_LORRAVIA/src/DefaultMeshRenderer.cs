@@ -291,10 +291,13 @@ namespace LORRAVIA
         {
             CADDisplaySettings displaySettings = viewContext.DefaultDisplaySettings;
             // Without display settings the material gets half-intensity colour and grey specular.
-            // The default alpha of -1 would make Color.FromArgb throw, so callers must pass 0 to
-            // 255.
+            // The default alpha of -1 gives full opacity; otherwise callers pass 0 to 255.
             if (displaySettings == null)
             {
+                if (transparency == -1)
+                {
+                    transparency = 255;
+                }
                 material.Ambient = Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
                 material.Diffuse = Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
                 material.Specular = Color.FromArgb(transparency, 128, 128, 128);
