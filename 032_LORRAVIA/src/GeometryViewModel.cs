@@ -1714,7 +1714,11 @@ namespace LORRAVIA
 
             if (display_settings == null)
             {
-                // Give the default settings.
+                // Give the default settings; the -1 default alpha gives full opacity.
+                if (transparency == -1)
+                {
+                    transparency = ColourManagement.OPAQUE;
+                }
                 mat.Ambient = System.Drawing.Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
                 mat.Diffuse = System.Drawing.Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
                 mat.Specular = System.Drawing.Color.FromArgb(transparency, 128, 128, 128);
