@@ -29,7 +29,7 @@ namespace LORRAVIA
         /// <summary>
         /// Set only while a fixed point or scale is being picked in the 3D view; null when the
         /// window was built without a Project, so picking then does nothing and the window stays
-        /// disabled.
+        /// enabled.
         /// </summary>
         private CADViewInteractionEvents _events = null;
         private ActivePieces _control = null;
@@ -195,8 +195,8 @@ namespace LORRAVIA
         private void set_fix_point_button(object sender, RoutedEventArgs e)
         {
             // The window stays disabled until a left click in the view sets the point, and the
-            // handler is detached on that click.
-            this.IsEnabled = false;
+            // handler is detached on that click. With no event source it stays enabled.
+            this.IsEnabled = this._events == null;
             if (this._events != null)
             {
                 this._events.MouseDown += OnSetAPoint;
@@ -229,7 +229,7 @@ namespace LORRAVIA
 
         private void set_scale_button(object sender, RoutedEventArgs e)
         {
-            this.IsEnabled = false;
+            this.IsEnabled = this._events == null;
             // Starting a new pick discards any points left from an earlier one, so the next two
             // clicks always define the factors.
             _scaleDefn.Clear();
