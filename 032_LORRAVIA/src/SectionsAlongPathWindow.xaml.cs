@@ -244,7 +244,7 @@ namespace LORRAVIA
                 selectedIndex = SegmentLengths.Count - 1;
 
             SegmentLengths.Insert(
-                Math.Min(selectedIndex + 1, isFlipped() ? SegmentLengths.Count : SegmentLengths.Count - 1),
+                Math.Max(0, Math.Min(selectedIndex + 1, isFlipped() ? SegmentLengths.Count : SegmentLengths.Count - 1)),
                 new SegmentLength(0));
 
             SegmentLengthsGrid.Items.Refresh();
