@@ -79,7 +79,7 @@ namespace LORRAVIA
                 mesh
                 , SLAViewOptions.Pattern
                 , SLAViewOptions.LineWeight
-                , first_slope_limit_data_if_exists.Colour
+                , first_slope_limit_data_if_exists?.Colour ?? mesh.Color.ToMediaColor()
             );
             newArea = stipple_entity;
 
