@@ -170,15 +170,15 @@ namespace LORRAVIA
 
         /// <summary>
         /// Builds a regular grid of X*Y*Z points including both corners. For example, with 40
-        /// points over 0..78 the step is 78/39 = 2. A count of 1 divides by zero, giving infinite
-        /// or NaN steps.
+        /// points over 0..78 the step is 78/39 = 2. A count of 1 gives a single plane at the first
+        /// corner.
         /// </summary>
         public override void ConstructFieldPoints()
         {
             List<Point3D> newStressPoints = new List<Point3D>(_gridSpacingX * _gridSpacingY * _gridSpacingZ);
-            var delX = (BoxParameters.Corner1.X - BoxParameters.Corner0.X) / (_gridSpacingX - 1);
-            var delY = (BoxParameters.Corner1.Y - BoxParameters.Corner0.Y) / (_gridSpacingY - 1);
-            var delZ = (BoxParameters.Corner1.Z - BoxParameters.Corner0.Z) / (_gridSpacingZ - 1);
+            var delX = (BoxParameters.Corner1.X - BoxParameters.Corner0.X) / System.Math.Max(1, _gridSpacingX - 1);
+            var delY = (BoxParameters.Corner1.Y - BoxParameters.Corner0.Y) / System.Math.Max(1, _gridSpacingY - 1);
+            var delZ = (BoxParameters.Corner1.Z - BoxParameters.Corner0.Z) / System.Math.Max(1, _gridSpacingZ - 1);
 
             for (int xCount = 0; xCount < _gridSpacingX; xCount++)
                 for (int yCount = 0; yCount < _gridSpacingY; yCount++)
