@@ -118,6 +118,20 @@ namespace Tests.Import
         }
 
         [Fact]
+        public void ImportedBoltEdit_StartTypedWhileTrendIsBadIsKeptOnceTrendIsFixed()
+        {
+            var point = new StartTrendPlungeLengthPoint(0, 0, 0, 0, 0, 2, new ImportedBoltGeometryData(0, 0, 0, 0, 2, 0));
+
+            point.Trend = "400";
+            point.StartX = "1";
+            point.Trend = "90";
+
+            Assert.True(point.IsValid);
+            ImportedBoltGeometryData moved = point.GeometryData.ImportedGeometryData;
+            Assert.Equal(new[] { 1.0, 0, 0, 3, 0, 0 }, new[] { moved.StartX, moved.StartY, moved.StartZ, moved.EndX, moved.EndY, moved.EndZ }, new Tolerance(1e-9));
+        }
+
+        [Fact]
         public void EditedSegments_DeletingTheInvalidRowLeavesNoInvalidRows()
         {
             var geometries = new ObservableCollection<LineSegmentStructuralElementGeometry>
