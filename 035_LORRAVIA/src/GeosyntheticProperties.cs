@@ -23,11 +23,12 @@ namespace LORRAVIA
 
             try
             {
-                // The header row is skipped. Rows with fewer than 32 fields become null entries,
-                // and lookups would then throw on them.
+                // The header row is skipped. Rows with fewer than 32 fields are left out of the
+                // list.
                 properties = File.ReadAllLines(geoPropertiesPath)
                                             .Skip(1)
                                             .Select(v => GeosyntheticPropertiesLibraryTemplate.fromCsv(v))
+                                            .Where(p => p != null)
                                             .ToList();
             }
             catch (IOException)
