@@ -103,10 +103,9 @@ namespace LORRAVIA.UserInterface
                 }
                 else
                 {
-                    // Multiply scales every channel by 0.67, alpha included, so the result is also
-                    // more transparent; for example an opaque 200,150,100 gives about 134,100,67
-                    // at alpha 171.
-                    return Color.Multiply(c, (float)0.67);
+                    // Each colour channel is scaled to 67% and alpha is kept; for example an opaque
+                    // 200,150,100 gives 134,100,67.
+                    return Color.FromArgb(c.A, (byte)(c.R * 0.67), (byte)(c.G * 0.67), (byte)(c.B * 0.67));
                 }
             }
             else
