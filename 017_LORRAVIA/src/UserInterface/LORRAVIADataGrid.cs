@@ -476,13 +476,13 @@ namespace LORRAVIA.UserInterface
                                         {
                                             try
                                             {
-                                                // A retry for Nullable<T> targets, which
+                                                // A retry for Nullable<T> and enum targets, which
                                                 // Convert.ChangeType rejects directly. The value is
                                                 // converted to T instead, e.g. "5" becomes 5 for
-                                                // int?.
+                                                // int?, and an enum is parsed from its name or number.
                                                 Type t = Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType;
 
-                                                newVal = val == null ? null : Convert.ChangeType(val, t);
+                                                newVal = val == null ? null : t.IsEnum ? Enum.Parse(t, val) : Convert.ChangeType(val, t);
                                             }
                                             catch (Exception ex2)
                                             {
@@ -801,7 +801,7 @@ namespace LORRAVIA.UserInterface
                         }
 
                         var currentIndex = h.DisplayIndex;
-                        if (firstSelectedColumn != currentIndex)
+                        if (firstSelectedColumn != Int32.MaxValue && firstSelectedColumn != currentIndex)
                         {
                             // The step points back toward firstSelectedColumn. The walk starts one
                             // column away from the click and ends before reaching
