@@ -7,8 +7,8 @@ using System.Globalization;
 namespace LORRAVIA.UserInterface
 {
     /// <summary>
-    /// TextBox that attaches a DefaultRule to its Text binding, formats the bound value with six
-    /// significant digits, and selects all text when it gains keyboard focus.
+    /// TextBox that attaches a DefaultRule to its Text binding, formats the bound value in general
+    /// form, and selects all text when it gains keyboard focus.
     /// </summary>
     public class ValidatedTextBox : TextBox, IBindingSettingControl, ITextControl
     {
@@ -104,9 +104,9 @@ namespace LORRAVIA.UserInterface
              * you have to recreate the binding from scratch copying
              * all the parameters* */
             Binding newBinding = new Binding(oldBinding.Path.Path);
-            // g6 keeps six significant digits, so 3.14159265 shows as 3.14159 and 1234567 shows as
-            // 1.23457E+06.
-            newBinding.StringFormat = "{0:g6}";
+            // "g" shows the value in general form without limiting it to six significant digits,
+            // so 1234567 shows as 1234567.
+            newBinding.StringFormat = "{0:g}";
             // Only one source kind is copied, in this priority order, because a Binding may carry
             // only one of RelativeSource, Source or ElementName.
             if (oldBinding.RelativeSource != null)
@@ -171,8 +171,8 @@ namespace LORRAVIA.UserInterface
             // Setting the flag stops the Loaded handler from rebuilding this binding later.
             _bindingCreated = true;
             Binding binding = new Binding(Path.Path);
-            // The StringFormat argument is ignored and g6 is always used.
-            binding.StringFormat = "{0:g6}";
+            // The StringFormat argument is ignored and g is always used.
+            binding.StringFormat = "{0:g}";
             /* This approach to making a binding explictly names all
              * independent parameters so as to allow more control over
              * those that I decide to use and those that someone else wants to use*/
