@@ -9,7 +9,7 @@ namespace LORRAVIA.UserInterface
     {
         /// <summary>
         /// Builds a complete Binding for the control's text. The control may override some of the
-        /// arguments; ValidatedTextBox always uses the g6 format and ignores the two Validates
+        /// arguments; ValidatedTextBox always uses the g format and ignores the two Validates
         /// flags.
         /// </summary>
         Binding CreateBindingForControl(
