@@ -91,9 +91,9 @@ namespace LORRAVIA
                 SurfaceComboBox.ItemsSource = show_selection;
                 SurfaceComboBox.SelectedItem = show_selection[0];
                 ViewModel.EnableSurfaceSelection = false;
-                // For example 2 existing and 3 selected gives "Surfaces 2 to 4", starting at the
-                // existing count, not one past it as the single name does.
-                ViewModel.Name = string.Format("{0}s {1} to {2}", name_prop, this.num_existing_surfaces, this.num_existing_surfaces + selectedSurfaceCount - 1);
+                // For example 2 existing and 3 selected gives "Surfaces 3 to 5", starting one past
+                // the existing count as the single name does.
+                ViewModel.Name = string.Format("{0}s {1} to {2}", name_prop, this.num_existing_surfaces + 1, this.num_existing_surfaces + selectedSurfaceCount);
                 this.SurfaceNameTextBox.IsEnabled = false;
             }
 
