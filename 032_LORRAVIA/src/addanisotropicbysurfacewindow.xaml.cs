@@ -83,10 +83,10 @@ namespace LORRAVIA
                 {
                     for (int i = 0; i < num_selected; i++)
                     {
-                        // Numbering continues from the existing surface count. With 3 existing
-                        // surfaces and 2 selected, the names are "Anisotropic Surface 3" and
-                        // "Anisotropic Surface 4".
-                        string print_name = "Anisotropic Surface " + (surfaceUserControl.num_existing_surfaces + i).ToString();
+                        // Numbering continues after the existing surface count. With 3 existing
+                        // surfaces and 2 selected, the names are "Anisotropic Surface 4" and
+                        // "Anisotropic Surface 5".
+                        string print_name = "Anisotropic Surface " + (surfaceUserControl.num_existing_surfaces + i + 1).ToString();
                         AnisotropicsData.Add(new AnisotropicSurfaceData(print_name, surfaceUserControl.GetPropColour(), _proj));
                     }
                 }
