@@ -12,14 +12,14 @@ namespace TDModelSpace2D
 	public class AuxMaterial
 	{
 		/// <summary>
-		/// Loads a pack resource into a premultiplied 32-bit GDI+ bitmap. This matches WPF's
-		/// Pbgra32 layout, so the pixels are copied without conversion. Only single-frame images
+		/// Loads a pack resource into a premultiplied 32-bit GDI+ bitmap. The frame is converted to
+		/// WPF's Pbgra32 layout, which matches it, before the pixels are copied. Only single-frame images
 		/// are accepted, because Single() throws otherwise.
 		/// </summary>
 		public static Bitmap getImageOnce(string imageFile)
 		{
 		// Create a BitmapSource for the IconDraw within the Image.
-			BitmapSource bitmapSource = BitmapDecoder.Create(new Uri("pack://application:,,," + imageFile), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames.Single<BitmapFrame>();
+			BitmapSource bitmapSource = new FormatConvertedBitmap(BitmapDecoder.Create(new Uri("pack://application:,,," + imageFile), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames.Single<BitmapFrame>(), PixelFormats.Pbgra32, null, 0);
 		// create png Bitmap and get IconDraw pixels in PixelFormats.Pbgra32 format
 			Bitmap pngBmp = new Bitmap(bitmapSource.PixelWidth, bitmapSource.PixelHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
 
