@@ -962,8 +962,11 @@ namespace LORRAVIA
       normal_direstion.Normalize();
       var angle = Vector3D.AxisZ.AngleTo(normal_direstion);
       // Rotates by the angle between +Z and the normal, about their cross product. When the normal
-      // is parallel to +Z, the cross product is zero and the axis is undefined.
-      normal_rotation.Rotation(angle, Vector3D.Cross(normal_direstion, Vector3D.AxisZ), Point3D.Origin);
+      // is parallel to Z, the cross product is zero, so the X axis is used instead.
+      var axis = Vector3D.Cross(normal_direstion, Vector3D.AxisZ);
+      if (axis.X == 0 && axis.Y == 0 && axis.Z == 0)
+        axis = Vector3D.AxisX;
+      normal_rotation.Rotation(angle, axis, Point3D.Origin);
       var res = Vector3D.AxisZ;
       res.TransformBy(normal_rotation);
 
@@ -973,7 +976,7 @@ namespace LORRAVIA
       {
         // Rotation(...) resets the transformation rather than adding to it, so this replaces the
         // first attempt.
-        normal_rotation.Rotation(-angle, Vector3D.Cross(normal_direstion, Vector3D.AxisZ), Point3D.Origin);
+        normal_rotation.Rotation(-angle, axis, Point3D.Origin);
       }
       return normal_rotation;
     }
