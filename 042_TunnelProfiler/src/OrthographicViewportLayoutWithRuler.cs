@@ -299,7 +299,7 @@ namespace TunnelProfiler
             Point cP = PointToClient(MousePosition);
             double xC = cP.X;
             double yC = Height - cP.Y;
-            gl.Color4d(1, 0, 0, 0);
+            gl.Color4d(1, 0, 0, 1);
             gl.Begin(gl.LINES);
 
             // Each crosshair mark is drawn inside its ruler band only while the cursor is over the
