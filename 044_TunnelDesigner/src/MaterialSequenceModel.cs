@@ -144,7 +144,7 @@ namespace TunnelDesigner
         {
             base.toXML(xData, xDoc);
             xData.Item("_SequenceType", EnumViewConverter.GetEnumFileLabel(_SequenceType));
-            string excavationID = Aux.ConverExcavationIDBack(CADStagedProject, _DefaultMaterialID);
+            string excavationID = Aux.ConverExcavationID(CADStagedProject, _DefaultMaterialID);
             xData.Item("DefaultMaterialID", excavationID);
             xData.Item("_DefaultSequenceName", _DefaultSequenceName);
             xData.Item("_IsUsed", _IsUsed);
@@ -156,7 +156,7 @@ namespace TunnelDesigner
 
             xData.Item("_BackfillStageInterval", _BackfillStageInterval);
             xData.Item("_BackfillStageOffset", _BackfillStageOffset);
-            string backfillMaterialID = Aux.ConverExcavationIDBack(CADStagedProject, _BackfillDefaultMaterialID);
+            string backfillMaterialID = Aux.ConverExcavationID(CADStagedProject, _BackfillDefaultMaterialID);
             xData.Item("_BackfillDefaultMaterialID", backfillMaterialID);
             xData.Item("_DefaultSequenceName", _DefaultSequenceName);
             // Written under a different key than the one read on load. Load takes its count only
