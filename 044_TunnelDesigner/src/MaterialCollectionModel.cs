@@ -28,7 +28,6 @@ namespace TunnelDesigner
             : base(m, t)
         {
             FileLabel = "MaterialCollectionModel";
-            copyProperties(m);
         }
         public override void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
         {
