@@ -52,7 +52,6 @@ namespace TunnelDesigner
         : base(m, c)
         {
             FileLabel = "MaterialSequenceModel";
-            copyProperties(m);
         }
         public MaterialSequenceModel(object parent) : base("", SequenceType.MATERIAL, parent)
         {
