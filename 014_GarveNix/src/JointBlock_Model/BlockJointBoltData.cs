@@ -15,5 +15,14 @@ namespace JointBlock_Model
         public BlockJointBoltData(IStagedProject project) : base(project)
         {
         }
+
+        public BlockJointBoltData(BlockJointBoltData other, IStagedProject project) : base(other, project)
+        {
+        }
+
+        public override object Clone()
+        {
+            return new BlockJointBoltData(this, StagedProject);
+        }
     }
 }
