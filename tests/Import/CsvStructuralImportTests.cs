@@ -132,6 +132,15 @@ namespace Tests.Import
         }
 
         [Fact]
+        public void ImportedBolt_ComparedWithNullIsNotEqual()
+        {
+            var bolt = new ImportedBoltGeometryData(0, 0, 0, 0, 2, 0);
+
+            Assert.True(bolt != null);
+            Assert.False(null == bolt);
+        }
+
+        [Fact]
         public void EditedSegments_DeletingTheInvalidRowLeavesNoInvalidRows()
         {
             var geometries = new ObservableCollection<LineSegmentStructuralElementGeometry>
