@@ -341,8 +341,7 @@ namespace LORRAVIA {
                     }
                     pfp_partitions[i].Color = isPilePartitionRemoved(pfp_partitions[i], _pfpPartitionRemoveStage[i]) ? removedColourFromOriginal(pile_colour) : pile_colour;
                 }
-                // ColorMethod is set to byLayer after the per-entity colour was assigned.
-                pfp_partitions[i].ColorMethod = colorMethodType.byLayer;
+                pfp_partitions[i].ColorMethod = colorMethodType.byEntity;
                 pfp_partitions[i].LayerName = CADContext?.ViewportLayout?.DefaultLayerName;
             }
             return pfp_partitions;
@@ -365,7 +364,7 @@ namespace LORRAVIA {
                 if (propData != null) {
                     pile_line.Color = ColourManagement.ConvertColour(propData.Colour);
                 }
-                pile_line.ColorMethod = colorMethodType.byLayer;
+                pile_line.ColorMethod = colorMethodType.byEntity;
                 pile_line.LayerName = layer_name;
             }
             return pile_line;
