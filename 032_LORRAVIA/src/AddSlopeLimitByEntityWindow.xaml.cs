@@ -158,9 +158,9 @@ namespace LORRAVIA
                 this.EntityComboBox.SelectedItem = item[0];
                 this.EntityComboBox.IsEnabled = false;
                 // Lists the range of names created on OK. For 2 existing and 3 entities this shows
-                // "2 to 4", matching the "Search Limit 2..4" names built in
+                // "3 to 5", matching the "Search Limit 3..5" names built in
                 // customOkayButtonHandler.
-                this.SlopeLimitEntityNameTextBox.Text = "Search Limits " + num_existing_slope_limits.ToString() + " to " + (num_existing_slope_limits+num_entities-1).ToString();
+                this.SlopeLimitEntityNameTextBox.Text = "Search Limits " + (num_existing_slope_limits+1).ToString() + " to " + (num_existing_slope_limits+num_entities).ToString();
                 // Names are generated per entity, so the typed name is not used here.
                 this.SlopeLimitEntityNameTextBox.IsEnabled = false;
             }
@@ -238,10 +238,10 @@ namespace LORRAVIA
                 {
                     for (int i = 0; i < num_entities; i++)
                     {
-                        // Numbering starts at the existing count. For example, with 2 existing,
-                        // entities get "Search Limit 2", "Search Limit 3" and so on. The colour
-                        // and type are shared by all of them.
-                        string default_slipsurface_name = "Search Limit " + (num_existing_slope_limits + i).ToString();
+                        // Numbering starts one past the existing count. For example, with 2
+                        // existing, entities get "Search Limit 3", "Search Limit 4" and so on. The
+                        // colour and type are shared by all of them.
+                        string default_slipsurface_name = "Search Limit " + (num_existing_slope_limits + i + 1).ToString();
                         SlopeLimitData entityLimit = new SlopeLimitData(default_slipsurface_name, ColorPicker.Color, SlopeLimitsType);
                         SlopeLimitsData.Add(entityLimit);
                     }
