@@ -322,9 +322,9 @@ namespace LORRAVIA
             if ((sender as UserInterface.LORRAVIASpinEdit) == null)
                 return;
 
-            // The change is NewValue minus OldValue, both cast as decimal; the XAML starts the
-            // centre edits at a decimal 0, so the old value is never null.
-            double change = (double)((decimal)args.NewValue - (decimal)args.OldValue);
+            // The change is NewValue minus OldValue, both as decimal; a cleared field gives null,
+            // which is handled like zero.
+            double change = (double)((args.NewValue == null ? 0M : (decimal)args.NewValue) - (args.OldValue == null ? 0M : (decimal)args.OldValue));
 
             if (sender.Equals(this.centerX))
             {
