@@ -367,7 +367,7 @@ namespace LORRAVIA
 
             // Only the change is applied, so the mesh keeps any earlier moves. Example: X going
             // from 10 to 12.5 moves the mesh by 2.5 on X.
-            double dif = (double)((decimal)args.NewValue - (decimal)args.OldValue);
+            double dif = (double)((args.NewValue == null ? 0M : (decimal)args.NewValue) - (args.OldValue == null ? 0M : (decimal)args.OldValue));
 
             if (senderSpinEdit.Equals(centerX))
                 UnrotatedEllipsoid?.Translate(dif, 0, 0);
