@@ -279,6 +279,14 @@ namespace LORRAVIA
             if (sourceBinding == null)
                 return;
 
+            RebuildBinding(sourceBinding);
+        }
+
+        private void RebuildBinding(Binding sourceBinding)
+        {
+            if (!_bindingCreated)
+                return;
+
             // Create a new wrapping binding
 
             Binding newBinding = new Binding(sourceBinding.Path.Path);
@@ -322,31 +330,6 @@ namespace LORRAVIA
         private void TextBox_Focused(object sender, EventArgs e)
         {
             SelectAll();
-        }
-
-        private void RebuildBinding(Binding binding)
-        {
-            if (!_bindingCreated)
-                return;
-
-            Binding newBinding = new Binding(binding.Path.Path);
-            if (binding.RelativeSource != null)
-                newBinding.RelativeSource = binding.RelativeSource;
-            else if (binding.Source != null)
-                newBinding.Source = binding.Source;
-            else if (binding.ElementName != null)
-                newBinding.ElementName = binding.ElementName;
-            newBinding.ConverterCulture = binding.ConverterCulture;
-            newBinding.ConverterParameter = binding.ConverterParameter;
-            newBinding.Converter = new UnitConverterValueConverter(OutputUnit, ExpectedUnitType, Range, BackingClass);
-            newBinding.Mode = binding.Mode;
-            newBinding.IsAsync = binding.IsAsync;
-            newBinding.UpdateSourceTrigger = binding.UpdateSourceTrigger;
-
-            SetBinding(TextProperty, newBinding);
-
-            newBinding.ValidationRules.Insert(0,
-                   new UnitConverterValidationRule(OutputUnit, ExpectedUnitType, Range, BackingClass));
         }
 
         protected bool _bindingCreated = false;
