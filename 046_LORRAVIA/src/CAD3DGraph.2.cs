@@ -301,18 +301,18 @@ namespace LORRAVIA
         {
             computeBoundingBox();
 
-            double vol = Math.Abs(BoxMax.X - BoxMin.X) *
-                         Math.Abs(BoxMax.Y - BoxMin.Y) *
-                         Math.Abs(BoxMax.Z - BoxMin.Z);
+            GetCompleteBoundingBox(out Point3D completeMin, out Point3D completeMax);
+            double vol = Math.Abs(completeMax.X - completeMin.X) *
+                         Math.Abs(completeMax.Y - completeMin.Y) *
+                         Math.Abs(completeMax.Z - completeMin.Z);
             // Despite the name, maxvol is the longest box edge, not a volume.
             double maxvol = Math.Max(Math.Abs(BoxMax.X - BoxMin.X),
                                      Math.Abs(BoxMax.Y - BoxMin.Y));
             maxvol = Math.Max(maxvol, Math.Abs(BoxMax.Z - BoxMin.Z));
 
             // With a 30 by 30 by 30 box (vol 27000) the log term is 0 and ScaleFactor = 0.8^4 =
-            // 0.4096; each factor of e^20 in volume adds 1 to the base. A zero volume gives log(0)
-            // = -infinity and so a non-finite factor, because this runs on the raw box, not the
-            // widened one.
+            // 0.4096; each factor of e^20 in volume adds 1 to the base. The volume is taken from
+            // the widened box, so a flat axis does not make it zero.
             double newScaleFactor = Math.Pow(Math.Log(vol / 27000) / 20 + 0.8, 4);
 
             ScaleFactor = newScaleFactor;
