@@ -643,7 +643,7 @@ namespace LORRAVIA
                 parents,
                 boundaries, appliedProperty, duration, this, imprint_operand, imprint_nodes, params_);
             // The parents are attached before perform so the operation can reach them. On failure
-            // only the parents that are LoadGeometryNode are detached again.
+            // every parent is detached again.
             foreach (GeometryNode n in parents) n.attachOperation(op);
 
             if (op.perform())
@@ -666,7 +666,7 @@ namespace LORRAVIA
             }
             else
             {
-                foreach (var n in parents.OfType<LoadGeometryNode>())
+                foreach (GeometryNode n in parents)
                     n.detachOperation(op);
             }
             return addedLoad;
