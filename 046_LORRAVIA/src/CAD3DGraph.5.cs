@@ -311,6 +311,11 @@ namespace LORRAVIA
 
                         TimeSpan endCheck = endDate.Value.Subtract(fileEndDate.Value);
                         endCheck = endCheck.Duration();
+
+                        if (fileStartDate.Value < startDate.Value)
+                            startDate = fileStartDate;
+                        if (fileEndDate.Value > endDate.Value)
+                            endDate = fileEndDate;
                     }
                 }
             }
