@@ -458,7 +458,7 @@ namespace LORRAVIA
                 newRail = oldSweep.Rail;
             }
             SweepNode newSweep = addSweep(newProfile, newRail, oldSweep.CloseVolume, oldSweep.ReversePath, oldSweep.ProfileOffset, oldSweep.ProfileNormal, oldSweep.ProfileRollAngleRadians, null);
-            if (newSweep != null)
+            if (newSweep != null && oldSweep.Children.Count > 0 && newSweep.Children.Count > 0)
             {
                 // As with extrusion, only the first child is recorded for later lookups. Both
                 // profile and rail are remapped independently, so either can be a rebuilt node or
