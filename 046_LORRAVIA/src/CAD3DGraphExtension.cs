@@ -164,6 +164,7 @@ namespace LORRAVIA
                         if (proj.lessThan(from, to))
                         {
                             VolumeType_UID2Excavated.Add(kv.Key, new Tuple<Stage, Stage>(from, to));
+                            from = Stage.AFTER_LAST;
                         }
                     }
                 }
