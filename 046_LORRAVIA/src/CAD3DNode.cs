@@ -303,9 +303,9 @@ namespace LORRAVIA
         {
             if (args.PropertyName == nameof(Name))
             {
-                // Keeps the graph's name index in step with renames; this assumes the node has a
-                // graph, since GeomGraph is not null-checked here.
-                GeomGraph.NodeNames.UpdateName(UID, Name);
+                // Keeps the graph's name index in step with renames; a node without a graph has
+                // no index to update.
+                GeomGraph?.NodeNames.UpdateName(UID, Name);
             }
         }
 
