@@ -80,7 +80,9 @@ namespace LORRAVIA {
                     return false;
                 }
             }
-            catch (OutOfMemoryException) {
+            catch (Exception ex) when (ex is OutOfMemoryException ||
+                                       ex is AggregateException ae &&
+                                       ae.Flatten().InnerExceptions.Any(e => e is OutOfMemoryException)) {
                 errmsg = "Mesher has encountered a problem with memory usage";
                 return false;
             }
