@@ -180,14 +180,22 @@ namespace LORRAVIA
             if (str_list == null || !str_list.Any())
                 return string.Empty;
             StringBuilder sb = new StringBuilder();
-            sb.Append(str_list[0]);
+            sb.Append(QuoteCSVField(str_list[0]));
             for (int i = 1; i < str_list.Length; i++)
             {
-                // The separator is a comma followed by a space, and fields are not quoted, so
-                // values containing commas shift the columns.
-                sb.AppendFormat(", {0}", str_list[i]);
+                // The separator is a comma followed by a space, and fields containing commas,
+                // quotes or line breaks are quoted; a quoted field follows the comma directly, as
+                // readers take a quote as quoting only at the start of a field.
+                string field = QuoteCSVField(str_list[i]);
+                sb.Append(field != str_list[i] ? "," : ", ").Append(field);
             }
             return sb.ToString();
+        }
+        private static string QuoteCSVField(string field)
+        {
+            if (field == null || field.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+                return field;
+            return "\"" + field.Replace("\"", "\"\"") + "\"";
         }
         public static void GetImportExportAttributes (IExportablePoint c, out List<Tuple<string, string>> values)
         {
