@@ -115,9 +115,8 @@ namespace LORRAVIA
                     if (!UseSegments)
                     {
                         // The circumference divided by the target length, rounded: radius 1,
-                        // length 0.1 gives round(2π·1/0.1)... note that the code uses π·r, giving
-                        // 31 segments, i.e. half the circumference.
-                        n_segments = (int)Math.Round(Math.PI * length / _segment_length);
+                        // length 0.1 gives round(2π·1/0.1) = 63 segments.
+                        n_segments = (int)Math.Round(2.0 * Math.PI * length / _segment_length);
                     }
                     try
                     {
