@@ -323,8 +323,7 @@ namespace LORRAVIA
                     }
                     break;
                 case ClusteringMethods.AVERAGE:
-                    // This skips empty clusters, so the array can be shorter than clusters and
-                    // indices may shift.
+                    // Empty clusters get a value of zero, so indices line up with clusters.
                     values = getAvgValues(clusters);
                     break;
                 case ClusteringMethods.TOTAL:
@@ -415,8 +414,8 @@ namespace LORRAVIA
 
             foreach (var cluster in clusters)
             {
-                // Empty clusters add no entry, so the result can be shorter than the input.
-                if (cluster.Count == 0) { continue; }
+                // Empty clusters get a value of zero, so the result matches the input in length.
+                if (cluster.Count == 0) { avgValues.Add(0); continue; }
 
                 double tempVal = 0;
 
