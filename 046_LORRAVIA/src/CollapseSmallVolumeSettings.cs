@@ -24,6 +24,7 @@ namespace LORRAVIA
         {
             // One Range per sort method, indexed by the enum's integer value, so the array length
             // tracks NUM_METHODS.
+            _sortMethod = sortMethod;
             _ranges = new Range[(int)VolumeSortMethod.NUM_METHODS];
             // Copies the input so later changes to the caller's sequence do not shift the computed
             // ranges.
