@@ -260,8 +260,6 @@ namespace LORRAVIA
 
                 if (bestParent != null)
                 {
-                    // Dictionary.Add throws if toCollapse holds the same node twice.
-                    parent.Add(gnToCollapse, bestParent);
                     var root = bestParent;
                     // Walks up to the topmost target. For example, if A maps to B and B maps to C,
                     // A's root is C.
@@ -269,6 +267,13 @@ namespace LORRAVIA
                     {
                         root = r;
                     }
+                    // A volume that is already the root of its chosen target stays a target.
+                    if (root == gnToCollapse)
+                    {
+                        continue;
+                    }
+                    // Dictionary.Add throws if toCollapse holds the same node twice.
+                    parent.Add(gnToCollapse, bestParent);
 
                     if (!children.TryGetValue(root, out var actualChildren))
                     {
