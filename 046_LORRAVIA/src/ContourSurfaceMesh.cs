@@ -1136,7 +1136,7 @@ namespace LORRAVIA
             {
                 this.TextureCoords = new List<PointF>(other.TextureCoords).ToArray();
             }
-            this._contourPolygons = new Dictionary<int, List<ContourPolygon>>(other._contourPolygons);
+            this._contourPolygons = other._contourPolygons.ToDictionary(kvp => kvp.Key, kvp => new List<ContourPolygon>(kvp.Value));
         }
 
         #region Common queries
