@@ -22,7 +22,7 @@ namespace LORRAVIA
         public DTMReader(string filePath)
         {
             var strBuilder = new System.Text.StringBuilder();
-            using (var file = new System.IO.StreamReader(File.Open(filePath, System.IO.FileMode.Open)))
+            using (var file = new System.IO.StreamReader(File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)))
             {
                 retVal = true;
                 string currLine = "";
@@ -84,7 +84,7 @@ namespace LORRAVIA
             if (retVal)
             {
                 filePath = filePath.Substring(0, filePath.LastIndexOf('\\') + 1) + STRfilePath;
-                using (var file = new System.IO.StreamReader(File.Open(filePath, System.IO.FileMode.Open)))
+                using (var file = new System.IO.StreamReader(File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)))
                 {
                     string currLine = file.ReadLine();
 
@@ -106,7 +106,7 @@ namespace LORRAVIA
                         }
                         else
                         {
-                            coordinates.Add(new Point3D(Convert.ToDouble(fields[2]), Convert.ToDouble(fields[1]), Convert.ToDouble(fields[3])));
+                            coordinates.Add(new Point3D(Convert.ToDouble(fields[2], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(fields[1], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(fields[3], System.Globalization.CultureInfo.InvariantCulture)));
                         }
                     }
                 }
