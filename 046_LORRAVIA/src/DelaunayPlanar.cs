@@ -100,12 +100,12 @@ namespace LORRAVIA
                 }
             }
 
-            // Accepts the mesh only if it has one vertex per outer point, less one, and every
-            // vertex is used by some triangle. The "less one" assumes the outer loop repeats its
+            // Accepts the mesh only if it has one vertex per loop point, less one per loop, and every
+            // vertex is used by some triangle. The "less one" assumes each loop repeats its
             // first point at the end. For example, a closed square of 5 points must give 4
             // vertices.
             if (_vertices != null && _triangles != null && 
-                _vertices.Count() == outer_list.Count - 1 && 
+                _vertices.Count() == outer_list.Count - 1 + (inner_list != null ? inner_list.Sum(h => h.Count - 1) : 0) && 
                 indcies.Count() == _vertices.Count()
                 )
             {
@@ -120,8 +120,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Meshing with a target element size. Holes are copied but never passed to the mesher, and
-        /// only the outer loop is converted.
+        /// Meshing with a target element size. Holes are converted with the outer loop and passed
+        /// to the mesher as inner contours.
         /// </summary>
         public void Triangulate(double element_size, out Point3D[] vertices, out IndexTriangle[] triangles)
         {
@@ -151,12 +151,29 @@ namespace LORRAVIA
             // offset is the constant coordinate that the swap drops. It is put back on every
             // vertex afterwards.
             convert_to_XY(ref outer_list, out type, out offset);
+            if (inner_list != null)
+            {
+                foreach (var hole in inner_list)
+                {
+                    IList<Point3D> hole_points = hole;
+                    XY_conversion_type type_;
+                    convert_to_XY(ref hole_points, out type_);
+                }
+            }
 
             Point3D[] _vertices = null;
             IndexTriangle[] _triangles = null;
             try
             {
-                var region = new Region(new LinearPath(outer_list));
+                var contours = new List<ICurve> { new LinearPath(outer_list) };
+                if (inner_list != null)
+                {
+                    foreach (var hole in inner_list)
+                    {
+                        contours.Add(new LinearPath(hole));
+                    }
+                }
+                var region = new Region(contours.ToArray());
                 // Regen must run before Triangulate so the region has its tessellation.
                 region.Regen(0.001);
                 var mesh = devDept.Geometry.UtilityEx.Triangulate(region, element_size, 10);
@@ -263,7 +280,7 @@ namespace LORRAVIA
             }
 
             if(_vertices == null ||
-                _vertices.Count() != outer_list.Count - 1 ||
+                _vertices.Count() != outer_list.Count - 1 + (inner_list != null ? inner_list.Sum(h => h.Count - 1) : 0) ||
                 indcies.Count() != _vertices.Count()
                 )
             {
@@ -275,14 +292,14 @@ namespace LORRAVIA
 
             align_from_XY(ref _vertices, ref _triangles);
 
-            // to ensure that the exterior nodes are exactly retained we will just reset their xyz to match those of the outer nodes
+            // to ensure that the exterior nodes are exactly retained we will just reset their xyz to match those of the outer and hole nodes
             for(int i = 0; i < _vertices.Count(); i++)
             {
                 var d_pt = (Point3D)(_vertices[i] as Point3D).Clone();
 
                 Point3D min_point = null;
                 double min_dist = Double.MaxValue;
-                foreach(var b_pt in _outer)
+                foreach(var b_pt in _inners == null ? _outer : _outer.Concat(_inners.SelectMany(h => h)))
                 {
                     var b_dist = Point3D.DistanceSquared(d_pt, b_pt);
                     if(b_dist < min_dist)
@@ -437,6 +454,11 @@ namespace LORRAVIA
 
             Vector3D align_normal = new Vector3D(fit_plane.Equation.X, fit_plane.Equation.Y, fit_plane.Equation.Z);
             align_normal.Normalize();
+            if (!Vector3D.AreParallel(align_normal, Vector3D.AxisZ))
+            {
+                // A tilted plane has no single height, so the mesh Z is kept as it is.
+                offset = double.NaN;
+            }
             if (Vector3D.AreParallel(align_normal, Vector3D.AxisY))
             {
                 type = XY_conversion_type.XZ;
@@ -492,7 +514,7 @@ namespace LORRAVIA
                     d_pts[i] = type == XY_conversion_type.XZ ? new Point3D(_pt.X, offset, _pt.Y) : new Point3D(offset, _pt.Y, _pt.X);
                 }
             }
-            else
+            else if (!double.IsNaN(offset))
             {
                 for (int i = 0; i < d_pts.Count(); i++)
                 {
