@@ -20,9 +20,9 @@ namespace LORRAVIA
             _target = target;
             _graph = graph;
 
-            // Deleting bolts asks for no mesh rebuild and marks results as not needing one either.
+            // Deleting bolts asks for no mesh rebuild but marks results as needing one.
             Affects.Add("Mesh", false);
-            Affects.Add("Results", false);
+            Affects.Add("Results", true);
         }
 
         public override bool Do()
