@@ -124,7 +124,7 @@ namespace LORRAVIA
                     // create a Mesh from the point data
                     Mesh entityForDataValues = getEntityForDataValues(this.UnfilteredLocationsAndValues, null);
 
-                    if (entityForDataValues != null)
+                    if (entityForDataValues != null && this.UnfilteredLocationsAndValues.Length == entityForDataValues.Vertices.Length)
                     {
                         // index the vertex positions list by their indexes in the triangle
                         // in case of vertices shared by more than one triangle, the index must below to the vertex on the triangle with smaller index 
@@ -150,7 +150,7 @@ namespace LORRAVIA
                     }
                     else
                     {
-                        // no triangles were produced due to not enough data - fall back onto the old method of checking filtering each vertex
+                        // no triangles with one vertex per data point were produced - fall back onto the old method of checking filtering each vertex
                         _filteredLocationsAndValues = UnfilteredLocationsAndValues.Where(p => FilterMinMapValue <= p.W && p.W <= FilterMaxMapValue).ToArray();
                     }
                 }
