@@ -67,7 +67,8 @@ namespace LORRAVIA
 
         /// <summary>
         /// Non-DISPLACE presets and turned-off stage factors always give the base vector. Otherwise
-        /// the result for each stage is cached in stage_vector until copyProperties clears it.
+        /// the result for each stage is cached in stage_vector until copyProperties or a change of
+        /// SeparateXYZStageFactors clears it.
         /// </summary>
         public DisplacementVector this[Stage s]
         {
@@ -83,7 +84,7 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    if (stage_vector.ContainsKey(s))
+                    if (s != null && stage_vector.ContainsKey(s))
                     {
                         return this.stage_vector[s];
                     }
@@ -96,8 +97,7 @@ namespace LORRAVIA
                     var y_dat = this.Displacement.DimensionDisplacements.Item2.displacement_axis_type;
                     var z_dat = this.Displacement.DimensionDisplacements.Item3.displacement_axis_type;
 
-                    // A null stage is checked only after the cache lookup, and gives the base
-                    // vector.
+                    // A null stage skips the cache lookup above and gives the base vector.
                     if (s == null)
                     {
                         return (this.Displacement.DimensionDisplacements);
@@ -213,6 +213,7 @@ namespace LORRAVIA
                 if (value != _separateXYZStageFactors)
                 {
                     _separateXYZStageFactors = value;
+                    stage_vector.Clear();
                     RaisePropertyChanged("SeparateXYZStageFactors");
                 }
             }
