@@ -65,7 +65,12 @@ namespace LORRAVIA
                 getTetID2UIDs(uid2wns.Where(kv => dominant.Contains(kv.Key)),
                     qd, out var dominated, _pcb))
             {
-                if (getTetID2UIDs(uid2wns.Where(kv => !dominant.Contains(kv.Key)),
+                if (!uid2wns.Any(kv => !dominant.Contains(kv.Key)))
+                {
+                    tetid2uids = new KeyedHashset<int, string>();
+                }
+
+                if (tetid2uids != null || getTetID2UIDs(uid2wns.Where(kv => !dominant.Contains(kv.Key)),
                     qd, out tetid2uids, _pcb))
                 {
                     foreach (var kv in dominated)
