@@ -64,6 +64,7 @@ namespace LORRAVIA
         {
             FileLabel = "EmbeddedImprintNode";
             host_ = host;
+            read_host_id_ = host.UID;
             entity_ = mesh;
             to_host_mapping_ = to_host_mapping;
 
@@ -114,8 +115,7 @@ namespace LORRAVIA
 
         public override bool IsValid()
         {
-            // Validity depends only on the stored host ID, so a node built directly from a host
-            // object with no ID behaves according to how getNodeFromID treats null.
+            // Validity depends only on the stored host ID, which both constructors set.
             var test = GeomGraph.getNodeFromID(read_host_id_);
             if (test == null)
                 return false;
