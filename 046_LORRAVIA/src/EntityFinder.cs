@@ -246,7 +246,7 @@ namespace LORRAVIA
             /// </summary>
             /// <param name="portionIndex">index of portion (in Portions) to describe</param>
             /// <param name="triangleIndex">index of triangle (in topology) to describe</param>
-            /// <param name="vertexIndex">index of vertex in triangle to describe</param>
+            /// <param name="vertexIndex">index of the vertex (in the portion's Vertices) to describe</param>
             /// <returns>a new FoundPiece describing a Solid Portion Vertex piece</returns>
             public static FoundPiece createSolidPortionVertex(int portionIndex, int triangleIndex, int vertexIndex)
             {
@@ -1379,10 +1379,10 @@ namespace LORRAVIA
                         for (int ptsIndex = 0; ptsIndex < 3; ptsIndex++)
                         {
                             Point3D pt = pts[ptsIndex];
-                            // The vertex is taken from triangle corners, and the ptsIndex passed
-                            // to the factory is the corner number, 0 to 2. A vertex shared by
-                            // several triangles is tested once for each triangle.
-                            FoundPiece vType = FoundPiece.createSolidPortionVertex(p, i, ptsIndex);
+                            // The vertex is taken from triangle corners, and the index passed to the
+                            // factory is that corner's index into the portion's Vertices. A vertex
+                            // shared by several triangles is tested once for each triangle.
+                            FoundPiece vType = FoundPiece.createSolidPortionVertex(p, i, ptsIndex == 0 ? ta.V1 : (ptsIndex == 1 ? ta.V2 : ta.V3));
                             // skip this entity if the rule set needs to be refined by an external callback
                             if (!customFilter(vType))
                                 continue;
