@@ -34,10 +34,11 @@ namespace LORRAVIA
             var rect = RTreeUtility.PointToRect(entity.Centre, entity.BoundingBoxSize);
             if (rect != null)
             {
-                // Keys are the current count, so after any removal a later add can reuse a key
-                // still in the dictionary, making Add throw on the duplicate.
-                _entityCentresSpatialMap.Add(rect, _allEntities.Count);
-                _allEntities.Add(_allEntities.Count, entity);
+                // Keys start at the current count and move past any key still in the dictionary.
+                var id = _allEntities.Count;
+                while (_allEntities.ContainsKey(id)) id++;
+                _entityCentresSpatialMap.Add(rect, id);
+                _allEntities.Add(id, entity);
             }
         }
 
@@ -90,7 +91,8 @@ namespace LORRAVIA
             // Assumes at least one hit; only the first match is removed even if several boxes
             // cover the point.
             var node = _entityCentresSpatialMap.Intersects(rect);
-            _entityCentresSpatialMap.Delete(rect, node[0]);
+            var storedRect = RTreeUtility.PointToRect(_allEntities[node[0]].Centre, _allEntities[node[0]].BoundingBoxSize);
+            _entityCentresSpatialMap.Delete(storedRect, node[0]);
             _allEntities.Remove(node[0]);
         }
 
