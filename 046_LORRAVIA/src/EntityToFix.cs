@@ -227,9 +227,9 @@ namespace LORRAVIA
                     }
                 }
             }
-            // Nodes come only from vertex entries, so a set whose elements report no vertices is
-            // never a node and is lost when the sets are rebuilt.
-            if (!GraphAlgo.FindDisjoint(vertexToSets.Values.SelectMany(connected_sets => connected_sets), disjointSetsEdges, out List<List<int>> elementSetsSplitByDisjointnessCriteria))
+            // Every set is a node, so a set whose elements report no vertices stays a group of its
+            // own when the sets are rebuilt.
+            if (!GraphAlgo.FindDisjoint(Enumerable.Range(0, setArray.Length), disjointSetsEdges, out List<List<int>> elementSetsSplitByDisjointnessCriteria))
             {
                 // There were no disjoint sets found, just return.
                 return;
