@@ -324,13 +324,13 @@ namespace LORRAVIA
 
             var pieces_shared = new HashSet<EntityPiece>();
             // Emits faces of the selected node touching each recorded neighbour, plus faces of
-            // that neighbour touching the selected node when the pair was also recorded the other
-            // way.
+            // that neighbour touching the selected node.
             foreach (var kv in fid2fids)
             {
                 foreach (var adj in kv.Value)
                 {
-                    if (uid_pairs.Contains((kv.Key.Item1, adj.Item1)) &&
+                    if ((uid_pairs.Contains((kv.Key.Item1, adj.Item1)) ||
+                         uid_pairs.Contains((adj.Item1, kv.Key.Item1))) &&
                         map.UID2IGN.TryGetValue(kv.Key.Item1, out var ign))
                     {
                         pieces_shared.Add(new EntityPiece(ign, EntityLevel.FACE, kv.Key.Item2));
