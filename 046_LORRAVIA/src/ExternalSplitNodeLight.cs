@@ -108,6 +108,8 @@ namespace LORRAVIA
 
         public List<IGraphGeometryNode> GetNextChildGeometry(bool consider_internal = true)
         {
+            if (Children == null)
+                return new List<IGraphGeometryNode>();
             return new List<IGraphGeometryNode>(Children);
         }
 
