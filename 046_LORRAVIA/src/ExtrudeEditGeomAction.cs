@@ -39,6 +39,7 @@ namespace LORRAVIA
 					{
 						retVal = false;
 						Log = "Failed to edit extrusion";
+						_graph.addExistingNode(_oldNode);
 					}
 					else
 					{
