@@ -363,8 +363,9 @@ namespace LORRAVIA
             IEnumerable<int> virtual_mtids = Enumerable.Range(0, sub.Mesh.Ts.Count).Except(mtids); //Enumerable.Except dedups as well.
             if (virtual_mtids.Any())
             {
-                // Leftover triangles get -1 here, not the colour given to the entity in Colr2FID.
-                foreach (int mtid in virtual_mtids) idx2colr.Add(mtid, -1);
+                // Leftover triangles get the entity's virtual colour from Colr2FID, or -1 if it has none.
+                int vcolr = fid2colr.TryGetValue(new UID(ign.UID, -1), out int vc) ? vc : -1;
+                foreach (int mtid in virtual_mtids) idx2colr.Add(mtid, vcolr);
             }
             // This is false if a triangle index in MTtoFace is out of range, because the key count
             // then differs from the triangle count.
