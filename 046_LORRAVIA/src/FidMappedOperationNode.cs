@@ -44,7 +44,7 @@ namespace LORRAVIA
             // Only children with a non-empty UID and a ColouredMesh entity can carry colour tags.
             var guis = Children?.OfType<GeometryNode>().Where(gn => !string.IsNullOrEmpty(gn?.UID) && gn?.Entity is ColouredMesh);
             // Guarded so that no map is replaced when there is nothing to build from.
-            if (colr2fid is null || !guis.Any())
+            if (colr2fid is null || guis is null || !guis.Any())
                 return false;
             Fid2Uidx = new KeyedHashset<(string uid, int uidx), (string uid, int uidx)>();
             foreach (var gn in guis)
@@ -147,8 +147,8 @@ namespace LORRAVIA
         #region Helper methods for writing and reading
 
         /// <summary>
-        /// Invalid ids are not written at all, so the count already written ahead of them would no
-        /// longer match what follows.
+        /// Invalid ids are not written at all, so a count written ahead of them must leave them
+        /// out to match what follows.
         /// </summary>
         static void write((string uid, int uidx) id, SerialHierarchicalObjectElement shObject)
         {
@@ -204,7 +204,7 @@ namespace LORRAVIA
             foreach (var kv in fid2uidx)
             {
                 write(kv.Key, shObject);
-                shObject.Write(kv.Value.Count);
+                shObject.Write(kv.Value.Count(value => !MeshUtility.IsInvalid(value)));
                 foreach (var uidx in kv.Value)
                     write(uidx, shObject);
             }
