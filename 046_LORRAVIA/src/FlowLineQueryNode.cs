@@ -310,9 +310,9 @@ namespace LORRAVIA
                             case IntegrationMethod.EULER_CONSTANT:
                                 // Forward Euler: x += h * dx/dt, e.g. derivative (1, 0, 0) with
                                 // step 0.1 moves x by 0.1.
-                                xi.X += _d1_p * step;
-                                xi.Y += _d2_p * step;
-                                xi.Z += _d3_p * step;
+                                xi = new Point3D(xi.X + _d1_p * step,
+                                                 xi.Y + _d2_p * step,
+                                                 xi.Z + _d3_p * step);
 
                                 DerivativeAtPoint nextDerv = null;
                                 goodLook = getNextDerivative(xi, out nextDerv, evaluationContext);
