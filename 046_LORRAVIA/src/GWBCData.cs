@@ -72,8 +72,8 @@ namespace LORRAVIA
         }
         public GWBCData(GWBCData other, IStagedProject project) : base(other.StagedProject, other.Name, other.PropertyType)
         {
-            // Subscribes to stage events only when the copy belongs to the same project as the
-            // source.
+            // Subscribes to stage events only when the given project differs from the source's,
+            // so a clone within the same project is not subscribed.
             init(other.StagedProject != project);
             copyFrom(other);
         }
@@ -760,9 +760,9 @@ namespace LORRAVIA
             public TransientPreference(GWBCType type_, string name, string uid, Color c) : base()
             {
                 gw_uid = "<not_set>";
-                // Assigns the parameter, not the field, so the name stays at its previous value;
-                // the other arguments are not stored.
-                name = "Transient Condition";
+                // The arguments are not stored; name and sub type take the same defaults as the
+                // parameterless constructor.
+                this.name = "Transient Condition";
                 points = new ObservableCollection<TransientPoint>();
                 points.Add(new TransientPoint(0, 20));
                 points.Add(new TransientPoint(2, 18));
@@ -772,6 +772,7 @@ namespace LORRAVIA
             }
             public TransientPreference(TransientPreference other)
             {
+                points = new ObservableCollection<TransientPoint>();
                 CopyFrom(other);
             }
             public override void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
