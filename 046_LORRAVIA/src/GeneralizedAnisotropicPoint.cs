@@ -191,14 +191,10 @@ namespace LORRAVIA
         /// <returns>The cloned property data</returns>
         public virtual GeneralizedAnisotropicPoint clone()
         {
-            // The clone shares the same DynamicProperty and StandardProvider instances as the
-            // source, so editing dip or dip direction on one changes both.
-            return new GeneralizedAnisotropicPoint()
+            // The clone gets its own DynamicProperty and StandardProvider instances and copies
+            // the dip and dip direction values into them.
+            GeneralizedAnisotropicPoint copy = new GeneralizedAnisotropicPoint()
             {
-                Dip = Dip,
-                _dipStandardProvider = _dipStandardProvider,
-                DipDir = DipDir,
-                _dipDirectionStandardProvider = _dipDirectionStandardProvider,
                 A1 = A1,
                 A2 = A2,
                 B1 = B1,
@@ -208,6 +204,9 @@ namespace LORRAVIA
                 MaterialID = MaterialID,
                 MaterialName = MaterialName
             };
+            copy.SetDip(GetDip());
+            copy.SetDipDirection(GetDipDirection());
+            return copy;
         }
 
         /// <summary>
