@@ -277,8 +277,6 @@ namespace LORRAVIA
             {
                 mesh.Regen(0.0);
             }
-            // data needs to be computed:
-            double max_edge_length_in_bbox = mesh.BoxMin.DistanceTo(mesh.BoxMax);
             // Cheap rejection: a point outside the eps-inflated bounding box is returned as
             // EXTERIOR without visiting any triangle.
             if (mesh.BoxMin.X - eps <= p.X && p.X <= mesh.BoxMax.X + eps &&
@@ -329,7 +327,7 @@ namespace LORRAVIA
                                 // check if p is really close to any of the edges
                                 for (int j = 0; j < 3; j++)
                                 {
-                                    if (Utility.IsPointOnSegment(pr, ptproj[j], ptproj[(j + 1) % 3], max_edge_length_in_bbox))
+                                    if (Utility.IsPointOnSegment(pr, ptproj[j], ptproj[(j + 1) % 3], eps))
                                     {
                                         containment = GeometricContainment.BOUNDARY;
                                         break;
