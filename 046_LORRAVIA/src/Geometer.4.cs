@@ -546,8 +546,8 @@ namespace LORRAVIA
             bool inter;
             Point3D intPt12, intPt34;
 
-            // When l1 lies on the ray's line, the segment is collinear with the ray. This branch
-            // returns true without setting pt, so pt stays null even on a hit.
+            // When l1 lies on the ray's line, the segment is collinear with the ray. On a hit this
+            // branch sets pt to a point shared by the ray and the segment.
             if (isPointOnInfiniteLine(l1, tt, r0, r1, eps))
             {
 
@@ -564,6 +564,7 @@ namespace LORRAVIA
                         else
                         {
                             inter = true;
+                            pt = new Point3D(r0.X, r0.Y, r0.Z);
                         }
                     }
                     else
@@ -574,6 +575,7 @@ namespace LORRAVIA
                 else
                 {
                     inter = true;
+                    pt = new Point3D(l1.X, l1.Y, l1.Z);
                 }
             }
             else
