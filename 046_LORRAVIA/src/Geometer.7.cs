@@ -127,7 +127,7 @@ namespace LORRAVIA
             double min = -uv_eps, max = 1.0 + uv_eps;
             double inv_det = 1.0 / det;
 
-            Vector3 T = v0 - ov; // Triangle to ray origin vector
+            Vector3 T = ov - v0; // Triangle to ray origin vector
             double u = inv_det * T.dot(p);
 
             if (u < min || u > max)
