@@ -429,8 +429,8 @@ namespace LORRAVIA {
             edge.Project ( p, out tval );
             p_proj =  edge.PointAt ( tval );
             // The tval bounds are against edge.Length(), so tval is taken as a distance along the
-            // path. A match needs exact equality of the projected and input points.
-            return p_proj == p && 0 <= tval && tval <= edge.Length ();
+            // path. A match needs the projected and input points to be the same within tolerance.
+            return EntityOperators.CustomVector.AreTheSame ( p_proj, p ) && 0 <= tval && tval <= edge.Length ();
         }
 
         /// <summary>
