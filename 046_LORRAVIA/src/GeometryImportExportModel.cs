@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using devDept.Geometry;
 
 using File = Alphaleonis.Win32.Filesystem.File;
@@ -35,14 +36,13 @@ namespace LORRAVIA
                     // zero-length vector before normalizing.
                     Vector3D normal = new Vector3D(p1, p2, p3);
                     normal.Normalize();
-                    // Numbers use the current culture's ToString, so a culture with a comma
-                    // decimal separator writes values that STL readers expecting a dot will
-                    // misparse.
-                    sw.WriteLine("\tfacet normal " + normal.X.ToString() + " " + normal.Y.ToString() + " " + normal.Z.ToString());
+                    // Numbers use the invariant culture's ToString, so the decimal separator
+                    // is always a dot whatever the machine's culture.
+                    sw.WriteLine("\tfacet normal " + normal.X.ToString(CultureInfo.InvariantCulture) + " " + normal.Y.ToString(CultureInfo.InvariantCulture) + " " + normal.Z.ToString(CultureInfo.InvariantCulture));
                     sw.WriteLine("\t\touter loop");
-                    sw.WriteLine("\t\t\tvertex " + p1.X.ToString() + " " + p1.Y.ToString() + " " + p1.Z.ToString());
-                    sw.WriteLine("\t\t\tvertex " + p2.X.ToString() + " " + p2.Y.ToString() + " " + p2.Z.ToString());
-                    sw.WriteLine("\t\t\tvertex " + p3.X.ToString() + " " + p3.Y.ToString() + " " + p3.Z.ToString());
+                    sw.WriteLine("\t\t\tvertex " + p1.X.ToString(CultureInfo.InvariantCulture) + " " + p1.Y.ToString(CultureInfo.InvariantCulture) + " " + p1.Z.ToString(CultureInfo.InvariantCulture));
+                    sw.WriteLine("\t\t\tvertex " + p2.X.ToString(CultureInfo.InvariantCulture) + " " + p2.Y.ToString(CultureInfo.InvariantCulture) + " " + p2.Z.ToString(CultureInfo.InvariantCulture));
+                    sw.WriteLine("\t\t\tvertex " + p3.X.ToString(CultureInfo.InvariantCulture) + " " + p3.Y.ToString(CultureInfo.InvariantCulture) + " " + p3.Z.ToString(CultureInfo.InvariantCulture));
                     sw.WriteLine("\t\tendloop");
                     sw.WriteLine("\tendfacet");
                 }
@@ -58,7 +58,7 @@ namespace LORRAVIA
             {
                 foreach (Point3D p in vertices)
                 {
-                    sw.WriteLine("v " + p.X.ToString() + " " + p.Y.ToString() + " " + p.Z.ToString());
+                    sw.WriteLine("v " + p.X.ToString(CultureInfo.InvariantCulture) + " " + p.Y.ToString(CultureInfo.InvariantCulture) + " " + p.Z.ToString(CultureInfo.InvariantCulture));
                 }
                 // A single polyline element joins every vertex in list order; OBJ indices are
                 // 1-based, so vertex i is written as i + 1, for example three vertices give "l 1 2
