@@ -176,9 +176,9 @@ namespace LORRAVIA
                 var reg = unique_regions[i];
                 var mesh = new Mesh(reg.Vertices, reg.Triangles);
 
-                // A region whose mesh has the default nature adds neither triangles nor identifier
+                // A region whose mesh has no triangles adds neither triangles nor identifier
                 // entries, so both lists stay in step.
-                if (mesh.MeshNature != default(Mesh.natureType))
+                if (mesh.Triangles != null && mesh.Triangles.Length > 0)
                 {
                     mesh.Triangles.ToList().ForEach(
 
@@ -1409,8 +1409,8 @@ namespace LORRAVIA
                 {
                     var seps_reg = Region.Intersection(r1, r);
                     // The difference is taken as r1 minus r, so only the leftover of each stored
-                    // region is produced here; the part of r outside all stored regions is not
-                    // added.
+                    // region is produced here; the part of r outside all stored regions is
+                    // added after this loop.
                     var seps_min = Region.Difference(r1, r);
 
 
@@ -1505,6 +1505,43 @@ namespace LORRAVIA
 
 
 
+                // The part of r outside every region of the list keeps r's identifiers.
+                var r_rest = new List<Region> { r };
+                foreach (var r1 in regions)
+                {
+                    var r_next = new List<Region>();
+                    foreach (var x in r_rest)
+                    {
+                        // A piece that r1 does not overlap is kept whole.
+                        if (!do_regions_overlap(r1, x))
+                        {
+                            r_next.Add(x);
+                            continue;
+                        }
+                        var d = Region.Difference(x, r1);
+                        if (d != null)
+                        {
+                            foreach (var y in d)
+                            {
+                                y.Regen(0.0);
+                            }
+                            r_next.AddRange(d);
+                        }
+                    }
+                    r_rest = r_next;
+                }
+                foreach (var x in r_rest)
+                {
+                    if (regions.Any() && x.Triangles != null && x.Triangles.Count() > 0)
+                    {
+                        x.EntityData = new object[2]; // first element is selection id, 2nd for inside point..
+                        (x.EntityData as object[])[0] = new GID();
+                        (x.EntityData as object[])[1] = get_point_in_region(x);
+                        ((x.EntityData as object[])[0] as GID).ID.UnionWith(((r.EntityData as object[])[0] as GID).ID);
+                        seps.Add(x);
+                    }
+                }
+
                 // try to snap the points onto what is possible. seems to at least help a little bit
                 HashSet<Point3D> sp = new HashSet<Point3D>();
                 foreach (var bb in r.Vertices)
@@ -1588,7 +1625,7 @@ namespace LORRAVIA
                     m = null;
                 }
 
-                if (m == null)
+                if (m == null || m.Triangles == null || m.Triangles.Length == 0)
                 {
                     if (r.Vertices != null && r.Vertices.Any())
                     {
@@ -1647,8 +1684,8 @@ namespace LORRAVIA
                 {
                     // find an instance of a kinda large triangle of the mesh, and try to get an interior point of it
                     Random random = new Random();
-                    // The lower bound of 1 means triangle 0 is never chosen.
-                    var idx = random.Next(1, m.Triangles.Count());
+                    // Any triangle of the mesh may be chosen.
+                    var idx = random.Next(0, m.Triangles.Count());
 
                     var t = m.Triangles[idx];
                     var tBmin = (v[t.V1] + v[t.V2] + v[t.V3]) / 3.0;
