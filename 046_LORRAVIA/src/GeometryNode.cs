@@ -321,6 +321,8 @@ namespace LORRAVIA
             {
                 foreach (var ent in CleanEntities)
                 {
+                    if (ent == null)
+                        continue;
                     // The entity moves by (old - new) so that clean + offset stays the same world
                     // position; e.g. old (100,0,0) and new (120,0,0) shift the clean entity by
                     // (-20,0,0).
