@@ -57,8 +57,8 @@ namespace LORRAVIA
 
             RFCBackgroundWorker.RunOnGUIIfPossible(() =>
             {
-                // ToFix is dereferenced here without a null check, so perform assumes it was set.
-                foreach (var rep in ToFix)
+                // ToFix may be null when nothing was given to fix, in which case no children are added.
+                foreach (var rep in ToFix ?? Enumerable.Empty<EntityToFix>())
                 {
                     var node = (GeometryNode)GeomGraph.getNodeFromID(rep.ID);
                     // With a new result, the fixed entity becomes a child inheriting the source's
