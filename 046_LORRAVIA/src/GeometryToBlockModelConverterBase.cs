@@ -148,7 +148,7 @@ namespace LORRAVIA
 
                 // order descending by volume
                 var sorted_tasks = from task in group_tasks
-                                   orderby task.Result.Item1.Volume descending
+                                   orderby task.Result.Item1?.Volume descending
                                    select task;
 
                 // Larger volumes are applied first, so smaller geometries processed later
