@@ -367,8 +367,8 @@ namespace LORRAVIA
         {
             PeakAdhesion = Units.SpecialConversions(_peakAdhesion, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, (int)LORRAVIA.Unit.UnitType.PRESSURE);
             ResidualAdhesion = Units.SpecialConversions(_residualAdhesion, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, (int)LORRAVIA.Unit.UnitType.PRESSURE);
-            NormalStiffness = Units.SpecialConversions(_normalStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, (int)LORRAVIA.Unit.UnitType.PRESSURE);
-            ShearStiffness = Units.SpecialConversions(_shearStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, (int)LORRAVIA.Unit.UnitType.PRESSURE);
+            NormalStiffness = Units.SpecialConversions(_normalStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
+            ShearStiffness = Units.SpecialConversions(_shearStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
         }
 
         /// <summary>
