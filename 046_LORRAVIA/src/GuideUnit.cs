@@ -306,6 +306,7 @@ namespace LORRAVIA
                                 var update = new Vector3D(a, b);
                                 // A direction normal to the plane projects to zero length, and
                                 // normalizing that has no meaningful direction.
+                                if (update.IsZero) { continue; }
                                 update.Normalize();
                                 this.Update(input: update, index: i);
                             }
@@ -329,6 +330,7 @@ namespace LORRAVIA
             if (this.GuideType.HasFlag(GuideType.AXIS))
             {
                 var original_unit_centre = get_original_unit_centre(plane);
+                if (original_unit_centre != null) { this.Move(input: original_unit_centre); }
 
                 // Plane should match up with the axis
                 var axis_planes = new List<Plane>();
