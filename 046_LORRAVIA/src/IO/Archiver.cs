@@ -437,7 +437,7 @@ namespace LORRAVIA.IO
         {
             using (var read_from_archive = deserialize(key))
             {
-                using (var write_to_extraction = File.OpenWrite(extraction_location))
+                using (var write_to_extraction = File.Open(extraction_location, FileMode.Create))
                 {
                     read_from_archive.CopyTo(write_to_extraction);
                 }
