@@ -20,14 +20,14 @@ namespace LORRAVIA.IO.CSV
         protected override RequiredRowsNames requiredRows => _requiredRows;
 
         /// <summary>
-        /// Days and months may have one or two digits, but "yyyy-MM-dd" in ParseExact needs two, so
-        /// a header like "2020-1-5 3:00" matches the pattern and then fails to parse.
+        /// Days and months may have one or two digits, and the "yyyy-M-d" date format accepts both,
+        /// so a header like "2020-1-5 3:00" matches the pattern and parses.
         /// </summary>
         private readonly Regex _dateRex = new Regex(@"^\d{4}-\d{1,2}-\d{1,2} \d{1,2}:\d\d$", RegexOptions.Singleline | RegexOptions.Compiled);
 
         protected override Regex DateRex => _dateRex;
 
-        protected override string DateFormat => "yyyy-MM-dd H:mm";
+        protected override string DateFormat => "yyyy-M-d H:mm";
 
         public GeosinergiaDataReader(string file_name, Units geometry_units) : base(file_name, geometry_units)
         {
