@@ -22,10 +22,10 @@ namespace LORRAVIA.IO.CSV
 
         protected override Regex DateRex => _dateRex;
         /// <summary>
-        /// The pattern also accepts one-digit days and months, but "dd/MM" in ParseExact needs two
-        /// digits, so a date like "1/2/2020 1:00:00" throws.
+        /// The pattern also accepts one-digit days and months, and "d/M" in ParseExact accepts
+        /// one or two digits, so a date like "1/2/2020 1:00:00" parses.
         /// </summary>
-        protected override string DateFormat => "dd/MM/yyyy H:mm:ss";
+        protected override string DateFormat => "d/M/yyyy H:mm:ss";
 
         public IntelltechDataReader(string file_name, Units geometry_units)
             : base(file_name, geometry_units)
