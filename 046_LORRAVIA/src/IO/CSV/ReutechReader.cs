@@ -133,9 +133,11 @@ namespace LORRAVIA.IO.CSV
                 int target_col_index = target_columns[i];
 
                 double val;
-                // Parsing uses the current culture, and a value that cannot be parsed becomes 0
+                // Parsing uses the invariant culture, and a value that cannot be parsed becomes 0
                 // rather than null, so a bad cell gives a point or value of 0.
                 row[i] = double.TryParse(column_data[target_col_index],
+                    System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+                    System.Globalization.CultureInfo.InvariantCulture,
                     out val) ? val : 0;
             }
         }
@@ -314,6 +316,10 @@ namespace LORRAVIA.IO.CSV
         {
             column_name = "";
             column_index = NOT_FOUND_DATE_INDEX;
+            if (FirstDateColumnIndex == NOT_FOUND_DATE_INDEX)
+            {
+                return;
+            }
 
             // Binary search
 
