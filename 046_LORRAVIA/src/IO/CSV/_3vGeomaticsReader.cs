@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using devDept.Geometry;
 using LORRAVIA.IO.CSV;
@@ -59,9 +60,9 @@ namespace LORRAVIA.IO.CSV
             for (int i = 0; i < target_columns.Count; i++)
             {
                 int col = target_columns[i];
-                // Parsed with the current culture, so the decimal separator depends on the
+                // Parsed with the invariant culture, so the decimal separator is a dot on any
                 // machine.
-                if (!double.TryParse(column_data[col], out double value))
+                if (!double.TryParse(column_data[col], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
                 {
                     // A non-numeric cell falls back to the nearest earlier date column that holds
                     // a number.
@@ -79,7 +80,7 @@ namespace LORRAVIA.IO.CSV
             // Searches backward no further than the first date column.
             for (; current_column >= _firstDateColumnIdx; current_column--)
             {
-                if (double.TryParse(column_data[current_column], out double value))
+                if (double.TryParse(column_data[current_column], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
                 {
                     // The fallback always writes slot 0, whatever slot failed.
                     row[0] = value;
