@@ -51,7 +51,7 @@ namespace LORRAVIA.IO.DUF
             // converted before the load ends.
             var taskLoad = Task.Run(() => _duf.LoadFromLatestWithConcurrentQueue(loadedItems, dufGuidReferences, new FilterCriteria { ParentIds = parents, Categories = new List<int> { 0 } }));
             // Keeps draining after the task ends so items queued last are still handled. A faulted
-            // load ends the loop quietly.
+            // load ends the loop and its exception is rethrown after it.
             while (TaskNotFinished(taskLoad) || !loadedItems.IsEmpty)
             {
                 // When the queue is empty, waits 10 ms instead of spinning.
@@ -60,6 +60,7 @@ namespace LORRAVIA.IO.DUF
                 else
                     _doc.Loaded(item);
             }
+            taskLoad.GetAwaiter().GetResult();
 
             // Returns the destination's shared list, which grows with each call on the same
             // destination.
