@@ -41,7 +41,7 @@ namespace LORRAVIA.IO.Shapefiles
         {
             List<Entity> entities = new List<Entity>();
 
-            IntPtr shp_handle = ShapeLib.SHPOpen(file_name, "rb+");
+            IntPtr shp_handle = ShapeLib.SHPOpen(file_name, "rb");
             int entities_num = 0;
             ShapeType shape_type = default(ShapeType);
             double[] min_bound = new double[4];
