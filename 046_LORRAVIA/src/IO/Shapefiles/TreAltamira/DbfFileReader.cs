@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -235,16 +236,16 @@ namespace LORRAVIA.IO.Shapefiles.TreAltamira
         {
             // The search starts at column 1, so column 0 is never matched.
             int column_idx = 1;
-            for (; column_idx < _first_date_column_idx; column_idx++)
+            int end_idx = _first_date_column_idx == NON_EXIST_CODE ? _file.Header.ColumnCount : _first_date_column_idx;
+            for (; column_idx < end_idx; column_idx++)
             {
                 if (_file.Header[column_idx].Name == property_name)
                 {
                     break;
                 }
             }
-            // Also true when there are no date columns, because the index stays -1 and the loop
-            // never runs.
-            if (column_idx == _first_date_column_idx)
+            // Without date columns, all columns are searched.
+            if (column_idx == end_idx)
             {
                 Console.WriteLine("Cannot find the target property.");
                 return null;
@@ -273,7 +274,7 @@ namespace LORRAVIA.IO.Shapefiles.TreAltamira
                 }
 
                 // Any empty or non-numeric cell makes the whole column null.
-                if (!double.TryParse(data, out double value))
+                if (!double.TryParse(data, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
                 {
                     Console.WriteLine($"Data in row {i} is not a double value.");
                     return null;
