@@ -118,6 +118,10 @@ namespace LORRAVIA
             // Create the external node in the outside world
             getGeoms(out var three_d_nodes, out var _two_d_nodes);
             var external_mesh = _createExternalMesh(externalMesh);
+            if (external_mesh == null)
+            {
+                return false;
+            }
             var external3DNode = new DerivedGeometryNode(Guid.NewGuid().ToString(), GeomGraph.External.Name, null,
                 external_mesh, null, GeomGraph, true)
             {
