@@ -43,9 +43,10 @@ namespace LORRAVIA.Imprinting
         private static bool TrianglesCoplanar(Point3D t1pt1, Point3D t1pt2, Point3D t1pt3, 
                                               Point3D t2pt1, Point3D t2pt2, Point3D t2pt3)
         {
-            // The normal is not normalized, so the EPSILON distance test scales with the
-            // triangle's area; a large triangle is much stricter than a small one.
+            // The normal is normalized, so the EPSILON test is a true distance from the
+            // triangle's plane, independent of its area.
             Vector3D normal = Vector3D.Cross(t1pt2 - t1pt1, t1pt3 - t1pt1);
+            normal.Normalize();
             double d = -Vector3D.Dot(normal, t1pt1);
 
             return Math.Abs(Vector3D.Dot(normal, t2pt1) + d) < EPSILON && 
