@@ -32,6 +32,7 @@ namespace LORRAVIA.Imprinting
             // get the set of triangles connected to intersection
             if (!connectivity.VertexTriangleConnectivityMap.TryGetValue(intersection, out HashSet<int> triangles))
                 return;
+            triangles = new HashSet<int>(triangles);
 
             // The loop ends because each pass removes at least the first triangle, either with its
             // whole patch or on its own.
