@@ -48,10 +48,10 @@ namespace LORRAVIA.Imprinting
                     res.Add((restorer.Node, restored));
                 else
                 {
-                    // An exception is raised only when a checker is given and it requires
+                    // An exception is raised when no mesh was produced, or when a checker is given and it requires
                     // closeness. Otherwise the repaired mesh is added even if it is still open.
-                    if (!VolumeMeshRestorer.TryFixRestoredMeshWithConnectivityIssue(restored, out var fixedMesh) && //NOTE: by "connectivity" here we mean WELDED CONNECTIVITY
-                        closenessChecker != null && closenessChecker(restorer.Node))
+                    if (restored == null || (!VolumeMeshRestorer.TryFixRestoredMeshWithConnectivityIssue(restored, out var fixedMesh) && //NOTE: by "connectivity" here we mean WELDED CONNECTIVITY
+                        closenessChecker != null && closenessChecker(restorer.Node)))
                         throw new Exception($"Unexpected issue from mesh restoration on geometry {restorer.Node.Name}");
                     res.Add((restorer.Node, fixedMesh));
                 }
@@ -123,7 +123,7 @@ namespace LORRAVIA.Imprinting
             {
                 var node = imprintRes.Node;
                 // A failure here aborts the whole batch and drops the results already built.
-                if (!ImprintIntersection.TryBuildImprintIntersection(node.CleanEntity as Mesh, new[] { imprintAreaMesh }, out var intersection, 1e-6))
+                if (!ImprintIntersection.TryBuildImprintIntersection(node.CleanEntity is Solid solid ? solid.ConvertToMesh(true) : node.CleanEntity as Mesh, new[] { imprintAreaMesh }, out var intersection, 1e-6))
                     throw new Exception("Unexpected issue in creating intersection.");
 
                 // The part of the intersection exclusive to the etchers is taken as the restored
@@ -261,7 +261,7 @@ namespace LORRAVIA.Imprinting
                 }
                 // Extracts only the recorded intersected triangles, with their vertices
                 // re-indexed.
-                return SubSetMeshCreator.CreateMeshFromTrianglesSubSet(_intersected, ImprintedTrianglesOnInterseted.Select(mapping => mapping.Item1));
+                return SubSetMeshCreator.CreateMeshFromTrianglesSubSet(new Mesh(_intersected.Vertices, trisToWeldWithOriginalVol), ImprintedTrianglesOnInterseted.Select(mapping => mapping.Item1));
             }
 
             /// <summary>
@@ -273,7 +273,7 @@ namespace LORRAVIA.Imprinting
                 return SubSetMeshCreator.CreateMeshFromTrianglesSubSet(_original, trisToRestore);
             }
 
-            private static bool NormalsAligned(Vector3D originalFaceNormal, Vector3D intersectedTriNormal) => Math.Abs(Vector3D.Dot(originalFaceNormal, intersectedTriNormal) - ALIGNED_DOT_VAL) > EPSILON;
+            private static bool NormalsAligned(Vector3D originalFaceNormal, Vector3D intersectedTriNormal) => Math.Abs(Vector3D.Dot(originalFaceNormal, intersectedTriNormal) - ALIGNED_DOT_VAL) <= EPSILON;
 
             /// <summary>
             /// Runs the imprinter on the mesh alone, with no etchers, at EPSILON tolerance, to
