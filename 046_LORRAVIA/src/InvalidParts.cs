@@ -543,7 +543,7 @@ namespace LORRAVIA
             holeFinder?.clear();
             smallFeatureFinder?.clear();
             NearFoldings?.Clear();
-            selfIntersection.Clear();
+            selfIntersection?.Clear();
             nonManifoldEdges?.Clear();
             nonManifoldVerts?.Clear();
             Clustering = null;
@@ -922,17 +922,19 @@ namespace LORRAVIA
                         desc = "Non-Manifold (" + ID.ToString() + ")";
                         entityPieces = new HashSet<EntityFinder.FoundPiece>();
                         int countEdges = 0;
+                        Func<Tuple<int, int>, bool> validEdge = e => e != null && e.Item1 >= 0 && e.Item1 < mesh.Vertices.Length && e.Item2 >= 0 && e.Item2 < mesh.Vertices.Length;
+                        Func<int, bool> validVert = nv => nv >= 0 && nv < mesh.Vertices.Length;
                         if (nonManifoldEdges != null)
                         {
-                            countEdges = nonManifoldEdges.Count;
+                            countEdges = nonManifoldEdges.Count(validEdge);
                         }
                         var testPoints = new List<devDept.Geometry.Point3D>();
                         // Indices below the edge count are edges. The rest are vertices at index
-                        // minus edge count. For example, with 3 edges, index 4 is
-                        // nonManifoldVerts[1].
+                        // minus edge count. Only entries that createClusters gave a point are
+                        // counted. For example, with 3 such edges, index 4 is the second such vertex.
                         if (indexIntoInvalidPartsObject < countEdges)
                         {
-                            Tuple<int, int> test = nonManifoldEdges[indexIntoInvalidPartsObject];
+                            Tuple<int, int> test = nonManifoldEdges[nthValidIndex(nonManifoldEdges, indexIntoInvalidPartsObject, validEdge)];
                             entityPieces.Add(EntityFinder.FoundPiece.createMeshEdgeFromVertices(test.Item1, test.Item2));
                             testPoints.Add(mesh.Vertices[test.Item1]);
                             testPoints.Add(mesh.Vertices[test.Item2]);
@@ -940,7 +942,7 @@ namespace LORRAVIA
                         else
                         {
                             int testV = indexIntoInvalidPartsObject - countEdges;
-                            int nmv = nonManifoldVerts[testV];
+                            int nmv = nonManifoldVerts[nthValidIndex(nonManifoldVerts, testV, validVert)];
                             entityPieces.Add(EntityFinder.FoundPiece.createMeshVertex(nmv));
                             testPoints.Add(mesh.Vertices[nmv]);
                         }
@@ -1091,6 +1093,19 @@ namespace LORRAVIA
 
                 entToFix.ItemsToFix = temp.ToList();
             }
+        }
+
+        /// <summary>
+        /// The list index of the n-th item (from zero) that isValid accepts; -1 when there is none.
+        /// </summary>
+        private static int nthValidIndex<T>(List<T> items, int n, Func<T, bool> isValid)
+        {
+            if (items == null) return -1;
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (isValid(items[i]) && n-- == 0) return i;
+            }
+            return -1;
         }
 
         /// <summary>
