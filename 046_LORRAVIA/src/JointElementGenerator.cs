@@ -114,7 +114,7 @@ namespace LORRAVIA
         {
             IEnumerable<GeometryNode> jointgs = jointGeometries;
 
-            if (!IsValid || jointgs == null || sjt == null || _stage2Parts == null)
+            if (!IsValid || jointgs == null || sjt == null || (_stage2Parts == null && jointgs.Any()))
                 return false;
 
             // Stages with no parts are treated as success, not failure.
