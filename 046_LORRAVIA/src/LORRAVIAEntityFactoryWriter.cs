@@ -989,9 +989,9 @@ namespace LORRAVIA
 
         private void CreateXElementForFElements(devDept.Eyeshot.Fem.Element[] tets)
         {
-            // The count includes every element. Only Tetra4 and Tetra10 elements write an object,
-            // so other element types leave the count larger than the number of objects written.
-            _shCurrentElement.Write(tets.Length);
+            // The count includes only Tetra4 and Tetra10 elements, since only those write an
+            // object; other element types are skipped.
+            _shCurrentElement.Write(tets.Count(e => e is devDept.Eyeshot.Fem.Tetra4 || e is devDept.Eyeshot.Fem.Tetra10));
 
             SerialHierarchicalObjectElement shL;
             foreach (devDept.Eyeshot.Fem.Element t in tets)
