@@ -170,9 +170,9 @@ namespace LORRAVIA
             string eyeshotCompanyName;
             string eyeshotBuildDate;
             devDept.Eyeshot.Environment.GetAssembly(out eyeshotName, out eyeshotVersion, out eyeshotCompanyName, out version, out eyeshotBuildDate);
-            // double.Parse uses the current culture. Where the decimal separator is a comma, the
-            // "." that String.Format inserts may not be read as a decimal point.
-            return double.Parse(String.Format("{0}.{1}",version.Major, version.Minor));
+            // double.Parse uses the invariant culture, so the "." that String.Format inserts is
+            // always read as a decimal point.
+            return double.Parse(String.Format("{0}.{1}",version.Major, version.Minor), System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
