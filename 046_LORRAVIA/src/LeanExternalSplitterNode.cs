@@ -77,6 +77,12 @@ namespace LORRAVIA
         {
             bool ret_val = false;
 
+            // A tree dropped by an earlier run leaves the children built then in place.
+            if (_internalNodes == null)
+            {
+                return true;
+            }
+
             clearChildren();
 
             // Depth is measured only from root light nodes, those without a parent volume.
