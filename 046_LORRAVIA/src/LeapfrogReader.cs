@@ -33,7 +33,7 @@ namespace LORRAVIA
 
             // read the xml headers
             string content = "";
-			using (StreamReader sr = new StreamReader(File.Open(Filename, FileMode.Open)))
+			using (StreamReader sr = new StreamReader(File.Open(Filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
 			{
 				string line;
 				// Lines are joined without their line breaks until the closing root tag is read.
@@ -239,7 +239,7 @@ namespace LORRAVIA
 			leapfrogFs.Seek(offset, SeekOrigin.Current);
 			leapfrogFs.ReadByte(); // skip first two bytes of deflate stream
 			leapfrogFs.ReadByte(); // skip first two bytes of deflate stream
-			using (DeflateStream stream = new DeflateStream(leapfrogFs, CompressionMode.Decompress))
+			using (DeflateStream stream = new DeflateStream(leapfrogFs, CompressionMode.Decompress, true))
 			using (BinaryReader reader = new BinaryReader(stream))
 			{
 				for (int i = 0; i < array.Length; i++)
@@ -263,7 +263,7 @@ namespace LORRAVIA
 			leapfrogFs.Seek(offset, SeekOrigin.Current);
 			leapfrogFs.ReadByte(); // skip first two bytes of deflate stream
 			leapfrogFs.ReadByte(); // skip first two bytes of deflate stream
-			using (DeflateStream stream = new DeflateStream(leapfrogFs, CompressionMode.Decompress))
+			using (DeflateStream stream = new DeflateStream(leapfrogFs, CompressionMode.Decompress, true))
 			using (BinaryReader reader = new BinaryReader(stream))
 			{
 				for (int i = 0; i < array.Length; i++)
@@ -281,7 +281,7 @@ namespace LORRAVIA
 			leapfrogFs.Seek(offset, SeekOrigin.Current);
 			leapfrogFs.ReadByte(); // skip first two bytes of deflate stream
 			leapfrogFs.ReadByte(); // skip first two bytes of deflate stream
-			using (DeflateStream stream = new DeflateStream(leapfrogFs, CompressionMode.Decompress))
+			using (DeflateStream stream = new DeflateStream(leapfrogFs, CompressionMode.Decompress, true))
 			using (BinaryReader reader = new BinaryReader(stream))
 			{
 				for (int i = 0; i < array.Length; i++)
