@@ -11,6 +11,8 @@ namespace LORRAVIA
     /// <seealso cref="RFC.PropertyApplicatorNode" />
     public class LinerBCOperationNode : PropertyApplicatorNode
     {
+        private bool raisingType;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="LinerBCOperationNode"/> class.
         /// </summary>
@@ -53,11 +55,19 @@ namespace LORRAVIA
         private void LinerBCOperationNode_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             string propName = e.PropertyName;
-            if (propName == "type")
+            if (propName == "type" && !raisingType)
             {
                 // A "type" change on this node is raised again so bindings listening for "type"
                 // pick it up.
-                RaisePropertyChanged("type");
+                raisingType = true;
+                try
+                {
+                    RaisePropertyChanged("type");
+                }
+                finally
+                {
+                    raisingType = false;
+                }
             }
             if (e.PropertyName == "AppliedProperties")
             {
