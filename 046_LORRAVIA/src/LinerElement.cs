@@ -72,7 +72,7 @@ namespace LORRAVIA
             this.eID = -1;
             // Either fills nIDs with one -1 per input node or copies the input ids, so the count
             // always matches _nids.
-            this.nIDs = this.after_interface ? Enumerable.Repeat(-1, _nids.Count).ToList() : new List<int>(_nids);
+            this.nIDs = _after_interface ? Enumerable.Repeat(-1, _nids.Count).ToList() : new List<int>(_nids);
             this.nIDs_internal = new List<int>(_nids);
             this.layer = _layer;
             this.normal = _normal;
@@ -238,7 +238,7 @@ namespace LORRAVIA
                 this.install_stage = this.proj.Stages.Single(s => s.UID == install_stage_id);
 
             if (remove_stage_id == Stage.BEFORE_FIRST.UID)
-                this.remove_stage = Stage.AFTER_LAST;
+                this.remove_stage = Stage.BEFORE_FIRST;
             else if (remove_stage_id == Stage.AFTER_LAST.UID)
                 this.remove_stage = Stage.AFTER_LAST;
             else
