@@ -672,9 +672,9 @@ namespace LORRAVIA
             set
             {
                 _relative_stage = value;
-                // The notified name "Relative_Stage" differs from the property name RelativeStage,
-                // so binding by property name will not pick up this change.
-                RaisePropertyChanged("Relative_Stage");
+                // The notified name matches the property name RelativeStage, so binding by
+                // property name picks up this change.
+                RaisePropertyChanged("RelativeStage");
             }
         }
         protected int _relative_stage;
