@@ -330,7 +330,7 @@ namespace LORRAVIA
             // is never treated as attached.
             if (layer_i == 0 || layer_i + 1 >= _composition.Count) { return false; }
 
-            return IsLinerAfter(layer_i, in_stage, rm_stage);
+            return IsLinerPrev(layer_i, in_stage, rm_stage) && IsLinerAfter(layer_i, in_stage, rm_stage);
         }
 
         public bool IsLinerPrev(int layer_i, Stage in_stage, Stage rm_stage)
