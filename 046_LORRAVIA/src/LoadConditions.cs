@@ -267,7 +267,7 @@ namespace LORRAVIA
                 {
                     LoadAttachmentType oldValue = this._loadAttachment;
                     this._loadAttachment = value;
-                    RaisePropertyChanged("LoadAttachmentType", oldValue, value);
+                    RaisePropertyChanged("LoadAttachment", oldValue, value);
                 }
             }
         }
@@ -463,15 +463,15 @@ namespace LORRAVIA
                 return vector;
             }
             // The fields are written directly, so no change notification is raised. The stored
-            // trend and plunge are in radians, while the getter reads them as degrees.
+            // trend and plunge are in degrees, as the getter reads them.
             set
             {
                 value.Normalize();
                 this._vectorX = value.X;
                 this._vectorY = value.Y;
                 this._vectorZ = value.Z;
-                this._plunge = Math.Acos(value.Z);
-                this._trend = Math.Atan(value.Y / value.X);
+                this._plunge = Math.Atan2(-value.Z, Math.Sqrt(value.X * value.X + value.Y * value.Y)) * 180.0 / Math.PI;
+                this._trend = Math.Atan2(value.X, value.Y) * 180.0 / Math.PI;
             }
         }
 
