@@ -206,8 +206,8 @@ namespace LORRAVIA
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            NormalStiffness = Units.SpecialConversions(_normalStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, (int)LORRAVIA.Unit.UnitType.PRESSURE);
-            ShearStiffness = Units.SpecialConversions(_shearStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, (int)LORRAVIA.Unit.UnitType.PRESSURE);
+            NormalStiffness = Units.SpecialConversions(_normalStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
+            ShearStiffness = Units.SpecialConversions(_shearStiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
