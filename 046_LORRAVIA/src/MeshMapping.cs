@@ -120,9 +120,8 @@ namespace LORRAVIA
                     {
                         return one;
                     }
-                    // Only the first region that passes both plane-distance checks is judged; if
-                    // it fails here the search stops with null and later regions are never tried.
-                    return null;
+                    // If this region fails here the search goes on with the next region.
+                    continue;
                 }
             }
 
