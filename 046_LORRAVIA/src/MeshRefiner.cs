@@ -207,6 +207,10 @@ namespace LORRAVIA
             {
                 // Construct a square plane with the curve at the center of it
                 Vector3D normal = new Vector3D(ic.StartPoint, ic.EndPoint);
+                if (normal.IsZero)
+                {
+                    continue;
+                }
                 // Place it in the middle of the curve and slightly longer so that the planar loop intersects the middle of the planar surface
                 Point3D middle = (ic.StartPoint + ic.EndPoint) / 2;
                 // The sweep line runs along the chord and is scale times its length. Example: a
