@@ -150,6 +150,11 @@ namespace LORRAVIA
             {
                 min = 0;
             }
+            if (double.IsNaN(avg))
+            {
+                // No average size: the model extent alone bounds the estimate.
+                avg = double.PositiveInfinity;
+            }
 
             switch (density)
             {
@@ -157,8 +162,7 @@ namespace LORRAVIA
                     meshSize = (decimal)size;
                     break;
                 case MeshSettings.Density.MEDIUM:
-                    // Math.Min returns NaN if either argument is NaN, and the cast to decimal then
-                    // throws OverflowException.
+                    // A NaN avg was set to infinity above, so Math.Min then gives size / 3.
                     meshSize = (decimal)Math.Min(size / 3, (avg + min) / 2);
                     break;
                 case MeshSettings.Density.HIGH:
