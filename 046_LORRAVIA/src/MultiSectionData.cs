@@ -411,9 +411,10 @@ namespace LORRAVIA
             // Children and path points are copied into new collections so the two objects do not
             // share them.
             _children = new ObservableCollection<ID>(other_MultiSectionData.Children);
+            _multiSectionPathPts.Clear();
             foreach (var point in other_MultiSectionData.MultiSectionPathPts)
             {
-                // Points are added to the existing path, so any points already there are kept.
+                // The existing path is cleared first, so the copied points replace it.
                 _multiSectionPathPts.Add(new Point3D(point.X, point.Y, point.Z));
             }
         }
