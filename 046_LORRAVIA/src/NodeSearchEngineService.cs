@@ -645,7 +645,7 @@ namespace LORRAVIA
 					}
 					// A property reached as the last path step must be marked searchable as a
 					// final property, or it yields no values.
-					if (isFinalComponent && !this.GetSearchablePropertyAttribute(propInfo).IsSearchableAsFinalProperty)
+					if (isFinalComponent && this.GetSearchablePropertyAttribute(propInfo)?.IsSearchableAsFinalProperty != true)
 					{
 						return new List<object>();
 					}
@@ -702,9 +702,13 @@ namespace LORRAVIA
 					{
 						return new List<object>();
 					}
-					// If the getter returns null or a non-enumerable value, val is null and Cast
-					// throws.
+					// If the getter returns null or a non-enumerable value, val is null and no
+					// values are yielded.
 					var val = propInfo.GetValue(instance) as IEnumerable;
+					if (val == null)
+					{
+						return new List<object>();
+					}
 					// Each element becomes a separate value. The component's combinator decides
 					// how matches across elements combine.
 					return
@@ -755,9 +759,8 @@ namespace LORRAVIA
 			{
 				case (SearchableSelectorLocation.InHoldingClass):
 					var serviceMeth = this.GetType().GetMethod(attr.ValueSelectorName);
-					// The value selector is invoked on the instance even when it is looked up on
-					// the service type.
-					return serviceMeth.Invoke(instance, new[] { selectorParameter });
+					// A service-side value selector is looked up on and invoked on the service.
+					return serviceMeth.Invoke(this, new[] { selectorParameter });
 				case (SearchableSelectorLocation.InDeclaringClass):
 				default:
 					var instanceMeth = instance.GetType().GetMethod(attr.ValueSelectorName);
