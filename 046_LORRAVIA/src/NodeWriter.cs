@@ -422,8 +422,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// FileMode.Create truncates an existing file. Any exception during the save is swallowed,
-        /// so a failed save leaves a partial or empty file and the caller is not told.
+        /// FileMode.Create truncates an existing file. Any exception during the save is passed on
+        /// to the caller, since a failed save may leave a partial or empty file.
         /// </summary>
         public virtual void SaveGeometryNodes(string geomFileName)
         {
@@ -437,7 +437,7 @@ namespace LORRAVIA
             }
             catch (Exception)
             {
-                
+                throw;
             }
         }
 
