@@ -37,12 +37,13 @@ namespace LORRAVIA
             var DistributedData = temp as NonUniformLoad;
 
             // Clears the existing collection rather than replacing it, so bindings to Points stay
-            // attached, but PointsLookup is not reset here.
+            // attached; PointsLookup is dropped so it gets rebuilt on next access.
             Points.Clear();
             foreach (LoadPoint p in DistributedData.Points)
             {
                 Points.Add(new LoadPoint(p));
             }
+            this._pointsLookup = null;
             interpolated = new Dictionary<Point3D, double>(DistributedData.interpolated);
         }
 
