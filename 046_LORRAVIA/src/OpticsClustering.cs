@@ -115,16 +115,24 @@ namespace LORRAVIA
             var dy = bb.Item2.Y - bb.Item1.Y;
             var dz = bb.Item2.Z - bb.Item1.Z;
 
-            // The volume expected to hold minPoints points
-            var volume = dx * dy * dz / count * minPoints;
+            // Only the axes with a spread count, so planar or collinear points are measured
+            // in the dimensions they actually span.
+            var extents = new[] { dx, dy, dz }.Where(d => d > 0).ToArray();
+            if (extents.Length == 0)
+            {
+                return 0.0;
+            }
 
-            // The unit sphere volume
-            var vspheroid = (4 * Math.PI / 3);
+            // The volume expected to hold minPoints points
+            var volume = extents.Aggregate(1.0, (a, d) => a * d) / count * minPoints;
+
+            // The unit ball volume in the spanned dimensions
+            var vspheroid = extents.Length == 1 ? 2.0 : extents.Length == 2 ? Math.PI : (4 * Math.PI / 3);
 
             // Radius of a sphere whose volume equals the per-cluster volume. Example: a 10x10x10
             // box with 100 points and minPoints 4 gives 1000/100*4 = 40, and (40/4.18879)^(1/3) is
             // about 2.12, so epsilon is about 4.24.
-            var value = Math.Pow(volume / vspheroid, 1.0 / 3.0);
+            var value = Math.Pow(volume / vspheroid, 1.0 / extents.Length);
 
             // Doubling the radius widens the search so neighbours just outside the averaged sphere
             // are still reached.
