@@ -29,6 +29,9 @@ namespace LORRAVIA
                 var maxDist = distances.Max();
                 for (int p1 = 0; p1 < points.Count(); ++p1)
                 {
+                    distances[0] = distances[1] = distances[2] = double.MaxValue;
+                    maxIdx = 0;
+                    maxDist = double.MaxValue;
                     for (int p2 = 0; p2 < points.Count(); ++p2)
                     {
                         double distance = points[p2].DistanceTo(points[p1]);
@@ -53,11 +56,11 @@ namespace LORRAVIA
                         }
                     }
 
-                    // Three values are added per point; slots never filled stay double.MaxValue
-                    // and can become the max.
-                    distortedEps.Add(distances[0]);
-                    distortedEps.Add(distances[1]);
-                    distortedEps.Add(distances[2]);
+                    // Up to three values are added per point; slots never filled stay double.MaxValue
+                    // and are skipped.
+                    if (distances[0] != double.MaxValue) distortedEps.Add(distances[0]);
+                    if (distances[1] != double.MaxValue) distortedEps.Add(distances[1]);
+                    if (distances[2] != double.MaxValue) distortedEps.Add(distances[2]);
                 }
 
                 if (distortedEps.Count != 0)
