@@ -102,9 +102,10 @@ namespace LORRAVIA
         {
 
             var pfpUID = reader.ReadString();
-            if (!uidToPFPElement.ContainsKey(pfpUID)) return;
+            object pfpObject;
+            uidToPFPElement.TryGetValue(pfpUID, out pfpObject);
 
-            this.pfp_element = uidToPFPElement[pfpUID] as PFPElement;
+            this.pfp_element = pfpObject as PFPElement;
             this.eID = reader.ReadInt32();
             this.linerlayer_or_interface_guid = reader.ReadString();
             int facecnx_count = reader.ReadInt32();
@@ -116,7 +117,7 @@ namespace LORRAVIA
             }
             var remove_stage_id = reader.ReadString();
             this.remove_stage = remove_stage_id == Stage.AFTER_LAST.UID ? Stage.AFTER_LAST : proj.Stages.ToList().Find(s => s.UID == remove_stage_id);
-            // The null check covers a uID present in the map whose value is not a PFPElement.
+            // The null check covers a uID missing from the map or whose value is not a PFPElement.
             if (this.pfp_element != null)
                 this.install_stage = this.pfp_element.install_stage;
         }
