@@ -742,13 +742,15 @@ namespace LORRAVIA
                     break;
                 case PFPApplicationProperties.OrientationType.VECTOR:
                     d = (Vector3D)pfpAppProps.orientationVector?.Clone();
+                    if (d.LengthSquared == 0)
+                        return null;
                     break;
                 default:
                     return null;
             }
 
-            // A zero vector, such as the default VECTOR orientation (0,0,0), cannot give a
-            // meaningful unit direction here.
+            // A zero VECTOR orientation, such as the default (0,0,0), returned null above, so the
+            // caller skips the pile.
             d.Normalize();
 
             // Flipping happens after normalizing, so the flipped vector is still unit length.
