@@ -738,9 +738,9 @@ namespace LORRAVIA
             xPFPData.Item("ShearStiffness", _shearStiffness);
             xPFPData.Item("NormalStiffness", _normalStiffness);
             xPFPData.Item("Perimeter", _perimeter);
-            // Dereferences BeamMaterial, so saving needs a material set. fromXML can leave it null
-            // when the ID is not found.
-            xPFPData.Item("BeamMaterial", _beamMaterial.ID);
+            // With no material set an empty ID is saved, which fromXML reads back as no material.
+            // fromXML can leave it null when the ID is not found.
+            xPFPData.Item("BeamMaterial", _beamMaterial?.ID ?? "");
             xPFPData.Item("PileProperties", _isPile);
             xPFPData.Item("BaseNormalStiffness", _baseNormalStiffness);
             xPFPData.Item("BaseForceResistance", _baseForceResistance);
