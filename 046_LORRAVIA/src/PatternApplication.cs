@@ -287,6 +287,7 @@ namespace LORRAVIA
                                     }
 
                                     #region hack
+                                    if (extr_tg != null)
                                     {
                                         var temp_min = new devDept.Geometry.Point3D(double.MaxValue, double.MaxValue, double.MaxValue);
                                         var temp_max = new devDept.Geometry.Point3D(double.MinValue, double.MinValue, double.MinValue);
@@ -320,7 +321,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Maps pattern points to triangle indices of Surface using the index entries. The first
+        /// Maps pattern points to triangle indices of Surface using the index entries without a
+        /// piece; entries with a piece hold node-local indices and are skipped. The first
         /// triangle that contains a point wins. The result also replaces PointIndexToPieceIndex.
         /// </summary>
         public Dictionary<int, int> getSingleMapping(double tol = 1e-6)
@@ -343,6 +345,8 @@ namespace LORRAVIA
                             {
                                 foreach (var tg_hit in tgs_hit)
                                 {
+                                    if (tg_hit.Item1 != null)
+                                        continue;
                                     #region retrieve the triangle
                                     var extr_tgs = Surface.Triangles;
                                     var extr_pts = Surface.Vertices;
