@@ -44,13 +44,13 @@ namespace LORRAVIA
                 Directory.CreateDirectory(directory);
             }
 
-            // The target is created or truncated first so it exists before its read-only attribute
-            // is checked. The existing content is already gone by the time that check runs.
+            // The target is created first if missing so it exists before its read-only attribute
+            // is checked. An existing file is left as it is until the save function runs.
             try
             {
-                using(var fs = File.Create(path))
+                using(var fs = File.Exists(path) ? null : File.Create(path))
                 {
-                    fs.Close();
+                    fs?.Close();
 
                     if ((File.GetAttributes(path) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                     {
