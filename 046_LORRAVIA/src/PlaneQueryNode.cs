@@ -150,7 +150,7 @@ namespace LORRAVIA
                         newPlane.TransformBy(invertedTransformation);
                     }
                     ICurve[] curves = Geometer.getMeshBox(boundMin[i], boundMax[i]).Section(newPlane, 2.220446049250313e-16);
-                    if (curves.Length > 0)
+                    if (curves != null && curves.Length > 0)
                     {
                         List<Point3D> points = Geometer.connectEdges(curves);
                         if (transformations[i] != null)
