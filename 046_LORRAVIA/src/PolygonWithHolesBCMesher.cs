@@ -10,7 +10,7 @@ namespace LORRAVIA
 {
     /// <summary>
     /// Meshes a polygon with holes through IV1BCMesher and then removes triangles whose three
-    /// corners all lie on one hole boundary.
+    /// corners all lie on one hole boundary and whose centroid lies inside that hole.
     /// </summary>
     public class PolygonWithHolesBCMesher
     {
@@ -138,6 +138,20 @@ namespace LORRAVIA
                 return ptA.DistanceTo(ptB) < 1E-5;
             }
 
+            bool IsPointInsideHole(double x, double y, Point2D[] ptsInHole)
+            {
+                bool inside = false;
+                for (int i = 0, j = ptsInHole.Length - 1; i < ptsInHole.Length; j = i++)
+                {
+                    Point2D a = ptsInHole[i], b = ptsInHole[j];
+                    if ((a.Y > y) != (b.Y > y) && x < (b.X - a.X) * (y - a.Y) / (b.Y - a.Y) + a.X)
+                    {
+                        inside = !inside;
+                    }
+                }
+                return inside;
+            }
+
             bool IsTriangleInHole(int[] triangleIndices, List<Point2D> h , Point2D[] ptsInHole)
             {
                 int count = 0;
@@ -153,8 +167,14 @@ namespace LORRAVIA
                     }
                 }
                 // A triangle is dropped only when all three corners match vertices of the same
-                // hole; corners spread across two holes do not count.
-                return count == 3;
+                // hole and its centroid lies inside that hole; corners spread across two holes do not count.
+                if (count != 3)
+                {
+                    return false;
+                }
+                double cx = (h[triangleIndices[0]].X + h[triangleIndices[1]].X + h[triangleIndices[2]].X) / 3.0;
+                double cy = (h[triangleIndices[0]].Y + h[triangleIndices[1]].Y + h[triangleIndices[2]].Y) / 3.0;
+                return IsPointInsideHole(cx, cy, ptsInHole);
             }
 
             int[] triangleIndices = tri.ToArray();
