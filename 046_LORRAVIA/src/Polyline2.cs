@@ -886,7 +886,7 @@ namespace LORRAVIA
                                 }
                                 else
                                 {
-                                    pt = RecordVertex(new Point3D(xyz[0], xyz[1], xyz[2]), false);
+                                    pt = RecordVertex(new Point3D(xyz[0], xyz[1], xyz[2]), true, false);
                                 }
                             }
                             changed |= (pt != null);
