@@ -298,7 +298,7 @@ namespace LORRAVIA
                     // from 4 items down to 1 input, two removals leave 2 items.
                     for (int i = input.Count(); i < _ctrl_pts.Count(); ++i)
                     {
-                        _ctrl_pts.Remove(_ctrl_pts.Last());
+                        _ctrl_pts.RemoveAt(_ctrl_pts.Count() - 1);
                     }
                 }
             }
