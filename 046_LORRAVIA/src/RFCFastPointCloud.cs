@@ -53,7 +53,7 @@ namespace LORRAVIA
 			SetupDrawPoints();
 			// Colours are stored before UseMultiColour runs its rebuild.
 			UpdateDrawColourPtsArrays(rgbArray);
-			UseMultiColour = false;
+			UseMultiColour = rgbArray != null && rgbArray.Length != 0;
 			LineWeight = 2.8f;
 			LineWeightMethod = colorMethodType.byEntity;
 			ColorMethod = colorMethodType.byEntity;
@@ -138,6 +138,7 @@ namespace LORRAVIA
 		{
 			set
 			{
+				draw_pts = getPointList(value);
 				UpdateEntityColour(value, UseMultiColour);
 			}
 		}
