@@ -475,9 +475,8 @@ namespace LORRAVIA
             Parallel.ForEach(mtidx_assoc, (mt) =>
             {
                 List<Point3D> test_pts = MeshUtility.Vert.GetPoints(a_mts[mt.Data], a_pts, false);
-                // Every overlap is collected here, and the tolerance is fixed at POINT_DISTANCE
-                // whatever tol is passed.
-                mt.Index = OverlappingMTsAtMT(test_pts, b_tree, b_pts, b_mts, search_size, false, POINT_DISTANCE);
+                // Overlaps are collected with the given stop flag, tolerance and exclusions.
+                mt.Index = OverlappingMTsAtMT(test_pts, b_tree, b_pts, b_mts, search_size, stop_when_found, tol, indices_excluded);
             });
             return mtidx_assoc;
         }
