@@ -417,7 +417,7 @@ namespace LORRAVIA {
                 out double sigtr,
                 Stage s,
                 StageDictionary<BeamStageFactors> StageFactors, bool isStagePropOn ) {
-            var thickness = 0.0; var depth = 0.0;
+            var thickness = ThicknessAtStage(s, StageFactors, isStagePropOn); var depth = thickness;
             bool success = false;
             double realsteelarea = 0;
             double rcconcretearea = 0;
@@ -436,8 +436,8 @@ namespace LORRAVIA {
             if (rcconcretearea > 0 | realsteelarea > 0) {
 
                 // Each ratio is that component's share of the combined area, and the two ratios
-                // sum to 1. For example, concrete 0.2 × 0.1 = 0.02 and steel 0.00474 give
-                // concreteratio ≈ 0.808 and steelratio ≈ 0.192.
+                // sum to 1. For example, concrete 0.2 × 0.2 = 0.04 and steel 0.00474 give
+                // concreteratio ≈ 0.894 and steelratio ≈ 0.106.
                 var concreteratio = rcconcretearea / (rcconcretearea + realsteelarea);
                 var steelratio = realsteelarea / (rcconcretearea + realsteelarea);
 
@@ -446,8 +446,8 @@ namespace LORRAVIA {
                 tau = ConcreteStrengthShearAtStage(s, StageFactors, isStagePropOn) * concreteratio + ReinforcementStrengthShear * steelratio;
                 sigc = ConcreteStrengthCompressiveAtStage(s, StageFactors, isStagePropOn) * concreteratio + ReinforcementStrengthCompressive * steelratio;
                 // The residual compressive strength keeps 20% of the staged concrete compressive
-                // strength plus the full steel share. With 40 and concreteratio 0.808, the
-                // concrete term is 0.2 × 40 × 0.808 ≈ 6.46.
+                // strength plus the full steel share. With 40 and concreteratio 0.894, the
+                // concrete term is 0.2 × 40 × 0.894 ≈ 7.15.
                 sigcr = 0.2 * ConcreteStrengthCompressiveAtStage(s, StageFactors, isStagePropOn) * concreteratio + ReinforcementStrengthCompressive * steelratio;
                 // The tensile strengths have no concrete term. Only the steel share contributes,
                 // so a beam without reinforcement gets zero tensile strength.
@@ -467,7 +467,7 @@ namespace LORRAVIA {
             Stage s,
             StageDictionary<BeamStageFactors> StageFactors,
             bool isStagePropOn) {
-            var thickness = 0.0; var depth = 0.0;
+            var thickness = ThicknessAtStage(s, StageFactors, isStagePropOn); var depth = thickness;
             bool success = false;
             double realsteelarea = 0;
             double realsteelmoi = 0;
@@ -528,7 +528,7 @@ namespace LORRAVIA {
             out double steel_axialforce,
             out double steel_moment, out double steel_shearforce, 
             StageDictionary<BeamStageFactors> StageFactors, bool isStagePropOn) {
-            var thickness = 0.0; var depth = 0.0;
+            var thickness = ThicknessAtStage(s, StageFactors, isStagePropOn); var depth = thickness;
             double realsteelarea = 0;
             double realsteelmoi = 0;
             var rcconcretearea = 0.0;
@@ -549,8 +549,8 @@ namespace LORRAVIA {
             if (HasReinforcement) {
                 // Moment and shear are split by each part's share of total flexural rigidity, and
                 // axial force by its share of axial rigidity. Example: steel EI = 200000 ×
-                // 0.0000222 = 4.44 and concrete EI = 30000 × 0.2³/12 = 20 give a steel share of
-                // 4.44 / 24.44 ≈ 0.18 of the moment. If both rigidities are zero, the division
+                // 0.0000222 = 4.44 and concrete EI = 30000 × 0.2⁴/12 = 4 give a steel share of
+                // 4.44 / 8.44 ≈ 0.53 of the moment. If both rigidities are zero, the division
                 // yields NaN.
                 steel_moment = moment * realsteelmoi / (realsteelmoi + rcconcretemoi);
                 steel_axialforce = axialforce * realsteelarea / (realsteelarea + rcconcretearea);
@@ -562,7 +562,7 @@ namespace LORRAVIA {
                 steel_axialforce = 0;
             }
 
-            if (HasReinforcement) {
+            if (HasConcrete) {
                 shotcrete_moment = moment * rcconcretemoi / (realsteelmoi + rcconcretemoi);
                 shotcrete_axialforce = axialforce * rcconcretearea / (realsteelarea + rcconcretearea);
                 shotcrete_shearforce = shearforce * rcconcretemoi / (realsteelmoi + rcconcretemoi);
