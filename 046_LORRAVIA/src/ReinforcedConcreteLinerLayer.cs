@@ -699,9 +699,9 @@ namespace LORRAVIA
             _reinforcementStrengthShear = Units.SpecialConversions(_reinforcementStrengthShear, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             _reinforcementStrengthCompressive = Units.SpecialConversions(_reinforcementStrengthCompressive, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             _reinforcementStrengthTensile = Units.SpecialConversions(_reinforcementStrengthTensile, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            // Reinforcement weight is converted here as UNIT_WEIGHT, even though its display
-            // attribute uses STEELSET_WEIGHT_CONCRETE.
-            _reinforcementUnitWeight = Units.SpecialConversions(_reinforcementUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
+            // Reinforcement weight is a steel-set weight (kg/m or lb/ft), so it is converted with
+            // the steel-set factors rather than as a unit weight.
+            _reinforcementUnitWeight = Math.Round(_reinforcementUnitWeight / oldUnit.convert_steelset_weight(1.0, -1) * newUnit.convert_steelset_weight(1.0, -1), 3);
             // Concrete/Shotcrete
             _thickness = Units.SpecialConversions(_thickness, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
             _concreteYoungsModulus = Units.SpecialConversions(_concreteYoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
