@@ -275,7 +275,7 @@ namespace LORRAVIA
                 foreach (var region in Regions)
                 {
                     SequenceParameters parameters = region.SequenceParameters;
-                    if (parameters != null)
+                    if (parameters != null && parameters.Steps.Any())
                     {
                         PropertySequence dict = GetPropertySequence(parameters);
 
@@ -289,8 +289,8 @@ namespace LORRAVIA
                             foreach (IList<PropertyAssignment> releaseList in dict.Traverse(0))
                             {
                                 var curArea = areas[i];
-                                // A null mesh is skipped without advancing the index, so the next
-                                // release list is paired with that same mesh.
+                                // A null mesh gets no child, and its release list is passed over
+                                // with it.
                                 if (curArea != null)
                                 {
                                     string newName = nameBase + "_" + i.ToString();
@@ -301,13 +301,12 @@ namespace LORRAVIA
                                     child.ApplyProperties(ParentVolume.AppliedProperties.OrderedStageValues());
                                     PropertySequence.ApplySequence(this.GeomGraph.StagedProject, child, releaseList );
                                     addChild(child);
-                                    i++;
-                                    // Stops when the meshes run out, even if the sequence has more
-                                    // entries.
-                                    if (i >= areas.Count)
-                                        break;
-
                                 }
+                                i++;
+                                // Stops when the meshes run out, even if the sequence has more
+                                // entries.
+                                if (i >= areas.Count)
+                                    break;
                             }
                         }
                     }
