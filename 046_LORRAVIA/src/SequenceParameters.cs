@@ -110,7 +110,9 @@ namespace LORRAVIA {
                 // Re-clamps the start depth against the new total. The start depth setter returns
                 // early when the value is unchanged, so UnusedLength is raised here as well.
                 RelativeStartDepth = coerceRelativeStartDepth(RelativeStartDepth);     // trigger UnusedLength update
-                // do not need to call regen, as start depth alters calling regen
+                // re-clamp the excavation and regen, as the start depth setter may return early
+                ExcavationLength = coerceExcavationLength(ExcavationLength);
+                regenBaseLayer();
                 OnPropertyChanged("TotalPathLength");
                 OnPropertyChanged("UnusedLength");
             }
@@ -225,15 +227,15 @@ namespace LORRAVIA {
             BackfillSteps = new ObservableCollection<BackfillStep>();
             Steps = new ObservableCollection<SequenceStep>();
             Sections = new ObservableCollection<SequenceSection>();
-            // initDefault sets TotalPathLength after ExcavationLength, so the excavation length of
-            // 10 is clamped against a total of 0 at that point and stays 0.
+            // initDefault sets TotalPathLength before ExcavationLength, so the excavation length of
+            // 10 fits within the total.
             initDefault();
         }
 
         public void initDefault() {
             RelativeStartDepth = 0;
-            ExcavationLength = 10;
             TotalPathLength = 10;
+            ExcavationLength = 10;
             InstallStage = 0;
             DeltaStage = 1;
             SequenceType = SequenceType.SEQUENTIAL;
@@ -590,6 +592,9 @@ namespace LORRAVIA {
                     }
                 }
                 // update further StartPositions if required after clamping to geometry size
+                if (i < 0) {
+                    i = 0;
+                }
                 while (i < Sections.Count - 1) {
                     Sections[i + 1].StartPosition = Sections[i].StartPosition + Sections[i].Length;
                     i += 1;
