@@ -87,7 +87,7 @@ namespace LORRAVIA
                         // being added twice.
                         if (map.TryGetValue(tempFP, out otherSet)) {
                             currentSet.UnionWith(otherSet);
-                            hashsetcollection.Remove(otherSet);
+                            if (!ReferenceEquals(otherSet, currentSet)) hashsetcollection.Remove(otherSet);
                             foreach (var pieceInOtherSet in otherSet) {
                                 map[pieceInOtherSet] = currentSet;
                             }
@@ -140,7 +140,7 @@ namespace LORRAVIA
                         if (map.TryGetValue(tempFP, out otherSet)) {
                             // there's another set, combine and make sure everything from the other set is referenced correctly
                             currentSet.UnionWith(otherSet);
-                            hashsetcollection.Remove(otherSet);
+                            if (!ReferenceEquals(otherSet, currentSet)) hashsetcollection.Remove(otherSet);
                             foreach (var pieceInOtherSet in otherSet) {
                                 map[pieceInOtherSet] = currentSet;
                             }
