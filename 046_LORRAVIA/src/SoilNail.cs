@@ -69,6 +69,8 @@ namespace LORRAVIA
                 this.CommonTypeTooltip = boltTemp.CommonTypeTooltip;
                 this.NutCapacityType = boltTemp.NutCapacityType;
                 this.PlateCapacityType = boltTemp.PlateCapacityType;
+                this.BondStrengthType = boltTemp.BondStrengthType;
+                this.BondStrengthMaterial = boltTemp.BondStrengthMaterial;
                 // A new dictionary is built here rather than sharing the reference, so a clone and
                 // its source keep separate statistics.
                 base.propStatsMap = new StatsDictionary(boltTemp.propStatsMap);
@@ -447,8 +449,8 @@ namespace LORRAVIA
         #region units
 
         /// <summary>
-        /// Only tensile capacity, plate capacity and bond strength are converted; shear and
-        /// compression capacities keep their numbers across a unit change.
+        /// Tensile, plate, shear and compression capacities and bond strength are converted
+        /// across a unit change.
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
@@ -457,6 +459,8 @@ namespace LORRAVIA
             base.ConvertToUnit(oldUnit, newUnit);
             TensileCapacity = Units.SpecialConversions(_tensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             PlateCapacity = Units.SpecialConversions(_plateCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
+            ShearCapacity = Units.SpecialConversions(_shearCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
+            CompressionCapacity = Units.SpecialConversions(_compressionCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
