@@ -146,7 +146,7 @@ namespace LORRAVIA
             this.initialize();
 
             int O = shObject.ReadInt32();
-            _edgeToJFace = new Dictionary<IReadOnlyList<int>, HashSet<jFace>>(O);
+            _edgeToJFace = new Dictionary<IReadOnlyList<int>, HashSet<jFace>>(O, new IntOrderEqualityComparer());
             for (int k = 0; k < O; ++k)
             {
                 int n = shObject.ReadInt32();
@@ -210,7 +210,7 @@ namespace LORRAVIA
             this.initialize();
 
             int O = reader.ReadInt32();
-            _edgeToJFace = new Dictionary<IReadOnlyList<int>, HashSet<jFace>>(O);
+            _edgeToJFace = new Dictionary<IReadOnlyList<int>, HashSet<jFace>>(O, new IntOrderEqualityComparer());
             for (int k = 0; k < O; ++k)
             {
                 int n = reader.ReadInt32();
@@ -587,8 +587,7 @@ namespace LORRAVIA
                 {
                     return false;
                 }
-                // Stages are compared with ==, and jnormal and the node tuple with their own ==
-                // operators.
+                // Stages and jnormal are compared with ==, and the node tuple by value.
                 return ec
                     && this.gUID == f.gUID
                     && this.fID == f.fID
@@ -596,7 +595,7 @@ namespace LORRAVIA
                     && this.rm_stage == f.rm_stage
                     && this.eID == f.eID
                     && this.jnormal == f.jnormal
-                    && this.nIDs == f.nIDs;
+                    && object.Equals(this.nIDs, f.nIDs);
             }
             public override bool Equals(object obj)
             {
@@ -1489,8 +1488,9 @@ namespace LORRAVIA
                                 if (!jointedSolids.ContainsKey(otherg)
                                     || !jointedSolids[otherg].IsJointNode(nid, s))
                                 {
-                                    // Fall back to the local joint node.
-                                    d[nid] = jnode.nID;
+                                    // Fall back to the local joint node, or to the node itself
+                                    // when there is none.
+                                    d[nid] = jnode != null ? jnode.nID : nid;
                                     continue;
                                 }
                                 // Let the connected geometry resolve the active 
