@@ -16,7 +16,7 @@ namespace LORRAVIA
             if (splitter != null) { nparents++; }
             growParents(nparents);
             if (volume != null) { ParentVolume = volume; }
-            if (splitter != null) { Splitter = splitter; }
+            if (splitter != null) { if (volume != null) { Splitter = splitter; } else { setParent(0, splitter); } }
             _gpa = gpa;
             _bw = bw;
         }
