@@ -194,6 +194,10 @@ namespace LORRAVIA
             {
                 result.Add(new Tuple<Stage, Stage>(r2, r1));
             }
+            else if (!DoStagesOverlap(s1, r1, s2, r2))
+            {
+                result.Add(new Tuple<Stage, Stage>(s1, r1));
+            }
 
             return result;
         }
