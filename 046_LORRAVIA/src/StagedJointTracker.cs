@@ -126,7 +126,7 @@ namespace LORRAVIA
 
         protected bool UpdateActiveSolidJointNodes()
         {
-            return activeSolidJointNodes(out _activeSolidNID2JIDs) &&
+            return activeSolidJointNodes(out _activeSolidNID2JIDs) &
                 activeSolidJointedToOriginal(out _activeSolidJID2NID);
         }
 
@@ -224,7 +224,8 @@ namespace LORRAVIA
             // get active joints at current stage
             var cur_stage_active = new HashSet<ValueTuple<int, int>>();
             // Collects pairs that are jointed again at this stage, so restore leaves them for
-            // StoreActiveSolidJIDs to consume and replace.
+            // StoreActiveSolidJIDs to consume and replace; a coupled node reuses its partner's
+            // joint id, so its pair keeps the entry it has.
             SolidJointer sj = null;
             if (_ssj.Stage2SolidJointer.TryGetValue(stage, out sj) &&
                 sj.ActiveJointNodes != null)
@@ -234,7 +235,7 @@ namespace LORRAVIA
                     List<SolidJointNode> sjns;
                     if (!sj.NID2SolidJointNodes.TryGetValue(nid, out sjns))
                         continue;
-                    foreach (var sjn in sjns.Where(sjn => sjn?.TetIDs != null))
+                    foreach (var sjn in sjns.Where(sjn => sjn?.TetIDs != null && sjn.GlobalJID != -1))
                     {
                         foreach (var tetid in sjn.TetIDs)
                             cur_stage_active.Add(new ValueTuple<int, int>(nid, tetid));
