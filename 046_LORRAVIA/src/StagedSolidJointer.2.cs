@@ -504,6 +504,7 @@ namespace LORRAVIA
             // instead of read.
             if (v < 1.001)
             {
+                CoupledSolidJointNodes = new Dictionary<SolidJointNode, SolidJointNode>();
                 processJointedNodes();
                 return;
             }
