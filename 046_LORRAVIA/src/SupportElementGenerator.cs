@@ -1012,10 +1012,11 @@ namespace LORRAVIA
         /// <summary>
         /// This rebuilds the face-to-liner lookup that bolt and pile connections use. It must run
         /// after liner elements change and before update_connectivity or any doesLinerExist call.
-        /// When there are no liner elements, the old lookup is left in place.
+        /// When there are no liner elements, the lookup is cleared.
         /// </summary>
         private void construct_support_accessors()
         {
+            _face_to_linerElement = null;
             if (_linerUID_To_linerElements.Any())
             {
                 // create the liner element accessor data
@@ -1298,6 +1299,7 @@ namespace LORRAVIA
 
                                 // A second-surface interface is removed at the first excavation of
                                 // the adjacent solid within its stages.
+                                var faceRemoveStage = liRemoveDuration;
                                 if (is_second_surface == true)
                                 {
                                     // find the first excavation of the adjacent solid
@@ -1326,7 +1328,7 @@ namespace LORRAVIA
                                     }
                                     if(foundRemovalStage != null)
                                     {
-                                        liRemoveDuration = foundRemovalStage;
+                                        faceRemoveStage = foundRemovalStage;
                                     }
                                 }
                                 else
@@ -1335,7 +1337,7 @@ namespace LORRAVIA
                                     {
                                         var autoStage = liRemoveDuration;
                                         var is_auto_removed = isAutoRemoved(adj_elemIDs, liStageDuration, liRemoveDuration, out autoStage);
-                                        liRemoveDuration = is_auto_removed ? autoStage : liRemoveDuration;
+                                        faceRemoveStage = is_auto_removed ? autoStage : faceRemoveStage;
                                     }
                                 }
 
@@ -1344,7 +1346,7 @@ namespace LORRAVIA
                                     layer_i,
                                     eID,
                                     liStageDuration,
-                                    liRemoveDuration,
+                                    faceRemoveStage,
                                     tri_side_id,
                                     if_normal,
                                     is_next_interface_active,
@@ -2023,14 +2025,14 @@ namespace LORRAVIA
                                     {
                                         linerUID = lnr_item.uID;
                                         // Each connection ends at the earlier of the liner's
-                                        // removal and the pile's removal. pileStage carries over
-                                        // between liners.
-                                        pileStage = _staged_project.lessThan(lnr_item.remove_stage, pileStage) ?
+                                        // removal and the pile's removal. pileStage is the same
+                                        // for every liner.
+                                        var cnxStage = _staged_project.lessThan(lnr_item.remove_stage, pileStage) ?
                                                     lnr_item.remove_stage : pileStage;
                                         pile_cnxs.Add(
                                             new PFPConnectionElement(
                                                 pileELement, linerUID, pile_head_connection_ordering,
-                                                lnr_item.install_stage, pileStage));
+                                                lnr_item.install_stage, cnxStage));
                                     }
                             
                                 }
@@ -2278,8 +2280,12 @@ namespace LORRAVIA
                 {
                     return;
                 }
-                // This indexer throws if the bolt has no entry. The surrounding Any() only checks
+                // A bolt with no entry has nothing to reconnect. The surrounding Any() only checks
                 // that some bolt has elements.
+                if (!_boltUID_To_boltElements.ContainsKey(bgn.UID))
+                {
+                    return;
+                }
                 var boltCxns = _boltUID_To_boltElements[bgn.UID]
                     .Where(b => b is BoltCrossingElement)
                     .ToList();
@@ -2297,10 +2303,8 @@ namespace LORRAVIA
                     {
                         var bolt_head_cnx = (item as BoltCrossingElement).face_cnx;
                         var bolt_element_first = (item as BoltCrossingElement).bolt_element;
-                        // A zero vector is passed as the direction. The nearest-layer choice in
-                        // doesLinerExist then sees a dot product of 0 and takes the last
-                        // (outermost) layer.
-                        Vector3D v = new Vector3D();
+                        // The bolt's own direction is used, as when the crossing was first built.
+                        Vector3D v = (item as BoltCrossingElement).bolt_dir.Clone() as Vector3D;
                         constructBoltConnectivity(
                             prop,
                             bgn,
@@ -2326,6 +2330,10 @@ namespace LORRAVIA
                 var prop = (pgn.ParentOperation as PFPOperationNode).AppliedProperty as PFPData;
                 var duration = (pgn.ParentOperation as PFPOperationNode).Duration;
                 if (prop.Connection == ConnectionType.FREE)
+                {
+                    return;
+                }
+                if (!_pfpUID_To_pfpElements.ContainsKey(pgn.UID))
                 {
                     return;
                 }
@@ -3278,6 +3286,9 @@ namespace LORRAVIA
                             {
                                 _linerUID_To_linerElements.Remove(remove_me.UID);
                             }
+                            _regenLinerNodes.Remove(remove_me as LinerGeometryNode);
+                            _regenInterfaceNodes.Remove(remove_me);
+                            construct_support_accessors();
                             (remove_me as LinerGeometryNode).PropertyChanged -= liner_PropertyChanged;
                             ((remove_me as LinerGeometryNode).ParentOperation as PropertyApplicatorNode).AppliedProperty.PropertyChanged -= liner_PropertyChanged;
                         }
@@ -3287,6 +3298,7 @@ namespace LORRAVIA
                             {
                                 _boltUID_To_boltElements.Remove(remove_me.UID);
                             }
+                            _regenBoltNodes.Remove(remove_me as BoltGeometryNode);
                             (remove_me as BoltGeometryNode).PropertyChanged -= bolt_PropertyChanged;
                             ((remove_me as BoltGeometryNode).ParentOperation as PropertyApplicatorNode).AppliedProperty.PropertyChanged -= bolt_PropertyChanged;
                         }
@@ -3296,6 +3308,7 @@ namespace LORRAVIA
                             {
                                 _pfpUID_To_pfpElements.Remove(remove_me.UID);
                             }
+                            _regenPFPNodes.Remove(remove_me as PFPGeometryNode);
                             (remove_me as PFPGeometryNode).PropertyChanged -= pfp_PropertyChanged;
                             ((remove_me as PFPGeometryNode).ParentOperation as PropertyApplicatorNode).AppliedProperty.PropertyChanged -= pfp_PropertyChanged;
                         }
@@ -3305,6 +3318,7 @@ namespace LORRAVIA
                             {
                                 _beamUID_To_beamElements.Remove(remove_me.UID);
                             }
+                            _regenBeamNodes.Remove(remove_me as BeamGeometryNode);
                             (remove_me as BeamGeometryNode).PropertyChanged -= beam_PropertyChanged;
                             ((remove_me as BeamGeometryNode).ParentOperation as PropertyApplicatorNode).AppliedProperty.PropertyChanged -= beam_PropertyChanged;
                         }
