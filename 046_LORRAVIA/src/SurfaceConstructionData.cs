@@ -106,9 +106,9 @@ namespace LORRAVIA
             shObject.WriteEnum<SurfaceInterpolationMethod>(_interpolationMethod);
             shObject.Write(_allowExtrapolateSurface);
             // Writes the count first so the reader knows how many coordinate triples follow. A
-            // null point list throws here.
-            shObject.Write(_surfacePoints.Count);
-            foreach (var point in _surfacePoints)
+            // null point list is written as zero points.
+            shObject.Write(_surfacePoints?.Count ?? 0);
+            foreach (var point in _surfacePoints ?? Enumerable.Empty<Point3D>())
             {
                 shObject.Write(point.X);
                 shObject.Write(point.Y);
