@@ -90,7 +90,7 @@ namespace LORRAVIA
         /// <summary>
         /// Pipeline: deduplicate, simplify, validate, then interpolate or triangulate, then clean.
         /// Returns null on cancellation, on invalid input or on any exception, because the catch
-        /// swallows errors and whatever mesh was built so far is returned.
+        /// discards whatever mesh was built so far.
         /// </summary>
         public static Eyeshot.Mesh BuildSurface(IList<Geom.Point3D> points, bool interpolateOn, bool extrapolateOn, SurfaceInterpolationMethod inerpMethod, SurfaceResolutionType resolutionType, BackgroundWorker bw, PointCloudSimplificationParameters pcSimplificationParameters)
         {
@@ -138,7 +138,7 @@ namespace LORRAVIA
                 // clean up to prevent topological errors in the surface triangulation.
                 newGeom = EntityOperators.MeshUtility.CleanMesh(newGeom, true);
             }
-            catch (Exception) { }
+            catch (Exception) { newGeom = null; }
             return newGeom;
         }
 
