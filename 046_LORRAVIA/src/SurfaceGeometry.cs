@@ -55,6 +55,11 @@ namespace LORRAVIA
                 FindAllExternalSkinFaces(skin, gns, setting_new, out gn_fids_all_ext_mesh_no_surf, out log_tmp);
                 // When both passes log, only the second message survives.
                 if (!string.IsNullOrEmpty(log_tmp)) log = log_tmp;
+                if (gn_fids_all_ext_mesh_no_surf == null)
+                {
+                    log = "Could not exclude terrain from outer skin.";
+                    return retVal;
+                }
 
 
                 // Determine the external faces that are on the surface.
