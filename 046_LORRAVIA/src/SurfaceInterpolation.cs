@@ -2091,8 +2091,8 @@ public class SurfaceInterpolation
         }
 
         /// <summary>
-        /// Radial kernel for the spline system. r is never zero here, because the diagonal is set
-        /// directly and exact hits return early, so Log(r) stays finite.
+        /// Radial kernel for the spline system. Log(r) is only reached with nonzero r, because the
+        /// diagonal is set directly for those kernels and exact hits return early.
         /// </summary>
         private double rbfFunction(double r)
         {
@@ -2181,7 +2181,9 @@ public class SurfaceInterpolation
                 {
                     if (i == j)
                     {
-                        A[i][j] = 0;
+                        A[i][j] = (interpolationMethod == SurfaceInterpolationMethod.Gaussian ||
+                            interpolationMethod == SurfaceInterpolationMethod.MultiQuadratic ||
+                            interpolationMethod == SurfaceInterpolationMethod.CompactlySupported) ? rbfFunction(0) : 0;
                     }
                     else
                     {
@@ -2333,11 +2335,11 @@ public class SurfaceInterpolation
 
             // find the parent
             base_index = points.Count - 2;
-            // Picks the segment ending at the first vertex with X and Y both at or above the
+            // Picks the segment ending at the first vertex at least as far from the start as the
             // projection. If none qualifies, the last segment is used.
             for (int i = 0; i < points.Count - 1; i++)
             {
-                if (new_proj.X <= points[i].X && new_proj.Y <= points[i].Y)
+                if (dist(start, points[i]) >= dist(start, new Point3D(new_proj.X, new_proj.Y, 0)))
                 {
                     base_index = i - 1;
                     break;
