@@ -41,6 +41,7 @@ namespace LORRAVIA
 					if (_newNode == null)
 					{
 						retVal = false;
+						_graph.addExistingNode(_oldNode);
 						Log = "Failed to edit sweep";
 					}
 					else
