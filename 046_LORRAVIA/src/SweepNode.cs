@@ -191,8 +191,7 @@ namespace LORRAVIA
         #region Computed
         /// <summary>
         /// Returns null when t lies outside the rail's parameter range. The range comes from the
-        /// parameters of the start and end points, taken in either order because reversal can swap
-        /// them.
+        /// rail's domain, taken in either order.
         /// </summary>
         public Point3D PointAt(double t)
         {
@@ -201,8 +200,8 @@ namespace LORRAVIA
             if (rail != null)
             {
                 double t0, t1;
-                rail.ClosestPointTo(rail.StartPoint, out t0);
-                rail.ClosestPointTo(rail.EndPoint, out t1);
+                t0 = rail.Domain.t0;
+                t1 = rail.Domain.t1;
 
                 double tmin = (t0 < t1) ? t0 : t1;
                 double tmax = (t0 < t1) ? t1 : t0;
@@ -221,8 +220,8 @@ namespace LORRAVIA
             if (rail != null)
             {
                 double t0, t1;
-                rail.ClosestPointTo(rail.StartPoint, out t0);
-                rail.ClosestPointTo(rail.EndPoint, out t1);
+                t0 = rail.Domain.t0;
+                t1 = rail.Domain.t1;
 
                 double tmin = (t0 < t1) ? t0 : t1;
                 double tmax = (t0 < t1) ? t1 : t0;
@@ -352,7 +351,7 @@ namespace LORRAVIA
                     ||
                     (Geometer.IsOpenSurface(entity) && Geometer.IsOpenSurfacePlanar(entity, out plane));
             }
-            if (flag && plane != null)
+            if (flag && plane != null && target_normal != null)
             {
                 Vector3D unitVector = null;
                 var target_normal_copy = (Vector3D)target_normal.Clone();
