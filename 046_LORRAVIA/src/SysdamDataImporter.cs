@@ -142,18 +142,17 @@ namespace LORRAVIA {
                 // Column 1 holds the sensor's name, which must equal the name of that sensor's own
                 // data sheet.
                 string sheetName = sysdamDataSheet.readStr(rowIndex, 1);
-                string northStr = sysdamDataSheet.readStr(rowIndex, northIndex);
-                string eastStr = sysdamDataSheet.readStr(rowIndex, eastIndex);
                 // if any of North and East cell contents are invalid, skip this sensor
-                if (!double.TryParse(northStr, out double _) || !double.TryParse(eastStr, out double _)) {
+                if (!TryReadNumber(sysdamDataSheet, rowIndex, northIndex, out double northValue) ||
+                    !TryReadNumber(sysdamDataSheet, rowIndex, eastIndex, out double eastValue)) {
                     warning += $"{sheetName} sensor is skipped due to invalid North/East value.\n";
                     _invalidNorthEastSensors.Add(sheetName);
                 }
                 else {
-                    // Parsing as text only checks that the cell is valid. The stored values come
-                    // from readNum, so a numeric cell is expected.
-                    double east = sysdamDataSheet.readNum(rowIndex, eastIndex);
-                    double north = sysdamDataSheet.readNum(rowIndex, northIndex);
+                    // The stored values are the numbers read above, from either a numeric cell
+                    // or a text cell.
+                    double east = eastValue;
+                    double north = northValue;
                     InstrumentInfoDictionary.Add(
                         sheetName,
                         new SysdamDataInfo(
@@ -243,6 +242,15 @@ namespace LORRAVIA {
                     }
                 }
             }
+        }
+        private static bool TryReadNumber(Sheet sheet, int row, int col, out double value) {
+            CellType type = sheet.cellType(row, col);
+            if (type == CellType.CELLTYPE_NUMBER) {
+                value = sheet.readNum(row, col);
+                return true;
+            }
+            value = 0;
+            return type == CellType.CELLTYPE_STRING && double.TryParse(sheet.readStr(row, col), out value);
         }
         #endregion
 

@@ -68,6 +68,32 @@ namespace libxl
             return 0.0;
         }
 
+        /// <summary>
+        /// The kind of content in the cell; a number or a date is CELLTYPE_NUMBER, an empty cell
+        /// CELLTYPE_EMPTY.
+        /// </summary>
+        public CellType cellType(int row, int col)
+        {
+            XLCellValue value = _sheet.Cell(row + 1, col + 1).Value;
+            if (value.IsBlank)
+            {
+                return CellType.CELLTYPE_EMPTY;
+            }
+            if (value.IsText)
+            {
+                return CellType.CELLTYPE_STRING;
+            }
+            if (value.IsBoolean)
+            {
+                return CellType.CELLTYPE_BOOLEAN;
+            }
+            if (value.IsError)
+            {
+                return CellType.CELLTYPE_ERROR;
+            }
+            return CellType.CELLTYPE_NUMBER;
+        }
+
         public bool writeStr(int row, int col, string value, Format format)
         {
             IXLCell cell = _sheet.Cell(row + 1, col + 1);
