@@ -778,12 +778,11 @@ namespace LORRAVIA
                 int containerIdx = _geometryIdxToGeometry[gIdx.Value].Item2;
                 int subgeometryIdx = _geometryIdxToGeometry[gIdx.Value].Item3;
 
-                // Container indices come from the node's position in the geometry list, but the
-                // target size is read from _nodes by the same index; both lists line up only when
-                // every node produced a zone.
+                // Container indices come from the node's position in the geometry list, so the
+                // target size is read from the node with the matching id rather than by index.
                 if (!_nodeToGeometry.ContainsKey(entityUID) || containerIdx < 0 || _geometry.Count <= containerIdx || subgeometryIdx < 0 || _geometry[containerIdx].Count <= subgeometryIdx) return outcome;
 
-                double elementSizeInRefinementBox = _nodes[containerIdx].RefinementSettings.AbsoluteElementSize;
+                double elementSizeInRefinementBox = _nodes.First(nd => nd.UID == entityUID).RefinementSettings.AbsoluteElementSize;
                 if (elementSizeInRefinementBox <= 0) return outcome;
 
                 // The zone's target size is doubled before comparing, so with a target of 0.5
