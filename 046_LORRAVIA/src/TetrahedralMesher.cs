@@ -391,10 +391,9 @@ namespace LORRAVIA
                     EDGEINDEX eid = edge_map[invalid_edge];
                     //
                     (string, int) key = (gid, eid);
-                    // A CAD edge shared by two CAD faces is mapped only from the first face that
-                    // reaches it.
-                    if (_eID_to_edges.ContainsKey(key))
-                    { continue; }
+                    // A CAD edge shared by two CAD faces is ordered and mapped only from the first face
+                    // that reaches it; the adjacent triangles of every face are still recorded.
+                    bool already_mapped = _eID_to_edges.ContainsKey(key);
                     //
                     Point3D p1 = (verts[u1].Clone() as Point3D);
                     Point3D p2 = (verts[u2].Clone() as Point3D);
@@ -432,7 +431,7 @@ namespace LORRAVIA
                         }
                     }
                     //
-                    if (!unordered_edges.Any())
+                    if (already_mapped || !unordered_edges.Any())
                     { continue; }
                     //
                     if (!orderEdges(unordered_edges, n1, n2, out List<List<int>> ordered_edges))
@@ -618,7 +617,7 @@ namespace LORRAVIA
                 }
             } while (i < max_count && _n1 != j_end);
             //
-            return true;
+            return _n1 == j_end;
         }
 
         /// <summary>
