@@ -88,12 +88,10 @@ namespace LORRAVIA
                 }
             }
 
-            // For some formats GDI+ needs the stream to stay open while the image is alive, and
-            // this stream is disposed straight after loading.
-            using (MemoryStream ms = new MemoryStream(newImageData))
-            {
-                image = Image.FromStream(ms);
-            }
+            // For some formats GDI+ needs the stream to stay open while the image is alive, so
+            // this stream is left open for the image's lifetime.
+            MemoryStream imageStream = new MemoryStream(newImageData);
+            image = Image.FromStream(imageStream);
 
             return new TextureModel(uid, image, imageFilePath);
         }
