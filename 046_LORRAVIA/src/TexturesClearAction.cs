@@ -7,7 +7,7 @@ namespace LORRAVIA
 {
     /// <summary>
     /// Undoable action that empties the applied image textures of one node for one stage and
-    /// unassigns its node texture. Undo puts back only the last applied texture.
+    /// unassigns its node texture. Undo puts back all applied textures.
     /// </summary>
     public class TexturesClearAction : UndoableAction
     {
@@ -16,7 +16,7 @@ namespace LORRAVIA
         private readonly Stage _stage;
 
         private readonly string _nodeTextureID;
-        private readonly TextureInfo _oldTexture;
+        private readonly TextureInfo[] _oldTextures;
 
         /// <summary>
         /// Looked up again on every read, so this reflects the graph as it is now and may be null
@@ -65,13 +65,7 @@ namespace LORRAVIA
 
             // Captured before Do runs, so Undo can reassign the mapping that was in place.
             _nodeTextureID = _nodeTexture.UID;
-
-            if (node.AppliedImageTextures[_stage].Any())
-            {
-                // Only the last entry is kept, so a node with several applied textures gets back
-                // just one on Undo.
-                _oldTexture = node.AppliedImageTextures[_stage].Last();
-            }
+            _oldTextures = node.AppliedImageTextures[_stage].ToArray();
         }
 
         public override bool Do()
@@ -99,9 +93,9 @@ namespace LORRAVIA
 
             // A node that had no applied texture gets no entry back, but its texture mapping ID is
             // still reassigned.
-            if (_oldTexture != null)
+            foreach (var oldTexture in _oldTextures)
             {
-                node.AppliedImageTextures[_stage].Add(_oldTexture);
+                node.AppliedImageTextures[_stage].Add(oldTexture);
             }
 
             node.AssignNodeTexture(_stage, _nodeTextureID);
