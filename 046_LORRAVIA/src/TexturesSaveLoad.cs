@@ -77,10 +77,10 @@ namespace LORRAVIA
                 // elsewhere keep their paths. The match is a substring test on the full path.
                 List<KeyValuePair<string, string>> documentTextures = imageTextures.Where(imgTex => imgTex.Key.Contains(oldTexturesDirectory)).ToList();
 
-                // Saving to the same folder needs no move. This test is an ordinal, case-sensitive
-                // string comparison, so paths differing only in case are treated as different
-                // folders.
-                if (string.Equals(newTextureDirectory, oldTexturesDirectory))
+                // Saving to the same folder needs no move. This test is an ordinal, case-insensitive
+                // string comparison, so paths differing only in case are treated as the same
+                // folder.
+                if (string.Equals(newTextureDirectory, oldTexturesDirectory, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
@@ -231,9 +231,9 @@ namespace LORRAVIA
             archive.create_key_value_storage(NODE_TEXTURE_MAPPING_MODELS_TABLE_NAME);
             foreach (NodeTextureMappingModelSaveLoad model in nodeTextureModelToSaves)
             {
-                // The archive key is the mapping model UID, so two stage entries referring to the
-                // same model share one key.
-                archive.add_key_value_to_storage(NODE_TEXTURE_MAPPING_MODELS_TABLE_NAME, model.TexutreMappingModelUID, model.Serialize());
+                // The archive key combines node, stage and mapping model UID, so two stage entries
+                // referring to the same model get distinct keys.
+                archive.add_key_value_to_storage(NODE_TEXTURE_MAPPING_MODELS_TABLE_NAME, string.Join("/", new string[] { model.NodeID, model.StageID, model.TexutreMappingModelUID }), model.Serialize());
             }
         }
 
@@ -293,7 +293,11 @@ namespace LORRAVIA
                 nodeTextureModel.AppliedNode = modelSaveLoad.NodeID;
                 nodeTextureModel.AppliedTexture = modelSaveLoad.AppliedTexture;
 
-                proj.NodeTextureModels.AddNodeTextureMappingModel(nodeTextureModel);
+                // A model referenced in several stages has one record per stage and is added once.
+                if (!proj.NodeTextureModels.TryGetNodeTextureMappingModelByUID(nodeTextureModel.UID, out _))
+                {
+                    proj.NodeTextureModels.AddNodeTextureMappingModel(nodeTextureModel);
+                }
 
                 // A record whose node is no longer a GeometryNode still registers its mapping
                 // model but is not attached to any node.
