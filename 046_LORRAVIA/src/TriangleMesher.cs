@@ -331,26 +331,31 @@ namespace LORRAVIA {
         }
 
         /// <summary>
-        /// Recursive flood fill. It crosses to every neighbour except one across a boundary edge.
-        /// Recursion depth can reach the number of triangles in a region.
+        /// Flood fill using an explicit stack. It crosses to every neighbour except one across a
+        /// boundary edge. The stack can grow to the number of triangles in a region.
         /// </summary>
         private void GetRegion(Tuple<int, int, int> t, HashSet<Tuple<int, int>> bdyedges, ref HashSet<Tuple<int, int, int>> r) {
             if (t == null)
                 return;
 
             r.Add(t);
+            var pending = new Stack<Tuple<int, int, int>>();
+            pending.Push(t);
 
-            var tadj1 = _mx.Tri2AdjT(t);
-            // Neighbours across boundary edges are removed from the list, so a region never passes
-            // a curve.
-            if (HasBdyEdge(t, bdyedges)) {
-                var t_adj1 = GetBdyTri(t, bdyedges);
-                tadj1 = tadj1.Except(t_adj1, new Tuple3CombinatorialEqualityComparer<int>()).ToList();
-            }
+            while (pending.Any()) {
+                var cur = pending.Pop();
+                var tadj1 = _mx.Tri2AdjT(cur);
+                // Neighbours across boundary edges are removed from the list, so a region never passes
+                // a curve.
+                if (HasBdyEdge(cur, bdyedges)) {
+                    var t_adj1 = GetBdyTri(cur, bdyedges);
+                    tadj1 = tadj1.Except(t_adj1, new Tuple3CombinatorialEqualityComparer<int>()).ToList();
+                }
 
-            foreach (var adjt in tadj1) {
-                if (!r.Contains(adjt))
-                    GetRegion(adjt, bdyedges, ref r);
+                foreach (var adjt in tadj1) {
+                    if (r.Add(adjt))
+                        pending.Push(adjt);
+                }
             }
         }
 
@@ -429,9 +434,11 @@ namespace LORRAVIA {
             var old_new_map = new Dictionary<int, int>(Convert.ToInt32(num_elements * 1.2));
             foreach (var i_ent in faces) {
                 // Every node of a face, mid-side nodes included, is added. A -1 mid-side index
-                // would make the vertex lookup throw.
+                // is skipped.
                 for (var i_node = 0; i_node < i_ent.Count; i_node++) {
                     var old_nid = i_ent[i_node];
+                    if (old_nid < 0)
+                        continue;
                     var node = (vertices[old_nid].Clone() as Point3D);
 
                     if (!(old_new_map.ContainsKey(old_nid))) {
@@ -611,9 +618,11 @@ namespace LORRAVIA {
 
                     List<ICurve> c_temp = new List<ICurve>();
                     for (var i = 0; i < cCrvs.Count(); i++) {
-                        // If all marked indices have been used, od is empty and Last() throws. The
-                        // exception is caught below and the curve is dropped.
-                        if (i < od.Last())
+                        // Once all marked indices have been used, od is empty and the remaining
+                        // pieces are kept as they are.
+                        if (!od.Any())
+                            cs_temp.Add(cCrvs[i]);
+                        else if (i < od.Last())
                             c_temp.Add(cCrvs[i]);
                         else if (i == od.Last()) {
                             cs_temp.AddRange(c_temp);
