@@ -139,8 +139,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Dictionary.Add throws on a duplicate ID. Every SectionNode that shares one data entry
-        /// adds that entry again, so two nodes using the same section make this throw.
+        /// Every SectionNode that shares one data entry adds that entry again, so the old list may
+        /// repeat an ID; a repeated ID maps to a single entry.
         /// </summary>
         private void GetModifiedSectionData(IList<SectionData> oldSectionDataLst, IList<SectionData> newSectionDataLst, out IList<SectionData> lstModifiedSectionDataOld, out IList<SectionData> lstModifiedSectionDataNew)
         {
@@ -151,7 +151,7 @@ namespace LORRAVIA
                 IDictionary<string, SectionData> sectionDataMap = new Dictionary<string, SectionData>();
                 foreach (var data in oldSectionDataLst)
                 {
-                    sectionDataMap.Add(data.ID, data);
+                    sectionDataMap[data.ID] = data;
                 }
 
                 foreach(var data in newSectionDataLst)
