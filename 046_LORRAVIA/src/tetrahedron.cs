@@ -11,7 +11,7 @@ namespace LORRAVIA
         /// <summary>
         /// Four faces over corner indices 0..3; each pair of corners appears in exactly two faces.
         /// </summary>
-        public static readonly IndexTriangle[] faces_v = { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3), new IndexTriangle(0, 3, 1), new IndexTriangle(1, 2, 3) };
+        public static readonly IndexTriangle[] faces_v = { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3), new IndexTriangle(0, 3, 1), new IndexTriangle(1, 3, 2) };
         Point3D[] v;
         Mesh mesh;
 
