@@ -1161,14 +1161,19 @@ namespace LORRAVIA
         public override void fromXML(XObjectElement xElement, XDocumentWithMetadata xDoc)
         {
             // Each item falls back to the current value when it is missing from the XML, so older
-            // files load without losing settings. Grid style, type and spacing, and polyline
-            // colour and thickness, are not read back here.
+            // files load without losing settings.
             base.fromXML(xElement, xDoc);
             this.CommandPromptDock = xElement.Item("CommandPromptDock", this.CommandPromptDock);
             // Goes through the property setter, so a changed colour stores a per-type pen override
             // for the grid.
             this.GridColor = xElement.Item("GridColor", this.GridColor);
             this.GridSize = xElement.Item("GridSize", this.GridSize);
+            this.GridStyle = xElement.Item("GridStyle", this.GridStyle);
+            this.GridType = xElement.Item("GridType", this.GridType);
+            this.GridSpacing_X = xElement.Item("GridSpacing_X", this.GridSpacing_X);
+            this.GridSpacing_Y = xElement.Item("GridSpacing_Y", this.GridSpacing_Y);
+            this.PolylineLineColor = xElement.Item("PolylineLineColor", this.PolylineLineColor);
+            this.PolylineThickness = xElement.Item("PolylineThickness", this.PolylineThickness);
             this.DrawingPerformance = xElement.Item("DrawingPerformance", this.DrawingPerformance);
             this.MaterialsMeshEdgeColor = xElement.Item("MaterialsMeshEdgeColor", this.MaterialsMeshEdgeColor);
             this.MaterialsMeshElements = xElement.Item("MaterialsMeshElements", this.MaterialsMeshElements);
@@ -1193,6 +1198,12 @@ namespace LORRAVIA
             xElement.Item("CommandPromptDock", this.CommandPromptDock);
             xElement.Item("GridColor", this.GridColor);
             xElement.Item("GridSize", this.GridSize);
+            xElement.Item("GridStyle", this.GridStyle);
+            xElement.Item("GridType", this.GridType);
+            xElement.Item("GridSpacing_X", this.GridSpacing_X);
+            xElement.Item("GridSpacing_Y", this.GridSpacing_Y);
+            xElement.Item("PolylineLineColor", this.PolylineLineColor);
+            xElement.Item("PolylineThickness", this.PolylineThickness);
             xElement.Item("DrawingPerformance", this.DrawingPerformance);
             xElement.Item("MaterialsMeshEdgeColor", this.MaterialsMeshEdgeColor);
             xElement.Item("MaterialsMeshElements", this.MaterialsMeshElements);
