@@ -595,7 +595,9 @@ namespace LORRAVIA
             // Compares the whole delegate now held by the event with a fresh default delegate;
             // delegate equality matches on the same target and method, so a list holding the
             // default plus another handler also counts as overridden.
-            return GetControlEvent(layers, type) != GetDefaultEvent(type);
+            // An event with no handler at all is not overridden.
+            var control_event = GetControlEvent(layers, type);
+            return control_event != null && control_event != GetDefaultEvent(type);
         }
 
         private void RemoveEventOverride(WpfDrawingLayers layers, eCADHostMouseEventType type)
