@@ -131,8 +131,9 @@ namespace LORRAVIA
                 if (NumericExtensions.GetBit((uint)types, i) == 1u)
                 {
                     eCAD2DViewportControllerType curType = (eCAD2DViewportControllerType)(1 << i);
-                    // Dictionary.Add throws on a duplicate, so adding a type already present fails
-                    // rather than being skipped.
+                    // Dictionary.Add throws on a duplicate, so a type already present is skipped.
+                    if (Contains(curType))
+                        continue;
                     _viewControllers.Add(
                         curType, 
                         CAD2DViewportControllerFactory.MakeEmptyEntry(curType, _viewport)
