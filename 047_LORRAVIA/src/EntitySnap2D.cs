@@ -12,9 +12,9 @@ namespace LORRAVIA
             double minDist = double.MaxValue;
             TRFC2DPoint nearestEndpoint = default(TRFC2DPoint);
             LORRAVIA2DPoint refPoint = oSnapParams.WorldPt;
-            // The default -1 makes this points.Count, so all points are scanned; 0 means Count+1
-            // and indexes past the end.
-            endIndex = endIndex + points.Count + 1;
+            // The default -1 makes this points.Count, so all points are scanned; a non-negative
+            // value scans the points up to and including that index, as -1 includes the last one.
+            endIndex = endIndex < 0 ? endIndex + points.Count + 1 : Math.Min(endIndex + 1, points.Count);
             for (int i = 0; i < endIndex; i++)
             {
                 TRFC2DPoint pt = points[i];
