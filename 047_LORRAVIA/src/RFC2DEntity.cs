@@ -153,10 +153,10 @@ namespace LORRAVIA
         /// <returns></returns>
         public int CompareTo(object obj)
         {
-            // Entities sort by UID string; entities built without a node all have a null UID, and
-            // comparing them throws.
+            // Entities sort by UID string; entities built without a node all have a null UID, which
+            // sorts before any other UID.
             if (obj is RFC2DEntity)
-                return UID.CompareTo((obj as RFC2DEntity).UID);
+                return string.Compare(UID, (obj as RFC2DEntity).UID);
             return UID.CompareTo(obj);
         }
         
