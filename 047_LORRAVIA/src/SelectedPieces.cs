@@ -128,9 +128,9 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    // A new key stores the caller's set by reference, so later changes to either
-                    // one show up in both.
-                    SelectedVertices[nodeItem.Key] = nodeItem.Value;
+                    // A new key stores a copy of the caller's set, so later changes to either
+                    // one stay separate.
+                    SelectedVertices[nodeItem.Key] = new HashSet<int>(nodeItem.Value);
                 }
             }
 
@@ -152,7 +152,7 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    SelectedSegments[nodeItem.Key] = nodeItem.Value;
+                    SelectedSegments[nodeItem.Key] = new HashSet<int>(nodeItem.Value);
                 }
             }
         }
