@@ -292,6 +292,10 @@ namespace LORRAVIA
                 if (isSelectionValidForFirstStage(_preselection))
                 {
                     AddEvent(new SelectionAction(_preselection, viewContext));
+                    // A preselection that completes the handler has already cleaned it up and
+                    // restored the selection mode.
+                    if (IsActive)
+                        setupViewContextSelectionModeForActiveSelectionStage();
                 }
                 else
                 {
