@@ -587,9 +587,9 @@ namespace LORRAVIA
 
         private static eSnapType MaskNonOSnapTypes(eSnapType types)
         {
-            // Keeps only the bits set in 2044's complement mask pattern used by the OSnap types,
+            // Keeps only the bits set in the mask 2044 used by the OSnap types,
             // dropping grid, ortho and the higher flags.
-            return (eSnapType)((uint)types).MaskBits(0xFFFFF803u);
+            return (eSnapType)((uint)types).MaskBits(2044u);
         }
 
         public static eSnapType GetHighestPriorityType(eSnapType types)
@@ -837,6 +837,7 @@ namespace LORRAVIA
 
         private void OSnapTrackingTimer_Tick(object sender, EventArgs _)
         {
+            ((DispatcherTimer)sender).Stop();
             if (!(((DispatcherTimer)sender).Tag is Snap2DControllerViewContext c))
             {
                 return;
