@@ -80,7 +80,7 @@ namespace LORRAVIA
             if(_wTrackPoint != wtrackPoint)
             {
                 // A copy is stored so later changes to the caller's point cannot move the marker.
-                _wTrackPoint = new LORRAVIA2DPoint(wtrackPoint);
+                _wTrackPoint = wtrackPoint == null ? null : new LORRAVIA2DPoint(wtrackPoint);
                 if (triggerRedraw)
                 {
                     ForceRedraw();
