@@ -304,10 +304,10 @@ namespace LORRAVIA
 		protected virtual bool IsKeyCommandSpecial(KeyClickAction kca)
 		{
 			Key k;
-			if (kca.key_command?.Length > 0 && Enum.TryParse<Key>(kca.key_command.ToUpper(), out k))
+			if (kca.key_command?.Length > 0 && Enum.TryParse<Key>(kca.key_command.ToUpper(), true, out k))
 			{
 				// A typed command such as "escape" becomes Key.Escape. It is upper-cased before
-				// parsing, and Enum.TryParse is case-sensitive by default. Clearing the text stops
+				// parsing, and the parse ignores case. Clearing the text stops
 				// the check from looping forever.
 				kca.keys.key = k;
 				kca.key_command = string.Empty;
