@@ -217,10 +217,10 @@ namespace LORRAVIA
                     _skipNextAutoScale = false;
                 }
             }
-            else if (deviceGridSpacing.X < GRID_AUTO_MIN_DSPACING)
+            else if (deviceGridSpacing.X < GRID_AUTO_MIN_DSPACING || deviceGridSpacing.Y < GRID_AUTO_MIN_DSPACING)
             {
-                // A user-defined grid closer than 10 device units on X is not drawn at all, so the
-                // view is not flooded with lines. The Y axis is not checked here.
+                // A user-defined grid closer than 10 device units on X or Y is not drawn at all, so the
+                // view is not flooded with lines.
                 return;
             }
 
