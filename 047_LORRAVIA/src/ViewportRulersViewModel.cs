@@ -21,12 +21,16 @@ namespace LORRAVIA
 			if (ViewContext != null)
 			{
 				ViewContext.DisplaySettings.PropertyChanged += DisplaySettings_PropertyChanged;
-				// This rulers entity is added here and another is added in ConstructEntity, so
-				// with a context the list holds two entities.
+				// With a context the rulers entity is added here and ConstructEntity is not called,
+				// so the list holds one entity.
 				ViewedEntities.Add(new ViewportRulersEntity(ViewContext));
 				relevant_display_params = CAD2DDisplaySettings.getRelevantParamsPerType(typeof(ViewportRulersEntity));
+				ViewedEntities.ForceNotification();
 			}
-			ConstructEntity();
+			else
+			{
+				ConstructEntity();
+			}
 		}
 
 		private void DisplaySettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
