@@ -267,8 +267,8 @@ namespace LORRAVIA
     }
 
     /// <summary>
-    /// Sorts in descending order, higher Priority and SubPriority first. Equal keys still return
-    /// -1, and entities without a layer compare as 0.
+    /// Sorts in descending order, higher Priority and SubPriority first. Equal keys return 0, and
+    /// entities without a layer compare as 0.
     /// </summary>
     public int EntityLayerCompare(RFC2DEntity x, RFC2DEntity y)
     {
@@ -279,11 +279,11 @@ namespace LORRAVIA
       {
         if (xLayer.Priority == yLayer.Priority)
         {
-          return xLayer.SubPriority >= yLayer.SubPriority ? -1 : 1;
+          return yLayer.SubPriority.CompareTo(xLayer.SubPriority);
         }
         else
         {
-          return xLayer.Priority >= yLayer.Priority ? -1 : 1;
+          return yLayer.Priority.CompareTo(xLayer.Priority);
         }
       }
 
@@ -463,8 +463,11 @@ namespace LORRAVIA
 
     public void ClearAll()
     {
-      // Clears only the layer list; m_children and _entityToLayer still hold their entries.
+      // Clears the layers and entity map; only the messages visual stays in m_children.
       m_layers.Clear();
+      _entityToLayer.Clear();
+      m_children.Clear();
+      m_children.Add(_messagesVisual);
     }
 
     public void SortLayers()
