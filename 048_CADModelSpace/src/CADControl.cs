@@ -384,9 +384,8 @@ namespace CADModelSpace
 
 		public virtual void OnSelectedCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			// Nothing is recounted while the cache is empty, so a change that only adds selections
-			// is not picked up here.
-			if (!_SelectedEntities.Any())
+			// Nothing is recounted while the cache is empty and no selectable entity is selected.
+			if (!_SelectedEntities.Any() && !Entities.Any(en => en.Selectable && en.Selected))
 			{
 				return;
 			}
