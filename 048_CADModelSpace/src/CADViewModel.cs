@@ -815,7 +815,7 @@ namespace CADModelSpace
         /// </summary>
         private bool CanDoneCmd( object parameter )
         {
-            return _OnDoneEvent != null && _CADMV.IsActiveUndoableOperation && _CADMV.IsActiveOperationDoneable;
+            return _OnDoneEvent != null && _CADMV != null && _CADMV.IsActiveUndoableOperation && _CADMV.IsActiveOperationDoneable;
         }
         /// <summary>
         /// The event is raised before the control clears its command data, so subscribers still see
@@ -851,7 +851,7 @@ namespace CADModelSpace
         }
         private bool CanEndCmd( object parameter )
         {
-            return _OnEndEvent != null && _CADMV.IsActiveUndoableOperation;
+            return _OnEndEvent != null && _CADMV != null && _CADMV.IsActiveUndoableOperation;
         }
         /// <summary>
         /// Subscribers are told first; only then is the control's running work cancelled and its
