@@ -69,7 +69,8 @@ namespace CADModelSpace
 
                 // Distinct count of 1 means every row holds the same number of cells, and likewise
                 // for columns.
-                if (rowsCounts.Values.Distinct().Count() != 1 || colsCounts.Values.Distinct().Count() != 1)
+                if (rowsCounts.Values.Distinct().Count() != 1 || colsCounts.Values.Distinct().Count() != 1 ||
+                    rowsCounts.Values.First() != colsCounts.Count)
                 {
                     errmsg = $"Data not rectangular.";
                     return false;
