@@ -154,6 +154,7 @@ namespace CADModelSpace
 					// Accepting a file resets the axis flag and empties the current model.
 					this.YAxisUp = false;
 					_CADMV.Clear();
+					_CADMV.StartWork(new ReadFile(openFileDialog.FileName));
 				}
 			}
 			catch (Exception)
