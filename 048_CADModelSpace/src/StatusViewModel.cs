@@ -176,8 +176,8 @@ namespace CADModelSpace
         public void UpdateStatusBar(object sender, StatusBarData e)
         {
             // The shared Idle instance is always let through so the idle state can be re-applied;
-            // any other data object already shown is ignored.
-            if (e != StatusBarData.Idle && e == _CurrentStatusData)
+            // any other data object already shown is ignored unless it requests RefreshIdle.
+            if (e != StatusBarData.Idle && e == _CurrentStatusData && !e.RefreshIdle)
                 return;
             if (e == StatusBarData.Idle || e.RefreshIdle)
             {
@@ -288,6 +288,7 @@ namespace CADModelSpace
             // would produce.
             if (string.IsNullOrWhiteSpace(Entry)) { return; }
             RectangularNumericalData data = GetEntryData();
+            if (data.m == 0) { return; }
             OnEntryDone?.Invoke(this, data);
         }
         /// <summary>
