@@ -18,8 +18,8 @@ namespace CADModelSpace2D
 	public partial class CAD2DControl : CADControl
 	{
 		/// <summary>
-		/// Finishes a pending polyline or spline with however many points were placed, even one,
-		/// then always clears the command data; the other shapes are only added from
+		/// Finishes a pending polyline with however many points were placed, even one, or a spline
+		/// with at least two, then always clears the command data; the other shapes are only added from
 		/// UpdateDrawnEntity.
 		/// </summary>
 		public void EndAction()
@@ -42,7 +42,7 @@ namespace CADModelSpace2D
 				LinearPath lp = new LinearPath(_ActivePoints.ToArray());
 				AddEntity(lp, ActiveLayer.Name);
 			}
-			else if (_DrawMode == DrawMode.CURVE && _ActivePoints.Any())
+			else if (_DrawMode == DrawMode.CURVE && _ActivePoints.Count > 1)
 			{
 				Curve cv = Curve.CubicSplineInterpolation(_ActivePoints, false);
 				AddEntity(cv, ActiveLayer.Name);
@@ -292,6 +292,8 @@ namespace CADModelSpace2D
 							AddEntity(arc, ActiveLayer.Name);
 							_ActivePoints.Clear();
 						}
+						else
+							_ActivePoints.RemoveAt(2);
 					}
 					break;
 				case DrawMode.ELLIPSE:
@@ -547,7 +549,14 @@ namespace CADModelSpace2D
 			Point3D cur = pt[2];
 			if (start.DistanceTo(end) > 0.001)
 			{
-				return new Arc(start, end, cur, false);
+				try
+				{
+					return new Arc(start, end, cur, false);
+				}
+				catch (Exception)
+				{
+					return null;
+				}
 			}
 
 			return null;
