@@ -60,9 +60,9 @@ namespace CADModelSpace2D
                     clossestPoint = point;
                 }
             }
-            // This returns null when the array is empty or every point equals point3D. Callers
-            // assign the result directly to geometry.
-            return clossestPoint;
+            // When the array is empty or every point equals point3D, point3D itself is returned,
+            // so callers that assign the result directly to geometry keep the end where it is.
+            return clossestPoint ?? point3D;
         }
 
         /// <summary>
