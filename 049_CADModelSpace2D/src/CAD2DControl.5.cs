@@ -341,7 +341,8 @@ namespace CADModelSpace2D
                         {
                             ents.Add((ICurve)e);
                             // For a selected composite, the composite itself goes into the new
-                            // curve, but its member curves are the ones listed for removal.
+                            // curve, and both it and its member curves are listed for removal.
+                            entsToRemove.Add(e);
                             entsToRemove.AddRange(((CompositeCurve)e).CurveList.Cast<Entity>());
                         }
                         else
