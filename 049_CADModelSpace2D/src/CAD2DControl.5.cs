@@ -258,9 +258,9 @@ namespace CADModelSpace2D
 
                 double refDistance = _ActivePoints[0].DistanceTo(_ActivePoints[1]);
                 double scaleDistance = _ActivePoints[0].DistanceTo(_CurrentPosition);
-                // If both reference points coincide, refDistance is 0 and the factor becomes
-                // infinite or NaN. The guard below only replaces an exact 0, which happens when
-                // the cursor sits on the origin, because a zero scale would collapse the preview.
+                // A first reference point on the origin is discarded when picked, so refDistance
+                // is not 0. The guard below only replaces an exact 0, which happens when the
+                // cursor sits on the origin, because a zero scale would collapse the preview.
                 double factor = scaleDistance / refDistance;
 
                 foreach (Entity active in _ActiveEntities)

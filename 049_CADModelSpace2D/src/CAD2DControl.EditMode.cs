@@ -622,12 +622,15 @@ namespace CADModelSpace2D
                     break;
 
                 case EditMode.SCALE:
+                    if (_ActivePoints.Count == 2 && _ActivePoints[0].DistanceTo(_ActivePoints[1]) == 0)
+                        _ActivePoints.RemoveAt(1);
+
                     if (_ActivePoints.Count == 3)
                     {
                         // SCALE uses the ratio of the distance from the base point to the third
                         // pick over the distance to the second pick. Base (0,0), second (2,0) and
-                        // third (6,0) give a factor of 3. If the second pick equals the base
-                        // point, the divisor is zero.
+                        // third (6,0) give a factor of 3. A second pick equal to the base
+                        // point is discarded above, so the divisor is not zero.
                         var scaleFactor = _ActivePoints[0].DistanceTo(_ActivePoints[2]) / _ActivePoints[0].DistanceTo(_ActivePoints[1]);
 
                         var edits = new List<Tuple<Entity, Entity>>(_ActiveEntities.Count);
