@@ -300,7 +300,8 @@ namespace EntityOperators
             /// <summary>
             /// Skin of a set of tetrahedra: the faces that belong to exactly one of them, wound
             /// as seen from outside a positively oriented tetrahedron. tri2tets maps every face
-            /// (ascending key when ordered, else as wound) to the positions of its tetrahedra.
+            /// (ascending key when ordered, else as wound) to the vertex opposite it in each of its
+            /// tetrahedra.
             /// </summary>
             public static List<IndexTriangle> FindSkin(IEnumerable<(int, int, int, int)> tets,
                 out KeyedHashset<(int, int, int), int> tri2tets, bool ordered = true)
@@ -329,10 +330,8 @@ namespace EntityOperators
 
                 var faces = new List<((int, int, int) key, (int, int, int) wound)>();
                 var counts = new Dictionary<(int, int, int), int>();
-                int id = 0;
                 foreach (var tet in tets)
                 {
-                    var tid = id++;
                     if (tet.IsInvalid())
                         continue;
                     foreach (var f in Tet.Faces(tet))
@@ -340,7 +339,8 @@ namespace EntityOperators
                         var key = Ordered(f.Item1, f.Item2, f.Item3);
                         if (key.IsInvalid())
                             continue;
-                        tri2tets.Add(ordered ? key : f, tid);
+                        // The face's three vertices taken from the four leave the opposite one.
+                        tri2tets.Add(ordered ? key : f, tet.Item1 + tet.Item2 + tet.Item3 + tet.Item4 - f.Item1 - f.Item2 - f.Item3);
                         counts.TryGetValue(key, out int c);
                         counts[key] = c + 1;
                         faces.Add((key, f));
