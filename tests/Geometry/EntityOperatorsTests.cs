@@ -168,5 +168,20 @@ namespace Tests.Geometry
 
             Assert.Equal(new[] { new Point3D(0, 0, 0), new Point3D(2, 0, 0), new Point3D(2, 2, 0) }, cleaned.Vertices);
         }
+
+        [Fact]
+        public void FindSkin_MapsEachFaceToTheVertexOppositeIt()
+        {
+            // Two tetrahedra sharing the face (1, 2, 3); the map is read as the opposite vertex
+            // when the skin normals are fixed (CM2Util Volume.FixNormals).
+            var tets = new List<(int, int, int, int)> { (0, 1, 2, 3), (1, 2, 3, 4) };
+
+            List<IndexTriangle> skin = MeshUtility.Tri.FindSkin(tets, out var tri2ov, true);
+
+            Assert.Equal(6, skin.Count);
+            Assert.Equal(new[] { 3 }, tri2ov[(0, 1, 2)]);
+            Assert.Equal(new[] { 3 }, tri2ov[(1, 2, 4)]);
+            Assert.Equal(new[] { 0, 4 }, tri2ov[(1, 2, 3)].OrderBy(v => v));
+        }
     }
 }
