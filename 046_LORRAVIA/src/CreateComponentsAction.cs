@@ -94,6 +94,7 @@ namespace LORRAVIA
                     //undo the undoing
                     for (int j = 0; j < i; j++)
                         _graph.addExistingNode(_newNodes[j]);
+                    break;
                 }
             }
 
