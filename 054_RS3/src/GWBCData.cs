@@ -312,6 +312,7 @@ namespace RS3 {
                 sub_type = GWBCType.TotalHead;
             }
             public TransientPreference(TransientPreference other) : base() {
+                points = new System.Collections.ObjectModel.ObservableCollection<TransientPoint>();
                 CopyFrom(other);
             }
             /// <summary>
