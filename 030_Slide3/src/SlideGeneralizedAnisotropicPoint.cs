@@ -97,19 +97,16 @@ namespace Slide3
 
     public override GeneralizedAnisotropicPoint clone()
     {
-      // The constructor builds fresh Dip and DipDir properties with their own metadata; the
-      // assignments below then carry over values and flags.
+      // The constructor builds fresh Dip and DipDir properties with their own metadata and
+      // providers; the lines below then carry over values and flags.
       SlideGeneralizedAnisotropicPoint p = new SlideGeneralizedAnisotropicPoint(_proj);
 
-      p.Dip = Dip;
-      // The standard providers are shared by reference, not copied.
-      p._dipStandardProvider = _dipStandardProvider;
+      p.SetDip(GetDip());
       // First() throws if the metadata lacks UseBlockModelParamMeta, which restoreDefault always
       // adds when a project is present.
       p._dip.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam = _dip.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam;
 
-      p.DipDir = DipDir;
-      p._dipDirectionStandardProvider = _dipDirectionStandardProvider;
+      p.SetDipDirection(GetDipDirection());
       p._dipDir.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam = _dipDir.metaData.OfType<UseBlockModelParamMeta>().First().useBlockModelParam;
 
       p.A1 = A1;
