@@ -94,7 +94,7 @@ namespace LORRAVIA.IO.Shapefiles
 
         public static List<Point4D> LoadPointCloud(string file_name, out Point4D boundary_min, out Point4D boundary_max)
         {
-            IntPtr shp_handle = ShapeLib.SHPOpen(file_name, "rb+");
+            IntPtr shp_handle = ShapeLib.SHPOpen(file_name, "rb");
             int entities_num = 0;
             ShapeType shape_type = default(ShapeType);
             double[] min_bound = new double[4];
