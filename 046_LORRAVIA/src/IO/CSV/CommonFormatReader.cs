@@ -3,6 +3,7 @@ using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -154,7 +155,7 @@ namespace LORRAVIA.IO.CSV
                 int target_col_index = target_columns[i];
                 // If the data is valid, cast to double and store in the table
                 if (double.TryParse(column_data[target_col_index].
-                    Trim(RemoveChars), out double data))
+                    Trim(RemoveChars), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double data))
                 {
                     row[i] = data;
                 }
@@ -218,7 +219,7 @@ namespace LORRAVIA.IO.CSV
                     {
                         var s = data_str.Trim(RemoveChars);
 
-                        if (!double.TryParse(s, out double data_value))
+                        if (!double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double data_value))
                         {
                             return CollectionUtil.Empty(s) ? (double?) null : 0;
                         }
