@@ -270,8 +270,8 @@ namespace LORRAVIA
             // FrictionAngleResidual is passed through the ANGLE conversion.
             this.JCS = Units.SpecialConversions(this._jcs, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             this.FrictionAngleResidual = Units.SpecialConversions(this._FrictionAngleResidual, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
-            this.NormalStiffness = Units.SpecialConversions(this._normalStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            this.ShearStiffness = Units.SpecialConversions(this._shearStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            this.NormalStiffness = Units.SpecialConversions(this._normalStiffness, oldUnit, newUnit, Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
+            this.ShearStiffness = Units.SpecialConversions(this._shearStiffness, oldUnit, newUnit, Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
