@@ -413,16 +413,16 @@ namespace LORRAVIA
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            // Every strength and stiffness here is converted as PRESSURE with argument 3. The
-            // angle fields are left as they are; FrictionAngleResidual goes through the ANGLE
-            // conversion, which keeps its value.
+            // Every strength here is converted as PRESSURE and each stiffness as a joint
+            // stiffness, with argument 3. The angle fields are left as they are;
+            // FrictionAngleResidual goes through the ANGLE conversion, which keeps its value.
             this.TensileStrength = Units.SpecialConversions(this._tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             this.PeakCohesion = Units.SpecialConversions(this._peakCohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             this.TensileStrengthResidual = Units.SpecialConversions(this._tensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             this.FrictionAngleResidual = Units.SpecialConversions(this._frictionAngleResidual, oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
             this.CohesionResidual = Units.SpecialConversions(this._cohesionResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            this.NormalStiffness = Units.SpecialConversions(this._normalStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            this.ShearStiffness = Units.SpecialConversions(this._shearStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            this.NormalStiffness = Units.SpecialConversions(this._normalStiffness, oldUnit, newUnit, Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
+            this.ShearStiffness = Units.SpecialConversions(this._shearStiffness, oldUnit, newUnit, Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
