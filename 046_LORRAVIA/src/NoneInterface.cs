@@ -132,10 +132,10 @@ namespace LORRAVIA
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            // Both stiffnesses are converted as PRESSURE with argument 3, the same call used for
-            // stiffness in the other interface models.
-            this.NormalStiffness = Units.SpecialConversions(this._normalStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            this.ShearStiffness = Units.SpecialConversions(this._shearStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            // Both stiffnesses are converted as joint stiffness, the unit of their defaults, with
+            // argument 3, the same call used for stiffness in the other interface models.
+            this.NormalStiffness = Units.SpecialConversions(this._normalStiffness, oldUnit, newUnit, Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
+            this.ShearStiffness = Units.SpecialConversions(this._shearStiffness, oldUnit, newUnit, Unit.UnitType.JOINT_STIFFNESS_PRESSURE_PER_LENGTH, 3);
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
