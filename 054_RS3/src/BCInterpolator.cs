@@ -111,9 +111,6 @@ namespace RS3
       // The default tolerance is the square root of double machine epsilon, about 1.49e-8.
       double eps = (epsilon > 0 ? epsilon : Math.Sqrt(2.220446049250313e-16));
 
-      // This is the length of the mesh box diagonal, used below as the tolerance for the
-      // on-segment test.
-      double boxMax = triMesh.BoxMin.DistanceTo(triMesh.BoxMax);
       /// just to check if the box is within the extreme points of the mesh
       if (triMesh.BoxMin.X - eps > testPointRot.X || testPointRot.X > triMesh.BoxMax.X + eps ||
         triMesh.BoxMin.Y - eps > testPointRot.Y || testPointRot.Y > triMesh.BoxMax.Y + eps ||
@@ -182,7 +179,7 @@ namespace RS3
           /// and behaves effectively as a linear interpolate between two points
           for (int j = 0; j < 3; ++j)
           {
-            if (Utility.IsPointOnSegment(p, p2D[j], p2D[(j + 1) % 3], boxMax))
+            if (Utility.IsPointOnSegment(p, p2D[j], p2D[(j + 1) % 3], eps))
             {
               double[] valuesToInterp = new double[2] { point_to_value[coords[j]], point_to_value[coords[(j + 1) % 3]] };
               Point3D[] pointArr = new Point3D[2] { coords[j], coords[(j + 1) % 3] };
