@@ -28,5 +28,19 @@ namespace Tests.Units
 
             Assert.Equal(25.0, mc.FrictionAngleResidual, 6);
         }
+
+        [Fact]
+        public void GeosyntheticHyperbolic_MPaToKsf_ConvertsStiffnessesAsJointStiffness()
+        {
+            var ksf = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_IMPERIAL_KSF };
+            var gh = new GeosyntheticHyperbolicInterface { NormalStiffness = 1.0, ShearStiffness = 2.0 };
+
+            gh.ConvertToUnit(MPa, ksf);
+
+            // 1 MPa/m is 6.366 ksf/ft, the factor of the defaults (as a pressure, 1 MPa would be
+            // 20.885 ksf).
+            Assert.Equal(6.366, gh.NormalStiffness, 6);
+            Assert.Equal(12.732, gh.ShearStiffness, 6);
+        }
     }
 }
