@@ -135,9 +135,8 @@ namespace LORRAVIA.IO.Shapefiles.TreAltamira
                     return;
                 }
 
-                // Parsed with the current culture, so the decimal separator depends on the
-                // machine.
-                if (!double.TryParse(data, out double height))
+                // dBASE numbers always use a point, so they are parsed with the invariant culture.
+                if (!double.TryParse(data, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double height))
                 {
                     Console.WriteLine($"Height data in row {i} is not a double value.");
                     Heights = null;
