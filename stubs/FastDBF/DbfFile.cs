@@ -77,8 +77,8 @@ namespace SocialExplorer.IO.FastDBF
         }
 
         /// <summary>
-        /// Numbers in the current culture, so double.TryParse reads them back; dates as the table
-        /// stores them (yyyyMMdd); logicals as T or F.
+        /// Numbers with a point, as dBASE stores them; dates as the table stores them (yyyyMMdd);
+        /// logicals as T or F.
         /// </summary>
         private static string ToText(object value)
         {
@@ -91,9 +91,9 @@ namespace SocialExplorer.IO.FastDBF
                 case bool logical:
                     return logical ? "T" : "F";
                 case double number:
-                    return number.ToString("R", CultureInfo.CurrentCulture);
+                    return number.ToString("R", CultureInfo.InvariantCulture);
                 case IFormattable formattable:
-                    return formattable.ToString(null, CultureInfo.CurrentCulture);
+                    return formattable.ToString(null, CultureInfo.InvariantCulture);
                 default:
                     return value.ToString().TrimEnd();
             }
