@@ -125,6 +125,32 @@ namespace Tests.Import
         }
 
         [Fact]
+        public void TreAltamira_TableWithoutDatesGivesTheChosenPropertyColumn()
+        {
+            string path = Path.Combine(_dir, "nodates.shp");
+            var options = new ShapefileWriterOptions(ShapeType.PointM);
+            var code = options.AddCharacterField("CODE", 10);
+            var height = options.AddNumericDoubleField("HEIGHT");
+            var velocity = options.AddNumericDoubleField("VEL");
+            using (var writer = Shapefile.OpenWrite(path, options))
+            {
+                writer.Geometry = _factory.CreatePoint(new CoordinateM(500, 600, 0));
+                code.Value = "A";
+                height.Value = 10.0;
+                velocity.Value = 1.5;
+                writer.Write();
+            }
+
+            // TreAltamiraDatapointImporter.LoadFileIntoBuffer with "VEL" chosen in the window.
+            var table = new DbfFileReader(Path.ChangeExtension(path, ".dbf"));
+            List<double> values = table.GetValuesByPropertyName("VEL");
+            table.CloseFile();
+
+            Assert.False(table.HasDates());
+            Assert.Equal(new[] { 1.5 }, values);
+        }
+
+        [Fact]
         public void TreAltamira_FileThatIsNotPointsIsRefused()
         {
             string path = WritePolylines("not-points.shp");
