@@ -13,6 +13,7 @@ namespace RS3
     public class DynamicBCOperationNode : PropertyApplicatorNode
     {
         private EntityLevel AppliedOn;
+        private bool raisingType;
         /// <summary>Constructor.</summary>
         /// <param name="uid">uid</param>
         /// <param name="name">name</param>
@@ -36,10 +37,19 @@ namespace RS3
         {
             string propName = e.PropertyName;
 
-            // Re-raises this node's own event whenever it handles "type".
-            if (e.PropertyName == "type")
+            // Re-raises this node's own event once when it handles "type"; the flag stops the
+            // re-raised event from raising it again.
+            if (e.PropertyName == "type" && !raisingType)
             {
-                this.RaisePropertyChanged("type");
+                raisingType = true;
+                try
+                {
+                    this.RaisePropertyChanged("type");
+                }
+                finally
+                {
+                    raisingType = false;
+                }
             }
             if ("AppliedProperties" == e.PropertyName)
             {
