@@ -20,6 +20,8 @@ namespace RS3
     /// </summary>
     public class GWBCOperationNode : LORRAVIA.PropertyApplicatorNode
     {
+        private bool raisingType;
+
         public GWBCOperationNode(string uid, string name, IList<GeometryNode> geometryNodes,
             IList<EntityPiece> subEntities, PropertyData appliedProperty,
             BoundaryApplicationDuration duration, RS3ModelGraph graph)
@@ -40,9 +42,17 @@ namespace RS3
 
         void GWBCOperationNode_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "type")
+            if (e.PropertyName == "type" && !raisingType)
             {
-                RaisePropertyChanged("type");
+                raisingType = true;
+                try
+                {
+                    RaisePropertyChanged("type");
+                }
+                finally
+                {
+                    raisingType = false;
+                }
             }
             // Changing the applied property can change is_transient, so the stage range is checked
             // again.
