@@ -131,9 +131,10 @@ namespace LORRAVIA
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> uidToPFPElement)
         {
             var pfellUID = reader.ReadString();
-            if (!uidToPFPElement.ContainsKey(pfellUID)) return;
+            object pfpObject;
+            uidToPFPElement.TryGetValue(pfellUID, out pfpObject);
 
-            this.pfp_element = uidToPFPElement[pfellUID] as PFPElement;
+            this.pfp_element = pfpObject as PFPElement;
             this.eID = reader.ReadInt32();
             this.length = reader.ReadDouble();
             this.type = (PFPInterfaceType)reader.ReadInt32();
