@@ -75,11 +75,11 @@ namespace LORRAVIA
         public void fromSerialObject(BinaryReader reader, double version, Dictionary<string, object> uidToBoltElement)
         {
             var uID = reader.ReadString();
-            // Same early return in the binary format: the remaining fields are left unread and the
-            // bolt reference stays null.
-            if (!uidToBoltElement.ContainsKey(uID))
-                return;
-            this.bolt_element = uidToBoltElement[uID] as BoltElement;
+            // In the binary format an unknown uID still reads the remaining fields, so the stream
+            // stays in step; the bolt reference stays null.
+            object boltObject;
+            uidToBoltElement.TryGetValue(uID, out boltObject);
+            this.bolt_element = boltObject as BoltElement;
             this.eID = reader.ReadInt32();
 
             var install_stage_id = reader.ReadString();
