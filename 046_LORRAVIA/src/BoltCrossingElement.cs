@@ -178,9 +178,10 @@ namespace LORRAVIA
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> uidToBoltElement)
         {
             var boltUID = reader.ReadString();
-            if (!uidToBoltElement.ContainsKey(boltUID)) return;
+            object boltObject;
+            uidToBoltElement.TryGetValue(boltUID, out boltObject);
 
-            this.bolt_element = uidToBoltElement[boltUID] as BoltElement;
+            this.bolt_element = boltObject as BoltElement;
 
             this.type = (BoltCrossingType)reader.ReadInt32();
             this.eID = reader.ReadInt32();
@@ -197,7 +198,7 @@ namespace LORRAVIA
             // the project lookup.
             this.remove_stage = remove_stage_id == Stage.AFTER_LAST.UID ? Stage.AFTER_LAST : proj.Stages.ToList().Find(s => s.UID == remove_stage_id);
 
-            this.install_stage = this.bolt_element.install_stage;
+            this.install_stage = this.bolt_element?.install_stage;
 
             this.bolt_dir = new Vector3D();
             try
