@@ -150,7 +150,7 @@ namespace LORRAVIA.IOCore
 
         /// <summary>
         /// Returns false on an empty path, a missing directory part, a read-only file or any
-        /// exception. The file is created or truncated before sn runs.
+        /// exception. A missing file is created before sn runs; an existing one is left as it is.
         /// </summary>
         public static bool Save(this Project proj, string path, SaveFunction sn)
         {
@@ -168,11 +168,10 @@ namespace LORRAVIA.IOCore
             }
             try
             {
-                using (var fs = File.Create(path))
+                using (var fs = File.Exists(path) ? null : File.Create(path))
                 {
-                    fs.Close();
-                    // Checked after creating the file, because a read-only file makes File.Create
-                    // throw, and that is caught as false.
+                    fs?.Close();
+                    // Checked once the file exists, so a read-only file gives false.
                     if ((File.GetAttributes(path) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         return false;
 
