@@ -108,9 +108,8 @@ namespace RS3 {
 
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> uidToPFPElement) {
             string pfp_element_uID = reader.ReadString();
-            if (!uidToPFPElement.ContainsKey(pfp_element_uID))
-                return;
-            pfp_element = uidToPFPElement[pfp_element_uID] as PFPElement;
+            uidToPFPElement.TryGetValue(pfp_element_uID, out object pfpObject);
+            pfp_element = pfpObject as PFPElement;
             eID = reader.ReadInt32();
             length = reader.ReadDouble();
             type = (PFPInterfaceType)reader.ReadInt32();
