@@ -79,12 +79,9 @@ namespace RS3
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> uidToBoltElement)
         {
             string boltElement_uid = reader.ReadString();
-            if (!uidToBoltElement.ContainsKey(boltElement_uid))
-            {
-                return;
-            }
+            uidToBoltElement.TryGetValue(boltElement_uid, out object boltObject);
 
-            bolt_element = uidToBoltElement[boltElement_uid] as BoltElement;
+            bolt_element = boltObject as BoltElement;
             eID = reader.ReadInt32();
             string install_stage_id = reader.ReadString();
             install_grout_stage = (install_stage_id == LORRAVIA.Stage.BEFORE_FIRST.UID) ?
