@@ -167,12 +167,9 @@ namespace RS3
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> uidToBoltElement)
         {
             string boltElement_uid = reader.ReadString();
-            if (!uidToBoltElement.ContainsKey(boltElement_uid))
-            {
-                return;
-            }
+            uidToBoltElement.TryGetValue(boltElement_uid, out object boltObject);
 
-            bolt_element = uidToBoltElement[boltElement_uid] as BoltElement;
+            bolt_element = boltObject as BoltElement;
             type = (BoltCrossingType)reader.ReadInt32();
             eID = reader.ReadInt32();
             linerElementUID = reader.ReadString();
@@ -191,7 +188,7 @@ namespace RS3
                                         proj.Stages.ToList().Find((LORRAVIA.Stage s) => s.UID == remove_stage_id);
 
 
-            install_stage = bolt_element.install_stage;
+            install_stage = bolt_element?.install_stage;
             bolt_dir = new devDept.Geometry.Vector3D();
             try
             {
