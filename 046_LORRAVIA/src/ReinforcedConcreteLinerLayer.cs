@@ -1018,7 +1018,7 @@ namespace LORRAVIA
                         // In imperial units, the stored steel weight is first brought back to the
                         // metric base. Dividing by the factor for 1.0 does this, and then the
                         // metric formula applies.
-                        double Unit_Steelset_per_kNm3 = 1 / units.convert_steelset_weight(1.0, 0);
+                        double Unit_Steelset_per_kNm3 = 1 / units.convert_steelset_weight(1.0, -1);
                         double tmpUnitWgt = 9.81 * (Unit_Steelset_per_kNm3 * ReinforcementUnitWeight / Spacing / sas) / 1000.0 / 1000.0;
                         wgt += units.convert_unit_weight(tmpUnitWgt, 6); //we have to do this complicated conversion operation because we store unit weight in kN/m2, if we directly convert it from imperial to kN/m3 units, then the convert function would treat the conversion
                                                                         //using sigma instead of unit weight, then the base dimensional conversion would be significantly different from the correct one.
@@ -1056,7 +1056,7 @@ namespace LORRAVIA
                     }
                     else
                     {
-                        double Unit_Steelset_per_kNm3 = 1 / units.convert_steelset_weight(1.0, 0);
+                        double Unit_Steelset_per_kNm3 = 1 / units.convert_steelset_weight(1.0, -1);
                         double tmpUnitWgt = 9.81 * (Unit_Steelset_per_kNm3 * ReinforcementUnitWeight / Spacing / sas) / 1000.0 / 1000.0;
                         wgt += units.convert_unit_weight(tmpUnitWgt, 6); //we have to do this complicated conversion operation because we store unit weight in kN/m2, if we directly convert it from imperial to kN/m3 units, then the convert function would treat the conversion
                                                                          //using sigma instead of unit weight, then the base dimensional conversion would be significantly different from the correct one.
