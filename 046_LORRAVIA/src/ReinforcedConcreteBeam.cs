@@ -395,7 +395,8 @@ namespace LORRAVIA {
             ReinforcementStrengthShear = Units.SpecialConversions(_reinforcementStrengthShear, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             ReinforcementStrengthCompressive = Units.SpecialConversions(_reinforcementStrengthCompressive, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             ReinforcementStrengthTensile = Units.SpecialConversions(_reinforcementStrengthTensile, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            ReinforcementUnitWeight = Units.SpecialConversions(_reinforcementUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
+            // Reinforcement weight is a steel-set weight (kg/m or lb/ft), not a unit weight.
+            ReinforcementUnitWeight = Math.Round(_reinforcementUnitWeight / oldUnit.convert_steelset_weight(1.0, -1) * newUnit.convert_steelset_weight(1.0, -1), 3);
 
             Thickness = Units.SpecialConversions(_thickness, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
             ConcreteYoungsModulus = Units.SpecialConversions(_concreteYoungsModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
