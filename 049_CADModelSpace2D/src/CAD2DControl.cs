@@ -85,7 +85,7 @@ namespace CADModelSpace2D
             if (_ActivePoints.Any())
             {
                 pt = _ActivePoints.Last();
-                _ActivePoints.Remove(_ActivePoints.Last());
+                _ActivePoints.RemoveAt(_ActivePoints.Count - 1);
                 Invalidate();
             }
         }
