@@ -1,0 +1,23 @@
+using LORRAVIA;
+using Xunit;
+
+namespace Tests.Units
+{
+    public class LinerUnitConversionTests
+    {
+        private static readonly LORRAVIA.Units MPa = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_MPA };
+        private static readonly LORRAVIA.Units Psf = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_IMPERIAL_PSF };
+
+        [Fact]
+        public void ReinforcedConcrete_MetricToImperial_ConvertsSteelSetWeightToPoundsPerFoot()
+        {
+            var layer = new ReinforcedConcreteLinerLayer(null);
+            layer.restoreDefaults(MPa);
+
+            layer.ConvertToUnit(MPa, Psf);
+
+            // 37.1 kg/m = 37.1 x 2.2046 lb / 3.2808 ft = 24.930 lb/ft
+            Assert.Equal(24.930, layer.ReinforcementUnitWeight, 3);
+        }
+    }
+}
