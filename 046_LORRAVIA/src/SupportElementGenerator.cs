@@ -2371,12 +2371,12 @@ namespace LORRAVIA
                             foreach (var lnr_item in lnr_elements)
                             {
                                 linerUID = lnr_item.uID;
-                                rm_stage = _staged_project.lessThan(lnr_item.remove_stage, rm_stage) ?
+                                var cnxStage = _staged_project.lessThan(lnr_item.remove_stage, rm_stage) ?
                                             lnr_item.remove_stage : rm_stage;
                                 pile_cnxs.Add(
                                     new PFPConnectionElement(
                                         pfpCnx.pfp_element, linerUID, pfpCnx.face_cnx,
-                                        lnr_item.install_stage, rm_stage));
+                                        lnr_item.install_stage, cnxStage));
                             }
 
                         }
