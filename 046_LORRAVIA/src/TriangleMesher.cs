@@ -626,6 +626,7 @@ namespace LORRAVIA {
                             c_temp.Add(cCrvs[i]);
                         else if (i == od.Last()) {
                             cs_temp.AddRange(c_temp);
+                            c_temp.Clear();
 
                             cs_temp.Add(cCrvs[od.Last()]);
                             od.Remove(od.Last());
