@@ -201,10 +201,7 @@ namespace LORRAVIA {
                         continue;
                     }
 
-                    if (!double.TryParse(
-                            dataSheet.readStr(rowIndex, 2),
-                            out double data
-                        )) {
+                    if (!TryReadNumber(dataSheet, rowIndex, 2, out double data)) {
                         if (!InstrumentInfoDictionary[sheetName].InvalidDateDataEntriesWarned) {
                             warning +=
                                 $"Certain entries in {sheetName} sensor are skipped because either the date or data is invalid.\n";
