@@ -43,7 +43,7 @@ namespace RS3
             uID_lgn = lnr_uid;
             var allNodesUnjointed = _nids.All(n => _nids_uj.Contains(n));
             eID = -1;
-            nIDs = (after_interface || !allNodesUnjointed) ? Enumerable.Repeat(-1, _nids.Count).ToList() : new List<int>(_nids);
+            nIDs = (_after_interface || !allNodesUnjointed) ? Enumerable.Repeat(-1, _nids.Count).ToList() : new List<int>(_nids);
             nIDs_internal = new List<int>(_nids);
             layer = _layer;
             normal = _normal;
