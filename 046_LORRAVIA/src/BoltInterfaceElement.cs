@@ -57,13 +57,13 @@ namespace LORRAVIA
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
             var uID = shObject.ReadString();
-            // If the bolt is not registered yet, the method returns before reading eID and the
-            // stage, and bolt_element stays null. Any later getter that goes through the bolt
-            // would then throw.
-            if (!shDoc.ArbitraryData.ContainsKey(uID))
-                return;
+            // If the bolt is not registered yet, eID and the stage are still read so the stream
+            // stays in step, but bolt_element stays null. Any later getter that goes through the
+            // bolt would then throw.
+            object boltObject;
+            shDoc.ArbitraryData.TryGetValue(uID, out boltObject);
             // The "as" cast gives null if the uID maps to an object that is not a BoltElement.
-            this.bolt_element = shDoc.ArbitraryData[uID] as BoltElement;
+            this.bolt_element = boltObject as BoltElement;
             this.eID = shObject.ReadInt32();
             var install_stage_id = shObject.ReadString();
             this.install_grout_stage = install_stage_id == Stage.BEFORE_FIRST.UID ? Stage.BEFORE_FIRST :
