@@ -112,10 +112,11 @@ namespace LORRAVIA
 
             var boltUID = shObject.ReadString();
             // If the referenced bolt was not restored earlier into ArbitraryData, the rest of this
-            // record is left unread and the element keeps only its project reference.
-            if (!shDoc.ArbitraryData.ContainsKey(boltUID)) return;
+            // record is still read so the stream stays in step; bolt_element stays null.
+            object boltObject;
+            shDoc.ArbitraryData.TryGetValue(boltUID, out boltObject);
 
-            this.bolt_element = shDoc.ArbitraryData[boltUID] as BoltElement;
+            this.bolt_element = boltObject as BoltElement;
 
             this.type = (BoltCrossingType)shObject.ReadInt32();
             this.eID = shObject.ReadInt32();
@@ -149,7 +150,7 @@ namespace LORRAVIA
             {
 
                 // Older files fall back to the bolt's own install stage.
-                this.install_stage = this.bolt_element.install_stage;
+                this.install_stage = this.bolt_element?.install_stage;
 
                 this.bolt_dir = new Vector3D();
                 try
