@@ -118,11 +118,12 @@ namespace LORRAVIA
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
             var pfellUID = shObject.ReadString();
-            // An unresolved uID leaves the record unread and pfp_element null, so later property
-            // access throws.
-            if (!shDoc.ArbitraryData.ContainsKey(pfellUID)) return;
+            // An unresolved uID still reads the rest of the record but leaves pfp_element null, so
+            // later property access throws.
+            object pfpObject;
+            shDoc.ArbitraryData.TryGetValue(pfellUID, out pfpObject);
 
-            this.pfp_element = shDoc.ArbitraryData[pfellUID] as PFPElement;
+            this.pfp_element = pfpObject as PFPElement;
             this.eID = shObject.ReadInt32();
             this.length = shObject.ReadDouble();
             this.type = (PFPInterfaceType)shObject.ReadInt32();
