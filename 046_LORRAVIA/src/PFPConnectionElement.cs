@@ -71,9 +71,10 @@ namespace LORRAVIA
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
             var pfpUID = shObject.ReadString();
-            if (!shDoc.ArbitraryData.ContainsKey(pfpUID)) return;
+            object pfpObject;
+            shDoc.ArbitraryData.TryGetValue(pfpUID, out pfpObject);
 
-            this.pfp_element = shDoc.ArbitraryData[pfpUID] as PFPElement;
+            this.pfp_element = pfpObject as PFPElement;
             this.eID = shObject.ReadInt32();
             this.linerlayer_or_interface_guid = shObject.ReadString();
             int facecnx_count = shObject.ReadInt32();
@@ -95,7 +96,7 @@ namespace LORRAVIA
                 this.install_stage = install_stage_id == Stage.BEFORE_FIRST.UID ? Stage.BEFORE_FIRST : install_stage_id == Stage.AFTER_LAST.UID ? Stage.AFTER_LAST : proj.Stages.ToList().Find(s => s.UID == install_stage_id);
             }
             else
-                this.install_stage = pfp_element.install_stage;
+                this.install_stage = pfp_element?.install_stage;
         }
 
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> uidToPFPElement)
