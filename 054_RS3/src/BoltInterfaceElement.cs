@@ -57,14 +57,10 @@ namespace RS3
         public void fromSerialObject(LORRAVIA.SerialHierarchicalObjectElement shObject, LORRAVIA.SerialHierarchicalDocumentWithMetadata shDoc)
         {
             string boltElement_uid = shObject.ReadString();
-            // An unknown bolt uID returns at once, leaving bolt_element unset and the remaining
-            // fields unread.
-            if (!shDoc.ArbitraryData.ContainsKey(boltElement_uid))
-            {
-                return;
-            }
+            // An unknown bolt uID leaves bolt_element unset; the remaining fields are still read.
+            shDoc.ArbitraryData.TryGetValue(boltElement_uid, out object boltObject);
             
-            bolt_element = shDoc.ArbitraryData[boltElement_uid] as BoltElement;
+            bolt_element = boltObject as BoltElement;
             eID = shObject.ReadInt32();
             string install_stage_id = shObject.ReadString();
             // The BEFORE_FIRST and AFTER_LAST stages are matched by UID first because they are not
