@@ -99,12 +99,9 @@ namespace RS3
             double file_version = shDoc.getVersionMetadata("MESHER3D_FILE_VERSION");
 
             string boltElement_uid = shObject.ReadString();
-            if (!shDoc.ArbitraryData.ContainsKey(boltElement_uid))
-            {
-                return;
-            }
+            shDoc.ArbitraryData.TryGetValue(boltElement_uid, out object boltObject);
 
-            bolt_element = shDoc.ArbitraryData[boltElement_uid] as BoltElement;
+            bolt_element = boltObject as BoltElement;
             type = (BoltCrossingType)shObject.ReadInt32();
             eID = shObject.ReadInt32();
             linerElementUID = shObject.ReadString();
@@ -141,7 +138,7 @@ namespace RS3
             }
             else
             {
-                this.install_stage = bolt_element.install_stage;
+                this.install_stage = bolt_element?.install_stage;
                 bolt_dir = new devDept.Geometry.Vector3D();
                 // Direction runs from the first to the last bolt node and is normalized unless it
                 // is zero. For example, (0,0,0) to (0,0,4) gives (0,0,1). If the bolt has no
