@@ -92,12 +92,10 @@ namespace RS3 {
 
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc) {
             string pfp_element_uID = shObject.ReadString();
-            // If the parent uID is unknown, the method returns before reading the remaining
-            // fields. The rest of this object's record is then left unread and every field stays
-            // unset.
-            if (!shDoc.ArbitraryData.ContainsKey(pfp_element_uID))
-                return;
-            pfp_element = shDoc.ArbitraryData[pfp_element_uID] as PFPElement;
+            // If the parent uID is unknown, pfp_element stays unset but the remaining fields are
+            // still read, so the rest of this object's record is not left in the stream.
+            shDoc.ArbitraryData.TryGetValue(pfp_element_uID, out object pfpObject);
+            pfp_element = pfpObject as PFPElement;
             eID = shObject.ReadInt32();
             length = shObject.ReadDouble();
             // The enums are stored as ints, so reordering their members would change how existing
