@@ -59,10 +59,9 @@ namespace RS3 {
 
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc) {
             string pfp_element_uID = shObject.ReadString();
-            // Returning early leaves the rest of this object's record unread and all fields unset.
-            if (!shDoc.ArbitraryData.ContainsKey(pfp_element_uID))
-                return;
-            pfp_element = shDoc.ArbitraryData[pfp_element_uID] as PFPElement;
+            // An unknown uID leaves pfp_element unset; the rest of this object's record is still read.
+            shDoc.ArbitraryData.TryGetValue(pfp_element_uID, out object pfpObject);
+            pfp_element = pfpObject as PFPElement;
             eID = shObject.ReadInt32();
             linerlayer_or_interface_guid = shObject.ReadString();
             int face_cnx_cnt = shObject.ReadInt32();
@@ -91,7 +90,7 @@ namespace RS3 {
                 // and PFPConnectionElements. So there is no means to set these stages
                 // based on this older file. So use the install stage of the parent
                 // PFPElement as the next best approximation.
-                install_stage = pfp_element.install_stage;
+                install_stage = pfp_element?.install_stage;
             }
         }
 
