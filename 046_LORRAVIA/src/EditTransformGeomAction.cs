@@ -54,6 +54,7 @@ namespace LORRAVIA
                     {
                         success = false;
                         Log = "Failed to edit transformation";
+                        _graph.addExistingNode(_oldNode);
                     }
                     else
                     {
