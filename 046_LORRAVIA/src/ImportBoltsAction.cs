@@ -30,7 +30,7 @@ namespace LORRAVIA
             for (int i = 0; i < this._boltEntries.Count; i++)
                 this._importedBoltsGroups.Add(null);
             Affects.Add("Mesh", false);
-            Affects.Add("Results", false);
+            Affects.Add("Results", true);
         }
 
         public override bool Do()
