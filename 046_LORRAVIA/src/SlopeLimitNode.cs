@@ -299,14 +299,15 @@ namespace LORRAVIA {
 		}
 
 		/// <summary>
-		/// Copy constructor carries over only name, colour, type and limit type. Box, Z range,
-		/// flags and rotation stay at their defaults.
+		/// Copy constructor carries over name, colour, type, limit type, box, Z range, flags and
+		/// rotation.
 		/// </summary>
 		public SlopeLimitData(SlopeLimitData w)
 			: base(w.Name,w.Colour,w.PropertyType,null)
 		{
 			FileLabel = GetName();
 			LimitType = w.LimitType;
+			copyProperties(w);
 		}
 
 		public enum SlopeLimitType {
