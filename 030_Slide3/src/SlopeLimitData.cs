@@ -65,14 +65,15 @@ namespace Slide3
         }
 
         /// <summary>
-        /// Copies only name, colour, type and limit type; box, Z limits, projection flag and
-        /// rotation keep their defaults, so Clone returns a region with default extents.
+        /// Copies name, colour, type, limit type, box, Z limits, projection flag and rotation, so
+        /// Clone returns a region with the same extents.
         /// </summary>
         public SlopeLimitData(SlopeLimitData w)
             : base(w.Name, w.Colour, w.PropertyType)
         {
             this.FileLabel = this.GetName();
             this.LimitType = w.LimitType;
+            copyProperties(w);
         }
 
         public override string GetContextIndependentIconPath()
