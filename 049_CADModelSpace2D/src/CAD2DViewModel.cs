@@ -530,7 +530,7 @@ namespace CADModelSpace2D
             // end, this slice would pick the wrong entities.
             List<Entity> newEntities = new List<Entity>(_CAD2DMV.Entities.ToList().GetRange(entCountBeforePaste, entCountAfterPaste - entCountBeforePaste));
             // Pasted entities are tracked as transient so that ClearTransientEntities removes them
-            // when the action ends or completes, unless they have been settled by then.
+            // when the action is cancelled, unless a Done has settled them by then.
             _TransientEntities.AddRange(newEntities);
 
             foreach (Entity entity in newEntities)
@@ -662,6 +662,8 @@ namespace CADModelSpace2D
             // The close-curve item is added by the draw tool while it is active and must be
             // removed here, or it would stay in the menu after the action ends.
             ContextMenu.RemoveItem(DrawVM.CloseICurveContextMenuItem);
+            // A completed action settles pasted entities, so they stay in the model.
+            _TransientEntities.Clear();
             ClearTransientEntities();
 
 
