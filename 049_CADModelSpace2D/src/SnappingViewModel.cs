@@ -111,6 +111,12 @@ namespace CADModelSpace2D
 					break;
 				}
 			}
+			RaisePropertyChanged(nameof(IsVertexSnapOn));
+			RaisePropertyChanged(nameof(IsEdgeSnapOn));
+			RaisePropertyChanged(nameof(IsEndSnapOn));
+			RaisePropertyChanged(nameof(IsMidSnapOn));
+			RaisePropertyChanged(nameof(IsCentreSnapOn));
+			RaisePropertyChanged(nameof(IsQuadSnapOn));
 		}
 
 		#region Properties
