@@ -157,15 +157,15 @@ namespace CADModelSpace2D
             // This reduces to |t3 - t2|, which is nonzero when the auxiliary point does not
             // project onto the end point.
             double d1 = Math.Abs(t1 - t2 - (t1 - t3));
-            // If no resulting piece passes through p2, the direction guess was wrong, so the
-            // search reruns with start and end swapped; checkOpposite is false on that call, which
-            // stops it from recursing again.
+            // If no resulting piece passes through p2's point on c, the direction guess was wrong,
+            // so the search reruns with start and end swapped; checkOpposite is false on that call,
+            // which stops it from recursing again.
             if (c.IsClosed && checkOpposite && d1 > 1e-9)
             {
                 bool b = true;
                 foreach (var curve in res)
                 {
-                    if (curve.Project(p2, out double t) && curve.PointAt(t).DistanceTo(p2) < 1e-9)
+                    if (curve.Project(p2, out double t) && curve.PointAt(t).DistanceTo(c.PointAt(t2)) < 1e-9)
                     {
                         b = false;
                         break;
