@@ -306,17 +306,21 @@ namespace CADModelSpace3D
             }
 
             // Blocks
-            foreach (var block in _CAD3DMV.Blocks)
+            foreach (var br in _CAD3DMV.Entities.OfType<BlockReference>())
             {
-                foreach (var e in block.Entities)
+                if (!_CAD3DMV.Blocks.Contains(br.BlockName))
+                    continue;
+                foreach (var e in _CAD3DMV.Blocks[br.BlockName].Entities)
                 {
                     var layer = _CAD3DMV.Layers[e.LayerName];
                     if (!layer.Visible)
                         continue;
                     
                     var section_l_name = "Section " + _SectionPlaneID.ToString() + ": " + layer.Name;
-                    if (e is Mesh mesh)
+                    if (e is Mesh local_mesh)
                     {
+                        Mesh mesh = (Mesh)local_mesh.Clone();
+                        mesh.TransformBy(br.Transformation);
                         ICurve[] sections = mesh.Section(pln);
                         if (sections.Any())
                         {
@@ -393,10 +397,12 @@ namespace CADModelSpace3D
         {
             if (!_CAD3DMV.Blocks.Contains(block_name))
                 return;
-            _CAD3DMV.Blocks.Remove(block_name);
 
-            BlockReference bref = _BlockName2BlockReference[block_name];
-            EntitiesVM.Remove(bref);
+            if (_BlockName2BlockReference.TryGetValue(block_name, out BlockReference bref))
+            {
+                EntitiesVM.Remove(bref);
+                _BlockName2BlockReference.Remove(block_name);
+            }
             _CAD3DMV.Blocks.Remove(block_name);
         }
         #endregion
