@@ -99,15 +99,17 @@ namespace DesignStandards
             // file shifts every value after it.
             List<DesignStandard> standards = new List<DesignStandard>();
             // Only the header and count lines are checked for null. A truncated or malformed file
-            // throws from Substring here, and no catch exists, unlike the export path.
-            using ( StreamReader reader = new StreamReader( File.Open( dlg.FileName, FileMode.Open ) ) )
+            // throws from Substring here, and the catch below reports it and returns null.
+            try
+            {
+            using ( StreamReader reader = new StreamReader( File.Open( dlg.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) ) )
             {
                 string line = reader.ReadLine();
                 if ( !line.Contains( "design approach start" ) )
                 {
                     // A file whose first line lacks the start marker yields null, the same result
-                    // as a cancelled dialog. An empty file makes the first line null and throws
-                    // here instead.
+                    // as a cancelled dialog. An empty file makes the first line null and throws;
+                    // the catch below reports it and returns null.
                     return null;
                 }
 
@@ -214,6 +216,12 @@ namespace DesignStandards
                 }
                 reader.Close();
                 return standards;
+            }
+            }
+            catch ( Exception ex )
+            {
+                System.Windows.MessageBox.Show( "Error importing design standard file.\n" + ex.Message );
+                return null;
             }
         }
     }
