@@ -1076,6 +1076,7 @@ namespace DFN3D
                 // UpdateStochasticPropertyGridItems.
                 _PropertyGridItems.RemoveRange(_DipItems);
                 _PropertyGridItems.RemoveRange(_DipDirItems);
+                _PropertyGridItems.RemoveRange(_FisherItems);
                 _PropertyGridItems.AddRange(_FisherItems);
             }
         }
