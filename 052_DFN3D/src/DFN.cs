@@ -430,6 +430,15 @@ namespace DFN3D
             // end condition is OpenAtFracture.
             _PropertyGridItems.Add(new PropertyGridItem { JointProperty = "DFNProperty" });
             _PropertyGridItems.Add(new PropertyGridItem { EndConditionProperty = "EndCondition" });
+            if (_DFNModel.EndCondition == EndConditionType.OPEN_AT_CONTACTS)
+            {
+                _EndConditionItems.AddRange(new List<PropertyGridItem>() {
+                    new PropertyGridItem { PropertyName = "OpenAtSurfaceContact" },
+                    new PropertyGridItem { PropertyName = "OpenAtExternalContact" },
+                    new PropertyGridItem { PropertyName = "OpenAtExcavationContact" },
+                    new PropertyGridItem { PropertyName = "OpenAtMaterialContact" } });
+                _PropertyGridItems.AddRange(_EndConditionItems);
+            }
         }
 
         public string CopyDFNSVG { get; set; }
