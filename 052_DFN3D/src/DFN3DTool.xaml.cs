@@ -193,8 +193,8 @@ namespace DFN3D
 
             // Only reached when the selection moves to a different set. oldVM and activeVM both
             // come from the tree's old and new items, so the first selection change, which has no
-            // old item, would reach oldVM.HasError with a null oldVM if the two sets differ.
-            if (oldVM != activeVM && oldVM.HasError)
+            // old item, has a null oldVM and skips the checks on the set being left.
+            if (oldVM != activeVM && oldVM != null && oldVM.HasError)
             {
                 _ = DXMessageBox.Show("There are errors in the parameters defining the DFNs in " + oldVM.Name + ". Please " +
                                  "correct.", "Errors", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -203,7 +203,7 @@ namespace DFN3D
             // A set with errors never gets its pending changes applied here. Pressing Cancel in
             // the prompt cancels the view model's running work instead of applying the changes,
             // and the new selection still goes ahead.
-            if (oldVM != activeVM && oldVM.HasChangesPending && !oldVM.HasError)
+            if (oldVM != activeVM && oldVM != null && oldVM.HasChangesPending && !oldVM.HasError)
             {
                 var result = DXMessageBox.Show("There are changes to " + oldVM.Name + " that will be applied.",
                                                "Pending changes",
@@ -220,10 +220,10 @@ namespace DFN3D
                 }
             }
 
-            // PreCancelWork runs only when the set being left has no work in progress and the
+            // PreCancelWork runs only when the set being left, if any, has no work in progress and the
             // newly selected set has no errors. So background work started by DoPendingChanges
             // just above is not pre-cancelled.
-            if (oldVM != activeVM && !oldVM.IsWork.InProgress && !activeVM.HasError)
+            if (oldVM != activeVM && (oldVM == null || !oldVM.IsWork.InProgress) && !activeVM.HasError)
             {
                 _VM.PreCancelWork();
             }
