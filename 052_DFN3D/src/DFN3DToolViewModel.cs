@@ -384,7 +384,7 @@ namespace DFN3D
     {
       // A set is copied only when it has no errors and no pending changes, so the clone has the
       // applied state.
-      return !DoWorkState.InProgress && !ActiveSet.HasError && !ActiveSet.HasChangesPending;
+      return !DoWorkState.InProgress && ActiveSet != null && !ActiveSet.HasError && !ActiveSet.HasChangesPending;
     }
 
     void OnCopyDFNSetCmd(object parameter)
@@ -486,10 +486,10 @@ namespace DFN3D
         return;
 
       // Re-added sets go to the end of DFNSets, so their original order is not restored. The flag
-      // check above prevents adding them twice.
+      // check above and the membership check below prevent adding them twice.
       foreach (KeyValuePair<string, DFNSetViewModel> kv in _ID2SetVM)
       {
-        if (!_usedDFNIDs.Contains(kv.Key))
+        if (!_usedDFNIDs.Contains(kv.Key) && !DFNSets.Contains(kv.Value))
         {
           DFNSets.Add(kv.Value);
         }
@@ -612,7 +612,7 @@ namespace DFN3D
     bool CanPreviewDFNCmd(object parameter)
     {
       // Preview applies pending changes, so it needs some pending and no errors.
-      return !DoWorkState.InProgress && ActiveSet.HasChangesPending && !ActiveSet.HasError;
+      return !DoWorkState.InProgress && ActiveSet != null && ActiveSet.HasChangesPending && !ActiveSet.HasError;
     }
 
     void OnPreviewDFNCmd(object parameter)
@@ -640,7 +640,7 @@ namespace DFN3D
     bool CanRandomizeSetCmd(object parameter)
     {
       // Regenerating a set needs a ready set with at least one stochastic DFN.
-      bool canRandomizeSet = !DoWorkState.InProgress && ActiveSet.IsSetReady;
+      bool canRandomizeSet = !DoWorkState.InProgress && ActiveSet != null && ActiveSet.IsSetReady;
 
       if (!canRandomizeSet)
         return false;
@@ -687,7 +687,7 @@ namespace DFN3D
 
     bool CanRandomizeDFNCmd(object parameter)
     {
-      return !DoWorkState.InProgress && !ActiveSet.HasError && ActiveDFN != null && ActiveDFN is StochasticDFNViewModel;
+      return !DoWorkState.InProgress && ActiveSet != null && !ActiveSet.HasError && ActiveDFN != null && ActiveDFN is StochasticDFNViewModel;
     }
 
     void OnRandomizeDFNCmd(object parameter)
