@@ -83,9 +83,9 @@ namespace DFN3D
             InstallStages = new ReadOnlyObservableCollection<Stage>(s1);
 
             RemoveStages = new ObservableCollection<Stage>();
-            // Fills the removal list from the first stage; this needs at least one project stage,
-            // or First throws.
-            UpdateRemoveStages(InstallStages.First());
+            // Fills the removal list from the settings install stage, or from the first stage when
+            // none is set; First needs at least one project stage, or it throws.
+            UpdateRemoveStages(settings.InstallStage ?? InstallStages.First());
 
             SelectedInstallStage = settings.InstallStage;
             SelectedRemoveStage = settings.RemoveStage;
