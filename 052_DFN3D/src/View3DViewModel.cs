@@ -56,8 +56,9 @@ namespace DFN3D
             _MS.IsProgressBarVisible(false); // a visible progress bar causes redraws on resizing
 
             var geo = new List<Entity>();
-            // A null dvm makes the foreach throw, because ?. yields a null sequence.
-            foreach (var dfn_vmodel in dvm?.DFNItems)
+            // A null dvm leaves the geometry empty.
+            if (dvm != null)
+            foreach (var dfn_vmodel in dvm.DFNItems)
             {
                 // mark all entities initially NOT selected
                 foreach (var entity in dfn_vmodel.Geometry)
@@ -83,7 +84,7 @@ namespace DFN3D
 
             // The box is drawn only if it has a positive size on all three axes; otherwise any old
             // box block is removed.
-            var bbok = (dset.Xmin < dset.Xmax) && (dset.Ymin < dset.Ymax) && (dset.Zmin < dset.Zmax);
+            var bbok = dset != null && (dset.Xmin < dset.Xmax) && (dset.Ymin < dset.Ymax) && (dset.Zmin < dset.Zmax);
             if (_IsShowBoundingBox && bbok)
             {
                 Block block = GetBoundingBoxEdgeBlock(dset);
@@ -161,7 +162,8 @@ namespace DFN3D
                     DFNSetViewModel dset = (sender as DFN3DToolViewModel).ActiveSet;
 
                     var geo = new List<Entity>();
-                    foreach (var v in dset?.DFNItems)
+                    if (dset != null)
+                    foreach (var v in dset.DFNItems)
                     {
                         foreach (var entity in v.Geometry)
                         {
