@@ -104,9 +104,10 @@ namespace RS3
             }
             else
             {
-                // A redo re-adds the same applicator node, without running the conflict solver
-                // again.
+                // A redo re-adds the same applicator node, then replays the kept conflict
+                // solver's changes.
                 success = _project.GeomGraph.addExistingNode(_newNode);
+                success &= bc_solver.RedoConflictSolving();
                 if (!success)
                 {
                     Log = "Failed to apply " + _appliedProperty.Name + " on\n";
