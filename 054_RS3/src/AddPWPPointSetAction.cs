@@ -213,6 +213,14 @@ namespace RS3
                 proj.RS3ModelGraph.removeSubTreeFromGraph(node);
             }
 
+            // Moving a reused node above takes its load operation out with its subtree, and Undo
+            // unlinked each load operation from its parents; this relinks it and brings back its
+            // load nodes.
+            foreach (WP_LoadOperationNode load_node in load_nodes)
+            {
+                proj.RS3ModelGraph.addExistingNode(load_node);
+            }
+
             return added_successfully;
         }
 
@@ -231,6 +239,11 @@ namespace RS3
             foreach (PWPPointSetData property in old_water_properties)
             {
                 proj.AddPropertyData(property);
+            }
+
+            foreach (WP_LoadOperationNode load_node in load_nodes)
+            {
+                proj.RS3ModelGraph.removeSubTreeFromGraph(load_node);
             }
 
             foreach (PWPPointSetNode node in added_nodes)
