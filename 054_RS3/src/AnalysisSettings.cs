@@ -216,8 +216,8 @@ namespace RS3
         public bool joint_tension_reduces_joint_stiffness { get; set; }
 
         /// <summary>
-        /// Not copied by copyFrom and not saved or loaded, so it keeps the constructor value of
-        /// 0.01 after a copy or a reload.
+        /// Copied by copyFrom, but not saved or loaded, so it keeps the constructor value of 0.01
+        /// after a reload.
         /// </summary>
         public double joint_tension_reduce_factor { get; set; }
 
@@ -458,8 +458,7 @@ namespace RS3
             copyFrom(other);
         }
         /// <summary>
-        /// Copies every setting except joint_tension_reduces_joint_stiffness and
-        /// joint_tension_reduce_factor. When other.Units is null, the current units are kept
+        /// Copies every setting. When other.Units is null, the current units are kept
         /// unchanged.
         /// </summary>
         public virtual void copyFrom(AnalysisSettings other)
@@ -500,6 +499,8 @@ namespace RS3
             EnableFileRecovery = other.EnableFileRecovery;
             is_tensile_failure_HoekBrown = other.is_tensile_failure_HoekBrown;
             is_tensile_failure_shear_strehgth = other.is_tensile_failure_shear_strehgth;
+            joint_tension_reduces_joint_stiffness = other.joint_tension_reduces_joint_stiffness;
+            joint_tension_reduce_factor = other.joint_tension_reduce_factor;
             load_step_type = other.load_step_type;
         }
         /// <summary>
