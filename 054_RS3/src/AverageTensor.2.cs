@@ -9,8 +9,8 @@ namespace RS3
     /// The class takes a approach where it "averages" the scalar components of the tensors 
     /// then uses the average to display
     ///
-    /// Important Side Note.  When you add, you are adding a TOTAL stress with the KNOWLEDGE that it has
-    /// air and pore in it. Thus there should not be a -PORE added to this type of tensor
+    /// Important Side Note.  The stresses added are effective; only a total normal stress gets the
+    /// stage pore pressure added, and no other component has a pore term.
     /// </summary>
     public class AverageTensor
     {
@@ -577,15 +577,15 @@ namespace RS3
 
 
             // This call replaces sxx_loc and syy_loc with the in-plane principal stresses and
-            // sxy_loc with an angle in degrees. invariants then treats that angle as a shear
-            // stress.
+            // sxy_loc with an angle in degrees. In the principal axes the in-plane shear is zero,
+            // so invariants is given 0 in the shear slot.
             get_principal_stresses(ref sxx_loc, ref syy_loc, ref sxy_loc);
 
             double s1 = 0.0, s2 = 0.0, s3 = 0.0, P = 0.0;
             // The outputs are bound out of their declared order: I1 goes to s2, J2 to s3, the Lode
             // angle to s1 and the mean stress to P. That is why s3 is the quantity square-rooted
             // below.
-            invariants(sxx_loc, syy_loc, szz_loc, syz_loc, sxz_loc, sxy_loc, out s2, out s3, out s1, out P) ;
+            invariants(sxx_loc, syy_loc, szz_loc, syz_loc, sxz_loc, 0.0, out s2, out s3, out s1, out P) ;
 
             if (return_p)
                 return P;
@@ -1076,12 +1076,11 @@ namespace RS3
                     {
                         case (eAverageTensorStageType.TENSOR_STAGE):
                         case (eAverageTensorStageType.TENSOR_DIF_DISPLACE):
-                            // The total stress is the stored average plus the stage pore pressure,
-                            // so a total-stress tensor must not have pore pressure subtracted
-                            // again when it is added. Shears, strains, flux, gradient and failure
-                            // all come through this branch, so they also get the stage pore
-                            // pressure added.
-                            return stage_data.get_average_value(tensor_lookup.m_material) + get_pore();
+                            // The stored normal stresses are effective (ResultsSolidsForStage adds
+                            // SIGMA_XX..ZZ), so a total normal stress is the stored average plus the
+                            // stage pore pressure. Shears, strains, flux, gradient and failure also
+                            // come through this branch and are returned as stored.
+                            return stage_data.get_average_value(tensor_lookup.m_material) + (can_be_effective ? get_pore() : 0.0);
                         case (eAverageTensorStageType.TENSOR_REF_STAGE):
                            // Reference-stage and differential lookups return double.MaxValue as a
                            // no-data marker. Callers that subtract or combine values must test for
