@@ -316,9 +316,10 @@ namespace RS3
                     // Counts the gap from the start point up to the bottom of the found block,
                     // capped at the layer thickness.
                     depth_accounted = Math.Min(corner_min.Z - model_global_coords.Z, dist_boundary);
-                    // The index is not moved to nearestIdx here, so the loop below goes on from
-                    // the start point's own index.
+                    // The index is moved to nearestIdx here, so the loop below goes on from
+                    // the found block.
                     sv += nearestblockuwt * depth_accounted;
+                    index = nearestIdx;
                 }
                 else
                 {
