@@ -161,9 +161,11 @@ namespace RS3
                                     // Point forces go into the "forces" block and prescribed
                                     // displacements into the "solid restraints" block. Both are
                                     // written after every pile has been processed. The helper can
-                                    // return an empty string, and that string is still added to
+                                    // return an empty string, and such a string is not added to
                                     // the list.
-                                    displacements.Add(write_pile_forepoles_point_force_or_displacement(pfpi_elements, appliedProperty, s));
+                                    string strForce = write_pile_forepoles_point_force_or_displacement(pfpi_elements, appliedProperty, s);
+                                    if (!string.IsNullOrEmpty(strForce))
+                                        displacements.Add(strForce);
                                 }
                                 else if (appliedProperty.ForceDisplacementType == ForceType.DISPLACEMENT)
                                 {
@@ -511,9 +513,16 @@ namespace RS3
             foreach (var kv in pwp_interpolation_surface_nodes)
             {
                 GeometryNode wn = project.GeomGraph.getNodeFromID(kv.Key) as GeometryNode;
-                // Each interpolation surface replaces the pairings from the one before, so only
-                // the last surface in the loop is written.
-                interpolating_nodes = get_node_pairings_from_pwp_interpolation_surface(wn, kv.Value);
+                // The pairings from every interpolation surface are merged, so all surfaces are
+                // written.
+                var pairings = get_node_pairings_from_pwp_interpolation_surface(wn, kv.Value);
+                if (pairings != null)
+                {
+                    if (interpolating_nodes == null)
+                        interpolating_nodes = new Dictionary<int, Tuple<int, double>>();
+                    foreach (var p in pairings)
+                        interpolating_nodes[p.Key] = p.Value;
+                }
             }
 
 
