@@ -104,7 +104,7 @@ namespace RS3
                         string orientStr = useBlkModelOrientation ? (" Dip: " + joint.GetDip().ToString() + " Dipdir: " + joint.GetDipDirection().ToString()) :
                             (@" Nx: " + (nv).X + @" Ny: " + (nv).Y + @" Nz: " + nv.Z);
                         im += @"A1: " + joint.A1.ToString() + @" B1: " + joint.B1.ToString() + @" A2: " + joint.A2.ToString() + @" B2: " + joint.B2.ToString() + @" Joint_Material: " + (mat_joint_id + 1) +
-                            orientStr + @" SSR: " + (m.UseSSR ? 1 : 0) + (!ReferenceEquals(joint, jointed_strength.multiYieldGeneralSurfaceJoints.Last()) ? Environment.NewLine : "");
+                            orientStr + @" SSR: " + (m.UseSSR ? 1 : 0);
 
                         if (ComputeFileWriter.BlockModel.GeneralizeAnisotropicBlockDataOptionApplicable(m, joint as RS3GeneralizedAnisotropicPoint, bmImported))
                         {
@@ -113,6 +113,7 @@ namespace RS3
                             // the orientation itself comes from the block model.
                             im += (string.IsNullOrEmpty(option) || !useBlkModelOrientation) ? "" : Environment.NewLine + "  " + option;
                         }
+                        im += !ReferenceEquals(joint, jointed_strength.multiYieldGeneralSurfaceJoints.Last()) ? Environment.NewLine : "";
 
                     }
                 }
