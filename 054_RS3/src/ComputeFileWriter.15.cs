@@ -145,16 +145,12 @@ namespace RS3
                     else
                     {
                         double min_dist_seg = double.MaxValue;
-                        // Edges run between consecutive vertices only; the loop stops at the last
-                        // vertex, so the closing edge back to the first vertex is not checked. For
-                        // the triangles passed in, this gives two of the three edges.
+                        // Edges run between consecutive vertices, and the last vertex joins back
+                        // to the first, so the closing edge is checked too. For the triangles
+                        // passed in, this gives all three edges.
                         for (int idx = 0; idx < pl.Count(); idx++)
                         {
-                            int jdx = idx + 1;
-                            if (jdx >= pl.Count())
-                            {
-                                break;
-                            }
+                            int jdx = (idx + 1) % pl.Count();
                             Segment3D seg = new Segment3D(pl[idx], pl[jdx]);
                             double seg_min_projected_u_ctr = seg.ClosestPointTo(pt);
                             Point3D seg_min_pt_ctr = seg.PointAt(seg_min_projected_u_ctr);
