@@ -134,10 +134,9 @@ namespace RS3
                         if (cableBoltTypeProps.HasBulge)
                         {
                             bool needsBulge = false;
-                            // Only the first percentage whose position lies at or beyond the
-                            // element start is tested, and the loop breaks whether or not that
-                            // percentage matches. This means later percentages are never tried, so
-                            // the result depends on the list order.
+                            // Every percentage is tested in turn, and the loop stops at the first
+                            // one whose position lies within the element, so the list order does
+                            // not matter.
                             foreach (var length in cableBoltTypeProps.BulgePercentages)
                             {
                                 var distanceToBoltHead = boltHeadLocation.DistanceTo(b.nodes[0]);
@@ -164,7 +163,6 @@ namespace RS3
                                         needsBulge = true;
                                         break;
                                     }
-                                    break;
                                 }
                             }
 
@@ -499,7 +497,6 @@ namespace RS3
                         if (bElements == null)
                             continue;
 
-                        int bIndex = 0;
                         foreach (var b in bElements)
                         {
                             var b_install_stage = b.install_stage;
@@ -526,6 +523,7 @@ namespace RS3
                                 if (b is BoltElement && (b != null) && (b.nodes != null) && (b.nIDs != null))
                                 {
                                     b.nIDs.Clear();
+                                    int chainIndex = bElements.IndexOf(b);
                                     // assign nIDs
                                     for (int i = 0; i < b.nodes.Count; i++)
                                     {
@@ -534,7 +532,7 @@ namespace RS3
                                         // for node 0. Every element gets fresh ids for nodes 1 and
                                         // up. For example, a three-element chain gets node ids n,
                                         // n+1, n+2, n+3.
-                                        if (bIndex == 0 || i > 0)
+                                        if (chainIndex == 0 || i > 0)
                                         {
                                             id = nID; nID++;
                                         }
@@ -542,7 +540,7 @@ namespace RS3
                                         {
                                             // first node will connect to second node of previous bolt element in element chain
                                             // nodes must be defined in ascending order in the underlying model definition (input files)
-                                            id = bElements[bIndex - 1].nIDs[1];
+                                            id = bElements[chainIndex - 1].nIDs[1];
                                         }
                                         // all other nodes in element chain are unique
                                         b.nIDs.Add(id);
@@ -582,9 +580,6 @@ namespace RS3
                                         {
                                             if (id_node != null && id_node.Item2 != null && !add_node_ids.ContainsKey(id_node.Item1)) { add_node_ids.Add(id_node.Item1, id_node.Item2); }
                                         }
-                                        // bIndex advances only when output was produced, which
-                                        // keeps the chain link lined up with written elements.
-                                        bIndex++;
                                     }
                                 }
                             }
