@@ -360,7 +360,7 @@ namespace RS3
                 ctr /= pts.Count();
                 // Only the centroid is tested, so an element straddling a region boundary is
                 // classed by its centre alone.
-                return _HigherOrderNodes.Any(n => IsInsideSimple(n, ctr));
+                return _HigherOrderNodes != null && _HigherOrderNodes.Any(n => IsInsideSimple(n, ctr));
             }
             public bool? IsDynamicApplication(IReadOnlyList<int> nidxs)
             {
