@@ -97,10 +97,10 @@ namespace RS3
                                     var PreviousLifeSign = 1.0;
                                     var CurrentLifeSign = 1.0;
                                     sign = PreviousLifeSign - CurrentLifeSign;
-                                    // A zero sign leaves the inner loop, so no later element
-                                    // groups of this bolt are written for this stage.
+                                    // A zero sign skips this element group, so no line is
+                                    // written for it in this stage.
                                     if (Math.Abs(sign) < 1.490116119385e-08)
-                                        break;
+                                        continue;
                                 }
 
 
