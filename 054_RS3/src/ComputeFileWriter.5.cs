@@ -30,6 +30,9 @@ namespace RS3
             // as different keys; each face or edge entry stays tied to the list it was added with.
             Dictionary<List<int>, List<string>> stage_dynamic_line_forces = new Dictionary<List<int>, List<string>>();
             Dictionary<List<int>, List<string>> stage_dynamic_patch_forces = new Dictionary<List<int>, List<string>>();
+            // Tractions of loads that end in this stage are kept apart, for the "delete" block.
+            Dictionary<List<int>, List<string>> stage_dynamic_removed_line_forces = new Dictionary<List<int>, List<string>>();
+            Dictionary<List<int>, List<string>> stage_dynamic_removed_patch_forces = new Dictionary<List<int>, List<string>>();
             Dictionary<int, List<string>> stage_dynamic_point_disps = new Dictionary<int, List<string>>();
             Dictionary<int, List<string>> stage_dynamic_point_velocs = new Dictionary<int, List<string>>();
             Dictionary<int, List<string>> stage_dynamic_point_accels = new Dictionary<int, List<string>>();
@@ -50,7 +53,9 @@ namespace RS3
                 if (s != beginStage && s != endStage) continue;
                 // Installation and removal stages reach the same code. This flag is the only thing
                 // that tells the string builders which case they are in.
-                if (s == endStage) isRemovalStage = true;
+                isRemovalStage = s == endStage;
+                var line_forces = isRemovalStage ? stage_dynamic_removed_line_forces : stage_dynamic_line_forces;
+                var patch_forces = isRemovalStage ? stage_dynamic_removed_patch_forces : stage_dynamic_patch_forces;
 
                 var applied_property = geomProp.AppliedProperty;
                 if (applied_property == null) continue;
@@ -89,13 +94,13 @@ namespace RS3
                                         // DistributedForce
                                         if (load_data.type == DynamicLoadType.DistributedForce)
                                         {
-                                            if (stage_dynamic_patch_forces.ContainsKey(f))
+                                            if (patch_forces.ContainsKey(f))
                                             {
-                                                stage_dynamic_patch_forces[f] = distributed_force_to_string(s, element_idx, load_data, f, faceNormal, isRemovalStage); 
+                                                patch_forces[f] = distributed_force_to_string(s, element_idx, load_data, f, faceNormal, isRemovalStage); 
                                             }
                                             else
                                             {
-                                                stage_dynamic_patch_forces.Add(f, distributed_force_to_string(s, element_idx, load_data, f, faceNormal, isRemovalStage));
+                                                patch_forces.Add(f, distributed_force_to_string(s, element_idx, load_data, f, faceNormal, isRemovalStage));
                                             }
                                         }
                                         // PrescribedDisplacement
@@ -230,13 +235,13 @@ namespace RS3
                                     // DistributedForce
                                     if (load_data.type == DynamicLoadType.DistributedForce)
                                     {
-                                        if (stage_dynamic_line_forces.ContainsKey(nodes_sorted_ints))
+                                        if (line_forces.ContainsKey(nodes_sorted_ints))
                                         {
-                                            stage_dynamic_line_forces[(nodes_sorted_ints)] = line_force_to_string(s, load_data, nodes_sorted_ints, normal, isRemovalStage);
+                                            line_forces[(nodes_sorted_ints)] = line_force_to_string(s, load_data, nodes_sorted_ints, normal, isRemovalStage);
                                         }
                                         else
                                         {
-                                            stage_dynamic_line_forces.Add(nodes_sorted_ints, line_force_to_string(s, load_data, nodes_sorted_ints, normal, isRemovalStage));
+                                            line_forces.Add(nodes_sorted_ints, line_force_to_string(s, load_data, nodes_sorted_ints, normal, isRemovalStage));
                                         }
                                     }
                                     // PrescribedDisplacement
@@ -346,9 +351,10 @@ namespace RS3
                 }
             }
 
-            // Removal stages write the traction block under a "delete" header. Line tractions come
-            // before patch tractions.
-            write_dynamic_loads_tractions_dictionary(stage_dynamic_line_forces, stage_dynamic_patch_forces, isRemovalStage ? "delete dynamic tractions:" : "dynamic tractions:");
+            // Tractions of loads that end in this stage are written under a "delete" header, before
+            // those that begin in it. Line tractions come before patch tractions.
+            write_dynamic_loads_tractions_dictionary(stage_dynamic_removed_line_forces, stage_dynamic_removed_patch_forces, "delete dynamic tractions:");
+            write_dynamic_loads_tractions_dictionary(stage_dynamic_line_forces, stage_dynamic_patch_forces, "dynamic tractions:");
             write_dynamic_nodal_loads_dictionary(stage_dynamic_point_forces, "dynamic force:");
 
             // Nodes are split by the kind of load they last received. A node never sits in two of
