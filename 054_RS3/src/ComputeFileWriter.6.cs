@@ -473,7 +473,7 @@ namespace RS3
 
                     sp = "";
 
-                    if (k.is_nodal_flow)
+                    if (k?.is_nodal_flow == true)
                     {
                         // A removed time-variant nodal-flow condition writes nothing.
                         if (is_remove)
