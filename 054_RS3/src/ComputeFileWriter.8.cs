@@ -28,12 +28,12 @@ namespace RS3
             // missing.
             var gwbc_seepage_infiltration_nodes = gwbc_nodes?.Where(bc => bc.IsEndNode() && (bc.ParentOperation as PropertyApplicatorNode)?.AppliedProperty is GWBCData gwbcData && IsSeepageInfiltration(gwbcData));
 
-            // If gwbc_seepage_infiltration_nodes is null here, the call to Any() throws, because
-            // only the two maps are checked safely. When both maps are empty and there are no
+            // A null gwbc_seepage_infiltration_nodes counts as having no seepage infiltration
+            // nodes. When both maps are empty and there are no
             // seepage infiltration nodes, nothing is written, not even a header.
             if (!usedGWBCPlanePropIdx_to_usedWickDrainMatIdx.Any()
                 && !usedGWBCLinePropIdx_to_usedWickDrainMatIdx.Any()
-                && !gwbc_seepage_infiltration_nodes.Any())
+                && (gwbc_seepage_infiltration_nodes == null || !gwbc_seepage_infiltration_nodes.Any()))
             {
                 return;
             }
