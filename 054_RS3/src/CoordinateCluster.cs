@@ -194,16 +194,16 @@ namespace RS3
                     else if((localBestCount - localMaxCount)<2)
                     {
                         // Moving the frame out keeps Frames and EntityPieces aligned by index; a
-                        // face seen a third time is not in EntityPieces and is only added to
-                        // AmbiguousEntityPieces again.
+                        // face seen a third time is not in EntityPieces and is skipped, so
+                        // AmbiguousEntityPieces stays paired with AmbiguousFrames.
                         if (EntityPieces.Contains(p))
                         {
                             var index = EntityPieces.IndexOf(p);
                             AmbiguousFrames.Add(Frames[index]);
                             Frames.RemoveAt(index);
                             EntityPieces.Remove(p);
+                            AmbiguousEntityPieces.Add(p);
                         }
-                        AmbiguousEntityPieces.Add(p);
                     }
                 }
             }
@@ -215,9 +215,9 @@ namespace RS3
         /// </summary>
         public bool AssignEntitiesUsingPolyline(List<EntityPiece> faces, PrimitiveGeomNode polyline)
         {
-            // EntityPieces takes the whole list, ambiguous faces included, and frames are added in
-            // a different order, so the index pairing with Frames is not kept here.
-            EntityPieces = faces;
+            // EntityPieces is filled alongside Frames and ambiguous faces alongside AmbiguousFrames,
+            // so the index pairing with Frames is kept here.
+            EntityPieces = new List<EntityPiece>(faces.Count);
             var vertices = polyline.Entity.Vertices;
             List<Vector3D> polylineVectors = new List<Vector3D>();
             for (var i = 0; i < vertices.Length - 1; i++)
@@ -230,8 +230,8 @@ namespace RS3
             foreach (var p in faces)
             {
                 var mesh = Geometer.ConvertToMesh(p.Entity);
-                // Starting at 0 means an edge at right angles to every segment never sets
-                // localMaxVector, which stays null and makes the Cross below fail.
+                // Starting at 0 means an edge at right angles to every segment never wins, so the
+                // first edge is kept as a fallback and the face becomes ambiguous.
                 double localMaxdot=0;
                 Vector3D localMaxVector = null;
                 double localMaxOutterDistance=double.MaxValue;
@@ -243,6 +243,10 @@ namespace RS3
                     var p2 = mesh.Vertices[edge.V2];
                     Vector3D v = new Vector3D(p1, p2);
                     v.Normalize();
+                    if (localMaxVector == null)
+                    {
+                        localMaxVector = v;
+                    }
                     int index = 0;
                     foreach (Vector3D pVect in polylineVectors)
                     {
@@ -271,10 +275,12 @@ namespace RS3
                 {
                     ambiguousCount++;
                     AmbiguousFrames.Add(rotatedFrame);
+                    AmbiguousEntityPieces.Add(p);
                 }
                 else
                 {
                     Frames.Add(rotatedFrame);
+                    EntityPieces.Add(p);
                 }
             }
             //update ID's if we have assigned frames
@@ -291,6 +297,7 @@ namespace RS3
         {
             // Frames are only appended after this loop reads them, so an ambiguous frame never
             // picks another repaired one as its neighbour.
+            int ambigIndex = 0;
             foreach (DefinedCoordinates ambigFrame in AmbiguousFrames)
             {
                 var minDistance = double.MaxValue;
@@ -315,9 +322,12 @@ namespace RS3
                     var z_ambig = new Vector3D(ambigFrame.Z_Axis_01);
                     ambigFrame.setAxesDirectly(Vector3D.Cross(x_closest,z_ambig), x_closest, z_ambig);
                     Frames.Add(ambigFrame);
+                    EntityPieces.Add(AmbiguousEntityPieces[ambigIndex]);
                 }
+                ambigIndex++;
             }
             AmbiguousFrames.Clear();
+            AmbiguousEntityPieces.Clear();
             updateEntityPieceREFIDS();
         }
         /// <summary>
@@ -364,7 +374,10 @@ namespace RS3
 
             int clusterEntityPieceIndex=-1;
             // Despite the comment below, only the requested node is resolved and cached per call.
-            if (nodeIDtoFrameIndex.TryGetValue(meshNodeID, out clusterEntityPieceIndex) == false && faceIDToFaceNodeIDs != null) {
+            if (nodeIDtoFrameIndex.TryGetValue(meshNodeID, out int cachedIndex)) {
+                clusterEntityPieceIndex = cachedIndex;
+            }
+            else if (faceIDToFaceNodeIDs != null) {
                 //If node ID hasn't been computed yet, compute all node IDs
                 int testCEPIndex = 0;
                 bool cont = false;
