@@ -131,8 +131,8 @@ namespace RS3
             return new double[] { aux[0], aux[1], aux[2] };
         }
         /// <summary>
-        /// Builds Rᵀ with −t in the last column, so the translation is subtracted after rotating
-        /// rather than added.
+        /// Builds Rᵀ with −Rᵀt in the last column, so the translation is subtracted before
+        /// rotating.
         /// </summary>
         public double[] GetPointCoordinatesInBaseFrame(double[] point)
         {
@@ -147,9 +147,10 @@ namespace RS3
                 }
             }
             int k = 0;
+            double[] tempVector = Matrix.Multiply3x(temp, TranslationVector_1_0);
             foreach(double d in TranslationVector_1_0)
             {
-                homTemp[k, 3] = -d;
+                homTemp[k, 3] = -tempVector[k];
                 k++;
             }
             double[] coord=Matrix.Multiply4x(homTemp, aux);
