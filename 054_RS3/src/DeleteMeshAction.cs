@@ -90,13 +90,13 @@ namespace RS3
 							// The mesh is detached before being written out and cleared, and Undo
 							// attaches it again after restoring.
 							mgn?.Msh.detach(); 
-							// The temp file is registered with the project only when the write
-							// succeeded, so a failed cache leaves nothing to track.
+							// The temp file is registered with the project and the mesh cleared only
+							// when the write succeeded, so a failed cache keeps the mesh in memory.
 							if ( CacheMesh( mgn, _tmp_mesh_filename ) )
 							{
 								_proj.TempFiles.Add( _tmp_mesh_filename );
+								mgn?.Clear();
 							}
-							mgn?.Clear();
 						}
 					}
 				}
@@ -128,8 +128,8 @@ namespace RS3
 							// failed load keeps it for a later attempt.
 							_proj.TempFiles.Delete( _tmp_mesh_filename );
 						}
-						mgn2?.Msh?.attach();
 					}
+					mgn?.Msh?.attach();
 				}
 
 				okay = _graph.addExistingNode( _mesh_op_node );
@@ -184,8 +184,7 @@ namespace RS3
 
 		/// <summary>
 		/// Returns null when the file is missing, the marker is not 1, or the object label does not
-		/// name a MeshGeometryNode. Exceptions are swallowed and whatever mesher was built so far
-		/// is returned.
+		/// name a MeshGeometryNode. Exceptions are swallowed and null is returned.
 		/// </summary>
 		private Mesher3D RestoreMesh( MeshGeometryNode mgn, string meshFileName )
 		{
@@ -233,6 +232,7 @@ namespace RS3
 			}
 			catch( Exception )
 			{
+				return null;
 			}
 			return msher3D;
 		}
