@@ -230,7 +230,7 @@ namespace RS3
 					_poissonsRatioSource = value;
 					// The three dependent properties are raised as well, because their getters
 					// change between the stored value and 0 when the type changes.
-					RaisePropertyChanged("PoissonsRatioSource", oldValue, value);
+					RaisePropertyChanged("PoissonRatioSource", oldValue, value);
 					RaisePropertyChanged("PoissonsRatio");
 					RaisePropertyChanged("BulkModulusNumber");
 					RaisePropertyChanged("BulkModulusExponentM");
