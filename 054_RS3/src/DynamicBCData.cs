@@ -209,9 +209,9 @@ namespace RS3
                 // zero.
                 double factor = 0;
 
-                // The cache is emptied only when the StageFactors collection is swapped out, not
-                // when items are added to it, so entries found earlier stay in use after later
-                // edits.
+                // The cache is emptied when the StageFactors collection is swapped out, copied or
+                // loaded, not when items are added to it, so entries found earlier stay in use
+                // after later edits.
                 if (lookups.ContainsKey(s))
                 {
                     factor = lookups[s].Factor;
@@ -388,6 +388,7 @@ namespace RS3
             // Each factor is copied rather than shared, so edits to one object never reach the
             // other.
             this.StageFactors.Clear();
+            lookups.Clear();
             foreach(GWBCStageFactors fac in o.StageFactors)
             {
                 this.StageFactors.Add(new GWBCStageFactors(fac));
@@ -504,9 +505,10 @@ namespace RS3
             // Written to the field, so loading raises no UseStageFactors change.
             _useStageFactors = xData.Item("UseStageFactors", this._useStageFactors);
 
-            // Emptying the collection does not clear lookups, so stage lookups cached before the
-            // load still apply.
+            // The collection and the lookup cache are both emptied, so stage lookups cached before
+            // the load no longer apply.
             this.StageFactors.Clear();
+            lookups.Clear();
             // Read but not used; the factor list is rebuilt from the child elements actually
             // present.
             int numStageFactors = xData.Item("StageFactorsCount", 0);
