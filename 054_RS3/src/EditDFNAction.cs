@@ -76,6 +76,15 @@ namespace RS3
                 if (dfn_updated == null || !dfn_updated.Any())
                 {
                     Log = "Can not apply DFN or operation canceled.";
+                    // put the old set nodes back, on the main thread
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        _proj.RS3ModelGraph.addExistingNodes(_oldDFNSubtree);
+                        foreach (var node in _oldDFNSubtree)
+                        {
+                            node.IsVisibleOverride = false; // hide DFN subtree
+                        }
+                    });
                     return false;
                 }
 
