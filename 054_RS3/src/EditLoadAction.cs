@@ -73,15 +73,14 @@ namespace RS3
             (_parentNode as LoadGeometryNode).Call("Remove", null);
             if (added_node != null)
             {
-                // Undo unlinks _parentNode, whereas Do linked the parent operation node to the
-                // water node.
-                _parentNode.removeParent(added_node);
-                added_node.removeChild(_parentNode);
+                // Undo unlinks the parent operation node, which Do linked to the water node.
+                (_parentNode.ParentOperation as LoadOperationNode).removeParent(added_node);
+                added_node.removeChild(_parentNode.ParentOperation);
             }
             if (removed_node != null)
             {
-                _parentNode.addParent(removed_node);
-                removed_node.addChild(_parentNode);
+                (_parentNode.ParentOperation as LoadOperationNode).addParent(removed_node);
+                removed_node.addChild(_parentNode.ParentOperation);
             }
 
             _project.UpdatePropertyData(_oldLoadConditions);
