@@ -21,7 +21,7 @@ namespace RS3
             _newWaterProperty = newWater;
 
             Affects.Add("Mesh", false);
-            Affects.Add("Results", false);
+            Affects.Add("Results", true);
             Affects.Add(LORRAVIA.CAD3DProject.AFFECTS_MATERIAL_OVERLAY, true);
         }
 
