@@ -72,9 +72,9 @@ namespace RS3
                     }
                     else
                     {
-                        // Sized to the project map so each non-negative id can be its index; an id
-                        // at or above the count would fall outside the list.
-                        intToString = new List<string>(new string[_matMap.Count]);
+                        // Sized to the project map so each non-negative id can be its index, including
+                        // ids at or above the count.
+                        intToString = new List<string>(new string[Math.Max(_matMap.Count, _matMap.Keys.DefaultIfEmpty((short)-1).Max() + 1)]);
 
                         foreach (var material in _matMap)
                         {
@@ -87,9 +87,9 @@ namespace RS3
                             }
                         }
 
-                        // Removes unfilled slots, so with ids 0 and 2 only, the name for id 2
-                        // moves to index 1.
-                        intToString.RemoveAll((string s) => s == null);
+                        // Removes unfilled slots at the end only, so every name stays at the index
+                        // of its id.
+                        while (intToString.Count > 0 && intToString[intToString.Count - 1] == null) intToString.RemoveAt(intToString.Count - 1);
                     }
                 }
             }
