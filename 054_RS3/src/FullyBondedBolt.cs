@@ -25,12 +25,12 @@ namespace RS3
         public override void copyFrom(Bolt temp)
         {
             if (temp == null) return;
-            // The subclass check keeps the base copy from running for a plain EndAnchoredBolt
-            // source, so only fully bonded sources are copied at all.
+            // The base copy runs for any source; the joint shear flag is copied only from a
+            // fully bonded source.
+            base.copyFrom(temp);
             if (temp is FullyBondedBolt)
             {
                 var bolt = temp as FullyBondedBolt;
-                base.copyFrom(bolt);
 
                 this.IsJointShear = bolt.IsJointShear;
             }
