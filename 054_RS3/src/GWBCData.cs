@@ -145,8 +145,8 @@ namespace RS3 {
         public class TransientPreference : BasicPreference {
             public bool is_seepage_enabled => true;
             /// <summary>
-            /// "&lt;not_set&gt;" is the marker the constructors assign. The condition counts as
-            /// final only while no other uid has been set.
+            /// "&lt;not_set&gt;" is the marker the default constructor assigns. The condition
+            /// counts as final only while no other uid has been set.
             /// </summary>
             public bool is_final => gw_uid == "<not_set>";
             public const string constant_id = "<RS-TransientCondition-Constant>";
@@ -302,14 +302,14 @@ namespace RS3 {
             }
             public TransientPreference(GWBCType type_, string name, string uid, System.Windows.Media.Color c) : base()
             {
-                gw_uid = "<not_set>";
-                this.name = "Transient Condition";
+                gw_uid = uid;
+                this.name = name;
                 points = new System.Collections.ObjectModel.ObservableCollection<TransientPoint>();
                 points.Add(new TransientPoint(0, 20));
                 points.Add(new TransientPoint(2, 18));
                 points.Add(new TransientPoint(4, 16));
                 points.Add(new TransientPoint(6, 14));
-                sub_type = GWBCType.TotalHead;
+                sub_type = type_;
             }
             public TransientPreference(TransientPreference other) : base() {
                 points = new System.Collections.ObjectModel.ObservableCollection<TransientPoint>();
@@ -701,7 +701,7 @@ namespace RS3 {
         /// Stage events are subscribed only when the given project differs from the source's
         /// project.
         /// </summary>
-        public GWBCData(GWBCData other, IStagedProject project) : base(other.StagedProject, other.Name, other.PropertyType) {
+        public GWBCData(GWBCData other, IStagedProject project) : base(project, other.Name, other.PropertyType) {
             init(other.StagedProject != project);
             copyFrom(other);
         }
