@@ -412,9 +412,13 @@ namespace RS3
             else
             {
                 VerticalStressOrientation.DegTrend = 0;
-                // The returned plunge is discarded, so the vertical direction keeps whatever
-                // plunge it already had.
-                _calculator.CalculateVerticalStressPlunge();
+                // The returned plunge is applied only when the vertical direction is not already
+                // perpendicular to SigmaH1: for a horizontal SigmaH1 it is +-90 and would turn the
+                // default downward vertical upward.
+                if (!ValidateOrthogonality())
+                {
+                    VerticalStressOrientation.DegPlunge = _calculator.CalculateVerticalStressPlunge();
+                }
             }
 
             _sigmaH2K2 = xElement.Item("SigmaH2K2", _sigmaH2K2);
