@@ -353,9 +353,9 @@ namespace RS3
 
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
-            // Conversions are rounded to 3 places. restoreDefaults uses 5 for weight and 4 for
-            // bulk modulus.
-            this.PoreFluidWeight = Units.SpecialConversions(this.PoreFluidWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
+            // Pressure conversions are rounded to 3 places and unit weight to 5. restoreDefaults
+            // uses 5 for weight and 4 for bulk modulus.
+            this.PoreFluidWeight = Units.SpecialConversions(this.PoreFluidWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 5);
             this.fluid_bulk_modulus = Units.SpecialConversions(this.fluid_bulk_modulus, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
             this.NegativePorePressureCutoff = Units.SpecialConversions(this.NegativePorePressureCutoff, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
