@@ -30,7 +30,7 @@ namespace RS3
                 _oldRemovalStages.Add(p.Duration.RemovalStage);
                 // The stage factors are copied into a new dictionary so that later edits to the
                 // live dictionary do not change the snapshot; a null dictionary is stored as null.
-                _oldStageFactors.Add(p.LoadConditions.StageFactors != null ? new StageDictionary<LoadStageFactors>(p.LoadConditions.StageFactors) : null);
+                _oldStageFactors.Add(p.LoadConditions?.StageFactors != null ? new StageDictionary<LoadStageFactors>(p.LoadConditions.StageFactors) : null);
             }
         }
 
@@ -47,7 +47,10 @@ namespace RS3
                 {
                     property.Duration.InstallationStage = _oldInstallStages[i];
                     property.Duration.RemovalStage = _oldRemovalStages[i];
-                    property.LoadConditions.StageFactors = _oldStageFactors[i];
+                    if (property.LoadConditions != null)
+                    {
+                        property.LoadConditions.StageFactors = _oldStageFactors[i];
+                    }
                 }
             }
             return true;
