@@ -19,6 +19,11 @@ namespace RS3
 
         public override bool Do()
         {
+            if (_opNode == null)
+            {
+                return true;
+            }
+
             // The install stage is fixed first because GetRemovalStage depends on it.
             _opNode.Duration.InstallationStage =
                 StageAdjuster.GetInstallStage(_opNode.Duration.InstallationStage, _proj);
