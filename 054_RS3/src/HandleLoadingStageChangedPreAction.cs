@@ -32,6 +32,9 @@ namespace RS3
 
         public override bool Undo()
         {
+            if (_opNode == null)
+                return true;
+
             _opNode.Duration.InstallationStage = _oldInstallStage;
             _opNode.Duration.RemovalStage = _oldRemoveStage;
             if (_oldLoadStageFactors != null)
