@@ -61,9 +61,10 @@ namespace RS3
             double dot = Vector3D.Dot(v1, v2);
             double lengthProduct = v1.Length * v2.Length;
             double quotient = dot / lengthProduct;
-            // The cosine is clamped for parallel and antiparallel vectors, and both return 0
-            // rather than Acos of -1, which keeps Acos away from values slightly beyond [-1, 1]. A
-            // zero-length vector gives NaN here, and NaN falls through to Acos.
+            // The cosine is clamped for parallel and antiparallel vectors, returning 0 and pi,
+            // which keeps Acos away from values slightly beyond [-1, 1]. A
+            // zero-length vector gives NaN here, which the second test takes as parallel (0).
+            if (approxGreaterThanEquals(-1, quotient)) return Math.PI;
             if (approxGreaterThanEquals(quotient, 1) || approxLessThanEquals(quotient, -1)) return 0;
             return Math.Acos(quotient);
         }
