@@ -38,8 +38,8 @@ namespace RS3
         /// </summary>
         public LORRAVIA.Stage remove_stage { get { if (_remove_stages != null && _remove_stages.Any()) { return _remove_stages.Last(); } return null; } }
         /// <summary>
-        /// When a project is given, initialize replaces any null set with one ordered by
-        /// StageComparer. Sets already created here keep their default comparer.
+        /// When a project is given, initialize replaces any null or empty set with one ordered by
+        /// StageComparer. Without a project, the sets created here keep their default comparer.
         /// </summary>
         private System.Collections.Generic.SortedSet<LORRAVIA.Stage> _install_stages = new System.Collections.Generic.SortedSet<LORRAVIA.Stage>();
         private System.Collections.Generic.SortedSet<LORRAVIA.Stage> _remove_stages = new System.Collections.Generic.SortedSet<LORRAVIA.Stage>();
@@ -203,7 +203,7 @@ namespace RS3
                                         (sid == LORRAVIA.Stage.AFTER_LAST.UID) ?
                                            LORRAVIA.Stage.AFTER_LAST :
                                            _proj.Stages.ToList().Find((LORRAVIA.Stage s) => s.UID == sid);
-                _install_stages.Add(temp);
+                if (temp != null) _install_stages.Add(temp);
             }
             n = shObject.ReadInt32();
             for (int i = 0; i < n; i++)
@@ -214,7 +214,7 @@ namespace RS3
                                         (sid == LORRAVIA.Stage.AFTER_LAST.UID) ?
                                            LORRAVIA.Stage.AFTER_LAST :
                                            _proj.Stages.ToList().Find((LORRAVIA.Stage s) => s.UID == sid);
-                _remove_stages.Add(temp);
+                if (temp != null) _remove_stages.Add(temp);
             }
             n = shObject.ReadInt32();
             for (int i = 0; i < n; i++)
@@ -225,7 +225,7 @@ namespace RS3
                                         (sid == LORRAVIA.Stage.AFTER_LAST.UID) ?
                                            LORRAVIA.Stage.AFTER_LAST :
                                            _proj.Stages.ToList().Find((LORRAVIA.Stage s) => s.UID == sid);
-                _connecting_stages.Add(temp);
+                if (temp != null) _connecting_stages.Add(temp);
             }
             // Older files lack this field, so eID_jside keeps its default of -1.
             if (version >= 3.016)
@@ -253,7 +253,7 @@ namespace RS3
                                         (sid == LORRAVIA.Stage.AFTER_LAST.UID) ?
                                            LORRAVIA.Stage.AFTER_LAST :
                                            _proj.Stages.ToList().Find((LORRAVIA.Stage s) => s.UID == sid);
-                _install_stages.Add(temp);
+                if (temp != null) _install_stages.Add(temp);
             }
             n = reader.ReadInt32();
             for (int i = 0; i < n; i++)
@@ -264,7 +264,7 @@ namespace RS3
                                         (sid == LORRAVIA.Stage.AFTER_LAST.UID) ?
                                            LORRAVIA.Stage.AFTER_LAST :
                                            _proj.Stages.ToList().Find((LORRAVIA.Stage s) => s.UID == sid);
-                _remove_stages.Add(temp);
+                if (temp != null) _remove_stages.Add(temp);
             }
             n = reader.ReadInt32();
             for (int i = 0; i < n; i++)
@@ -275,7 +275,7 @@ namespace RS3
                                         (sid == LORRAVIA.Stage.AFTER_LAST.UID) ?
                                            LORRAVIA.Stage.AFTER_LAST :
                                            _proj.Stages.ToList().Find((LORRAVIA.Stage s) => s.UID == sid);
-                _connecting_stages.Add(temp);
+                if (temp != null) _connecting_stages.Add(temp);
             }
         }
 
@@ -285,11 +285,11 @@ namespace RS3
             // initialized with.
             if (_proj == null)
                 return;
-            if (_install_stages == null)
+            if (_install_stages == null || _install_stages.Count == 0)
                 _install_stages = new SortedSet<LORRAVIA.Stage>(new StageComparer(_proj));
-            if (_remove_stages == null)
+            if (_remove_stages == null || _remove_stages.Count == 0)
                 _remove_stages = new SortedSet<LORRAVIA.Stage>(new StageComparer(_proj));
-            if (_connecting_stages == null)
+            if (_connecting_stages == null || _connecting_stages.Count == 0)
                 _connecting_stages = new SortedSet<LORRAVIA.Stage>(new StageComparer(_proj));
         }
     }
