@@ -87,9 +87,9 @@ namespace RS3
 
             cloner.UnloadingData.PoissonsRatio = this.UnloadingData.PoissonsRatio;
 
-            // This sets the flag on this instance, not on the copy, and runs before the block
-            // model flags are copied.
-            if (ProjectHasBlockModel) UseRockElasticMethod = false;
+            // The rock elastic flag lives on the Generalized Hoek-Brown strength, not here: the
+            // strength's own clone switches it off on the copy when a block model is loaded, and
+            // this instance is left as it is.
 
             // The block model flags are copied last, after the plain values, so the copy takes the
             // same sources as this one.
