@@ -106,6 +106,7 @@ namespace RS3
             this.isEndInterface = l.isEndInterface;
             this.isAfterInterface = l.isAfterInterface;
             this.isAttachedToVoid = l.isAttachedToVoid;
+            this.isAfterExcavatedRemoval = l.isAfterExcavatedRemoval;
             this.nIDs_unjointed = new List<int>(l.nIDs_unjointed);
             stage2inids = new Dictionary<Stage, List<(int,int,int)>>(l.stage2inids);
             stage2jnids = new Dictionary<Stage, Dictionary<int,int>>(l.stage2jnids);
