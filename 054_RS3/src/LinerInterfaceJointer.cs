@@ -762,10 +762,10 @@ namespace RS3
 								var s = iface.StageIn;
 								var key_to_interface = iface.face2Interface.ContainsKey(key_to_face) ? key_to_face : key_to_face_rev;
 								var nids = iface.face2Interface[key_to_interface].Item1;
-								// The loop index i is passed as the start interval index, and
-								// nodes are written only when the current face has joint IDs that
-								// the earlier interval's face did not have.
-								if (GetPreviousActiveInterfaceElement(lnr_to_interfaces[(lnr as CADNode).UID], i, s, key_to_interface, out var pnds) && nids.Except(pnds).Any())
+								// This interval's index in the liner's list is passed as the start
+								// interval index, and nodes are written only when the current face
+								// has joint IDs that the earlier interval's face did not have.
+								if (GetPreviousActiveInterfaceElement(lnr_to_interfaces[(lnr as CADNode).UID], lnr_to_interfaces[(lnr as CADNode).UID].IndexOf(iface), s, key_to_interface, out var pnds) && nids.Except(pnds).Any())
 								{
 									var list = iface.face2Interface[key_to_interface].Item1;
                                     if (!iface.face2Interface.ContainsKey(key_to_face))
@@ -1220,9 +1220,12 @@ namespace RS3
 						Log += $"<WARNING>There are updates to the support elements and/or its dependencies. Please re-mesh and save as necessary.{Environment.NewLine}";
                         ++len2_skip;
 					}
-                    // Unresolved joint nodes are stored as null, and Initialize and other readers
+                    // Unresolved joint nodes are not stored, since Initialize and other readers
                     // use their properties without checking.
-                    _jnID2jn[new ValueTuple<int, int>(layer, jid)] = jn;
+                    if (jn is not null)
+                    {
+                        _jnID2jn[new ValueTuple<int, int>(layer, jid)] = jn;
+                    }
                 }
 
                 int len3 = shObject.ReadInt32();
