@@ -44,8 +44,7 @@ namespace RS3
 		public bool ConstructLiningElements()
 		{
 			// Stays false unless a call below creates the first entry for this liner UID in the
-			// shared map. Only the result of the last composition layer is returned, so a later
-			// layer can overwrite true with false.
+			// shared map. Once any composition layer sets it true, later layers keep it true.
 			bool is_well_formed = false;
 			List<Tuple<int, Stage, Stage>> active_interface_layers = null;
 
@@ -63,11 +62,11 @@ namespace RS3
 
 				if (citem.Item is LinerLayerData)
 				{
-					is_well_formed = this.ConstructLinerElements(active_interface_layers, layer_i);
+					is_well_formed |= this.ConstructLinerElements(active_interface_layers, layer_i);
 				}
 				else if (citem.Item is InterfaceData)
 				{
-					is_well_formed = this.ConstructInterfaceElements(active_interface_layers, layer_i);
+					is_well_formed |= this.ConstructInterfaceElements(active_interface_layers, layer_i);
 				}
 			}
 
