@@ -1404,8 +1404,8 @@ namespace RS3 {
                     int ilyr = shObject.ReadInt32();
                     int j = shObject.ReadInt32();
                     string jn_uid = shObject.ReadString();
-                    // A node UID that is not in the loaded set is stored as a null entry, not
-                    // dropped; readers of jnID2jn may therefore get null values.
+                    // A node UID that is not in the loaded set is dropped, so readers of jnID2jn
+                    // never get null values.
                     var jn = jns.ContainsKey(jn_uid) ? jns[jn_uid] : null;
                     // At most one warning is added per Interfacing.
                     if (jn == null && num_warnings < 1) {
@@ -1414,7 +1414,9 @@ namespace RS3 {
                         Log += $"<WARNING>There are updates to the support elements and/or its dependencies. Please re-mesh and save as necessary.{Environment.NewLine}";
                         ++num_warnings;
                     }
-                    _jnID2jn[(ilyr, j)] = jn;
+                    if (jn != null) {
+                        _jnID2jn[(ilyr, j)] = jn;
+                    }
                 }
 
                 int n4 = shObject.ReadInt32();
