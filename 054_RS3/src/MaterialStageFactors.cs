@@ -2011,8 +2011,8 @@ namespace RS3
         {
             restoreDefault();
             _phreaticCondition = pc == null ? new PhreaticCondition() : pc;
-            // CopyFrom replaces the phreatic condition just set from pc with the one held by
-            // other. pc is only kept when other is not a MaterialStageFactors, for example when it
+            // CopyFrom replaces the phreatic condition just set from pc with a copy of the one held
+            // by other. pc is only kept when other is not a MaterialStageFactors, for example when it
             // is null.
             CopyFrom(other);
         }
@@ -2153,10 +2153,11 @@ namespace RS3
                 _datumdependent_PoissonsRatio = stageFactors._datumdependent_PoissonsRatio;
                 _datumdependent_YoungsModulusResidual = stageFactors._datumdependent_YoungsModulusResidual;
 
-                // This assigns the reference, so both objects then share one PhreaticCondition and
-                // edits through either are seen by both. fromOtherProject copies into its own
-                // instance instead.
-                _phreaticCondition = stageFactors._phreaticCondition;
+                // The condition is copied into a new instance, so the two objects never share one
+                // PhreaticCondition.
+                PhreaticCondition copiedCondition = new PhreaticCondition();
+                copiedCondition.copyFrom(stageFactors._phreaticCondition);
+                _phreaticCondition = copiedCondition;
 
                 _gw_permeability = stageFactors._gw_permeability;
                 _gw_wcSat = stageFactors._gw_wcSat;
@@ -2186,8 +2187,8 @@ namespace RS3
 
         public MaterialStageFactors clone()
         {
-            // Passing null gives a fresh PhreaticCondition, but CopyFrom then points the clone at
-            // this object's instance, so the two share it.
+            // Passing null gives a fresh PhreaticCondition; CopyFrom then gives the clone its own
+            // copy of this object's condition.
             return new MaterialStageFactors(this, null);
         }
 
@@ -2657,8 +2658,7 @@ namespace RS3
             _datumdependent_PoissonsRatio = xStageFactors.Item("DatumDependent_PoissonsRatio", _datumdependent_PoissonsRatio);
             _datumdependent_YoungsModulusResidual = xStageFactors.Item("DatumDependent_YoungsModulusResidual", _datumdependent_YoungsModulusResidual);
 
-            // This reads into the existing instance rather than creating a new one. Any object
-            // sharing it after CopyFrom or clone sees the loaded values.
+            // This reads into the existing instance rather than creating a new one.
             _phreaticCondition.fromXML(xStageFactors.ObjectElement("PhreaticCondition"), xDoc);
             _gw_permeability = xStageFactors.Item("GW_Permeability", _gw_permeability);
             _gw_wcSat = xStageFactors.Item("GW_WCSat", _gw_wcSat);
