@@ -191,6 +191,7 @@ namespace RS3 {
 				p.ConvertToUnit(oldUnit, newUnit);
 			}
 			TensileStrength = LORRAVIA.Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
+			Cohesion = LORRAVIA.Units.SpecialConversions(_cohesion, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
 			InitialMeanStress = LORRAVIA.Units.SpecialConversions(_initialMeanStress, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
 		}
 
