@@ -55,7 +55,7 @@ namespace RS3
                 {
                     var temp = this._usesYoungsModulusResidual;
                     this._usesYoungsModulusResidual = value;
-                    this.RaisePropertyChanged("UsesYoundsModulusResidual", temp, value);
+                    this.RaisePropertyChanged("UsesYoungsModulusResidual", temp, value);
                     // Listeners for the residual modulus are notified too, because its visibility
                     // in the tree depends on this flag.
                     this.RaisePropertyChanged("YoungsModulusResidual");
