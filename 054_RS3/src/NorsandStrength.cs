@@ -51,8 +51,8 @@ namespace RS3 {
 		} // end of clone()
 
 		/// <summary>
-		/// Plain model constants are set as given. OCR, initial mean stress and fluid bulk modulus
-		/// pass through convert_pressure, so they follow the active units.
+		/// Plain model constants and the OCR are set as given. Initial mean stress and fluid bulk
+		/// modulus pass through convert_pressure, so they follow the active units.
 		/// </summary>
 		public override void restoreDefaults(LORRAVIA.Units units) {
 			CriticalFrictionRatio = 1.4;
@@ -64,7 +64,7 @@ namespace RS3 {
 			InitialStateParameter = -.025;
 			AltitudeOfCSLAt1kpa = 1.2;
 			InitialConsolidationCondition = eNorsandInitialConsolidationType.OVERCONSOLIDATION_RATIO;
-			OverConsolidationRatio = units.convert_pressure(0.001, 3);
+			OverConsolidationRatio = 1.0;
 			InitialMeanStress = units.convert_pressure(0.1, 1);
 			CapSoftening = false;
 			FluidBulkModulus = units.convert_pressure(1e6, 0);
@@ -119,7 +119,7 @@ namespace RS3 {
 
 		// convert from one unit to another
 		public override void ConvertToUnit(LORRAVIA.Units oldUnit, LORRAVIA.Units newUnit) {
-			_overConsolidationRatio = LORRAVIA.Units.SpecialConversions(_overConsolidationRatio, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
+			// OCR is a ratio, so a unit change leaves it as it is.
 			_initialMeanStress = LORRAVIA.Units.SpecialConversions(_initialMeanStress, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
 			_fluidBulkModulus = LORRAVIA.Units.SpecialConversions(_fluidBulkModulus, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
 		}
@@ -284,7 +284,7 @@ namespace RS3 {
 		/// <summary>
 		/// OCR
 		/// </summary>
-		[DisplayProperty("OCR", "[1,inf)", LORRAVIA.Unit.UnitType.PRESSURE, "OverConsolidationRatio")]
+		[DisplayProperty("OCR", "[1,inf)", LORRAVIA.Unit.UnitType.UNITLESS, "OverConsolidationRatio")]
 		public double OverConsolidationRatio {
 			get {
 				return _overConsolidationRatio;
