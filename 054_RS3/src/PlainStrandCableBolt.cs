@@ -443,8 +443,8 @@ namespace RS3
             // during a reset, unlike the other defaults.
             this._force = units.convert_force(0.0, 1);
             this.IsConstantShearStiffness = false;
-            // The stiffness default is converted as a pressure, while ConvertToUnit later converts
-            // the same value as a force.
+            // The stiffness default is converted as a pressure, and ConvertToUnit converts it the
+            // same way.
             this._stiffness = units.convert_pressure(100.0, 0);
             this.HasBulge = false;
             // Replaces the list with a fresh empty copy, which clears any bulge percentages that
@@ -546,7 +546,7 @@ namespace RS3
             this.CablePeak = Units.SpecialConversions(this._cablePeak, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE, 3);
             this.ResidualCablePeak = Units.SpecialConversions(this._residualCablePeak, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE, 3);
             this.Force = Units.SpecialConversions(this._force, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE, 3);
-            this.Stiffness = Units.SpecialConversions(this._stiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.FORCE, 3);
+            this.Stiffness = Units.SpecialConversions(this._stiffness, oldUnit, newUnit, LORRAVIA.Unit.UnitType.PRESSURE, 3);
         }
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
