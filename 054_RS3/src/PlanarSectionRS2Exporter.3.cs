@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 using System.Windows;
@@ -224,9 +225,9 @@ namespace RS3
 			for (int i = 0; i < strength.MeanStressPoints.Count; i++)
 			{
 				MeanStressPoint ms = strength.MeanStressPoints[i];
-				// ToString uses the current culture, so on a machine that writes decimal commas
-				// the entry holds more than one comma.
-				_fw.Item(i.ToString(), ms.PlasticStrain.ToString() + ", " + ms.MeanStress.ToString());
+				// ToString uses the invariant culture, so the entry holds a single comma on any
+				// machine.
+				_fw.Item(i.ToString(), ms.PlasticStrain.ToString(CultureInfo.InvariantCulture) + ", " + ms.MeanStress.ToString(CultureInfo.InvariantCulture));
 			}
 			_fw.EndSection();
 			_fw.EndSection();
@@ -237,7 +238,7 @@ namespace RS3
 			for (int i = 0; i < strength.FrictionAnglePoints.Count; i++)
 			{
 				FrictionAnglePoint p = strength.FrictionAnglePoints[i];
-				_fw.Item(i.ToString(), p.PlasticStrain.ToString() + ", " + p.FrictionAngle.ToString());
+				_fw.Item(i.ToString(), p.PlasticStrain.ToString(CultureInfo.InvariantCulture) + ", " + p.FrictionAngle.ToString(CultureInfo.InvariantCulture));
 			}
 			_fw.EndSection();
 			_fw.EndSection();
@@ -248,7 +249,7 @@ namespace RS3
 			for (int i = 0; i < strength.CohesionPoints.Count; i++)
 			{
 				CohesionPoint p = strength.CohesionPoints[i];
-				_fw.Item(i.ToString(), p.PlasticStrain.ToString() + ", " + p.Cohesion.ToString());
+				_fw.Item(i.ToString(), p.PlasticStrain.ToString(CultureInfo.InvariantCulture) + ", " + p.Cohesion.ToString(CultureInfo.InvariantCulture));
 			}
 			_fw.EndSection();
 			_fw.EndSection();
@@ -282,7 +283,7 @@ namespace RS3
 			for (int i = 0; i < strength.MeanStressPoints.Count; i++)
 			{
 				MeanStressPoint ms = strength.MeanStressPoints[i];
-				_fw.Item(i.ToString(), ms.PlasticStrain.ToString() + ", " + ms.MeanStress.ToString());
+				_fw.Item(i.ToString(), ms.PlasticStrain.ToString(CultureInfo.InvariantCulture) + ", " + ms.MeanStress.ToString(CultureInfo.InvariantCulture));
 			}
 			_fw.EndSection();
 			_fw.EndSection();
