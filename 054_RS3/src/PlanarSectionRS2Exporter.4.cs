@@ -544,7 +544,7 @@ namespace RS3
                     case BoltType.END_ANCHORED:
                         diameter = ancorBolt.Diameter;
                         modulus = ancorBolt.Modulus;
-                        cable_peak = plainBolt.CablePeak;
+                        cable_peak = ancorBolt.TensileCapacity;
                         water_cement = plainBolt.WaterCementRatio;
                         shear_stiffness = ancorBolt.Diameter;
                         borehole_diameter = plainBolt.BoreholeDiameter;
