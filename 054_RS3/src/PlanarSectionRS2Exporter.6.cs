@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -121,7 +122,7 @@ namespace RS3
             {
                 var x = boundary[i].X;
                 var y = boundary[i].Y;
-                _fw.Item(i.ToString(), x + ", " + y);
+                _fw.Item(i.ToString(), x.ToString(CultureInfo.InvariantCulture) + ", " + y.ToString(CultureInfo.InvariantCulture));
             }
 
 
@@ -796,11 +797,16 @@ namespace RS3
                 return false;
             }
             // The horizontal reference is the strike vector rotated by -90 degrees in plan view.
-            // AngleTo is unsigned, so the result lies between 0 and 180.
+            // AngleTo is unsigned, so downward vectors are measured the other way round, giving a
+            // result between 0 and 360.
             var horizon = new Vector3D(eVec.Y, -eVec.X, 0);
             final.Normalize();
             horizon.Normalize();
             angle = horizon.AngleTo(final);
+            if (final.Z < 0)
+            {
+                angle = 2 * Math.PI - angle;
+            }
             angle = angle * 180 / Math.PI;
             return true;
         }
