@@ -317,7 +317,7 @@ namespace RS3
                     isotropicStiffness.LoadingData.YoungsModulus, " ",
                     g, " ",
                     poissonRatio, " ",
-                    0, " ",
+                    angleCCW, " ",
                     num9, " ",
                     num10, " ",
                     num11, " ",
