@@ -131,6 +131,7 @@ namespace RS3
                             // remaining properties.
                             if (!TryReadProperty(out LoadImprintProperty prop))
                             {
+                                everythingOkay = false;
                                 break;
                             }
 
