@@ -67,19 +67,19 @@ namespace RS3
         /// </summary>
         public int get_index_of_function(string function_id, bool suppress_assert = false)
         {
-            for (int i = 0; i < _discreteFunctions.Count; i++)
+            for (int i = 0; i < DiscreteFunctions.Count; i++)
             {
                 if (_discreteFunctions[i].UUID == function_id)
                     return i;
             }
 
-            for (int i = 0; i < _generalizedAnisotropicFunctions.Count; i++)
+            for (int i = 0; i < GeneralizedAnisotropicFunctions.Count; i++)
             {
                 if (_generalizedAnisotropicFunctions[i].UUID == function_id)
                     return i;
             }
 
-            for (int i = 0; i < _shearNormalFunctions.Count; i++)
+            for (int i = 0; i < ShearNormalFunctions.Count; i++)
             {
                 if (_shearNormalFunctions[i].UUID == function_id)
                     return i;
