@@ -184,9 +184,9 @@ public class TunnelSequenceNode : PrimitiveGeomNode
 	public static TunnelDesigner.TunnelPropertyData GetTunnelPropertyData( RS3Project p )
 	{
 		List<MaterialProperty> mp = p.PropertyLibrary.Where( e => e is MaterialProperty ).Cast<MaterialProperty>( ).ToList( );
-		// The excavated material goes in at index 1 only when more than two materials exist; with
-		// two or fewer the list is left as is.
-		if( mp.Count > 2 )
+		// The excavated material goes in at index 1 whenever at least one material exists; with
+		// none the list is left as is.
+		if( mp.Count > 0 )
 		{
 			mp.Insert( 1, p.ExcavatedMaterialOb( ) as MaterialProperty );
 		}
