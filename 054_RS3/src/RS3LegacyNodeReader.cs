@@ -144,12 +144,14 @@ namespace RS3
             catch (System.UnauthorizedAccessException e)
             {
                 string error = e.Message;
+                cad_project.GeomGraph.IsDormant = false;
                 return false;
             }
             catch (System.IO.IOException e)
             {
                 //Used when the file open is locked by another process, or when the file is being saved or written to
                 string error = e.Message;
+                cad_project.GeomGraph.IsDormant = false;
                 return false;
             }
 
@@ -199,7 +201,7 @@ namespace RS3
                 List<string> children = null;
                 bool dontSave = false;
                 // An unrecognised type tag leaves node null with no body read and dontSave false,
-                // so a null node is added and the following reads start mid-record.
+                // so no node is added and the following reads start mid-record.
                 switch (nodeType)
                 {
                     // Skipped types set dontSave without reading a body, so the stream only stays
@@ -574,7 +576,7 @@ namespace RS3
                 // Node types flagged dontSave are read past but never added to the map or
                 // relinked, so any parent or child reference to their UID is silently ignored in
                 // LoadParentsChildren.
-                if(!dontSave) 
+                if(!dontSave && node != null) 
                 {
                     // Applied properties are archived before the node is stored, while they still
                     // hold what was read from the file.
