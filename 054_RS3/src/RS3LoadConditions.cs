@@ -14,8 +14,7 @@ namespace RS3
 {
     /// <summary>
     /// Load condition for staged 3D models that adds ponded water and spring loads to the base load
-    /// types. The ponded water and spring sub-loads are always non-null after construction, except
-    /// through the copy constructor when the source is not an RS3LoadConditions.
+    /// types. The ponded water and spring sub-loads are always non-null after construction.
     /// </summary>
     public class RS3LoadConditions : LoadConditions, IStageFactorContainer<LoadStageFactors>, IRFCProperty
     {
@@ -81,8 +80,8 @@ namespace RS3
         }
 
         /// <summary>
-        /// When other is not an RS3LoadConditions, PondedWaterLoad and SpringLoad are left null,
-        /// and Magnitude, Load and toXML on this object will then dereference null.
+        /// When other is not an RS3LoadConditions, PondedWaterLoad and SpringLoad start as new
+        /// default sub-loads.
         /// </summary>
         public RS3LoadConditions(LoadConditions other, IStagedProject project)
             : base(other, project)
@@ -94,6 +93,11 @@ namespace RS3
                 // change the source's sub-loads.
                 this.PondedWaterLoad = new PondedWaterLoad(RS3LC.PondedWaterLoad);
                 this.SpringLoad = new SpringLoad(RS3LC.SpringLoad);
+            }
+            else
+            {
+                PondedWaterLoad = new PondedWaterLoad();
+                SpringLoad = new SpringLoad();
             }
         }
         #endregion
