@@ -1740,10 +1740,9 @@ namespace RS3
             bool result;
             result = dn.perform();
 
-            // The node is assigned before the result is checked. A GWBC whose perform fails is
-            // still returned, detached from its parents and not in the graph. The other boundary
-            // helpers return null in that case.
-            n = dn;
+            // A GWBC whose perform fails is not returned; like the other boundary helpers, null is
+            // returned in that case.
+            n = result ? dn : null;
 
             if (result)
             {
@@ -1906,8 +1905,8 @@ namespace RS3
             }
             else
             {
-                // Only parents that are wick drain nodes are detached here.
-                foreach (WickDrainGeometryNode gn in parents.OfType<WickDrainGeometryNode>())
+                // Every parent is detached here.
+                foreach (GeometryNode gn in parents)
                 {
                     gn.detachOperation(dn);
                 }
@@ -1947,7 +1946,7 @@ namespace RS3
             }
             else
             {
-                foreach (WP_LoadNode gn in parents.OfType<WP_LoadNode>())
+                foreach (GeometryNode gn in parents)
                 {
                     gn.detachOperation(dn);
                 }
