@@ -320,14 +320,17 @@ namespace RS3
                     currentColorEntityToMatchCurrentPiecePtr, appliedOn, subEntitiesIdx, Label, (cad_project as CAD3DProject).GeomGraph, true);
             });
 
-            // This loader sets neither Role nor IsSelected, nor the external split flag. Those
-            // values are read from the stream and then dropped.
+            // This loader does not set the external split flag. That value is read from the
+            // stream and then dropped.
             GeometryNode.SetEntityData(currentColorEntityToMatchCurrentPiecePtr, node);
+
+            node.Role = Role;
 
             foreach (var assigned_prop in applied_properties)
             {
                 node.ApplyProperty(this.stages[assigned_prop.Item1], assigned_prop.Item2 == "NULL_{4E4F892B-E902-400B-9928-326F1F8D3D55}" ? null : this.propertyData[assigned_prop.Item2]);
             }
+            node.IsSelected = IsSelected;
 
             return node;
         }
