@@ -299,9 +299,10 @@ namespace RS3
             node.Role = Role;
             foreach (Tuple<string, string> tuple in appliedProperties)
             {
-                // Unlike the other loaders, every stage uid is looked up without a Contains check,
-                // so each saved stage must exist.
-                node.ApplyProperty(stages[tuple.Item1], tuple.Item2 == NULL_UID ? null : propertyData[tuple.Item2]);
+                // Property entries whose stage uid is not among the loaded stages are dropped
+                // rather than looked up.
+                if (stages.Contains(tuple.Item1))
+                    node.ApplyProperty(stages[tuple.Item1], tuple.Item2 == NULL_UID ? null : propertyData[tuple.Item2]);
             }
             node.IsSelected = isSelected;
             return node;
