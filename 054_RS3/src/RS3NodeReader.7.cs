@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using LORRAVIA;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Globalization;
 using CSVModel;
 using System.Xml.Linq;
 using RFCCore;
@@ -345,8 +346,8 @@ namespace RS3
         }
 
         /// <summary>
-        /// Declares its own origEntity and cleanEntity locals that are never assigned. They shadow
-        /// the fields, so the node is constructed with null entities.
+        /// Declares its own origEntity and cleanEntity locals that are never assigned. The queued
+        /// action reads the fields explicitly, so the node is constructed with the loaded entities.
         /// </summary>
         private void ReadAnisotropicSurfaceGeometryBranch(ref XElement xe, string UID)
         {
@@ -392,9 +393,9 @@ namespace RS3
             }
             queue.Enqueue(() =>
             {
-                n = new AnisotropicSurfaceGeometryNode(UID, Name, origEntity, cleanEntity, label,
+                n = new AnisotropicSurfaceGeometryNode(UID, Name, this.origEntity, this.cleanEntity, label,
                     (LORRAVIA.OperationNode)null, cad_project.GeomGraph, true);
-                GeometryNode.SetEntityData(cleanEntity, n);
+                GeometryNode.SetEntityData(this.cleanEntity, n);
                 LORRAVIA.CAD3DGraph.SetIsExternalDivided(n, isExternalDivided);
                 n.Role = Role;
                 foreach (Tuple<string, string> t_item in appliedProperties)
@@ -530,11 +531,10 @@ namespace RS3
             }
 
             // Both "IsosurfaceData" and "MeshReference" are required. "Strength" is parsed with
-            // the current culture, so a decimal comma or a decimal point in the file must match
-            // the machine's locale.
+            // the invariant culture, so it does not depend on the machine's locale.
             XElement dataNode = xGeomNode.Element("IsosurfaceData");
             XElement providerNode = dataNode.Element("MeshReference");
-            double strength = Double.Parse(dataNode.Element("Strength").Value);
+            double strength = Double.Parse(dataNode.Element("Strength").Value, CultureInfo.InvariantCulture);
             IsosurfaceNode n = null;
             IModelDataProvider provider = RS3IsosurfaceProvider(providerNode, null, strength);
             // The provider is registered with the project now, during reading. The node itself is
