@@ -241,7 +241,7 @@ namespace RS3
                                 foreach (PropertyData prop in bc.AppliedProperties.OrderedValues())
                                 {
                                     //if intersection solid is EXCAVATE this would cover the material here
-                                    if (mat.ID.Equals(prop.ID))
+                                    if (mat.ID.Equals(prop?.ID))
                                     {
                                         return true;
                                     }
