@@ -44,7 +44,7 @@ namespace RS3
 
         public override bool InterpolationIsInitializedForStage(LORRAVIA.Stage currentStage)
         {
-            return _regionOfInterest?.PointResults.Item2 == currentStage;
+            return _regionOfInterest?.PointResults?.Item2 == currentStage;
         }
 
         public override void InitializeInterpolationForStage(string stageName, LORRAVIA.CAD3DProject proj, LORRAVIA.Stage currentStage)
