@@ -469,10 +469,10 @@ namespace RS3
 												var boltIdentifier = currentElementDataBoltSectionElement.elementID.getBoltIdentifier();
 												var boltType = BoltsResultsMetaData.getModelBoltType(boltIdentifier);
 												ushort failureValue = System.Convert.ToUInt16(datum[3]);
-												// Add throws if an element appears twice in a file,
-												// because _elementFailures is not cleared between
-												// reads.
-												_elementFailures.Add(bElementID, (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue);
+												// An element read again overwrites its earlier
+												// value, because _elementFailures is not cleared
+												// between reads.
+												_elementFailures[bElementID] = (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue;
 												res = true;
 											}
 											else
@@ -501,7 +501,7 @@ namespace RS3
 													double nodeResult = LORRAVIA.RFCPersistence.TryParse(datum[datunIndex], double.MaxValue);
 													int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_FILE_RESULTS_ORDER[boltOutputIndex] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_NODE_TYPES;
 													var currentTuple = _elementResults[dataTypeIndex][currentElementDataBoltSectionElement.elementID.Item4];
-													System.Tuple<double, double, double> nodalTuple = null;
+													System.Tuple<double, double, double> nodalTuple = currentTuple;
 													// The node ID picks which slot of the three-node
 													// tuple (first, last, midside) receives the value;
 													// the other two slots are carried over.
@@ -635,7 +635,7 @@ namespace RS3
 
 						if (_elementResults[0].TryGetValue(boltElementID, out var tuple))
 						{
-							_elementFailures.Add(boltElementID, (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue);
+							_elementFailures[boltElementID] = (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue;
 							var thisBoltElement = BoltsResultsMetaData.getBoltSectionElementFromElementID(boltElementID);
 							if (null != thisBoltElement)
 							{
@@ -751,7 +751,7 @@ namespace RS3
 											{
 												currentElementDataBoltSectionElement = BoltsResultsMetaData.getBoltSectionElementFromInterfaceElementID(boltInterfaceElementID);
 												ushort failureValue = System.Convert.ToUInt16(boltInterfaceKeywords[2]);
-												_interfaceElementFailures.Add(boltInterfaceElementID, (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue);
+												_interfaceElementFailures[boltInterfaceElementID] = (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue;
 												res = true;
 											}
 											else
@@ -890,10 +890,10 @@ namespace RS3
 								if (_interfaceElementResults[dataTypeIndex].TryGetValue(boltInterfaceElementID, out var tuple))
 								{
 									// The failure code is stored once per element, keyed on the
-									// first data type, so Add does not run for each type.
+									// first data type, so it is not stored again for each type.
 									if (0 == dataTypeIndex)
 									{
-										_interfaceElementFailures.Add(boltInterfaceElementID, (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue);
+										_interfaceElementFailures[boltInterfaceElementID] = (ResultsBoltsMetaData.BoltGaussPointFailureCombinations)failureValue;
 									}
 									var asdf = getReadingInterfaceElementNodeData(0, dataTypeIndex, nodeData, boltElement, tuple);
 									var qwer = getReadingInterfaceElementNodeData(1, dataTypeIndex, nodeData, boltElement, tuple);
