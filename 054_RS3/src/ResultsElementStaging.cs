@@ -87,7 +87,7 @@ public class ResultsElementStaging<NodeIDsType> where NodeIDsType : class, INode
         var start_stage = this.installationStage;
         // Uses the later of the two elements' last node-change stages, so every stage where either
         // element changes is compared.
-        var end_stage = proj.lessThan(this.stagedNodeIDs.Last().Key, otherElement.stagedNodeIDs.Last().Key) ? this.stagedNodeIDs.Last().Key : otherElement.stagedNodeIDs.Last().Key;
+        var end_stage = proj.lessThan(this.stagedNodeIDs.Last().Key, otherElement.stagedNodeIDs.Last().Key) ? otherElement.stagedNodeIDs.Last().Key : this.stagedNodeIDs.Last().Key;
         for (var stage = start_stage; proj.lessThanOrEqual(stage, end_stage); stage = proj.next(stage))
         {
             NodeIDsType this_nodes = getNodeIDsForStage(proj, stage);
