@@ -221,6 +221,10 @@ namespace RS3
 
         public HashSet<JointPlanarStackSectionLayerIdentifier> getLayerIDsForStage(Stage stage) {
             HashSet<JointPlanarStackSectionLayerIdentifier> retVal = new HashSet<JointPlanarStackSectionLayerIdentifier>();
+            if (_jointPlanarStackSectionLayers == null) {
+                // Model has not been computed.
+                return retVal;
+            }
             IStagedProject proj = CachedResults.Project;
             foreach (JointPlanarStackSectionLayer layer in _jointPlanarStackSectionLayers) {
                 // A layer is present from its installation stage up to, but not including, its
@@ -483,6 +487,10 @@ namespace RS3
 
         public HashSet<int> getElementIDsForStage(Stage stage) {
             HashSet<int> retVal = new HashSet<int>();
+            if (_elementIDs == null) {
+                // Model has not been computed.
+                return retVal;
+            }
             foreach (JointPlanarStackSectionLayerElement element in _elementIDs) {
                 bool validUpWithInstall = false;
                 // A null stage returns the IDs of every stored element, whatever its staging.
