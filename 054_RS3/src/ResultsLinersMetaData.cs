@@ -580,6 +580,10 @@ namespace RS3
         public HashSet<LinerPlanarStackSectionLayerIdentifier> getLayerIDsForStage(Stage stage)
         {
             var stageLayers = new HashSet<LinerPlanarStackSectionLayerIdentifier>();
+            if (_linerPlanarStackSectionLayers == null)
+            {
+                return stageLayers;
+            }
             var project = CachedResults.Project;
             // Uses the half-open range [install, removal). A layer removed at stage S is not
             // included for S.
