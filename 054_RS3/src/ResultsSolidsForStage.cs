@@ -2515,9 +2515,8 @@ namespace RS3
             NumericalDataSet zForcesDataSet = new NumericalDataSet();
             zForcesDataSet.initialize_data(this._springIDs.Count);
             NumericalDataSet totalForcesDataSet = new NumericalDataSet();
-            // totalForcesDataSet is never initialized here, while zForcesDataSet is initialized
-            // twice.
-            zForcesDataSet.initialize_data(this._springIDs.Count);
+            // totalForcesDataSet is sized like the other three data sets.
+            totalForcesDataSet.initialize_data(this._springIDs.Count);
 
             foreach (KeyValuePair<ulong, (ulong, Vector3D)> p in this._springIDs)
             {
@@ -2765,11 +2764,11 @@ namespace RS3
                 }
                 else
                 {
-                    // Node-material arrays are compared slot by slot over every type, not just
-                    // dType, so the result mixes all the node-material types together.
+                    // Node-material arrays are compared block by block, using only the slot of
+                    // dType within each block.
                     if (this._nodeMaterialResults.Length == otherSet._nodeMaterialResults.Length)
                     {
-                        for (int f = 0; f < this._nodeMaterialResults.Length; ++f)
+                        for (int f = (int)dType - ResultsForStage.NUM_POINT_RESULTS; f < this._nodeMaterialResults.Length; f += ResultsForStage.NUM_ELEMENT_NODE_RESULTS)
                         {
                             double thisRslt = this._nodeMaterialResults[f];
                             double otherRslt = otherSet._nodeMaterialResults[f];
