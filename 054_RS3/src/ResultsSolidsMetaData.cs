@@ -806,8 +806,14 @@ namespace RS3
             // the parser to be reached.
             string userString = null;
             CachedResults.UserDataIDToName.TryGetValue(dataType, out userString);
+            if (userString == null) {
+                return retval;
+            }
             LORRAVIA.UserDataEntry res;
             CachedResults.UserData.ReadOnlyTryGetValue(userString, out res);
+            if (res == null) {
+                return retval;
+            }
 
             foreach (string parserVar in res.parser.getVarNames()) {
                 var arrCheck = Results.getUserDataVarType(parserVar);
