@@ -102,8 +102,8 @@ namespace RS3
         public override MaterialStrength internal_clone(MaterialData m)
         {
             var t = new SnowdenAnisotropicLinearStrength(m);
-            t.BeddingStrengthFunc = BeddingStrengthFunc.clone(material) as BeddingStrengthFunction;
-            t.RockMassFunc = RockMassFunc.clone(material) as BeddingStrengthFunction;
+            t.BeddingStrengthFunc = BeddingStrengthFunc.clone(m) as BeddingStrengthFunction;
+            t.RockMassFunc = RockMassFunc.clone(m) as BeddingStrengthFunction;
             t.A1Parameter = A1Parameter;
             t.A2Parameter = A2Parameter;
             t.B1Parameter = B1Parameter;
