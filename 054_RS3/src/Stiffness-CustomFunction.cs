@@ -46,7 +46,7 @@ namespace RS3
             {
                 // Values outside the range are replaced with Q rather than rejected, so a bad
                 // integer from a file or combo box still gives a usable mode.
-                if (value < FunctionType.Q || value >= FunctionType.GAMMA)
+                if (value < FunctionType.Q || value > FunctionType.GAMMA)
                     value = FunctionType.Q;
                 // The change event only fires on a real change, and it carries the old and new
                 // values.
