@@ -447,12 +447,17 @@ namespace RS3
             { return; }
 
             var m_wn_rtree = new List<Tuple<Mesh, RTree<int>>>();
+            var leaf_ids = new List<int>();
 
-            foreach (var node in _leaves)
+            for (var k = 0; k < _leaves.Count; k++)
             {
+                var node = _leaves[k];
                 var mesh = node?.Sub?.Mesh?.Input;
                 if (mesh != null && node.Sub.FaceTree != null && node.Sub.FaceTree.Count > 0)
-                { m_wn_rtree.Add(new Tuple<Mesh, RTree<int>>(mesh, node.Sub.FaceTree)); }
+                {
+                    m_wn_rtree.Add(new Tuple<Mesh, RTree<int>>(mesh, node.Sub.FaceTree));
+                    leaf_ids.Add(k);
+                }
             }
 
             // Each location is filled on its own parallel worker; only the shared leaf meshes and
@@ -469,7 +474,7 @@ namespace RS3
                 for (var i = 0; i < m_wn_rtree.Count; i++)
                 {
                     var tup = m_wn_rtree[i];
-                    var gn_distance = elemmentToBoundaryDistance(location, i, Vector3.AxisZ, tup.Item1, tup.Item2.Intersects(rect));
+                    var gn_distance = elemmentToBoundaryDistance(location, leaf_ids[i], Vector3.AxisZ, tup.Item1, tup.Item2.Intersects(rect));
                     if (!double.IsNaN(gn_distance) && distance < gn_distance)
                     { distance = gn_distance; }
                 }
