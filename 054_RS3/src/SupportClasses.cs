@@ -75,7 +75,7 @@ namespace RS3
         {
             // Connection always starts again from the unjointed IDs, so repeated calls do not
             // chain remappings.
-            if (nIDs.Count != nIDs_unjointed.Count)
+            if (nIDs.Count != nIDs_unjointed.Count || !nIDs.SequenceEqual(nIDs_unjointed))
                 nIDs = new List<int>(nIDs_unjointed);
             HashSet<(string, LinerElement)> altered_beams = new HashSet<(string, LinerElement)>();
 
