@@ -203,11 +203,10 @@ namespace RS3
                 {
                     // The connection uid and the liner uid come from the same first LinerElement,
                     // giving each node one pair of uids.
-                    string cnx_uid = specific_stage_linElements.First(t => t.Item2 is LinerElement)?.Item1;
-                    LinerElement wind_lnr = specific_stage_linElements.First(t => t.Item2 is LinerElement)?.Item2 as LinerElement;
+                    string cnx_uid = specific_stage_linElements.FirstOrDefault(t => t.Item2 is LinerElement)?.Item1;
+                    LinerElement wind_lnr = specific_stage_linElements.FirstOrDefault(t => t.Item2 is LinerElement)?.Item2 as LinerElement;
 
-                    // A node whose filtered set holds no LinerElement makes First throw before
-                    // this check is reached.
+                    // A node whose filtered set holds no LinerElement is skipped by this check.
                     if (cnx_uid != null && wind_lnr != null)
                         lnr_cnx_uid[nID] = new Tuple<string, string>(cnx_uid, wind_lnr.uID);
                 }
