@@ -509,7 +509,7 @@ namespace RS3
     /// </summary>
     private void update_bolt_connectivity(IBoltNode bgn)
     {
-      if (!_boltUID_To_boltElements.Any())
+      if (!_boltUID_To_boltElements.ContainsKey(bgn.UID))
         return;
       var bolt_prop = bgn.BoltProperty;
       var duration = bgn.Duration;
