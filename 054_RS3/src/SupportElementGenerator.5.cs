@@ -119,7 +119,7 @@ namespace RS3
                 if (Point3D.DistanceSquared(P0, p1) > 1e-9)
                 {
                     Point3D pOut = (P0 + p1) / 2.0;
-                    if (isInsideNeighbouringElement(ref ej1, pOut))
+                    if (_m3D.IsInsideElement(ej1, pOut) || isInsideNeighbouringElement(ref ej1, pOut))
                     {
                         support_element_cxn.Add(ej1);
                         support_intersection_pts.Add(new List<Point3D>(2) { P0.Clone() as Point3D, p1.Clone() as Point3D });
@@ -240,7 +240,7 @@ namespace RS3
                 // A last hit short of P1 leaves a tail span that needs its own element.
                 if (Point3D.DistanceSquared(p0_base, p1_last) < Point3D.DistanceSquared(p0_base, P1))
                 {
-                    List<int> usedEl01 = new List<int>(1) { support_element_cxn.Last() };
+                    List<int> usedEl01 = support_element_cxn.Any() ? new List<int>(1) { support_element_cxn.Last() } : new List<int>();
                     // The element used by the previous segment is excluded so the tail prefers a
                     // different element across the last layer.
                     List<int> js_elementIdx = hits_and_layers.Last().Select(tk => Convert.ToInt32(Math.Floor(Convert.ToDouble(tk.TriangleIndex) / Convert.ToDouble(_m3D.NumTrianglesPerElement)))).ToList().Except(usedEl01).ToList();
