@@ -757,8 +757,8 @@ namespace RS3
             }
             else // clear everything
             {
-                // This branch runs only when no liners exist. The accessors must already have been
-                // created by an earlier call, or Clear is called on null.
+                // This branch runs only when no liners exist. Both accessors are created with the
+                // generator and only ever replaced by new ones, so they are never null here.
                 _face_to_liningElement.Clear();
                 _nids_to_liningElement.Clear();
             }
