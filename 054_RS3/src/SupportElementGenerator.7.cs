@@ -205,7 +205,7 @@ namespace RS3
         {
             // A node UID with no entry would throw on the indexer below once the dictionary holds
             // other nodes.
-            if (!_pfpUID_To_pfpElements.Any())
+            if (!_pfpUID_To_pfpElements.ContainsKey(pgn.UID))
             {
                 return;
             }
