@@ -441,7 +441,7 @@ namespace RS3
             BoltModulus = Units.SpecialConversions(_boltModulus, oldUnit, newUnit, Unit.UnitType.PRESSURE);
             BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
             BondShearStiffness = Units.SpecialConversions(_bondShearStiffness, oldUnit, newUnit, Unit.UnitType.PRESSURE);
-            ResidualTensileCapacity = Units.SpecialConversions(_residualTensileCapacity, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+            ResidualTensileCapacity = Units.SpecialConversions(_residualTensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             Force = Units.SpecialConversions(_force, oldUnit, newUnit, Unit.UnitType.FORCE);
             PreTensioningForce = Units.SpecialConversions(_preTensioningForce, oldUnit, newUnit, Unit.UnitType.FORCE);
         }
