@@ -588,8 +588,8 @@ namespace RS3
         {
             Diameter = Units.SpecialConversions(_diameter, oldUnit, newUnit, Unit.UnitType.LENGTH);
             Modulus = Units.SpecialConversions(_modulus, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
-            TensileCapacity = Units.SpecialConversions(TensileCapacity, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
-            TensileCapacityResidual = Units.SpecialConversions(TensileCapacityResidual, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
+            TensileCapacity = Units.SpecialConversions(TensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
+            TensileCapacityResidual = Units.SpecialConversions(TensileCapacityResidual, oldUnit, newUnit, Unit.UnitType.FORCE);
             BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
             BondShearStiffness = Units.SpecialConversions(_bondShearStiffness, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
             BoreholeDiameter = Units.SpecialConversions(_boreholeDiameter, oldUnit, newUnit, Unit.UnitType.LENGTH);
