@@ -52,10 +52,9 @@ namespace RS3
                 if (!bc.is_nodal && !bc.is_seepage)
                     continue;
                 var d = pan.Duration;
-                // Both the installation and removal stages must be set. RemoveElements matches on
-                // the removal stage, so one that is never set would leave the element active for
-                // good.
-                if (d == null || d.InstallationStage == null || d.RemovalStage == null || !d.InstallationStage.Equals(s))
+                // The installation stage must be set. RemoveElements matches on the removal
+                // stage, so one that is never set leaves the element active for good.
+                if (d == null || d.InstallationStage == null || !d.InstallationStage.Equals(s))
                     continue;
                 var uids = gn.ParentOperation.Parents.Select(p => p.UID);
                 var bos = new ComputeFileWriter.BoundaryOnSide(FEMesh, uids, sjt);
