@@ -102,16 +102,17 @@ namespace RS3
         {
             IndexInDLL = other.IndexInDLL;
             Name = other.Name;
-            // Assigning a new list raises a single Parameters change. The list adds that follow
-            // raise nothing.
-            Parameters = new List<UserDefinedMaterialParameter>(other.Parameters.Count);
+            // Assigning a new list raises a single Parameters change, so the list is filled
+            // before it is assigned.
+            var parameters = new List<UserDefinedMaterialParameter>(other.Parameters.Count);
             foreach (var param in other.Parameters)
             {
                 var thisParam = new UserDefinedMaterialParameter();
                 thisParam.Name = param.Name;
                 thisParam.Value = param.Value;
-                Parameters.Add(thisParam);
+                parameters.Add(thisParam);
             }
+            Parameters = parameters;
         }
 
         public int IndexInDLL
@@ -167,13 +168,14 @@ namespace RS3
 
             var parameterCount = xUserDefinedMaterial.Item("ParameterCount", 0);
 
-            Parameters = new List<UserDefinedMaterialParameter>(parameterCount);
+            var parameters = new List<UserDefinedMaterialParameter>(parameterCount);
             foreach (var xParam in xUserDefinedMaterial.ObjectElement("Parameters").ObjectElements())
             {
                 var param = new UserDefinedMaterialParameter();
                 param.fromXML(xParam, xDoc);
-                Parameters.Add(param);
+                parameters.Add(param);
             }
+            Parameters = parameters;
         }
 
         /// <summary>
