@@ -133,9 +133,7 @@ namespace RS3
             // Alpha is converted through its reciprocal, 1/alpha, and inverted back; an alpha of 0
             // gives infinity in the reciprocal.
             VanGnuAlpha = 1 / Units.SpecialConversions(1 / _vanGnuAlpha, oldUnit, newUnit, Unit.UnitType.PERMEABILITY, 3);
-            // m is passed through the permeability conversion, so a unit change can alter this
-            // value even though m is shown as unitless.
-            VanGnuM = Units.SpecialConversions(_vanGnuM, oldUnit, newUnit, Unit.UnitType.PERMEABILITY, 3);
+            // m is unitless, so a unit change leaves its value as it is.
         }
 
         /// <summary>
