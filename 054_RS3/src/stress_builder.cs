@@ -105,6 +105,7 @@ namespace RS3
                             if (cur_mat.InitialConditions.UnitWeightToUse() > max_unit_weight)
                             {
                                 max_unit_weight = cur_mat.InitialConditions.UnitWeightToUse();
+                                factor = 1;
                                 // With material-dependent stress, a material with no matching
                                 // vertical stress point keeps the default factor of 1.
                                 if(shansepStrength.UseMaterialDependantStress)
@@ -123,13 +124,14 @@ namespace RS3
                             }
                         }
 
-                        // Abs makes the interval length independent of the order of its ends.
-                        // Example: ends 10 and 4 with unit weight 20 and factor 1 add 6 * 20 * 1 =
-                        // 120 to vertical_stress and 6 to totaldepth.
-                        double boundary_total = Math.Abs(boundary.Item2 - boundary.Item1);
-                        vertical_stress += (boundary_total) * max_unit_weight * factor;
-                        totaldepth += boundary_total;
                     }
+
+                    // Abs makes the interval length independent of the order of its ends.
+                    // Example: ends 10 and 4 with unit weight 20 and factor 1 add 6 * 20 * 1 =
+                    // 120 to vertical_stress and 6 to totaldepth.
+                    double boundary_total = Math.Abs(boundary.Item2 - boundary.Item1);
+                    vertical_stress += (boundary_total) * max_unit_weight * factor;
+                    totaldepth += boundary_total;
                 }
             }
         }
