@@ -151,8 +151,8 @@ namespace TDModelSpace2D
       {
         // Same rule as for arcs: the two sweep directions are tried, and the one passing nearest
         // the original half-length point wins.
-        var ca = new EllipticalArc(Plane.XY, eAc.Center, eAc.RadiusX, eAc.RadiusY, eAc.StartPoint, eAc.EndPoint, false);
-        var cb = new EllipticalArc(Plane.XY, eAc.Center, eAc.RadiusX, eAc.RadiusY, eAc.StartPoint, eAc.EndPoint, true);
+        var ca = new EllipticalArc(FlatPlane(eAc.Plane), eAc.Center, eAc.RadiusX, eAc.RadiusY, eAc.StartPoint, eAc.EndPoint, false);
+        var cb = new EllipticalArc(FlatPlane(eAc.Plane), eAc.Center, eAc.RadiusX, eAc.RadiusY, eAc.StartPoint, eAc.EndPoint, true);
 
         eAc.GetParamFromLength(eAc.Length() / 2, out double par);
 
@@ -168,18 +168,18 @@ namespace TDModelSpace2D
 
       if (c is Ellipse el)
       {
-        return new Ellipse(Plane.XY, el.Center, el.RadiusX, el.RadiusY);
+        return new Ellipse(FlatPlane(el.Plane), el.Center, el.RadiusX, el.RadiusY);
       }
 
       if (c is Curve cc)
       {
-        var pAy = new List<Point3D>(cc.ControlPoints.Count());
+        var pAy = new List<Point4D>(cc.ControlPoints.Count());
         foreach (var pt in cc.ControlPoints)
         {
-          pAy.Add(new Point3D(pt.X, pt.Y, 0));
+          pAy.Add(new Point4D(pt.X, pt.Y, 0, pt.W));
         }
 
-        return new Curve(cc.Degree, pAy);
+        return new Curve(cc.Degree, (double[])cc.KnotVector.Clone(), pAy.ToArray());
       }
 
       // Composite curves are flattened piece by piece. Pieces that collapse to null are dropped.
@@ -203,6 +203,11 @@ namespace TDModelSpace2D
         return new LinearPath(cpts);
       }
       return ToICurveFromPoints(c, cpts);
+    }
+
+    private static Plane FlatPlane(Plane p)
+    {
+      return new Plane(Point3D.Origin, new Vector3D(p.AxisX.X, p.AxisX.Y, 0), new Vector3D(p.AxisY.X, p.AxisY.Y, 0));
     }
 
     /// <summary>
