@@ -1353,7 +1353,7 @@ namespace TDModelSpace2D
 
         #region ADD, REMOVES, RESETS, SETS
 
-        bool IsOuterCurveDefined { get => LayersVM.IsLayerEmpty(LayerType.OUTER_CURVES.GetDescription()); }
+        bool IsOuterCurveDefined { get => LayersVM.HasLayer(LayerType.OUTER_CURVES.GetDescription()) && !LayersVM.IsLayerEmpty(LayerType.OUTER_CURVES.GetDescription()); }
 
         /// <summary>
         /// Each layer in the list appears once, always mapped to black. The colour is used only
