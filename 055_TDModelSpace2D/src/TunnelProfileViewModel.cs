@@ -264,8 +264,8 @@ namespace TDModelSpace2D
 
         }
 
-        // problem if outer is not defined.
-        private bool IsOuterDefined => _LayerVM.IsLayerEmpty(LayerType.OUTER_CURVES.GetDescription());
+        // False also while the outer layer does not exist yet.
+        private bool IsOuterDefined => _LayerVM.HasLayer(LayerType.OUTER_CURVES.GetDescription()) && !_LayerVM.IsLayerEmpty(LayerType.OUTER_CURVES.GetDescription());
 
         private RelayCommand _ReplaceOuterCmd;
         public RelayCommand ReplaceOuterCommand
