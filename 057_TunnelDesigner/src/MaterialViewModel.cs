@@ -115,6 +115,7 @@ namespace TunnelDesigner
                     int r = Math.Min(i, last);
                     MaterialSequences[i].copyDefinition((MaterialSequenceViewModel)(m[r]));
                 }
+                UpdateSequence();
 
             }
             catch (Exception)
@@ -198,7 +199,7 @@ namespace TunnelDesigner
 
                 // This is the span from the lowest to the highest stage, not a count of distinct
                 // stages. For example, stages 2, 3 and 5 give 5 - 2 + 1 = 4.
-                int stages = e - s + 1;
+                int stages = (e < 0) ? 0 : e - s + 1;
                 return stages.ToString();
             }
         }
