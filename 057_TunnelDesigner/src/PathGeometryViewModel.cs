@@ -983,7 +983,7 @@ namespace TunnelDesigner
                 originalPts = originalPts.Reverse().ToList();
                 Vector3D up = _PathModel.Up;
                 PathSmoothingType smoothType = _PathModel.PathSmoothType;
-                double tolerance = Geometer.getTolerance(originalPts);
+                double tolerance = Aux.GetBrepTolerance(TunnelVM?.TunnelM);
                 var geometryVM = ParentViewModel as TunnelGeometryViewModel;
                 geometryVM.SweepProfileDrawPath(drawPlane, drawPlaneOrientation, fullPath, originalPts, up, smoothType, tolerance);
             }
