@@ -286,7 +286,10 @@ namespace TunnelDesigner
             {
                 // The model is updated with the curves first and the centre second. The centre
                 // only moves when the model accepted the curves.
-                _ProfileModel.UpdateCentre2D(ctr2D.X, ctr2D.Y); 
+                if (ctr2D != null)
+                {
+                    _ProfileModel.UpdateCentre2D(ctr2D.X, ctr2D.Y); 
+                }
                 RaisePropertyChanged("UpdateProfileCurves");               
             }
         }
@@ -508,6 +511,12 @@ namespace TunnelDesigner
             // Set Centroid location
 
             Point3D ctr2D = Aux.TryGetCentroidInside(outer2D);
+            if (ctr2D == null)
+            {
+                DXMessageBox.Show("Check outer profile is a single connected closed curve.", "Outer Curve Definition", MessageBoxButton.OK, MessageBoxImage.Error);
+                RaisePropertyChanged("ImportProfileModel");
+                return;
+            }
 
             // Get Oriention
             LinearDirection ldir = new LinearDirection();
@@ -616,8 +625,9 @@ namespace TunnelDesigner
             Plunge = -Math.Asin(z);
             // Atan only covers one half-plane, so π is added when x is negative. Example: (-1, 0,
             // 0) gives Atan(0) = 0, then π, which is a trend of 180°. When x is 0 the division
-            // gives ±infinity and Atan returns ±π/2.
-            Trend = Math.Atan(y / x);
+            // gives ±infinity and Atan returns ±π/2. A vertical vector (x = y = 0) takes -π/2,
+            // which the caller's 90° offset turns into the XY orientation's trend of 0.
+            Trend = (x == 0 && y == 0) ? -Math.PI / 2 : Math.Atan(y / x);
             if (x < 0)
             {
                 Trend += Math.PI;
@@ -1372,15 +1382,28 @@ namespace TunnelDesigner
 
             var pt = args.Items.First(e => e is devDept.Eyeshot.Entities.Point) as devDept.Eyeshot.Entities.Point;
 
-            // Uses the same one-percent-of-length tolerance as IsInProfile. This path has no
-            // exception guard, so a throw from the region test is not caught here.
-            double tol = OuterCurve2D.Length() / 100;
-            Region rgn = new Region(OuterCurve2D);
-            if (rgn!=null &&(rgn.IsPointInside(pt?.Position) || rgn.IsPointOnContour(pt?.Position, tol)))
+            // Uses the same one-percent-of-length tolerance as IsInProfile. A throw from the
+            // region test counts as outside.
+            bool inside;
+            try
             {
-                // The model's centre moves, but the _X and _Y fields bound to the entry boxes are
-                // not updated by this path.
+                double tol = OuterCurve2D.Length() / 100;
+                Region rgn = new Region(OuterCurve2D);
+                inside = rgn!=null &&(rgn.IsPointInside(pt?.Position) || rgn.IsPointOnContour(pt?.Position, tol));
+            }
+            catch (Exception)
+            {
+                inside = false;
+            }
+            if (inside)
+            {
+                // The model's centre moves, and the _X and _Y fields bound to the entry boxes
+                // follow it.
+                _X = pt.Position.X;
+                _Y = pt.Position.Y;
                 _ProfileModel.UpdateCentre2D(pt.Position.X, pt.Position.Y);
+                RaisePropertyChanged("X");
+                RaisePropertyChanged("Y");
                 RaisePropertyChanged(ProfileRefPtPropertyName);
             }
             else
