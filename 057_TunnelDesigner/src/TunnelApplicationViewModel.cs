@@ -31,8 +31,8 @@ namespace TunnelDesigner
             var inStages = proj.Stages.ToList();
             InstallStages = new ReadOnlyObservableCollection<Stage>(new ObservableCollection<Stage>(inStages));
             RemoveStages = new ObservableCollection<Stage>();
-            // Throws if the project has no stages, because First needs at least one.
-            UpdateRemoveStages(InstallStages.First());
+            // The remove-stage list is built from the passed install stage.
+            UpdateRemoveStages(inStage);
             SelectedTunnel = TunnelItems.Any() ? TunnelItems.First() : null;
             // The passed stages are set after the lists are built and are not checked against
             // them.
