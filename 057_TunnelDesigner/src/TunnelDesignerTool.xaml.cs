@@ -457,7 +457,7 @@ namespace TunnelDesigner
 
             // The chosen tunnel and the refreshed library are handed back to the caller through
             // the shared args object before the window closes.
-            _ViewArgs.SelectedTunnel = _VM.ActiveTunnelDesign.TunnelM;
+            _ViewArgs.SelectedTunnel = _VM.ActiveTunnelDesign?.TunnelM;
             _ViewArgs.UpdatedTunnelLibrary = UpdatedTunnelDesigns;
 
 
