@@ -336,7 +336,7 @@ namespace TunnelDesigner
 
             foreach (var k in _DesignID2ViewModel)
             {
-                if (!_usedDesignIDs.Contains(k.Key))
+                if (!_usedDesignIDs.Contains(k.Key) && !TunnelItems.Contains(k.Value))
                 {
                     // Unused designs go back at the end, so their earlier positions are lost.
                     TunnelItems.Add(k.Value);
@@ -346,13 +346,10 @@ namespace TunnelDesigner
         }
         public void InfusePathPoints()
         {
-            foreach (var tunnel in TunnelLibrary)
+            foreach (var k in _DesignID2ViewModel)
             {
-                if (_DesignID2ViewModel.ContainsKey(tunnel.ID))
-                {
-                    TunnelViewModel uppdateable = _DesignID2ViewModel[tunnel.ID];
-                    uppdateable.InfusePathPoints();
-                }
+                TunnelViewModel uppdateable = k.Value;
+                uppdateable.InfusePathPoints();
             }
         }
         public bool UpdateEditedTunnelLibrary()
