@@ -570,11 +570,10 @@ namespace TunnelDesigner
 
             // On a geometry failure the event is raised a second time with the context's VM entry
             // pointing at Geometry. This lets listeners react to the geometry error hints rather
-            // than to the original sender. It assumes the context is a dictionary whenever the
-            // hints are non-empty.
-            if (!tubeResult && !Geometry.ErrorHints.IsEmpty())
+            // than to the original sender. It is raised only when the context is a dictionary.
+            if (!tubeResult && !Geometry.ErrorHints.IsEmpty() && e.PropertyChangeContext is Dictionary<string, object> ctx)
             {
-                (e.PropertyChangeContext as Dictionary<string, object>)["VM"] = Geometry;
+                ctx["VM"] = Geometry;
                 RaisePropertyChanged(sender, e);
             }
         }
