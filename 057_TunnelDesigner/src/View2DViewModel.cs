@@ -772,6 +772,7 @@ namespace TunnelDesigner
                 if (m is null) continue;
 
                 Region r = section.Polygon?.Clone() as Region;
+                if (r is null) continue;
                 r.Color = System.Drawing.Color.FromArgb(r.Color.A, m.Colour.R, m.Colour.G, m.Colour.B);
                 r.ColorMethod = colorMethodType.byEntity;
                 r.LayerName = layer_name;
