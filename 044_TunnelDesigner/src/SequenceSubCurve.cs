@@ -189,7 +189,7 @@ namespace TunnelDesigner
                         if (item.Project(p2, out double p2t))
                         {
                             var PT = item.PointAt(p2t);
-                            if (PT.DistanceTo(p2) < 1E-09)
+                            if (PT.DistanceTo(c.PointAt(d2)) < 1E-09)
                             {
                                 flag = false;
                                 break;
@@ -197,9 +197,9 @@ namespace TunnelDesigner
                         }
                     }
 
-                    // p2 lies on none of the pieces, so the opposite way round is tried by
-                    // swapping p1 and p3. checkOpposite false stops a second swap, which could
-                    // recurse endlessly.
+                    // p2's point on c lies on none of the pieces, so the opposite way round is
+                    // tried by swapping p1 and p3. checkOpposite false stops a second swap, which
+                    // could recurse endlessly.
                     if (flag)
                     {
                         //since was asked by comparason, ONLY INTERCHANGE
