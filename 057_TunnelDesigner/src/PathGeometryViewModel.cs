@@ -966,9 +966,9 @@ namespace TunnelDesigner
                 // The stored up vector and smoothing type are reused for the reversed path.
                 Vector3D up = _PathModel.Up;
                 PathSmoothingType smoothType = _PathModel.PathSmoothType;
-                double tolerance = Geometer.getTolerance(originalPts);
                 string filePath = _PathModel.SweepDataParameters.FilePath;
                 PathDataType dataType = _PathModel.SweepDataParameters.DataType;
+                double tolerance = dataType == PathDataType.ODAFILETYPE ? Aux.GetBrepTolerance(TunnelVM?.TunnelM) : Geometer.getTolerance(originalPts);
                 var geometryVM = ParentViewModel as TunnelGeometryViewModel;
                 geometryVM.SweepProfileDataPath(fullPath, originalPts, up, smoothType, tolerance, filePath, dataType);
                 return;
