@@ -732,6 +732,7 @@ namespace TunnelDesigner
                 if (m is null) continue;
 
                 Region r = x.Polygon?.Clone() as Region;
+                if (r is null) continue;
                 // Only the RGB of the material colour is used; the region keeps its own alpha.
                 r.Color = Color.FromArgb(r.Color.A, m.Colour.R, m.Colour.G, m.Colour.B);
                 r.ColorMethod = colorMethodType.byEntity;
