@@ -770,7 +770,8 @@ namespace TunnelDesigner
                 {
                     var c = Aux.DefaultTransparency(m.Colour);
 
-                    var r = section.Polygon.Clone() as devDept.Eyeshot.Entities.Region;
+                    var r = section.Polygon?.Clone() as devDept.Eyeshot.Entities.Region;
+                    if (r is null) continue;
 
                     r.Color = System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
                     r.ColorMethod = colorMethodType.byEntity;
