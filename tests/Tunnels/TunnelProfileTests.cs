@@ -147,5 +147,26 @@ namespace Tests.Tunnels
                 Assert.Null(model.TopHeadingCurve);
             }
         }
+
+        [Fact]
+        public void Imported_profile_curves_keep_their_shape_when_flattened_to_XY()
+        {
+            // The profile window flattens imported curves with AuxTD.ToXY (055). An ellipse whose
+            // axes are turned 30 degrees in XY, and a quarter circle as a rational NURBS.
+            double c = Math.Cos(Math.PI / 6), s = Math.Sin(Math.PI / 6);
+            var turned = new devDept.Geometry.Plane(devDept.Geometry.Point3D.Origin, new devDept.Geometry.Vector3D(c, s, 0), new devDept.Geometry.Vector3D(-s, c, 0));
+            var ellipse = new devDept.Eyeshot.Entities.Ellipse(turned, new devDept.Geometry.Point3D(1, 2, 0), 4, 1);
+            var arc = new devDept.Eyeshot.Entities.Curve(2, new double[] { 0, 0, 0, 1, 1, 1 }, new[] {
+                new devDept.Geometry.Point4D(1, 0, 0, 1), new devDept.Geometry.Point4D(1, 1, 0, Math.Sqrt(0.5)), new devDept.Geometry.Point4D(0, 1, 0, 1) });
+
+            var expected = ellipse.PointAt(1);
+
+            var flatEllipse = TDModelSpace2D.AuxTD.ToXY(ellipse);
+            var flatArc = TDModelSpace2D.AuxTD.ToXY(arc);
+
+            Assert.Equal(0, expected.DistanceTo(flatEllipse.PointAt(1)), 9);
+            var mid = flatArc.PointAt(0.5);
+            Assert.Equal(1, Math.Sqrt(mid.X * mid.X + mid.Y * mid.Y), 9);
+        }
     }
 }
