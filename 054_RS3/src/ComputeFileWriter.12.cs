@@ -169,7 +169,9 @@ namespace RS3
                                 }
                                 else if (appliedProperty.ForceDisplacementType == ForceType.DISPLACEMENT)
                                 {
-                                    solid_restraints.Add(write_pile_forepoles_point_force_or_displacement(pfpi_elements, appliedProperty, s));
+                                    string strDisp = write_pile_forepoles_point_force_or_displacement(pfpi_elements, appliedProperty, s);
+                                    if (!string.IsNullOrEmpty(strDisp))
+                                        solid_restraints.Add(strDisp);
                                 }
                             }
                         }
