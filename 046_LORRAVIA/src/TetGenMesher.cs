@@ -424,7 +424,10 @@ namespace LORRAVIA
             
             if (Misc.Abort(update_progress, 90, "Preparing Geometry > Meshing Done > Post-processing (Step 3 of 3)")) return false;
 
-            PostMesh(out errmsg, bw);
+            if (!PostMesh(out errmsg, bw))
+            {
+                return false;
+            }
 
             if (Misc.Abort(update_progress, 100, "Preparing Geometry > Meshing Done > Post-processing Complete.")) return false;
 
