@@ -114,10 +114,11 @@ public class GroundwaterSettings : PropertyChangedRaiser, IXMLConvertible, IRFCP
 	}
 	
 	/// <summary>
-	/// Only the three values that carry units are converted, each rounded to 3 places.
+	/// Only the three values that carry units are converted: the unit weight rounded to 5 places,
+	/// the pressures to 3.
 	/// </summary>
 	public void ConvertToUnit( Units oldUnit, Units newUnit ) {
-		PoreFluidWeight		= Units.SpecialConversions( PoreFluidWeight,     oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3 );
+		PoreFluidWeight		= Units.SpecialConversions( PoreFluidWeight,     oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 5 );
 		fluid_bulk_modulus				= Units.SpecialConversions( fluid_bulk_modulus,          oldUnit, newUnit, Unit.UnitType.PRESSURE, 3   );
 		NegativePorePressureCutoff	    = Units.SpecialConversions( NegativePorePressureCutoff,     oldUnit, newUnit, Unit.UnitType.PRESSURE, 3   );
 	}
