@@ -133,8 +133,7 @@ namespace RS3
                 {
                     bool oldVal = _usesYoungsModulusResidual;
                     _usesYoungsModulusResidual = value;
-                    // The name raised here differs from the property name.
-                    RaisePropertyChanged("UsesYoundsModulusResidual", oldVal, value);
+                    RaisePropertyChanged("UsesYoungsModulusResidual", oldVal, value);
                     // A second event is raised because YoungsModulusResidual reads as 0 while the
                     // residual is off, so its displayed value changes with this flag.
                     RaisePropertyChanged("YoungsModulusResidual");
