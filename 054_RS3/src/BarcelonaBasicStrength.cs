@@ -278,10 +278,8 @@ namespace RS3
 				CamClayStrength.InitialStateOfConsolidationType oldValue = _initialStateOfConsolidation;
 				_initialStateOfConsolidation = value;
 				RaisePropertyChanged(nameof(InitialStateOfConsolidation), oldValue, value);
-				// These two notifications use literal names that differ in spelling and wording
-				// from the properties OverConsolidationratio and PreConsolidationPressure.
-				RaisePropertyChanged("OverconsolidationRatio");
-				RaisePropertyChanged("PreconsolidationStress");
+				RaisePropertyChanged(nameof(OverConsolidationratio));
+				RaisePropertyChanged(nameof(PreConsolidationPressure));
 			}
 		}
 
