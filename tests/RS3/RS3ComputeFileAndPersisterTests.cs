@@ -12,8 +12,9 @@ namespace Tests.RS3
     /// CreateMeshAction, ComputeFileWriter.SaveComputeFile and the ResultsCache reads (they all
     /// start from the project). Tested here are the compute file's element lines and element type
     /// codes, which the section writers write every element with, and the version rule of the
-    /// persister for project entries of the old XML format. The archive under FileIO is tested in
-    /// tests/IO.
+    /// persister for project entries of the old XML format, and three values that a copy or a unit
+    /// change must keep (analysis settings, pore fluid weight, Norsand OCR). The archive under
+    /// FileIO is tested in tests/IO.
     /// </summary>
     public class RS3ComputeFileAndPersisterTests
     {
@@ -44,6 +45,46 @@ namespace Tests.RS3
 
             Assert.Equal(3.012, global::RS3.Persister.ReadOldFileVersion(withVersion));
             Assert.Equal(2.007, global::RS3.Persister.ReadOldFileVersion(withoutVersion));
+        }
+
+        [Fact]
+        public void AnalysisSettings_CopyFromAnotherModel_KeepsItsJointTensionSettings()
+        {
+            // The save and load path writes the units through WPF, so the copy is tested here.
+            var source = new AnalysisSettings(new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_MPA })
+            {
+                joint_tension_reduce_factor = 0.25
+            };
+
+            var copy = new AnalysisSettings(source, new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_KPA });
+
+            Assert.True(copy.joint_tension_reduces_joint_stiffness);
+            Assert.Equal(0.25, copy.joint_tension_reduce_factor);
+        }
+
+        [Fact]
+        public void PoreFluidWeight_KPaToMPa_KeepsItsThirdSignificantFigure()
+        {
+            var kPa = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_KPA };
+            var mPa = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_MPA };
+            var gw = new global::RS3.GroundwaterSettings { PoreFluidWeight = 9.81 };
+
+            gw.ConvertToUnit(kPa, mPa);
+
+            // 9.81 kN/m3 is 0.00981 MN/m3, not 0.01.
+            Assert.Equal(0.00981, gw.PoreFluidWeight, 8);
+        }
+
+        [Fact]
+        public void NorsandOCR_KPaToMPa_StaysTheSameRatio()
+        {
+            var kPa = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_KPA };
+            var mPa = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_MPA };
+            var norsand = new NorsandStrength(null) { OverConsolidationRatio = 2.5 };
+
+            norsand.ConvertToUnit(kPa, mPa);
+
+            Assert.Equal(2.5, norsand.OverConsolidationRatio, 8);
         }
     }
 }
