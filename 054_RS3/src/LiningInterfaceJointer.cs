@@ -852,7 +852,7 @@ namespace RS3 {
                                 var qq = itf.face2Interface.ContainsKey(fKey1) ? fKey1 : fKey2;
                                 var n0_joint = itf.face2Interface[qq].Item1;
                                 // If this service still has staging. 
-                                bool hasPrev = GetPreviousActiveInterfaceElement(lnr_to_interfaces[lnr.UID], j, stg, qq, out var n1_joint);
+                                bool hasPrev = GetPreviousActiveInterfaceElement(lnr_to_interfaces[lnr.UID], lnr_to_interfaces[lnr.UID].IndexOf(itf), stg, qq, out var n1_joint);
                                 var n_joint = itf.face2Interface[qq].Item1;
                                 // When the match was found only under the reversed key, the
                                 // jointed IDs are flipped back to the element's own winding.
