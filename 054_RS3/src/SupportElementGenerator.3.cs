@@ -69,9 +69,8 @@ namespace RS3
             // filtering.
             if (!lining_elements.Any(l => l is LinerInterfaceElement)) return lining_elements;
 
-            // First throws if no LinerElement is present, so the list must hold at least one once
-            // interface elements are found.
-            if (!(lining_elements.First(l => l is LinerElement) is LinerElement current_liner_element)) return lining_elements;
+            // A list with interface elements but no LinerElement is returned unfiltered.
+            if (!(lining_elements.FirstOrDefault(l => l is LinerElement) is LinerElement current_liner_element)) return lining_elements;
 
             Vector3D cnormal = current_liner_element.normal.Clone() as Vector3D;
             cnormal.Normalize();
@@ -102,7 +101,7 @@ namespace RS3
         {
             if (!lining_elements.Any(l => l is LinerInterfaceElement)) return lining_elements;
 
-            if (!(lining_elements.First(l => l is LinerElement) is LinerElement current_liner_element)) return lining_elements;
+            if (!(lining_elements.FirstOrDefault(l => l is LinerElement) is LinerElement current_liner_element)) return lining_elements;
 
             Vector3D cnormal = current_liner_element.normal.Clone() as Vector3D;
 
@@ -188,7 +187,7 @@ namespace RS3
                 linElements.Sort((t1, t2) => t1.Item2.layer - t2.Item2.layer);
 
                 // Installation stage of the first liner element
-                LORRAVIA.Stage first_lining_stage = linElements.First(t => t.Item2 is LinerElement)?.Item2.install_stage;
+                LORRAVIA.Stage first_lining_stage = linElements.FirstOrDefault(t => t.Item2 is LinerElement)?.Item2.install_stage;
 
                 // Selecting the elements installed or removed at that stage
                 var specific_stage_linElements = linElements.Where(t => t.Item2.install_stage == first_lining_stage || t.Item2.remove_stage == first_lining_stage);
