@@ -213,7 +213,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Residual Tensile Capacity", "[0,inf)", Unit.UnitType.PRESSURE, nameof(ResidualTensileCapacity))]
+        [DisplayProperty("Residual Tensile Capacity", "[0,inf)", Unit.UnitType.FORCE, nameof(ResidualTensileCapacity))]
         public double ResidualTensileCapacity
         {
             get { return _residualTensileCapacity; }
