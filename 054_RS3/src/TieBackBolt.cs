@@ -587,7 +587,7 @@ namespace RS3
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             Diameter = Units.SpecialConversions(_diameter, oldUnit, newUnit, Unit.UnitType.LENGTH);
-            Modulus = Units.SpecialConversions(_modulus, oldUnit, newUnit, Unit.UnitType.STIFFNESS);
+            Modulus = Units.SpecialConversions(_modulus, oldUnit, newUnit, Unit.UnitType.PRESSURE);
             TensileCapacity = Units.SpecialConversions(TensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
             TensileCapacityResidual = Units.SpecialConversions(TensileCapacityResidual, oldUnit, newUnit, Unit.UnitType.FORCE);
             BondStrength = Units.SpecialConversions(_bondStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH);
