@@ -1,0 +1,49 @@
+using RS3;
+using Xunit;
+
+namespace Tests.Units
+{
+    public class BoltUnitConversionTests
+    {
+        private static readonly LORRAVIA.Units MPa = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_METRIC_MPA };
+        private static readonly LORRAVIA.Units Psf = new LORRAVIA.Units { Unit_System = LORRAVIA.Units.UnitSystem.LORRAVIA_IMPERIAL_PSF };
+
+        [Fact]
+        public void TieBack_MetricToImperial_ConvertsTensileCapacityAsForce()
+        {
+            var bolt = new TieBackBolt();
+            bolt.restoreDefaults(MPa);
+
+            bolt.ConvertToUnit(MPa, Psf);
+
+            // 0.1 MN = 22480.894 lb (as a stiffness, 0.1 MN/m would be 6852.176 lb/ft)
+            Assert.Equal(22480.894, bolt.TensileCapacity, 3);
+        }
+
+        [Fact]
+        public void Swellex_MetricToImperial_ConvertsResidualTensileCapacityAsForce()
+        {
+            var bolt = new SwellexBolt();
+            bolt.restoreDefaults(MPa);
+            bolt.ResidualTensileCapacity = 0.05;
+
+            bolt.ConvertToUnit(MPa, Psf);
+
+            // 0.05 MN = 11240.447 lb (as a pressure, 0.05 MPa would be 1044.272 psf)
+            Assert.Equal(11240.447, bolt.ResidualTensileCapacity, 3);
+        }
+
+        [Fact]
+        public void PlainStrandCable_MetricToImperial_ConvertsStiffnessLikeItsDefault()
+        {
+            var bolt = new PlainStrandCableBolt();
+            bolt.restoreDefaults(MPa);
+
+            bolt.ConvertToUnit(MPa, Psf);
+
+            // The default 100 is made with the pressure factor, so converting gives the psf
+            // default: 100 x 20885.433835 = 2088543.384 (as a force, 22480893.882).
+            Assert.Equal(Psf.convert_pressure(100.0, 0), bolt.Stiffness, 0);
+        }
+    }
+}
