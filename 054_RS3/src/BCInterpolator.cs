@@ -54,7 +54,7 @@ namespace RS3
       // define what it would look like aligned in the global coordinates
       Vector3D shouldBeNormalVector = new Vector3D(0.0, 0.0, 1.0);
       // to test, find out if they are perpendicular
-      if (Vector3D.Dot(shouldBeNormalVector, normalVector) == 0.0)
+      if (Math.Abs(Vector3D.Dot(shouldBeNormalVector, normalVector)) < Math.Sqrt(2.220446049250313e-16))
       {
         isRotated = true;
         // fit the plane with this vector
