@@ -64,47 +64,60 @@ namespace RS3
                 return false;
             }
 
-            string ext = Path.GetExtension(_filePath);
-            string fileName = Path.GetFileNameWithoutExtension(_filePath);
-            // There are two options: either .fez by using zip or .fea
-            if (ext == ".fea")
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
             {
-                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(File.Create(_filePath)))
+                // Pairs are written as "x, y" and split at the comma, so every number in the file
+                // is written in the invariant culture (a point as the decimal separator) whatever
+                // the machine's settings, and all numbers of the file agree.
+                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+
+                string ext = Path.GetExtension(_filePath);
+                string fileName = Path.GetFileNameWithoutExtension(_filePath);
+                // There are two options: either .fez by using zip or .fea
+                if (ext == ".fea")
                 {
-                    _fw = new SimpleFileWriter(sw);
-                    if (WriteRS2ModelFile() == false)
-                        return false;
+                    using (System.IO.StreamWriter sw = new System.IO.StreamWriter(File.Create(_filePath)))
+                    {
+                        _fw = new SimpleFileWriter(sw);
+                        if (WriteRS2ModelFile() == false)
+                            return false;
+                    }
+                }
+                else if (ext == ".fez")
+                {
+                    // Using zip
+                    String temp = Path.GetTempFileName();
+
+                    using (System.IO.StreamWriter sw = new System.IO.StreamWriter(File.Create(temp)))
+                    {
+                        _fw = new SimpleFileWriter(sw);
+                        // On failure the method returns before zipping, and the temporary file is left
+                        // on disk.
+                        if (WriteRS2ModelFile() == false)
+                            return false;
+                    }
+
+                    // The file written above is packaged as a single zip entry named after the target
+                    // file with a .fea extension. For example, "model.fez" holds "model.fea".
+                    using (System.IO.FileStream fw = File.Create(_filePath))
+                    using (ZipArchive archive = new ZipArchive(fw, ZipArchiveMode.Create))
+                        archive.CreateEntryFromFile(temp, fileName + ".fea");
+
+                    // Failure to remove the temporary file is swallowed, so the export still reports
+                    // success once the archive exists.
+                    try
+                    {
+                        File.Delete(temp);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
-            else if (ext == ".fez")
+            finally
             {
-                // Using zip
-                String temp = Path.GetTempFileName();
-
-                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(File.Create(temp)))
-                {
-                    _fw = new SimpleFileWriter(sw);
-                    // On failure the method returns before zipping, and the temporary file is left
-                    // on disk.
-                    if (WriteRS2ModelFile() == false)
-                        return false;
-                }
-
-                // The file written above is packaged as a single zip entry named after the target
-                // file with a .fea extension. For example, "model.fez" holds "model.fea".
-                using (System.IO.FileStream fw = File.Create(_filePath))
-                using (ZipArchive archive = new ZipArchive(fw, ZipArchiveMode.Create))
-                    archive.CreateEntryFromFile(temp, fileName + ".fea");
-
-                // Failure to remove the temporary file is swallowed, so the export still reports
-                // success once the archive exists.
-                try
-                {
-                    File.Delete(temp);
-                }
-                catch (Exception)
-                {
-                }
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
 
             return true;
