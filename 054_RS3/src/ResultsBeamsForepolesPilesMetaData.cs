@@ -331,9 +331,9 @@ namespace RS3
             public class NodeIDsForStage : INodesInStage
             {
                 /// <summary>
-                /// The getters are indexed by BFPSectionElementNodeType: FIRST gives Item1, LAST
-                /// gives Item3 and MIDSIDE gives Item2. Item2 holds the second node and Item3 the
-                /// midside node, or -1.
+                /// The getters run in order along the element: slot 0 gives the first node (Item1),
+                /// slot 1 the midside node (Item3, or -1) and slot 2 the second end node (Item2).
+                /// They are not indexed by BFPSectionElementNodeType, whose LAST is 1.
                 /// </summary>
                 public static Func<Tuple<int, int, int>, int>[] nodeIDGetters = new Func<Tuple<int, int, int>, int>[]
                 {
