@@ -197,9 +197,7 @@ namespace RS3
 						{
 							if (otherSet._interfaceElementResults[dataTypeIndex].TryGetValue(idAndValues.Key, out var otherSetValues))
 							{
-								// Interface tuples can be null after text reading when a node ID
-								// matched none of the element's nodes, so null pairs are skipped
-								// rather than counted.
+								// Null pairs are skipped rather than counted.
 								if (null != otherSetValues && null != idAndValues.Value)
 								{
 									for (int i = 0; i < convertTupleValueToDouble.Length; i++)
@@ -775,10 +773,9 @@ namespace RS3
 													double nodeResult = LORRAVIA.RFCPersistence.TryParse(boltInterfaceKeywords[datumIndex], double.MaxValue);
 													int dataTypeIndex = (int)ResultsBoltsMetaData.BOLT_INTERFACE_FILE_RESULTS_ORDER[boltOutputIndex - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES] - (int)ResultsBoltsMetaData.BOLT_DATA_TYPES.TOTAL_BOLT_ONLY_TYPES;
 													var currentTuple = _interfaceElementResults[dataTypeIndex][currentElementDataBoltSectionElement.interfaceElementID];
-													System.Tuple<double, double, double> nodalTuple = null;
-													// A tuple that is already null stays null, so one
-													// unmatched node ID leaves that element's entry null
-													// for this data type.
+													System.Tuple<double, double, double> nodalTuple = currentTuple;
+													// A node ID that matches none of the element's nodes
+													// leaves the element's entry as it was.
 													if (null != currentTuple)
 													{
 														if (currentNodeID == currentElementDataBoltSectionElement.nodeIDs.Item1)
