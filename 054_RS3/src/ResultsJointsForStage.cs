@@ -410,9 +410,8 @@ namespace RS3 {
                                         elementNumNodes = Convert.ToInt32(tokens[2]);
                                         element = JointsResultsMetaData.getElementFromElementID(elementEngineID);
                                         ushort failure = Convert.ToUInt16(tokens[3]);
-                                        // Dictionary.Add throws on a duplicate element ID, so each
-                                        // element may appear only once per file.
-                                        _elementFailures.Add(elementEngineID, (ResultsJointsMetaData.JointGaussPointFailureCombinations)failure);
+                                        // An element read again overwrites its earlier value.
+                                        _elementFailures[elementEngineID] = (ResultsJointsMetaData.JointGaussPointFailureCombinations)failure;
                                         resultsRead = true;
                                         elementNodeID = 0;
                                         elementNodeOrder = new int[elementNumNodes];
@@ -576,8 +575,8 @@ namespace RS3 {
                         ulong elementNumNodes = file.Reader.ReadUInt64();
                         int[] elementEngineNodeIDs = new int[elementNumNodes];
                         ulong elementFailure = file.Reader.ReadUInt64();
-                        // Dictionary.Add throws on a duplicate element ID.
-                        _elementFailures.Add(elementEngineID, (ResultsJointsMetaData.JointGaussPointFailureCombinations)elementFailure);
+                        // An element read again overwrites its earlier value.
+                        _elementFailures[elementEngineID] = (ResultsJointsMetaData.JointGaussPointFailureCombinations)elementFailure;
                         ResultsJointsMetaData.JointPlanarStackSectionLayerElement.JointNodeIDsForStage nodesForStage = element.getJointNodeIDsForStage(OtherMaterialResults.Cache.Project, OtherMaterialResults.CurrentStage);
                         // The node IDs must be read even for inactive elements to keep the binary
                         // stream aligned.

@@ -555,9 +555,10 @@ namespace RS3
                                             numNodes = Convert.ToInt32(data[2]);
                                             checkLayerElement = this.LinersResultsMetaData.getElementFromElementID(elementID);
                                             ushort failures = Convert.ToUInt16(data[3]);
-                                            // Add throws if the same element ID appears twice in
-                                            // the file.
-                                            this._elementFailures.Add(elementID, (ResultsLinersMetaData.LinerGaussPointFailureCombinations)failures);
+                                            // An element read again (the pair of liners and joints
+                                            // is read again while joints are unread) overwrites
+                                            // its earlier value.
+                                            this._elementFailures[elementID] = (ResultsLinersMetaData.LinerGaussPointFailureCombinations)failures;
 
                                             filesFound = true;
                                             numReadInSection = 0;
@@ -757,8 +758,8 @@ namespace RS3
                         bool hasMidNodes = 3 < numStoredNodes;
                         ulong linerFailures = forStageReader.Reader.ReadUInt64();
 
-                        // Add throws if the file repeats an element ID.
-                        this._elementFailures.Add(elementID, (ResultsLinersMetaData.LinerGaussPointFailureCombinations)linerFailures);
+                        // An element read again overwrites its earlier value.
+                        this._elementFailures[elementID] = (ResultsLinersMetaData.LinerGaussPointFailureCombinations)linerFailures;
 
                         double[,] tmpResults = new double[numStoredNodes, numDataComponentsExcludingFailure];
 
