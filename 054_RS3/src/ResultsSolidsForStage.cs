@@ -1714,8 +1714,13 @@ namespace RS3
                         }
 
                         UserDataEntry userDataEntry;
-                        this.OtherMaterialResults.Cache.UserDataIDToName.TryGetValue(data_type, out string userDataName);
-                        this.OtherMaterialResults.Cache.UserData.ReadOnlyTryGetValue(userDataName, out userDataEntry);
+                        // A user ID that is not in the cache, or whose entry is gone, leaves the result at
+                        // MaxValue.
+                        if (!this.OtherMaterialResults.Cache.UserDataIDToName.TryGetValue(data_type, out string userDataName) ||
+                            !this.OtherMaterialResults.Cache.UserData.ReadOnlyTryGetValue(userDataName, out userDataEntry))
+                        {
+                            break;
+                        }
                         // Every valid variable in the expression is set from this node and
                         // material before it is evaluated. A variable left unset would keep the
                         // value from the previous evaluation.
