@@ -107,5 +107,45 @@ namespace Tests.Stages
             Assert.Equal(new[] { "rock", "rock", "soil", "soil" },
                 new[] { dictionary[_stages[0]], dictionary[_stages[1]], dictionary[_stages[2]], dictionary[_stages[3]] });
         }
+
+        private class SupportNodes : INodesInStage
+        {
+            private readonly int[] _nodeIDs;
+
+            public SupportNodes(params int[] nodeIDs)
+            {
+                _nodeIDs = nodeIDs;
+            }
+
+            public int getNodeAt(int index)
+            {
+                return _nodeIDs[index];
+            }
+        }
+
+        private ResultsElementStaging<SupportNodes> Support(params (Stage stage, SupportNodes nodes)[] changes)
+        {
+            var staging = new ResultsElementStaging<SupportNodes>(_stages[0]);
+            staging.stagedNodeIDs = new System.Collections.Generic.SortedDictionary<Stage, SupportNodes>(new StageComparer(_project));
+            foreach (var change in changes)
+            {
+                staging.stagedNodeIDs.Add(change.stage, change.nodes);
+            }
+            return staging;
+        }
+
+        /// <summary>
+        /// Two supports installed together share a node until the later one's node changes at
+        /// stage 3: they no longer match, whichever of the two is asked.
+        /// </summary>
+        [Fact]
+        public void SupportNoding_ComparesUpToTheLaterNodeChange()
+        {
+            var changedLater = Support((_stages[0], new SupportNodes(1, 2)), (_stages[2], new SupportNodes(1, 20)));
+            var unchanged = Support((_stages[0], new SupportNodes(2, 3)));
+
+            Assert.False(unchanged.doesNodingMatch(_project, 0, changedLater, 1));
+            Assert.False(changedLater.doesNodingMatch(_project, 1, unchanged, 0));
+        }
     }
 }
