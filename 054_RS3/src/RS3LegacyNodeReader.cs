@@ -647,9 +647,12 @@ namespace RS3
                             }
 
                             // Unlike the geometry reader there is no skip list here; an unknown
-                            // type adds a null node.
-                            nodes.Add(node);
-                            parentsChildren.Add(new Tuple<CAD3DNode, List<string>, List<string>>(node, parents, children));
+                            // type adds no node.
+                            if (node != null)
+                            {
+                                nodes.Add(node);
+                                parentsChildren.Add(new Tuple<CAD3DNode, List<string>, List<string>>(node, parents, children));
+                            }
 
 
                             string label = reader.ReadString();
