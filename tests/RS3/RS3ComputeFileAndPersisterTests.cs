@@ -12,9 +12,9 @@ namespace Tests.RS3
     /// CreateMeshAction, ComputeFileWriter.SaveComputeFile and the ResultsCache reads (they all
     /// start from the project). Tested here are the compute file's element lines and element type
     /// codes, which the section writers write every element with, and the version rule of the
-    /// persister for project entries of the old XML format, and three values that a copy or a unit
-    /// change must keep (analysis settings, pore fluid weight, Norsand OCR). The archive under
-    /// FileIO is tested in tests/IO.
+    /// persister for project entries of the old XML format, three values that a copy or a unit
+    /// change must keep (analysis settings, pore fluid weight, Norsand OCR), and the local frame's
+    /// point maps. The archive under FileIO is tested in tests/IO.
     /// </summary>
     public class RS3ComputeFileAndPersisterTests
     {
@@ -85,6 +85,22 @@ namespace Tests.RS3
             norsand.ConvertToUnit(kPa, mPa);
 
             Assert.Equal(2.5, norsand.OverConsolidationRatio, 8);
+        }
+
+        [Fact]
+        public void LocalFrame_PointToBaseFrame_UndoesPointToThisFrame()
+        {
+            // A frame turned 90 degrees about Z and moved off the origin.
+            var frame = new global::RS3.DefinedCoordinates();
+            frame.setAxesDirectly(new devDept.Geometry.Vector3D(0, 1, 0), new devDept.Geometry.Vector3D(-1, 0, 0), new devDept.Geometry.Vector3D(0, 0, 1));
+            frame.SetTranslationVector(10, 20, 30);
+
+            double[] point = { 1, 2, 3 };
+            double[] back = frame.GetPointCoordinatesInBaseFrame(frame.GetPointCoordinatesInThisFrame(point));
+
+            Assert.Equal(point[0], back[0], 9);
+            Assert.Equal(point[1], back[1], 9);
+            Assert.Equal(point[2], back[2], 9);
         }
     }
 }
