@@ -13,8 +13,9 @@ namespace Tests.RS3
     /// start from the project). Tested here are the compute file's element lines and element type
     /// codes, which the section writers write every element with, and the version rule of the
     /// persister for project entries of the old XML format, three values that a copy or a unit
-    /// change must keep (analysis settings, pore fluid weight, Norsand OCR), and the local frame's
-    /// point maps. The archive under FileIO is tested in tests/IO.
+    /// change must keep (analysis settings, pore fluid weight, Norsand OCR), the local frame's
+    /// point maps and the frame lookup of a coordinate cluster. The archive under FileIO is tested
+    /// in tests/IO.
     /// </summary>
     public class RS3ComputeFileAndPersisterTests
     {
@@ -101,6 +102,23 @@ namespace Tests.RS3
             Assert.Equal(point[0], back[0], 9);
             Assert.Equal(point[1], back[1], 9);
             Assert.Equal(point[2], back[2], 9);
+        }
+
+        [Fact]
+        public void ClusterFrameLookup_NodeOnNoClusterFace_GivesNoFrame()
+        {
+            var cluster = new global::RS3.CoordinateCluster(1, "cluster");
+            var frame = new global::RS3.DefinedCoordinates();
+            cluster.Frames.Add(frame);
+            cluster.EntityPiecesREFIDs = new System.Collections.Generic.List<(string, int)> { ("face", 0) };
+            // Face node lists are 0-based, node ids 1-based.
+            var faceNodes = new System.Collections.Generic.Dictionary<(string, int), System.Collections.Generic.List<System.Collections.Generic.List<int>>>
+            {
+                [("face", 0)] = new System.Collections.Generic.List<System.Collections.Generic.List<int>> { new System.Collections.Generic.List<int> { 0, 1, 2 } },
+            };
+
+            Assert.Same(frame, cluster.GetDefinedCoordinatesForNodeID(2, faceNodes));
+            Assert.Null(cluster.GetDefinedCoordinatesForNodeID(10, faceNodes));
         }
     }
 }
