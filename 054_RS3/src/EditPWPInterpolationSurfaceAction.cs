@@ -26,7 +26,7 @@ namespace RS3
 
             // Add affects target
             this.Affects.Add("Mesh", false);
-            this.Affects.Add("Results", false);
+            this.Affects.Add("Results", true);
         }
 
         public override bool Do()
