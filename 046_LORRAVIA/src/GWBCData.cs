@@ -70,7 +70,7 @@ namespace LORRAVIA
             init();
             type = preset;
         }
-        public GWBCData(GWBCData other, IStagedProject project) : base(other.StagedProject, other.Name, other.PropertyType)
+        public GWBCData(GWBCData other, IStagedProject project) : base(project, other.Name, other.PropertyType)
         {
             // Subscribes to stage events only when the given project differs from the source's,
             // so a clone within the same project is not subscribed.
@@ -601,8 +601,8 @@ namespace LORRAVIA
             public const string constant_id = "<RS-TransientCondition-Constant>";
             public bool is_seepage_enabled { get { return true; } }
             /// <summary>
-            /// "&lt;not_set&gt;" is the uid both constructors assign; is_final holds until another
-            /// uid is set or loaded.
+            /// "&lt;not_set&gt;" is the uid the default constructor assigns; is_final holds until
+            /// another uid is set or loaded.
             /// </summary>
             public bool is_final { get { return gw_uid == "<not_set>"; } }
             public string gw_uid { get { return gw_uid_; } set { if (value != gw_uid_) { gw_uid_ = value; } } }
@@ -759,16 +759,14 @@ namespace LORRAVIA
             }
             public TransientPreference(GWBCType type_, string name, string uid, Color c) : base()
             {
-                gw_uid = "<not_set>";
-                // The arguments are not stored; name and sub type take the same defaults as the
-                // parameterless constructor.
-                this.name = "Transient Condition";
+                gw_uid = uid;
+                this.name = name;
                 points = new ObservableCollection<TransientPoint>();
                 points.Add(new TransientPoint(0, 20));
                 points.Add(new TransientPoint(2, 18));
                 points.Add(new TransientPoint(4, 16));
                 points.Add(new TransientPoint(6, 14));
-                this.sub_type = GWBCType.TotalHead;
+                this.sub_type = type_;
             }
             public TransientPreference(TransientPreference other)
             {
