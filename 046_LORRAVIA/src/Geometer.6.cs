@@ -492,6 +492,12 @@ namespace LORRAVIA
             // perpendicular through start_point.
             Double angle = Vector3D.AngleBetween(ov, new Vector3D(0, 1, 0));
             Vector3D axis = Vector3D.Cross(new Vector3D(0, 1, 0), ov);
+            // For a direction along the Y axis the cross product is zero, so the vertical Z axis
+            // is used instead.
+            if (axis.Length < 1e-9)
+            {
+                axis = new Vector3D(0, 0, 1);
+            }
             newEnt.Rotate(angle, axis, start_point);
             // Moves the entity so start_point lands on translation.
             newEnt.Translate(translation.X - start_point.X, translation.Y - start_point.Y, translation.Z - start_point.Z);
