@@ -231,6 +231,7 @@ namespace RS3
                     added = _project.RS3ModelGraph.addDisplacement(parents, geometry, appliedProperty, duration);
                     break;
                 case "RFC.LinerBCGeometryNode":      // BC changed to work for liners
+                case "LORRAVIA.LinerBCGeometryNode":
                     added = _project.GeomGraph.addLinerBC(parents, geometry, appliedProperty, duration);
                     break;
             }
