@@ -162,8 +162,8 @@ namespace RS3
             {
                 int ncorner = femsh.NumCornersPerFace;
                 new_nids.AddRange(nidx.GetRange(0, ncorner));
-                // With mid-side nodes the mesher list is corners A, corners B, mid-sides A,
-                // mid-sides B; the output wants corners A, mid-sides A, corners B, mid-sides B.
+                // With mid-side nodes the element list is corners A, mid-sides A, corners B,
+                // mid-sides B; the output wants corners A, corners B, mid-sides A, mid-sides B.
                 // With 3 corners, indices 0-2, 6-8, 3-5, 9-11.
                 new_nids.AddRange(nidx.GetRange(2*ncorner, ncorner));
                 new_nids.AddRange(nidx.GetRange(ncorner, ncorner));
