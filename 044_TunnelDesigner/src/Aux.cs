@@ -494,6 +494,8 @@ namespace TunnelDesigner
         public static Point3D TryGetCentroidInside(ICurve crv)
         {
             Point3D centroid = GetCentroid(crv);
+            if (centroid == null)
+                return null;
 
             try
             {
