@@ -646,7 +646,10 @@ namespace TunnelDesigner
 
             if (status)
             {
-                _ProfileModel.UpdateCentre2D(ctr2D.X, ctr2D.Y);
+                if (ctr2D != null)
+                {
+                    _ProfileModel.UpdateCentre2D(ctr2D.X, ctr2D.Y);
+                }
                 RaisePropertyChanged("UpdateProfileCurves");
             }
         }
