@@ -137,7 +137,8 @@ namespace RS3
                         // Skips a leading piece that runs from BEFORE_FIRST to the first stage.
                         if (d1.InstallationStage != RS3Stage.BEFORE_FIRST || nsIS != 0) {
                             PropertyApplicatorNode op1 = addGeometry(pformer, old, property, d1);
-                            added_conflicting.Add(op1);
+                            if (op1 != null)
+                                added_conflicting.Add(op1);
                         }
                     }
 
@@ -160,7 +161,8 @@ namespace RS3
                                 parents.Add(ep.ViewIndependentNode);
                             }
                             PropertyApplicatorNode op2 = addGeometry(parents.ToList(), new_, property, d2);
-                            added_conflicting.Add(op2);
+                            if (op2 != null)
+                                added_conflicting.Add(op2);
                         }
 
                         // Case 1L: last segment
@@ -174,7 +176,8 @@ namespace RS3
                                 // Skips a trailing piece that would start at AFTER_LAST.
                                 if (d3.RemovalStage != RS3Stage.AFTER_LAST || nsRS != _project.Stages.Count) {
                                     PropertyApplicatorNode op3 = addGeometry(pformer, old, property, d3);
-                                    added_conflicting.Add(op3);
+                                    if (op3 != null)
+                                        added_conflicting.Add(op3);
                                 }
                             }
                             // The old node is always removed once any split happens, even if none
@@ -190,7 +193,7 @@ namespace RS3
 
         /// <summary>
         /// Chooses the graph call from the node type name, given with or without a namespace. Any
-        /// other type name returns null, and that null is still added to added_conflicting.
+        /// other type name, or a graph call that fails, returns null, and the caller skips it.
         /// </summary>
         private PropertyApplicatorNode addGeometry(IList<GeometryNode> parents, IList<EntityPiece> geometry, PropertyData appliedProperty, BoundaryApplicationDuration duration)
         {
