@@ -273,6 +273,12 @@ namespace RS3
                 proj.RS3ModelGraph.addExistingConnectedNode(node);
             }
 
+            // Do took the old nodes' load operations out with their subtrees; they come back here.
+            foreach (WP_LoadOperationNode load_node in old_load_nodes)
+            {
+                proj.RS3ModelGraph.addExistingNode(load_node);
+            }
+
             return really_added_nodes;
         }
     }
