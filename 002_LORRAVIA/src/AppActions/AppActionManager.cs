@@ -335,6 +335,12 @@ namespace LORRAVIA.AppActions
         private Task _saveAppStateAsync(Guid guid) => _saveAppStateAsync(guid.ToString());
 
         /// <summary>
+        /// The state name of the timeline's current position: the last action's UID, or the
+        /// database BaseState when no action has been done.
+        /// </summary>
+        private string _currentStateName => _timeline.AtStart ? _appStateDatabase?.BaseState : _timeline.Last.UID.ToString();
+
+        /// <summary>
         /// Actions without a callback count as undone by the state restore alone; only an explicit
         /// false raises UndoFailed.
         /// </summary>
@@ -519,7 +525,7 @@ namespace LORRAVIA.AppActions
             else
             {
                 // NOTE: handles cases when the action succeeds partially, and cannot be pseudo-re-done (e.g. creating an item).
-                _restoreAppState(_timeline.AtStart ? _appStateDatabase?.BaseState : _timeline.Last.UID.ToString());
+                _restoreAppState(_currentStateName);
             }
             return success;
         }
@@ -548,7 +554,7 @@ namespace LORRAVIA.AppActions
                 var success = _onRedo(_timeline.At(i));
                 if (success == false)
                 {
-                    _restoreAppState(_timeline.AtStart ? _appStateDatabase?.BaseState : _timeline.Last.UID.ToString());
+                    _restoreAppState(_currentStateName);
                     return;
                 }
             }
@@ -574,7 +580,7 @@ namespace LORRAVIA.AppActions
                 _dispatchTimelineChanged();
             }
             else
-                await _restoreAppStateAsync(_timeline.AtStart ? _appStateDatabase?.BaseState : _timeline.Last.UID.ToString()).Continue();
+                await _restoreAppStateAsync(_currentStateName).Continue();
             return success;
         }
     }
