@@ -43,10 +43,6 @@ namespace LORRAVIA
                 Clear();
                 ((IList<T>)this).AddRange(items);
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 // Runs even when adding throws, so the level always returns to its previous value.
@@ -63,10 +59,6 @@ namespace LORRAVIA
                     beginSuppressedActions();
 
                 ((IList<T>)this).AddRange(items);
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {

@@ -37,10 +37,6 @@ namespace LORRAVIA
                 this.Clear();
                 CollectionUtil.AddRange(this, items);
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 // Runs even when adding fails, keeping begin and end paired so the collection does
@@ -61,10 +57,6 @@ namespace LORRAVIA
                     beginSuppressedActions();
                 }
                 CollectionUtil.AddRange(this, items);
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {
