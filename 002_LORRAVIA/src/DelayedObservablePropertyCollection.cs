@@ -41,26 +41,11 @@ namespace LORRAVIA
             CollectionChanged += DelayedCollectionChangedHandler;
         }
 
-        public DelayedObservablePropertyCollection(IEnumerable<T> otherCollection) : base(otherCollection)
+        // A copy from another collection of this type keeps that collection's delay; any other
+        // source gets the default half second.
+        public DelayedObservablePropertyCollection(IEnumerable<T> otherCollection)
+            : this(otherCollection, (otherCollection as DelayedObservablePropertyCollection<T>)?._timer.Interval.TotalSeconds ?? 0.5)
         {
-            if (otherCollection is DelayedObservablePropertyCollection<T>)
-            {
-                // A copy from another collection of this type keeps that collection's delay; any
-                // other source gets the default half second.
-                InitializeTimer((otherCollection as DelayedObservablePropertyCollection<T>)._timer.Interval.TotalSeconds);
-            }
-            else
-            {
-                InitializeTimer(0.5);
-            }
-
-            foreach (T item in Items)
-            {
-                if (item != null)
-                    item.PropertyChanged += DelayCollectionPropertyChangedHandler;
-            }
-
-            CollectionChanged += DelayedCollectionChangedHandler;
         }
 
         public DelayedObservablePropertyCollection(IEnumerable<T> otherCollection, double delayTime) : base(otherCollection)
