@@ -18,10 +18,7 @@ namespace LORRAVIA
         /// </summary>
         internal void setContainer(IObservableIndexedItemCollection cont)
         {
-            if (_container != cont)
-            {
-                _container = cont;
-            }
+            _container = cont;
         }
 
         /// <summary>
