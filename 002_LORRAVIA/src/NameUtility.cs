@@ -194,16 +194,7 @@ namespace LORRAVIA
             // count.
             var exists = Exists(name);
 
-            if (exists)
-            {
-                _name2count[name]++;
-            }
-            else
-            {
-                _name2count[name] = 1;
-            }
-
-            _guid2names[guid] = name;
+            Add(guid, name);
 
             if (!exists)
             {
