@@ -327,7 +327,6 @@ namespace LORRAVIA.IO
 				}
 				else
 				{
-					var membersGetters = columnMembers.Select(m => FastInvoke.BuildUntypedGetter<TableType>(m)).ToArray();
 					foreach (var instance in instances)
 					{
 						for (int i = 0; i < orderedColumnNames.Length; i++)
