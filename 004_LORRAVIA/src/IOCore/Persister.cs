@@ -168,18 +168,17 @@ namespace LORRAVIA.IOCore
             }
             try
             {
-                using (var fs = File.Exists(path) ? null : File.Create(path))
-                {
-                    fs?.Close();
-                    // Checked once the file exists, so a read-only file gives false.
-                    if ((File.GetAttributes(path) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
-                        return false;
+                if (!File.Exists(path))
+                    File.Create(path).Close();
 
-                    if (!sn(proj, path, out var log))
-                    {
-                        System.Diagnostics.Trace.Fail("Error saving file " + path);
-                        return false;
-                    }
+                // Checked once the file exists, so a read-only file gives false.
+                if ((File.GetAttributes(path) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                    return false;
+
+                if (!sn(proj, path, out var log))
+                {
+                    System.Diagnostics.Trace.Fail("Error saving file " + path);
+                    return false;
                 }
 
 
