@@ -135,15 +135,16 @@ namespace LORRAVIA
 			infoGrid = data;
 		}
 
-		private static bool IsValidColor(string value)
+		private static bool TryParseColor(string value, out System.Windows.Media.Color color)
 		{
 			try
 			{
-				System.Windows.Media.ColorConverter.ConvertFromString(value);
+				color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(value);
 				return true;
 			}
 			catch (FormatException)
 			{
+				color = default(System.Windows.Media.Color);
 				return false;
 			}
 		}
@@ -222,9 +223,9 @@ namespace LORRAVIA
 							// Values shaped like "#AARRGGBB" (nine characters starting with '#')
 							// are parsed as colours; an invalid one of that length is drawn as
 							// text.
-							if (cellValue.Length == "#B54D4DFF".Length && cellValue.StartsWith("#") && IsValidColor(cellValue))
+							if (cellValue.Length == "#B54D4DFF".Length && cellValue.StartsWith("#") && TryParseColor(cellValue, out var parsedColor))
 							{
-								colVal = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(cellValue);
+								colVal = parsedColor;
 
 								formattedText = new FormattedText(
 									"",
