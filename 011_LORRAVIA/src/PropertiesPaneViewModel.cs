@@ -502,15 +502,17 @@ namespace LORRAVIA
 				ViewContext = _workspace.ActiveDocumentView?.ProjectViewContext as CAD2DProjectViewContext;
 
 				//  CONNECT
-				_treeItemsSelection.Clear();
-				_groupingItems.Clear();
 				if (ViewContext != null)
 				{
+					// OnNodeSelectionChanged clears the selection and grouping lists before
+					// refilling them.
 					ViewContext.Selection.NodeSelectionChanged += OnNodeSelectionChanged;
 					OnNodeSelectionChanged(this);
 				}
 				else
 				{
+					_treeItemsSelection.Clear();
+					_groupingItems.Clear();
 					RefreshSelectedProperties();
 				}
 			}
