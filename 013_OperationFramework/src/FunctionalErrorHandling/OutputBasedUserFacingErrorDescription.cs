@@ -75,6 +75,6 @@ namespace OperationFramework.FunctionalErrorHandling
         /// Adapts object-typed callers by converting the result to TOutput before the output check
         /// runs.
         /// </summary>
-        public Result<object, UserFacingError> GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun(() => toRun().Map(value => (TOutput)value)).Map(value => (object)value);
+        public Result<object, UserFacingError> GetErrorsForRun(Func<Result<object, UserFacingError>> toRun) => GetErrorsForRun(() => toRun().ConvertResultToGeneric<TOutput>()).Map(value => (object)value);
     }
 }
