@@ -94,7 +94,7 @@ namespace BlockModel
             // Remove entities from context.
             if (ViewedGeometryList != null)
             {
-                ((IList<Entity>)((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Entities).RemoveRange(((IEnumerable<GeometryComponentViewModel>)this.ViewedGeometryList).Select<GeometryComponentViewModel, Entity>((Func<GeometryComponentViewModel, Entity>)(c => c?.Entity)).WhereInstanced<Entity>());
+                RemoveViewedEntitiesFromViewport();
                 ((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Invalidate();
             }
 
@@ -189,6 +189,15 @@ namespace BlockModel
             }
 
             return md2bs.Any();
+        }
+
+        /// <summary>
+        /// Takes the entities of the current ViewedGeometryList out of the viewport; callers check
+        /// the list first.
+        /// </summary>
+        private void RemoveViewedEntitiesFromViewport()
+        {
+            ((IList<Entity>)((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Entities).RemoveRange(((IEnumerable<GeometryComponentViewModel>)this.ViewedGeometryList).Select<GeometryComponentViewModel, Entity>((Func<GeometryComponentViewModel, Entity>)(c => c?.Entity)).WhereInstanced<Entity>());
         }
         #endregion
 
@@ -313,7 +322,7 @@ namespace BlockModel
 
             if (ViewedGeometryList != null && ViewedGeometryList.Any())
             {
-                ((IList<Entity>)((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Entities).RemoveRange(((IEnumerable<GeometryComponentViewModel>)this.ViewedGeometryList).Select<GeometryComponentViewModel, Entity>((Func<GeometryComponentViewModel, Entity>)(c => c?.Entity)).WhereInstanced<Entity>());
+                RemoveViewedEntitiesFromViewport();
             }
 
             this.setViewedGeometryEntityList(this._entitiesOfMaterials.Values);
@@ -387,7 +396,7 @@ namespace BlockModel
             // are not drawn twice.
             if (ViewedGeometryList.Any())
             {
-                ((IList<Entity>)((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Entities).RemoveRange(((IEnumerable<GeometryComponentViewModel>)this.ViewedGeometryList).Select<GeometryComponentViewModel, Entity>((Func<GeometryComponentViewModel, Entity>)(c => c?.Entity)).WhereInstanced<Entity>());
+                RemoveViewedEntitiesFromViewport();
             }
 
             this.setViewedGeometryEntityList(this._entitiesOfMaterials.Values);
