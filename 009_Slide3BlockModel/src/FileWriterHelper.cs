@@ -23,14 +23,13 @@ namespace Slide3BlockModel
                 var d = dt as IValueHavingBlockModelQuery<string>;
                 if (d != null) {
                     if (dt.DataName == DataNameSet.Material) {
-                        var aa = new List<string>(new string[materialIDRemapper.Values.Where(v => v >= 0).DefaultIfEmpty((short)-1).Max() + 1]);
+                        // Unfilled slots keep an empty name so every later name stays at its own id.
+                        var aa = new List<string>(Enumerable.Repeat(string.Empty, materialIDRemapper.Values.Where(v => v >= 0).DefaultIfEmpty((short)-1).Max() + 1));
                         // The reverse table is sized by the largest non-negative id; negative ids
                         // are left out of the reverse table.
                         foreach (var r in materialIDRemapper) if (r.Value>= 0){
                                 aa[r.Value] = r.Key;
                             }
-                        // Unfilled slots get an empty name so every later name stays at its own id.
-                        for (int i = 0; i < aa.Count; i++) if (aa[i] == null) aa[i] = string.Empty;
                         a.Add(new dimensionInt16StringRemapped(d, aa, materialIDRemapper, (string)dt.DataName));
                     }
                     else
