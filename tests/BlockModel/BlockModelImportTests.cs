@@ -198,21 +198,15 @@ namespace Tests.BlockModel
         [Fact]
         public void Parameter_csv_rows_line_up_with_their_headers_under_a_comma_culture()
         {
-            var culture = CultureInfo.CurrentCulture;
-            try
+            TestCulture.In("de-DE", () =>
             {
-                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 var parameters = new BlockModelParameters { RotationInXY = 0.5, MinBlockSizeI = 2.5, MinCentroidX = 1.25, MaxCornerZ = 7.5 };
                 var lines = parameters.CreateCSVString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
                 for (int n = 0; n < lines.Length; n += 2)
                     Assert.Equal(lines[n].Split(',').Length, lines[n + 1].Split(',').Length);
                 Assert.Contains("2.5", lines[1]);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

@@ -156,9 +156,7 @@ namespace Tests.Examine3
         [Fact]
         public void ResultValues_AreReadAsDotDecimals_UnderACommaDecimalCulture()
         {
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
+            TestCulture.In("de-DE", () =>
             {
                 var node = new SolidNodalResult(new ResultsDataTypesSettings(new[] { SOLID_DATA_TYPES.SIGMA_1 }));
 
@@ -166,11 +164,7 @@ namespace Tests.Examine3
                 Assert.True(node.SetResultValueFromFileLabel(SOLID_FILE_CONTENTS.SIGMA_1, "-12.75"));
 
                 Assert.Equal(new[] { 2.5, -12.75 }, new[] { node.Results[SOLID_DATA_TYPES.LOC_X], node.Results[SOLID_DATA_TYPES.SIGMA_1] });
-            }
-            finally
-            {
-                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

@@ -1,7 +1,5 @@
-using System.Globalization;
 using System.IO;
 using System.Text;
-using System.Threading;
 using LORRAVIA;
 using Xunit;
 
@@ -19,10 +17,8 @@ namespace Tests.Import
                         + "strength type:     drained\n"
                         + "num points: 1\n"
                         + "x 1.5 z 2.25 c 10.5 phi 30.5\n";
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            try
+            TestCulture.In("de-DE", () =>
             {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 var points = new DelayedObservableCollection<DiscreteFunctionPoints>();
                 var vm = new DiscreteFunctionDataGridViewModel(null, null, points, "");
                 using (var sr = new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(text))))
@@ -33,11 +29,7 @@ namespace Tests.Import
                 Assert.Equal(1.5, points[0].X);
                 Assert.Equal(2.25, points[0].Z);
                 Assert.Equal(30.5, points[0].Phi);
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Globalization;
-using System.Threading;
 using LORRAVIA;
 using Xunit;
 
@@ -7,22 +5,14 @@ namespace Tests.Persistence
 {
     public class VersionMetadataTests
     {
-        private static void InCulture(string name, System.Action action)
-        {
-            CultureInfo old = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
-            try { action(); }
-            finally { Thread.CurrentThread.CurrentCulture = old; }
-        }
-
         [Fact]
         public void XDocument_VersionSavedUnderCommaCulture_ReadsBackUnderDotCulture()
         {
             var doc = new XDocumentWithMetadata();
-            InCulture("de-DE", () => doc.addVersionMetadata("EXAMINE3_FILE_VERSION", 1.025));
+            TestCulture.In("de-DE", () => doc.addVersionMetadata("EXAMINE3_FILE_VERSION", 1.025));
 
             double version = double.NaN;
-            InCulture("en-US", () => version = doc.getVersionMetadata("EXAMINE3_FILE_VERSION"));
+            TestCulture.In("en-US", () => version = doc.getVersionMetadata("EXAMINE3_FILE_VERSION"));
 
             Assert.Equal(1.025, version);
         }
@@ -34,7 +24,7 @@ namespace Tests.Persistence
             doc.Metadata["EXAMINE3_FILE_VERSION"] = "1,025";
 
             double version = double.NaN;
-            InCulture("de-DE", () => version = doc.getVersionMetadata("EXAMINE3_FILE_VERSION"));
+            TestCulture.In("de-DE", () => version = doc.getVersionMetadata("EXAMINE3_FILE_VERSION"));
 
             Assert.Equal(1.025, version);
         }
@@ -43,10 +33,10 @@ namespace Tests.Persistence
         public void SerialDocument_VersionSavedUnderCommaCulture_ReadsBackUnderDotCulture()
         {
             var doc = new SerialHierarchicalDocumentWithMetadata();
-            InCulture("de-DE", () => doc.addVersionMetadata("EXAMINE3_FILE_VERSION", 1.025));
+            TestCulture.In("de-DE", () => doc.addVersionMetadata("EXAMINE3_FILE_VERSION", 1.025));
 
             double version = double.NaN;
-            InCulture("en-US", () => version = doc.getVersionMetadata("EXAMINE3_FILE_VERSION"));
+            TestCulture.In("en-US", () => version = doc.getVersionMetadata("EXAMINE3_FILE_VERSION"));
 
             Assert.Equal(1.025, version);
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 using LambdaFSData = global::Slide3.LambdaFSData;
 using LambdaFSBestFitData = global::Slide3.LambdaFSBestFitData;
@@ -138,19 +136,13 @@ namespace Tests.Slide3
         public void LambdaFS_ReadsDecimalPointsUnderACommaCulture()
         {
             string path = Write("lambda_fos.sl3p", LambdaFile);
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try
+            TestCulture.In("de-DE", () =>
             {
                 Assert.True(LambdaFSData.ReadLambdaFSData(out List<LambdaFSData> series, false, path));
                 Assert.Equal(new[] { 0.25, 0.5, 0.0 }, series[0].data);
                 Assert.Equal(new[] { 3.3 }, ((LambdaFSRatioData)series[1]).moment_data);
                 Assert.Equal(new[] { 0.2, 0.4 }, ((LambdaFSBestFitData)series[2]).data2);
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
 
         #endregion

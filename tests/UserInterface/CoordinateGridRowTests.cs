@@ -1,5 +1,3 @@
-using System.Globalization;
-using System.Threading;
 using devDept.Geometry;
 using LORRAVIA;
 using Xunit;
@@ -19,21 +17,13 @@ namespace Tests.UserInterface
             public RFCPropertyTree buildTree(IStagedProject proj) { return null; }
         }
 
-        private static void InGerman(System.Action action)
-        {
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try { action(); }
-            finally { Thread.CurrentThread.CurrentCulture = culture; }
-        }
-
         [Fact]
         public void Point_2D_text_read_back_unchanged()
         {
             var holder = new Holder { At = new LORRAVIA2DPoint(1.5, 2) };
             var row = new CAD2DDataGridCoordinateDisplayProperty(holder, "At", typeof(Holder).GetProperty("At"), null);
 
-            InGerman(() => row.SetString(row.GetString()));
+            TestCulture.In("de-DE", () => row.SetString(row.GetString()));
 
             Assert.Equal((1.5, 2.0), (holder.At.X, holder.At.Y));
         }
@@ -44,7 +34,7 @@ namespace Tests.UserInterface
             var holder = new Holder { At3D = new Point3D(1.5, 2, 3) };
             var row = new DataGridCoordinateDisplayProperty(holder, "At3D", typeof(Holder).GetProperty("At3D"), null);
 
-            InGerman(() => row.SetString(row.GetString()));
+            TestCulture.In("de-DE", () => row.SetString(row.GetString()));
 
             Assert.Equal((1.5, 2.0, 3.0), (holder.At3D.X, holder.At3D.Y, holder.At3D.Z));
         }
