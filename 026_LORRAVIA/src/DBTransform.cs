@@ -908,7 +908,7 @@ namespace LORRAVIA
         {
             // Records the public origin, as get_wind_origin returns it. pan_window passes
             // these straight to set_wind_origin, which stores them negated.
-            pan_origin = new System.Windows.Point(-w_x_origin, -w_y_origin);
+            pan_origin = get_wind_origin();
             first_pan_click_pt = to_world_point(pt);
         }
 
@@ -935,7 +935,7 @@ namespace LORRAVIA
 
         public void set_pan_first_click_world(System.Windows.Point pt)
         {
-            pan_origin = new System.Windows.Point(-w_x_origin, -w_y_origin);
+            pan_origin = get_wind_origin();
             first_pan_click_pt = pt;
 
         }
