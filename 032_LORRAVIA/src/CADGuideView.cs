@@ -346,12 +346,13 @@ namespace LORRAVIA
                                         iview.ViewIndependentNode == gn && 
                                         iview.ViewIndependentNode?.Sub != null)
                                         .Select(ivew => ivew as EntityPiece)
-                                        .Where(pc => pc.ViewIndependentNode.Sub.GetEdgeSegment(pc.RefID) != null);
+                                        .Where(pc => pc.ViewIndependentNode.Sub.GetEdgeSegment(pc.RefID) != null)
+                                        .ToList();
 
-            // Edges with no segment are left out of ipcs as well, so idx lines up with
+            // Edges with no segment are left out of ipcs, so idx lines up with
             // ipcs.ElementAt.
             var idx = EntityOperators.Guide.NearestEdge(Context.ViewportLayout,
-                                                        ipcs.Select(pc => pc.ViewIndependentNode.Sub.GetEdgeSegment(pc.RefID)).Where(l=>l != null).ToArray(), 
+                                                        ipcs.Select(pc => pc.ViewIndependentNode.Sub.GetEdgeSegment(pc.RefID)).ToArray(), 
                                                         pt,
                                                         true, 
                                                         Guide.SNAP_THRESHOLD*2, out Point3D wpt);
@@ -392,12 +393,13 @@ namespace LORRAVIA
             if (gn == null || iviews == null) return null;
 
             var ipcs = iviews.Where(iview => (iview is EntityPiece) && (iview.EntityLevel == EntityLevel.VERTEX) && (iview.ViewIndependentNode == gn)).Select(iview => iview as EntityPiece)
-                             .Where(pc => pc.ViewIndependentNode.Sub.GetVert(pc.RefID) != null);
+                             .Where(pc => pc.ViewIndependentNode.Sub.GetVert(pc.RefID) != null)
+                             .ToList();
 
-            // Vertices with no position are left out of ipcs as well, so idx lines up with ipcs
-            // in the same way.
+            // Vertices with no position are left out of ipcs, so idx lines up with ipcs in the
+            // same way.
             var idx = EntityOperators.Guide.NearestVertex(Context.ViewportLayout, 
-                                                            ipcs.Select(pc => pc.ViewIndependentNode.Sub.GetVert(pc.RefID)).Where(l=>l != null).ToArray(), 
+                                                            ipcs.Select(pc => pc.ViewIndependentNode.Sub.GetVert(pc.RefID)).ToArray(), 
                                                             pt, 
                                                             Guide.SNAP_THRESHOLD * 2.5, out Point3D wpt);
 
