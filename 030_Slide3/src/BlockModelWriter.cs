@@ -66,7 +66,7 @@ namespace Slide3
             List<MaterialData> matLib = this.project.MaterialsLibrary.OfType<MaterialData>().ToList();
             foreach (BlockModelStrengthFunction bm in this.project.functionLibrary.BlockModelFunctions)
                 bm?.CreateMaterialDictionary(matLib);
-            this._shRootObject.Write(project.functionLibrary.BlockModelFunctions.Count(bm => bm != null && bm.ContainsBlocks && bm.MatDataList != null && bm.MatDataList.Count >= 1));
+            this._shRootObject.Write(project.functionLibrary.BlockModelFunctions.Count(IsWritten));
 
             // The metadata key differs from the version label constant declared above.
             this._shDoc.addVersionMetadata("SLIDE3_BLOCK_MODEL_VERSION_LABEL", BlockModelWriter.SLIDE_MODEL_BLOCK_MODEL_FILE_VERSION, "F3");
@@ -132,7 +132,7 @@ namespace Slide3
 
                     // Functions with no blocks or no materials are skipped and produce no object
                     // in the stream.
-                    if (bm.ContainsBlocks && bm.MatDataList != null && bm.MatDataList.Count >= 1)
+                    if (IsWritten(bm))
                     {
                         // set the used material indices
                         if (bm.BlockModel != null)
@@ -154,6 +154,15 @@ namespace Slide3
                 }
             });
 
+        }
+
+        /// <summary>
+        /// Whether the body writes an object for the function: it needs blocks and at least one
+        /// material. The header counts the functions with this same test.
+        /// </summary>
+        private static bool IsWritten(BlockModelStrengthFunction bm)
+        {
+            return bm != null && bm.ContainsBlocks && bm.MatDataList != null && bm.MatDataList.Count >= 1;
         }
 
         protected void WriteFooter()
