@@ -58,21 +58,6 @@ namespace Slide3
             return temp;
         }
 
-        private DynamicProperty<double> CreateBlockModelProperty(string name, DataTypeNameSet.DataTypeName dataType)
-        {
-            DynamicProperty<double> property = new DynamicProperty<double>();
-            // The lambdas read the project lazily, so the block model can be loaded or replaced
-            // after the property is built. The null-conditionals make a missing block model give
-            // null instead of throwing.
-            property.metaData = new System.Collections.Generic.List<MetaData>
-            {
-                new DescriptionMeta { name = name},
-                new BlockModelProviderMeta(() => { return ((SlideProject)this.material.StagedProject).TempBlockModelStrengthFunction?.BlockModelNew?.TryGetDataType<double>(dataType); }),
-                new BlockModelParamExistsMeta { disabled = false, blockModelParamExists = (bool disabled) => { return ((SlideProject)this.material.StagedProject).IsBlockModelParameterEnabled(dataType, disabled); } },
-                new UseBlockModelParamMeta { useBlockModelParam = false } };
-            return property;
-        }
-
         /// <summary>
         /// Every metadata lookup in this class calls First() on _dip and _dipDirection, so this
         /// method must run before cloning, saving, loading or reading Dip and DipDirection.

@@ -39,30 +39,6 @@ namespace Slide3
             return newMcs;
         }
 
-        private DynamicProperty<double> CreateBlockModelProperty(string name, DataTypeNameSet.DataTypeName dataType)
-        {
-            // The lambdas cast StagedProject to SlideProject on each call, so they are only usable
-            // while the material belongs to a SlideProject.
-            return new DynamicProperty<double> {
-                    metaData =
-                        new List<MetaData>
-                        {
-                            new DescriptionMeta() {name = name},
-                            new BlockModelProviderMeta(() =>
-                                (material.StagedProject as SlideProject).TempBlockModelStrengthFunction?.BlockModelNew
-                                ?.TryGetDataType<double>(dataType)),
-                            new BlockModelParamExistsMeta()
-                            {
-                                disabled = false,
-                                blockModelParamExists = (bool disabled) =>
-                                    (material.StagedProject as SlideProject).IsBlockModelParameterEnabled(dataType, disabled)
-                            },
-                            new UseBlockModelParamMeta() {useBlockModelParam = false}
-
-                        }
-                };
-        }
-
         public override void restoreDefaults(Units units)
         {
             base.restoreDefaults(units);

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using BlockModel;
 using LORRAVIA;
+using LORRAVIA.PropertyDefinitions;
 
 namespace Slide3
 {
@@ -142,6 +144,36 @@ namespace Slide3
             if (!project.IsBlockModelParameterEnabled(dataType, false))
                 return "The block model has no " + dataType.Name + " data";
             return "";
+        }
+
+        /// <summary>
+        /// A parameter that can read its value from the data type of the block model of the
+        /// material's project; it starts without the block model flag set.
+        /// </summary>
+        protected DynamicProperty<double> CreateBlockModelProperty(string name, DataTypeNameSet.DataTypeName dataType)
+        {
+            // The lambdas read the project lazily, so the block model can be loaded or replaced
+            // after the property is built. The null-conditionals make a missing block model give
+            // null instead of throwing. They cast StagedProject to SlideProject on each call, so
+            // they are only usable while the material belongs to a SlideProject.
+            return new DynamicProperty<double> {
+                    metaData =
+                        new List<MetaData>
+                        {
+                            new DescriptionMeta() {name = name},
+                            new BlockModelProviderMeta(() =>
+                                (material.StagedProject as SlideProject).TempBlockModelStrengthFunction?.BlockModelNew
+                                ?.TryGetDataType<double>(dataType)),
+                            new BlockModelParamExistsMeta()
+                            {
+                                disabled = false,
+                                blockModelParamExists = (bool disabled) =>
+                                    (material.StagedProject as SlideProject).IsBlockModelParameterEnabled(dataType, disabled)
+                            },
+                            new UseBlockModelParamMeta() {useBlockModelParam = false}
+
+                        }
+                };
         }
     }
 }
