@@ -100,13 +100,13 @@ namespace Slide3
             fw.WriteLine("anchor UIDs:");
             // The count covers the SlideBoltGeometryNodes written in the anchors list, and
             // leaves out imported bolts entirely.
-            int n_anchors = sbgn.Count(b => (b.AppliedProperties[project.Stages[0]] as SlideBoltData).BoltType != BoltType.GEOTEXTILE);
+            List<SlideBoltGeometryNode> listed_anchors = sbgn.Where(b => (b.AppliedProperties[project.Stages[0]] as SlideBoltData).BoltType != BoltType.GEOTEXTILE).ToList();
+            int n_anchors = listed_anchors.Count;
             fw.WriteLine(" num: " + n_anchors.ToString());
 
             int i_anchor = 1;
-            foreach (SlideBoltGeometryNode bgn in sbgn)
+            foreach (SlideBoltGeometryNode bgn in listed_anchors)
             {
-                if ((bgn.AppliedProperties[project.Stages[0]] as SlideBoltData).BoltType == BoltType.GEOTEXTILE) { continue; }
                 // Each entry gives the number of rays the node contributed and its UID, matching
                 // the order in which native rays were numbered above.
                 fw.WriteLine(" " + i_anchor.ToString() + ": " + bgn.StartLocations.Count.ToString() + ", " + bgn.UID);
