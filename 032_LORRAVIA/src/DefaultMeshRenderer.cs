@@ -289,23 +289,9 @@ namespace LORRAVIA
         /// <param name="transparency">Colour transparency.</param>
         public void SetMaterialForShading(CADProjectViewContext viewContext, Material material, Color colour, int transparency = -1)
         {
-            CADDisplaySettings displaySettings = viewContext.DefaultDisplaySettings;
             // Without display settings the material gets half-intensity colour and grey specular.
             // The default alpha of -1 gives full opacity; otherwise callers pass 0 to 255.
-            if (displaySettings == null)
-            {
-                if (transparency == -1)
-                {
-                    transparency = 255;
-                }
-                material.Ambient = Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
-                material.Diffuse = Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
-                material.Specular = Color.FromArgb(transparency, 128, 128, 128);
-                material.Shininess = 1f;
-                return;
-            }
-            var matShadingSettings = displaySettings.ViewportLayoutParams.MaterialShading;
-            CADMaterialShadingSettings.ApplyShadingSettingsToMaterial(ref material, matShadingSettings, colour, transparency);
+            RenderingUtility.SetMaterialForShading(viewContext, material, colour, transparency);
         }
         /// <summary>
         /// Renders the view geometries by texture at the specified stage.

@@ -1710,26 +1710,9 @@ namespace LORRAVIA
 
         protected virtual void setMaterialForShading(devDept.Graphics.Material mat, System.Drawing.Color colour, int transparency = -1)
         {
-            CADDisplaySettings display_settings = CADContext.DefaultDisplaySettings;
-
-            if (display_settings == null)
-            {
-                // Give the default settings; the -1 default alpha gives full opacity.
-                if (transparency == -1)
-                {
-                    transparency = ColourManagement.OPAQUE;
-                }
-                mat.Ambient = System.Drawing.Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
-                mat.Diffuse = System.Drawing.Color.FromArgb(transparency, colour.R / 2, colour.G / 2, colour.B / 2);
-                mat.Specular = System.Drawing.Color.FromArgb(transparency, 128, 128, 128);
-                mat.Shininess = 1.0f;
-                return;
-            }
-
-            // Apply the settings.
-            CADMaterialShadingSettings mat_shading_settings = display_settings.ViewportLayoutParams.MaterialShading;
-
-            CADMaterialShadingSettings.ApplyShadingSettingsToMaterial(ref mat, mat_shading_settings, colour, transparency);
+            // Without display settings the default shading is given; the -1 default alpha gives
+            // full opacity.
+            RenderingUtility.SetMaterialForShading(CADContext, mat, colour, transparency);
         }
 
         protected virtual devDept.Graphics.Material GetMaterialFromViewport(string matName)
