@@ -368,7 +368,7 @@ namespace DFN3DModel
 			// When the normal is parallel to Z the cross product is zero, so the X axis is used
 			// as the rotation axis instead.
 			var axis = Vector3D.Cross(src, tgt);
-			if (axis.X == 0 && axis.Y == 0 && axis.Z == 0)
+			if (axis.IsZero)
 				axis = Vector3D.AxisX;
 			T.Rotation(angle, axis, ctr);
 
