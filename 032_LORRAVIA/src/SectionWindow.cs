@@ -158,8 +158,10 @@ namespace LORRAVIA
             {
                 // Event handlers move with the ItemsSource. They are detached from the old
                 // collection before the swap and attached to the new one after it, so a replaced
-                // list no longer raises DataChanged or changes the highlight. Setting the same
-                // collection again does nothing, so handlers are never attached twice.
+                // list no longer raises DataChanged or changes the highlight. The rows already in a
+                // newly attached list are handled as a Reset, so their nodes are selected and
+                // subscribed. Setting the same collection again does nothing, so handlers are
+                // never attached twice.
                 if(surfaceTable.ItemsSource != value)
                 {
                     if(surfaceTable.ItemsSource != null)
@@ -176,6 +178,7 @@ namespace LORRAVIA
                         var inputCollection = surfaceTable.ItemsSource as ObservableIndexedItemCollection<ObservableIndexedGeometryNode>;
                         inputCollection.ListItemChanged += on_list_item_changed;
                         (surfaceTable.ItemsSource as ObservableIndexedItemCollection<ObservableIndexedGeometryNode>).CollectionChanged += on_list_collection_changed;
+                        on_list_collection_changed(inputCollection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                     }
                 }
             }
@@ -224,6 +227,7 @@ namespace LORRAVIA
                         var inputCollection = planeTable.ItemsSource as ObservableIndexedItemCollection<ObservableIndexedGeometryNode>;
                         inputCollection.ListItemChanged += on_list_item_changed;
                         (planeTable.ItemsSource as ObservableIndexedItemCollection<ObservableIndexedGeometryNode>).CollectionChanged += on_list_collection_changed;
+                        on_list_collection_changed(inputCollection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                     }
                 }
             }
@@ -282,10 +286,7 @@ namespace LORRAVIA
 
             // Assigning the list after filling it attaches on_list_item_changed and
             // on_list_collection_changed from this point on.
-            var attach_surfaces = SurfaceList != selSurfaceList;
             SurfaceList = selSurfaceList;
-            if (attach_surfaces && selSurfaceList != null)
-                on_list_collection_changed(selSurfaceList, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 
             if (selPlaneList != null && AllPlaneList != null)
             {
@@ -301,10 +302,7 @@ namespace LORRAVIA
                 }
             }
 
-            var attach_planes = PlaneList != selPlaneList;
             PlaneList = selPlaneList;
-            if (attach_planes && selPlaneList != null)
-                on_list_collection_changed(selPlaneList, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
