@@ -50,7 +50,7 @@ namespace Eyeshot3DView
             }
             else
             {
-                DrawArrow(viewport, vl, value);
+                DrawArrow(viewport, vl, value, _yLower, _yUpper);
             }
         }
 

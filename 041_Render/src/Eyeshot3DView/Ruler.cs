@@ -214,22 +214,17 @@ namespace Eyeshot3DView
 
         protected abstract double GetTextOffset();
 
-        protected void DrawArrow(Viewport vp, LORRAVIAViewportLayout vl, double pos)
+        /// <summary>
+        /// pos runs across the ruler: a y position for bottom/top arrows, checked against the
+        /// vertical viewport edges, and an x position for left/right arrows, checked against the
+        /// horizontal ones. The caller passes those edges as min_bound and max_bound.
+        /// </summary>
+        protected void DrawArrow(Viewport vp, LORRAVIAViewportLayout vl, double pos, double min_bound, double max_bound)
         {
             if (vp == null)
                 return;
 
             OverlayGridDisplay.ViewportBoundary boundary = OverlayGridDisplay.ViewportBoundary.NONE;
-
-            // pos runs across the ruler: a y position for bottom/top arrows, so the vertical
-            // viewport edges apply, and an x position for left/right arrows, so the horizontal ones.
-            double min_bound = _yLower;
-            double max_bound = _yUpper;
-            if (GetLessThanMinBoundary() == OverlayGridDisplay.ViewportBoundary.LEFT)
-            {
-                min_bound = _xLeft;
-                max_bound = _xRight;
-            }
 
             // An arrow is drawn only when pos lies outside the boundary. Inside it, boundary stays
             // NONE and nothing is drawn.
@@ -342,7 +337,7 @@ namespace Eyeshot3DView
             }
             else
             {
-                DrawArrow(viewport, vl, start);
+                DrawArrow(viewport, vl, start, _xLeft, _xRight);
             }
         }
 
