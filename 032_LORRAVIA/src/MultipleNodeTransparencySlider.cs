@@ -190,13 +190,13 @@ namespace LORRAVIA
 			if (args.OldItems != null)
 			{
 				removeNodeViewPropertyChangedListener(CADProjectViewContext,
-					new ReadOnlyObservableCollection<CAD3DNode>(new ObservableCollection<CAD3DNode>(args.OldItems.OfType<CAD3DNode>())));
+					args.OldItems.OfType<CAD3DNode>());
 			}
 
 			if (args.NewItems != null)
 			{
 				addNodeViewPropertyChangedListener(CADProjectViewContext,
-					new ReadOnlyObservableCollection<CAD3DNode>(new ObservableCollection<CAD3DNode>(args.NewItems.OfType<CAD3DNode>())));
+					args.NewItems.OfType<CAD3DNode>());
 			}
 
 			// A reset carries no item lists, so the listener is taken off every view and put back
@@ -231,7 +231,7 @@ namespace LORRAVIA
 		/// skipped.
 		/// </summary>
 		private void removeNodeViewPropertyChangedListener(CADProjectViewContext viewContext,
-															ReadOnlyObservableCollection<CAD3DNode>? oldNodeList)
+															IEnumerable<CAD3DNode>? oldNodeList)
 		{
 			if (viewContext != null
 				&& oldNodeList != null)
@@ -250,7 +250,7 @@ namespace LORRAVIA
 		}
 
 		private void addNodeViewPropertyChangedListener(CADProjectViewContext CADContext,
-														ReadOnlyObservableCollection<CAD3DNode>? newNodeList)
+														IEnumerable<CAD3DNode>? newNodeList)
 		{
 			if (CADContext != null
 				&& newNodeList != null)
