@@ -46,6 +46,9 @@ namespace LORRAVIA
 					return listOfCreatedSections;
 				}
 
+				// The length of the model's bounding-box diagonal, the same for every section.
+				double reach = Point3D.Distance(screen_model_min, screen_model_max);
+
 				// Fewer than two points produce no segments and return an empty list.
 				for (int i = 0; i < input_points.Count - 1; i++)
 				{
@@ -65,8 +68,8 @@ namespace LORRAVIA
 					{
 						// Extends twice the model's bounding-box diagonal each way from the point,
 						// so the line crosses the whole bounding box before clipping.
-						Point3D new_pt_one = vecToDrawOut * Point3D.Distance(screen_model_min, screen_model_max) * 2 + currPt;
-						Point3D new_pt_two = -1 * vecToDrawOut * Point3D.Distance(screen_model_min, screen_model_max) * 2 + currPt;
+						Point3D new_pt_one = vecToDrawOut * reach * 2 + currPt;
+						Point3D new_pt_two = -1 * vecToDrawOut * reach * 2 + currPt;
 
 						// Coordinates are truncated to int before clipping against the bounds
 						// padded by 5 on every side. The closing point repeats the first to close
@@ -134,6 +137,9 @@ namespace LORRAVIA
 			{
 				return listOfCreatedSections;
 			}
+
+			// The length of the model's bounding-box diagonal, the same for every section.
+			double reach = Point3D.Distance(world_model_min, world_model_max);
 			
 			for (int i = 0; i < input_points.Count - 1; i++)
 			{
@@ -151,8 +157,8 @@ namespace LORRAVIA
 				{
 					// Extends twice the model's bounding-box diagonal each way from the point, so the line
 					// crosses the whole bounding box before clipping.
-					Point3D new_pt_one = vecToDrawOut * Point3D.Distance(world_model_min, world_model_max) * 2 + currPt;
-					Point3D new_pt_two = -1 * vecToDrawOut * Point3D.Distance(world_model_min, world_model_max) * 2 + currPt;
+					Point3D new_pt_one = vecToDrawOut * reach * 2 + currPt;
+					Point3D new_pt_two = -1 * vecToDrawOut * reach * 2 + currPt;
 
 					var clipped_segment = Geometry2DHelper.ClipPolylineInRegion(new List<System.Windows.Point>()
 					{
