@@ -39,18 +39,26 @@ namespace LORRAVIA
                     }
                     else
                     {
-                        // A clone is shown so that visibility and selection state never touch the
-                        // cluster's own geometry.
-                        ViewedGeometry = (Entity)_clusterData.Geometry.Clone();
-                        // EntityData points back here so viewport picks can find this cluster view
-                        // model.
-                        ViewedGeometry.EntityData = this;
-                        ViewedGeometry.Visible = _isVisible;
-                        ViewedGeometry.Selected = _isSelected;
-                        ViewedGeometry.Regen(0);
+                        rebuildViewedGeometry();
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows a new clone of the cluster's geometry, which must be non-null. The new entity
+        /// takes its visibility and selection from the flags stored here.
+        /// </summary>
+        private void rebuildViewedGeometry()
+        {
+            // A clone is shown so that visibility and selection state never touch the cluster's
+            // own geometry.
+            ViewedGeometry = (Entity)_clusterData.Geometry.Clone();
+            // EntityData points back here so viewport picks can find this cluster view model.
+            ViewedGeometry.EntityData = this;
+            ViewedGeometry.Visible = _isVisible;
+            ViewedGeometry.Selected = _isSelected;
+            ViewedGeometry.Regen(0);
         }
 
         /// <summary>
@@ -68,13 +76,8 @@ namespace LORRAVIA
                 }
                 else
                 {
-                    // The clone is rebuilt on every geometry change. The new entity takes its
-                    // visibility and selection from the flags stored here.
-                    ViewedGeometry = (Entity)_clusterData.Geometry.Clone();
-                    ViewedGeometry.EntityData = this;
-                    ViewedGeometry.Visible = _isVisible;
-                    ViewedGeometry.Selected = _isSelected;
-                    ViewedGeometry.Regen(0);
+                    // The clone is rebuilt on every geometry change.
+                    rebuildViewedGeometry();
                 }
             }
         }
