@@ -3275,6 +3275,7 @@ namespace LORRAVIA
                 if (e.OldItems == null || e.OldItems.Count <= 0)
                     return;
 
+                var linerRemoved = false;
                 foreach (var item in e.OldItems)
                 {
                     if( item is BoundaryApplicationGeometryNode && CAD3DGraph.IsSupportRole((item as BoundaryApplicationGeometryNode).Role))
@@ -3288,7 +3289,7 @@ namespace LORRAVIA
                             }
                             _regenLinerNodes.Remove(remove_me as LinerGeometryNode);
                             _regenInterfaceNodes.Remove(remove_me);
-                            construct_support_accessors();
+                            linerRemoved = true;
                             (remove_me as LinerGeometryNode).PropertyChanged -= liner_PropertyChanged;
                             ((remove_me as LinerGeometryNode).ParentOperation as PropertyApplicatorNode).AppliedProperty.PropertyChanged -= liner_PropertyChanged;
                         }
@@ -3323,6 +3324,10 @@ namespace LORRAVIA
                             ((remove_me as BeamGeometryNode).ParentOperation as PropertyApplicatorNode).AppliedProperty.PropertyChanged -= beam_PropertyChanged;
                         }
                     }
+                }
+                if (linerRemoved)
+                {
+                    construct_support_accessors();
                 }
             }
         }
