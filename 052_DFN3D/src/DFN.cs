@@ -427,18 +427,11 @@ namespace DFN3D
             DeleteDFNSVG = AuxVisualElements.GetSVGRelativeURI("DFN3D", "Icons", "delete.svg");
 
             // The two fixed rows come first, and the open-at rows are appended after them when the
-            // end condition is OpenAtFracture.
+            // end condition is OpenAtFracture. Starting from ALL_CLOSED, which has no open-at rows,
+            // adds them only in that case.
             _PropertyGridItems.Add(new PropertyGridItem { JointProperty = "DFNProperty" });
             _PropertyGridItems.Add(new PropertyGridItem { EndConditionProperty = "EndCondition" });
-            if (_DFNModel.EndCondition == EndConditionType.OPEN_AT_CONTACTS)
-            {
-                _EndConditionItems.AddRange(new List<PropertyGridItem>() {
-                    new PropertyGridItem { PropertyName = "OpenAtSurfaceContact" },
-                    new PropertyGridItem { PropertyName = "OpenAtExternalContact" },
-                    new PropertyGridItem { PropertyName = "OpenAtExcavationContact" },
-                    new PropertyGridItem { PropertyName = "OpenAtMaterialContact" } });
-                _PropertyGridItems.AddRange(_EndConditionItems);
-            }
+            UpdateEndConditionPropertyItems(EndConditionType.ALL_CLOSED, _DFNModel.EndCondition);
         }
 
         public string CopyDFNSVG { get; set; }
