@@ -664,7 +664,6 @@ namespace CADModelSpace2D
             ContextMenu.RemoveItem(DrawVM.CloseICurveContextMenuItem);
             // A completed action settles pasted entities, so they stay in the model.
             _TransientEntities.Clear();
-            ClearTransientEntities();
 
 
             InvokeUpdateStatusBar(this, StatusBarData.Idle);
