@@ -23,10 +23,11 @@ namespace LORRAVIA
             {
                 var distortedEps = new List<double>(points.Count() * 3);
 
-                // Find the 3 shortest edges for each point
-                var distances = new double[] { double.MaxValue, double.MaxValue, double.MaxValue };
-                var maxIdx = 0;
-                var maxDist = distances.Max();
+                // Find the 3 shortest edges for each point. The three slots, maxIdx and maxDist
+                // are reset at the start of each point.
+                var distances = new double[3];
+                int maxIdx;
+                double maxDist;
                 for (int p1 = 0; p1 < points.Count(); ++p1)
                 {
                     distances[0] = distances[1] = distances[2] = double.MaxValue;
