@@ -21,16 +21,10 @@ namespace LORRAVIA
 			if (ViewContext != null)
 			{
 				ViewContext.DisplaySettings.PropertyChanged += DisplaySettings_PropertyChanged;
-				// With a context the rulers entity is added here and ConstructEntity is not called,
-				// so the list holds one entity.
-				ViewedEntities.Add(new ViewportRulersEntity(ViewContext));
 				relevant_display_params = CAD2DDisplaySettings.getRelevantParamsPerType(typeof(ViewportRulersEntity));
-				ViewedEntities.ForceNotification();
 			}
-			else
-			{
-				ConstructEntity();
-			}
+			// ConstructEntity adds the one rulers entity, with or without a context.
+			ConstructEntity();
 		}
 
 		private void DisplaySettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
