@@ -325,7 +325,7 @@ namespace LORRAVIA
                     foreach (Tuple<int, int> edge in nonManifoldEdges)
                     {
                         // Edges with out-of-range vertex indices get no point and no cluster ID.
-                        if (edge != null && edge.Item1 >= 0 && edge.Item1 < mesh.Vertices.Length && edge.Item2 >= 0 && edge.Item2 < mesh.Vertices.Length)
+                        if (isValidNonManifoldEdge(edge, mesh))
                         {
                             NonManifoldPointsForClustering.Add((mesh.Vertices[edge.Item1] + mesh.Vertices[edge.Item2]) / 2);
                         }
@@ -335,7 +335,7 @@ namespace LORRAVIA
                 {
                     foreach (int vi in nonManifoldVerts)
                     {
-                        if (vi >= 0 && vi < mesh.Vertices.Length)
+                        if (isValidNonManifoldVert(vi, mesh))
                         {
                             NonManifoldPointsForClustering.Add(mesh.Vertices[vi]);
                         }
@@ -922,8 +922,8 @@ namespace LORRAVIA
                         desc = "Non-Manifold (" + ID.ToString() + ")";
                         entityPieces = new HashSet<EntityFinder.FoundPiece>();
                         int countEdges = 0;
-                        Func<Tuple<int, int>, bool> validEdge = e => e != null && e.Item1 >= 0 && e.Item1 < mesh.Vertices.Length && e.Item2 >= 0 && e.Item2 < mesh.Vertices.Length;
-                        Func<int, bool> validVert = nv => nv >= 0 && nv < mesh.Vertices.Length;
+                        Func<Tuple<int, int>, bool> validEdge = e => isValidNonManifoldEdge(e, mesh);
+                        Func<int, bool> validVert = nv => isValidNonManifoldVert(nv, mesh);
                         if (nonManifoldEdges != null)
                         {
                             countEdges = nonManifoldEdges.Count(validEdge);
@@ -1093,6 +1093,24 @@ namespace LORRAVIA
 
                 entToFix.ItemsToFix = temp.ToList();
             }
+        }
+
+        /// <summary>
+        /// Whether the non-manifold edge is non-null and both its vertex indices are in range for
+        /// mesh. createClusters gives a point only to such edges.
+        /// </summary>
+        private static bool isValidNonManifoldEdge(Tuple<int, int> edge, devDept.Eyeshot.Entities.Mesh mesh)
+        {
+            return edge != null && edge.Item1 >= 0 && edge.Item1 < mesh.Vertices.Length && edge.Item2 >= 0 && edge.Item2 < mesh.Vertices.Length;
+        }
+
+        /// <summary>
+        /// Whether the non-manifold vertex index is in range for mesh. createClusters gives a point
+        /// only to such vertices.
+        /// </summary>
+        private static bool isValidNonManifoldVert(int vi, devDept.Eyeshot.Entities.Mesh mesh)
+        {
+            return vi >= 0 && vi < mesh.Vertices.Length;
         }
 
         /// <summary>
