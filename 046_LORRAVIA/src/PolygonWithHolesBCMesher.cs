@@ -138,20 +138,6 @@ namespace LORRAVIA
                 return ptA.DistanceTo(ptB) < 1E-5;
             }
 
-            bool IsPointInsideHole(double x, double y, Point2D[] ptsInHole)
-            {
-                bool inside = false;
-                for (int i = 0, j = ptsInHole.Length - 1; i < ptsInHole.Length; j = i++)
-                {
-                    Point2D a = ptsInHole[i], b = ptsInHole[j];
-                    if ((a.Y > y) != (b.Y > y) && x < (b.X - a.X) * (y - a.Y) / (b.Y - a.Y) + a.X)
-                    {
-                        inside = !inside;
-                    }
-                }
-                return inside;
-            }
-
             bool IsTriangleInHole(int[] triangleIndices, List<Point2D> h , Point2D[] ptsInHole)
             {
                 int count = 0;
@@ -174,7 +160,7 @@ namespace LORRAVIA
                 }
                 double cx = (h[triangleIndices[0]].X + h[triangleIndices[1]].X + h[triangleIndices[2]].X) / 3.0;
                 double cy = (h[triangleIndices[0]].Y + h[triangleIndices[1]].Y + h[triangleIndices[2]].Y) / 3.0;
-                return IsPointInsideHole(cx, cy, ptsInHole);
+                return devDept.Geometry.Utility.PointInPolygon(new Point2D(cx, cy), ptsInHole);
             }
 
             int[] triangleIndices = tri.ToArray();
