@@ -2175,15 +2175,17 @@ public class SurfaceInterpolation
                     A[i].Add(0);
                 }
             }
+            // The diagonal kernel value is the same for every row.
+            double diagonal = (interpolationMethod == SurfaceInterpolationMethod.Gaussian ||
+                interpolationMethod == SurfaceInterpolationMethod.MultiQuadratic ||
+                interpolationMethod == SurfaceInterpolationMethod.CompactlySupported) ? rbfFunction(0) : 0;
             for (i = 0; i < n; i++)
             {
                 for (j = 0; j < n; j++)
                 {
                     if (i == j)
                     {
-                        A[i][j] = (interpolationMethod == SurfaceInterpolationMethod.Gaussian ||
-                            interpolationMethod == SurfaceInterpolationMethod.MultiQuadratic ||
-                            interpolationMethod == SurfaceInterpolationMethod.CompactlySupported) ? rbfFunction(0) : 0;
+                        A[i][j] = diagonal;
                     }
                     else
                     {
@@ -2337,9 +2339,10 @@ public class SurfaceInterpolation
             base_index = points.Count - 2;
             // Picks the segment ending at the first vertex at least as far from the start as the
             // projection. If none qualifies, the last segment is used.
+            double projDist = dist(start, new Point3D(new_proj.X, new_proj.Y, 0));
             for (int i = 0; i < points.Count - 1; i++)
             {
-                if (dist(start, points[i]) >= dist(start, new Point3D(new_proj.X, new_proj.Y, 0)))
+                if (dist(start, points[i]) >= projDist)
                 {
                     base_index = i - 1;
                     break;
