@@ -734,10 +734,10 @@ namespace LORRAVIA
             private List<Tuple<Geometry.Point3D, Geometry.Point3D>> _geometryBoundingBox = new List<Tuple<Geometry.Point3D, Geometry.Point3D>>();
 
             /// <summary>
-            /// Maps the box index sent to the mesher back to node id, container index and
+            /// Maps the box index sent to the mesher back to node, container index and
             /// sub-volume index; it is rebuilt on each call to GetRefinementBoundingBoxes.
             /// </summary>
-            private Dictionary<int, Tuple<string, int, int>> _geometryIdxToGeometry = new Dictionary<int, Tuple<string, int, int>>();
+            private Dictionary<int, Tuple<MeshRefinementNode, int, int>> _geometryIdxToGeometry = new Dictionary<int, Tuple<MeshRefinementNode, int, int>>();
 
             public bool IsUsed { get; protected set; }
 
@@ -777,15 +777,16 @@ namespace LORRAVIA
                 if (!gIdx.HasValue) return outcome;
                 if (!_geometryIdxToGeometry.ContainsKey(gIdx.Value)) return outcome;
 
-                string entityUID = _geometryIdxToGeometry[gIdx.Value].Item1;
+                MeshRefinementNode entityNode = _geometryIdxToGeometry[gIdx.Value].Item1;
+                string entityUID = entityNode.UID;
                 int containerIdx = _geometryIdxToGeometry[gIdx.Value].Item2;
                 int subgeometryIdx = _geometryIdxToGeometry[gIdx.Value].Item3;
 
                 // Container indices come from the node's position in the geometry list, so the
-                // target size is read from the node with the matching id rather than by index.
+                // target size is read from the node stored with the box rather than by index.
                 if (!_nodeToGeometry.ContainsKey(entityUID) || containerIdx < 0 || _geometry.Count <= containerIdx || subgeometryIdx < 0 || _geometry[containerIdx].Count <= subgeometryIdx) return outcome;
 
-                double elementSizeInRefinementBox = _nodes.First(nd => nd.UID == entityUID).RefinementSettings.AbsoluteElementSize;
+                double elementSizeInRefinementBox = entityNode.RefinementSettings.AbsoluteElementSize;
                 if (elementSizeInRefinementBox <= 0) return outcome;
 
                 // The zone's target size is doubled before comparing, so with a target of 0.5
@@ -852,7 +853,7 @@ namespace LORRAVIA
 
                             if (s == null) continue;
 
-                            _geometryIdxToGeometry[num_boxes] = new Tuple<string, int, int>(n.UID, gIdx, i);
+                            _geometryIdxToGeometry[num_boxes] = new Tuple<MeshRefinementNode, int, int>(n, gIdx, i);
 
                             pts.AddRange(s.BoxMin.ToArray());
                             pts.AddRange(s.BoxMax.ToArray());
