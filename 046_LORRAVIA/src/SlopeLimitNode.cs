@@ -306,7 +306,6 @@ namespace LORRAVIA {
 			: base(w.Name,w.Colour,w.PropertyType,null)
 		{
 			FileLabel = GetName();
-			LimitType = w.LimitType;
 			copyProperties(w);
 		}
 
