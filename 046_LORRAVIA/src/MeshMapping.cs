@@ -121,7 +121,6 @@ namespace LORRAVIA
                         return one;
                     }
                     // If this region fails here the search goes on with the next region.
-                    continue;
                 }
             }
 
