@@ -189,7 +189,7 @@ namespace LORRAVIA
 
             // A zero vector, such as the default (0,0,0) VECTOR or a location equal to the radial
             // point, cannot give a valid unit direction here, so null is returned.
-            if (dir.X == 0 && dir.Y == 0 && dir.Z == 0)
+            if (dir.IsZero)
             {
                 return null;
             }

@@ -964,7 +964,7 @@ namespace LORRAVIA
       // Rotates by the angle between +Z and the normal, about their cross product. When the normal
       // is parallel to Z, the cross product is zero, so the X axis is used instead.
       var axis = Vector3D.Cross(normal_direstion, Vector3D.AxisZ);
-      if (axis.X == 0 && axis.Y == 0 && axis.Z == 0)
+      if (axis.IsZero)
         axis = Vector3D.AxisX;
       normal_rotation.Rotation(angle, axis, Point3D.Origin);
       var res = Vector3D.AxisZ;
