@@ -23,26 +23,32 @@ namespace LORRAVIA
         {
             // Equality compares the cells themselves, so two points in different cells whose
             // hashes collide do not count as equal.
-            Double d = tolerance_;
-            return Math.Round((x.X + 1000.00) / d) == Math.Round((y.X + 1000.00) / d)
-                && Math.Round((x.Y + 4000.00) / d) == Math.Round((y.Y + 4000.00) / d)
-                && Math.Round((x.Z + 8000.00) / d) == Math.Round((y.Z + 8000.00) / d);
+            return Cell(x.X, 1000.00) == Cell(y.X, 1000.00)
+                && Cell(x.Y, 4000.00) == Cell(y.Y, 4000.00)
+                && Cell(x.Z, 8000.00) == Cell(y.Z, 8000.00);
         }
 
         public Int32 GetHashCode(Point3D pt)
         {
             // With the default 0.0001, X = 0.00004 gives (1000.00004 / 0.0001) rounded to
             // 10000000, the same cell as X = 0.
-            Double d = tolerance_;
-
             Int32 hCode = 23;
             // Each axis is shifted by a fixed offset before rounding; multiplying the running code
             // lets the arithmetic wrap around silently rather than throw.
-            hCode = hCode * 128 + Math.Round((pt.X + 1000.00) / d).GetHashCode();
-            hCode = hCode * 64 + Math.Round((pt.Y + 4000.00) / d).GetHashCode();
-            hCode = hCode * 32 + Math.Round((pt.Z + 8000.00) / d).GetHashCode();
+            hCode = hCode * 128 + Cell(pt.X, 1000.00).GetHashCode();
+            hCode = hCode * 64 + Cell(pt.Y, 4000.00).GetHashCode();
+            hCode = hCode * 32 + Cell(pt.Z, 8000.00).GetHashCode();
 
             return hCode;
+        }
+
+        /// <summary>
+        /// The tolerance cell of one coordinate: the coordinate shifted by the axis offset, divided
+        /// by the tolerance and rounded.
+        /// </summary>
+        private Double Cell(Double v, Double offset)
+        {
+            return Math.Round((v + offset) / tolerance_);
         }
     }
 }
