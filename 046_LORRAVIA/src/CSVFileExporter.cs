@@ -191,9 +191,11 @@ namespace LORRAVIA
             }
             return sb.ToString();
         }
+        // The characters that make QuoteCSVField quote a field.
+        private static readonly char[] CSVFieldCharsNeedingQuotes = { ',', '"', '\r', '\n' };
         private static string QuoteCSVField(string field)
         {
-            if (field == null || field.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            if (field == null || field.IndexOfAny(CSVFieldCharsNeedingQuotes) < 0)
                 return field;
             return "\"" + field.Replace("\"", "\"\"") + "\"";
         }
