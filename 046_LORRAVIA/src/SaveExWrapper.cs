@@ -48,14 +48,19 @@ namespace LORRAVIA
             if (File.Exists(compute_file))
             {
                 string valid_flag_loc = compute_file + ".valid";
-                // A false flag is written to disk only when the compute file cannot be deleted.
-                if (valid)
+                // Writes valid to the ".valid" marker, replacing any marker already there.
+                void WriteFlag()
                 {
                     using (StreamWriter sw = new StreamWriter(File.Create(valid_flag_loc)))
                     {
                         sw.Write(valid.ToString());
                         sw.Close();
                     }
+                }
+                // A false flag is written to disk only when the compute file cannot be deleted.
+                if (valid)
+                {
+                    WriteFlag();
                 }
                 else
                 {
@@ -68,11 +73,7 @@ namespace LORRAVIA
                         {
                             string message = e.Message;
                             // the compute file stays, so mark it invalid
-                            using (StreamWriter sw = new StreamWriter(File.Create(valid_flag_loc)))
-                            {
-                                sw.Write(valid.ToString());
-                                sw.Close();
-                            }
+                            WriteFlag();
                             return;
                         }
                         // delete crc file
