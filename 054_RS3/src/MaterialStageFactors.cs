@@ -2155,9 +2155,7 @@ namespace RS3
 
                 // The condition is copied into a new instance, so the two objects never share one
                 // PhreaticCondition.
-                PhreaticCondition copiedCondition = new PhreaticCondition();
-                copiedCondition.copyFrom(stageFactors._phreaticCondition);
-                _phreaticCondition = copiedCondition;
+                _phreaticCondition = new PhreaticCondition(stageFactors._phreaticCondition);
 
                 _gw_permeability = stageFactors._gw_permeability;
                 _gw_wcSat = stageFactors._gw_wcSat;
