@@ -131,29 +131,13 @@ namespace RS3
             return new double[] { aux[0], aux[1], aux[2] };
         }
         /// <summary>
-        /// Builds Rᵀ with −Rᵀt in the last column, so the translation is subtracted before
-        /// rotating.
+        /// Uses HomogeneousMatrix_0_1, which holds Rᵀ with −Rᵀt in the last column, so the
+        /// translation is subtracted before rotating.
         /// </summary>
         public double[] GetPointCoordinatesInBaseFrame(double[] point)
         {
             double[] aux = new double[] { point[0], point[1], point[2], 1 };
-            double[,] temp=Matrix.Transpose(RotationMatrix_1_0);
-            double[,] homTemp = (double[,])HomogeneousMatrix_1_0.Clone();
-            for(int i=0;i<3;i++)
-            {
-                for(int j=0;j<3;j++)
-                {
-                    homTemp[i, j] = temp[i, j];
-                }
-            }
-            int k = 0;
-            double[] tempVector = Matrix.Multiply3x(temp, TranslationVector_1_0);
-            foreach(double d in TranslationVector_1_0)
-            {
-                homTemp[k, 3] = -tempVector[k];
-                k++;
-            }
-            double[] coord=Matrix.Multiply4x(homTemp, aux);
+            double[] coord=Matrix.Multiply4x(HomogeneousMatrix_0_1, aux);
             return new double[] { coord[0], coord[1], coord[2] };
         }
         public double[] GetVectorCoordinatesInThisFrame(double[] vector)
