@@ -346,13 +346,11 @@ namespace RS3
         }
 
         /// <summary>
-        /// Declares its own origEntity and cleanEntity locals that are never assigned. The queued
-        /// action reads the fields explicitly, so the node is constructed with the loaded entities.
+        /// The queued action reads the origEntity and cleanEntity fields, so the node is
+        /// constructed with the loaded entities.
         /// </summary>
         private void ReadAnisotropicSurfaceGeometryBranch(ref XElement xe, string UID)
         {
-            Entity origEntity = null;
-            Entity cleanEntity = null;
             List<int> subEntitiesIdx = null;
             AnisotropicSurfaceGeometryNode n = null;
             string Name = null;
