@@ -497,8 +497,9 @@ namespace RS3
                         if (bElements == null)
                             continue;
 
-                        foreach (var b in bElements)
+                        for (int chainIndex = 0; chainIndex < bElements.Count; chainIndex++)
                         {
+                            var b = bElements[chainIndex];
                             var b_install_stage = b.install_stage;
                             // Only elements installed in exactly this stage are added, and each
                             // element is added once across the run.
@@ -523,7 +524,6 @@ namespace RS3
                                 if (b is BoltElement && (b != null) && (b.nodes != null) && (b.nIDs != null))
                                 {
                                     b.nIDs.Clear();
-                                    int chainIndex = bElements.IndexOf(b);
                                     // assign nIDs
                                     for (int i = 0; i < b.nodes.Count; i++)
                                     {
