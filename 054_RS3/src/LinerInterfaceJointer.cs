@@ -739,8 +739,10 @@ namespace RS3
             // on meshes with midside nodes and 3 places in otherwise, matching the face node
             // count.
             var d1 = HasMidsideNodes() ? 6 : 3;
-            foreach (var iface in lnr_to_interfaces[(lnr as CADNode).UID])
+            var ifaces = lnr_to_interfaces[(lnr as CADNode).UID];
+            for (int iface_i = 0; iface_i < ifaces.Count; iface_i++)
             {
+                var iface = ifaces[iface_i];
                 if (!project.lessThanOrEqual(iface.StageIn, le.install_stage))
 				{
 					// Plain liner elements look at the nearest interface layer below them;
@@ -765,7 +767,7 @@ namespace RS3
 								// This interval's index in the liner's list is passed as the start
 								// interval index, and nodes are written only when the current face
 								// has joint IDs that the earlier interval's face did not have.
-								if (GetPreviousActiveInterfaceElement(lnr_to_interfaces[(lnr as CADNode).UID], lnr_to_interfaces[(lnr as CADNode).UID].IndexOf(iface), s, key_to_interface, out var pnds) && nids.Except(pnds).Any())
+								if (GetPreviousActiveInterfaceElement(ifaces, iface_i, s, key_to_interface, out var pnds) && nids.Except(pnds).Any())
 								{
 									var list = iface.face2Interface[key_to_interface].Item1;
                                     if (!iface.face2Interface.ContainsKey(key_to_face))

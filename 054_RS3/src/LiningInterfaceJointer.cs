@@ -830,8 +830,10 @@ namespace RS3 {
             // nIDs_internal starts at this offset.
             int num = HasMidsideNodes() ? 6 : 3;
 
-            foreach (var itf in lnr_to_interfaces[lnr.UID])
+            var itfs = lnr_to_interfaces[lnr.UID];
+            for (int itf_i = 0; itf_i < itfs.Count; itf_i++)
             {
+                var itf = itfs[itf_i];
                 // Only Interfacings whose install stage comes after the element's own install
                 // stage are looked at.
                 if (!_proj.lessThanOrEqual(itf.StageIn, le.install_stage))
@@ -852,7 +854,7 @@ namespace RS3 {
                                 var qq = itf.face2Interface.ContainsKey(fKey1) ? fKey1 : fKey2;
                                 var n0_joint = itf.face2Interface[qq].Item1;
                                 // If this service still has staging. 
-                                bool hasPrev = GetPreviousActiveInterfaceElement(lnr_to_interfaces[lnr.UID], lnr_to_interfaces[lnr.UID].IndexOf(itf), stg, qq, out var n1_joint);
+                                bool hasPrev = GetPreviousActiveInterfaceElement(itfs, itf_i, stg, qq, out var n1_joint);
                                 var n_joint = itf.face2Interface[qq].Item1;
                                 // When the match was found only under the reversed key, the
                                 // jointed IDs are flipped back to the element's own winding.
