@@ -71,20 +71,20 @@ namespace RS3
         public override bool Undo()
         {
             (_parentNode as LoadGeometryNode).Call("Remove", null);
+            LoadOperationNode opnode = _parentNode.ParentOperation as LoadOperationNode;
             if (added_node != null)
             {
                 // Undo unlinks the parent operation node, which Do linked to the water node.
-                (_parentNode.ParentOperation as LoadOperationNode).removeParent(added_node);
+                opnode.removeParent(added_node);
                 added_node.removeChild(_parentNode.ParentOperation);
             }
             if (removed_node != null)
             {
-                (_parentNode.ParentOperation as LoadOperationNode).addParent(removed_node);
+                opnode.addParent(removed_node);
                 removed_node.addChild(_parentNode.ParentOperation);
             }
 
             _project.UpdatePropertyData(_oldLoadConditions);
-            LoadOperationNode opnode = _parentNode.ParentOperation as LoadOperationNode;
             opnode.AppliedProperty = _oldLoadConditions;
             opnode.Duration = _oldDuration;
             _project.RS3ModelGraph.Magnitudes[opnode.UID] = _oldLoadConditions.LoadTypeIndex == LoadConditions.LoadType.PONDED_WATER ? 0 : _oldLoadConditions.greatestMagnitude(true);
