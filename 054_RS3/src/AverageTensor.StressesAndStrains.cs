@@ -851,7 +851,7 @@ namespace RS3
                         // par4 is the specific volume reference. Either N is taken directly, or it
                         // is derived from Gamma: Gamma + lambda for Cam Clay and Gamma + ln2 *
                         // lambda for Modified Cam Clay.
-                        par4 = ((int)cc_strength.SpecificVolumeAtUnitPressure == (int)CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N) ?
+                        par4 = (cc_strength.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N) ?
                             cc_strength.NormalCompressionLineNAtStage(stage)
                                                 : (material.StrengthType == MaterialStrengthType.CAM_CLAY) ?
                                             cc_strength.CriticalStateLineGammaAtStage(stage) + cc_strength.LambdaAtStage(stage)

@@ -49,7 +49,7 @@ namespace RS3
 
                             var type = DisplacementData.GetInstalledPresetType(disp, prev_disp);
 
-                            var attachedUIDs = ((CAD3DNode)d.ParentOperation).Parents.Select(p => p.UID);
+                            var attachedUIDs = d.ParentOperation.Parents.Select(p => p.UID);
                             // BoundaryOnSide maps mesh nodes to the nodes actually used on the
                             // side of each element, using the parents the boundary is attached to
                             // and the staged joint tracker.

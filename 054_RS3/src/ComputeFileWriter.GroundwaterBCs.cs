@@ -44,7 +44,7 @@ namespace RS3
                     if (gwbc_prop.type != GWBCType.NormalInfiltration)
                     {
                         //get the active nodes connected to the parents
-                        IEnumerable<string> parentUIDS = ((CAD3DNode)bc.ParentOperation).Parents.Select((CAD3DNode p) => p.UID);
+                        IEnumerable<string> parentUIDS = bc.ParentOperation.Parents.Select((CAD3DNode p) => p.UID);
                         //determine all the nodes on the femesh that are applied to the boundary condition
                         var boundary_on_side = new BoundaryOnSide(femsh, parentUIDS, sjt); 
                         List<int> nids = null;
@@ -426,7 +426,7 @@ namespace RS3
                     if (is_installation_stage)
                         svt.Initialize(0, has_factor_on_s ? f_on_s : 1);
                     else if (s != du.RemovalStage)
-                        svt.UpdateCurrent(has_factor_on_s ? (double)f_on_s : svt.Current);
+                        svt.UpdateCurrent(has_factor_on_s ? f_on_s : svt.Current);
 
                     double val = gwbc_prop.getDefaultValue(s);
                     if (!gwbc_prop.is_transient)
@@ -434,7 +434,7 @@ namespace RS3
                         // Non-transient flux is applied as a change. For example, factors 1 then
                         // 1.5 write 0.5 times the value in the second stage, and at removal -1.5
                         // times cancels the total.
-                        double stage_factor = s == du.RemovalStage ? -1 * (double)svt.Current : svt.Delta;
+                        double stage_factor = s == du.RemovalStage ? -1 * svt.Current : svt.Delta;
                         /*
                          * if numbers are not exactly the same, MCD convergence is
                          very slow, we have to make sure the applied load at
@@ -455,7 +455,7 @@ namespace RS3
                         _gwbc_type = gwbc_prop.Transient.sub_type;
                     }
 
-                    IEnumerable<string> parentUIDS = (((CAD3DNode)bc.ParentOperation).Parents.Select(p => p.UID));
+                    IEnumerable<string> parentUIDS = bc.ParentOperation.Parents.Select(p => p.UID);
                     var boundary_on_side = new BoundaryOnSide(femsh, parentUIDS, sjt);
 
 

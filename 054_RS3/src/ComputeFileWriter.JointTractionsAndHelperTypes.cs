@@ -47,8 +47,8 @@ namespace RS3
                 // Only the role of the first SSR area is read, so all areas are taken to share one
                 // role. With an exclude role the interface gets SSR when its centroid is inside an
                 // area; with an include role, when it is outside every area.
-                if (isInASSRArea && ((CAD3DNode)ssrAreas.First()).Role == CAD3DGraph.SSR_EXCLUDE_AREA_ROLE
-                    || !isInASSRArea && ((CAD3DNode)ssrAreas.First()).Role == CAD3DGraph.SSR_AREA_ROLE)
+                if (isInASSRArea && ssrAreas.First().Role == CAD3DGraph.SSR_EXCLUDE_AREA_ROLE
+                    || !isInASSRArea && ssrAreas.First().Role == CAD3DGraph.SSR_AREA_ROLE)
                 {
                     // Even when the location test passes, the interface must also have ApplySSR
                     // set.

@@ -344,12 +344,11 @@ namespace RS3
                 }
                 // dstage is the stage offset since installation, and it is 0 in the first stage
                 // and in the install stage. Example: a liner installed in stage 2 and evaluated in
-                // stage 5 gets project.subtract(s, prop_stage), presumably 3. The result is cast
-                // to int before use.
+                // stage 5 gets project.subtract(s, prop_stage), presumably 3.
                 var dstage = s == project.Stages.First() || s == prop_stage ? 0 : project.subtract(s, prop_stage);
 
                 //move pplate to material section
-                (string name, string formulation, string constitutive_model) = GetRelativeLinerLayerProperty((int)dstage, layerdata, used_relativeliner_index, node.Name.Replace(" ", "_"));
+                (string name, string formulation, string constitutive_model) = GetRelativeLinerLayerProperty(dstage, layerdata, used_relativeliner_index, node.Name.Replace(" ", "_"));
                 fw.WriteLine(name);
                 fw.WriteLine(formulation);
                 fw.WriteLine(constitutive_model);
@@ -508,7 +507,7 @@ namespace RS3
                 var dstage = s == project.Stages.First() || s == propstage ? 0 : project.subtract(s, propstage);
 
                 //move pplate to material section
-                (string name, string formulation, string constitutive_model) = GetRelativeLinerLayerProperty((int)dstage, layerData, linerlayeridx, "Plastic");
+                (string name, string formulation, string constitutive_model) = GetRelativeLinerLayerProperty(dstage, layerData, linerlayeridx, "Plastic");
                 fw.WriteLine(name);
                 fw.WriteLine(formulation);
                 fw.WriteLine(constitutive_model);

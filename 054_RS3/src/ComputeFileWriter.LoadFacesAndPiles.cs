@@ -213,7 +213,7 @@ namespace RS3
                 LoadGeometryNode loadNode = bc as LoadGeometryNode;
                 if (loadNode != null && loadNode.IsProjectedLoad())
                 {
-                    boundaryUIDs = ((CAD3DNode)loadNode.ParentOperation).Parents.Select(p => p.UID);
+                    boundaryUIDs = loadNode.ParentOperation.Parents.Select(p => p.UID);
                 }
                 BoundaryOnSide onSide = new BoundaryOnSide(femsh, boundaryUIDs, sjt);
                 candidates = onSide.GetElementOnSide(candidates).ToList();
@@ -281,7 +281,7 @@ namespace RS3
             {
                 faceCentre += femsh.Nodes[nid];
             }
-            faceCentre /= (double)Math.Max(1, face.Count);
+            faceCentre /= Math.Max(1, face.Count);
             Vector3D toElement = new Vector3D(faceCentre, elementCentre);
             toElement.Normalize();
             normal.Normalize();

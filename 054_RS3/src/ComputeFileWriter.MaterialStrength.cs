@@ -418,7 +418,7 @@ namespace RS3
                     double sh_prm_e0 = 0.9;
                     // The reference p0 is 1.0 converted through the project's pressure units, not
                     // a fixed number.
-                    double sh_prm_p0 = ((LORRAVIA.Project)project).Units.convert_pressure(1.0, 4);
+                    double sh_prm_p0 = project.Units.convert_pressure(1.0, 4);
 
                     double sh_input_p0;
                     double sh_lam_kap;
