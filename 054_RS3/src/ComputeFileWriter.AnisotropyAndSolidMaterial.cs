@@ -181,8 +181,7 @@ namespace RS3
             reg.Regen(0);
             // The normal is the first three coefficients of the plane equation of the region, with
             // the sign and length taken as the region returns them.
-            Vector3D ret = new Vector3D(reg.Plane.Equation.X, reg.Plane.Equation.Y, reg.Plane.Equation.Z);
-            return ret;
+            return new Vector3D(reg.Plane.Equation.X, reg.Plane.Equation.Y, reg.Plane.Equation.Z);
         }
 
         private IList<Tuple<int, Vector3D>> get_anisotropic_surface_normals(MaterialData m, int eID)
@@ -296,8 +295,7 @@ namespace RS3
                 intersected_planar_polygon = FindNearestPlanarPolyon(ePt, tree_bounds);
             }
 
-            Vector3D normal = GetPlanarPolygonNormal(intersected_planar_polygon);
-            return normal;
+            return GetPlanarPolygonNormal(intersected_planar_polygon);
         }
 
         private bool is_undrained(MaterialData m, LORRAVIA.Stage s)

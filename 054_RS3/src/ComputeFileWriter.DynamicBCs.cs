@@ -718,9 +718,7 @@ using devDept.Eyeshot.Entities;
 
         private string time_query_to_string(Stage s)
         {
-            string build = "";
-
-            return build;
+            return "";
         }
 
         /// <summary>
