@@ -680,7 +680,7 @@ namespace RS3
                     // Changed elements are written in ascending element id order.
                     foreach (var updated_je in updated_joints.OrderBy(updated_je => updated_je.Item1))
                     {
-                        fw.Write(ComputeFileWriterExtension.ChangeElement(updated_je.Item1, updated_je.Item2, 1));
+                        fw.Write(ComputeFileWriterExtension.ChangeElement(updated_je.Item1, updated_je.Item2, IDX_BEGIN));
                     }
                     fw.WriteLine();
                 }

@@ -381,7 +381,7 @@ namespace RS3
         {
             if (project.ResetDisplacementSetting.StagesToReset.Contains(stage))
             {
-                this.fw.WriteLine(string.Format("ResetDisplacement: {0}", 1));
+                this.fw.WriteLine(string.Format("ResetDisplacement: {0}", RESET_DISPLACEMENT_FLAG));
             }
 
             if (addNewLineAfter)
