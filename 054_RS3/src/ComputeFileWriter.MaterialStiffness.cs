@@ -105,7 +105,7 @@ namespace RS3
             }
 
             // A set is used so that a node shared by several volumes is cast only once.
-            HashSet<int> JjX = new HashSet<int>();
+            HashSet<int> nodesInVolumes = new HashSet<int>();
             foreach (var iGN in gn)
             {
                 // If any volume fails, the whole result is discarded and an empty dictionary is
@@ -116,10 +116,10 @@ namespace RS3
                 }
                 foreach (var iX in ns)
                 {
-                    JjX.Add(iX);
+                    nodesInVolumes.Add(iX);
                 }
             }
-            foreach (var ni in JjX)
+            foreach (var ni in nodesInVolumes)
             {
                 var np = femsh.Nodes[ni];
 

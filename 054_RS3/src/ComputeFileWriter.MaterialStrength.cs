@@ -43,8 +43,8 @@ namespace RS3
             {
                 // Joints are written only for a plastic material that is not an implicit SSR
                 // material. Any other surface-based material is written as "Non".
-                bool isJainJoined = m.Strength.IsPlastic && !(strength as IMultiYieldGeneralSurfaceStrength).IsImplicitSSRMaterial;
-                if (!isJainJoined)
+                bool writeJoints = m.Strength.IsPlastic && !(strength as IMultiYieldGeneralSurfaceStrength).IsImplicitSSRMaterial;
+                if (!writeJoints)
                 {
                     im += "Non";
                 }
