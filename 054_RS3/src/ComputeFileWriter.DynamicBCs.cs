@@ -546,7 +546,7 @@ using devDept.Eyeshot.Entities;
             Dictionary<int, string> to_write_dic = new Dictionary<int, string>();
             List<Dictionary<int, string>> hydrodynamic_dictionaries = new List<Dictionary<int, string>>();
             //HydroMassWaterHeightBaseList
-            List<string> hydroMasWh_hBList = new List<string>();
+            List<string> hydroMassWaterHBaseList = new List<string>();
             
             Dictionary<int, string> solid_masses = new Dictionary<int, string>();           
 
@@ -581,7 +581,7 @@ using devDept.Eyeshot.Entities;
                                 // the base elevation (y).
                                 string ss = $"waterheight: {data.HydroMass.x} baseElev: {data.HydroMass.y}";
                                 
-                                hydroMasWh_hBList.Add(ss);
+                                hydroMassWaterHBaseList.Add(ss);
                             }
                         }
                     }
@@ -589,7 +589,7 @@ using devDept.Eyeshot.Entities;
             }
             // write data in the file
             write_dynamic_bc_dictionary(to_write_dic, "add elements:");
-            write_dynamic_hydro_mass_dictionary(hydrodynamic_dictionaries, hydroMasWh_hBList, "hydro mass:");
+            write_dynamic_hydro_mass_dictionary(hydrodynamic_dictionaries, hydroMassWaterHBaseList, "hydro mass:");
             write_dynamic_nodal_mass_dictionary(solid_masses, "nodal mass:");
 
             //there are no hydro or nodal masses or free field bc to remove
