@@ -1,8 +1,0 @@
-using LORRAVIA;
-
-namespace RS3
-{
-    public partial class PlanarSectionRS2Exporter : PlanarSectionExporter
-    {
-    }
-}
