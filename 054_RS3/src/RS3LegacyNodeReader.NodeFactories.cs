@@ -186,8 +186,7 @@ namespace RS3
         /// </summary>
         private RevolveNode CreateRevolveNode(string UID, string Name, double startAngle, double deltaAngle, Vector3D revolvingAxis, Point3D center, int slices, double tolerance)
         {
-            var n = new RevolveNode(UID, Name, null, cad_project.GeomGraph, startAngle, deltaAngle, revolvingAxis, center, slices, tolerance);
-            return n;
+            return new RevolveNode(UID, Name, null, cad_project.GeomGraph, startAngle, deltaAngle, revolvingAxis, center, slices, tolerance);
         }
 		
 
@@ -196,8 +195,7 @@ namespace RS3
         /// </summary>
         private SubEntityTransformationNode CreateSubEntityTransformationNode(string UID, string Name, Transformation t)
         {
-            var n = new SubEntityTransformationNode(UID, Name, null, null, t, cad_project.GeomGraph);
-            return n;
+            return new SubEntityTransformationNode(UID, Name, null, null, t, cad_project.GeomGraph);
         }
 
         private PropertyApplicatorNode CreatePropertyApplicatorNode(string UID, string Name, List<EntityPiece> parentPieces, IList<Tuple<Entity, EntityLevel, List<int>>> viewEntities, PropertyData appliedProperty, BoundaryApplicationDuration duration)
@@ -206,8 +204,8 @@ namespace RS3
             // The two constructors differ only in whether view entities are passed. A null
             // viewEntities picks the overload without them, and both start with an empty list of
             // geometry nodes.
-            if (viewEntities == null) n = new PropertyApplicatorNode(UID, Name, new List<GeometryNode>(), (IList<EntityPiece>)parentPieces, appliedProperty, duration, cad_project.GeomGraph);
-            else  n = new PropertyApplicatorNode(UID, Name, new List<GeometryNode>(), (IList<EntityPiece>)parentPieces, viewEntities, appliedProperty, duration, cad_project.GeomGraph);
+            if (viewEntities == null) n = new PropertyApplicatorNode(UID, Name, new List<GeometryNode>(), parentPieces, appliedProperty, duration, cad_project.GeomGraph);
+            else  n = new PropertyApplicatorNode(UID, Name, new List<GeometryNode>(), parentPieces, viewEntities, appliedProperty, duration, cad_project.GeomGraph);
             return n;
         }
     }
