@@ -40,7 +40,7 @@ namespace RS3
             else
             {
                 var str = mat_prop.Strengths[MaterialStrengthType.DOUBLE_YIELD] as DoubleYieldStrength;
-                var str2 = mat_prop.Strengths[MaterialStrengthType.CY_SOIL] as CYSoilStrength;
+                var cySoilStrength = mat_prop.Strengths[MaterialStrengthType.CY_SOIL] as CYSoilStrength;
                 var stiff = mat_prop.Stiffnesses[MaterialStiffnessType.DOUBLE_YIELD_STIFFNESS] as CYSoilDoubleYieldStiffness;
                 _fw.Item("cys_k_ref_iso", stiff.KRefIso);
                 _fw.Item("cys_m_k", stiff.MK);
@@ -48,7 +48,7 @@ namespace RS3
                 _fw.Item("cys_ref_pressure", stiff.ReferencePressure);
                 _fw.Item("cys_poisson", stiff.PoissonsRatio);
                 _fw.Item("cys_cap", (int)str.Cap);
-                _fw.Item("cys_alfa_cap", str2.AlfaCap);
+                _fw.Item("cys_alfa_cap", cySoilStrength.AlfaCap);
                 _fw.Item("cys_norm_consol_cap_pressure", str.CapPressureNormallyConsolidated);
                 _fw.Item("cys_fric_angle_failure", str.FrictionAngleFailure);
                 _fw.Item("cys_cohesion", str.Cohesion);
