@@ -171,9 +171,9 @@ namespace Slide3
         private void write_gen_aniso_advanced_options()
         {
             fw.WriteLine("gen aniso advanced options:");
-            // Any non-zero joint option value collapses to 1, so the engine only learns whether
-            // the option differs from the enum's zero value.
-            fw.WriteLine("\tga_multijoint_handling: " + ((int)project.genAnisoAdvancedOptions.multiple_joint_option != 0 ? "1" : "0"));
+            // Any joint option other than USE_WEAKEST collapses to 1, so the engine only learns
+            // whether the option differs from the default.
+            fw.WriteLine("\tga_multijoint_handling: " + (project.genAnisoAdvancedOptions.multiple_joint_option != GeneralizedAnisotropicAdvancedOptions.MultipleJointOption.USE_WEAKEST ? "1" : "0"));
             fw.WriteLine("\tga_consider_weaker_bedding: " + (project.genAnisoAdvancedOptions.use_base_material_strength ? "1" : "0"));
             // WriteLine of "\n" ends this block with two line breaks, one blank line after it.
             fw.WriteLine("\n");
@@ -302,8 +302,9 @@ namespace Slide3
             fw.WriteLine("\tseismic_pseudostatic: " + (project.SeismicLoad.StagedPsuedostaticStrength ? "1" : "0"));
             fw.WriteLine("\tseismic_pseudostatic_method: " + ((int)project.SeismicLoad.PsuedostaticStrengthType).ToString());
             fw.WriteLine("\tseismic_stage2: " + (project.SeismicLoad.IsLoadExcessPP ? "1" : "0"));
-            // As with the joint option, any non-zero interpolation method is written as 1.
-            fw.WriteLine("\tseismic_interpolation_method: " + ((int)project.SeismicLoad.SeismicUndrainedStrengthInterpolationMethod != 0 ? "1" : "0"));
+            // As with the joint option, any interpolation method other than DUNCAN_WRIGHT_WONG is
+            // written as 1.
+            fw.WriteLine("\tseismic_interpolation_method: " + (project.SeismicLoad.SeismicUndrainedStrengthInterpolationMethod != SlideSeismicLoading.SeismicUndrainedStrengthInterpolation.DUNCAN_WRIGHT_WONG ? "1" : "0"));
 
             //advanced slope
             fw.WriteLine("\tcheck_max_columns_base_tension: " + (project.AnalysisSetting.is_max_columns_with_base_tension ? "1" : "0"));
