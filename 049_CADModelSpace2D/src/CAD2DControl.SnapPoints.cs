@@ -646,8 +646,7 @@ namespace CADModelSpace2D
             {
                 // Summing does not depend on order, so swapped pairs hash alike, as Equals
                 // requires. With int items, (3, 7) and (7, 3) both give 10.
-                int hCode = 0 + c.Item1.GetHashCode() + c.Item2.GetHashCode();
-                return hCode;
+                return c.Item1.GetHashCode() + c.Item2.GetHashCode();
             }
         }
         #endregion
