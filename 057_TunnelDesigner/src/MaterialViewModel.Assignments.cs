@@ -357,8 +357,7 @@ namespace TunnelDesigner
             MaterialAssignmentSequenceType typeval = (MaterialAssignmentSequenceType)Enum.Parse(value.GetType(), value.ToString());
             string s = typeval.GetDescription();
             // True only for SINGLE_BACKFILL.
-            var res = typeval == MaterialAssignmentSequenceType.SINGLE_BACKFILL;
-            return res;
+            return typeval == MaterialAssignmentSequenceType.SINGLE_BACKFILL;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
