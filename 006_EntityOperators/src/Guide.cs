@@ -39,8 +39,9 @@ namespace EntityOperators
         /// Finds the closest points between the two infinite lines through the segments, using the
         /// standard closest-point solution for lines P0 + t*dir. The returned point lies on edge,
         /// and its distance is measured to the closest point on adjacent. When the lines are
-        /// parallel, the denominator num*num3 - num2*num2 is 0, so num6 and num7 become NaN or
-        /// infinity and the distance does too. Callers filter those out.
+        /// parallel, the denominator adjacentDotAdjacent*edgeDotEdge - adjacentDotEdge*adjacentDotEdge
+        /// is 0, so edgeParam and adjacentParam become NaN or infinity and the distance does too.
+        /// Callers filter those out.
         /// </summary>
         public static void ClosestPointBetweenVectors(Segment3D edge, Segment3D adjacent, out PointDistance pt_d, out bool on_segment, int id = -1)
         {
@@ -48,25 +49,25 @@ namespace EntityOperators
             on_segment = false;
             if (edge != null && adjacent != null)
             {
-                Vector3D vector3d = new Vector3D(adjacent.P0, adjacent.P1);
-                Vector3D vector3d2 = new Vector3D(edge.P0, edge.P1);
+                Vector3D adjacentDir = new Vector3D(adjacent.P0, adjacent.P1);
+                Vector3D edgeDir = new Vector3D(edge.P0, edge.P1);
                 Vector3D v = new Vector3D(edge.P0, adjacent.P0);
-                double num = Vector3D.Dot(vector3d, vector3d);
-                double num2 = Vector3D.Dot(vector3d, vector3d2);
-                double num3 = Vector3D.Dot(vector3d2, vector3d2);
-                double num4 = Vector3D.Dot(vector3d, v);
-                double num5 = Vector3D.Dot(vector3d2, v);
-                // num6 is the parameter along edge: 0 gives P0 and 1 gives P1. For example, edge
-                // (0,0,0)-(2,0,0) and a pick ray crossing x=1 give num6 = 0.5.
-                double num6 = (num * num5 - num2 * num4) / (num * num3 - num2 * num2);
-                Point3D p = edge.P0 + vector3d2 * num6;
-                double num7 = (num2 * num5 - num3 * num4) / (num * num3 - num2 * num2);
-                Point3D p2 = adjacent.P0 + vector3d * num7;
+                double adjacentDotAdjacent = Vector3D.Dot(adjacentDir, adjacentDir);
+                double adjacentDotEdge = Vector3D.Dot(adjacentDir, edgeDir);
+                double edgeDotEdge = Vector3D.Dot(edgeDir, edgeDir);
+                double adjacentDotOffset = Vector3D.Dot(adjacentDir, v);
+                double edgeDotOffset = Vector3D.Dot(edgeDir, v);
+                // edgeParam is the parameter along edge: 0 gives P0 and 1 gives P1. For example,
+                // edge (0,0,0)-(2,0,0) and a pick ray crossing x=1 give edgeParam = 0.5.
+                double edgeParam = (adjacentDotAdjacent * edgeDotOffset - adjacentDotEdge * adjacentDotOffset) / (adjacentDotAdjacent * edgeDotEdge - adjacentDotEdge * adjacentDotEdge);
+                Point3D p = edge.P0 + edgeDir * edgeParam;
+                double adjacentParam = (adjacentDotEdge * edgeDotOffset - edgeDotEdge * adjacentDotOffset) / (adjacentDotAdjacent * edgeDotEdge - adjacentDotEdge * adjacentDotEdge);
+                Point3D p2 = adjacent.P0 + adjacentDir * adjacentParam;
                 double dist = new Vector3D(p, p2).Length;
                 pt_d = new PointDistance(p, dist) { ID = id };
                 // Only edge's parameter is checked. The pick ray counts as unbounded, so how far
                 // along it the point lies does not matter.
-                on_segment = (num6 >= 0.0 && num6 <= 1.0);
+                on_segment = (edgeParam >= 0.0 && edgeParam <= 1.0);
             }
         }
         public static void MousePointToSegment3D(Model vl, Point pt, out Segment3D seg)
@@ -216,12 +217,12 @@ namespace EntityOperators
         {
             double display_limit = tol * Guide.SCALAR_FOR_EXTENSION_DISPLAY_TOLERANCE;
             Point3D local_out = null;
-            bool flag = Guide.ProcessGuides(viewport, pt2d, guides, display_limit, tol, false, ref local_out, ref index, ref end_pt);
-            if (flag)
+            bool found = Guide.ProcessGuides(viewport, pt2d, guides, display_limit, tol, false, ref local_out, ref index, ref end_pt);
+            if (found)
             {
                 pt3d = (Point3D)(local_out as Point2D).Clone();
             }
-            return flag;
+            return found;
         }
         public const double SCALAR_FOR_EXTENSION_DISPLAY_TOLERANCE = 5d;
 
@@ -229,12 +230,12 @@ namespace EntityOperators
         {
             double display_limit = tol * Guide.SCALAR_FOR_EXTENSION_DISPLAY_TOLERANCE;
             Point3D local_out = null;
-            bool flag = Guide.ProcessGuides(vl, pt2d, gs, display_limit, tol, ref local_out, ref index, ref end_pt);
-            if (flag)
+            bool found = Guide.ProcessGuides(vl, pt2d, gs, display_limit, tol, ref local_out, ref index, ref end_pt);
+            if (found)
             {
                 pt3d = (Point3D)(local_out as Point2D).Clone();
             }
-            return flag;
+            return found;
         }
         /// <summary>
         /// Returns -1 when nothing lies within tol pixels. Display and snap use the same limit
@@ -334,13 +335,13 @@ namespace EntityOperators
             if (!InfiniteLineIntersectingWithPlane(pln, primary, out Point3D ipt, out double s))
                 return false;
             Point2D pt = new Point2D(pt2d.X, viewport.Height - pt2d.Y);
-            bool flag = points_look_close_in_2D(viewport, ipt, pt, valid_range, out double dist);
-            if (flag)
+            bool isClose = points_look_close_in_2D(viewport, ipt, pt, valid_range, out double dist);
+            if (isClose)
             {
                 pt3d = (Point3D)(ipt as Point2D).Clone();
                 valid_range = dist;
             }
-            return flag;
+            return isClose;
         }
         /// <summary>
         /// Rounds the in-plane coordinates to the nearest multiple of step. For example, (7.4,
@@ -349,7 +350,7 @@ namespace EntityOperators
         /// </summary>
         public static bool GetClosestGridVertex(Point3D input, Plane plane, double step, out Point3D pt)
         {
-            bool flag = false;
+            bool found = false;
             pt = null;
             if (input != null && plane != null)
             {
@@ -359,10 +360,10 @@ namespace EntityOperators
                     double x = (Math.Round(projected.X / step)) * step;
                     double y = (Math.Round(projected.Y / step)) * step;
                     pt = (x * plane.AxisX) + (y * plane.AxisY) + plane.Origin;
-                    flag = true;
+                    found = true;
                 }
             }
-            return flag;
+            return found;
         }
         /// <summary>
         /// pt3d must already be a world position, for example a prior snap. It is only replaced
@@ -372,20 +373,20 @@ namespace EntityOperators
         public static bool NearestViewportGridPoint(Model viewport, ref Point3D pt3d, Point pt2d, ref double valid_range)
         {
             Point3D grid_pt = null;
-            bool flag = false;
+            bool isClose = false;
             if (viewport != null)
             {
                 double dist = double.MaxValue;
                 devDept.Eyeshot.Grid grid = viewport.Viewports[viewport.ActiveViewportIndex].Grid;
                 if(GetClosestGridVertex(pt3d, grid.Plane, grid.Step, out grid_pt))
-                    flag = points_look_close_in_2D(viewport, grid_pt, new Point2D(pt2d.X, viewport.Size.Height - pt2d.Y), valid_range, out dist);
-                if (flag)
+                    isClose = points_look_close_in_2D(viewport, grid_pt, new Point2D(pt2d.X, viewport.Size.Height - pt2d.Y), valid_range, out dist);
+                if (isClose)
                 {
                     valid_range = dist;
                     pt3d = (Point3D)(grid_pt as Point2D).Clone();
                 }
             }
-            return flag;
+            return isClose;
         }
 
         /// <summary>
