@@ -201,18 +201,18 @@ namespace LORRAVIA
         {
             List<double> polygon = new List<double>();
             string layerName = "";
-            int num = 0;
+            int segmentCount = 0;
             int closed = 0;
             bool reset = true;
             int color = -1;
             // The first call, with reset true, reads and joins the whole ENTITIES section. Later
             // calls only hand out the stored outlines one by one.
-            while (P2DxfplineNew(ref polygon, ref num, ref layerName, ref closed, reset, ref color))
+            while (P2DxfplineNew(ref polygon, ref segmentCount, ref layerName, ref closed, reset, ref color))
             {
                 reset = false;
             }
 
-            while (P2DxfplineNew(ref polygon, ref num, ref layerName, ref closed, reset, ref color)
+            while (P2DxfplineNew(ref polygon, ref segmentCount, ref layerName, ref closed, reset, ref color)
             )
             {
                 if (polygon.Count >= 1)
@@ -1246,7 +1246,7 @@ namespace LORRAVIA
             string str, str2;
 
             bool bBulge = false;
-            int num;
+            int vertexCount;
 
             LWclosed = false;
             LWlayer = "0"; /* Default layer if nothing is supplied */
@@ -1321,7 +1321,7 @@ namespace LORRAVIA
                         bBulge = true;
                         break;
                     case LW_NUM_CODE:
-                        scanf_int(str, out num);
+                        scanf_int(str, out vertexCount);
                         break;
                     case 70:
                         scanf_int(str, out code2);
@@ -1378,7 +1378,7 @@ namespace LORRAVIA
         protected double Scancoord(int code, ref int color)
         {
             double ret;
-            int num;
+            int readCode;
             string str, str2;
 
             if ((reader == null) || (!this.ReadString(out str)))
@@ -1386,17 +1386,17 @@ namespace LORRAVIA
                 return BAD_RETURN_VAL;
             }
 
-            scanf_int(str, out num);
+            scanf_int(str, out readCode);
             str = "";
 
-            while (num != code)
+            while (readCode != code)
             {
                 if (!this.ReadString(out str2))
                 {
                     return BAD_RETURN_VAL;
                 }
 
-                if (num == COLOR_CODE)
+                if (readCode == COLOR_CODE)
                 {
                     scanf_int(str2, out color);
                 }
@@ -1406,11 +1406,11 @@ namespace LORRAVIA
                     return BAD_RETURN_VAL;
                 }
 
-                scanf_int(str, out num);
+                scanf_int(str, out readCode);
                 str = "";
             }
 
-            if (num == code)
+            if (readCode == code)
             {
                 if ((reader == null) || (!this.ReadString(out str)))
                 {
@@ -1440,7 +1440,7 @@ namespace LORRAVIA
         protected double Scancoord(int code)
         {
             double ret;
-            int num;
+            int readCode;
             string str, str2;
 
             if ((reader == null) || (!this.ReadString(out str)))
@@ -1448,10 +1448,10 @@ namespace LORRAVIA
                 return BAD_RETURN_VAL;
             }
 
-            scanf_int(str, out num);
+            scanf_int(str, out readCode);
             str = "";
 
-            while (num != code)
+            while (readCode != code)
             {
                 if (!this.ReadString(out str2))
                 {
@@ -1463,11 +1463,11 @@ namespace LORRAVIA
                     return BAD_RETURN_VAL;
                 }
 
-                scanf_int(str, out num);
+                scanf_int(str, out readCode);
                 str = "";
             }
 
-            if (num == code)
+            if (readCode == code)
             {
                 if ((reader == null) || (!this.ReadString(out str)))
                 {
@@ -1496,7 +1496,7 @@ namespace LORRAVIA
         protected int ScancoordDecimal(int code)
         {
             int ret;
-            int num;
+            int readCode;
             string str, str2;
 
             if ((reader == null) || (!this.ReadString(out str)))
@@ -1504,9 +1504,9 @@ namespace LORRAVIA
                 return BAD_INT_RETURN_VAL;
             }
 
-            scanf_int(str, out num);
+            scanf_int(str, out readCode);
             str = "";
-            while (num != code)
+            while (readCode != code)
             {
                 if (!this.ReadString(out str2))
                 {
@@ -1518,11 +1518,11 @@ namespace LORRAVIA
                     return BAD_INT_RETURN_VAL;
                 }
 
-                scanf_int(str, out num);
+                scanf_int(str, out readCode);
                 str = "";
             }
 
-            if (num == code)
+            if (readCode == code)
             {
                 if ((reader == null) || (!this.ReadString(out str)))
                 {
@@ -1550,7 +1550,7 @@ namespace LORRAVIA
         /// </summary>
         protected string Scanlayer()
         {
-            int num = 99999;
+            int readCode = 99999;
             string str = "";
             string str2 = "";
             string xx = "";
@@ -1560,9 +1560,9 @@ namespace LORRAVIA
                 return xx;
             }
 
-            scanf_int(str2, out num);
+            scanf_int(str2, out readCode);
             str2 = "";
-            while (num != 8)
+            while (readCode != 8)
             {
                 if (!this.ReadString(out str))
                 {
@@ -1574,11 +1574,11 @@ namespace LORRAVIA
                     return xx;
                 }
 
-                scanf_int(str2, out num);
+                scanf_int(str2, out readCode);
                 str2 = "";
             }
 
-            if (num == 8)
+            if (readCode == 8)
             {
                 if ((reader == null) || (!this.ReadString(out str)))
                 {
