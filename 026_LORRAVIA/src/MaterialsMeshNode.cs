@@ -772,9 +772,9 @@ namespace LORRAVIA
                 if (!T.exterior && arTriRegionID[i] == -1)
                 {
                     num_regions++;
-                    int num = MarkAllTrianglesOfTheSameClosedRegion(i, num_regions, arTriList, arTriRegionID,
+                    int triangleCount = MarkAllTrianglesOfTheSameClosedRegion(i, num_regions, arTriList, arTriRegionID,
                         Exterior_USet, Interior_USet, Interface_USet);
-                    arNumTrianglesPerRegion.Add(num);
+                    arNumTrianglesPerRegion.Add(triangleCount);
                 }
             }
             
@@ -786,13 +786,13 @@ namespace LORRAVIA
             {
                 arRegionTriangles.Add(new List<Triangle>());
                 arRegionTriangles[reg].Capacity = arNumTrianglesPerRegion[reg];
-                int num = 0;
+                int triangleCount = 0;
                 for (int j = 0; j < arTriList.Count; j++)
                 {
                     if (arTriRegionID[j] == reg)
                     {
                         arRegionTriangles[reg].Add(arTriList[j]);
-                        num++;
+                        triangleCount++;
                     }
                 }
             }
@@ -1488,22 +1488,22 @@ namespace LORRAVIA
                     for (int i = 0; i < regionTriangles.Count; i++)
                     {
                         Triangle T = regionTriangles[i];
-                        bool flag;
+                        bool isExterior;
                         // Excavating needs at least one bounding edge whose far side is not solid
                         // material. If every bounding edge faces material, the region is enclosed
                         // and excavating it is rejected.
                         if (!potentialChanges && Points[T.P1].flag && Points[T.P2].flag &&
-                            this.IsBoundaryEdge(T.P1, T.P2, true, out flag))
+                            this.IsBoundaryEdge(T.P1, T.P2, true, out isExterior))
                         {
                             potentialChanges = !find_material_on_other_side(T, T.E1);
                         }
                         if (!potentialChanges && Points[T.P2].flag && Points[T.P3].flag &&
-                            this.IsBoundaryEdge(T.P2, T.P3, true, out flag))
+                            this.IsBoundaryEdge(T.P2, T.P3, true, out isExterior))
                         {
                             potentialChanges = !find_material_on_other_side(T, T.E2);
                         }
                         if (!potentialChanges && Points[T.P3].flag && Points[T.P1].flag &&
-                            this.IsBoundaryEdge(T.P3, T.P1, true, out flag))
+                            this.IsBoundaryEdge(T.P3, T.P1, true, out isExterior))
                         {
                             potentialChanges = !find_material_on_other_side(T, T.E3);
                         }
@@ -1633,9 +1633,9 @@ namespace LORRAVIA
             for (int i = 0; i < regionTriangles.Count; i++)
             {
                 Triangle T = regionTriangles[i];
-                bool flag;
+                bool isExterior;
                 if (Points[T.P1].flag && Points[T.P2].flag && 
-                    this.IsBoundaryEdge(T.P1, T.P2, true, out flag))
+                    this.IsBoundaryEdge(T.P1, T.P2, true, out isExterior))
                 {
                     Triangle triA = this.find_triangle_on_other_side(T, T.E1);
                     bool excavated = triA != null && (triA.getPropertyAt() as MaterialProperty).isExcavated;
@@ -1643,7 +1643,7 @@ namespace LORRAVIA
                         arConnected.Add(triA.m_fast_element_id);
                 }
                 if (Points[T.P2].flag && Points[T.P3].flag && 
-                    this.IsBoundaryEdge(T.P2, T.P3, true, out flag))
+                    this.IsBoundaryEdge(T.P2, T.P3, true, out isExterior))
                 {
                     Triangle triB = this.find_triangle_on_other_side(T, T.E2);
                     bool excavated = triB != null && (triB.getPropertyAt() as MaterialProperty).isExcavated;
@@ -1651,7 +1651,7 @@ namespace LORRAVIA
                         arConnected.Add(triB.m_fast_element_id);
                 }
                 if (Points[T.P3].flag && Points[T.P1].flag && 
-                    this.IsBoundaryEdge(T.P3, T.P1, true, out flag))
+                    this.IsBoundaryEdge(T.P3, T.P1, true, out isExterior))
                 {
                     Triangle triC = this.find_triangle_on_other_side(T, T.E3);
                     bool excavated = triC != null && (triC.getPropertyAt() as MaterialProperty).isExcavated;
@@ -1713,9 +1713,9 @@ namespace LORRAVIA
             for (int i = 0; i < regionTriangles.Count; i++)
             {
                 Triangle T = regionTriangles[i];
-                bool flag;
+                bool isExterior;
                 if (Points[T.P1].flag && Points[T.P2].flag && 
-                    this.IsBoundaryEdge(T.P1, T.P2, true, out flag))
+                    this.IsBoundaryEdge(T.P1, T.P2, true, out isExterior))
                 {
                     Triangle triA = this.find_triangle_on_other_side(T, T.E1);
                     if (triA == null)
@@ -1725,7 +1725,7 @@ namespace LORRAVIA
                         arConnected.Add(triA.m_fast_element_id);
                 }
                 if (Points[T.P2].flag && Points[T.P3].flag && 
-                    this.IsBoundaryEdge(T.P2, T.P3, true, out flag))
+                    this.IsBoundaryEdge(T.P2, T.P3, true, out isExterior))
                 {
                     Triangle triB = this.find_triangle_on_other_side(T, T.E2);
                     if (triB == null)
@@ -1735,7 +1735,7 @@ namespace LORRAVIA
                         arConnected.Add(triB.m_fast_element_id);
                 }
                 if (Points[T.P3].flag && Points[T.P1].flag &&
-                    this.IsBoundaryEdge(T.P3, T.P1, true, out flag))
+                    this.IsBoundaryEdge(T.P3, T.P1, true, out isExterior))
                 {
                     Triangle triC = this.find_triangle_on_other_side(T, T.E3);
                     if (triC == null)
