@@ -1186,11 +1186,11 @@ namespace LORRAVIA
                 int bandTotal = 0;
                 for (int k = j; k < data.Count(); ++k)
                 {
-                    var num = data[k];
+                    var value = data[k];
 
                     // The first value at or above the band max ends this band; that position is
                     // where the next band starts scanning.
-                    if (num >= v.GetMax())
+                    if (value >= v.GetMax())
                     {
                         j = k;
                         break;
@@ -1198,7 +1198,7 @@ namespace LORRAVIA
 
                     // A value equal to the band min is added to this band's total; the value
                     // that ended the previous band starts this one.
-                    if (num >= v.GetMin())
+                    if (value >= v.GetMin())
                     {
                         ++bandTotal;
                     }

@@ -648,10 +648,10 @@ namespace LORRAVIA
                 private readonly long _numBlocks;
                 private readonly long _blockSize;
 
-                unsafe private Handle(byte* m, long num, long bsize)
+                unsafe private Handle(byte* m, long numBlocks, long bsize)
                 {
                     this._memory = m;
-                    this._numBlocks = num;
+                    this._numBlocks = numBlocks;
                     this._blockSize = bsize;
                 }
                 unsafe public static Handle Get(ref Heap heap)

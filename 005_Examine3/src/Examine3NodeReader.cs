@@ -811,9 +811,9 @@ namespace Examine3
                 element = _shCurrentNodeObject.ReadObjectElement(null);
                 if (element != null)
                 {
-                    int num = element.ReadInt32();
+                    int transformCount = element.ReadInt32();
                     n.Transformations = new List<Transformation>();
-                    for (int x = 0; x < num; x++)
+                    for (int x = 0; x < transformCount; x++)
                     {
                         double[,] sixteen_doubles = _shDoc.fourByFourMatrixFromBinary();
                         n.Transformations.Add(new devDept.Geometry.Transformation(sixteen_doubles));

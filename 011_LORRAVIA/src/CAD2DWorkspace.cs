@@ -247,7 +247,7 @@ namespace LORRAVIA
 
             GetAllWindows(doc_windows, dockManager);
 
-            int num = 0;
+            int windowIndex = 0;
 
             if (!horizontally)
             {
@@ -259,13 +259,13 @@ namespace LORRAVIA
 
                     DockType type = DockType.Right;
 
-                    if (num == 0)
+                    if (windowIndex == 0)
                     {
                         type = DockType.Fill;
                     }
 
                     dockManager.DockController.Dock(panel, documentHost, type);
-                    ++num;
+                    ++windowIndex;
                 }
             }
             else
@@ -274,14 +274,14 @@ namespace LORRAVIA
                 {
                     DockType type = DockType.Bottom;
 
-                    if (num == 0)
+                    if (windowIndex == 0)
                     {
                         type = DockType.Fill;
                     }
 
                     DocumentPanel panel = window as DocumentPanel;
                     dockManager.DockController.Dock(panel, documentHost, type);
-                    ++num;
+                    ++windowIndex;
                 }
             }
         }
@@ -310,7 +310,7 @@ namespace LORRAVIA
 
             GetAllWindows(doc_windows, dockManager);
 
-            int num = 0;
+            int windowIndex = 0;
 
             // Each window is stepped 25 units right and down and sized to 85% of the area. For
             // example, in a 1000x800 area the third window sits at (x0+50, 50) and measures
@@ -332,11 +332,11 @@ namespace LORRAVIA
                 FloatGroup group = dockManager.DockController.Float(panel);
 
                 // Only x includes the host offset; y starts at zero.
-                group.FloatLocation = new Point(documentHost_float_x + num * offset, num * offset);
+                group.FloatLocation = new Point(documentHost_float_x + windowIndex * offset, windowIndex * offset);
 
                 group.FloatSize = new Size(documentHost_w * wFactor, documentHost_h * hFactor);
 
-                ++num;
+                ++windowIndex;
             }
         }
 

@@ -107,7 +107,7 @@ namespace LORRAVIA
 
             // Only the two mesh display settings cause a redraw; other setting changes are
             // ignored.
-            bool flag = true;
+            bool needsRedraw = true;
             if (e.PropertyName == nameof(CAD2DDisplaySettings.MaterialsMeshElements))
             {
                 meshEntity.drawLines = CAD2DViewContext.DisplaySettings.MaterialsMeshElements;
@@ -118,10 +118,10 @@ namespace LORRAVIA
             }
             else
             {
-                flag = false;
+                needsRedraw = false;
             }
 
-            if (flag)
+            if (needsRedraw)
             {
                 ViewedGeometryChanged?.Invoke(this);
             }

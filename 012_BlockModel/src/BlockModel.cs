@@ -133,10 +133,10 @@ namespace BlockModel
                     {
                         // The parameter type needs a public parameterless constructor for this
                         // call.
-                        object obj2 = Activator.CreateInstance(ParamsType);
-                        if (obj2 != null)
+                        object instance = Activator.CreateInstance(ParamsType);
+                        if (instance != null)
                         {
-                            IBlockModelParameters parms = obj2 as IBlockModelParameters;
+                            IBlockModelParameters parms = instance as IBlockModelParameters;
                             if (parms != null)
                             {
                                 parms.Deserialize(r);

@@ -52,7 +52,7 @@ namespace BlockModel
 			}
 			return RFCBackgroundWorker.RunOnGUIIfPossible(new Func<bool>(delegate ()
 			{
-				bool flag = false;
+				bool connected = false;
 				var guidToIGGN = LORRAVIA.CAD3DGraphExtension.UID2GeometryNode(external_pieces.OfType<GeometryNode>());
 				IList<GeometryNode> geometryNodes = new List<GeometryNode>();
 				foreach (var voxelGeom in this._voxelized)
@@ -74,14 +74,14 @@ namespace BlockModel
 					IEnumerable<CAD3DNode> allnewnodes = (from x in geometryNodes.Cast<CAD3DNode>() select x).Concat(this.GetEnumerable<CAD3DNode>());
 					// The graph is marked as divided only when at least one replacement node was
 					// built.
-					flag = this.ConnectNodesToOperation(this.getParentNodes(external_pieces).OfType<GeometryNode>().Distinct(), geometryNodes, allnewnodes, new CAD3DNodeExtension.ProcessCAD3DNode(this.GeomGraph.addNodesWritable), this.GeomGraph, true);
+					connected = this.ConnectNodesToOperation(this.getParentNodes(external_pieces).OfType<GeometryNode>().Distinct(), geometryNodes, allnewnodes, new CAD3DNodeExtension.ProcessCAD3DNode(this.GeomGraph.addNodesWritable), this.GeomGraph, true);
 					this.GeomGraph.SetIsExternalDivided();
 				}
-				if(!flag)
+				if(!connected)
 				{
 					setState(ExitState.Cancelled);
 				}
-				return flag;
+				return connected;
 			}), _bw);
 		}
 

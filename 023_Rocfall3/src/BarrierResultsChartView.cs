@@ -83,28 +83,28 @@ namespace Rocfall3
         /// rule, e.g. 21 gives "21st", 112 gives "112th". Zero and negatives return the bare
         /// number.
         /// </summary>
-        private static string AddOrdinal(int num)
+        private static string AddOrdinal(int number)
             {
-            if (num <= 0) return num.ToString();
+            if (number <= 0) return number.ToString();
 
-            switch (num % 100)
+            switch (number % 100)
                 {
                 case 11:
                 case 12:
                 case 13:
-                    return num + "th";
+                    return number + "th";
                 }
 
-            switch (num % 10)
+            switch (number % 10)
                 {
                 case 1:
-                    return num + "st";
+                    return number + "st";
                 case 2:
-                    return num + "nd";
+                    return number + "nd";
                 case 3:
-                    return num + "rd";
+                    return number + "rd";
                 default:
-                    return num + "th";
+                    return number + "th";
                 }
             }
 

@@ -82,10 +82,10 @@ namespace LORRAVIA
         public int GetNumberOfNodes(Type nodeType, bool includeSubTypes = true)
         {
             StartSearch();
-            int num = 0;
+            int count = 0;
             if (_typeToNodes.TryGetValue(nodeType, out List<CADNode> nodes))
             {
-                num += nodes.Count;
+                count += nodes.Count;
             }
 
             if (includeSubTypes)
@@ -94,12 +94,12 @@ namespace LORRAVIA
                 {
                     if (nodepair.Key.IsSubclassOfOrImplementsInterface(nodeType))
                     {
-                        num += nodepair.Value.Count;
+                        count += nodepair.Value.Count;
                     }
                 }
             }
             EndSearch();
-            return num;
+            return count;
         }
 
         /// <summary>

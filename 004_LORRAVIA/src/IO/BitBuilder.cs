@@ -75,9 +75,9 @@ namespace LORRAVIA.IO
             _writer.Write(BitConverterExtension.GetBytes(s));
         }
 
-        public void add_int(int num)
+        public void add_int(int value)
         {
-            _writer.Write(BitConverter.GetBytes(num));
+            _writer.Write(BitConverter.GetBytes(value));
         }
 
         public void add_bool(bool value)
@@ -85,9 +85,9 @@ namespace LORRAVIA.IO
             _writer.Write(BitConverter.GetBytes(value));
         }
 
-        public void add_double(double num)
+        public void add_double(double value)
         {
-            _writer.Write(BitConverter.GetBytes(num));
+            _writer.Write(BitConverter.GetBytes(value));
         }
 
         /// <summary>
