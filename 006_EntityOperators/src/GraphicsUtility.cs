@@ -35,7 +35,7 @@ namespace EntityOperators {
 			// The alpha of the current material decides transparency and is also given to the
 			// highlight colour, so the colour argument's own alpha is ignored.
 			var alpha = rc.CurrentMaterial.Diffuse.A;
-			bool transparent = (alpha == 255 ? false : true);
+			bool transparent = alpha != 255;
 
 			// Depth state is pushed only for opaque drawing, and the pop at the end uses the same
 			// flag so push and pop stay paired.
@@ -89,7 +89,7 @@ namespace EntityOperators {
 			// Transparency comes from the current material, while the alpha parameter, 255 by
 			// default, sets the alpha of each face colour.
 			var alpha2 = rc.CurrentMaterial.Diffuse.A;
-			bool transparent = (alpha2 == 255 ? false : true);
+			bool transparent = alpha2 != 255;
 
 			if (!transparent) {
 				rc.PushDepthStencilState();
@@ -142,7 +142,7 @@ namespace EntityOperators {
 
 			// Passing false for use_stecil treats the draw as transparent, so no depth state is
 			// pushed or popped.
-			var transparent = (rc.CurrentMaterial.Diffuse.A == 255 && use_stecil ? false : true);
+			var transparent = !(rc.CurrentMaterial.Diffuse.A == 255 && use_stecil);
 			if (!transparent) {
 				rc.PushDepthStencilState();
 				rc.SetState(depthStencilStateType.defaultFor3D);
