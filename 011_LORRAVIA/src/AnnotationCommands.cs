@@ -470,8 +470,7 @@ namespace LORRAVIA
             myDialog.ShowDialog();
             // The result is read from the dialog's ModelessResult property, not from the return
             // value of ShowDialog.
-            bool OK = myDialog.ModelessResult;
-            if (OK)
+            if (myDialog.ModelessResult)
             {
                 text = myDialog.input_string;
                 autoScale = myDialog.autoScale;

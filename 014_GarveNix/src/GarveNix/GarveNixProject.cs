@@ -1287,8 +1287,7 @@ namespace GarveNix
         {
             foreach (var s in Stages)
             {
-                bool retval = isWaterActive(node, s);
-                if (retval)
+                if (isWaterActive(node, s))
                 {
                     return true;
                 }

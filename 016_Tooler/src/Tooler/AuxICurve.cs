@@ -137,8 +137,7 @@ namespace Tooler
                 // The intersection test works on a clone so decomposing it cannot alter the
                 // returned contour.
                 bool intersecting = IsSelfIntersectingICurve(((contour as Entity).Clone() as CompositeCurve));
-                bool ret = contour.IsClosed && !intersecting;
-                return ret;
+                return contour.IsClosed && !intersecting;
             }
             catch (Exception) { } // out of range - bad point or indexer
 
@@ -209,8 +208,7 @@ namespace Tooler
                 CompositeCurve ccc = (contour as Entity).Clone() as CompositeCurve;
                 bool intersecting = IsSelfIntersectingICurve(ccc);
                 bool closed = ccc.IsClosed;
-                bool ret = !intersecting && !closed;
-                if (ret)
+                if (!intersecting && !closed)
                     return true;
             }
             catch (Exception) { } // out of range - bad point or indexer
