@@ -157,9 +157,7 @@ namespace LORRAVIA
         {
             // Only the coordinates are copied. The copy has no container, and IndexOfItem is -1
             // until a collection adopts it.
-            var res = new ObservableVertex2DText(_x, _y);
-
-            return res;
+            return new ObservableVertex2DText(_x, _y);
         }
 
         // To display table and polyline vertices
@@ -233,9 +231,7 @@ namespace LORRAVIA
         public ObservableVertex3DText clone()
         {
             // Only the coordinates are copied; the copy has no container.
-            var res = new ObservableVertex3DText(_x, _y, _z);
-
-            return res;
+            return new ObservableVertex3DText(_x, _y, _z);
         }
 
         // To display table and polyline vertices

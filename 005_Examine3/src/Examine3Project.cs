@@ -1007,8 +1007,7 @@ namespace Examine3
 
         public bool CanRefreshResults()
         {
-            bool success = ActiveOperation == CAD3DProject.IDLE_OPERATION && ResultsAvailable;
-            return success;
+            return ActiveOperation == CAD3DProject.IDLE_OPERATION && ResultsAvailable;
         }
 
         /// <summary>

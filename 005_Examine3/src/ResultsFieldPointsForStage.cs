@@ -486,8 +486,7 @@ namespace Examine3
                     udEntry.parser.setVarValue(argName, varValue);
                 }
             }
-            double retVal = udEntry.parser.eval();
-            return retVal;
+            return udEntry.parser.eval();
 
         }
 

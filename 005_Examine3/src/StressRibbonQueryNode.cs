@@ -380,8 +380,7 @@ namespace Examine3
             // InterpolateAtPoint call and every call after it.
             i.DataTypeToInterpolate = (ulong)dataType;
 
-            double toCheck = i.InterpolateAtPoint(p);
-            return toCheck;
+            return i.InterpolateAtPoint(p);
         }
     }
 }

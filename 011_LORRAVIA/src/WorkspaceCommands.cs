@@ -34,8 +34,7 @@ namespace LORRAVIA
 
 		private bool CanDisplayOptions(object parameter)
 		{
-			bool result = AssertValidCommandParameter(parameter, UICommandParameterType.SenderAndOptionalActiveObject);
-			return result;
+			return AssertValidCommandParameter(parameter, UICommandParameterType.SenderAndOptionalActiveObject);
 		}
 
 		/// <summary>
@@ -201,8 +200,7 @@ namespace LORRAVIA
 
 		private bool CanZoomInOut(object parameter)
 		{
-			bool result = AssertValidCommandParameter(parameter, UICommandParameterType.SenderAndOptionalActiveObject);
-			return result;
+			return AssertValidCommandParameter(parameter, UICommandParameterType.SenderAndOptionalActiveObject);
 		}
 
 		/// <summary>

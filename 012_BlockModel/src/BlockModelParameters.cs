@@ -321,9 +321,7 @@ namespace BlockModel
     /// </summary>
     public static bool IsBlockIndexNonNegative((int i, int j, int k) ijk, bool assert = true)
     {
-        var result = ijk.i >= 0 && ijk.j >= 0 && ijk.k >= 0;
-
-        return result;
+        return ijk.i >= 0 && ijk.j >= 0 && ijk.k >= 0;
     }
             /// <summary>
             /// Provide binary data of model parameters. 

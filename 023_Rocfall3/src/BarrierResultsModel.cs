@@ -477,8 +477,7 @@ namespace Rocfall3
             // make and return a new instance that is a copy of myself.
             // This function is NON-CONST: because it generates a new graphable which can subsequently have its data modified prior to return
             // It also doesn't include sample values since they are LARGE and can be costly to have multiple copies
-            BarrierResultsModel rfc = new BarrierResultsModel(_proj, name);
-            return rfc;
+            return new BarrierResultsModel(_proj, name);
         }
 
         public void initializeGraphableData()

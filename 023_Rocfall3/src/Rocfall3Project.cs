@@ -130,8 +130,7 @@ namespace Rocfall3
             // example, with gravity (0,0,-1) the point (3,4,7) has elevation 7, because the dot
             // product with (0,0,1) is 7.
             Vector3D v = -1.0 * ProjectSettings.GravityDirection;
-            double dot = Vector3D.Dot(l, v) ;
-            return dot;
+            return Vector3D.Dot(l, v);
         }
 
         public Rocfall3ModelGraph Rocfall3ModelGraph { get; private set; }

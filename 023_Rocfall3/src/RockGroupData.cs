@@ -364,8 +364,7 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
         {
             get
             {
-                string list = "Particle";
-                return list;
+                return "Particle";
             }
         }
 

@@ -1018,8 +1018,7 @@ namespace LORRAVIA
         /// <returns>The device point</returns>
         public static System.Windows.Point GetDevicePoint(this LORRAVIA2DPoint pt, DBTransform transform)
         {
-            System.Windows.Point p = transform.to_device_point(pt, false);
-            return p;
+            return transform.to_device_point(pt, false);
         }
 
         /// <summary>

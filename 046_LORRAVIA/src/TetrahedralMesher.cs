@@ -727,8 +727,7 @@ namespace LORRAVIA
             int N = face.Count;
             if (N == 3)
             {
-                var rv = new List<NODEINDEX>(3) { face[2], face[1], face[0] };
-                return rv;
+                return new List<NODEINDEX>(3) { face[2], face[1], face[0] };
             }
             else if (N == 6)
             {

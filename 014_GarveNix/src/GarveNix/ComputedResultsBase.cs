@@ -329,8 +329,7 @@ namespace GarveNix {
 		}
 
 		public List<ulong> getAllDataTypesForResultGroup(Results.ResultGroup material) {
-			List<ulong> dataTypes = null;
-			return dataTypes;
+			return null;
 		}
 
 		private MeasuredJointData getMeasuredJointDataParent(MeasuredJointData.IndividualMeasuredJoint imj) {

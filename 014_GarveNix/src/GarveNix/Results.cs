@@ -65,9 +65,7 @@ namespace GarveNix
         /// </summary>
         public static string DataTypeUnits(ResultGroup material, ulong dataType, Units units, bool include_brackets = true, Units.LabelLength label_length = Units.LabelLength.LONG)
         {
-            string retString = "";
-
-            return retString;
+            return "";
         }
 
         /// <summary>
