@@ -700,16 +700,16 @@ namespace LORRAVIA
                     // Scanlayer and Scancoord read forward, so the layer must come before group 10
                     // in the entity. Otherwise the layer is missed and returns "".
                     layer = this.Scanlayer();
-                    x1 = Scancoord(10, ref color);
-                    y1 = Scancoord(20);
+                    x1 = Scancoord(X_CODE, ref color);
+                    y1 = Scancoord(Y_CODE);
                     x2 = Scancoord(11);
                     y2 = Scancoord(21);
                 }
                 else if (f == DXFPOINT)
                 {
                     layer = this.Scanlayer();
-                    x1 = Scancoord(10, ref color);
-                    y1 = Scancoord(20);
+                    x1 = Scancoord(X_CODE, ref color);
+                    y1 = Scancoord(Y_CODE);
                     x2 = x1;
                     y2 = y1;
                 }
@@ -823,8 +823,8 @@ namespace LORRAVIA
 
                     if (f == VERTEX)
                     {
-                        x1 = Scancoord(10, ref color);
-                        y1 = Scancoord(20, ref color);
+                        x1 = Scancoord(X_CODE, ref color);
+                        y1 = Scancoord(Y_CODE, ref color);
                     }
 
                     /* Its possible that there are no points associated with the polyline
@@ -837,8 +837,8 @@ namespace LORRAVIA
                     }
                     if (f == VERTEX)
                     {
-                        x2 = Scancoord(10, ref color);
-                        y2 = Scancoord(20, ref color);
+                        x2 = Scancoord(X_CODE, ref color);
+                        y2 = Scancoord(Y_CODE, ref color);
                     }
 
                     // Dxfreadline_x/y keep the last vertex, which starts the next segment.
@@ -1070,32 +1070,32 @@ namespace LORRAVIA
 
                 switch (code)
                 {
-                    case 8:
+                    case LAYER_GROUP_CODE:
                         LWlayer = str2;
                         break;
-                    case 10:
+                    case X_CODE:
                         scanf_double(str2, out _x);
                         arrChk[0] = true;
                         break;
-                    case 20:
+                    case Y_CODE:
                         scanf_double(str2, out _y);
                         arrChk[1] = true;
                         break;
-                    case 40:
+                    case RADIUS_CODE:
                         scanf_double(str2, out _r);
                         arrChk[2] = true;
                         break;
-                    case 51:
+                    case END_ANGLE_CODE:
                         scanf_double(str2, out _endAngle);
                         arrChk[4] = true;
                         /* Got last piece of information which we need. */
                         readOn = false;
                         break;
-                    case 50:
+                    case START_ANGLE_CODE:
                         scanf_double(str2, out _startAngle);
                         arrChk[3] = true;
                         break;
-                    case 62:
+                    case COLOR_CODE:
                         scanf_int(str2, out color);
                         break;
                 }
@@ -1175,23 +1175,23 @@ namespace LORRAVIA
 
                 switch (code)
                 {
-                    case 8:
+                    case LAYER_GROUP_CODE:
                         LWlayer = str2;
                         break;
-                    case 10:
+                    case X_CODE:
                         scanf_double(str2, out _x);
                         values[0] = true;
                         break;
-                    case 20:
+                    case Y_CODE:
                         scanf_double(str2, out _y);
                         values[1] = true;
                         break;
-                    case 40:
+                    case RADIUS_CODE:
                         scanf_double(str2, out _r);
                         values[2] = true;
                         readOn = false;
                         break;
-                    case 62:
+                    case COLOR_CODE:
                         scanf_int(str2, out color);
                         break;
                 }
@@ -1279,10 +1279,10 @@ namespace LORRAVIA
                     case LAYER_GROUP_CODE:
                         LWlayer = str;
                         break;
-                    case 10:
+                    case X_CODE:
                         scanf_double(str, out _x);
                         break;
-                    case 20:
+                    case Y_CODE:
                         scanf_double(str, out _y);
                         // A bulge is read after its starting vertex. It is applied when the y of
                         // the following vertex arrives, and only the arc's inner points are added.
@@ -1313,17 +1313,17 @@ namespace LORRAVIA
 
                         LWpts.Add(new LORRAVIA2DPoint(_x, _y));
                         break;
-                    case 62:
+                    case COLOR_CODE:
                         scanf_int(str, out color);
                         break;
-                    case 42:
+                    case BULGE_CODE:
                         scanf_double(str, out _bulge);
                         bBulge = true;
                         break;
                     case LW_NUM_CODE:
                         scanf_int(str, out vertexCount);
                         break;
-                    case 70:
+                    case CLOSE_CODE:
                         scanf_int(str, out code2);
                         if (code2 % 2 != 0)
                         {
@@ -1562,7 +1562,7 @@ namespace LORRAVIA
 
             scanf_int(str2, out readCode);
             str2 = "";
-            while (readCode != 8)
+            while (readCode != LAYER_GROUP_CODE)
             {
                 if (!this.ReadString(out str))
                 {
@@ -1578,7 +1578,7 @@ namespace LORRAVIA
                 str2 = "";
             }
 
-            if (readCode == 8)
+            if (readCode == LAYER_GROUP_CODE)
             {
                 if ((reader == null) || (!this.ReadString(out str)))
                 {
