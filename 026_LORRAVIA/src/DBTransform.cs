@@ -461,7 +461,7 @@ namespace LORRAVIA
 
         public LORRAVIA2DPoint to_world_point(LORRAVIA2DPoint a_point) {
             double r_point_x, r_point_y;
-            to_world_point(((LORRAVIA2DComparable)a_point).X, ((LORRAVIA2DComparable)a_point).Y, out r_point_x, out r_point_y);
+            to_world_point(a_point.X, a_point.Y, out r_point_x, out r_point_y);
             return new LORRAVIA2DPoint(r_point_x, r_point_y);
         }
 
@@ -632,7 +632,7 @@ namespace LORRAVIA
         public LORRAVIA2DDimensions to_abs_device_dimensions(LORRAVIA2DDimensions wDimensions)
         {
             Double d_w, d_h;
-            to_abs_device_dimensions(((LORRAVIA2DComparable)wDimensions).X, ((LORRAVIA2DComparable)wDimensions).Y, out d_w, out d_h);
+            to_abs_device_dimensions(wDimensions.X, wDimensions.Y, out d_w, out d_h);
             return new LORRAVIA2DDimensions(d_w, d_h);
 
         }
@@ -662,7 +662,7 @@ namespace LORRAVIA
 
             // The height is downLeftW.Y minus upRightW.Y, because the larger device y maps to the
             // smaller world y. Taking the difference this way keeps the height positive.
-            return new LORRAVIA2DRect(((LORRAVIA2DComparable)downLeftW).X, ((LORRAVIA2DComparable)downLeftW).Y, ((LORRAVIA2DComparable)upRightW).X - ((LORRAVIA2DComparable)downLeftW).X, ((LORRAVIA2DComparable)downLeftW).Y - ((LORRAVIA2DComparable)upRightW).Y);
+            return new LORRAVIA2DRect(downLeftW.X, downLeftW.Y, upRightW.X - downLeftW.X, downLeftW.Y - upRightW.Y);
         }
 
         public Rect GetDevicePickBoxFromWorldPoint(System.Windows.Point pt)
@@ -684,7 +684,7 @@ namespace LORRAVIA
         {
             Double world_w;
             Double world_h;
-            to_abs_world_dimensions(((LORRAVIA2DComparable)dDimensions).X, ((LORRAVIA2DComparable)dDimensions).Y, out world_w, out world_h);
+            to_abs_world_dimensions(dDimensions.X, dDimensions.Y, out world_w, out world_h);
             return new LORRAVIA2DDimensions(world_w, world_h);
         }
 
@@ -742,7 +742,7 @@ namespace LORRAVIA
             // zoom_helper changes ulc and lrc in place. set_wind then reads the scaled corners.
             zoom_helper(ulc, lrc, zoom_factor);
 
-            set_wind(((LORRAVIA2DComparable)ulc).X, ((LORRAVIA2DComparable)lrc).Y, ((LORRAVIA2DComparable)lrc).X, ((LORRAVIA2DComparable)ulc).Y);
+            set_wind(ulc.X, lrc.Y, lrc.X, ulc.Y);
 
             // Shifts the new window so the same world point sits under the same pixel again, for
             // example under the cursor during a wheel zoom. A NaN device point skips this
@@ -773,10 +773,10 @@ namespace LORRAVIA
         private void zoom_helper(LORRAVIA2DPoint ulc, LORRAVIA2DPoint lrc, double factor)
         {
 
-            double ulc_x = ((LORRAVIA2DComparable)ulc).X;
-            double lrc_y = ((LORRAVIA2DComparable)lrc).Y;
-            double lrc_x = ((LORRAVIA2DComparable)lrc).X;
-            double ulc_y = ((LORRAVIA2DComparable)ulc).Y;
+            double ulc_x = ulc.X;
+            double lrc_y = lrc.Y;
+            double lrc_x = lrc.X;
+            double ulc_y = ulc.Y;
 
 
             /* these are the distances from the mid-points to the outer rectangle */
@@ -784,10 +784,10 @@ namespace LORRAVIA
             double midpoint_y = (lrc_y + ulc_y) / 2.0;
 
            
-            ((LORRAVIA2DComparable)ulc).X = midpoint_x - (factor * (midpoint_x - ulc_x));
-            ((LORRAVIA2DComparable)lrc).X = midpoint_x + (factor * (lrc_x - midpoint_x));
-            ((LORRAVIA2DComparable)lrc).Y = midpoint_y - (factor * (midpoint_y - lrc_y));
-            ((LORRAVIA2DComparable)ulc).Y = midpoint_y + (factor * (ulc_y - midpoint_y));
+            ulc.X = midpoint_x - (factor * (midpoint_x - ulc_x));
+            lrc.X = midpoint_x + (factor * (lrc_x - midpoint_x));
+            lrc.Y = midpoint_y - (factor * (midpoint_y - lrc_y));
+            ulc.Y = midpoint_y + (factor * (ulc_y - midpoint_y));
         }
 
 
@@ -826,18 +826,18 @@ namespace LORRAVIA
         {
             // Swaps the corners in place so that ulc holds the larger y (top) and the smaller x
             // (left). Callers see their points change.
-            if (((LORRAVIA2DComparable)lrc).Y > ((LORRAVIA2DComparable)ulc).Y)
+            if (lrc.Y > ulc.Y)
             {
-                double temp = ((LORRAVIA2DComparable)lrc).Y;
-                ((LORRAVIA2DComparable)lrc).Y = ((LORRAVIA2DComparable)ulc).Y;
-                ((LORRAVIA2DComparable)ulc).Y = temp;
+                double temp = lrc.Y;
+                lrc.Y = ulc.Y;
+                ulc.Y = temp;
             }
 
-            if (((LORRAVIA2DComparable)ulc).X > ((LORRAVIA2DComparable)lrc).X)
+            if (ulc.X > lrc.X)
             {
-                double temp = ((LORRAVIA2DComparable)ulc).X;
-                ((LORRAVIA2DComparable)ulc).X = ((LORRAVIA2DComparable)lrc).X;
-                ((LORRAVIA2DComparable)lrc).X = temp;
+                double temp = ulc.X;
+                ulc.X = lrc.X;
+                lrc.X = temp;
             }
         }
 
@@ -851,8 +851,8 @@ namespace LORRAVIA
                 // Grows the box by about 11 percent so the content does not touch the view edges.
                 zoom_helper(ulc, lrc, CLICK_ZOOM_OUT_FACTOR);
             }
-            System.Windows.Point n_extent = new System.Windows.Point(((LORRAVIA2DComparable)ulc).X, ((LORRAVIA2DComparable)ulc).Y);
-            System.Windows.Point o_extent = new System.Windows.Point(((LORRAVIA2DComparable)lrc).X - ((LORRAVIA2DComparable)ulc).X, ((LORRAVIA2DComparable)ulc).Y - ((LORRAVIA2DComparable)lrc).Y);
+            System.Windows.Point n_extent = new System.Windows.Point(ulc.X, ulc.Y);
+            System.Windows.Point o_extent = new System.Windows.Point(lrc.X - ulc.X, ulc.Y - lrc.Y);
 
 
             // A flat box with zero width or height would be ignored by set_wind_extent. It is
@@ -1031,7 +1031,7 @@ namespace LORRAVIA
         /// <returns>True if the transformed point is inside the view</returns>
         public static bool GetDevicePoint(this LORRAVIA2DPoint pt, DBTransform transform, out double x, out double y)
         {
-            transform.to_device_point(((LORRAVIA2DComparable)pt).X, ((LORRAVIA2DComparable)pt).Y, out x, out y, false);
+            transform.to_device_point(pt.X, pt.Y, out x, out y, false);
             // True only when the truncated device point lies in the half-open range [origin,
             // extent).
             return transform.isPointInsideView(x, y);
