@@ -68,7 +68,7 @@ namespace LORRAVIA
             {
                 return pt;
             }
-            var pts = ((Polyline2D)_constructingPolyline).PointsForDrawing;
+            var pts = _constructingPolyline.PointsForDrawing;
             var p1 = pts[0];
             var dx = pt.X - p1.X;
             var dy = pt.Y - p1.Y;
@@ -147,19 +147,19 @@ namespace LORRAVIA
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
             // A closed outline becomes an area annotation and an open one a polyline annotation.
-            eAnnotationType type = ((Polyline2D)_constructingPolyline).IsPolygon ? eAnnotationType.ANNOTATION_POLYGON : eAnnotationType.ANNOTATION_POLYLINE;
-            return new AnnotationPolylineNode((Polyline2D)_constructingPolyline, type, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(type, viewContext.DisplaySettings));
+            eAnnotationType type = _constructingPolyline.IsPolygon ? eAnnotationType.ANNOTATION_POLYGON : eAnnotationType.ANNOTATION_POLYLINE;
+            return new AnnotationPolylineNode(_constructingPolyline, type, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(type, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
             // A line that closes on itself counts as an area even if the handler was not started
             // as a polygon.
-            eAnnotationType type = (((Polyline2D)_constructingPolyline).IsPolygon | selfClosing) ? eAnnotationType.ANNOTATION_POLYGON : eAnnotationType.ANNOTATION_POLYLINE;
-            return new AnnotationPolylineNode((Polyline2D)newPolyline, type, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(type, viewContext.DisplaySettings));
+            eAnnotationType type = (_constructingPolyline.IsPolygon | selfClosing) ? eAnnotationType.ANNOTATION_POLYGON : eAnnotationType.ANNOTATION_POLYLINE;
+            return new AnnotationPolylineNode(newPolyline, type, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(type, viewContext.DisplaySettings));
         }
     }
 
@@ -172,16 +172,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationDimLengthNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimLengthNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationDimLengthNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimLengthNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
         protected override bool IsComplete()
         {
@@ -204,16 +204,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationDimXNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimXNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationDimXNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimXNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override bool IsComplete()
@@ -235,16 +235,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationDimYNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimYNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationDimYNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimYNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override bool IsComplete()
@@ -266,16 +266,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationDimAngleNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimAngleNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationDimAngleNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimAngleNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override bool IsComplete()
@@ -296,16 +296,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationDimRatioNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimRatioNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationDimRatioNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationDimRatioNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override bool IsComplete()
@@ -327,16 +327,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationArrowNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationArrowNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationArrowNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationArrowNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override bool IsComplete()
@@ -359,16 +359,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationLineNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationLineNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationLineNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationLineNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
     }
 
@@ -381,16 +381,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationMeasureNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationMeasureNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationMeasureNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationMeasureNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
     }
 
@@ -402,16 +402,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationRectangleNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationRectangleNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationRectangleNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationRectangleNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
         protected override bool IsComplete()
         {
@@ -449,16 +449,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationCircleNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationCircleNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationCircleNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationCircleNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
         protected override bool IsComplete()
         {
@@ -497,16 +497,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationAxesNode((Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationAxesNode(_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationAxesNode((Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationAxesNode(newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override bool IsComplete()
@@ -537,16 +537,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationImageNode(filename, (Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationImageNode(filename, _constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationImageNode(filename, (Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationImageNode(filename, newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override bool IsComplete()
@@ -601,16 +601,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationTextBoxNode(text, autoScale, (Polyline2D)_constructingPolyline, annotationType, stagedProject, displaySettings);
+            return new AnnotationTextBoxNode(text, autoScale, _constructingPolyline, annotationType, stagedProject, displaySettings);
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationTextBoxNode(text, autoScale, (Polyline2D)newPolyline, annotationType, stagedProject, displaySettings);
+            return new AnnotationTextBoxNode(text, autoScale, newPolyline, annotationType, stagedProject, displaySettings);
 
         }
 
@@ -636,7 +636,7 @@ namespace LORRAVIA
         {
             // In single-click mode a second point one unit away is added before completing, so the
             // polyline has two points to anchor the box at the click.
-            if(!autoScale && _constructingPolyline != null && ((Polyline2D)_constructingPolyline).Points.Count > 0)
+            if(!autoScale && _constructingPolyline != null && _constructingPolyline.Points.Count > 0)
             {
                 //offset text from the click location so upper-lef corner of border 
                 //matches mouse click position instead of text click location
@@ -664,16 +664,16 @@ namespace LORRAVIA
 
         protected override Polyline2DNode GetTemporaryPolylineNode()
         {
-            return new AnnotationPropertyTableNode(propertyTableType, autoScale, (Polyline2D)_constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationPropertyTableNode(propertyTableType, autoScale, _constructingPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
         }
 
         protected override Polyline2DNode GetNewPolylineNode()
         {
             bool selfClosing;
             List<LORRAVIA2DPoint> pts = GetEnteredVertices(out selfClosing);
-            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, ((Polyline2D)_constructingPolyline).IsPolygon | selfClosing);
+            LORRAVIA2DPolyline newPolyline = new LORRAVIA2DPolyline(pts, _constructingPolyline.IsPolygon | selfClosing);
 
-            return new AnnotationPropertyTableNode(propertyTableType, autoScale, (Polyline2D)newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
+            return new AnnotationPropertyTableNode(propertyTableType, autoScale, newPolyline, annotationType, stagedProject, CAD2DDisplaySettings.getAnnotationDisplaySettings(annotationType, viewContext.DisplaySettings));
 
         }
 
@@ -695,7 +695,7 @@ namespace LORRAVIA
         {
             // Same single-click anchoring as the text box: add a one-unit offset point so the
             // table has two points.
-            if (!autoScale && _constructingPolyline != null && ((Polyline2D)_constructingPolyline).Points.Count > 0)
+            if (!autoScale && _constructingPolyline != null && _constructingPolyline.Points.Count > 0)
             {
                 //offset text from the click location so upper-lef corner of border 
                 //matches mouse click position instead of text click location
