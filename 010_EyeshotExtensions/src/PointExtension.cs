@@ -9,12 +9,12 @@ namespace EyeshotExtensions
     {
         public static string FormatAsString(this Point3D point, string format = "0.000")
         {
-            return $"({string.Format("{0:" + format + "}", ((Point2D)point).X)}, {string.Format("{0:" + format + "}", ((Point2D)point).Y)}, {string.Format("{0:" + format + "}", point.Z)})";
+            return $"({string.Format("{0:" + format + "}", point.X)}, {string.Format("{0:" + format + "}", point.Y)}, {string.Format("{0:" + format + "}", point.Z)})";
         }
 
         public static float[] ToFloatArray(this Point3D point)
         {
-            return ((Point2D)point).ToArray().Select(p => (float)p).ToArray(); ;
+            return point.ToArray().Select(p => (float)p).ToArray(); ;
         }
 
         public static Point3D ToPoint3D(this double[] values)
@@ -31,8 +31,8 @@ namespace EyeshotExtensions
             var count = 0;
             foreach (var pt in points)
             {
-                x += ((Point2D)pt).X;
-                y += ((Point2D)pt).Y;
+                x += pt.X;
+                y += pt.Y;
                 z += pt.Z;
                 ++count;
             }
@@ -74,7 +74,7 @@ namespace EyeshotExtensions
                 onTo.Normalize();
 
             var parProj = Vector3D.Dot(value, onTo);
-            return new Vector3D(((Vector2D)onTo).X * parProj, ((Vector2D)onTo).Y * parProj, onTo.Z * parProj);
+            return new Vector3D(onTo.X * parProj, onTo.Y * parProj, onTo.Z * parProj);
         }
 
         public static Vector3D ProjectOnToPlane(this Vector3D value, Vector3D plane_normal)
@@ -105,7 +105,7 @@ namespace EyeshotExtensions
                 plane_normal.Normalize();
             }
 
-            var tmp = new Vector3D(((Point2D)value).X - ((Point2D)plane_origin).X, ((Point2D)value).Y - ((Point2D)plane_origin).Y, value.Z - plane_origin.Z);
+            var tmp = new Vector3D(value.X - plane_origin.X, value.Y - plane_origin.Y, value.Z - plane_origin.Z);
 
             return tmp.ProjectOnTo(plane_normal).Length;
         }
@@ -122,7 +122,7 @@ namespace EyeshotExtensions
 
         public static bool IsEqualTo(this Point3D pt1, Point3D pt2, double epsilon)
         {
-            if (IsEqualTo(((Point2D)pt1).X, ((Point2D)pt2).X, epsilon) && IsEqualTo(((Point2D)pt1).Y, ((Point2D)pt2).Y, epsilon) && IsEqualTo(pt1.Z, pt2.Z, epsilon))
+            if (IsEqualTo(pt1.X, pt2.X, epsilon) && IsEqualTo(pt1.Y, pt2.Y, epsilon) && IsEqualTo(pt1.Z, pt2.Z, epsilon))
                 return true;
 
             return false;
@@ -135,16 +135,16 @@ namespace EyeshotExtensions
 
         public static bool DoRangesOverlap(Point3D r1Min, Point3D r1Max, Point3D r2Min, Point3D r2Max, double epsilon = 1.490116119385e-08)
         {
-            return (DoRangesOverlap(((Point2D)r1Min).X, ((Point2D)r1Max).X, ((Point2D)r2Min).X, ((Point2D)r2Max).X, epsilon) && 
-                DoRangesOverlap(((Point2D)r1Min).Y, ((Point2D)r1Max).Y, ((Point2D)r2Min).Y, ((Point2D)r2Max).Y, epsilon) && 
+            return (DoRangesOverlap(r1Min.X, r1Max.X, r2Min.X, r2Max.X, epsilon) && 
+                DoRangesOverlap(r1Min.Y, r1Max.Y, r2Min.Y, r2Max.Y, epsilon) && 
                 DoRangesOverlap(r1Min.Z, r1Max.Z, r2Min.Z, r2Max.Z, epsilon));
         }
 
         public static void CrossProduct(Vector3D n1, Vector3D n2, ref Vector3D cp)
         {
-            ((Vector2D)cp).X = ((Vector2D)n1).Y * n2.Z - n1.Z * ((Vector2D)n2).Y;
-            ((Vector2D)cp).Y = n1.Z * ((Vector2D)n2).X - ((Vector2D)n1).X * n2.Z;
-            cp.Z = ((Vector2D)n1).X * ((Vector2D)n2).Y - ((Vector2D)n1).Y * ((Vector2D)n2).X;
+            cp.X = n1.Y * n2.Z - n1.Z * n2.Y;
+            cp.Y = n1.Z * n2.X - n1.X * n2.Z;
+            cp.Z = n1.X * n2.Y - n1.Y * n2.X;
         }
 
         public static Vector3D Normalized(this Vector3D v) 
