@@ -1602,7 +1602,7 @@ namespace LORRAVIA
         protected int P2Dxflineout(double x1, double y1, double z1, double x2, double y2, double z2,
             double width, Color color, ref string layer)
         {
-            int acadColor = (int)GetAutocadColorIndex(color);
+            int acadColor = GetAutocadColorIndex(color);
             return P2Dxflineout(x1, y1, z1, x2, y2, z2, width, acadColor, ref layer, false);
         }
 
@@ -1637,7 +1637,7 @@ namespace LORRAVIA
                 outString("  8\n");
                 string str = string.Format("{0}\n", layer);
                 outString(str);
-                outString(string.Format(" {0}\n", (int)COLOR_CODE));
+                outString(string.Format(" {0}\n", COLOR_CODE));
                 if (map_colors == true)
                 {
                     str = string.Format("{0}\n", Dxfcolormap(color));
@@ -1648,14 +1648,14 @@ namespace LORRAVIA
                 }
 
                 outString(str);
-                outString(string.Format(" {0}\n", (int)X_CODE));
+                outString(string.Format(" {0}\n", X_CODE));
                 str = string.Format("{0}\n", Dxfcoords(x1, 0));
                 outString(str);
                 outString(" 20\n");
                 outString(" 20\n");
                 str = string.Format("{0}\n", Dxfcoords(y1, 1));
                 outString(str);
-                outString(string.Format(" {0}\n", (int)Z_CODE));
+                outString(string.Format(" {0}\n", Z_CODE));
                 str = string.Format("{0}\n", Dxfcoords(z1, 2));
                 outString(str);
                 outString(" 11\n");
@@ -1716,7 +1716,7 @@ namespace LORRAVIA
         protected int Dxfplineout(double[] polygon, int numpts, Color color, string layer,
             bool zflag, double zelev, double width1, double width2)
         {
-            int acadColor = (int)GetAutocadColorIndex(color);
+            int acadColor = GetAutocadColorIndex(color);
             return this.Dxfplineout(polygon, numpts, acadColor, layer, zflag, zelev, width1, width2);
         }
 
@@ -1863,7 +1863,7 @@ namespace LORRAVIA
         {
             double cc = -1.0;
             string str;
-            int acadColor = (int)GetAutocadColorIndex(color);
+            int acadColor = GetAutocadColorIndex(color);
 
             // Check for completeness of line segment
             if ((width1 < 0.0) && (width2 >= 0.0))
@@ -1954,11 +1954,11 @@ namespace LORRAVIA
 
                 outString(" 10\n" /* X_CODE */);
                 str = string.Format("{0}\n",
-                    Dxfcoords(((LORRAVIA2DComparable)array_of_pts[i]).X, 0));
+                    Dxfcoords(array_of_pts[i].X, 0));
                 outString(str);
                 outString(" 20\n" /* Y_CODE */);
                 str = string.Format("{0}\n",
-                    Dxfcoords(((LORRAVIA2DComparable)array_of_pts[i]).Y, 1));
+                    Dxfcoords(array_of_pts[i].Y, 1));
                 outString(str);
                 outString(" 30\n" /* Z_CODE */);
                 str = string.Format("{0}\n", Dxfcoords(zelev, 2));
@@ -1987,13 +1987,13 @@ namespace LORRAVIA
             outString("HEADER\n");
             outString("  9\n");
             outString("$EXTMIN\n");
-            outString(string.Format(" {0}\n", (int)X_CODE));
+            outString(string.Format(" {0}\n", X_CODE));
             str = string.Format("{0}\n", Dxfcoords(x1, 0));
             outString(str);
-            outString(string.Format(" {0}\n", (int)Y_CODE));
+            outString(string.Format(" {0}\n", Y_CODE));
             str = string.Format("{0}\n", Dxfcoords(y1, 1));
             outString(str);
-            outString(string.Format(" {0}\n", (int)Z_CODE));
+            outString(string.Format(" {0}\n", Z_CODE));
             if (Double.MaxValue == z1)
             {
                 outString("0.0\n");
@@ -2006,13 +2006,13 @@ namespace LORRAVIA
 
             outString("  9\n");
             outString("$EXTMAX\n");
-            outString(string.Format(" {0}\n", (int)X_CODE));
+            outString(string.Format(" {0}\n", X_CODE));
             str = string.Format("{0}\n", Dxfcoords(x2, 0));
             outString(str);
-            outString(string.Format(" {0}\n", (int)Y_CODE));
+            outString(string.Format(" {0}\n", Y_CODE));
             str = string.Format("{0}\n", Dxfcoords(y2, 1));
             outString(str);
-            outString(string.Format(" {0}\n", (int)Z_CODE));
+            outString(string.Format(" {0}\n", Z_CODE));
             if (Double.MaxValue == z2)
             {
                 outString("0.0\n");
@@ -2073,13 +2073,13 @@ namespace LORRAVIA
             outString("TABLE\n");
             outString("  2\n");
             outString("LTYPE\n");
-            outString(string.Format(" {0}\n", (int)CLOSE_CODE));
+            outString(string.Format(" {0}\n", CLOSE_CODE));
             outString("     1\n");
             outString("  0\n");
             outString("LTYPE\n");
             outString("  2\n");
             outString("CONTINUOUS\n");
-            outString(string.Format(" {0}\n", (int)CLOSE_CODE));
+            outString(string.Format(" {0}\n", CLOSE_CODE));
             outString("    64\n");
             outString("  3\n");
             outString("Solid line\n");
@@ -2087,7 +2087,7 @@ namespace LORRAVIA
             outString("    65\n");
             outString(" 73\n");
             outString("     0\n");
-            outString(string.Format(" {0}\n", (int)RADIUS_CODE));
+            outString(string.Format(" {0}\n", RADIUS_CODE));
             outString("0.0\n");
             outString("  0\n");
             outString("ENDTAB\n");
@@ -2095,15 +2095,15 @@ namespace LORRAVIA
             outString("TABLE\n");
             outString("  2\n");
             outString("LAYER\n");
-            outString(string.Format(" {0}\n", (int)CLOSE_CODE));
+            outString(string.Format(" {0}\n", CLOSE_CODE));
             outString("     2\n");
             outString("  0\n");
             outString("LAYER\n");
             outString("  2\n");
             outString("0\n");
-            outString(string.Format(" {0}\n", (int)CLOSE_CODE));
+            outString(string.Format(" {0}\n", CLOSE_CODE));
             outString("     0\n");
-            outString(string.Format(" {0}\n", (int)COLOR_CODE));
+            outString(string.Format(" {0}\n", COLOR_CODE));
             outString("     7\n");
             outString("  6\n");
             outString("CONTINUOUS\n");
@@ -2113,23 +2113,23 @@ namespace LORRAVIA
             outString("TABLE\n");
             outString("  2\n");
             outString("STYLE\n");
-            outString(string.Format(" {0}\n", (int)CLOSE_CODE));
+            outString(string.Format(" {0}\n", CLOSE_CODE));
             outString("     1\n");
             outString("  0\n");
             outString("STYLE\n");
             outString("  2\n");
             outString("STANDARD\n");
-            outString(string.Format(" {0}\n", (int)CLOSE_CODE));
+            outString(string.Format(" {0}\n", CLOSE_CODE));
             outString("     0\n");
-            outString(string.Format(" {0}\n", (int)RADIUS_CODE));
+            outString(string.Format(" {0}\n", RADIUS_CODE));
             outString("0.0\n");
             outString(" 41\n");
             outString("1.0\n");
-            outString(string.Format(" {0}\n", (int)START_ANGLE_CODE));
+            outString(string.Format(" {0}\n", START_ANGLE_CODE));
             outString("0.0\n");
             outString(" 71\n");
             outString("     0\n");
-            outString(string.Format(" {0}\n", (int)BULGE_CODE));
+            outString(string.Format(" {0}\n", BULGE_CODE));
             outString("0.2\n");
             outString("  3\n");
             outString("txt\n");
@@ -2487,7 +2487,7 @@ namespace LORRAVIA
 
         protected int Dxfcircleout(double x, double y, double z, double r, Color color, string layer)
         {
-            int acadColor = (int)GetAutocadColorIndex(color);
+            int acadColor = GetAutocadColorIndex(color);
             return this.Dxfcircleout(x, y, z, r, acadColor, layer);
         }
 
@@ -2501,20 +2501,20 @@ namespace LORRAVIA
             outString("  8\n");
             str = string.Format("{0}\n", layer);
             outString(str);
-            outString(string.Format(" {0}\n", (int)COLOR_CODE));
+            outString(string.Format(" {0}\n", COLOR_CODE));
             // AUTOCAD recognizes 256 colors
             str = string.Format("{0}\n", color);
             outString(str);
-            outString(string.Format(" {0}\n", (int)X_CODE));
+            outString(string.Format(" {0}\n", X_CODE));
             str = string.Format("{0}\n", Dxfcoords(centrex, 0));
             outString(str);
             outString(" 20\n");
             str = string.Format("{0}\n", Dxfcoords(centrey, 1));
             outString(str);
-            outString(string.Format(" {0}\n", (int)Z_CODE));
+            outString(string.Format(" {0}\n", Z_CODE));
             str = string.Format("{0}\n", Dxfcoords(centrez, 2));
             outString(str);
-            outString(string.Format(" {0}\n", (int)RADIUS_CODE));
+            outString(string.Format(" {0}\n", RADIUS_CODE));
             // The radius is scaled by the mean of the x and y scales, like polyline widths.
             str = string.Format("{0}\n",
                 radius * 0.5 *
@@ -2525,7 +2525,7 @@ namespace LORRAVIA
 
         int Dxfpointout(double x, double y, double z, Color color, string layer)
         {
-            int acadColor = (int)GetAutocadColorIndex(color);
+            int acadColor = GetAutocadColorIndex(color);
             return this.Dxfpointout(x, y, z, acadColor, layer);
         }
 
@@ -2538,17 +2538,17 @@ namespace LORRAVIA
             outString("  8\n");
             str = string.Format("{0}\n", layer);
             outString(str);
-            outString(string.Format(" {0}\n", (int)COLOR_CODE));
+            outString(string.Format(" {0}\n", COLOR_CODE));
             // AUTOCAD recognizes 256 colors
             str = string.Format("{0}\n", color);
             outString(str);
-            outString(string.Format(" {0}\n", (int)X_CODE));
+            outString(string.Format(" {0}\n", X_CODE));
             str = string.Format("{0}\n", Dxfcoords(centrex, 0));
             outString(str);
             outString(" 20\n");
             str = string.Format("{0}\n", Dxfcoords(centrey, 1));
             outString(str);
-            outString(string.Format(" {0}\n", (int)Z_CODE));
+            outString(string.Format(" {0}\n", Z_CODE));
             str = string.Format("{0}\n", Dxfcoords(centrez, 2));
             outString(str);
             return (1);
