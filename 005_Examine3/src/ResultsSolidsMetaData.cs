@@ -20,7 +20,7 @@ namespace Examine3
         /// The capacity is only a preallocation hint. The list holds the five categories in the
         /// order they are displayed.
         /// </summary>
-        public static readonly IReadOnlyList<SOLID_DATA_CATEGORIES> SOLID_CATEGORY_DISPLAY_ORDER = new List<SOLID_DATA_CATEGORIES>((int)EnumUtil<SOLID_DATA_CATEGORIES>.Count)
+        public static readonly IReadOnlyList<SOLID_DATA_CATEGORIES> SOLID_CATEGORY_DISPLAY_ORDER = new List<SOLID_DATA_CATEGORIES>(EnumUtil<SOLID_DATA_CATEGORIES>.Count)
         {
             SOLID_DATA_CATEGORIES.STRESSES,
             SOLID_DATA_CATEGORIES.DISPLACEMENTS,
@@ -33,7 +33,7 @@ namespace Examine3
         /// This order drives getAllSolidDataTypes and therefore also the order of name lookups and
         /// UI lists.
         /// </summary>
-        public static readonly IReadOnlyList<SOLID_DATA_TYPES> SOLID_DISPLAY_ORDER = new List<SOLID_DATA_TYPES>((int)EnumUtil<SOLID_DATA_TYPES>.Count)
+        public static readonly IReadOnlyList<SOLID_DATA_TYPES> SOLID_DISPLAY_ORDER = new List<SOLID_DATA_TYPES>(EnumUtil<SOLID_DATA_TYPES>.Count)
         {
             SOLID_DATA_TYPES.MEAN_STRESS,
             SOLID_DATA_TYPES.DIFFERENTIAL_STRESS,
@@ -216,14 +216,14 @@ namespace Examine3
                 ret_val.Add(SOLID_DATA_TYPES.DISPLACEMENT_Y);
                 ret_val.Add(SOLID_DATA_TYPES.DISPLACEMENT_Z);
             }
-            else if (((int)EnumUtil<SOLID_DATA_TYPES>.Count) <= (int)dataType)
+            else if (EnumUtil<SOLID_DATA_TYPES>.Count <= (int)dataType)
             {
                 ret_val = getUserDataRequiredDataTypes(dataType);
             }
             // The requested type is added to the set only when it is predefined. A user data ID
             // has no SOLID_DATA_TYPES value, so with includeThisOne only its dependencies come
             // back.
-            if (includeThisOne && (int)dataType < ((int)EnumUtil<SOLID_DATA_TYPES>.Count))
+            if (includeThisOne && (int)dataType < EnumUtil<SOLID_DATA_TYPES>.Count)
                 ret_val.Add((SOLID_DATA_TYPES)dataType);
             return ret_val;
         }
@@ -273,7 +273,7 @@ namespace Examine3
         {
             // Only predefined enum values count as node data. User data IDs lie at or above the
             // enum count.
-            return ((int)data_type) < ((int)EnumUtil<SOLID_DATA_TYPES>.Count);
+            return ((int)data_type) < EnumUtil<SOLID_DATA_TYPES>.Count;
         }
 
         public static bool IsSolidTypeAnElementDataType(ulong data_type)
@@ -309,7 +309,7 @@ namespace Examine3
 
             // Predefined names come from the enum description and may carry units. User data names
             // come from the cache and never include units.
-            if ((int)dataType < ((int)EnumUtil<SOLID_DATA_TYPES>.Count))
+            if ((int)dataType < EnumUtil<SOLID_DATA_TYPES>.Count)
             {
                 type_name = predefinedSolidDataTypeToName((SOLID_DATA_TYPES)dataType, include_units, units);
             }
@@ -323,7 +323,7 @@ namespace Examine3
         public bool doesSolidDataTypeExist(ulong dataType)
         {
             bool ret_val;
-            if ((int)dataType < ((int)EnumUtil<SOLID_DATA_TYPES>.Count))
+            if ((int)dataType < EnumUtil<SOLID_DATA_TYPES>.Count)
             {
                 // A predefined type exists only if its enum value has a description.
                 ret_val = predefinedSolidDataTypeToName((SOLID_DATA_TYPES)dataType) != null;
