@@ -14,7 +14,7 @@ namespace Examine3
         /// applyUserSettings.
         /// </summary>
         public Examine3Mesher(IList<LORRAVIA.IMeshRefinement> mrs, Examine3MeshSettings mset) :
-            base(mrs, (LORRAVIA.MeshSettings)null)
+            base(mrs, null)
         {
             examineMeshUserSettings = mset;
         }

@@ -1244,7 +1244,7 @@ namespace Examine3
                 {
                 }
             };
-            ((CM2Interop.CM2BaseCLI)remeshSettings.Remesher).ProgressChanged += UpdateProgressFromRemeshing;
+            remeshSettings.Remesher.ProgressChanged += UpdateProgressFromRemeshing;
             // Interrupts must be on, or the Stop call made by CancelMeshing would have no effect
             // on a running remesh.
             remeshSettings.Remesher.EnableInterrupt(true);
@@ -1686,7 +1686,7 @@ namespace Examine3
 
         public virtual Examine3PlaneQueryNode addPlaneQuery(Plane plane, string name, int resultMaterial, bool initializeLater)
         {
-            return addPlaneQuery(plane, name, (LabelModel)null, resultMaterial, initializeLater);
+            return addPlaneQuery(plane, name, null, resultMaterial, initializeLater);
         }
 
         public virtual Examine3PlaneQueryNode addPlaneQuery(Plane plane, string name, LabelModel label, int resultMaterial, bool initializeLater)

@@ -262,7 +262,7 @@ namespace Examine3
                 StressGridBoxFieldPointNode sgbfpn = delNodeAction.NodeToDelete as StressGridBoxFieldPointNode;
                 if (sgbfpn != null)
                 {
-                    deletedBoxNodes.Add( (StressGridBoxFieldPointNode) sgbfpn );
+                    deletedBoxNodes.Add( sgbfpn );
                 }
             }
             else
@@ -275,7 +275,7 @@ namespace Examine3
                         StressGridBoxFieldPointNode sgbfpn = delNode as StressGridBoxFieldPointNode;
                         if( sgbfpn != null )
                         {
-                            deletedBoxNodes.Add( (StressGridBoxFieldPointNode) sgbfpn );
+                            deletedBoxNodes.Add( sgbfpn );
                         }
                     }
                 }

@@ -260,7 +260,7 @@ namespace Examine3
             {
                 // Unlike ReadStages, this fills the caller's list and leaves the project's stages
                 // unchanged.
-                Stage stage = (Stage)new Examine3Stage("", "");
+                Stage stage = new Examine3Stage("", "");
                 stage.fromXML(xStage, xDoc);
                 stagelist.Add(stage);
             }
@@ -666,7 +666,7 @@ namespace Examine3
         {
             foreach (XObjectElement xStage in xStages.ObjectElements())
             {
-                Stage stage = (Stage)new Examine3Stage("", "");
+                Stage stage = new Examine3Stage("", "");
                 stage.fromXML(xStage, xDoc);
                 project.addStage(stage);
             }
@@ -789,7 +789,7 @@ namespace Examine3
             {
                 // Each stage is written with its runtime type, and ReadStages rebuilds each one as
                 // an Examine3Stage.
-                xStages.Add(stage.toXML(new XObjectElement("Stage", ((Stage)stage).GetType()), xDoc));
+                xStages.Add(stage.toXML(new XObjectElement("Stage", stage.GetType()), xDoc));
             }
             return xStages;
         }

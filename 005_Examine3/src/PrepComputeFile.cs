@@ -977,7 +977,7 @@ namespace Examine3
                     var zone1 = pair.Value.First();
                     var zone2 = pair.Value.Last();
                     var hasDifferenceInMaterialAssignment = false;
-                    foreach(Stage s in ((StagedProject)this.proj).Stages)
+                    foreach(Stage s in this.proj.Stages)
                     {
                         if (NullSafeCancellationRequested())
                             return;
@@ -1889,7 +1889,7 @@ namespace Examine3
             shRootObject.Write(JointElements.Count);
             foreach (var element in JointElements)
             {
-                ((Ex3JointElement)element).WriteToFile(shDoc, shRootObject);
+                element.WriteToFile(shDoc, shRootObject);
             }
 
             shRootObject.Write(AllJointEdgeNodes.Count);
@@ -1944,7 +1944,7 @@ namespace Examine3
             shRootObject.Write(GSurfElements.Count);
             foreach (var element in GSurfElements)
             {
-                ((Ex3Element)element).WriteToFile(shDoc, shRootObject);
+                element.WriteToFile(shDoc, shRootObject);
             }
             shRootObject.Write(_groundSurfaceUID);
         }

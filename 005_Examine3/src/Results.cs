@@ -500,7 +500,7 @@ namespace Examine3
 				try
 				{
 					// Access the file
-					using (StreamReader sr = new StreamReader(((FileStream)File.Open(logFilename, FileMode.Open, FileAccess.Read))))
+					using (StreamReader sr = new StreamReader(File.Open(logFilename, FileMode.Open, FileAccess.Read)))
 					{
 						// Parse the file
 						string sLine = sr.ReadLine();
@@ -539,7 +539,7 @@ namespace Examine3
 			{
 				// A stage index beyond the project's stage count is not reported, so a log from a
 				// project with more stages than now defined returns false.
-				ret = (nonConvergenceStage <= (((StagedProject)stageSource).NumStages - 1));
+				ret = (nonConvergenceStage <= (stageSource.NumStages - 1));
 			}
 			else
 			{
@@ -569,7 +569,7 @@ namespace Examine3
 
 				try
 				{
-					using (StreamReader sr = new StreamReader(((FileStream)File.Open(logFilename, FileMode.Open, FileAccess.Read))))
+					using (StreamReader sr = new StreamReader(File.Open(logFilename, FileMode.Open, FileAccess.Read)))
 					{
 						string sLine = sr.ReadLine();
 						while (sLine != null)

@@ -1587,7 +1587,7 @@ namespace Examine3
 			uint results = 0;
 			try
 			{
-				using (System.IO.StreamReader reader = new System.IO.StreamReader((System.IO.Stream)File.Open(crcFilename, System.IO.FileMode.Open)))
+				using (System.IO.StreamReader reader = new System.IO.StreamReader(File.Open(crcFilename, System.IO.FileMode.Open)))
 				{
 					results = Convert.ToUInt32(reader.ReadToEnd());
 				}
@@ -1611,7 +1611,7 @@ namespace Examine3
 			uint results_from_current = GetResultsCRC();
 			try
 			{
-				using (System.IO.StreamReader reader = new System.IO.StreamReader((System.IO.Stream)File.Open(crcFilename, System.IO.FileMode.Open)))
+				using (System.IO.StreamReader reader = new System.IO.StreamReader(File.Open(crcFilename, System.IO.FileMode.Open)))
 				{
 					results = Convert.ToUInt32(reader.ReadToEnd());
 				}
