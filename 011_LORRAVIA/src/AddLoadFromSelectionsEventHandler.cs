@@ -71,7 +71,7 @@ namespace LORRAVIA
                     {
                         // This cast assumes every template that is not a line load is a
                         // distributed load and will throw otherwise.
-                        DistributedLoadNode newLoad = (DistributedLoadNode)((BoundaryApplicationNode)_loadTemplate).Clone();
+                        DistributedLoadNode newLoad = (DistributedLoadNode)_loadTemplate.Clone();
                         newLoad.LinearApplicationDefinition.SetOnVertices(line);
                         addedNodes.Add(newLoad);
                     }

@@ -471,7 +471,7 @@ namespace LORRAVIA
             // one row this returns 42.
             double font_size = 40 * numrow + (double)(numrow * 2);
 
-            double fontMarginLeft = (double)0;
+            double fontMarginLeft = 0;
             Thickness thicknessMarginPadding = new Thickness(2, 0, 0, 0);//used in rev table   
             Thickness fontThickness = new Thickness(0, 0, 0, 3);//used in title and author etc table 
             FontFamily font = new FontFamily(DEFAULT_TB_FONT);
@@ -543,7 +543,7 @@ namespace LORRAVIA
             double cellHeight = 12;
             double font_size = 40 * numrow + (double)(numrow * 2);
 
-            double fontMarginLeft = (double)0;
+            double fontMarginLeft = 0;
             Thickness thicknessMarginPadding = new Thickness(2, 0, 0, 0);//used in rev table   
             Thickness fontThickness = new Thickness(0, 0, 0, 3);//used in title and author etc table 
             FontFamily font = new FontFamily(DEFAULT_TB_FONT);

@@ -226,7 +226,7 @@ namespace LORRAVIA
 
             // This resets the project's active operation label, which StartActions does not set
             // here.
-            if (project != null) { ((Project)project).ActiveOperation = "Idle"; }
+            if (project != null) { project.ActiveOperation = "Idle"; }
         }
 
         protected virtual Polyline2DNode GetNewPolylineNode()

@@ -57,10 +57,9 @@ namespace LORRAVIA
         {
             CAD2DViewContext model = this.DataContext as CAD2DViewContext;
 
-            // Assumes DisplaySettings is a LORRAVIADisplaySettings; the cast throws otherwise.
             if (model != null)
             {
-                ((LORRAVIADisplaySettings)model.DisplaySettings).ShowStatusBarGroupLabels = !((LORRAVIADisplaySettings)model.DisplaySettings).ShowStatusBarGroupLabels;
+                model.DisplaySettings.ShowStatusBarGroupLabels = !model.DisplaySettings.ShowStatusBarGroupLabels;
             }
         }
 

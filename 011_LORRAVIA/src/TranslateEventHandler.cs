@@ -203,7 +203,7 @@ namespace LORRAVIA
 
             endPreviewObjectsToTranslate();
 
-            ((Project)project).ActiveOperation = "Idle";
+            project.ActiveOperation = "Idle";
         }
 
         /// <summary>
