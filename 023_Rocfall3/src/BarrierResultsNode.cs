@@ -130,7 +130,7 @@ namespace Rocfall3
                     // On a lumped-mass path (which starts with an added start point) the velocity
                     // is taken one point before the hit, or two points for files saved before
                     // version 1.009; the hit index must therefore be at least k.
-                    int k = ((LORRAVIA.Project)(LORRAVIA.Workspace.This.ActiveProject as Rocfall3Project)).file_saved_version < 1.009 ? 2 : 1;
+                    int k = (LORRAVIA.Workspace.This.ActiveProject as Rocfall3Project).file_saved_version < 1.009 ? 2 : 1;
                     container.ImpactVelocity = path.PathPoints[indices.First() - k].velocity;
                 }
 

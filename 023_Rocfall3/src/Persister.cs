@@ -19,7 +19,7 @@ namespace Rocfall3
         /// </summary>
         public static uint GetTempCRC(Rocfall3Project project)
         {
-            if (project.TempBaseFile == null) return (uint)0xffffffff;
+            if (project.TempBaseFile == null) return 0xffffffff;
             string path = TemporaryPersistence.getTemporaryDirectory();
 
             // The name says directory, but this is the CRC file path: the base file's extension
@@ -122,7 +122,7 @@ namespace Rocfall3
             // Must run after the property library is loaded, so it can detect whether a rock group
             // already exists.
             generateRockGroupDataForOldFiles(project);
-            ReadGroupInformation(xProject.ObjectElement("GroupDefinitions"), (LORRAVIA.Project)project, xDoc);
+            ReadGroupInformation(xProject.ObjectElement("GroupDefinitions"), project, xDoc);
         }
 
         private static void generateRockGroupDataForOldFiles(Rocfall3Project project)
@@ -173,7 +173,7 @@ namespace Rocfall3
 
             xProject.Add(project.DescriptionSetting.toXML(new XObjectElement("DescriptionSetting", typeof(DescriptionSettings)), xDoc));
 
-            xProject.Add(SaveGroupInformation(new XObjectElement("GroupDefinitions", typeof(ObservableCollection<GroupModel>)), (LORRAVIA.Project)(project), xDoc));
+            xProject.Add(SaveGroupInformation(new XObjectElement("GroupDefinitions", typeof(ObservableCollection<GroupModel>)), project, xDoc));
 
             return xProject;
         }

@@ -25,7 +25,7 @@ namespace Rocfall3
         {
             CleanActionID = "";
             PersistDocData = new PersistentRocfall3ProjectData();
-            excavation_material = new ExcavationMaterial((IStagedProject)null);
+            excavation_material = new ExcavationMaterial(null);
             dummy_prop = new DummyProperty(Colors.Transparent);
             Rocfall3ModelGraph = new Rocfall3ModelGraph(this, longActionHandler, new GeometrySettings());
             _geomGraph = Rocfall3ModelGraph;
@@ -37,7 +37,7 @@ namespace Rocfall3
                 addStage(new Stage("Stage 1"));
             }
             PreviewStageCollectionChange += OnPreviewStagesChange;
-            ((INotifyCollectionChanged)Stages).CollectionChanged += OnStagesChanged;
+            Stages.CollectionChanged += OnStagesChanged;
             Units.TimeUnit = Units.TimeUnits.SECONDS;
             ProjectSettings = new Rocfall3ProjectSettings(Units);
             ProjectSettings.io_defaults(true, this);

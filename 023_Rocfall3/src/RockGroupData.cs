@@ -92,7 +92,7 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
             if(other is RockGroupData)
             {
                 RockGroupData toCopy = other as RockGroupData;
-                return new RockGroupData(toCopy, (IStagedProject)toCopy.StagedProject);
+                return new RockGroupData(toCopy, toCopy.StagedProject);
             }
 
             return new RockGroupData(other?.StagedProject);

@@ -53,7 +53,7 @@ namespace GarveNix
 			: base(location, tempLoc, longActionHandler, tempTitle_)
 		{
 			CleanActionID = "";
-			excavation_material = new ExcavationMaterial((IStagedProject)null);
+			excavation_material = new ExcavationMaterial(null);
 			dummy_prop = new DummyProperty();
 			PersistDocData = new PersistentGarveNixProjectData();
 
@@ -70,7 +70,7 @@ namespace GarveNix
 			}
 
 			PreviewStageCollectionChange += OnPreviewStagesChange;
-			((INotifyCollectionChanged)Stages).CollectionChanged += OnStagesChanged;
+			Stages.CollectionChanged += OnStagesChanged;
 
 			_analysisSetting = new AnalysisSettings(Units, "GarveNixProjectSettingsDefaults.txt", false);
 			defaultsProvider.ReadDefaults(this, _analysisSetting);
@@ -82,7 +82,7 @@ namespace GarveNix
 			SeismicLoad = new JointBlockSeismicLoading(this);
 			if (createDefaultProperties)
 			{
-				((SeismicLoading)SeismicLoad).restoreDefaults(_analysisSetting.Units);
+				SeismicLoad.restoreDefaults(_analysisSetting.Units);
 			}
 
 			InitializeProperties(createDefaultProperties);
@@ -167,7 +167,7 @@ namespace GarveNix
         public override void notifyAfterLoad(out string log)
         {
             base.notifyAfterLoad(out log);
-            ((SeismicLoading)SeismicLoad).IsDormant = false;
+            SeismicLoad.IsDormant = false;
             _usedProperties.Refresh();
             foreach (GeometryNode gn in GeomGraph.GeometryNodes)
             {
