@@ -168,7 +168,7 @@ namespace LORRAVIA
                     }
                 }
 
-                NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, (System.Collections.IList)input, (System.Collections.IList)oldItems);
+                NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, input, oldItems);
 
                 foreach (var item in input)
                 {

@@ -54,7 +54,7 @@ namespace LORRAVIA
         /// The copy gets its own StatsSampleFilters built from the other's, so replacing filters on
         /// one set object does not touch the other.
         /// </summary>
-        public FilterableStatsEvaluationContext(FilterableStatsEvaluationContext other) : base((StatsEvaluationContext)other)
+        public FilterableStatsEvaluationContext(FilterableStatsEvaluationContext other) : base(other)
         {
             bHighlightData = other.bHighlightData;
             bHighlightDataOnly = other.bHighlightDataOnly;
@@ -141,7 +141,7 @@ namespace LORRAVIA
             // Regression line is on by default.
             bRegressionLine = true;
         }
-        public ScatterPlotEvaluationContext(ScatterPlotEvaluationContext other) : base((FilterableStatsEvaluationContext)other)
+        public ScatterPlotEvaluationContext(ScatterPlotEvaluationContext other) : base(other)
         {
             DataType = other.DataType;
             DataType2 = other.DataType2;

@@ -611,8 +611,8 @@ namespace EntityOperators {
             int j = 0;
             for (int i = 0; i < PoinFList.Count; ++i)
             {
-                f[j++] = (float)PoinFList[i].X;
-                f[j++] = (float)PoinFList[i].Y;
+                f[j++] = PoinFList[i].X;
+                f[j++] = PoinFList[i].Y;
             }
             return f;
         }

@@ -435,12 +435,12 @@ namespace RFCJson.Resolvers.Internal
               _serialize =
                 isValueType
                 ? _typed
-                : (JsonSerializeAction<TBase>)_untyped;
+                : _untyped;
 
               _deserialize =
                 isValueType
                 ? _typed
-                : (JsonDeserializeFunc<TBase>)_untyped;
+                : _untyped;
 
               break;
             case IgnoreStrategyType.Throw:

@@ -60,8 +60,7 @@ namespace LORRAVIA
 		/// edited, the vertices are reversed so that point becomes the free end.
 		/// </summary>
 		public override void BeginApplicationEdit( bool editingFirstPoint ) {
-			// The cast assumes GetPolyline returns a Polyline2D.
-			List<LORRAVIA2DPoint> vertices = ( (Polyline2D)GetPolyline() ).Points;
+			List<LORRAVIA2DPoint> vertices = GetPolyline().Points;
 
 			// This is set before construction begins, so GetPolyline reads from the construction
 			// from here on.

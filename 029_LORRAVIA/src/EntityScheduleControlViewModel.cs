@@ -1302,7 +1302,7 @@ namespace LORRAVIA
                         previousProperty = entityProperty;
                         hasPreviousValue = true;
                     }
-                    if (hasValue || entityProperty == null || ((IEnumerable<PropertyData>)ActiveProjectViewContext.CADProject.KeyedPropertyLibrary).Contains(entityProperty))
+                    if (hasValue || entityProperty == null || ActiveProjectViewContext.CADProject.KeyedPropertyLibrary.Contains(entityProperty))
                     {
                         if (entityProperty != previousProperty)
                         {

@@ -84,13 +84,13 @@ namespace LORRAVIA {
 		/// Moves keyboard focus from the given element to the one before it.
 		/// </summary>
 		public void MoveFocusPrev<T>(T innerElement) where T : UIElement {
-			((UIElement)innerElement).MoveFocusPrev();
+			innerElement.MoveFocusPrev();
 		}
 		/// <summary>
 		/// Moves keyboard focus from the given element to the one after it.
 		/// </summary>
 		public void MoveFocusNext<T>(T innerElement) where T : UIElement {
-			((UIElement)innerElement).MoveFocusNext();
+			innerElement.MoveFocusNext();
 		}
 	}
 }

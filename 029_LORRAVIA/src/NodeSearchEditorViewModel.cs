@@ -99,14 +99,14 @@ namespace LORRAVIA
 
             if(oldPVRC != null)
             {
-                (((StagedProjectViewContext)oldPVRC).StagedProject.Stages as INotifyCollectionChanged).CollectionChanged -= OnStagesCollectionChanged;
+                (oldPVRC.StagedProject.Stages as INotifyCollectionChanged).CollectionChanged -= OnStagesCollectionChanged;
             }
 
             ResetSearchTokens();
 
             if (newPVRC != null)
             {
-                (((StagedProjectViewContext)newPVRC).StagedProject.Stages as INotifyCollectionChanged).CollectionChanged += OnStagesCollectionChanged;
+                (newPVRC.StagedProject.Stages as INotifyCollectionChanged).CollectionChanged += OnStagesCollectionChanged;
             }
 
             UpdateStageIndexToName(newPVRC);
@@ -238,8 +238,8 @@ namespace LORRAVIA
 
             // Zip stops at the shorter of NumStages and Stages, so extra entries on either side
             // are dropped.
-            StageIndexToName = Enumerable.Range(0, ((StagedProjectViewContext)projectView).StagedProject.NumStages).Zip(
-                ((StagedProjectViewContext)projectView).StagedProject.Stages, (k, v) => new { k, v }).ToDictionary(kvp => kvp.k, kvp => kvp.v.Name);
+            StageIndexToName = Enumerable.Range(0, projectView.StagedProject.NumStages).Zip(
+                projectView.StagedProject.Stages, (k, v) => new { k, v }).ToDictionary(kvp => kvp.k, kvp => kvp.v.Name);
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace LORRAVIA
 
                         stagedVM.StageStartIndex = 0;
                         // The default range covers every stage, from 0 to NumStages - 1.
-                        stagedVM.StageEndIndex = ((StagedProjectViewContext)ActiveProjectViewContext).StagedProject.NumStages - 1;
+                        stagedVM.StageEndIndex = ActiveProjectViewContext.StagedProject.NumStages - 1;
 
                         stagedVM.PropertyPathComponents[0].SelectValueBeginningWith(vm.PropertyPath.TypeDecorator.Name, false);
 

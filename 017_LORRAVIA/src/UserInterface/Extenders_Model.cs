@@ -145,7 +145,7 @@ namespace LORRAVIA.UserInterface
 
         public static object GetItemsSource(DependencyObject obj)
         {
-            return (object)obj.GetValue(ItemsSourceProperty);
+            return obj.GetValue(ItemsSourceProperty);
         }
 
         public static void SetItemsSource(DependencyObject obj, object value)
