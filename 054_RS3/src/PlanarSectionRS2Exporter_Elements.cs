@@ -26,7 +26,7 @@ namespace RS3
                 DruckerPragerStrength druckerPragerStrength = current.Strengths[MaterialStrengthType.DRUCKER_PRAGER] as DruckerPragerStrength;
                 GeneralizedHoekBrownStrength generalizedHoekBrownStrength = current.Strengths[MaterialStrengthType.GENERALIZED_HOEK_BROWN] as GeneralizedHoekBrownStrength;
                 CamClayStrength camClayStrength = current.Strengths[MaterialStrengthType.CAM_CLAY] as CamClayStrength;
-                CamClayStrength camClayStrength2 = current.Strengths[MaterialStrengthType.MODIFIED_CAM_CLAY] as CamClayStrength;
+                CamClayStrength modifiedCamClayStrength = current.Strengths[MaterialStrengthType.MODIFIED_CAM_CLAY] as CamClayStrength;
                 DiscreteFunctionStrength discreteFunctionStrength = current.Strengths[MaterialStrengthType.DISCRETE_FUNCTION] as DiscreteFunctionStrength;
                 MohrCoulombWithCapStrength mohrCoulombWithCapStrength = current.Strengths[MaterialStrengthType.MOHR_COULOMB_WITH_CAP] as MohrCoulombWithCapStrength;
                 SofteningHardeningStrength softeningHardeningStrength = current.Strengths[MaterialStrengthType.SOFTENING_HARDENING_MODEL] as SofteningHardeningStrength;
@@ -49,26 +49,24 @@ namespace RS3
                 // Scalars a strength case does not set stay at these defaults: 0.0, false, or 1.0
                 // for beta. For example, HOEK_BROWN sets only the plastic flag, so the
                 // Mohr-Coulomb slots go out as 0.
-                bool flag = false;
-                double num2 = 0.0;
-                double num3 = 0.0;
-                double num4 = 0.0;
-                double num5 = 0.0;
-                // residualSum carries a residual tensile strength and residualSum2 a residual
-                // friction angle. sVal carries residual cohesion. residualSum is written near the
-                // end of the record, not beside the peak tensile value.
-                double residualSum = 0.0;
-                double residualSum2 = 0.0;
-                double sVal = 0.0;
-                double sResidualVal = 0.0;
-                double mba = 0.0;
-                double sba = 0.0;
-                double abParameter = 0.0;
+                bool isPlastic = false;
+                double tensileStrength = 0.0;
+                double frictionAngle = 0.0;
+                double cohesion = 0.0;
+                double dilationAngle = 0.0;
+                // tensileStrengthResidual is written near the end of the record, not beside the
+                // peak tensile value.
+                double tensileStrengthResidual = 0.0;
+                double frictionAngleResidual = 0.0;
+                double cohesionResidual = 0.0;
+                double intactCompressiveStrength = 0.0;
+                double mbParameter = 0.0;
+                double sParameter = 0.0;
                 double aParameter = 0.0;
-                double mbr = 0.0;
-                double sr = 0.0;
-                double abr = 0.0;
-                double d = 0.0;
+                double mbParameterResidual = 0.0;
+                double sParameterResidual = 0.0;
+                double aParameterResidual = 0.0;
+                double dilationParameter = 0.0;
                 // The Cam Clay values are seeded from the Cam Clay entry even for non-Cam Clay
                 // materials. That way those fields are always filled in the record. The CAM_CLAY
                 // and MODIFIED_CAM_CLAY cases below overwrite them from the matching entry.
@@ -80,119 +78,117 @@ namespace RS3
                 double preconsolidationStress = camClayStrength.PreconsolidationStress;
                 // Written as 1 when the Cam Clay stiffness uses a constant Poisson ratio, 0
                 // otherwise.
-                int num6 = isotropicStiffnessForCamClay.ElasticParameters == IsotropicStiffnessForCamClay.ElasticParameterType.CONSTANT_POISSON_RATIO ? 1 : 0;
+                int constantPoissonRatioFlag = isotropicStiffnessForCamClay.ElasticParameters == IsotropicStiffnessForCamClay.ElasticParameterType.CONSTANT_POISSON_RATIO ? 1 : 0;
                 double normalConsolidationLineN = camClayStrength.NormalCompressionLineN;
                 double apparentPreconsolidationStress = 0.0;
-                // num7 is 1 when specific volume comes from the normal compression line N. num8 is
-                // 1 when the initial consolidation state is given by OCR.
-                int num7 = camClayStrength.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N ? 1 : 0;
-                int num8 = camClayStrength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.OVERCONSOLIDATION_RATIO_OCR ? 1 : 0;
+                // normalCompressionLineNFlag is 1 when specific volume comes from the normal
+                // compression line N. overconsolidationRatioFlag is 1 when the initial
+                // consolidation state is given by OCR.
+                int normalCompressionLineNFlag = camClayStrength.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N ? 1 : 0;
+                int overconsolidationRatioFlag = camClayStrength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.OVERCONSOLIDATION_RATIO_OCR ? 1 : 0;
                 double overconsolidationRatio = camClayStrength.OverconsolidationRatio;
                 switch (current.StrengthType)
                 {
                     case MaterialStrengthType.MOHR_COULOMB:
-                        flag = mohrCoulombStrength.IsPlastic;
-                        residualSum = mohrCoulombStrength.TensileStrengthResidualValue;
-                        num2 = mohrCoulombStrength.TensileStrengthValue;
-                        num3 = mohrCoulombStrength.FrictionAngleValue;
-                        residualSum2 = mohrCoulombStrength.FrictionAngleResidualValue;
-                        num4 = mohrCoulombStrength.CohesionValue;
-                        sVal = mohrCoulombStrength.CohesionResidualValue;
-                        num5 = mohrCoulombStrength.DilationAngle;
+                        isPlastic = mohrCoulombStrength.IsPlastic;
+                        tensileStrengthResidual = mohrCoulombStrength.TensileStrengthResidualValue;
+                        tensileStrength = mohrCoulombStrength.TensileStrengthValue;
+                        frictionAngle = mohrCoulombStrength.FrictionAngleValue;
+                        frictionAngleResidual = mohrCoulombStrength.FrictionAngleResidualValue;
+                        cohesion = mohrCoulombStrength.CohesionValue;
+                        cohesionResidual = mohrCoulombStrength.CohesionResidualValue;
+                        dilationAngle = mohrCoulombStrength.DilationAngle;
                         break;
                     case MaterialStrengthType.HOEK_BROWN:
-                        flag = hoekBrownStrength.IsPlastic;
+                        isPlastic = hoekBrownStrength.IsPlastic;
                         break;
                     case MaterialStrengthType.DRUCKER_PRAGER:
-                        flag = druckerPragerStrength.IsPlastic;
-                        residualSum = druckerPragerStrength.TensileStrengthResidual;
+                        isPlastic = druckerPragerStrength.IsPlastic;
+                        tensileStrengthResidual = druckerPragerStrength.TensileStrengthResidual;
                         break;
-                    // The variable names here do not match what they hold. mba takes the intact
-                    // compressive strength, sba takes mb, abParameter takes s, and aParameter
-                    // takes a. In record order (mba, d, sba, mbr, abParameter, sr, aParameter,
-                    // abr), the file receives UCS, dilation, mb, mb residual, s, s residual, a, a
-                    // residual.
+                    // In record order the file receives UCS, dilation, mb, mb residual, s, s
+                    // residual, a, a residual.
                     case MaterialStrengthType.GENERALIZED_HOEK_BROWN:
-                        flag = generalizedHoekBrownStrength.IsPlastic;
-                        mba = generalizedHoekBrownStrength.IntactCompressiveStrengthValue;
-                        sba = generalizedHoekBrownStrength.MbParameter;
-                        abParameter = generalizedHoekBrownStrength.SParameter;
+                        isPlastic = generalizedHoekBrownStrength.IsPlastic;
+                        intactCompressiveStrength = generalizedHoekBrownStrength.IntactCompressiveStrengthValue;
+                        mbParameter = generalizedHoekBrownStrength.MbParameter;
+                        sParameter = generalizedHoekBrownStrength.SParameter;
                         aParameter = generalizedHoekBrownStrength.AParameter;
-                        mbr = generalizedHoekBrownStrength.MbParameterResidual;
-                        sr = generalizedHoekBrownStrength.SParameterResidual;
-                        abr = generalizedHoekBrownStrength.AParameterResidual;
-                        d = generalizedHoekBrownStrength.DilationParameter;
+                        mbParameterResidual = generalizedHoekBrownStrength.MbParameterResidual;
+                        sParameterResidual = generalizedHoekBrownStrength.SParameterResidual;
+                        aParameterResidual = generalizedHoekBrownStrength.AParameterResidual;
+                        dilationParameter = generalizedHoekBrownStrength.DilationParameter;
                         break;
                     case MaterialStrengthType.DISCRETE_FUNCTION:
-                        flag = discreteFunctionStrength.IsPlastic;
+                        isPlastic = discreteFunctionStrength.IsPlastic;
                         break;
                     case MaterialStrengthType.CAM_CLAY:
-                        flag = camClayStrength.IsPlastic;
+                        isPlastic = camClayStrength.IsPlastic;
                         criticalStateLineGamma = camClayStrength.CriticalStateLineGamma;
                         kappa = camClayStrength.Kappa;
                         criticalStateLineSlopeM = camClayStrength.CriticalStateLineSlopeM;
                         lambda = camClayStrength.Lambda;
                         preconsolidationStress = camClayStrength.PreconsolidationStress;
                         normalConsolidationLineN = camClayStrength.NormalCompressionLineN;
-                        num7 = camClayStrength.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N ? 1 : 0;
-                        num8 = camClayStrength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.OVERCONSOLIDATION_RATIO_OCR ? 1 : 0;
+                        normalCompressionLineNFlag = camClayStrength.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N ? 1 : 0;
+                        overconsolidationRatioFlag = camClayStrength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.OVERCONSOLIDATION_RATIO_OCR ? 1 : 0;
                         overconsolidationRatio = camClayStrength.OverconsolidationRatio;
                         break;
                     case MaterialStrengthType.MODIFIED_CAM_CLAY:
-                        flag = camClayStrength2.IsPlastic;
-                        criticalStateLineGamma = camClayStrength2.CriticalStateLineGamma;
-                        kappa = camClayStrength2.Kappa;
-                        criticalStateLineSlopeM = camClayStrength2.CriticalStateLineSlopeM;
-                        lambda = camClayStrength2.Lambda;
-                        preconsolidationStress = camClayStrength2.PreconsolidationStress;
-                        normalConsolidationLineN = camClayStrength2.NormalCompressionLineN;
-                        num7 = camClayStrength2.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N ? 1 : 0;
-                        num8 = camClayStrength2.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.OVERCONSOLIDATION_RATIO_OCR ? 1 : 0;
-                        overconsolidationRatio = camClayStrength2.OverconsolidationRatio;
+                        isPlastic = modifiedCamClayStrength.IsPlastic;
+                        criticalStateLineGamma = modifiedCamClayStrength.CriticalStateLineGamma;
+                        kappa = modifiedCamClayStrength.Kappa;
+                        criticalStateLineSlopeM = modifiedCamClayStrength.CriticalStateLineSlopeM;
+                        lambda = modifiedCamClayStrength.Lambda;
+                        preconsolidationStress = modifiedCamClayStrength.PreconsolidationStress;
+                        normalConsolidationLineN = modifiedCamClayStrength.NormalCompressionLineN;
+                        normalCompressionLineNFlag = modifiedCamClayStrength.SpecificVolumeAtUnitPressure == CamClayStrength.SpecificVolumeAtUnitPressureType.NORMAL_COMPRESSION_LINE_N ? 1 : 0;
+                        overconsolidationRatioFlag = modifiedCamClayStrength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.OVERCONSOLIDATION_RATIO_OCR ? 1 : 0;
+                        overconsolidationRatio = modifiedCamClayStrength.OverconsolidationRatio;
                         break;
                     case MaterialStrengthType.MOHR_COULOMB_WITH_CAP:
-                        num2 = mohrCoulombWithCapStrength.TensileStrength;
-                        num3 = mohrCoulombWithCapStrength.FrictionAngle;
-                        num4 = mohrCoulombWithCapStrength.Cohesion;
-                        num5 = mohrCoulombWithCapStrength.DilationAngle;
+                        tensileStrength = mohrCoulombWithCapStrength.TensileStrength;
+                        frictionAngle = mohrCoulombWithCapStrength.FrictionAngle;
+                        cohesion = mohrCoulombWithCapStrength.Cohesion;
+                        dilationAngle = mohrCoulombWithCapStrength.DilationAngle;
                         break;
                     case MaterialStrengthType.SOFTENING_HARDENING_MODEL:
-                        num2 = softeningHardeningStrength.TensileStrength;
-                        num3 = softeningHardeningStrength.FrictionAngle;
-                        num4 = softeningHardeningStrength.Cohesion;
-                        num5 = softeningHardeningStrength.DilationAngle;
+                        tensileStrength = softeningHardeningStrength.TensileStrength;
+                        frictionAngle = softeningHardeningStrength.FrictionAngle;
+                        cohesion = softeningHardeningStrength.Cohesion;
+                        dilationAngle = softeningHardeningStrength.DilationAngle;
                         break;
                     case MaterialStrengthType.BOUNDING_SURFACE_PLASTICITY:
-                        num2 = boundingSurfacePlasticityStrength.TensileStrength;
-                        num3 = boundingSurfacePlasticityStrength.FrictionAngle;
-                        num4 = boundingSurfacePlasticityStrength.Cohesion;
+                        tensileStrength = boundingSurfacePlasticityStrength.TensileStrength;
+                        frictionAngle = boundingSurfacePlasticityStrength.FrictionAngle;
+                        cohesion = boundingSurfacePlasticityStrength.Cohesion;
                         break;
                     case MaterialStrengthType.JOINTED_MOHR_COULOMB:
-                        flag = jointedMohrCoulombStrength.IsPlasticForBase;
-                        num2 = jointedMohrCoulombStrength.TensileStrengthValue;
-                        residualSum = jointedMohrCoulombStrength.TensileStrengthResidualValue;
-                        num3 = jointedMohrCoulombStrength.FrictionAngleValue;
-                        residualSum2 = jointedMohrCoulombStrength.FrictionAngleResidualValue;
-                        num4 = jointedMohrCoulombStrength.CohesionValue;
-                        sVal = jointedMohrCoulombStrength.CohesionResidualValue;
-                        num5 = jointedMohrCoulombStrength.DilationAngle;
+                        isPlastic = jointedMohrCoulombStrength.IsPlasticForBase;
+                        tensileStrength = jointedMohrCoulombStrength.TensileStrengthValue;
+                        tensileStrengthResidual = jointedMohrCoulombStrength.TensileStrengthResidualValue;
+                        frictionAngle = jointedMohrCoulombStrength.FrictionAngleValue;
+                        frictionAngleResidual = jointedMohrCoulombStrength.FrictionAngleResidualValue;
+                        cohesion = jointedMohrCoulombStrength.CohesionValue;
+                        cohesionResidual = jointedMohrCoulombStrength.CohesionResidualValue;
+                        dilationAngle = jointedMohrCoulombStrength.DilationAngle;
                         break;
                     case MaterialStrengthType.JOINTED_GENERALIZED_HOEK_BROWN:
-                        flag = jointedGeneralizedHoekBrownStrength.IsPlasticForBase;
-                        mba = jointedGeneralizedHoekBrownStrength.IntactCompressiveStrengthValue;
-                        sba = jointedGeneralizedHoekBrownStrength.MbParameter;
-                        abParameter = jointedGeneralizedHoekBrownStrength.SParameter;
+                        isPlastic = jointedGeneralizedHoekBrownStrength.IsPlasticForBase;
+                        intactCompressiveStrength = jointedGeneralizedHoekBrownStrength.IntactCompressiveStrengthValue;
+                        mbParameter = jointedGeneralizedHoekBrownStrength.MbParameter;
+                        sParameter = jointedGeneralizedHoekBrownStrength.SParameter;
                         aParameter = jointedGeneralizedHoekBrownStrength.AParameter;
-                        mbr = jointedGeneralizedHoekBrownStrength.MbParameterResidual;
-                        sr = jointedGeneralizedHoekBrownStrength.SParameterResidual;
-                        abr = jointedGeneralizedHoekBrownStrength.AParameterResidual;
-                        d = jointedGeneralizedHoekBrownStrength.DilationParameter;
+                        mbParameterResidual = jointedGeneralizedHoekBrownStrength.MbParameterResidual;
+                        sParameterResidual = jointedGeneralizedHoekBrownStrength.SParameterResidual;
+                        aParameterResidual = jointedGeneralizedHoekBrownStrength.AParameterResidual;
+                        dilationParameter = jointedGeneralizedHoekBrownStrength.DilationParameter;
                         break;
                     case MaterialStrengthType.SNOWDEN_MODIFIED_ANISOTROPIC_LINEAR:
-                        flag = snowdenAnisotropicLinearStrength.IsPlastic;
+                        isPlastic = snowdenAnisotropicLinearStrength.IsPlastic;
                         break;
                     case MaterialStrengthType.ANISOTROPIC_LINEAR:
-                        flag = anisotropicLinearStrength.IsPlastic;
+                        isPlastic = anisotropicLinearStrength.IsPlastic;
                         break;
                     case MaterialStrengthType.GENERALIZED_ANISOTROPIC:
                         // No values are read for this type, so its strength fields go out as the
@@ -200,39 +196,39 @@ namespace RS3
                         this.IssuesSet.AddIssue(current.Name, "Generalized Anisotropic strength type is not supported for export at this time");
                         break;
                     case MaterialStrengthType.BARTON_BANDIS:
-                        flag = bartonBandisStrength.IsPlastic;
+                        isPlastic = bartonBandisStrength.IsPlastic;
                         break;
                     case MaterialStrengthType.HYPERBOLIC:
-                        flag = hyperbolicStrength.IsPlastic;
-                        num3 = hyperbolicStrength.FrictionAngle;
-                        residualSum2 = hyperbolicStrength.FrictionAngleResidual;
-                        num4 = hyperbolicStrength.Cohesion;
-                        sVal = hyperbolicStrength.CohesionResidual;
-                        d = hyperbolicStrength.DilationRatio;
+                        isPlastic = hyperbolicStrength.IsPlastic;
+                        frictionAngle = hyperbolicStrength.FrictionAngle;
+                        frictionAngleResidual = hyperbolicStrength.FrictionAngleResidual;
+                        cohesion = hyperbolicStrength.Cohesion;
+                        cohesionResidual = hyperbolicStrength.CohesionResidual;
+                        dilationParameter = hyperbolicStrength.DilationRatio;
                         break;
                     case MaterialStrengthType.POWER_CURVE:
-                        flag = powerCurveStrength.IsPlastic;
+                        isPlastic = powerCurveStrength.IsPlastic;
                         break;
                     case MaterialStrengthType.SHANSEP:
-                        flag = shansepStrength.IsPlastic;
-                        num2 = shansepStrength.TensileStrength;
-                        residualSum = shansepStrength.TensileStrengthRes;
+                        isPlastic = shansepStrength.IsPlastic;
+                        tensileStrength = shansepStrength.TensileStrength;
+                        tensileStrengthResidual = shansepStrength.TensileStrengthRes;
                         break;
                     case MaterialStrengthType.VERTICAL_STRESS_RATIO:
-                        flag = verticalStressRatioStrength.IsPlastic;
-                        num2 = verticalStressRatioStrength.PeakTensileStrength;
-                        residualSum = verticalStressRatioStrength.PeakTensileStrengthResidual;
+                        isPlastic = verticalStressRatioStrength.IsPlastic;
+                        tensileStrength = verticalStressRatioStrength.PeakTensileStrength;
+                        tensileStrengthResidual = verticalStressRatioStrength.PeakTensileStrengthResidual;
                         break;
                 }
                 // Orthotropic values seed the E and V slots for every stiffness type. Only the
                 // TRANSVERSELY_ISOTROPIC and ORTHOTROPIC cases replace them, so other types write
                 // the orthotropic entry's numbers there.
-                double num9 = orthotropicStiffness.LoadingData.E1;
-                double num10 = orthotropicStiffness.LoadingData.E2;
-                double num11 = orthotropicStiffness.LoadingData.E3;
-                double v = orthotropicStiffness.LoadingData.V12;
-                double v2 = orthotropicStiffness.LoadingData.V13;
-                double v3 = orthotropicStiffness.LoadingData.V23;
+                double e1 = orthotropicStiffness.LoadingData.E1;
+                double e2 = orthotropicStiffness.LoadingData.E2;
+                double e3 = orthotropicStiffness.LoadingData.E3;
+                double v12 = orthotropicStiffness.LoadingData.V12;
+                double v13 = orthotropicStiffness.LoadingData.V13;
+                double v23 = orthotropicStiffness.LoadingData.V23;
                 double g = 0.0;
                 double poissonRatio = 0.0;
                 bool usesYoungsModulusResidual = false;
@@ -254,12 +250,12 @@ namespace RS3
                     // slots of the record.
                     case MaterialStiffnessType.TRANSVERSELY_ISOTROPIC:
                         g = transverselyIsotropicStiffness.LoadingData.ShearModulus;
-                        num9 = transverselyIsotropicStiffness.LoadingData.E1E3;
-                        num11 = transverselyIsotropicStiffness.LoadingData.E1E3;
-                        num10 = transverselyIsotropicStiffness.LoadingData.E2;
-                        v = transverselyIsotropicStiffness.LoadingData.V12;
-                        v2 = transverselyIsotropicStiffness.LoadingData.V13;
-                        v3 = transverselyIsotropicStiffness.LoadingData.V13;
+                        e1 = transverselyIsotropicStiffness.LoadingData.E1E3;
+                        e3 = transverselyIsotropicStiffness.LoadingData.E1E3;
+                        e2 = transverselyIsotropicStiffness.LoadingData.E2;
+                        v12 = transverselyIsotropicStiffness.LoadingData.V12;
+                        v13 = transverselyIsotropicStiffness.LoadingData.V13;
+                        v23 = transverselyIsotropicStiffness.LoadingData.V13;
                         // This returns false when the material's E2 direction plane is parallel,
                         // or nearly so, to the section cut. In that case an issue is recorded and
                         // export carries on with the default angle.
@@ -270,12 +266,12 @@ namespace RS3
                         break;
                     case MaterialStiffnessType.ORTHOTROPIC:
                         g = orthotropicStiffness.LoadingData.G12;
-                        num9 = orthotropicStiffness.LoadingData.E1;
-                        num10 = orthotropicStiffness.LoadingData.E2;
-                        num11 = orthotropicStiffness.LoadingData.E3;
-                        v = orthotropicStiffness.LoadingData.V12;
-                        v2 = orthotropicStiffness.LoadingData.V13;
-                        v3 = orthotropicStiffness.LoadingData.V23;
+                        e1 = orthotropicStiffness.LoadingData.E1;
+                        e2 = orthotropicStiffness.LoadingData.E2;
+                        e3 = orthotropicStiffness.LoadingData.E3;
+                        v12 = orthotropicStiffness.LoadingData.V12;
+                        v13 = orthotropicStiffness.LoadingData.V13;
+                        v23 = orthotropicStiffness.LoadingData.V23;
                         if (!this.PlaneNormalToAngleCCWFromHorizon(orthotropicStiffness.LoadingData.E2Direction, _sectionData, out angleCCW))
                         {
                             this.IssuesSet.AddIssue(current.Name, "Orthographic stiffness plane of isotropy is parallel (or very close to parallel) to section cut plane, plane definition will be given a default value");
@@ -318,20 +314,20 @@ namespace RS3
                     g, " ",
                     poissonRatio, " ",
                     angleCCW, " ",
-                    num9, " ",
-                    num10, " ",
-                    num11, " ",
-                    v, " ",
-                    v2, " ",
-                    v3, " ",
-                    flag ? 1 : 0, " ",
+                    e1, " ",
+                    e2, " ",
+                    e3, " ",
+                    v12, " ",
+                    v13, " ",
+                    v23, " ",
+                    isPlastic ? 1 : 0, " ",
                     (int)this.RS3StrengthTypeToRS2(current.StrengthType), " ",
-                    num2, " ",
-                    num5, " ",
-                    num3, " ",
-                    residualSum2, " ",
-                    num4, " ",
-                    sVal, " ",
+                    tensileStrength, " ",
+                    dilationAngle, " ",
+                    frictionAngle, " ",
+                    frictionAngleResidual, " ",
+                    cohesion, " ",
+                    cohesionResidual, " ",
                     hoekBrownStrength.IntactCompressiveStrength, " ",
                     hoekBrownStrength.DilationParameter, " ",
                     hoekBrownStrength.MbParameter, " ",
@@ -349,14 +345,14 @@ namespace RS3
                     current.Hydraulic.GetPorosity(), " ",
                     current.ApplyStageFactors ? 1 : 0, " ",
                     current.ApplyStageFactors ? 1 : 0, " ",
-                    mba, " ",
-                    d, " ",
-                    sba, " ",
-                    mbr, " ",
-                    abParameter, " ",
-                    sr, " ",
+                    intactCompressiveStrength, " ",
+                    dilationParameter, " ",
+                    mbParameter, " ",
+                    mbParameterResidual, " ",
+                    sParameter, " ",
+                    sParameterResidual, " ",
                     aParameter, " ",
-                    abr, " ",
+                    aParameterResidual, " ",
                     123, " ",
                     criticalStateLineGamma, " ",
                     kappa, " ",
@@ -375,13 +371,13 @@ namespace RS3
                     current.UseGWStageFactors ? 1 : 0, " ",
                     mohrCoulombStrength.UnsaturatedShearStrengthPhiB, " ",
                     mohrCoulombStrength.UnsaturatedShearStrengthAirEntry, " ",
-                    num6, " ",
+                    constantPoissonRatioFlag, " ",
                     normalConsolidationLineN, " ",
                     apparentPreconsolidationStress, " ",
                     current.Hydraulic.Phreatic.Type == PhreaticCondition.WaterType.WATER_SURFACE ? 1 : 0, " ",
                     current.Hydraulic.Phreatic.Type == PhreaticCondition.WaterType.USER_DEFINED_VALUE ? current.Hydraulic.Phreatic.UserDefinedValue : 0, " ",
-                    num7, " ",
-                    num8, " ",
+                    normalCompressionLineNFlag, " ",
+                    overconsolidationRatioFlag, " ",
                     overconsolidationRatio, " ",
                     (int)duncanChangHyperbolicStiffness.PoissonRatioSource, " ",
                     generalizedHoekBrownStrength.GsiParameters.GSI, " ",
@@ -401,7 +397,7 @@ namespace RS3
                     youngsModulusResidual, " ",
                     usesYoungsModulusResidual ? 1 : 0," ",
                     current.IsAnyDatumDependencyInUse() ? 1 : 0," ",
-                    residualSum," ",
+                    tensileStrengthResidual," ",
                     current.UseSSR ? 1 : 0," ",
                     current.ResetElementStressOnMaterialChange ? 1 : 0," ",
                     0
@@ -419,7 +415,7 @@ namespace RS3
             _fw.WriteLine("\nmaterial piezos:");
             foreach (MaterialData material in _project.MaterialsLibrary)
             {
-                foreach (LORRAVIA.Stage stage in (IEnumerable<LORRAVIA.Stage>)_project.Stages)
+                foreach (LORRAVIA.Stage stage in _project.Stages)
                 {
                     PhreaticCondition phreatic = material.Hydraulic.Phreatic;
                     if (phreatic.Type == PhreaticCondition.WaterType.WATER_SURFACE)
@@ -429,11 +425,11 @@ namespace RS3
                         // surface name. Materials sharing a surface name share an index. 0 marks a
                         // material without a water surface. The dictionary is a field, so names
                         // already entered there keep their existing index.
-                        if (!_piezoIndexDict.Contains((object)name))
-                            _piezoIndexDict.Add((object)name, (object)(_piezoIndexDict.Count + 1));
+                        if (!_piezoIndexDict.Contains(name))
+                            _piezoIndexDict.Add(name, _piezoIndexDict.Count + 1);
                         // Writing with Write rather than WriteLine keeps all stages on one line.
                         // The newline is added once per material below.
-                        _fw.Write(" " + (object)_piezoIndexDict[(object)name]);
+                        _fw.Write(" " + _piezoIndexDict[name]);
                     }
                     else
                         _fw.Write(" 0");
