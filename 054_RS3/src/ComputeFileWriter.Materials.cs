@@ -81,10 +81,10 @@ namespace RS3
                 {
                     // One-based, taken from the list index, so numbers can have gaps when a stage
                     // skips a material.
-                    var num = i + 1;
+                    var materialNumber = i + 1;
                     // Spaces become underscores, which keeps the name a single token on the line.
-                    var materialName = "material " + num + ": " + mat.Name.Replace(" ", "_");
-                    solidMaterials.Add(new SolidMaterialEntry(num, materialName, mat));
+                    var materialName = "material " + materialNumber + ": " + mat.Name.Replace(" ", "_");
+                    solidMaterials.Add(new SolidMaterialEntry(materialNumber, materialName, mat));
                     num_materials++;
                 }
             }
@@ -96,9 +96,9 @@ namespace RS3
                 if (s == firstStage || stage_to_usedSolidMaterial[s].Contains(matpair.Item2))
                 {                    
                     // For example, with 5 used materials the base materials start at number 6.
-                    var num = usedSolidMaterials.Count + i + 1; //continue on from the end of the last one
-                    var materialName = "material " + num + ": " + matpair.Item2.Name.Replace(" ", "_");
-                    solidMaterials.Add(new SolidMaterialEntry(num, materialName, matpair.Item2));
+                    var materialNumber = usedSolidMaterials.Count + i + 1; //continue on from the end of the last one
+                    var materialName = "material " + materialNumber + ": " + matpair.Item2.Name.Replace(" ", "_");
+                    solidMaterials.Add(new SolidMaterialEntry(materialNumber, materialName, matpair.Item2));
                     num_materials++;
                 }                
             }
@@ -142,13 +142,13 @@ namespace RS3
                 {
                     var value = kvp.Value;
                     var plastic = value.Item2;
-                    var num = value.Item1 + 1;
+                    var materialNumber = value.Item1 + 1;
                     // Every implicit copy gets the same prefix, so copies are told apart by number
                     // and source name.
-                    var materialName = "material " + num + ": elasticSSRorPlastic_" + used.Name.Replace(" ", "_");
+                    var materialName = "material " + materialNumber + ": elasticSSRorPlastic_" + used.Name.Replace(" ", "_");
                     // ExplicitData holds the source material and Data holds the copy stored in
                     // the dictionary.
-                    solidMaterials.Add(new SolidMaterialEntry(num, materialName, used, plastic));
+                    solidMaterials.Add(new SolidMaterialEntry(materialNumber, materialName, used, plastic));
                     count++;
                 }
             }
