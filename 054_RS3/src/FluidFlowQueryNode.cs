@@ -159,18 +159,18 @@ namespace RS3
         protected override bool checkPassed(List<Tuple<Point3D, FlowLineQueryNode.DerivativeAtPoint>> currentFlowline,
             int currentSampleIndex, Point3D a, Point3D __)
         {
-            int num = currentFlowline.Count;
+            int pointCount = currentFlowline.Count;
             // Two consecutive segments need at least three points.
-            if (2 < num)
+            if (2 < pointCount)
             {
                 int index = currentFlowline.Count - 1;
                 int index1 = currentFlowline.Count - 2;
                 int index2 = currentFlowline.Count - 3;
-                Vector3D vector3D1 = new Vector3D(currentFlowline[index1].Item1, currentFlowline[index].Item1);
-                Vector3D vector3D2 = new Vector3D(currentFlowline[index2].Item1, currentFlowline[index1].Item1);
+                Vector3D lastSegment = new Vector3D(currentFlowline[index1].Item1, currentFlowline[index].Item1);
+                Vector3D previousSegment = new Vector3D(currentFlowline[index2].Item1, currentFlowline[index1].Item1);
                 // A negative dot product means the new segment turns back by more than 90 degrees
                 // from the previous one.
-                if (Vector3D.Dot(vector3D2, vector3D1) < 0.0)
+                if (Vector3D.Dot(previousSegment, lastSegment) < 0.0)
                 {
                     if (num_rebound == 0)
                     {
