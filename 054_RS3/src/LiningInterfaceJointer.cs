@@ -828,7 +828,7 @@ namespace RS3 {
             var msh = prj.GetFEMesh;
             // Six nodes per face with midside nodes, three without. The after-interface half of
             // nIDs_internal starts at this offset.
-            int num = HasMidsideNodes() ? 6 : 3;
+            int nodesPerFace = HasMidsideNodes() ? 6 : 3;
 
             var itfs = lnr_to_interfaces[lnr.UID];
             for (int itf_i = 0; itf_i < itfs.Count; itf_i++)
@@ -873,7 +873,7 @@ namespace RS3 {
                                         int nID_internal = le.nIDs_internal[k];
                                         if (le is LinerInterfaceElement le1 && le1.isAfterInterface)
                                         {
-                                            nID_internal = le.nIDs_internal[k + num];
+                                            nID_internal = le.nIDs_internal[k + nodesPerFace];
                                         }
 
                                         int j_nID = n_joint[k];
