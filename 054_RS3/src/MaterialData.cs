@@ -732,7 +732,7 @@ namespace RS3
                 // Stage factors are replaced, not merged, so loading into a used instance leaves
                 // no stale stages.
                 StageFactors.Clear();
-                int materialStageFactorsCount = xMaterialData.Item("MaterialStageFactorsCount", (int)0);
+                int materialStageFactorsCount = xMaterialData.Item("MaterialStageFactorsCount", 0);
                 {
                     XObjectElement xStageFactors = xMaterialData.ObjectElement("MaterialStageFactors");
                     if (xStageFactors != null)
@@ -848,7 +848,7 @@ namespace RS3
                 }
 
                 this._datumDependencyList.Clear();
-                int datumDependencyCount = xMaterialData.Item("DatumDependencyCount", (int)0);
+                int datumDependencyCount = xMaterialData.Item("DatumDependencyCount", 0);
                 {
                     XObjectElement xDatumDependencyList = xMaterialData.ObjectElement("DatumDependencyList");
                     if (xDatumDependencyList != null)
@@ -1006,7 +1006,7 @@ namespace RS3
         private void legacyMatStrengthFromXML(XObjectElement xMaterialData, XDocumentWithMetadata xDoc)
         {
             // OLD Strength Components
-            this._strengthType = (MaterialStrengthType)xMaterialData.Item("StrengthType", (int)0);
+            this._strengthType = (MaterialStrengthType)xMaterialData.Item("StrengthType", 0);
             bool joints_were_used = false;
             XObjectElement xStrengths = xMaterialData.ObjectElement("Strengths");
             if (xStrengths != null)
@@ -2019,8 +2019,8 @@ namespace RS3
 
             // The water condition factor applies to a constant water surface, or to water surfaces
             // when pore pressure is set by stage.
-            bool flag = gwsettings.Method == LORRAVIA.GWMethod.GW_SURFACES && gwsettings.PWPMethodByStage;
-            if (this.UseGWStageFactors && ((gwsettings.Method == LORRAVIA.GWMethod.GW_SURFACES) | flag))
+            bool surfacesWithPWPByStage = gwsettings.Method == LORRAVIA.GWMethod.GW_SURFACES && gwsettings.PWPMethodByStage;
+            if (this.UseGWStageFactors && ((gwsettings.Method == LORRAVIA.GWMethod.GW_SURFACES) | surfacesWithPWPByStage))
             {
                 allowedStageFactorEntries.Add("GW : Water Condition");
             }
