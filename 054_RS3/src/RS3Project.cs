@@ -224,7 +224,7 @@ namespace RS3
         /// </summary>
         public int GetYieldedSolidJointCount()
         {
-            int num = 0;           
+            int maxJointCount = 0;           
             
             
             var mats = this.PropertyLibrary.OfType<MaterialData>().Where(mat =>MaterialStrength.IsStrengthEnumAnisotropic(mat.StrengthType)).
@@ -320,11 +320,11 @@ namespace RS3
                 List<GeneralizedAnisotropicPoint> yieldGeneralSurfaceJoints = ((IMultiYieldGeneralSurfaceStrength)mat.Strength).multiYieldGeneralSurfaceJoints;
                 if(yieldGeneralSurfaceJoints != null)
                 {
-                    num = Math.Max(num, yieldGeneralSurfaceJoints.Count);
+                    maxJointCount = Math.Max(maxJointCount, yieldGeneralSurfaceJoints.Count);
                 }
             }
 
-            return num;
+            return maxJointCount;
         }
         #region Methods
 
@@ -812,7 +812,7 @@ namespace RS3
             {
                 if (meshChanged)
                 {
-                    //#2592 set the external piece faces
+                    // set the external piece faces
                     CAD3DGraphExtension.MapFacesOnExternalPieces(GeomGraph);
                 }
             }
@@ -1081,7 +1081,7 @@ namespace RS3
                     
                 }
 
-                //#391: if the initial water condition is PWP, then the stage become a transience stage and have PWP as the default water condition in this staget. 
+                // if the initial water condition is PWP, then the stage become a transience stage and have PWP as the default water condition in this staget. 
                 PhreaticCondition override_if_steady_state_with_initial_water_condition(PhreaticCondition condition)
                 {
                     if (condition?.Type != PhreaticCondition.WaterType.PWP_INTERPOLATION_SURFACE)
@@ -1278,14 +1278,14 @@ namespace RS3
 
         public override bool RemovePropertyData(PropertyData data)
         {
-            bool flag = base.RemovePropertyData(data);
+            bool removed = base.RemovePropertyData(data);
             // If the removed property was the default, the first non-derived material takes its
             // place. This may be null when none is left.
-            if(flag && this.GeomGraph.GetCurrentDefaultProperty() != null && data.ID == this.GeomGraph.GetCurrentDefaultProperty().ID)
+            if(removed && this.GeomGraph.GetCurrentDefaultProperty() != null && data.ID == this.GeomGraph.GetCurrentDefaultProperty().ID)
             {
                 this.GeomGraph.DefaultPropertyData = this.PropertyLibrary.FirstOrDefault(p => p is MaterialData && !((MaterialData)p).isDerivedMaterial);
             }
-            return flag;
+            return removed;
         }
         #endregion //Properties
 
