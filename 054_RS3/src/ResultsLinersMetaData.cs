@@ -473,11 +473,11 @@ namespace RS3
         }
         public int getNumLinerPlanarStackSectionLayers()
         {
-            int num = 0;
+            int layerCount = 0;
             // Returns 0 when no liners are stored.
             if (_linerPlanarStackSectionLayers != null)
-                num = _linerPlanarStackSectionLayers.Count;
-            return num;
+                layerCount = _linerPlanarStackSectionLayers.Count;
+            return layerCount;
         }
         public LinerPlanarStackSectionLayer getLayerFromLayerID(LinerPlanarStackSectionLayerIdentifier layerID)
         {
@@ -907,10 +907,10 @@ namespace RS3
         {
             // liner data types all displayed in results legend, so just switching off those types
             List<System.UInt64> dataTypeNums = new List<System.UInt64>((int)LINER_DATA_TYPES.TOTAL_DATA_TYPES);
-            int num = (int)LINER_DATA_TYPES.TOTAL_DATA_TYPES;
+            int dataTypeCount = (int)LINER_DATA_TYPES.TOTAL_DATA_TYPES;
             // Returns 0 to 16, including the computed types that are not stored in the results
             // file.
-            for (int i = 0; i < num; ++i)
+            for (int i = 0; i < dataTypeCount; ++i)
             {
                 dataTypeNums.Add((UInt64)i);
             }
@@ -921,8 +921,8 @@ namespace RS3
         {
             // liner data types all displayed in results legend, so just switching off those types
             List<System.UInt64> dataTypeNums = new List<System.UInt64>(LINER_DISPLAY_ORDER.Length);
-            int num = LINER_DISPLAY_ORDER.Length;
-            for (int i = 0; i < num; ++i)
+            int displayedCount = LINER_DISPLAY_ORDER.Length;
+            for (int i = 0; i < displayedCount; ++i)
             {
                 dataTypeNums.Add((UInt64)LINER_DISPLAY_ORDER[i]);
             }
