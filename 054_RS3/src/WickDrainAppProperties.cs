@@ -462,9 +462,9 @@ namespace RS3
             base.fromXML(xLoadData, xDoc);
             // A missing count gives 0, so there are no points; a missing numbered point becomes
             // the origin.
-            int num = xLoadData.Item("NumWickDrainPointLocation", 0);
+            int pointCount = xLoadData.Item("NumWickDrainPointLocation", 0);
             _point_locations = new List<devDept.Geometry.Point3D>();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < pointCount; i++)
             {
                 var p = xLoadData.Item("WickDrainPointLocation" + i.ToString(), devDept.Geometry.Point3D.Origin);
                 _point_locations.Add(p);
