@@ -264,7 +264,7 @@ namespace TDModelSpace2D
     /// </summary>
     public static IList<Point3D> PointsRmNearPoints(IList<Point3D> pts)
 		{
-			double num;
+			double minDistanceSquared;
 			IList<Point3D> collection;
             try
             {
@@ -273,19 +273,19 @@ namespace TDModelSpace2D
                 return null;
               }
 
-              num = double.MaxValue;
+              minDistanceSquared = double.MaxValue;
               for (int i = 0; i < pts.Count<Point3D>() - 1; i++)
               {
-                num = Math.Min(Point3D.DistanceSquared(pts[i + 0], pts[i + 1]), num);
+                minDistanceSquared = Math.Min(Point3D.DistanceSquared(pts[i + 0], pts[i + 1]), minDistanceSquared);
               }
-              double num2 = Math.Max(num * 0.01, 1E-12);
+              double threshold = Math.Max(minDistanceSquared * 0.01, 1E-12);
               List<Point3D> list = new List<Point3D>(pts.Count<Point3D>())
               {
                 pts.First<Point3D>().Clone() as Point3D
               };
               for (int j = 0; j < pts.Count<Point3D>() - 1; j++)
               {
-                if (Point3D.DistanceSquared(pts[j], pts[j + 1]) >= num2)
+                if (Point3D.DistanceSquared(pts[j], pts[j + 1]) >= threshold)
                 {
                   list.Add(pts[j + 1].Clone() as Point3D);
                 }
@@ -356,7 +356,7 @@ namespace TDModelSpace2D
 						return false;
 					}
 				}
-				return AuxTD.TryGetPlaneZUp(curve, tol, out pln, out Vector3D vector3D);
+				return AuxTD.TryGetPlaneZUp(curve, tol, out pln, out Vector3D _);
 			}
 			catch (Exception)
 			{
@@ -420,13 +420,13 @@ namespace TDModelSpace2D
 		  {
 		      return true;
 		  }
-          Vector3D vector3D1 = new Vector3D(p.Equation.X, p.Equation.Y, p.Equation.Z);
-          vector3D1.Normalize();
-          Vector3D vector3D2 = new Vector3D(q.Equation.X, q.Equation.Y, q.Equation.Z);
-          vector3D2.Normalize();
-          double num = p.PointAt(p.Project(q.Origin)).DistanceTo(q.Origin);
+          Vector3D pNormal = new Vector3D(p.Equation.X, p.Equation.Y, p.Equation.Z);
+          pNormal.Normalize();
+          Vector3D qNormal = new Vector3D(q.Equation.X, q.Equation.Y, q.Equation.Z);
+          qNormal.Normalize();
+          double originDistance = p.PointAt(p.Project(q.Origin)).DistanceTo(q.Origin);
 
-          return (Vector3D.AreParallel(vector3D1, vector3D2) && num < 1E-09);
+          return (Vector3D.AreParallel(pNormal, qNormal) && originDistance < 1E-09);
         }
 
 		/// <summary>
