@@ -355,8 +355,7 @@ namespace msclr.interop
         /// </summary>
         static context_node_base()
         {
-            bool flag = true;
-            context_node_base._Needs_Context = flag;
+            context_node_base._Needs_Context = true;
         }
     }
 
@@ -718,8 +717,7 @@ namespace ShutdownSupport
         [SecurityCritical]
         static ModuleUninitializer()
         {
-            object obj = new object();
-            @lock = obj;
+            @lock = new object();
             // The singleton is created in the static constructor after the lock object, because
             // the instance constructor subscribes to shutdown events that use that lock.
             ModuleUninitializer._ModuleUninitializer = new ModuleUninitializer();
