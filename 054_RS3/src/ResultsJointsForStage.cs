@@ -128,8 +128,7 @@ namespace RS3 {
             get {
                 // This is an array reference conversion, so callers see the live dictionaries and
                 // not a snapshot.
-                IReadOnlyDictionary<int, Tuple<double, double, double, double, double, double>>[] elementResults = _elementResults;
-                return elementResults;
+                return _elementResults;
             }
         }
 
