@@ -15,8 +15,8 @@ namespace RS3
 		/// Finds the triangles of the host's mesh that a tunnel support covers. For a sector (side)
 		/// support these are the triangles whose centre meets the support's inflated surface, placed
 		/// like the tunnel, when probed along the triangle normal; triangles of the piece's end faces
-		/// on plane and plane2 are left out. For a flat (face) support these are the triangles lying
-		/// on plane, the piece's front section.
+		/// on frontPlane and backPlane are left out. For a flat (face) support these are the triangles lying
+		/// on frontPlane, the piece's front section.
 		/// </summary>
 		/// <param name="host">The tunnel piece</param>
 		/// <param name="model">The support sequence</param>
@@ -25,12 +25,12 @@ namespace RS3
 		/// <param name="face_to_component_id">The host's faces; an empty component_lookup starts with one component per face</param>
 		/// <param name="component_lookup">Component id to mesh triangle ids; the chosen triangles of each component are moved to a new component</param>
 		/// <param name="data">The placement of the tunnel</param>
-		/// <param name="plane">The piece's front section</param>
-		/// <param name="plane2">The piece's back section</param>
+		/// <param name="frontPlane">The piece's front section</param>
+		/// <param name="backPlane">The piece's back section</param>
 		/// <returns>The chosen triangles of host.Sub.Mesh, in triangle id order</returns>
 		public List<IndexTriangle> GetTrianglesAndPointsOnModel(GeometryNode host, TestSequenceModel model, double tol,
 			out List<Entity> selectedFaces, Dictionary<int, int> face_to_component_id, ref KeyedHashset<int, int> component_lookup,
-			TunnelApplicationSettings data, Plane plane, Plane plane2)
+			TunnelApplicationSettings data, Plane frontPlane, Plane backPlane)
 		{
 			var selected = new List<IndexTriangle>();
 			selectedFaces = new List<Entity>();
@@ -67,7 +67,7 @@ namespace RS3
 				}
 				normal.Normalize();
 				Point3D centre = (a + b + c) / 3.0;
-				bool on_front = Math.Abs(plane.DistanceTo(centre)) < tol && Vector3D.AreParallel(normal, plane.AxisZ, tol);
+				bool on_front = Math.Abs(frontPlane.DistanceTo(centre)) < tol && Vector3D.AreParallel(normal, frontPlane.AxisZ, tol);
 				if (surface == null)
 				{
 					if (!on_front)
@@ -77,7 +77,7 @@ namespace RS3
 				}
 				else
 				{
-					bool on_back = Math.Abs(plane2.DistanceTo(centre)) < tol && Vector3D.AreParallel(normal, plane2.AxisZ, tol);
+					bool on_back = Math.Abs(backPlane.DistanceTo(centre)) < tol && Vector3D.AreParallel(normal, backPlane.AxisZ, tol);
 					if (on_front || on_back)
 					{
 						continue;
