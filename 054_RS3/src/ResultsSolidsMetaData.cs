@@ -741,7 +741,7 @@ namespace RS3
                 case (ulong)SOLID_DATA_TYPES.PRESSURE_HEAD: // PWP
                     retval.Add(SOLID_DATA_TYPES.PWP_TOTAL);
                     break;
-                case (ulong)SOLID_DATA_TYPES.TOTAL_HEAD: // PWP - if it has no PWP result, do not save it (bug 18281)
+                case (ulong)SOLID_DATA_TYPES.TOTAL_HEAD: // PWP - if it has no PWP result, do not save it
                     retval.Add(SOLID_DATA_TYPES.PWP_TOTAL);
                     break;
                 case (ulong)SOLID_DATA_TYPES.DISPLACEMENT_TOTAL: // DISPLACEMENTS

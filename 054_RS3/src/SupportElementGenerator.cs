@@ -102,8 +102,7 @@ namespace RS3
         /// Versions:
         ///     1.0 - Before version label was introduced
         ///     1.1 - Increased density of interface beam connections for canti-supported liners,
-        ///         Fixed mapping bug between guids and ids causing data contamination through 
-        ///         reported in Jira # MDX-466
+        ///         Fixed mapping bug between guids and ids causing data contamination
         /// </summary>
         public Version GeneratorVersion { get; private set; } = new Version(0, 0, 0, 0);
 
