@@ -77,7 +77,7 @@ namespace RS3
 
                 double diameter = this._diameter;
                 this._diameter = value;
-                base.RaisePropertyChanged("Diameter", diameter, (object)value);
+                base.RaisePropertyChanged("Diameter", diameter, value);
             }
         }
 
@@ -95,7 +95,7 @@ namespace RS3
 
                 double modulus = this._modulus;
                 this._modulus = value;
-                base.RaisePropertyChanged("Modulus", modulus, (object)value);
+                base.RaisePropertyChanged("Modulus", modulus, value);
             }
         }
 
@@ -113,7 +113,7 @@ namespace RS3
 
                 double tensileCapacity = this._tensileCapacity;
                 this._tensileCapacity = value;
-                base.RaisePropertyChanged("TensileCapacity", tensileCapacity, (object)value);
+                base.RaisePropertyChanged("TensileCapacity", tensileCapacity, value);
             }
         }
 
@@ -131,7 +131,7 @@ namespace RS3
 
                 double tensileCapacityResidual = this._tensileCapacityResidual;
                 this._tensileCapacityResidual = value;
-                base.RaisePropertyChanged("TensileCapacityResidual", tensileCapacityResidual, (object)value);
+                base.RaisePropertyChanged("TensileCapacityResidual", tensileCapacityResidual, value);
             }
         }
 
@@ -149,7 +149,7 @@ namespace RS3
 
                 double preTensioningForce = this._preTensioningForce;
                 this._preTensioningForce = value;
-                base.RaisePropertyChanged("PreTensioningForce", preTensioningForce, (object)value);
+                base.RaisePropertyChanged("PreTensioningForce", preTensioningForce, value);
             }
         }
 
@@ -167,7 +167,7 @@ namespace RS3
 
                 bool isConstantForce = this._isConstantForce;
                 this._isConstantForce = value;
-                base.RaisePropertyChanged("IsConstantForce", isConstantForce, (object)value);
+                base.RaisePropertyChanged("IsConstantForce", isConstantForce, value);
             }
         }
 
@@ -185,7 +185,7 @@ namespace RS3
 
                 bool isAttachedFacePlates = this._isAttachedFacePlates;
                 this._isAttachedFacePlates = value;
-                base.RaisePropertyChanged("IsAttachedFacePlates", isAttachedFacePlates, (object)value);
+                base.RaisePropertyChanged("IsAttachedFacePlates", isAttachedFacePlates, value);
             }
         }
 

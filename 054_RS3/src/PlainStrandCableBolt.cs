@@ -132,7 +132,7 @@ namespace RS3
 
                 double boreholeDiameter = this._boreholeDiameter;
                 this._boreholeDiameter = value;
-                base.RaisePropertyChanged("BoreholeDiameter", boreholeDiameter, (object)value);
+                base.RaisePropertyChanged("BoreholeDiameter", boreholeDiameter, value);
             }
         }
 
@@ -150,7 +150,7 @@ namespace RS3
 
                 double cableDiameter = this._cableDiameter;
                 this._cableDiameter = value;
-                base.RaisePropertyChanged("CableDiameter", cableDiameter, (object)value);
+                base.RaisePropertyChanged("CableDiameter", cableDiameter, value);
             }
         }
 
@@ -184,7 +184,7 @@ namespace RS3
 
                 double cableModulus = this._cableModulus;
                 this._cableModulus = value;
-                base.RaisePropertyChanged("CableModulus", cableModulus, (object)value);
+                base.RaisePropertyChanged("CableModulus", cableModulus, value);
             }
         }
 
@@ -202,7 +202,7 @@ namespace RS3
 
                 double cablePeak = this._cablePeak;
                 this._cablePeak = value;
-                base.RaisePropertyChanged("CablePeak", cablePeak, (object)value);
+                base.RaisePropertyChanged("CablePeak", cablePeak, value);
             }
         }
 
@@ -224,7 +224,7 @@ namespace RS3
 
                 double waterCementRatio = this._waterCementRatio;
                 this._waterCementRatio = value;
-                base.RaisePropertyChanged("WaterCementRatio", waterCementRatio, (object)value);
+                base.RaisePropertyChanged("WaterCementRatio", waterCementRatio, value);
             }
         }
 
@@ -242,7 +242,7 @@ namespace RS3
 
                 double residualCablePeak = this._residualCablePeak;
                 this._residualCablePeak = value;
-                base.RaisePropertyChanged("ResidualCablePeak", residualCablePeak, (object)value);
+                base.RaisePropertyChanged("ResidualCablePeak", residualCablePeak, value);
             }
         }
 
