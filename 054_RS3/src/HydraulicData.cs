@@ -325,7 +325,7 @@ namespace RS3
                 }
             }
             // A missing MethodType falls back to 0, which is ISOTROPIC, not to the current value.
-            _methodType = (HydraulicMethodType)xGWData.Item("MethodType", (int)0);
+            _methodType = (HydraulicMethodType)xGWData.Item("MethodType", 0);
             _permeability = xGWData.Item("Permeability", _permeability);
             _wcSat = xGWData.Item("WCSat", _wcSat);
             _wcRes = xGWData.Item("WCRes", _wcRes);

@@ -121,7 +121,7 @@ namespace RS3
                 {
                     // A null selection is written as a count of zero, so on reading it comes back
                     // as an empty list.
-                    shObjectElement.Write((int)0);
+                    shObjectElement.Write(0);
                 }
                 else
                 { 

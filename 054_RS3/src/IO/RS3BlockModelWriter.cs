@@ -92,7 +92,7 @@ namespace RS3.IO
             ShRootObject = ShDoc.beginSave(stream, RS3_MODEL_BLOCK_MODEL_FILE_ROOT_LABEL, out dumpMessage);
 
             //write version
-            ShRootObject.Write((int)1);
+            ShRootObject.Write(1);
             ShDoc.addVersionMetadata("RS3_BLOCK_MODEL_VERSION_LABEL", 1d, "F3");
         }
     }
