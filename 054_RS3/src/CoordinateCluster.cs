@@ -495,7 +495,7 @@ namespace RS3
 
                 // Sign zero means the normal is perpendicular to the cluster axis, so that axis is
                 // used unchanged instead.
-                int sign = (int)Math.Sign(Vector3D.Dot(newX, X));
+                int sign = Math.Sign(Vector3D.Dot(newX, X));
                 if (sign == 0) {
                     newX = X;
                 }
@@ -506,7 +506,7 @@ namespace RS3
                 // newY is not normalised here; setAxesDirectly normalises all three axes.
                 Vector3D newY = Vector3D.Cross(newZ, newX);
 
-                sign = (int)Math.Sign(Vector3D.Dot(newY, Z));
+                sign = Math.Sign(Vector3D.Dot(newY, Z));
                 if (sign == 0) {
                     newY = Z;
                 }

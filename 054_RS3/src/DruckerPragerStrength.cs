@@ -111,10 +111,10 @@ namespace RS3
         {
             // Only pressure-valued fields are converted: the tensile strengths and k. The q and
             // dilation parameters are unitless and stay as they are.
-            _tensileStrength = (double)Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            _tensileStrengthResidual = (double)Units.SpecialConversions(_tensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            _kParameter = (double)Units.SpecialConversions(_kParameter, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            _kParameterResidual = (double)Units.SpecialConversions(_kParameterResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _tensileStrength = Units.SpecialConversions(_tensileStrength, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _tensileStrengthResidual = Units.SpecialConversions(_tensileStrengthResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _kParameter = Units.SpecialConversions(_kParameter, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            _kParameterResidual = Units.SpecialConversions(_kParameterResidual, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
 
         /// <summary>

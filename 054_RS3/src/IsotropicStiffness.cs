@@ -47,7 +47,7 @@ namespace RS3
         {
             // The default Young's modulus depends on the project's units, so the owning material
             // must already be attached to a staged project when this runs.
-            Units units = ((PropertyData)material).StagedProject.GetUnits();
+            Units units = material.StagedProject.GetUnits();
             // Large defaults give 20000, otherwise 20, both passed through convert_pressure with 0
             // as its second argument.
             var YoungsModulusValue = units.UseLargeDefaults ? units.convert_pressure(20000, 0) : units.convert_pressure(20, 0);
@@ -303,7 +303,7 @@ namespace RS3
         /// <summary>
         /// Do we have a valid live block model
         /// </summary>
-        public bool ProjectHasBlockModel => (((PropertyData)material).StagedProject as RS3Project).PropertyFunctions?.BlockModelFunction?.BlockModelNew != null;
+        public bool ProjectHasBlockModel => (material.StagedProject as RS3Project).PropertyFunctions?.BlockModelFunction?.BlockModelNew != null;
 
         /// <summary>
         /// A material's interim block model takes precedence over the project's block model
@@ -313,7 +313,7 @@ namespace RS3
         {
             if (this.material.BlockModelInterim != null)
                 return this.material.BlockModelInterim;
-            return (((PropertyData)material).StagedProject as RS3Project).PropertyFunctions?.BlockModelFunction;
+            return (material.StagedProject as RS3Project).PropertyFunctions?.BlockModelFunction;
         }
 
 
@@ -324,7 +324,7 @@ namespace RS3
         {
             // Replaces the loading data with fresh defaults, so earlier loading values and block
             // model flags are dropped before the new block model means are applied.
-            Units units = ((PropertyData)material).StagedProject.GetUnits();
+            Units units = material.StagedProject.GetUnits();
             var YoungsModulusValue = units.UseLargeDefaults ? units.convert_pressure(20000, 0) : units.convert_pressure(20, 0);
             this.LoadingData = new IsotropicStiffnessDataWithBlockModelProvider(this, false, GetBMFunctionData(), new BMFunctionObtainDelegate(GetBMFunctionData), DEFAULT_POISSON_RATIO_VALUE, YoungsModulusValue, this.material.BlockType == MaterialData.BlockModelType.CHILD);
             OnQueryNumericParametersByMaterial(GetBMFunctionData(), material);
@@ -351,7 +351,7 @@ namespace RS3
                 var poissonQuery = new BlockModel.NumericPerMaterialQuery(bmFuncData.BlockModelNew,
                     bmFuncData.BlockModelNew.TryGetDataType<double>(RS3BlockModelDataTypeNamesSingleton.Instance.PoissonRatio),
                     bmFuncData.BlockModelNew.TryGetDataType<string>(RS3BlockModelDataTypeNamesSingleton.Instance.Material),
-                    ((PropertyData)material).ID);
+                    material.ID);
                 // An invalid query, for example no block with this material's ID, falls back to
                 // the default Poisson's ratio rather than keeping the old value.
                 this.LoadingData.PoissonsRatioValue = poissonQuery.IsQueryValid ? poissonQuery.mean() : DEFAULT_POISSON_RATIO_VALUE;
@@ -362,7 +362,7 @@ namespace RS3
                 var youngsQuery = new BlockModel.NumericPerMaterialQuery(bmFuncData.BlockModelNew,
                     bmFuncData.BlockModelNew.TryGetDataType<double>(RS3BlockModelDataTypeNamesSingleton.Instance.YoungsModulus),
                     bmFuncData.BlockModelNew.TryGetDataType<string>(RS3BlockModelDataTypeNamesSingleton.Instance.Material),
-                    ((PropertyData)material).ID);
+                    material.ID);
                 // An invalid query falls back to the default modulus for the current units.
                 this.LoadingData.YoungsModulusValue = youngsQuery.IsQueryValid ? youngsQuery.mean() : GetDefaultYoungsModulusValue();
             }
@@ -375,7 +375,7 @@ namespace RS3
         {
             // Only values that have a matching block model parameter are reset; the rest keep what
             // the user set.
-            Units units = ((PropertyData)material).StagedProject.GetUnits();
+            Units units = material.StagedProject.GetUnits();
             if (this.LoadingData.PoissonRatioBlockModelParameterExist)
                 this.LoadingData.PoissonsRatio = DEFAULT_POISSON_RATIO_VALUE;
 
@@ -393,7 +393,7 @@ namespace RS3
         /// </summary>
         private double GetDefaultYoungsModulusValue()
         {
-            Units units = ((PropertyData)material).StagedProject.GetUnits();
+            Units units = material.StagedProject.GetUnits();
             return units.UseLargeDefaults ? units.convert_pressure(20000, 0) : units.convert_pressure(20, 0);
         }
     }
