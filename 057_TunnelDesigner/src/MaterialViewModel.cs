@@ -888,7 +888,7 @@ namespace TunnelDesigner
             TunnelDesignerTool tool = parameter as TunnelDesignerTool;
             // Stores a reference to this view model, not a snapshot. A later paste reads the
             // source region's values as they are at paste time.
-            tool.CopyPasteClipboard = (object)this;
+            tool.CopyPasteClipboard = this;
         }
 
 
