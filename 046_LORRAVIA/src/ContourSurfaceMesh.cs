@@ -385,16 +385,16 @@ namespace LORRAVIA
             {
                 isVertMax[i] = false;
             }
-            int num = 0;
+            int vertCount = 0;
             if (intervalMin <= d[0] && d[0] <= intervalMax)
             {
-                verts[num].X = v[0].X;
-                verts[num].Y = v[0].Y;
+                verts[vertCount].X = v[0].X;
+                verts[vertCount].Y = v[0].Y;
                 if (d[0] == intervalMax)
                 {
-                    isVertMax[num] = true;
+                    isVertMax[vertCount] = true;
                 }
-                ++num;
+                ++vertCount;
             }
             
             if (d[0] < d[1])
@@ -402,15 +402,15 @@ namespace LORRAVIA
                 if (d[0] < intervalMin && intervalMin < d[1])
                 {
                     double t = (intervalMin - d[0]) / (d[1] - d[0]);
-                    verts[num] = (v[1] - v[0]) * t + v[0];
-                    ++num;
+                    verts[vertCount] = (v[1] - v[0]) * t + v[0];
+                    ++vertCount;
                 }
                 if (d[0] < intervalMax && intervalMax < d[1])
                 {
                     double t = (intervalMax - d[0]) / (d[1] - d[0]);
-                    verts[num] = (v[1] - v[0]) * t + v[0];
-                    isVertMax[num] = true;
-                    ++num;
+                    verts[vertCount] = (v[1] - v[0]) * t + v[0];
+                    isVertMax[vertCount] = true;
+                    ++vertCount;
                 }
             }
             else if (d[1] < d[0])
@@ -418,28 +418,28 @@ namespace LORRAVIA
                 if (d[1] < intervalMax && intervalMax < d[0])
                 {
                     double t = (intervalMax - d[0]) / (d[1] - d[0]);
-                    verts[num] = (v[1] - v[0]) * t + v[0];
-                    isVertMax[num] = true;
-                    ++num;
+                    verts[vertCount] = (v[1] - v[0]) * t + v[0];
+                    isVertMax[vertCount] = true;
+                    ++vertCount;
                 }
                 if (d[1] < intervalMin && intervalMin < d[0])
                 {
                     double t = (intervalMin - d[0]) / (d[1] - d[0]);
-                    verts[num] = (v[1] - v[0]) * t + v[0];
-                    ++num;
+                    verts[vertCount] = (v[1] - v[0]) * t + v[0];
+                    ++vertCount;
                 }
             }
 
             
             if (intervalMin <= d[1] && d[1] <= intervalMax)
             {
-                verts[num].X = v[1].X;
-                verts[num].Y = v[1].Y;
+                verts[vertCount].X = v[1].X;
+                verts[vertCount].Y = v[1].Y;
                 if (d[1] == intervalMax)
                 {
-                    isVertMax[num] = true;
+                    isVertMax[vertCount] = true;
                 }
-                ++num;
+                ++vertCount;
             }
             
             if (d[1] < d[2])
@@ -447,15 +447,15 @@ namespace LORRAVIA
                 if (d[1] < intervalMin && intervalMin < d[2])
                 {
                     double t = (intervalMin - d[1]) / (d[2] - d[1]);
-                    verts[num] = (v[2] - v[1]) * t + v[1];
-                    ++num;
+                    verts[vertCount] = (v[2] - v[1]) * t + v[1];
+                    ++vertCount;
                 }
                 if (d[1] < intervalMax && intervalMax < d[2])
                 {
                     double t = (intervalMax - d[1]) / (d[2] - d[1]);
-                    verts[num] = (v[2] - v[1]) * t + v[1];
-                    isVertMax[num] = true;
-                    ++num;
+                    verts[vertCount] = (v[2] - v[1]) * t + v[1];
+                    isVertMax[vertCount] = true;
+                    ++vertCount;
                 }
             }
             else if (d[2] < d[1])
@@ -463,27 +463,27 @@ namespace LORRAVIA
                 if (d[2] < intervalMax && intervalMax < d[1])
                 {
                     double t = (intervalMax - d[1]) / (d[2] - d[1]);
-                    verts[num] = (v[2] - v[1]) * t + v[1];
-                    isVertMax[num] = true;
-                    ++num;
+                    verts[vertCount] = (v[2] - v[1]) * t + v[1];
+                    isVertMax[vertCount] = true;
+                    ++vertCount;
                 }
                 if (d[2] < intervalMin && intervalMin < d[1])
                 {
                     double t = (intervalMin - d[1]) / (d[2] - d[1]);
-                    verts[num] = (v[2] - v[1]) * t + v[1];
-                    ++num;
+                    verts[vertCount] = (v[2] - v[1]) * t + v[1];
+                    ++vertCount;
                 }
             }
 
             if (intervalMin <= d[2] && d[2] <= intervalMax)
             {
-                verts[num].X = v[2].X;
-                verts[num].Y = v[2].Y;
+                verts[vertCount].X = v[2].X;
+                verts[vertCount].Y = v[2].Y;
                 if (d[2] == intervalMax)
                 {
-                    isVertMax[num] = true;
+                    isVertMax[vertCount] = true;
                 }
-                ++num;
+                ++vertCount;
             }
             
             if (d[2] < d[0])
@@ -491,15 +491,15 @@ namespace LORRAVIA
                 if (d[2] < intervalMin && intervalMin < d[0])
                 {
                     double t = (intervalMin - d[2]) / (d[0] - d[2]);
-                    verts[num] = (v[0] - v[2]) * t + v[2];
-                    ++num;
+                    verts[vertCount] = (v[0] - v[2]) * t + v[2];
+                    ++vertCount;
                 }
                 if (d[2] < intervalMax && intervalMax < d[0])
                 {
                     double t = (intervalMax - d[2]) / (d[0] - d[2]);
-                    verts[num] = (v[0] - v[2]) * t + v[2];
-                    isVertMax[num] = true;
-                    ++num;
+                    verts[vertCount] = (v[0] - v[2]) * t + v[2];
+                    isVertMax[vertCount] = true;
+                    ++vertCount;
                 }
             }
             else if (d[0] < d[2])
@@ -507,22 +507,22 @@ namespace LORRAVIA
                 if (d[0] < intervalMax && intervalMax < d[2])
                 {
                     double t = (intervalMax - d[2]) / (d[0] - d[2]);
-                    verts[num] = (v[0] - v[2]) * t + v[2];
-                    isVertMax[num] = true;
-                    ++num;
+                    verts[vertCount] = (v[0] - v[2]) * t + v[2];
+                    isVertMax[vertCount] = true;
+                    ++vertCount;
                 }
                 if (d[0] < intervalMin && intervalMin < d[2])
                 {
                     double t = (intervalMin - d[2]) / (d[0] - d[2]);
-                    verts[num] = (v[0] - v[2]) * t + v[2];
-                    ++num;
+                    verts[vertCount] = (v[0] - v[2]) * t + v[2];
+                    ++vertCount;
                 }
             }
             
-            polygon2D = new Point2D[num + 1]; //an extra one for "end connect start"
-            isEdgeAContourBoundary = new bool[num];
+            polygon2D = new Point2D[vertCount + 1]; //an extra one for "end connect start"
+            isEdgeAContourBoundary = new bool[vertCount];
 
-            for (int i = 0; i < num; ++i)
+            for (int i = 0; i < vertCount; ++i)
             {
                 polygon2D[i] = verts[i];
             }
@@ -541,10 +541,10 @@ namespace LORRAVIA
             {
                 if (isVertMax[0])
                 {
-                    isVertMax[num] = true;
+                    isVertMax[vertCount] = true;
                 }
-                ++num;
-                for (int i = 0; i < num - 1; ++i)
+                ++vertCount;
+                for (int i = 0; i < vertCount - 1; ++i)
                 {
                     isEdgeAContourBoundary[i] = isVertMax[i] && isVertMax[i + 1];
                 }
