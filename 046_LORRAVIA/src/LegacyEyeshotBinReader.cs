@@ -152,11 +152,11 @@ namespace LORRAVIA
             var lineWeigthTemp = (float)reader.ReadDouble();
             entity.LineWeight = lineWeigthTemp;
             entity.Visible = reader.ReadBoolean();
-            int num2 = reader.ReadInt32();
-            if (0 < num2)
+            int floatCount = reader.ReadInt32();
+            if (0 < floatCount)
             {
                 List<float> floatList = new List<float>();
-                for (int index = 0; index < num2; ++index)
+                for (int index = 0; index < floatCount; ++index)
                     floatList.Add((float)reader.ReadDouble());
             }
             string entityDat = reader.ReadString();
@@ -286,12 +286,12 @@ namespace LORRAVIA
         {
             int initNum = this.reader.ReadInt32();
             var knotsList = new List<double>();
-            int num2 = reader.ReadInt32();
-            for (int index = 0; index < num2; ++index) knotsList.Add(this.reader.ReadDouble());
+            int count = reader.ReadInt32();
+            for (int index = 0; index < count; ++index) knotsList.Add(this.reader.ReadDouble());
             var controlPointsList = new List<Point4D>();
-            num2 = reader.ReadInt32();
+            count = reader.ReadInt32();
 
-            for (int index = 0; index < num2; ++index) controlPointsList.Add(this.LoadPoint4D());
+            for (int index = 0; index < count; ++index) controlPointsList.Add(this.LoadPoint4D());
             var curve = new Curve(initNum, knotsList.ToArray(), controlPointsList.ToArray(), true);
             
             LoadCommonData(curve);
@@ -302,9 +302,9 @@ namespace LORRAVIA
         /// </summary>
         Entity LoadCompositeCurve()
         {
-            int num = this.reader.ReadInt32();
+            int curveCount = this.reader.ReadInt32();
             var entityList = new List<ICurve>();
-            for (int index = 0; index < num; ++index)
+            for (int index = 0; index < curveCount; ++index)
             {
                 var ent = this.LoadElement();
                 entityList.Add(ent as ICurve);
@@ -344,10 +344,10 @@ namespace LORRAVIA
         /// </summary>
         Entity LoadMultiLinearPath()
         {
-            int num = this.reader.ReadInt32();
+            int pathCount = this.reader.ReadInt32();
             var entityList = new List<LinearPath>();
 
-            for (int index = 0; index < num; ++index)
+            for (int index = 0; index < pathCount; ++index)
             {
                 LinearPath ent = this.LoadElement() as LinearPath;
                 var cpy = new LinearPath(ent.Vertices);
@@ -429,10 +429,10 @@ namespace LORRAVIA
         /// </summary>
         public int LoadPointList(IList<Point3D> verts)
         {
-            int num2 = reader.ReadInt32();
-            for (int index = 0; index < num2; ++index)
+            int count = reader.ReadInt32();
+            for (int index = 0; index < count; ++index)
                 verts.Add(this.LoadPoint3D());
-            return num2;
+            return count;
         }
 
         //////////////////////////////////////////////
@@ -516,12 +516,12 @@ namespace LORRAVIA
         /// </summary>
         Entity LoadRegion()
         {
-            int num = this.reader.ReadInt32();
+            int contourCount = this.reader.ReadInt32();
             var entityList = new List<ICurve>();
 
-            for (int index = 0; index < num; ++index)
+            for (int index = 0; index < contourCount; ++index)
             {
-                entityList.Add((ICurve)(object)this.LoadElement());
+                entityList.Add((ICurve)this.LoadElement());
             }
 
             Plane plane = this.LoadPlane();
@@ -773,30 +773,30 @@ namespace LORRAVIA
                 new TextureMappingData((textureMappingType)(byte)mappingType, scale, angle, point2, point1);
             }
             var portionList = new List<devDept.Eyeshot.Entities.Solid.Portion>();
-            int num3 = reader.ReadInt32();
-            for (int index = 0; index < num3; ++index)
+            int portionCount = reader.ReadInt32();
+            for (int index = 0; index < portionCount; ++index)
             {
-                int num4 = reader.ReadInt32();
+                int portionId = reader.ReadInt32();
                 var edgeDataList = new List<devDept.Eyeshot.Entities.Solid.EdgeData>();
-                int num5 = reader.ReadInt32();
-                for (int index2 = 0; index2 < num5; ++index2)
+                int edgeDataCount = reader.ReadInt32();
+                for (int index2 = 0; index2 < edgeDataCount; ++index2)
                     edgeDataList.Add(this.LoadEdgeData());
                 var faceList = new List<devDept.Eyeshot.Entities.Solid.Face>();
-                int num6 = reader.ReadInt32();
-                for (int index2 = 0; index2 < num6; ++index2)
+                int faceCount = reader.ReadInt32();
+                for (int index2 = 0; index2 < faceCount; ++index2)
                     faceList.Add(this.LoadFace());
                 var cycleList = new List<devDept.Eyeshot.Entities.Solid.Cycle>();
-                int num7 = reader.ReadInt32();
-                for (int index2 = 0; index2 < num7; ++index2)
+                int cycleCount = reader.ReadInt32();
+                for (int index2 = 0; index2 < cycleCount; ++index2)
                     cycleList.Add(this.LoadCycle());
                 var verts = new List<Point3D>();
-                int num8 = this.LoadPointList(verts);
+                this.LoadPointList(verts);
 
                 devDept.Eyeshot.Entities.Solid.Portion portion = new devDept.Eyeshot.Entities.Solid.Portion(edgeDataList.ToArray(),
                                                      faceList.ToArray(),
                                                      cycleList.ToArray(),
                                                      verts.ToArray(),
-                                                     num4);
+                                                     portionId);
                 portionList.Add(portion);
             }
 
@@ -836,24 +836,24 @@ namespace LORRAVIA
             var points = new List<Point3D>();
             if (this.LoadPointList(points) < 0)
                 points = null;
-            int num = reader.ReadInt32();
+            int triangleCount = reader.ReadInt32();
             List<IndexTriangle> indexTriangleList = null;
-            if (0 < num)
+            if (0 < triangleCount)
             {
                 indexTriangleList = new List<IndexTriangle>();
-                for (int index = 0; index < num; ++index)
+                for (int index = 0; index < triangleCount; ++index)
                     indexTriangleList.Add(this.LoadTriangle(nature));
             }
             var pointFList = new List<PointF>();
-            int num2 = reader.ReadInt32();
-            for (int index = 0; index < num2; ++index)
+            int texCoordCount = reader.ReadInt32();
+            for (int index = 0; index < texCoordCount; ++index)
                 pointFList.Add(this.LoadPointF());
             if (indexTriangleList == null)
-                edgyMesh.Triangles = (IndexTriangle[])null;
+                edgyMesh.Triangles = null;
             else
                 edgyMesh.Triangles = indexTriangleList.ToArray();
             if (points == null)
-                edgyMesh.Vertices = (Point3D[])null;
+                edgyMesh.Vertices = null;
             else
                 edgyMesh.Vertices = points.ToArray();
             edgyMesh.TextureCoords = pointFList.ToArray();
