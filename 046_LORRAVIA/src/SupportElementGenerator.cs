@@ -256,14 +256,14 @@ namespace LORRAVIA
         {
             shObject.ReadString();
             var needFullTriangulation = false;
-            var num = shObject.ReadInt32();
-            _linerUID_To_linerElements = new Dictionary<string, IList<ILiningElement>>(num);
-            for (int i = 0; i < num; i++)
+            var linerCount = shObject.ReadInt32();
+            _linerUID_To_linerElements = new Dictionary<string, IList<ILiningElement>>(linerCount);
+            for (int i = 0; i < linerCount; i++)
             {
                 var lnrUID = shObject.ReadString();
-                var num2 = shObject.ReadInt32();
-                var lnrElements = new List<ILiningElement>(num2);
-                for (int j = 0; j < num2; j++)
+                var linerElementCount = shObject.ReadInt32();
+                var lnrElements = new List<ILiningElement>(linerElementCount);
+                for (int j = 0; j < linerElementCount; j++)
                 {
                     var typeName = shObject.ReadString();
                     ILiningElement lnrElem = null;
@@ -300,14 +300,14 @@ namespace LORRAVIA
                 _regenLinerNodes = new HashSet<LinerGeometryNode>(_geometry_graph.getLeaves(false).OfType<LinerGeometryNode>());
                 _regenInterfaceNodes = new HashSet<GeometryNode>(_geometry_graph.getLeaves(false).OfType<LinerGeometryNode>().Where(n => (n != null) && n.HasJoint));
             }
-            var num3 = shObject.ReadInt32();
-            _boltUID_To_boltElements = new Dictionary<string, IList<IBoltElement>>(num3);
-            for (int k = 0; k < num3; k++)
+            var boltCount = shObject.ReadInt32();
+            _boltUID_To_boltElements = new Dictionary<string, IList<IBoltElement>>(boltCount);
+            for (int k = 0; k < boltCount; k++)
             {
                 var boltUID = shObject.ReadString();
-                var num4 = shObject.ReadInt32();
-                var boltElements = new List<IBoltElement>(num4);
-                for (int l = 0; l < num4; l++)
+                var boltElementCount = shObject.ReadInt32();
+                var boltElements = new List<IBoltElement>(boltElementCount);
+                for (int l = 0; l < boltElementCount; l++)
                 {
 
                     var typeName = shObject.ReadString();
@@ -398,9 +398,9 @@ namespace LORRAVIA
             for (int i = 0; i < numBeamingNodes; i++)
             {
                 var beamUID = shObject.ReadString();
-                var num4 = shObject.ReadInt32();
-                var beam_elements = new List<BeamElement>(num4);
-                for (int l = 0; l < num4; l++)
+                var beamElementCount = shObject.ReadInt32();
+                var beam_elements = new List<BeamElement>(beamElementCount);
+                for (int l = 0; l < beamElementCount; l++)
                 {
                    
                     // The tag is read only to advance the stream. Every entry is built as a
@@ -453,15 +453,15 @@ namespace LORRAVIA
                 reader.BaseStream.Position = stream_pos;
                 return;     // Remain an empty support element generator
             }
-            var num = reader.ReadInt32();
-            _linerUID_To_linerElements = new Dictionary<string, IList<ILiningElement>>(num);
+            var linerCount = reader.ReadInt32();
+            _linerUID_To_linerElements = new Dictionary<string, IList<ILiningElement>>(linerCount);
             Dictionary<string, object> state;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < linerCount; i++)
             {
                 var lnrUID = reader.ReadString();
-                var num2 = reader.ReadInt32();
-                var lnrElements = new List<ILiningElement>(num2);
-                for (int j = 0; j < num2; j++)
+                var linerElementCount = reader.ReadInt32();
+                var lnrElements = new List<ILiningElement>(linerElementCount);
+                for (int j = 0; j < linerElementCount; j++)
                 {
                    
                     var typeName = reader.ReadString();
@@ -492,14 +492,14 @@ namespace LORRAVIA
             // Bolts and piles share a fresh state map separate from idToObjectMap. Beams reuse the
             // pile map.
             state = new Dictionary<string, object>();
-            var num3 = reader.ReadInt32();
-            _boltUID_To_boltElements = new Dictionary<string, IList<IBoltElement>>(num3);
-            for (int k = 0; k < num3; k++)
+            var boltCount = reader.ReadInt32();
+            _boltUID_To_boltElements = new Dictionary<string, IList<IBoltElement>>(boltCount);
+            for (int k = 0; k < boltCount; k++)
             {
                 var boltUID = reader.ReadString();
-                var num4 = reader.ReadInt32();
-                var boltElements = new List<IBoltElement>(num4);
-                for (int l = 0; l < num4; l++)
+                var boltElementCount = reader.ReadInt32();
+                var boltElements = new List<IBoltElement>(boltElementCount);
+                for (int l = 0; l < boltElementCount; l++)
                 {
                    
 
@@ -585,9 +585,9 @@ namespace LORRAVIA
             for (int i = 0; i < numBeamingNodes; i++)
             {
                 var beamUID = reader.ReadString();
-                var num4 = reader.ReadInt32();
-                var beam_elements = new List<BeamElement>(num4);
-                for (int l = 0; l < num4; l++)
+                var beamElementCount = reader.ReadInt32();
+                var beam_elements = new List<BeamElement>(beamElementCount);
+                for (int l = 0; l < beamElementCount; l++)
                 {
 
                     var typeName = reader.ReadString();
