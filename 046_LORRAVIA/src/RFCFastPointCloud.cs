@@ -206,9 +206,9 @@ namespace LORRAVIA
 			if (flatPointArray != null)
 			{
 				// Each point takes three consecutive floats, e.g. 7 floats give 2 points.
-				int num = flatPointArray.Length / 3;
-				list.Capacity = num;
-				for (int i = 0; i < num; i++)
+				int pointCount = flatPointArray.Length / 3;
+				list.Capacity = pointCount;
+				for (int i = 0; i < pointCount; i++)
 				{
 					Point3D item = new Point3D(flatPointArray[3 * i], flatPointArray[3 * i + 1], flatPointArray[3 * i + 2]);
 					list.Add(item);
@@ -233,28 +233,28 @@ namespace LORRAVIA
 			if (flatPointArray != null)
 			{
 				// Trailing floats beyond a multiple of three are ignored.
-				int num = flatPointArray.Length / 3;
-				int num2 = -1;
+				int pointCount = flatPointArray.Length / 3;
+				int bytesPerPoint = -1;
 				if (rgbArray != null)
 				{
-					if (num == rgbArray.Length)
+					if (pointCount == rgbArray.Length)
 					{
-						num2 = 1;
+						bytesPerPoint = 1;
 					}
-					else if (3 * num == rgbArray.Length)
+					else if (3 * pointCount == rgbArray.Length)
 					{
-						num2 = 3;
+						bytesPerPoint = 3;
 					}
-					else if (4 * num == rgbArray.Length)
+					else if (4 * pointCount == rgbArray.Length)
 					{
-						num2 = 4;
+						bytesPerPoint = 4;
 					}
 				}
-				list.Capacity = num;
-				for (int i = 0; i < num; i++)
+				list.Capacity = pointCount;
+				for (int i = 0; i < pointCount; i++)
 				{
 					Point3D item;
-					switch (num2)
+					switch (bytesPerPoint)
 					{
 					case 4:
 						item = new PointRGB(flatPointArray[3 * i], flatPointArray[3 * i + 1], flatPointArray[3 * i + 2], rgbArray[4 * i], rgbArray[4 * i + 1], rgbArray[4 * i + 2]);
@@ -266,8 +266,8 @@ namespace LORRAVIA
 					{
 						// One-byte intensity scales the base colour, e.g. 128 with white gives
 						// 128/255*255 = 128 per channel.
-						double num3 = (int)rgbArray[i] / 255.0;
-						item = new PointRGB(flatPointArray[3 * i], flatPointArray[3 * i + 1], flatPointArray[3 * i + 2], Convert.ToByte(num3 * (int)colour.R), Convert.ToByte(num3 * (int)colour.G), Convert.ToByte(num3 * (int)colour.B));
+						double intensity = rgbArray[i] / 255.0;
+						item = new PointRGB(flatPointArray[3 * i], flatPointArray[3 * i + 1], flatPointArray[3 * i + 2], Convert.ToByte(intensity * colour.R), Convert.ToByte(intensity * colour.G), Convert.ToByte(intensity * colour.B));
 						break;
 					}
 					default:
@@ -290,13 +290,13 @@ namespace LORRAVIA
 			else
 			{
 				result = new float[3 * points.Count<Point3D>()];
-				int num = 0;
+				int pointIndex = 0;
 				foreach (Point3D point in points)
 				{
-					result[3 * num] = Convert.ToSingle(point.X);
-					result[3 * num + 1] = Convert.ToSingle(point.Y);
-					result[3 * num + 2] = Convert.ToSingle(point.Z);
-					num++;
+					result[3 * pointIndex] = Convert.ToSingle(point.X);
+					result[3 * pointIndex + 1] = Convert.ToSingle(point.Y);
+					result[3 * pointIndex + 2] = Convert.ToSingle(point.Z);
+					pointIndex++;
 				}
 			}
 			return result;
