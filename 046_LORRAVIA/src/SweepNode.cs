@@ -76,25 +76,25 @@ namespace LORRAVIA
                 {
                     profile = Profile.CleanEntity;
                 }
-                bool flag = false;
+                bool isPlanar = false;
                 if (profile != null)
                 {
-                    flag =
+                    isPlanar =
                         (profile is ICurve profile_curve && profile_curve.IsPlanar(Geometer.getTolerance(profile_curve), out plane))
                         ||
                         Profile.IsOpenSurfacePlanar;
                 }
 
                 Point3D origin = RailStart;
-                if (flag && ProfileNormal != null && origin != null)
+                if (isPlanar && ProfileNormal != null && origin != null)
                 {
                     Geometer.IsOpenSurfacePlanar(profile, out plane);
-                    // This replaces whatever plane the line above produced, so only the flag
+                    // This replaces whatever plane the line above produced, so only the isPlanar
                     // result matters from the planarity tests.
                     plane = new Plane(origin, ProfileNormal);
                 }
 
-                return flag ? plane : null;
+                return isPlanar ? plane : null;
             }
         }
 
@@ -320,7 +320,7 @@ namespace LORRAVIA
             {
                 var e = (Entity)profile.Clone();
                 Plane section_plane = null;
-                bool flag =
+                bool isPlanar =
                     (e is ICurve curve && curve.IsPlanar(Geometer.getTolerance(curve), out section_plane))
                     ||
                     (Geometer.IsOpenSurface(e) && Geometer.IsOpenSurfacePlanar(e, out section_plane));
@@ -342,16 +342,16 @@ namespace LORRAVIA
         public static Entity GetPositionedOrientedProfile(Entity profile, Point2D profile_offset, Vector3D target_normal, double profileRollAngleRadians, Point3D railStartPoint)
         {
             Entity entity = profile != null ? (Entity)profile.Clone() : null;
-            bool flag = false;
+            bool isPlanar = false;
             Plane plane = null;
             if (entity != null)
             {
-                flag =
+                isPlanar =
                     (entity is ICurve curve && curve.IsPlanar(Geometer.getTolerance(curve), out plane))
                     ||
                     (Geometer.IsOpenSurface(entity) && Geometer.IsOpenSurfacePlanar(entity, out plane));
             }
-            if (flag && plane != null && target_normal != null)
+            if (isPlanar && plane != null && target_normal != null)
             {
                 Vector3D unitVector = null;
                 var target_normal_copy = (Vector3D)target_normal.Clone();
