@@ -588,10 +588,10 @@ namespace LORRAVIA
         {
             // A null result means no layout settings are available, and in that case
             // HasViewportChanged is left as it is.
-            var flag = DefaultDisplaySettings?.get_current_viewport_layout_settings()?.layout.isCurrentDividerDifferentFromOriginal();
-            if (flag != null)
+            var dividerChanged = DefaultDisplaySettings?.get_current_viewport_layout_settings()?.layout.isCurrentDividerDifferentFromOriginal();
+            if (dividerChanged != null)
             {
-                HasViewportChanged = (bool)flag;
+                HasViewportChanged = (bool)dividerChanged;
             }
         }
 
@@ -1834,9 +1834,9 @@ namespace LORRAVIA
             get
             {
                 // This throws when no viewport layout is set.
-                bool flag2 = !ViewportLayout.IsInCameraMoveMode;
+                bool notInCameraMoveMode = !ViewportLayout.IsInCameraMoveMode;
 
-                return does_operation_allow_select && flag2;
+                return does_operation_allow_select && notInCameraMoveMode;
             }
         }
 
@@ -2011,15 +2011,15 @@ namespace LORRAVIA
         protected Dictionary<object, string> _selectionChangedContexts = new Dictionary<object, string>();
         public bool registerSelectionChangedContext(object context, string name)
         {
-            bool flag = false;
+            bool registered = false;
             // The first registration for an object wins. Registering it again with a different
             // name returns false and keeps the old name.
             if (!_selectionChangedContexts.ContainsKey(context))
             {
                 _selectionChangedContexts.Add(context, name);
-                flag = true;
+                registered = true;
             }
-            return flag;
+            return registered;
         }
 
         public bool unregisterSelectionChangedContext(object context)
