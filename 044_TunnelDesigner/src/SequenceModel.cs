@@ -89,14 +89,14 @@ namespace TunnelDesigner
         {
             // True even when both lists are non-null but empty, so the result means "lists
             // present" rather than "something removed".
-            var flag = _Sequences.Any() || Planar3D != null || Geometry3D != null;
-            if (flag)
+            var hasContent = _Sequences.Any() || Planar3D != null || Geometry3D != null;
+            if (hasContent)
             {
                 _Sequences.Clear();
                 Planar3D?.Clear();
                 Geometry3D?.Clear();
             }
-            return flag;
+            return hasContent;
         }
         public override void copyProperties(PropertyData other)
         {

@@ -183,7 +183,7 @@ namespace TunnelDesigner
             {
                 if (testTangentDiff > 1E-09)
                 {
-                    bool flag = true;
+                    bool p2OnNoPiece = true;
                     foreach (var item in results)
                     {
                         if (item.Project(p2, out double p2t))
@@ -191,7 +191,7 @@ namespace TunnelDesigner
                             var PT = item.PointAt(p2t);
                             if (PT.DistanceTo(c.PointAt(d2)) < 1E-09)
                             {
-                                flag = false;
+                                p2OnNoPiece = false;
                                 break;
                             }
                         }
@@ -200,7 +200,7 @@ namespace TunnelDesigner
                     // p2's point on c lies on none of the pieces, so the opposite way round is
                     // tried by swapping p1 and p3. checkOpposite false stops a second swap, which
                     // could recurse endlessly.
-                    if (flag)
+                    if (p2OnNoPiece)
                     {
                         //since was asked by comparason, ONLY INTERCHANGE
                         return GetSubCurves(c, p3, p2, p1, false);
