@@ -391,8 +391,8 @@ namespace LORRAVIA
                 var offset2 = new Vector2D(0.0, 0);
 
                 string str2 = "Water Level";
-                LeaderAndText text2 = new LeaderAndText(new Point3D(factor + 4.5, 10, zWLScale + 0.2), str2, font, viewportTextColour, offset2);
-                soil_viewport_layout.Labels.Add(text2);
+                LeaderAndText waterLevelLabel = new LeaderAndText(new Point3D(factor + 4.5, 10, zWLScale + 0.2), str2, font, viewportTextColour, offset2);
+                soil_viewport_layout.Labels.Add(waterLevelLabel);
 
                 Solid p1 = null;
                 Solid p2 = null;
@@ -434,7 +434,7 @@ namespace LORRAVIA
 
                 ZoomInvariantPicture picture = new ZoomInvariantPicture(
                     new devDept.Eyeshot.Entities.Picture(Plane.ZX, 1, 1, (System.Drawing.Bitmap)image, false), soil_viewport_layout);
-                picture.Translate(new Vector3D(new Point3D(0, 0, 0.0), text2.AnchorPoint + new Point3D(-1.5,0, 0.5)));
+                picture.Translate(new Vector3D(new Point3D(0, 0, 0.0), waterLevelLabel.AnchorPoint + new Point3D(-1.5,0, 0.5)));
 
                 Entity entity = picture;
                 string layername = soil_viewport_layout.Layers.FirstOrDefault().Name;
@@ -498,8 +498,8 @@ namespace LORRAVIA
 
                 Vector2D offset2 = new Vector2D(0.0, 0);
                 string str2 = list[j].Item1.Name;
-                LeaderAndText text2 = new LeaderAndText(new Point3D(-factor - 5, 0, (min.Z + max.Z) / 2 - 0.6), str2, font, viewportTextColour, offset2);
-                soil_viewport_layout.Labels.Add(text2);
+                LeaderAndText materialLabel = new LeaderAndText(new Point3D(-factor - 5, 0, (min.Z + max.Z) / 2 - 0.6), str2, font, viewportTextColour, offset2);
+                soil_viewport_layout.Labels.Add(materialLabel);
             }
 
             // Reading Handle creates the WinForms control handle if it does not exist yet, so
