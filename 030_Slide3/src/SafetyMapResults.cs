@@ -66,9 +66,9 @@ namespace Slide3
         // of points.
         if(reader.SeekToSubSection("safety map", "fos values"))
         {
-          int num;
-          reader.Read(out num);
-          for(int i = 0; i < num; i++)
+          int count;
+          reader.Read(out count);
+          for(int i = 0; i < count; i++)
           {
             int pt_index;
             double fos;

@@ -24,10 +24,10 @@ namespace Slide3
       _gridSearchCenterFos.Clear();
       if(reader.SeekToSection("grid search centers fos"))
       {
-        int num;
-        reader.Read(out num);
+        int count;
+        reader.Read(out count);
         double val;
-        for(int i = 0; i < num; i++)
+        for(int i = 0; i < count; i++)
         {
           reader.Read(out val);
           _gridSearchCenterFos.Add(val);

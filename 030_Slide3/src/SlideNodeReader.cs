@@ -463,16 +463,16 @@ namespace Slide3
 
             // Start and end point lists are stored as separate count-prefixed sequences; the
             // counts are read independently and need not match.
-            int num = _shCurrentNodeObject.ReadInt32();
-            List<Point3D> startLocations = new List<Point3D>(num);
-            for (int i = 0; i < num; i++)
+            int startCount = _shCurrentNodeObject.ReadInt32();
+            List<Point3D> startLocations = new List<Point3D>(startCount);
+            for (int i = 0; i < startCount; i++)
             {
                startLocations.Add(_shDoc.pointFromBinary());
             }
 
-            int num2 = _shCurrentNodeObject.ReadInt32();
-            List<Point3D> endLocations = new List<Point3D>(num);
-            for (int i = 0; i < num2; i++)
+            int endCount = _shCurrentNodeObject.ReadInt32();
+            List<Point3D> endLocations = new List<Point3D>(startCount);
+            for (int i = 0; i < endCount; i++)
             {
                endLocations.Add(_shDoc.pointFromBinary());
             }
