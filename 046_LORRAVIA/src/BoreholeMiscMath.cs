@@ -685,7 +685,7 @@ namespace LORRAVIA
         {
             List<int> ipvt = new List<int>();
             List<int> j = new List<int>();
-            List<int> flag = new List<int>();
+            List<int> pivotCount = new List<int>();
             int k, r, c;
             int iPos = 0, cPos = 0;
 
@@ -693,24 +693,24 @@ namespace LORRAVIA
             {
                 ipvt.Add(0);
                 j.Add(0);
-                flag.Add(0);
+                pivotCount.Add(0);
             }
             for (r = 0; r < n; r++)
             {
-                flag[r] = 0;
+                pivotCount[r] = 0;
             }
             for (k = 0; k < n; k++)
             {
                 double max = 0;
                 for (r = 0; r < n; r++)
                 {
-                    if (flag[r] == 1) //if is a row we already pivoted,skip
+                    if (pivotCount[r] == 1) //if is a row we already pivoted,skip
                     {
                         continue;
                     }
                     for (c = 0; c < n; c++)
                     {
-                        if (flag[c] == 0)
+                        if (pivotCount[c] == 0)
                         {
                             // Using >= lets a later equal entry win, and an all-zero remaining
                             // block still picks some column, which then fails the zero-pivot
@@ -722,13 +722,13 @@ namespace LORRAVIA
                                 cPos = c;
                             }
                         }
-                        else if (flag[c] > 1)
+                        else if (pivotCount[c] > 1)
                         {
                             return false;
                         }
                     }
                 }
-                flag[cPos]++;
+                pivotCount[cPos]++;
                 if (iPos != cPos) //swap rows
                 {
                     List<double> temp;
