@@ -19,17 +19,17 @@ namespace LORRAVIA.IO
         
         public void add_string(string s)
         {
-            _writer.Write((byte[])BitConverterExtension.GetBytes(s));
+            _writer.Write(BitConverterExtension.GetBytes(s));
         }
         
-        public void add_int(int num)
+        public void add_int(int value)
         {
-            _writer.Write((byte[])BitConverter.GetBytes(num));
+            _writer.Write(BitConverter.GetBytes(value));
         }
 
-        public void add_double(double num)
+        public void add_double(double value)
         {
-            _writer.Write((byte[])BitConverter.GetBytes(num));
+            _writer.Write(BitConverter.GetBytes(value));
         }
 
         /// <summary>
