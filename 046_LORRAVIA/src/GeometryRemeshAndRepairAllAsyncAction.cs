@@ -27,7 +27,7 @@ namespace LORRAVIA
             _graph = graph;
             _toFix = toFix;
             Operation = null;
-            bool flag = false;
+            bool hasExcavationOrGeology = false;
             // Every entity ID must resolve to a GeometryNode; an ID with no node throws on the
             // Role check.
             foreach (GeometryNode gd in _toFix.Select(ent => (GeometryNode)_graph.getNodeFromID(ent.ID)))
@@ -36,13 +36,13 @@ namespace LORRAVIA
                 // is an excavation or geology piece; the first match ends the scan.
                 if (gd.Role == CAD3DGraph.EXCAVATION_ROLE || gd.Role == "Geology")
                 {
-                    flag = true;
+                    hasExcavationOrGeology = true;
                     break;
                 }
             }
-            // The flag stays false for an empty selection.
-            Affects.Add("Mesh", flag);
-            Affects.Add("Results", flag);
+            // hasExcavationOrGeology stays false for an empty selection.
+            Affects.Add("Mesh", hasExcavationOrGeology);
+            Affects.Add("Results", hasExcavationOrGeology);
         }
 
         /// <inheritdoc/>

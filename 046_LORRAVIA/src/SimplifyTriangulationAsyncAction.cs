@@ -20,7 +20,7 @@ namespace LORRAVIA
             _graph = graph;
             _toFix = toFix;
             Operation = null;
-            bool flag = false;
+            bool hasExcavationOrGeology = false;
             // Every ID must map to a GeometryNode or the cast and Role check throw.
             foreach (GeometryNode gd in _toFix.Select(ent => (GeometryNode)_graph.getNodeFromID(ent.ID)))
             {
@@ -28,12 +28,12 @@ namespace LORRAVIA
                 // match is enough.
                 if (gd.Role == CAD3DGraph.EXCAVATION_ROLE || gd.Role == "Geology")
                 {
-                    flag = true;
+                    hasExcavationOrGeology = true;
                     break;
                 }
             }
-            Affects.Add("Mesh", flag);
-            Affects.Add("Results", flag);
+            Affects.Add("Mesh", hasExcavationOrGeology);
+            Affects.Add("Results", hasExcavationOrGeology);
         }
 
         /// <inheritdoc/>
