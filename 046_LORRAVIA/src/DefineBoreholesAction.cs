@@ -89,11 +89,11 @@ namespace LORRAVIA {
         }
 
         void UpdateProperties(System.Collections.ObjectModel.ObservableCollection<BoreholeData> add_boreholes,
-            System.Collections.ObjectModel.ObservableCollection<BoreholeData> remove_boreholes, bool flag = false)
+            System.Collections.ObjectModel.ObservableCollection<BoreholeData> remove_boreholes, bool remove = false)
         {
-            // flag true removes remove_boreholes from the project; false adds add_boreholes. Do
+            // remove true removes remove_boreholes from the project; false adds add_boreholes. Do
             // and Undo call remove then add.
-            if (flag)
+            if (remove)
             {
                 // Copied first because removing property data may change the collection being
                 // iterated.
