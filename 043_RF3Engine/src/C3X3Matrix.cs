@@ -15,9 +15,9 @@ internal struct C3X3Matrix {
     #region operators
     /// <summary>Native type ~C3X3Matrix()</summary>
     [System.Runtime.CompilerServices.SpecialName()]
-    public unsafe static void Destruct(C3X3Matrix* A_0) {
+    public unsafe static void Destruct(C3X3Matrix* matrix) {
         // Runs the native destructor on the matrix in place.
-        Module1.ReleaseMatrix(A_0);
+        Module1.ReleaseMatrix(matrix);
     }
     #endregion
 }

@@ -50,7 +50,7 @@ namespace RF3Engine
         /// <summary>
         /// Releases nothing here; subclasses override it to free what they own.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
         }
         
         public void Dispose() {

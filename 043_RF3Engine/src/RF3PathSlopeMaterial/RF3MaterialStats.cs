@@ -18,9 +18,9 @@ namespace RF3PathSlopeMaterial
         #region operators
         /// <summary>Native type operator=(RF3MaterialStats)</summary>
         [System.Runtime.CompilerServices.SpecialName()]
-        public unsafe static void CopyFrom(RF3MaterialStats* A_0, RF3MaterialStats* A_1) {
-            if ((A_0 != null)) {
-                Module1.AssignMaterialStats(A_0, A_1);
+        public unsafe static void CopyFrom(RF3MaterialStats* target, RF3MaterialStats* source) {
+            if ((target != null)) {
+                Module1.AssignMaterialStats(target, source);
             }
         }
         #endregion

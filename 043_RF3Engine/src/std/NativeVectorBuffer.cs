@@ -14,17 +14,17 @@ namespace std
         private long alignment;
         
         #region operators
-        /// <summary>Copies the native vector A_1 into A_0</summary>
+        /// <summary>Copies the native vector source into target</summary>
         [System.Runtime.CompilerServices.SpecialName()]
-        public unsafe static void CopyConstruct(NativeVectorBuffer* A_0, NativeVectorBuffer* A_1) {
-            if ((A_0 != null)) {
-                Module1.AssignNativeVector(A_0, A_1);
+        public unsafe static void CopyConstruct(NativeVectorBuffer* target, NativeVectorBuffer* source) {
+            if ((target != null)) {
+                Module1.AssignNativeVector(target, source);
             }
         }
         /// <summary>Destroys the native vector</summary>
         [System.Runtime.CompilerServices.SpecialName()]
-        public unsafe static void Destruct(NativeVectorBuffer* A_0) {
-            Module1.DestroyNativeVector(A_0);
+        public unsafe static void Destruct(NativeVectorBuffer* vector) {
+            Module1.DestroyNativeVector(vector);
         }
         #endregion
     }

@@ -29,9 +29,9 @@ namespace stdWrappers
         #endregion
         
         [HandleProcessCorruptedStateExceptions()]
-        protected void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+        protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
             
-            if (A_0) {
+            if (disposing) {
                 OnDispose();
             }
             else {

@@ -23,9 +23,9 @@ namespace msclr.interop
         #endregion
         
         [HandleProcessCorruptedStateExceptions()]
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
             
-            if (A_0) {
+            if (disposing) {
                 if (_ptr != null) {
                     Module1.ReleaseHandle((void*)_ptr);
                     _ptr = null;

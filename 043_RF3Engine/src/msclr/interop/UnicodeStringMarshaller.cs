@@ -33,7 +33,7 @@ namespace msclr.interop
         #endregion
         
         [HandleProcessCorruptedStateExceptions()]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
             FreeString();
         }
         

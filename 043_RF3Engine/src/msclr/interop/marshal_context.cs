@@ -35,9 +35,9 @@ namespace msclr.interop
         }
         #endregion
         
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0) {
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
             
-            if (A_0) {
+            if (disposing) {
                 CleanUp();
             }
         }
