@@ -1086,12 +1086,12 @@ namespace LORRAVIA
                                 // with two planes the next is named "Plane 3". Deleted planes are
                                 // not tracked, so names can repeat.
                                 int nrOfExistingPlanes = geom_graph.getGeometryNodesPlanar().Count;
-                                int num = nrOfExistingPlanes + 1;
+                                int planeNumber = nrOfExistingPlanes + 1;
                                 string role = win.ComboRole;
 
                                 var addPlaneAction = new AddPrimitiveGeomAction(
                                     geom_graph,
-                                    "Plane " + num.ToString(),
+                                    "Plane " + planeNumber.ToString(),
                                     null,
                                     win.PlanarMesh,
                                     role,

@@ -744,9 +744,9 @@ namespace LORRAVIA
                                     // Numbering is per layer and starts at 1; a layer with a
                                     // single entity gets no number, so a one-mesh layer shows
                                     // "Mesh" while a three-mesh layer shows "Mesh 1" to "Mesh 3".
-                                    int num = entity_selection_obj.Count + 1;
+                                    int entityNumber = entity_selection_obj.Count + 1;
                                     string entityname = "";
-                                    string postfix = ent_list.Count == 1 ? "" : " " + num; // only add the number of type if there are more than 1 entities of the same type
+                                    string postfix = ent_list.Count == 1 ? "" : " " + entityNumber; // only add the number of type if there are more than 1 entities of the same type
                                     if (string.IsNullOrEmpty(surfaceType))
                                     {
                                         entityname = type_to_string(mod_el) + postfix;

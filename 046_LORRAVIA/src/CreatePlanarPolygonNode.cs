@@ -84,11 +84,11 @@ namespace LORRAVIA
             clearChildren();
 
             // With 4 existing polygons the new ones are named Polygon 5, Polygon 6 and so on.
-            var num = num_existing_polygons + 1;
+            var polygonNumber = num_existing_polygons + 1;
             foreach (var poly in plymesh)
             {
                 var pol = new DerivedGeometryNode(System.Guid.NewGuid().ToString(),
-                    "Polygon " + num.ToString(),
+                    "Polygon " + polygonNumber.ToString(),
                     (Entity)null,
                     poly,
                     this,
@@ -100,7 +100,7 @@ namespace LORRAVIA
                     pol.Role = Parents.First().Role == CAD3DGraph.CONSTRUCTION_ROLE ? "Geology" : Parents.First().Role;
                 }
                 addChild(pol);
-                num++;
+                polygonNumber++;
             }
             return true;
         }

@@ -1644,9 +1644,9 @@ namespace LORRAVIA
                 //比较hole和boundary的共同点
                 foreach (List<Point> var in other_entities)//遍历每个hole或者boundary
                 {
-                    int num = var.Count;
+                    int count = var.Count;
                     //每个点和boundary进行比较
-                    for (i = 0; i < num; i++)
+                    for (i = 0; i < count; i++)
                     {
                         Point p = var[i];
                         //hole中点的x，y取值包含在boundary取值范围之内

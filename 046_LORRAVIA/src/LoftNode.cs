@@ -140,10 +140,10 @@ namespace LORRAVIA
                 if (input?.Vertices == null || input.Vertices.Any(pt => pt == null))
                     return null;
                 var pts = input.Vertices.ToList();
-                int num = pts.Count;
+                int vertexCount = pts.Count;
                 if (input.IsClosedICurve())
-                    num--;
-                int addition = n - num;
+                    vertexCount--;
+                int addition = n - vertexCount;
                 // Each pass recomputes segment lengths over the current list, so points inserted
                 // by an earlier pass are measured again. The loop ends once the remaining count i
                 // drops below zero or after 'addition' passes; when the curve already has n or

@@ -97,8 +97,8 @@ namespace LORRAVIA
                 {
                     try
                     {
-                        double num = Convert.ToDouble(tokens[i]);
-                        nums.Add(num);
+                        double number = Convert.ToDouble(tokens[i]);
+                        nums.Add(number);
                     }
                     catch
                     {

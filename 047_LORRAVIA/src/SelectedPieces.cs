@@ -212,17 +212,17 @@ namespace LORRAVIA
         /// </summary>
         public int GetNumSelectedPieces()
         {
-            int num = SelectedNodes.Count;
+            int count = SelectedNodes.Count;
             foreach (KeyValuePair<CAD2DGeometryNode, HashSet<int>> item in SelectedVertices)
             {
-                num += item.Value.Count;
+                count += item.Value.Count;
             }
             foreach (KeyValuePair<CAD2DGeometryNode, HashSet<int>> item in SelectedSegments)
             {
-                num += item.Value.Count;
+                count += item.Value.Count;
             }
 
-            return num;
+            return count;
         }
     }
 }

@@ -285,10 +285,10 @@ namespace LORRAVIA.ViewModel
 		{
 			RemoveError(nameof(RotationDegree));
 
-			var num = RotationDegree;
+			var degrees = RotationDegree;
 			// Accepted range is 0 to 360 degrees inclusive. The value is still stored and sent to
 			// the voxelizer when out of range.
-			if (num >= 0 && num <= 360)
+			if (degrees >= 0 && degrees <= 360)
 			{ return; }
 
 			AddError(nameof(RotationDegree));
