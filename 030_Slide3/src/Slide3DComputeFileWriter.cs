@@ -245,7 +245,7 @@ namespace Slide3
             devDept.Eyeshot.Entities.Mesh m;
 
             if (gn.CleanEntity is devDept.Eyeshot.Entities.Solid || gn.CleanEntity is devDept.Eyeshot.Entities.Mesh) {
-               if (gn.Role == "Geology" ||
+               if (gn.Role == CAD3DGraph.GEOLOGY_ROLE ||
                    gn.Role == LORRAVIA.CAD3DGraph.GEOLOGY_ROLE_PREDIVIDED ||
                    gn.Role == LORRAVIA.CAD3DGraph.SLOPELIMITNPSURFACE_ROLE ||
                    gn.Role == LORRAVIA.CAD3DGraph.SLOPELIMITZSURFACE_ROLE ||

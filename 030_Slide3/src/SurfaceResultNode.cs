@@ -456,7 +456,7 @@ namespace Slide3
       // stable from run to run.
       Parallel.ForEach(nodes, ext_node =>
        {
-         if (ext_node.Role != "Geology")
+         if (ext_node.Role != CAD3DGraph.GEOLOGY_ROLE)
            return;
 
          Mesh intMesh = null;

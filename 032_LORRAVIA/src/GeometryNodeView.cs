@@ -379,7 +379,7 @@ namespace LORRAVIA
                 materialProperty = this.GeometryNode.AppliedProperties[StageContext.CurrentStage] as MaterialProperty;
             
             // The Construction role is checked first, so it wins over a derived material.
-            if (this.GeometryNode.Role == "Construction")
+            if (this.GeometryNode.Role == CAD3DGraph.CONSTRUCTION_ROLE)
             {
                 appendToMaterialName = "construction_material";
                 isTexture = true;

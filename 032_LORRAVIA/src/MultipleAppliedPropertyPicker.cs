@@ -385,7 +385,7 @@ namespace LORRAVIA
                     if (node is GeometryNode gnode)
                     {
                         //geology nodes must be closed for the combobox to apply to them
-                        if (gnode.Role == "Geology" || gnode.Role == CAD3DGraph.EXCAVATION_ROLE)
+                        if (gnode.Role == CAD3DGraph.GEOLOGY_ROLE || gnode.Role == CAD3DGraph.EXCAVATION_ROLE)
                         {
                             //if at least one of the nodes is not closed then this geometry node should not be able to be assigned a property
                             if (!gnode.IsClosed)

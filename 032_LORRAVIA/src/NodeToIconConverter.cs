@@ -34,7 +34,7 @@ namespace LORRAVIA
                 {
                     return Workspace.iconControl.GetIconFromDictionary("Shovel");
                 }
-                else if (node.Role == "Geology")
+                else if (node.Role == CAD3DGraph.GEOLOGY_ROLE)
                 {
                     return Workspace.iconControl.GetIconFromDictionary("Terrain");
                 }

@@ -40,7 +40,7 @@ namespace LORRAVIA
                     fullImagePath = Workspace.iconControl.GetIconFromDictionary("Shovel");
                 }
 
-                else if(node.Role == "Geology")
+                else if(node.Role == CAD3DGraph.GEOLOGY_ROLE)
                 {
                     fullImagePath = Workspace.iconControl.GetIconFromDictionary("Terrain");
                 }

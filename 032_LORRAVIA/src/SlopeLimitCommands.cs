@@ -71,7 +71,7 @@ namespace LORRAVIA
                     is_edit = false;
                     // With no selection, the bounds are gathered from every geology and excavation
                     // leaf; a non-empty selection replaces that list entirely.
-                    List<GeometryNode> selectable_surfaces = ViewContext.CAD3DProject.GeomGraph.getLeaves().Where(n=>n.Role == "Geology" || n.Role == CAD3DGraph.EXCAVATION_ROLE).Cast<GeometryNode>().ToList();
+                    List<GeometryNode> selectable_surfaces = ViewContext.CAD3DProject.GeomGraph.getLeaves().Where(n=>n.Role == CAD3DGraph.GEOLOGY_ROLE || n.Role == CAD3DGraph.EXCAVATION_ROLE).Cast<GeometryNode>().ToList();
 
                     if (initialEntities.Any())
                     {

@@ -257,7 +257,7 @@ namespace LORRAVIA
 
             // Mesh and Results are affected only if some discarded node has the excavation role or
             // the Geology role.
-            bool hasMeshOrBC = _toDiscard.Any(n => { return n.Role == CAD3DGraph.EXCAVATION_ROLE || n.Role == "Geology"; });
+            bool hasMeshOrBC = _toDiscard.Any(n => { return n.Role == CAD3DGraph.EXCAVATION_ROLE || n.Role == CAD3DGraph.GEOLOGY_ROLE; });
             this.Affects["Mesh"] = hasMeshOrBC;
             this.Affects["Results"] = hasMeshOrBC;
         }

@@ -97,7 +97,7 @@ namespace LORRAVIA
                 {
                     // Polygons built from construction curves get the "Geology" role; otherwise
                     // they take the first parent's role.
-                    pol.Role = Parents.First().Role == CAD3DGraph.CONSTRUCTION_ROLE ? "Geology" : Parents.First().Role;
+                    pol.Role = Parents.First().Role == CAD3DGraph.CONSTRUCTION_ROLE ? CAD3DGraph.GEOLOGY_ROLE : Parents.First().Role;
                 }
                 addChild(pol);
                 polygonNumber++;

@@ -128,10 +128,10 @@ namespace LORRAVIA
             var closed = igns.Except(unclosed);
             var dsurfs = unclosed.Where(gn => gn is ISurfaceForDivide && !CAD3DGraph.CONSTRUCTION_ROLE.Equals(gn.Role));
             var surfs = unclosed.Where(gn => gn.Role == CAD3DGraph.EXCAVATION_ROLE);
-            var gls = unclosed.Where(gn => gn.Role == "Geology" || gn.Role == CAD3DGraph.GEOLOGY_ROLE_PREDIVIDED
+            var gls = unclosed.Where(gn => gn.Role == CAD3DGraph.GEOLOGY_ROLE || gn.Role == CAD3DGraph.GEOLOGY_ROLE_PREDIVIDED
               || gn.Role == CAD3DGraph.BOREHOLE_SURFACE_ROLE);
             var subs = closed.Where(gn => gn.Role == CAD3DGraph.EXCAVATION_ROLE);
-            var glbs = closed.Where(gn => gn.Role == "Geology" || gn.Role == CAD3DGraph.GEOLOGY_ROLE_PREDIVIDED);
+            var glbs = closed.Where(gn => gn.Role == CAD3DGraph.GEOLOGY_ROLE || gn.Role == CAD3DGraph.GEOLOGY_ROLE_PREDIVIDED);
 
             // The divider takes splitters in this sequence: divide surfaces, closed excavations,
             // closed geology, open geology and borehole surfaces, then open excavations. Distinct

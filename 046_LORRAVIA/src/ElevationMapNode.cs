@@ -74,7 +74,7 @@ namespace LORRAVIA
             var leaves = graph.getExternalVolumeLeaves();
             var finalLeaves = leaves
                 .Where(gn => 
-                (gn.Role == "Geology" || gn.Role == CAD3DGraph.EXCAVATION_ROLE) && 
+                (gn.Role == CAD3DGraph.GEOLOGY_ROLE || gn.Role == CAD3DGraph.EXCAVATION_ROLE) && 
                 gn.AppliedProperties != null && gn.AppliedProperties.TryGetValue(stage, out PropertyData data) && 
                 data?.Name != "No Material");
 

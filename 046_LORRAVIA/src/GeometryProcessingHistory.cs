@@ -154,7 +154,7 @@ namespace LORRAVIA
             {
                 isGeomProcNode = false;
             }
-            else if (gn.Role != "Geology" && gn.Role != CAD3DGraph.EXCAVATION_ROLE
+            else if (gn.Role != CAD3DGraph.GEOLOGY_ROLE && gn.Role != CAD3DGraph.EXCAVATION_ROLE
                 && gn.Role != CAD3DGraph.CONSTRUCTION_ROLE && gn.Role != CAD3DGraph.DISCARDED_ROLE)
             {
                 isGeomProcNode = false;

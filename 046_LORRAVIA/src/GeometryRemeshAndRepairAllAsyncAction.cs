@@ -34,7 +34,7 @@ namespace LORRAVIA
             {
                 // Mesh and results are marked as affected only when at least one selected geometry
                 // is an excavation or geology piece; the first match ends the scan.
-                if (gd.Role == CAD3DGraph.EXCAVATION_ROLE || gd.Role == "Geology")
+                if (gd.Role == CAD3DGraph.EXCAVATION_ROLE || gd.Role == CAD3DGraph.GEOLOGY_ROLE)
                 {
                     hasExcavationOrGeology = true;
                     break;

@@ -26,7 +26,7 @@ namespace LORRAVIA
             {
                 // Only excavation or geology geometry marks mesh and results as affected; one
                 // match is enough.
-                if (gd.Role == CAD3DGraph.EXCAVATION_ROLE || gd.Role == "Geology")
+                if (gd.Role == CAD3DGraph.EXCAVATION_ROLE || gd.Role == CAD3DGraph.GEOLOGY_ROLE)
                 {
                     hasExcavationOrGeology = true;
                     break;
