@@ -169,7 +169,7 @@ namespace LORRAVIA
         private static int GetTransparencyScale(double transparency)
         {
             // Dividing by 1.0 leaves the value unchanged; the input is already a 0 to 1 ratio.
-            transparency /= (double)1.0;
+            transparency /= 1.0;
             transparency *= 5;
             // Example: 0.5 gives 2.5, which Math.Round rounds to even, 2; 0.7 gives 3.5, which
             // rounds to 4.

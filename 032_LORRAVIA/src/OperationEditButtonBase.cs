@@ -629,11 +629,11 @@ namespace LORRAVIA
 				// Keep the highlighted rail in step with the path chosen in the window.
 				tsWin.SelectedPathChanged += (sender, args) =>
 				{
-					var old = (SegmentPath)(object)args.OldValue;
+					var old = (SegmentPath)args.OldValue;
 					if (old != null && old.PathNode != null)
 						old.PathNode.IsSelected = false;
 
-					var cur = (SegmentPath)(object)args.NewValue;
+					var cur = (SegmentPath)args.NewValue;
 					if (cur != null && cur.PathNode != null)
 						cur.PathNode.IsSelected = true;
 				};

@@ -18,7 +18,7 @@ namespace LORRAVIA
         {
             // Fixed preview transparency, applied before the converted value is read so the
             // conversion uses it.
-            Transparency = (double)0.1500000059604645;
+            Transparency = 0.1500000059604645;
             int currentTransparency = this.converted_transparency();
             if (ViewedGeometryList != null)
             {

@@ -140,7 +140,7 @@ namespace LORRAVIA
             if (_options.UseMinorLines)
                 shaderParams = new TopographicShaderParams(1.0f / ((float)_options.Spacing / (float)_options.NumMinorBetweenMajor), 1.0f, (float)(_minZ), (float)(_maxZ), _options.NumMinorBetweenMajor, (float)_options.Offset, _colourArrayForShader, null);
             else
-                shaderParams = new TopographicShaderParams(1.0f / (float)_options.Spacing / (float)1.0f, 1.0f, (float)(_minZ), (float)(_maxZ), 1, (float)_options.Offset, _colourArrayForShader, null);
+                shaderParams = new TopographicShaderParams(1.0f / (float)_options.Spacing / 1.0f, 1.0f, (float)(_minZ), (float)(_maxZ), 1, (float)_options.Offset, _colourArrayForShader, null);
         }
 
         public override void Compile(CompileParams data)

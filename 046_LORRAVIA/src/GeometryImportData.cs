@@ -114,7 +114,7 @@ namespace LORRAVIA
             this.is_extrapolate_on     = true;
             // Order matters: this setter forces Custom, so Standard must be assigned afterwards or
             // it would be overwritten.
-            this.custom_simplification_var = (int)10000;
+            this.custom_simplification_var = 10000;
             this.simplification_resolution = SurfaceResolutionType.Standard;
             this.surface_reconstruction_mode = SurfaceReconstructionnMode.Approximation;
 

@@ -566,25 +566,25 @@ namespace LORRAVIA
                 {
                     // These casts assume the array elements match the nature. If they don't, an
                     // InvalidCastException is thrown.
-                    ColorTriangle ct = (ColorTriangle)(object)t;
+                    ColorTriangle ct = (ColorTriangle)t;
                     triList.Add(((int)ct.R, (int)ct.G, (int)ct.B));
                     continue;
                 }
                 if (nature == Mesh.natureType.RichPlain)
                 {
-                    RichTriangle rt = (RichTriangle)(object)t;
+                    RichTriangle rt = (RichTriangle)t;
                     triList.Add((rt.T1, rt.T2, rt.T3));
                     continue;
                 }
                 if (nature == Mesh.natureType.Smooth || nature == Mesh.natureType.MulticolorSmooth)
                 {
-                    SmoothTriangle st = (SmoothTriangle)(object)t;
+                    SmoothTriangle st = (SmoothTriangle)t;
                     triList.Add((st.N1, st.N2, st.N3));
                     continue;
                 }
                 if (nature == Mesh.natureType.ColorSmooth)
                 {
-                    ColorSmoothTriangle cst = (ColorSmoothTriangle)(object)t;
+                    ColorSmoothTriangle cst = (ColorSmoothTriangle)t;
                     triList.Add(((int)cst.R, (int)cst.G, (int)cst.B));
                     triList.Add((cst.N1, cst.N2, cst.N3));
                 }
@@ -593,7 +593,7 @@ namespace LORRAVIA
                     // Any other nature writes only the index triplet, the same as Plain.
                     if (nature != Mesh.natureType.RichSmooth)
                         continue;
-                    RichSmoothTriangle rst = (RichSmoothTriangle)(object)t;
+                    RichSmoothTriangle rst = (RichSmoothTriangle)t;
                     triList.Add((rst.T1, rst.T2, rst.T3));
                     triList.Add((rst.N1, rst.N2, rst.N3));
                 }

@@ -122,7 +122,7 @@ namespace LORRAVIA
             // PARALLEL is the fallback label when a file has no ForceDirection element.
             MicroPileForceDirection temp = MicroPileForceDirection.PARALLEL;
             string label = xBoltType.Item("ForceDirection", EnumViewConverter.GetEnumFileLabel(temp));
-            this.ForceDirection = (MicroPileForceDirection)(object)EnumViewConverter.GetEnumValueFromFileLabel(typeof(MicroPileForceDirection), label);
+            this.ForceDirection = (MicroPileForceDirection)EnumViewConverter.GetEnumValueFromFileLabel(typeof(MicroPileForceDirection), label);
 
             XObjectElement attribMapXML = xBoltType.ObjectElement("boltTypeStatsMap");
             // A file without a stats map keeps the current statistics rather than clearing them.

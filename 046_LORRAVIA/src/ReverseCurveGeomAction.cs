@@ -13,7 +13,7 @@ namespace LORRAVIA
 			_graph = graph;
 			_toReverse = toReverse;
 			_newNode = null;
-			graph.SetAffectsFlagsForCommonActions(this, (string)null);
+			graph.SetAffectsFlagsForCommonActions(this, null);
 		}
 
 		public override bool Do()

@@ -15,7 +15,7 @@ namespace LORRAVIA
 			_surf = surf;
 			_planes = planes;
 			_newNode = null;
-			graph.SetAffectsFlagsForCommonActions(this, (string)null);
+			graph.SetAffectsFlagsForCommonActions(this, null);
 		}
 
 		public override bool Do()

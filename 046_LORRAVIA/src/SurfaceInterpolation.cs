@@ -878,7 +878,7 @@ public class SurfaceInterpolation
         {
             if (extend == 0)
             {
-                extend = (double)5.0;
+                extend = 5.0;
             }
 
             double baseheight = GlobalDataSet[0].Z;
