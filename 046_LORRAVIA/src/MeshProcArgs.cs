@@ -12,7 +12,7 @@ namespace LORRAVIA
     /// </summary>
     public class MeshProcArgs : GeomProcArgs
     {
-        public MeshProcArgs(BoundaryRemesherSettings brset, VolumeSkin.PartitionSettings.Quality q = (VolumeSkin.PartitionSettings.Quality)3,
+        public MeshProcArgs(BoundaryRemesherSettings brset, VolumeSkin.PartitionSettings.Quality q = VolumeSkin.PartitionSettings.Quality.Custom,
             CM2Util.IntersectSettings iset = null, CM2Util.RemeshSettings rset = null,
             CM2Util.TetraSettings tset = null, bool enable_interrupt = false) : base(q, iset, rset, tset, enable_interrupt)
         {
