@@ -736,7 +736,7 @@ namespace LORRAVIA
 					// Strike is the direction of the segment rotated back by 90 degrees, so the
 					// section faces across the drawn line. The branches below recompute it in
 					// screen space, so this value only stands if neither branch runs.
-					double strike = Math.Atan2((double)proj_pos_two.Y - proj_pos_one.Y, (double)proj_pos_two.X - proj_pos_one.X) - Math.PI / 2;
+					double strike = Math.Atan2(proj_pos_two.Y - proj_pos_one.Y, proj_pos_two.X - proj_pos_one.X) - Math.PI / 2;
 
 					if (model_preview_viewport_layout.ActionList.get<PreviewMultiPlaneAction>().enabled)
 					{
@@ -777,7 +777,7 @@ namespace LORRAVIA
 					// The strike is converted to degrees and then constrained before it is stored
 					// as the rotation part of transform_data.
 					double constrained_strike = SectionPlaneObjectManipulator.ConstrainStrike(strike.ToDegrees());
-					node_data.transform_data = ((double)proj_pos.X, (double)proj_pos.Y, constrained_strike);
+					node_data.transform_data = (proj_pos.X, proj_pos.Y, constrained_strike);
 
 					section_plane_node_datas.Add(node_data);
 				}

@@ -154,11 +154,11 @@ namespace LORRAVIA
             var p21 = p2 - p1;
 
             if (devDept.Geometry.Point3D.DistanceSquared(p2, p1) < epsilon) return false;
-            var d1343 = p13.X * (double)p43.X + (double)p13.Y * p43.Y + (double)p13.Z * p43.Z;
-            var d4321 = p43.X * (double)p21.X + (double)p43.Y * p21.Y + (double)p43.Z * p21.Z;
-            var d1321 = p13.X * (double)p21.X + (double)p13.Y * p21.Y + (double)p13.Z * p21.Z;
-            var d4343 = p43.X * (double)p43.X + (double)p43.Y * p43.Y + (double)p43.Z * p43.Z;
-            var d2121 = p21.X * (double)p21.X + (double)p21.Y * p21.Y + (double)p21.Z * p21.Z;
+            var d1343 = p13.X * p43.X + p13.Y * p43.Y + p13.Z * p43.Z;
+            var d4321 = p43.X * p21.X + p43.Y * p21.Y + p43.Z * p21.Z;
+            var d1321 = p13.X * p21.X + p13.Y * p21.Y + p13.Z * p21.Z;
+            var d4343 = p43.X * p43.X + p43.Y * p43.Y + p43.Z * p43.Z;
+            var d2121 = p21.X * p21.X + p21.Y * p21.Y + p21.Z * p21.Z;
 
             var denom = d2121 * d4343 - d4321 * d4321;
             // denom is |p21|^2|p43|^2 - (p43.p21)^2, which is near zero when the lines are
