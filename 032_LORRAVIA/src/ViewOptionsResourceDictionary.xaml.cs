@@ -21,8 +21,7 @@ namespace LORRAVIA
             AnnotationWithTextParameters annotationWithTextParameters = an.Params as AnnotationWithTextParameters;
             annotation_text_Window.text = annotationWithTextParameters.text;
             // A closed or cancelled dialog gives false, so nothing is changed.
-            var dresult = annotation_text_Window.ShowDialog().GetValueOrDefault();
-            if (dresult)
+            if (annotation_text_Window.ShowDialog().GetValueOrDefault())
             {
                 annotationWithTextParameters.text = annotation_text_Window.text;
                 annotationWithTextParameters.font_name = annotation_text_Window.font_name;

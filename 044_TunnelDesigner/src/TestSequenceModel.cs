@@ -968,8 +968,7 @@ namespace TunnelDesigner
             for (double i = low; i < high; i += discretization_2d)
             {
                 double param;
-                bool uhoh = profile.GetParamFromLength(i, out param);
-                if (!uhoh)
+                if (!profile.GetParamFromLength(i, out param))
                 {
                     break;
                 }

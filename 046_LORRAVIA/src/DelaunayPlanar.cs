@@ -242,8 +242,7 @@ namespace LORRAVIA
                 }
             }
 
-            var res = align_to_XY(ref outer_list, ref inner_list);
-            if (!res)
+            if (!align_to_XY(ref outer_list, ref inner_list))
             {
                 // Null outputs are returned only when an alignment is already held.
                 vertices = null;

@@ -85,8 +85,7 @@ namespace LORRAVIA.ImportPilesFromCSV
             var groups = new Dictionary<ImportedPileProperty, List<LineSegmentStructuralElementGeometry>>();
             foreach (ImportedPileEntry entry in entries)
             {
-                bool res = groups.TryGetValue(entry.Property, out List<LineSegmentStructuralElementGeometry> geoms);
-                if (!res)
+                if (!groups.TryGetValue(entry.Property, out List<LineSegmentStructuralElementGeometry> geoms))
                 {
                     geoms = new List<LineSegmentStructuralElementGeometry>();
                     groups.Add(entry.Property, geoms);
