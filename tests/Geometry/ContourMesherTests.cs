@@ -10,8 +10,8 @@ namespace Tests.Geometry
 {
     /// <summary>
     /// The 2D boundary-constrained mesher the programs' GetV1BCMesher give, as Add Surface From
-    /// Existing Contours (032 GeometryCommands.9.cs) hands it to 046's contour mesher, and as 046's
-    /// polygon mesher hands it a boundary.
+    /// Existing Contours (032 GeometryCommands.RemeshAndSurfaces.cs) hands it to 046's contour
+    /// mesher, and as 046's polygon mesher hands it a boundary.
     /// </summary>
     public class ContourMesherTests
     {

@@ -21,7 +21,7 @@ namespace Tests.Geometry
         [Fact]
         public void Extrude_ClosedProfileWithRemesh_GivesTheClosedPrism()
         {
-            // As GeometryCommands.3.cs:149-150: the closed profile as a face, extruded with remesh on.
+            // As GeometryCommands.ExtrudeLoft.cs:149-150: the closed profile as a face, extruded with remesh on.
             Entity profile = Geometer.ProfileEntity(Square(2), true);
 
             Assert.True(ExtrusionNode.Extruded(profile, new Vector3D(0, 1, 0), 0, 3, out Mesh m, out _));
@@ -46,7 +46,7 @@ namespace Tests.Geometry
         {
             Mesh surface = Mesh.CreatePlanar(Square(2).Vertices, Mesh.natureType.Plain);
 
-            // As GeometryCommands.2.cs:97-121.
+            // As GeometryCommands.CopyDeleteDiscard.cs:97-121.
             Solid s = ((Mesh)surface.Clone()).ConvertToSolid();
             s.Regen(0);
             var normals = s.Portions.SelectMany(p => p.Normals).ToList();
