@@ -1,5 +1,5 @@
-// Left out of the build (see the README and product/Product.csproj): Geometer.9.cs's nested class
-// qu, moved here unchanged. It works over names declared nowhere in the suite (cqy, sub, aem).
+// Left out of the build (see the README and product/Product.csproj): Geometer.Enums.cs's nested
+// class qu, moved here unchanged. It works over names declared nowhere in the suite (cqy, sub, aem).
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
