@@ -9,7 +9,7 @@ namespace Tests.Geometry
     {
         /// <summary>
         /// A point in the plane of a face and inside that face's bounding box, but away from the
-        /// face, is outside the closed mesh (as tetrahedron.cs and PolylineQueryNode.2.cs ask).
+        /// face, is outside the closed mesh (as tetrahedron.cs and PolylineQueryNode.Sampling.cs ask).
         /// </summary>
         [Fact]
         public void InsideMesh_PointInFacePlaneOutsideTheFace_IsExterior()
