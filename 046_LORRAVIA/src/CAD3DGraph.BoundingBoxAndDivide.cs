@@ -24,21 +24,21 @@ namespace LORRAVIA {
                 gps.AddRange(geometry);
             // The node is attached to every parent before perform. On failure it is detached from
             // them again, so a failed build leaves no dangling operation on the parents.
-            LinerBCOperationNode dighlightingNode = new LinerBCOperationNode(Guid.NewGuid().ToString(), "<" + appliedProperty.Name + ">",
+            LinerBCOperationNode linerBCNode = new LinerBCOperationNode(Guid.NewGuid().ToString(), "<" + appliedProperty.Name + ">",
                                                         parents, gps, appliedProperty, duration, this);
             foreach (GeometryNode gn in parents)
-                gn.attachOperation(dighlightingNode);
-            bool result = dighlightingNode.perform();
-            linerBC = dighlightingNode;
+                gn.attachOperation(linerBCNode);
+            bool result = linerBCNode.perform();
+            linerBC = linerBCNode;
             if (result) {
                 try {
                     // A long list operation is opened when the count is large: this node plus each
                     // child.
-                    bool needLongNodeListOperation = getShouldBeginLongNodeListOperation(1 + dighlightingNode.Children.Count);
+                    bool needLongNodeListOperation = getShouldBeginLongNodeListOperation(1 + linerBCNode.Children.Count);
                     if (needLongNodeListOperation)
                         beginLongNodeListOperation();
-                    NodesWritable.Add(dighlightingNode);
-                    foreach (BoundaryApplicationGeometryNode child in dighlightingNode.Children) {
+                    NodesWritable.Add(linerBCNode);
+                    foreach (BoundaryApplicationGeometryNode child in linerBCNode.Children) {
                         NodesWritable.Add(child);
                     }
                     if (needLongNodeListOperation)
@@ -50,7 +50,7 @@ namespace LORRAVIA {
             } else {
                 //failed to perform
                 foreach (GeometryNode gn in parents) {
-                    gn.detachOperation(dighlightingNode);
+                    gn.detachOperation(linerBCNode);
                 }
             }
             return linerBC;
@@ -349,8 +349,7 @@ namespace LORRAVIA {
                     gn.PropertyChangedExtended -= OnGeometryNodeChanged;
 
                     if (!LoadingNodesFromFileForBoundingBox) {
-                        bool tmp = RemoveFromBoundingBoxOfEntireGraph(gn);
-                        boundingBoxMayChange |= tmp;
+                        boundingBoxMayChange |= RemoveFromBoundingBoxOfEntireGraph(gn);
                         // Once the transformed geometry goes away, its ancestors' geometry no
                         // longer has a transform below it. It counts toward the box again, so it
                         // is added back after this loop.
@@ -372,8 +371,7 @@ namespace LORRAVIA {
                 // removed set.
                 foreach (CAD3DNode gn in missParentGeometries) {
                     if (gn is GeometryNode) {
-                        bool tmp = AddToBoundingBoxOfEntireGraph(gn as GeometryNode);
-                        boundingBoxMayChange |= tmp;
+                        boundingBoxMayChange |= AddToBoundingBoxOfEntireGraph(gn as GeometryNode);
                     }
                 }
             }
@@ -403,8 +401,7 @@ namespace LORRAVIA {
                         if (!LoadingNodesFromFileForBoundingBox) {
                             gn.PropertyChangePreview += OnPreviewGeometryNodeChanged;
                             gn.PropertyChangedExtended += OnGeometryNodeChanged;
-                            bool tmp = AddToBoundingBoxOfEntireGraph(gn);
-                            boundingBoxMayChange |= tmp;
+                            boundingBoxMayChange |= AddToBoundingBoxOfEntireGraph(gn);
                         }
                     } else if (node is TransformationNode && !LoadingNodesFromFileForBoundingBox) {
                         IDNodeMap dict = new IDNodeMap();
@@ -417,8 +414,7 @@ namespace LORRAVIA {
                 }
                 foreach (CAD3DNode gn in missParentGeometries) {
                     if (gn is GeometryNode) {
-                        bool tmp = RemoveFromBoundingBoxOfEntireGraph(gn as GeometryNode);
-                        boundingBoxMayChange |= tmp;
+                        boundingBoxMayChange |= RemoveFromBoundingBoxOfEntireGraph(gn as GeometryNode);
                     }
                 }
             }
