@@ -566,7 +566,7 @@ namespace LORRAVIA
             int i = 0;
             Point3D[] points = new Point3D[fpc.PointArray.Length / 3];
             for (int x = 0; x < fpc.PointArray.Length / 3; x++)
-                points[x] = new Point3D(fpc.PointArray[i++], fpc.PointArray[i++], (double)fpc.PointArray[i++]);
+                points[x] = new Point3D(fpc.PointArray[i++], fpc.PointArray[i++], fpc.PointArray[i++]);
 
             return points;
         }

@@ -267,8 +267,7 @@ namespace LORRAVIA
             double ymax = Math.Max(Math.Max(v0.Y, v1.Y), v2.Y) + eps;
             double zmin = Math.Min(Math.Min(v0_z.Z, v1_z.Z), v2_z.Z) - eps;
             double zmax = Math.Max(Math.Max(v0_z.Z, v1_z.Z), v2_z.Z) + eps;
-            Rectangle box = new Rectangle(xmin, ymin, xmax, ymax, zmin, zmax);
-            return box;
+            return new Rectangle(xmin, ymin, xmax, ymax, zmin, zmax);
         }
 
         /// <summary>

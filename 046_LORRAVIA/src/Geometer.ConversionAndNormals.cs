@@ -285,8 +285,7 @@ namespace LORRAVIA
 			// through unchanged.
 			if (input is ICurve crv && crv.IsClosedICurve() && close_volume)
 			{
-				Mesh m = crv.TriangulatePlanar(0.001);
-				return m;
+				return crv.TriangulatePlanar(0.001);
 			}
 
 			return input;

@@ -540,8 +540,7 @@ namespace LORRAVIA
             }
             )).ToArray();
 
-            Task[] arrayTasks = tasks;
-            Task.WaitAll(arrayTasks);
+            Task.WaitAll(tasks);
 
             var meshes = tasks.Select(t => t.Result)
                 .WhereInstanced()
@@ -723,8 +722,7 @@ namespace LORRAVIA
             }
             )).ToArray();
 
-            Task[] arrayTasks = tasks;
-            Task.WaitAll(arrayTasks);
+            Task.WaitAll(tasks);
 
             var meshes = tasks.Select(t => t.Result)
                 .WhereInstanced()

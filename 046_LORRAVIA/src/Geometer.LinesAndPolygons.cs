@@ -39,7 +39,7 @@ namespace LORRAVIA
             }
 
             //return bool
-            return (((double)count_vertical) / ((double)m.Triangles.Count())) > percentage_vertical_tolerance;
+            return (((double)count_vertical) / m.Triangles.Count()) > percentage_vertical_tolerance;
         }
 
         public static bool IsVectorNearVertical(Vector3D vector, double radians_z_vertical_tolerance = 10)
@@ -753,7 +753,7 @@ namespace LORRAVIA
                                 int i_loop = 0;
                                 while (i_loop < max_loop)
                                 {
-                                    if ((first) >= (int)npol - 1)
+                                    if ((first) >= npol - 1)
                                     {
                                         first = -1;
                                         ++i_loop;
