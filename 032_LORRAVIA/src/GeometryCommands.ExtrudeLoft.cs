@@ -201,9 +201,9 @@ namespace LORRAVIA
                 {
                     // Final values are read from the window rather than the captured locals, which
                     // still hold the initial values.
-                    dirVector = (Vector3D)extrudeWin.Direction;
-                    offset = (double)extrudeWin.Offset;
-                    depth = (double)extrudeWin.Depth;
+                    dirVector = extrudeWin.Direction;
+                    offset = extrudeWin.Offset;
+                    depth = extrudeWin.Depth;
                     UndoableAction extAction = new ExtrudeGeomAction(geom_graph, selGeomList.ToList(), dirVector, offset, depth, parWin.IsCloseVolume);
 
                     // Nodes are deselected only when the action succeeds. On failure the selection

@@ -353,8 +353,7 @@ namespace LORRAVIA
 				return curve != null && !curve.IsPoint && !curve.IsLinear(Geometer.getTolerance(curve), out _);
 			});
 			closedSimpleCurves = new ObservableCollection<GeometryNode>(enumerable);
-			bool gotPolys = closedSimpleCurves.Count() > 0;
-			return gotPolys;
+			return closedSimpleCurves.Count() > 0;
 		}
 
 
@@ -415,12 +414,12 @@ namespace LORRAVIA
 
 			//figure out size of selected geometry
 			double small = 1e-06;
-			double maxdim = Convert.ToDouble(0);
-			double xval = Convert.ToDouble(0);
-			double yval = Convert.ToDouble(0);
-			double zval = Convert.ToDouble(0);
-			double totalvolume = Convert.ToDouble(0);
-			double volume = Convert.ToDouble(0);
+			double maxdim = 0;
+			double xval = 0;
+			double yval = 0;
+			double zval = 0;
+			double totalvolume = 0;
+			double volume = 0;
 			foreach (var g in sel)
 			{
 				// Bounding boxes can be unset on entities that were never regenerated, and

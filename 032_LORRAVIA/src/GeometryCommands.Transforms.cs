@@ -111,8 +111,7 @@ namespace LORRAVIA
                     Transformation transf = new Transformation();
                     transf.Translation(transl);
 
-                    var selectedGeomWithData = CAD3DGraph.getEntitiesWithData(nodes.Select(ni => TransformationNode.doTransform(ni.Node.CleanEntity, transf)));
-                    return selectedGeomWithData;
+                    return CAD3DGraph.getEntitiesWithData(nodes.Select(ni => TransformationNode.doTransform(ni.Node.CleanEntity, transf)));
                 }
                 return null;
             };
@@ -440,8 +439,7 @@ namespace LORRAVIA
             {
                 Transformation transf = win.GetTransformation();
 
-                var selectedGeomWithData = CAD3DGraph.getEntitiesWithData(nodes.Select(ni => TransformationNode.doTransform(ni.Node.CleanEntity, transf)));
-                return selectedGeomWithData;
+                return CAD3DGraph.getEntitiesWithData(nodes.Select(ni => TransformationNode.doTransform(ni.Node.CleanEntity, transf)));
             };
             var temp_geom = createTempGeom(selGeomList);
 

@@ -162,8 +162,7 @@ namespace LORRAVIA
 
                 // A false return means the background task never started and the completion
                 // handler will not run. The idle reset below covers that case.
-                var done = UndoRedo.DoActionAsync(a, Proj?.LongActionHandler, action, a.GeomArgs.CancelHandler(), EXTEND_EXTERNAL, true, true);
-                if (!done)
+                if (!UndoRedo.DoActionAsync(a, Proj?.LongActionHandler, action, a.GeomArgs.CancelHandler(), EXTEND_EXTERNAL, true, true))
                 {
                     SetProjectToIdle(project);
                 }
@@ -562,8 +561,7 @@ namespace LORRAVIA
                     SetProjectToIdle(project);
                 };
 
-                var done = UndoRedo.DoActionAsync(a, Proj?.LongActionHandler, action, null, CommandName, true, true);
-                if (!done)
+                if (!UndoRedo.DoActionAsync(a, Proj?.LongActionHandler, action, null, CommandName, true, true))
                 {
                     SetProjectToIdle(project);
                 }
