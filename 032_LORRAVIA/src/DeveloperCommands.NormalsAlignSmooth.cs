@@ -245,8 +245,7 @@ namespace LORRAVIA
                 // succeeds.
                 if (CM2Util.Repair.BasicCleanUp(efs, out efs, tet_mesh.OPts?.ToList(), out ofpts, null, out remap, null, true, true, true))
                 {
-                    AddPrimitiveGeomAction aa = new(ICADProj.GeomGraph, "dm", null, new Mesh(ofpts, efs), "Geology");
-                    UndoRedo.DoAction(aa);
+                    UndoRedo.DoAction(new AddPrimitiveGeomAction(ICADProj.GeomGraph, "dm", null, new Mesh(ofpts, efs), "Geology"));
                 }
             }
 
