@@ -143,8 +143,7 @@ namespace LORRAVIA
         // Get Designation from a GUID
         public string GetDesignation(string guid)
         {
-            string temp = properties.Find(r => r.GUID == guid)?.Designation;
-            return temp;
+            return properties.Find(r => r.GUID == guid)?.Designation;
         }
         // Get Anchor Capacity from a GUID
         public string GetAnchorCapacity(string guid)
@@ -180,8 +179,7 @@ namespace LORRAVIA
         // Get the ReferenceHyperlink from a GUID
         public override string GetReferenceHyperlink(string guid)
         {
-            string result = properties.Find(r => r.GUID == guid)?.ReferenceHyperlink;
-            return result;
+            return properties.Find(r => r.GUID == guid)?.ReferenceHyperlink;
         }
     }
 

@@ -144,8 +144,7 @@ namespace LORRAVIA
         // Get Type from a GUID
         public string GetType(string guid)
         {
-            string temp = properties.Find(r => r.GUID == guid)?.Type;
-            return temp;
+            return properties.Find(r => r.GUID == guid)?.Type;
         }
         // Get Tensile Strength from a GUID
         public string GetTensileStrength(string guid)
@@ -242,8 +241,7 @@ namespace LORRAVIA
         // Get the ReferenceHyperlink from a GUID
         public override string GetReferenceHyperlink(string guid)
         {            
-            string result = properties.Find(r => r.GUID == guid)?.ReferenceHyperlink;
-            return result;
+            return properties.Find(r => r.GUID == guid)?.ReferenceHyperlink;
         }
 
 

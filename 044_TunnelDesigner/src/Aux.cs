@@ -482,8 +482,7 @@ namespace TunnelDesigner
                 return null;
             var tol = MinEdgeLengthEstimate(c) / 100.0;
             var m = (new Region(c)).ConvertToMesh(tol, Mesh.natureType.Smooth);
-            var ap = new AreaProperties(m.Vertices, m.Triangles).Centroid;
-            return ap;
+            return new AreaProperties(m.Vertices, m.Triangles).Centroid;
         }
 
         /// <summary>

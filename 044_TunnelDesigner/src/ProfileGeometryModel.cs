@@ -683,8 +683,7 @@ namespace TunnelDesigner
         public devDept.Geometry.Plane GetOrthogonalPlane()
         {
             devDept.Geometry.Vector3D up = Up.Clone() as devDept.Geometry.Vector3D;
-            var p = new devDept.Geometry.Plane(ReferencePt.Clone() as devDept.Geometry.Point3D, up);
-            return p;
+            return new devDept.Geometry.Plane(ReferencePt.Clone() as devDept.Geometry.Point3D, up);
         }
 
         public devDept.Geometry.Plane GetProfilePlane()
@@ -702,8 +701,7 @@ namespace TunnelDesigner
             var rightDir = devDept.Geometry.Vector3D.Cross(Z, orthogonalPlane.AxisZ);
             rightDir.Normalize();
             rightDir = Aux.Chop(rightDir);
-            var ret = new devDept.Geometry.Plane(center, rightDir, Z);
-            return ret;
+            return new devDept.Geometry.Plane(center, rightDir, Z);
         }
 
         public bool InitializeWithProfileDefinition(TunnelProfileDefinition profile, devDept.Geometry.Point3D ctr)

@@ -235,8 +235,7 @@ namespace LORRAVIA
             }
             else
             {
-                double result = this.elastic_poissons_ratio * rSF[dstage].Standard_PoissonsRatio;
-                return result;
+                return this.elastic_poissons_ratio * rSF[dstage].Standard_PoissonsRatio;
             }
         }
 
@@ -864,8 +863,7 @@ namespace LORRAVIA
             }
             else
             {
-                double result = this.geometry_moment_of_inertia * rSF[dstage].Standard_MomentOfInertia;
-                return result;
+                return this.geometry_moment_of_inertia * rSF[dstage].Standard_MomentOfInertia;
             }
         }
 

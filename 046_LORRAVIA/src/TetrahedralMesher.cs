@@ -647,8 +647,7 @@ namespace LORRAVIA
             //
             if (_nIDs.Count() < 3 || (HasMidSideNodes && _nIDs.Count() < 6)) return r;
             //
-            var rv = ReverseFace(_nIDs);
-            return rv;
+            return ReverseFace(_nIDs);
         }
         //
         protected override void getElementSize(int idx, out double min, out double max)
@@ -731,8 +730,7 @@ namespace LORRAVIA
             }
             else if (N == 6)
             {
-                var rv = new List<NODEINDEX>(6) { face[2], face[1], face[0], face[4], face[3], face[5] };
-                return rv;
+                return new List<NODEINDEX>(6) { face[2], face[1], face[0], face[4], face[3], face[5] };
             }
             return null;
         }
