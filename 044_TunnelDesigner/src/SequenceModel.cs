@@ -89,14 +89,14 @@ namespace TunnelDesigner
         {
             // True even when both lists are non-null but empty, so the result means "lists
             // present" rather than "something removed".
-            var hasContent = _Sequences.Any() || Planar3D != null || Geometry3D != null;
-            if (hasContent)
+            var hasSequencesOrLists = _Sequences.Any() || Planar3D != null || Geometry3D != null;
+            if (hasSequencesOrLists)
             {
                 _Sequences.Clear();
                 Planar3D?.Clear();
                 Geometry3D?.Clear();
             }
-            return hasContent;
+            return hasSequencesOrLists;
         }
         public override void copyProperties(PropertyData other)
         {
