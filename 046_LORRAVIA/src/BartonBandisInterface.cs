@@ -30,11 +30,11 @@ namespace LORRAVIA
             set
             {
                 // As in the other models, assigning null always raises a change event.
-                if (value != (Stage)null && value.Equals((object)this._slipStage))
+                if (value != null && value.Equals((object)this._slipStage))
                     return;
                 Stage slipStage = this._slipStage;
                 this._slipStage = value;
-                this.RaisePropertyChanged(nameof(SlipStage), (object)slipStage, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(SlipStage), slipStage, value, null);
             }
         }
 
@@ -69,7 +69,7 @@ namespace LORRAVIA
                     return;
                 double jcs = this._jcs;
                 this._jcs = value;
-                this.RaisePropertyChanged(nameof(JCS), (object)jcs, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(JCS), jcs, value, null);
             }
         }
 
@@ -97,7 +97,7 @@ namespace LORRAVIA
                     return;
                 double jrc = this._jrc;
                 this._jrc = value;
-                this.RaisePropertyChanged(nameof(JRC), (object)jrc, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(JRC), jrc, value, null);
             }
         }
 
@@ -122,7 +122,7 @@ namespace LORRAVIA
                     return;
                 double frictionAngleResidual = this._FrictionAngleResidual;
                 this._FrictionAngleResidual = value;
-                this.RaisePropertyChanged(nameof(FrictionAngleResidual), (object)frictionAngleResidual, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(FrictionAngleResidual), frictionAngleResidual, value, null);
             }
         }
 
@@ -139,7 +139,7 @@ namespace LORRAVIA
                     return;
                 bool hasResidualStrength = this._hasResidualStrength;
                 this._hasResidualStrength = value;
-                this.RaisePropertyChanged(nameof(HasResidualStrength), (object)hasResidualStrength, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(HasResidualStrength), hasResidualStrength, value, null);
             }
         }
 
@@ -164,7 +164,7 @@ namespace LORRAVIA
                     return;
                 double normalStiffness = this._normalStiffness;
                 this._normalStiffness = value;
-                this.RaisePropertyChanged(nameof(NormalStiffness), (object)normalStiffness, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(NormalStiffness), normalStiffness, value, null);
             }
         }
 
@@ -189,7 +189,7 @@ namespace LORRAVIA
                     return;
                 double shearStiffness = this._shearStiffness;
                 this._shearStiffness = value;
-                this.RaisePropertyChanged(nameof(ShearStiffness), (object)shearStiffness, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(ShearStiffness), shearStiffness, value, null);
             }
         }
 
@@ -199,7 +199,7 @@ namespace LORRAVIA
 
         public override Interface clone()
         {
-            return (Interface)new BartonBandisInterface()
+            return new BartonBandisInterface()
             {
                 // The slip stage is shared by reference rather than copied. All fields are set
                 // directly, so the clone raises no events.
@@ -235,7 +235,7 @@ namespace LORRAVIA
         {
             // A null slip stage is saved as the BEFORE_FIRST UID, which fromXML reloads as
             // BEFORE_FIRST.
-            if (this._slipStage == (Stage)null)
+            if (this._slipStage == null)
                 xInterfaces.Item("SlipStage", Stage.BEFORE_FIRST.UID);
             else
                 xInterfaces.Item("SlipStage", this._slipStage.UID);
@@ -276,7 +276,7 @@ namespace LORRAVIA
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            RFCPropertyTree rfcPropertyTree = new RFCPropertyTree((IRFCProperty)this);
+            RFCPropertyTree rfcPropertyTree = new RFCPropertyTree(this);
             rfcPropertyTree.AddNodeToRoot("JCS", eRFCPropertyTreeFilters.NONE);
             rfcPropertyTree.AddNodeToRoot("JRC", eRFCPropertyTreeFilters.NONE);
             rfcPropertyTree.AddNodeToRoot("FrictionAngleResidual", eRFCPropertyTreeFilters.NONE);

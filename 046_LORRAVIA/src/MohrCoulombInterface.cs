@@ -36,11 +36,11 @@ namespace LORRAVIA
             {
                 // A null value never returns early, so assigning null always raises a change
                 // event, even when the slip stage is already null.
-                if (value != (Stage)null && value.Equals((object)this._slipStage))
+                if (value != null && value.Equals((object)this._slipStage))
                     return;
                 Stage slipStage = this._slipStage;
                 this._slipStage = value;
-                this.RaisePropertyChanged(nameof(SlipStage), (object)slipStage, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(SlipStage), slipStage, value, null);
             }
         }
 
@@ -76,7 +76,7 @@ namespace LORRAVIA
                     return;
                 double tensileStrength = this._tensileStrength;
                 this._tensileStrength = value;
-                this.RaisePropertyChanged(nameof(TensileStrength), (object)tensileStrength, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(TensileStrength), tensileStrength, value, null);
             }
         }
 
@@ -101,7 +101,7 @@ namespace LORRAVIA
                     return;
                 double peakCohesion = this._peakCohesion;
                 this._peakCohesion = value;
-                this.RaisePropertyChanged(nameof(PeakCohesion), (object)peakCohesion, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(PeakCohesion), peakCohesion, value, null);
             }
         }
 
@@ -126,7 +126,7 @@ namespace LORRAVIA
                     return;
                 double peakFrictionAngle = this._peakFrictionAngle;
                 this._peakFrictionAngle = value;
-                this.RaisePropertyChanged(nameof(PeakFrictionAngle), (object)peakFrictionAngle, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(PeakFrictionAngle), peakFrictionAngle, value, null);
             }
         }
 
@@ -151,7 +151,7 @@ namespace LORRAVIA
                     return;
                 double dilationAngle = this._dilationAngle;
                 this._dilationAngle = value;
-                this.RaisePropertyChanged(nameof(DilationAngle), (object)dilationAngle, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(DilationAngle), dilationAngle, value, null);
             }
         }
 
@@ -167,7 +167,7 @@ namespace LORRAVIA
                     return;
                 bool hasResidualStrength = this._hasResidualStrength;
                 this._hasResidualStrength = value;
-                this.RaisePropertyChanged(nameof(HasResidualStrength), (object)hasResidualStrength, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(HasResidualStrength), hasResidualStrength, value, null);
             }
         }
 
@@ -192,7 +192,7 @@ namespace LORRAVIA
                     return;
                 double strengthResidual = this._tensileStrengthResidual;
                 this._tensileStrengthResidual = value;
-                this.RaisePropertyChanged(nameof(TensileStrengthResidual), (object)strengthResidual, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(TensileStrengthResidual), strengthResidual, value, null);
             }
         }
 
@@ -221,7 +221,7 @@ namespace LORRAVIA
                     return;
                 double angleResidual = this._frictionAngleResidual;
                 this._frictionAngleResidual = value;
-                this.RaisePropertyChanged(nameof(FrictionAngleResidual), (object)angleResidual, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(FrictionAngleResidual), angleResidual, value, null);
             }
         }
 
@@ -246,7 +246,7 @@ namespace LORRAVIA
                     return;
                 double cohesionResidual = this._cohesionResidual;
                 this._cohesionResidual = value;
-                this.RaisePropertyChanged(nameof(CohesionResidual), (object)cohesionResidual, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(CohesionResidual), cohesionResidual, value, null);
             }
         }
 
@@ -263,7 +263,7 @@ namespace LORRAVIA
                     return;
                 bool isDirectional = this._isDirectional;
                 this._isDirectional = value;
-                this.RaisePropertyChanged(nameof(IsDirectional), (object)isDirectional, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(IsDirectional), isDirectional, value, null);
             }
         }
 
@@ -288,7 +288,7 @@ namespace LORRAVIA
                     return;
                 double normalStiffness = this._normalStiffness;
                 this._normalStiffness = value;
-                this.RaisePropertyChanged(nameof(NormalStiffness), (object)normalStiffness, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(NormalStiffness), normalStiffness, value, null);
             }
         }
 
@@ -313,7 +313,7 @@ namespace LORRAVIA
                     return;
                 double shearStiffness = this._shearStiffness;
                 this._shearStiffness = value;
-                this.RaisePropertyChanged(nameof(ShearStiffness), (object)shearStiffness, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(ShearStiffness), shearStiffness, value, null);
             }
         }
 
@@ -339,7 +339,7 @@ namespace LORRAVIA
             coulombInterface._normalStiffness = this._normalStiffness;
             coulombInterface._shearStiffness = this._shearStiffness;
             coulombInterface.ApplySSR = this.ApplySSR;
-            return (Interface)coulombInterface;
+            return coulombInterface;
         }
 
         public override void restoreDefaults(Units units, IStagedProject proj)
@@ -369,7 +369,7 @@ namespace LORRAVIA
         {
             // A null slip stage is saved as the BEFORE_FIRST stage UID. fromXML therefore restores
             // it as BEFORE_FIRST rather than null.
-            if (this._slipStage == (Stage)null)
+            if (this._slipStage == null)
                 xInterfaces.Item("SlipStage", Stage.BEFORE_FIRST.UID);
             else
                 xInterfaces.Item("SlipStage", this._slipStage.UID);
@@ -427,7 +427,7 @@ namespace LORRAVIA
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            RFCPropertyTree rfcPropertyTree = new RFCPropertyTree((IRFCProperty)this);
+            RFCPropertyTree rfcPropertyTree = new RFCPropertyTree(this);
             rfcPropertyTree.AddNodeToRoot("TensileStrength", eRFCPropertyTreeFilters.NONE);
             rfcPropertyTree.AddNodeToRoot("PeakCohesion", eRFCPropertyTreeFilters.NONE);
             rfcPropertyTree.AddNodeToRoot("PeakFrictionAngle", eRFCPropertyTreeFilters.NONE);

@@ -48,7 +48,7 @@ namespace LORRAVIA
                 this._normalStiffness = value;
                 // The old and new values are passed so that listeners can undo or record the
                 // change.
-                this.RaisePropertyChanged(nameof(NormalStiffness), (object)normalStiffness, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(NormalStiffness), normalStiffness, value, null);
             }
         }
 
@@ -57,7 +57,7 @@ namespace LORRAVIA
             get
             {
                 // This model never slips. Reads always give null, and writes are ignored.
-                return (Stage)null;
+                return null;
             }
             set
             {
@@ -85,7 +85,7 @@ namespace LORRAVIA
                     return;
                 double shearStiffness = this._shearStiffness;
                 this._shearStiffness = value;
-                this.RaisePropertyChanged(nameof(ShearStiffness), (object)shearStiffness, (object)value, (Dictionary<string, object>)null);
+                this.RaisePropertyChanged(nameof(ShearStiffness), shearStiffness, value, null);
             }
         }
 
@@ -97,7 +97,7 @@ namespace LORRAVIA
         {
             // The fields are copied directly, so the copy raises no change events while it is
             // built.
-            return (Interface)new NoneInterface()
+            return new NoneInterface()
             {
                 _normalStiffness = this._normalStiffness,
                 _shearStiffness = this._shearStiffness
@@ -140,7 +140,7 @@ namespace LORRAVIA
 
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
-            RFCPropertyTree rfcPropertyTree = new RFCPropertyTree((IRFCProperty)this);
+            RFCPropertyTree rfcPropertyTree = new RFCPropertyTree(this);
             int parentKey = rfcPropertyTree.AddNodeToRoot("Stiffness", eRFCPropertyTreeFilters.NONE);
             rfcPropertyTree.AddNodeAsChild(parentKey, "NormalStiffness", eRFCPropertyTreeFilters.NONE);
             rfcPropertyTree.AddNodeAsChild(parentKey, "ShearStiffness", eRFCPropertyTreeFilters.NONE);
