@@ -70,7 +70,7 @@ namespace LORRAVIA
                 {
                     double old = _horizontalSpacing;
                     _horizontalSpacing = value;
-                    this.RaisePropertyChanged("HorizontalSpacing", (object)old, (object)value);
+                    this.RaisePropertyChanged("HorizontalSpacing", old, value);
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace LORRAVIA
                 {
                     int old = _horizontal_rows;
                     _horizontal_rows = value;
-                    this.RaisePropertyChanged("HorizontalRows", (object)old, (object)value);
+                    this.RaisePropertyChanged("HorizontalRows", old, value);
                 }
             }
         }
@@ -98,7 +98,7 @@ namespace LORRAVIA
                 if (_use_horizontal_rows != value)
                 {
                     _use_horizontal_rows = value;
-                    this.RaisePropertyChanged("UseHorizontalRows", (object)old, (object)value);
+                    this.RaisePropertyChanged("UseHorizontalRows", old, value);
                 }
             }
         }
@@ -112,7 +112,7 @@ namespace LORRAVIA
                 {
                     double old = _verticalSpacing;
                     _verticalSpacing = value;
-                    this.RaisePropertyChanged("VerticalSpacing", (object)old, (object)value);
+                    this.RaisePropertyChanged("VerticalSpacing", old, value);
                 }
             }
         }
@@ -126,7 +126,7 @@ namespace LORRAVIA
                 {
                     int old = _vertical_rows;
                     _vertical_rows = value;
-                    this.RaisePropertyChanged("VerticalRows", (object)old, (object)value);
+                    this.RaisePropertyChanged("VerticalRows", old, value);
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace LORRAVIA
                 if (_use_vertical_rows != value)
                 {
                     _use_vertical_rows = value;
-                    this.RaisePropertyChanged("UseVerticalRows", (object)old, (object)value);
+                    this.RaisePropertyChanged("UseVerticalRows", old, value);
                 }
             }
         }
@@ -154,7 +154,7 @@ namespace LORRAVIA
                 {
                     double old = _horizontal_offset;
                     _horizontal_offset = value;
-                    this.RaisePropertyChanged("HorizontalOffset", (object)old, (object)value);
+                    this.RaisePropertyChanged("HorizontalOffset", old, value);
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace LORRAVIA
                 {
                     double old = _vertical_offset;
                     _vertical_offset = value;
-                    this.RaisePropertyChanged("VerticalOffset", (object)old, (object)value);
+                    this.RaisePropertyChanged("VerticalOffset", old, value);
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace LORRAVIA
                 {
                     Tuple<double, double> old = _horizontal_range;
                     _horizontal_range = value;
-                    this.RaisePropertyChanged("HorizontalRange", (object)old, (object)value);
+                    this.RaisePropertyChanged("HorizontalRange", old, value);
                 }
             }
         }
@@ -198,7 +198,7 @@ namespace LORRAVIA
                 {
                     Tuple<double, double> old = _vertical_range;
                     _vertical_range = value;
-                    this.RaisePropertyChanged("VerticalRange", (object)old, (object)value);
+                    this.RaisePropertyChanged("VerticalRange", old, value);
                 }
             }
         }
