@@ -342,7 +342,7 @@ namespace LORRAVIA
                 }
                 // Only the primitive's own subtree is removed here, unlike the arbitrary-subtree
                 // removal used for history nodes.
-                if (rkvp.Value != null && this.hasNode(rkvp.Value.UID) && !this.removeSubTreeFromGraph(rkvp.Value, (ListChanges<CAD3DNode>)null))
+                if (rkvp.Value != null && this.hasNode(rkvp.Value.UID) && !this.removeSubTreeFromGraph(rkvp.Value, null))
                 {
                     ret = false;
                 }

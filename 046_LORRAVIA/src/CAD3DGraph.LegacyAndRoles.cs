@@ -49,7 +49,7 @@ namespace LORRAVIA
                 if (addExternalSplit(proj, root, separators[separatorIndex]))
                 {
                     // Each cutter is recorded once, even when it splits several branches.
-                    if (!usedCutters.Contains((CAD3DNode)separators[separatorIndex]))
+                    if (!usedCutters.Contains(separators[separatorIndex]))
                     {
                         usedCutters.Add(separators[separatorIndex]);
                     }

@@ -452,7 +452,7 @@ namespace LORRAVIA
                 {
                     // just update the appliedProperty to now have bc's from the new sub tree
                     var cn = node as GeometryNode;
-                    if(oldToNewNodeMap.TryGetValue(cn as CAD3DNode, out CAD3DNode t)) (t as GeometryNode).ApplyProperties(cn);
+                    if(oldToNewNodeMap.TryGetValue(cn, out CAD3DNode t)) (t as GeometryNode).ApplyProperties(cn);
                 }
                 else // reapply operation
                 {

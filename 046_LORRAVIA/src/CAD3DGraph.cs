@@ -238,7 +238,7 @@ namespace LORRAVIA
                     }
                     // The preview is shown only after every mesh has passed the open-surface
                     // check.
-                    TemporaryGeom.SetPreview(previews, false, true, (List<object>)null, false, (List<string>)null, false, false, 0.15, false, 2d);
+                    TemporaryGeom.SetPreview(previews, false, true, null, false, null, false, false, 0.15, false, 2d);
                 }
             }
             // Reached when the selection produced no whole-surface nodes; it then has to yield at
@@ -262,7 +262,7 @@ namespace LORRAVIA
         /// </summary>
         private bool FindSurfacesWithinModel(CAD3DProject proj, out List<GeometryNode> surface_geometry, string entity_name, ref string error_message)
         {
-            surface_geometry = ((IEnumerable)GeometryNodesSurfaces).Cast<GeometryNode>().Where(gn => gn.CleanEntity != null).ToList();
+            surface_geometry = GeometryNodesSurfaces.Cast<GeometryNode>().Where(gn => gn.CleanEntity != null).ToList();
             if (!surface_geometry.Any())
             {
                 error_message = string.Format("Cannot create {0} from any entities within the model.", entity_name);
@@ -279,7 +279,7 @@ namespace LORRAVIA
             List<IViewIndependentEntityWrapper> wholeSurfaces = new List<IViewIndependentEntityWrapper>();
             foreach (IViewIndependentEntityWrapper wrapper in selected)
             {
-                List<devDept.Eyeshot.Entities.Mesh> disjoint = Tri.FindDisjoint(Geometer.ConvertToMesh(((IEntityContainer)wrapper).Entity, null, false, true));
+                List<devDept.Eyeshot.Entities.Mesh> disjoint = Tri.FindDisjoint(Geometer.ConvertToMesh(wrapper.Entity, null, false, true));
                 if (disjoint == null)
                 {
                     // A failed disjoint split aborts the whole selection, and the caller reports
@@ -289,7 +289,7 @@ namespace LORRAVIA
                 // Only whole, non-piece entities that are open and form a single disjoint mesh
                 // count as whole surfaces; they are returned as nodes, and the remaining selection
                 // is treated as faces to mesh.
-                if (wrapper.GetType() != typeof(EntityPiece) && Geometer.IsOpenSurface(((IEntityContainer)wrapper).Entity) && disjoint.Count == 1)
+                if (wrapper.GetType() != typeof(EntityPiece) && Geometer.IsOpenSurface(wrapper.Entity) && disjoint.Count == 1)
                 {
                     // A whole open surface that is not in the filtered surface view (wrong role or
                     // discarded) makes the whole selection invalid.
@@ -297,7 +297,7 @@ namespace LORRAVIA
                     {
                         return null;
                     }
-                    valid_non_entity_piece_nodes.Add(((ISelectableEntityModel)wrapper).ViewIndependentNode);
+                    valid_non_entity_piece_nodes.Add(wrapper.ViewIndependentNode);
                     wholeSurfaces.Add(wrapper);
                 }
             }
@@ -413,7 +413,7 @@ namespace LORRAVIA
             // Consumers get a read-only wrapper, while changes go through NodesWritable, whose
             // events drive the views and the caches.
             Nodes = new ReadOnlySuppressablePreviewableObservableCollection<CAD3DNode>(NodesWritable);
-            ((ObservableCollection<CAD3DNode>)NodesWritable).CollectionChanged += OnNodesCollectionChanged;
+            NodesWritable.CollectionChanged += OnNodesCollectionChanged;
 
             _curveSource = new CollectionViewSource();
             _curveSource.Source = Nodes;
