@@ -983,7 +983,7 @@ namespace LORRAVIA
             {
                 return -1;
             }
-            var linerElem = _face_to_linerElement[face_identifier].Find(l => (l as IJointElement).uID == liner_element_uid);
+            var linerElem = _face_to_linerElement[face_identifier].Find(l => l.uID == liner_element_uid);
             if (linerElem != null)
             {
                 return linerElem.eID;
@@ -1055,8 +1055,8 @@ namespace LORRAVIA
             {
                 return null;
             }
-            var nodes = new List<Point3D>((int)_m3D.Nodes.Count);
-            var triangles = new List<IndexTriangle>((int)_m3D.Elements.Count);
+            var nodes = new List<Point3D>(_m3D.Nodes.Count);
+            var triangles = new List<IndexTriangle>(_m3D.Elements.Count);
 
             foreach (var p in _m3D.Nodes)
             {
@@ -2588,7 +2588,7 @@ namespace LORRAVIA
                 // GetRange keeps the closest hit and every hit after it in the returned order. The
                 // walk along the support assumes the intersection tool returns hits in order along
                 // the segment.
-                allHit = new List<HitTriangle>((allHit as List<HitTriangle>).GetRange(hitI.Item1, allHit.Count() - hitI.Item1));
+                allHit = new List<HitTriangle>(allHit.GetRange(hitI.Item1, allHit.Count() - hitI.Item1));
 
             }
             if (hitI.Item1 < 0 || !allHit.Any())
