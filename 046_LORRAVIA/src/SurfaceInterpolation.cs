@@ -54,8 +54,8 @@ public class SurfaceInterpolation
         private Dictionary<Point2D, Point3D> GlobalCielings = null;
         private double GlobalMeanDistance;
         private SurfaceInterpolationMethod interpolationMethod;
-        private int minInterval = (int)RESOLUTION_STANDARD_MIN;
-        private int maxInterval = (int)RESOLUTION_STANDARD_MAX;
+        private int minInterval = RESOLUTION_STANDARD_MIN;
+        private int maxInterval = RESOLUTION_STANDARD_MAX;
 
         IList<Tuple<Entity, string, PropertyData, PropertyData>> _surfaces;
         public IList<Tuple<Entity, string, PropertyData, PropertyData>> Surfaces { get { return _surfaces; } }
@@ -73,18 +73,18 @@ public class SurfaceInterpolation
             interpolationMethod = container.BoreholeSettings.InterpolationMode;
             if (container.BoreholeSettings.SurfaceResolution == SurfaceResolutionType.Coarse)
             {
-                minInterval = (int)RESOLUTION_COARSE_MIN;
-                maxInterval = (int)RESOLUTION_COARSE_MAX;
+                minInterval = RESOLUTION_COARSE_MIN;
+                maxInterval = RESOLUTION_COARSE_MAX;
             }
             else if (container.BoreholeSettings.SurfaceResolution == SurfaceResolutionType.Standard)
             {
-                minInterval = (int)RESOLUTION_STANDARD_MIN;
-                maxInterval = (int)RESOLUTION_STANDARD_MAX;
+                minInterval = RESOLUTION_STANDARD_MIN;
+                maxInterval = RESOLUTION_STANDARD_MAX;
             }
             else if (container.BoreholeSettings.SurfaceResolution == SurfaceResolutionType.Fine)
             {
-                minInterval = (int)RESOLUTION_FINE_MIN;
-                maxInterval = (int)RESOLUTION_FINE_MAX;
+                minInterval = RESOLUTION_FINE_MIN;
+                maxInterval = RESOLUTION_FINE_MAX;
             }
 
             setBoreholes(container.getBoreholeNodes());
@@ -101,18 +101,18 @@ public class SurfaceInterpolation
             interpolationMethod = container.BoreholeSettings.InterpolationMode;
             if (container.BoreholeSettings.SurfaceResolution == SurfaceResolutionType.Coarse)
             {
-                minInterval = (int)RESOLUTION_COARSE_MIN;
-                maxInterval = (int)RESOLUTION_COARSE_MAX;
+                minInterval = RESOLUTION_COARSE_MIN;
+                maxInterval = RESOLUTION_COARSE_MAX;
             }
             else if (container.BoreholeSettings.SurfaceResolution == SurfaceResolutionType.Standard)
             {
-                minInterval = (int)RESOLUTION_STANDARD_MIN;
-                maxInterval = (int)RESOLUTION_STANDARD_MAX;
+                minInterval = RESOLUTION_STANDARD_MIN;
+                maxInterval = RESOLUTION_STANDARD_MAX;
             }
             else if (container.BoreholeSettings.SurfaceResolution == SurfaceResolutionType.Fine)
             {
-                minInterval = (int)RESOLUTION_FINE_MIN;
-                maxInterval = (int)RESOLUTION_FINE_MAX;
+                minInterval = RESOLUTION_FINE_MIN;
+                maxInterval = RESOLUTION_FINE_MAX;
             }
 
             
