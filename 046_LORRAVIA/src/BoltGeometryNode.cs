@@ -204,7 +204,7 @@ namespace LORRAVIA
         {
             List<EntityPiece> sbp;
             List<int> sbidx2pcidx;
-            _geomGraph.GetSubentitiesOnBoundary((BoundaryApplicationGeometryNode)this, out sbp, out sbidx2pcidx);
+            _geomGraph.GetSubentitiesOnBoundary(this, out sbp, out sbidx2pcidx);
 
             // The mapping is built only when every boundary sub-entity is a face; otherwise the
             // field keeps its previous value.

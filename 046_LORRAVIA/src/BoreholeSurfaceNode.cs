@@ -21,7 +21,7 @@ namespace LORRAVIA
 
         public BoreholeSurfaceNode(string uid, string name, Entity origEnt, Entity cleanEnt, LabelModel label, BoreholeApplicationNode parent,
             PropertyData materialPositive, PropertyData materialNegative, CAD3DGraph graph, bool initializeLater) :
-            base(uid, name, origEnt, cleanEnt, label, (OperationNode)parent, graph, true, initializeLater)
+            base(uid, name, origEnt, cleanEnt, label, parent, graph, true, initializeLater)
         {
             this.NodeType += "BoreholeSurface";
             this.Role = CAD3DGraph.BOREHOLE_SURFACE_ROLE;

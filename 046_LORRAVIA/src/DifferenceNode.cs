@@ -36,7 +36,7 @@ namespace LORRAVIA
             // Either operand lacking an input mesh stops the operation before any change is made.
             if (parVol == null || removed == null) return false;
 
-            List<Mesh> ms = CM2Util.Boolean.Difference(parVol, removed, (CM2Util.VolumeSkin.PartitionSettings)_gpa, GeomProcArgs.ProgressUpdateCallBack(_bw)); //updated for CM2
+            List<Mesh> ms = CM2Util.Boolean.Difference(parVol, removed, _gpa, GeomProcArgs.ProgressUpdateCallBack(_bw)); //updated for CM2
             // An empty or null boolean result keeps the old children, because clearing happens
             // only later.
             if (ms == null || ms.Count == 0) return false;

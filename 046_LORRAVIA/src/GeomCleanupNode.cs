@@ -37,7 +37,7 @@ namespace LORRAVIA
             {
                 var child = new DerivedGeometryNode(System.Guid.NewGuid().ToString(), 
                     "Clean Geometry", (Entity)null,
-                    cleanedGeometry, (OperationNode)this, GeomGraph,
+                    cleanedGeometry, this, GeomGraph,
                     true, false, null, null);
                 child.Role = CAD3DGraph.CLEANED_GEOM_ROLE;
                 // Properties come from the first stage of the first source node only; with no

@@ -102,7 +102,7 @@ namespace LORRAVIA
             if (!CM2Util.Intersect.RunHybrid(lofTriangles, out List<IndexTriangle> lofCleanTriangles,
                 lofPoints, out List<Point3D> lofCleanPoints, lofPointRoute,
                 out _, new CM2Util.IntersectSettings{}, out _, out _,
-                (CM2Util.Messenger)messenger, false, null))
+                messenger, false, null))
                 return null;
             
             return new Mesh(lofCleanPoints, lofCleanTriangles);

@@ -137,7 +137,7 @@ namespace LORRAVIA
             // A null p still rewrites the stages, but no change event is raised.
             if (p != null)
             {
-                this.RaisePropertyChanged(APPLIED_PROPERTIES, (object)(old ?? DummyPropOb), (object)p);
+                this.RaisePropertyChanged(APPLIED_PROPERTIES, old ?? DummyPropOb, p);
             }
         }
 

@@ -55,7 +55,7 @@ namespace LORRAVIA
             if (!_locationListenerAdded && parent != null && parent is PointCloudPatternOperationNode)
             {
                 _locationListenerAdded = true;
-                (parent as PropertyChangedRaiser).PropertyChanged += on_location_information_changed;
+                parent.PropertyChanged += on_location_information_changed;
             }
         }
 

@@ -563,7 +563,7 @@ namespace LORRAVIA
                                     // For 2 samples per segment, i = 4 falls in segment 4/3 = 1 at
                                     // t = (4%3)/3 = 1/3.
                                     int seg_indx = i / (settings.NumSamples + 1);
-                                    double t = (i % (settings.NumSamples + 1)) / ((double)settings.NumSamples + 1.0);
+                                    double t = (i % (settings.NumSamples + 1)) / (settings.NumSamples + 1.0);
                                     loc = (1.0 - t) * settings.Vertices[seg_indx] + t * settings.Vertices[seg_indx + 1];
                                     break;
                                 }

@@ -78,7 +78,7 @@ namespace LORRAVIA
                     {
                         DerivedGeometryNode newn = new DerivedGeometryNode(Guid.NewGuid().ToString(), gn.Name, null, em, null, GeomGraph, true, false, null);
                         newn.ApplyProperties(gn);
-                        newn.Role = (gn as CAD3DNode).Role;
+                        newn.Role = gn.Role;
                         NewGNs.Add(newn);
                         GNs.Add(gn);
                     }

@@ -68,7 +68,7 @@ namespace LORRAVIA
             name: "imprinted_node",
             origEnt: imprinted,
             cleanEnt: imprinted,
-            graph: graph as CAD3DGraph,
+            graph: graph,
             requiresSubEntities: true)
         {
             FileLabel = nameof(SurfaceImprintGeometryNode);
