@@ -77,7 +77,7 @@ namespace LORRAVIA
             initializeLists();
             // The copy constructor does not subscribe to stage events itself; copyProperties does
             // it when StagedProject is not null.
-            copyFrom((PropertyData)other);
+            copyFrom(other);
         }
 
         /// <summary>Constructor</summary>

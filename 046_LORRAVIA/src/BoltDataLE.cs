@@ -248,7 +248,7 @@ namespace LORRAVIA
             base.fromXML(xBoltData, xDoc);
 
             // Falls back to the current type's file label when the element has no BoltType entry.
-            string eBoltType = xBoltData.Item("BoltType", EnumViewConverter.GetEnumFileLabel((Enum)BoltType));
+            string eBoltType = xBoltData.Item("BoltType", EnumViewConverter.GetEnumFileLabel(BoltType));
             BoltType = (BoltType)EnumViewConverter.GetEnumValueFromFileLabel(typeof(BoltType), eBoltType);
             // The field is set directly, so loading raises no ActiveApplication change event.
             _activeApplication = xBoltData.Item("ActiveApplication", _activeApplication);
@@ -304,7 +304,7 @@ namespace LORRAVIA
         {
             base.toXML(xBoltData, xDoc);
 
-            xBoltData.Item("BoltType", EnumViewConverter.GetEnumFileLabel((Enum)BoltType));
+            xBoltData.Item("BoltType", EnumViewConverter.GetEnumFileLabel(BoltType));
             xBoltData.Item("ActiveApplication", ActiveApplication);
 
             // The count is written so that fromXML can reject files whose list is longer than the

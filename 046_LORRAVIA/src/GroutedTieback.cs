@@ -575,7 +575,7 @@ namespace LORRAVIA {
 
             // The section gets an empty filter when shear or compression is enabled. Otherwise it
             // is hidden from the tree view, as the toggle nodes are in buildTree.
-            int shearCompressionNodeID = tree.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? (RFCFilter)new RFCPropertyFilter(new eRFCPropertyTreeFilters[1]) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
+            int shearCompressionNodeID = tree.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? new RFCPropertyFilter(new eRFCPropertyTreeFilters[1]) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             tree.AddNodeAsChild(shearCompressionNodeID, "UseShearCapacity");
             if(UseShearCapacity) {
                 tree.AddNodeAsChild(shearCompressionNodeID, "ShearCapacity");

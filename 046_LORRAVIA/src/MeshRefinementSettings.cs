@@ -172,7 +172,7 @@ namespace LORRAVIA
             }
             else
             {
-                Distribution = (DistributionType)xMeshRefineSettings.Item<DistributionType>("Distribution", this.Distribution);
+                Distribution = xMeshRefineSettings.Item<DistributionType>("Distribution", this.Distribution);
             }
 
             // The XML key "ElementSize" maps to AbsoluteElementSize. Renaming it would break
@@ -183,12 +183,12 @@ namespace LORRAVIA
 
             if (version >= MESH_REFINEMENT_VERSION)
             {
-                MetricDefinition = (MetricType)xMeshRefineSettings.Item<MetricType>("MetricDefinition", this.MetricDefinition);
+                MetricDefinition = xMeshRefineSettings.Item<MetricType>("MetricDefinition", this.MetricDefinition);
             }
             if (version >= MESH_REFINEMENT_VERSION)
             {
                 this.RelativeElementSize = xMeshRefineSettings.Item("RelativeElementSize", this.RelativeElementSize);
-                this.RefinementDepth = (eRefinementDepth)xMeshRefineSettings.Item<eRefinementDepth>("RefinementDepth", this.RefinementDepth);
+                this.RefinementDepth = xMeshRefineSettings.Item<eRefinementDepth>("RefinementDepth", this.RefinementDepth);
             }
         }
         

@@ -514,7 +514,7 @@ namespace LORRAVIA
             tree.AddNodeAsChild(cap, "TensileCapacity");
             // The group is shown normally when either capacity is in use; when both are off it is
             // hidden from the PDF node.
-            int shearcomp = tree.AddNodeToRoot("Shear and Compression", UseShearCapacity || UseCompressionCapacity ? (RFCFilter)new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
+            int shearcomp = tree.AddNodeToRoot("Shear and Compression", UseShearCapacity || UseCompressionCapacity ? new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE) : new RFCPropertyNotFilter(eRFCPropertyTreeFilters.INFOVIEWER));
             tree.AddNodeAsChild(shearcomp, "UseShearCapacity");
             if (this.UseShearCapacity)
                 tree.AddNodeAsChild(shearcomp, "ShearCapacity");
