@@ -279,7 +279,7 @@ namespace LORRAVIA {
                     _boreholeContainer.Graph.addExistingNode(n);
                     // Reapplies each node's initial-stage property to every stage after it is put
                     // back.
-                    n.ApplyPropertyForAllStages(((BoreholeNode)n).AppliedProperties[_initialStage]);
+                    n.ApplyPropertyForAllStages(n.AppliedProperties[_initialStage]);
                 }
 
                 if (_newNodes.Item2 != null)
@@ -314,7 +314,7 @@ namespace LORRAVIA {
 
             foreach (var n in _oldNodes.Item1) {
                 _boreholeContainer.Graph.addExistingNode(n);
-                n.ApplyPropertyForAllStages(((BoreholeNode)n).AppliedProperties[_initialStage]);
+                n.ApplyPropertyForAllStages(n.AppliedProperties[_initialStage]);
             }
             if (_oldNodes.Item2 != null)
             {

@@ -87,7 +87,7 @@ namespace LORRAVIA
             {
                 // Compared by reference, so another entry with the same texture ID still counts as
                 // a replacement.
-                if ((object)textureInfoList[i] == (object)_oldTexture) continue;
+                if (textureInfoList[i] == _oldTexture) continue;
                 id = textureInfoList[i].ImageTextureID;
                 break;
             }

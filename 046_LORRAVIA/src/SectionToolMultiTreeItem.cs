@@ -44,7 +44,7 @@ namespace LORRAVIA
 
             foreach (var c in children)
             {
-                var sectionTreeItem = new SectionToolSingleTreeItem(this, c as SingleSectionData);
+                var sectionTreeItem = new SectionToolSingleTreeItem(this, c);
                 // New children take the group's current selection state.
                 sectionTreeItem.Selected = Selected;
                 Children.Add(sectionTreeItem);

@@ -359,12 +359,12 @@ namespace LORRAVIA
                 if (element is SectionNode)
                 {
                     var sectionData = (element as SectionNode).SingleSectionData;
-                    usedSectionData.Add((SectionData)sectionData);
+                    usedSectionData.Add(sectionData);
                 }
                 else if (element is MultiSectionNode)
                 {
                     var sectionData = (element as MultiSectionNode).MultiSectionData;
-                    usedSectionData.Add((SectionData)sectionData);
+                    usedSectionData.Add(sectionData);
                 }
                 
             }
