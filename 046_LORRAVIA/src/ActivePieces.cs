@@ -64,7 +64,7 @@ namespace LORRAVIA
                 .Concat(group.uids          .GetBytes())
                 .Concat(group.pieces.Select(p => p.Node?.UID ?? "").GetBytes())
                 .Concat(group.pieces.Select(p => (int)p.EntityLevel).GetBytes())
-                .Concat(group.pieces.Select(p => (int)p.RefID)      .GetBytes());
+                .Concat(group.pieces.Select(p => p.RefID)      .GetBytes());
 
                 // Each group is stored under its id, and load_from_archive reuses that key as the
                 // group id.
@@ -555,7 +555,7 @@ namespace LORRAVIA
                 {
                     if (ent.EntityLevel == EntityLevel.ENTITY)
                     {
-                        _activeNodeList.Add((LORRAVIA.CAD3DNode)ent.ViewIndependentNode);
+                        _activeNodeList.Add(ent.ViewIndependentNode);
                     }
                 }
             }else{
@@ -563,7 +563,7 @@ namespace LORRAVIA
                 {
                     if (ent.EntityLevel == EntityLevel.ENTITY)
                     {
-                        _activeNodeList.Remove((LORRAVIA.CAD3DNode)ent.ViewIndependentNode);
+                        _activeNodeList.Remove(ent.ViewIndependentNode);
                     }
                 }
             }

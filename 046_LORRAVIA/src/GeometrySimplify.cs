@@ -100,7 +100,7 @@ namespace LORRAVIA
                             try
                             {
                                 simplifyTime.Start();
-                                simplifier.simplify(priority, (double)target_tri_count, newVertices, newTriIndices);
+                                simplifier.simplify(priority, target_tri_count, newVertices, newTriIndices);
                                 simplifyTime.Stop();
                                 success = true;
                             }

@@ -179,7 +179,7 @@ namespace LORRAVIA
                 {
                     rss = null;
                     Console.WriteLine("Failed to parse maps for project " + project.ID.ToString() + "(" + project.Name + ")");
-                    Console.WriteLine((String)ex.ToString());
+                    Console.WriteLine(ex.ToString());
                 }
 
                 if(rss == null)
@@ -352,7 +352,7 @@ namespace LORRAVIA
                 {
                     rss = null;
                     Console.WriteLine("Failed to parse units for project " + project.ID.ToString() + "(" + project.Name + ")");
-                    Console.WriteLine((String)ex.ToString());
+                    Console.WriteLine(ex.ToString());
                 }
 
                 if (rss == null)

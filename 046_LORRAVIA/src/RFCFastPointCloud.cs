@@ -183,7 +183,7 @@ namespace LORRAVIA
 				_cubeColor = value;
 				// Only the System.Drawing colour is used for drawing; this keeps the WPF value
 				// alongside it.
-				Color = System.Drawing.Color.FromArgb((int)_cubeColor.A, (int)_cubeColor.R, (int)_cubeColor.G, (int)_cubeColor.B);
+				Color = System.Drawing.Color.FromArgb(_cubeColor.A, _cubeColor.R, _cubeColor.G, _cubeColor.B);
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace LORRAVIA
   public class SolidJointValidation : SolidJointerBase
   {
     /// <summary>Object creation of subclasses creating method</summary>
-    public static SolidJointValidation Create(StagedSolidJointer j, Mesher3D m, CAD3DGraph g) => (j != null && m != null && g != null ? new SolidJointValidation(j, m, g) : null as SolidJointValidation);
+    public static SolidJointValidation Create(StagedSolidJointer j, Mesher3D m, CAD3DGraph g) => (j != null && m != null && g != null ? new SolidJointValidation(j, m, g) : null);
 
 
     /// <summary>Joint nodes locator, connector and updater</summary>

@@ -256,7 +256,7 @@ namespace LORRAVIA
 			// Preview subscribers run before the insert, so they see the list as it was. Undo
 			// actions depend on seeing that earlier state.
 			raisePreviewStageCollectionChange(args);
-            ((IList<Stage>)_stages).Insert(indx, s);
+            _stages.Insert(indx, s);
 			// The keyed post-change processor runs only after the insert, so its handlers see the
 			// stage at indx.
 			KeyedStageCollectionChangeEventProc?.RaiseEvents(this, args);

@@ -37,10 +37,10 @@ namespace LORRAVIA
   public class SolidJointer : SolidJointerBase, ISerialHierarchicalConvertible
   {
     /// <summary>Static constructor for solid jointing stage definition, usually used during deserialization</summary>
-    public static SolidJointer Create(IMesher3D m, CAD3DGraph g, KeyedList<int, SolidJointNode> nid2sjns, KeyedHashset<int, string> tetid2uids) => (m != null && g != null && nid2sjns != null && tetid2uids != null ? new SolidJointer(m, g) { NID2SolidJointNodes = nid2sjns, TetID2UIDs = tetid2uids } : null as SolidJointer);
+    public static SolidJointer Create(IMesher3D m, CAD3DGraph g, KeyedList<int, SolidJointNode> nid2sjns, KeyedHashset<int, string> tetid2uids) => (m != null && g != null && nid2sjns != null && tetid2uids != null ? new SolidJointer(m, g) { NID2SolidJointNodes = nid2sjns, TetID2UIDs = tetid2uids } : null);
 
     /// <summary>Static constructor for solid jointing stage definition, usually used during class' instantiating</summary>
-    public static SolidJointer Create(IMesher3D m, CAD3DGraph g) => (m != null && g != null ? new SolidJointer(m, g) : null as SolidJointer);
+    public static SolidJointer Create(IMesher3D m, CAD3DGraph g) => (m != null && g != null ? new SolidJointer(m, g) : null);
 
     /// <summary>Default constructor instantiation</summary>
     protected SolidJointer(IMesher3D m, CAD3DGraph g) : base(m, g) { }

@@ -120,7 +120,7 @@ namespace LORRAVIA
             if (n_el < 1 || cummulative_len <= 0)
                 return el_len;
             else
-                return Math.Min(cummulative_len / (double)(n_el), el_len);
+                return Math.Min(cummulative_len / n_el, el_len);
         }
 
         //

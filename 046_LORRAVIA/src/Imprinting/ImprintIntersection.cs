@@ -72,7 +72,7 @@ namespace LORRAVIA.Imprinting
             IList<int> triTriInt = null;
             int runValue1 = 0, runValue2 = 0;
             if (!Intersect.Run(mergedTriangles, out mergedTriangles, mergedVertices, out mergedVertices, colorToIndexMap, out trianglesAfterMergeToBeIntersected, settings,
-                out triTriInt, out runValue1, out runValue2, (Messenger)null, false))
+                out triTriInt, out runValue1, out runValue2, null, false))
                 return false;
 
             IntersectedMesh etchersOnly = IntersectedMesh.CreateIntersectedMesh(mergedTriangles, mergedVertices, trianglesAfterMergeToBeIntersected, target.Triangles, true);
