@@ -242,7 +242,7 @@ namespace LORRAVIA
 				{
 					excavations.Add(colr);
 				}
-				else if (depe_ign.Role.Equals("Geology") || depe_ign.Role.Equals(CAD3DGraph.GEOLOGY_ROLE_PREDIVIDED))
+				else if (depe_ign.Role.Equals(CAD3DGraph.GEOLOGY_ROLE) || depe_ign.Role.Equals(CAD3DGraph.GEOLOGY_ROLE_PREDIVIDED))
 				{
 					geologies.Add(colr);
 				}
