@@ -435,7 +435,7 @@ namespace CADModelSpace
 
             List<Labels.Label> labels = new List<Labels.Label>();
             Font labFont = new Font("Microsoft Sans Serif", 8.25f,
-                System.Drawing.FontStyle.Bold, GraphicsUnit.Point, (byte)0);
+                System.Drawing.FontStyle.Bold, GraphicsUnit.Point, 0);
 
             //Add labels to entity vertices
             int n = entity.Vertices.Count();
