@@ -480,8 +480,8 @@ namespace CADModelSpace2D
             for (int angle = 0; angle < 360; angle += 10)
             {
                 double radians = devDept.Geometry.Utility.DegToRad(angle);
-                double X = ((double)onScreen.X + radius * Math.Cos(radians));
-                Y = ((double)onScreen.Y + radius * Math.Sin(radians));
+                double X = (onScreen.X + radius * Math.Cos(radians));
+                Y = (onScreen.Y + radius * Math.Sin(radians));
                 Point3D pt = new Point3D(X, Y);
                 points.Add(pt);
             }
