@@ -64,7 +64,7 @@ namespace DFN3D
         public StochasticDFNType StochasticType
         {
             // This is read-only; the type of a set is fixed once the model exists.
-            get { return ((StochasticDFNModel)_BaecherDFN).StochasticType; }
+            get { return _BaecherDFN.StochasticType; }
         }
         #endregion Property Model Type
 

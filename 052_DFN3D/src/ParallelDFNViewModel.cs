@@ -47,7 +47,7 @@ namespace DFN3D
         [DisplayName("Model Type")]
         public string StochasticType
         {
-            get { return ((StochasticDFNModel)_PllModel).StochasticType.GetDescription(); }
+            get { return _PllModel.StochasticType.GetDescription(); }
         }
         #endregion
 
