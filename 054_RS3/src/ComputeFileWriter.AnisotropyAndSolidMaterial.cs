@@ -273,7 +273,7 @@ namespace RS3
             }
             List<Point3D> pt_ctrs = anisotropicSurfaceIDToCtr[node.UID];
             RTree<List<Point3D>> tri_ctrs = anisotropicSurfaceIDToTri[node.UID];
-            Point3D ePt = ((graph.FEMeshNode.Msh as LORRAVIA.IMesher3D)).GetElementCentre(eID);
+            Point3D ePt = graph.FEMeshNode.Msh.GetElementCentre(eID);
             // The search radius is the exact distance to the nearest triangle centroid plus 10%,
             // so at least that triangle's box falls inside it and triangles whose centroid is a
             // little farther, but whose face is closer, are still considered. Example: nearest

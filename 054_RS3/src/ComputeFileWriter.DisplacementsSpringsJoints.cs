@@ -140,7 +140,7 @@ namespace RS3
                                     // current stage.
                                     if (disp.Displacement.Preset != DisplacementType.RESTRAIN_XYZ && disp.Displacement.Preset != DisplacementType.FREE_XYZ)
                                     {
-                                        List<IGraphGeometryNode> family = (d as GeometryNode).GetNextFamilyGeometry(true, true);
+                                        List<IGraphGeometryNode> family = d.GetNextFamilyGeometry(true, true);
                                         List<int> nodes;
                                         // Only the first geometry of the family is used to collect
                                         // the volume's nodes.
@@ -262,7 +262,7 @@ namespace RS3
                                             foreach (var by_face in faceAndSides[i])
                                             {
                                                 int etemp = -1;
-                                                var related = ((IMesher3D)femsh).FaceNodeIDs_To_AdjElementIDs[by_face];
+                                                var related = femsh.FaceNodeIDs_To_AdjElementIDs[by_face];
                                                 // Faces whose adjacent elements are all excavated in
                                                 // this stage get no springs.
                                                 bool succeed = getNonExcavatedElementID(related, stage, out etemp);
@@ -325,7 +325,7 @@ namespace RS3
                                                 {
                                                     if (nidToNodeCoord.ContainsKey(nid) == false)
                                                     {
-                                                        var coords = ((IMesher3D)femsh).Nodes[nid];
+                                                        var coords = femsh.Nodes[nid];
                                                         nidToNodeCoord.Add(nid, coords);
                                                     }
                                                 }
@@ -383,7 +383,7 @@ namespace RS3
                                         for (int i = 0; i < vertex.Count; i++)
                                         {
                                             var nid = vertex[i];
-                                            var coords = ((IMesher3D)femsh).Nodes[nid];
+                                            var coords = femsh.Nodes[nid];
 
                                             var fx = 0d;
                                             var fy = 0d;
@@ -393,7 +393,7 @@ namespace RS3
                                             var kz = 0d;
 
                                             int etemp = -1;
-                                            var related = ((IMesher3D)femsh).GetElementsConnectedToNode(nid);
+                                            var related = femsh.GetElementsConnectedToNode(nid);
                                             // The result of the excavation check is not used, so a
                                             // vertex spring is written whether or not its elements
                                             // are excavated.
@@ -449,7 +449,7 @@ namespace RS3
                                                     {
                                                         if (nidToNodeCoord.ContainsKey(nid) == false)
                                                         {
-                                                            var coords = ((IMesher3D)femsh).Nodes[nid];
+                                                            var coords = femsh.Nodes[nid];
                                                             nidToNodeCoord.Add(nid, coords);
                                                         }
                                                     }
@@ -483,7 +483,7 @@ namespace RS3
                                                 foreach (var by_face in faceAndSides[i])
                                                 {
                                                     int etemp = -1;
-                                                    var related = ((IMesher3D)femsh).FaceNodeIDs_To_AdjElementIDs[by_face];
+                                                    var related = femsh.FaceNodeIDs_To_AdjElementIDs[by_face];
                                                     bool succeed = getNonExcavatedElementID(related, stage, out etemp);
                                                     if (succeed)
                                                     {
@@ -636,7 +636,7 @@ namespace RS3
                     // Solid and triangle node ids are taken again from the current joint state,
                     // because earlier stages may have split nodes, and any changed id is written
                     // back to the element.
-                    var found = sjt.GetFacesOfJoint(je.Unjointed, (IMesher3D)this.femsh, out sol, out tri);
+                    var found = sjt.GetFacesOfJoint(je.Unjointed, this.femsh, out sol, out tri);
                     if (found)
                     {
                         bool updated_ids = false;

@@ -69,7 +69,7 @@ namespace RS3
                 {
                     case EntityLevel.FACE:
                         {
-                            if (femsh.GetFacesAndNormalsOn((BoundaryApplicationGeometryNode)node, out List<List<List<int>>> faces, out List<Vector3D> faceNormals) && faces.Any())
+                            if (femsh.GetFacesAndNormalsOn(node, out List<List<List<int>>> faces, out List<Vector3D> faceNormals) && faces.Any())
                             {
                                 for (int i = 0; i < faces.Count(); i++)
                                 {
@@ -191,7 +191,7 @@ namespace RS3
                         {
                             List<List<List<int>>> edges = null;
                             List<Vector3D> edgeNormals = null;
-                            if (!femsh.GetEdgesAndNormalsOn((BoundaryApplicationGeometryNode)node, out edges, out edgeNormals, false)) continue;
+                            if (!femsh.GetEdgesAndNormalsOn(node, out edges, out edgeNormals, false)) continue;
                             for (int i = 0; i < edges.Count(); i++)
                             {
                                 // These coordinates are collected but are not passed to any writer
@@ -285,7 +285,7 @@ namespace RS3
                         {
                             List<int> corner_nodes = null;
                             List<Vector3D> nodeNormals = null;
-                            if (!femsh.GetNodesAndNormalsOn((BoundaryApplicationGeometryNode)node, out corner_nodes, out nodeNormals, false)) continue;
+                            if (!femsh.GetNodesAndNormalsOn(node, out corner_nodes, out nodeNormals, false)) continue;
                             for (int i = 0; i < corner_nodes.Count(); i++)
                             {
                                 int index = corner_nodes[i];
@@ -511,7 +511,7 @@ namespace RS3
                     {
                         if (ds.SelectedFunctionID == function.UUID)
                         {
-                            df = (DiscreteFunctionStrengthFunction)function;
+                            df = function;
                             break;
                         }
                     }

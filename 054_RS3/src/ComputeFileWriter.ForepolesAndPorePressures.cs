@@ -328,8 +328,8 @@ namespace RS3
                 return res;
             }
             PFPElement pfpElement = piElement as PFPElement;
-            Stage installStage = pfpElement.install_stage as Stage;
-            Stage removalStage = pfpElement.remove_stage as Stage;
+            Stage installStage = pfpElement.install_stage;
+            Stage removalStage = pfpElement.remove_stage;
             // The top load goes on the element's start node, and the bottom load on its end node.
             int nid = (pfp_prop.ForceDisplacementPlacement == ForcePlacementType.TOP) ? pfpElement.nIDs[0] : pfpElement.nIDs[1];
             if (project.lessThan(s, installStage) || project.lessThan(removalStage, s))

@@ -556,7 +556,7 @@ namespace RS3
                                                 var load_direction = LoadGeometryNode.getLoadDirection(lc, norms[i], true);
                                                 foreach (var nids in fids[i])
                                                 {
-                                                    foreach (var eid in (project.GetFEMesh as LORRAVIA.IMesher3D).FaceNodeIDs_To_AdjElementIDs[nids])
+                                                    foreach (var eid in project.GetFEMesh.FaceNodeIDs_To_AdjElementIDs[nids])
                                                     {
                                                         var updated_nids = nids.Select(nid =>
                                                         {

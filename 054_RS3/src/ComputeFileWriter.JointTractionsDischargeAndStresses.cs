@@ -290,7 +290,7 @@ namespace RS3
         {
             // Only end nodes whose applied property is a groundwater boundary condition are
             // tested; any other case returns false.
-            if (((CAD3DNode)bc).IsEndNode())
+            if (bc.IsEndNode())
             {
                 GWBCData gwbc = (bc.ParentOperation as PropertyApplicatorNode)?.AppliedProperty as GWBCData;
                 if (gwbc != null)

@@ -117,7 +117,7 @@ namespace RS3
                     if (!_PlasticStudyRegionUsed) _PlasticStudyRegionUsed = true;
                 }
 
-                var mat_number = (project as LORRAVIA.StagedProject).lessThanOrEqual(lle.remove_stage, lle.install_stage) ? 0 :
+                var mat_number = project.lessThanOrEqual(lle.remove_stage, lle.install_stage) ? 0 :
                     layer_number + 1;
                 s += "material: plate" + mat_number;
             }
@@ -289,7 +289,7 @@ namespace RS3
             if (sjt == null) throw new Exception("Error creating lining elements");
 
             var project = this.project;
-            var c_femsh = project.GetFEMesh as IMesh3D;
+            var c_femsh = project.GetFEMesh;
             var liners = project.RS3ModelGraph.getModelLeaves().OfType<LinerGeometryNode>().ToList();
             // Sorted by node ID, so a node found twice is written once and the nodes come out in
             // ascending order.
@@ -310,7 +310,7 @@ namespace RS3
                 // it.
                 if (project.lessThan(s, installation_stage) || project.lessThan(removal_stage, s)) continue;
 
-                LiningData lprop = ((l.ParentOperation as LinerOperationNode) as PropertyApplicatorNode).AppliedProperty as LiningData;
+                LiningData lprop = (l.ParentOperation as LinerOperationNode).AppliedProperty as LiningData;
 
                 if (!liner_elements.TryGetValue(l.UID, out var layers))
                 {
@@ -417,14 +417,14 @@ namespace RS3
                             // assumes the face order the swap produces.
                             lie.nIDs = reorder_interface_element_nodes(lie.nIDs);
 
-                            string s2 = write_add_interface_element(lie, id as InterfaceData);
+                            string s2 = write_add_interface_element(lie, id);
 
                             // output liner info and infer joint info
                             new_elem_strings.Add(s2);
 
                             // Interface elements are kept in the joint tracker so joint data can
                             // be output later; removing one below takes it out again.
-                            _jtp?.Add(lie, id as InterfaceData);
+                            _jtp?.Add(lie, id);
                             
                         }
                     }

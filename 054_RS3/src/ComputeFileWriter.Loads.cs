@@ -66,7 +66,7 @@ namespace RS3
                     {
                         var el = lc.Load as ElevationLoad;
                         direction_to_max = LoadGeometryNode.getMaximumElevationPtOnLoadPoints(gravity_dir, el.Points);
-                        load_points = (el as NonUniformLoad).Points.ToList();
+                        load_points = el.Points.ToList();
                     }
 
                     foreach (LORRAVIA.LoadPoint lp in load_points)
@@ -121,7 +121,7 @@ namespace RS3
                                         // entities, not from the boundary subentities.
                                         if (lgn.IsProjectedLoad())
                                         {
-                                            var parent_cad = ((lgn.ParentOperation as CAD3DNode).Parents);
+                                            var parent_cad = (lgn.ParentOperation.Parents);
                                             str_uids = parent_cad.Select(p => p.UID);
                                         }
                                         BoundaryOnSide side = new BoundaryOnSide(femsh, str_uids ,sjt: sjt);
@@ -141,7 +141,7 @@ namespace RS3
                                             bool is_not_excavated = getNonExcavatedElementID(els, s, out eID,sjt:sjt,bc:lgn);
                                             
 
-                                            bool is_lining_present = ((femsh as ISupportElementGenerator).SupportElements.
+                                            bool is_lining_present = (femsh.SupportElements.
                                                 GetLoadApplicableLiningElements(nids, s,duration.InstallationStage,out List<ILiningElement> lelems_void, out  List<ILiningElement> lelems_excav, out List<ILiningElement> lelems_struct));
 
                                             // There is nothing to carry the load: the ground is
@@ -247,7 +247,7 @@ namespace RS3
                                                     }
                                                     if (linerelem != null)
                                                     {
-                                                        var linerelem2 = linerelem as LinerElement;
+                                                        var linerelem2 = linerelem;
 
                                                         eID = linerelem.eID;
                                                         // The liner's node IDs are updated for stage s,

@@ -434,7 +434,7 @@ namespace RS3
                     break;
                 case GWBCType.NodalFlowRate:
                     {
-                        bool is_seepage = (dbc.NodalFlowRate as GWBCData.BasicPreference).is_seepage;
+                        bool is_seepage = dbc.NodalFlowRate.is_seepage;
 
                         sp = "unknownBC: ";
                         if (is_seepage)
@@ -482,7 +482,7 @@ namespace RS3
                             return sp;
                         }
 
-                        bool is_seepage = (dbc.NodalFlowRate as GWBCData.BasicPreference).is_seepage;
+                        bool is_seepage = dbc.NodalFlowRate.is_seepage;
 
                         sp = "unknownBC: ";
                         if (is_seepage)

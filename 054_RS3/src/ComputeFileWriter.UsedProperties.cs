@@ -210,8 +210,8 @@ namespace RS3 {
 
                 if (node != null && node is LinerGeometryNode lgn && lgn.ParentOperation is LinerOperationNode op && propLib.ContainsKey(ie) && propLib[ie] is LiningData ld)
                 {
-                    var parent_install = (op as PropertyApplicatorNode).Duration.InstallationStage;
-                    var parent_removal = (op as PropertyApplicatorNode).Duration.RemovalStage;
+                    var parent_install = op.Duration.InstallationStage;
+                    var parent_removal = op.Duration.RemovalStage;
 
                     var lastStage = p.Stages.Last();
                     

@@ -206,9 +206,8 @@ namespace RS3
                     }
 
                     // The local y axis is worked out from the first two nodes and the element
-                    // normal. This needs at least two nodes, and beam_app_prop must be a BeamAxis,
-                    // or the cast throws.
-                    Vector3D yMinAxis = ((BeamAxis)beam_app_prop).getBeamMinAxisDirection(b.nodes[0], b.nodes[1], b.normal);
+                    // normal. This needs at least two nodes.
+                    Vector3D yMinAxis = beam_app_prop.getBeamMinAxisDirection(b.nodes[0], b.nodes[1], b.normal);
                     eStr += " y_Vector: ";
                     eStr += yMinAxis.X.ToString() + " " + yMinAxis.Y.ToString() + " " + yMinAxis.Z.ToString();
                 }
@@ -223,7 +222,7 @@ namespace RS3
                 for (int i = 0; i < b.nIDs.Count; i++) eStr += (b.nIDs[i] + 1).ToString() + (i < b.nIDs.Count - 1 ? "," : "");
                 eStr += "] ";
 
-                Vector3D yMinAxis = ((BeamAxis)beam_app_prop).getBeamMinAxisDirection(b.nodes[0], b.nodes[1], b.normal);
+                Vector3D yMinAxis = beam_app_prop.getBeamMinAxisDirection(b.nodes[0], b.nodes[1], b.normal);
 
                 eStr += "y_Vector: ";
                 eStr += yMinAxis.X.ToString() + " " + yMinAxis.Y.ToString() + " " + yMinAxis.Z.ToString();
