@@ -114,15 +114,15 @@ namespace RS3
 
             // The excavation and dummy properties exist before the graph is built, because graph
             // nodes may refer to them.
-            this.excavation_material = new ExcavationMaterial((IStagedProject)null);
+            this.excavation_material = new ExcavationMaterial(null);
             this.dummy_prop = new DummyProperty();
             // The graph is created and its change events are hooked before any stage is added.
             // Stage and property setup below may then raise graph events that are already handled.
             this._geomGraph = new RS3ModelGraph(this, longActionHandler, new GeometrySettings());
-            (this.RS3ModelGraph as RS3ModelGraph).PropertyChangedExtended += OnGeomExternalChanged;
-            (this.RS3ModelGraph as RS3ModelGraph).PropertyChangedExtended += base.OnGeometryNodeAppliedPropertyChanged;
-            (this.RS3ModelGraph as RS3ModelGraph).PropertyChangePreview += OnPreviewFEMeshNodeChange;
-            (this.RS3ModelGraph as RS3ModelGraph).PropertyChangedExtended += OnFEMeshNodeChanged;
+            this.RS3ModelGraph.PropertyChangedExtended += OnGeomExternalChanged;
+            this.RS3ModelGraph.PropertyChangedExtended += base.OnGeometryNodeAppliedPropertyChanged;
+            this.RS3ModelGraph.PropertyChangePreview += OnPreviewFEMeshNodeChange;
+            this.RS3ModelGraph.PropertyChangedExtended += OnFEMeshNodeChanged;
 
 
             // Used while a temporary geometry operation has undo turned off (see
@@ -406,7 +406,7 @@ namespace RS3
 
             if (msh != null)
             {
-                var runtime_mesh = (IMesh3D)msh;
+                var runtime_mesh = msh;
 
                 // The discharge section element map is derived data. It is built only if the
                 // loaded mesh does not already have it.
@@ -752,7 +752,7 @@ namespace RS3
                         }
                         if (cp_to_be_del.Any())
                         {
-                            action.PreActions.Add(new DeleteMultipleNodesAction((RS3Project)this, cp_to_be_del));
+                            action.PreActions.Add(new DeleteMultipleNodesAction(this, cp_to_be_del));
                         }                       
                     }
 
@@ -972,7 +972,7 @@ namespace RS3
                 {
                     return null;
                 }
-                PropertyData prop = ((StageDictionary<PropertyData>)gn.AppliedProperties)[s];
+                PropertyData prop = gn.AppliedProperties[s];
                 MaterialData mat = prop as MaterialData;
 
                 if (mat == null)
@@ -1572,7 +1572,7 @@ namespace RS3
                 _propertyLibrary.Add(newBolt);
 
                 //Liner
-                CompositeItem lining_item = new CompositeItem((LinerLayerData)_propertyLibrary.OfType<LinerLayerData>().ElementAt(0), this, true);
+                CompositeItem lining_item = new CompositeItem(_propertyLibrary.OfType<LinerLayerData>().ElementAt(0), this, true);
                 System.Windows.Media.Color lining_colour = lining_item.Item.Colour;
                 LiningData newLining = new LiningData(this, "Lining 1", lining_colour, lining_item);
                 newLining.restoreDefaults(this._analysisSetting.Units);
@@ -2059,7 +2059,7 @@ namespace RS3
             }
             else
             {
-                foreach (GeometryNode gn in (this as RS3Project).GeomGraph.getExternalVolumeLeaves())
+                foreach (GeometryNode gn in this.GeomGraph.getExternalVolumeLeaves())
                 {
                     PhreaticCondition phrc = this.GetPhreaticCondition(gn, currentStage);
 
@@ -2182,7 +2182,7 @@ namespace RS3
         public bool ValidateExternalGeometries(out string msg)
         {
             msg = "";
-            var externalNodes = (this as RS3Project).RS3ModelGraph?.getExternalVolumeLeaves()?.Where(gn => !CAD3DGraph.CONSTRUCTION_ROLE.Equals((gn as CAD3DNode)?.Role));
+            var externalNodes = this.RS3ModelGraph?.getExternalVolumeLeaves()?.Where(gn => !CAD3DGraph.CONSTRUCTION_ROLE.Equals((gn as CAD3DNode)?.Role));
             LORRAVIA.ExternalValidation.Error e = default;
             int badNode = default;
             if(LORRAVIA.ExternalValidation.Check(externalNodes, out e, out badNode))
