@@ -1315,7 +1315,7 @@ namespace RS3
             // The borehole bounding volume is always cleared first, even when the external stays
             // the same. Any application node this creates is reported in oldSubTrees so the caller
             // can restore it.
-            _boreholeContainer.setBoundingVolume((GeometryNode)null, out boreholeApp, out boreholeDerivedApp, false);
+            _boreholeContainer.setBoundingVolume(null, out boreholeApp, out boreholeDerivedApp, false);
             if (boreholeApp != null)
                 oldSubTrees.Add(boreholeApp);
 
@@ -1549,7 +1549,7 @@ namespace RS3
                     foreach (GeometryNode gn in Nodes.OfType<GeometryNode>())
                     {
                         QueryNode query = gn as QueryNode;
-                        if (query != null) { query.SetIntersectedGeometry(shell, (IMesher3D)feMesh, _feMeshNode != null); }
+                        if (query != null) { query.SetIntersectedGeometry(shell, feMesh, _feMeshNode != null); }
 
                         RegionOfInterestNode roi = gn as RegionOfInterestNode;
                         if (roi != null) { roi.SetIntersectedGeometry(feMesh); }
@@ -2972,9 +2972,9 @@ namespace RS3
             if (HasFEMesh)
             {
                 // The jointing flag is set on the mesh's support elements only when they exist.
-                if(((ISupportElementGenerator)FEMeshNode.Msh).SupportElements != null)
+                if(FEMeshNode.Msh.SupportElements != null)
                 {
-                    ((ISupportElementGenerator)FEMeshNode.Msh).SupportElements.AllowJointingMesh = true;
+                    FEMeshNode.Msh.SupportElements.AllowJointingMesh = true;
                 }
             }
         }

@@ -83,7 +83,7 @@ namespace RS3
             // Read outside the GUI delegate, after it has run, because the stream must be consumed
             // in file order and n is only assigned once ExecOnGUI returns.
             bool refineAroundStressGrid = _shCurrentNodeObject.ReadBoolean();
-            ((StressGridFieldPointNode) n).RefineAroundStressGrid = refineAroundStressGrid;
+            n.RefineAroundStressGrid = refineAroundStressGrid;
             
             SerialHierarchicalObjectElement transformationsETree = _shCurrentNodeObject.ReadObjectElement();
             // A null element means no transformations were saved, leaving the node's list as

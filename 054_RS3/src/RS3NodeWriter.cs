@@ -62,7 +62,7 @@ namespace RS3
 
             // Assumes the project is an RS3Project; any other project type makes rs3project null
             // and the next line throws.
-            var rs3project = (project as RS3Project) as RS3Project;
+            var rs3project = project as RS3Project;
             var imprint_lookup = rs3project.RS3ModelGraph.imprinted_lookup;
             lookup.Write(imprint_lookup.Count);
             foreach (var map in imprint_lookup)
@@ -426,7 +426,7 @@ namespace RS3
 
         protected void CreateImportEX3ExternalOperationNode(LORRAVIA.DivideAllOperationNode n)
         {
-            createFidMappedOperationNOde(n as LORRAVIA.FidMappedOperationNode);
+            createFidMappedOperationNOde(n);
         }
 
         protected override void WriteBody(object sender, DoWorkEventArgs e)
@@ -845,7 +845,7 @@ namespace RS3
         protected void CreateEmbeddedImprintedNode(LORRAVIA.EmbeddedImprintNode n)
         {
             CreateCommonNodeData(n);
-            new LORRAVIA.EyeshotBinWriter(_shDoc, _shCurrentNodeObject, project).WriteElements(new Entity[] { (n as LORRAVIA.GeometryNode).Entity });
+            new LORRAVIA.EyeshotBinWriter(_shDoc, _shCurrentNodeObject, project).WriteElements(new Entity[] { n.Entity });
 
             var map = n.GetMapping();
             _shCurrentNodeObject.Write(map.Count);
