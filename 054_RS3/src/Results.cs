@@ -3316,7 +3316,7 @@ namespace RS3
 			// digit boundary: with 9 stages the width is 1, with 10 stages it is 2 (so stage 3
 			// becomes "03"), with 100 stages it is 3. NumStages must be at least 1, since Log10 of
 			// zero is negative infinity and the cast gives an unusable width.
-			int numStageDigits = 1 + (int)Math.Log10((double)stageSource.NumStages);
+			int numStageDigits = 1 + (int)Math.Log10(stageSource.NumStages);
 			string stageFormatStr = "{0:D" + numStageDigits + "}";
 			int stageIndex = -1;
 			if (srf == LORRAVIA.SRFValue.SRFNONE)

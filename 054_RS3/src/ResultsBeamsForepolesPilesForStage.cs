@@ -350,7 +350,7 @@ namespace RS3
                 // The number of element slots covers everything from BEAM_ELEMENT_LOAD_X through
                 // TOTAL_BEAM_NONCOMPUTED_TYPES inclusive. That leaves room for the derived total,
                 // which computeNonReadDataType fills in later.
-                int numDataTypes = (int)(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NONCOMPUTED_TYPES - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES + 1);
+                int numDataTypes = ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NONCOMPUTED_TYPES - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_NODE_TYPES + 1;
                 this._elementResults = new System.Collections.Generic.Dictionary<int, System.Tuple<double, double, double>>[numDataTypes];
                 for (int i = 0; i < numDataTypes; ++i)
                 {
@@ -371,7 +371,7 @@ namespace RS3
                 System.Collections.Generic.HashSet<int> elementIDs = this.BeamsForepolesPilesResultsMetaData.getInterfaceElementIDs(this.OtherMaterialResults.CurrentStage);
                 // The interface slots likewise run through INTERFACE_NONCOMPUTED_TYPES_FLAG
                 // inclusive, which leaves room for the derived interface magnitude.
-                int numDataTypes = (int)(ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES + 1);
+                int numDataTypes = ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.INTERFACE_NONCOMPUTED_TYPES_FLAG - ResultsBeamsForepolesPilesMetaData.BFP_DATA_TYPES.TOTAL_BEAM_ONLY_TYPES + 1;
                 this._interfaceElementResults = new System.Collections.Generic.Dictionary<int, System.Tuple<double, double, double>>[numDataTypes];
                 for (int i = 0; i < numDataTypes; ++i)
                 {

@@ -563,7 +563,7 @@ namespace RS3
             {
                 foreach (IPFPElement pfp in kvp.Value)
                 {
-                    if (((IElement)pfp).eID == -1)
+                    if (pfp.eID == -1)
                     {
                         return false;
                     }

@@ -27,7 +27,7 @@ namespace RS3
 
 			var boltsVisualDataTypes = BoltsResultsMetaData.getAllDisplayedAndNondisplayedBoltDataTypes();
 				
-			_summaryStats = new Dictionary<ulong, LORRAVIA.SummaryStatistics>((int)boltsVisualDataTypes.Count);
+			_summaryStats = new Dictionary<ulong, LORRAVIA.SummaryStatistics>(boltsVisualDataTypes.Count);
 			_summaryStats.Clear();
 			foreach (var summaryStatDataType in boltsVisualDataTypes)
 			{
@@ -1111,7 +1111,7 @@ namespace RS3
 				}
 				var solidNodeDataType = ResultsBoltsMetaData.getSolidNodeDataType(realDataType);
 				// initialize data
-				numericalData.initialize_data((int)_nodeResults.Count);
+				numericalData.initialize_data(_nodeResults.Count);
 				foreach (var nodeIDandDisplacement in _nodeResults)
 				{
 					double displacement = double.MaxValue;

@@ -1445,7 +1445,7 @@ namespace RS3
                         // makes it valid as a list index here.
                         Tuple<Stage, Stage> duration = sections[sectionElement.elementID.Item3].duration;
 
-                        isInStage = ((StagedProject)CachedResults.Project).lessThanOrEqual(duration.Item1, stage) && ((StagedProject)CachedResults.Project).lessThan(stage, duration.Item2);
+                        isInStage = CachedResults.Project.lessThanOrEqual(duration.Item1, stage) && CachedResults.Project.lessThan(stage, duration.Item2);
                     }
                     else
                     {
@@ -1498,7 +1498,7 @@ namespace RS3
                     {
                         Tuple<Stage, Stage> duration = sections[sectionElement.elementID.Item3].duration;
 
-                        isInStage = ((StagedProject)CachedResults.Project).lessThanOrEqual(duration.Item1, stage) && ((StagedProject)CachedResults.Project).lessThan(stage, duration.Item2);
+                        isInStage = CachedResults.Project.lessThanOrEqual(duration.Item1, stage) && CachedResults.Project.lessThan(stage, duration.Item2);
                     }
                     else
                     {
@@ -1545,7 +1545,7 @@ namespace RS3
                         {
                             Tuple<Stage, Stage> duration = sections[sectionElement.elementID.Item3].duration;
 
-                            isInStage = ((StagedProject)CachedResults.Project).lessThanOrEqual(duration.Item1, stage) && ((StagedProject)CachedResults.Project).lessThan(stage, duration.Item2);
+                            isInStage = CachedResults.Project.lessThanOrEqual(duration.Item1, stage) && CachedResults.Project.lessThan(stage, duration.Item2);
                         }
                         else
                         {

@@ -66,7 +66,7 @@ namespace RS3
             uint crc = 0;
             try
             {
-                using (System.IO.StreamReader reader = new System.IO.StreamReader((System.IO.Stream)File.Open(Results.getEngineCRCFilename(BaseFileName), System.IO.FileMode.Open)))
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(File.Open(Results.getEngineCRCFilename(BaseFileName), System.IO.FileMode.Open)))
                 {
                     crc = Convert.ToUInt32(reader.ReadToEnd());
                 }
@@ -89,7 +89,7 @@ namespace RS3
             uint computeCRC = 0;
             try
             {
-                using (System.IO.StreamReader reader = new System.IO.StreamReader((System.IO.Stream)File.Open(crcFilename, System.IO.FileMode.Open)))
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(File.Open(crcFilename, System.IO.FileMode.Open)))
                 {
                     computeCRC = Convert.ToUInt32(reader.ReadToEnd());
                 }
@@ -122,7 +122,7 @@ namespace RS3
             string srfFilename = Results.getInterstageSrfFilename(BaseFileName);
             if (File.Exists(srfFilename))
             {
-                using (System.IO.StreamReader reader = new System.IO.StreamReader((System.IO.Stream)File.Open(srfFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read)))
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(File.Open(srfFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read)))
                 {
                     string line;
                     while ((line = reader.ReadLine()) != null)

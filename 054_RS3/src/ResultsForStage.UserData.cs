@@ -40,7 +40,7 @@ namespace RS3
                 // elementID is 1-based, but GetElementAtStage takes a 0-based index, hence the
                 // subtraction. The vertex list is fetched for CurrentStage, so the centre follows
                 // the element as it exists at the stage being queried.
-                IReadOnlyList<int> meshVerts = (Cache.Project.RS3ModelGraph.FEMeshNode.Msh as LORRAVIA.IJointedMesher3D).GetElementAtStage(elementID - 1, CurrentStage);
+                IReadOnlyList<int> meshVerts = Cache.Project.RS3ModelGraph.FEMeshNode.Msh.GetElementAtStage(elementID - 1, CurrentStage);
 
                 // Starting at the origin makes the loop below a plain coordinate sum that the
                 // division then turns into an average.
@@ -4314,12 +4314,12 @@ namespace RS3
                                 // first test then fails. The range test accepts element IDs 1 to
                                 // Count inclusive. For example, with 500 quality rows, ID 1 and ID
                                 // 500 pass and ID 501 returns the marker.
-                                if (Cache?.Project?.RS3ModelGraph?.FEMeshNode?.Msh?.QualityMeasure != null && elementID >= 1 && (elementID - 1) < (Cache.Project.RS3ModelGraph.FEMeshNode.Msh as LORRAVIA.IMesher3D).QualityMeasure.Count)
+                                if (Cache?.Project?.RS3ModelGraph?.FEMeshNode?.Msh?.QualityMeasure != null && elementID >= 1 && (elementID - 1) < Cache.Project.RS3ModelGraph.FEMeshNode.Msh.QualityMeasure.Count)
                                 {
                                     // Element IDs are 1-based while the quality list is 0-based,
                                     // so ID 1 reads row 0. Only the first entry of the element's
                                     // quality row is reported.
-                                    v = (Cache.Project.RS3ModelGraph.FEMeshNode.Msh as LORRAVIA.IMesher3D).QualityMeasure[elementID - 1][0];
+                                    v = Cache.Project.RS3ModelGraph.FEMeshNode.Msh.QualityMeasure[elementID - 1][0];
                                 }
                                 break;
                             // A user-data variable with no case above returns the marker. Adding a

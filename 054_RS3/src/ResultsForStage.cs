@@ -278,8 +278,8 @@ namespace RS3
             {
                 int idx;
                 if (Results.getDidNotCompute(Cache.BaseFileName,
-                    ((LORRAVIA.StagedProject)Cache.Project).getIndex(CurrentStage),
-                                             (LORRAVIA.IStagedProject)Cache.Project, out idx))
+                    Cache.Project.getIndex(CurrentStage),
+                                             Cache.Project, out idx))
                 {
                     EngineErrorStatus = Results.EngineError.NORESULTS;
                 }
@@ -294,7 +294,7 @@ namespace RS3
                 file.Reader.ReadUInt64(); // engine version
                 file.Reader.ReadUInt64(); // num dof per node
                 // total num of nodes
-                ulong iNumNodes = (ulong)file.Reader.ReadUInt64();
+                ulong iNumNodes = file.Reader.ReadUInt64();
                 // The CPU time field exists only from RESULTS_FILE_VERSION_WITH_ENGINE_VERSION on;
                 // older files end the header after the node count, so reading it there would run
                 // past the header.
@@ -312,8 +312,8 @@ namespace RS3
             // NONCONVERGENCE replaces the NONE status set in the constructor; it is checked only
             // after a successful read.
             if (Results.getDidNotConverge(Cache.BaseFileName,
-                                          ((LORRAVIA.StagedProject)Cache.Project).getIndex(CurrentStage),
-                                          (LORRAVIA.IStagedProject)Cache.Project))
+                                          Cache.Project.getIndex(CurrentStage),
+                                          Cache.Project))
             {
                 EngineErrorStatus = Results.EngineError.NONCONVERGENCE;
             }

@@ -725,7 +725,7 @@ namespace RS3 {
             // reads this map.
             foreach(KeyValuePair<int, Tuple<double, double, double, double, double, double>> elementMatResultPair in _elementResults[0]) {
                 if(!elementIDToLayerID.ContainsKey(elementMatResultPair.Key)) {
-                    elementIDToLayerID.Add(elementMatResultPair.Key, (ResultsJointsMetaData.JointPlanarStackSectionLayerIdentifier)(null));
+                    elementIDToLayerID.Add(elementMatResultPair.Key, null);
                 }
             }
             return elementIDToLayerID;

@@ -1548,9 +1548,9 @@ namespace RS3
             if (this._nodeResults != null && nodeID != -1 && this._nodeResults.TryGetValue(nodeID, out displacementInGlobal) && displacementInGlobal == null)
             {
                 displacementInGlobal = new Vector3D();
-                displacementInGlobal.X = this.OtherMaterialResults.Solids.getNodalValue((ulong)(nodeID - 1), (ulong)0, null, null);
-                displacementInGlobal.Y = this.OtherMaterialResults.Solids.getNodalValue((ulong)(nodeID - 1), (ulong)1, null, null);
-                displacementInGlobal.Z = this.OtherMaterialResults.Solids.getNodalValue((ulong)(nodeID - 1), (ulong)2, null, null);
+                displacementInGlobal.X = this.OtherMaterialResults.Solids.getNodalValue((ulong)(nodeID - 1), 0, null, null);
+                displacementInGlobal.Y = this.OtherMaterialResults.Solids.getNodalValue((ulong)(nodeID - 1), 1, null, null);
+                displacementInGlobal.Z = this.OtherMaterialResults.Solids.getNodalValue((ulong)(nodeID - 1), 2, null, null);
             }
 
             if (useglobalbyforce || this.LinersResultsMetaData.CoordinateFrameSource == ResultsLinersMetaData.GLOBAL_COORDINATE_FRAME_SOURCE)

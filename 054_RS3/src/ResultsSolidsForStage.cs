@@ -1135,7 +1135,7 @@ namespace RS3
             // walk stops at the first stage that is neither, or at BEFORE_FIRST.
             while (refStage != RS3Stage.BEFORE_FIRST && funcDynamicStage(refStage))
             {
-                refStage = ((StagedProject)this.OtherMaterialResults.Cache.Project).previous(refStage);
+                refStage = this.OtherMaterialResults.Cache.Project.previous(refStage);
             }
             return refStage;
         }
@@ -1782,7 +1782,7 @@ namespace RS3
             UInt64 totalStressDataTypeEnd = (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.STRESS_DEVIATORIC_TOTAL_FROM_ENGINE;
             UInt64 effStressComponentBegin = (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.STRESS_P_MAJOR;
             UInt64 indexPWPTotalData = (UInt64)ResultsSolidsMetaData.SOLID_DATA_TYPES.PWP_TOTAL;
-            UInt64 nodeMaterialTypeOffset = (UInt64)ResultsForStage.NUM_POINT_RESULTS;
+            UInt64 nodeMaterialTypeOffset = ResultsForStage.NUM_POINT_RESULTS;
             if (this.getDataTypeRead(effStressComponentBegin) && this.getDataTypeRead(indexPWPTotalData))
             {
                 //if the stress and pore pressure have been read - then we can compute the total stress
