@@ -372,7 +372,7 @@ namespace RS3
                     // A non-null result means the solid on the far side has joint IDs for every
                     // node of this face at this stage, so the outermost interface layer can share
                     // them instead of making new nodes.
-                    var volface = GetSolidElementJointFace(sJointer, (lnr as CADNode).UID, connected, stage); // State of solid mesh outside interface layer
+                    var volface = GetSolidElementJointFace(sJointer, lnr.UID, connected, stage); // State of solid mesh outside interface layer
                     bool has_sibling_neighbor = volface is not null;
 					var twin = has_sibling_neighbor ? new List<int>(volface) : new List<int>();
 					foreach (var lnrlayer in iLayers) // Assumed to be sorted from high to low
@@ -483,12 +483,12 @@ namespace RS3
                         }
                     }
                 }
-                if (!lnr_to_interfaces.ContainsKey((lnr as CADNode).UID))
+                if (!lnr_to_interfaces.ContainsKey(lnr.UID))
 				{
-					lnr_to_interfaces[(lnr as CADNode).UID] = new List<Interfacing>();
+					lnr_to_interfaces[lnr.UID] = new List<Interfacing>();
 				}
-				var iface = new Interfacing((lnr as CADNode).UID, stage, stage_rm, iLayers, jnID_ci, jnID2jn_ci, jnFace2interface_ci);
-                lnr_to_interfaces[(lnr as CADNode).UID].Add(iface);
+				var iface = new Interfacing(lnr.UID, stage, stage_rm, iLayers, jnID_ci, jnID2jn_ci, jnFace2interface_ci);
+                lnr_to_interfaces[lnr.UID].Add(iface);
             }
         }
 
@@ -722,7 +722,7 @@ namespace RS3
         public bool GetLiningElementNodeStaging(LinerGeometryNode lnr, ILiningElement le, out Dictionary<Stage, IReadOnlyList<ValueTuple<int, int, int>>> stage2inodes) // nID, Layer, rID
         {
             stage2inodes = new Dictionary<Stage, IReadOnlyList<ValueTuple<int, int, int>>>();
-            if (lnr is null || !lnr_to_interfaces.ContainsKey((lnr as CADNode).UID))
+            if (lnr is null || !lnr_to_interfaces.ContainsKey(lnr.UID))
             {
                 return false;
             }
@@ -739,7 +739,7 @@ namespace RS3
             // on meshes with midside nodes and 3 places in otherwise, matching the face node
             // count.
             var d1 = HasMidsideNodes() ? 6 : 3;
-            var ifaces = lnr_to_interfaces[(lnr as CADNode).UID];
+            var ifaces = lnr_to_interfaces[lnr.UID];
             for (int iface_i = 0; iface_i < ifaces.Count; iface_i++)
             {
                 var iface = ifaces[iface_i];
@@ -747,8 +747,8 @@ namespace RS3
 				{
 					// Plain liner elements look at the nearest interface layer below them;
 					// interface elements use their own layer.
-					var neighbor_i = le is LinerInterfaceElement ? le.layer : GetDependentInterfaceLayer((lnr as CADNode).UID, le.layer, le.install_stage); // Access the affected face on neighbor cell
-                    bool is_interfacing = IsInterfacingChanging((lnr as CADNode).UID, iface, neighbor_i);
+					var neighbor_i = le is LinerInterfaceElement ? le.layer : GetDependentInterfaceLayer(lnr.UID, le.layer, le.install_stage); // Access the affected face on neighbor cell
+                    bool is_interfacing = IsInterfacingChanging(lnr.UID, iface, neighbor_i);
                     if (is_interfacing)
 					{
 						for (int i = 0; i < le.nIDs_unjointed.Count(); i++)

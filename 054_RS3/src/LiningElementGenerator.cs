@@ -729,7 +729,7 @@ namespace RS3
 			// We define the bald liners elements as the determined boundary faces of the solid bodies by comparing the geometry 
 			// of the liner onto a solid element. Effectively, the boundary found by the soild element scan (GetElementGeometryOn)
 			// is mapped onto the points that satisfy the liner geometry constraint.
-			this._m3D.GetFacesAndNormalsOn((BoundaryApplicationGeometryNode)this._lnr, out this._faces, out this._normals, out this._subEntityPieceIdx, out this._faceIDs);
+			this._m3D.GetFacesAndNormalsOn(this._lnr, out this._faces, out this._normals, out this._subEntityPieceIdx, out this._faceIDs);
 			// The normals are taken from the liner's own orientation, so every later dot-product
 			// test uses that side convention.
 			this._normals = this._normals.ConvertAll(n => this._lnr.orientNormal(n));

@@ -162,7 +162,7 @@ namespace RS3
                             {
                                 foreach (ILiningElement liner in adjLining)
                                 {
-                                    linerUID = (liner as IJointElement).uID;
+                                    linerUID = liner.uID;
                                     // pick lowest remove stage because stage of jd < stage of liner
                                     removal_stage =
                                         _staged_project.lessThan(liner.remove_stage, removal_stage)
@@ -252,7 +252,7 @@ namespace RS3
                         {
                             foreach (ILiningElement liner in adjLining)
                             {
-                                linerUID = (liner as IJointElement).uID;
+                                linerUID = liner.uID;
                                 // pick lowest remove stage because stage of jd < stage of liner
                                 removal_stage =
                                     _staged_project.lessThan(liner.remove_stage, removal_stage)
