@@ -57,17 +57,17 @@ namespace RS3
         public override bool perform()
         {
             Mesher3D msh = null;
-            RFCBackgroundWorker.RunOnGUIIfPossible((Action)(() => {
+            RFCBackgroundWorker.RunOnGUIIfPossible(() => {
                 msh = setup_mesh();
-            }), _bw);
+            }, _bw);
             if (msh == null) return false;
             if (!msh.Mesh(out Log, _gpa, _bw) || msh.IsEmpty()) return false;
-            return RFCBackgroundWorker.RunOnGUIIfPossible((Func<bool>)(() => {
+            return RFCBackgroundWorker.RunOnGUIIfPossible(() => {
                 clearChildren();
                 string mesh_name = _proj?.MeshSetting?.IsHybrid == true ?
                     "Hybrid Mesh" :
                     _meshSettings.ElementType.ToString() + " FE Mesh" + _nameTag;
-                MeshGeomNode = new MeshGeometryNode(Guid.NewGuid().ToString(), mesh_name, msh as Mesher3D, this, _proj);
+                MeshGeomNode = new MeshGeometryNode(Guid.NewGuid().ToString(), mesh_name, msh, this, _proj);
                 // Long parent-linking runs are batched in a list operation, which must be ended
                 // after the loop.
                 bool list_op = GeomGraph.getShouldBeginLongNodeListOperation(_volumes.Count);
@@ -81,7 +81,7 @@ namespace RS3
                 if (list_op) GeomGraph.endLongNodeListOperation();
                 // Succeeds only when at least one parent is linked and the mesh is the only child.
                 return Parents != null && Parents.Count > 0 && Children != null && Children.Count == 1;
-            }), _bw);
+            }, _bw);
         }
         protected virtual Mesher3D setup_mesh()
         {

@@ -73,9 +73,9 @@ namespace RS3
             IList<GeometryNode> gns = _graph.getExternalVolumeLeaves();
             if (gns == null || _meshOptions == null) return null;
             MeshOperationNode op = null;
-            RFCBackgroundWorker.RunOnGUIIfPossible((Action)(() => {
+            RFCBackgroundWorker.RunOnGUIIfPossible(() => {
                 op = new MeshOperationNode2017(Guid.NewGuid().ToString(), "<mesh>", gns, _meshOptions, _graph.RS3Proj, GeomArgs, Worker);
-            }), Worker);
+            }, Worker);
             return op;
         }
     }

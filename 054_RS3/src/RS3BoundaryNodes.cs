@@ -42,8 +42,8 @@ namespace RS3
       if (_DFNSubTree == null)
       {
         // Add dfn operation establishes spatial reference through UI, so it runs on the GUI thread if possible
-        RFCBackgroundWorker.RunOnGUIIfPossible((Action)(() =>
-        { _DFNSubTree = _proj.RS3ModelGraph.addDFN(_dfn_settings, _dfn_data); }), _bw);
+        RFCBackgroundWorker.RunOnGUIIfPossible(() =>
+        { _DFNSubTree = _proj.RS3ModelGraph.addDFN(_dfn_settings, _dfn_data); }, _bw);
         ok = _DFNSubTree != null;
       }
       else
@@ -74,7 +74,7 @@ namespace RS3
       // separately.
       foreach (DFNSetNode n in _DFNSubTree)
       {
-        ok &= _proj.RS3ModelGraph.removeSubTreeFromGraph((GeometryNode)n);
+        ok &= _proj.RS3ModelGraph.removeSubTreeFromGraph(n);
       }
 
       if (!ok)

@@ -87,7 +87,7 @@ namespace RS3.IO
                     // The block model function and the libraries belong to the GUI thread, so
                     // everything that touches them is marshalled there and runs before the loop
                     // goes on.
-                    Project.LongActionHandler.ExecOnGUI((System.Action)(() =>
+                    Project.LongActionHandler.ExecOnGUI(() =>
                     {
                         //blockmodelfunction should have been deserialized in the projection deserialization.
                         var blockModelFunction = functionLibrary.BlockModelFunction;
@@ -117,7 +117,7 @@ namespace RS3.IO
                                 break;
                             }
                         }
-                    }));
+                    });
                     // Data left over in the node means the stored layout does not match what was
                     // read, so the load is marked as failed and reading stops.
                     if (!_shCurrentNodeObject.getIsEndOfObject())

@@ -37,7 +37,7 @@ namespace RS3.IO
             sw.Restart();
             // Without a background worker nothing is written, because the whole body runs inside
             // this call.
-            bw?.LongActionHandler.ExecOnGUI((System.Action)(() =>
+            bw?.LongActionHandler.ExecOnGUI(() =>
             {
                 //get the blockModleFunctionData
                 var blockModelFunctionData = _rs3Proj.PropertyFunctions.BlockModelFunction;
@@ -73,7 +73,7 @@ namespace RS3.IO
 
                 //write the blockmodel to temp file
                 string tempFile = Path.GetTempFileName();
-                FileWriterHelper.WriteBlockModel((BlockModelNew)(blockModelFunctionData.BlockModelNew), tempFile, matIDtoMatRow);
+                FileWriterHelper.WriteBlockModel(blockModelFunctionData.BlockModelNew, tempFile, matIDtoMatRow);
 
                 //add file to archive create subfile need filename as key, not full directory
 
@@ -81,7 +81,7 @@ namespace RS3.IO
 
                 bw.ReportProgress(100);
                 bw.Result = true;
-            }));
+            });
         }
 
         protected override void WriteHeader(Stream stream)
