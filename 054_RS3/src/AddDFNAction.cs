@@ -212,7 +212,7 @@ namespace RS3
                 // value, Undo returns false.
                 if (_oldtooldata == null && _proj.GetDFN(_tooldata.ID, out w) && w != null)
                 {
-                    _oldtooldata = w as Tooler.ToolData;
+                    _oldtooldata = w;
                 }
                 if (!_proj.ReplaceToolData(_tooldata))
                 {

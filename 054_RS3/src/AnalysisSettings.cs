@@ -510,7 +510,7 @@ namespace RS3
         public void fromXML(XObjectElement xAnalysisSettings, XDocumentWithMetadata xDoc)
         {
 
-            ((DefaultsContainer)Units).fromXML(xAnalysisSettings.ObjectElement("Units"), xDoc);
+            Units.fromXML(xAnalysisSettings.ObjectElement("Units"), xDoc);
             // This value may be replaced below with the default direction when the file carries no
             // analysis version newer than 0.0.
             GravityDirection = xAnalysisSettings.Item("GravityDirection", GravityDirection);
@@ -576,7 +576,7 @@ namespace RS3
         /// </summary>
         public XObjectElement toXML(XObjectElement xAnalysisSettings, XDocumentWithMetadata xDoc)
         {
-            xAnalysisSettings.Add(((DefaultsContainer)Units).toXML(new XObjectElement("Units", typeof(Units)), xDoc));
+            xAnalysisSettings.Add(Units.toXML(new XObjectElement("Units", typeof(Units)), xDoc));
             xAnalysisSettings.Item("GravityDirection", GravityDirection);
             xAnalysisSettings.Item("AnalysisMethod", (int)Method);
             xAnalysisSettings.Item("SolverType", (int)Solver);

@@ -122,7 +122,7 @@ namespace RS3
             double retVal = double.MaxValue;
             if (m_mat_data.Contains(material.ID))
             {
-                retVal = (double)m_mat_data[material.ID].value;
+                retVal = m_mat_data[material.ID].value;
             }
             return retVal;
         }
@@ -132,7 +132,7 @@ namespace RS3
             int retVal = 0;
             if (m_mat_data.Contains(material.ID))
             {
-                retVal = (int)m_mat_data[material.ID].count;
+                retVal = m_mat_data[material.ID].count;
             }
             return retVal;
         }

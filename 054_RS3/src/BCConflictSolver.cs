@@ -101,7 +101,7 @@ namespace RS3
             }
 
             // Get the parents
-            foreach (GeometryNode og in ((CAD3DNode)operation).Parents)
+            foreach (GeometryNode og in operation.Parents)
             {
                 oparent.Add(og);
             }
@@ -262,7 +262,7 @@ namespace RS3
             // Determine affected operations
             foreach (BoundaryApplicationGeometryNode bg in current)
             {
-                hash.Add((bg as GeometryNode).ParentOperation as PropertyApplicatorNode);
+                hash.Add(bg.ParentOperation as PropertyApplicatorNode);
             }
 
             // Calculate solution

@@ -80,7 +80,7 @@ namespace RS3
       // Plastic behaviour is off by default even though this class is plastic-only; the defaults
       // describe an elastic starting state.
       IsPlastic = false;
-      TensileStrength = units.convert_pressure((double)0, 1);
+      TensileStrength = units.convert_pressure(0, 1);
       // Angles are kept in degrees; the critical angle default of 25 stays below the 35 peak
       // angle, within the displayed [0, FrictionAngle] range.
       FrictionAngle = 35; // Deg
