@@ -119,7 +119,7 @@ namespace RS3
             RS3ModelGraph graph = (RS3ModelGraph)GeomGraph;
             var proj = graph.StagedProject as Project;
             // bw is always null here, so the stopwatch and progress code below never run.
-            RFCBackgroundWorker bw = null as RFCBackgroundWorker;
+            RFCBackgroundWorker bw = null;
             Stopwatch watch = null;
             if (bw != null) { watch = new Stopwatch(); watch.Restart(); }
 
@@ -128,7 +128,7 @@ namespace RS3
 
             _triangleElementIDs.Clear();
 
-            IMesh3D volumeMesh = graph.FEMeshNode.Msh as IMesh3D;
+            IMesh3D volumeMesh = graph.FEMeshNode.Msh;
 
 
             // Collect geometry to deform

@@ -147,7 +147,7 @@ namespace RS3
             var verticalAxis = Vector3D.AxisZ;
             foreach (EntityPiece pieceid in this.SubEntityPieces)  // loop through each id
             {
-                normal = (pieceid as EntityPiece)?.GetNormal(null);
+                normal = pieceid?.GetNormal(null);
                 // A piece with a null or zero normal counts as a failure, the same as a wrongly
                 // oriented face.
                 if (normal != null && !normal.IsZero)

@@ -69,7 +69,7 @@ namespace RS3
                                 if (seen || s.Equals(layer.ChangeStage))
                                 {
                                     seen = true;
-                                    node.ApplyProperty(s, layer.AfterMaterial.Material as PropertyData);
+                                    node.ApplyProperty(s, layer.AfterMaterial.Material);
                                 }
                             }
                         }

@@ -136,10 +136,10 @@ namespace RS3
             get
             {
                 // Never null: any type other than gravity falls back to the constant setting.
-                FieldStressSource baseValue = (FieldStressSource)_constantStress;
+                FieldStressSource baseValue = _constantStress;
                 if (_stressType == FieldStressType.FIELD_STRESS_GRAVITY)
                 {
-                    baseValue = (FieldStressSource)_gravityStress;
+                    baseValue = _gravityStress;
                 }
                 return baseValue;
             }

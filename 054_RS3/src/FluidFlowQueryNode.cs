@@ -77,7 +77,7 @@ namespace RS3
         /// </summary>
         public override string getUnitsName()
         {
-            return ((Project)RS3Graph.RS3Proj).Units.flux(Units.LabelLength.LONG);
+            return RS3Graph.RS3Proj.Units.flux(Units.LabelLength.LONG);
         }
 
         /// <summary>
