@@ -19,8 +19,8 @@ namespace RS3
         public JointSurfaceGeometryNode(string uid, string name, string role,
             Entity orig, Entity surface,
             CAD3DGraph graph, bool initializeLater = true) :
-            this(uid, name, role, orig, surface, (OperationNode)null,
-                 (InterfaceData)null, (Stage)null, (Stage)null,
+            this(uid, name, role, orig, surface, null,
+                 null, null, null,
                  graph, true, initializeLater)
         { }
 
@@ -28,8 +28,8 @@ namespace RS3
         public JointSurfaceGeometryNode(string uid, string name,
             Entity orig, Entity surface,
             OperationNode parent, CAD3DGraph graph, bool initializeLater = true) :
-            this(uid, name, (string)null, orig, surface, parent,
-                (InterfaceData)null, (Stage)null, (Stage)null,
+            this(uid, name, null, orig, surface, parent,
+                null, null, null,
                 graph, true, initializeLater)
         { }
 
@@ -59,7 +59,7 @@ namespace RS3
                 return null;
             EntityOperators.MeshUtility.OrientTriangles(m.Triangles, 0);
             var jointEdgs = new UserDefinedEdges() { PatchEdges = m.Edges };
-            JointSurfaceGeometryNode update = new JointSurfaceGeometryNode(Guid.NewGuid().ToString(), Name, ((IGraphGeometryNode)prev).Role,
+            JointSurfaceGeometryNode update = new JointSurfaceGeometryNode(Guid.NewGuid().ToString(), Name, prev.Role,
                 null, new Mesh(m.Vertices, m.Triangles), InterfaceProperty, JointInstallStage, JointRemovalStage, GeomGraph, false, jointEdgs);
             // The stage groupings are copied in stage order, so the new node ends up with the same
             // grouping history.

@@ -130,8 +130,8 @@ namespace RS3
 
 				// The worker is always null here, so the stopwatch and progress reporting never
 				// run.
-				RFCBackgroundWorker worker = null as RFCBackgroundWorker;
-				Stopwatch stopwatch = null as Stopwatch;
+				RFCBackgroundWorker worker = null;
+				Stopwatch stopwatch = null;
 				if( worker != null )
 				{
 					stopwatch = new System.Diagnostics.Stopwatch();

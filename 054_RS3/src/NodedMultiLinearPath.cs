@@ -54,7 +54,7 @@ namespace RS3
             do
             {
                 id_list.Add(a % 10);
-                a = (int)(a / 10);
+                a = a / 10;
             } while (a != 0);
             id_list.Reverse();
             return id_list.ToArray();

@@ -169,7 +169,7 @@ namespace RS3
         public void fromXML(XObjectElement xPC, XDocumentWithMetadata xDoc)
         {
             // A null element leaves every value unchanged.
-            if ((object)xPC != null)
+            if (xPC != null)
             {
                 // Enums are stored as integers, so reordering WaterType or ParameterType changes
                 // the meaning of saved files.
