@@ -160,7 +160,7 @@ namespace RS3
                 var other = (ConvergenceDimension) obj;
 
                 //Call overloaded Equals function
-                return this.Equals((LORRAVIA.IGraphableEvaluationContextDimension)other);
+                return this.Equals(other);
             }
 
             /// <summary>
@@ -331,7 +331,7 @@ namespace RS3
                 var other = (SSRDimension) obj;
 
                 //Call overloaded Equals function
-                return this.Equals((LORRAVIA.IGraphableEvaluationContextDimension)other);
+                return this.Equals(other);
             }
 
             /// <summary>

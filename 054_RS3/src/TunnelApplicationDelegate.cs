@@ -72,7 +72,7 @@ namespace RS3
             int region_id = tsec[piece_id].region_id_;
             int sequence_id = tsec[piece_id].sequence_id_;
             var regions = tunnel_model.Materials.MaterialSequences;
-            TDM.SequenceModel piece = is_pre_material_sequence_present ? regions[region_id].MaterialSequence[sequence_id] : (TDM.SequenceModel)regions[region_id];
+            TDM.SequenceModel piece = is_pre_material_sequence_present ? regions[region_id].MaterialSequence[sequence_id] : regions[region_id];
             double depth = is_pre_material_sequence_present ? regions[region_id].MaterialSequence[sequence_id].D0 : regions[region_id].TruncateStartDepth;
 
             // The piece's front and back sections, placed like the piece itself.

@@ -95,8 +95,8 @@ namespace RS3
             var wdAppProp = other as WickDrainAppProperties;
             // Both point lists are copied into new lists, so later edits to either object's lists
             // do not reach the other.
-            _region_point_locations = new List<devDept.Geometry.Point3D>(wdAppProp.RegionPointLocations as IEnumerable<devDept.Geometry.Point3D>);
-            _point_locations = new List<devDept.Geometry.Point3D>(wdAppProp.PointLocations as IEnumerable<devDept.Geometry.Point3D>);
+            _region_point_locations = new List<devDept.Geometry.Point3D>(wdAppProp.RegionPointLocations);
+            _point_locations = new List<devDept.Geometry.Point3D>(wdAppProp.PointLocations);
             _gridOrigin = wdAppProp.GridOrigin;
             _spacingX = wdAppProp.SpacingX;
             _spacingY = wdAppProp.SpacingY;
