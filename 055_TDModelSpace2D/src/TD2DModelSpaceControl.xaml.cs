@@ -157,7 +157,7 @@ namespace TDModelSpace2D
         /// </summary>
         public void CancelAction()
         {
-            ((CADViewModel)this._TD2DVM).EndCommand.Execute(null);
+            this._TD2DVM.EndCommand.Execute(null);
         }
 
         /// <summary>

@@ -1281,7 +1281,7 @@ namespace TDModelSpace2D
             e.ColorMethod = colorMethodType.byLayer;
             e.Color = System.Drawing.Color.DarkGray;
 
-            e.LineWeight = (float)2;
+            e.LineWeight = 2;
             e.LineWeightMethod = colorMethodType.byLayer;
 
             e.LineTypeMethod = colorMethodType.byLayer;
