@@ -91,7 +91,7 @@ namespace TDModelSpace3D
         /// </summary>
         public void OnSelectedSequenceChanged(VMType selectedVMType, IList<string> selectedEntities)
         {
-            ((CADControl)_CAD3DMV).ClearSelection();
+            _CAD3DMV.ClearSelection();
             _SelectedVM = selectedVMType;
             foreach (var id in selectedEntities)
             {
