@@ -459,22 +459,21 @@ namespace TunnelDesigner
 
 
         /// <summary>
-        /// Casts the beam application properties to BeamAxis; any other type makes both getter and
-        /// setter throw InvalidCastException.
+        /// The beam axis of the beam application properties.
         /// </summary>
         public BeamAxis.AxisType beam_Axis
         {
             get
             {
-                return ((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).Axis;
+                return this._BCSSequenceModel.beam_application_prop.Axis;
             }
 
             set
             {
-                if (value != ((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).Axis)
+                if (value != this._BCSSequenceModel.beam_application_prop.Axis)
                 {
                    
-                    ((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).Axis = value;
+                    this._BCSSequenceModel.beam_application_prop.Axis = value;
                     // The title depends on the axis, so it is raised together with it.
                     RaisePropertyChanged("beam_Axis");
                     RaisePropertyChanged("beam_DirectionTitle");
@@ -488,7 +487,7 @@ namespace TunnelDesigner
 
             get
             {
-                if (((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).Axis == BeamAxis.AxisType.IMIN)
+                if (this._BCSSequenceModel.beam_application_prop.Axis == BeamAxis.AxisType.IMIN)
                 {
                     return "Imin Direction:";
                 }
@@ -504,15 +503,15 @@ namespace TunnelDesigner
 
             get
             {
-                return ((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).AxisDirection;
+                return this._BCSSequenceModel.beam_application_prop.AxisDirection;
             }
 
             set
             {
 
-                if (value != ((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).AxisDirection)
+                if (value != this._BCSSequenceModel.beam_application_prop.AxisDirection)
                 {
-                    ((LORRAVIA.BeamAxis)this._BCSSequenceModel.beam_application_prop).AxisDirection = value;
+                    this._BCSSequenceModel.beam_application_prop.AxisDirection = value;
                     // The vector and trend flags derive from the direction and are refreshed with
                     // it.
                     RaisePropertyChanged("beam_AxisDirection");

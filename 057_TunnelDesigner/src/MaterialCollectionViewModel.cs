@@ -113,7 +113,7 @@ namespace TunnelDesigner
                 for (int i = 0; i < _MaterialCollectionModel.MaterialSequences.Count(); i++)
                 {
                     int r = Math.Min(i, last);
-                    MaterialSequences[i].copyDefinition((MaterialSequenceViewModel)(m[r]));
+                    MaterialSequences[i].copyDefinition(m[r]);
                 }
                 UpdateSequence();
 
@@ -398,7 +398,7 @@ namespace TunnelDesigner
                 // Null is ignored, so the default material cannot be cleared through this setter.
                 if (value != null)
                 {
-                    MaterialProperty mp = (MaterialProperty)value;
+                    MaterialProperty mp = value;
                     if (_DefaultMaterialID != mp.ID)
                     {
                         _DefaultMaterialID = mp.ID;
@@ -546,7 +546,7 @@ namespace TunnelDesigner
 
                 if (value != null)
                 {
-                    MaterialProperty mp = (MaterialProperty)value;
+                    MaterialProperty mp = value;
                     if (_BackfillDefaultMaterialID != mp.ID)
                     {
                         _BackfillDefaultMaterialID = mp.ID;
