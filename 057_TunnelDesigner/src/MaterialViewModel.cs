@@ -178,7 +178,7 @@ namespace TunnelDesigner
             // The model holds (stage, material ID) tuples; OldValue and NewValue are the tuples
             // built by ToTuple before and after the change, so the stored entry is swapped for the
             // edited one.
-            if (((IEnumerable<object>)_MaterialModel.Staging).Contains(e.OldValue))
+            if (_MaterialModel.Staging.Contains(e.OldValue))
             {
                 _MaterialModel.Staging.Remove(e.OldValue as Tuple<int, string>);
             }

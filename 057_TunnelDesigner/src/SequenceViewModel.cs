@@ -155,7 +155,7 @@ namespace TunnelDesigner
             RaisePropertyChanged(e.PropertyName,
                                     old_val,
                                     new_val,
-                                    e.PropertyChangeContext as Dictionary<String, object>);
+                                    e.PropertyChangeContext);
 
         }
         private void Initialize()

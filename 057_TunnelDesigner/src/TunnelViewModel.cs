@@ -505,9 +505,9 @@ namespace TunnelDesigner
                 Support?.ReApply(e);
                 Load?.ReApply(e);
             }
-            else if (e.PropertyName.Contains("Clear") && e.PropertyChangeContext != null && (e.PropertyChangeContext as Dictionary<string, object>).ContainsKey("VM"))
+            else if (e.PropertyName.Contains("Clear") && e.PropertyChangeContext != null && e.PropertyChangeContext.ContainsKey("VM"))
             {
-                var sender2 = (e.PropertyChangeContext as Dictionary<string, object>)["VM"];
+                var sender2 = e.PropertyChangeContext["VM"];
                 
                 if (sender2 is PathGeometryViewModel )
                 {
@@ -592,7 +592,7 @@ namespace TunnelDesigner
             try { oldValue = e.OldValue; }
             catch (Exception) { }
 
-            RaisePropertyChanged(e.PropertyName, oldValue, newValue, e.PropertyChangeContext as Dictionary<string, object>);
+            RaisePropertyChanged(e.PropertyName, oldValue, newValue, e.PropertyChangeContext);
         }
 
         private void ShowGeometryErrorMsg()
