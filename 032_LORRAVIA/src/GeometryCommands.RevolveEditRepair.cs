@@ -359,7 +359,7 @@ namespace LORRAVIA
             // Pieces of the External volume are excluded, and only Construction, Geology and
             // Excavation roles with a clean entity qualify.
             return !CAD3DGraph.GetIsExternalPiece(gn) &&
-                (gn.Role == CAD3DGraph.CONSTRUCTION_ROLE || gn.Role == "Geology" || gn.Role == CAD3DGraph.EXCAVATION_ROLE) &&
+                (gn.Role == CAD3DGraph.CONSTRUCTION_ROLE || gn.Role == CAD3DGraph.GEOLOGY_ROLE || gn.Role == CAD3DGraph.EXCAVATION_ROLE) &&
                 gn.CleanEntity != null;
         }
 
@@ -431,7 +431,7 @@ namespace LORRAVIA
                     ent.Usage = UsageEnum.OTHER;
                 else if (gn.Role == CAD3DGraph.EXCAVATION_ROLE)
                     ent.Usage = skipTransparent ? UsageEnum.EXCAVATION_SURFACE : UsageEnum.EXCAVATION_VOLUME;
-                else if (gn.Role == "Geology")
+                else if (gn.Role == CAD3DGraph.GEOLOGY_ROLE)
                     ent.Usage = skipTransparent ? UsageEnum.GEOLOGY_SURFACE : UsageEnum.GEOLOGY_VOLUME;
                 else
                     ent.Usage = UsageEnum.OTHER;

@@ -227,7 +227,7 @@ namespace LORRAVIA
                         return UsageEnum.OTHER;
                     if (this.role == CAD3DGraph.EXCAVATION_ROLE)
                         return UsageEnum.EXCAVATION_SURFACE;
-                    if (this.role == "Geology")
+                    if (this.role == CAD3DGraph.GEOLOGY_ROLE)
                         return UsageEnum.GEOLOGY_SURFACE;
                     return UsageEnum.UNASSIGNED;
                 }
