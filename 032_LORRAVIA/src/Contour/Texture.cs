@@ -33,13 +33,13 @@ namespace LORRAVIA.Contour
             _range = _max - _min;
 
             // Two extra colours are added: one below min and one above max.
-            int number_of_colours = ((ContourRangeBase<double>)contour_range).SamplesGeneric.Count + 2;
+            int number_of_colours = contour_range.SamplesGeneric.Count + 2;
             // Example: 5 samples give 7 colours. The coordinate range becomes [1/7, 6/7] and the
             // factor 5/7, so min maps to 1/7 and max to 6/7.
             double min_coord = 1 / Convert.ToDouble(number_of_colours);
             TexCoordinateRange = new Vector2D(min_coord, 1 - min_coord);
 
-            _normalize_factor = Convert.ToDouble(((ContourRangeBase<double>)contour_range).SamplesGeneric.Count) / Convert.ToDouble(number_of_colours);
+            _normalize_factor = Convert.ToDouble(contour_range.SamplesGeneric.Count) / Convert.ToDouble(number_of_colours);
         }
 
         public double GetMin()
@@ -115,11 +115,11 @@ namespace LORRAVIA.Contour
             Color right_outlier_colour = greaterThanMaxColour ?? Color.White;
             // The colour order (below-min, interval colours, above-max) must match the slots used
             // by ContourRangeNormalizer.
-            _all_colours = new List<Color>(2 + ((ContourRangeBase<double>)contour_range).SamplesGeneric.Count);
+            _all_colours = new List<Color>(2 + contour_range.SamplesGeneric.Count);
             _all_colours.Add(left_outlier_colour);
-            for (int i = 0; i < ((ContourRangeBase<double>)contour_range).SamplesGeneric.Count; ++i)
+            for (int i = 0; i < contour_range.SamplesGeneric.Count; ++i)
             {
-                _all_colours.Add(ColourManagement.ConvertColour(((ContourRangeBase)contour_range).getColourForIntervalIndex(i)));
+                _all_colours.Add(ColourManagement.ConvertColour(contour_range.getColourForIntervalIndex(i)));
             }
             _all_colours.Add(right_outlier_colour);
         }
