@@ -43,7 +43,7 @@ namespace LORRAVIA.Bolts
             // ClosestPoint selects the nearest-surface snapper; any other method value uses the
             // ray along the bolt direction.
             ISnappingLocationsFindable snapper = method == SnapBoltsType.ClosestPoint ?
-                (ISnappingLocationsFindable)new ClosestPointSnapper() :
+                new ClosestPointSnapper() :
                 new BoltDirectionSnapper(scaleFactor, validateBoltDirectionTriangleNormalOpposite);
 
             List<Point3D> intersections = snapper.FindSnappingLoactions(bolts, rTreeMesh);
