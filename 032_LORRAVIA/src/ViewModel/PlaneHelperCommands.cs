@@ -184,7 +184,7 @@ namespace LORRAVIA.ViewModel
                 PlaneWindow window = Workspace.This.GetModelessWindowOfTypeForProject(Workspace.This.ActiveProject, (typeof(ModelessGeometryWindow))) as PlaneWindow;
                 if (window != null)
                 {
-                    window.okayButtonHandler(sender, (RoutedEventArgs)null);
+                    window.okayButtonHandler(sender, null);
                 }
             }
         }
