@@ -45,9 +45,8 @@ namespace LORRAVIA
         public static string GEOMETRY_NODE_VIEW_PARENT = "GeometryNodeViewParent";
         public void LORRAVIAViewportLayoutGetter(SceneModel scene)
         {
-            // This cast throws InvalidCastException if ViewportLayout does not implement
-            // IHasSceneSettings. A null ViewportLayout is passed through to the generic getter.
-            SceneSettings guiSettings = SceneHandling.genericSceneSettingsGetter((IHasSceneSettings)ViewportLayout);
+            // A null ViewportLayout is passed through to the generic getter.
+            SceneSettings guiSettings = SceneHandling.genericSceneSettingsGetter(ViewportLayout);
             guiSettings.isViewportSetting = true;
             guiSettings.childSettings.Add(DefaultDisplaySettings.GetViewportLayoutSettingsSceneHelper());
             guiSettings.childSettings.Add(GetViewportMaximizationSetting());
@@ -67,7 +66,7 @@ namespace LORRAVIA
             ApplyViewportMaximizationSetting(setting);
             if (!success)
             {
-                SceneHandling.genericSceneSettingsSetter((IHasSceneSettings)ViewportLayout,
+                SceneHandling.genericSceneSettingsSetter(ViewportLayout,
                                                          setting);
             }
             // The display settings are pushed back to the project after the layout changes, and
@@ -115,9 +114,7 @@ namespace LORRAVIA
                 // a non-double value leaves the current value.
                 if (SceneHandling.GetSceneSettingsType(child) == typeof(CADViewContext))
                 {
-                    // The as-cast gives null when settings is not a List of tuples, and
-                    // FirstOrDefault then throws NullReferenceException.
-                    Tuple<string, object> setting1 = (child.settings as List<Tuple<string, object>>).FirstOrDefault(x => x.Item1.Equals("SceneGlobalDefaultTransparency"));
+                    Tuple<string, object> setting1 = child.settings.FirstOrDefault(x => x.Item1.Equals("SceneGlobalDefaultTransparency"));
                     if (setting1 != null)
                     {
                         CADViewContext.GlobalDefaultTransparency = (setting1.Item2 as double?) ?? CADViewContext.GlobalDefaultTransparency;
@@ -214,7 +211,7 @@ namespace LORRAVIA
                 // The setting built above is replaced, and ShowContourLines plus the colour table
                 // are added to the contour range's own setting.
                 sceneSetting = CurrentContourRange.Applier.GetSceneSettings();
-                ((List<Tuple<string, object>>)sceneSetting.settings).Add(Tuple.Create("ShowContourLines", (object)CADViewContext.ShowContourLines));
+                sceneSetting.settings.Add(Tuple.Create("ShowContourLines", (object)CADViewContext.ShowContourLines));
 
                 SceneSettings colourTableSetting = SceneHandling.genericSceneSettingsGetter(CurrentContourRange.ColourTable);
                 colourTableSetting.Name = CurrentContourRange.ColourTable.Name;
@@ -230,7 +227,7 @@ namespace LORRAVIA
             {
                 CurrentContourRange.Applier.ApplySettings(ContourSetting);
 
-                var showContourLineSetting = (ContourSetting.settings as List<Tuple<string, object>>).FirstOrDefault(x => x.Item1.Equals("ShowContourLines"));
+                var showContourLineSetting = ContourSetting.settings.FirstOrDefault(x => x.Item1.Equals("ShowContourLines"));
                 if (showContourLineSetting != null)
                 {
                     CADViewContext.ShowContourLines = (showContourLineSetting.Item2 as bool?) ?? CADViewContext.ShowContourLines;
@@ -273,10 +270,10 @@ namespace LORRAVIA
 
             if (action != null)
             {
-                ((List<Tuple<string, object>>)sceneSetting.settings).Add(Tuple.Create("viewport_is_currently_maximized", (object)action.viewport_is_currently_maximized));
+                sceneSetting.settings.Add(Tuple.Create("viewport_is_currently_maximized", (object)action.viewport_is_currently_maximized));
                 if (action.viewport_is_currently_maximized)
                 {
-                    ((List<Tuple<string, object>>)sceneSetting.settings).Add(Tuple.Create("current_maximized_viewport_index", (object)action.current_maximized_viewport_index));
+                    sceneSetting.settings.Add(Tuple.Create("current_maximized_viewport_index", (object)action.current_maximized_viewport_index));
                 }
             }
             return sceneSetting;
@@ -297,10 +294,10 @@ namespace LORRAVIA
                 {
                     // A missing key or a value of the wrong type falls back to the live state, so
                     // an older scene without these keys keeps the current maximisation.
-                    bool? isMaximized = (sceneSetting.settings as List<Tuple<string, object>>).FirstOrDefault(x => x.Item1.Equals("viewport_is_currently_maximized"))?.Item2 as bool?;
+                    bool? isMaximized = sceneSetting.settings.FirstOrDefault(x => x.Item1.Equals("viewport_is_currently_maximized"))?.Item2 as bool?;
                     if (isMaximized ?? action.viewport_is_currently_maximized)
                     {
-                        int index = (sceneSetting.settings as List<Tuple<string, object>>).FirstOrDefault(x => x.Item1.Equals("current_maximized_viewport_index"))?.Item2 as int? ?? action.current_maximized_viewport_index;
+                        int index = sceneSetting.settings.FirstOrDefault(x => x.Item1.Equals("current_maximized_viewport_index"))?.Item2 as int? ?? action.current_maximized_viewport_index;
                         // A maximised layout is reset before maximising again. For example, if
                         // viewport 2 is maximised and the scene asks for viewport 0, the layout is
                         // first restored and then viewport 0 is maximised.
@@ -490,7 +487,7 @@ namespace LORRAVIA
             #endregion
         }
 
-        public ICAD3DProject CADProject { get { return CAD3DProject as ICAD3DProject; } }
+        public ICAD3DProject CADProject { get { return CAD3DProject; } }
         public CAD3DProject CAD3DProject { get; private set; }
         public CADViewContext CADViewContext { get ; protected set; }
         public ILabelFactory LabelFactory { get { return CADViewContext.LabelFactory; } protected set { CADViewContext.LabelFactory = value; } }
@@ -1105,10 +1102,9 @@ namespace LORRAVIA
                 {
                     continue;
                 }
-                // The cast to object forces a reference comparison, so only the graph's External
-                // node itself is skipped.
+                // Compared by reference, so only the graph's External node itself is skipped.
                 if (!include_external && 
-                    (object)nodeview.GeometryNode == (object)ext_node)
+                    nodeview.GeometryNode == ext_node)
                 {
                     continue;
                 }
@@ -1672,7 +1668,7 @@ namespace LORRAVIA
             if (entity.Entity is ISubSelectable)
             {
                 #region Subselection
-                GeometryNode hit_gn = entity.ViewIndependentNode as GeometryNode;
+                GeometryNode hit_gn = entity.ViewIndependentNode;
                 // A dormant node cannot be sub-selected.
                 if (hit_gn == null || hit_gn.IsDormant)
                 {
