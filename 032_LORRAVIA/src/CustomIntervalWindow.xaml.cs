@@ -79,7 +79,7 @@ namespace LORRAVIA
                 this.intervalCount.Value = _contourRange.CustomIntervalCount;
             }
 
-            ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
+            NewList.Last().IsEndPointEditable = false;
             updateDataGridColours();
             updateLegend();
             addHandlers();
@@ -187,7 +187,7 @@ namespace LORRAVIA
 
             if (count != -1)
             {
-                _contourRange.CustomIntervalCount = (int) count;
+                _contourRange.CustomIntervalCount = count;
             }
             else if (_contourRange.CustomIntervals.Count == 0 &&
                      _ContourRange.ColourTable.ColourSource == ColourTable.ColourTableSource.Custom)
@@ -329,7 +329,7 @@ namespace LORRAVIA
             }
 
             // Keeps the stored count equal to the row count after resizing.
-            _contourRange.CustomIntervalCount = (int)NewList.Count;
+            _contourRange.CustomIntervalCount = NewList.Count;
         }
         
         private void newCustomSamples()
@@ -522,7 +522,7 @@ namespace LORRAVIA
                     updateIntervals(ColourDataGrid.Items.Count, newVal);
                 }
 
-                ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
+                NewList.Last().IsEndPointEditable = false;
 
                 updateDataGridColours();
                 updateColourTables();
@@ -561,7 +561,7 @@ namespace LORRAVIA
                 _customIntervals.Add(entry.GetMin());
             }
 
-            ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
+            NewList.Last().IsEndPointEditable = false;
             updateDataGridColours();
             updateLegend();
         }
@@ -587,7 +587,7 @@ namespace LORRAVIA
         {
             updateColourTables();
             updateCustomSamples();
-            ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
+            NewList.Last().IsEndPointEditable = false;
             updateDataGridColours();
             updateLegend();
             BindingOperations.GetBindingExpression(ColourDataGrid, ItemsControl.ItemsSourceProperty).UpdateTarget();
@@ -631,7 +631,7 @@ namespace LORRAVIA
                 _customIntervals.Insert(index, newObs.EndPoint);
 
 
-                ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
+                NewList.Last().IsEndPointEditable = false;
                 _contourRange.generateSampleLocations();
                 _contourRange.generateSampleColours();
                 updateDataGridColours();
@@ -679,7 +679,7 @@ namespace LORRAVIA
                 NewList.Insert(index + 1, newObs);
                 _customIntervals.Insert(index + 1, newObs.EndPoint);
 
-                ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
+                NewList.Last().IsEndPointEditable = false;
                 
                 _contourRange.generateSampleLocations();
                 _contourRange.generateSampleColours();
@@ -754,7 +754,7 @@ namespace LORRAVIA
                     NewList[index - 1].EndPoint = _max;
                 }
 
-                ((ObservableIndexedColour) NewList.Last()).IsEndPointEditable = false;
+                NewList.Last().IsEndPointEditable = false;
                 _contourRange.generateSampleLocations();
                 _contourRange.generateSampleColours();
                 updateDataGridColours();
