@@ -485,12 +485,12 @@ namespace LORRAVIA
 
             container.BoreholeSettings.PropertyChanged += BoreholeSettings_PropertyChanged; //propagates changes to BoreholeSettings to change the label appearance
 
-            ((PropertyChangedRaiser)GeometryNode).PropertyChanged += Selected_geometry_PropertyChanged;
-            ((PropertyChangedRaiser)cadcontext).PropertyChanged += ProjectViewContext_PropertyChanged;
+            GeometryNode.PropertyChanged += Selected_geometry_PropertyChanged;
+            cadcontext.PropertyChanged += ProjectViewContext_PropertyChanged;
 
             BuildLabelsFromLabelModels();//adds the labels to the current scene
 
-            ((PropertyChangedRaiser)ViewOptions).PropertyChanged += ViewOptions_PropertyChanged;
+            ViewOptions.PropertyChanged += ViewOptions_PropertyChanged;
         }
 
         /// <summary>
@@ -608,8 +608,8 @@ namespace LORRAVIA
                 LabelFactory.removeLabelFromViewportLayout(lm, CADContext.ViewportLayout);
             }
 
-            ((PropertyChangedRaiser)GeometryNode).PropertyChanged -= Selected_geometry_PropertyChanged;
-            ((PropertyChangedRaiser)cadcontext).PropertyChanged -= ProjectViewContext_PropertyChanged;
+            GeometryNode.PropertyChanged -= Selected_geometry_PropertyChanged;
+            cadcontext.PropertyChanged -= ProjectViewContext_PropertyChanged;
             // The container is only assigned partway through the constructor, hence the null
             // check.
             if (container != null) container.BoreholeSettings.PropertyChanged -= BoreholeSettings_PropertyChanged;
@@ -731,7 +731,7 @@ namespace LORRAVIA
                             gv.Entity.Visible = IsVisible && gv.IsExplicitlyVisible;
                             // Support roles keep the raw colour. Other roles get a translucent
                             // one, which is handled differently for curves.
-                            gv.Entity.Color = CAD3DGraph.IsSupportRole(((CAD3DNode)GeometryNode).Role) ? col : getTranslucentColor(col, alpha, gv.Entity is ICurve);
+                            gv.Entity.Color = CAD3DGraph.IsSupportRole(GeometryNode.Role) ? col : getTranslucentColor(col, alpha, gv.Entity is ICurve);
                         }
                     }
                 }
