@@ -693,7 +693,7 @@ namespace LORRAVIA
                         }
 
                         // Create the new plane for this section
-                        if (ShouldUpdate2DViewportBasedOnNumSections(item as SectionToolMultiTreeItem))
+                        if (ShouldUpdate2DViewportBasedOnNumSections(item))
                         {
                             redraw2DViewport = true;
                         }
@@ -705,7 +705,7 @@ namespace LORRAVIA
                 else if (e.PropertyName == "MultiSectionPathPtsCollectionChanged" || e.PropertyName == "MultiSectionPathPts")
                 {
                     // Handle multisection path update
-                    UpdateLinearPathWithTreeItem(item as SectionToolMultiTreeItem, _viewport_layout, ref _multiSectionPath);
+                    UpdateLinearPathWithTreeItem(item, _viewport_layout, ref _multiSectionPath);
                 }
             }
             else if (e.PropertyName == "U" || e.PropertyName == "V" || e.PropertyName == "Z" || e.PropertyName == "Strike" || e.PropertyName == "Colour")
@@ -985,7 +985,7 @@ namespace LORRAVIA
                             var projection = GetProjectionPtOnSegmentCenterNormal(_drawSectionFirstPt, _drawSectionSecondPt, position);
 
                             Point3D[] pts = { center, projection };
-                            UpdateLinearPathInViewport(pts, _viewport_layout, (SelectedItem.Data as SectionData).Colour.ToDrawingColor(), ref _multiSectionPath);
+                            UpdateLinearPathInViewport(pts, _viewport_layout, SelectedItem.Data.Colour.ToDrawingColor(), ref _multiSectionPath);
                             break;
                         }
                     case DrawingState.MultiSectionDrawPolyline:
@@ -1296,7 +1296,7 @@ namespace LORRAVIA
 
         private void AddTextToViewportLayout(GeneralViewportLayout viewportLayout, String text)
         {
-            var apperance = new System.Drawing.Font("Arial", 12, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            var apperance = new System.Drawing.Font("Arial", 12, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             var overlayText = new Eyeshot3DView.OverlayText(Guid.NewGuid().ToString(), 0.5f, 0.5f, System.Drawing.ContentAlignment.MiddleCenter, text, 0, ThemeControl.GetViewportColor("ViewCubeRingText"), apperance);
             viewportLayout.TextOverlayDrawer.Texts.Add(overlayText);
         }
@@ -1338,7 +1338,7 @@ namespace LORRAVIA
                         MultiSectionData multSectionData = Activator.CreateInstance(sectionData.GetType()) as MultiSectionData;
                         multSectionData.copyProperties(sectionData);
 
-                        SectionToolMultiTreeItem multiTreeItem = new SectionToolMultiTreeItem(multSectionData as MultiSectionData);
+                        SectionToolMultiTreeItem multiTreeItem = new SectionToolMultiTreeItem(multSectionData);
                         if (sectionData == selected)
                         {
                             SelectedItem = multiTreeItem;
@@ -1364,7 +1364,7 @@ namespace LORRAVIA
                         }
                         // The multi-section is added after its children, so the collection-changed
                         // handler sees a complete item.
-                        SectionToolTreeItems.Add(multiTreeItem as SectionToolMultiTreeItem);
+                        SectionToolTreeItems.Add(multiTreeItem);
                     }
                 }
                 // select the first item by default
@@ -1964,7 +1964,7 @@ namespace LORRAVIA
             _viewport_layout.ScreenToPlane(mouseLocation, _horizontalPlane, out _drawSectionSecondPt);
 
             Point3D[] pts = { _drawSectionFirstPt, _drawSectionSecondPt };
-            UpdateLinearPathInViewport(pts, _viewport_layout, (SelectedItem.Data as SectionData).Colour.ToDrawingColor(), ref _startSectionLine);
+            UpdateLinearPathInViewport(pts, _viewport_layout, SelectedItem.Data.Colour.ToDrawingColor(), ref _startSectionLine);
         }
 
         private void UpdateLinearPathInViewport(Point3D[] pts, devDept.Eyeshot.Model viewportLayout, Color color, ref LinearPath path)
