@@ -385,11 +385,11 @@ namespace LORRAVIA
             if (report.Clean == false || !IsClean)
             {
                 if (
-                    (((ValidationProfile)report).Holes || ((ValidationProfile)report).InnerHoles) && this.invalidParts.numHoles > 0 ||
-                    (((ValidationProfile)report).SelfIntersections && this.invalidParts.numSelfIntersections > 0) ||
-                    (((ValidationProfile)report).NonManifold && this.invalidParts.numNonManifold > 0) ||
-                    (((ValidationProfile)report).Degeneracies && this.invalidParts.numNearDegenerate > 0) ||
-                    (((ValidationProfile)report).NearFolding && this.invalidParts.numNearFoldings > 0)
+                    (report.Holes || report.InnerHoles) && this.invalidParts.numHoles > 0 ||
+                    (report.SelfIntersections && this.invalidParts.numSelfIntersections > 0) ||
+                    (report.NonManifold && this.invalidParts.numNonManifold > 0) ||
+                    (report.Degeneracies && this.invalidParts.numNearDegenerate > 0) ||
+                    (report.NearFolding && this.invalidParts.numNearFoldings > 0)
                     )
                     return true;
             }
