@@ -66,7 +66,7 @@ namespace LORRAVIA
                         // subscription per listed curve and none left on curves that have been
                         // removed.
                         removed.Node.IsSelected = false;
-                        ((PropertyChangedRaiser)removed).PropertyChangedExtended -= this.extrusionCurveChangedHandler;
+                        removed.PropertyChangedExtended -= this.extrusionCurveChangedHandler;
                     }
                 }
                 if (args.NewItems != null)
@@ -74,7 +74,7 @@ namespace LORRAVIA
                     foreach (ObservableIndexedGeometryNode added in args.NewItems)
                     {
                         added.Node.IsSelected = true;
-                        ((PropertyChangedRaiser)added).PropertyChangedExtended += this.extrusionCurveChangedHandler;
+                        added.PropertyChangedExtended += this.extrusionCurveChangedHandler;
                     }
                 }
             }
@@ -93,11 +93,11 @@ namespace LORRAVIA
                 }
                 // Capacity is the selection count. A curve whose extrusion fails is skipped, so
                 // there can be fewer previews than curves.
-                List<System.Tuple<Entity, string, PropertyData, LabelModel>> previews = new List<System.Tuple<Entity, string, PropertyData, LabelModel>>(((System.Collections.ObjectModel.Collection<ObservableIndexedGeometryNode>)this.selGeomList).Count);
+                List<System.Tuple<Entity, string, PropertyData, LabelModel>> previews = new List<System.Tuple<Entity, string, PropertyData, LabelModel>>(this.selGeomList.Count);
                 int index;
                 Mesh extruded = default(Mesh);
                 EntityOperators.Map.KeyedHashset<int, int> faceMap = default(EntityOperators.Map.KeyedHashset<int, int>);
-                for (index = 0; index < ((System.Collections.ObjectModel.Collection<ObservableIndexedGeometryNode>)this.selGeomList).Count; index++)
+                for (index = 0; index < this.selGeomList.Count; index++)
                 {
                     // The final false argument marks this as a preview-only extrusion. The
                     // committed result is built separately by ExtrudeGeomAction.
@@ -121,7 +121,7 @@ namespace LORRAVIA
                 this.geom_graph.TemporaryGeom.EndPreview();
                 foreach (ObservableIndexedGeometryNode node in this.selGeomList)
                 {
-                    ((PropertyChangedRaiser)node).PropertyChangedExtended -= this.extrusionCurveChangedHandler;
+                    node.PropertyChangedExtended -= this.extrusionCurveChangedHandler;
                 }
                 ExtrudeWindow window = (sender as ExtrudeWindow);
                 if (window.ModelessResult)
@@ -143,7 +143,7 @@ namespace LORRAVIA
                     }
                     else
                     {
-                        MessageBox.Show("Error extruding " + ((System.Collections.ObjectModel.Collection<ObservableIndexedGeometryNode>)this.selGeomList).Count.ToString() + " curves\n\n" + action.Log);
+                        MessageBox.Show("Error extruding " + this.selGeomList.Count.ToString() + " curves\n\n" + action.Log);
                     }
                 }
                 // The active operation is cleared on every close path, including cancel and

@@ -94,7 +94,7 @@ namespace LORRAVIA
                 {
                     // On success the parents of the new operation node are deselected, so the
                     // volumes that went away do not stay selected.
-                    foreach (var g in (collapse_action.Operation as CAD3DNode).Parents.Cast<GeometryNode>())
+                    foreach (var g in collapse_action.Operation.Parents.Cast<GeometryNode>())
                         g.IsSelected = false;
                 }
                 else
@@ -283,7 +283,7 @@ namespace LORRAVIA
                                 {
                                     // Textures are applied only after a successful simplify, once
                                     // ToFix holds the IDs of the new nodes.
-                                    OnApplyTextureOnSimplifieddNodes(proj as CAD3DProject, (action.Operation as GeometryRepairOperationNodeBase).ToFix);
+                                    OnApplyTextureOnSimplifieddNodes(proj as CAD3DProject, action.Operation.ToFix);
                                 }
                             }
                         };

@@ -45,7 +45,7 @@ namespace LORRAVIA
             }
             // Only volumes outside the construction role are offered as targets; section planes
             // come from the separate planar list below.
-            GeomList = new ObservableCollection<GeometryNode>(geom_graph.GeometryNodeEnumerator.Where(gn => (gn as CAD3DNode).Role != CAD3DGraph.CONSTRUCTION_ROLE && Geometer.IsVolume(gn.CleanEntity)));
+            GeomList = new ObservableCollection<GeometryNode>(geom_graph.GeometryNodeEnumerator.Where(gn => gn.Role != CAD3DGraph.CONSTRUCTION_ROLE && Geometer.IsVolume(gn.CleanEntity)));
             PlaneList = new ObservableCollection<GeometryNode>(geom_graph.getGeometryNodesPlanar());
             if (GeomList.Count < 1 || PlaneList.Count < 1)
             {

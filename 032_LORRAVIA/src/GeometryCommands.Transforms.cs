@@ -60,7 +60,7 @@ namespace LORRAVIA
                     foreach (ObservableIndexedGeometryNode item in args.OldItems)
                     {
                         item.Node.IsSelected = false;
-                        ((PropertyChangedRaiser)item).PropertyChangedExtended -= geomChangedHandler;
+                        item.PropertyChangedExtended -= geomChangedHandler;
                     }
                 }
                 if (args.NewItems != null)
@@ -68,7 +68,7 @@ namespace LORRAVIA
                     foreach (ObservableIndexedGeometryNode item in args.NewItems)
                     {
                         item.Node.IsSelected = true;
-                        ((PropertyChangedRaiser)item).PropertyChangedExtended += geomChangedHandler;
+                        item.PropertyChangedExtended += geomChangedHandler;
                     }
                 }
             };
@@ -134,7 +134,7 @@ namespace LORRAVIA
                 // window cannot keep changing node selection.
                 foreach (ObservableIndexedGeometryNode item in selGeomList)
                 {
-                    ((PropertyChangedRaiser)item).PropertyChangedExtended -= geomChangedHandler;
+                    item.PropertyChangedExtended -= geomChangedHandler;
                 }
                 // The preview and the mouse hook are ended on every close, whether confirmed or
                 // cancelled; only a confirmed result applies the move.
@@ -386,7 +386,7 @@ namespace LORRAVIA
                     foreach (ObservableIndexedGeometryNode item in args.OldItems)
                     {
                         item.Node.IsSelected = false;
-                        ((PropertyChangedRaiser)item).PropertyChangedExtended -= geomChangedHandler;
+                        item.PropertyChangedExtended -= geomChangedHandler;
                     }
                 }
                 if (args.NewItems != null)
@@ -394,7 +394,7 @@ namespace LORRAVIA
                     foreach (ObservableIndexedGeometryNode item in args.NewItems)
                     {
                         item.Node.IsSelected = true;
-                        ((PropertyChangedRaiser)item).PropertyChangedExtended += geomChangedHandler;
+                        item.PropertyChangedExtended += geomChangedHandler;
                     }
                 }
             };
@@ -453,7 +453,7 @@ namespace LORRAVIA
             {
                 foreach (ObservableIndexedGeometryNode item in selGeomList)
                 {
-                    ((PropertyChangedRaiser)item).PropertyChangedExtended -= geomChangedHandler;
+                    item.PropertyChangedExtended -= geomChangedHandler;
                 }
                 geom_graph.TemporaryGeom.EndPreview();
                 if ((proj as ICAD3DProject).GeomGraph.GeometryDisplayControl != null && (proj as ICAD3DProject).GeomGraph.GeometryDisplayControl.Guide != null)
