@@ -308,7 +308,7 @@ namespace LORRAVIA
                 if (GeomGraph.External == null) { return; }
 
                 var graphgns = new HashSet<GeometryNode>();
-                (GeomGraph.External as CAD3DNode).CollectDescendants(graphgns);
+                GeomGraph.External.CollectDescendants(graphgns);
                 if (graphgns.Count == 0) { return; }
                 var map = GeometryBoundaryMap.Create(graphgns, null);
                 if (map == null) { return; }
@@ -327,7 +327,7 @@ namespace LORRAVIA
 
                     var gn = item.Value;
                     var oppnodes = new HashSet<CAD3DNode>();
-                    (gn as CAD3DNode).CollectDescendants(oppnodes);
+                    gn.CollectDescendants(oppnodes);
                     var fminodes = oppnodes.OfType<FidMappedOperationNode>();
                     var geomiermnodes = oppnodes.OfType<GeometryNode>();
                     // A node needs both fid-mapped operation nodes and geometry nodes among its
@@ -397,7 +397,7 @@ namespace LORRAVIA
                 var graphgns = new HashSet<GeometryNode>();
                 foreach (var item in UID2GN)
                 {
-                    (item.Value as CAD3DNode).CollectAncestors(graphgns);
+                    item.Value.CollectAncestors(graphgns);
                 }
 
                 // The selected nodes are removed, so only their strict ancestors are selected.

@@ -769,7 +769,7 @@ namespace LORRAVIA
                 addPreviewSurface = !outline_components.Any();
 
                 nodes = !addPreviewSurface
-                    ? (IEnumerable<GeometryNode>)outline_components
+                    ? outline_components
                     : cadProject.GeomGraph.TemporaryGeom.GeometryPool;
             }
 
