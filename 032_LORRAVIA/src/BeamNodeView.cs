@@ -34,7 +34,7 @@ namespace LORRAVIA
 
          _cad3DGraph = graph;
 
-         Node = (CADNode) selected_geometry;
+         Node = selected_geometry;
 
          BeamNode.PropertyChangedExtended += this.ListenNodePropertyChanged;
 

@@ -25,14 +25,14 @@ namespace LORRAVIA
         {
             ProjectViewContext = context;
             ProjectViewContext.PropertyChangedExtended += ListenProjectViewContextChanged;
-            Node = (CADNode)selected_geometry;
+            Node = selected_geometry;
             Node.PropertyChangedExtended += ListenNodePropertyChanged;
             Parent = (LoadNode.ParentOperation) as LoadOperationNode;
             CurrentProperty.PropertyChangedExtended += ListenAppliedPropertyChanged;
             initLabels();
             ViewOptions = new LoadViewOptions(context, LoadNode, this);
             ViewOptions.PropertyChangedExtended += ListenNodePropertyChanged;
-            (Parent.GeomGraph as CAD3DGraph).PropertyChangedExtended += ListenGraphChanged;
+            Parent.GeomGraph.PropertyChangedExtended += ListenGraphChanged;
             initializeLoadViewEntity();
         }
 
@@ -48,7 +48,7 @@ namespace LORRAVIA
             Node.PropertyChangedExtended -= ListenNodePropertyChanged;
             CurrentProperty.PropertyChangedExtended -= ListenAppliedPropertyChanged;
             ViewOptions.PropertyChangedExtended -= ListenNodePropertyChanged;
-            (LoadNode.ParentOperation.GeomGraph as CAD3DGraph).PropertyChangedExtended -= ListenGraphChanged;
+            LoadNode.ParentOperation.GeomGraph.PropertyChangedExtended -= ListenGraphChanged;
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace LORRAVIA
             }
             else if (LoadNode.AppliedOn == EntityLevel.EDGE) //equivalent to EntityLevel.Contour
             {
-                var edges = ((Parent as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.EDGE).ToList());
+                var edges = (Parent.SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.EDGE).ToList());
                 if (vthis != null)
                 {
                     //check it is really simple edge
@@ -311,7 +311,7 @@ namespace LORRAVIA
             }
             else if (LoadNode.AppliedOn == EntityLevel.VERTEX) //equivalent to EntityLevel.VERTEX
             {
-                var points = ((Parent as PropertyApplicatorNode).SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.VERTEX).ToList());
+                var points = (Parent.SubEntityPieces.Where(s => s.EntityLevel == EntityLevel.VERTEX).ToList());
                 double used_scale_factor = scale_factor <= 0 ? ((ICAD3DProject)ProjectViewContext.CAD3DProject).GeomGraph.RelativeScaleFactor : scale_factor;
                 entities = createLoadViewAndLabels(CurrentProperty as LoadConditions, points, CurrentStage, ProjectViewContext.CADProject, used_scale_factor, out labels, LabelCount, is_ponded_derived, ponded_water_totalhead, spring_mag);
             }
@@ -340,7 +340,7 @@ namespace LORRAVIA
         {
             double arr_length, arr_width;
             calcArrowDimension(proj.GeomGraph.ScaleFactor, out arr_length, out arr_width);
-            var proj_cs = ((CAD3DGraph)(proj.GeomGraph));
+            var proj_cs = proj.GeomGraph;
             double scale_magnitude = scale_factor;
             // With no per-load magnitudes registered in the graph, arrows are normalized by this
             // load's own greatest magnitude, so the largest arrow equals scale_factor; a zero

@@ -28,16 +28,16 @@ namespace LORRAVIA
 				// Reads the flag from the load applied by the parent applicator node; any other
 				// parent or property type reads as false.
 				LoadConditions load = (Node.ParentOperation as PropertyApplicatorNode)?.AppliedProperty as LoadConditions;
-				return load != null && ((LoadConditions)load).FlipOrientation;
+				return load != null && load.FlipOrientation;
 			}
 			set
 			{
 				LoadConditions load = (Node.ParentOperation as PropertyApplicatorNode)?.AppliedProperty as LoadConditions;
 				// A non-load parent makes setting a no-op, and an unchanged value raises no
 				// notification.
-				if( load != null && ((LoadConditions)load).FlipOrientation != value )
+				if( load != null && load.FlipOrientation != value )
 				{
-					((LoadConditions)load).FlipOrientation = value;
+					load.FlipOrientation = value;
 					RaisePropertyChanged ( FLIP_DIRECTION );
 				}
 			}

@@ -26,7 +26,7 @@ namespace LORRAVIA {
             _cad3DGraph.PropertyChangedExtended += ListenAppliedPropertyChanged;
             _cad3DGraph.GeometryNodesCollectionChanged += geometryNodes_CollectionChanged;
 
-            Node = (CADNode)selected_geometry;
+            Node = selected_geometry;
             Node.PropertyChangedExtended += ListenNodePropertyChanged;
             PFPNode.PFPAppProps.PropertyChangedExtended += ListenNodePropertyChanged;
             // Assumes the parent operation is a PropertyApplicatorNode with PFPData applied;
