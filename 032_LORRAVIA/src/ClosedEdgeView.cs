@@ -66,7 +66,7 @@ namespace LORRAVIA
             ViewOptions.PropertyChanged += ViewOptions_PropertyChanged;
             projectViewContext.PropertyChanged += ProjectViewContext_PropertyChanged;
             this.GeometryNode.PropertyChangedExtended += this.GeometryNode_PropertyChangedExtended;
-            ( ( CAD3DNode )this.GeometryNode.ParentOperation ).GeomGraph.PropertyChangedExtended += ListenGraphChanged;
+            this.GeometryNode.ParentOperation.GeomGraph.PropertyChangedExtended += ListenGraphChanged;
 
             applyPropertyColour();
             ConfigureTransparencyByRole();
@@ -116,7 +116,7 @@ namespace LORRAVIA
             labels.Clear();
             image_labels.Clear();
 
-            ( ( CAD3DNode )this.GeometryNode.ParentOperation ).GeomGraph.PropertyChangedExtended -= ListenGraphChanged;
+            this.GeometryNode.ParentOperation.GeomGraph.PropertyChangedExtended -= ListenGraphChanged;
 
             // This clears the list the entity also holds, so the entity's glyph points are emptied
             // as well.

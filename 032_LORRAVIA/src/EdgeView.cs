@@ -17,7 +17,7 @@ namespace LORRAVIA
         public static void setDrawPoints(GeometryNode node, List<LinearPath> lineSegments, int meanNumberOfGlyphsForEdges, List<Point3D> draw_pts)
         {
             draw_pts.Clear();
-            Mesh m = Geometer.ConvertToMesh(((CAD3DNode)node).GeomGraph.ExternalShell, null, false, true);
+            Mesh m = Geometer.ConvertToMesh(node.GeomGraph.ExternalShell, null, false, true);
             m.Regen(0.1);
             double maximumSceneSize = 0;
 
@@ -111,7 +111,7 @@ namespace LORRAVIA
                 // Expected count for this segment is its share of the summed weighted volume (or of
                 // the summed length when all volumes are zero) times the scaled glyph mean, drawn as
                 // a Poisson count.
-                int pt_on_selected_edge = (int)NumericalDataSet.generatePoisson(pt_generate * Vpartition, r);
+                int pt_on_selected_edge = NumericalDataSet.generatePoisson(pt_generate * Vpartition, r);
                 for (int j = 0; j < pt_on_selected_edge; j++)
                 {
                     // One random point per equal slice of the segment, so the j-th point falls in

@@ -45,7 +45,7 @@ namespace LORRAVIA
 
 			// Textured mode is chosen when any stage has a non-empty texture name. Otherwise the
 			// renderer's default mode is used.
-			MeshRenderMode.Mode mode = (MeshRenderMode.Mode)(GeometryNode.NodeTextures.StageValues.Where((n) => !String.IsNullOrEmpty(n.Value)).Empty() ? DefaultMeshRenderer.DefaultRenderMode : MeshRenderMode.Mode.TEXTURE_MAPPING);
+			MeshRenderMode.Mode mode = GeometryNode.NodeTextures.StageValues.Where((n) => !String.IsNullOrEmpty(n.Value)).Empty() ? DefaultMeshRenderer.DefaultRenderMode : MeshRenderMode.Mode.TEXTURE_MAPPING;
 
 			RenderMode = new MeshRenderMode(mode);
 		}

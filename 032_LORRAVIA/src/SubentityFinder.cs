@@ -56,7 +56,7 @@ namespace LORRAVIA
                     needToUpdate |= check_selectable(ve, false);
                     continue;
                 }
-                CAD3DNode top = (CAD3DNode)node.ViewIndependentNode;
+                CAD3DNode top = node.ViewIndependentNode;
                 // A missing top node or a node with no role is treated like preview geometry and
                 // cannot be picked.
                 if (top?.Role == null)

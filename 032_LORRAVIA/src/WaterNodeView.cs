@@ -57,7 +57,7 @@ namespace LORRAVIA {
 		}
 
 		protected virtual void UsedProperties_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
-			(CADContext.CAD3DProject as Project).LongActionHandler.ExecOnGUI(new Action(()=>updateViewedEntityVisibility()));
+			CADContext.CAD3DProject.LongActionHandler.ExecOnGUI(new Action(()=>updateViewedEntityVisibility()));
 		}
 
 		protected virtual void ProjectViewContext_Changed(object sender, PropertyChangedEventArgs args) {
