@@ -142,10 +142,10 @@ namespace LORRAVIA
                 string key = "Edge_Color";
                 // A missing Edge_Color falls back to 0, which is transparent black, not the
                 // current colour.
-                var col = System.Drawing.Color.FromArgb((int)xml_element.Item(key, 0));
+                var col = System.Drawing.Color.FromArgb(xml_element.Item(key, 0));
                 this.Color = System.Windows.Media.Color.FromArgb(col.A, col.R, col.G, col.B);
             }
-            SingleColorEdges = (bool)xml_element.Item("Single_Color_Edges", SingleColorEdges);
+            SingleColorEdges = xml_element.Item("Single_Color_Edges", SingleColorEdges);
             ShowEdgesDuringViewportManipulation = xml_element.Item("Show_Edges_During_Viewport_Manipulation", ShowEdgesDuringViewportManipulation);
         }
 

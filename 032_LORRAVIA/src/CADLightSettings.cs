@@ -36,7 +36,7 @@ namespace LORRAVIA
             _type = lightType.Directional;
             // The default is opaque white, inactive, directional, with position and direction at
             // the origin.
-            _color = System.Windows.Media.Color.FromArgb((byte)(255), (byte)255, (byte)255, (byte)255);
+            _color = System.Windows.Media.Color.FromArgb(255, 255, 255, 255);
         }
 
         /// <summary>

@@ -102,11 +102,11 @@ namespace LORRAVIA
             string key = "Background_Color";
             // A missing Background_Color becomes ARGB 0, transparent black, replacing the default
             // white.
-            var col = System.Drawing.Color.FromArgb((int)xml_element.Item(key, 0));
+            var col = System.Drawing.Color.FromArgb(xml_element.Item(key, 0));
             BackgroundColor = System.Windows.Media.Color.FromArgb(col.A, col.R, col.G, col.B);
             // Assigns the field directly, so no change notification is raised for the transparency
             // on load.
-            _defaultGeometryTransparency = (double)xml_element.Item("Default_Geometry_Transparency", _defaultGeometryTransparency);
+            _defaultGeometryTransparency = xml_element.Item("Default_Geometry_Transparency", _defaultGeometryTransparency);
         }
 
         #region Accessors 
