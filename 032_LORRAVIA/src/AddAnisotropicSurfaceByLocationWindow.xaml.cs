@@ -86,7 +86,7 @@ namespace LORRAVIA
                     // Each library item is copied into a fresh object, so edits in the dialog do
                     // not touch the library entries until OK.
                     AnisotropicSurfaceByLocationData anisoPropData = new AnisotropicSurfaceByLocationData(proj);
-                    ((PropertyData)anisoPropData).copyFrom(propItem);
+                    anisoPropData.copyFrom(propItem);
 
                     AnisotropicSurfaceByLocationDataViewModel newSurface2 = new AnisotropicSurfaceByLocationDataViewModel(anisoPropData);
                     tcListDisplayed.Add(newSurface2);

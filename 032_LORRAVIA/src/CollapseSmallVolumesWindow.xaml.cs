@@ -1262,7 +1262,7 @@ namespace LORRAVIA
                     HashSet<string> ids = new HashSet<string>();
                     foreach ( IViewIndependentEntityWrapper ievew in this._activePieces.SelectedNodes )
                     {
-                        ids.Add( ( (CADNode)( ievew.ViewIndependentNode ) ).UID );
+                        ids.Add( ievew.ViewIndependentNode.UID );
                     }
 
                     foreach ( VolumeViewModel vm in this.AllVolumeViewModels )

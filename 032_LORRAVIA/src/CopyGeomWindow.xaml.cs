@@ -760,7 +760,7 @@ namespace LORRAVIA
 
                     // The normal is scaled by the entity's largest box size. Only the direction
                     // matters, because HandleDataChanged normalises the vector.
-                    double forCalculation = (this._selectedEntities[0] as IViewIndependentEntityWrapper).ViewIndependentNode.CleanEntity.BoxSize.Max;
+                    double forCalculation = this._selectedEntities[0].ViewIndependentNode.CleanEntity.BoxSize.Max;
                     second = new Point3D(first.X + forCalculation * normal.X, first.Y + forCalculation * normal.Y, first.Z + forCalculation * normal.Z);
                 }
             }

@@ -285,7 +285,7 @@ namespace LORRAVIA
             // Need to create a delegate for the main execution thread because the timer elapsed is occurring on
             // a separate thread.
             Application.Current.Dispatcher.BeginInvoke(
-                (Action)(() => { LoadViewModel(); }),
+                () => { LoadViewModel(); },
                 null);
         }
         
@@ -441,7 +441,7 @@ namespace LORRAVIA
             _viewport_layout.Shaded.ShowInternalWires = false;
             _viewport_layout.AccurateTransparency = false;
             System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(
-                (Action)(() => { LoadViewModel(); })).Completed += delegate (object completedSender, EventArgs completedArgs) {
+                () => { LoadViewModel(); }).Completed += delegate (object completedSender, EventArgs completedArgs) {
                     ViewModelLoaded?.Invoke(this, new EventArgs());
                 };
             this.Focus();

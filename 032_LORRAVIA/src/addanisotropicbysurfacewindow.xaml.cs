@@ -65,7 +65,7 @@ namespace LORRAVIA
             // When editing, only the single copied entry receives the entered name and colour.
             if (userControlViewModel.editMode)
             {
-                PropertyData prop = (PropertyData)AnisotropicsData.First();
+                PropertyData prop = AnisotropicsData.First();
                 prop.Name = surfaceUserControl.GetPropName();
                 prop.Colour = surfaceUserControl.GetPropColour();
             }
