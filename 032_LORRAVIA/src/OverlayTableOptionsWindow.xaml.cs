@@ -298,7 +298,7 @@ namespace LORRAVIA
         public int font_size
         {
             get { return (int)OverlaySettings.FontSize; }
-            set { OverlaySettings.FontSize = (double)value; NotifyPropertyChanged("font_size");}
+            set { OverlaySettings.FontSize = value; NotifyPropertyChanged("font_size");}
         }
 
         public string font_style

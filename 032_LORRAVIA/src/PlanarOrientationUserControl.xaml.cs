@@ -17,7 +17,7 @@ namespace LORRAVIA
         /// enables it.
         /// </summary>
         public static readonly DependencyProperty ShowLocalRotationProperty = DependencyProperty.Register("ShowLocalRotation", //$NON-NLS-1$
-            typeof(Boolean), typeof(PlanarOrientationUserControl), new FrameworkPropertyMetadata((Boolean)false));
+            typeof(Boolean), typeof(PlanarOrientationUserControl), new FrameworkPropertyMetadata(false));
         public static readonly DependencyProperty PlanarDirProperty = DependencyProperty.Register("PlanarDir", typeof(PlanarDirection), typeof(PlanarOrientationUserControl), new FrameworkPropertyMetadata());
         #endregion
         #region Constructors

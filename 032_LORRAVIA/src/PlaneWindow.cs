@@ -604,7 +604,7 @@ namespace LORRAVIA
                 {
                     // Only width and height are applied. Origin and normal are parsed but not used
                     // here.
-                    parse_ui_object_list(newAction.UIData as List<object>, out origin, out normal, out width, out height);
+                    parse_ui_object_list(newAction.UIData, out origin, out normal, out width, out height);
                 }
 
                 // push_on_undo_redo is false so replaying history never records a new step. With

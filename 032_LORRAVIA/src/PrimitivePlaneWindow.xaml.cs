@@ -40,7 +40,7 @@ namespace LORRAVIA
 
         protected override void SetPlaneControls()
         {
-            _planeControls = this.planeControls as PrimitivePlaneControls;
+            _planeControls = this.planeControls;
         }
     }
 }

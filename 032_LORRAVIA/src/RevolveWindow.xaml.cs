@@ -303,9 +303,7 @@ namespace LORRAVIA
                     break;
                 }
             }
-            // The cast to Object forces a reference null check, bypassing any == overload on
-            // GeometryNode.
-            if ((Object)geometryToAdd == null)
+            if (geometryToAdd == null)
             {
                 MessageBox.Show(this, "There are no more revolvable curves in the project.");
             }

@@ -26,8 +26,7 @@ namespace LORRAVIA
                 annotationWithTextParameters.text = annotation_text_Window.text;
                 annotationWithTextParameters.font_name = annotation_text_Window.font_name;
                 annotationWithTextParameters.font_style = annotation_text_Window.font_style;
-                // Narrowed to float, as the parameter field expects.
-                annotationWithTextParameters.font_size = (float)annotation_text_Window.font_size;
+                annotationWithTextParameters.font_size = annotation_text_Window.font_size;
             }
         }
     }

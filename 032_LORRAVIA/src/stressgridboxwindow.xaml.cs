@@ -129,15 +129,14 @@ namespace LORRAVIA
         public StressGridBoxWindow(System.Windows.Window parent, Vector3D offset,
             bool editMode, bool meshMode, bool isFieldPointsBox, PrimitiveBoxParameters boxParams, List<string> roleList = null, StressGridBoxFieldPointNode node = null) : base(parent, offset, editMode, meshMode, boxParams, roleList)
         {
-            // Without a node the counts stay at 10 per axis and refinement stays off. The cast
-            // below throws if the node is not a StressGridFieldPointNode.
+            // Without a node the counts stay at 10 per axis and refinement stays off.
             if (node != null)
             {
                 _boxIsRotated = node.IsTransformed();
                 _gridSpacingX = node.GridSpacingX;
                 _gridSpacingY = node.GridSpacingY;
                 _gridSpacingZ = node.GridSpacingZ;
-                _refineAroundStressGrid = ((StressGridFieldPointNode)node).RefineAroundStressGrid;
+                _refineAroundStressGrid = node.RefineAroundStressGrid;
             }
 
             // Defaults are taken after any node values are copied, so Reset returns to the edited
