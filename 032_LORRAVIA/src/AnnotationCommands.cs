@@ -228,7 +228,7 @@ namespace LORRAVIA
                             newParams.text = textInsertWindow.text;
                             newParams.font_name = textInsertWindow.font_name;
                             newParams.font_style = textInsertWindow.font_style;
-                            newParams.font_size = (float)textInsertWindow.font_size;
+                            newParams.font_size = textInsertWindow.font_size;
                         }
                     }
                 }
@@ -556,7 +556,7 @@ namespace LORRAVIA
             {
                 (sender.ButtonUICommand as CheckableUICommandModel).IsChecked = activeObject.Proj.ActiveOperation == EditAnnotationOperation;
 
-                var geom_graph = activeObject.CADProj.GeomGraph as LORRAVIA.CAD3DGraph;
+                var geom_graph = activeObject.CADProj.GeomGraph;
 
                 if (activeObject.Proj.ActiveOperation == "Idle" && geom_graph != null)
                 {

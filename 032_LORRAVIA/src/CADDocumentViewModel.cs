@@ -79,7 +79,7 @@ namespace LORRAVIA
         public CADDocumentViewModel(Workspace workspace, Project project, ReadOnlyObservableCollection<ViewModeVisibility> viewModeVisibilities) 
             : base(workspace, project, "CAD View")
         {
-            ((project as ICAD3DProject).GeomGraph as PropertyChangedRaiser).PropertyChangedExtended += OnGraphSuggestZoomFit;
+            (project as ICAD3DProject).GeomGraph.PropertyChangedExtended += OnGraphSuggestZoomFit;
             EyeshotContainer.PropertyChanged += OnEyeshotHostLoaded;
         }
 
@@ -260,7 +260,7 @@ namespace LORRAVIA
                     // Key a lookup structure on the geometry nodes corresponding to the removed geometry views.
                     foreach (var geom in removed_geom)
                     {
-                        removed_geom_nodes.Add(geom.GeometryNode as CAD3DNode);
+                        removed_geom_nodes.Add(geom.GeometryNode);
 
                         //unsubscribe property changed handler
                         geom.PropertyChangedExtended -= OnGeometryNodeViewPropertyChanged;
@@ -298,7 +298,7 @@ namespace LORRAVIA
                             // Entities without an IGeometryNodeWrapper as their data, or whose
                             // wrapper has no node, are never removed by this sweep.
                             var gn = (entity.EntityData as IGeometryNodeWrapper)?.GeometryNode;
-                            if (gn != null && removed_geom_nodes.Contains(gn as CAD3DNode))
+                            if (gn != null && removed_geom_nodes.Contains(gn))
                                 remove_vl_entities.Add(entity);
                         }
 

@@ -307,7 +307,7 @@ namespace LORRAVIA
                     // plane is tested.
                     EntityOperators.Custom.UpdateCoordinates(new_guide_pt, old_guide_pt);
 
-                    if (EntityOperators.Guide.SurfaceCrossing(Context.ViewportLayout, es[primary], ref new_guide_pt, new Point2D(pt2d.X, pt2d.Y), EntityOperators.Custom.GetPlane(((IEntityContainer)Guide.GuidePiece).Entity), ref threshold))
+                    if (EntityOperators.Guide.SurfaceCrossing(Context.ViewportLayout, es[primary], ref new_guide_pt, new Point2D(pt2d.X, pt2d.Y), EntityOperators.Custom.GetPlane(Guide.GuidePiece.Entity), ref threshold))
                     {
                         Guide.GuidePoint = new_guide_pt;
                         end_pt = new_guide_pt.Clone() as Point3D;

@@ -37,8 +37,7 @@ namespace LORRAVIA
             // selected nodes that are external pieces. A selection with no external piece gives an
             // empty list and the error below.
             IList<GeometryNode> externals  = (IVIEWs.Count <= 0) ? GeomGraph.getExternalVolumeLeaves() 
-                                                                 : UID2GN.Values?.Where(gn => CAD3DGraph.GetIsExternalPiece(gn))?.ToArray()
-                                                                 as IList<GeometryNode>;
+                                                                 : UID2GN.Values?.Where(gn => CAD3DGraph.GetIsExternalPiece(gn))?.ToArray();
             if(externals == null || externals.Count == 0)
             {
                 MessageBox.Show("Error: No external pieces available for collapsing.");
