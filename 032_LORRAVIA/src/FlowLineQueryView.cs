@@ -58,7 +58,7 @@ namespace LORRAVIA
         {
             int oldProg = 0;
             int prog = 0;
-            var lah = ((Project)this.ProjectViewContext.CAD3DProject).LongActionHandler;
+            var lah = this.ProjectViewContext.CAD3DProject.LongActionHandler;
             lah.SetupLongAction("Creating flow lines", true, false);
             lah.DoLongAction(
                 delegate (object sender, DoWorkEventArgs e)
@@ -165,8 +165,8 @@ namespace LORRAVIA
             var colourTableType = getColourTable();
             // An existing range only widens, so colours stay comparable across runs. For example,
             // an old range of 0 to 5 with new data from 2 to 8 gives 0 to 8.
-            double? currentMin = CRange == null ? null : (double?)Math.Min(stats.min, CRange.AllStagesMin);
-            double? currentMax = CRange == null ? null : (double?)Math.Max(stats.max, CRange.AllStagesMax);
+            double? currentMin = CRange == null ? null : Math.Min(stats.min, CRange.AllStagesMin);
+            double? currentMax = CRange == null ? null : Math.Max(stats.max, CRange.AllStagesMax);
             CRange = new ContourRange(currentMin.GetValueOrDefault(stats.min), currentMax.GetValueOrDefault(stats.max), stats, new ColourTable(colourTableType));
             // The interval count is set before the sample locations and colours are generated,
             // since both are derived from it.

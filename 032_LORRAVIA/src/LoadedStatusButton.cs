@@ -66,7 +66,7 @@ namespace LORRAVIA
             if (this.Node.IsSelected)
             {
                 //if the node is selected, then select all the geometry that are selected in the tree
-                nodes = nodes.Concat((this.Node as CAD3DNode).GeomGraph.Nodes.OfType<GeometryNode>().Where(gn => gn.IsSelected)).Distinct();
+                nodes = nodes.Concat(this.Node.GeomGraph.Nodes.OfType<GeometryNode>().Where(gn => gn.IsSelected)).Distinct();
             }
             // The new value comes from the clicked node alone, so a mixed selection is set
             // uniformly to the opposite of that node's state.
@@ -79,7 +79,7 @@ namespace LORRAVIA
             //Because the background thread cannot access the curves, we will release the data at the end of the threadedLoadNodeMemory
             //So, here we just need to trigger the laziness of data
             ChangeGateStore.Instance.Get("RS3.threaded-dynamic-loading");
-            (this.Node as CAD3DNode).GeomGraph.fetch_nodes_in_memory();
+            this.Node.GeomGraph.fetch_nodes_in_memory();
         }
 
         void _unsubscribe_to_node(GeometryNode node)

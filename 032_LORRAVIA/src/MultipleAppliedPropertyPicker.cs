@@ -228,7 +228,7 @@ namespace LORRAVIA
                     (args.OldValue as ReadOnlySuppressablePreviewableObservableCollection<CAD3DNode>).PreviewCollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(PreviewActiveNodeListCollectionChanged);
                     foreach (CAD3DNode node in (System.Collections.IEnumerable)args.OldValue)
                     {
-                        (node as CAD3DNode).PropertyChangedExtended -= new PropertyChangedExtendedEventHandler(OnGeometryNodeRoleChanged);
+                        node.PropertyChangedExtended -= new PropertyChangedExtendedEventHandler(OnGeometryNodeRoleChanged);
                     }
                 }
                 if (args.NewValue != null)

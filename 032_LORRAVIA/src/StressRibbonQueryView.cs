@@ -50,7 +50,7 @@ namespace LORRAVIA
             computeFlowLine();
             int oldProg, prog = 0;
             List<IndexTriangle> triangles = new List<IndexTriangle>();
-            ILongActionHandler longActionHandler = ((Project)ProjectViewContext.CAD3DProject).LongActionHandler;
+            ILongActionHandler longActionHandler = ProjectViewContext.CAD3DProject.LongActionHandler;
             int count = _flowLineList.Count;
             if (count <= 0) // maybe cancelled or some other reason by this point. Maybe it never happens but a check here can't hurt
             {
