@@ -131,7 +131,7 @@ namespace LORRAVIA
                         for (int index = 0; ((index < this.SelectedCells.Count) && (index < data[0].Length)); index++)
                         {
                             DataGridCellInfo selCell = this.SelectedCells[index];
-                            string strvalue = data[0][index] as String;
+                            string strvalue = data[0][index];
                             double dvalue;
                             NotifyingPoint3D pointvalue = selCell.Item as NotifyingPoint3D;
                             // Rows that are not NotifyingPoint3D, and fields that do not parse

@@ -102,7 +102,7 @@ namespace LORRAVIA
         public override void SavePointsToFile(string file_name)
         {
             // The file_name argument is passed on to the exporter.
-            var exporter_point = from p in points.Cast<IExportablePoint>() select p as IExportablePoint;
+            var exporter_point = from p in points.Cast<IExportablePoint>() select p;
             var file_exported = CSVFileExporter.ExportCSVList(exporter_point.ToList(),
                                                  file_name,
                                                      null);

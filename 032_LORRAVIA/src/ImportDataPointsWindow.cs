@@ -60,7 +60,7 @@ namespace LORRAVIA
 					string[] divisions = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
 
 					var temp = new DataRow();
-					for (int i = 0; i < (int)divisions.Length; i++)
+					for (int i = 0; i < divisions.Length; i++)
 					{
 						temp[i] = divisions[i];
 					}

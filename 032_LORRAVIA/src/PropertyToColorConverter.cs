@@ -60,7 +60,7 @@ namespace LORRAVIA
                     }
                     // A node with nothing to show gets transparent so the user can still pick a
                     // colour.
-                    return prop != null ? (object)prop.Colour : Colors.Transparent;
+                    return prop != null ? prop.Colour : Colors.Transparent;
                 }
                 catch (Exception e)
                 {

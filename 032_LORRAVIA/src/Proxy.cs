@@ -72,7 +72,7 @@ namespace LORRAVIA
         /// </summary>
         public object In
         {
-            get { return (object)GetValue(InProperty); }
+            get { return GetValue(InProperty); }
             set { SetValue(InProperty, value); }
         }
 
@@ -82,7 +82,7 @@ namespace LORRAVIA
         [DisplayPropertyAttribute("","Out")]
         public object Out
         {
-            get { return (object)GetValue(OutProperty); }
+            get { return GetValue(OutProperty); }
             set { SetValue(OutProperty, value); }
         }
 

@@ -217,9 +217,9 @@ using LORRAVIA.UserInterface;
                     this.removeShowSelectedOnlyCriteriaInGridList();
                     // Selection is restored later, after the grid has re-filtered and the hidden
                     // rows are back.
-                    Dispatcher.BeginInvoke((Action)(() => {
+                    Dispatcher.BeginInvoke(() => {
                         updateSelectedItemsView();
-                    }));
+                    });
                 }
             }
         }

@@ -240,9 +240,9 @@ using LORRAVIA.UserInterface;
             if(this.CurrentItem != newItem) {
                 // Deferred because changing CurrentItem inside the grid's own selection event can
                 // be overridden by the grid.
-                Dispatcher.BeginInvoke((Action)(() => {
+                Dispatcher.BeginInvoke(() => {
                     this.CurrentItem = newItem;
-                }));
+                });
             }
 
             _lastSelectedItems = selectedItems;
