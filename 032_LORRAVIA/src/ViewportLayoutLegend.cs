@@ -169,7 +169,7 @@ namespace LORRAVIA
                 int distAwayFromTexts = 20;
                 // The bar starts below the date line even when the date is empty. In that case it
                 // starts below the subtitle or title position.
-                rectsDrawPos = new Point(dateTextArgs.pos.X, (int)(dateTextArgs.pos.Y + distAwayFromTexts + dateTextArgs.font.Height));
+                rectsDrawPos = new Point(dateTextArgs.pos.X, dateTextArgs.pos.Y + distAwayFromTexts + dateTextArgs.font.Height);
                 backgroundDrawPos = new Point(rectsDrawPos.X, rectsDrawPos.Y);
                 int beyondRectsOffset = 15;
                 
@@ -187,7 +187,7 @@ namespace LORRAVIA
             else
             {
                 int distAwayFromTexts = 10;
-                rectsDrawPos = new Point(dateTextArgs.pos.X, (int)(dateTextArgs.pos.Y + distAwayFromTexts + dateTextArgs.font.Height));
+                rectsDrawPos = new Point(dateTextArgs.pos.X, dateTextArgs.pos.Y + distAwayFromTexts + dateTextArgs.font.Height);
                 Point valueOffset = new Point(18, 0);
                 // In the vertical layout the value labels sit 18 px to the right of the 15 px wide
                 // colour bar.

@@ -166,8 +166,7 @@ namespace LORRAVIA
             {
                 foreach (GeometryNode gd in temp.GroupNodes)
                 {
-                    // Direct cast, so a group member that is not a CAD3DNode throws here.
-                    cadNodes.Add((CAD3DNode)gd);
+                    cadNodes.Add(gd);
                 }
             }
 
