@@ -203,10 +203,10 @@ namespace LORRAVIA.AppActions
             int IReadOnlyTimeline<AppActionInfo>.Pointer => _pointer;
 
             AppActionInfo? IReadOnlyTimeline<AppActionInfo>.Last =>
-                AtStart ? (AppActionInfo?)null : new AppActionInfo(Last.Name, Last.UID.ToString());
+                AtStart ? null : new AppActionInfo(Last.Name, Last.UID.ToString());
 
             AppActionInfo? IReadOnlyTimeline<AppActionInfo>.Next =>
-                AtEnd ? (AppActionInfo?)null : new AppActionInfo(Next.Name, Next.UID.ToString());
+                AtEnd ? null : new AppActionInfo(Next.Name, Next.UID.ToString());
 
             int IReadOnlyTimeline<AppActionInfo>.Count => _stack.Count;
 
