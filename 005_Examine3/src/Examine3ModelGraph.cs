@@ -779,7 +779,7 @@ namespace Examine3
             // Nodes that have a transformation child are not leaves; only their transformed
             // results count.
             return SSRAreaNodes.Cast<GeometryNode>()
-                .Where(ssr => (ssr as CAD3DNode).Children.Any(op => op is TransformationNode) == false)
+                .Where(ssr => ssr.Children.Any(op => op is TransformationNode) == false)
                 .ToList();
         }
         public ICollectionView SSRAreaNodes { get; private set; }
@@ -797,7 +797,7 @@ namespace Examine3
         public List<GeometryNode> getSSRExclusionAreaLeaves()
         {
             return SSRExclusionAreaNodes.Cast<GeometryNode>()
-                .Where(ssr => (ssr as CAD3DNode).Children.Any(op => op is TransformationNode) == false)
+                .Where(ssr => ssr.Children.Any(op => op is TransformationNode) == false)
                 .ToList();
         }
 

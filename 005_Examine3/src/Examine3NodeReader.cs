@@ -592,7 +592,7 @@ namespace Examine3
                 n = new Examine3PlaneQueryNode(plane, UID, Name, label, cad_project.GeomGraph, resultMaterial, true);
                 // The clean entity is linked to the node only after all nodes are loaded, through
                 // the NodesLoaded event, not immediately as other readers do.
-                NodesLoaded += (object sender, EventArgs args) => { (n as LORRAVIA.GeometryNode).CleanEntity.EntityData = n; };
+                NodesLoaded += (object sender, EventArgs args) => { n.CleanEntity.EntityData = n; };
                 LORRAVIA.CAD3DGraph.SetIsExternalDivided(n, isExternalDivided);
                 n.Role = Role;
                 foreach (Tuple<string, string> stage_propertyKey in appliedProperties)

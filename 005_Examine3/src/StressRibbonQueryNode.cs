@@ -43,7 +43,7 @@ namespace Examine3
         public StressRibbonQueryNode(string uid, Point3D min, Point3D max, string sgUID, string name, List<Point3D> vertices, SampleType sampleGenerationLocation, int numSamples,
             IntegrationMethod integrationMethod, bool useCustomStepSize, double customStepSize, LabelModel label, Examine3ModelGraph graph, bool initializeLater)
         : base(uid, name, vertices, sampleGenerationLocation, numSamples, integrationMethod, useCustomStepSize, customStepSize,
-            label, graph as CAD3DGraph,
+            label, graph,
             0, initializeLater)
         {
 
