@@ -43,7 +43,7 @@ namespace Examine3 {
         /// Null when the strength is not Generalized Hoek-Brown, so callers must check
         /// StrengthIsGHB before reading Value.
         /// </summary>
-        public bool? GHBUisngGSICalc => StrengthIsGHB ? (material.Strength as GeneralizedHoekBrownStrength).UsingGSI_MI_D_Calc : (bool?)null;
+        public bool? GHBUisngGSICalc => StrengthIsGHB ? (material.Strength as GeneralizedHoekBrownStrength).UsingGSI_MI_D_Calc : null;
 
         /// <summary>
         /// Recomputes the rock mass modulus from GSI, D, EI, MR and the intact strength in the

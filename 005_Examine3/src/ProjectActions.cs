@@ -239,7 +239,7 @@ namespace Examine3
         {
             get
             {
-                return _newNode as OperationNode;
+                return _newNode;
             }
         }
 

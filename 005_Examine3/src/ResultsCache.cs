@@ -1172,8 +1172,8 @@ namespace Examine3
 							{
 								// These are reference comparisons: a zone counts only if its
 								// applied property is the very same material object.
-								isExternal[stage].Add(zone, (object)node.AppliedProperties[stage] == (object)Project.ExcavatedMaterialOb());
-								isHostRock[stage].Add(zone, (object)node.AppliedProperties[stage] == (object)Project.HostRockMaterialObject());
+								isExternal[stage].Add(zone, node.AppliedProperties[stage] == Project.ExcavatedMaterialOb());
+								isHostRock[stage].Add(zone, node.AppliedProperties[stage] == Project.HostRockMaterialObject());
 							}
 						}
 					}
