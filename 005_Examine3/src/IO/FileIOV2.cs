@@ -285,7 +285,7 @@ namespace Examine3.IO
 
                     // The mesh entry is written only when a mesh exists. Load skips the entry when
                     // it is absent.
-                    if ((project as Examine3Project).Examine3ModelGraph.DoesMeshExist)
+                    if (project.Examine3ModelGraph.DoesMeshExist)
                     {
                         string mesh_path = Persister.GetMeshFileLocation(temp);
                         (nw as Examine3NodeWriter).SaveMeshNodes(mesh_path);
