@@ -76,7 +76,7 @@ namespace EntityOperators
                         if (event_dureation_list != null)
                         {
                             // Milliseconds are converted to seconds for the report.
-                            double time = (double)event_dureation_list.Sum(tstp => tstp) / 1000.0;
+                            double time = event_dureation_list.Sum(tstp => tstp) / 1000.0;
 
                             report += total_time_only ? "" : name + ": " + time.ToString() + "\n";
 

@@ -190,7 +190,7 @@ namespace EntityOperators
                 IEnumerable<int> mtids = null, IEnumerable<(int, int)> edges = null, int min_tor = int.MaxValue)
             {
                 groups = null;
-                if (!FindDisjoint((IList<IndexTriangle>)mts, out List<List<int>> ids, mtids, edges, min_tor))
+                if (!FindDisjoint(mts, out List<List<int>> ids, mtids, edges, min_tor))
                     return false;
                 groups = ids.Select(g => g.Select(id => mts[id]).ToList()).ToList();
                 return true;
