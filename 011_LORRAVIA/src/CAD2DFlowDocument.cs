@@ -390,13 +390,13 @@ namespace LORRAVIA
                 int numimg = 1;
                 // The chart first fills the usable width, then is refitted to the height if it
                 // comes out too tall, keeping the chart's own aspect ratio.
-                current_width = (double)numimg * page_wd;
+                current_width = numimg * page_wd;
                 wimage.Width = Math.Floor(current_width);
                 wimage.Height = Math.Floor(img.Height * (current_width / img.Width));
 
                 if (wimage.Height > page_ht)
                 {
-                    double current_height = (double)numimg * page_ht;
+                    double current_height = numimg * page_ht;
                     wimage.Height = Math.Floor(current_height);
                     wimage.Width = Math.Floor(img.Width * (current_height / img.Height));
                 }

@@ -422,7 +422,7 @@ namespace LORRAVIA
 		private bool CanDefineGroups(object parameter)
 		{
 			bool v = GetCommandParameterActiveObject(true, parameter, out CAD2DDocumentViewModel dm);
-			return v && (dm.CADProj as ICAD2DProject).ActiveOperation == OperationMode.Idle;
+			return v && dm.CADProj.ActiveOperation == OperationMode.Idle;
 		}
 
 		public void OnDefineGroups(object parameter)
@@ -443,12 +443,12 @@ namespace LORRAVIA
 			if (cadViewModel == null)
 				return;
 
-			var cadContext = cadViewModel.CADProjectViewContext as CAD2DProjectViewContext;
-			var project = cadContext.Project as Project;
+			var cadContext = cadViewModel.CADProjectViewContext;
+			var project = cadContext.Project;
 			if (project.ActiveOperation != OperationMode.Idle)
 				return;
 
-			var cadProject = cadViewModel.CADProj as ICAD2DStagedProject;
+			var cadProject = cadViewModel.CADProj;
 
 			// Collects the GUIDs of groups that are actually assigned to nodes and passes them to
 			// the window. Null group entries are skipped, and the set drops duplicates.
