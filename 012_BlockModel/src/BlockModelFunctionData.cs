@@ -124,7 +124,7 @@ namespace BlockModel
                 {
                     string old = _name;
                     _name = value;
-                    RaisePropertyChanged(nameof(Name), (object)old, (object)value);
+                    RaisePropertyChanged(nameof(Name), old, value);
                 }
             }
         }

@@ -223,7 +223,7 @@ namespace BlockModel
                 // At each "N" position this bit is set exactly where the "N" block and its "P"
                 // partner differ. Only the "N" half is read after masking.
                 var XOrRemainder = (byte)shifted ^ (byte)adjacency;
-                var maskNegated = (BlockSAdjacentToCornerInclusion)~positiveMask;
+                var maskNegated = ~positiveMask;
                 var remainderMaskedToHalf = (BlockSAdjacentToCornerInclusion)(XOrRemainder & (byte)maskNegated);
                 if (!HasBlockInMaskFace((BlockSAdjacentToCornerInclusion)XOrRemainder, maskNegated))
                     return FaceType.none;
