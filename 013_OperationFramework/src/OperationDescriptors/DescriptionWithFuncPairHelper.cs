@@ -51,7 +51,7 @@ namespace OperationFramework.OperationDescriptors
                 e.MoveNext();
                 var i1 = (I1)e.Current;
                 var o = operationFunction(i1,context);
-                return (object)o;
+                return o;
 
         });
     }
@@ -96,7 +96,7 @@ namespace OperationFramework.OperationDescriptors
                 e.MoveNext();
                 var i2 = (I2)e.Current;
                 var o = operationFunction(i1,i2,context);
-                return (object)o;
+                return o;
 
         });
     }
@@ -139,7 +139,7 @@ namespace OperationFramework.OperationDescriptors
                 e.MoveNext();
                 var i3 = (I3)e.Current;
                 var o = operationFunction(i1,i2,i3,context);
-                return (object)o;
+                return o;
 
         });
     }
