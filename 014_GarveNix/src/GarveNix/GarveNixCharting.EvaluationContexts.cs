@@ -79,7 +79,7 @@ namespace GarveNix
                 else
                 {
                     DataTypeDimension dim = (DataTypeDimension)obj;
-                    return Equals(dim as IGraphableEvaluationContextDimension);
+                    return Equals(dim);
                 }
             }
 
@@ -186,7 +186,7 @@ namespace GarveNix
             DataTypeGarveNixStatsDimension garveNixOther = other as DataTypeGarveNixStatsDimension;
             // The chart type, the result type and the block picker are copied only from another
             // GarveNix dimension. ID and the stats data are copied from any dimension.
-            if ((object)garveNixOther != null)
+            if (garveNixOther != null)
             {
                 chart_type = garveNixOther.chart_type;
                 resultType = garveNixOther.resultType;
