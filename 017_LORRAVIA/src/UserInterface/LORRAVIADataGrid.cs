@@ -461,7 +461,7 @@ namespace LORRAVIA.UserInterface
                             }
 
                             // Empty cells never overwrite the existing value.
-                            if (pi != null && val is string && (val as string) != "")
+                            if (pi != null && val is string && val != "")
                             {
                                 object newVal = Binding.DoNothing;
                                 if (b.Converter == null)
@@ -582,7 +582,7 @@ namespace LORRAVIA.UserInterface
                         item = propertySearch.Item2;
                     }
 
-                    if (pi != null && val is string && (val as string) != "")
+                    if (pi != null && val is string && val != "")
                     {
                         object newVal = Binding.DoNothing;
                         if (b.Converter == null)
