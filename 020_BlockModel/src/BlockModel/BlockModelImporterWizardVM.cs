@@ -774,7 +774,7 @@ namespace BlockModel
             }
             // This is a reference comparison, so loading a new block model always produces an
             // import action.
-            if ((object)view.BlockModel != func.BlockModel)
+            if (view.BlockModel != func.BlockModel)
             {
                 actions.Add(new BlockModelFunctionDataImportAction(func, view.BlockModel, view.BlockModelNew));
             }

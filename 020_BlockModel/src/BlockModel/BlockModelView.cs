@@ -197,7 +197,7 @@ namespace BlockModel
         /// </summary>
         private void RemoveViewedEntitiesFromViewport()
         {
-            ((IList<Entity>)((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Entities).RemoveRange(((IEnumerable<GeometryComponentViewModel>)this.ViewedGeometryList).Select<GeometryComponentViewModel, Entity>((Func<GeometryComponentViewModel, Entity>)(c => c?.Entity)).WhereInstanced<Entity>());
+            ((IList<Entity>)((devDept.Eyeshot.Environment)this.CADContext.ViewportLayout).Entities).RemoveRange(this.ViewedGeometryList.Select<GeometryComponentViewModel, Entity>((Func<GeometryComponentViewModel, Entity>)(c => c?.Entity)).WhereInstanced<Entity>());
         }
         #endregion
 
