@@ -70,9 +70,9 @@ namespace BlockModeler.Commands
             // Smallest voxel length, matching 500 voxels per axis. For example, a 1000 m extent
             // gives 1000 / 500 = 2 m.
             var voxelSizeAbsoluteMin = new ImmutableXYZ<double>(
-                blockSizeDefault.X / (double)maxVoxels.X,
-                blockSizeDefault.Y / (double)maxVoxels.Y,
-                blockSizeDefault.Z / (double)maxVoxels.Z);
+                blockSizeDefault.X / maxVoxels.X,
+                blockSizeDefault.Y / maxVoxels.Y,
+                blockSizeDefault.Z / maxVoxels.Z);
             // Starting length equals extent / 500 * 20, the extent of 20 voxels at the minimum
             // length. It is not extent / 20. For example, 1000 m gives 2 * 20 = 40 m, which is 25
             // voxels.
