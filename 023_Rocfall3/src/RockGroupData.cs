@@ -58,7 +58,7 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
         {
             // The null-conditional only guards the project itself; initalize still dereferences
             // StagedProject as a Rocfall3Project once units are found.
-            initalize(project?.GetUnits() as Units);
+            initalize(project?.GetUnits());
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
         /// <param name="project"></param>
         public RockGroupData(IStagedProject project) : base("", Color.FromArgb(255, 0, 0, 0), "Rock Group", project)
         {
-            initalize(project?.GetUnits() as Units);
+            initalize(project?.GetUnits());
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
         /// <param name="project">The Stage project to put the new property in</param>
         public RockGroupData(RockGroupData other, IStagedProject project) : base(other.Name, other.Colour, other.PropertyType, project)
         {
-            initalize(project?.GetUnits() as Units);
+            initalize(project?.GetUnits());
             copyProperties(other);
         }
 
@@ -262,7 +262,7 @@ public class RockGroupData : PropertyData, IRFCProperty, IRFCStatsProperty, IGro
             // The count is written separately and the keys are numbered from 1 ("shapeID1", ...);
             // fromXML reads them back by that count.
             xData.Item("numShapeIDs", ShapeIDs.Count);
-            XObjectElement xRef = new XObjectElement("ShapeIDs", typeof(int), xDoc) as XObjectElement;
+            XObjectElement xRef = new XObjectElement("ShapeIDs", typeof(int), xDoc);
             int count = 1;
             foreach (var id in ShapeIDs)
             {
