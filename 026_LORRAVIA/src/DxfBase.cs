@@ -1745,7 +1745,7 @@ namespace LORRAVIA
             }
 
             // Per-vertex width step. For example, widths 1 and 3 over 3 points give (3-1)/2 = 1.
-            delta_add = (Math.Abs(width2) - Math.Abs(width1)) / (double)(numpts - 1);
+            delta_add = (Math.Abs(width2) - Math.Abs(width1)) / (numpts - 1);
 
             outString("  0\n");
             outString("POLYLINE\n");
