@@ -121,7 +121,7 @@ namespace CM2Util
 
 			// Starts from all tetrahedra and narrows to those bounded by every mesh. An empty
 			// selection partway through counts as failure.
-			var selected = Enumerable.Range(0, mp.Tets.Count) as IEnumerable<int>;
+			var selected = Enumerable.Range(0, mp.Tets.Count);
 			foreach (var wn in v.Id2WN.Values)
 			{
 				if (!selected.Any() || !wn.QueryPointsOf(IGLUtil.WindingNumberBase.Side.Inside, out var ss)) return false;

@@ -122,7 +122,7 @@ namespace CM2Util
                         // the held best result.
                         imts_whold = imts.ToList();
                         ipts_whold = ipts.ToList();
-                        idx2colr_whold = (KeyedHashset<int, int>)idx2colr?.KeyValuePairClone();
+                        idx2colr_whold = idx2colr?.KeyValuePairClone();
 
                         if (pathologies.Count > 0)
                         {
