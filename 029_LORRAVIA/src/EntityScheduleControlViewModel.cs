@@ -444,12 +444,12 @@ namespace LORRAVIA
             // selection.
             if (e.Kind.HasFlag(EntityScheduleGridViewClickKind.ToggleModify))
             {
-                ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.InvertNode(e.Entity.GeomNode as CAD3DNode);
+                ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.InvertNode(e.Entity.GeomNode);
             }
             else
             {
                 ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.Clear();
-                ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.AddNode(e.Entity.GeomNode as CAD3DNode);
+                ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.AddNode(e.Entity.GeomNode);
             }
         }
         private bool CanEntitySingleSelectInView(EntitySingleClickArgs e)
@@ -513,7 +513,7 @@ namespace LORRAVIA
                 // In a toggled range, the state of the entity where the range started decides the
                 // result: if it is selected, the whole range is added, otherwise the whole range
                 // is removed. This follows the usual rule for list controls.
-                if (ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.ContainsNode(e.RangeStartClickedEntity.GeomNode as CAD3DNode))
+                if (ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.ContainsNode(e.RangeStartClickedEntity.GeomNode))
                 {
                     ActiveProjectViewContext.CADProject.GeomGraph.GeometryStagedSelection.AddNodes(range_entities);
                 }
@@ -841,7 +841,7 @@ namespace LORRAVIA
                         {
                             if (parent != null)
                             {
-                                GeometryNode parent_gn = parent as GeometryNode;
+                                GeometryNode parent_gn = parent;
                                 string entity_id = EntityViewModel.GetIDFromGeometryNode(parent_gn);
                                 if (entity_id != null)
                                 {

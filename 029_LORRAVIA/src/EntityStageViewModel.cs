@@ -87,7 +87,7 @@ namespace LORRAVIA
 		{
 			get
 			{
-				var stagedProject = (Entity.EntitySchedule.ActiveProjectViewContext as StagedProjectViewContext).StagedProject;
+				var stagedProject = Entity.EntitySchedule.ActiveProjectViewContext.StagedProject;
 				// The dummy and excavated-material properties count as inactive, just like no
 				// property at all.
 				if(AppliedProperty == null || AppliedProperty == stagedProject.DummyPropOb() || AppliedProperty == stagedProject.ExcavatedMaterialOb())

@@ -12,7 +12,7 @@ namespace LORRAVIA
     public class NodePropertyPathSelectorParameterComponentViewModel : NodePropertyPathComponentViewModel
     {
         public NodePropertyPathSelectorParameterComponentViewModel(NodeSearchEngineService searchService, IEnumerable<Object> possibleValues) :
-                                                                    base(searchService, possibleValues.ToDictionary(x => (Object)x, x => searchService.GetHumanReadableStringOf(x)))
+                                                                    base(searchService, possibleValues.ToDictionary(x => x, x => searchService.GetHumanReadableStringOf(x)))
         {
         }
 
