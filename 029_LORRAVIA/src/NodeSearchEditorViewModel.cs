@@ -99,14 +99,14 @@ namespace LORRAVIA
 
             if(oldPVRC != null)
             {
-                (oldPVRC.StagedProject.Stages as INotifyCollectionChanged).CollectionChanged -= OnStagesCollectionChanged;
+                oldPVRC.StagedProject.Stages.CollectionChanged -= OnStagesCollectionChanged;
             }
 
             ResetSearchTokens();
 
             if (newPVRC != null)
             {
-                (newPVRC.StagedProject.Stages as INotifyCollectionChanged).CollectionChanged += OnStagesCollectionChanged;
+                newPVRC.StagedProject.Stages.CollectionChanged += OnStagesCollectionChanged;
             }
 
             UpdateStageIndexToName(newPVRC);

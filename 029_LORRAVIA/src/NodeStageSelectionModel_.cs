@@ -183,7 +183,7 @@ namespace LORRAVIA
 				// result is true if any stage entry was still selected.
 				bool changed = false;
 				// By contract, we have to explicitly remove every NodeStage from this node.
-				foreach(var stage in (ActiveProjectViewContext as StagedProjectViewContext).StagedProject.Stages)
+				foreach(var stage in ActiveProjectViewContext.StagedProject.Stages)
 				{
 					changed |= RemoveNodeStageImpl(Tuple.Create(node, stage));
 				}
@@ -328,7 +328,7 @@ namespace LORRAVIA
 				// node is fully selected, nodeStage is deselected -> every nodeStage is selected except this one.
 
 				_nodeSelectionDict[nodeStage.Item1] = false;
-				foreach(var stage in (ActiveProjectViewContext as StagedProjectViewContext).StagedProject.Stages)
+				foreach(var stage in ActiveProjectViewContext.StagedProject.Stages)
 				{
 					AddNodeStageImpl(Tuple.Create(nodeStage.Item1, stage));
 				}
@@ -418,7 +418,7 @@ namespace LORRAVIA
 			// stage pairs collapse.
 			return GetStandaloneSelectedNodeStages().Concat(
 				from n in GetFullySelectedNodes()
-				from s in (ActiveProjectViewContext as StagedProjectViewContext).StagedProject.Stages
+				from s in ActiveProjectViewContext.StagedProject.Stages
 				select Tuple.Create(n, s)).Distinct();
 		}
 

@@ -84,21 +84,21 @@ namespace LORRAVIA
             if (element is TextEdit textEdit)
             {
                 Keyboard.Focus(textEdit);
-                textEdit.CaretIndex = (int)caretIndex;
+                textEdit.CaretIndex = caretIndex;
                 if (textEdit is ComboBoxEdit comboBox)
                 {
                     if (comboBox.AutoComplete == true)
                     {
                         // With autocomplete on, the text after the caret is selected again so
                         // typing keeps replacing the suggested completion.
-                        textEdit.Select((int)caretIndex, textEdit.Text.Length);
+                        textEdit.Select(caretIndex, textEdit.Text.Length);
                     }
                 }
             }
             else if (element is TextBox textBox)
             {
                 Keyboard.Focus(textBox);
-                textBox.CaretIndex = (int)caretIndex;
+                textBox.CaretIndex = caretIndex;
             }
         }
     }
