@@ -267,14 +267,14 @@ namespace Slide3
          // Node construction runs on the GUI thread through the long-action handler; n is only
          // read after ExecOnGUI returns, which relies on that call completing the action before
          // returning.
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new BoreholeApplicationNode(UID,
                                                 Name,
                                                 new List<GeometryNode>(),
                                                 (cad_project.GeomGraph as SlideModelGraph).BoreholeContainer
             );
-         }));
+         });
 
          n.Role = Role;
 
@@ -308,7 +308,7 @@ namespace Slide3
 
          BoreholeNode n = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new BoreholeNode(UID,
                                  applied_borehole_prop,
@@ -322,7 +322,7 @@ namespace Slide3
             // this bypasses checks, need to use a serialzed id instead of a typed id and then grab from the props library
             n.ApplyPropertyForAllStages(applied_borehole_prop);
             n.IsSelected = isSelected;
-         }));
+         });
 
          return n;
       }
@@ -354,7 +354,7 @@ namespace Slide3
 
          PredividedExternalPieceNode n = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new PredividedExternalPieceNode(UID, Name, origEntity, cleanEntity,
                                                 label,
@@ -375,7 +375,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
 
          // Sub-entity and volume data are restored after the node exists, outside the GUI call.
          n.Sub.BuildFromVersion(SubentityList, _shDoc);
@@ -400,7 +400,7 @@ namespace Slide3
 
          SlideBoltOperationNode nn = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new SlideBoltOperationNode(n.UID, n.Name,
                                            new List<GeometryNode>(),
@@ -413,7 +413,7 @@ namespace Slide3
                                            null,
                                            null,
                                            null);
-         }));
+         });
 
          // Guarantees the wizard parameters exist before the version-gated read below writes into
          // them.
@@ -573,7 +573,7 @@ namespace Slide3
             // parent.
             string parent_uid = parents[0];
 
-            project.LongActionHandler.ExecOnGUI((Action)(() =>
+            project.LongActionHandler.ExecOnGUI(() =>
             {
                 n = new SlideBoltGeometryNode(UID, Name,
                                              origEntity, cleanEntity,
@@ -583,9 +583,9 @@ namespace Slide3
                                              null,
                                              startLocations,
                                              endLocations,
-                                             (List<int>)boltToFace,
+                                             boltToFace,
                                              true);
-            }));
+            });
 
             // Entity data and properties are set after the GUI call here, unlike most other
             // loaders which do it inside it.
@@ -629,7 +629,7 @@ namespace Slide3
                                     out subEntityList);
 
          TensionCrackGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new TensionCrackGeometryNode(UID, Name, origEntity, cleanEntity,
                                        label,
@@ -647,7 +647,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
 
          return n;
 
@@ -702,7 +702,7 @@ namespace Slide3
          }
 
          TensionCrackByLocationNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new TensionCrackByLocationNode(UID, Name, origEntity, cleanEntity,
                                        label,
@@ -719,7 +719,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
 
          return n;
       }
@@ -746,7 +746,7 @@ namespace Slide3
                                    out isSelected,
                                    out subEntityList);
          AnisotropicSurfaceByLocationNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new AnisotropicSurfaceByLocationNode(UID, Name, origEntity, cleanEntity,
                                        label,
@@ -763,7 +763,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
       private CAD3DNode LoadExternalSplitterNode(out List<string> parents, out List<string> children)
@@ -775,13 +775,13 @@ namespace Slide3
 
          //this should really only be read once
          ExternalSplitterNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new ExternalSplitterNode(
                     UID, Name,
                     null, null,
             cad_project.GeomGraph);
-         }));
+         });
          n.Role = Role;
          return n;
       }
@@ -794,11 +794,11 @@ namespace Slide3
 
          //this should really only be read once
          ExternalPresplittedNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new ExternalPresplittedNode(UID, Name, null, null,
                       cad_project.GeomGraph);
-         }));
+         });
          n.Role = Role;
 
          return n;
@@ -810,7 +810,7 @@ namespace Slide3
          PropertyApplicatorNode n = LoadPropertyApplicatorNode(out parents, out children) as PropertyApplicatorNode;
 
          WP_LoadOperationNode nn = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new WP_LoadOperationNode(n.UID, n.Name,
                                           new List<GeometryNode>(),
@@ -818,7 +818,7 @@ namespace Slide3
                                           n.AppliedProperty,
                                           n.Duration,
                                           n.GeomGraph);
-         }));
+         });
 
          return nn;
       }
@@ -852,14 +852,14 @@ namespace Slide3
              out subEntitiesIdx);
 
          WP_LoadNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new WP_LoadNode(UID, Name, origEntity, cleanEntity,
                                           appliedOn, subEntitiesIdx,
                                           label,
                                           cad_project.GeomGraph,
                                           true);
-         }));
+         });
          GeometryNode.SetEntityData(cleanEntity, n);
          n.Role = Role;
 
@@ -900,12 +900,12 @@ namespace Slide3
                                        out subEntityList);
 
          PWPPointSetNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new PWPPointSetNode(UID, Name,
                                        origEntity, cleanEntity,
                                        cad_project.GeomGraph);
-         }));
+         });
          GeometryNode.SetEntityData(cleanEntity, n);
          n.Role = Role;
 
@@ -951,12 +951,12 @@ namespace Slide3
          bool isSurfaceResultCut = _shCurrentNodeObject.ReadBoolean();
 
          SlideSectionCutNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SlideSectionCutNode(UID, Name,
                                          guidePlane, cutNodeIDS, isSurfaceResultCut,
                                          null, cad_project.GeomGraph);
-         }));
+         });
 
          n.Role = Role;
 
@@ -989,10 +989,10 @@ namespace Slide3
                                           out subEntityList);
 
          SurfaceNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SurfaceNode(UID, Name, origEntity, cad_project.GeomGraph);
-         }));
+         });
          // The role is always the surface role, ignoring the stored role.
          n.Role = SlideModelGraph.SURFACE_ROLE;
 
@@ -1045,10 +1045,10 @@ namespace Slide3
       private CAD3DNode BuildGeosyntheticNode(string UID, string Name, string Role, Mesh entity, Point3D pt1, Point3D pt2, Point3D pt3, Point3D pt4, bool seg1, bool seg2, bool seg3, bool seg4, List<Tuple<string, string>> appliedProperties, bool isSelected)
       {
          SlideGeosyntheticNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SlideGeosyntheticNode(UID, Name, entity, pt1, pt2, pt3, pt4, seg1, seg2, seg3, seg4, null, cad_project.GeomGraph);
-         }));
+         });
          n.Role = Role;
 
          foreach (Tuple<string, string> t in appliedProperties)
@@ -1087,12 +1087,12 @@ namespace Slide3
                                        out subEntityList);
 
             NurbControlPointGridNode n = null;
-            project.LongActionHandler.ExecOnGUI((Action)(() =>
+            project.LongActionHandler.ExecOnGUI(() =>
             {
              n = new NurbControlPointGridNode(null,UID, Name,
                                                 origEntity, cleanEntity,
                                                 cad_project.GeomGraph);
-            }));
+            });
          n.Role = Role;
 
          foreach (Tuple<string, string> t in appliedProperties)
@@ -1135,7 +1135,7 @@ namespace Slide3
          PrimitiveParameters parameters = load_primitive_parameters(_shCurrentNodeObject.ReadObjectElement());
 
          Model.UserDefinedResultsVolumeNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new Model.UserDefinedResultsVolumeNode(UID, Name, origEntity, cleanEntity, cad_project.GeomGraph, true, false, parameters);
             GeometryNode.SetEntityData(cleanEntity, n);
@@ -1149,7 +1149,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1176,13 +1176,13 @@ namespace Slide3
 
          AnisotropicSurfaceOperationNode nn = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new AnisotropicSurfaceOperationNode(UID, Name,
                                        appliedProperty,
                                        cad_project.GeomGraph,
                                        isParentDeletable);
-         }));
+         });
 
 
          return nn;
@@ -1211,13 +1211,13 @@ namespace Slide3
          bool isParentDeletable = _shCurrentNodeObject.ReadBoolean();
 
          TensionCrackOperationNode nn = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new TensionCrackOperationNode(UID, Name,
                                        appliedProperty,
                                        cad_project.GeomGraph,
                                        isParentDeletable);
-         }));
+         });
          return nn;
       }
 
@@ -1254,7 +1254,7 @@ namespace Slide3
          }
 
          FocusSearchGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             // Only the clean entity is passed; the original entity, label, flags, role and applied
             // properties are read but not applied to this node.
@@ -1262,7 +1262,7 @@ namespace Slide3
                                                cleanEntity,
                                        appliedProperty as FocusSearchSettings,
                                        cad_project.GeomGraph);
-         }));
+         });
          return n;
       }
 
@@ -1290,7 +1290,7 @@ namespace Slide3
                                    out subEntityList);
 
          AnisotropicSurfaceGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new AnisotropicSurfaceGeometryNode(UID, Name,
                                          origEntity, cleanEntity,
@@ -1309,7 +1309,7 @@ namespace Slide3
                 }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1330,13 +1330,13 @@ namespace Slide3
 
          SlopeLimitOperationNode nn = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new SlopeLimitOperationNode(UID, Name,
                                        appliedProperty as SlopeLimitData,
                                        cad_project.GeomGraph,
                                        isParentDeletable);
-         }));
+         });
 
 
          return nn;
@@ -1367,7 +1367,7 @@ namespace Slide3
                                    out subEntityList);
 
          SlopeLimitGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SlopeLimitGeometryNode(UID, Name,
                                          origEntity, cleanEntity,
@@ -1386,7 +1386,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1414,7 +1414,7 @@ namespace Slide3
                                    out subEntityList);
 
          SlopeLimitAreaNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             // The slope limit area, entity, non-projection and Z-limit loaders share this shape;
             // only the constructed type differs.
@@ -1434,7 +1434,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1462,7 +1462,7 @@ namespace Slide3
                                    out subEntityList);
 
          SlopeLimitEntityNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SlopeLimitEntityNode(UID, Name,
                                      origEntity, cleanEntity,
@@ -1480,7 +1480,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1508,7 +1508,7 @@ namespace Slide3
                                    out subEntityList);
 
          SlopeLimitNonProjectionSurfaceNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SlopeLimitNonProjectionSurfaceNode(UID, Name,
                                      origEntity, cleanEntity,
@@ -1526,7 +1526,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1554,7 +1554,7 @@ namespace Slide3
                                    out subEntityList);
 
          SlopeLimitZLimitSurfaceNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SlopeLimitZLimitSurfaceNode(UID, Name,
                                      origEntity, cleanEntity,
@@ -1572,7 +1572,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
       private CAD3DNode LoadMultiPlanarIntersectionGeometryNode(out List<string> parents, out List<string> children)
@@ -1584,7 +1584,7 @@ namespace Slide3
 
             //this should really only be read once
             MultiplanarIntersectedPlanesNode n = null;
-            project.LongActionHandler.ExecOnGUI((Action)(() =>
+            project.LongActionHandler.ExecOnGUI(() =>
             {
                n = new MultiplanarIntersectedPlanesNode(UID, Name,
                                                          null, null,
@@ -1592,7 +1592,7 @@ namespace Slide3
                                                         true);
                // Role is set inside the GUI call here, unlike the splitter loaders.
                n.Role = Role;
-            }));
+            });
 
             return n;
         }
@@ -1621,7 +1621,7 @@ namespace Slide3
                                    out subEntityList);
 
          MultiplanarSurfaceGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new MultiplanarSurfaceGeometryNode(UID, Name,
                                          origEntity, cleanEntity,
@@ -1640,7 +1640,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1668,7 +1668,7 @@ namespace Slide3
                                    out isSelected,
                                    out subEntityList);
          WeakLayerSurfaceGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new WeakLayerSurfaceGeometryNode(UID, Name,
                                          origEntity, cleanEntity,
@@ -1687,7 +1687,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -1714,7 +1714,7 @@ namespace Slide3
                                    out isSelected,
                                    out subEntityList);
          WeakLayerSurfaceByLocationNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new WeakLayerSurfaceByLocationNode(UID, Name,
                                        origEntity, cleanEntity,
@@ -1732,7 +1732,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
       private CAD3DNode LoadWeakLayerOperationNode(out List<string> parents, out List<string> children)
@@ -1752,13 +1752,13 @@ namespace Slide3
 
          WeakLayerSurfaceOperationNode nn = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new WeakLayerSurfaceOperationNode(UID, Name,
                                       appliedProperty as WeakLayerSurfaceData,
                                       cad_project.GeomGraph,
                                       isParentDeletable);
-         }));
+         });
 
          return nn;
       }
@@ -1780,14 +1780,14 @@ namespace Slide3
 
          MultiplanarSurfaceOperationNode nn = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new MultiplanarSurfaceOperationNode(UID, Name,
                                        appliedProperty as MultiplanarSurfaceData,
                                        cad_project.GeomGraph,
                                        isParentDeletable);
 
-         }));
+         });
 
          return nn;
       }
@@ -1814,7 +1814,7 @@ namespace Slide3
                                    out isSelected,
                                    out subEntityList);
          UserDefinedSurfaceGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new UserDefinedSurfaceGeometryNode(UID, Name,
                                          origEntity, cleanEntity,
@@ -1841,7 +1841,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
       private CAD3DNode LoadUserDefinedOperationNode(out List<string> parents, out List<string> children)
@@ -1860,13 +1860,13 @@ namespace Slide3
          bool isParentDeletable = _shCurrentNodeObject.ReadBoolean();
          UserDefinedSurfaceOperationNode nn = null;
 
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             nn = new UserDefinedSurfaceOperationNode(UID, Name,
                                       appliedProperty as UserDefinedSurfaceData,
                                        cad_project.GeomGraph,
                                        isParentDeletable);
-         }));
+         });
          return nn;
       }
 
@@ -1895,7 +1895,7 @@ namespace Slide3
                                           out isSelected,
                                           out subEntityList);
          GridSearchGeometryNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new GridSearchGeometryNode(UID, Name,
                                          origEntity, cleanEntity,
@@ -1913,7 +1913,7 @@ namespace Slide3
                }
             }
             n.IsSelected = isSelected;
-         }));
+         });
          return n;
       }
 
@@ -2100,7 +2100,7 @@ namespace Slide3
             strike_degrees = _strike,
             ResultFileName = _resultFileName,
             Slide2FileLocation = _slide2FileLocation,
-            SlopeFailureDirection = (SlideSectionPlaneNodeData.SlopeDirection)slope_dir,
+            SlopeFailureDirection = slope_dir,
             AnalysisTypeToMinSurfacesDict = analysisTypeToMinSurfaces,
             ResultReadTime = resultReadTime,
             ExportTime = exportTime,
@@ -2108,10 +2108,10 @@ namespace Slide3
          };
 
          SectionPlaneNode n = null;
-         project.LongActionHandler.ExecOnGUI((Action)(() =>
+         project.LongActionHandler.ExecOnGUI(() =>
          {
             n = new SectionPlaneNode(UID, section_display_name, cad_project.GeomGraph, data);
-         }));
+         });
 
 
          return n;
