@@ -205,23 +205,20 @@ namespace Slide3
 							GroutedTiebackWithFriction beab = data.GetBoltByType(BoltType.GROUTED_TIEBACK_FRICTION) as GroutedTiebackWithFriction;
 							message += "type: 5";
 							message += " fa: " + (data.ActiveApplication ? "0" : "1");
-							// GroutedTiebackWithFriction is read through GroutedTieback for the
-							// fields the two types share, and its friction-specific fields are
-							// read directly.
-							message += " cap: " + (beab as GroutedTieback).TensileCapacity.ToString();
-							message += " pc: " + (beab as GroutedTieback).PlateCapacity.ToString();
-							message += " po_type: " + ((beab as GroutedTieback).MaterialDependent ? "1" : "0");
-							message += " bt: " + ((beab as GroutedTieback).UsePercentOfLength ? "1" : "0");
-							message += " bl: " + ((beab as GroutedTieback).UsePercentOfLength ? (beab as GroutedTieback).PercentOfLength : (beab as GroutedTieback).BondLength).ToString();
+							message += " cap: " + beab.TensileCapacity.ToString();
+							message += " pc: " + beab.PlateCapacity.ToString();
+							message += " po_type: " + (beab.MaterialDependent ? "1" : "0");
+							message += " bt: " + (beab.UsePercentOfLength ? "1" : "0");
+							message += " bl: " + (beab.UsePercentOfLength ? beab.PercentOfLength : beab.BondLength).ToString();
 							message += " po_adh: " + beab.Adhesion;
 							message += " po_fric: " + beab.FrictionAngle;
 							message += " g_diam: " + beab.GroutDiameter;
 							message += " ss_mod: " + ((int)beab.ShearStrengthModel).ToString();
-							message += " shear_cap_flag: " + ((beab as GroutedTieback).UseShearCapacity ? "1" : "0");
-							message += " shear_cap: " + (beab as GroutedTieback).ShearCapacity.ToString();
-							message += " comp_cap_flag: " + ((beab as GroutedTieback).UseCompressionCapacity ? "1" : "0");
-							message += " comp_cap: " + (beab as GroutedTieback).CompressionCapacity.ToString();
-							message += " fo_flag: " + ((int)(beab as GroutedTieback).ForceOrientation).ToString();
+							message += " shear_cap_flag: " + (beab.UseShearCapacity ? "1" : "0");
+							message += " shear_cap: " + beab.ShearCapacity.ToString();
+							message += " comp_cap_flag: " + (beab.UseCompressionCapacity ? "1" : "0");
+							message += " comp_cap: " + beab.CompressionCapacity.ToString();
+							message += " fo_flag: " + ((int)beab.ForceOrientation).ToString();
 							break;
 						}
 					case BoltType.SOIL_NAIL:

@@ -139,7 +139,7 @@ namespace Slide3
                        db.CompressiveStrength,
                        db.BondStrength,
                        db.SeismicCoefficient,
-                       (d as DesignStandards.AustralianDesignStandard).SlidingResistance));
+                       d.SlidingResistance));
                 }
                 else if (db is DesignStandards.CanadianDesignStandard)
                 {
@@ -162,7 +162,7 @@ namespace Slide3
                        db.CompressiveStrength,
                        db.BondStrength,
                        db.SeismicCoefficient,
-                       (d as DesignStandards.CanadianDesignStandard).ConsequenceFactor));
+                       d.ConsequenceFactor));
                 }
             }
         }

@@ -365,7 +365,7 @@ namespace Slide3
 
          anisotropicSurfacesByLocation = proj.SlideModelGraph.AnisotropicSurfaceByLocationNodes.Cast<GeometryNode>().Where(w => w.Children.Any() == false).ToList();
          foreach (AnisotropicSurfaceByLocationNode anisoNode in anisotropicSurfacesByLocation) {
-            AnisotropicSurfaceByLocationData anisoData = ((GeometryNode)anisoNode).AppliedProperties[proj.Stages.First()] as AnisotropicSurfaceByLocationData;
+            AnisotropicSurfaceByLocationData anisoData = anisoNode.AppliedProperties[proj.Stages.First()] as AnisotropicSurfaceByLocationData;
 
             foreach (var p_in in anisoData.points) {
                devDept.Geometry.Point3D p = p_in + project.GeomGraph.GlobalOffset;
