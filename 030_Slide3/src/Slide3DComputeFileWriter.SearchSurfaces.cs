@@ -26,7 +26,7 @@ namespace Slide3
             var project = this.project;
             var firstStage = project.Stages.First();
             // Only model leaves whose role is the focus search role are collected.
-            var flistFS = project.SlideModelGraph.getModelLeaves().Where(n => ((CAD3DNode)n).Role == SlideModelGraph.FOCUSSEARCH_ROLE).ToList();
+            var flistFS = project.SlideModelGraph.getModelLeaves().Where(n => n.Role == SlideModelGraph.FOCUSSEARCH_ROLE).ToList();
 
             // With no focus search leaves, not even the section header is written.
             if (flistFS.Count == 0) return;
@@ -162,11 +162,11 @@ namespace Slide3
                 AnisotropicSurfaceData asd = null;
                 if (item is AnisotropicSurfaceGeometryNode)
                 {
-                    asd = (item as AnisotropicSurfaceGeometryNode).current_property as AnisotropicSurfaceData;
+                    asd = (item as AnisotropicSurfaceGeometryNode).current_property;
                 }
                 else if (item is AnisotropicSurfaceByLocationNode)
                 {
-                    asd = (item as AnisotropicSurfaceByLocationNode).current_property as AnisotropicSurfaceData;
+                    asd = (item as AnisotropicSurfaceByLocationNode).current_property;
                 }
 
                 // A node whose current property is not AnisotropicSurfaceData writes nothing. This

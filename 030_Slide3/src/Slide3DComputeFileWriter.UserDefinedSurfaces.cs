@@ -470,7 +470,7 @@ namespace Slide3
                 {
                     var wsurf_type = string.Empty;
                     if (n is WaterSurfaceByLocationNode wnl)
-                        wsurf_type = (wnl.current_property as WaterSurfaceData).role_sub_type;
+                        wsurf_type = wnl.current_property.role_sub_type;
                     else if (n is WaterSurfaceGeometryNode wng)
                         wsurf_type = wng.current_property.role_sub_type;
 
