@@ -92,7 +92,7 @@ namespace Slide3
             success = _project.SlideModelGraph.removeSubTreeFromGraph(old_load);
 
             //remove the node's property, if not used anywhere else
-            if (((old_load as PropertyApplicatorNode).AppliedProperty as LoadConditions) is LoadConditions load_conditions)
+            if ((old_load.AppliedProperty as LoadConditions) is LoadConditions load_conditions)
             {
                 // Each step is combined with &=, so one failure makes the result false without
                 // stopping the remaining steps.
@@ -136,7 +136,7 @@ namespace Slide3
 
             success &= _project.SlideModelGraph.addExistingNode(old_load);
 
-            LoadConditions load_conditions = (old_load as PropertyApplicatorNode).AppliedProperty as LoadConditions;
+            LoadConditions load_conditions = old_load.AppliedProperty as LoadConditions;
             if (load_conditions != null)
             {
                 success &= _project.AddPropertyData(load_conditions);

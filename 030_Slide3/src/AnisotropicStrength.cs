@@ -92,7 +92,7 @@ namespace Slide3
         public override XObjectElement toXML(XObjectElement xStrength, XDocumentWithMetadata xDoc)
         {
             base.toXML(xStrength, xDoc);
-            xStrength.Item("strength_type", ((MaterialStrengthType)MaterialStrengthType.ANISOTROPIC_STRENGTH).GetEnumFileLabel());
+            xStrength.Item("strength_type", MaterialStrengthType.ANISOTROPIC_STRENGTH.GetEnumFileLabel());
             xStrength.Item("Cohesion1", this._cohesion1);
             xStrength.Item("Cohesion2", this._cohesion2);
             xStrength.Item("Phi1", this._phi1);

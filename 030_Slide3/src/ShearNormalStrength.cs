@@ -39,7 +39,7 @@ namespace Slide3
         public override XObjectElement toXML(XObjectElement xStrength, XDocumentWithMetadata xDoc)
         {
             base.toXML(xStrength, xDoc);
-            xStrength.Item("strength_type", ((MaterialStrengthType)MaterialStrengthType.SHEAR_NORMAL_FUNCTION).GetEnumFileLabel());
+            xStrength.Item("strength_type", MaterialStrengthType.SHEAR_NORMAL_FUNCTION.GetEnumFileLabel());
             xStrength.Item("SelectedFunctionID", this.SelectedFunctionID);
             return xStrength;
         }
