@@ -316,7 +316,7 @@ namespace Slide3
 		/// </summary>
 		public List<devDept.Geometry.Point3D> GetPoints(eDefinePattern pattern, double length, double width, int dip, double xOffset, double yOffset)
 		{
-			double radians = (double)dip * System.Math.PI / 180.0;
+			double radians = dip * System.Math.PI / 180.0;
 			double tan_x = length * System.Math.Cos(radians);
 			double tan_z = length * System.Math.Sin(radians);
 			// In one-point mode the second end is rebuilt from the first, spaced width apart along

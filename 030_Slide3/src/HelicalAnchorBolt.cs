@@ -626,9 +626,8 @@ namespace Slide3
                 T.AddNodeAsChild(tensile, "ShaftWidth");
 
             // If either override is on, the group appears in every view. Otherwise it is kept to
-            // the dialog, where the overrides are switched on. The cast to RFCFilter gives both
-            // branches of the conditional the same type.
-            var ShearComp = T.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? (RFCFilter)new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE) :
+            // the dialog, where the overrides are switched on.
+            var ShearComp = T.AddNodeToRoot("Shear and Compression", (UseShearCapacity || UseCompressionCapacity) ? new RFCPropertyFilter(eRFCPropertyTreeFilters.NONE) :
                  new RFCPropertyNotFilter(eRFCPropertyTreeFilters.DIALOG));
 
             T.AddNodeAsChild(ShearComp, "UseShearCapacity");

@@ -495,7 +495,7 @@ namespace Slide3
 
             // An older file may have no stats map element. In that case the existing map is kept
             // as it is.
-            var doc = (XObjectElement)xBoltData.ObjectElement("boltTypeStatsMap");
+            var doc = xBoltData.ObjectElement("boltTypeStatsMap");
             if (doc != null)
             {
                 this.propStatsMap.fromXML(doc, xDoc, "boltTypeData");
