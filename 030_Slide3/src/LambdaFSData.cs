@@ -189,7 +189,7 @@ namespace Slide3 {
                 // continue data block
                 currentLine++;
             }
-            lambda_fs_data.Add((LambdaFSData)data);
+            lambda_fs_data.Add(data);
             return true; 
         }
 
@@ -241,7 +241,7 @@ namespace Slide3 {
                 // continue data block
                 currentLine++;
             }
-            lambda_fs_data.Add((LambdaFSData)data);
+            lambda_fs_data.Add(data);
             return true;
         }
 
@@ -291,7 +291,7 @@ namespace Slide3 {
                 // continue data block
                 currentLine++;
             }
-            lambda_fs_data.Add((LambdaFSData)data);
+            lambda_fs_data.Add(data);
             return true;
         }
 

@@ -64,7 +64,7 @@ namespace Slide3
         public void fromXML(XObjectElement xMultiPlanarUnit, XDocumentWithMetadata xDoc)
         {
             name = xMultiPlanarUnit.Item("name", name);
-            orientation.fromXML(xMultiPlanarUnit.ObjectElement("unit_orientation") as XObjectElement, xDoc);
+            orientation.fromXML(xMultiPlanarUnit.ObjectElement("unit_orientation"), xDoc);
             is_not_editable = xMultiPlanarUnit.Item("is_not_editable", is_not_editable);
             is_checked_ = xMultiPlanarUnit.Item("is_checked_", is_checked_);
             is_checked_visible = xMultiPlanarUnit.Item("is_checked_visible", is_checked_visible);

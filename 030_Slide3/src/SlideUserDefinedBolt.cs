@@ -297,7 +297,7 @@ namespace Slide3
 
             // The stats map is read in both the old and the new format, whenever the element is
             // present.
-            var boltTypeStatsMap = (XObjectElement)xBolts.ObjectElement("boltTypeStatsMap");
+            var boltTypeStatsMap = xBolts.ObjectElement("boltTypeStatsMap");
             if (boltTypeStatsMap != null)
             {
                 propStatsMap.fromXML(boltTypeStatsMap, xDoc, "boltTypeData");
