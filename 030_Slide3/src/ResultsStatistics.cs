@@ -471,7 +471,7 @@ namespace Slide3
         {
           // Properties with no distribution cannot match a sampled result, so they are left out.
           if(stats_dist.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
-            projectDistributionsWithID.Add(new Tuple<StatsDistribution, string>(stats_dist, ((PropertyData)material).ID));
+            projectDistributionsWithID.Add(new Tuple<StatsDistribution, string>(stats_dist, material.ID));
         }
       }
 
@@ -482,8 +482,8 @@ namespace Slide3
         {
           if(results_stats_dist.get_prop_guid().Equals(project_stats_dist.Item2) && IsStatsNameEquivalent(results_stats_dist.get_name(), project_stats_dist.Item1.prop_name))
           {
-            ((StatsDistribution)results_stats_dist).backing_class = project_stats_dist.Item1.backing_class;
-            ((StatsDistribution)results_stats_dist).prop_name = results_stats_dist.get_name();
+            results_stats_dist.backing_class = project_stats_dist.Item1.backing_class;
+            results_stats_dist.prop_name = results_stats_dist.get_name();
           }
         }
       }
@@ -513,7 +513,7 @@ namespace Slide3
         foreach(StatsDistribution stats_dist in materialDistributions)
         {
           if(stats_dist.dist != StatsDistribution.StatsDistributionType.STATISTICS_NONE)
-            projectDistributionsWithID.Add(new Tuple<StatsDistribution, string>(stats_dist, ((PropertyData)material).ID));
+            projectDistributionsWithID.Add(new Tuple<StatsDistribution, string>(stats_dist, material.ID));
         }
       }
 
@@ -524,8 +524,8 @@ namespace Slide3
         {
           if(results_stats_dist.get_prop_guid().Equals(project_stats_dist.Item2) && IsStatsNameEquivalent(results_stats_dist.get_name(), project_stats_dist.Item1.prop_name))
           {
-            ((StatsDistribution)results_stats_dist).backing_class = project_stats_dist.Item1.backing_class;
-            ((StatsDistribution)results_stats_dist).prop_name = results_stats_dist.get_name();
+            results_stats_dist.backing_class = project_stats_dist.Item1.backing_class;
+            results_stats_dist.prop_name = results_stats_dist.get_name();
           }
         }
       }

@@ -70,8 +70,8 @@ namespace Slide3
             _num_samples = xStatsSettings.Item("num_samples", _num_samples);
             _is_filter_minima = xStatsSettings.Item("is_filter_minima", _is_filter_minima);
             _filterFSAbove = xStatsSettings.Item("FilterFSAbove", _filterFSAbove);
-            _sampling_method = (SamplingMethod)xStatsSettings.Item<SamplingMethod>("sampling_method", _sampling_method);
-            _stats_analysis_type = (StatsAnalysisType)xStatsSettings.Item<StatsAnalysisType>("stats_analysis_type", _stats_analysis_type);
+            _sampling_method = xStatsSettings.Item<SamplingMethod>("sampling_method", _sampling_method);
+            _stats_analysis_type = xStatsSettings.Item<StatsAnalysisType>("stats_analysis_type", _stats_analysis_type);
         }
 
         public LORRAVIA.XObjectElement toXML(LORRAVIA.XObjectElement xStatsSettings, LORRAVIA.XDocumentWithMetadata xDoc)

@@ -131,7 +131,7 @@ namespace Slide3
         /// </summary>
         private int get_id(int xid, int yid, int zid)
         {
-            return (int)(xid +
+            return (xid +
                          (m_gridSizeX) * (yid) +
                          (m_gridSizeX) * (m_gridSizeY) * (zid));
         }
@@ -153,7 +153,7 @@ namespace Slide3
         {
             // MinValue marks a voxel the file did not list.
             double value = double.MinValue;
-            int id = (int)(xid +
+            int id = (xid +
                          (m_gridSizeX) * (yid) +
                          (m_gridSizeX) * (m_gridSizeY) * (zid));
 
@@ -168,7 +168,7 @@ namespace Slide3
         public double getVoxelPWP(int xid, int yid, int zid)
         {
             double value = double.MinValue;
-            int id = (int)(xid +
+            int id = (xid +
                          (m_gridSizeX) * (yid) +
                          (m_gridSizeX) * (m_gridSizeY) * (zid));
             if (pwp.ContainsKey(id))
