@@ -359,7 +359,7 @@ namespace Slide3
                     if (count > 0)
                     {
                         BinaryReader br = new BinaryReader(new MemoryStream(shObject.ReadBytes(count)));
-                        var bmOld = new BlockModelWithMaterial((short) 0);
+                        var bmOld = new BlockModelWithMaterial(0);
                         bmOld.Deserialize(br);
                         bm.BlockModelNew = ConvertOldToNew(bmOld);
                     }

@@ -19,7 +19,7 @@ namespace Slide3 {
 
             foreach (SlideBoltGeometryNode bolt_pattern in graph.Nodes.Where(x => x is SlideBoltGeometryNode).ToList()) {
                 
-                SlideBoltGeometryNode reinf_pattern = bolt_pattern as SlideBoltGeometryNode;
+                SlideBoltGeometryNode reinf_pattern = bolt_pattern;
                 // Cleared first so diagrams from a previously selected surface do not remain on
                 // the pattern.
                 reinf_pattern.ClearBoltForceDiagrams();

@@ -31,7 +31,7 @@ namespace Slide3
             CleanActionID = "";
             PersistDocData = new PersistentSlideProjectData();
 
-            excavation_material = new ExcavationMaterial((IStagedProject)null);
+            excavation_material = new ExcavationMaterial(null);
             dummy_prop = new DummyProperty(Colors.Transparent);
 
             SlideModelGraph = new SlideModelGraph(this, longActionHandler, new GeometrySettings());
