@@ -65,7 +65,7 @@ namespace Slide3
         SRF = srf;
       }
 
-      // Provides access to project units via  ((Project)SlideProj).Units
+      // Provides access to project units via SlideProj.Units
       public SlideProject SlideProj { get; private set; }
 
       public Stage Stage { get; set; }
@@ -80,7 +80,7 @@ namespace Slide3
           // Both must be set; if either is null the label is the empty string.
           if (Stage != null && SRF != null)
           {
-            ret = Stage.GetFullName(((Project)SlideProj).Units, SlideProj.isTimeOn());
+            ret = Stage.GetFullName(SlideProj.Units, SlideProj.isTimeOn());
 
             // SRFNONE means no strength reduction, so only the stage name is shown.
             if (SRF != SRFValue.SRFNONE)
@@ -173,7 +173,7 @@ namespace Slide3
       public ulong DataType { get; set; }
 
       // Gets the name of the dimension label for the chart.
-      public string Label { get { return SlideCharting.chartingDataTypeToName(this, ((Project)SlideProj).Units, true); } }
+      public string Label { get { return SlideCharting.chartingDataTypeToName(this, SlideProj.Units, true); } }
 
       /// <summary>   Gets the units associated with the data type on this axis. </summary>
       /// <param name="includeBrackets">  (Optional) True to include brackets. </param>
@@ -182,7 +182,7 @@ namespace Slide3
 
       public string getUnits(bool includeBrackets = false, Units.LabelLength labelLength = Units.LabelLength.SHORT)
       {
-        return Results.DataTypeUnits(ResultsMaterial, DataType, ((Project)SlideProj).Units, includeBrackets, labelLength);
+        return Results.DataTypeUnits(ResultsMaterial, DataType, SlideProj.Units, includeBrackets, labelLength);
       }
 
       #region Implementation of IEquatable<IGraphableEvaluationContextDimension>

@@ -81,7 +81,7 @@ namespace Slide3
                 {
                     LORRAVIA.GeometryNode n_geometry_node = null;
                     if (_slopeLimitProperty is SlopeLimitData)
-                        n_geometry_node = (LORRAVIA.GeometryNode)new SlopeLimitGeometryNode(Guid.NewGuid().ToString(), _slopeLimitProperty.Name, null, ent, this, GeomGraph, false);
+                        n_geometry_node = new SlopeLimitGeometryNode(Guid.NewGuid().ToString(), _slopeLimitProperty.Name, null, ent, this, GeomGraph, false);
                     if (n_geometry_node == null)
                         return false;
                     // The order matters: the parent link and role are set before the original
