@@ -41,7 +41,7 @@ namespace ImageSegmentation.Commands
             {
                 // Each color's selected material must exist in materialsCollection, or the lookup
                 // throws KeyNotFoundException.
-                colorToMaterialMap.Add(_viewM.colorsCollection[i].clusterIndex, materialIDToIndexMap[(string)_viewM.colorsCollection[i].selectedMaterial.id]);
+                colorToMaterialMap.Add(_viewM.colorsCollection[i].clusterIndex, materialIDToIndexMap[_viewM.colorsCollection[i].selectedMaterial.id]);
 
                 selectedColorIDs[i] = _viewM.colorsCollection[i].selectedMaterial.id;
             }
