@@ -29,7 +29,7 @@ namespace ImageSegmentation.Models
                 // Walks the pixels through row 0 with a flat index, relying on At reading past row
                 // 0 into continuous memory.
                 Vec3b color = matImage.At<Vec3b>(0, index);
-                (int blue, int green, int red) = ((int)color.Item0, (int)color.Item1, (int)color.Item2);
+                (int blue, int green, int red) = (color.Item0, color.Item1, color.Item2);
 
                 // A linear search per pixel keeps only the first occurrence of each colour, in
                 // scan order.
@@ -54,7 +54,7 @@ namespace ImageSegmentation.Models
             // Colours come out in key order, so palette position matches cluster index.
             foreach (Color color in cInOrder)
             {
-                (int blue, int green, int red) = ((int)color.B, (int)color.G, (int)color.R);
+                (int blue, int green, int red) = (color.B, color.G, color.R);
                 colours.Add(new ColourInfo(red, green, blue));
             }
         }
