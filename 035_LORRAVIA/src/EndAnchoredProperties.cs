@@ -231,15 +231,15 @@ namespace LORRAVIA
             if (values.Length >= 34)
             {
                 return new EndAnchoredPropertiesLibraryTemplate(
-                    (string)values[0],
-                    (string)values[1],
-                    (string)values[2],
-                    (string)values[3],
-                    (string)values[6],
-                    (string)values[5],
-                    (string)values[16],
-                    (string)values[18],
-                    (string)values[33]);
+                    values[0],
+                    values[1],
+                    values[2],
+                    values[3],
+                    values[6],
+                    values[5],
+                    values[16],
+                    values[18],
+                    values[33]);
             }
             // Short rows return null instead of throwing.
             return null;

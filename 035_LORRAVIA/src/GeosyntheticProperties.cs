@@ -307,23 +307,23 @@ namespace LORRAVIA
                 // The hyperlink column is optional. A 32-field row yields an empty hyperlink, not
                 // null.
                 return new GeosyntheticPropertiesLibraryTemplate(
-                    (string)values[0],
-                    (string)values[1],
-                    (string)values[2],
-                    (string)values[3],
-                    (string)values[17],
-                    (string)values[18],
-                    (string)values[23],
-                    (string)values[5],
-                    (string)values[12],
-                    (string)values[7],
-                    (string)values[8],
-                    (string)values[9],
-                    (string)values[14],
-                    (string)values[15],
-                    (string)values[13],
-                    (string)values[31],
-                    (string)(values.Length >= 33 ? values[32] : string.Empty));
+                    values[0],
+                    values[1],
+                    values[2],
+                    values[3],
+                    values[17],
+                    values[18],
+                    values[23],
+                    values[5],
+                    values[12],
+                    values[7],
+                    values[8],
+                    values[9],
+                    values[14],
+                    values[15],
+                    values[13],
+                    values[31],
+                    (values.Length >= 33 ? values[32] : string.Empty));
 
             }
             return null;
