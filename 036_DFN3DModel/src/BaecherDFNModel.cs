@@ -717,12 +717,12 @@ namespace DFN3DModel
             // Iterates to the shortest sample list, so indexing never runs past any of the listed
             // collections.
             double min = (new List<double>() {
-                (double)_Length1_Samples.Count(),
-                (double)_Length2_Samples.Count(),
-                (double)_Location_Samples.Count(),
-                (double)_Dip_Samples.Count(),
-                (double)_DipDir_Samples.Count(),
-                (double)_Angle_Samples.Count()
+                _Length1_Samples.Count(),
+                _Length2_Samples.Count(),
+                _Location_Samples.Count(),
+                _Dip_Samples.Count(),
+                _DipDir_Samples.Count(),
+                _Angle_Samples.Count()
             }).Min();
 
             List<Mesh> polygons_as_meshes = new List<Mesh>();

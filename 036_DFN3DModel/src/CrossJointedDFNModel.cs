@@ -57,7 +57,7 @@ namespace DFN3DModel
         }
 
         public CrossJointedDFNModel(DFNSetModel parent, CrossJointedDFNModel d) :
-            base(parent, (StochasticDFNModel)d)
+            base(parent, d)
         {
             CloneData(d);
         }
