@@ -352,14 +352,14 @@ namespace Eyeshot3DView
 
             this.viewportLayout.Cursor = System.Windows.Forms.Cursors.Default;
             this.viewportLayout.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.viewportLayout.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.viewportLayout.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.viewportLayout.IsLineCrossing = false;
             this.viewportLayout.Location = new System.Drawing.Point(0, 0);
             this.viewportLayout.Mouse3D = new devDept.Eyeshot.Mouse3DSettings(1D, 1D, 1D, false);
             this.viewportLayout.Name = "viewportLayout";
             this.viewportLayout.Rendered = new devDept.Eyeshot.DisplayModeSettingsRendered(true, devDept.Eyeshot.edgeColorMethodType.SingleColor, System.Drawing.Color.Black, 1F, 2F, devDept.Eyeshot.silhouettesDrawingType.LastFrame, false, devDept.Graphics.shadowType.None, null, false, false, 0F, devDept.Graphics.realisticShadowQualityType.Low);
             this.viewportLayout.ResetCursor = System.Windows.Forms.Cursors.Cross;
-            this.viewportLayout.SelectionColor = System.Drawing.Color.FromArgb(((int)(((byte)(192)))), ((int)(((byte)(0)))), ((int)(((byte)(0)))));
+            this.viewportLayout.SelectionColor = System.Drawing.Color.FromArgb(((byte)(192)), ((byte)(0)), ((byte)(0)));
             this.viewportLayout.Size = new System.Drawing.Size(800, 600);
             this.viewportLayout.TabIndex = 0;
             this.viewportLayout.Text = "viewportLayout";

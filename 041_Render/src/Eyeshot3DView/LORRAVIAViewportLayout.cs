@@ -111,10 +111,10 @@ namespace Eyeshot3DView
 			// https://eyeshot.zendesk.com/hc/en-us/articles/4405598945041-Mouse-Over-Highlight
 			this.PreviousMouseMoveLocation = new Point(int.MaxValue, int.MaxValue);
 			Uri uri = new Uri("pack://application:,,,/ScientificComputing;component/Icons/crossing.cur");
-			line_crossing = new Cursor((System.IO.Stream)System.Windows.Application.GetResourceStream(uri).Stream);
+			line_crossing = new Cursor(System.Windows.Application.GetResourceStream(uri).Stream);
 
 			Uri uri2 = new Uri("pack://application:,,,/ScientificComputing;component/Icons/circle.cur");
-			surface_crossing = new Cursor((System.IO.Stream)System.Windows.Application.GetResourceStream(uri2).Stream);
+			surface_crossing = new Cursor(System.Windows.Application.GetResourceStream(uri2).Stream);
 			_invalidationTimer = new System.Windows.Forms.Timer();
 			_invalidationTimer.Interval = 50;
 			_invalidationTimer.Tick += InvalidationTimerTick;

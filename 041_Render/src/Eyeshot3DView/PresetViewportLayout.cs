@@ -166,8 +166,8 @@ namespace Eyeshot3DView
 
             time.Stop();
             // Exponential smoothing to track frame rate.
-            _averageDrawTime -= _averageDrawTime / (long)numFramesToTrack;
-            _averageDrawTime += (time.ElapsedMilliseconds / (long)numFramesToTrack);
+            _averageDrawTime -= _averageDrawTime / numFramesToTrack;
+            _averageDrawTime += (time.ElapsedMilliseconds / numFramesToTrack);
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace Eyeshot3DView
                             }
                             else if (middle)
                             {
-                                images[z].pt.Y += (int)((offset + images[z].Height) / 2);
+                                images[z].pt.Y += (offset + images[z].Height) / 2;
                             }
                             else
                             {
@@ -446,11 +446,11 @@ namespace Eyeshot3DView
             {
                 if (center)
                 {
-                    screenPoint.X -= (int)(oi.image.Width / 2);
+                    screenPoint.X -= oi.image.Width / 2;
                 }
                 else if (right)
                 {
-                    screenPoint.X -= (int)(oi.image.Width);
+                    screenPoint.X -= oi.image.Width;
                 }
             }
             // In screen space y grows down, while DrawImage is given a flipped y. Adding the full
@@ -462,7 +462,7 @@ namespace Eyeshot3DView
             }
             else if (middle)
             {
-                screenPoint.Y += (int)(oi.image.Height / 2);
+                screenPoint.Y += oi.image.Height / 2;
             }
             return screenPoint;
         }
