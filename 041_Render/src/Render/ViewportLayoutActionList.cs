@@ -29,12 +29,12 @@ namespace Render
 
 			_type_to_action[typeof(T)] = result;
 			result.attach(_viewport_layout);
-			return (result as T);
+			return result;
 		}
 
 		public T get<T>() where T : ViewportLayoutAction
 		{
-			return (Lut.Get(_type_to_action, typeof(T), (ViewportLayoutAction) null) as T);
+			return (Lut.Get(_type_to_action, typeof(T), null) as T);
 		}
 
 		/// <summary>
