@@ -10,7 +10,7 @@ namespace TunnelDesigner
 {
     public class Aux
     {
-        public static Font LabelFont = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+        public static Font LabelFont = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 0);
 
         /// <summary>
         /// For each input curve, refits its vertices as a degree-2 NURBS and splits it where a ray

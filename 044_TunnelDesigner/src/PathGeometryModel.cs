@@ -632,7 +632,7 @@ namespace TunnelDesigner
                 return null;
 
             var mat = new PathGeometryModel(Name, parentModel as TunnelGeometryModel);
-            mat.copyProperties(this as PropertyData);
+            mat.copyProperties(this);
             return mat;
         }
 

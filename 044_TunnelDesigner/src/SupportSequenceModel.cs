@@ -18,7 +18,7 @@ namespace TunnelDesigner
         /// <summary>
         /// Throws if application_data is null, which the name-based constructor leaves it.
         /// </summary>
-        public IBCModel _bc_model { get { return (application_data as SupportApplicationData)._bc_model; } }
+        public IBCModel _bc_model { get { return application_data._bc_model; } }
         public BoundaryApplicationDuration duration;
         public PropertyData property;
 
@@ -101,11 +101,11 @@ namespace TunnelDesigner
 
         public List<Tuple<eG.Point3D, eG.Point3D>> GetLocationsParametrized()
         {
-            IBCModel model = (application_data as SupportApplicationData)._bc_model;
+            IBCModel model = application_data._bc_model;
             return new List<Tuple<eG.Point3D, eG.Point3D>>();
         }
 
-        private int region_reference { get { return (application_data as SupportApplicationData)._bc_model.region_ref;  } }
+        private int region_reference { get { return application_data._bc_model.region_ref;  } }
 
         public List<eG.Point3D> locations { get; private set; }
 
@@ -197,7 +197,7 @@ namespace TunnelDesigner
         public eM.Entity GetPreview()
         {
             var tp = _Tunnel.Profile.PolygonalRegions2D[region_reference];
-            return new eM.PointCloud(get_locations((eM.Entity) tp.Msh, (application_data as SupportApplicationData).entity));
+            return new eM.PointCloud(get_locations((eM.Entity) tp.Msh, application_data.entity));
         }
 
         public List<eG.Point3D> GetLocations() //uses mapping, returns 3d points
