@@ -359,12 +359,12 @@ namespace TunnelDesigner
         double ptol = Aux.GetBrepTolerance(_Tunnel); 
         foreach (MaterialSequenceModel mm in _Tunnel.Materials.MaterialSequences)
         {          
-            var section = mm.Section as ProfileSection;           
-            // Materials with no mesh on their section, or with a default material that is not a
-            // MaterialProperty, are skipped and keep their previous geometry.
+            var section = mm.Section;           
+            // Materials with no mesh on their section, or with no default material (null), are
+            // skipped and keep their previous geometry.
             if(section.Msh != null)
             { 
-              var material = section.DefaultMaterial as MaterialProperty;
+              var material = section.DefaultMaterial;
               if (material != null)
               {
                 Transformation M2D = _Tunnel.Profile.GetProfileTransformation();                                                    
@@ -438,7 +438,7 @@ namespace TunnelDesigner
         (profile as Entity)?.TransformBy(M);
         foreach (MaterialSequenceModel mm in _Tunnel.Materials.MaterialSequences)
         {
-          var section = mm.Section as ProfileSection;        
+          var section = mm.Section;        
           Transformation M2D = _Tunnel.Profile.GetProfileTransformation();
           // Points are inserted into the 2D section before the 3D transform, using the profile's
           // transformation and the outer curve's box centre as the reference.
@@ -471,7 +471,7 @@ namespace TunnelDesigner
           Brep brep = region3d.SweepAsBrep(path, ptol, sweep);
           if (brep != null)
           {
-            var material = section.DefaultMaterial as MaterialProperty;
+            var material = section.DefaultMaterial;
             brep.Color = Aux.DefaultTransparency(material.Colour);
             brep.ColorMethod = colorMethodType.byEntity;
             brep.Regen(ptol);

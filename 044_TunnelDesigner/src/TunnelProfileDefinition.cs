@@ -73,7 +73,7 @@ namespace TunnelDesigner
                 tempOuterCurve2D = Profile.OuterCompositeCurve.Clone() as CompositeCurve;
                 tempOuterCurve2D.Color = outer_color;
                 tempOuterCurve2D.ColorMethod = colorMethodType.byEntity;
-                tempOuterCurve2D.LineWeight = (float)2;
+                tempOuterCurve2D.LineWeight = 2;
                 tempOuterCurve2D.LineWeightMethod = colorMethodType.byEntity;
                 Aux.Regen(tempOuterCurve2D);
                 // The box is taken before any rotation because its midpoint becomes the pivot.
@@ -88,7 +88,7 @@ namespace TunnelDesigner
                 tempTopHeading2D = Profile.TopHeadingCompositeCurve.Clone() as CompositeCurve;
                 tempTopHeading2D.Color = top_color;
                 tempTopHeading2D.ColorMethod = colorMethodType.byEntity;
-                tempTopHeading2D.LineWeight = (float)2;
+                tempTopHeading2D.LineWeight = 2;
                 tempTopHeading2D.LineWeightMethod = colorMethodType.byEntity;
                 Aux.Regen(tempTopHeading2D);
                 TopHeading2D = tempTopHeading2D;
