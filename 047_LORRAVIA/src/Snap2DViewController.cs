@@ -109,8 +109,8 @@ namespace LORRAVIA
                 // double.MaxValue marks a slot as empty; GetClosestElement tests for exactly this
                 // value.
                 ClosestDistances.SetElementsUpToCount(double.MaxValue);
-                ClosestPoints.SetElementsUpToCount((LORRAVIA2DPoint)null);
-                ClosestEntities.SetElementsUpToCount((RFC2DEntity)null);
+                ClosestPoints.SetElementsUpToCount(null);
+                ClosestEntities.SetElementsUpToCount(null);
                 ClosestOrthosIntersected.SetElementsUpToCount(false);
 
                 TrackingMinDist = double.MaxValue;
@@ -890,7 +890,7 @@ namespace LORRAVIA
                 snapPtEnt.SetOrtho(true, false);
                 // ORTHO is removed so the switch sees the base type alone. Any other type
                 // combination throws.
-                type &= (eSnapType)~eSnapType.ORTHO;
+                type &= ~eSnapType.ORTHO;
             }
 
             switch (type)
