@@ -83,7 +83,7 @@ namespace DevExpress.Xpf.LayoutControl
             if (View == LayoutGroupView.GroupBox)
             {
                 root = new FrameworkElementFactory(typeof(GroupBox));
-                root.SetValue(HeaderedContentControl.HeaderProperty, IsCollapsible ? (object)MakeToggle() : Header);
+                root.SetValue(HeaderedContentControl.HeaderProperty, IsCollapsible ? MakeToggle() : Header);
                 root.AppendChild(items);
             }
             Template = new ControlTemplate(typeof(LayoutGroup)) { VisualTree = root };
