@@ -47,7 +47,7 @@ namespace devDept.Eyeshot.Entities
             if (d.IsZero)
                 return false;
             d.Normalize();
-            Func<Point3D, double> off = p => ((Vector3D)Vector3D.Cross(p - first.StartPoint, d)).Length;
+            Func<Point3D, double> off = p => Vector3D.Cross(p - first.StartPoint, d).Length;
             return off(second.StartPoint) <= tolerance && off(second.EndPoint) <= tolerance;
         }
 

@@ -258,7 +258,7 @@ namespace devDept.Eyeshot.Entities
         /// <summary>The solid as a mesh (see ConvertToMesh).</summary>
         public Mesh ConvertFromSolid() => ConvertToMesh();
 
-        public Mesh[] GetPolygonMeshes() => Portions.Select(p => (Mesh)new Mesh(p.Vertices, p.Triangles)).ToArray();
+        public Mesh[] GetPolygonMeshes() => Portions.Select(p => new Mesh(p.Vertices, p.Triangles)).ToArray();
 
         public ICurve[] Section(Plane plane, double tolerance) => ConvertToMesh().Section(plane, tolerance);
 

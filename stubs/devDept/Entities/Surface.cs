@@ -228,7 +228,7 @@ namespace devDept.Eyeshot.Entities
 
         public override void Regen(double chordalErr)
         {
-            Vertices = ControlPoints?.Cast<Point4D>().Select(p => (Point3D)new Point3D(p.X, p.Y, p.Z)).ToArray();
+            Vertices = ControlPoints?.Cast<Point4D>().Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
             Mesh mesh = ControlPoints == null ? null : ConvertToMesh();
             if (mesh != null)
                 Vertices = mesh.Vertices;
