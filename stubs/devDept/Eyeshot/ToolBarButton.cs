@@ -30,7 +30,7 @@ namespace devDept.Eyeshot
 
         /// <summary>A button drawn from a WPF image (the WPF viewport's toolbar).</summary>
         public ToolBarButton(System.Windows.Media.ImageSource image, string name, string toolTipText, styleType style, bool visible)
-            : this((Image)null, name, toolTipText, style, visible, true)
+            : this(null, name, toolTipText, style, visible, true)
         {
             ImageSource = image;
         }

@@ -154,7 +154,7 @@ namespace devDept.Eyeshot.Translators
                     Point3D[] c = Enumerable.Range(10, 4).Select(code => PointAt(record, code)).ToArray();
                     if (c.Contains(null))
                         return null;
-                    return c[3].Equals(c[2]) ? (Entity)new Triangle(c[0], c[1], c[2]) : new Quad(c[0], c[1], c[2], c[3]);
+                    return c[3].Equals(c[2]) ? new Triangle(c[0], c[1], c[2]) : new Quad(c[0], c[1], c[2], c[3]);
                 }
                 case "LWPOLYLINE":
                 {
