@@ -60,7 +60,7 @@ namespace LORRAVIA
             _roughCenter = centers.First();
             for (int i = 1; i < centers.Count; i++)
                 _roughCenter += centers[i];
-            _roughCenter /= (double)centers.Count;
+            _roughCenter /= centers.Count;
         }
 
         /// <summary>
