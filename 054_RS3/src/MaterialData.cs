@@ -2206,7 +2206,7 @@ namespace RS3
                 // Cohesion and friction are listed only for plastic Mohr-Coulomb. Young's modulus
                 // is listed only for isotropic stiffness, with the unloading entry added when
                 // unloading is used.
-                if ((int)StrengthType == (int)MaterialStrengthType.MOHR_COULOMB)
+                if (StrengthType == MaterialStrengthType.MOHR_COULOMB)
                 {
                     var mohrcoulobm = Strength as MohrCoulombStrength;
                     if(mohrcoulobm.IsPlastic)
@@ -2217,7 +2217,7 @@ namespace RS3
                 }
 
                 
-                if ((int)StiffnessType == (int)MaterialStiffnessType.ISOTROPIC)
+                if (StiffnessType == MaterialStiffnessType.ISOTROPIC)
                 {
                     datumDependenciesList.Add(_datumDependencyList[DatumDependencyIndex.YOUNGS_MODULUS]);
                     if (Stiffness.UseUnloading)
