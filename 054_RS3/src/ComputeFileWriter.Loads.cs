@@ -247,12 +247,10 @@ namespace RS3
                                                     }
                                                     if (linerelem != null)
                                                     {
-                                                        var linerelem2 = linerelem;
-
                                                         eID = linerelem.eID;
                                                         // The liner's node IDs are updated for stage s,
                                                         // replacing the soil or joint node IDs set earlier.
-                                                        act_nidss = getUpdatedNIDs(linerelem2, s).ToList();
+                                                        act_nidss = getUpdatedNIDs(linerelem, s).ToList();
                                                     }
 
                                                 }
