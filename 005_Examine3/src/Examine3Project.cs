@@ -282,7 +282,7 @@ namespace Examine3
             }
             if( deletedBoxNodes.Any() )
             {
-                // NPC-964 delete any contour and isosurface nodes as well
+                // delete any contour and isosurface nodes as well
 
                 IEnumerable<CAD3DNode> allNodes = Examine3ModelGraph.getLeaves(false);
 
