@@ -210,7 +210,7 @@ namespace LORRAVIA
             var node = geometry as DigitalTerrainModelNode;
             var stats = initializeStatistics();
 
-            // Custom min/max (#498)
+            // Custom min/max
             // The default colortable is red to green; when there are negative elevations present, and negative extrema is
             // less than the absolute value of positive, switch to terrain colortable instead
             ColourTable.BuiltInTable contourColourTable = ColourTable.BuiltInTable.ByHue;
@@ -391,7 +391,7 @@ namespace LORRAVIA
             }
         }
 
-        // #329 custom colour ranges can exclude other-of-range values
+        // custom colour ranges can exclude other-of-range values
         private static bool valueOutsideCustomRange(double value, ContourRange contourRange)
         {
             return contourRange.RangeSource == ContourRange.MinMaxSource.CUSTOM &&
@@ -476,9 +476,9 @@ namespace LORRAVIA
 
         private void UpdatePointCloudPointSize()
         {
-            // Update the point size (#354)
+            // Update the point size
             ColouredPointCloud.LineWeight = ViewOptions.LineWeight;
-            // Refresh the display (#528)
+            // Refresh the display
             this.updateDrawMode();
             this.CADContext.ViewportLayout.Refresh();
         }
