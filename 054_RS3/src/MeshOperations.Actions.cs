@@ -41,7 +41,7 @@ namespace RS3
             _meshOptions = options;
             GeomArgs = GetDefaultMeshProcArgs();
 
-            // RS-5941 - Creating a new mesh does not invalidate all the corresponding results
+            // Creating a new mesh does not invalidate all the corresponding results
             Affects.Add("Mesh", true);
             Affects.Add("Results", true);
         }
@@ -93,7 +93,7 @@ namespace RS3
                 }
             }
 
-            // call this even if success==false to get around some drawing problems (RS-2065)
+            // call this even if success==false to get around some drawing problems
             RFCBackgroundWorker.RunOnGUIIfPossible(new Action(() => _graph.complete_create_refine_mesh(success, false)), Worker);
 
             return success;
