@@ -932,9 +932,8 @@ namespace LORRAVIA
                         else
                         {
                             // call yourself again at the END OF THE FILE
-                            int retval = Dxfreadline(ref x1, ref y1, ref x2, ref y2, ref layer,
+                            return Dxfreadline(ref x1, ref y1, ref x2, ref y2, ref layer,
                                                      ref color);
-                            return retval;
                         }
                     }
                     else if (f == 0)

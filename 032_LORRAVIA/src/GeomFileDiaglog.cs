@@ -152,7 +152,7 @@ namespace LORRAVIA
         /// </summary>
         public static bool IsGeomFileExtension(string file_ext)
         {
-            var res=  !string.IsNullOrEmpty(file_ext)
+            return !string.IsNullOrEmpty(file_ext)
                 && (file_ext == "rsgeomobj"
               || file_ext == OBJ_EXT
               || file_ext == STL_ASCII_EXT
@@ -173,7 +173,6 @@ namespace LORRAVIA
               || file_ext == ImportSlideResults.ROCSCI_SLIDERESULT_GEOM_OBJECT_EXTENSION
               || file_ext == PLY_EXT
               || file_ext == DUF_EXT);
-            return res;
         }
 
         public static Microsoft.Win32.OpenFileDialog getOpenDXFFileDialog()

@@ -116,8 +116,7 @@ namespace LORRAVIA
         // Get Manufacturer from a GUID
         public string GetManufacturer(string guid)
         {
-            string temp = properties.Find(r => r.GUID == guid)?.Manufacturer;
-            return temp;
+            return properties.Find(r => r.GUID == guid)?.Manufacturer;
         }
         // Get a list of all the types of product produced by a manufacturer
         public List<string> GetTypeList(string manufacturer)
@@ -129,8 +128,7 @@ namespace LORRAVIA
         // Get Type from a GUID
         public string GetType(string guid)
         {
-            string temp = properties.Find(r => r.GUID == guid)?.Type;
-            return temp;
+            return properties.Find(r => r.GUID == guid)?.Type;
         }
         // Get a list of all designations
         public List<string> GetDesignationList(string manufacturer, string type)

@@ -132,8 +132,7 @@ namespace LORRAVIA
         // Get Production Set from a GUID
         public string GetProductionSet(string guid)
         {
-            string temp = properties.Find(r => r.GUID == guid)?.ProductionSet;
-            return temp;
+            return properties.Find(r => r.GUID == guid)?.ProductionSet;
         }
         // Get a list of all types
         public List<string> GetTypeList(string manufacturer, string production_set)

@@ -982,9 +982,8 @@ namespace RS3
         {
             // This residual of the generalised Hoek-Brown surface in invariant form is zero at the
             // rt_J2 value at failure for the given I1 and Lode angle.
-            double val = 0.333333333333333 * I1 * gen_hb_m * Math.Pow(gen_hb_comp_strength, 1.0 / gen_hb_a - 1) + gen_hb_s * Math.Pow(gen_hb_comp_strength, 1.0 / gen_hb_a)
+            return 0.333333333333333 * I1 * gen_hb_m * Math.Pow(gen_hb_comp_strength, 1.0 / gen_hb_a - 1) + gen_hb_s * Math.Pow(gen_hb_comp_strength, 1.0 / gen_hb_a)
                 - Math.Pow(2 * str * Math.Cos(Lode), 1.0 / gen_hb_a) + gen_hb_m * str * Math.Pow(gen_hb_comp_strength, 1.0 / gen_hb_a - 1) * (-Math.Cos(Lode) - Math.Sin(Lode) / Math.Sqrt(3.0));
-            return val;
         }
 
         private int zbracrootF(double I1, double Lode, double gen_hb_m, double gen_hb_s, double gen_hb_comp_strength, double gen_hb_a, ref double x1, ref double x2)

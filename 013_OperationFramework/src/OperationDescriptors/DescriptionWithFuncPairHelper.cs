@@ -50,8 +50,7 @@ namespace OperationFramework.OperationDescriptors
                 // InvalidCastException. Extra items are never read.
                 e.MoveNext();
                 var i1 = (I1)e.Current;
-                var o = operationFunction(i1,context);
-                return o;
+                return operationFunction(i1,context);
 
         });
     }
@@ -95,8 +94,7 @@ namespace OperationFramework.OperationDescriptors
                 var i1 = (I1)e.Current;
                 e.MoveNext();
                 var i2 = (I2)e.Current;
-                var o = operationFunction(i1,i2,context);
-                return o;
+                return operationFunction(i1,i2,context);
 
         });
     }
@@ -138,8 +136,7 @@ namespace OperationFramework.OperationDescriptors
                 var i2 = (I2)e.Current;
                 e.MoveNext();
                 var i3 = (I3)e.Current;
-                var o = operationFunction(i1,i2,i3,context);
-                return o;
+                return operationFunction(i1,i2,i3,context);
 
         });
     }
