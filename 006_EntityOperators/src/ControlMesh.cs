@@ -171,8 +171,7 @@ namespace EntityOperators
 
                 // Creases are measured against the tolerance in radians; for example, the default
                 // 0.01 degrees gives about 1.745e-4.
-                var b = Vector3D.AreParallel(n1, n2, tol_angle_rad);
-                if (!b)
+                if (!Vector3D.AreParallel(n1, n2, tol_angle_rad))
                 {
                     edges.Add(ekey);
                 }

@@ -338,8 +338,7 @@ namespace CM2Util{
                 var isetcopy = new IntersectSettings(iset);
                 var tol = 1e-3;
                 iset.MaxTol = tol;
-                var b = Intersect.RunHybrid(imts, out omts, ipts, out opts, ifcs, out ofcs, iset, out unresolved, out resolved, msg, true, pcb);
-                if (!b){
+                if (!Intersect.RunHybrid(imts, out omts, ipts, out opts, ifcs, out ofcs, iset, out unresolved, out resolved, msg, true, pcb)){
                     return false;
                 }
                 iset.Copy(isetcopy);
