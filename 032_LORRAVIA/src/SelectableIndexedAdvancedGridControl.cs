@@ -1,6 +1,5 @@
 namespace LORRAVIA {
 
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

@@ -1,6 +1,5 @@
 namespace LORRAVIA {
 
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using LORRAVIA.StageFactors;
 #nullable disable
 namespace LORRAVIA
