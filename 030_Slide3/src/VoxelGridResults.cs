@@ -131,9 +131,9 @@ namespace Slide3
         /// </summary>
         private int get_id(int xid, int yid, int zid)
         {
-            return (xid +
+            return xid +
                          (m_gridSizeX) * (yid) +
-                         (m_gridSizeX) * (m_gridSizeY) * (zid));
+                         (m_gridSizeX) * (m_gridSizeY) * (zid);
         }
 
         public double getVoxelValue(VoxelDataType voxelType, int xid, int yid, int zid)
@@ -153,9 +153,9 @@ namespace Slide3
         {
             // MinValue marks a voxel the file did not list.
             double value = double.MinValue;
-            int id = (xid +
+            int id = xid +
                          (m_gridSizeX) * (yid) +
-                         (m_gridSizeX) * (m_gridSizeY) * (zid));
+                         (m_gridSizeX) * (m_gridSizeY) * (zid);
 
             if (fos.ContainsKey(id))
             {
@@ -168,9 +168,9 @@ namespace Slide3
         public double getVoxelPWP(int xid, int yid, int zid)
         {
             double value = double.MinValue;
-            int id = (xid +
+            int id = xid +
                          (m_gridSizeX) * (yid) +
-                         (m_gridSizeX) * (m_gridSizeY) * (zid));
+                         (m_gridSizeX) * (m_gridSizeY) * (zid);
             if (pwp.ContainsKey(id))
             {
                 value = pwp[id];

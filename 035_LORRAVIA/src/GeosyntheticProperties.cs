@@ -322,7 +322,7 @@ namespace LORRAVIA
                     values[15],
                     values[13],
                     values[31],
-                    (values.Length >= 33 ? values[32] : string.Empty));
+                    values.Length >= 33 ? values[32] : string.Empty);
 
             }
             return null;

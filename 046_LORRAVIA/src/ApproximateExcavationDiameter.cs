@@ -193,7 +193,7 @@ namespace LORRAVIA
                 Array.Sort(diametersVirtual);
                 // Upper median: with 4 sorted values the index is 2, so the third value is taken
                 // and no averaging is done.
-                int index = (diametersVirtual.Length / 2);
+                int index = diametersVirtual.Length / 2;
                 // Each ray starts 0.001 off the surface, so its hit distance falls short by that
                 // offset; adding it back gives the distance from the triangle centre. Example: a
                 // hit at 2.499 reports 2.5.
