@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.IO;
@@ -640,7 +641,8 @@ namespace LORRAVIA.IO
 			{
 				using (Stream valueStream = reader.GetStream(ordinal))
 				{
-					BinaryFormatter deserializer = new BinaryFormatter();
+					// The blob comes from the file: only the member's type and the types it holds may be built from it.
+					BinaryFormatter deserializer = new BinaryFormatter { Binder = new MemberTypeBinder(member_type) };
 					value = deserializer.Deserialize(valueStream);
 				}
 			}
@@ -653,6 +655,37 @@ namespace LORRAVIA.IO
 				field.SetValue(instance, value);
 			else return false;
 			return true;
+		}
+
+		/// <summary>
+		/// Binds only the type of the member a blob is read into, and the types of its fields and
+		/// array elements (recursively), as written by _get_member_value; any other type named in
+		/// the blob is refused.
+		/// </summary>
+		private sealed class MemberTypeBinder : SerializationBinder
+		{
+			private readonly Dictionary<string, Type> _allowed = new Dictionary<string, Type>();
+
+			public MemberTypeBinder(Type member_type) => _allow(member_type);
+
+			private void _allow(Type type)
+			{
+				if (type?.FullName == null || _allowed.ContainsKey(type.FullName))
+					return;
+
+				_allowed[type.FullName] = type;
+				_allow(type.GetElementType());
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+					_allow(field.FieldType);
+			}
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				if (_allowed.TryGetValue(typeName, out Type type))
+					return type;
+
+				throw new SerializationException($"The type '{typeName}' is not allowed in a database blob.");
+			}
 		}
 
 		public void Dispose()
