@@ -362,7 +362,10 @@ namespace LORRAVIA
                                     {
                                         StatsDistribution stat = value as StatsDistribution;
                                         if ((stat != null) && stat.IsEqualTo(namePresent[dAttribute.propertyID].value))
+                                        {
+                                            currNode = propertyTree.GetNextSiblingNode();
                                             continue;
+                                        }
                                     }
                                     namePresent[dAttribute.propertyID].setNull = true;
                                 }
