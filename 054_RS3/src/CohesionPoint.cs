@@ -71,8 +71,8 @@ namespace RS3
         {
 
             PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
-            // Cohesion is converted with the same unit type as plastic strain.
-            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
+            // Cohesion is a pressure, unlike the dimensionless plastic strain.
+            Cohesion = Units.SpecialConversions(Cohesion, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
         #endregion
 
