@@ -10,14 +10,14 @@ namespace Examine3
     /// </summary>
     public class FieldPointsSurfaceOperationNode : OperationNode
     {
-        private readonly string _newFieldPointsSurfaceName;
+        private string _newFieldPointsSurfaceName;
         public const string FieldPointsSurfaceOperationNodeFileLabel = "FieldPointsSurfaceOperationNode";
         public string Log;
         public bool IsParentDeletable { get; protected set; }
         private const string _operationName = "<field points surface>";
 
-        private readonly bool _refineMeshAroundFieldPoints;
-        private readonly Examine3FieldPointMeshSettings _meshSettings;
+        private bool _refineMeshAroundFieldPoints;
+        private Examine3FieldPointMeshSettings _meshSettings;
 
         //NEW Constructor
         public FieldPointsSurfaceOperationNode(string newFieldPointsSurfaceName, GeometryNode surface, CAD3DGraph graph,
@@ -53,6 +53,14 @@ namespace Examine3
         public override bool perform()
         {
             //1. Find Parent and clone
+            // The file keeps the name, mesh settings and refinement only on the child, so a node
+            // read from file (deserialize constructor) takes them from its child.
+            if (_meshSettings == null && Children.FirstOrDefault() is FieldPointsSurfaceNode saved)
+            {
+                _newFieldPointsSurfaceName = saved.Name;
+                _meshSettings = saved.MeshSettings;
+                _refineMeshAroundFieldPoints = saved.RefineAroundStressGrid;
+            }
             clearChildren();
 
             // Only the first parent is used, and it must be a GeometryNode.
