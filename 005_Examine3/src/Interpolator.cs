@@ -146,6 +146,7 @@ namespace Examine3
                 localPoint.X = previousLocalPointer.X + finalLocalMultiply[0];
                 localPoint.Y = previousLocalPointer.Y + finalLocalMultiply[1];
                 localPoint.Z = previousLocalPointer.Z + finalLocalMultiply[2];
+                localPt.X = localPoint[0]; localPt.Y = localPoint[1]; localPt.Z = localPoint[2];
                 // Converges when the length of the local vector changes by less than 1e-5. This
                 // checks the change in magnitude, not the step size itself.
                 if (Math.Abs(localPoint.Length - previousLocalPointer.Length) < err)
@@ -153,7 +154,6 @@ namespace Examine3
                     break;
                 }
                 previousLocalPointer = localPoint;
-                localPt.X = localPoint[0]; localPt.Y = localPoint[1]; localPt.Z = localPoint[2];
             }
 
             return localPt;

@@ -334,6 +334,9 @@ namespace RS3
                 xi.X = xi_old.X + product_inverted_N[0];
                 xi.Y = xi_old.Y + product_inverted_N[1];
                 xi.Z = xi_old.Z + product_inverted_N[2];
+                NewtonMethodPnt.X = xi[0];
+                NewtonMethodPnt.Y = xi[1];
+                NewtonMethodPnt.Z = xi[2];
 
                 //convergence
                 if (Math.Abs(xi.Length - xi_old.Length) < Tol)
@@ -341,9 +344,6 @@ namespace RS3
 
                 // update xi if not yet converged (copy vector)
                 xi_old = xi;
-                NewtonMethodPnt.X = xi[0];
-                NewtonMethodPnt.Y = xi[1];
-                NewtonMethodPnt.Z = xi[2];
             }
             return NewtonMethodPnt;
         }
