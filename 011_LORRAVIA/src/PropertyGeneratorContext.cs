@@ -47,14 +47,15 @@ namespace LORRAVIA
 
 		/// <summary>
 		/// Parses "(x,y)" from the first '(' and ',' and the last ')'. The value stays unchanged if
-		/// either number fails to parse. Text that lacks these delimiters in this order can make
-		/// Substring throw.
+		/// either number fails to parse or the text has no ',' after its '(' or no ')' after that ','.
 		/// </summary>
 		public override void SetString(string newValue)
 		{
 			int iPOpen = newValue.IndexOf('(');
 			int iPComma = newValue.IndexOf(',');
 			int iPClose = newValue.LastIndexOf(')');
+			if (iPComma <= iPOpen || iPClose <= iPComma)
+				return;
 
 			string Xstring = newValue.Substring(iPOpen + 1, iPComma - iPOpen - 1);
 			string Ystring = newValue.Substring(iPComma + 1, iPClose - iPComma - 1);

@@ -87,8 +87,12 @@ namespace LORRAVIA
             int indexStartSecond = newValue.LastIndexOf(',');
             int indexEndSecond = newValue.LastIndexOf(')');
 
-            // A missing parenthesis or comma gives a negative index or length here, and Substring
-            // throws rather than leaving the value unchanged.
+            // Text with no ',' after its '(', only one ',' or no ')' after the last ',' leaves the
+            // value unchanged.
+            if (indexEndFirst <= indexStartFirst || indexStartSecond <= indexEndFirst || indexEndSecond <= indexStartSecond)
+            {
+                return;
+            }
             string sFirst = newValue.Substring(indexStartFirst + 1, indexEndFirst - indexStartFirst - 1);
             string sSecond = newValue.Substring(indexEndFirst + 1, indexStartSecond - indexEndFirst - 1);
             string sThird = newValue.Substring(indexStartSecond + 1, indexEndSecond - indexStartSecond - 1);

@@ -38,5 +38,15 @@ namespace Tests.UserInterface
 
             Assert.Equal((1.5, 2.0, 3.0), (holder.At3D.X, holder.At3D.Y, holder.At3D.Z));
         }
+
+        [Fact]
+        public void Numbers_without_parentheses_leave_the_point_unchanged()
+        {
+            var holder = new Holder { At = new LORRAVIA2DPoint(1.5, 2), At3D = new Point3D(1.5, 2, 3) };
+            new CAD2DDataGridCoordinateDisplayProperty(holder, "At", typeof(Holder).GetProperty("At"), null).SetString("4,5");
+            new DataGridCoordinateDisplayProperty(holder, "At3D", typeof(Holder).GetProperty("At3D"), null).SetString("4,5,6");
+
+            Assert.Equal((1.5, 2.0, 1.5, 2.0, 3.0), (holder.At.X, holder.At.Y, holder.At3D.X, holder.At3D.Y, holder.At3D.Z));
+        }
     }
 }
