@@ -14,8 +14,8 @@ namespace Rocfall3
        
 
         /// <summary>
-        /// Values 0 and 2 share the same label text, so looking a type up by its label cannot tell
-        /// them apart.
+        /// Each value has its own label, so a type read back by its label is the type written.
+        /// Files saved while value 2 shared value 0's label "ContinuousSlip" read it as 0.
         /// </summary>
         public enum eImpactType
         {
@@ -25,7 +25,7 @@ namespace Rocfall3
             [DescriptionWithFileLabel("Continuous Stick", "ContinuousStick")]
             IMPACT_CONT_STICK = 1,
 
-            [DescriptionWithFileLabel("Continuous Slip", "ContinuousSlip")]
+            [DescriptionWithFileLabel("Impact Continuous Slip", "ImpactContinuousSlip")]
             IMPACT_CONT_SLIP = 2,
 
             [DescriptionWithFileLabel("Slip-Reversal (Compression)", "Slip-Reversal(Compression)")]
