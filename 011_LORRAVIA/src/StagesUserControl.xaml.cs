@@ -166,9 +166,8 @@ namespace LORRAVIA
                     {
                         for (; value < current; current--)
                         {
-                            // With a null sender DeleteStage works on the current selection, or
-                            // removes the last stage when nothing is selected.
-                            DeleteStage(null, null);
+                            // One stage a step, from the end, as raising the count appends at the end.
+                            removeStage(wrapped_stages.Last());
                         }
                     }
                     else
