@@ -341,14 +341,12 @@ namespace LORRAVIA
             if (e.PropertyName == "TimeBulk")
             {
                 StageWrapper sender_ = sender as StageWrapper;
-                // div counts the enabled stages up to and including the sender, so the sender's
-                // offset from the first stage splits into equal steps.
+                // div counts the selected enabled stages up to and including the sender, so the
+                // sender's offset from the first stage splits into equal steps.
                 var div = 1; //starts by one because the denominator is from [Sender, Sender+Width], width = 3 if [senderindex + 2]
                 for (var indx = 0; indx < selected_stages.Count; indx++)
                 {
-                    // This walks the first selected_stages.Count entries of the full list, not the
-                    // selected items themselves.
-                    var w = wrapped_stages[indx];
+                    var w = selected_stages[indx];
                     if (w.stage_ != w.first_stage_reference 
                         && wrapped_stages.IndexOf(w) < wrapped_stages.IndexOf(sender_)
                         && w.to_enable_time)
