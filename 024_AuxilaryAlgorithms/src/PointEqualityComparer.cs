@@ -5,8 +5,8 @@ using devDept.Geometry;
 namespace AuxilaryAlgorithms
 {
     /// <summary>
-    /// Equality compares coordinates rounded to six decimals, so points whose coordinates round
-    /// to the same six decimals always match.
+    /// Equality compares coordinates shifted by a fixed offset, divided by the tolerance and
+    /// rounded, so points whose coordinates fall in the same tolerance cells always match.
     /// </summary>
     public sealed class PointEqualityComparer : IEqualityComparer<Point3D>
     {
@@ -18,9 +18,9 @@ namespace AuxilaryAlgorithms
 
         public bool Equals(Point3D x, Point3D y)
         {
-            return Math.Round(x.X + 1E3, 6) == Math.Round(y.X + 1E3, 6)
-                && Math.Round(x.Y + 4E3, 6) == Math.Round(y.Y + 4E3, 6)
-                && Math.Round(x.Z + 8E3, 6) == Math.Round(y.Z + 8E3, 6);
+            return Math.Round((x.X + 1E3) / tolerance_) == Math.Round((y.X + 1E3) / tolerance_)
+                && Math.Round((x.Y + 4E3) / tolerance_) == Math.Round((y.Y + 4E3) / tolerance_)
+                && Math.Round((x.Z + 8E3) / tolerance_) == Math.Round((y.Z + 8E3) / tolerance_);
         }
 
         public int GetHashCode(Point3D pt)
@@ -30,9 +30,9 @@ namespace AuxilaryAlgorithms
             int hash = 23;
             // The hash multiplications overflow silently in the default unchecked context; equal
             // rounded coordinates still always give equal hashes.
-            hash = hash * 128 + Math.Round(pt.X + 1E3, 6).GetHashCode();
-            hash = hash * 64 + Math.Round(pt.Y + 4E3, 6).GetHashCode();
-            hash = hash * 32 + Math.Round(pt.Z + 8E3, 6).GetHashCode();
+            hash = hash * 128 + Math.Round((pt.X + 1E3) / tolerance_).GetHashCode();
+            hash = hash * 64 + Math.Round((pt.Y + 4E3) / tolerance_).GetHashCode();
+            hash = hash * 32 + Math.Round((pt.Z + 8E3) / tolerance_).GetHashCode();
 
             return hash;
         }

@@ -6,7 +6,8 @@ namespace Tests.AuxilaryAlgorithms
 {
     /// <summary>
     /// The tolerance comparers that key the point and vector lookups (024 GraphProjection, 046
-    /// NonUniformLoad): far-apart keys whose hashes happen to collide stay distinct.
+    /// NonUniformLoad): far-apart keys whose hashes happen to collide stay distinct, and keys
+    /// within the tolerance are one key.
     /// </summary>
     public class EqualityComparerTests
     {
@@ -19,6 +20,18 @@ namespace Tests.AuxilaryAlgorithms
             };
 
             Assert.Equal(2, points.Count);
+        }
+
+        [Fact]
+        public void PointComparer_MergesPointsWithinItsTolerance()
+        {
+            // GraphProjection keys its curve vertices with a 0.0001 comparer.
+            var points = new HashSet<Point3D>(new global::AuxilaryAlgorithms.PointEqualityComparer(tolerance: 0.0001))
+            {
+                new Point3D(0, 0, 0), new Point3D(0.00003, 0, 0),
+            };
+
+            Assert.Single(points);
         }
 
         [Fact]

@@ -36,24 +36,26 @@ namespace AuxilaryAlgorithms
             tolerance_ = tolerance;
         }
         /// <summary>
-        /// Two points are equal exactly when their hashes match, so hash collisions also count as
-        /// equal.
+        /// Two points are equal when each coordinate falls in the same tolerance cell, so points
+        /// whose hashes merely collide stay apart.
         /// </summary>
         public bool Equals(Point3D x, Point3D y)
         {
-            return GetHashCode(x) == GetHashCode(y);
+            return Math.Round((x.X + 1E3) / tolerance_) == Math.Round((y.X + 1E3) / tolerance_)
+                && Math.Round((x.Y + 4E3) / tolerance_) == Math.Round((y.Y + 4E3) / tolerance_)
+                && Math.Round((x.Z + 8E3) / tolerance_) == Math.Round((y.Z + 8E3) / tolerance_);
         }
 
         /// <summary>
-        /// Each coordinate is shifted by a fixed offset and rounded to 6 decimals before hashing,
-        /// so points differing only beyond the sixth decimal share a hash and a dictionary key.
+        /// Each coordinate is shifted by a fixed offset, divided by the tolerance and rounded
+        /// before hashing, so points in the same tolerance cells share a hash and a dictionary key.
         /// </summary>
         public int GetHashCode(Point3D pt)
         {
             double tolerance = tolerance_;
-            double shifted1000 = Math.Round(pt.X + 1E3, 6);
-            double shifted4000 = Math.Round(pt.Y + 4E3, 6);
-            double shifted8000 = Math.Round(pt.Z + 8E3, 6);
+            double shifted1000 = Math.Round((pt.X + 1E3) / tolerance);
+            double shifted4000 = Math.Round((pt.Y + 4E3) / tolerance);
+            double shifted8000 = Math.Round((pt.Z + 8E3) / tolerance);
             int hashCode = unchecked((23 * 128 + shifted1000.GetHashCode()) * 64 + shifted4000.GetHashCode()) * 32 + shifted8000.GetHashCode();
             return hashCode;
         }
@@ -68,15 +70,17 @@ namespace AuxilaryAlgorithms
         }
         public bool Equals(Vector3D x, Vector3D y)
         {
-            return GetHashCode(x) == GetHashCode(y);
+            return Math.Round((x.X + 1E3) / tolerance_) == Math.Round((y.X + 1E3) / tolerance_)
+                && Math.Round((x.Y + 4E3) / tolerance_) == Math.Round((y.Y + 4E3) / tolerance_)
+                && Math.Round((x.Z + 8E3) / tolerance_) == Math.Round((y.Z + 8E3) / tolerance_);
         }
 
         public int GetHashCode(Vector3D pt)
         {
             double tolerance = tolerance_;
-            double shifted1000 = Math.Round(pt.X + 1E3, 6);
-            double shifted4000 = Math.Round(pt.Y + 4E3, 6);
-            double shifted8000 = Math.Round(pt.Z + 8E3, 6);
+            double shifted1000 = Math.Round((pt.X + 1E3) / tolerance);
+            double shifted4000 = Math.Round((pt.Y + 4E3) / tolerance);
+            double shifted8000 = Math.Round((pt.Z + 8E3) / tolerance);
             int hashCode = unchecked((23 * 128 + shifted1000.GetHashCode()) * 64 + shifted4000.GetHashCode()) * 32 + shifted8000.GetHashCode();
             return hashCode;
         }
