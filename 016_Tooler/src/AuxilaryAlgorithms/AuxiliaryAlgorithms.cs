@@ -227,10 +227,11 @@ namespace AuxilaryAlgorithms
             }
             // Picks already inserted on the same span sit between the new point and a curve
             // vertex, so the new point links to that pick rather than to the curve vertex beyond
-            // it. A pick at the same parameter is skipped.
+            // it. A pick at the same parameter, or on another curve, is skipped.
             foreach (var obj in aux)
             {
-                if (Math.Abs(obj.parametrized_location - projected_.parametrized_location) < 1E-9)
+                if (Math.Abs(obj.parametrized_location - projected_.parametrized_location) < 1E-9 ||
+                    obj.polyline_indx != projected_.polyline_indx)
                     continue;
                 else if (obj.parametrized_location < projected_.parametrized_location &&
                     obj.parametrized_location >= prev_vertex_param && obj.parametrized_location <= next_vertex_param)
