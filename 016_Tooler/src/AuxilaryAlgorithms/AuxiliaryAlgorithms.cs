@@ -349,10 +349,11 @@ namespace AuxilaryAlgorithms
                 for (int j = 0; j < transformed_graph_pts.Count; j++)
                 {
                     // Ids come from the current dictionary size, so each new key takes the next id
-                    // in order; a vertex shared by two curves is a single key, which is how
-                    // separate curves join into one network.
+                    // in order; a vertex shared by two curves is a single key and keeps its id,
+                    // which is how separate curves join into one network.
                     int hash = point_lookup.Count;
-                    point_lookup[transformed_graph_pts[j]] = hash;
+                    if (!point_lookup.ContainsKey(transformed_graph_pts[j]))
+                        point_lookup[transformed_graph_pts[j]] = hash;
                 }
             }
             foreach (var pair in point_lookup)
