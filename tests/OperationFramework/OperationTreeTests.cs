@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CSharpFunctionalExtensions;
 using OperationFramework;
@@ -110,6 +112,40 @@ namespace Tests.OperationFramework
                 await vm.TreeRunTaskViewModel.Task;
                 Assert.Equal(2.0 * x, vm.Outputs.Single().EditValue);
             }
+        }
+
+        [Fact]
+        public async Task TreeViewModel_RunThatFailsIsNoLongerShownAsRunning()
+        {
+            // The first run's operation leaves cancel work that throws; the view model's run
+            // cancels that run, and its RunAsync rethrows the failure.
+            var real = CommonValueTypeDescriptors.RealValueDescription;
+            var xIn = InOut("x", real); var doubledOut = InOut("doubled", real);
+            var started = new ManualResetEventSlim();
+            int calls = 0;
+            var tree = new OperationTree();
+            tree.AddOperation(new DescriptionWithFuncPairHelper<double, double>(
+                new OperationDescriptor<OperationInOutDescriptorSet<double>, OperationInOutDescriptorSet<double>>(
+                    "Double", new OperationInOutDescriptorSet<double>(xIn), new OperationInOutDescriptorSet<double>(doubledOut)),
+                (double x, CallContext context) =>
+                {
+                    if (Interlocked.Increment(ref calls) == 1)
+                    {
+                        context.CancellationToken.Register(() => throw new InvalidOperationException());
+                        started.Set();
+                        context.CancellationToken.WaitHandle.WaitOne();
+                    }
+                    return 2 * x;
+                }));
+            var vm = new OperationFlattenedTreeViewModel(tree, new StandardEditorViewModelDispatch()) { AutoRun = false };
+            tree.FetchAllUnBoundInputs().Single().Value = Maybe.From<object>(3.0);
+            Task first = tree.RunAsync(CallContext.NoneCallContext);
+            started.Wait();
+
+            await Assert.ThrowsAnyAsync<Exception>(() => vm.RunTree.ExecuteAsync());
+
+            Assert.False(vm.IsRunning);
+            await first;
         }
     }
 }

@@ -176,18 +176,23 @@ namespace OperationFrameworkWPF.ViewModel
             // The wrapper is published before the await so bindings can follow the run while it is
             // in progress.
             this.TreeRunTaskViewModel = new NotifyTaskCompletion(result);
-            await result;
-
-            // Set IsComplete to true if all outputs are complete
-            bool allOutputsComplete = this.Outputs.All(x => x.IsComplete);
-            if (allOutputsComplete)
+            try
             {
-                this.IsComplete = true;
-            }
+                await result;
 
-            // If RunAsync throws or the run is cancelled, the await rethrows and IsRunning stays
-            // true.
-            this.IsRunning = false;
+                // Set IsComplete to true if all outputs are complete
+                bool allOutputsComplete = this.Outputs.All(x => x.IsComplete);
+                if (allOutputsComplete)
+                {
+                    this.IsComplete = true;
+                }
+            }
+            finally
+            {
+                // Reset in finally so a run that throws or is cancelled does not leave the tree
+                // shown as running.
+                this.IsRunning = false;
+            }
         }
 
         /// <summary>
