@@ -73,7 +73,7 @@ namespace LORRAVIA {
                 case eLoadOrientation.Vertical:
                     return new LORRAVIA2DVector(0, 1);
                 case eLoadOrientation.Horizontal:
-                    return new LORRAVIA2DVector(-1, 0);
+                    return new LORRAVIA2DVector(1, 0);
                 case eLoadOrientation.AngleToHorizontal:
                     return new LORRAVIA2DVector(System.Math.Cos(_angle), 
                         System.Math.Sin(_angle));

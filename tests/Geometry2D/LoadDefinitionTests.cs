@@ -17,5 +17,17 @@ namespace Tests.Geometry2D
 
             Assert.Equal(5, copy.Magnitude);
         }
+
+        [Fact]
+        public void HorizontalLoadVector_PointsRight()
+        {
+            // Horizontal is "+ve Right", the direction an angle of 0 to the horizontal gives.
+            var load = new DistributedLoadDefinition { Orientation = LoadDefinition.eLoadOrientation.Horizontal };
+
+            var vector = load.GetLoadVector();
+
+            Assert.Equal(1.0, vector.X);
+            Assert.Equal(0.0, vector.Y);
+        }
     }
 }
