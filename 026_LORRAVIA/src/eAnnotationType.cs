@@ -27,10 +27,10 @@ namespace LORRAVIA
         [DescriptionWithFileLabel("Dimension Angle", "AnnotationDimensionAngle")]
         ANNOTATION_DIM_ANGLE,
         /// <summary>
-        /// This shares the file label "AnnotationLine" with ANNOTATION_LINE, so any lookup from the
-        /// file label can match either member.
+        /// Its own file label: it once shared "AnnotationLine" with ANNOTATION_LINE, and a file
+        /// with that label loads as a line.
         /// </summary>
-        [DescriptionWithFileLabel("Dimension Ratio", "AnnotationLine")]
+        [DescriptionWithFileLabel("Dimension Ratio", "AnnotationDimensionRatio")]
         ANNOTATION_DIM_RATIO,
         [DescriptionWithFileLabel("Line", "AnnotationLine")]
         ANNOTATION_LINE,

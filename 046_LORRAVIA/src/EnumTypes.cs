@@ -404,7 +404,7 @@ namespace LORRAVIA
 		ANNOTATION_LABEL,
 		// The 2D annotations' members (from 026's copy of this enum), after the 3D ones so that
 		// their values stay as they are.
-		[DescriptionWithFileLabelAttribute("Dimension Ratio", "AnnotationLine")]
+		[DescriptionWithFileLabelAttribute("Dimension Ratio", "AnnotationDimensionRatio")]
 		ANNOTATION_DIM_RATIO,
 		[DescriptionWithFileLabelAttribute("Line", "AnnotationLine")]
 		ANNOTATION_LINE,
