@@ -165,15 +165,16 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// A leading double quote yields a keyword token; anything else is parsed as a property
-        /// path. The remnant is always empty, so the whole text is consumed.
+        /// A leading double quote yields a keyword token holding the text without its quotes;
+        /// anything else is parsed as a property path. The remnant is always empty, so the whole
+        /// text is consumed.
         /// </summary>
         public object ExtractToken(string text, out string remnant)
         {
             if (text.StartsWith("\""))
             {
                 remnant = "";
-                return new NodeKeywordSearchTokenViewModel(this, SearchService);
+                return new NodeKeywordSearchTokenViewModel(this, SearchService) { Keyword = text.Trim('"') };
             }
 
             remnant = "";
