@@ -241,6 +241,9 @@ namespace LORRAVIA
             using (new WaitCursor())
             {
                 boreholeContainer = container;
+                proj = container.Graph.StagedProject as ICAD3DProject;
+                units = proj.Units;
+                borehole_settings = new BoreholeSettings(boreholeContainer.BoreholeSettings);
 
                 MaterialsList = new ObservableCollection<PropertyData>(materials);
                 BoreholesList = new ObservableCollection<BoreholeData>(boreholesList);
@@ -251,6 +254,7 @@ namespace LORRAVIA
 
                 previousThickness = currentLayer.Thickness;
 
+                DataContext = this;
                 InitializeComponent();
                 BoreholesManagerWindow_Initialize();
             }
