@@ -265,10 +265,12 @@ namespace LORRAVIA
             var entsVec_strs = EntityImportControl.GetGeometriesFromChosenFile(files_geom);
             
             ICAD3DProject proj = Workspace.This.ActiveProject as ICAD3DProject;
+            // Geometry dropped on the window reaches here with no project open, or one that is
+            // not an ICAD3DProject; there is nothing to import into then.
+            if (proj == null)
+                return;
             var mesh = Geometer.ConvertToMesh(proj?.GeomGraph?.ExternalShell);
 
-            // proj.GeomGraph is used without a null check here, so an active project that is not
-            // an ICAD3DProject throws.
             var importTool = new ImportTool(Application.Current.MainWindow, Workspace.This.ActiveProject, proj.GeomGraph, mesh, "Geology", entsVec_strs, true);
 
             importTool.ShowDialog();
