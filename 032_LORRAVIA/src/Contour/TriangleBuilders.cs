@@ -345,6 +345,10 @@ namespace LORRAVIA.Contour
         {
             // Example: valid W = 2, invalid W = 10, max = 6. The scale is |2 - 6| / 8 = 0.5, so
             // the point sits halfway along the edge.
+            // A NaN value counts as out of range but gives no place along the edge, so the point
+            // sits on the valid corner and the in-range part of the triangle shrinks to nothing.
+            if (Double.IsNaN(invalid_point.W))
+                return 0;
             double abs_difference = Math.Abs(invalid_point.W - valid_point.W);
             double value_to_find = invalid_point.W < _range_min ? _range_min : _range_max;
             return Math.Abs(valid_point.W - value_to_find) / abs_difference;
