@@ -17,11 +17,10 @@ namespace Slide3 {
 		/// </summary>
 		private List<ResultSurfaceOutline> _results = new List<ResultSurfaceOutline>();
 		/// <summary>
-		/// Starts as the empty stats object, not null, so GetSummaryStats only recomputes after
-		/// something sets this to null; new results do not refresh it until ReComputeSummaryStats
-		/// is called.
+		/// Starts as null, so the first GetSummaryStats computes it from the results added so far;
+		/// results added after that do not refresh it until ReComputeSummaryStats is called.
 		/// </summary>
-		private SummaryStatistics _summaryStats = SummaryStatistics.getEmptyStats();
+		private SummaryStatistics _summaryStats;
 
 		public AllResults() { }
 
