@@ -72,8 +72,8 @@ namespace Slide3
         /// </summary>
         public SlideFunctionLibrary(SlideFunctionLibrary other)
         {
-            // Takes the same lists as the source, so the new library has no project of its own and
-            // gets one only through this copy.
+            // Takes copies of the source's functions, so the new library has no project of its own
+            // and gets one only through this copy.
             copyFrom(other);
         }        
 
@@ -148,28 +148,30 @@ namespace Slide3
             _shearNormalFunctions = new ObservableCollection<ShearNormalStrengthFunction>();
             foreach (ShearNormalStrengthFunction function in other.ShearNormalFunctions)
             {
-                _shearNormalFunctions.Add(function);
+                _shearNormalFunctions.Add((ShearNormalStrengthFunction)function.clone());
             }
             _cPhiFunctions = new ObservableCollection<CPhiStrengthFunction>();
             foreach (CPhiStrengthFunction function in other.CPhiFunctions)
             {
-                _cPhiFunctions.Add(function);
+                _cPhiFunctions.Add((CPhiStrengthFunction)function.clone());
             }
             _undrainedVerticalStressFunctions = new ObservableCollection<UndrainedVerticalStressStrengthFunction>();
             foreach (UndrainedVerticalStressStrengthFunction function in other.UndrainedVerticalStressFunctions)
             {
-                _undrainedVerticalStressFunctions.Add(function);
+                _undrainedVerticalStressFunctions.Add((UndrainedVerticalStressStrengthFunction)function.clone());
             }
             _discreteFunctions = new ObservableCollection<DiscreteFunctionStrengthFunction>();
             foreach (DiscreteFunctionStrengthFunction function in other.DiscreteFunctions)
             {
-                _discreteFunctions.Add(function);
+                _discreteFunctions.Add((DiscreteFunctionStrengthFunction)function.clone());
             }
             _generalizedAnisotropicFunctions = new ObservableCollection<GeneralizedAnisotropicStrengthFunction>();
             foreach (GeneralizedAnisotropicStrengthFunction function in other.GeneralizedAnisotropicFunctions)
             {
-                _generalizedAnisotropicFunctions.Add(function);
+                _generalizedAnisotropicFunctions.Add((GeneralizedAnisotropicStrengthFunction)function.clone());
             }
+            // Shared, not cloned: its clone copies only the ID, name and define type, not the block
+            // model.
             _blockModelFunction = other.BlockModelFunction;
         }
 
