@@ -94,16 +94,16 @@ namespace Slide3
             isMaterialDependentVerticalStress = temp.isMaterialDependentVerticalStress;
             //need to assign new data point collections, can not reference old memory locations
             _dataPoints = new DelayedObservableCollection<SHANSEPPoints>();
-            // Unlike internal_clone, this copies references to the same point objects into a new
-            // collection. Editing a point through either strength therefore changes both.
+            // As in internal_clone, each point is cloned so editing a point through either strength
+            // leaves the other unchanged.
             foreach (SHANSEPPoints each in temp.DataPoints)
-                _dataPoints.Add(each);
+                _dataPoints.Add(each.clone());
             //need to assign new data point collections, can not reference old memory locations
             _materialStressDataPoints = new ObservableCollection<MaterialVerticalStressPoints>();
-            // Same as the data points: the list is new but the MaterialVerticalStressPoints items
-            // are shared with temp.
+            // Same as the data points: the list is new and the MaterialVerticalStressPoints items
+            // are cloned from temp.
             foreach (MaterialVerticalStressPoints each in temp.MaterialStressDataPoints)
-                _materialStressDataPoints.Add(each);
+                _materialStressDataPoints.Add(each.clone());
             // The tensile settings come from the base class. They are copied last and are not part
             // of the clone initializer above.
             isTensile = temp.isTensile;
