@@ -45,5 +45,16 @@ namespace Tests.Units
             // default: 100 x 20885.433835 = 2088543.384 (as a force, 22480893.882).
             Assert.Equal(Psf.convert_pressure(100.0, 0), bolt.Stiffness, 0);
         }
+
+        [Fact]
+        public void Slide3GeoTextile_MetricToImperial_ConvertsAdhesionOnce()
+        {
+            var geoTextile = new global::Slide3.GeoTextile { Adhesion = 0.1 };
+
+            geoTextile.ConvertToUnit(MPa, Psf);
+
+            // 0.1 MPa = 2088.543 psf (converted twice it would be 43620126.638)
+            Assert.Equal(2088.543, geoTextile.Adhesion, 3);
+        }
     }
 }
