@@ -439,6 +439,17 @@ namespace LORRAVIA
                                             select m),
                                             out var i2ms,
                                             out List<List<int>> lists_ids, true)) { return; }
+                // FindDisjoint links meshes by shared faces only; edge and vertex merging regroup
+                // them by the command's own adjacency.
+                if (_adj != Boundary.Adjacency.ByFace)
+                {
+                    var d2d = new EntityOperators.Map.KeyedHashset<int, int>(0);
+                    foreach (var id in i2ms.Keys)
+                    {
+                        if (Boundary.Adjacent(id, i2ms, _adj, out var adjs)) { d2d.Add(id, adjs); }
+                    }
+                    if (!MeshUtility.Dom.FindDisjoint(i2ms.Keys, d2d, ref lists_ids)) { return; }
+                }
                 var acts = new List<UndoableAction>();
                 foreach (var id_list in lists_ids)
                 {
