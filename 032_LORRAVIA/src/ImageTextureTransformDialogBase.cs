@@ -225,6 +225,9 @@ namespace LORRAVIA
 		{
 			scaleIconMargin.Left =  imagePoint.X;
 			scaleIconMargin.Top = imagePoint.Y;
+			// The margin is written through its backing field, so both icon margins are announced.
+			NotifyPropertyChanged("ScaleIcon1Margin");
+			NotifyPropertyChanged("ScaleIcon2Margin");
             UpdateRectangle();
 		}
 
