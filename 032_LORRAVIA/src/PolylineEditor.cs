@@ -78,11 +78,9 @@ namespace LORRAVIA
                 return;
 
             Operation = this.PolylineCollection.CreatePolylineOperation(newPolyName, newPolyRole, polylineType, shouldCreateGeomNode);
-            // The interaction is looked up by Operation.Poly, so a null Operation fails here
-            // before the null check below.
-            Interaction = (Polyline2Interaction)this.PolylineCollection.PolylineInteractionMap[Operation.Poly];
             if (Operation == null)
                 return;
+            Interaction = (Polyline2Interaction)this.PolylineCollection.PolylineInteractionMap[Operation.Poly];
 
             _commands.EnableEvents(Interaction, true);
 
