@@ -101,17 +101,16 @@ namespace LORRAVIA
         public abstract void ClearProperties();
 
         /// <summary>
-        /// The string is split before the empty check, so a null common_type throws there; fewer
-        /// than three parts throws on index access. The parameters keep their old values only when
-        /// common_type is empty.
+        /// The string is split only after the empty check, so a null or empty common_type leaves the
+        /// parameters at their old values; fewer than three parts throws on index access.
         /// </summary>
         protected void SplitCommonTypeString(ref string select1, ref string select2, ref string select3)
         {
             string[] split = new string[1] { CommonTypesDefinitions.SEPARATOR };
-            string[] values = common_type.Split(split, StringSplitOptions.None);
 
             if (!string.IsNullOrEmpty(common_type))
             {
+                string[] values = common_type.Split(split, StringSplitOptions.None);
                 select1 = values[0];
                 select2 = values[1];
                 select3 = values[2]; //this applies to UX
