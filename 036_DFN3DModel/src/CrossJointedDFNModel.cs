@@ -912,11 +912,14 @@ namespace DFN3DModel
                     var crv_in_xy2 = new LinearPath(surface, pts12.ToArray());
                     var cj2 = crv_in_xy2.ExtrudeAsMesh(v_cj_dsp, regen_tol, Mesh.natureType.Plain);
 
+                    // The upper edge is only probed, without ClipCrossJoint, which adds parts: the
+                    // next block adds its parts when it clips the same edge as its lower edge.
+                    var (cj2_in, cj2_out) = this.ArePointsInsideOutside(this._OuterBoxMin, this._OuterBoxMax, cj2?.Vertices?.ToList());
                     if (this.ClipCrossJoint(cj1, out Mesh cj1_ext_clipped))
                     {
                         condensed_mesh.Add(cj1_ext_clipped);
                     }
-                    else if (!this.ClipCrossJoint(cj2, out Mesh _))
+                    else if (cj2_out || (!cj2_in && !this.VolumeClipsMesh(this._OuterBox, cj2, out Mesh _)))
                     {
                         temp_spacing += len_at_block;
                         continue;
