@@ -808,8 +808,9 @@ namespace DFN3DModel
 				var nv_2 = xData.Item(xml_tag + @"_num_i" + i.ToString(), 0);
 				IList<double> vec = new List<double>(nv_2);
 				for (int j = 0; j < nv_2; j++) {
-					// fetch ach independently
-					var v = xData.Item(xml_tag + @"_v" + i.ToString() + j.ToString(), 0.0);
+					// fetch ach independently; the indices are joined with "_" so that (1,11) and (11,1)
+					// differ, and files written before that are read from the unjoined key
+					var v = xData.Item(xml_tag + @"_v" + i.ToString() + "_" + j.ToString(), xData.Item(xml_tag + @"_v" + i.ToString() + j.ToString(), 0.0));
 					vec.Add(v);
 				}
 				sols.Add(vec);
@@ -833,7 +834,7 @@ namespace DFN3DModel
 			for (int i = 0; i < vals.Count(); i++) {
 				xData.Item(xml_tag + @"_num_i" + i.ToString(), vals[i].Count);
 				for (int j = 0; j < vals[i].Count(); j++) {
-					xData.Item(xml_tag + @"_v" + i.ToString() + j.ToString(), vals[i][j]);
+					xData.Item(xml_tag + @"_v" + i.ToString() + "_" + j.ToString(), vals[i][j]);
 				}
 			}
 		}
@@ -858,13 +859,14 @@ namespace DFN3DModel
 				var vec = new List<IList<double>>(nv_2);
 				for (int j = 0; j < nv_2; j++) {
 
-					// Now third dimension is also only kept track, not the first
-					var nv_3 = xData.Item(xml_tag + @"_num_ij" + i.ToString() + j.ToString(), 0);
+					// Now third dimension is also only kept track, not the first; the indices are joined
+					// with "_" as in fromXML_ListListDouble, with the unjoined key read for older files
+					var nv_3 = xData.Item(xml_tag + @"_num_ij" + i.ToString() + "_" + j.ToString(), xData.Item(xml_tag + @"_num_ij" + i.ToString() + j.ToString(), 0));
 					var vec1 = new List<double>(nv_3);
 
 					// fetch the val independently
 					for (int k = 0; k < nv_3; k++) {
-						var v = xData.Item(xml_tag + @"_v" + i.ToString() + j.ToString() + k.ToString(), 0.0);
+						var v = xData.Item(xml_tag + @"_v" + i.ToString() + "_" + j.ToString() + "_" + k.ToString(), xData.Item(xml_tag + @"_v" + i.ToString() + j.ToString() + k.ToString(), 0.0));
 						vec1.Add(v);
 					}
 					vec.Add(vec1);
@@ -890,9 +892,9 @@ namespace DFN3DModel
 			for (int i = 0; i < vals.Count(); i++) {
 				xData.Item(xml_tag + @"_num_i" + i.ToString(), vals[i].Count);
 				for (int j = 0; j < vals[i].Count(); j++) {
-					xData.Item(xml_tag + @"_num_ij" + i.ToString() + j.ToString(), vals[i][j].Count);
+					xData.Item(xml_tag + @"_num_ij" + i.ToString() + "_" + j.ToString(), vals[i][j].Count);
 					for (int k = 0; k < vals[i][j].Count(); k++) {
-						xData.Item(xml_tag + @"_v" + i.ToString() + j.ToString() + k.ToString(), vals[i][j][k]);
+						xData.Item(xml_tag + @"_v" + i.ToString() + "_" + j.ToString() + "_" + k.ToString(), vals[i][j][k]);
 					}
 				}
 			}
