@@ -29,8 +29,8 @@ namespace IGLUtil
             if (_windingNumber == null)
                 return false;
 
-            // This class reads _queryPoints rather than QueryData, so a query must have filled
-            // that list first.
+            // The native object takes the points themselves rather than QueryData, so this reads
+            // _queryPoints, which Run(params Point3D[]) keeps.
             var _queryPts = this._queryPoints.Serialize();
             if (_queryPts == null || !_queryPts.Any())
                 return false;

@@ -105,9 +105,10 @@ namespace IGLUtil
         }
 
         /// <summary>
-        /// Builds query data from the points; false if there are none.
+        /// Keeps the points for classes that send the points themselves and builds query data from
+        /// them; false if there are none.
         /// </summary>
-        public bool Run(params Point3D[] query_pts) => WindingNumberBaseExtension.CreateQueryData(query_pts, out QueryDataInterop qdi) && Run(qdi);
+        public bool Run(params Point3D[] query_pts) => WindingNumberBaseExtension.CreateQueryData(_queryPoints = query_pts, out QueryDataInterop qdi) && Run(qdi);
 
         public bool Run(QueryDataInterop qdi)
         {
