@@ -14,10 +14,11 @@ namespace std
         private long alignment;
         
         #region operators
-        /// <summary>Copies the native vector source into target</summary>
+        /// <summary>Makes target, fresh memory, an empty vector (all zero) and copies the native vector source into it</summary>
         [System.Runtime.CompilerServices.SpecialName()]
         public unsafe static void CopyConstruct(NativeVectorBuffer* target, NativeVectorBuffer* source) {
             if ((target != null)) {
+                *target = default(NativeVectorBuffer);
                 Module1.AssignNativeVector(target, source);
             }
         }
