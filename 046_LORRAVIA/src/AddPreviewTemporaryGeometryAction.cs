@@ -6,8 +6,8 @@ using devDept.Eyeshot.Entities;
 namespace LORRAVIA
 {
     /// <summary>
-    /// Adds preview nodes without clearing the existing ones. Undo runs Do again, so it adds the
-    /// nodes another time rather than removing them.
+    /// Adds preview nodes without clearing the existing ones. Undo removes the nodes Do added
+    /// from the preview list and the pool.
     /// </summary>
     public class AddPreviewTemporaryGeometryAction : UndoableAction
     {
@@ -15,6 +15,7 @@ namespace LORRAVIA
 
         //baggage for undo/redo
         TemporaryGeometry _temporaryGeometry;
+        List<PrimitiveGeomNode> _addedNodes = new List<PrimitiveGeomNode>();
 
         //input data and setups
         List<System.Tuple<Entity, string, PropertyData, LabelModel>> _inputEntities;
@@ -98,6 +99,7 @@ namespace LORRAVIA
                         hasNodes = true;
                         _temporaryGeometry.CurrentPreviewList.Add(node);
                         _nodePool.Add(node);
+                        _addedNodes.Add(node);
                     }
                     check = check && added;
                 }
@@ -112,7 +114,18 @@ namespace LORRAVIA
 
         public override bool Undo()
         {
-            return Do();
+            foreach (var node in _addedNodes)
+            {
+                node.DisconnectListeners();
+                _temporaryGeometry.CurrentPreviewList.Remove(node);
+                _nodePool.Remove(node);
+            }
+            if (_addedNodes.Count > 0)
+            {
+                _temporaryGeometry.CurrentPreviewList.FinalizeCollection();
+            }
+            _addedNodes.Clear();
+            return true;
         }
     }
 }
