@@ -159,10 +159,9 @@ namespace LORRAVIA
         {
             this.radius = other.radius;
             this.translation = new Point3D(other.translation.X, other.translation.Y, other.translation.Z);
-            // Copies the collection but shares the BCPoint objects, so editing a point in the copy
-            // also changes the original. Rotation is shared the same way, while translation is
-            // copied.
-            this.points = new ObservableCollection<BCPoint>(other.points);
+            // Each BCPoint is copied, so editing a point in the copy leaves the original alone.
+            // Rotation is shared, while translation is copied.
+            this.points = new ObservableCollection<BCPoint>(other.points.Select(p => new BCPoint(p)));
             this.rotation = other.rotation;
         }
 

@@ -41,12 +41,11 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Anchor fields are not copied; the new collection holds the same BCPoint references as
-        /// the source.
+        /// Anchor fields are not copied; the new collection holds copies of the source's BCPoints.
         /// </summary>
         public BCPolylineParams(BCPolylineParams other)
         {
-            points = new DelayedObservableCollection<BCPoint>(other.points);
+            points = new DelayedObservableCollection<BCPoint>(other.points.Select(p => new BCPoint(p)));
             rotation = new Point3D(other.rotation.X, other.rotation.Y, other.rotation.Z);
             translation = new Point3D(other.translation.X, other.translation.Y, other.translation.Z);
         }

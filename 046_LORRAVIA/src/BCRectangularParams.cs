@@ -45,8 +45,8 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Anchor fields are copied along with the other values. The new collection holds the same
-        /// BCPoint references as the source.
+        /// Anchor fields are copied along with the other values. The new collection holds copies
+        /// of the source's BCPoints.
         /// </summary>
         public BCRectangularParams(BCRectangularParams other)
         {
@@ -57,7 +57,7 @@ namespace LORRAVIA
             height = other.height;
             rotation = new Point3D(other.rotation.X, other.rotation.Y, other.rotation.Z);
             translation = new Point3D(other.translation.X, other.translation.Y, other.translation.Z);
-            points = new System.Collections.ObjectModel.ObservableCollection<BCPoint>(other.points);
+            points = new System.Collections.ObjectModel.ObservableCollection<BCPoint>(other.points.Select(p => new BCPoint(p)));
         }
 
         /// <summary>
