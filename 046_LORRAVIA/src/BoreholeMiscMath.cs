@@ -137,10 +137,12 @@ namespace LORRAVIA
         /// <param name="line1Point2"></param>
         /// <param name="line2Point1"></param>
         /// <param name="line2Point2"></param>
-        /// <returns></returns>
-        public static bool CalculateLineLineIntersection(devDept.Geometry.Point3D line1Point1, devDept.Geometry.Point3D line1Point2, devDept.Geometry.Point3D line2Point1, devDept.Geometry.Point3D line2Point2)
+        /// <param name="resultSegmentPoint1">closest point of the first line to the second; the intersection point when they meet</param>
+        /// <param name="resultSegmentPoint2">closest point of the second line to the first</param>
+        /// <returns>true when the lines meet; false for parallel or skew lines or a zero-length input</returns>
+        public static bool CalculateLineLineIntersection(devDept.Geometry.Point3D line1Point1, devDept.Geometry.Point3D line1Point2, devDept.Geometry.Point3D line2Point1, devDept.Geometry.Point3D line2Point2, out devDept.Geometry.Point3D resultSegmentPoint1, out devDept.Geometry.Point3D resultSegmentPoint2)
         {
-            devDept.Geometry.Point3D resultSegmentPoint1 = new devDept.Geometry.Point3D(), resultSegmentPoint2 = new devDept.Geometry.Point3D();
+            resultSegmentPoint1 = new devDept.Geometry.Point3D(); resultSegmentPoint2 = new devDept.Geometry.Point3D();
             devDept.Geometry.Point3D p1 = line1Point1, p2 = line1Point2, p3 = line2Point1, p4 = line2Point2;
             var p13 = p1 - p3;
             var p43 = p4 - p3;
@@ -168,20 +170,20 @@ namespace LORRAVIA
 
             // mua and mub are the parameters along each line of the mutual closest points. Values
             // outside 0..1 mean the points lie beyond the given segments, and the method still
-            // returns true.
+            // returns true when the lines meet there.
             var mua = numer / denom;
             var mub = (d1343 + d4321 * (mua)) / d4343;
 
-            // Values are narrowed to float precision before being stored.
-            resultSegmentPoint1.X = (float)(p1[0] + mua * p21[0]);
-            resultSegmentPoint1.Y = (float)(p1[1] + mua * p21[1]);
-            resultSegmentPoint1.Z = (float)(p1[2] + mua * p21[2]);
+            resultSegmentPoint1.X = p1[0] + mua * p21[0];
+            resultSegmentPoint1.Y = p1[1] + mua * p21[1];
+            resultSegmentPoint1.Z = p1[2] + mua * p21[2];
 
-            resultSegmentPoint2[0] = (float)(p3[0] + mub * p43[0]);
-            resultSegmentPoint2[1] = (float)(p3[1] + mub * p43[1]);
-            resultSegmentPoint2[2] = (float)(p3[2] + mub * p43[2]);
+            resultSegmentPoint2[0] = p3[0] + mub * p43[0];
+            resultSegmentPoint2[1] = p3[1] + mub * p43[1];
+            resultSegmentPoint2[2] = p3[2] + mub * p43[2];
 
-            return true;
+            // Skew lines have closest points apart, so they do not intersect.
+            return devDept.Geometry.Point3D.DistanceSquared(resultSegmentPoint1, resultSegmentPoint2) < epsilon;
         }
 
 
