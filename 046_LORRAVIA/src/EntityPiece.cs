@@ -417,9 +417,10 @@ namespace LORRAVIA
 
             if (plane != null)
             {
-                // The normal is treated as a point and projected into the plane; if it lands at
-                // the origin, the normal was perpendicular to the plane and is kept unchanged.
-                var planarPoint = plane.PointAt(plane.Project(normal.AsPoint));
+                // The normal's tip and the origin are projected into the plane and subtracted, so
+                // the plane's offset drops out; if the difference is zero, the normal was
+                // perpendicular to the plane and is kept unchanged.
+                var planarPoint = plane.PointAt(plane.Project(normal.AsPoint)) - plane.PointAt(plane.Project(Point3D.Origin));
                 if (!CustomVector.AreTheSame(planarPoint, Point3D.Origin))
                 {
                     normal = new Vector3D(planarPoint.X, planarPoint.Y, planarPoint.Z);
