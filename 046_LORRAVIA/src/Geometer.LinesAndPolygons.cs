@@ -203,7 +203,7 @@ namespace LORRAVIA
             2    the 2 lines crossed outside of the line segments, but on
                     the infinite lines (aka type = LINE_INTERSECTION_INF_LINE)
             */
-        public static int LineIntersection(double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4, SingleItemBuffer<double> x, SingleItemBuffer<double> y, SingleItemBuffer<double> tt, double myeps = 0, SingleItemBuffer<double> ss = null, LineType type = LineType.Line)
+        public static int LineIntersection(double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4, SingleItemBuffer<double> x, SingleItemBuffer<double> y, SingleItemBuffer<double> tt, double myeps = 0, SingleItemBuffer<double> ss = null, LineType type = LineType.LineSegment)
         {
             double denom, aa, bb, cc, minEps;
             double dx, dy, ex, ey, fx, fy;
@@ -326,9 +326,9 @@ namespace LORRAVIA
             if (ss != null)
                 ss.Value = bb;
 
-            // With LineType.LineSegment, aa is never range-checked and only bb must fall in [0,1].
-            // With LineType.Line both must. Despite the names, Line is the stricter mode.
-            retVal = (type == LineType.LineSegment) ? true : (aa >= 0 && aa <= 1);
+            // With LineType.Line, the first line is infinite: aa is never range-checked and only bb
+            // must fall in [0,1]. With LineType.LineSegment both must.
+            retVal = (type == LineType.Line) ? true : (aa >= 0 && aa <= 1);
             retVal2 = (bb >= 0 && bb <= 1) ? true : false;
 
             if (retVal && retVal2)
@@ -415,7 +415,7 @@ namespace LORRAVIA
             }
             else
             {
-                // Non-crossing segments use the default LineType.Line, so a return of 2 means the
+                // Non-crossing segments use the default LineType.LineSegment, so a return of 2 means the
                 // crossing lies outside at least one segment.
                 return LineIntersection(x1, y1, x2, y2, x3, y3, x4, y4, x, y, tt, myeps, ss);
             }
