@@ -23,8 +23,8 @@ namespace LORRAVIA
     public class GuideUnit : PropertyChangedRaiser
     {
         /// <summary>
-        /// These are fully opaque so guide lines draw at full strength; GuideColor only ever hands
-        /// back RED.
+        /// These are fully opaque so guide lines draw at full strength; GuideColor hands back RED,
+        /// GREEN and BLUE for lines along X, Y and Z.
         /// </summary>
         public static Color RED = Color.FromArgb(255, 255, 0, 0);
         public static Color GREEN = Color.FromArgb(255, 0, 255, 0);
@@ -508,11 +508,11 @@ namespace LORRAVIA
                 }
                 else if (Vector3D.AreParallel(plane?.AxisY ?? Vector3D.AxisY, input))
                 {
-                    color = RED;
+                    color = GREEN;
                 }
                 else if (Vector3D.AreParallel(plane?.AxisZ ?? Vector3D.AxisZ, input))
                 {
-                    color = RED;
+                    color = BLUE;
                 }
             }
 
