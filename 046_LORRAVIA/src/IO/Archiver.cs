@@ -273,7 +273,7 @@ namespace LORRAVIA.IO
             database.Dispose();
         }
 
-        public void exist_key_value_storage(string table_name) => database.exist_table(Create_Arbitrary_Key_Value_Storage_Table_Name(table_name));
+        public bool exist_key_value_storage(string table_name) => database.exist_table(Create_Arbitrary_Key_Value_Storage_Table_Name(table_name));
         public void create_key_value_storage(string table_name) => database.create_table<KeyValueStorageV12>(Create_Arbitrary_Key_Value_Storage_Table_Name(table_name));
 
         public void add_key_value_to_storage<T>(string table_name, string key, T value, Func<T, byte[]> converter)
