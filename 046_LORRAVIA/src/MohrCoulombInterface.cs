@@ -204,10 +204,9 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// This property is labelled with the STRENGTH unit type, while PeakFrictionAngle uses
-        /// ANGLE.
+        /// This property is labelled with the ANGLE unit type, like PeakFrictionAngle.
         /// </summary>
-        [DisplayProperty("Residual Friction Angle", Unit.UnitType.PRESSURE, "FrictionAngleResidual")]
+        [DisplayProperty("Residual Friction Angle", Unit.UnitType.ANGLE, "FrictionAngleResidual")]
         public double FrictionAngleResidual
         {
             get
