@@ -126,9 +126,9 @@ namespace LORRAVIA.Piles
                 // The start counts as a hit when the box around it meets the concatenated mesh's
                 // RTree.
                 bool startHasMeshHit = PointHasRTreeHit(segment.Start, _concatenatedMesh);
-                // An end counts as resolved if sidedness reports OUTSIDE or if its box touches the
+                // An end counts as resolved if sidedness reports INSIDE or if its box touches the
                 // shell.
-                bool endInOrOnShell = sidedness[i] == IGLUtil.WindingNumberBase.Side.Outside || PointHasRTreeHit(segment.End, _shellQueryMesh);
+                bool endInOrOnShell = sidedness[i] == IGLUtil.WindingNumberBase.Side.Inside || PointHasRTreeHit(segment.End, _shellQueryMesh);
 
                 bool validity;
                 if (!startHasMeshHit)
