@@ -40,8 +40,9 @@ namespace LORRAVIA
             UndoStackWritable.RemoveAt(z);
 
             z = UndoStackWritable.Count - 1;
-            // When the stack is now empty, a blank preview action clears the display instead.
-            var next = z >= 0 ? UndoStackWritable[z] : new PreviewTemporaryGeometryAction(_tempGeometry, null, null, null, false, null, false, false, 0.15, false, 2.0); //If no undo commands left, leaves preview geometry empty 
+            // When the stack is now empty, a blank preview action over the shared pool clears the
+            // display instead.
+            var next = z >= 0 ? UndoStackWritable[z] : new PreviewTemporaryGeometryAction(_tempGeometry, new System.Collections.Generic.List<System.Tuple<devDept.Eyeshot.Entities.Entity, string, PropertyData, LabelModel>>(), _tempGeometry.GeometryPool, null, false, null, false, false, 0.15, false, 2.0); //If no undo commands left, leaves preview geometry empty 
             // The result of Undo is replaced by the result of the redo, so only the second step
             // decides whether the container is marked modified.
             res = next.Do();
