@@ -935,7 +935,7 @@ namespace LORRAVIA
                 {
                     double old = this.unit_weight;
                     this.unit_weight = value;
-                    RaisePropertyChanged("Analysis_include_weight", old, value, null);
+                    RaisePropertyChanged("Unit_weight", old, value, null);
                 }
             }
         }

@@ -19,5 +19,17 @@ namespace Tests.Units
             // 37.1 kg/m = 37.1 x 2.2046 lb / 3.2808 ft = 24.930 lb/ft
             Assert.Equal(24.930, layer.ReinforcementUnitWeight, 3);
         }
+
+        [Fact]
+        public void StandardLayer_SetUnitWeight_RaisesUnitWeightChange()
+        {
+            var layer = new StandardLinerLayer(null);
+            string raised = null;
+            layer.PropertyChanged += (s, e) => raised = e.PropertyName;
+
+            layer.Unit_weight = 24;
+
+            Assert.Equal("Unit_weight", raised);
+        }
     }
 }
