@@ -102,8 +102,8 @@ namespace LORRAVIA
                 // grid averages nor take up random-sample slots.
                 points = SimplifyPointCloud(Geom.Utility.GetUniqueVertices(points), pcSimplificationParameters);
             
-                // SimplifyPointCloud returns null for empty input, for null parameters or for an
-                // unknown method, and this check treats all of those as no surface.
+                // SimplifyPointCloud returns null for empty input or for an unknown method, and
+                // this check treats both as no surface.
                 if (points == null || !PointsValidForSurfaceConstruction(points))
                 {
                     return null;
@@ -189,12 +189,12 @@ namespace LORRAVIA
 
         public static List<Geom.Point3D> SimplifyPointCloud(IEnumerable<Geom.Point3D> points, PointCloudSimplificationParameters pcSimplificationParameters)
         {
-            if (points == null || !points.Any() || pcSimplificationParameters == null)
+            if (points == null || !points.Any())
                 return null;
 
-            // With simplification off, the points are returned as a copied list and are not
-            // thinned.
-            if (!pcSimplificationParameters.UseSimplification)
+            // With no parameters or simplification off, the points are returned as a copied list
+            // and are not thinned.
+            if (pcSimplificationParameters == null || !pcSimplificationParameters.UseSimplification)
                 return points.ToList();
 
             if (pcSimplificationParameters.Method == ePCSimplificationMethod.GridBasedSimplification)
