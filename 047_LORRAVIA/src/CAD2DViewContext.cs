@@ -219,7 +219,7 @@ namespace LORRAVIA
                     {
                         Dictionary<CAD2DGeometryNode, Dictionary<RFC2DEntity, List<EntityIntersectionContext>>> totalGroups = new Dictionary<CAD2DGeometryNode, Dictionary<RFC2DEntity, List<EntityIntersectionContext>>>();
 
-                        foreach (EntityIntersectionContext context in intersections)
+                        foreach (EntityIntersectionContext context in intersections.Where(c => c.GeomNode != null))
                         {
                             if (totalGroups.TryGetValue(context.GeomNode, out Dictionary<RFC2DEntity, List<EntityIntersectionContext>> nodeGroup))
                             {
