@@ -295,8 +295,9 @@ namespace CADModelSpace2D
         {
             if (!DataWindow.R2DataWindow("Edit Points", out IList<Point3D> points, 0)) { OnEndTabularData(); return; }
             // Called again because the dialog may run after other actions; it resets listeners, so
-            // the one set in OnTabularData is cleared before the add.
+            // the undo listener is registered again before the add.
             OnPreDrawCommand();
+            _EntitiesVM.AddCollectionChangedListener(OnEntitiesCollectionChanged(TabularDataCommand));
             var polyLine = new LinearPath(points);
             polyLine.LayerName = _CAD2DMV.ActiveLayer.Name;
             _EntitiesVM.Add(polyLine);
