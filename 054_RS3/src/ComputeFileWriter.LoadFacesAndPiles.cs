@@ -58,7 +58,9 @@ namespace RS3
                             {
                                 Point3D node = femsh.Nodes[t[k]];
                                 // Precomputed interpolated values are used first; the TIN
-                                // interpolation is only a fallback.
+                                // interpolation is only a fallback. A node that neither gives
+                                // gets a zero traction.
+                                tx = ty = tz = 0;
                                 if (interpolated__.ContainsKey(node))
                                 {
                                     magnitude = interpolated__[node];
