@@ -509,10 +509,16 @@ namespace RS3
                                     }
                                 case EntityLevel.VERTEX:
                                     {
-                                        // Only one id is removed for a vertex spring, even though
-                                        // installation writes one element per node returned for
-                                        // the vertex.
-                                        springs_to_remove.Add(topid_start_new_springs + 1);
+                                        // One id is removed per node returned for the vertex,
+                                        // as installation writes one element per node.
+                                        if (femsh.GetNodesAndNormalsOn(spring, out List<int> vertex, out _, false))
+                                        {
+                                            for (int i = 0; i < vertex.Count; i++)
+                                            {
+                                                springs_to_remove.Add(topid_start_new_springs + 1);
+                                                topid_start_new_springs++;
+                                            }
+                                        }
                                         break;
                                     }
                                 default:
