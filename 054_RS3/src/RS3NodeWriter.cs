@@ -1091,13 +1091,10 @@ namespace RS3
         /// </summary>
         public void SaveMeshNodes(string path)
         {
-            // Returns silently when the file is absent, so the caller gets no signal that the mesh
-            // was not saved.
-            if (!Alphaleonis.Win32.Filesystem.File.Exists(path))
-                return;
-            // Opens with FileMode.Create, so an existing file is truncated and overwritten; the
-            // early return above means a path that does not yet exist is never created and nothing
-            // is written.
+            // A mesh file left from an earlier save is deleted first.
+            if (Alphaleonis.Win32.Filesystem.File.Exists(path))
+                Alphaleonis.Win32.Filesystem.File.Delete(path);
+            // Opens with FileMode.Create, so a path that does not yet exist is created and written.
             using (FileStream fs = Alphaleonis.Win32.Filesystem.File.Open(path, FileMode.Create))
                 SaveMeshNodes(fs, false);
         }
