@@ -710,17 +710,16 @@ namespace RS3
 
                     ulong numNodes = forStageReader.Reader.ReadUInt64();
 
-                    // The three doubles of a node are read only when its ID is known. For an
-                    // unknown node they are left in the stream, so later reads go out of step.
+                    // The three doubles of a node are always read, so an unknown node is skipped
+                    // and later reads stay in step; only a known ID stores them.
                     for (ulong n = 0; n < numNodes; n++)
                     {
                         int nodeID = Convert.ToInt32(forStageReader.Reader.ReadUInt64());
+                        double x = forStageReader.Reader.ReadDouble();
+                        double y = forStageReader.Reader.ReadDouble();
+                        double z = forStageReader.Reader.ReadDouble();
                         if (this._nodeResults.ContainsKey(nodeID))
                         {
-                            double x = forStageReader.Reader.ReadDouble();
-                            double y = forStageReader.Reader.ReadDouble();
-                            double z = forStageReader.Reader.ReadDouble();
-
                             Vector3D node = new Vector3D(x, y, z);
 
                             this._nodeResults[nodeID] = node;
