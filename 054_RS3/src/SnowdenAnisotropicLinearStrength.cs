@@ -72,9 +72,9 @@ namespace RS3
             tempDir.Vector = tempVec;
             Vector2D TrendPlungeDir = tempDir.toTrendPlunge();
 
-            // The trend-plunge angles come back in radians and are converted to degrees. For
-            // example, 0.5 rad becomes about 28.65°, and a trend of 0 rad becomes 90° after the
-            // 90° offset.
+            // The trend-plunge angles come back in radians and are converted to degrees. As in
+            // AnisotropicLinearStrength, plungeDeg holds the normal's trend (the dip direction) and
+            // trendDeg its plunge plus 90° (the dip); for example, a plunge of 0 rad becomes 90°.
             double plungeDeg = TrendPlungeDir.X * 180.0 / Math.PI;//Consistency with Anisotropic_Strength;
             double trendDeg = TrendPlungeDir.Y * 180.0 / Math.PI + 90;//Consistency with Anisotropic_Strength;
             
@@ -88,7 +88,7 @@ namespace RS3
             tempPoint.B1 = B1Parameter;
             tempPoint.B2 = B2Parameter;
             tempPoint.SetDip(trendDeg);
-            tempPoint.SetDip(plungeDeg);
+            tempPoint.SetDipDirection(plungeDeg);
 
             multiYieldGeneralSurfaceJoints.Add(tempPoint);//This overrides any other previous joints regardless
 
