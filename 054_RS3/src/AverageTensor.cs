@@ -9,10 +9,7 @@ namespace RS3
     public class TensorComponentLookup
     {
         public double value;
-        /// <summary>
-        /// A short count wraps once 32767 values have been added for a single material.
-        /// </summary>
-        public short count;
+        public int count;
         public MaterialData material;
 
         //constructor
