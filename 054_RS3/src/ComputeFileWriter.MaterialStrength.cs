@@ -501,7 +501,7 @@ namespace RS3
                         break;
                     }
 
-                    im += "Hyperbolic" + Environment.NewLine + "  C: " + hyper_strength.CohesionAtStage(stage) + " Phi: " + hyper_strength.FrictionAngleAtStage(stage) + " DilationRatio: " + hyper_strength.DilationRatioAtStage(stage) + " C_r: " + hyper_strength.CohesionAtStage(stage) + " Phi_r: " + hyper_strength.FrictionAngleResidualAtStage(stage)
+                    im += "Hyperbolic" + Environment.NewLine + "  C: " + hyper_strength.CohesionAtStage(stage) + " Phi: " + hyper_strength.FrictionAngleAtStage(stage) + " DilationRatio: " + hyper_strength.DilationRatioAtStage(stage) + " C_r: " + hyper_strength.CohesionResidualAtStage(stage) + " Phi_r: " + hyper_strength.FrictionAngleResidualAtStage(stage)
                         + " Apply_SSR: " + (hyper_strength.UseSSR ? 1 : 0);
                     break;
                 case MaterialStrengthType.POWER_CURVE:
