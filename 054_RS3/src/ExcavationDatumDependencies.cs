@@ -1098,8 +1098,8 @@ namespace RS3
             base.ConvertToUnit(oldUnit, newUnit);
             peak_change = Units.SpecialConversions(Convert.ToDouble(peak_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
             residual_change = Units.SpecialConversions(Convert.ToDouble(residual_change), oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
-            residual_cutoff_value = Units.SpecialConversions(Convert.ToDouble(residual_cutoff_value), oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
-            peak_cutoff_value = Units.SpecialConversions(Convert.ToDouble(peak_cutoff_value), oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
+            residual_cutoff_value = Units.SpecialConversions(Convert.ToDouble(residual_cutoff_value), oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
+            peak_cutoff_value = Units.SpecialConversions(Convert.ToDouble(peak_cutoff_value), oldUnit, newUnit, Unit.UnitType.ANGLE, 3);
         }
         #endregion
 
