@@ -112,6 +112,7 @@ namespace RS3
                     TensionCutoffValue = TensionCutoffValue,
                     _gsiParameters = _gsiParameters.clone(GetBMFunctionData, material),
                     _usingGSI = _usingGSI,
+                    _isJointed = _isJointed,
                     _ssrOption = _ssrOption
                 };
             // Unsaturated properties are copied into the new instance's own object, not shared.
