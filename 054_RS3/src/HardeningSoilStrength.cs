@@ -71,7 +71,7 @@ namespace RS3
             // editor and InitialMeanStress does not.
             InitialConsolidationCondition = ePlaxisInitialConsolidationCondition.OVER_CONSOLIDATION_RATIO;
             OcrStress = 1;
-            InitialMeanStress = 100;
+            InitialMeanStress = units.convert_pressure(0.1, 1);
             UnsaturatedSoil.restoreDefaults(units);
         }
 
@@ -113,12 +113,13 @@ namespace RS3
         }
 
         /// <summary>
-        /// Only the base fields convert. Every field added here is dimensionless, including
-        /// InitialMeanStress as it is declared, so none of them change with units.
+        /// The base fields convert, and of the fields added here only InitialMeanStress, a
+        /// pressure; the others are dimensionless and do not change with units.
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             base.ConvertToUnit(oldUnit, newUnit);
+            _initialMeanStress = Units.SpecialConversions(_initialMeanStress, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
         [DisplayProperty("Failure Ratio", "[0,1]", Unit.UnitType.UNITLESS, "FailureRatio")]
@@ -247,7 +248,7 @@ namespace RS3
             }
         }
 
-        [DisplayProperty("Initial Mean Stress", "[0,inf)", Unit.UnitType.UNITLESS, "InitialMeanStress")]
+        [DisplayProperty("Initial Mean Stress", "[0,inf)", Unit.UnitType.PRESSURE, "InitialMeanStress")]
         public double InitialMeanStress
         {
             get { return _initialMeanStress; }
