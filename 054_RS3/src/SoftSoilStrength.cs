@@ -57,7 +57,8 @@ namespace RS3
 
         /// <summary>
         /// Calling the base first lets these values override any the base may set; the defaults
-        /// give Lambda 0.1, Kappa 0.01, K0 0.5, OCR 1 and mean stress 100.
+        /// give Lambda 0.1, Kappa 0.01, K0 0.5, OCR 1 and mean stress 100 kPa, in the project's
+        /// units.
         /// </summary>
         public override void restoreDefaults(Units units)
         {
@@ -67,9 +68,8 @@ namespace RS3
             K0NormalConsolidation = 0.5;
             // An OCR of 1 is the lowest value the display range of [1,inf) allows.
             OcrStress = 1;
-            // InitialMeanStress is declared unitless and is not converted with the units, so 100
-            // keeps the same number in every unit system.
-            InitialMeanStress = 100;
+            // InitialMeanStress is a pressure, so the 100 kPa default goes through the units.
+            InitialMeanStress = units.convert_pressure(0.1, 1);
 
             //Unsaturated soil settings
             UnsaturatedSoil.restoreDefaults(units);
@@ -119,12 +119,13 @@ namespace RS3
         #endregion Serialize
 
         /// <summary>
-        /// None of the soft soil parameters is declared as a pressure, so only the base values are
-        /// converted.
+        /// Of the soft soil parameters only InitialMeanStress is a pressure, so it is converted with
+        /// the base values.
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             base.ConvertToUnit(oldUnit, newUnit);
+            _initialMeanStress = Units.SpecialConversions(_initialMeanStress, oldUnit, newUnit, Unit.UnitType.PRESSURE);
         }
 
         #region Display Properties
@@ -226,7 +227,7 @@ namespace RS3
         /// <summary>
         /// The mean stress row is shown for every condition except OCR_STRESS.
         /// </summary>
-        [DisplayProperty("Initial Mean Stress", "[0,inf)", LORRAVIA.Unit.UnitType.UNITLESS, nameof(InitialMeanStress))]
+        [DisplayProperty("Initial Mean Stress", "[0,inf)", LORRAVIA.Unit.UnitType.PRESSURE, nameof(InitialMeanStress))]
         public double InitialMeanStress
         {
             get { return _initialMeanStress; }
