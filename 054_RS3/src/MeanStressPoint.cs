@@ -68,8 +68,8 @@ namespace RS3
         {
 
             PlasticStrain = Units.SpecialConversions(PlasticStrain, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
-            // Mean stress is converted with the same unit type as plastic strain.
-            MeanStress = Units.SpecialConversions(MeanStress, oldUnit, newUnit, Unit.UnitType.UNITLESS, 3);
+            // Mean stress is a pressure, unlike the dimensionless plastic strain.
+            MeanStress = Units.SpecialConversions(MeanStress, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
         #endregion
 
