@@ -22,11 +22,11 @@ namespace RS3
     {
         /// <summary>
         /// Maps each mesh node inside the given volumes to a node on the pore-pressure
-        /// interpolation surface and a signed distance. The surface node is the one behind the
-        /// triangle index the ray returns. The distance is positive along gravity and negative when
-        /// only the opposite ray hits. An empty dictionary is returned for no volumes, a surface of
-        /// another type, no surface faces, any exception while building the surface mesh, or a
-        /// volume whose nodes cannot be fetched.
+        /// interpolation surface and a signed distance. The surface node is the hit triangle's
+        /// corner nearest the hit point, whose vertex index the ray returns. The distance is
+        /// positive along gravity and negative when only the opposite ray hits. An empty dictionary
+        /// is returned for no volumes, a surface of another type, no surface faces, any exception
+        /// while building the surface mesh, or a volume whose nodes cannot be fetched.
         /// </summary>
         private Dictionary<int, Tuple<int, double>> get_node_pairings_from_pwp_interpolation_surface( GeometryNode wn, 
             List<GeometryNode> gn )
@@ -154,8 +154,8 @@ namespace RS3
                     continue;
                 }
 
-                // IXT is a triangle index from the ray test, but it is looked up in a map keyed by
-                // cleaned vertex indices. A pairing is recorded only when that key exists.
+                // IXT is the vertex index of the hit triangle's nearest corner, and EDwkNds is keyed
+                // by the same cleaned vertex indices. A pairing is recorded only when that key exists.
                 if ( rayHit && EDwkNds.ContainsKey(IXT) )
                 {
                     // Organize GW nodes by depth.
