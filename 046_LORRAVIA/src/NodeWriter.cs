@@ -1723,7 +1723,7 @@ namespace LORRAVIA
             _shCurrentNodeObject.WriteEnum(sfpn.resolutionType);
             
             SerialHierarchicalObjectElement final_sim_params_ob = _shCurrentNodeObject.beginWriteNewObject("PCSimplificationSettings");
-            sfpn.PCSimplificationParameters.toSerialObject(final_sim_params_ob, _shDoc);
+            (sfpn.PCSimplificationParameters ?? new PointCloudSimplificationParameters()).toSerialObject(final_sim_params_ob, _shDoc);
             _shCurrentNodeObject.endWriteNewObject();
         }
 
