@@ -14,7 +14,7 @@ namespace LORRAVIA {
         private readonly System.Collections.Generic.List<string> relevant_display_params;
         protected Polyline2DNodeView(Polyline2DNode polylineNode, CAD2DViewContext viewContext) : base(polylineNode, viewContext, null) {
             this.relevant_display_params = CAD2DDisplaySettings.getRelevantParamsPerType(polylineNode.GetType());
-            // The display-settings subscription is never removed here.
+            // The display-settings subscription is removed in disconnectListeners.
             viewContext.DisplaySettings.PropertyChangedExtended += DisplaySettings_PropertyChanged;
 
         }
@@ -30,6 +30,10 @@ namespace LORRAVIA {
             retval.ConstructEntity();
 
             return retval;
+        }
+        protected override void disconnectListeners() {
+            base.disconnectListeners();
+            this.CAD2DViewContext.DisplaySettings.PropertyChangedExtended -= DisplaySettings_PropertyChanged;
         }
         private void DisplaySettings_PropertyChanged(object sender, PropertyChangedExtendedEventArgs args) {
             // A relevant parameter triggers a geometry redraw. A theme change instead pushes this
