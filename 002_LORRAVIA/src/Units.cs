@@ -2655,8 +2655,8 @@ namespace LORRAVIA
             double r2 = getLengthFactor(target.Item1, true) * targetFactors.Item1;
             double w1 = getMassFactor(original.Item2, false) * originalFactors.Item2;
             double w2 = getMassFactor(target.Item2, true) * targetFactors.Item2;
-            double t1 = getTimeFactor(target.Item3, false) * originalFactors.Item3;
-            double t2 = getTimeFactor(target.Item3, false) * targetFactors.Item3;
+            double t1 = getTimeFactor(original.Item3, true) * originalFactors.Item3;
+            double t2 = getTimeFactor(target.Item3, true) * targetFactors.Item3;
             return (Math.Pow((r2 / r1), exp.Item1) * Math.Pow((w2 / w1), exp.Item2) * Math.Pow(t2 / t1, exp.Item3)) * input;
         }
 

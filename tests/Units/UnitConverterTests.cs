@@ -60,5 +60,17 @@ namespace Tests.Units
 
             Assert.Equal(ErrorTypes.NumericParsingError, result.error.Type);
         }
+
+        [Fact]
+        public void GeneralConvert_HoursToMinutes()
+        {
+            var hours = System.Tuple.Create(LORRAVIA.LengthUnit.M, LORRAVIA.MassUnit.KG, LORRAVIA.Units.TimeUnits.HOURS);
+            var minutes = System.Tuple.Create(LORRAVIA.LengthUnit.M, LORRAVIA.MassUnit.KG, LORRAVIA.Units.TimeUnits.MINUTES);
+            var unscaled = System.Tuple.Create(1.0, 1.0, 1.0);
+
+            double result = LORRAVIA.Units.GeneralConvert(2, hours, unscaled, minutes, unscaled, System.Tuple.Create(0, 0, 1));
+
+            Assert.Equal(120.0, result, 9);
+        }
     }
 }
