@@ -2651,9 +2651,9 @@ namespace LORRAVIA
             Tuple<LengthUnit, MassUnit, TimeUnits> target, Tuple<double, double, double> targetFactors,
             Tuple<int, int, int> exp)
         {
-            double r1 = getLengthFactor(original.Item1, false) * originalFactors.Item1;
+            double r1 = getLengthFactor(original.Item1, true) * originalFactors.Item1;
             double r2 = getLengthFactor(target.Item1, true) * targetFactors.Item1;
-            double w1 = getMassFactor(original.Item2, false) * originalFactors.Item2;
+            double w1 = getMassFactor(original.Item2, true) * originalFactors.Item2;
             double w2 = getMassFactor(target.Item2, true) * targetFactors.Item2;
             double t1 = getTimeFactor(original.Item3, true) * originalFactors.Item3;
             double t2 = getTimeFactor(target.Item3, true) * targetFactors.Item3;

@@ -62,15 +62,14 @@ namespace Tests.Units
         }
 
         [Fact]
-        public void GeneralConvert_HoursToMinutes()
+        public void GeneralConvert_ScalesFromTheOriginalUnits()
         {
-            var hours = System.Tuple.Create(LORRAVIA.LengthUnit.M, LORRAVIA.MassUnit.KG, LORRAVIA.Units.TimeUnits.HOURS);
-            var minutes = System.Tuple.Create(LORRAVIA.LengthUnit.M, LORRAVIA.MassUnit.KG, LORRAVIA.Units.TimeUnits.MINUTES);
+            var hoursAndFeet = System.Tuple.Create(LORRAVIA.LengthUnit.FT, LORRAVIA.MassUnit.KG, LORRAVIA.Units.TimeUnits.HOURS);
+            var minutesAndMetres = System.Tuple.Create(LORRAVIA.LengthUnit.M, LORRAVIA.MassUnit.KG, LORRAVIA.Units.TimeUnits.MINUTES);
             var unscaled = System.Tuple.Create(1.0, 1.0, 1.0);
 
-            double result = LORRAVIA.Units.GeneralConvert(2, hours, unscaled, minutes, unscaled, System.Tuple.Create(0, 0, 1));
-
-            Assert.Equal(120.0, result, 9);
+            Assert.Equal(120.0, LORRAVIA.Units.GeneralConvert(2, hoursAndFeet, unscaled, minutesAndMetres, unscaled, System.Tuple.Create(0, 0, 1)), 9);
+            Assert.Equal(3.048, LORRAVIA.Units.GeneralConvert(10, hoursAndFeet, unscaled, minutesAndMetres, unscaled, System.Tuple.Create(1, 0, 0)), 9);
         }
     }
 }
