@@ -920,11 +920,13 @@ namespace Examine3
             project.LongActionHandler.ExecOnGUI(() =>
             {
                 // An operation node is created only when the applied property is
-                // Examine3LoadConditions. It starts with no geometry parents, and relationships
-                // are linked later.
+                // Examine3LoadConditions; otherwise none is returned and the node is skipped. It
+                // starts with no geometry parents, and relationships are linked later.
                 if (appln.AppliedProperty is Examine3LoadConditions cond)
                     loadOpNode = new Examine3LoadOperationNode(appln.UID, appln.Name, new List<LORRAVIA.GeometryNode>(), appln.SubEntityPieces, cond, appln.Duration, appln.GeomGraph);
             });
+            if (loadOpNode == null)
+                return null;
 
             // When no application parameters exist, the default is to apply to all static
             // boundaries. UpdateBCConnections skips that mode.
