@@ -43,9 +43,9 @@ namespace Examine3
 
         public Examine3LoadConditions(LoadConditions other, IStagedProject project) : base(other, project)
         {
-            // A copy gets its own stage-change subscription only when the source is non-null and
-            // belongs to another project.
-            if (other != null && other.StagedProject != project)
+            // A copy gets its own stage-change subscription, also within the same project, as
+            // the source's subscription only keeps the source's stage factors in step.
+            if (other != null)
                 StagedProject.PreviewStageCollectionChangeActionGenerator += GeneratePreActionForStageCollectionChange;
         }
 
