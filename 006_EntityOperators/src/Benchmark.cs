@@ -7,18 +7,18 @@ using EntityOperators.Map;
 namespace EntityOperators
 {
     /// <summary>
-    /// Accumulates elapsed milliseconds per named event in a keyed set of longs. The per-name
-    /// values are a HashSet, so two runs of equal length under the same name are stored once.
+    /// Accumulates elapsed milliseconds per named event in a keyed list of longs, so two runs of
+    /// equal length under the same name are both counted.
     /// </summary>
     public class Benchmark : System.Diagnostics.Stopwatch
     {
         private string _event_name;
-        private KeyedHashset<string, long> _event_time;
+        private KeyedList<string, long> _event_time;
 
         public Benchmark()
         {
             _event_name = "";
-            _event_time = new KeyedHashset<string, long>(0);
+            _event_time = new KeyedList<string, long>(0);
         }
 
         private void start_event(string event_name = "")
@@ -71,7 +71,7 @@ namespace EntityOperators
 
                     if (name != null)
                     {
-                        HashSet<long> event_dureation_list = item.Value;
+                        List<long> event_dureation_list = item.Value;
 
                         if (event_dureation_list != null)
                         {

@@ -183,5 +183,18 @@ namespace Tests.Geometry
             Assert.Equal(new[] { 3 }, tri2ov[(1, 2, 4)]);
             Assert.Equal(new[] { 0, 4 }, tri2ov[(1, 2, 3)].OrderBy(v => v));
         }
+
+        [Fact]
+        public void BenchmarkReport_SumsEqualTimesOfOneEvent()
+        {
+            // Stopping twice records the same elapsed time twice under the event name "".
+            var timer = new Benchmark();
+            timer.Start();
+            System.Threading.Thread.Sleep(20);
+            timer.Stop();
+            timer.Stop();
+
+            Assert.Equal("Total time " + (2 * timer.ElapsedMilliseconds / 1000.0) + "\n", timer.Report(false, true));
+        }
     }
 }
