@@ -4,17 +4,17 @@ using System.Linq;
 namespace LORRAVIA
 {
     /// <summary>
-    /// Sums elapsed milliseconds per named event; times for one name are kept in a HashSet, so two
-    /// runs of identical length under the same name count only once in the report.
+    /// Sums elapsed milliseconds per named event; times for one name are kept in a list, so two
+    /// runs of identical length under the same name both count in the report.
     /// </summary>
     public class Benchmark : System.Diagnostics.Stopwatch
     {
         string _event_name;
-        Dictionary<string, HashSet<long>> _event_time;
+        Dictionary<string, List<long>> _event_time;
         public Benchmark()
         {
             _event_name = "";
-            _event_time = new Dictionary<string, HashSet<long>>();
+            _event_time = new Dictionary<string, List<long>>();
         }
 
         private void start_event(string event_name = "")
@@ -54,7 +54,7 @@ namespace LORRAVIA
                 double total = 0.0;
                 foreach (var kvp in _event_time)
                 {
-                    if (kvp.Key is string && kvp.Value is HashSet<long>)
+                    if (kvp.Key is string && kvp.Value is List<long>)
                     {
                         // Milliseconds to seconds, e.g. 1500 and 250 under one name give 1.75.
                         var tot_time = kvp.Value.Sum(tstp => tstp) / 1000.0;
@@ -77,9 +77,9 @@ namespace LORRAVIA
 
         public void AddEventTime(string key, long value)
         {
-            if (!_event_time.TryGetValue(key, out HashSet<long> value_list))
+            if (!_event_time.TryGetValue(key, out List<long> value_list))
             {
-                value_list = new HashSet<long>();
+                value_list = new List<long>();
                 _event_time.Add(key, value_list);
             }
             value_list.Add(value);
