@@ -84,9 +84,9 @@ namespace BlockModel
 
         protected override Task<List<MaterialBlock>> createTask(IList<string> txts, int cap = 0)
         {
-            // Gives null rather than a task for an empty batch or bad delimiters, so callers must
-            // check for null.
-            if (txts == null || !txts.Any() || !validateDelimiters()) { return null; }
+            // Gives null rather than a task for an empty batch, bad delimiters or a parser built
+            // without coordinates and data mapper, so callers must check for null.
+            if (txts == null || !txts.Any() || coords == null || dataMapper == null || !validateDelimiters()) { return null; }
             // The task is returned unstarted; the base reader controls when it runs.
             return new Task<List<MaterialBlock>>(() =>
             {

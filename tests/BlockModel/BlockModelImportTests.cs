@@ -175,6 +175,15 @@ namespace Tests.BlockModel
         }
 
         [Fact]
+        public void A_parser_built_from_the_path_alone_fails_without_throwing()
+        {
+            var parser = new BlockModelCSVParser(WriteCsv(new[] { "1,2,3,Granite,100" }));
+            parser.SetDelimiters(',');
+
+            Assert.False(parser.GetDataFromFile(new List<MaterialBlock>(), out string _));
+        }
+
+        [Fact]
         public void Estimate_without_points_fails()
         {
             Assert.False(BlockModelEstimator.Estimate(new List<Point3D>(), out _, 0.001));
