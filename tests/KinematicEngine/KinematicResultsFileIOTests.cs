@@ -216,5 +216,22 @@ namespace Tests.KinematicEngine
             Assert.True(r.IsSmall);
             Assert.Null(read[1]);
         }
+
+        private class ComputedResults : global::GarveNix.ComputedResultsBase
+        {
+            public ComputedResults(params string[] ids) => SetupBlockDictionaries(ids.Select(id => new BlockGenerator.BlockDefinition(id)).ToList());
+        }
+
+        /// <summary>
+        /// 014's computed results take the int key as a modeler ID, as ContainsKey and TryGetValue do;
+        /// the IDs start at 1.
+        /// </summary>
+        [Fact]
+        public void ComputedResults_IntKeyIsTheModelerID()
+        {
+            var results = new ComputedResults("engine-a", "engine-b");
+
+            Assert.Equal("engine-b", results[2].BlockID);
+        }
     }
 }

@@ -285,13 +285,13 @@ namespace GarveNix {
 		/// <summary>
 		/// int index operator to return ComputedBlock
 		/// </summary>
-		/// <param name="key">integer key...uses computed block's index...should correspond to modeler block id</param>
+		/// <param name="key">integer key...looks up a block by its modeler block id</param>
 		/// <returns></returns>
 		public ComputedBlock this[int key] {
-			// This indexes the list by position, not by modeler ID. Because IDs start at 1,
-			// this[1] is the block with modeler ID 2. Use TryGetValue(int) for modeler ID lookups.
+			// Throws KeyNotFoundException for an unknown modeler ID; TryGetValue(int) does not
+			// throw.
 			get {
-				return ComputedBlocks[key];
+				return hashByModelerID[key];
 			}
 		}
 
