@@ -212,6 +212,14 @@ namespace LORRAVIA
         /// </summary>
         public void intersect(PolylineIntersectionPoints poly1, PolylineIntersectionPoints poly2, double eps, VertexIntersectionMapper intersectionMapper, bool do_self_intersect_first = true)
         {
+            // An eps of zero means "derive it"; the larger epsilon of the two polylines is used so
+            // that both tolerances are covered.
+            if (eps == 0)
+            {
+                eps = BCGeometry.GetEpsilon(poly1.Poly); // lmaxDif is preferred over eps (because it works better with the line intersector)
+                eps = Math.Max(eps, BCGeometry.GetEpsilon(poly2.Poly)); // lmaxDif is prefered over eps (because it works better with the line intersector)
+            }
+
             if (do_self_intersect_first)
             {
                 if (!poly1.Poly.IsPolygon)
@@ -222,14 +230,6 @@ namespace LORRAVIA
                 {
                     intersect(poly2, eps, intersectionMapper);
                 }
-            }
-
-            // An eps of zero means "derive it"; the larger epsilon of the two polylines is used so
-            // that both tolerances are covered.
-            if (eps == 0)
-            {
-                eps = BCGeometry.GetEpsilon(poly1.Poly); // lmaxDif is preferred over eps (because it works better with the line intersector)
-                eps = Math.Max(eps, BCGeometry.GetEpsilon(poly2.Poly)); // lmaxDif is prefered over eps (because it works better with the line intersector)
             }
 
             // epsilon environment for the point is (y1, x1-eps) for (y2, x2+eps)
