@@ -115,7 +115,7 @@ namespace CM2Util
       var cm = this.TetraMesher;       // ! CM MUST BE RESET OR ELSE FIND MULTIPLE TETS ARE OBTAINED.
       cm?.Reset();
       if (cm == null)
-        cm = new CM2TetMeshCLI();
+        cm = this.Settings.TetraMesher = new CM2TetMeshCLI();
 
       cm.Set(CM2TetMeshCLI.MeshDef.SURF_TRIS, sts);
       cm.Set(CM2TetMeshCLI.MeshDef.MESH_VERTICES, svs);
