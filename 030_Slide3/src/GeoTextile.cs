@@ -1158,6 +1158,8 @@ namespace Slide3
             this.TensileStrengthMax = Units.SpecialConversions(this._tensileStrengthMax, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
             this.TensileStrengthMin = Units.SpecialConversions(this._tensileStrengthMin, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
             this.ConstantConnectionStrength = Units.SpecialConversions(this._constantConnectionStrength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
+            this.LongTermStrength = Units.SpecialConversions(this._long_term_strength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
+            this.AllowableStrength = Units.SpecialConversions(this._allowable_strength, oldUnit, newUnit, Unit.UnitType.BOND_STRENGTH_FORCE_PER_LENGTH, 3);
             this.ReferenceElevation = Units.SpecialConversions(this._referenceElevation, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);
             this.MaterialUnitWeight = Units.SpecialConversions(this._matUnitWeight, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT, 3);
             this.FrictionFactorReferenceElevation = Units.SpecialConversions(this._frictionFactorReferenceElevation, oldUnit, newUnit, Unit.UnitType.LENGTH, 3);

@@ -47,14 +47,17 @@ namespace Tests.Units
         }
 
         [Fact]
-        public void Slide3GeoTextile_MetricToImperial_ConvertsAdhesionOnce()
+        public void Slide3GeoTextile_MetricToImperial_ConvertsAdhesionOnceAndTheLongTermAndAllowableStrengths()
         {
-            var geoTextile = new global::Slide3.GeoTextile { Adhesion = 0.1 };
+            var geoTextile = new global::Slide3.GeoTextile { Adhesion = 0.1, LongTermStrength = 0.1, AllowableStrength = 0.1 };
 
             geoTextile.ConvertToUnit(MPa, Psf);
 
             // 0.1 MPa = 2088.543 psf (converted twice it would be 43620126.638)
             Assert.Equal(2088.543, geoTextile.Adhesion, 3);
+            // 0.1 MN/m = 6852.176 lb/ft, as the maximum tensile strength
+            Assert.Equal(6852.176, geoTextile.LongTermStrength, 3);
+            Assert.Equal(6852.176, geoTextile.AllowableStrength, 3);
         }
     }
 }
