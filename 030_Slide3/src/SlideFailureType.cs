@@ -182,7 +182,7 @@ namespace Slide3
             _defType        = type.DefType;
             _considerCapacityType = type.ConsiderCapacityType;
             FailureType     = type.FailureType;
-            functionPoints  = type.functionPoints;
+            functionPoints  = new LORRAVIA.DelayedObservableCollection<LORRAVIA.UserDefSupport.UserDefSupportPoints>(type.functionPoints.Select(p => p.clone()));
         }
 
         /// <summary>
