@@ -141,6 +141,17 @@ namespace Tests.Import
         }
 
         [Fact]
+        public void ImportedBoltEditPreview_BuiltWithAnInvalidRowHidesItOnAValidBolt()
+        {
+            var entries = new[] { new ImportedBoltGeometryData(1, 2, 3, 1, 2, 5), null };
+
+            var entity = PreviewBoltsCollectionEntityCreator.CreatePreviewedBoltsCollectionEntityFromBoltsGeometryData(entries, System.Drawing.Color.Red);
+
+            Assert.Equal(new[] { 1.0, 2, 3 }, new[] { entity.Vertices[3].X, entity.Vertices[3].Y, entity.Vertices[3].Z });
+            Assert.Equal(PreviewedBoltsCollectionEntity.InvalidColor, entity.VertexColors[2]);
+        }
+
+        [Fact]
         public void EditedSegments_DeletingTheInvalidRowLeavesNoInvalidRows()
         {
             var geometries = new ObservableCollection<LineSegmentStructuralElementGeometry>

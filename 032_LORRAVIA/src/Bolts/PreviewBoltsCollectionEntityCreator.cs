@@ -14,7 +14,10 @@ namespace LORRAVIA.Bolts
     {
         public static PreviewedBoltsCollectionEntity CreatePreviewedBoltsCollectionEntityFromBoltsGeometryData(IEnumerable<ImportedBoltGeometryData> boltEntriesData, Color entityColor)
         {
-            var linePoints = GetBoltsEntityLineVertices(boltEntriesData);
+            // Null entries (invalid rows) sit on the first valid bolt's start, so they never stretch
+            // the bounding box.
+            var firstValid = boltEntriesData.FirstOrDefault(entry => entry != null);
+            var linePoints = GetBoltsEntityLineVertices(boltEntriesData, firstValid != null ? CreatePointsFromBoltGeometryData(firstValid).startPoint : Point3D.Origin);
             var vertexColors = GetBoltsEntityLinesVertexColors(boltEntriesData, entityColor);
 
             var boltsCollectionEntity = new PreviewedBoltsCollectionEntity(linePoints, vertexColors);
