@@ -225,7 +225,7 @@ namespace LORRAVIA
         protected override void updateViewedEntityVisibility()
         {
             // The geometry needs both overall visibility and Show Geometry; labels follow overall
-            // visibility only.
+            // visibility, and image labels show only for nodal properties.
             updateViewedEntityVisibilityAll( IsVisible && ViewOptions.ShowSurface, true );
             updateViewedLabelVisibility( IsVisible );
             this.RaisePropertyChanged( "IsVisible" );
@@ -240,7 +240,7 @@ namespace LORRAVIA
 
             foreach ( LabelModel label in image_labels )
             {
-                LabelFactory.setLabelVisibility( b, label, CADContext.ViewportLayout );
+                LabelFactory.setLabelVisibility( b && this.property.is_nodal, label, CADContext.ViewportLayout );
             }
         }
 
