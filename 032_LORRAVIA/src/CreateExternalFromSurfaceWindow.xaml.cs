@@ -94,9 +94,8 @@ namespace LORRAVIA {
                 if (_depthFromSurface != value) {
                     _depthFromSurface = value;
                     // Writes the backing field, not ElevationVal, so the setters do not call each
-                    // other; the elevation is rounded too: surfaceMinZ 10.4 and depth 5 give 5,
-                    // not 5.4.
-                    _elevationVal = Math.Round(_surfaceMinZ - _depthFromSurface);
+                    // other; the elevation is not rounded: surfaceMinZ 10.4 and depth 5 give 5.4.
+                    _elevationVal = _surfaceMinZ - _depthFromSurface;
                     NotifyPropertyChanged("DepthFromSurface");
                     NotifyPropertyChanged("ElevationVal");
                     UpdatePreviewEvent?.Invoke();
