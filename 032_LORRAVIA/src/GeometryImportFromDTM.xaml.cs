@@ -671,17 +671,17 @@ namespace LORRAVIA
             {
                 CurrentItem.point4DViewModels.Insert(0, p);
             }
-            // Every selected row gets the same new view model instance inserted after it.
+            // Every selected row gets its own new view model inserted after it.
             foreach (int row in importPointsDataGrid.GetSelectedRows())
             {
                 CurrentItem.point4DViewModels.beginSuppressedActions();
                     if (row != importPointsDataGrid.Items.Count)
                 {
-                    CurrentItem.point4DViewModels.Insert(row + 1, p);
+                    CurrentItem.point4DViewModels.Insert(row + 1, new Point4DViewModel());
                 }
                 else
                 {
-                    CurrentItem.point4DViewModels.Add(p);
+                    CurrentItem.point4DViewModels.Add(new Point4DViewModel());
                 }
                 CurrentItem.point4DViewModels.endSuppressedActions();
             }
