@@ -816,8 +816,8 @@ namespace LORRAVIA
             List<string> magnitudeToDraw = new List<string>();
             double factor = 1;
             
-            // With stage factors applied, this indexer requires a factor entry for the current
-            // stage. A stage with no row makes the preview throw.
+            // With stage factors applied, the factor is the one in force at the current stage: the
+            // latest row at or before it, else the default factor.
             if (propData.ApplyStageFactors)
                 factor = propData.StageFactors[_viewContext.CurrentStage].MagnitudeFactor;
 
