@@ -236,15 +236,15 @@ namespace AuxilaryAlgorithms
                 else if (obj.parametrized_location < projected_.parametrized_location &&
                     obj.parametrized_location >= prev_vertex_param && obj.parametrized_location <= next_vertex_param)
                 {
-                    right_pt = -1;
-                    right_exists = point_lookup[obj.point];
+                    left_pt = -1;
+                    left_exists = point_lookup[obj.point];
                     double cur_left_param = obj.parametrized_location;
                 }
                 else if (obj.parametrized_location > projected_.parametrized_location &&
                     obj.parametrized_location >= prev_vertex_param && obj.parametrized_location <= next_vertex_param)
                 {
-                    left_pt = -1;
-                    left_exists = point_lookup[obj.point];
+                    right_pt = -1;
+                    right_exists = point_lookup[obj.point];
                     double cur_right_param = obj.parametrized_location;
                 }
             }
