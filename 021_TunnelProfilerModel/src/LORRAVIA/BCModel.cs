@@ -40,8 +40,7 @@ namespace LORRAVIA
     }
 
     /// <summary>
-    /// Band region selected by a parameter range [from, to] and a region id. Only the id is written
-    /// to XML, so the range is not restored after a save and load.
+    /// Band region selected by a parameter range [from, to] and a region id, both written to XML.
     /// </summary>
     public class FlatBCModel : IBCModel, ICloneable, IXMLConvertible
     {
@@ -100,11 +99,15 @@ namespace LORRAVIA
         public void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
         {
             id = xData.Item("id", id);
+            from = xData.Item("from", from);
+            to = xData.Item("to", to);
         }
 
         public XObjectElement toXML(XObjectElement xData, XDocumentWithMetadata xDoc)
         {
             xData.Item("id", id);
+            xData.Item("from", from);
+            xData.Item("to", to);
             return xData;
         }
     }
