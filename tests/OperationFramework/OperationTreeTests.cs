@@ -147,5 +147,38 @@ namespace Tests.OperationFramework
             Assert.False(vm.IsRunning);
             await first;
         }
+
+        [Fact]
+        public async Task TreeViewModel_EarlierRunEndingDoesNotShowLaterRunAsStopped()
+        {
+            // The first run waits until the second one cancels it; the second waits for the gate.
+            var real = CommonValueTypeDescriptors.RealValueDescription;
+            var started = new SemaphoreSlim(0); var gate = new ManualResetEventSlim();
+            int calls = 0;
+            var tree = new OperationTree();
+            tree.AddOperation(new DescriptionWithFuncPairHelper<double, double>(
+                new OperationDescriptor<OperationInOutDescriptorSet<double>, OperationInOutDescriptorSet<double>>(
+                    "Double", new OperationInOutDescriptorSet<double>(InOut("x", real)), new OperationInOutDescriptorSet<double>(InOut("doubled", real))),
+                (double x, CallContext context) =>
+                {
+                    bool first = Interlocked.Increment(ref calls) == 1;
+                    started.Release();
+                    (first ? context.CancellationToken.WaitHandle : gate.WaitHandle).WaitOne(5000);
+                    return 2 * x;
+                }));
+            var vm = new OperationFlattenedTreeViewModel(tree, new StandardEditorViewModelDispatch()) { AutoRun = false };
+            tree.FetchAllUnBoundInputs().Single().Value = Maybe.From<object>(3.0);
+            vm.AutoRun = true;
+            Task firstRun = vm.TreeRunTaskViewModel.Task;
+            await started.WaitAsync();
+            vm.RunAuto();
+            await started.WaitAsync();
+            await firstRun;
+            await Task.Delay(200);
+
+            Assert.True(vm.IsRunning);
+            gate.Set();
+            await vm.TreeRunTaskViewModel.Task;
+        }
     }
 }

@@ -169,9 +169,9 @@ namespace OperationFrameworkWPF.ViewModel
             this.IsComplete = false;
 
             // Each run gets a fresh token source; Cancel only reaches the source of the latest
-            // run.
-            this.cancellationTokenSource = new CancellationTokenSource();
-            var result = this._tree.RunAsync(new CallContext(this.cancellationTokenSource.Token));
+            // run, and the tree cancels an earlier run when a later one starts.
+            var tokenSource = this.cancellationTokenSource = new CancellationTokenSource();
+            var result = this._tree.RunAsync(new CallContext(tokenSource.Token));
 
             // The wrapper is published before the await so bindings can follow the run while it is
             // in progress.
@@ -180,9 +180,10 @@ namespace OperationFrameworkWPF.ViewModel
             {
                 await result;
 
-                // Set IsComplete to true if all outputs are complete
+                // Set IsComplete to true if all outputs are complete, unless a later run has
+                // started since: that run sets both flags itself.
                 bool allOutputsComplete = this.Outputs.All(x => x.IsComplete);
-                if (allOutputsComplete)
+                if (allOutputsComplete && this.cancellationTokenSource == tokenSource)
                 {
                     this.IsComplete = true;
                 }
@@ -190,8 +191,9 @@ namespace OperationFrameworkWPF.ViewModel
             finally
             {
                 // Reset in finally so a run that throws or is cancelled does not leave the tree
-                // shown as running.
-                this.IsRunning = false;
+                // shown as running, but not by an earlier run that ends while a later one runs.
+                if (this.cancellationTokenSource == tokenSource)
+                    this.IsRunning = false;
             }
         }
 
@@ -202,8 +204,8 @@ namespace OperationFrameworkWPF.ViewModel
         {
             if (this._autoRun)
             {
-                // Not awaited, so several runs can overlap when inputs change quickly, and faults
-                // from these runs are never observed.
+                // Not awaited: when inputs change quickly the tree cancels the earlier run and
+                // waits for it, and the latest run's fault shows through TreeRunTaskViewModel.
                 this.RunTreeFunc();
             }
         }
