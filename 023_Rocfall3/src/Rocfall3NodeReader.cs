@@ -199,7 +199,7 @@ namespace Rocfall3
       // The parameter element holds the seeder type followed by type-specific data. The type
       // decides which parameter class reads the rest.
       var seederParametersElement = _shCurrentNodeObject.ReadObjectElement();
-      type = seederParametersElement.ReadEnum<SeederNode.eSeederType>();
+      type = seederParametersElement?.ReadEnum<SeederNode.eSeederType>() ?? type;
       SeederParameters seederParameters = null;
 
       // A seeder type outside the four listed leaves seederParameters null.
