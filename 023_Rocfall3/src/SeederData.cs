@@ -600,10 +600,12 @@ namespace Rocfall3
             base.toSerialObject(shObject, shDoc);
 
             // The write order must match the read order in fromSerialObject: the base fields
-            // first, then defineZMethod, then heightAboveSurface. constantElevation is not written
-            // here.
+            // first, then defineZMethod, heightAboveSurface and constantElevation. Version 1 marks
+            // files that hold constantElevation.
+            shDoc.addVersionMetadata("ROCFALL3_SEEDER_PARAMS_VERSION_LABEL", 1.0, "F3");
             shObject.WriteEnum(defineZMethod);
             shObject.Write(heightAboveSurface);
+            shObject.Write(constantElevation);
 
             return shObject;
         }
@@ -614,6 +616,9 @@ namespace Rocfall3
 
             defineZMethod = shObject.ReadEnum<Rocfall3GeometryNodeExtension.eDefineZMethod>();
             heightAboveSurface = shObject.ReadDouble();
+            // Older files, without the version label, hold no constantElevation.
+            if (shDoc.getVersionMetadata("ROCFALL3_SEEDER_PARAMS_VERSION_LABEL") >= 1)
+                constantElevation = shObject.ReadDouble();
         }
         #endregion
 
