@@ -604,8 +604,8 @@ namespace TunnelDesigner
                     }
                 }
             }
-            // Every model is read from the first "_bc_model" element, which is the header model,
-            // not the per-model elements written later.
+            // The first "_bc_model" element is the header model; the per-model elements follow it
+            // in the order they were written.
             int n_models = xData.Item("n_models", 0);
             for (int i = 0; i < n_models; i++)
             {
@@ -619,7 +619,7 @@ namespace TunnelDesigner
                 }
                 if(temp_bc_model != null)
                 {
-                    temp_bc_model.fromXML(xData.ObjectElement("_bc_model"), xDoc);
+                    temp_bc_model.fromXML(new LORRAVIA.XObjectElement(xData.Elements("_bc_model").ElementAt(i + 1)), xDoc);
                     application_data.models.Add(temp_bc_model);
                 }
             }
