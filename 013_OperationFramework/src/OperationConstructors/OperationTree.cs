@@ -162,14 +162,14 @@ namespace OperationFramework.OperationConstructors
             }
 
             // The cancel semaphore is still held while waiting for the previous run to release the
-            // execute semaphore. A third caller therefore waits behind this one instead of
-            // cancelling it.
+            // execute semaphore, and until this run's token source is in place. A third caller
+            // therefore waits behind this one and then cancels this run, not a finished one.
             await semaphoreExecute.WaitAsync();
+            internalCancelationTokenSource = new CancellationTokenSource();
             semaphoreCancel.Release();
 
             try
             {
-                internalCancelationTokenSource = new CancellationTokenSource();
                 // The linked token fires if either this tree cancels the run (because a newer run
                 // started) or the caller cancels it.
                 using (var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
